@@ -1,0 +1,9 @@
+namespace mireza.Common {
+  /// <summary>
+  /// Off is zero, so an unset field reads as Off.
+  /// </summary>
+  public enum DaylightSavingTime {
+    Off,
+    On
+  }
+}

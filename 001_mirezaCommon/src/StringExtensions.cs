@@ -1,0 +1,80 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Pri.LongPath;
+
+namespace mireza.Common
+{
+	public static class StringExtensions
+	{
+		public static string GetFileNameWithoutExtensionSafe(this string fileName)
+		{
+			return Path.GetFileNameWithoutExtension(StringUtil.CleanFileName(fileName));
+		}
+
+		public static string RemoveCharacterLiterals(this string item)
+		{
+			return Regex.Replace(item, "\\t|\\n|\\r|\\0|\\v|\\f|\\b|\\a|\\\\|", string.Empty);
+		}
+
+		public static string RemoveInvalidFilmeltaLiaNameChars(this string item)
+		{
+			if (item != null)
+			{
+				// Drops every character that is invalid in either a file name or a path.
+				item = new string((from s in item where (from c in Path.GetInvalidFileNameChars() where c == s select c).ToList<char>().Count == 0 select s).Where<char>((char s) => !Path.GetInvalidPathChars().Contains<char>(s)).ToArray<char>());
+			}
+			return item;
+		}
+
+		public static string ReplaceAll(this string str, char[] toReplace, string replacement = "")
+		{
+			// Empty pieces are dropped, so runs of delimiters collapse and leading or trailing
+			// ones vanish. Example: "a,,b," with ',' and "-" gives "a-b".
+			string[] strArrays = str.Split(toReplace, StringSplitOptions.RemoveEmptyEntries);
+			return string.Join(replacement, strArrays);
+		}
+
+		public static string ReplaceNonPrintableCharacters(this string item, char replaceWith)
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+			string str = item;
+			for (int i = 0; i < str.Length; i++)
+			{
+				char chr = str[i];
+				// Control characters are replaced one for one, so the length stays the same.
+				stringBuilder.Append((char.IsControl(chr) ? replaceWith : chr));
+			}
+			return stringBuilder.ToString();
+		}
+
+		[DebuggerStepThrough]
+		public static string Replace(this string input, string oldValue, string newValue, StringComparison comparisonType)
+		{
+			// Returns the input unchanged when the input is null or oldValue is empty. An empty
+			// oldValue would otherwise match at every position.
+			if (input == null || string.IsNullOrEmpty(oldValue))
+			{
+				return input;
+			}
+			StringBuilder stringBuilder = new StringBuilder(input.Length);
+			int num = 0;
+			while (true)
+			{
+				int num1 = input.IndexOf(oldValue, num, comparisonType);
+				if (num1 < 0)
+				{
+					break;
+				}
+				stringBuilder.Append(input, num, num1 - num);
+				stringBuilder.Append(newValue);
+				// Searching resumes after the match, so replaced text is never searched again.
+				num = num1 + oldValue.Length;
+			}
+			stringBuilder.Append(input, num, input.Length - num);
+			return stringBuilder.ToString();
+		}
+	}
+}

@@ -1,0 +1,3 @@
+using System;
+
+internal delegate void ErrorCallback(Exception exception);

@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using mireza.Migration.Box;
+
+
+sealed class FileLockContainer
+     {
+     private BoxFileLock fileLock;
+     public FileLockContainer()
+          {
+          }
+
+     [JsonProperty(@"lock")]
+     public BoxFileLock Lock
+          {
+          get { return fileLock; }
+          set { fileLock = value; }
+          }
+     }

@@ -1,0 +1,10 @@
+namespace mireza.Migration.Core.EnvironmentScan.FileSystem
+{
+    public class FileSystemScanEnvironmentOptions : BaseScanEnvironmentOptions
+    {
+        /// <summary>
+        /// Always reports as a FileSystem scan.
+        /// </summary>
+        public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.FileSystem;
+    }
+}

@@ -1,0 +1,15 @@
+namespace mireza.Migration.Core.EnvironmentScan.HostedExchange
+{
+    public class HostedExchangeScanEnvironmentOptions : BaseScanEnvironmentOptions
+    {
+        
+        public HostedExchangeScanEnvironmentOptions()
+        {
+        }
+
+        /// <summary>
+        /// Picks the report kind produced for this source.
+        /// </summary>
+        public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.HostedExchange;
+    }
+}

@@ -1,0 +1,10 @@
+namespace mireza.Migration.Core.EnvironmentScan.Imap
+{
+    public class ImapScanEnvironmentOptions : BaseScanEnvironmentOptions
+    {
+        /// <summary>
+        /// Picks the report kind produced for this source.
+        /// </summary>
+        public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.Imap;
+    }
+}

@@ -1,0 +1,17 @@
+namespace mireza.Migration.Core.EnvironmentScan.SharePoint
+{
+    public class SharePointScanEnvironmentOptions
+        : BaseScanEnvironmentOptions
+    {
+        public SharePointScanEnvironmentOptions()
+        {
+        }
+        /// <summary>
+        /// Fixed to SharePoint so the options always select the SharePoint report type.
+        /// </summary>
+        public override EnvironmentScanReportType ReportType
+        {
+            get { return EnvironmentScanReportType.SharePoint; }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace mireza.Migration.Core.EnvironmentScan.Zimbra
+{
+    /// <summary>
+    /// Fixed to Zimbra so the options always select the Zimbra report type.
+    /// </summary>
+    public class ZimbraScanEnvironmentOptions
+        : BaseScanEnvironmentOptions
+    {
+        public ZimbraScanEnvironmentOptions()
+        {
+        }
+        public override EnvironmentScanReportType ReportType
+        {
+            get { return EnvironmentScanReportType.Zimbra; }
+        }
+    }
+}

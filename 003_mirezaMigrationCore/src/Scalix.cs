@@ -1,0 +1,10 @@
+namespace mireza.Migration.Core
+{
+    public class Scalix : ReportingLayoutCategoryAttribute
+    {
+    }
+
+    public class ScalixSettingAttribute : ConfigurationAttribute
+    {
+    }
+}

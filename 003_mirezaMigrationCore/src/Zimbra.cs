@@ -1,0 +1,11 @@
+namespace mireza.Migration.Core
+{
+    using mireza.Common;
+    
+    /// <summary>
+    /// Zimbra
+    /// </summary>
+    public class Zimbra : ReportingLayoutCategoryAttribute
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace mireza.Migration.ExchangeWS.O365Group
+{
+    public class GroupCleanup
+    {
+        public string ActiveDirectoryUserId { get; set; }
+        public Guid GroupId { get; set; }
+        /// <summary>
+        /// Null until assigned; nothing here creates the list.
+        /// </summary>
+        public List<string> PermissionsAdded { get; set; }
+        public bool IsExport { get; set; }
+        public string Email { get; set; }
+    }
+}

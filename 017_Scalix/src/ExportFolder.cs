@@ -1,0 +1,119 @@
+using System.Text;
+
+/// <summary>
+/// Describes a source folder to export
+/// </summary>
+sealed class ExportFolder
+{
+    string path;
+    string displayName;
+    string parentPath;
+    /// <summary>
+    /// The number of items in the folder. The exporter derives its paging from this count, so a
+    /// value of 0 skips the folder without any request.
+    /// </summary>
+    int count;
+    string owner;
+    /// <summary>
+    /// Both the export mode and the folder kind start as Unknown until they are set, and an Unknown
+    /// folder kind matches none of the exporter's kind checks.
+    /// </summary>
+    ExportMode exportMode = ExportMode.Unknown;
+    FolderKind folderKind = FolderKind.Unknown;
+
+    /// <summary>
+    /// The exporter appends "&amp;start=" and "&amp;limit=" to this path, so the path must already
+    /// contain a query string.
+    /// </summary>
+    public string GetPath()
+    {
+        return path;
+    }
+
+    public void SetPath(string value)
+    {
+        path = value;
+    }
+
+    public string GetDisplayName()
+    {
+        return displayName;
+    }
+
+    public void SetDisplayName(string value)
+    {
+        displayName = value;
+    }
+
+    public string GetParentPath()
+    {
+        return parentPath;
+    }
+
+    public void SetParentPath(string value)
+    {
+        parentPath = value;
+    }
+
+    public int GetCount()
+    {
+        return count;
+    }
+
+    public void SetCount(int value)
+    {
+        count = value;
+    }
+
+    public ExportMode GetExportMode()
+    {
+        return exportMode;
+    }
+
+    public void SetExportMode(ExportMode value)
+    {
+        exportMode = value;
+    }
+
+    public FolderKind GetFolderKind()
+    {
+        return folderKind;
+    }
+
+    public void SetFolderKind(FolderKind value)
+    {
+        folderKind = value;
+    }
+
+    public string GetOwner()
+    {
+        return owner;
+    }
+
+    public void SetOwner(string value)
+    {
+        owner = value;
+    }
+
+    /// <summary>
+    /// Used for logging and lists every field, including unset ones.
+    /// </summary>
+    public override string ToString()
+    {
+        StringBuilder builder = new StringBuilder("Path: ");
+        builder.Append(GetPath());
+        builder.Append(", Owner: ");
+        builder.Append(GetOwner());
+        builder.Append(", DisplayName: ");
+        builder.Append(GetDisplayName());
+        builder.Append(", ParentPath: ");
+        builder.Append(GetParentPath());
+        builder.Append(", FolderKind: ");
+        builder.Append(GetFolderKind());
+        builder.Append(", ExportMode: ");
+        builder.Append(GetExportMode());
+        builder.Append(", Count: ");
+        builder.Append(GetCount());
+        return builder.ToString();
+    }
+}

@@ -1,0 +1,13 @@
+namespace ObbeNo.MigrationStats
+{
+    /// <summary>
+    /// Adds nothing to the base reader; all behaviour comes from MigratedItemFileReader.
+    /// </summary>
+    public class BufferedMigratedItemFileReader : MigratedItemFileReader
+    {
+        public BufferedMigratedItemFileReader(ObbeNo.MigrationStats.Interfaces.IMasterDictionaryManager masterDictionaryManager)
+            : base(masterDictionaryManager)
+        {
+        }
+    }
+}

@@ -1,0 +1,88 @@
+namespace mireza.Migration.Oracle.Communications
+{
+    using System;
+
+    using mireza.Common;
+    using mireza.Migration.Core;
+
+    public class OracleCommunicationsContactProcessor : IOracleCommunicationsContactProcessor
+    {
+        private IUserStatistics _userStatistics;
+
+        private Configuration _configuration;
+
+        private UserConfiguration _userConfiguration;
+
+        public OracleCommunicationsContactProcessor(IUserStatistics userStatistics, Configuration configuration, UserConfiguration userConfiguration)
+        {
+            ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
+            ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
+            ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
+
+            this._userStatistics = userStatistics;
+            this._configuration = configuration;
+            this._userConfiguration = userConfiguration;
+        }
+
+        public void SaveContact(InternalContact contact)
+        {
+            contact.Save();
+
+            ItemResult.SaveContactExportResult(
+                this._configuration,
+                this._userStatistics,
+                contact?.Id,
+                this._userConfiguration.ImportName,
+                "Successfully exported address book entry: " + contact?.DisplayName);
+        }
+
+        public void TrackFailure(InternalContact contact, Exception ex)
+        {
+            ItemResult.SaveContactExportResult(
+                this._configuration,
+                this._userStatistics,
+                contact?.Id,
+                this._userConfiguration.ImportName,
+                "Failed to export address book entry: " + contact?.DisplayName,
+                ex);
+        }
+
+        public void TrackWarning(InternalContact contact, string message)
+        {
+            ItemResult.SaveContactExportResult(
+                this._configuration,
+                this._userStatistics,
+                contact?.Id,
+                this._userConfiguration.ImportName,
+                message,
+                httpStatusCode: 501);
+        }
+
+        public void SaveGroup(InternalGroup group)
+        {
+            group.Save();
+
+            ItemResult.SaveGroupExportResult(
+                this._configuration,
+                this._userStatistics,
+                group?.Id,
+                this._userConfiguration.ImportName,
+                "Successfully exported contact group: " + group?.Name);
+        }
+
+        public void SaveGroupMember(InternalGroupMember groupMember, bool recordSuccessCount = true)
+        {
+            groupMember.Save();
+
+            if (recordSuccessCount)
+            {
+                ItemResult.SaveGroupMemberExportResult(
+                    this._configuration,
+                    this._userStatistics,
+                    groupMember?.Id,
+                    this._userConfiguration.ImportName,
+                    "Successfully exported contact group member: " + groupMember?.Id);
+            }
+        }
+    }
+}

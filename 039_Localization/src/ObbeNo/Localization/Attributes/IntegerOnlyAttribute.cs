@@ -1,0 +1,15 @@
+using ObbeNo.Localization;
+
+namespace ObbeNo.Localization.Attributes
+{
+	/// <summary>
+	/// Marker attribute that carries no data. Any meaning it has comes from code that checks for it
+	/// with reflection.
+	/// </summary>
+	public class IntegerOnlyAttribute : System.Attribute
+	{
+		public IntegerOnlyAttribute() 
+		{
+        }
+    }
+}

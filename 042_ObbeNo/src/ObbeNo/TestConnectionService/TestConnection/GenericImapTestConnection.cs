@@ -1,0 +1,34 @@
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Imap;
+using ObbeNo.Localization;
+
+namespace ObbeNo.TestConnectionService.TestConnection;
+
+/// <summary>
+/// One non-critical step, so its failure never stops anything.
+/// </summary>
+public class GenericImapTestConnection : BaseTestConnection
+{
+    public GenericImapTestConnection(ITestConnectionDependencies dependencies)
+        : base(dependencies)
+    {
+    }
+
+    protected override string Title => GetLocalizationResource(StringLoader.GetString(580720393));
+
+    protected override IList<TestAction> GetActions(Configuration configuration, Guid configurationId)
+    {
+        List<TestAction> actions = new()
+        {
+            CreateAction(
+                StringLoader.GetString(580718833),
+                () =>
+                {
+                    // A new exporter is built per run of the step, not at GetActions time.
+                    new ImapUserExporter(configuration).TestConnection();
+                }),
+        };
+
+        return actions;
+    }
+}

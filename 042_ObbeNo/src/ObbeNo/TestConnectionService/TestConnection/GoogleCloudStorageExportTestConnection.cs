@@ -1,0 +1,40 @@
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Google.CloudStorage;
+using ObbeNo.Localization;
+
+namespace ObbeNo.TestConnectionService.TestConnection;
+
+/// <summary>
+/// Checks Google Cloud Storage for export after clearing cached tokens.
+/// </summary>
+public class GoogleCloudStorageExportTestConnection : BaseTestConnection
+{
+    public GoogleCloudStorageExportTestConnection(ITestConnectionDependencies dependencies)
+        : base(dependencies)
+    {
+    }
+
+    protected override string Title => GetLocalizationResource(StringLoader.GetString(580718944));
+
+    protected override IList<TestAction> GetActions(Configuration configuration, Guid configurationId)
+    {
+        // Clearing tokens first makes the check authenticate afresh instead of reusing a cached
+        // token.
+        GoogleTokenHelper.Clear(configuration);
+        GoogleCloudStorageService service = new(configuration, true);
+        List<TestAction> actions = new()
+        {
+            CreateAction(
+                GetLocalizationResource(StringLoader.GetString(580718936)),
+                () =>
+                {
+                    service.CheckStorageConnection();
+                },
+                GetLocalizationResource(StringLoader.GetString(580719748)),
+                GetLocalizationResource(StringLoader.GetString(580719715)),
+                true)
+        };
+
+        return actions;
+    }
+}

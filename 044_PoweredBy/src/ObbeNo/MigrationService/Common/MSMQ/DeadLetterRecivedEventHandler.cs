@@ -1,0 +1,7 @@
+namespace ObbeNo.MigrationService.Common.MSMQ
+{
+    /// <summary>
+    /// Signature of handlers notified when a dead-lettered message is received.
+    /// </summary>
+    public delegate void DeadLetterRecivedEventHandler(object sender, DeadLetterRecivedEventArgs e);
+}

@@ -1,0 +1,12 @@
+namespace ObbeNo.MigrationService.Common.MSMQ
+{
+    /// <summary>
+    /// Starts dead letter monitoring and exposes the per-message notification.
+    /// </summary>
+    public interface IDeadLetterQueueMonitor
+    {
+        void Initialize();
+        event DeadLetterRecivedEventHandler OnDeadLetterRecived;
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObbeNo.MigrationStats.Processor.Interfaces
+{
+    /// <summary>
+    /// Loads the master dictionary from the index file for one migration.
+    /// </summary>
+    public interface IMigratedItemFileReader
+    {
+        void BuildMasterDictionaryFromFile(string filePath,
+            string migrationId);
+    }
+}

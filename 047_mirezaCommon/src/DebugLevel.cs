@@ -1,0 +1,15 @@
+namespace mireza.Common
+{
+    /// <summary>
+    /// Levels are ordered from least to most verbose, so numeric comparison works.
+    /// </summary>
+    public enum DebugLevel
+    {
+        Off,
+        Error,
+        Warning,
+        Information,
+        Debug,
+        Trace
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace mireza.Migration.Google.RestoreBackup.Exceptions
+{
+    /// <summary>
+    /// Serializable, with the serialization constructor, so it can cross serialization boundaries.
+    /// </summary>
+    [Serializable]
+    public class BackupRestoreException : Exception
+    {
+        public BackupRestoreException() { }
+
+        public BackupRestoreException(string message) : base(message) { }
+
+        public BackupRestoreException(string message, Exception innerException) : base(message, innerException) { }
+
+        protected BackupRestoreException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}

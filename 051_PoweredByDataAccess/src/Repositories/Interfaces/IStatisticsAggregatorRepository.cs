@@ -1,0 +1,16 @@
+using MelveVia.Migrate.Migration.Core;
+using PoweredBy.DataAccess.Models.DomainStatistics;
+using MelveVia.Migrate.Migration.Core.MigrationStats;
+
+namespace PoweredBy.DataAccess.Repositories.Interfaces
+{
+    public interface IStatisticsAggregatorRepository
+    {
+        void Merge(string domain, List<AggregateStatistics> items);
+        void MergeLinkParserStats(string domain, Guid configurationId, List<UserLinkParserStatisticsEntry> items);
+        TimeAggregateStatisticsForPortal GetTimeAggregateStatisticsForPortal(string domain);
+        UserAggregateStatisticsForPortal GetUserAggregateStatisticsForPortal(string domain);
+        void UpdateTimeAggregateStatisticsLastSendDate(string domain, DateTime date);
+        void UpdateUserAggregateStatisticsLastSendDate(string domain, List<string> userIds, DateTime? date);
+    }
+}

@@ -1,0 +1,14 @@
+namespace ObbeNo.MasterService
+{
+    /// <summary>
+    /// Checks and records which master instance is running.
+    /// </summary>
+    public interface IMasterGuard
+    {
+        bool IsThereRunningMaster();
+
+        void RegisterMasterStart();
+
+        string GetPrimaryHostName();
+    }
+}

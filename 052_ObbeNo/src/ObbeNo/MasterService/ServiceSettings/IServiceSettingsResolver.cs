@@ -1,0 +1,16 @@
+using ObbeNo.Domain.Settings;
+
+namespace ObbeNo.MasterService.ServiceSettings;
+
+/// <summary>
+/// Gives the primary and per-machine secondary service settings.
+/// </summary>
+public interface IServiceSettingsResolver
+{
+    void CheckServiceSettings();
+    PrimaryServiceSettings GetPrimaryServiceSettings();
+    /// <summary>
+    /// Secondary settings are looked up by machine name.
+    /// </summary>
+    SecondaryServiceSettings GetSecondaryServiceSettings(string machineName);
+}

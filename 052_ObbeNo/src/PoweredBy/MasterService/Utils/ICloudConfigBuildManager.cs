@@ -1,0 +1,9 @@
+using PoweredBy.Common.Models;
+
+namespace PoweredBy.MasterService.Utils
+{
+    public interface ICloudConfigBuildManager
+    {
+        GenerateCloudConfigMsiResult GenerateInstaller(GenerateCloudConfigMsiParameters parameters);
+    }
+}

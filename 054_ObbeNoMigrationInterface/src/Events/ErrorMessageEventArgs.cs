@@ -1,0 +1,18 @@
+using System;
+using ObbeNo.MigrationInterface.Models;
+
+namespace ObbeNo.MigrationInterface.Events
+{
+    /// <summary>
+    /// Carries an ErrorMessageEvent to subscribers; the reference is kept as passed.
+    /// </summary>
+    public class ErrorMessageEventArgs : EventArgs
+    {
+        public ErrorMessageEventArgs(ErrorMessageEvent errorMessageEvent)
+        {
+            ErrorMessageEvent = errorMessageEvent;
+        }
+        
+        public ErrorMessageEvent ErrorMessageEvent { get; }
+    }
+}

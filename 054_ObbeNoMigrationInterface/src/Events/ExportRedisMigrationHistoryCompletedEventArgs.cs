@@ -1,0 +1,18 @@
+using System;
+using ObbeNo.Common.Models;
+
+namespace ObbeNo.MigrationInterface.Events
+{
+    /// <summary>
+    /// Event arguments reporting the outcome of exporting migration history from Redis to SQLite.
+    /// </summary>
+    public class ExportRedisMigrationHistoryCompletedEventArgs:EventArgs
+    {
+        public ExportMigrationHistoryFromRedisToSqliteState State { get; set; }
+
+        public ExportRedisMigrationHistoryCompletedEventArgs(ExportMigrationHistoryFromRedisToSqliteState state)
+        {
+            State = state;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using ObbeNo.MigrationInterface.NServiceBus.Events;
+
+namespace ObbeNo.MigrationInterface.Events
+{
+    public class SlaveMigrationStoppedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Flattens a SlaveMigrationStoppedEvent into read-only slave and migration ids.
+        /// </summary>
+        public SlaveMigrationStoppedEventArgs(SlaveMigrationStoppedEvent message)
+        {
+            SlaveId = message.SlaveId;
+            MigrationId = message.MigrationId;
+
+        }
+
+        public string MigrationId { get; }
+        public string SlaveId { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using mireza.Migration.Core;
+using ObbeNo.MigrationInterface.Models;
+using System.ServiceModel;
+using System.Threading.Tasks;
+
+namespace ObbeNo.MigrationInterface
+{
+    [ServiceContract]
+    [NetDataContractSerializerFormat]
+    public interface IFolderExplorerService
+    {
+        [OperationContract]
+        Task<ListFoldersResult> ListFoldersAsync(ListFoldersRequest request);
+        [OperationContract]
+        Task<string> GetRootId(BasmeltaLiaExplorerRequest request);
+    }
+}

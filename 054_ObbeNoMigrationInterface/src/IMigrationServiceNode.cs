@@ -1,0 +1,23 @@
+using System.ServiceModel;
+using ObbeNo.MigrationInterface.Models;
+using ObbeNo.MigrationInterface;
+
+namespace ObbeNo.MigrationInterface
+{
+    [ServiceContract]
+    public interface IMigrationServiceNode
+    {
+        void Dispose(bool isShutdown);
+
+        void Stop(string migrationId);
+
+        void StartItemMigration(ItemToMigrate item);
+
+        void StopMigrateItem(ItemToMigrate item);
+
+        void RestartMigrateItem(ItemToMigrate item);
+        void MigrationCompleted(string migrationId);
+
+        void KillMigrationItemProcess(string migrationId, string id);
+    }
+}

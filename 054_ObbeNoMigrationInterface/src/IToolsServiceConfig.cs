@@ -1,0 +1,7 @@
+namespace ObbeNo.MigrationInterface
+{
+    public interface IToolsServiceConfig
+    {
+        int Timeout { get; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace ObbeNo.MigrationInterface.Models;
+
+public class BulkRestartMigrationItems
+{
+    /// <summary>
+    /// Starts with an empty list so callers can add user ids without a null check.
+    /// </summary>
+    public BulkRestartMigrationItems() => UserIds = new List<string>();
+
+    public string MigrationProcessId { get; set; }
+    public bool EnableTrace { get; set; }
+    public List<string> UserIds { get; set; }
+}

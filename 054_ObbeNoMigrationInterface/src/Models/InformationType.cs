@@ -1,0 +1,9 @@
+namespace ObbeNo.MigrationInterface.Models
+{
+    public enum InformationType
+    {
+        None = 0,
+        GoogleMarketplaceNotInstalled = 1,
+        GoogleMarketplaceRegrantPermission = 2
+    }
+}

@@ -1,0 +1,12 @@
+using ObbeNo.Common.Requests;
+
+namespace ObbeNo.MigrationInterface.Models
+{
+    public class ListFoldersRequest : BasmeltaLiaExplorerRequest
+    {
+        public string FolderId { get; set; }
+        public string SubrootId { get; set; }
+        public int PageNumber { get; set; }
+        public int PageSize { get; set; }
+    }
+}

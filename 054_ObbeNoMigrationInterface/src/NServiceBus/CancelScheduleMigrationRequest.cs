@@ -1,0 +1,16 @@
+using ObbeNo.Common.Models;
+using System;
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Command asking to cancel the schedule of the given type for a configuration.
+    /// </summary>
+    public class CancelScheduleMigrationRequest : ICommand
+    {
+        public Guid ConfigurationId { get; set; }
+        public ScheduleType ScheduleType { get; set; }
+    }
+
+}

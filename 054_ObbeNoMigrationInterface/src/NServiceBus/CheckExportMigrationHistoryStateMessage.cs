@@ -1,0 +1,17 @@
+using ObbeNo.Common.Models;
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Carries the history export state; it shares its payload type with the response below.
+    /// </summary>
+    public class CheckExportMigrationHistoryStateMessage : ResponseContainer<ExportMigrationHistoryFromRedisToSqliteState> , IMessage
+    {
+
+    }
+
+    public class CheckExportMigrationHistoryStateResponse : ResponseContainer<ExportMigrationHistoryFromRedisToSqliteState>, IMessage
+    {
+    }
+}

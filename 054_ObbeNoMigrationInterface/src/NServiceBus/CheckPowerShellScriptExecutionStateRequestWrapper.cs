@@ -1,0 +1,13 @@
+using System;
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Asks for the execution state of the PowerShell script with this id.
+    /// </summary>
+    public class CheckPowerShellScriptExecutionStateRequestWrapper : IMessage
+    {
+        public String Id { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using NServiceBus;
+using ObbeNo.Common;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Reply telling whether the Box cache was cleared.
+    /// </summary>
+    public class ClearCacheBoxResponseWrapper : ResponseContainer<ActionResult<bool>>, IMessage
+    {
+    }
+}

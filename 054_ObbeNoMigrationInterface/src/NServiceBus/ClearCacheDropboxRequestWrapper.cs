@@ -1,0 +1,13 @@
+using NServiceBus;
+using ObbeNo.Common.Requests;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Request to clear the Dropbox cache for the domain in Request.
+    /// </summary>
+    public class ClearCacheDropboxRequestWrapper : IMessage
+    {
+        public DomainToolsRequest Request { get; set; }       
+    }
+}

@@ -1,0 +1,13 @@
+using NServiceBus;
+using ObbeNo.Common.Requests;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Request to clear cached Google tokens for the domain in Request.
+    /// </summary>
+    public class ClearCacheGoogleTokenRequestWrapper : IMessage
+    {
+        public DomainToolsRequest Request { get; set; }       
+    }
+}

@@ -1,0 +1,12 @@
+using NServiceBus;
+using ObbeNo.Common;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Reply telling whether the Microsoft Office cache was cleared.
+    /// </summary>
+    public class ClearCacheMicrosoftOfficeResponseWrapper : ResponseContainer<ActionResult<bool>>, IMessage
+    {
+    }
+}

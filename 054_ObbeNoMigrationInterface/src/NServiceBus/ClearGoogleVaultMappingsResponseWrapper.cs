@@ -1,0 +1,12 @@
+using NServiceBus;
+using ObbeNo.Common;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Reply telling whether the Google Vault mappings were cleared.
+    /// </summary>
+    public class ClearGoogleVaultMappingsResponseWrapper : ResponseContainer<ActionResult<bool>>, IMessage
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Empty request; its type alone asks for the list of connected servers.
+    /// </summary>
+    public class ConnectedServersRequest : IMessage
+    {
+    }
+}

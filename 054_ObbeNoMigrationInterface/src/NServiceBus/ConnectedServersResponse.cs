@@ -1,0 +1,13 @@
+using ObbeNo.Common.Models;
+using System.Collections.Generic;
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Reply listing the active slave servers.
+    /// </summary>
+    public class ConnectedServersResponse : ResponseContainer<List<ActiveSlaveData>>, IMessage
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using System;
+
+namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+{
+    public class DriveReadinessScanStarted : global::NServiceBus.IEvent
+    {
+        [JsonProperty("configurationId")]
+        public Guid ConfigurationId { get; set; }
+
+        [JsonProperty("timestamp")]
+        public DateTime Timestamp { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+{
+    public class DriveReadinessScanStatusResponse : ResponseContainer<DriveReadinessScanStatus>
+    {
+    }
+}

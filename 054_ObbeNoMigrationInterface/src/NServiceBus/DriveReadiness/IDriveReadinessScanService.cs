@@ -1,0 +1,9 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+{
+    public interface IDriveReadinessScanService
+    {
+        DriveReadinessScanStatus GetStatus(DriveReadinessScanStatusRequest request);
+        void Start(StartDriveReadinessScan options);
+        void Stop(StopDriveReadinessScan options);
+    }
+}

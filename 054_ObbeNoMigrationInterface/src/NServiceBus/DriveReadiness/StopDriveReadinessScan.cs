@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using System;
+
+namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+{
+    public class StopDriveReadinessScan : global::NServiceBus.ICommand
+    {
+        [JsonProperty("configurationId")]
+        public Guid ConfigurationId { get; set; }
+
+        [JsonProperty("customerId")]
+        public Guid CustomerId { get; set; }
+    }
+}

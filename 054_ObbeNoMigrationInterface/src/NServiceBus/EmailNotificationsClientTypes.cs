@@ -1,0 +1,15 @@
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    public class EmailNotificationsClientTypes
+    {
+        /// <summary>
+        /// Bus wrapper around a project schedule summary e-mail request.
+        /// </summary>
+        public class ProjectScheduleSummarySendEmailRequestWrapper : IMessage
+        {
+            public ProjectScheduleSummarySendEmailRequest Request { get; set; }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using NServiceBus;
+using System;
+using mireza.Migration.Core.EnvironmentScan;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Command starting an environment scan of the export domain for a configuration, with scan
+    /// options.
+    /// </summary>
+    public class EnvironmentScanRequest : ICommand
+    {
+        public Guid ConfigurationId { get; set; }
+        public string ExportDomainName { get; set; }
+        public Guid CustomerId { get; set; }
+        public Guid UserId { get; set; }
+        public BaseScanEnvironmentOptions Options { get; set; }
+    }
+}

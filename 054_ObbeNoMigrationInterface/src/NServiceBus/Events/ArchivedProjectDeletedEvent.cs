@@ -1,0 +1,13 @@
+using NServiceBus;
+using System;
+
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    /// <summary>
+    /// Published once an archived project has been deleted.
+    /// </summary>
+    public class ArchivedProjectDeletedEvent : IEvent
+    {
+        public Guid ProjectId { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using NServiceBus;
+using System;
+using mireza.Migration.Core.EnvironmentScan;
+
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    /// <summary>
+    /// Published when the environment scan of a configuration changes state.
+    /// </summary>
+    public class EnvironmentScanStateChangedEvent : IEvent
+    {
+        public Guid ConfigurationId { get; set; }
+        public EnvironmentScannerStatus State { get; set; }
+    }
+}

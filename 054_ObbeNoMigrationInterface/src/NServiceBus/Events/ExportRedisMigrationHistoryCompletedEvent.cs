@@ -1,0 +1,18 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    using global::NServiceBus;
+    using ObbeNo.Common.Models;
+
+    /// <summary>
+    /// Has no parameterless constructor; the state is set through the constructor.
+    /// </summary>
+    public class ExportRedisMigrationHistoryCompletedEvent : IEvent
+    {
+        public ExportRedisMigrationHistoryCompletedEvent(ExportMigrationHistoryFromRedisToSqliteState state)
+        {
+            State = state;
+        }
+
+        public ExportMigrationHistoryFromRedisToSqliteState State { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    using System;
+    using global::NServiceBus;
+    using ObbeNo.Common.Models;
+
+    /// <summary>
+    /// GeneratedOn is nullable, so receivers must handle a missing generation time.
+    /// </summary>
+    public class GenerateReportCompletedEvent : IEvent
+    {
+        public GenerateReportCompletedEvent()
+        {
+        }
+
+        public Guid ConfigurationId { get; set; }
+        public string MigrationItemId { get; set; }
+        public GenerateReportState State { get; set; }
+        public DateTime? GeneratedOn { get; set; }
+    }
+}

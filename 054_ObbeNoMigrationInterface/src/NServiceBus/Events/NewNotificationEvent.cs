@@ -1,0 +1,29 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    using System;
+    using global::NServiceBus;
+    using ObbeNo.Common.Notification;
+
+    public class NewNotificationEvent : NewNotificationInfo, IEvent
+    {
+        public NewNotificationEvent()
+        {
+            
+        }
+
+        public NewNotificationEvent(NotificationLevel level, Guid? customerId, Guid? userId) : base(level, customerId, userId)
+        {
+        }
+
+        /// <summary>
+        /// Copies only CustomerId, Level and UserId from the given notification; other members of
+        /// NewNotificationInfo are left at their defaults.
+        /// </summary>
+        public NewNotificationEvent(NewNotificationInfo notification)
+        {
+            CustomerId = notification.CustomerId;
+            Level = notification.Level;
+            UserId = notification.UserId;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    using global::NServiceBus;
+    using ObbeNo.Common.Models;
+
+    /// <summary>
+    /// Reports a whole migration's state, with no sender field.
+    /// </summary>
+    public class OverallStateChangedEvent : IEvent
+    {
+        public OverallStateChangedEvent()
+        {
+        }
+
+        public string MigrationId { get; set; }
+        public MigrationProcessState State { get; set; }
+    }
+}

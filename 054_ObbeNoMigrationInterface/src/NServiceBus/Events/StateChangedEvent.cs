@@ -1,0 +1,24 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.Events
+{
+    using global::NServiceBus;
+
+    /// <summary>
+    /// SlaveId is the endpoint and machine name of the publishing worker.
+    /// </summary>
+    public class StateChangedEvent : IEvent
+    {
+        public StateChangedEvent()
+        {
+        }
+
+        public string SlaveId { get; set; }
+        public string MigrationId { get; set; }
+        public string ItemId { get; set; }
+        public mireza.Common.ResultStatus ResultStatus { get; set; }
+
+        /// <summary>
+        /// Defaults to false; set to true only when the item failed while starting.
+        /// </summary>
+        public bool FailedOnStart { get; set; }
+    }
+}

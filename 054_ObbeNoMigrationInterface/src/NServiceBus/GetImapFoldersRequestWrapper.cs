@@ -1,0 +1,17 @@
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    using global::NServiceBus;
+    using ObbeNo.Common.Requests;
+
+    /// <summary>
+    /// Wraps the tools request so it can travel as a bus message.
+    /// </summary>
+    public class GetImapFoldersRequestWrapper : IMessage
+    {
+        public GetImapFoldersRequestWrapper()
+        {
+        }
+
+        public BaseToolsRequest Request { get; set; }
+    }
+}

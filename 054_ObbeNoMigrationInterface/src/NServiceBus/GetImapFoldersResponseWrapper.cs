@@ -1,0 +1,16 @@
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    using System.Collections.Generic;
+    using ObbeNo.Common;
+    using global::NServiceBus;
+
+    /// <summary>
+    /// The result list comes back through the ResponseContainer base.
+    /// </summary>
+    public class GetImapFoldersResponseWrapper : ResponseContainer<ActionResult<List<string>>>, IMessage
+    {
+        public GetImapFoldersResponseWrapper()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    using global::NServiceBus;
+    using ObbeNo.Common.Requests;
+
+    /// <summary>
+    /// Wraps the import request so it can travel as a bus message.
+    /// </summary>
+    public class ImportMigrationItemsFromSourceRequestWrapper : IMessage
+    {
+        public ImportMigrationItemsFromSourceRequestWrapper()
+        {
+        }
+
+        public ImportMigrationItemsFromSourceRequest Request { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    using Common.Models;
+    using global::NServiceBus;
+
+    /// <summary>
+    /// Reply paired with MigrationProcessStateInfoRequest, carrying MigrationStateInfo through the
+    /// Send helpers.
+    /// </summary>
+    public class MigrationProcessStateInfoResponse:ResponseContainer<MigrationStateInfo>, IMessage
+    {
+    }
+}

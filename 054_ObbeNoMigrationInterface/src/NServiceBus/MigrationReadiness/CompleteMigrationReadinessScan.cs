@@ -1,0 +1,11 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness
+{
+    using global::NServiceBus;
+
+    /// <summary>
+    /// Published when a readiness scan finishes.
+    /// </summary>
+    public class CompleteMigrationReadinessScan:BaseMigrationReadinessScanEvent,IEvent
+    {
+    }
+}

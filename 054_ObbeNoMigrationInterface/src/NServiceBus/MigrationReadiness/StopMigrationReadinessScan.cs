@@ -1,0 +1,11 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness
+{
+    using global::NServiceBus;
+
+    /// <summary>
+    /// Published to stop a readiness scan.
+    /// </summary>
+    public class StopMigrationReadinessScan: BaseMigrationReadinessScanEvent, IEvent
+    {
+    }
+}

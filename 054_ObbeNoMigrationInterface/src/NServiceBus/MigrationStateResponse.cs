@@ -1,0 +1,12 @@
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    using Common.Models;
+    using global::NServiceBus;
+
+    /// <summary>
+    /// Reply to MigrationStateRequest, used with the Send helpers.
+    /// </summary>
+    public class MigrationStateResponse : ResponseContainer<MigrationProcessState>, IMessage
+    {
+    }
+}

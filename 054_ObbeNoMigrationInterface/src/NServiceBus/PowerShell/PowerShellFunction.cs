@@ -1,0 +1,40 @@
+namespace ObbeNo.MigrationInterface.NServiceBus.PowerShell
+{
+    using System;
+    using System.Collections.Generic;
+    using Common;
+    using Common.Models;
+    using mireza.Migration.Core;
+    using global::NServiceBus;
+
+    public class StartPowerShellFunction : IEvent
+    {
+        public string Id { get; set; }
+        public Guid ConfigurationId { get; set; }
+        public PowerShellFunctionContext Context { get; set; }
+
+        /// <summary>
+        /// Starts as an empty dictionary so callers can add entries without a null check.
+        /// </summary>
+        public IDictionary<string, object> ContextParameters { get; set; } = new Dictionary<string, object>();
+
+        /// <summary>
+        /// Null leaves the time limit to the receiver.
+        /// </summary>
+        public TimeSpan? Timeout { get; set; }
+    }
+
+    public class StopPowerShellFunction : IEvent
+    {
+        public string Id { get; set; }
+        public Guid ConfigurationId { get; set; }
+        public PowerShellFunctionContext Context { get; set; }
+
+        public IDictionary<string, object> ContextParameters { get; set; } = new Dictionary<string, object>();
+
+        /// <summary>
+        /// Carries the result of the function run when the stop is published.
+        /// </summary>
+        public ActionResult<PowerShellReturnOutput> Output { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    using global::NServiceBus;
+
+    /// <summary>
+    /// Asks for all running migrations; carries no data.
+    /// </summary>
+    public class RunningOverallMigrationsRequest : IMessage
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using NServiceBus;
+using ObbeNo.MigrationInterface.Models;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Sent to a worker node to restart the migration of a single item.
+    /// </summary>
+    public class SlaveRestartMigrationItemRequest : ICommand
+    {
+        public ItemToMigrate Item { get; set; }
+    }
+}

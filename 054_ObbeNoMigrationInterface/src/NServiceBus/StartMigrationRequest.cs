@@ -1,0 +1,12 @@
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Refers to the migration by its id only; the receiver looks up the details.
+    /// </summary>
+    public class StartMigrationRequest : ICommand
+    {
+        public string MigrationId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Carries the bool result back inside the shared ResponseContainer envelope.
+    /// </summary>
+    public class StartMigrationResponse : ResponseContainer<bool>, IMessage
+    {
+    }
+}

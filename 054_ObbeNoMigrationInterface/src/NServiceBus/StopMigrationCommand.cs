@@ -1,0 +1,12 @@
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface.NServiceBus
+{
+    /// <summary>
+    /// Targets the migration by application name, not by migration id.
+    /// </summary>
+    public class StopMigrationCommand : ICommand
+    {
+        public string ApplicationName { get; set; }
+    }
+}

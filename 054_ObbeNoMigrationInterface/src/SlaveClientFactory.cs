@@ -1,0 +1,14 @@
+using NServiceBus;
+
+namespace ObbeNo.MigrationInterface
+{
+    public class SlaveClientFactory : ISlaveClientFactory
+    {
+        public SlaveClientFactory() { }
+
+        public IMigrationServiceNode CreateClient(IBus bus, string address)
+        {
+            return new NServiceBus.SlaveClient(bus, address);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ObbeNo.Common.Models
+{
+    public enum GenerateReportState
+    {
+        /// <summary>
+        /// Completed is the zero value, so an unset state reads as success.
+        /// </summary>
+        Completed,
+        Failure,
+        FailureBigZize
+    }
+}

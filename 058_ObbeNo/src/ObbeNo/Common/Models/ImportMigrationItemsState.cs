@@ -1,0 +1,12 @@
+namespace ObbeNo.Common.Models
+{
+    public enum ImportMigrationItemsState
+    {
+        /// <summary>
+        /// An unset field reads as None, the zero value.
+        /// </summary>
+        None,
+        InProgress,
+        Completed    
+    }
+}

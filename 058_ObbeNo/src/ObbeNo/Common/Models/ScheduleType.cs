@@ -1,0 +1,14 @@
+using System;
+
+namespace ObbeNo.Common.Models
+{
+    public enum ScheduleType
+    {
+        /// <summary>
+        /// DateTime is the zero value, so an unset schedule type means DateTime.
+        /// </summary>
+        DateTime,
+        WhenSpecificMigrationCompleted,
+        WhenSpecificMigrationPercentCompleted
+    }
+}

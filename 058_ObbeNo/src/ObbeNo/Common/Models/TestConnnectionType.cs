@@ -1,0 +1,10 @@
+namespace ObbeNo.Common.Models
+{
+    public enum TestConnnectionType
+    {
+        /// <summary>
+        /// Source is 0 and Destination is 1, so Source is the default.
+        /// </summary>
+        Source, Destination
+    }
+}

@@ -1,0 +1,20 @@
+using ObbeNo.Common.User;
+
+namespace ObbeNo.Common.Requests
+{
+    /// <summary>
+    /// Inherits the caller's user context, so audit fields travel with the task id.
+    /// </summary>
+    public class TestConnectionProgressRequest : UserContext
+    {
+        private string taskId;
+
+        public TestConnectionProgressRequest() { }
+
+        public string TaskId
+        {
+            get => taskId;
+            set => taskId = value;
+        }
+    }
+}

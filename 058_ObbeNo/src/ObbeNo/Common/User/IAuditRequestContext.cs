@@ -1,0 +1,11 @@
+namespace ObbeNo.Common.User
+{
+    /// <summary>
+    /// Holds only client details, without user identifiers; IUserContext extends it.
+    /// </summary>
+    public interface IAuditRequestContext
+    {
+        string IpAddress { get; }
+        string UserAgent { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using MelveVia.Grpc.Common.Models;
+
+namespace ObbeNo.Common.User
+{
+    public interface IAuthenticationProvider
+    {
+        /// <summary>
+        /// Defaults allow five failed attempts before lockout; lockoutTime defaults to sixty.
+        /// </summary>
+        ActionResult<UserInfo> Authenticate(string userName, string password, string ipAddress = "",
+            string userAgent = "", bool useExternalAuthenfication = false, int maxLoginAttempts = 5,
+            int lockoutTime = 60);
+    }
+}

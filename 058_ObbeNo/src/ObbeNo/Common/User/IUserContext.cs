@@ -1,0 +1,14 @@
+using System;
+
+namespace ObbeNo.Common.User
+{
+    /// <summary>
+    /// Getters only, so consumers can read the context through it but not change it.
+    /// </summary>
+    public interface IUserContext : IAuditRequestContext
+    {
+        Guid UserId { get; }
+        Guid CustomerId { get; }
+        Guid SessionId { get; }
+    }
+}

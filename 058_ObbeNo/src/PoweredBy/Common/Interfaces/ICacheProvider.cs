@@ -1,0 +1,12 @@
+using System;
+
+namespace PoweredBy.Common.Interfaces
+{
+    public interface ICacheProvider
+    {
+        T Get<T>(string key) where T : class;
+        T? GetOrNull<T>(string key) where T : struct;
+        void Add(string key, object value, DateTime expires);
+        void Remove(string key);
+    }
+}

@@ -1,0 +1,9 @@
+namespace PoweredBy.Common.Models
+{
+    public enum GenerateCloudConfigMsiStatus
+    {
+        Success,
+        WixNotFound,
+        Failed
+    }
+}

@@ -1,0 +1,6 @@
+internal sealed partial class DataTableFilterBinder : DataTableBinderBase, System.Web.Http.ModelBinding.IModelBinder
+{
+    public DataTableFilterBinder()
+    {
+    }
+}

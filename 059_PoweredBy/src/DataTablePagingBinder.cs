@@ -1,0 +1,6 @@
+internal sealed partial class DataTablePagingBinder : DataTableBinderBase, System.Web.Http.ModelBinding.IModelBinder
+{
+    public DataTablePagingBinder()
+    {
+    }
+}

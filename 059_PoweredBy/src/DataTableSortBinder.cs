@@ -1,0 +1,6 @@
+internal sealed partial class DataTableSortBinder : DataTableBinderBase, System.Web.Http.ModelBinding.IModelBinder
+{
+    public DataTableSortBinder()
+    {
+    }
+}

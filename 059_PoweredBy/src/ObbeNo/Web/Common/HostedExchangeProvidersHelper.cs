@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using ObbeNo.Domain.Common;
+using MelveVia.Migrate.Common;
+
+namespace ObbeNo.Web.Common
+{
+	public class HostedExchangeProvidersHelper
+	{
+		public HostedExchangeProvidersHelper()
+		{
+		}
+
+		/// <summary>
+		/// Builds provider and platform view models from the HostedProviders config section.
+		/// </summary>
+		public static List<HostedExchangeProvider> GetHostedExchangeProviders()
+		{
+			// Ids run on across all providers, not per provider, so every platform gets a unique
+			// id: two providers with two platforms each give 0, 1, 2, 3.
+			int currentId = 0;
+			var providers = new List<HostedExchangeProvider>();
+
+			foreach (var hostedProvider in HostedProvidersConfig.GetConfig().HostedProviders)
+			{
+				var p = new HostedExchangeProvider();
+				p.Name = (hostedProvider as HostedProvider).Name;
+				p.Platforms = new List<HostedExchangePlatform>();
+
+				foreach (var hostedPlatform in (hostedProvider as HostedProvider).HostedPlatforms)
+				{
+					var ep = new HostedExchangePlatform();
+					ep.Id = currentId++;
+					ep.Name = (hostedPlatform as HostedPlatform).PlatformName;
+					ep.EWSUrl = (hostedPlatform as HostedPlatform).EWSUrl;
+					ep.AutoDiscoveryUrl = (hostedPlatform as HostedPlatform).AutodiscoveryUrl;
+					// Case-insensitive parse; a version text that names no ExchangeVersion member
+					// throws and the whole list fails.
+					ep.ExchangeVersion = (ExchangeVersion)Enum.Parse(typeof(ExchangeVersion), (hostedPlatform as HostedPlatform).ExchangeVersion, true);
+
+					p.Platforms.Add(ep);
+				}
+
+				providers.Add(p);
+			}
+
+			return providers;
+		}
+
+	}
+}

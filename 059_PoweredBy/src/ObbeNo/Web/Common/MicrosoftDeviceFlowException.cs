@@ -1,0 +1,30 @@
+using System;
+using System.Runtime.Serialization;
+using ObbeNo.Domain.Common;
+
+namespace ObbeNo.Web.Common
+{
+	/// <summary>
+	/// Adds no fields; it lets device-flow sign-in failures be caught apart from other errors.
+	/// </summary>
+	[Serializable]
+	public class MicrosoftDeviceFlowException : Exception
+	{
+
+		public MicrosoftDeviceFlowException(string message) : base(message)
+		{
+		}
+
+		public MicrosoftDeviceFlowException() : base()
+		{
+		}
+
+		public MicrosoftDeviceFlowException(string message, Exception innerException) : base(message, innerException)
+		{
+		}
+
+		protected MicrosoftDeviceFlowException(SerializationInfo info, StreamingContext context) : base(info, context)
+		{
+		}
+	}
+}

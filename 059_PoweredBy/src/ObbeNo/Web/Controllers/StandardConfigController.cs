@@ -1,0 +1,161 @@
+using System;
+using System.Web.Http;
+using MelveVia.Grpc.Common.Models;
+using NLog;
+using ObbeNo.Common;
+using ObbeNo.Common.Models;
+using ObbeNo.Domain;
+using ObbeNo.Domain.Configs.Imap;
+using ObbeNo.Domain.Category;
+using ObbeNo.Domain.ConfigurationModels;
+using ObbeNo.DataAccess.Repositories;
+using ObbeNo.Domain.Migration;
+using ObbeNo.Domain.Models.DataLoad;
+using ObbeNo.Domain.Security;
+using ObbeNo.Data.Import.Reader;
+using ObbeNo.Web.FileManagement;
+using ObbeNo.Web.FileManagement.Interfaces;
+using ObbeNo.Web.Helpers;
+using ObbeNo.Web.Models.Notifications;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Processing.LiveMigration;
+using MelveVia.Migrate.Processing.AdUserGroupCreation;
+using MelveVia.Migrate.UI.Console.Helpers;
+using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.Domain.Configs;
+using ObbeNo.Domain.Configs.File;
+using ObbeNo.Domain.ConfigurationModels.Domain;
+using ObbeNo.Web.Hubs;
+using ObbeNo.Web.Models.Dto;
+using ObbeNo.Web.Models.Operational;
+using ObbeNo.Web.Security;
+using System.Linq;
+using System.Security.Cryptography;
+using MelveVia.Migrate.Migration.Core.Configuration.Export.Google;
+using MelveVia.Migrate.Migration.Core.Configuration;
+using MelveVia.Migrate.Migration.Core.Configuration.Export.Live;
+using MelveVia.Migrate.Migration.Core.Configuration.GeneralMigration;
+using MelveVia.Migrate.Migration.Core.Configuration.Imap;
+using MelveVia.Migrate.Migration.Core.Configuration.OracleCommunications;
+using MelveVia.Migrate.Migration.Core.Validation.Configuration;
+using MelveVia.Migrate.Processing.SharePoint;
+using MelveVia.Migrate.UI.Console.Processing;
+using Newtonsoft.Json;
+using MelveVia.Migrate.Common.Extensions;
+using ObbeNo.Domain.ConfigurationModels.RoleBased;
+using MigrationConfiguration = MelveVia.Migrate.Migration.Core.Configuration;
+
+
+namespace ObbeNo.Web.Controllers
+{
+    /// <summary>
+    /// Generic base for platform settings pages. It maps between the view model and domain types,
+    /// and also between the advanced view model and advanced domain types.
+    /// </summary>
+    [Authorize]
+    public class StandardConfigController<TViewModel, TDomain, TAdvancedViewModel, TAdvancedDomain> : BaseConfigApiController, IConfiguration<TViewModel> where TViewModel : IConfigurationModel<TAdvancedViewModel> where TDomain : class where TAdvancedDomain : class
+    {
+        /// <summary>
+        /// The marker string sent in place of real passwords. It contains a non-breaking space, so
+        /// it must not be retyped with a normal space.
+        /// </summary>
+        protected const string PasswordPlaceholder = "ad47\u00A0612a2a";
+        private static readonly Logger logger = LogManager.GetLogger(nameof(StandardConfigController<TViewModel, TDomain, TAdvancedViewModel, TAdvancedDomain>));
+
+        protected string UpdateSuccessMessageResourceKey { get; set; }
+        protected string UpdateAdvancedSuccessMessageResourceKey { get; set; }
+
+        public StandardConfigController(
+            ICommonWebDependencies dependencies) : base(dependencies)
+        {
+            UpdateSuccessMessageResourceKey = "STR_OptionsWereSavedMsg";
+            UpdateAdvancedSuccessMessageResourceKey = "STR_OptionsWereSavedMsg";
+        }
+
+        [HttpGet]
+        [AuthorizeAction(AccessLevel.NotAudited)]
+        public virtual TViewModel GetModel()
+        {
+            // Unwraps the action result and returns the bare model.
+            return this.Get().Value;
+        }
+
+        [AuthorizeAction(AccessLevel.NotAudited)]
+        public TViewModel GetSummaryModel()
+        {
+            // The summary builds only the main settings, without the advanced model.
+            return GetSettingsModel<TViewModel, TDomain>().Value;
+        }
+
+        [HttpGet]
+        [AuthorizeAction(AccessLevel.NotAudited)]
+        public virtual ActionResult<TViewModel> Get()
+        {
+            // Passing null loads the stored configuration rather than a supplied one.
+            return GetSettingsModel<TViewModel, TAdvancedViewModel, TDomain, TAdvancedDomain>(null);
+        }
+
+        [HttpGet]
+        [AuthorizeAction(AccessLevel.NotAudited)]
+        public virtual ActionResult<TViewModel> GetDefault()
+        {
+            // Defaults come from a freshly built configuration, not from stored settings.
+            var migrationConfiguration = new MigrationConfiguration();
+            var model = Activator.CreateInstance<TViewModel>();
+            // Only the known model types get the placeholder in their password field; other models
+            // keep the default values.
+            if (model is GeneralMigrationModel)
+            {
+                // The null-conditional leaves ResultReplacements null when it is null; otherwise
+                // the list is sorted by name.
+                migrationConfiguration.ResultReplacements = migrationConfiguration.ResultReplacements?.OrderBy(e => e.Name).ToList();
+                migrationConfiguration.ProxyPassword = PasswordPlaceholder;
+            }
+            else if (model is ImapExportModel)
+            {
+                migrationConfiguration.ImapTestPassword = PasswordPlaceholder;
+            }
+            else if (model is OracleCommunicationsExportModel)
+            {
+                migrationConfiguration.OracleCommunicationsTestPassword = PasswordPlaceholder;
+            }
+
+            return GetSettingsModel<TViewModel, TAdvancedViewModel, TDomain, TAdvancedDomain>(migrationConfiguration);
+        }
+
+
+        [HttpPost]
+        [AuthorizeAction(AccessLevel.NotAudited)]
+        [AuditAction("Audit_Saving_Configuration_Action")]
+        public virtual NotificationActionResult Post([FromBody] TViewModel model)
+        {
+            // An invalid model is rejected before anything is saved.
+            if (!ModelState.IsValid)
+            {
+                return BuildModelInvalidResponse();
+            }
+
+
+            return this.SaveSettings<TViewModel, TAdvancedViewModel, TDomain, TAdvancedDomain>(model, UpdateSuccessMessageResourceKey);
+        }
+
+        public virtual void ValidateConfiguration()
+        {
+            ValidateConfiguration<TViewModel, TDomain, TAdvancedViewModel, TAdvancedDomain>();
+        }
+
+        protected string UpdateProjectFile(string relativePath, string configurationProperty)
+        {
+            // The final false argument is passed the same way for every project file update from
+            // this base class.
+            return Dependencies.ConfigurationFileManager.UpdateConfigurationFile(relativePath, configurationProperty,
+               false);
+        }
+        protected ParsedJsonFileParams UpdateProjectFileJson(string relativePath, string configurationProperty)
+        {
+            return Dependencies.ConfigurationFileManager.UpdateConfigurationFileJson(relativePath, configurationProperty,
+                false);
+        }
+    }
+}

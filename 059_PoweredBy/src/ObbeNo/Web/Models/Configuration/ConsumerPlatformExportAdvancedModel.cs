@@ -1,0 +1,12 @@
+namespace ObbeNo.Web.Models.Configuration
+{
+    /// <summary>
+    /// Empty placeholder that satisfies the generic IConfigurationModel parameter.
+    /// </summary>
+    public class ConsumerPlatformExportAdvancedModel
+    {
+        public ConsumerPlatformExportAdvancedModel()
+        {
+        }
+    }
+}

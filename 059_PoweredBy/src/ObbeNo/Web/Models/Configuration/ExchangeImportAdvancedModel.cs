@@ -1,0 +1,21 @@
+using System.ComponentModel.DataAnnotations;
+using ObbeNo.Domain;
+using ObbeNo.Localization.Attributes;
+
+
+
+namespace ObbeNo.Web.Models.Configuration
+{
+    /// <summary>
+    /// Adds nothing over its base; it gives the import model a distinct advanced settings type.
+    /// </summary>
+    public class ExchangeImportAdvancedModel : BaseOfficeExchangeImportAdvancedModel
+    {
+        #region CTORS
+
+        public ExchangeImportAdvancedModel() : base() { }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+
+
+namespace ObbeNo.Web.Models.Configuration
+{
+    /// <summary>
+    /// Has no settings; it satisfies the generic parameter of IConfigurationModel.
+    /// </summary>
+    public class FileSystemExportAdvancedModel   
+    {
+     
+        #region CTORS
+
+        public FileSystemExportAdvancedModel() { }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,23 @@
+using ObbeNo.Domain.Attributes;
+using ObbeNo.Localization.Attributes;
+
+
+namespace ObbeNo.Web.Models.Configuration
+{
+    /// <summary>
+    /// Import settings for the suite, with the advanced options exposed through
+    /// IConfigurationModel.
+    /// </summary>
+    public class GoogleAppsImportModel : GoogleSettingsModel, IConfigurationModel<GoogleAppsImportAdvancedModel>
+    {
+        /// <summary>
+        /// The domain is required and marked read-only.
+        /// </summary>
+        [Readonly]
+        [LocalizedRequired]
+        [Localization(name: "Configuration.Import_GoogleApps_DomainName_Name", description: "Configuration.Import_GoogleApps_DomainName_Description")]
+        public string DomainName { get; set; }
+
+        public GoogleAppsImportAdvancedModel AdvancedSettings { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using ObbeNo.Domain;
+using ObbeNo.Domain.Attributes;
+using ObbeNo.Localization.Attributes;
+
+namespace ObbeNo.Web.Models.Configuration
+{
+    /// <summary>
+    /// Settings for importing from the legal-archive service; the connection fields come from
+    /// GoogleSettingsModel and the tuning options sit in AdvancedSettings.
+    /// </summary>
+    public class GoogleVaultImportModel : GoogleSettingsModel, IConfigurationModel<GoogleVaultImportAdvancedModel>
+    {
+        private string domainName;
+        private GoogleVaultImportAdvancedModel advanceSetting;
+
+        [LocalizedRequired]
+        [Localization.Attributes.Localization("Configuration.Import_GoogleApps_DomainName_Name", "Configuration.Import_GoogleApps_DomainName_Description")]
+        [Readonly]
+        public string DomainName
+        {
+            set
+            {
+                this.domainName = value;
+            }
+            get
+            {
+                return this.domainName;
+            }
+        }
+
+        public  GoogleVaultImportAdvancedModel AdvancedSettings
+        {
+            get
+            {
+                return this.advanceSetting;
+            }
+            set
+            {
+                this.advanceSetting = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using ObbeNo.Common.Notification;
+using ObbeNo.Web.SignalR.MigrationReadiness;
+using ObbeNo.Web.SignalR.PowerShell;
+
+namespace ObbeNo.Web.SignalR
+{
+    /// <summary>
+    /// One method per event pushed to browsers; each implementation decides which connections
+    /// receive it.
+    /// </summary>
+    public interface IWebEventsToBrowser
+    {
+        void OnMigrationStateChanged(MigrationStateInfo state);
+        void OnNewNotification(NewNotificationInfo notification);
+        void OnSlavesUpdated();
+        void OnGenerateReportCompleted(GenerateReportCompletedInfo info);
+        void OnProjectConfigurationChanged(ProjectConfigurationChangedInfo info);
+        void OnExportRedisMigrationHistoryCompleted(ExportRedisMigrationHistoryCompletedInfo info);
+        void OnEnvironmentScanStateChanged(EnvironmentScanStateChangedInfo info);
+        /// <summary>
+        /// Fires when a script stops; recipients are limited to the configuration named in the
+        /// result.
+        /// </summary>
+        void OnPowerShellStopped(PowerShellEventResult stopPowerShellFunction);
+        void OnArchivedProjectDeleted(ArchivedProjectDeletedInfo archivedProjectDeleted);
+        void OnMigrationReadinessComplete(MigrationReadinessEventResult eventResult);
+        /// <summary>
+        /// Called repeatedly while readiness checks run, before OnMigrationReadinessComplete.
+        /// </summary>
+        void OnMigrationReadinessPolling(MigrationReadinessEventResult eventResult);
+    }
+}

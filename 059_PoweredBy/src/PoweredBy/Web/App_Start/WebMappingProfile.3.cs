@@ -1,0 +1,102 @@
+using AutoMapper;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Common.Helpers;
+using MelveVia.Migrate.Migration.Core;
+using PoweredBy.Common;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ConfigurationModels.Domain;
+using PoweredBy.Domain.Extensions;
+using System.Linq;
+
+namespace PoweredBy.Web.App_Start
+{
+    public partial class WebMappingProfile : Profile
+    {
+        /// <summary>
+        /// Registers each export settings model against its stored configuration in both
+        /// directions. Helpers such as ToExportPlatform, GetProviderName and the folder-name lists
+        /// live in other parts of this partial class.
+        /// </summary>
+        public WebMappingProfile()
+        {
+            // map BoxExportModel
+            CreateMap<BoxExportModel, BoxExport>().ForMember(dest => dest.Options, opt => opt.Ignore());
+            // The reverse map keeps Options. Only the form-to-configuration direction ignores it,
+            // so a form post never overwrites stored options.
+            CreateMap<BoxExport, BoxExportModel>();
+
+            // map ExchangeExportNewModel
+            CreateMap<ExchangeExportNewModel, ExchangeNewVersionExport>()
+                .ForMember(dest => dest.MigrationPlatformExport, opt => opt.MapFrom(src => ToExportPlatform(src.SelectedExchangeVersion)));
+            // Turns the stored MigrationPlatformExport back into the version the form selects,
+            // mirroring ToExportPlatform above.
+            CreateMap<ExchangeNewVersionExport, ExchangeExportNewModel>()
+                .ForMember(dest => dest.SelectedExchangeVersion, opt => opt.MapFrom(src => ExportToExchangeVersion(src.MigrationPlatformExport)));
+
+            // map HostedExchangeExportModel
+            CreateMap<HostedExchangeExportModel, HostedExchangeExport>()
+                .ForMember(dest => dest.MigrationPlatformExport, opt => opt.MapFrom(src => ToDefaultExportPlatform(src.SelectedExchangeVersion)))
+                .ForMember(dest => dest.SelectedPlatform, opt => opt.MapFrom(src => GetPlatformName(src.SelectedPlatform)))
+                .ForMember(dest => dest.SelectedProvider, opt => opt.MapFrom(src => GetProviderName(src.SelectedProvider)))
+                .ForMember(dest => dest.ExchangeUrl, opt => opt.MapFrom(src => src.ExchangeUrl));
+
+            // Rebuilds the platform and provider objects from the names stored on the
+            // configuration; the forward map keeps only their names.
+            CreateMap<HostedExchangeExport, HostedExchangeExportModel>()
+                .ForMember(dest => dest.SelectedPlatform, opt => opt.MapFrom(src => CreatePlatform(src.SelectedPlatform)))
+                .ForMember(dest => dest.SelectedProvider, opt => opt.MapFrom(src => CreateProvider(src.SelectedProvider)));
+
+            // map ImapExportAdvancedModel
+            CreateMap<ImapExportAdvancedModel, ImapExportAdvanced>()
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, specialFolderNames)));
+
+            // Splits the stored folder names back into name/value pairs keyed by
+            // specialFolderNames, the same list ExtractPairValues uses.
+            CreateMap<ImapExportAdvanced, ImapExportAdvancedModel>()
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, specialFolderNames)));
+
+            // map GoogleVaultSettingsExportAdvancedModel
+            CreateMap<GoogleVaultSettingsExportAdvancedModel, GoogleVaultSettingsExportAdvanced>()
+                .ForMember(dest => dest.GoogleVaultSpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.GoogleVaultSpecialFolderNames, alternatmeltaLiaNames)));
+
+            // Google Vault keys its pairs by alternatmeltaLiaNames rather than specialFolderNames,
+            // in both directions.
+            CreateMap<GoogleVaultSettingsExportAdvanced, GoogleVaultSettingsExportAdvancedModel>()
+                .ForMember(dest => dest.GoogleVaultSpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.GoogleVaultSpecialFolderNames, alternatmeltaLiaNames)));
+
+            // map OracleCommunicationsExportAdvancedModel
+            CreateMap<OracleCommunicationsExportAdvancedModel, OracleCommunicationsExportAdvanced>()
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, specialFolderNames)));
+
+            CreateMap<OracleCommunicationsExportAdvanced, OracleCommunicationsExportAdvancedModel>()
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, specialFolderNames)));
+
+            // map OracleCommunicationsExportModel
+            CreateMap<OracleCommunicationsExportModel, OracleCommunicationsExport>()
+                .AfterMap((src, dest) =>
+                {
+                    // Port is copied before the address checks, because the IP branch returns
+                    // early.
+                    dest.Port = src.Port;
+                    // An IP address is kept whole and never split on ':', so an IPv6 address keeps
+                    // its colons.
+                    if (Helpers.IsValueIpAddress(src.ServerAddress))
+                    {
+                        dest.ServerAddress = src.ServerAddress;
+                        return;
+                    }
+
+                    // With a null or empty address nothing is assigned, so dest.ServerAddress
+                    // keeps whatever the mapping gave it.
+                    if (!string.IsNullOrEmpty(src.ServerAddress))
+                    {
+                        // strip off any port info
+                        string[] parts = src.ServerAddress.Split(new char[] { ':' });
+                        // The text before the first ':' is kept, so "mail.example.com:993" becomes
+                        // "mail.example.com".
+                        dest.ServerAddress = parts.First().ToString();
+                    }
+                });
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using NLog;
+using PoweredBy.Domain.ConfigurationModels.Connections;
+using PoweredBy.Domain.Loc;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Notifications;
+using System.Web.Http;
+using Xliffy.Resources.PoweredBy.Web.Controllers;
+using GroupWiseVersion = PoweredBy.Domain.Common.GroupWiseVersion;
+
+
+namespace PoweredBy.Web.Controllers
+{
+    public class ConnectionsGroupWiseController : StandardConnectionsController<ConnectionDetailsGroupWiseModel>
+    {
+        public ConnectionsGroupWiseController(ICommonWebDependencies dependencies) : base(dependencies) { }
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+        [HttpGet]
+        [AllowAnonymous]
+        [Audit("Audit_Get_Connection_Action", new object[] { "GroupWise" })]
+        public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsGroupWiseModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import)
+        {
+            var result = base.Get(id, platformConnectionType);
+            if (result.Value.Id == 0)
+            {
+                result.Value.Platform = Platform.GroupWise2018;
+                result.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import;
+            }
+            return result;
+        }
+
+        [AllowAnonymous]
+        [Audit("Audit_Post_Connection_Action", new object[] { "GroupWise" })]
+        public override NotificationActionResult<int> Post(ConnectionDetailsGroupWiseModel model)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(model.BaseDomainName) && !string.IsNullOrEmpty(model.Domain)) { model.BaseDomainName = model.Domain; }
+                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import)
+                {
+                    switch (model.GroupWiseVersion)
+                    {
+                        case GroupWiseVersion.v2014:
+                            model.Platform = Platform.GroupWise2014;
+                            break;
+                        case GroupWiseVersion.v2018:
+                            model.Platform = Platform.GroupWise2018;
+                            break;
+                        case GroupWiseVersion.v2022:
+                            model.Platform = Platform.GroupWise2022;
+                            break;
+                        case GroupWiseVersion.Unknown:
+                            model.Platform = Platform.GroupWise;
+                            break;
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Error(ex);
+                _dependencies.AuditManager.AuditError(PoweredBy.Domain.Localization.AuditMessage.Create(loc_ApplicationServerMessageKeys.Audit_ConnectionSettingsLoadFailed, new object[] { "GroupWise" }), ex);
+                return CreateErrorResponse<int>(ServerErrorTitleKey, ServerErrorMessageKey);
+            }
+
+            return base.Post(model);
+        }
+    }
+}

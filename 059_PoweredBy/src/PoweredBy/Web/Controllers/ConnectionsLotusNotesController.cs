@@ -1,0 +1,75 @@
+using NLog;
+using PoweredBy.Domain.ConfigurationModels.Connections;
+using PoweredBy.Domain.Loc;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Notifications;
+using System.IO;
+using System.Web.Http;
+using Xliffy.Resources.PoweredBy.Web.Controllers;
+
+namespace PoweredBy.Web.Controllers
+{
+    public class ConnectionsLotusNotesController : StandardConnectionsController<ConnectionDetailsLotusNotesModel>
+    {
+        public ConnectionsLotusNotesController(ICommonWebDependencies dependencies) : base(dependencies) { }
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        [HttpGet]
+        [AllowAnonymous]
+        [Audit("Audit_Get_Connection_Action", new object[] { "LotusNotes" })]
+        public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsLotusNotesModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import)
+        {
+
+            var result = base.Get(id, platformConnectionType);
+            if (!string.IsNullOrEmpty(result.Value.IdFile))
+            {
+                result.Value.IdFile = System.IO.Path.GetFileName(result.Value.IdFile);
+            }
+            if (result.Value.Id == 0)
+            {
+                result.Value.Platform = Platform.LotusNotes;
+                result.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import;
+            }
+
+            return result;
+        }
+
+   
+        [AllowAnonymous]
+        [Audit("Audit_Post_Connection_Action", new object[] { "LotusNotes" })]
+        public override NotificationActionResult<int> Post(ConnectionDetailsLotusNotesModel model)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(model.BaseDomainName) && !string.IsNullOrEmpty(model.LotusWindowsUserName) && model.LotusWindowsUserName.Contains("@"))
+                {
+                    model.BaseDomainName = model.LotusWindowsUserName.Split('@')?[1];
+                } else if (string.IsNullOrEmpty(model.BaseDomainName))
+                {
+                    model.BaseDomainName = "customer.example";
+                }
+                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import && model.Platform == Platform.Undefined)
+                {
+                    model.Platform = Platform.LotusNotes;
+                }
+                var response = base.Post(model);
+                if (response != null && response.Success)
+                {
+                    string file = model.IdFile;
+                    model.Id = response.Value;
+                    var fileProp = model.GetType().GetProperty("IdFile");
+                    string configFileName = ReadConfigSettingFileProperty(fileProp, model.ConnectionType);
+                    UpdatePlatformConnectionFile(file, model.Id, configFileName);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Error(ex);
+                _dependencies.AuditManager.AuditError(PoweredBy.Domain.Localization.AuditMessage.Create(loc_ApplicationServerMessageKeys.Audit_ConnectionSettingsLoadFailed, new object[] { "LotusNotes" }), ex);
+                return CreateErrorResponse<int>(ServerErrorTitleKey, ServerErrorMessageKey);
+            }
+
+            return base.Post(model);
+        }
+    }
+}

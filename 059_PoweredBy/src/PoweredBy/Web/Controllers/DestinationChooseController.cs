@@ -1,0 +1,117 @@
+using System;
+using System.Web.Http;
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.ExchangeWS;
+using NLog;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Domain.Platforms;
+using PoweredBy.MigrationInterface;
+using PoweredBy.Web.Domain.Constants;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Utils;
+
+namespace PoweredBy.Web.Controllers
+{
+    /// <summary>
+    /// Reads and changes the destination platform of the current configuration.
+    /// </summary>
+    [Authorize]
+    public class DestinationChooseController : BaseConfigApiController
+    {
+        private readonly IConfigurationRepository _configurationRepository;
+        private readonly IServiceCaller _serviceCaller;
+        private readonly ICacheProvider _cacheProvider;
+
+        public DestinationChooseController(
+            ICommonWebDependencies dependencies,
+            IConfigurationRepository configurationRepository,
+            IServiceCaller serviceCaller,
+            ICacheProvider cacheProvider) : base(dependencies)
+        {
+            _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
+            _serviceCaller = serviceCaller ?? throw new ArgumentNullException(nameof(serviceCaller));
+            _cacheProvider = cacheProvider ?? throw new ArgumentNullException(nameof(cacheProvider));
+        }
+
+        private static readonly Logger s_logger = LogManager.GetCurrentClassLogger();
+        [HttpGet]
+        [AuthorizeAction(default(AccessLevel))]
+        public ActionResult<DestinationPlatform> Get()
+        {
+            // The current import platform is mapped to the destination platform the UI shows.
+            try
+            {
+                var destPlatform = PlatformsConverter.MapDestinationPlatformByMigrationPlatformImport(ConfigurationProvider.Configuration.MigrationPlatformImport);
+                return CreateSuccessResponse(destPlatform);
+            }
+            catch (Exception exc)
+            {
+                s_logger.Error(exc);
+                _dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.LOAD_PLATFORM_RESOURCES, exc);
+                return BuildServerErrorResult<DestinationPlatform>();
+            }
+        }
+
+        [HttpPost]
+        [AuthorizeAction(default(AccessLevel))]
+        [AuditAction("Audit_Change_Destination_Platform_Action")]
+        public NotificationActionResult Post([FromBody] DestinationPlatform destinationPlatform)
+        {
+            try
+            {
+                // Changing the platform is refused for any configuration whose type is not
+                // Default, returning a localized failure status instead of an error response.
+                var configuration = _configurationRepository.GetById(Dependencies.UserInfoProvider.ConfigurationId);
+                if (configuration.ConfigurationType != PoweredBy.Common.Models.ConfigurationType.Default)
+                {
+                    var localizedError = _dependencies.LocalizationProvider.Get(AuditMessage.CHANGE_PLATFORM_OPERATION_NO_DEFAULT_TYPE_MESSAGE);
+                    return new NotificationActionResult() { Status = new Status(false, localizedError) };
+                }
+                // The cached delta count for the project is dropped when the current import is
+                // DASTImport or the new destination is OpenDXP, so the count is not reused for the
+                // other platform.
+                if (ConfigurationProvider.Configuration.MigrationPlatformImport == MigrationPlatformImport.DASTImport ||
+                    destinationPlatform == DestinationPlatform.OpenDXP)
+                {
+                    _cacheProvider.Remove(string.Format(CacheConstants.DELTA_COUNT_CACHE_KEY, configuration.ProjectId));
+                }
+                // The import platform is saved before the Exchange version, because the version is
+                // derived from it.
+                var migrationPlatformImport = destinationPlatform.MapMigrationPlatformImportByDestinationPlatform();
+                ConfigurationProvider.SaveProperty(migrationPlatformImport, nameof(MigrationPlatformImport));
+
+                // Exchange web-service imports also need their matching Exchange version saved as
+                // its own property.
+                if (migrationPlatformImport.IsExchangeWSImportPlatform())
+                {
+                    var exchVersion = migrationPlatformImport.MapFromExchangeImportPlatform();
+                    s_logger.Debug(nameof(migrationPlatformImport) + ":{0}, " + nameof(exchVersion) + ":{1}", migrationPlatformImport, exchVersion);
+                    ConfigurationProvider.SaveProperty(exchVersion);
+                }
+
+                // Both the customer-facing and the iteration notifications are published, the
+                // latter naming the platform description and the configuration.
+                var notification = PublishCustomerInfoNotification(NotificationMessage.Create("event-assigned-platform-saved-info-message", null), NotificationMessage.Create("event-iteration-assigned-platform-message", destinationPlatform.GetDescription(), this.Dependencies.ConfigurationProvider.CurrentConfigurationName));
+                return CreateSuccessResponse(notification);
+            }
+            catch (ServiceCommunicationException csc)
+            {
+                s_logger.Error(csc);
+                this.Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.LOAD_PLATFORM_RESOURCES, csc);
+                return CreateErrorResponse(PoweredBy.Common.ApplicationConstants.SERVICE_COMMUNICATION_EXCEPTION, this.Dependencies.LocalizationProvider.Get(ErrorResources.UnExpectedExceptionMessageKey));
+            }
+            catch (Exception exc)
+            {
+                s_logger.Error(exc);
+                _dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.LOAD_PLATFORM_RESOURCES, exc);
+                return BuildServerErrorResult();
+
+            }
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Migrate.Common.Extensions;
+using MelveVia.Migrate.Migration.Core;
+using NLog;
+using PoweredBy.Common.Domain;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Web.Helpers;
+using System;
+using System.IO;
+using System.Web.Http;
+
+namespace PoweredBy.Web.Controllers
+{
+    [Authorize]
+    public class GoogleTakeoutExportController : StandardConfigController<GoogleTakeoutExportModel, PoweredBy.Domain.ConfigurationModels.GoogleTakeoutExport, GoogleTakeoutExportAdvancedSettingsModel, PoweredBy.Domain.ConfigurationModels.GoogleTakeoutExportAdvancedSettings>
+    {
+        public GoogleTakeoutExportController(ICommonWebDependencies dependencies) : base(dependencies)
+        {
+        }
+
+        static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        [System.Web.Http.HttpGet, AuthorizeAction(AccessLevel.Anonymous)]
+        public override ActionResult<GoogleTakeoutExportModel> Get()
+        {
+            var response = base.Get();
+            if (!string.IsNullOrEmpty(response.Value.PrivateKeyPath))
+            {
+                response.Value.PrivateKeyPath = Path.GetFileName(response.Value.PrivateKeyPath);
+            }
+
+            return response;
+        }
+
+        [AuditAction("Audit_Saving_Configuration_Action")]
+        [AuthorizeAction(AccessLevel.Anonymous)]
+        public override Models.Notifications.NotificationActionResult Post(GoogleTakeoutExportModel model)
+        {
+            try
+            {
+                if (model.GoogleAuthenticationMethod == GoogleAuthenticationMethod.PrivateKey)
+                {
+                    model.PrivateKeyPath = UpdateProjectFile(model.PrivateKeyPath, GoogleMigrationDetailsKlass.PrShFS);
+                }
+                else
+                {
+                    var parametersToReturn = UpdateProjectFileJson(model.JsonKeyPath, GoogleMigrationDetailsKlass.PrShFS);
+
+                    if (parametersToReturn.ServiceAccountEmail != null)
+                    {
+                        model.ServiceAccountEmail = parametersToReturn.ServiceAccountEmail;
+                    }
+                    if (parametersToReturn.FileName != null)
+                    {
+                        model.JsonKeyPath = parametersToReturn.FileName;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                _dependencies.AuditManager.AuditError(PoweredBy.Domain.Localization.AuditMessage.Create(ServerErrorMessageKey, ServiceAuthenticationFileErrorMsg), ex);
+
+                return CreateErrorResponse(ServerErrorTitleKey, ServerErrorMessageKey);
+            }
+
+            return base.Post(model);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using MelveVia.Migrate.Migration.Core;
+
+namespace PoweredBy.Web.Models.Connections
+{
+    /// <summary>
+    /// Groups of platforms offered for one connection type.
+    /// </summary>
+    public class AvailablePlatformListModel
+    {
+        public PlatformConnectionType PlatformConnectionType { get; set; }
+        public IEnumerable<PlatformGroup>  Items { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Enums;
+
+namespace PoweredBy.Web.Models
+{
+    /// <summary>
+    /// Settings for one migration project; the phase and both connection ids are nullable, so each
+    /// may be left unset.
+    /// </summary>
+    public class ConnectionsProjectConfigurationModel
+    {
+        public string ProjectId { get; set; }
+        public string BatchName { get; set; }
+        public MigrationPhase? MigrationPhase { get; set; }
+        public MigrationItemsBatchType MigrationItemsBatchType { get; set; }
+        public int? SourceConnectionId { get; set; }
+        public int? DestinationConnectionId { get; set; }
+        public string Tags { get; set; }
+    }
+}

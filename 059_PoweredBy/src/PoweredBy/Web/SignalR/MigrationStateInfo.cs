@@ -1,0 +1,30 @@
+using MelveVia.Grpc.Common.Models.Enums;
+using Newtonsoft.Json;
+using System.Web;
+
+namespace PoweredBy.Web.SignalR
+{
+    /// <summary>
+    /// Status payload pushed to browsers for one migration.
+    /// </summary>
+    public class MigrationStateInfo
+    {
+        /// <summary>
+        /// Migration Id
+        /// </summary>
+        [JsonProperty("migrationId")]
+        public string MigrationId { get; set; }
+
+        /// <summary>
+        /// Migration State
+        /// </summary>
+        [JsonProperty("state")]
+        public MigrationProcessState State { get; set; }
+
+        /// <summary>
+        /// True if a migration process is in progress
+        /// </summary>
+        [JsonProperty("inProgress")]
+        public bool InProgress { get { return State == MigrationProcessState.Running || State == MigrationProcessState.Initializing || State == MigrationProcessState.Stopping || State == MigrationProcessState.Paused; } }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace ObbeNo.Domain.Attributes
+{
+    /// <summary>
+    /// Marker only; it carries no data and names no mapping logic itself.
+    /// </summary>
+    public class ComplexMapPropertyAttribute : Attribute
+    {
+        public ComplexMapPropertyAttribute() { }
+    }
+}

@@ -1,0 +1,44 @@
+namespace ObbeNo.Domain.CloudStorageLogs
+{
+    /// <summary>
+    /// Settings for the Google Cloud Storage log bucket, including a P12 certificate as Base64;
+    /// every field defaults to empty.
+    /// </summary>
+    public class CloudStorageConfiguration
+    {
+        private string serviceAccountEmail = string.Empty;
+        private string projectId = string.Empty;
+        private string bucketName = string.Empty;
+        private string p12CertificateInBase64 = string.Empty;
+
+        public CloudStorageConfiguration()
+        {
+        }
+
+        public string ServiceAccountEmail
+        {
+            get { return this.serviceAccountEmail; }
+            set { this.serviceAccountEmail = value; }
+        }
+
+
+        public string ProjectId
+        {
+            get { return this.projectId; }
+            set { this.projectId = value; }
+        }
+        
+
+        public string BucketName
+        {
+            get { return this.bucketName; }
+            set { this.bucketName = value; }
+        }
+        
+        public string P12CertificateInBase64
+        {
+            get { return this.p12CertificateInBase64; }
+            set { this.p12CertificateInBase64 = value; }
+        }
+    }
+}

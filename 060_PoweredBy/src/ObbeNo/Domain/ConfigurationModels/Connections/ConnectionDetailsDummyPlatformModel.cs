@@ -1,0 +1,13 @@
+using System;
+
+namespace ObbeNo.Domain.ConfigurationModels.Connections
+{
+	/// <summary>
+	/// This platform has no fields and adds nothing beyond the base connection details.
+	/// </summary>
+	[Serializable]
+	public class ConnectionDetailsDummyPlatformModel : ConnectionsDetailsBase
+	{
+		public ConnectionDetailsDummyPlatformModel() { }
+	}
+}

@@ -1,0 +1,106 @@
+namespace ObbeNo.Domain.ConfigurationModels.Connections
+{
+	using ObbeNo.Domain.Attributes;
+	using MelveVia.Migrate.Common;
+	using MelveVia.Migrate.Migration.Core;
+	using Localization.Attributes;
+	using ObbeNo.Domain.ZenroVoApi.Attributes;
+	using System;
+
+	/// <summary>
+	/// Settings for an on-premises mail server, reached through its web services, as either an
+	/// export source or an import target. Export keys carry an "Export" suffix and import keys have
+	/// no suffix.
+	/// </summary>
+	[Serializable]
+	public class ConnectionDetailsExchangeModel : BaseConnectionDetailsOfficeModel
+	{
+		#region Constructor
+
+		public ConnectionDetailsExchangeModel() { }
+
+		#endregion
+
+		#region Properties
+
+		/// <summary>
+		/// The version is not marked required. For an enum this means the default value is accepted
+		/// whenever the user leaves it unset.
+		/// </summary>
+		[Localization(Name = "Configuration.Export_Exchange_Version_Name",
+			Description = "Configuration.Export_Exchange_Version_Desc")]
+		[IsHashed]
+		[ConnectionConfigMap("ExchangeWsRequestVersionExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsRequestVersion", PlatformConnectionType.Import)]
+		public ExchangeVersion SelectedExchangeVersion { get; set; }
+
+		[LocalizedRequired]
+		[Localization(Name = "Configuration.Export_OfficeExchange_AdminPassword_Name",
+			Description = "Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
+		[IsHashed(isPassword: true)]
+		[ConnectionConfigMap("ExchangeWsAdminPasswordExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsAdminPassword", PlatformConnectionType.Import)]
+		[Domain.Attributes.WriteOnlySecret(null)]
+		public string AdminPassword { get; set; }
+
+		[LocalizedRequired]
+		[LocalizedRegularExpression(
+			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
+		[Localization(Name = "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name",
+			Description = "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
+		[IsHashed]
+		[ConnectionConfigMap("ExchangeWsAutoDiscoveryUrlExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsAutoDiscoveryUrl", PlatformConnectionType.Import)]
+		public string AutoDiscoveryUrl { get; set; }
+
+		[LocalizedRequired]
+		[Localization(Name = "Configuration.Export_OfficeExchange_DomainName_Name",
+			Description = "Configuration.Export_OfficeExchange_DomainName_Desc")]
+		[LocalizedRegularExpression(
+			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
+		[IsHashed]
+		[ConnectionConfigMap("ExchangeWsDomainNameExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsDomainName", PlatformConnectionType.Import)]
+		public string DomainName { get; set; }
+
+		/// <summary>
+		/// This field is optional: it has no required attribute, and it is skipped for the
+		/// ExchangeWs export and import platforms.
+		/// </summary>
+		[Localization(Name = "Configuration.Export_OfficeExchange_DirectEwsUrl_Name",
+			Description = "Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
+		[LocalizedRegularExpression(
+			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
+		[IsHashed]
+		[IgnoreForPlatform(MigrationPlatformExport.ExchangeWs, MigrationPlatformImport.ExchangeWs)]
+		[ConnectionConfigMap("ExchangeWsDirectEWSUrlExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsDirectEWSUrl", PlatformConnectionType.Import)]
+		public string DirectEwsUrl { get; set; }
+
+		[Localization(Name = "Configuration.Export_OfficeExchange_AuthenticationMethod_Name",
+			Description = "Configuration.Export_OfficeExchange_AuthenticationMethod_Desc")]
+		[IsHashed]
+		[ConnectionConfigMap("ExchangeWsAuthenticationMethodExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsAuthenticationMethod", PlatformConnectionType.Import)]
+		public ExchangeWSAuthenticationMethod AuthenticationMethod { get; set; }
+
+		[Localization(Name = "Configuration.Export_OfficeExchange_CredentialMethod_Name",
+			Description = "Configuration.Export_OfficeExchange_CredentialMethod_Desc")]
+		[IsHashed]
+		[ConnectionConfigMap("ExchangeWsCredentialMethodExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsCredentialMethod", PlatformConnectionType.Import)]
+		public ExchangeCredentialMethod CredentialMethod { get; set; }
+
+		/// <summary>
+		/// This flag is not hashed, so changing it leaves the hashed settings value unchanged,
+		/// unlike the neighbouring fields.
+		/// </summary>
+		[Localization(Name = "Configuration.Export_OfficeExchange_UseLoggedInCredentials_Name",
+			Description = "Configuration.Export_OfficeExchange_UseLoggedInCredentials_Desc")]
+		[ConnectionConfigMap("ExchangeWsUseLoggedInCredentialsExport", PlatformConnectionType.Export)]
+		[ConnectionConfigMap("ExchangeWsUseLoggedInCredentials", PlatformConnectionType.Import)]
+		public bool UseLoggedInCredentials { get; set; }
+
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+namespace ObbeNo.Domain.ConfigurationModels.Domain
+{
+    /// <summary>
+    /// Empty advanced-settings counterpart for the Gmail export.
+    /// </summary>
+    public class ConsumerGmailExportAdvanced
+    {
+    }
+}

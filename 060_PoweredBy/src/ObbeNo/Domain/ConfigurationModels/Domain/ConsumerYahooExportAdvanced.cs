@@ -1,0 +1,9 @@
+namespace ObbeNo.Domain.ConfigurationModels.Domain
+{
+    /// <summary>
+    /// Empty advanced-settings counterpart for the Yahoo export.
+    /// </summary>
+    public class ConsumerYahooExportAdvanced
+    {
+    }
+}

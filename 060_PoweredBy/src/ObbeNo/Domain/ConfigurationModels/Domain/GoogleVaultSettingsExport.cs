@@ -1,0 +1,8 @@
+namespace ObbeNo.Domain.ConfigurationModels.Domain;
+
+/// <summary>
+/// Adds no members. It reuses GoogleAppsExport unchanged under a Vault-specific type.
+/// </summary>
+public class GoogleVaultSettingsExport : GoogleAppsExport
+{
+}

@@ -1,0 +1,9 @@
+namespace ObbeNo.Domain.ConfigurationModels
+{
+    /// <summary>
+    /// Adds no members; it has exactly the settings of GoogleAppsExport.
+    /// </summary>
+    public class GoogleVaultSettingsExport : GoogleAppsExport
+    {
+    }
+}

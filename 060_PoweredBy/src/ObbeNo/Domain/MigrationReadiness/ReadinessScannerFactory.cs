@@ -1,0 +1,33 @@
+using MelveVia.Migrate.Migration.Core;
+using ObbeNo.DataAccess.Repositories.Interfaces;
+using ObbeNo.Domain.MigrationReadiness.DomainItems;
+using ObbeNo.Localization;
+using System;
+
+namespace ObbeNo.Domain.MigrationReadiness
+{
+    /// <summary>
+    /// Holds the shared dependencies so that each scan builds its own ReadinessScanner for a given
+    /// configuration.
+    /// </summary>
+    public class ReadinessScannerFactory : IReadinessScannerFactory
+    {
+        private readonly ILocalizationProvider _localizationProvider;
+        private readonly IMigrationReadinessRepository _migrationReadinessRepository;
+        private readonly IDomainItemsCollectorFactory _domainItemsCollectorFactory;
+
+        public ReadinessScannerFactory(ILocalizationProvider localizationProvider, IMigrationReadinessRepository migrationReadinessRepository, IDomainItemsCollectorFactory domainItemsCollectorFactory)
+        {
+            _localizationProvider = localizationProvider ?? throw new ArgumentNullException(nameof(localizationProvider));
+            _migrationReadinessRepository = migrationReadinessRepository ?? throw new ArgumentNullException(nameof(migrationReadinessRepository));
+            _domainItemsCollectorFactory = domainItemsCollectorFactory ?? throw new ArgumentNullException(nameof(domainItemsCollectorFactory));
+        }
+        
+        public IReadinessScanner BuildReadinessScanner(Guid configurationId, Configuration configuration)
+        {
+            // Each call creates a new scanner, and the scanner fixes its results folder from the
+            // current UTC time.
+            return new ReadinessScanner(configurationId, configuration, _localizationProvider, _migrationReadinessRepository, _domainItemsCollectorFactory);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace ObbeNo.Domain.Models.Notification
+{
+    /// <summary>
+    /// Has no members; it serialises as an empty JSON object.
+    /// </summary>
+    public class NotificationMetaData
+    {
+
+    }
+}

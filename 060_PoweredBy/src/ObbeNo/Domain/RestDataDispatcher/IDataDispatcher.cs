@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+
+namespace ObbeNo.Domain.RestDataDispatcher
+{
+    /// <summary>
+    /// Sends data as JSON and reports only whether the server answered OK.
+    /// </summary>
+    public interface IDataDispatcher
+    {
+        bool Send<T>(T data, string url, bool gzipData = false);
+        Task<bool> SendAsync<T>(T data, string url, bool gzipData = false);
+    }
+}

@@ -1,0 +1,11 @@
+namespace PoweredBy.Domain.Connections.Exceptions;
+
+/// <summary>
+/// Thrown when a connection name is already in use.
+/// </summary>
+public class DuplicateConnectionNameException : Exception
+{
+    public DuplicateConnectionNameException()
+    {
+    }
+}

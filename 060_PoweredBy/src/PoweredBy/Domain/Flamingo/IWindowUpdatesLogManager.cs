@@ -1,0 +1,9 @@
+namespace PoweredBy.Domain.Flamingo;
+
+/// <summary>
+/// Processes Windows update logs.
+/// </summary>
+public interface IWindowUpdatesLogManager
+{
+	void ProcessLogs();
+}

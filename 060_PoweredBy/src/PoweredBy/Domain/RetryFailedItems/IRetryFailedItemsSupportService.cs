@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using MelveVia.Migrate.Migration.Core;
+
+namespace PoweredBy.Domain.RetryFailedItems
+{
+    public interface IRetryFailedItemsSupportService
+    {
+        /// <summary>
+        /// A read-only set, so callers test membership but cannot change it.
+        /// </summary>
+        IReadOnlySet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform);
+    }
+}

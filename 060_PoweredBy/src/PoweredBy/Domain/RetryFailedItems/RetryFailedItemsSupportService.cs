@@ -1,0 +1,24 @@
+using MelveVia.Migrate.Migration.Core;
+
+namespace PoweredBy.Domain.RetryFailedItems;
+
+/// <summary>
+/// Maps each export platform to the message types whose failures can be retried.
+/// </summary>
+public class RetryFailedItemsSupportService : IRetryFailedItemsSupportService
+{
+    private static readonly IReadOnlySet<MessageType> UnsupportedMessageTypes = new HashSet<MessageType>();
+
+    private static readonly IReadOnlyDictionary<MigrationPlatformExport, IReadOnlySet<MessageType>> SupportedMessageTypesByPlatform =
+        new Dictionary<MigrationPlatformExport, IReadOnlySet<MessageType>>
+        {
+            [MigrationPlatformExport.GoogleImap] = new HashSet<MessageType> { MessageType.Mail, MessageType.Drive, MessageType.LinksParser },
+            [MigrationPlatformExport.GoogleWorkspace] = new HashSet<MessageType> { MessageType.Mail, MessageType.Drive },
+        };
+
+    public IReadOnlySet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform)
+    {
+        // Unlisted platforms get a shared empty set, which callers read as platform not supported.
+        return SupportedMessageTypesByPlatform.GetValueOrDefault(platform, UnsupportedMessageTypes);
+    }
+}

@@ -1,0 +1,104 @@
+using MelveVia.Migrate.Common;
+using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Migrate.Migration.Report;
+using PoweredBy.Domain.Models.Mapping;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Domain.Models.MigrationSummaries;
+using PoweredBy.Domain.Models.Statistics;
+using PoweredBy.Domain.Migrations;
+using PoweredBy.Localization.Properties;
+
+namespace PoweredBy.Domain.Utils;
+
+/// <summary>
+/// The first three members do the same as MigrationSummaryHelper, so a change to one class must be
+/// copied to the other.
+/// </summary>
+public static class MigrationSummaryUtil
+{
+    public static string FormatSizeMigration(long size)
+    {
+        return MelveVia.Migrate.Common.StringUtil.GetFormattedBytes(size);
+    }
+    /// <summary>
+    /// A total of zero or less yields 0 formatted as a percentage. For example, total 200 and value
+    /// 50 give 25.00 % in the current culture's format.
+    /// </summary>
+    public static string CalculatePecentageMigration(long total, long value)
+    {
+        double percentageValue = 0;
+        if (total > 0)
+        {
+            percentageValue = (double)value / total;
+        }
+        return percentageValue.ToString(@"P2");
+    }
+
+    /// <summary>
+    /// Does nothing when data is null. The four totals must be set first, because the percentages
+    /// are computed from them.
+    /// </summary>
+    public static void CalculateTotalStatisticsDependencyData(TotalStatisticsData? data, TotalStatisticEntry entry)
+    {
+        if (data is not null)
+        {
+            data.TotalExportSuccess = TotalStatisticEntry.CalculateTotalExportSuccess(entry);
+            data.TotalExportFailure = TotalStatisticEntry.CalculateTotalExportFailure(entry);
+            data.TotalImportSuccess = TotalStatisticEntry.CalculateTotalImportSuccess(entry);
+            data.TotalImportFailure = TotalStatisticEntry.CalculateTotalImportFailure(entry);
+
+            data.ImportSuccessPercentage = CalculatePecentageMigration(
+                data.TotalImportSuccess + data.TotalImportFailure, data.TotalImportSuccess);
+            data.ImportFailurePercentage = CalculatePecentageMigration(
+                data.TotalImportSuccess + data.TotalImportFailure, data.TotalImportFailure);
+
+            data.ExportSuccessPercentage = CalculatePecentageMigration(
+                data.TotalExportSuccess + data.TotalExportFailure, data.TotalExportSuccess);
+            data.ExportFailurePercentage = CalculatePecentageMigration(
+                data.TotalExportSuccess + data.TotalExportFailure, data.TotalExportFailure);
+
+            data.SizeExportedFormatted = FormatSizeMigration(data.SizeExported);
+            data.SizeImportedFormatted = FormatSizeMigration(data.SizeImported);
+        }
+    }
+
+    /// <summary>
+    /// Returns localized status text for a run state. Unlisted states return an empty string.
+    /// </summary>
+    public static string MapMigrationProcessState(
+        MigrationProcessState state,
+        StopReason stopReason = StopReason.None)
+    {
+        switch (state)
+        {
+            case MigrationProcessState.Preparing:
+                return Resources.Preparing;
+            case MigrationProcessState.InProgress:
+                return Resources.InProgress;
+            case MigrationProcessState.SourceMergeInProgress:
+                return Resources.SourceMergingData;
+            case MigrationProcessState.Note:
+                return Resources.DiscoveringMapping;
+            case MigrationProcessState.Stopping:
+                return Resources.Stopping;
+            case MigrationProcessState.Stopped:
+                // The stop reason is used only for the Stopped state. Any reason not listed here
+                // is shown as stopped by the user.
+                switch (stopReason)
+                {
+                    case StopReason.PlatformDoesNotSupportExchangeW:
+                        return Resources.ExchangeWebServicesNotEnabledForSource;
+                    case StopReason.RetryConnectionTimeout:
+                        return Resources.RetryConnectionTimeoutMessage;
+                    default:
+                        return Resources.StoppedByUser;
+                }
+            case MigrationProcessState.Pausing:
+                return Resources.Pausing;
+            case MigrationProcessState.Paused:
+                return Resources.Paused;
+            default:
+                return string.Empty;
+        }
+    }
+}

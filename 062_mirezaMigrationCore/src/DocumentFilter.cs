@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using mireza.Common;
+using mireza.Migration.Core.Enums;
+using NLog;
+
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Decides whether a document passes the configured date, type and name rules. Folders skip
+    /// every check and always pass.
+    /// </summary>
+    public class DocumentFilter
+	{
+        private static readonly Logger logger = LogManager.GetLogger(fn.bmx(-1720731193));
+
+        /// <summary>
+        /// Rules run in order (date, excluded types, allowed types, include patterns, exclude
+        /// patterns), and the first failure logs a warning and returns false.
+        /// </summary>
+        public static bool CheckDocumentRules(Configuration configuration, DocumentFilterModel document)
+        {
+            if (IsForcedFailedItemsRun(configuration)) return true;
+            // A DocumentFilterDate of zero filters on the creation date; any other value filters
+            // on the last-modified date.
+            DateTime date = (int)configuration.DocumentFilterDate == 0 ? document.Created : document.LastModified;
+            if (!document.IsFolder)
+            {
+                // EpochTime means the date was unknown, so such documents are never rejected by
+                // the date range.
+                if (date != DateTimeUtility.EpochTime && (date < configuration.DocumentsFromDate || date > configuration.DocumentsToDate))
+                {
+                    logger.Warn(fn.bmx(-1720731204), document.MessageId, document.Title, date, configuration.DocumentsFromDate, configuration.DocumentsToDate, configuration.DocumentFilterDate);
+                    return false;
+                }
+                if (!string.IsNullOrEmpty(document.Extension) || !string.IsNullOrEmpty(document.MimeType))
+                {
+                    string text;
+                    // The extension is prefixed before lookup, so list entries must use that same
+                    // prefixed form. An empty extension never matches an extension entry.
+                    text = ((!string.IsNullOrEmpty(document.Extension)) ? fn.bmx(-1720744736) + document.Extension : string.Empty);
+                    string mimeType = document.MimeType;
+                    // Exclusion is checked before inclusion, so a type on both lists is rejected.
+                    if (configuration.DocumentsFolderExtensionsExclude.Count > 0 && (configuration.DocumentsFolderExtensionsExclude.Contains(text) || configuration.DocumentsFolderExtensionsExclude.Contains(mimeType)))
+                    {
+                        logger.Warn(fn.bmx(-1720731575), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensionsExclude));
+                        return false;
+                    }
+                    // The allowed list must contain the mime type, the prefixed extension or the
+                    // wildcard entry. When both extension and mime type are empty, this block is
+                    // skipped and the document passes.
+                    if (!configuration.DocumentsFolderExtensions.Contains(mimeType) && !configuration.DocumentsFolderExtensions.Contains(text) && !configuration.DocumentsFolderExtensions.Contains(fn.bmx(-1720741463)))
+                    {
+                        logger.Warn(fn.bmx(-1720731443), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensions));
+                        return false;
+                    }
+                }
+                try
+                {
+                    string title = document.Title;
+                    // Empty patterns are dropped. If no patterns remain, or the wildcard entry is
+                    // present, every title passes the include step.
+                    List<string> list = configuration.DocumentNameIncludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
+                    if (list.AnyItems() && !list.Contains(fn.bmx(-1720741463)))
+                    {
+                        bool flag = false;
+                        foreach (string item in list)
+                        {
+                            // Once one pattern matches, the remaining patterns are not compiled.
+                            if (!flag)
+                            {
+                                WildcardRegex wildcardRegex = new WildcardRegex(item, RegexOptions.None);
+                                if (wildcardRegex.IsMatch(title))
+                                {
+                                    flag = true;
+                                }
+                            }
+                        }
+                        if (!flag)
+                        {
+                            logger.Warn(fn.bmx(-1720730830), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameIncludePatterns));
+                            return false;
+                        }
+                    }
+                    // Any single matching exclude pattern rejects the document, even if it passed
+                    // the include patterns.
+                    List<string> list2 = configuration.DocumentNameExcludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
+                    if (list2.AnyItems())
+                    {
+                        foreach (string item2 in list2)
+                        {
+                            WildcardRegex wildcardRegex2 = new WildcardRegex(item2, RegexOptions.None);
+                            if (wildcardRegex2.IsMatch(title))
+                            {
+                                logger.Warn(fn.bmx(-1720730682), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameExcludePatterns));
+                                return false;
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A pattern that fails to compile or match is logged, and the document is then
+                    // accepted, not rejected.
+                    logger.Warn(ex, fn.bmx(-1720731026), document.Title);
+                }
+            }
+            return true;
+        }
+        /// <summary>
+        /// In a failed-items-only run with forcing on, every document bypasses the filter.
+        /// </summary>
+        private static bool IsForcedFailedItemsRun(Configuration o)
+        {
+            return o.MigrationType == MigrationType.RunFailedItemsOnly && o.ForceFailedItemsIfAny;
+        }
+
+        /// <summary>
+        /// Builds the filter input from raw item data. Missing dates become EpochTime, which turns
+        /// the date check off for that item.
+        /// </summary>
+        public static DocumentFilterModel GetDocumentToFilter(string messageId, string userImportName, bool isFolder, string itemName, DateTime? createdDate, DateTime? lastModifiedDate, string definedMimeType = null)
+        {
+            logger.Trace(fn.bmx(-1720731109), messageId, itemName);
+            string text = !isFolder ? StringUtil.GetExtensionSafe(itemName) : string.Empty;
+            string text2 = !isFolder ? StringUtil.GetMimeTypeFromExtension(text) : string.Empty;
+            // A caller-supplied mime type replaces the derived one only when the lookup returned
+            // that specific fallback value.
+            if (text2.Equals(fn.bmx(-1720730101)) && !string.IsNullOrEmpty(definedMimeType))
+            {
+                text2 = definedMimeType;
+            }
+            return new DocumentFilterModel
+            {
+                MessageId = messageId,
+                UserId = userImportName,
+                IsFolder = isFolder,
+                Title = itemName,
+                Created = (createdDate ?? DateTimeUtility.EpochTime),
+                LastModified = (lastModifiedDate ?? DateTimeUtility.EpochTime),
+                Extension = text,
+                MimeType = text2
+            };
+        }
+    }
+}

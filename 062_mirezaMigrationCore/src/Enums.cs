@@ -1,0 +1,36 @@
+namespace mireza.Migration.Core
+{
+   public enum UserType
+   {
+      User,
+      Resource,
+      DistributionList,
+      ExternalEntity,
+      Group,
+      PublicFolder,
+      TeamSite,
+      TeamDrive,
+      UnifiedGroup,
+      MicrosoftTeam,
+      GoogleSpace,
+   }
+
+   /// <summary>
+   /// String twins of the UserType members. Each value equals its member name, so renaming either
+   /// side breaks text comparison or parsing between them.
+   /// </summary>
+   public static class UserTypeStrings
+   {
+      public const string User = "User";
+      public const string Resource = "Resource";
+      public const string DistributionList = "DistributionList";
+      public const string ExternalEntity = "ExternalEntity";
+      public const string Group = "Group";
+      public const string PublicFolder = "PublicFolder";
+      public const string TeamSite = "TeamSite";
+      public const string TeamDrive = "TeamDrive";
+      public const string UnifiedGroup = "UnifiedGroup";
+      public const string MicrosoftTeam = "MicrosoftTeam";
+      public const string GoogleSpace = "GoogleSpace";
+   }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace mireza.Migration.Core.Enums
+{
+   /// <summary>
+   /// Description attributes give display text. The members take the values 0 and 1 in declared
+   /// order.
+   /// </summary>
+   public enum MigrationType
+   {
+      [Description("Normal Migration")]
+      RunMigration,
+      [Description("Failed Items Only")]
+      RunFailedItemsOnly
+   }
+}

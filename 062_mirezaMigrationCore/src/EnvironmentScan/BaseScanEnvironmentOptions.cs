@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+
+namespace mireza.Migration.Core.EnvironmentScan
+{
+    /// <summary>
+    /// Scan settings shared by every source. The concrete subclass fixes the report type.
+    /// </summary>
+    public class BaseScanEnvironmentOptions
+    {
+        private mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType reportTypeField;
+
+        private string outputFolderPathField;
+
+        private mireza.Migration.Core.EnvironmentScan.EnvironmentScanType scanTypeField;
+
+        private int maxThreadsField;
+
+        private System.Collections.Generic.List<mireza.Migration.Core.EnvironmentScan.ItemToScan> itemsToScanField;
+
+        private mireza.Migration.Core.EnvironmentScan.ScanSourceOption scanSourceOptionField;
+
+        private bool useScanDataForEstimateField;
+
+        private bool reportOnFilePermissionsField;
+
+        private bool retryFailedUsersField;
+
+        private bool showAdditionalInformationField;
+
+        private bool isTrialField;
+
+        /// <summary>
+        /// ItemsToScan starts empty, not null.
+        /// </summary>
+        public BaseScanEnvironmentOptions()
+        {
+            this.ItemsToScan = new System.Collections.Generic.List<mireza.Migration.Core.EnvironmentScan.ItemToScan>();
+        }
+
+        /// <summary>
+        /// Not serialized and only set by subclasses, because each subclass reports a fixed source.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public virtual mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        {
+            get
+            {
+                return this.reportTypeField;
+            }
+            protected set
+            {
+                this.reportTypeField = value;
+            }
+        }
+
+        /// <summary>
+        /// Not serialized, so it has to be set again after options are loaded from JSON.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string OutputFolderPath
+        {
+            get
+            {
+                return this.outputFolderPathField;
+            }
+            set
+            {
+                this.outputFolderPathField = value;
+            }
+        }
+
+        public mireza.Migration.Core.EnvironmentScan.EnvironmentScanType ScanType
+        {
+            get
+            {
+                return this.scanTypeField;
+            }
+            set
+            {
+                this.scanTypeField = value;
+            }
+        }
+
+        public int MaxThreads
+        {
+            get
+            {
+                return this.maxThreadsField;
+            }
+            set
+            {
+                this.maxThreadsField = value;
+            }
+        }
+
+        /// <summary>
+        /// Not serialized; the items to scan are supplied separately from the saved options.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public System.Collections.Generic.List<mireza.Migration.Core.EnvironmentScan.ItemToScan> ItemsToScan
+        {
+            get
+            {
+                return this.itemsToScanField;
+            }
+            set
+            {
+                this.itemsToScanField = value;
+            }
+        }
+
+        public mireza.Migration.Core.EnvironmentScan.ScanSourceOption ScanSourceOption
+        {
+            get
+            {
+                return this.scanSourceOptionField;
+            }
+            set
+            {
+                this.scanSourceOptionField = value;
+            }
+        }
+
+        public bool UseScanDataForEstimate
+        {
+            get
+            {
+                return this.useScanDataForEstimateField;
+            }
+            set
+            {
+                this.useScanDataForEstimateField = value;
+            }
+        }
+
+        public bool ReportOnFilePermissions
+        {
+            get
+            {
+                return this.reportOnFilePermissionsField;
+            }
+            set
+            {
+                this.reportOnFilePermissionsField = value;
+            }
+        }
+
+        public bool RetryFailedUsers
+        {
+            get
+            {
+                return this.retryFailedUsersField;
+            }
+            set
+            {
+                this.retryFailedUsersField = value;
+            }
+        }
+
+        public bool ShowAdditionalInformation
+        {
+            get
+            {
+                return this.showAdditionalInformationField;
+            }
+            set
+            {
+                this.showAdditionalInformationField = value;
+            }
+        }
+
+        /// <summary>
+        /// Not serialized, so a loaded copy always starts with IsTrial false.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsTrial
+        {
+            get
+            {
+                return this.isTrialField;
+            }
+            set
+            {
+                this.isTrialField = value;
+            }
+        }
+
+        /// <summary>
+        /// True for Both or Email. A mail-and-file scan satisfies both this flag and IsFileScan.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsMailScan
+        {
+            get
+            {
+                return this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.Both || this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.Email;
+            }
+        }
+
+        /// <summary>
+        /// True for Both or File.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsFileScan
+        {
+            get
+            {
+                return this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.Both || this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.File;
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace mireza.Migration.Core.EnvironmentScan.ConsumerGmail
+{
+    /// <summary>
+    /// Scan options whose report type is always ConsumerGmail.
+    /// </summary>
+    public class ConsumerGmailScanEnvironmentOptions : BaseScanEnvironmentOptions
+    {
+        public ConsumerGmailScanEnvironmentOptions()
+        {
+        }
+
+        /// <summary>
+        /// Getter only; the protected base setter is not reachable through this override.
+        /// </summary>
+        public override mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        {
+            get
+            {
+                return mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType.ConsumerGmail;
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace mireza.Migration.Core.EnvironmentScan.ConsumerOutlook
+{
+    /// <summary>
+    /// Scan options whose report type is always ConsumerOutlook.
+    /// </summary>
+    public class ConsumerOutlookScanEnvironmentOptions : BaseScanEnvironmentOptions
+    {
+        public ConsumerOutlookScanEnvironmentOptions()
+        {
+        }
+
+        /// <summary>
+        /// Getter only, so the report type always stays ConsumerOutlook for this class.
+        /// </summary>
+        public override mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        {
+            get
+            {
+                return mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType.ConsumerOutlook;
+            }
+        }
+    }
+}

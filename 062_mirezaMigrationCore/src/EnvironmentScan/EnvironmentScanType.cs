@@ -1,0 +1,22 @@
+using System.ComponentModel;
+
+namespace mireza.Migration.Core.EnvironmentScan
+{
+    /// <summary>
+    /// defines the different types of tenant scans that are available
+    /// </summary>
+    public enum EnvironmentScanType
+    {
+        /// <summary>
+        /// Scan for all items
+        /// </summary>
+        [Description("All Users")]
+        AllItems = 0,
+
+        /// <summary>
+        /// The items to migrate only
+        /// </summary>
+        [Description("Selected Users")]
+        SelectedToMigrateItems = 1
+    }
+}

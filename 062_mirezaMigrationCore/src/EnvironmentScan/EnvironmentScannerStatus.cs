@@ -1,0 +1,17 @@
+namespace mireza.Migration.Core.EnvironmentScan
+{
+    /// <summary>
+    /// Lifecycle states of an environment scanner. Stopping comes before Stopped even though its
+    /// value is higher.
+    /// </summary>
+    public enum EnvironmentScannerStatus
+    {
+        None = 0,
+        Processing = 1,
+        UpdateStatistics = 2,
+        Error = 3,
+        Complete = 4,
+        Stopped = 5,
+        Stopping = 6
+    }
+}

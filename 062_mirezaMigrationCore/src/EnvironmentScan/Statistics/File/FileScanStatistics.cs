@@ -1,0 +1,109 @@
+using System;
+using mireza.Common;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Core.Interfaces;
+
+namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
+{
+    /// <summary>
+    /// Writes one scan's statistics row, its errors, and the unique file and folder records that
+    /// the aggregator later counts.
+    /// </summary>
+    public class FileScanStatistics
+    {
+        private readonly NLog.Logger _log = NLog.LogManager.GetLogger(nameof(FileScanStatistics));
+        private readonly string _configurationId;
+        private readonly mireza.Common.IDbAccess _uniqueFileFactory = null;
+        private readonly mireza.Common.IDbAccess _uniqumeltaLiaFactory = null;
+        private readonly mireza.Common.IDbAccess _errorFactory;
+
+        private FileScanStatisticsEntity _dataBase;
+
+        public FileScanStatistics(Configuration configuration, string id, IDbAccessCreator dbAccessCreator)
+        {
+            if (dbAccessCreator == null)
+            {
+                throw new ArgumentNullException(nameof(dbAccessCreator));
+            }
+
+            if (configuration == null)
+            {
+                throw new ArgumentNullException(nameof(configuration));
+            }
+
+            _configurationId = configuration.ApplicationName;
+            _uniqueFileFactory = dbAccessCreator.Create(configuration, typeof(UniqueFileEntity), _configurationId, true);
+            _uniqumeltaLiaFactory = dbAccessCreator.Create(configuration, typeof(UniqumeltaLiaEntity), _configurationId, true);
+            _errorFactory = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), _configurationId, true);
+
+            // The statistics store is created without the application name, unlike the other three
+            // stores.
+            SetDataBaseObject(new FileScanStatisticsEntity(configuration, _configurationId, id,
+                dbAccessCreator.Create(configuration, typeof(FileScanStatisticsEntity), true)));
+        }
+
+        public FileScanStatisticsEntity Entity => _dataBase;
+
+        private void SetDataBaseObject(FileScanStatisticsEntity dataBase)
+        {
+            _dataBase = dataBase;
+        }
+
+        /// <summary>
+        /// Each call stores a new row under a fresh GUID. Adding the same message twice gives two
+        /// errors and increases the counts.
+        /// </summary>
+        public void AddError(string userId, string message, bool isUserLevel)
+        {
+            ScanErrorEntity errorEntity = new ScanErrorEntity
+            {
+                Id = Guid.NewGuid().ToString(),
+                UserId = userId,
+                Message = message,
+                ScanType = ScanType.File,
+                UserLevelError = isUserLevel
+            };
+
+            _errorFactory.Save(errorEntity);
+        }
+
+        /// <summary>
+        /// Save failures are logged and swallowed, so the caller gets no sign that the statistics
+        /// were not written.
+        /// </summary>
+        public void Save()
+        {
+            try
+            {
+                Entity.Save(true);
+            }
+            catch (Exception exc)
+            {
+                _log.Error(exc, "Error Saving Scan!");
+            }
+        }
+
+        /// <summary>
+        /// The result comes straight from the store's Save. Because Id is the primary key, a
+        /// repeated id does not add a second row to the unique counts.
+        /// </summary>
+        public bool AddUniqueFile(string id, long size)
+        {
+            UniqueFileEntity entity = new UniqueFileEntity
+            {
+                Id = id,
+                Size = size
+            };
+            return _uniqueFileFactory.Save(entity);
+        }
+
+        public bool AddUniqumeltaLia(string id)
+        {
+            UniqumeltaLiaEntity entity = new UniqumeltaLiaEntity
+            {
+                Id = id,
+            };
+            return _uniqumeltaLiaFactory.Save(entity);
+        }
+    }
+}

@@ -1,0 +1,204 @@
+using mireza.Common;
+using mireza.Migration.Core.EnvironmentScan.SharePoint;
+using MelveVia.Grpc.Common.Models.Enums;
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace mireza.Migration.Core.EnvironmentScan.Validation
+{
+	/// <summary>
+	/// Builds the destination path a file-to-mailbox or data-transfer item would get and flags it
+	/// when longer than 400 characters.
+	/// </summary>
+	public class PathScanItemValidator : AbstractScanItemValidator
+	{
+		private readonly Configuration _configuration;
+		private readonly Regex _regex;
+
+		public PathScanItemValidator(Configuration configuration)
+		{
+			_configuration = configuration;
+			_regex = new Regex("(^/share/|^~)");
+		}
+
+		public string Path { get; private set; }
+		public string PathToValidate { get; private set; }
+
+		public override System.Collections.Generic.List<LimitationData> Validate(ReportItemBase item)
+		{
+			var isFileToMailbox = item.ImportType == MigrationType.FileToMailbox.ToString();
+			var isDataTransfer = item.ImportType == MigrationType.DataTransfer.ToString() ||
+				item.ImportType == MigrationType.DataTransferAndRemove.ToString() ||
+				item.ImportType == MigrationType.DataTransferAndShare.ToString();
+
+			var sharepointLibrary = item as SharePointReportItem;
+			var library = "";
+			if (sharepointLibrary != null)
+			{
+				library = sharepointLibrary.Library;
+			}
+
+			// Returns before Init, so for other import types _result is whatever the previous call
+			// left, or null on first use.
+			if (!(isFileToMailbox || isDataTransfer))
+			{
+				return _result;
+			}
+
+			var importDomain = _configuration.ImportDomain;
+			Init(item);
+
+			SetPathToMigration(item);
+
+			// Changes the item itself: later readers of RootFolder see it without leading or
+			// trailing slashes.
+			item.RootFolder = item.RootFolder.Trim(new[] { '/', '\\' });
+			this.Path = item.Path.Replace("\\", "/");
+
+			// When the top folder itself is not migrated, its name is cut from the path as well;
+			// for root "A" and path "x/A/b", 2 + 1 gives "/b", trimmed to "b".
+			var rootFolderIndexLengthToTrimUsingRootFolder = 0;
+			if (!item.MigrateTopFolder)
+			{
+				// rootFolder and path could be ' '
+				rootFolderIndexLengthToTrimUsingRootFolder = item.RootFolder.Length;
+			}
+
+			var index = this.Path.IndexOf(item.RootFolder);
+			// Trims only when the cut point falls inside the path and after its first character; a
+			// root found at position 0 with MigrateTopFolder set leaves the path as is.
+			if ((index + rootFolderIndexLengthToTrimUsingRootFolder) < this.Path.Length && (index + rootFolderIndexLengthToTrimUsingRootFolder) > 0)
+			{
+				this.Path = this.Path.Substring(this.Path.IndexOf(item.RootFolder) + rootFolderIndexLengthToTrimUsingRootFolder).TrimStart('/');
+			}
+
+			// Apply the topmost level folder override
+			if (!string.IsNullOrEmpty(_configuration.SharePointTopLevelFolder))
+			{
+				// Always pass in the full relative path, with no leading slash
+				var userCustomized = _configuration.UserConfigurations.FirstOrDefault(o => o.ExportName == item.ExportUserName);
+
+				var topLevelFolder = userCustomized != null
+					? MessageLabelHelper.GetReplacedTopLevelFolder(_configuration, userCustomized)
+					: _configuration.SharePointTopLevelFolder;
+				this.Path = $"{topLevelFolder.TrimStart('/').TrimEnd('/')}/{this.Path}";
+			}
+
+			var importScanType = string.Empty;
+			var importUserNameToValidate = item.ImportUserName;
+			if (isFileToMailbox)
+			{
+				importScanType = "MigrateUserName";
+				if (!StringUtil.IsValidEmail(importUserNameToValidate))
+				{
+					// A bare user name gets the import domain appended so it is checked as a full
+					// address.
+					importUserNameToValidate = $"{importUserNameToValidate}@{importDomain}";
+				}
+
+				if (_regex.IsMatch(importUserNameToValidate))
+				{
+					// Replaces a leading "/share/" or "~" with "@" before trimming spaces and
+					// underscores.
+					importUserNameToValidate = _regex.Replace(importUserNameToValidate, "@").TrimStart(new char[] { ' ', '_' }).TrimEnd(' ');
+				}
+			}
+
+			if (isDataTransfer)
+			{
+				importScanType = "DestinationFolder";
+				importUserNameToValidate = importUserNameToValidate.Trim(new[] { '/' });
+			}
+
+			// The ":20" and ":30" are format strings on string values, so they add no padding;
+			// length is the real joined text.
+			this.PathToValidate = $"{importScanType:20}{importUserNameToValidate:30}{library}/{this.Path}".TrimEnd('/');
+
+			if (this.PathToValidate.Length > 400)
+			{
+				_result.Add(new LimitationData(LimitationState.Naming, $"File name is > 400 characters. Length: {this.PathToValidate.Length}, {this.PathToValidate}"));
+			}
+
+			return _result;
+		}
+
+		private void SetPathToMigration(ReportItemBase item)
+		{
+			// Only folders are checked, and never for data transfer with remove or share.
+			if (!item.IsFolder ||
+				item.ReportType == EnvironmentScanReportType.DataTransferAndRemove ||
+				item.ReportType == EnvironmentScanReportType.DataTransferAndShare)
+			{
+				// Only check folders and no need for data transfer and remove
+				return;
+			}
+
+			var path1 = item.RootFolder?.Replace('\\', '/').Trim(new[] { '/', '\\' });
+			var path2 = item.Path?.Replace('\\', '/').Trim(new[] { '/', '\\' });
+
+			if (item.ReportType == EnvironmentScanReportType.Dropbox)
+			{
+				if (!string.IsNullOrEmpty(path1) && path1.StartsWith("Dropbox/"))
+				{
+					// Skips 9 characters although "Dropbox/" is 8, so the first character after
+					// the prefix is dropped as well.
+					path1 = path1.Substring(9).TrimStart('/');
+				}
+
+				if (!string.IsNullOrEmpty(path2) && path2.StartsWith("Dropbox/"))
+				{
+					path2 = path2.Substring(9).TrimStart('/');
+				}
+			}
+
+			var name = string.Empty;
+			// With no root folder, a name is taken only when the path has exactly one segment.
+			if (string.IsNullOrWhiteSpace(path1))
+			{
+				var path2Parts = path2.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+				if (path2Parts.Length == 1)
+				{
+					name = path2Parts.First();
+				}
+			}
+			else if (path1.Trim(new[] { '/', '\\' }).Length == path2.Trim(new[] { '/', '\\' }).Length)
+			{
+				var path2Parts = path2.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+
+				if (path2Parts.Length > 0)
+				{
+					name = path2Parts.Last();
+				}
+			}
+			else if (item.ReportType == EnvironmentScanReportType.ExchangeOnlineFileServer)
+			{
+				var includeTop = 0;
+				if (!item.MigrateTopFolder)
+				{
+					includeTop = path1.Length;
+				}
+
+				var index = path2.IndexOf(path1);
+				if (index > -1 && (index + includeTop) <= path2.Length)
+				{
+					name = path2.Substring(index + includeTop).TrimStart('/');
+				}
+
+				var lastPath1 = path1.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
+				if (string.Compare(name, "/", StringComparison.InvariantCultureIgnoreCase) == 0 &&
+					string.Compare(lastPath1.Trim(new[] { '/', '\\' }), "/", StringComparison.InvariantCultureIgnoreCase) == 0)
+				{
+					return;
+				}
+			}
+
+			// Uses PathToValidate from the previous call, since this method runs before it is set
+			// for the current item.
+			if (string.Compare(name, "/", StringComparison.InvariantCultureIgnoreCase) == 0)
+			{
+				_result.Add(new LimitationData(LimitationState.Naming, WrapLimitationConsiderChildEffects($"Current Path {this.PathToValidate} will result in root level files being scanned, and migrated to root folder of target user. This can be an intentional folder exclusion method, but is likly unintentional")));
+			}
+		}
+	}
+}

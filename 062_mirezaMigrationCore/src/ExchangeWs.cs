@@ -1,0 +1,12 @@
+using NLog;
+
+namespace mireza.Migration.Core
+{
+    public class ExchangeWs : ReportingLayoutCategoryAttribute
+    {
+        #region Constructors
+
+        public ExchangeWs() { }
+        #endregion Constructors
+    }
+}

@@ -1,0 +1,12 @@
+using NLog;
+
+namespace mireza.Migration.Core
+{
+    public class ExchangeWsExportSettingAttribute : ConfigurationAttribute
+    {
+        #region Constructors
+
+        public ExchangeWsExportSettingAttribute() { }
+        #endregion Constructors
+    }
+}

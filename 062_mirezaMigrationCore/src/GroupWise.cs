@@ -1,0 +1,9 @@
+namespace mireza.Migration.Core
+{
+    public class GroupWise : ReportingLayoutCategoryAttribute
+    {
+        public GroupWise()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Custom1 stays as named.
+    /// </summary>
+    public enum LanguagePreference
+    {
+        English,
+        German,
+        Swedish,
+        Finnish,
+        Custom1
+    }
+}

@@ -1,0 +1,26 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values follow declaration order, so new members must be added only at the end.
+    /// </summary>
+    public enum MessageType
+    {
+        Mail,
+        Appointment,
+        Contact,
+        Group,
+        Other,
+        Folder,
+        Task,
+        Document,
+        Note,
+        GroupMember,
+        ChatMessage,
+        TeamPlan,
+        MailRule,
+        ChannelTab,
+        PrivateChatRehydrationMessage,
+        SiteMetadata,
+        GoogleSpace
+    }
+}

@@ -1,0 +1,8 @@
+namespace mireza.Migration.Core
+{
+    public enum MimeContentType
+    {
+        Text,
+        Html
+    }
+}

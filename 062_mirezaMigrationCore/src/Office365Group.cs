@@ -1,0 +1,7 @@
+namespace mireza.Migration.Core
+{
+    public class Office365Group: ReportingLayoutCategoryAttribute
+    {
+        public Office365Group() { }
+    }
+}

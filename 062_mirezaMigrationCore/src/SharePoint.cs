@@ -1,0 +1,10 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Marker category for reporting layout; it has no members.
+    /// </summary>
+    public class SharePoint : ReportingLayoutCategoryAttribute
+    {
+
+    }
+}

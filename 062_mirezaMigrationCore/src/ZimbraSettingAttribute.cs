@@ -1,0 +1,9 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// The zimbra setting attribute.
+    /// </summary>
+    public class ZimbraSettingAttribute : ConfigurationAttribute
+    {
+    }
+}

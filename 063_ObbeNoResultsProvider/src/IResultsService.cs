@@ -1,0 +1,16 @@
+using System.ServiceModel;
+using mireza.Common.Database;
+using ObbeNo.MigrationInterface;
+
+namespace ObbeNo.ResultsProvider
+{
+    [ServiceContract]
+    [NetDataContractSerializerFormat]
+    public interface IResultsService
+    {
+        [OperationContract]
+        ItemResultWrapper GetExportResults(string applicationName, string userId, Paging paging = null, string customerFolderPath = null);
+        [OperationContract]
+        ItemResultWrapper GetImportResults(string applicationName, string userId, Paging paging = null, string customerFolderPath = null);
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
+using NLog;
+
+namespace mireza.Migration.Imap
+{
+    public class GenericImapExporter : ImapBaseExporter
+    {
+        private static readonly Logger _logger = LogManager.GetLogger(nameof(GenericImapExporter));
+
+        public GenericImapExporter(Configuration configuration, UserConfiguration userConfiguration, UserStatistics statistics, IImportMonitor monitor)
+            : base(configuration, userConfiguration, statistics, monitor, new SpecialFolderMapper(configuration))
+        {
+
+        }
+
+        public Dictionary<ImapSpecialFolderType, string> GetSpecialFolders()
+        {
+            TestConnection();
+            return _specialFolders;
+        }
+
+        protected override string ImapHostName => _configuration.ImapServerAddress;
+        protected override int MaxRetryCount => 10;
+        protected override Exception GetExporterException(string errorMessage)
+        {
+            return new ImapExporterException(errorMessage);
+        }
+
+        protected override void ConnectImap()
+        {
+            ConnectImap(ImapHostName);
+        }
+
+        protected override bool AuthenticateImap(string user)
+        {
+            var authSuccessful = false;
+            switch (_configuration.ImapAuthentication)
+            {
+                case ImapAuthentication.AdminProxy:
+                    _imap.AuthMethod = "Login";
+
+                    _imap.AuthzId = user;
+                    authSuccessful = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
+                    break;
+                case ImapAuthentication.UserPassword:
+                    authSuccessful = _imap.Login(user, _userConfiguration.Password);
+                    break;
+                case ImapAuthentication.WorkplaceAdmin:
+                    authSuccessful = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
+                    if (authSuccessful)
+                    {
+                        _imap.SendRawCommand("impersonate user " + user);
+                        _logger.Debug("Impersonate response: ", _imap.LastResponse);
+                    }
+                    break;
+                default:
+                    throw new ImapExporterException("Not Supported authentication");
+            }
+
+            return authSuccessful;
+        }
+
+        protected override IImapItemExporter GetItemExporter(Configuration configuration, UserConfiguration userConfiguration, string itemId,
+            MessageType messageType)
+        {
+            return new ImapItemExporter(configuration, userConfiguration, itemId, messageType);
+        }
+    }
+}

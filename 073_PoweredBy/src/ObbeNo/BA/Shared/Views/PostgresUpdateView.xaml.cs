@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using ObbeNo.BA.Shared.ViewModels;
+using ObbeNo.BA.Utilities;
+
+namespace ObbeNo.BA.Shared.Views;
+
+/// <summary>
+/// Interaction logic for PostgresUpdateView.xaml
+/// </summary>
+public partial class PostgresUpdateView : UserControl
+{
+    // Explicitly set as type to allow for code completion in XAML file
+    private readonly PostgresUpdateViewModel _viewModel;
+
+    public PostgresUpdateView(PostgresUpdateViewModel model)
+    {
+        _viewModel = model;
+        // Same instance backs both the typed Model property and the bindings.
+        this.DataContext = _viewModel;
+        this.InitializeComponent();
+    }
+
+    public PostgresUpdateViewModel Model
+    {
+        get { return _viewModel; }
+    }
+
+    /// <summary>
+    /// Input is blocked whenever PostgrePortCheckerUtil.Check returns true for the typed text.
+    /// </summary>
+    void ConnectionPortValue(object sender, TextCompositionEventArgs e)
+    {
+        e.Handled = PostgrePortCheckerUtil.Check(e.Text);
+    }
+}

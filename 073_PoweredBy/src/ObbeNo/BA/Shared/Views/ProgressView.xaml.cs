@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using ObbeNo.BA.Shared.ViewModels;
+
+namespace ObbeNo.BA.Shared.Views
+{
+    /// <summary>
+    /// Interaction logic for ProgressView.xaml
+    /// </summary>
+    public partial class ProgressView : UserControl
+    {
+        public ProgressView(ProgressViewModel progressViewModel)
+        {
+            // DataContext is assigned before InitializeComponent so bindings resolve on load.
+            this.DataContext = progressViewModel;
+            this.InitializeComponent();
+        }
+    }
+}

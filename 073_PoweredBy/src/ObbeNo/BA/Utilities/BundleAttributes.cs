@@ -1,0 +1,17 @@
+using System.Xml.Serialization;
+
+namespace ObbeNo.BA.Utilities
+{
+    /// <summary>
+    /// Bundle-level attributes read through XML serialization.
+    /// </summary>
+    public class BundleAttributes
+    {
+        /// <summary>
+        /// Gets or sets the bundle display name.
+        /// </summary>
+        /// <value>The bundle display name.</value>
+        [XmlAttribute("DisplayName")]
+        public string DisplayName { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using MelveVia.Migrate.Migration.Core;
+
+namespace ObbeNo.BA.Utilities
+{
+    /// <summary>
+    /// Removes uploaded files through the storage context of a new configuration.
+    /// </summary>
+    internal class FileCleaner
+    {
+        public static void CleanFiles()
+        {
+            Configuration config = new Configuration();
+            config.StorageContext.CleanFilesUploads();
+        }
+    }
+}
