@@ -1,6 +1,6 @@
 using System;
 
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
 /// <summary>
 /// Per-machine details for one worker service. Version and VersionString are set separately, and

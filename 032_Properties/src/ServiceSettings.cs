@@ -1,4 +1,4 @@
-using ObbeNo.MigrationInterface.Grpc;
+using PoweredBy.MigrationInterface.Grpc;
 using MelveVia.Grpc.Common.Configs;
 using System.ComponentModel;
 using System.Configuration;

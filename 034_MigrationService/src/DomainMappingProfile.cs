@@ -1,14 +1,14 @@
 using AutoMapper;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Report.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.GoogleDrive;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Dropbox;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
+using mireza.Migration.Core;
+using mireza.Migration.Report.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
+using mireza.Migration.Core.EnvironmentScan.Dropbox;
+using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
+using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Models.Statistics;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Migration.Core.TotalStats;
 using PoweredBy.Domain.Models.Notification;
 
 /// <summary>

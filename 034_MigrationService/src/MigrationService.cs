@@ -10,26 +10,26 @@ using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Utils;
 using MelveVia.Grpc.Services;
 using MelveVia.Grpc.Services.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.DI;
-using MelveVia.Migrate.Common.JsonUtil;
-using MelveVia.Migrate.Common.Utils;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Windows;
+using mireza.Common;
+using mireza.Common.DI;
+using mireza.Common.JsonUtil;
+using mireza.Common.Utils;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Windows;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Common.Extensions;
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess;
-using ObbeNo.DataAccess.DbManager.Interfaces;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.Extensions;
-using ObbeNo.Domain.Utils;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Grpc;
+using PoweredBy.Common.Extensions;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.DbManager.Interfaces;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.Extensions;
+using PoweredBy.Domain.Utils;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Grpc;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -77,7 +77,7 @@ public class MigrationService : ServiceBase
 
         // The DB provider chooses which connection file is registered. Anything other than MsSql
         // uses the Postgres file.
-        var dbConfigurationFilename = ConfigurationDatabaseProvider.GetDatabaseProvider() == MelveVia.Migrate.Common.DatabaseProvider.MsSql ? "connection.json" : "connection.postgres.json";
+        var dbConfigurationFilename = ConfigurationDatabaseProvider.GetDatabaseProvider() == mireza.Common.DatabaseProvider.MsSql ? "connection.json" : "connection.postgres.json";
 
         var configuration = new ConfigurationBuilder().AddJsonFile(dbConfigurationFilename).Build();
         var dbModule = new ConfigurationModule(configuration);
@@ -356,7 +356,7 @@ public class MigrationService : ServiceBase
             _primaryService.Initialize();
 
             // The idle-connection logging task runs only for MsSql databases.
-            if (ConfigurationDatabaseProvider.GetDatabaseProvider() == MelveVia.Migrate.Common.DatabaseProvider.MsSql)
+            if (ConfigurationDatabaseProvider.GetDatabaseProvider() == mireza.Common.DatabaseProvider.MsSql)
             {
                 EnsureIdleConnectionsCleanupTask();
             }
@@ -694,7 +694,7 @@ public class MigrationService : ServiceBase
             // Only the encrypted form of the instance id is stored.
             globalSettings.Inst = ConfigurationPreprocessor.EncryptKey(InstanceHelper.GetInstanceId());
 
-            var featureToggles = this._container.Resolve<MelveVia.Migrate.Common.Configs.IFeaturesConfiguration>();
+            var featureToggles = this._container.Resolve<mireza.Common.Configs.IFeaturesConfiguration>();
             // If the toggles cannot be resolved, the flag defaults to false.
             globalSettings.FeatureDummyPlatformEnabled = featureToggles?.FeatureDummyPlatformEnabled ?? false;
 

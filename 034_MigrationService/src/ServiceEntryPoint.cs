@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.ServiceProcess;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using NLog;
 
 public sealed class ServiceEntryPoint : MigrationService

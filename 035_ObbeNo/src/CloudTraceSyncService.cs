@@ -1,17 +1,17 @@
 using System.Threading;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.CustomExceptions;
-using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.CustomExceptions;
+using mireza.Migration.MigrationProcess.Interfaces;
 using NLog;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.CloudStorageLogs;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.SlaveService;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.CloudStorageLogs;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.SlaveService;
 
 /// <summary>
 /// Synchronizes the statistics and manages the cloud storage trace

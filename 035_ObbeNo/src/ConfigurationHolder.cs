@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 /// <summary>
 /// Holds a configuration together with its label and enabled state.

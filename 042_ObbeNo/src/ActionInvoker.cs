@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Migration.Google;
+using mireza.Migration.Google;
 
 /// <summary>
 /// Invokes an action and wraps its errors with a readable description

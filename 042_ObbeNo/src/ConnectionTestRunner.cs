@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using MelveVia.Grpc.Common.Models.TestConnection;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.DataAccess;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.TestConnectionService;
-using ObbeNo.TestConnectionService.TestConnection;
+using mireza.Migration.Core;
+using PoweredBy.DataAccess;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.TestConnectionService;
+using PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Handles test connection
@@ -23,7 +23,7 @@ sealed class ConnectionTestRunner
     private readonly TestConnectionRequest _testConnectionRequest;
 
     //Necesario para el objeto testConnection se encarga de relizar el testeo
-    private readonly ObbeNo.TestConnectionService.ITestConnection _testConnection;
+    private readonly PoweredBy.TestConnectionService.ITestConnection _testConnection;
     private readonly Configuration _configuration;
     private bool _isFinished;
     private ConnectionTestResultModel _response;

@@ -1,9 +1,9 @@
 using MelveVia.Grpc.Common.Models.TestConnection;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Google;
-using MelveVia.Migrate.Migration.SharePoint.Migrator;
+using mireza.Common;
+using mireza.Migration.Google;
+using mireza.Migration.SharePoint.Migrator;
 using NLog;
-using ObbeNo.TestConnectionService.TestConnection;
+using PoweredBy.TestConnectionService.TestConnection;
 using System;
 
 /// <summary>

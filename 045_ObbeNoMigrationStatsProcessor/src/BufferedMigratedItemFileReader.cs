@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using NLog;
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Same file format as the base reader, parsed from 4096-byte blocks instead of one

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     public static class Constants
     {

@@ -1,9 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
 using NLog;
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Implements the dispatcher contract with no portal. Every method does nothing, and the logger

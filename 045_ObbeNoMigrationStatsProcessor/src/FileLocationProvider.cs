@@ -3,11 +3,11 @@ using System.IO;
 
 using NLog;
 
-using ObbeNo.Common.StorageLocationManager;
-using ObbeNo.MigrationStats.Processor.Interfaces;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.StorageLocationManager;
+using PoweredBy.MigrationStats.Processor.Interfaces;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Maps a domain's import name to the single history file kept under that domain's statistics

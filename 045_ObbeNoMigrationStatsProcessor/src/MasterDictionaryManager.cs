@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 using NLog;
 
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Splits item ids over 1000 fixed sub-dictionaries so no single dictionary has to hold every

@@ -4,9 +4,9 @@ using System.Diagnostics;
 
 using NLog;
 
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Loads the history file into the master dictionary, recording for each item the byte offset

@@ -5,12 +5,12 @@ using System.IO;
 
 using NLog;
 
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 
 using mireza.Migration.Core;
 
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Writes new items and changed sizes to the history file and keeps the master dictionary in

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Size plus the absolute file offset of that size's 8 bytes, used for in-place rewrites.

@@ -8,11 +8,11 @@ using mireza.Migration.Core;
 
 using NLog;
 
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 
 using StackExchange.Redis;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Reads a domain's pending history items from a Redis list keyed by the domain name, and trims

@@ -10,9 +10,9 @@ using Ionic.Zlib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using NLog;
-using ObbeNo.DataAccess.Repositories;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.DataAccess.Repositories;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 using mireza.Common;
 using mireza.Migration.Core.MigrationStats;
 using RestSharp;
@@ -20,7 +20,7 @@ using IRetryExecuter = mireza.Common.IRetryExecuter;
 using RetryExecuterBase = mireza.Common.RetryExecuterBase;
 using RetryExecuterManualConfiguration = mireza.Common.RetryExecuterManualConfiguration;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Sends time, user and domain aggregate statistics to portal endpoints. Each send kind has its

@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Windows.StorageLocationManager;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Windows.StorageLocationManager;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -18,7 +18,7 @@ using PoweredBy.MigrationStats.Interfaces;
 using PoweredBy.MigrationStats.Processor;
 using System;
 using System.IO;
-using LogLevel = MelveVia.Migrate.Common.DebugLevel;
+using LogLevel = mireza.Common.DebugLevel;
 using NLog.Extensions.Logging;
 using NLog.Config;
 

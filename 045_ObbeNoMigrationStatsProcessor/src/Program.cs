@@ -5,13 +5,13 @@ using System.Threading;
 using Autofac;
 using NLog;
 using NLog.Config;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 using mireza.Common;
 using mireza.Migration.Core;
 using Autofac.Configuration;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Entry point: parses arguments, takes a per-domain mutex, then runs the polling loop until

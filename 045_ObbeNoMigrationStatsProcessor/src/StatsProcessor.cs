@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using NLog;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationStats.Processor.Interfaces;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationStats.Processor.Interfaces;
 using mireza.Migration.Core;
 using mireza.Migration.Core.MigrationStats;
-using ObbeNo.DataAccess;
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 
-namespace ObbeNo.MigrationStats.Processor
+namespace PoweredBy.MigrationStats.Processor
 {
     /// <summary>
     /// Reads queued history items for one domain, folds them into per-user, per-minute statistics

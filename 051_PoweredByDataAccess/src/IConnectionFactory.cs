@@ -15,7 +15,7 @@ namespace PoweredBy.DataAccess
 
         string ConnectionString { get; }
 
-        MelveVia.Migrate.Common.DatabaseProvider DatabaseProvider { get; }
+        mireza.Common.DatabaseProvider DatabaseProvider { get; }
 
         int ConnectionTimeout { get;  }
 

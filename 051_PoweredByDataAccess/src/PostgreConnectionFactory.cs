@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using Npgsql;
 

@@ -1,18 +1,18 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Constants;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics;
-using MelveVia.Migrate.Migration.Core.Helpers;
-using MelveVia.Migrate.Migration.Core.Logger;
-using MelveVia.Migrate.Migration.Core.CustomExceptions;
-using MelveVia.Migrate.Migration.Report.EnvironmentScan;
-using MelveVia.Migrate.Migration.SharePoint.MigrationApi.EnvironmentScan;
+using mireza.Common;
+using mireza.Common.Constants;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
+using mireza.Migration.Core.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
+using mireza.Migration.Core.EnvironmentScan.Statistics;
+using mireza.Migration.Core.Helpers;
+using mireza.Migration.Core.Logger;
+using mireza.Migration.Core.CustomExceptions;
+using mireza.Migration.Report.EnvironmentScan;
+using mireza.Migration.SharePoint.MigrationApi.EnvironmentScan;
 using Newtonsoft.Json;
 using PoweredBy.Common;
 using PoweredBy.Common.Interfaces;
@@ -48,7 +48,7 @@ internal sealed class EnvironmentScanRunner
     /// </summary>
     private static readonly object _lock = new();
 
-    private readonly MelveVia.Migrate.Migration.Core.Configuration _configuration;
+    private readonly mireza.Migration.Core.Configuration _configuration;
     private readonly IEventsPublisher _eventsPublisher;
     private readonly EnvironmentScanRequest _environmentScanRequest;
     private readonly INotificationManager _notificationManager;
@@ -74,7 +74,7 @@ internal sealed class EnvironmentScanRunner
     private ConcurrentDictionary<Guid, bool>? _itemsProcessingStatus = new();
 
     public EnvironmentScanRunner(
-        MelveVia.Migrate.Migration.Core.Configuration configuration,
+        mireza.Migration.Core.Configuration configuration,
         IEnvironmentScanRepository environmentScanRepository,
         EnvironmentScanRequest environmentScannerRequest,
         IEventsPublisher eventsPublisher,

@@ -7,8 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 
 using Microsoft.Extensions.Options;
 
@@ -97,7 +97,7 @@ internal sealed class FailedItemsMonitor
     /// </summary>
     /// <param name="taskId"></param>
     /// <param name="configuration"></param>
-    public void LoadUsers(string taskId, MelveVia.Migrate.Migration.Core.Configuration configuration)
+    public void LoadUsers(string taskId, mireza.Migration.Core.Configuration configuration)
     {
         // Reads all user statistics in Running state for the task; these start out as candidates
         // for failure.

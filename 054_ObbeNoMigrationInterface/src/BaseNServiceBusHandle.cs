@@ -1,7 +1,7 @@
 using System;
 using NLog;
 
-namespace ObbeNo.MigrationInterface;
+namespace PoweredBy.MigrationInterface;
 
 public abstract class BaseNServiceBusHandle
 {

@@ -1,7 +1,7 @@
 using mireza.Common;
 using System;
 using System.Collections.Generic;
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public class ExecutePowershellParametersDto
     {

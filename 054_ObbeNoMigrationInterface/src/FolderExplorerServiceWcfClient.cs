@@ -1,8 +1,8 @@
 using mireza.Migration.Core;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public class FolderExplorerServiceWcfClient : IFolderExplorerService
     {

@@ -1,8 +1,8 @@
 using System;
 using System.ServiceModel;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     /// <summary>
     /// Email notifications related service methods

@@ -1,9 +1,9 @@
 using mireza.Migration.Core;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 using System.ServiceModel;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     [ServiceContract]
     [NetDataContractSerializerFormat]

@@ -3,7 +3,7 @@ using System.IO;
 using System.ServiceModel;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     /// <summary>
     /// Logs service related methods

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.NServiceBus;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public interface IMasterMigrationService
     {

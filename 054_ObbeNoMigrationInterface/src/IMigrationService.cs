@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.NServiceBus;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public interface IMigrationService
     {

@@ -1,8 +1,8 @@
 using System.ServiceModel;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     [ServiceContract]
     public interface IMigrationServiceNode

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public interface ISlaveService
     {

@@ -1,9 +1,9 @@
 using System.ServiceModel;
 using System.Threading.Tasks;
-using ObbeNo.Common.Requests;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.Common.Requests;
+using PoweredBy.MigrationInterface.Models;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public interface ITestConnectionService
     {

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using ObbeNo.Common;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.Requests;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
+using PoweredBy.Common;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.Requests;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.MigrationInterface.NServiceBus.PowerShell;
+using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public interface IToolsService
     {

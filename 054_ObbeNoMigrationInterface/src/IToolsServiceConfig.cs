@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public interface IToolsServiceConfig
     {

@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     [Flags]
     public enum LogType

@@ -6,9 +6,9 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
 	/// <summary>
 	/// Represents an operation behavior that serializes and deserializes using the <see cref="System.Runtime.Serialization.NetDataContractSerializer"/>.

@@ -6,7 +6,7 @@ using System.ServiceModel.Configuration;
 using System.Configuration;
 using ChannelFactory = System.ServiceModel.ChannelFactory;
 
-namespace ObbeNo.MigrationInterface
+namespace PoweredBy.MigrationInterface
 {
     public class ServiceClient<TService> : ClientBase<TService> where TService : class
     {

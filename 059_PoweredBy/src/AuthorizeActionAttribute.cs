@@ -5,9 +5,9 @@ using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Web.Http.Controllers;
-using ObbeNo.Common.User;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Interfaces;
+using PoweredBy.Common.User;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Interfaces;
 
 [System.AttributeUsage(System.AttributeTargets.Method)]
 internal sealed partial class AuthorizeActionAttribute : ControllerFilterBase

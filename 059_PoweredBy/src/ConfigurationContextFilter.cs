@@ -28,7 +28,7 @@ internal sealed class ConfigurationContextFilter : ControllerFilterBase
     private readonly IUserInfoProvider _userInfoProvider;
     private readonly IConfigurationRepository _configurationRepository;
     private readonly IProjectRepository _projectRepository;
-    private readonly MelveVia.Migrate.Common.ICacheProvider _externalCacheProvider;
+    private readonly mireza.Common.ICacheProvider _externalCacheProvider;
 
     public ConfigurationContextFilter(ILifetimeScope lifetimeScope)
     {
@@ -40,7 +40,7 @@ internal sealed class ConfigurationContextFilter : ControllerFilterBase
         _userInfoProvider = lifetimeScope.Resolve<IUserInfoProvider>();
         _configurationRepository = lifetimeScope.Resolve<IConfigurationRepository>();
         _projectRepository = lifetimeScope.Resolve<IProjectRepository>();
-        _externalCacheProvider = lifetimeScope.Resolve<MelveVia.Migrate.Common.ICacheProvider>();
+        _externalCacheProvider = lifetimeScope.Resolve<mireza.Common.ICacheProvider>();
     }
 
     /// <summary>

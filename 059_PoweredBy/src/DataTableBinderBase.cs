@@ -13,7 +13,7 @@ internal abstract class DataTableBinderBase
     {
     }
 
-    protected T BindDataTableParameters<T>(System.Web.Http.ModelBinding.ModelBindingContext bindingContext, T parameters) where T : ObbeNo.Web.Models.Common.BaseDataTableParameters
+    protected T BindDataTableParameters<T>(System.Web.Http.ModelBinding.ModelBindingContext bindingContext, T parameters) where T : PoweredBy.Web.Models.Common.BaseDataTableParameters
     {
         // A missing or non-numeric paging value becomes 0, so a page length of 0 has to be handled
         // downstream.

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 /// <summary>
 /// The nullable flags leave "not set" distinct from false.

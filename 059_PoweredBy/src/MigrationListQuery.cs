@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Models;
+using mireza.Migration.Core;
+using PoweredBy.Common.Models;
 
 /// <summary>
 /// Paging, search and sort criteria for migration lists; values are stored as given, with no range

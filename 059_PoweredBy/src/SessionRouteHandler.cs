@@ -13,6 +13,6 @@ internal sealed class SessionRouteHandler : System.Web.Routing.IRouteHandler
 
     System.Web.IHttpHandler System.Web.Routing.IRouteHandler.GetHttpHandler(System.Web.Routing.RequestContext requestContext)
     {
-        return new ObbeNo.Web.SessionControllerHandler(requestContext.RouteData);
+        return new PoweredBy.Web.SessionControllerHandler(requestContext.RouteData);
     }
 }

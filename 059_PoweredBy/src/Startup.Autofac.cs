@@ -3,7 +3,7 @@ using System.Web.Mvc;
 using Autofac;
 using Autofac.Configuration;
 using AutoMapper.Contrib.Autofac.DependencyInjection;
-using MelveVia.Migrate.Common.Utils;
+using mireza.Common.Utils;
 using Microsoft.Extensions.Configuration;
 using PoweredBy.Localization;
 
@@ -24,7 +24,7 @@ internal sealed class ContainerBootstrap
 
         // The data settings file depends on the database provider, so the in-memory NoSQL mode
         // gets its own registrations instead of the usual data file.
-        if (ConfigurationDatabaseProvider.GetDatabaseProvider() == MelveVia.Migrate.Common.DatabaseProvider.InMemoryNoSql)
+        if (ConfigurationDatabaseProvider.GetDatabaseProvider() == mireza.Common.DatabaseProvider.InMemoryNoSql)
         {
             dataConfigurationBuilder.AddJsonFile("settings.InMemoryNoSQL.json");
         }

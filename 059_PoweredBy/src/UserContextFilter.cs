@@ -1,8 +1,8 @@
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
 using System.Web.Mvc;
-using ObbeNo.Common.User;
-using ObbeNo.Domain.Utils;
+using PoweredBy.Common.User;
+using PoweredBy.Domain.Utils;
 
 internal sealed class UserContextFilter : System.Web.Http.Filters.ActionFilterAttribute
 {

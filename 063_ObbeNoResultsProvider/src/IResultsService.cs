@@ -1,8 +1,8 @@
 using System.ServiceModel;
 using mireza.Common.Database;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     [ServiceContract]
     [NetDataContractSerializerFormat]

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     [DataContract]
     public class ItemResultModel

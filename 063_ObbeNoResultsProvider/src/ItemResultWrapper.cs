@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     [DataContract]
     public class ItemResultWrapper

@@ -7,13 +7,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Extensions;
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using mireza.Common;
+using mireza.Common.Extensions;
+using mireza.Migration.Core;
+using PoweredBy.Common.Extensions;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     public partial class LogProvider : ILogProvider
     {

@@ -1,10 +1,10 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using mireza.Common;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     /// <summary>
     /// The factory holds the repositories shared by all providers, while the per-request storage

@@ -1,16 +1,16 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using MelveVia.Grpc.Common.Models;
-using Configuration = MelveVia.Migrate.Migration.Core.Configuration;
-using ErrorMessages = ObbeNo.ResultsProvider.Resources.ErrorMessages;
+using Configuration = mireza.Migration.Core.Configuration;
+using ErrorMessages = PoweredBy.ResultsProvider.Resources.ErrorMessages;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     public class ResultsService : IResultsService
     {
@@ -182,7 +182,7 @@ namespace ObbeNo.ResultsProvider
             // used.
             if (!string.IsNullOrEmpty(customerFolderPath))
             {
-                configuration.StorageLocation = MelveVia.Migrate.Common.StorageLocation.Internal;
+                configuration.StorageLocation = mireza.Common.StorageLocation.Internal;
                 configuration.StorageLocationFolder = customerFolderPath;
                 configuration.InitStorageContext();
             }

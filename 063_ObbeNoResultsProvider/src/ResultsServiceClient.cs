@@ -1,7 +1,7 @@
 using mireza.Common.Database;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.ResultsProvider
+namespace PoweredBy.ResultsProvider
 {
     /// <summary>
     /// The configured WCF implementation of IResultsService.

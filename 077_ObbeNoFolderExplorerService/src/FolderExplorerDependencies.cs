@@ -1,11 +1,11 @@
-namespace ObbeNo.FolderExplorerService
+namespace PoweredBy.FolderExplorerService
 {
     using System;
 
-    using ObbeNo.Common.StorageLocationManager;
-    using ObbeNo.DataAccess;
-    using ObbeNo.DataAccess.Repositories;
-    using ObbeNo.Domain.ConfigurationManagment;
+    using PoweredBy.Common.StorageLocationManager;
+    using PoweredBy.DataAccess;
+    using PoweredBy.DataAccess.Repositories;
+    using PoweredBy.Domain.ConfigurationManagment;
 
     /// <summary>
     /// Contains every dependency that a service needs in order to validate a request.

@@ -1,4 +1,4 @@
-namespace ObbeNo.FolderExplorerService
+namespace PoweredBy.FolderExplorerService
 {
     using System;
     using System.Collections.Concurrent;
@@ -14,10 +14,10 @@ namespace ObbeNo.FolderExplorerService
 
     using NLog;
 
-    using ObbeNo.Common.Requests;
-    using ObbeNo.Domain.ConfigurationManagment;
-    using ObbeNo.MigrationInterface;
-    using ObbeNo.MigrationInterface.Models;
+    using PoweredBy.Common.Requests;
+    using PoweredBy.Domain.ConfigurationManagment;
+    using PoweredBy.MigrationInterface;
+    using PoweredBy.MigrationInterface.Models;
 
     using System.Runtime.Caching;
 

@@ -1,8 +1,8 @@
-namespace ObbeNo.FolderExplorerService
+namespace PoweredBy.FolderExplorerService
 {
-    using ObbeNo.DataAccess.Repositories;
-    using ObbeNo.MigrationService.Common;
-    using ObbeNo.MigrationService.Common.Dependencies;
+    using PoweredBy.DataAccess.Repositories;
+    using PoweredBy.MigrationService.Common;
+    using PoweredBy.MigrationService.Common.Dependencies;
 
     /// <summary>
     /// Allows the consumer to return the dependencies used in this service.

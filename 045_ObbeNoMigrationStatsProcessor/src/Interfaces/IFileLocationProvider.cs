@@ -1,6 +1,6 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationStats.Processor.Interfaces
+namespace PoweredBy.MigrationStats.Processor.Interfaces
 {
     /// <summary>
     /// Gives the path of the local index file for one run's parameters.

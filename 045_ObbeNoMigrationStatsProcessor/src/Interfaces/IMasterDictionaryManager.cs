@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationStats.Processor.Interfaces
+namespace PoweredBy.MigrationStats.Processor.Interfaces
 {
     /// <summary>
     /// In-memory index keyed by item key, holding each item's size and the file offset of that

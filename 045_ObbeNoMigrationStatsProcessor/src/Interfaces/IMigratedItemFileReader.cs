@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationStats.Processor.Interfaces
+namespace PoweredBy.MigrationStats.Processor.Interfaces
 {
     /// <summary>
     /// Loads the master dictionary from the index file for one migration.

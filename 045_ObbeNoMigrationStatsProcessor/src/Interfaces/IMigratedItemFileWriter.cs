@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using mireza.Migration.Core;
 
-namespace ObbeNo.MigrationStats.Processor.Interfaces
+namespace PoweredBy.MigrationStats.Processor.Interfaces
 {
     /// <summary>
     /// Appends new items and rewrites changed sizes in the file, keeping the dictionary in step.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using mireza.Migration.Core;
 
-namespace ObbeNo.MigrationStats.Processor.Interfaces
+namespace PoweredBy.MigrationStats.Processor.Interfaces
 {
     /// <summary>
     /// Queue of history items per migration; callers remove only the count they read.

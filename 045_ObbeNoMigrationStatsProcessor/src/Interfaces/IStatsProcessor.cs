@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationStats.Processor.Interfaces
+namespace PoweredBy.MigrationStats.Processor.Interfaces
 {
     /// <summary>
     /// Initialise must run before any processing; EndAggregation tells the caller to stop polling.

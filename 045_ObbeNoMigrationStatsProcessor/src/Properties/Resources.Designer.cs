@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationStats.Processor.Properties {
+namespace PoweredBy.MigrationStats.Processor.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

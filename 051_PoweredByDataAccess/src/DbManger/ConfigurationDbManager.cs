@@ -1,10 +1,10 @@
 using System;
-using MelveVia.Migrate.Common.Exceptions;
+using mireza.Common.Exceptions;
 using Dapper;
 using Pri.LongPath;
 using System.Linq;
 using System.Data.SqlClient;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using System.Collections.Generic;
 
 namespace PoweredBy.DataAccess.DbManger

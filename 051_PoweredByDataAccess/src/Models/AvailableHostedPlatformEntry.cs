@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using System;
 
 namespace PoweredBy.DataAccess.Models;

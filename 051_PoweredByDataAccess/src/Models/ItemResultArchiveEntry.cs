@@ -1,5 +1,5 @@
 using System;
-using static MelveVia.Migrate.Migration.Core.ItemResult;
+using static mireza.Migration.Core.ItemResult;
 
 namespace PoweredBy.DataAccess.Models;
 

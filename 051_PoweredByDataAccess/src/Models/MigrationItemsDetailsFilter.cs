@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Models;
-using static MelveVia.Migrate.Migration.Core.ItemResult;
+using static mireza.Migration.Core.ItemResult;
 
 namespace PoweredBy.DataAccess.Models;
 

@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 using System;
 
 namespace PoweredBy.DataAccess.Models;

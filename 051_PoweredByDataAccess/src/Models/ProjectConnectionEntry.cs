@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.Helpers;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Core.Helpers;
 using System;
 using PoweredBy.Common.Helpers;
 

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.Helpers;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Core.Helpers;
 using System;
 using System.Collections.Generic;
 

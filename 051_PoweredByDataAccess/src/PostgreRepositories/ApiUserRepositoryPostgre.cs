@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.EntityFrameworkCore;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;

@@ -1,6 +1,6 @@
 using System;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models.AppMetadata;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.PostgreRepositories.Interfaces;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Npgsql;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.PostgreRepositories.Interfaces;

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using System;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.PostgreRepositories.Interfaces;

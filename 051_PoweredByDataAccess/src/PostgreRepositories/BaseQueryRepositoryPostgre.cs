@@ -9,8 +9,8 @@ using Dapper;
 using Npgsql;
 using PoweredBy.Common.Functionality;
 using System.Data.Common;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Common;
+using mireza.Migration.Core.TotalStats;
 using Newtonsoft.Json;
 
 namespace PoweredBy.DataAccess.PostgreRepositories

@@ -7,7 +7,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
     {
         public BoxCacheRepositoryPostgre(
             IConnectionFactory connectionFactory,
-            MelveVia.Migrate.Common.IRetryExecuter retryExecuter) 
+            mireza.Common.IRetryExecuter retryExecuter) 
             : base(connectionFactory, retryExecuter)
         {
         }

@@ -8,7 +8,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
     {
         public CentralisedObjectCacheRepositoryPostgre(
             IConnectionFactory connectionFactory,
-            MelveVia.Migrate.Common.IRetryExecuter retryExecuter)
+            mireza.Common.IRetryExecuter retryExecuter)
             : base(connectionFactory, retryExecuter)
         {
         }

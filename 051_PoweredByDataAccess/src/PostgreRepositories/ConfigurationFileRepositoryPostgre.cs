@@ -1,6 +1,6 @@
 using Dapper;
 
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 using PoweredBy.Common.Configuration;
 using PoweredBy.Common.Migration;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using NLog;
 using Npgsql;
@@ -6,7 +6,7 @@ using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;

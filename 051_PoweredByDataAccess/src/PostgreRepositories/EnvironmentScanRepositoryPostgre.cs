@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Interfaces;
 using PoweredBy.Common.Models.EnvironmentScan;

@@ -1,5 +1,5 @@
 using System.Text;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;

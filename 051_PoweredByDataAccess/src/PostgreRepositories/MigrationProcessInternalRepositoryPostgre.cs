@@ -21,7 +21,7 @@ public class MigrationProcessInternalRepositoryPostgre : BaseRepositoryPostgre<M
 
     #region Constructor
 
-    public MigrationProcessInternalRepositoryPostgre(IConnectionFactory connectionFactory, MelveVia.Migrate.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
+    public MigrationProcessInternalRepositoryPostgre(IConnectionFactory connectionFactory, mireza.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
     {
     }
 

@@ -19,7 +19,7 @@ public class MigrationProcessRepositoryPostgre : BaseRepositoryPostgre<Migration
 
     #region Constructor
 
-    public MigrationProcessRepositoryPostgre(IConnectionFactory connectionFactory, MelveVia.Migrate.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
+    public MigrationProcessRepositoryPostgre(IConnectionFactory connectionFactory, mireza.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
     {
     }
 

@@ -1,6 +1,6 @@
 using PoweredBy.DataAccess.Models.MigrationReadiness;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;

@@ -1,7 +1,7 @@
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using Dapper;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;
 

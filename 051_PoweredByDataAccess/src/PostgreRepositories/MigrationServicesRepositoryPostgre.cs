@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;
 

@@ -1,7 +1,7 @@
 using PoweredBy.Common.Models.CoExistence;
 using PoweredBy.DataAccess.Models.OfficeCoExistence;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;
 

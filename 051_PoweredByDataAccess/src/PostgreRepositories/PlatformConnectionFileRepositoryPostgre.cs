@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Extensions;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 using PoweredBy.DataAccess.Extensions;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;

@@ -7,7 +7,7 @@ using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using Dapper;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Repositories;

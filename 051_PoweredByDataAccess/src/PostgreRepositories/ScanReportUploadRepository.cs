@@ -1,7 +1,7 @@
 namespace PoweredBy.DataAccess.PostgreRepositories
 {
     using MelveVia.Grpc.Common.Models.Enums;
-    using MelveVia.Migrate.Common;
+    using mireza.Common;
     using PoweredBy.DataAccess.Models;
     using PoweredBy.DataAccess.Repositories.Interfaces;
     using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PoweredBy.Common.Enums;
 using PoweredBy.Common.Interfaces;
 using PoweredBy.Common.Models.ServiceSettings;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;
 

@@ -6,7 +6,7 @@ using PoweredBy.DataAccess.Enums;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 
 namespace PoweredBy.DataAccess.PostgreRepositories;

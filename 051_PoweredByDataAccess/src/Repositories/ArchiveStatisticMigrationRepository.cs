@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using Dapper;
 using NLog;
 using PoweredBy.Common.Models;

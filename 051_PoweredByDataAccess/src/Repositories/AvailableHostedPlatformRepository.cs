@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using PoweredBy.DataAccess;
 

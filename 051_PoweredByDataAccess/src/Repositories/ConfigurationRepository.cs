@@ -1,14 +1,14 @@
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 using PoweredBy.Common.Models;
 
 namespace PoweredBy.DataAccess.Repositories
@@ -51,7 +51,7 @@ namespace PoweredBy.DataAccess.Repositories
         /// GetConfigurationsByProjectId and GetConfigurationsByCustomer both call it and differ
         /// only in which filter parameter they pass.
         /// </summary>
-        public ConfigurationRepository(IConnectionFactory connectionFactory, MelveVia.Migrate.Common.IRetryExecuter retryExecuter)
+        public ConfigurationRepository(IConnectionFactory connectionFactory, mireza.Common.IRetryExecuter retryExecuter)
             : base(connectionFactory, retryExecuter, "GetConfigurations", "GetConfigurations", "InsertConfiguration", "DeleteConfigurationWithAllRelatedData", "UpdateConfiguration") { }
 
         /// <summary>

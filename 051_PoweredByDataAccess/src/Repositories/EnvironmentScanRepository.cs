@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Common.Interfaces;
 using PoweredBy.Common.Models.EnvironmentScan;
 using PoweredBy.DataAccess.Extensions;

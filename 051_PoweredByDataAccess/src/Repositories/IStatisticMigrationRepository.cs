@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.ParallelMigration;
+using mireza.Migration.Core;
+using mireza.Migration.Core.ParallelMigration;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 

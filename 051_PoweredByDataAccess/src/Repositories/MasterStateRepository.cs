@@ -1,6 +1,6 @@
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using System.Collections.Generic;
 
 namespace PoweredBy.DataAccess.Repositories

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 
 namespace PoweredBy.DataAccess.Repositories

@@ -1,6 +1,6 @@
 using AutoMapper;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using Dapper;
 using PoweredBy.Common.Extensions;
 using PoweredBy.DataAccess.Models;

@@ -17,7 +17,7 @@ namespace PoweredBy.DataAccess.Repositories
         private const string CLEANUP_SP = "CleanupMigrationProcessInternal";
         private const string UPDATE_MIGRATION_START_DATE_SP = "UpdateMigrationProcessInternalMigrationStartDate";
 
-        public MigrationProcessInternalRepository(IConnectionFactory connectionFactory, MelveVia.Migrate.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
+        public MigrationProcessInternalRepository(IConnectionFactory connectionFactory, mireza.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
         {
         }
 

@@ -14,7 +14,7 @@ namespace PoweredBy.DataAccess.Repositories
         private const string _deleteMigrationProcessHistorySp = "DeleteMigrationProcessHistory";
         private const string _getLatestMigrationProcessHistorySp = "GetLatestMigrationProcessHistory";
 
-        public MigrationProcessRepository(IConnectionFactory connectionFactory, MelveVia.Migrate.Common.IRetryExecuter retryExecuter)
+        public MigrationProcessRepository(IConnectionFactory connectionFactory, mireza.Common.IRetryExecuter retryExecuter)
             : base(connectionFactory, retryExecuter)
         {
         }

@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using PoweredBy.DataAccess.Models.MigrationReadiness;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 

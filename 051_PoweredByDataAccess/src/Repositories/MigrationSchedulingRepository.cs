@@ -15,7 +15,7 @@ namespace PoweredBy.DataAccess.Repositories
         private const string INSERT_SP = "MigrationScheduling_Insert";
         private const string DELETE_SP = "MigrationScheduling_Delete";
 
-        public MigrationSchedulingRepository(IConnectionFactory connectionFactory, MelveVia.Migrate.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
+        public MigrationSchedulingRepository(IConnectionFactory connectionFactory, mireza.Common.IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter)
         {
         }
 

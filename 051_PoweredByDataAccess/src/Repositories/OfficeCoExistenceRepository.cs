@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using PoweredBy.Common.Models.CoExistence;
 using PoweredBy.DataAccess.Models.OfficeCoExistence;

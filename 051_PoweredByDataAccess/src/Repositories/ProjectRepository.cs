@@ -5,7 +5,7 @@ using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using CommonIRetryExecuter = MelveVia.Migrate.Common.IRetryExecuter;
+using CommonIRetryExecuter = mireza.Common.IRetryExecuter;
 using System.Linq;
 
 namespace PoweredBy.DataAccess.Repositories

@@ -1,7 +1,7 @@
 using PoweredBy.DataAccess.Models;
 using System.Collections.Generic;
 using DapperSqlMapper = Dapper.SqlMapper;
-using CommonIRetryExecuter = MelveVia.Migrate.Common.IRetryExecuter;
+using CommonIRetryExecuter = mireza.Common.IRetryExecuter;
 
 namespace PoweredBy.DataAccess.Repositories
 {

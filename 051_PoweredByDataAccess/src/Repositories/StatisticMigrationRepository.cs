@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.ParallelMigration;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.ParallelMigration;
 using Dapper;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;

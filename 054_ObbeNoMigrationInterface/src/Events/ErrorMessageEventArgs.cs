@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     /// <summary>
     /// Carries an ErrorMessageEvent to subscribers; the reference is kept as passed.

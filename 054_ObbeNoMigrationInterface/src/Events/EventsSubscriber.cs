@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.Common.Extensions;
+using PoweredBy.Common.Extensions;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     /// <summary>
     /// Fans incoming bus messages out to local .NET events, one event per message kind.

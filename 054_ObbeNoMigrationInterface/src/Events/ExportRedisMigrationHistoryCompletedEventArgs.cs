@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     /// <summary>
     /// Event arguments reporting the outcome of exporting migration history from Redis to SQLite.

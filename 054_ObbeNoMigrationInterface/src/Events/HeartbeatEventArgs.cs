@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     public class HeartbeatEventArgs : EventArgs
     {

@@ -1,12 +1,12 @@
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface.NServiceBus;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
-using ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness;
-using ObbeNo.MigrationInterface.NServiceBus.PowerShell;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.NServiceBus;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
+using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
+using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 using mireza.Common;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     public interface IEventsPublisher
     {

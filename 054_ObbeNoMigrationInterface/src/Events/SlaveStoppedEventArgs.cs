@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     public class SlaveStoppedEventArgs : EventArgs
     {

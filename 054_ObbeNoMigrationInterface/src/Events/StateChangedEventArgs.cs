@@ -1,8 +1,8 @@
 using System;
 using mireza.Common;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
 
-namespace ObbeNo.MigrationInterface.Events
+namespace PoweredBy.MigrationInterface.Events
 {
     public class StateChangedEventArgs : EventArgs
     {

@@ -7,9 +7,9 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.MigrationInterface.Grpc;
+namespace PoweredBy.MigrationInterface.Grpc;
 
 /// <summary>
 /// Sends worker progress to one of two destinations. Item state changes, errors, heartbeats and

@@ -1,8 +1,8 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Events;
-using ObbeNo.Common.Extensions;
+using PoweredBy.Common.Extensions;
 
-namespace ObbeNo.MigrationInterface.Grpc;
+namespace PoweredBy.MigrationInterface.Grpc;
 
 /// <summary>
 /// Relays notifications from secondary migration services to subscribers. Each On* method hands its

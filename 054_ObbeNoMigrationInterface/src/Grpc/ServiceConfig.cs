@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.Grpc;
+namespace PoweredBy.MigrationInterface.Grpc;
 
 /// <summary>
 /// Defaults for coordinating the primary and secondary services. The units differ from setting to

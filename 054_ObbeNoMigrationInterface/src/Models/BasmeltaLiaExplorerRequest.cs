@@ -1,8 +1,8 @@
 using mireza.Migration.Core;
-using ObbeNo.Common.Requests;
+using PoweredBy.Common.Requests;
 using System;
 
-namespace ObbeNo.MigrationInterface.Models
+namespace PoweredBy.MigrationInterface.Models
 {
     public class BasmeltaLiaExplorerRequest : BaseServiceRequest
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ObbeNo.MigrationInterface.Models;
+namespace PoweredBy.MigrationInterface.Models;
 
 public class BulkRestartMigrationItems
 {

@@ -1,6 +1,6 @@
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.Models
+namespace PoweredBy.MigrationInterface.Models
 {
     /// <summary>
     /// Bus event describing a failed message: its type, serialized body and exception details as

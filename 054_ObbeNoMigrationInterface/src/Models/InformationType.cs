@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.Models
+namespace PoweredBy.MigrationInterface.Models
 {
     public enum InformationType
     {

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.Models
+namespace PoweredBy.MigrationInterface.Models
 {
     /// <summary>
     /// One item to migrate within a migration process, identified by Id.

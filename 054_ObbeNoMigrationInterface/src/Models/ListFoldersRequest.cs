@@ -1,6 +1,6 @@
-using ObbeNo.Common.Requests;
+using PoweredBy.Common.Requests;
 
-namespace ObbeNo.MigrationInterface.Models
+namespace PoweredBy.MigrationInterface.Models
 {
     public class ListFoldersRequest : BasmeltaLiaExplorerRequest
     {

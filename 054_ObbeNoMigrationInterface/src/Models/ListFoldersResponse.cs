@@ -1,7 +1,7 @@
 using mireza.Migration.Core;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.MigrationInterface.NServiceBus;
 
-namespace ObbeNo.MigrationInterface.Models
+namespace PoweredBy.MigrationInterface.Models
 {
     public class ListFoldersResponse : ResponseContainer<ListFoldersResult>
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.Common;
-using ObbeNo.Common.Models;
+using PoweredBy.Common;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationInterface.Models;
+namespace PoweredBy.MigrationInterface.Models;
 
 /// <summary>
 /// Result of a connection test; Serializable so it can cross process boundaries.

@@ -2,9 +2,9 @@ using System;
 using System.Configuration;
 using NServiceBus.Config;
 using NServiceBus.Config.ConfigurationSource;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Supplies NServiceBus configuration sections, adding endpoint mappings in code for the master

@@ -6,15 +6,15 @@ using System.Resources;
 using System.Threading.Tasks;
 using Autofac;
 using System.Reflection;
-using ObbeNo.Common.Extensions;
+using PoweredBy.Common.Extensions;
 using MigrationQueueManagement.Schemas.QueueDatabase;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 using System.Data.SqlClient;
 using mireza.Common;
 using NLog;
 using System.Data.Common;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Builds and starts the NServiceBus endpoint for this service, then records the running

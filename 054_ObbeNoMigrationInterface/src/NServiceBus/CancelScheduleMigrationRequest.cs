@@ -1,8 +1,8 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 using System;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Command asking to cancel the schedule of the given type for a configuration.

@@ -1,7 +1,7 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Carries the history export state; it shares its payload type with the response below.

@@ -1,7 +1,7 @@
 using System;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Asks for the import migration state of the configuration whose id is given as a string.

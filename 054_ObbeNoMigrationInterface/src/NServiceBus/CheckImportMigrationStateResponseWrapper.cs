@@ -1,8 +1,8 @@
-using ObbeNo.Common;
-using ObbeNo.Common.Models;
+using PoweredBy.Common;
+using PoweredBy.Common.Models;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply carrying the import state wrapped in an ActionResult.

@@ -1,7 +1,7 @@
 using System;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Asks for the execution state of the PowerShell script with this id.

@@ -1,9 +1,9 @@
 using System;
-using ObbeNo.Common;
-using ObbeNo.Common.Models;
+using PoweredBy.Common;
+using PoweredBy.Common.Models;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply with the script's execution state as an ActionResult of string.

@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.Common.Requests;
+using PoweredBy.Common.Requests;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Request to clear the Dropbox cache for the domain in Request.

@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.Common;
+using PoweredBy.Common;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply telling whether the Microsoft Office cache was cleared.

@@ -1,8 +1,8 @@
 using NServiceBus;
-using ObbeNo.Common;
+using PoweredBy.Common;
 using mireza.Migration.Core;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply carrying the history deletion result in an ActionResult.

@@ -1,8 +1,8 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 using System.Collections.Generic;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply listing the active slave servers.

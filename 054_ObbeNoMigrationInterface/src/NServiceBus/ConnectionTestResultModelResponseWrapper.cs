@@ -1,7 +1,7 @@
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply carrying the result of a connection test.

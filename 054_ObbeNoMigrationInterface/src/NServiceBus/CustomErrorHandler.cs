@@ -5,11 +5,11 @@ using NLog;
 using NServiceBus;
 using NServiceBus.Faults;
 using NServiceBus.Unicast.Messages;
-using ObbeNo.MigrationInterface.Events;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Events;
+using PoweredBy.MigrationInterface.Models;
 
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Turns messages that fail deserialization or keep failing processing into published

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     public class DispatchMigrationTraceFilesCommand : global::NServiceBus.ICommand
     {

@@ -1,6 +1,6 @@
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     public class EmailNotificationsClientTypes
     {

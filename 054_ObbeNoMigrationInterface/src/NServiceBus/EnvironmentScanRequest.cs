@@ -2,7 +2,7 @@ using NServiceBus;
 using System;
 using mireza.Migration.Core.EnvironmentScan;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Command starting an environment scan of the export domain for a configuration, with scan

@@ -1,7 +1,7 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reply carrying the environment scan status.

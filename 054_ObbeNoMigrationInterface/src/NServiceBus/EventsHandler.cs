@@ -1,9 +1,9 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using global::NServiceBus;
-    using ObbeNo.MigrationInterface.Events;
-    using ObbeNo.MigrationInterface.Models;
-    using ObbeNo.MigrationInterface.NServiceBus.Events;
+    using PoweredBy.MigrationInterface.Events;
+    using PoweredBy.MigrationInterface.Models;
+    using PoweredBy.MigrationInterface.NServiceBus.Events;
 
     /// <summary>
     /// Passes bus events on to the subscriber; each message is wrapped in its own event args type.

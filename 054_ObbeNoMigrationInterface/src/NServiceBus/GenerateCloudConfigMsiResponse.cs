@@ -1,6 +1,6 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     public class GenerateCloudConfigMsiResponse : ResponseContainer<GenerateCloudConfigMsiResult>
     {

@@ -1,7 +1,7 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using global::NServiceBus;
-    using ObbeNo.Common.Models;
+    using PoweredBy.Common.Models;
 
     /// <summary>
     /// Carries no fields; it only asks for the current scan status.

@@ -1,7 +1,7 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using global::NServiceBus;
-    using ObbeNo.Common.Requests;
+    using PoweredBy.Common.Requests;
 
     /// <summary>
     /// Wraps the tools request so it can travel as a bus message.

@@ -1,7 +1,7 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using System.Collections.Generic;
-    using ObbeNo.Common;
+    using PoweredBy.Common;
     using global::NServiceBus;
 
     /// <summary>

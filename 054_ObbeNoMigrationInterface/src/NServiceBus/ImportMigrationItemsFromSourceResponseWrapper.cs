@@ -1,8 +1,8 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using global::NServiceBus;
-    using ObbeNo.Common;
-    using ObbeNo.Common.Models;
+    using PoweredBy.Common;
+    using PoweredBy.Common.Models;
 
     /// <summary>
     /// The import state comes back through the ResponseContainer base.

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using System;
     using System.Collections.Generic;
@@ -6,7 +6,7 @@ namespace ObbeNo.MigrationInterface.NServiceBus
     using global::NServiceBus.MessageMutator;
     using global::NServiceBus;
     using global::NServiceBus.Unicast.Messages;
-    using ObbeNo.Common.User;
+    using PoweredBy.Common.User;
     using mireza.Common;
 
     /// <summary>

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NServiceBus;
 using NLog;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface.Events;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface.NServiceBus.CoExistence;
-using ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface.Events;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.NServiceBus.CoExistence;
+using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     public class MasterClient : IMigrationService
     {

@@ -1,6 +1,6 @@
 using System;
 using NServiceBus;
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Command sent fire-and-forget by MasterClient.CreateDatabase; no reply is expected.

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using Common.Models;
     using global::NServiceBus;

@@ -1,9 +1,9 @@
 using System;
-using ObbeNo.Common.Notification;
-using ObbeNo.MigrationInterface.Events;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
+using PoweredBy.Common.Notification;
+using PoweredBy.MigrationInterface.Events;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <seealso cref="ObbeNo.Common.Notification.INotifier" />
     public class NServiceBusNotifier : INotifier

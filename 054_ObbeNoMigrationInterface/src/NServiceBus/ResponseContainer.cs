@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Base for replies handled by the Send helpers: Data is returned only when Exception is null.

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using System.Collections.Generic;
     using Common.Models;

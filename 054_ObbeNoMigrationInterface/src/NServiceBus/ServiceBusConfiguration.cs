@@ -1,6 +1,6 @@
 using System.Configuration;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Settings read from the "ServiceBusConfiguration" section of the application config file;

@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Proxy for one worker node: each call sends a one-way command to the fixed destination queue

@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Sent to a worker node to start migrating one item.

@@ -1,6 +1,6 @@
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Stops the whole migration named by MigrationId on the node, not just one item.

@@ -1,6 +1,6 @@
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Refers to the migration by its id only; the receiver looks up the details.

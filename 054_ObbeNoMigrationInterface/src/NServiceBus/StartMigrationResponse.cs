@@ -1,6 +1,6 @@
 using NServiceBus;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Carries the bool result back inside the shared ResponseContainer envelope.

@@ -1,7 +1,7 @@
 using NServiceBus;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// The scan to stop is identified by its configuration Guid.

@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.Common.Requests;
+using PoweredBy.Common.Requests;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Reuses the progress request type so a stop names the same test that GetProgress queries.

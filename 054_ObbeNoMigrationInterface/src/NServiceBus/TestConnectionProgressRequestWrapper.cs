@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.Common.Requests;
+using PoweredBy.Common.Requests;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Wraps the shared request type so it can be sent as a bus message.

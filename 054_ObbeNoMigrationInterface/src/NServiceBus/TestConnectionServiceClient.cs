@@ -1,10 +1,10 @@
 using NServiceBus;
-using ObbeNo.Common.Requests;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.Common.Requests;
+using PoweredBy.MigrationInterface.Models;
 using System;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Client for connection tests over the bus. Start and progress are request and reply, while

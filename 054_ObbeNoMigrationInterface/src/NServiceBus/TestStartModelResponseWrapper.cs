@@ -1,7 +1,7 @@
 using NServiceBus;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.Models;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     public class TestStartModelResponseWrapper : ResponseContainer<TestStartModel>, IMessage
     {

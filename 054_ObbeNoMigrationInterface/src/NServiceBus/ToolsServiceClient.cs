@@ -1,15 +1,15 @@
 using mireza.Migration.Core;
 using NServiceBus;
-using ObbeNo.Common;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.Requests;
-using ObbeNo.MigrationInterface.Events;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
-using ObbeNo.MigrationInterface.NServiceBus.PowerShell;
+using PoweredBy.Common;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.Requests;
+using PoweredBy.MigrationInterface.Events;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
+using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.MigrationInterface.NServiceBus
+namespace PoweredBy.MigrationInterface.NServiceBus
 {
     /// <summary>
     /// Synchronous client for tool operations. Each call sends a wrapped request, waits for the

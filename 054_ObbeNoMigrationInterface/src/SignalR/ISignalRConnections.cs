@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.MigrationInterface.SignalR
+namespace PoweredBy.MigrationInterface.SignalR
 {
 	public interface ISignalRConnections
 	{
@@ -9,7 +9,7 @@ namespace ObbeNo.MigrationInterface.SignalR
 
 		void RemoveUser(String connectionId);
 
-		List<String> FilterConnections(Predicate<ObbeNo.Common.User.UserInfo> predicate);
+		List<String> FilterConnections(Predicate<PoweredBy.Common.User.UserInfo> predicate);
 
 		List<String> GetConnections();
 

@@ -2,7 +2,7 @@ using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Common.User;
+using PoweredBy.Common.User;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Web.Security;
 
-namespace ObbeNo.MigrationInterface.SignalR
+namespace PoweredBy.MigrationInterface.SignalR
 {
 	public class SignalRConnections : ISignalRConnections
 	{

@@ -2,12 +2,12 @@ using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Common.User;
+using PoweredBy.Common.User;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MigrationInterface.SignalR
+namespace PoweredBy.MigrationInterface.SignalR
 {
 	public class WebEventsHub : Hub
 	{

@@ -4,9 +4,9 @@ using MelveVia.Grpc.Common.Interfaces;
 
 using NLog;
 
-using ObbeNo.MigrationStats.Interfaces;
+using PoweredBy.MigrationStats.Interfaces;
 
-namespace ObbeNo.MigrationStats
+namespace PoweredBy.MigrationStats
 {
     public class FileLocationProvider : IFileLocationProvider
     {

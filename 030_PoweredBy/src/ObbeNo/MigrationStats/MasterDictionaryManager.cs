@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.MigrationStats.Interfaces;
+using PoweredBy.MigrationStats.Interfaces;
 using NLog;
 using System.Configuration;
 
-namespace ObbeNo.MigrationStats
+namespace PoweredBy.MigrationStats
 {
     /// <summary>
     /// Holds migrated items split across 1000 buckets keyed by item id modulo the bucket count,

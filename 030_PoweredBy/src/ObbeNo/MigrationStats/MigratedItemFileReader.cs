@@ -1,7 +1,7 @@
 using NLog;
-using ObbeNo.MigrationStats.Interfaces;
+using PoweredBy.MigrationStats.Interfaces;
 
-namespace ObbeNo.MigrationStats
+namespace PoweredBy.MigrationStats
 {
     public class MigratedItemFileReader : IMigratedItemFileReader
     {

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
-using ObbeNo.MigrationStats.Interfaces;
-using ObbeNo.Common.Constants;
+using PoweredBy.MigrationStats.Interfaces;
+using PoweredBy.Common.Constants;
 
-namespace ObbeNo.MigrationStats
+namespace PoweredBy.MigrationStats
 {
     public partial class MigratedItemFileWriter : IMigratedItemFileWriter
     {

@@ -1,14 +1,14 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using NLog;
-using ObbeNo.MigrationStats.Interfaces;
+using PoweredBy.MigrationStats.Interfaces;
 using StackExchange.Redis;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace ObbeNo.MigrationStats
+namespace PoweredBy.MigrationStats
 {
     /// <summary>
     /// Reads and trims one cache-store list per tenant domain. Initialise must be called before

@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Constants;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.MigrationStats;
+using mireza.Common;
+using mireza.Common.Constants;
+using mireza.Migration.Core;
+using mireza.Migration.Core.MigrationStats;
 using NLog;
 using PoweredBy.DataAccess.Models.DomainStatistics;
 using PoweredBy.DataAccess.Repositories.Interfaces;

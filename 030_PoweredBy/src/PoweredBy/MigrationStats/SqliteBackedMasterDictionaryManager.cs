@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Crypto;
-using MelveVia.Migrate.Common.Database;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Crypto;
+using mireza.Common.Database;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.MigrationStats.Interfaces;
 using System.Configuration;

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Crypto;
+using mireza.Common;
+using mireza.Common.Crypto;
 using NLog;
 using PoweredBy.MigrationStats.Interfaces;
 

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Crypto;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Crypto;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.MigrationStats.Interfaces;
 

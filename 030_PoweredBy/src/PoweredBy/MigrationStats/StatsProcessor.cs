@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Crypto;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.MigrationStats;
+using mireza.Common;
+using mireza.Common.Crypto;
+using mireza.Migration.Core;
+using mireza.Migration.Core.MigrationStats;
 using NLog;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess;

@@ -3,9 +3,9 @@ using System.IO;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using mireza.Migration.Core.StorageLocationManager;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.MigrationService
+namespace PoweredBy.MigrationService
 {
     /// <summary>
     /// One instance serves all calls concurrently, so this class keeps no per-call state; each call

@@ -16,20 +16,20 @@ using Newtonsoft.Json;
 using NLog;
 using NLog.Config;
 using Pri.LongPath;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface.NServiceBus;
-using ObbeNo.MigrationService.Common;
-using ObbeNo.MigrationService.Common.Dependencies;
-using ObbeNo.MigrationService.Common.Utils;
-using ObbeNo.MigrationInterface.Events;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.NServiceBus;
+using PoweredBy.MigrationService.Common;
+using PoweredBy.MigrationService.Common.Dependencies;
+using PoweredBy.MigrationService.Common.Utils;
+using PoweredBy.MigrationInterface.Events;
 
-namespace ObbeNo.SlaveService
+namespace PoweredBy.SlaveService
 {
     /// <summary>
     /// Worker-side node that keeps one MasterServiceNode per migration id and routes item start,

@@ -1,29 +1,29 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.CustomExceptions;
-using MelveVia.Migrate.Migration.Core.TotalStats;
-using MelveVia.Migrate.Migration.MigrationProcess.Controllers;
-using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
+using mireza.Common;
+using mireza.Common.Configs;
+using mireza.Migration.Core;
+using mireza.Migration.Core.CustomExceptions;
+using mireza.Migration.Core.TotalStats;
+using mireza.Migration.MigrationProcess.Controllers;
+using mireza.Migration.MigrationProcess.Interfaces;
 using Microsoft.Extensions.Options;
 using MoreLinq;
 using Newtonsoft.Json;
 using NLog;
 using NLog.Config;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess.Exceptions;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationService.Common;
-using ObbeNo.MigrationService.Common.Dependencies;
-using ObbeNo.MigrationService.Common.Utils;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess.Exceptions;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationService.Common;
+using PoweredBy.MigrationService.Common.Dependencies;
+using PoweredBy.MigrationService.Common.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,9 +31,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ServiceConfig = ObbeNo.MigrationInterface.Grpc.ServiceConfig;
+using ServiceConfig = PoweredBy.MigrationInterface.Grpc.ServiceConfig;
 
-namespace ObbeNo.SlaveService
+namespace PoweredBy.SlaveService
 {
     /// <summary>
     /// Secondary Migration Service.

@@ -1,9 +1,9 @@
 namespace PoweredBy.SlaveService
 {
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.ParallelMigration;
-    using MelveVia.Migrate.Migration.Core.TotalStats;
+    using mireza.Common;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.ParallelMigration;
+    using mireza.Migration.Core.TotalStats;
     using MoreLinq.Extensions;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

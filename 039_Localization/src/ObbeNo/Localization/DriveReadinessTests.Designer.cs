@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace ObbeNo.Localization {
+namespace PoweredBy.Localization {
     
     
     /// <summary>

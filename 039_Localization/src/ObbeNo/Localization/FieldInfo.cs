@@ -1,4 +1,4 @@
-namespace ObbeNo.Localization
+namespace PoweredBy.Localization
 {
     /// <summary>
     /// Immutable field data. DisplayName and Description are the texts shown to users, and

@@ -1,10 +1,10 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Web;
 
-namespace ObbeNo.Localization
+namespace PoweredBy.Localization
 {
 	/// <summary>
 	/// Decorator that HTML-encodes the texts returned by the inner provider for direct output into

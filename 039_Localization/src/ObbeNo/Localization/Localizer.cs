@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Localization
+namespace PoweredBy.Localization
 {
     /// <summary>
     /// Static entry point for all lookups. Init must run before any call, or the provider is null

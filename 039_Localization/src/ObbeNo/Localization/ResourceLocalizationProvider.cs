@@ -5,11 +5,11 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Resources;
 using System.Threading;
-using ObbeNo.Common;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Common;
+using PoweredBy.Localization.Attributes;
 using NLog;
 
-namespace ObbeNo.Localization
+namespace PoweredBy.Localization
 {
     public interface ILocalizationProvider
     {

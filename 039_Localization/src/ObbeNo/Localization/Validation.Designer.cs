@@ -1,4 +1,4 @@
-namespace ObbeNo.Localization {
+namespace PoweredBy.Localization {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,9 +1,9 @@
-using ObbeNo.TestConnectionService.TestConnection.Connectors;
+using PoweredBy.TestConnectionService.TestConnection.Connectors;
 using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.TestConnectionService
+namespace PoweredBy.TestConnectionService
 {
     /// <summary>
     /// Testing connection class dependencies
@@ -28,62 +28,62 @@ namespace ObbeNo.TestConnectionService
         /// </summary>
         public Func<string>? CustomerConnectionString { get; }
         #region SharePoint
-        public Func<MelveVia.Migrate.Interfaces.Factory.BaseFactory>? CreateSharePointBaseFactory { get; }
-        public Func<MelveVia.Migrate.Interfaces.Factory.BaseFactory>? CreateSharePointSourceBaseFactory { get; }
-        public Func<MelveVia.Migrate.Interfaces.Factory.BaseFactory>? CreateModernSourceBaseFactory { get; }
-        public Func<MelveVia.Migrate.Interfaces.Factory.BaseFactory>? CreateModernDestinationBaseFactory { get; }
+        public Func<mireza.Interfaces.Factory.BaseFactory>? CreateSharePointBaseFactory { get; }
+        public Func<mireza.Interfaces.Factory.BaseFactory>? CreateSharePointSourceBaseFactory { get; }
+        public Func<mireza.Interfaces.Factory.BaseFactory>? CreateModernSourceBaseFactory { get; }
+        public Func<mireza.Interfaces.Factory.BaseFactory>? CreateModernDestinationBaseFactory { get; }
         public Func<MelveVia.Grpc.Common.Models.EntityModel.UserMapping>? CreateUserMapping { get; }
-        public Func<MelveVia.Migrate.Interfaces.IRESTHelper>? CreateRESTHelper { get; }
+        public Func<mireza.Interfaces.IRESTHelper>? CreateRESTHelper { get; }
         #endregion
         #region Microsoft
-        public Func<MelveVia.Migrate.Migration.Microsoft.Migrator.Microsoft365ExporterMigrator>? CreateMicrosoft365ExporterMigrator { get; }
-        public Func<MelveVia.Migrate.Migration.Microsoft.Migrator.Microsoft365ImporterMigrator>? CreateMicrosoft365ImporterMigrator { get; }
+        public Func<mireza.Migration.Microsoft.Migrator.Microsoft365ExporterMigrator>? CreateMicrosoft365ExporterMigrator { get; }
+        public Func<mireza.Migration.Microsoft.Migrator.Microsoft365ImporterMigrator>? CreateMicrosoft365ImporterMigrator { get; }
         #endregion
         #region AmazonWorkMail
-        public Func<MelveVia.Migrate.Interfaces.Factory.BaseFactory>? CreateAmazonWorkmailFactory { get; }
+        public Func<mireza.Interfaces.Factory.BaseFactory>? CreateAmazonWorkmailFactory { get; }
         #endregion
         #region Zimbra
-        public Func<MelveVia.Migrate.Migration.Zimbra.ZimbraFactory>? CreateZimbraFactory { get; }
+        public Func<mireza.Migration.Zimbra.ZimbraFactory>? CreateZimbraFactory { get; }
         #endregion
         #region pst
         /// <summary>
         /// The string and the two string lists are passed straight to the PST factory being
         /// created.
         /// </summary>
-        public Func<string, List<string>, List<string>, MelveVia.Migrate.Migration.PSTCommon.PSTFactory>? CreatePSTFactory { get; }
+        public Func<string, List<string>, List<string>, mireza.Migration.PSTCommon.PSTFactory>? CreatePSTFactory { get; }
         #endregion
         #region Exchange
-        public Func<MelveVia.Migrate.Migration.ExchangeWS.ExchangeWSFactory>? CreateExchangeWSFactory { get; }
+        public Func<mireza.Migration.ExchangeWS.ExchangeWSFactory>? CreateExchangeWSFactory { get; }
         #endregion
         #region IMAP
-        public Func<MelveVia.Migrate.Migration.Imap.ImapFactory>? CreateImapFactory { get; }
+        public Func<mireza.Migration.Imap.ImapFactory>? CreateImapFactory { get; }
         #endregion
         #region Google Mail
-        public Func<MelveVia.Migrate.Migration.Google.GoogleGSuiteFactory>? CreateGoogleGSuiteFactory { get; }
+        public Func<mireza.Migration.Google.GoogleGSuiteFactory>? CreateGoogleGSuiteFactory { get; }
         #endregion
         #region Dropbox
-        public Func<MelveVia.Migrate.Migration.Dropbox.DropboxFactory>? CreateDropboxFactory { get; }
+        public Func<mireza.Migration.Dropbox.DropboxFactory>? CreateDropboxFactory { get; }
         #endregion
         #region Box
-        public Func<MelveVia.Migrate.Migration.Box.BoxFactory>? CreateBoxFactory { get; }
+        public Func<mireza.Migration.Box.BoxFactory>? CreateBoxFactory { get; }
         #endregion
         #region OneDrive
-        public Func<MelveVia.Migrate.Migration.Microsoft.Factory.OneDriveFactory>? CreateOneDriveFactory { get; }
+        public Func<mireza.Migration.Microsoft.Factory.OneDriveFactory>? CreateOneDriveFactory { get; }
         #endregion
         #region Azure
-        public Func<MelveVia.Migrate.Migration.Azure.AzureFactory>? CreateAzureFactory { get; }
+        public Func<mireza.Migration.Azure.AzureFactory>? CreateAzureFactory { get; }
         #endregion
         #region Aws
-        public Func<MelveVia.Migrate.Migration.Amazon.AmazonDriveBaseFactory>? CreateAmazonDriveBaseFactory { get; }
+        public Func<mireza.Migration.Amazon.AmazonDriveBaseFactory>? CreateAmazonDriveBaseFactory { get; }
         #endregion
         #region SharePoint
-        public Func<MelveVia.Migrate.Migration.SharePoint.Common.Factory.SharePointOnPremisesADFactory>? CreateSharePointOnPremisesADFactory { get; }
-        public Func<MelveVia.Migrate.Migration.SharePoint.Common.Factory.SharePointOnPremisesFormsFactory>? CreateSharePointOnPremisesFormsFactory { get; }
+        public Func<mireza.Migration.SharePoint.Common.Factory.SharePointOnPremisesADFactory>? CreateSharePointOnPremisesADFactory { get; }
+        public Func<mireza.Migration.SharePoint.Common.Factory.SharePointOnPremisesFormsFactory>? CreateSharePointOnPremisesFormsFactory { get; }
         /// <summary>
         /// Builds the REST client from an existing forms factory, so a forms factory must be
         /// created first.
         /// </summary>
-        public Func<MelveVia.Migrate.Migration.SharePoint.Common.Factory.SharePointOnPremisesFormsFactory, MelveVia.Migrate.Migration.SharePoint.Rest.RestApi>? CreateRestApi { get; }
+        public Func<mireza.Migration.SharePoint.Common.Factory.SharePointOnPremisesFormsFactory, mireza.Migration.SharePoint.Rest.RestApi>? CreateRestApi { get; }
         #endregion
     }
 }

@@ -1,15 +1,15 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-using MelveVia.Migrate.Migration.ExchangeWS.PowerShell;
-using ObbeNo.DataAccess;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Domain.License;
-using ObbeNo.Localization;
+using mireza.Migration.Core.OAuth.MicrosoftGraph;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Migration.ExchangeWS.PowerShell;
+using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Domain.License;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService
+namespace PoweredBy.TestConnectionService
 {
     /// <summary>
     /// Bundles the shared services that every test connection receives through the factory. Each

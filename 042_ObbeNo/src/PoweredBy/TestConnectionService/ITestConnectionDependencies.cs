@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-using MelveVia.Migrate.Migration.ExchangeWS.PowerShell;
+using mireza.Migration.Core.OAuth.MicrosoftGraph;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Migration.ExchangeWS.PowerShell;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.ConfigurationManagment;

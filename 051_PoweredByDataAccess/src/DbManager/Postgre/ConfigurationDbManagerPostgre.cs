@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Database;
-using MelveVia.Migrate.Common.Exceptions;
+using mireza.Common;
+using mireza.Common.Database;
+using mireza.Common.Exceptions;
 
 using Dapper;
 

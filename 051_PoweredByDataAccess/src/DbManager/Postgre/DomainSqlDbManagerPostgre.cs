@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Database;
+using mireza.Common;
+using mireza.Common.Database;
 
 using Dapper;
 

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using Npgsql;
 using PoweredBy.DataAccess.DbManager.Interfaces;
@@ -112,7 +112,7 @@ namespace PoweredBy.DataAccess.DbManager.Postgre
 
             // Cached data sources for this database are invalidated only after all scripts have
             // run.
-            MelveVia.Migrate.Common.NpgsqlDataSourceCache.InvalidateDatabase(_connectionFactory.ConnectionString, databaseName);
+            mireza.Common.NpgsqlDataSourceCache.InvalidateDatabase(_connectionFactory.ConnectionString, databaseName);
 
             return wasDatabaseCreated;
         }

@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
 using PoweredBy.DataAccess.DbManager.Interfaces;
-using MelveVia.Migrate.Common.Exceptions;
+using mireza.Common.Exceptions;
 using System;
 using System.Data.SqlClient;
 using System.Linq;

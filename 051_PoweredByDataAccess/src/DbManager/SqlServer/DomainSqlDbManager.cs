@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.DataAccess.DbManager.SqlServer
 {

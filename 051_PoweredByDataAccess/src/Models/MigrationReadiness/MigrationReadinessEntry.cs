@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Linq;

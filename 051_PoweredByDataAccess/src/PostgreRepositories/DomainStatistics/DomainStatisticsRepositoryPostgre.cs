@@ -1,6 +1,6 @@
 using Dapper;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using Npgsql;
 using PoweredBy.DataAccess.Models.DomainStatistics;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 
 namespace PoweredBy.DataAccess.Repositories.DomainStatistics

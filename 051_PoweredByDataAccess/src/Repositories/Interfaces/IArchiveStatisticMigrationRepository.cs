@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;

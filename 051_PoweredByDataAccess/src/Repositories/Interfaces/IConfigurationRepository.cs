@@ -1,5 +1,5 @@
 using System.Data;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 

@@ -1,5 +1,5 @@
 using PoweredBy.DataAccess.Models.DomainStatistics;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.DataAccess.Repositories.Interfaces;
 

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Migration.Core.Enums;
 using PoweredBy.DataAccess.Models;
 
 namespace PoweredBy.DataAccess.Repositories.Interfaces;

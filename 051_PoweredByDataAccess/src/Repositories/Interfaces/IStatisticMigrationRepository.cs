@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.ParallelMigration;
+using mireza.Migration.Core;
+using mireza.Migration.Core.ParallelMigration;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Models.DomainStatistics;
-using MelveVia.Migrate.Migration.Core.MigrationStats;
+using mireza.Migration.Core.MigrationStats;
 
 namespace PoweredBy.DataAccess.Repositories.Interfaces
 {

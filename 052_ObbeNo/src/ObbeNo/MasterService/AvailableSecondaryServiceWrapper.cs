@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Clients.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
 	/// <summary>
 	/// A view of one available secondary worker. Everything except the process worker count reads

@@ -1,8 +1,8 @@
 using NLog;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories;
-using ObbeNo.Domain.Flamingo;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories;
+using PoweredBy.Domain.Flamingo;
+using PoweredBy.MigrationInterface.NServiceBus;
 using System;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using static mireza.Common.ThrowIf;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Registry-backed master lease: the master refreshes its shared record's timestamp on a fixed

@@ -1,4 +1,4 @@
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Checks and records which master instance is running.

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.MasterService;
+namespace PoweredBy.MasterService;
 
 /// <summary>
 /// Starts and stops aggregator processes per migration; disposing releases them.

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface.Grpc;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface.Grpc;
 
-namespace ObbeNo.MasterService;
+namespace PoweredBy.MasterService;
 
 /// <summary>
 /// Places migrations on secondary services and forwards item-level commands to them. Its state can

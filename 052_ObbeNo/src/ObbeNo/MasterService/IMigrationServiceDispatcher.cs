@@ -6,9 +6,9 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Protos.ServiceModel;
 using NLog;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Responsible for tracking and dispatching commands / enumerations to the slace migration services

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using mireza.Migration.Core;
+using PoweredBy.Common.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Contract for the coordinator's side of running migrations: queueing, handing items to

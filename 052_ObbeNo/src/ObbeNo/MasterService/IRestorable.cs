@@ -1,4 +1,4 @@
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Lets a component write its in-memory state out as a string and later load it back from that

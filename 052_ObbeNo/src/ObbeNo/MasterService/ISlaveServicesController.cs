@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Models;
-using ObbeNo.MasterService.Models;
+using PoweredBy.MasterService.Models;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Tracks the secondary worker services, builds clients for them and reports their loss, stop

@@ -7,27 +7,27 @@ using mireza.Migration.Core.EnvironmentScan;
 using mireza.Migration.Report;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Common.Extensions;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.Notification;
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess.DbManger;
-using ObbeNo.Domain.Localization;
-using ObbeNo.MasterService.Dependencies;
-using ObbeNo.MasterService.Events;
-using ObbeNo.MasterService.Utils;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.Common.Extensions;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.Notification;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess.DbManger;
+using PoweredBy.Domain.Localization;
+using PoweredBy.MasterService.Dependencies;
+using PoweredBy.MasterService.Events;
+using PoweredBy.MasterService.Utils;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.MigrationInterface.NServiceBus;
 using System.Threading;
 using System.Threading.Tasks;
 using mireza.Common;
-using ObbeNo.MigrationService.Common;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.Domain.CoExistence;
-using ObbeNo.Domain.ConfigurationManagment;
+using PoweredBy.MigrationService.Common;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Domain.CoExistence;
+using PoweredBy.Domain.ConfigurationManagment;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Coordinates migrations on the master: holds a FIFO queue of serialized start requests, hands
@@ -706,7 +706,7 @@ namespace ObbeNo.MasterService
                     // it stay queued, and the ones after it are dropped.
                     foreach (var applicationName in migrationQueue)
                     {
-                        var getNewMigrationData = ObbeNo.Domain.ConfigurationManagment.ConfigurationPreprocessor.TransformDataOut(this._masterServiceDependencies.MigrationProcessInternalRepository.Get(applicationName).MigrationData, applicationName);
+                        var getNewMigrationData = PoweredBy.Domain.ConfigurationManagment.ConfigurationPreprocessor.TransformDataOut(this._masterServiceDependencies.MigrationProcessInternalRepository.Get(applicationName).MigrationData, applicationName);
                         this._migrationQueue.Add(new QueueItem(getNewMigrationData, applicationName));
                     }
                 }
@@ -730,7 +730,7 @@ namespace ObbeNo.MasterService
             {
                 // Any failure marks the migration as error here and rethrows, so callers should
                 // also handle the exception.
-                StartMigrationData startMigrationData = ObbeNo.Domain.ConfigurationManagment.ConfigurationPreprocessor.TransformOut(this._masterServiceDependencies.MigrationProcessInternalRepository.Get(request.MigrationId).MigrationData, request.MigrationId);
+                StartMigrationData startMigrationData = PoweredBy.Domain.ConfigurationManagment.ConfigurationPreprocessor.TransformOut(this._masterServiceDependencies.MigrationProcessInternalRepository.Get(request.MigrationId).MigrationData, request.MigrationId);
                 log.Debug($"TransformOutStartMigrationRequestData returned for migrationId {request.MigrationId}");
                 return startMigrationData;
             }
@@ -816,7 +816,7 @@ namespace ObbeNo.MasterService
                         // TransformOut runs before the try block. If it throws, the item stays at
                         // index 0 and the outer catch ends this pass, so the same item is tried
                         // again on every scan.
-                        var requestData = ObbeNo.Domain.ConfigurationManagment.ConfigurationPreprocessor.TransformOut(queueItem.GetMigrationData(), queueItem.GetConfigurationId());
+                        var requestData = PoweredBy.Domain.ConfigurationManagment.ConfigurationPreprocessor.TransformOut(queueItem.GetMigrationData(), queueItem.GetConfigurationId());
                         try
                         {
                             // The item leaves the queue before StartMigration, so a failed start
@@ -875,7 +875,7 @@ namespace ObbeNo.MasterService
         }
 
         #region Environment Scan
-        public void StartEnvironmentScan(ObbeNo.MigrationInterface.NServiceBus.EnvironmentScanRequest request)
+        public void StartEnvironmentScan(PoweredBy.MigrationInterface.NServiceBus.EnvironmentScanRequest request)
         {
             try
             {

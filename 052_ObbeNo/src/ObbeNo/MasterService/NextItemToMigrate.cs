@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
   /// <summary>
   /// An ItemToMigrate plus a flag telling the worker whether to restart.

@@ -9,12 +9,12 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Common.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.MasterService.Events;
-using ObbeNo.MigrationService.Common.Utils;
+using PoweredBy.Common.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.MasterService.Events;
+using PoweredBy.MigrationService.Common.Utils;
 
-namespace ObbeNo.MasterService;
+namespace PoweredBy.MasterService;
 
 /// <summary>
 /// Keeps each migration's overall state in memory, publishes every state change, and saves to and

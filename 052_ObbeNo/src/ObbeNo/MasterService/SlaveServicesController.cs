@@ -3,16 +3,16 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Extensions.Options;
 using NLog;
-using ObbeNo.Common.Extensions;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Extensions;
-using ObbeNo.MasterService.Models;
-using ObbeNo.MasterService.ServiceSettings;
-using ObbeNo.MigrationInterface.Grpc;
-using ObbeNo.MigrationService.Common.Utils;
+using PoweredBy.Common.Extensions;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Extensions;
+using PoweredBy.MasterService.Models;
+using PoweredBy.MasterService.ServiceSettings;
+using PoweredBy.MigrationInterface.Grpc;
+using PoweredBy.MigrationService.Common.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Manager for the slave migration services that run in other servers

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.MasterService
+namespace PoweredBy.MasterService
 {
     /// <summary>
     /// Event data that names the slave service whose session changed; the id is null until set.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using NLog;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
@@ -17,7 +17,7 @@ namespace PoweredBy.MasterService
         /// archive is marked done only when both moves succeed; otherwise a warning is logged and
         /// the rows stay eligible for another pass.
         /// </summary>
-        public static void ArchiveItemResultsFromProjectDb(MelveVia.Migrate.Migration.Core.Configuration configuration, int archiveId, string applicationName, IArchiveStatisticMigrationRepository repository)
+        public static void ArchiveItemResultsFromProjectDb(mireza.Migration.Core.Configuration configuration, int archiveId, string applicationName, IArchiveStatisticMigrationRepository repository)
         {
             var filter = new Dictionary<string, object> { [nameof(ItemResult.ApplicationName)] = applicationName };
             // Both moves always run, even when the first fails, so one failing table does not hold

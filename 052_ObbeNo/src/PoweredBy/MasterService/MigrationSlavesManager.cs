@@ -11,14 +11,14 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Proto.Common;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.FailedItems;
-using MelveVia.Migrate.Migration.Core.InternalObjects;
-using MelveVia.Migrate.Migration.Core.LinkParser;
-using MelveVia.Migrate.Migration.ExchangeWS.Export;
-using MelveVia.Migrate.Migration.ExchangeWS.Import;
-using MelveVia.Migrate.Migration.MigrationProcess.Powershell;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.FailedItems;
+using mireza.Migration.Core.InternalObjects;
+using mireza.Migration.Core.LinkParser;
+using mireza.Migration.ExchangeWS.Export;
+using mireza.Migration.ExchangeWS.Import;
+using mireza.Migration.MigrationProcess.Powershell;
 using Microsoft.Extensions.Options;
 using NLog;
 using PoweredBy.Common;
@@ -34,7 +34,7 @@ using PoweredBy.MasterService.Utils;
 using PoweredBy.MigrationInterface.Grpc;
 using PoweredBy.MigrationInterface.Models;
 using Newtonsoft.Json;
-using MigrationState = MelveVia.Migrate.Migration.Core.MigrationState;
+using MigrationState = mireza.Migration.Core.MigrationState;
 
 namespace PoweredBy.MasterService
 {

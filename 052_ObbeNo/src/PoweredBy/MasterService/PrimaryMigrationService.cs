@@ -6,11 +6,11 @@ namespace PoweredBy.MasterService
     using MelveVia.Grpc.Common.Models.Enums;
     using MelveVia.Grpc.Common.OutgoingMessages;
     using MelveVia.Grpc.MessageQueue;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.DataModel;
-    using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-    using MelveVia.Migrate.Migration.Report;
+    using mireza.Common;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.DataModel;
+    using mireza.Migration.Core.OAuth.MicrosoftGraph;
+    using mireza.Migration.Report;
     using Microsoft.Extensions.Options;
     using NLog;
     using Newtonsoft.Json;
@@ -126,7 +126,7 @@ namespace PoweredBy.MasterService
         {
             // This argument is checked for null but not stored, because it is used only for the
             // reset at the end of the constructor.
-            MelveVia.Migrate.Common.ThrowIf.Argument.IsNull(officeCoExistenceUtils, nameof(officeCoExistenceUtils));
+            mireza.Common.ThrowIf.Argument.IsNull(officeCoExistenceUtils, nameof(officeCoExistenceUtils));
             this.dependencies = dependencies ?? throw new ArgumentNullException(nameof(dependencies));
             this.statisticsSqlDbManager = domainStatisticsSqlDbManager ?? throw new ArgumentNullException(nameof(domainStatisticsSqlDbManager));
             this.migrationReadinessScanService = migrationReadinessScanService ?? throw new ArgumentNullException(nameof(migrationReadinessScanService));

@@ -14,7 +14,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.MasterService
 {

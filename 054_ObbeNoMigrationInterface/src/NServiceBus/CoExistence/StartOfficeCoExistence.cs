@@ -1,7 +1,7 @@
 using NServiceBus;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.CoExistence
+namespace PoweredBy.MigrationInterface.NServiceBus.CoExistence
 {
     /// <summary>
     /// Command to start Office coexistence for a configuration, with an option to clean up

@@ -1,7 +1,7 @@
 using NServiceBus;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.CoExistence
+namespace PoweredBy.MigrationInterface.NServiceBus.CoExistence
 {
     /// <summary>
     /// Command to stop Office coexistence for the given configuration.

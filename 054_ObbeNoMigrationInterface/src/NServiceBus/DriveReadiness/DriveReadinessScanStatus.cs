@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.DriveReadiness
 {
     public class DriveReadinessScanStatus
     {

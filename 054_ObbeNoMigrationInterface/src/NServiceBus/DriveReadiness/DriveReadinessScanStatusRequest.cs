@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.DriveReadiness
 {
     public class DriveReadinessScanStatusRequest : global::NServiceBus.IMessage
     {

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.DriveReadiness
 {
     public class DriveReadinessScanStatusResponse : ResponseContainer<DriveReadinessScanStatus>
     {

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Converters;
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.DriveReadiness
 {
     [JsonConverter(typeof(StringEnumConverter))]
     public enum DriveReadinessScanExecutionStatus

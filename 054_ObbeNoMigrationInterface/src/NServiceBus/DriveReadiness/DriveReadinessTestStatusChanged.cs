@@ -2,7 +2,7 @@ using mireza.Common;
 using Newtonsoft.Json;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.DriveReadiness
 {
     public class DriveReadinessTestStatusChanged : global::NServiceBus.IEvent, IEquatable<DriveReadinessTestStatusChanged>
     {

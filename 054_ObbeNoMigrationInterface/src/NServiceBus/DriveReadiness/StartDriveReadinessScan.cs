@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.DriveReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.DriveReadiness
 {
     public class StartDriveReadinessScan : global::NServiceBus.ICommand
     {

@@ -1,7 +1,7 @@
 using NServiceBus;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     /// <summary>
     /// Published once an archived project has been deleted.

@@ -1,7 +1,7 @@
 using NServiceBus;
 using System;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     /// <summary>
     /// Event asking for deletion of an archived project on behalf of the given user and customer.

@@ -2,7 +2,7 @@ using NServiceBus;
 using System;
 using mireza.Migration.Core.EnvironmentScan;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     /// <summary>
     /// Published when the environment scan of a configuration changes state.

@@ -1,14 +1,14 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using System;
     using NLog;
     using global::NServiceBus;
-    using ObbeNo.Common.Models;
-    using ObbeNo.Common.Utils;
-    using ObbeNo.MigrationInterface.Events;
-    using ObbeNo.MigrationInterface.Models;
-    using ObbeNo.MigrationInterface.NServiceBus.PowerShell;
-    using ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness;
+    using PoweredBy.Common.Models;
+    using PoweredBy.Common.Utils;
+    using PoweredBy.MigrationInterface.Events;
+    using PoweredBy.MigrationInterface.Models;
+    using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
+    using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
 
     /// <summary>
     /// Publishes worker and coordinator messages on the bus; every publish goes through

@@ -1,7 +1,7 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using global::NServiceBus;
-    using ObbeNo.Common.Models;
+    using PoweredBy.Common.Models;
 
     /// <summary>
     /// Has no parameterless constructor; the state is set through the constructor.

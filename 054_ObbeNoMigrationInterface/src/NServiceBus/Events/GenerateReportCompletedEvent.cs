@@ -1,8 +1,8 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using System;
     using global::NServiceBus;
-    using ObbeNo.Common.Models;
+    using PoweredBy.Common.Models;
 
     /// <summary>
     /// GeneratedOn is nullable, so receivers must handle a missing generation time.

@@ -1,8 +1,8 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using System;
     using global::NServiceBus;
-    using ObbeNo.Common.Notification;
+    using PoweredBy.Common.Notification;
 
     public class NewNotificationEvent : NewNotificationInfo, IEvent
     {

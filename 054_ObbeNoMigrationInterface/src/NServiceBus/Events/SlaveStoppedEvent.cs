@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.Events
+namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using System;
     using global::NServiceBus;

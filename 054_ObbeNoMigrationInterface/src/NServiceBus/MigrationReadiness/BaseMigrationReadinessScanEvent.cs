@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness
 {
     using System;
     using Newtonsoft.Json;

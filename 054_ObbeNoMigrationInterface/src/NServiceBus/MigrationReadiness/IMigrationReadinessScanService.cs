@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
-using ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness;
+using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
 
-namespace ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness
+namespace PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness
 {
     public interface IMigrationReadinessScanService
     {

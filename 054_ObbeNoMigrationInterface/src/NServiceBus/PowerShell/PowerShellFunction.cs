@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationInterface.NServiceBus.PowerShell
+namespace PoweredBy.MigrationInterface.NServiceBus.PowerShell
 {
     using System;
     using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.MigrationInterface
 {

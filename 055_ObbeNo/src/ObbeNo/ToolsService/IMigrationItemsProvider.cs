@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Threading;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.ToolsService;
+namespace PoweredBy.ToolsService;
 
 public interface IMigrationItemsProvider
 {

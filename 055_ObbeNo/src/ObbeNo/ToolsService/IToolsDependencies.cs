@@ -1,17 +1,17 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.PowerShell;
-using ObbeNo.DataAccess.DbManager.Interfaces;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Domain.Services;
-using ObbeNo.MigrationService.Common;
-using ObbeNo.MigrationService.Common.Dependencies;
+using mireza.Common.Mappers;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Migration.Core;
+using mireza.Migration.PowerShell;
+using PoweredBy.DataAccess.DbManager.Interfaces;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Domain.Services;
+using PoweredBy.MigrationService.Common;
+using PoweredBy.MigrationService.Common.Dependencies;
 
-namespace ObbeNo.ToolsService;
+namespace PoweredBy.ToolsService;
 
 /// <summary>
 /// Single bundle of everything the tools service needs, so a service takes one injected object

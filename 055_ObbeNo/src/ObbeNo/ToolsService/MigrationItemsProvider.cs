@@ -3,32 +3,32 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using NLog;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Box;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.Groups;
-using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Migration.Core.PowerShell;
-using MelveVia.Migrate.Migration.Core.SqlDatabase;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-using MelveVia.Migrate.Migration.Core.Storage;
-using MelveVia.Migrate.Migration.Dropbox.Services;
-using MelveVia.Migrate.Migration.ExchangeWS;
-using MelveVia.Migrate.Migration.Google;
-using MelveVia.Migrate.Migration.Google.CloudStorage;
-using MelveVia.Migrate.Migration.Imap;
-using MelveVia.Migrate.Migration.Microsoft.Interfaces;
-using MelveVia.Migrate.Migration.PowerShell;
-using MelveVia.Migrate.Migration.SharePoint;
-using MelveVia.Migrate.Migration.SharePoint.Common;
-using MelveVia.Migrate.Migration.Zimbra;
-using ObbeNo.Common.Logging;
-using ObbeNo.Common.Utils;
-using MelveVia.Migrate.Migration.Amazon;
-using MelveVia.Migrate.Migration.Azure;
+using mireza.Common;
+using mireza.Migration.Box;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Core.Groups;
+using mireza.Migration.Core.Interfaces;
+using mireza.Migration.Core.PowerShell;
+using mireza.Migration.Core.SqlDatabase;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Migration.Core.Storage;
+using mireza.Migration.Dropbox.Services;
+using mireza.Migration.ExchangeWS;
+using mireza.Migration.Google;
+using mireza.Migration.Google.CloudStorage;
+using mireza.Migration.Imap;
+using mireza.Migration.Microsoft.Interfaces;
+using mireza.Migration.PowerShell;
+using mireza.Migration.SharePoint;
+using mireza.Migration.SharePoint.Common;
+using mireza.Migration.Zimbra;
+using PoweredBy.Common.Logging;
+using PoweredBy.Common.Utils;
+using mireza.Migration.Amazon;
+using mireza.Migration.Azure;
 
-namespace ObbeNo.ToolsService
+namespace PoweredBy.ToolsService
 {
     public class MigrationItemsProvider : IMigrationItemsProvider
     {

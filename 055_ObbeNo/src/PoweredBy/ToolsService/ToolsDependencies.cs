@@ -1,9 +1,9 @@
 using System;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-using MelveVia.Migrate.Migration.PowerShell;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Migration.PowerShell;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.DbManager.Interfaces;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -4,12 +4,12 @@ using PoweredBy.Domain.CloudStorageLogs;
 using PoweredBy.Domain.Helpers;
 using PoweredBy.Migration.Core.MigrationService;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.InternalObjects;
-using MelveVia.Migrate.Migration.Core.Utils;
-using MelveVia.Migrate.Migration.MigrationProcess.Powershell;
-using MelveVia.Migrate.Migration.PowerShell;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.InternalObjects;
+using mireza.Migration.Core.Utils;
+using mireza.Migration.MigrationProcess.Powershell;
+using mireza.Migration.PowerShell;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
 using NLog;
@@ -28,7 +28,7 @@ using PoweredBy.MigrationService.Common.Dependencies;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Transactions;
-using MelveVia.Migrate.Migration.Core.Services;
+using mireza.Migration.Core.Services;
 using PoweredBy.Common;
 using PoweredBy.Common.Utils;
 using NotificationType = PoweredBy.Common.Notification.NotificationType;
@@ -520,7 +520,7 @@ public class ToolsService : IToolsService
             {
                 Configuration = configuration,
                 Script = data.Script,
-                ReplacementVars = configuration != null ? MelveVia.Migrate.Migration.Core.PsReplacementVariables.GetReplacementVariables(configuration) : [],
+                ReplacementVars = configuration != null ? mireza.Migration.Core.PsReplacementVariables.GetReplacementVariables(configuration) : [],
                 Step = data.Step,
                 ThrowException = data.ThrowException,
                 CheckUsersOnly = data.CheckUsersOnly,

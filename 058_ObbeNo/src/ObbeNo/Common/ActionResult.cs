@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Common
+namespace PoweredBy.Common
 {
     [Serializable]
     public class ActionResult

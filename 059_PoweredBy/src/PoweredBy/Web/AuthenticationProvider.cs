@@ -1,6 +1,6 @@
 using System;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common.ThrowIf;
+using mireza.Common.ThrowIf;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Localization;

@@ -29,8 +29,8 @@ namespace PoweredBy.Web
     using System.Web.Http.Dependencies;
     using System.Web.Mvc;
     using System.Web.Routing;
-    using MelveVia.Migrate.Common.DI;
-    using MelveVia.Migrate.Common;
+    using mireza.Common.DI;
+    using mireza.Common;
     using ILifetimeScope = Autofac.ILifetimeScope;
 
     public class MvcApplication : System.Web.HttpApplication

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using Microsoft.Extensions.DependencyInjection;
 using PoweredBy.Common.Mappers;
 using PoweredBy.DataAccess.Models;
@@ -8,14 +8,14 @@ using PoweredBy.Domain.Connections.ParameterModels;
 using PoweredBy.Domain.Mappers;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Models.Statistics;
-using MelveVia.Migrate.Migration.Report.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.GoogleDrive;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Dropbox;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Migration.Report.EnvironmentScan;
+using mireza.Migration.Core;
+using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
+using mireza.Migration.Core.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan.Dropbox;
+using mireza.Migration.Core.EnvironmentScan.SharePoint;
+using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
+using mireza.Migration.Core.TotalStats;
 
 namespace PoweredBy.Domain
 {

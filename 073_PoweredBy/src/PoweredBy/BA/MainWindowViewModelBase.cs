@@ -4,7 +4,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.BA.Core.Validators;
 using PoweredBy.BA.Enums;
 using PoweredBy.BA.Helpers;

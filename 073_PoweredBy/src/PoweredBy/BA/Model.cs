@@ -1,6 +1,6 @@
 using System.Text;
 using System.Text.RegularExpressions;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.BA.Enums;
 using WixToolset.BootstrapperApplicationApi;
 

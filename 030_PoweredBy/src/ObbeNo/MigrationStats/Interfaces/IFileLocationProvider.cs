@@ -1,6 +1,6 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MigrationStats.Interfaces
+namespace PoweredBy.MigrationStats.Interfaces
 {
     /// <summary>
     /// Resolves where a domain's migration statistics file lives.

@@ -1,6 +1,6 @@
 using System.Configuration;
 
-namespace ObbeNo.SlaveService.CloudStorageLogs
+namespace PoweredBy.SlaveService.CloudStorageLogs
 {
     // Configuration section that sets up the cloud storage bucket service.
     public class CloudStorageConfiguration : ConfigurationSection

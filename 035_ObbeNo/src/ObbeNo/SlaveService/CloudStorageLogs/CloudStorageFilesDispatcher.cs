@@ -2,23 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using ObbeNo.DataAccess;
+using PoweredBy.DataAccess;
 using NLog;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
 
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Google;
-using ObbeNo.Domain;
-using ObbeNo.Domain.ConfigurationManagment;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Google;
+using PoweredBy.Domain;
+using PoweredBy.Domain.ConfigurationManagment;
 using System.Threading.Tasks;
 using Path = Pri.LongPath.Path;
 using File = Pri.LongPath.File;
 using FileInfo = Pri.LongPath.FileInfo;
 
-namespace ObbeNo.SlaveService.CloudStorageLogs
+namespace PoweredBy.SlaveService.CloudStorageLogs
 {
     /// <summary>
     /// Uploads zipped configuration, service logs and migration trace files to the configured

@@ -2,11 +2,11 @@ using Newtonsoft.Json;
 
 using NLog;
 
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess.Repositories;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess.Repositories;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
 using Pri.LongPath;
 
 using System;
@@ -16,11 +16,11 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 using Polly;
 
-namespace ObbeNo.SlaveService.CloudStorageLogs
+namespace PoweredBy.SlaveService.CloudStorageLogs
 {
     public class CloudStorageTraceFilesWatcher : ICloudStorageTraceFilesWatcher, IDisposable
     {

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
 using NServiceBus;
 using NLog;
-using ObbeNo.MigrationInterface.NServiceBus;
-using ObbeNo.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus;
+using PoweredBy.MigrationInterface;
 
-namespace ObbeNo.SlaveService.NServiceBus
+namespace PoweredBy.SlaveService.NServiceBus
 {
     /// <summary>
     /// Each handler only queues the service call on the thread pool and returns at once, so the

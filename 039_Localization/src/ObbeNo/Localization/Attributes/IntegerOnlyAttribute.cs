@@ -1,6 +1,6 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
 	/// <summary>
 	/// Marker attribute that carries no data. Any meaning it has comes from code that checks for it

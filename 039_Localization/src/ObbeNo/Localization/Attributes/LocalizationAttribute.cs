@@ -1,8 +1,8 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System;
 using System.ComponentModel;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// Allowed only on properties and fields. The displayed name is resolved through Localizer

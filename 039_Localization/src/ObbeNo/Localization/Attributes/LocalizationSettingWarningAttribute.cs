@@ -1,6 +1,6 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// Adds a third key that points at a warning text for a setting. Only the key is stored here;

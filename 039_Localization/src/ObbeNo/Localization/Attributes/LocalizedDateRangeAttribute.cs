@@ -1,8 +1,8 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// Checks that the decorated start date is not later than the date in the property named by

@@ -1,8 +1,8 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// Range check whose error text comes from the Validation resources.

@@ -1,7 +1,7 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// Pattern check that shows InvalidFormat unless another resource name from Validation is

@@ -1,7 +1,7 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// Required check that uses the localized ValueRequired message. Null, empty and

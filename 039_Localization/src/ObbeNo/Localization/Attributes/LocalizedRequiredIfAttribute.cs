@@ -1,8 +1,8 @@
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Localization.Attributes
+namespace PoweredBy.Localization.Attributes
 {
     /// <summary>
     /// The value is required only when another property on the same object matches a condition.

@@ -1,9 +1,9 @@
 using System;
 using NServiceBus;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus;
 
-namespace ObbeNo.TestConnectionService.NServiceBus
+namespace PoweredBy.TestConnectionService.NServiceBus
 {
     /// <summary>
     /// Handles start, poll and stop requests for connection tests; start and poll answer with a

@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Amazon;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization;
+using mireza.Migration.Amazon;
+using mireza.Migration.Core;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 /// <summary>
 /// Same check as the export variant, with the storage service built for the import direction.
 /// </summary>

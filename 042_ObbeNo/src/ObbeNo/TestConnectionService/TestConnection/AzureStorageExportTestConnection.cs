@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Azure;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization;
+using mireza.Migration.Azure;
+using mireza.Migration.Core;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 /// <summary>
 /// Checks an Azure storage connection for export; one critical step.
 /// </summary>

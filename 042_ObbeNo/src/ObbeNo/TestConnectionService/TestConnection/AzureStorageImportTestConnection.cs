@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization;
+using mireza.Migration.Core;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 /// <summary>
 /// Import counterpart of the Azure export check, passing false for the direction.
 /// </summary>
@@ -17,7 +17,7 @@ public class AzureStorageImportTestConnection : BaseTestConnection
     protected override IList<TestAction> GetActions(Configuration configuration, Guid configurationId)
     {
         // Fully qualified because this file has no using for the Azure namespace.
-        var service = new MelveVia.Migrate.Migration.Azure.AzureCloudStorageService(configuration, false);
+        var service = new mireza.Migration.Azure.AzureCloudStorageService(configuration, false);
         var actions = new List<TestAction>
         {
             CreateAction(

@@ -1,12 +1,12 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System;
 using System.Linq;
 using System.Threading;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Holds the shared result that steps write to and callers poll; every access to it is locked.

@@ -1,12 +1,12 @@
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using NLog;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Runs the redis check, then the licence check, then the subclass actions, on one background

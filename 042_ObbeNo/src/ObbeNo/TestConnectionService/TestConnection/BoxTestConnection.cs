@@ -1,8 +1,8 @@
-using ObbeNo.Localization;
-using MelveVia.Migrate.Migration.Box;
-using MelveVia.Migrate.Migration.Core;
+using PoweredBy.Localization;
+using mireza.Migration.Box;
+using mireza.Migration.Core;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Checks a Box source: initialisation, users, then folder and file read, all critical.

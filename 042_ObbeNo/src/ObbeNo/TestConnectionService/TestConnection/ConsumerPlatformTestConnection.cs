@@ -4,7 +4,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Google;
 using mireza.Migration.Imap;
 
-namespace ObbeNo.TestConnectionService.TestConnection
+namespace PoweredBy.TestConnectionService.TestConnection
 {
     /// <summary>
     /// Connection test for consumer mail sources; the title follows the constructor's platform, the

@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Dropbox.Export;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Dropbox.Export;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Checks a Dropbox export source; a positive connection id switches the configuration to

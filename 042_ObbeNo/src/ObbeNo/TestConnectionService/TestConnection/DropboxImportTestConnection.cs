@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using mireza.Migration.Core;
 using mireza.Migration.Dropbox;
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection
+namespace PoweredBy.TestConnectionService.TestConnection
 {
     public class DropboxImportTestConnection : BaseTestConnection
     {

@@ -1,8 +1,8 @@
-namespace ObbeNo.TestConnectionService.TestConnection {
+namespace PoweredBy.TestConnectionService.TestConnection {
   using System;
   using System.Collections.Generic;
   using mireza.Migration.Core;
-  using ObbeNo.Localization.Resources;
+  using PoweredBy.Localization.Resources;
 
   /// <summary>
   /// Dropbox source check shown under the localized Dropbox display name.

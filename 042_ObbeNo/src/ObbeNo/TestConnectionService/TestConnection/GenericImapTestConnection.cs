@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Imap;
-using ObbeNo.Localization;
+using mireza.Migration.Core;
+using mireza.Migration.Imap;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// One non-critical step, so its failure never stops anything.

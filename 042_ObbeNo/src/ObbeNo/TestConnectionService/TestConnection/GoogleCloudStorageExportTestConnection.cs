@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Google.CloudStorage;
-using ObbeNo.Localization;
+using mireza.Migration.Core;
+using mireza.Migration.Google.CloudStorage;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Checks Google Cloud Storage for export after clearing cached tokens.

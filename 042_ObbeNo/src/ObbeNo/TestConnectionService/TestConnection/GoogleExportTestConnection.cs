@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Google;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization;
+using mireza.Migration.Google;
+using mireza.Migration.Core;
+using PoweredBy.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
 /// Checks a Google workspace source service by service; none of the listed steps is critical.

@@ -5,7 +5,7 @@ using Data.Resources;
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.TestConnectionService.TestConnection
+namespace PoweredBy.TestConnectionService.TestConnection
 {
 	public class Office365MfaTestConnection
 	{

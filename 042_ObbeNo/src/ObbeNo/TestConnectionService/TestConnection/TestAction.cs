@@ -1,4 +1,4 @@
-namespace ObbeNo.TestConnectionService.TestConnection
+namespace PoweredBy.TestConnectionService.TestConnection
 {
     using System;
 

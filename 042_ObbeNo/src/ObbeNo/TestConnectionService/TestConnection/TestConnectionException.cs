@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models.Enums;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 [Serializable]
 public class TestConnectionException : Exception

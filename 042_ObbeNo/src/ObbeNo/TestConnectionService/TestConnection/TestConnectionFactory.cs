@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 public class TestConnectionFactory
 {

@@ -1,8 +1,8 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Zimbra;
+using mireza.Migration.Zimbra;
 using MelveVia.Grpc.Common.Models.Localization;
 
-namespace ObbeNo.TestConnectionService.TestConnection;
+namespace PoweredBy.TestConnectionService.TestConnection;
 
 public class ZimbraTestConnection : BaseTestConnection
 {
@@ -20,7 +20,7 @@ public class ZimbraTestConnection : BaseTestConnection
     /// Runs the admin check first, then the delegated SOAP and REST mailbox checks. All three share
     /// the same configuration.
     /// </summary>
-    protected override IList<TestAction> GetActions(MelveVia.Migrate.Migration.Core.Configuration configuration, Guid configurationId)
+    protected override IList<TestAction> GetActions(mireza.Migration.Core.Configuration configuration, Guid configurationId)
     {
         return new List<TestAction>
         {

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Google;
-using MelveVia.Migrate.Migration.Google.CloudStorage;
+using mireza.Migration.Core;
+using mireza.Migration.Google;
+using mireza.Migration.Google.CloudStorage;
 using System;
 using System.Collections.Generic;
 using System.Text;

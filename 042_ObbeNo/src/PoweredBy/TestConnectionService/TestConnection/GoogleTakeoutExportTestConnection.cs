@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Google.CloudStorage;
+using mireza.Migration.Core;
+using mireza.Migration.Google.CloudStorage;
 using System;
 using System.Collections.Generic;
 

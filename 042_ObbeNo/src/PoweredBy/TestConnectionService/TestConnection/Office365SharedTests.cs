@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Microsoft;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Microsoft;
 using System;
 using System.Linq;
 using static NLog.Logger;

@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Oracle.Communications;
+using mireza.Migration.Core;
+using mireza.Migration.Oracle.Communications;
 
 namespace PoweredBy.TestConnectionService.TestConnection;
 

@@ -1,6 +1,6 @@
 using NLog;
 using NLog.Targets;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain;
 
 namespace PoweredBy.MigrationService.Common

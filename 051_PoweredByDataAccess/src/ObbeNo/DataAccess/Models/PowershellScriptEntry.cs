@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.DataAccess.Models
+namespace PoweredBy.DataAccess.Models
 {
     /// <summary>
     /// Maps rows returned by the script procedures; property names must match the result columns.

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.Common.Models;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using PoweredBy.Common.Models;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 
-namespace ObbeNo.DataAccess.Repositories
+namespace PoweredBy.DataAccess.Repositories
 {
     public class PowershellScriptRepository : BaseQueryRepository, IPowershellScriptRepository
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Dapper;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.Common.Models;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.DataAccess.Repositories
+namespace PoweredBy.DataAccess.Repositories
 {
 	public class UserViewedPagesRepository : BaseRepository<UserViewedPageEntry>, IUserViewedPagesRepository
 	{

@@ -1,7 +1,7 @@
-namespace ObbeNo.MasterService.CoExistence
+namespace PoweredBy.MasterService.CoExistence
 {
     using global::NServiceBus;
-    using ObbeNo.MigrationInterface.NServiceBus.CoExistence;
+    using PoweredBy.MigrationInterface.NServiceBus.CoExistence;
 
     /// <summary>Interface into Office CoExistence service library.</summary>
     public interface IOfficeCoExistenceService

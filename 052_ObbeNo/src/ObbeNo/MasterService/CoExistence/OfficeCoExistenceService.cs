@@ -1,24 +1,24 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.LicenseV2;
-using MelveVia.Migrate.Migration.PowerShell;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
+using mireza.Migration.PowerShell;
 using NLog;
-using ObbeNo.Common.Enums;
-using ObbeNo.Common.Models.CoExistence;
-using ObbeNo.Common.Notification;
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Models.OfficeCoExistence;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.CoExistence;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Domain.Models.CoExistence;
-using ObbeNo.Localization;
+using PoweredBy.Common.Enums;
+using PoweredBy.Common.Models.CoExistence;
+using PoweredBy.Common.Notification;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Models.OfficeCoExistence;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.CoExistence;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Models.CoExistence;
+using PoweredBy.Localization;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -28,7 +28,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MasterService.CoExistence
+namespace PoweredBy.MasterService.CoExistence
 {
     public partial class OfficeCoExistenceService : IOfficeCoExistenceService
     {
@@ -390,7 +390,7 @@ namespace ObbeNo.MasterService.CoExistence
                 e.CancellationTokenSource.Token.ThrowIfCancellationRequested();
 
                 // Only items exported as users become contacts; other item types are ignored.
-                var migrationItems = _migrationItemRepository.GetByConfigurationId(e.ConfigurationId).Where(item => item.ExportType == MelveVia.Migrate.Migration.Core.UserType.User).ToList();
+                var migrationItems = _migrationItemRepository.GetByConfigurationId(e.ConfigurationId).Where(item => item.ExportType == mireza.Migration.Core.UserType.User).ToList();
 
                 // With no user items there is nothing to clean. The notification is set first so
                 // it survives the generic failure that follows.

@@ -1,18 +1,18 @@
 using MelveVia.Grpc.Common.Interfaces;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.MasterService.EmailNotifications;
-using ObbeNo.MasterService.Events;
-using ObbeNo.MasterService.MigrationHistory;
-using ObbeNo.MasterService.ScheduleMigration;
-using ObbeNo.MasterService.Utils;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationService.Common;
-using ObbeNo.MigrationService.Common.Dependencies;
-using ObbeNo.MasterService.Report;
-using ObbeNo.MasterService.RedisHeartbeat;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.MasterService.EmailNotifications;
+using PoweredBy.MasterService.Events;
+using PoweredBy.MasterService.MigrationHistory;
+using PoweredBy.MasterService.ScheduleMigration;
+using PoweredBy.MasterService.Utils;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationService.Common;
+using PoweredBy.MigrationService.Common.Dependencies;
+using PoweredBy.MasterService.Report;
+using PoweredBy.MasterService.RedisHeartbeat;
 
-namespace ObbeNo.MasterService.Dependencies
+namespace PoweredBy.MasterService.Dependencies
 {
     /// <summary>
     /// Bundle of the services the coordinating service needs, on top of the base and common

@@ -1,12 +1,12 @@
 using MelveVia.Grpc.Common.Interfaces;
-using ObbeNo.Common.User;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Results;
-using ObbeNo.MasterService.MigrationHistory;
-using ObbeNo.MigrationService.Common;
-using ObbeNo.MigrationService.Common.Dependencies;
+using PoweredBy.Common.User;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Results;
+using PoweredBy.MasterService.MigrationHistory;
+using PoweredBy.MigrationService.Common;
+using PoweredBy.MigrationService.Common.Dependencies;
 
-namespace ObbeNo.MasterService.Dependencies
+namespace PoweredBy.MasterService.Dependencies
 {
     /// <summary>
     /// Bundle of the services a migration run needs: process, statistic, result and log

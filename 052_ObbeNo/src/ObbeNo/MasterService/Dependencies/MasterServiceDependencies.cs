@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.MasterService.Dependencies
+namespace PoweredBy.MasterService.Dependencies
 {
     /// <summary>
     /// The default master dependencies.

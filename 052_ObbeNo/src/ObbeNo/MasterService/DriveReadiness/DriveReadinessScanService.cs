@@ -5,14 +5,14 @@ using System.Threading.Tasks;
 using mireza.Migration.Core;
 using mireza.Migration.Google.DriveReadiness;
 using NLog;
-using ObbeNo.DataAccess.Repositories;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.UsersExport;
-using ObbeNo.FileHelper;
-using ObbeNo.MigrationInterface.Events;
-using ObbeNo.MigrationInterface.NServiceBus.DriveReadiness;
+using PoweredBy.DataAccess.Repositories;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.UsersExport;
+using PoweredBy.FileHelper;
+using PoweredBy.MigrationInterface.Events;
+using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
 
-namespace ObbeNo.MasterService.DriveReadiness
+namespace PoweredBy.MasterService.DriveReadiness
 {
     /// <summary>
     /// Keeps one scan executor per configuration id, so a configuration has at most one scan

@@ -1,9 +1,9 @@
 using NLog;
 using NServiceBus;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus;
 
-namespace ObbeNo.MasterService.EmailNotifications
+namespace PoweredBy.MasterService.EmailNotifications
 {
     public class EmailNotificationsServiceHandler : BaseNServiceBusHandle, IHandleMessages<ProjectScheduleSummarySendEmailRequest>, IHandleMessages<ReloadEmailTemplateRequest>
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ObbeNo.Domain.Models.EmailNotifications;
-using ObbeNo.MasterService;
-using ObbeNo.MasterService.Events;
+using PoweredBy.Domain.Models.EmailNotifications;
+using PoweredBy.MasterService;
+using PoweredBy.MasterService.Events;
 
-namespace ObbeNo.MasterService.EmailNotifications
+namespace PoweredBy.MasterService.EmailNotifications
 {
     /// <summary>
     /// Builds the notification emails for migration start, summary, failure and per-item outcomes;

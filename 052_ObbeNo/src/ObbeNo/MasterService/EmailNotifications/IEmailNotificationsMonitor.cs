@@ -1,9 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using ObbeNo.MasterService;
-using ObbeNo.MasterService.Events;
+using PoweredBy.MasterService;
+using PoweredBy.MasterService.Events;
 
-namespace ObbeNo.MasterService.EmailNotifications
+namespace PoweredBy.MasterService.EmailNotifications
 {
     /// <summary>
     /// Drives notification emails; callers await InitializeAsync before the other calls.

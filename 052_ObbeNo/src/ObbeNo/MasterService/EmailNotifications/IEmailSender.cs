@@ -1,9 +1,9 @@
 using System.Threading.Tasks;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.MasterService;
-using ObbeNo.MasterService.Events;
+using mireza.Migration.Core;
+using PoweredBy.MasterService;
+using PoweredBy.MasterService.Events;
 
-namespace ObbeNo.MasterService.EmailNotifications
+namespace PoweredBy.MasterService.EmailNotifications
 {
     /// <summary>
     /// Sends a built notification email under a configuration.

@@ -1,11 +1,11 @@
 using System;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
+using mireza.Migration.Core;
+using mireza.Migration.Core.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 
-namespace ObbeNo.MasterService.EnvironmentScan
+namespace PoweredBy.MasterService.EnvironmentScan
 {
     /// <summary>
     /// Runs an environment scan and raises events as items are fetched and scanned.

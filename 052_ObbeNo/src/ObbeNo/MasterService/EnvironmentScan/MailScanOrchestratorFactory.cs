@@ -8,7 +8,7 @@ using mireza.Migration.Notes.EnvironmentScan;
 using mireza.Migration.Pst.EnvironmentScan;
 using mireza.Migration.Zimbra.EnvironmentScan;
 
-namespace ObbeNo.MasterService.EnvironmentScan
+namespace PoweredBy.MasterService.EnvironmentScan
 {
     /// <summary>
     /// Picks the mail discovery creator for the configuration's source platform. Every branch wraps

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.MasterService.Events
+namespace PoweredBy.MasterService.Events
 {
     /// <summary>
     /// Central hub for the coordinator's migration events; each Fire method raises the matching

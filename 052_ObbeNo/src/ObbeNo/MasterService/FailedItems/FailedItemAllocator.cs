@@ -1,10 +1,10 @@
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Events;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Common;
+using mireza.Common.Configs;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 using NLog;
 using Pri.LongPath;
 using StackExchange.Redis;
@@ -17,7 +17,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MasterService.FailedItems
+namespace PoweredBy.MasterService.FailedItems
 {
     public interface IFailedItemAllocator
     {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.MasterService.Flamingo
+namespace PoweredBy.MasterService.Flamingo
 {
     /// <summary>
     /// Reports migration and infrastructure activity to the tracking service; every call returns a

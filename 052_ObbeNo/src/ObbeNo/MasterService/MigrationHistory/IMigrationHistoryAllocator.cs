@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.MasterService.MigrationHistory
+namespace PoweredBy.MasterService.MigrationHistory
 {
     /// <summary>
     /// Moves migration history between Redis and SQLite; state can be saved and restored through

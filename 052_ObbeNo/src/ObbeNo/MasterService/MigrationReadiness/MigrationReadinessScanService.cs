@@ -3,17 +3,17 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
-using ObbeNo.DataAccess.Models.MigrationReadiness;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.MigrationReadiness;
-using ObbeNo.Domain.UsersExport;
+using PoweredBy.DataAccess.Models.MigrationReadiness;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.MigrationReadiness;
+using PoweredBy.Domain.UsersExport;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.MasterService.MigrationReadiness
+namespace PoweredBy.MasterService.MigrationReadiness
 {
     public class MigrationReadinessScanService : IMigrationReadinessScanService
     {

@@ -7,7 +7,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 
 #endregion
 
-namespace ObbeNo.MasterService.Models; 
+namespace PoweredBy.MasterService.Models; 
 
 /// <summary>
 /// One worker machine as the coordinator sees it: identity, host, capacity, heartbeat, session and

@@ -2,10 +2,10 @@ using System;
 using System.Threading.Tasks;
 using NServiceBus;
 using NLog;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.NServiceBus.DriveReadiness;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
 
-namespace ObbeNo.MasterService.NServiceBus
+namespace PoweredBy.MasterService.NServiceBus
 {
     public class DriveReadinessHandler : BaseNServiceBusHandle, IHandleMessages<DriveReadinessScanStatusRequest>, IHandleMessages<StartDriveReadinessScan>, IHandleMessages<StopDriveReadinessScan>
     {

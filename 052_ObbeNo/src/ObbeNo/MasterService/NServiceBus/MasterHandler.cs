@@ -1,12 +1,12 @@
 using NLog;
 using NServiceBus;
-using ObbeNo.Common.Models;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.Common.Models;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus;
 using System;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MasterService.NServiceBus
+namespace PoweredBy.MasterService.NServiceBus
 {
     /// <summary>
     /// Receives every message type the master service accepts on the bus. Request/response handlers

@@ -1,10 +1,10 @@
-namespace ObbeNo.MasterService.NServiceBus
+namespace PoweredBy.MasterService.NServiceBus
 {
     using System;
     using System.Threading.Tasks;
     using global::NServiceBus;
-    using ObbeNo.MigrationInterface;
-    using ObbeNo.MigrationInterface.NServiceBus.MigrationReadiness;
+    using PoweredBy.MigrationInterface;
+    using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
 
     /// <summary>NServiceBus handler for Start/Stop scan projects.</summary>
     public class MigrationReadinessHandler : BaseNServiceBusHandle,

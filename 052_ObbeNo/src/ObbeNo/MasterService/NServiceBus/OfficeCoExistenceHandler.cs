@@ -1,11 +1,11 @@
-namespace ObbeNo.MasterService.NServiceBus
+namespace PoweredBy.MasterService.NServiceBus
 {
     using System;
     using System.Threading.Tasks;
     using global::NServiceBus;
-    using ObbeNo.MasterService.CoExistence;
-    using ObbeNo.MigrationInterface;
-    using ObbeNo.MigrationInterface.NServiceBus.CoExistence;
+    using PoweredBy.MasterService.CoExistence;
+    using PoweredBy.MigrationInterface;
+    using PoweredBy.MigrationInterface.NServiceBus.CoExistence;
 
     /// <summary>Office CoExistence Handler.</summary>
     public class OfficeCoExistenceHandler : BaseNServiceBusHandle, IHandleMessages<StartOfficeCoExistence>,

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MasterService.RedisHeartbeat
+namespace PoweredBy.MasterService.RedisHeartbeat
 {
     /// <summary>
     /// Watches the Redis connection and raises OnRedisConnectionFailure when it fails.

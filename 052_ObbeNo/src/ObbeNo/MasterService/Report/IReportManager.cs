@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ObbeNo.Common.Models.Migration;
-using ObbeNo.Common.User;
-using ObbeNo.Domain.Services.Migration;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Report;
+using PoweredBy.Common.Models.Migration;
+using PoweredBy.Common.User;
+using PoweredBy.Domain.Services.Migration;
+using mireza.Migration.Core;
+using mireza.Migration.Report;
 
-namespace ObbeNo.MasterService.Report
+namespace PoweredBy.MasterService.Report
 {
     /// <summary>
     /// Builds migration reports for a configuration, for one item or a list of items.

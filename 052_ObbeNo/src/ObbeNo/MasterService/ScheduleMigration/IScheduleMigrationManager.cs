@@ -1,8 +1,8 @@
 using System;
-using ObbeNo.DataAccess.Models;
+using PoweredBy.DataAccess.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 
-namespace ObbeNo.MasterService.ScheduleMigration
+namespace PoweredBy.MasterService.ScheduleMigration
 {
     /// <summary>
     /// Schedules and cancels migration runs by entry or configuration; Init prepares it for use.

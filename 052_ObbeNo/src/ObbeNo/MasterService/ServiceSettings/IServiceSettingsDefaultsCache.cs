@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 
-namespace ObbeNo.MasterService.ServiceSettings;
+namespace PoweredBy.MasterService.ServiceSettings;
 
 /// <summary>
 /// Holds settings defaults reported per secondary, keyed by secondary id.

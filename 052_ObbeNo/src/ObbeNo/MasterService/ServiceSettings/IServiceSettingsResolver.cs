@@ -1,6 +1,6 @@
-using ObbeNo.Domain.Settings;
+using PoweredBy.Domain.Settings;
 
-namespace ObbeNo.MasterService.ServiceSettings;
+namespace PoweredBy.MasterService.ServiceSettings;
 
 /// <summary>
 /// Gives the primary and per-machine secondary service settings.

@@ -1,16 +1,16 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.UsersExport;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.UsersExport;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
 using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MasterService.Utils;
+namespace PoweredBy.MasterService.Utils;
 
 /// <summary>
 /// Polls every 15 minutes for configurations edited since the previous pass and dispatches them

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.Models.Logging;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.Models.Logging;
 
-namespace ObbeNo.MasterService.Utils
+namespace PoweredBy.MasterService.Utils
 {
     /// <summary>
     /// Stores per-migration state for the coordinator; the setters move a migration through

@@ -1,11 +1,11 @@
 using System;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.DataAccess.DbManager.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.DataAccess.DbManager.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
 
-namespace ObbeNo.MasterService.Utils;
+namespace PoweredBy.MasterService.Utils;
 
 /// <summary>
 /// Prepares storage, folders and databases for a migration before it runs.

@@ -1,9 +1,9 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.TotalStats;
-using MelveVia.Migrate.Migration.MigrationProcess;
-using MelveVia.Migrate.Migration.Report;
+using mireza.Common;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
+using mireza.Migration.Core.TotalStats;
+using mireza.Migration.MigrationProcess;
+using mireza.Migration.Report;
 using MelveVia.Grpc.Common.Models.Enums;
 using NLog;
 using System;

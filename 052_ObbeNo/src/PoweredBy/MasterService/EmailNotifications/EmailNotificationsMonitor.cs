@@ -479,7 +479,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         /// This throws if the project is missing or its first project connection has no destination
         /// connection. Only the first connection returned is used.
         /// </summary>
-        private MelveVia.Migrate.Migration.Core.Configuration PrepareConfiguration(Guid projectId, EmailNotificationType notificationType)
+        private mireza.Migration.Core.Configuration PrepareConfiguration(Guid projectId, EmailNotificationType notificationType)
         {
             var projectEntry = _projectRepository.GetById(projectId) ?? throw new InvalidOperationException($"Project with id [{projectId}] not found.");
             var destinationConnection = _projectConnectionRepository.GetProjectConnectionsByProjectId(projectId)?.FirstOrDefault();
@@ -492,29 +492,29 @@ namespace PoweredBy.MasterService.EmailNotifications
             // The result is a per-project, per-type subfolder of the email notification data
             // folder, in the form "<folder>/<projectId>/<notificationType>". CleanTempFolder
             // deletes the parent folder at start-up.
-            var applicationName = $"{MelveVia.Migrate.Grpc.Flags.EmailNotificationDataFolderName}{Path.DirectorySeparatorChar}{projectId}{Path.DirectorySeparatorChar}{notificationType}";
+            var applicationName = $"{mireza.Grpc.Flags.EmailNotificationDataFolderName}{Path.DirectorySeparatorChar}{projectId}{Path.DirectorySeparatorChar}{notificationType}";
 
             var configuration = _connectionConfigurationHelper.MergeConnectionToConfiguration(destinationConnection.DestinationConnectionId.Value);
             configuration.ApplicationName = applicationName;
-            configuration.StorageLocation = MelveVia.Migrate.Common.StorageLocation.Database;
+            configuration.StorageLocation = mireza.Common.StorageLocation.Database;
             configuration.StorageLocationFolder = _storageLocationManager.GetCommonApplicationFolder();
             configuration.MultiServerMigration = true;
             configuration.CustomerId = projectEntry.CustomerId;
-            configuration.MigrationHistoryLocation = MelveVia.Migrate.Common.DatabasePlatform.Unknown;
+            configuration.MigrationHistoryLocation = mireza.Common.DatabasePlatform.Unknown;
             configuration.UseHybridDb = true;
             // The storage context is initialised only after all storage settings above are set,
             // and the folders are created after that.
             configuration.InitStorageContext();
 
-            MelveVia.Migrate.Migration.Core.FolderStructure.CreateRequiredFolders(configuration);
+            mireza.Migration.Core.FolderStructure.CreateRequiredFolders(configuration);
 
             _platformConnectionFilesManager.SynchronizeConnectionFilesToTest(
                 destinationConnection.DestinationConnectionId.Value,
                 configuration,
                 projectEntry.CustomerId,
                 applicationName,
-                MelveVia.Migrate.Migration.Core.PlatformType.EmailNotitfication,
-                MelveVia.Migrate.Common.InstanceHelper.GetInstanceId()
+                mireza.Migration.Core.PlatformType.EmailNotitfication,
+                mireza.Common.InstanceHelper.GetInstanceId()
             );
 
             return configuration;
@@ -528,7 +528,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                var emailNotificationFolder = Path.Combine(_storageLocationManager.GetCommonApplicationFolder(), MelveVia.Migrate.Grpc.Flags.EmailNotificationDataFolderName);
+                var emailNotificationFolder = Path.Combine(_storageLocationManager.GetCommonApplicationFolder(), mireza.Grpc.Flags.EmailNotificationDataFolderName);
                 DeleteEmailNotificationFolder(emailNotificationFolder);
             }
             catch (Exception ex)
@@ -565,11 +565,11 @@ namespace PoweredBy.MasterService.EmailNotifications
         /// Extract-and-compare, record-only and pre-migration-check runs never produce item emails.
         /// Each skipped call logs a warning.
         /// </summary>
-        private static bool IsMigrationImportSupported(MelveVia.Migrate.Migration.Core.MigrationPlatformImport migrationPlatformImport)
+        private static bool IsMigrationImportSupported(mireza.Migration.Core.MigrationPlatformImport migrationPlatformImport)
         {
-            bool result = migrationPlatformImport != MelveVia.Migrate.Migration.Core.MigrationPlatformImport.ExtractAndCompare &&
-                         migrationPlatformImport != MelveVia.Migrate.Migration.Core.MigrationPlatformImport.CreateOnlyMigratorRecord &&
-                         migrationPlatformImport != MelveVia.Migrate.Migration.Core.MigrationPlatformImport.PreMigrationChecks;
+            bool result = migrationPlatformImport != mireza.Migration.Core.MigrationPlatformImport.ExtractAndCompare &&
+                         migrationPlatformImport != mireza.Migration.Core.MigrationPlatformImport.CreateOnlyMigratorRecord &&
+                         migrationPlatformImport != mireza.Migration.Core.MigrationPlatformImport.PreMigrationChecks;
             if (!result)
             {
                 zc.Warn("Email notification ignored for actions: CreateOnlyMigratorRecord, ExtractAndCompare and PreMigrationChecks.");

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Chilkat;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.ExchangeWS;
-using MelveVia.Migrate.Migration.Google;
+using mireza.Migration.Core;
+using mireza.Migration.ExchangeWS;
+using mireza.Migration.Google;
 using NLog;
 using PoweredBy.Common.Utils;
 

@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.MasterService.Events
 {

@@ -9,14 +9,14 @@ using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Common.Models;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Migration.Core;
+using mireza.Migration.Core.TotalStats;
 using MelveVia.Grpc.Clients.Controllers.Migration;
 using MelveVia.Grpc.Clients;
 using MelveVia.Grpc.Clients.Controllers.UserActivity;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common;
+using mireza.Common.Mappers;
 
 namespace PoweredBy.MasterService.Flamingo
 {

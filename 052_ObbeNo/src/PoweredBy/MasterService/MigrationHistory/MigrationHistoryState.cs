@@ -1,5 +1,5 @@
 using System.Collections.Concurrent;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.MasterService.MigrationHistory
 {

@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.MigrationReadiness;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.DomainItems;
+using mireza.Common.MigrationReadiness;
+using mireza.Migration.Core;
+using mireza.Migration.Core.DomainItems;
 using NLog;
 using PoweredBy.DataAccess.Models.MigrationReadiness;
 using PoweredBy.Domain.MigrationReadiness;

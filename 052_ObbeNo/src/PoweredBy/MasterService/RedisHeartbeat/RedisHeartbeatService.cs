@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Common.Extensions;
 using PoweredBy.DataAccess;

@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.Models.MigrationReportData;
+using mireza.Common.Models.MigrationReportData;
 
 using Newtonsoft.Json;
 

@@ -5,7 +5,7 @@ using PoweredBy.Domain.Settings;
 using PoweredBy.MigrationInterface.Grpc;
 using System;
 using System.Net.Http.Headers;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.MasterService.ServiceSettings
 {

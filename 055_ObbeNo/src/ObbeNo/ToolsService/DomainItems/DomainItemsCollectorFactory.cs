@@ -1,16 +1,16 @@
 using System;
 using System.Threading;
-using ObbeNo.Domain.MigrationReadiness.DomainItems;
-using Core = MelveVia.Migrate.Migration.Core;
-using Google = MelveVia.Migrate.Migration.Google;
-using Dropbox = MelveVia.Migrate.Migration.Dropbox;
-using Box = MelveVia.Migrate.Migration.Box;
-using ExchangeWS = MelveVia.Migrate.Migration.ExchangeWS;
-using Zimbra = MelveVia.Migrate.Migration.Zimbra;
-using Azure = MelveVia.Migrate.Migration.Azure;
-using Amazon = MelveVia.Migrate.Migration.Amazon;
+using PoweredBy.Domain.MigrationReadiness.DomainItems;
+using Core = mireza.Migration.Core;
+using Google = mireza.Migration.Google;
+using Dropbox = mireza.Migration.Dropbox;
+using Box = mireza.Migration.Box;
+using ExchangeWS = mireza.Migration.ExchangeWS;
+using Zimbra = mireza.Migration.Zimbra;
+using Azure = mireza.Migration.Azure;
+using Amazon = mireza.Migration.Amazon;
 
-namespace ObbeNo.ToolsService.DomainItems;
+namespace PoweredBy.ToolsService.DomainItems;
 
 /// <summary>
 /// Stateless apart from the three injected factories, so one instance can build collectors for many

@@ -1,15 +1,15 @@
 using System;
 using System.Threading.Tasks;
-using ObbeNo.Common;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.NServiceBus;
+using PoweredBy.Common;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus;
 using NLog;
 using NServiceBus;
-using ObbeNo.MigrationInterface.NServiceBus.Events;
-using ObbeNo.MigrationInterface.Events;
-using ObbeNo.MigrationInterface.NServiceBus.PowerShell;
+using PoweredBy.MigrationInterface.NServiceBus.Events;
+using PoweredBy.MigrationInterface.Events;
+using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 
-namespace ObbeNo.ToolsService.NServiceBus
+namespace PoweredBy.ToolsService.NServiceBus
 {
     /// <summary>
     /// Provider for handling the various messages received by the <see cref="NServiceBus"/> service.
@@ -255,7 +255,7 @@ namespace ObbeNo.ToolsService.NServiceBus
                     // Starting an import and checking its state both answer with
                     // ImportMigrationItemsState, so a requester can handle the start reply and
                     // later state replies with the same code.
-                    return new ActionResult<ObbeNo.Common.Models.ImportMigrationItemsState> { Status = new Status() };
+                    return new ActionResult<PoweredBy.Common.Models.ImportMigrationItemsState> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.RunImportMigrationItems), nameof(ImportMigrationItemsFromSourceRequestWrapper.Request));
@@ -277,7 +277,7 @@ namespace ObbeNo.ToolsService.NServiceBus
                 {
                     Logger.Error(ex, $"Failed to {nameof(IToolsService.CheckImportMigrationState)}.");
 
-                    return new ActionResult<ObbeNo.Common.Models.ImportMigrationItemsState> { Status = new Status() };
+                    return new ActionResult<PoweredBy.Common.Models.ImportMigrationItemsState> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.CheckImportMigrationState), nameof(CheckImportMigrationStateRequestWrapper.ConfigurationId));
@@ -297,7 +297,7 @@ namespace ObbeNo.ToolsService.NServiceBus
                 {
                     Logger.Error(ex, $"Failed to {nameof(IToolsService.RunPowerShellScript)}.");
 
-                    return new ActionResult<ObbeNo.Common.Models.PowerShellReturnOutput> { Status = new Status() };
+                    return new ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.RunPowerShellScript), nameof(RunPowerShellScriptRequestWrapper.Request));
@@ -320,7 +320,7 @@ namespace ObbeNo.ToolsService.NServiceBus
                 {
                     Logger.Error(ex, $"Failed to {nameof(IToolsService.RunPowerShellFunction)}.");
 
-                    return new ActionResult<ObbeNo.Common.Models.PowerShellReturnOutput> { Status = new Status() };
+                    return new ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.RunPowerShellFunction), nameof(RunPowerShellFunctionRequestWrapper.Context));
@@ -338,7 +338,7 @@ namespace ObbeNo.ToolsService.NServiceBus
                 // The incoming message itself is passed to the service, and its identifying fields
                 // are copied onto the outgoing event so listeners can match the result to the
                 // request.
-                ActionResult<ObbeNo.Common.Models.PowerShellReturnOutput> output = this.toolsService.StartPowerShellFunction(message);
+                ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> output = this.toolsService.StartPowerShellFunction(message);
                 eventsPublisher.PublishStopPowerShellFunction(new StopPowerShellFunction
                 {
                     Id = message.Id,
@@ -355,7 +355,7 @@ namespace ObbeNo.ToolsService.NServiceBus
                 // waiting on that Id always gets a closing event, with an empty Status in place of
                 // the output.
                 Logger.Error(e, $"Failed to {nameof(IToolsService.StartPowerShellFunction)}.");
-                ActionResult<ObbeNo.Common.Models.PowerShellReturnOutput> output = new ActionResult<ObbeNo.Common.Models.PowerShellReturnOutput> { Status = new Status() };
+                ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> output = new ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> { Status = new Status() };
                 eventsPublisher.PublishStopPowerShellFunction(new StopPowerShellFunction
                 {
                     Id = message.Id,

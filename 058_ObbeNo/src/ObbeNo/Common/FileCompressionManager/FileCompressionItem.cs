@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Common.FileCompressionManager
+namespace PoweredBy.Common.FileCompressionManager
 {
     /// <summary>
     /// One source path or folder path within a compression job, with its per-item progress.

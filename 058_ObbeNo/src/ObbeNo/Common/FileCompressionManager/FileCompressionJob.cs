@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace ObbeNo.Common.FileCompressionManager
+namespace PoweredBy.Common.FileCompressionManager
 {
 	/// <summary>
 	/// The job of zipping up a collection of local system files and storing them at local system location

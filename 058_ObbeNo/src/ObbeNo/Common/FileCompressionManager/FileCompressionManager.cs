@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Timers;
 
-namespace ObbeNo.Common.FileCompressionManager
+namespace PoweredBy.Common.FileCompressionManager
 {
     /// <summary>
     /// A manager for using local file system worker object to zip up collections of local files

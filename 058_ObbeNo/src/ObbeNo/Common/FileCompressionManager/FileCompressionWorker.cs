@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using ICSharpCode.SharpZipLib.Zip;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.Common.FileCompressionManager
+namespace PoweredBy.Common.FileCompressionManager
 {
 	/// <summary>
 	/// A worker associated with the file compression manager to coordinate zipping up sets of local files and folders

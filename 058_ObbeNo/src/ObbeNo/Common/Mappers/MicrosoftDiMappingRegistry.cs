@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using System;
 
-namespace ObbeNo.Common.Mappers
+namespace PoweredBy.Common.Mappers
 {
     /// <summary>
     /// Microsoft DI container for finding mapping objects

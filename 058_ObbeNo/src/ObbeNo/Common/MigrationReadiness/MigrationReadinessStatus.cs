@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
-namespace ObbeNo.Common.MigrationReadiness
+namespace PoweredBy.Common.MigrationReadiness
 {
     /// <summary>
     /// JSON uses member names, not these numbers, so renaming a member changes the serialized form.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Models
+namespace PoweredBy.Common.Models
 {
     public enum ImportMigrationItemsState
     {

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Models;
+namespace PoweredBy.Common.Models;
 
 /// <summary>
 /// Raw file payload for a migration start. AsFile defaults to true, so it must be cleared

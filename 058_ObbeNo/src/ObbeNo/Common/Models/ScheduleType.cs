@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Common.Models
+namespace PoweredBy.Common.Models
 {
     public enum ScheduleType
     {

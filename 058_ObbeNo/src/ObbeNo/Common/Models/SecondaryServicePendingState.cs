@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Models;
+namespace PoweredBy.Common.Models;
 
 using MelveVia.Grpc.Common.Models.Enums;
 

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Models;
+namespace PoweredBy.Common.Models;
 
 /// <summary>
 /// This tuple specifies data that initiator side (user seats) should pass to ZenroVo service for launch the Migration

@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 
-namespace ObbeNo.Common.Notification
+namespace PoweredBy.Common.Notification
 {
     /// <summary>
     /// Implementations deliver one notification per call; nothing is returned to the caller.

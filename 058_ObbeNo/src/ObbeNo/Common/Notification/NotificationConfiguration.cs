@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Notification;
+namespace PoweredBy.Common.Notification;
 
 public class NotificationConfiguration
 {

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Notification
+namespace PoweredBy.Common.Notification
 {
     /// <summary>
     /// Zero is the default for both enums, so an unset value reads as None or Success.

@@ -1,6 +1,6 @@
-using ObbeNo.Common.User;
+using PoweredBy.Common.User;
 
-namespace ObbeNo.Common.Requests
+namespace PoweredBy.Common.Requests
 {
     /// <summary>
     /// Inherits the caller's user context, so audit fields travel with the task id.

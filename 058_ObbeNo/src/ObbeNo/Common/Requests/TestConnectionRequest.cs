@@ -1,6 +1,6 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.Common.Requests
+namespace PoweredBy.Common.Requests
 {
     public class TestConnectionRequest : BaseTestConnectionRequest
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Principal;
-using ObbeNo.Common.User;
+using PoweredBy.Common.User;
 
-namespace ObbeNo.Common.SignalR
+namespace PoweredBy.Common.SignalR
 {
     /// <summary>
     /// Connection ids are the keys; predicate filtering returns matching connection ids.

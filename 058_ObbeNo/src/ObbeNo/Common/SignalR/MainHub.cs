@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.SignalR;
+namespace PoweredBy.Common.SignalR;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.User
+namespace PoweredBy.Common.User
 {
     /// <summary>
     /// Holds only client details, without user identifiers; IUserContext extends it.

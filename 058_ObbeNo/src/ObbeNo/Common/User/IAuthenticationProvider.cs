@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 
-namespace ObbeNo.Common.User
+namespace PoweredBy.Common.User
 {
     public interface IAuthenticationProvider
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Common.User
+namespace PoweredBy.Common.User
 {
     /// <summary>
     /// Getters only, so consumers can read the context through it but not change it.

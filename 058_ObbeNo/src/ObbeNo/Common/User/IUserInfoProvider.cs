@@ -1,7 +1,7 @@
 using System;
 using MelveVia.Grpc.Common.Interfaces;
 
-namespace ObbeNo.Common.User
+namespace PoweredBy.Common.User
 {
     /// <summary>
     /// Also sets user context through the inherited IUserContextSetter contract.

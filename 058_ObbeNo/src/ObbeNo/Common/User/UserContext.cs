@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Common.User
+namespace PoweredBy.Common.User
 {
     /// <summary>
     /// Plain mutable holder with no validation: unset identifiers stay Guid.Empty and unset strings

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace ObbeNo.Common.User
+namespace PoweredBy.Common.User
 {
     /// <summary>
     /// Explicit values start at one, so zero is never a defined member of either enum.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Utils
+namespace PoweredBy.Common.Utils
 {
     /// <summary>
     /// Values rise with strength, so scores compare numerically.

@@ -1,8 +1,8 @@
 using System;
-using ObbeNo.Common.Interfaces;
-using ObbeNo.DataAccess.Interfaces;
+using PoweredBy.Common.Interfaces;
+using PoweredBy.DataAccess.Interfaces;
 
-namespace ObbeNo.Web.App
+namespace PoweredBy.Web.App
 {
     public class ProxyChecker : IProxyChecker, IDisposable
     {

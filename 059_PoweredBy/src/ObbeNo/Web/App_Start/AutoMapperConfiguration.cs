@@ -4,23 +4,23 @@ using System.Web;
 using System.Web.Security;
 using AutoMapper;
 using CloudConfig.Common.Models;
-using ObbeNo.Common;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.Domain;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.Models;
-using ObbeNo.Domain.Models.Migration;
-using ObbeNo.Domain.Models.Notification;
-using ObbeNo.Domain.Processes;
-using ObbeNo.Web.Models;
-using ObbeNo.Web.Models.Administration;
-using ObbeNo.Web.Models.Automapper;
-using ObbeNo.Web.Models.Configuration;
-using ObbeNo.Web.Models.Migration;
-using ObbeNo.Web.Models.Notification;
-using ObbeNo.Web.Models.Users;
+using PoweredBy.Common;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Domain;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.Models;
+using PoweredBy.Domain.Models.Migration;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Domain.Processes;
+using PoweredBy.Web.Models;
+using PoweredBy.Web.Models.Administration;
+using PoweredBy.Web.Models.Automapper;
+using PoweredBy.Web.Models.Configuration;
+using PoweredBy.Web.Models.Migration;
+using PoweredBy.Web.Models.Notification;
+using PoweredBy.Web.Models.Users;
 
-namespace ObbeNo.Web.App_Start
+namespace PoweredBy.Web.App_Start
 {
     /// <summary>
     /// AutoMapper: Application configuration, create map between entities and their view models

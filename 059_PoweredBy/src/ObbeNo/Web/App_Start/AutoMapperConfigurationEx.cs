@@ -4,26 +4,26 @@ using System.Linq.Expressions;
 using AutoMapper;
 using CloudConfig.Common.Models;
 using mireza.Migration.Core;
-using ObbeNo.Common;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Models.DomainStatistics;
-using ObbeNo.Domain;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.Models.Notification;
-using ObbeNo.Domain.Models.Statistics;
-using ObbeNo.ResultsProvider;
-using ObbeNo.Web.ExchangeVersions;
-using ObbeNo.Web.Models;
-using ObbeNo.Web.Models.Admin;
-using ObbeNo.Web.Models.Archive;
-using ObbeNo.Web.Models.Configuration;
-using ObbeNo.Web.Models.DomainStatistics;
-using ObbeNo.Web.Models.Projects;
-using ObbeNo.Web.Models.Statistics;
-using ObbeNo.Web.Models.Users;
-using ObbeNo.Common.Models;
+using PoweredBy.Common;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Models.DomainStatistics;
+using PoweredBy.Domain;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Domain.Models.Statistics;
+using PoweredBy.ResultsProvider;
+using PoweredBy.Web.ExchangeVersions;
+using PoweredBy.Web.Models;
+using PoweredBy.Web.Models.Admin;
+using PoweredBy.Web.Models.Archive;
+using PoweredBy.Web.Models.Configuration;
+using PoweredBy.Web.Models.DomainStatistics;
+using PoweredBy.Web.Models.Projects;
+using PoweredBy.Web.Models.Statistics;
+using PoweredBy.Web.Models.Users;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.Web.App_Start
+namespace PoweredBy.Web.App_Start
 {
     public partial class AutoMapperConfiguration
     {
@@ -229,7 +229,7 @@ namespace ObbeNo.Web.App_Start
             Mapper.CreateMap<GeneralMigrationModel, GeneralMigration>()
                 .ReverseMap();
 
-            Mapper.CreateMap<LicenseInfoModel, ObbeNo.Domain.License.LicenseInfo>().ReverseMap();
+            Mapper.CreateMap<LicenseInfoModel, PoweredBy.Domain.License.LicenseInfo>().ReverseMap();
 
             Mapper.CreateMap<GeneralMigrationAdvancedModel, GeneralMigrationAdvanced>().ReverseMap();
 

@@ -1,35 +1,35 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Core;
-using ObbeNo.Common.Core.Search.Index;
-using ObbeNo.Common.Interfaces.Search;
-using ObbeNo.Common.PlatformSearch;
-using ObbeNo.Common.Users;
-using ObbeNo.DataAccess.DataProviders.Global;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Models.Search;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Attributes;
-using ObbeNo.MigrationInterface.Configuration;
-using ObbeNo.MigrationInterface.Generic;
-using ObbeNo.MigrationInterface.Trace;
-using ObbeNo.Web.Models;
-using ObbeNo.Web.Models.CloudBroker;
-using ObbeNo.Web.Models.Common;
-using ObbeNo.Web.Models.ConfirmationModels;
-using ObbeNo.Web.Models.Connections;
-using ObbeNo.Web.Models.Dashboard;
-using ObbeNo.Web.Models.Generic;
-using ObbeNo.Web.Models.Generic.DataGrid;
-using ObbeNo.Web.Models.Generic.Table;
-using ObbeNo.Web.Models.Generic.TokenInput.MultiselectController;
-using ObbeNo.Web.Models.Generic.TokenInput.MultiSelectController;
+using mireza.Migration.Core;
+using PoweredBy.Common.Core;
+using PoweredBy.Common.Core.Search.Index;
+using PoweredBy.Common.Interfaces.Search;
+using PoweredBy.Common.PlatformSearch;
+using PoweredBy.Common.Users;
+using PoweredBy.DataAccess.DataProviders.Global;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Models.Search;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Attributes;
+using PoweredBy.MigrationInterface.Configuration;
+using PoweredBy.MigrationInterface.Generic;
+using PoweredBy.MigrationInterface.Trace;
+using PoweredBy.Web.Models;
+using PoweredBy.Web.Models.CloudBroker;
+using PoweredBy.Web.Models.Common;
+using PoweredBy.Web.Models.ConfirmationModels;
+using PoweredBy.Web.Models.Connections;
+using PoweredBy.Web.Models.Dashboard;
+using PoweredBy.Web.Models.Generic;
+using PoweredBy.Web.Models.Generic.DataGrid;
+using PoweredBy.Web.Models.Generic.Table;
+using PoweredBy.Web.Models.Generic.TokenInput.MultiselectController;
+using PoweredBy.Web.Models.Generic.TokenInput.MultiSelectController;
 using System;
 using System.Collections.Generic;
-using ConfigurationModel = ObbeNo.Web.Models.ConfigurationModel;
+using ConfigurationModel = PoweredBy.Web.Models.ConfigurationModel;
 
-namespace ObbeNo.Web.App_Start
+namespace PoweredBy.Web.App_Start
 {
     public partial class WebMappingProfile : Profile
     {

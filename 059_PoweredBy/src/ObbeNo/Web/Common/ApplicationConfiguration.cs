@@ -2,7 +2,7 @@ using System;
 using System.Data.Common;
 using System.Configuration;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	/// <summary>
 	/// Definition of the <see cref="ApplicationConfiguration"/> config section.

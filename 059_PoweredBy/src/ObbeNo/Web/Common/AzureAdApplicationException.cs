@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	/// <summary>
 	/// Status is not written to SerializationInfo, so it resets to None after the exception crosses

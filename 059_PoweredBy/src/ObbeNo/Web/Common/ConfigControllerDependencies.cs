@@ -1,11 +1,11 @@
-using ObbeNo.Domain.UsersExport;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Utils;
+using PoweredBy.Domain.UsersExport;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Utils;
 using System;
 using MelveVia.Grpc.Clients.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	/// <summary>
 	/// Bundle of services handed to the configuration controller; every member is set once in the

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	/// <summary>
 	/// Pst special folder names constatnt.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
     using System.ComponentModel;
 

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.Domain.Common;
-using MelveVia.Migrate.Common;
+using PoweredBy.Domain.Common;
+using mireza.Common;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	public class HostedExchangeProvidersHelper
 	{

@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	/// <summary>
 	/// One platform entry; platformname and version must be present in config.

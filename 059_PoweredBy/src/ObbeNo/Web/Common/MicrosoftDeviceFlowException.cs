@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.Serialization;
-using ObbeNo.Domain.Common;
+using PoweredBy.Domain.Common;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	/// <summary>
 	/// Adds no fields; it lets device-flow sign-in failures be caught apart from other errors.

@@ -1,6 +1,6 @@
-using ObbeNo.Common;
+using PoweredBy.Common;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
     public class HostedExchangePlatform
     {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Web.Configuration;
 
-namespace ObbeNo.Web.Common
+namespace PoweredBy.Web.Common
 {
 	public static class VersionInfoHelper
 	{

@@ -1,17 +1,17 @@
 using Autofac.Core;
 using MelveVia.Grpc.Common.Models;
 using Newtonsoft.Json;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.Notifications;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Notifications;
 using System;
 using System.Data;
 using System.Linq;
 using System.Web;
 using System.Web.Http;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// Base for the admin site's API controllers: builds success and error results that carry a
@@ -77,13 +77,13 @@ namespace ObbeNo.Web.Controllers
         /// Publishes at customer level, unlike the user helpers below, which publish at user-edit
         /// level.
         /// </summary>
-        protected ObbeNo.Domain.Models.Notification.INotification PublishCustomerInfoNotification(ObbeNo.Domain.Localization.NotificationMessage title, ObbeNo.Domain.Localization.NotificationMessage message,
-            ObbeNo.Common.Notification.MetaType metaType = ObbeNo.Common.Notification.MetaType.Default)
+        protected PoweredBy.Domain.Models.Notification.INotification PublishCustomerInfoNotification(PoweredBy.Domain.Localization.NotificationMessage title, PoweredBy.Domain.Localization.NotificationMessage message,
+            PoweredBy.Common.Notification.MetaType metaType = PoweredBy.Common.Notification.MetaType.Default)
         {
             var notification = this.Dependencies
                 .NotificationManager
                 .CreateBuilder(this.Dependencies.UserInfoProvider)
-                .Create(title, message, metaType, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.Customer, ObbeNo.Common.Notification.NotificationType.Message);
+                .Create(title, message, metaType, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.Customer, PoweredBy.Common.Notification.NotificationType.Message);
 
             // Publish happens before returning, so callers get a notification that has already
             // gone out.
@@ -133,8 +133,8 @@ namespace ObbeNo.Web.Controllers
         /// <param name="title">The title.</param>
         /// <param name="errorMessage">The error message.</param>
         /// <returns></returns>
-        protected NotificationActionResult<TResult> CreateErrorResponse<TResult>(ObbeNo.Domain.Localization.NotificationMessage title,
-            ObbeNo.Domain.Localization.NotificationMessage errorMessage)
+        protected NotificationActionResult<TResult> CreateErrorResponse<TResult>(PoweredBy.Domain.Localization.NotificationMessage title,
+            PoweredBy.Domain.Localization.NotificationMessage errorMessage)
         {
             // Publishes a user error notification and returns a failed status whose message is the
             // localized error text; the value is left as the default of TResult.
@@ -156,7 +156,7 @@ namespace ObbeNo.Web.Controllers
         /// <typeparam name="TResult">The type of the result.</typeparam>
         /// <param name="notification">The notification.</param>
         /// <returns></returns>
-        protected NotificationActionResult<TResult> CreateErrorResponse<TResult>(ObbeNo.Domain.Models.Notification.INotification notification)
+        protected NotificationActionResult<TResult> CreateErrorResponse<TResult>(PoweredBy.Domain.Models.Notification.INotification notification)
         {
             // Wraps an already published notification; nothing new is published, and the status is
             // left at its default values.
@@ -176,7 +176,7 @@ namespace ObbeNo.Web.Controllers
         /// <param name="title">The title.</param>
         /// <param name="errorMessage">The error message.</param>
         /// <returns></returns>
-        protected NotificationActionResult CreateErrorResponse(ObbeNo.Domain.Localization.NotificationMessage title, ObbeNo.Domain.Localization.NotificationMessage errorMessage)
+        protected NotificationActionResult CreateErrorResponse(PoweredBy.Domain.Localization.NotificationMessage title, PoweredBy.Domain.Localization.NotificationMessage errorMessage)
         {
             // Same as the generic overload but with no value; the status carries the localized
             // error message.
@@ -203,7 +203,7 @@ namespace ObbeNo.Web.Controllers
         /// </summary>
         /// <param name="notification">The notification.</param>
         /// <returns></returns>
-        protected NotificationActionResult CreateErrorResponse(ObbeNo.Domain.Models.Notification.INotification notification)
+        protected NotificationActionResult CreateErrorResponse(PoweredBy.Domain.Models.Notification.INotification notification)
         {
             // Wraps an existing notification without publishing again; the status is left at its
             // defaults.
@@ -222,7 +222,7 @@ namespace ObbeNo.Web.Controllers
         /// <typeparam name="TResult">The type of the result.</typeparam>
         /// <param name="result">The result.</param>
         /// <returns></returns>
-        protected NotificationActionResult<TResult> CreateSuccessResponse<TResult>(TResult result, ObbeNo.Domain.Models.Notification.INotification notification)
+        protected NotificationActionResult<TResult> CreateSuccessResponse<TResult>(TResult result, PoweredBy.Domain.Models.Notification.INotification notification)
         {
             // Success with a notification the caller has already created; the status message is
             // null.
@@ -268,7 +268,7 @@ namespace ObbeNo.Web.Controllers
         /// </summary>
         /// <param name="notification">The notification.</param>
         /// <returns></returns>
-        protected NotificationActionResult CreateSuccessResponse(ObbeNo.Domain.Models.Notification.INotification notification)
+        protected NotificationActionResult CreateSuccessResponse(PoweredBy.Domain.Models.Notification.INotification notification)
         {
             return new NotificationActionResult(notification, this.Dependencies.LocalizationProvider)
             {
@@ -281,7 +281,7 @@ namespace ObbeNo.Web.Controllers
         /// </summary>
         /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
-        protected ObbeNo.Domain.Models.Notification.INotification PublishUserErrorNotification(ObbeNo.Domain.Localization.NotificationMessage title, ObbeNo.Domain.Localization.NotificationMessage message)
+        protected PoweredBy.Domain.Models.Notification.INotification PublishUserErrorNotification(PoweredBy.Domain.Localization.NotificationMessage title, PoweredBy.Domain.Localization.NotificationMessage message)
         {
             // Error notifications are published at user-edit level and are aimed at the acting
             // user rather than the customer.
@@ -302,14 +302,14 @@ namespace ObbeNo.Web.Controllers
         /// </summary>
         /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
-        protected ObbeNo.Domain.Models.Notification.INotification PublishUserWarningNotification(ObbeNo.Domain.Localization.NotificationMessage title, ObbeNo.Domain.Localization.NotificationMessage message)
+        protected PoweredBy.Domain.Models.Notification.INotification PublishUserWarningNotification(PoweredBy.Domain.Localization.NotificationMessage title, PoweredBy.Domain.Localization.NotificationMessage message)
         {
             // Warning type at user-edit level with the default meta type.
             var notification = this.Dependencies
                 .NotificationManager
                 .CreateBuilder(this.Dependencies.UserInfoProvider)
-                .Create(title, message, ObbeNo.Common.Notification.MetaType.Default, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.UserEdit, 
-                         ObbeNo.Common.Notification.NotificationType.Warning);
+                .Create(title, message, PoweredBy.Common.Notification.MetaType.Default, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.UserEdit, 
+                         PoweredBy.Common.Notification.NotificationType.Warning);
             
             notification.Publish();
 
@@ -321,14 +321,14 @@ namespace ObbeNo.Web.Controllers
         /// </summary>
         /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
-        protected ObbeNo.Domain.Models.Notification.INotification PublishUserInfoNotification(ObbeNo.Domain.Localization.NotificationMessage title, ObbeNo.Domain.Localization.NotificationMessage message)
+        protected PoweredBy.Domain.Models.Notification.INotification PublishUserInfoNotification(PoweredBy.Domain.Localization.NotificationMessage title, PoweredBy.Domain.Localization.NotificationMessage message)
         {
             // Plain message type at user-edit level, unlike the customer-level variant above.
             var notification = this.Dependencies
                 .NotificationManager
                 .CreateBuilder(this.Dependencies.UserInfoProvider)
-                .Create(title, message, ObbeNo.Common.Notification.MetaType.Default, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.UserEdit,
-                         ObbeNo.Common.Notification.NotificationType.Message);
+                .Create(title, message, PoweredBy.Common.Notification.MetaType.Default, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.UserEdit,
+                         PoweredBy.Common.Notification.NotificationType.Message);
 
             notification.Publish();
 
@@ -340,14 +340,14 @@ namespace ObbeNo.Web.Controllers
         /// </summary>
         /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
-        protected ObbeNo.Domain.Models.Notification.INotification PublishUserSuccessNotification(ObbeNo.Domain.Localization.NotificationMessage title, ObbeNo.Domain.Localization.NotificationMessage message)
+        protected PoweredBy.Domain.Models.Notification.INotification PublishUserSuccessNotification(PoweredBy.Domain.Localization.NotificationMessage title, PoweredBy.Domain.Localization.NotificationMessage message)
         {
             // Success type at user-edit level.
             var notification = this.Dependencies
                 .NotificationManager
                 .CreateBuilder(this.Dependencies.UserInfoProvider)
-                .Create(title, message, ObbeNo.Common.Notification.MetaType.Default, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.UserEdit,
-                         ObbeNo.Common.Notification.NotificationType.Success);
+                .Create(title, message, PoweredBy.Common.Notification.MetaType.Default, MelveVia.Grpc.Common.Models.Enums.NotificationLevel.UserEdit,
+                         PoweredBy.Common.Notification.NotificationType.Success);
 
             notification.Publish();
 

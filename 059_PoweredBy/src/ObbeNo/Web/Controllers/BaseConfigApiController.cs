@@ -1,27 +1,27 @@
-using ObbeNo.Common.Security;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.ConfigurationModels.Connections;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Domain.Models.Notification;
-using ObbeNo.Localization;
-using ObbeNo.Web.Common;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Mapping;
-using ObbeNo.Web.Models;
-using ObbeNo.Web.Models.Notifications;
+using PoweredBy.Common.Security;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ConfigurationModels.Connections;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Localization;
+using PoweredBy.Web.Common;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Mapping;
+using PoweredBy.Web.Models;
+using PoweredBy.Web.Models.Notifications;
 using System;
 using System.Net.Http;
 using System.Web.Http;
 using Newtonsoft.Json;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.DataAccess.Models;
+using mireza.Migration.Core;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.DataAccess.Models;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// Base for configuration pages: loads and saves a settings model together with its advanced
@@ -47,7 +47,7 @@ namespace ObbeNo.Web.Controllers
         /// <summary>
         /// Gets the configuration provider.
         /// </summary>
-        protected ObbeNo.Domain.Interfaces.IConfigurationProvider ConfigurationProvider { get { return _dependencies.ConfigurationProvider; } }
+        protected PoweredBy.Domain.Interfaces.IConfigurationProvider ConfigurationProvider { get { return _dependencies.ConfigurationProvider; } }
 
         /// <summary>
         /// Gets the localization provider.
@@ -241,7 +241,7 @@ namespace ObbeNo.Web.Controllers
             // Success is announced at customer level and names the current configuration.
             var notificationResult = PublishCustomerInfoNotification(NotificationMessage.Create("Configuration.Settings"),
                 NotificationMessage.Create("Configuration.Updated_Config_Saved_Changes_For", _dependencies.ConfigurationProvider.CurrentConfigurationName),
-                ObbeNo.Common.Notification.MetaType.Default);
+                PoweredBy.Common.Notification.MetaType.Default);
 
             return new NotificationActionResult(notificationResult, this.Dependencies.LocalizationProvider)
             {
@@ -465,7 +465,7 @@ namespace ObbeNo.Web.Controllers
 
                 var savedMessage = PublishCustomerInfoNotification(NotificationMessage.Create("Configuration.Settings"),
                     NotificationMessage.Create("Configuration.Connection_Saved_Message", entry.Name),
-                    ObbeNo.Common.Notification.MetaType.Default);
+                    PoweredBy.Common.Notification.MetaType.Default);
 
                 return new NotificationActionResult<int>(savedMessage, this.Dependencies.LocalizationProvider)
                 {

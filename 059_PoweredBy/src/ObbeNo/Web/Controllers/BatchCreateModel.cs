@@ -1,8 +1,8 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 using System.Collections.Generic;
 using System.Web;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// Request body for creating configurations in a batch from the listed ids.

@@ -1,17 +1,17 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Services.Plugins.SettingsProto.V1;
-using ObbeNo.Common.Security;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.ConfigurationModels.Domain;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Web.Common;
-using ObbeNo.Web.Models.Notifications;
-using ObbeNo.Web.Utils;
+using PoweredBy.Common.Security;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ConfigurationModels.Domain;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Web.Common;
+using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Utils;
 using System;
 using System.IO;
 using System.Web.Http;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// Settings controller for the cloud-storage export, including the uploaded JWT key file.

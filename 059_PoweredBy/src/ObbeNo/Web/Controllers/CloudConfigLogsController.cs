@@ -3,19 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
 using CloudConfig.Common.Models;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.Admin;
-using ObbeNo.Web.Models.Common;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Admin;
+using PoweredBy.Web.Models.Common;
 using NLog;
-using ObbeNo.Localization;
+using PoweredBy.Localization;
 using System.Web.Http;
 using System.Web.Http.ModelBinding;
 using mireza.Common.Database;
-using ObbeNo.Common;
+using PoweredBy.Common;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// Every action needs an authenticated user.

@@ -5,12 +5,12 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using NLog;
 using Pri.LongPath;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.NServiceBus.DriveReadiness;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Utils;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Utils;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
     public class DriveReadinessController : BaseApiController

@@ -3,28 +3,28 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using MelveVia.Grpc.Common.Models;
 
 using NLog;
 
-using ObbeNo.Common.Caching;
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Caching;
+using PoweredBy.Common.Models;
 
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.ConfigurationModels.Core;
-using ObbeNo.Domain.ConfigurationModels.Domain;
-using ObbeNo.Domain.Configurations.ServiceValidators;
-using ObbeNo.Domain.Models;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ConfigurationModels.Core;
+using PoweredBy.Domain.ConfigurationModels.Domain;
+using PoweredBy.Domain.Configurations.ServiceValidators;
+using PoweredBy.Domain.Models;
 
-using ObbeNo.Resources;
+using PoweredBy.Resources;
 
-using ObbeNo.Web.Common.ResultHandling;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.Configurations;
+using PoweredBy.Web.Common.ResultHandling;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Configurations;
 
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
     public class DropBoxExportController : StandardConfigController<DropBoxExportSettingsModel, DropBoxExportSettings, DropBoxExportAdvancedSettingsModel, DropBoxExportAdvancedSettings>

@@ -1,17 +1,17 @@
 using System;
 using System.Linq;
 using NLog;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.Configuration;
-using ObbeNo.Web.Utils;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Configuration;
+using PoweredBy.Web.Utils;
 using System.Net.Http.Headers;
 using System.Collections.Generic;
 using System.Web.Http;
 using mireza.Migration.Core;
-using ObbeNo.Common;
-using ObbeNo.Domain.ConfigurationModels;
+using PoweredBy.Common;
+using PoweredBy.Domain.ConfigurationModels;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
     public class DropBoxImportController : StandardConfigController<DropBoxImportSettingsModel, DropBoxImportSettings, DropBoxImportAdvancedSettingsModel, DropBoxImportAdvancedSettings>

@@ -1,21 +1,21 @@
 using NLog;
 using Newtonsoft.Json;
-using ObbeNo.Common.Models;
-using ObbeNo.Common.User;
+using PoweredBy.Common.Models;
+using PoweredBy.Common.User;
 
-using ObbeNo.DataAccess.Models;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Domain.Models.EmailNotifications;
-using ObbeNo.Domain.Models.Notification;
-using ObbeNo.Web.Common;
-using ObbeNo.Web.Common.ActionFilters;
-using ObbeNo.Web.Common.Authorization;
-using ObbeNo.Web.Common.ResultHandling;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.EmailNotifications;
-using ObbeNo.Web.Models.Notifications;
-using ObbeNo.Web.Models.Projects;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Models.EmailNotifications;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Web.Common;
+using PoweredBy.Web.Common.ActionFilters;
+using PoweredBy.Web.Common.Authorization;
+using PoweredBy.Web.Common.ResultHandling;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.EmailNotifications;
+using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Models.Projects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +29,7 @@ using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
 
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
     public class EmailTemplatesController : BaseApiController

@@ -1,4 +1,4 @@
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     using System;
     using System.Collections.Generic;
@@ -15,45 +15,45 @@ namespace ObbeNo.Web.Controllers
     using MelveVia.Grpc.Common.Interfaces;
     using MelveVia.Grpc.Common.Models;
     using MelveVia.Grpc.Common.Models.Enums;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.Attributes;
-    using MelveVia.Migrate.Migration.Core.Enums;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.Box;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.Dropbox;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.Exchange;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.FileSystem;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.GoogleDrive;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.HostedExchange;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.Imap;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.Pst;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
-    using MelveVia.Migrate.Migration.Core.EnvironmentScan.Zimbra;
-    using MelveVia.Migrate.Migration.Core.LicenseV2;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.Attributes;
+    using mireza.Migration.Core.Enums;
+    using mireza.Migration.Core.EnvironmentScan;
+    using mireza.Migration.Core.EnvironmentScan.Box;
+    using mireza.Migration.Core.EnvironmentScan.Dropbox;
+    using mireza.Migration.Core.EnvironmentScan.Exchange;
+    using mireza.Migration.Core.EnvironmentScan.FileSystem;
+    using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
+    using mireza.Migration.Core.EnvironmentScan.HostedExchange;
+    using mireza.Migration.Core.EnvironmentScan.Imap;
+    using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
+    using mireza.Migration.Core.EnvironmentScan.Pst;
+    using mireza.Migration.Core.EnvironmentScan.SharePoint;
+    using mireza.Migration.Core.EnvironmentScan.Zimbra;
+    using mireza.Migration.Core.LicenseV2;
 
     using Newtonsoft.Json;
 
     using NLog;
 
-    using ObbeNo.Common.Interfaces;
-    using ObbeNo.Common.Models.EnvironmentScan;
-    using ObbeNo.DataAccess.Models;
-    using ObbeNo.DataAccess.Repositories;
-    using ObbeNo.DataAccess.Repositories.Interfaces;
-    using ObbeNo.Domain;
-    using ObbeNo.Domain.ConfigurationManagment;
-    using ObbeNo.Domain.Interfaces;
-    using ObbeNo.Domain.License;
-    using ObbeNo.Domain.Platforms;
-    using ObbeNo.Domain.UsersExport;
-    using ObbeNo.Domain.Utils;
-    using ObbeNo.MigrationInterface;
-    using ObbeNo.Web.Helpers;
-    using ObbeNo.Web.Models;
-    using ObbeNo.Web.Models.EnvironmentScan;
-    using ObbeNo.Web.Models.Notifications;
-    using ObbeNo.Web.Utils;
+    using PoweredBy.Common.Interfaces;
+    using PoweredBy.Common.Models.EnvironmentScan;
+    using PoweredBy.DataAccess.Models;
+    using PoweredBy.DataAccess.Repositories;
+    using PoweredBy.DataAccess.Repositories.Interfaces;
+    using PoweredBy.Domain;
+    using PoweredBy.Domain.ConfigurationManagment;
+    using PoweredBy.Domain.Interfaces;
+    using PoweredBy.Domain.License;
+    using PoweredBy.Domain.Platforms;
+    using PoweredBy.Domain.UsersExport;
+    using PoweredBy.Domain.Utils;
+    using PoweredBy.MigrationInterface;
+    using PoweredBy.Web.Helpers;
+    using PoweredBy.Web.Models;
+    using PoweredBy.Web.Models.EnvironmentScan;
+    using PoweredBy.Web.Models.Notifications;
+    using PoweredBy.Web.Utils;
 
     [Authorize]
     public class EnvironmentScanController : BaseApiController

@@ -1,8 +1,8 @@
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     using MelveVia.Grpc.Common.Models;
     using MelveVia.Grpc.Common.Models.Enums;
-    using MelveVia.Migrate.Common;
+    using mireza.Common;
     using Domain.Constants;
     using NLog;
     using Pri.LongPath;
@@ -25,11 +25,11 @@ namespace ObbeNo.Web.Controllers
 
         private readonly IMigrationReadinessHelper _readinessHelper;
         private readonly IUserManager _userManager;
-        private readonly MelveVia.Migrate.Common.ICacheProvider _cacheProvider;
+        private readonly mireza.Common.ICacheProvider _cacheProvider;
         private readonly IConnectionConfigurationHelper _connectionConfigurationHelper;
         private readonly DataAccess.Repositories.Interfaces.IConfigurationRepository _configurationRepository;
 
-        public MigrationReadinessController(ICommonWebDependencies dependencies, IMigrationReadinessHelper readinessHelper, IUserManager userManager, MelveVia.Migrate.Common.ICacheProvider cacheProvider, IConnectionConfigurationHelper connectionConfigurationHelper, DataAccess.Repositories.Interfaces.IConfigurationRepository configurationRepository) : base(dependencies)
+        public MigrationReadinessController(ICommonWebDependencies dependencies, IMigrationReadinessHelper readinessHelper, IUserManager userManager, mireza.Common.ICacheProvider cacheProvider, IConnectionConfigurationHelper connectionConfigurationHelper, DataAccess.Repositories.Interfaces.IConfigurationRepository configurationRepository) : base(dependencies)
         {
             // Fail at construction if a dependency is missing, rather than with a null reference
             // inside an action.
@@ -216,7 +216,7 @@ namespace ObbeNo.Web.Controllers
 
         private Domain.Models.Notification.INotification CreateSuccessResponseNotification(string titleKey, string messageKey)
         {
-            return PublishUserSuccessNotification(ObbeNo.Domain.Localization.NotificationMessage.Create(titleKey), ObbeNo.Domain.Localization.NotificationMessage.Create(messageKey));
+            return PublishUserSuccessNotification(PoweredBy.Domain.Localization.NotificationMessage.Create(titleKey), PoweredBy.Domain.Localization.NotificationMessage.Create(messageKey));
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     using System;
     using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace ObbeNo.Web.Controllers
     using NLog;
     using Web.Extensions;
     using Web.Models.Notifications;
-    using ObbeNo.Web.Utils;
+    using PoweredBy.Web.Utils;
     using Web.Helpers;
 
     [Authorize]

@@ -9,24 +9,24 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
-using ObbeNo.Common.Models.VolumeCap;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Domain.Models.Notification;
-using ObbeNo.Domain.VolumeSizeValidator;
-using ObbeNo.Web.Common;
-using ObbeNo.Web.Models.Notifications;
-using ObbeNo.Web.Models.Projects;
-using ObbeNo.Web.Utils;
+using PoweredBy.Common.Models.VolumeCap;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Domain.VolumeSizeValidator;
+using PoweredBy.Web.Common;
+using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Models.Projects;
+using PoweredBy.Web.Utils;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.LicenseV2;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// API controller responsible for managing projects and their configurations.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     /// <summary>
     /// Request body naming the items to change and the flag value to apply to all of them.

@@ -1,25 +1,25 @@
 using System;
 using NLog;
-using ObbeNo.Common;
+using PoweredBy.Common;
 using System.Web.Http;
 using MelveVia.Grpc.Clients.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Communication;
-using ObbeNo.Domain;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.DataAccess.Repositories;
-using ObbeNo.Domain.Category;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Domain.Model.Admin;
-using ObbeNo.Domain.Monitoring;
-using ObbeNo.Domain.ServerMonitoringSettings;
-using ObbeNo.Localization;
-using ObbeNo.Web.App;
-using ObbeNo.Web.Communication;
-using ObbeNo.Web.Extensions;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Communication;
+using PoweredBy.Domain;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.DataAccess.Repositories;
+using PoweredBy.Domain.Category;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Model.Admin;
+using PoweredBy.Domain.Monitoring;
+using PoweredBy.Domain.ServerMonitoringSettings;
+using PoweredBy.Localization;
+using PoweredBy.Web.App;
+using PoweredBy.Web.Communication;
+using PoweredBy.Web.Extensions;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
     public class ServerController : ApiController

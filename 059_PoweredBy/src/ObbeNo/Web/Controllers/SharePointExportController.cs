@@ -3,34 +3,34 @@ using System.Dynamic;
 using System.Security.Cryptography;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.Configuration;
-using MelveVia.Migrate.Migration.Core.Configuration.SharePoint;
+using mireza.Common;
+using mireza.Migration.Core.Configuration;
+using mireza.Migration.Core.Configuration.SharePoint;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Domain.Configs;
-using ObbeNo.Web.FileManagement.Interfaces;
-using ObbeNo.Common;
-using ObbeNo.Common.Headers;
-using ObbeNo.Domain;
-using ObbeNo.Domain.Configs.File;
-using ObbeNo.Domain.ConfigurationManagment;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.ConfigurationModels.Domain;
-using ObbeNo.Domain.ConfigurationModels.RoleBased;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.Configuration;
-using ObbeNo.Web.Models.Notifications;
-using ObbeNo.Web.Security;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Migration.Core.Configuration.Exchange;
-using MelveVia.Migrate.Migration.Core.Validation.Configuration;
+using PoweredBy.Domain.Configs;
+using PoweredBy.Web.FileManagement.Interfaces;
+using PoweredBy.Common;
+using PoweredBy.Common.Headers;
+using PoweredBy.Domain;
+using PoweredBy.Domain.Configs.File;
+using PoweredBy.Domain.ConfigurationManagment;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ConfigurationModels.Domain;
+using PoweredBy.Domain.ConfigurationModels.RoleBased;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Configuration;
+using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Security;
+using mireza.Common.Extensions;
+using mireza.Migration.Core.Configuration.Exchange;
+using mireza.Migration.Core.Validation.Configuration;
 using Newtonsoft.Json.Linq;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
-    public class SharePointExportController : StandardConfigController<SharePointExportModel, ObbeNo.Domain.ConfigurationModels.Domain.SharePointExport, SharePointExportAdvancedModel, SharePointExportAdvanced>
+    public class SharePointExportController : StandardConfigController<SharePointExportModel, PoweredBy.Domain.ConfigurationModels.Domain.SharePointExport, SharePointExportAdvancedModel, SharePointExportAdvanced>
     {
         public SharePointExportController(
             ICommonWebDependencies dependencies) : base(dependencies)

@@ -1,21 +1,21 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
-using ObbeNo.Domain;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Localization;
-using ObbeNo.Domain.Models.Notification;
-using ObbeNo.Domain.Platforms;
-using ObbeNo.MigrationInterface;
-using ObbeNo.Web.Helpers;
-using ObbeNo.Web.Models.Notifications;
-using ObbeNo.Web.Utils;
+using PoweredBy.Domain;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Localization;
+using PoweredBy.Domain.Models.Notification;
+using PoweredBy.Domain.Platforms;
+using PoweredBy.MigrationInterface;
+using PoweredBy.Web.Helpers;
+using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Utils;
 using System;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.ExchangeWS;
+using mireza.Common;
+using mireza.Migration.ExchangeWS;
 
-namespace ObbeNo.Web.Controllers
+namespace PoweredBy.Web.Controllers
 {
     [Authorize]
     public class SourceChooseController : BaseConfigApiController
@@ -75,7 +75,7 @@ namespace ObbeNo.Web.Controllers
 
                 // The source platform can be changed only on a primary configuration; any other
                 // type gets a localized error, and nothing is saved.
-                if (configuration.ConfigurationType != ObbeNo.Common.Models.ConfigurationType.Primary)
+                if (configuration.ConfigurationType != PoweredBy.Common.Models.ConfigurationType.Primary)
                 {
                     var unassignedConfigMessage = _dependencies.LocalizationProvider.Get("STR_SourceChange_ProjectError");
                     return new NotificationActionResult() { Status = new Status(false, unassignedConfigMessage) };

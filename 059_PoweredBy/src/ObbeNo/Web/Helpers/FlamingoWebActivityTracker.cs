@@ -1,13 +1,13 @@
 using NLog;
-using ObbeNo.Common.User;
-using ObbeNo.Domain;
-using ObbeNo.Domain.Flamingo;
-using ObbeNo.Domain.Interfaces;
+using PoweredBy.Common.User;
+using PoweredBy.Domain;
+using PoweredBy.Domain.Flamingo;
+using PoweredBy.Domain.Interfaces;
 using System;
 using System.Threading.Tasks;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.Web.Helpers
+namespace PoweredBy.Web.Helpers
 {
     /// <summary>
     /// Every tracking call swallows its own errors and only logs them, so activity tracking never

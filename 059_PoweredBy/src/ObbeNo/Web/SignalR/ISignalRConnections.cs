@@ -1,9 +1,9 @@
-using ObbeNo.Common.User;
+using PoweredBy.Common.User;
 using System;
 using System.Collections.Generic;
 using System.Security.Principal;
 
-namespace ObbeNo.Web.SignalR
+namespace PoweredBy.Web.SignalR
 {
     /// <summary>
     /// Tracks live connection ids with the UserInfo used to choose who receives each event.

@@ -1,8 +1,8 @@
-using ObbeNo.Common.Notification;
-using ObbeNo.Web.SignalR.MigrationReadiness;
-using ObbeNo.Web.SignalR.PowerShell;
+using PoweredBy.Common.Notification;
+using PoweredBy.Web.SignalR.MigrationReadiness;
+using PoweredBy.Web.SignalR.PowerShell;
 
-namespace ObbeNo.Web.SignalR
+namespace PoweredBy.Web.SignalR
 {
     /// <summary>
     /// One method per event pushed to browsers; each implementation decides which connections

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using Microsoft.AspNet.SignalR;
-using ObbeNo.Common.Notification;
-using ObbeNo.Common.User;
-using ObbeNo.Web.SignalR.MigrationReadiness;
-using ObbeNo.Web.SignalR.PowerShell;
+using PoweredBy.Common.Notification;
+using PoweredBy.Common.User;
+using PoweredBy.Web.SignalR.MigrationReadiness;
+using PoweredBy.Web.SignalR.PowerShell;
 
-namespace ObbeNo.Web.SignalR
+namespace PoweredBy.Web.SignalR
 {
     /// <summary>
     /// Sends server-side events to browser connections through the SignalR context of WebEventsHub;

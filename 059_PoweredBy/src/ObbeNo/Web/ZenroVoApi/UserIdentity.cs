@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Security.Principal;
 
-namespace ObbeNo.Web.ZenroVoApi
+namespace PoweredBy.Web.ZenroVoApi
 {
 	/// <summary>
 	/// Identity carried for a signed-in portal user, scoping work by customer and user ids.

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.Extensions;
+using mireza.Common.Extensions;
 using Newtonsoft.Json;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Interfaces;

@@ -1,7 +1,7 @@
 using AutoMapper;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Helpers;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Helpers;
+using mireza.Migration.Core;
 using PoweredBy.Common;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;

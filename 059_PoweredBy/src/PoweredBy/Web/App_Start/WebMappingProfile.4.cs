@@ -1,5 +1,5 @@
 using AutoMapper;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Converters;
@@ -50,7 +50,7 @@ namespace PoweredBy.Web.App_Start
                 e.MapFrom(source => ExchangeVersionToImport(source.SelectedExchangeVersion));
             }
 
-            internal void MapPlatformImportToExchangeVersion(IMemberConfigurationExpression<ExchangeNewVersionImport, ExchangeImportModel, MelveVia.Migrate.Common.ExchangeVersion> e)
+            internal void MapPlatformImportToExchangeVersion(IMemberConfigurationExpression<ExchangeNewVersionImport, ExchangeImportModel, mireza.Common.ExchangeVersion> e)
             {
                 e.MapFrom(source => ImportToExchangeVersion(source.MigrationPlatformImport));
             }

@@ -32,7 +32,7 @@ namespace PoweredBy.Web.App_Start
                 ;
             // Id is ignored so mapping a configuration onto an existing item never overwrites its
             // key. The content switches and object types are copied one to one.
-            CreateMap<MelveVia.Migrate.Migration.Core.UserConfiguration, PoweredBy.DataAccess.Models.MigrationItem>()
+            CreateMap<mireza.Migration.Core.UserConfiguration, PoweredBy.DataAccess.Models.MigrationItem>()
                 .ForMember(d => d.ProcessMail, x => x.MapFrom(s => s.ProcessMail))
                 .ForMember(d => d.ProcessContacts, x => x.MapFrom(s => s.ProcessContacts))
                 .ForMember(d => d.ProcessTasks, x => x.MapFrom(s => s.ProcessTasks))

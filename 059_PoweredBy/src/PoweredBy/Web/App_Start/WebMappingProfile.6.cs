@@ -20,15 +20,15 @@ using PoweredBy.Web.Models.Migration;
 using PoweredBy.Web.Models.Projects;
 using MigrationStatus = PoweredBy.DataAccess.Models.MigrationStatus;
 
-using MelveVia.Migrate.Common.Model.PlatformSettings;
-using MelveVia.Migrate.Common.Model.Settings;
+using mireza.Common.Model.PlatformSettings;
+using mireza.Common.Model.Settings;
 using PoweredBy.Web.Models.Licensing;
 using PoweredBy.Web.Utils.Reporting;
 using PoweredBy.Common.ServiceAction;
 using PoweredBy.DataAccess.Repositories;
 
-using MelveVia.Migrate.Common.Model.Attributes;
-using MelveVia.Migrate.Common.Model.Criteria;
+using mireza.Common.Model.Attributes;
+using mireza.Common.Model.Criteria;
 using PoweredBy.Web.Models.EntityFilters;
 
 using GrpcMigrationStatus = MelveVia.Grpc.Common.Models.MigrationStatus;

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Configs;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.License;

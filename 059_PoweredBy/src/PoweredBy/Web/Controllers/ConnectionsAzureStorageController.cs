@@ -19,7 +19,7 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AuthorizeAction(AccessLevel.Standard)]
         [AuditAction("Audit_Get_Connection_Action", "AzureStorge")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsAzureStorageModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsAzureStorageModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource)
         {
             var response = base.Get(id, platformConnectionType);
 
@@ -27,15 +27,15 @@ namespace PoweredBy.Web.Controllers
 
             if (response.Value.Id == 0)
             {
-                if (platformConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+                if (platformConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource)
                 {
-                    response.Value.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformSource.AzureStorage;
-                    response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource;
+                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AzureStorage;
+                    response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource;
                 }
                 else
                 {
-                    response.Value.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AzureStorage;
-                    response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport;
+                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage;
+                    response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationExport;
                 }
             }
 
@@ -55,13 +55,13 @@ namespace PoweredBy.Web.Controllers
 
                 // A platform of 0 is filled in only for source or export connection types. A
                 // non-zero platform is left unchanged.
-                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformSource.AzureStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AzureStorage;
                 }
-                else if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport && model.Platform == 0)
+                else if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationExport && model.Platform == 0)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AzureStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage;
                 }
             }
             catch (Exception e)

@@ -19,11 +19,11 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AuthorizeAction(AccessLevel.Standard)]
         [AuditAction("Audit_Get_Connection_Action", "AzureStorge")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsAzureStorageImportModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsAzureStorageImportModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationExport)
         {
             // The requested type is ignored for the lookup, so OneDriveImportJson and export
             // requests read the same stored connection.
-            var response = base.Get(id, MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport);
+            var response = base.Get(id, mireza.Migration.Core.PlatformConnectionType.MigrationExport);
 
             //Set azure storage platform and connection type
 
@@ -31,17 +31,17 @@ namespace PoweredBy.Web.Controllers
             {
                 // New records always get the export AzureStorage platform. Only the name, domain
                 // and type differ for the OneDrive JSON import.
-                response.Value.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AzureStorage;
+                response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage;
 
-                    if (platformConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.OneDriveImportJson)
+                    if (platformConnectionType == mireza.Migration.Core.PlatformConnectionType.OneDriveImportJson)
                     {
                         response.Value.DomainName = "OneDrive";
                         response.Value.Name = "OneDrive JSON Import";
-                        response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.OneDriveImportJson;
+                        response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.OneDriveImportJson;
                 }
                 else
                 {
-                    response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport;
+                    response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationExport;
                 }
             }
 
@@ -60,9 +60,9 @@ namespace PoweredBy.Web.Controllers
 
                 // The platform is always forced to export AzureStorage, overwriting any value the
                 // client sent.
-                if (model.Platform != (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AzureStorage)
+                if (model.Platform != (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AzureStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage;
                 }
             }
             catch (Exception e)

@@ -23,7 +23,7 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AuthorizeAction(AccessLevel.Standard)]
         [AuditAction("Audit_Get_Connection_Action", "Box")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsBoxModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsBoxModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource)
         {
             return base.Get(id, platformConnectionType);
         }

@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common.Utils;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Models;
+using mireza.Common.Utils;
+using mireza.Migration.Core;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Migration.Core.SqlDatabase.Models;
 using Newtonsoft.Json;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Helpers;
@@ -29,7 +29,7 @@ namespace PoweredBy.Web.Controllers
 
             // The repository is bound to this instance's id and connection string, so PKCE data is
             // stored per instance.
-            authDataRepository = repositoryFactory.BuildAuthDataRepository(dependencies.ConnectionFactory.ConnectionString, MelveVia.Migrate.Common.InstanceHelper.GetInstanceId());
+            authDataRepository = repositoryFactory.BuildAuthDataRepository(dependencies.ConnectionFactory.ConnectionString, mireza.Common.InstanceHelper.GetInstanceId());
         }
 
         private static readonly NLog.Logger _logger = NLog.LogManager.GetLogger("controllers");
@@ -37,7 +37,7 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AuthorizeAction(AccessLevel.Standard)]
         [AuditAction("Audit_Get_Connection_Action", "Dropbox")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsDropboxModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsDropboxModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource)
         {
             return base.Get(id, platformConnectionType);
         }
@@ -72,7 +72,7 @@ namespace PoweredBy.Web.Controllers
                 // latest link's verifier stays valid.
                 CreateDropboxPKCECache(model.Id, DropArgs);
 
-                url = $"{MelveVia.Migrate.Migration.Core.Dropbox.DropboxService.OAuth2AuthorisePath}?response_type=code&token_access_type=offline&client_id={MelveVia.Migrate.Migration.Core.Dropbox.DropboxService.ClientIdBusiness}&code_challenge_method=S256&code_challenge={ConvertedCodeChallange}";
+                url = $"{mireza.Migration.Core.Dropbox.DropboxService.OAuth2AuthorisePath}?response_type=code&token_access_type=offline&client_id={mireza.Migration.Core.Dropbox.DropboxService.ClientIdBusiness}&code_challenge_method=S256&code_challenge={ConvertedCodeChallange}";
             }
             catch (Exception e)
             {
@@ -142,7 +142,7 @@ namespace PoweredBy.Web.Controllers
                 throw new ArgumentNullException(nameof(codeVerifier));
             }
 
-            var client = RestClientFactory.CreateRestClient(new RestClientOptions(MelveVia.Migrate.Migration.Core.Dropbox.DropboxService.HostBusiness) { UserAgent = MelveVia.Migrate.Common.VersionHelper.GetUserAgent() });
+            var client = RestClientFactory.CreateRestClient(new RestClientOptions(mireza.Migration.Core.Dropbox.DropboxService.HostBusiness) { UserAgent = mireza.Common.VersionHelper.GetUserAgent() });
 
             var request = new RestRequest("oauth2/token", Method.Post);
 
@@ -167,7 +167,7 @@ namespace PoweredBy.Web.Controllers
             var record = new AuthDataEntry
             {
                 ConnectionId = connectionId,
-                Identifier = nameof(MelveVia.Migrate.Migration.Core.DropboxPKCE).ToLowerInvariant(),
+                Identifier = nameof(mireza.Migration.Core.DropboxPKCE).ToLowerInvariant(),
                 Data = JsonConvert.SerializeObject(pkce)
             };
 

@@ -19,7 +19,7 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AuthorizeAction(AccessLevel.Standard)]
         [AuditAction("Audit_Get_Connection_Action", "Dropbox")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsDropboxModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsDropboxModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource)
         {
             return base.Get(id, platformConnectionType);
         }
@@ -38,9 +38,9 @@ namespace PoweredBy.Web.Controllers
 
                 // Only source connections with no platform get a default. Other types keep the
                 // platform they were sent with.
-                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformSource.Dropbox;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.Dropbox;
                 }
             }
             catch (Exception e)

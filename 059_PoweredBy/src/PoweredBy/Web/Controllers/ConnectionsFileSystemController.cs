@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Localization;

@@ -10,7 +10,7 @@ using System.IO;
 using System.Reflection;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models;
 using PoweredBy.Web.Common;
 

@@ -7,7 +7,7 @@ using PoweredBy.Web.Models.Notifications;
 using System;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models;
 using PoweredBy.Web.Common;
 using System.IO;

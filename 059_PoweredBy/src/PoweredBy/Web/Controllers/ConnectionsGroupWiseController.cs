@@ -17,13 +17,13 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AllowAnonymous]
         [Audit("Audit_Get_Connection_Action", new object[] { "GroupWise" })]
-        public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsGroupWiseModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import)
+        public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsGroupWiseModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.Import)
         {
             var result = base.Get(id, platformConnectionType);
             if (result.Value.Id == 0)
             {
                 result.Value.Platform = Platform.GroupWise2018;
-                result.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import;
+                result.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.Import;
             }
             return result;
         }
@@ -35,7 +35,7 @@ namespace PoweredBy.Web.Controllers
             try
             {
                 if (string.IsNullOrEmpty(model.BaseDomainName) && !string.IsNullOrEmpty(model.Domain)) { model.BaseDomainName = model.Domain; }
-                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.Import)
                 {
                     switch (model.GroupWiseVersion)
                     {

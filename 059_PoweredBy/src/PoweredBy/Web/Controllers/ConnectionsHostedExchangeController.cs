@@ -8,7 +8,7 @@ using PoweredBy.Web.Models.Notifications;
 using System;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.Web.Controllers
 {

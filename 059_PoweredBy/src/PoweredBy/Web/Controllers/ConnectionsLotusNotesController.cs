@@ -17,7 +17,7 @@ namespace PoweredBy.Web.Controllers
         [HttpGet]
         [AllowAnonymous]
         [Audit("Audit_Get_Connection_Action", new object[] { "LotusNotes" })]
-        public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsLotusNotesModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import)
+        public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsLotusNotesModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.Import)
         {
 
             var result = base.Get(id, platformConnectionType);
@@ -28,7 +28,7 @@ namespace PoweredBy.Web.Controllers
             if (result.Value.Id == 0)
             {
                 result.Value.Platform = Platform.LotusNotes;
-                result.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import;
+                result.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.Import;
             }
 
             return result;
@@ -48,7 +48,7 @@ namespace PoweredBy.Web.Controllers
                 {
                     model.BaseDomainName = "customer.example";
                 }
-                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.Import && model.Platform == Platform.Undefined)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.Import && model.Platform == Platform.Undefined)
                 {
                     model.Platform = Platform.LotusNotes;
                 }

@@ -5,7 +5,7 @@ using System;
 using System.Reflection;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Score;

@@ -4,7 +4,7 @@ using PoweredBy.Web.Helpers;
 using System;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Score;

@@ -5,7 +5,7 @@ using PoweredBy.Web.Common;
 using PoweredBy.Web.Models.Notifications;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Localization;
 using System;
 using PoweredBy.Web.Helpers;

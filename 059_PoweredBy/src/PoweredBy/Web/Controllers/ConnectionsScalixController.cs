@@ -5,7 +5,7 @@ using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Web.Models.Notifications;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Helpers;
 

@@ -2,7 +2,7 @@ using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Web.Models.Notifications;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Common;
 using PoweredBy.Domain.Localization;

@@ -1,9 +1,9 @@
 using System;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.ExchangeWS;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.ExchangeWS;
 using NLog;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Localization;

@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models.DomainStatistics;
 using PoweredBy.DataAccess.Repositories.Interfaces;
@@ -29,9 +29,9 @@ using CsvHelper;
 using DomainEntry = PoweredBy.DataAccess.Models.ProjectEntry;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Utils;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.MigrationInterface;
-using ProjectLevelReportEntry = MelveVia.Migrate.Migration.Core.ProjectLevelReportEntry;
+using ProjectLevelReportEntry = mireza.Migration.Core.ProjectLevelReportEntry;
 
 
 namespace PoweredBy.Web.Controllers
@@ -42,18 +42,18 @@ namespace PoweredBy.Web.Controllers
         private readonly IDataAccessDependencies dataAccess;
         private readonly IProjectConnectionRepository _projectConnectionRepository;
         private readonly IPlatformConnectionRepository _platformConnectionRepository;
-        private readonly MelveVia.Migrate.Common.ICacheProvider cacheProvider;
+        private readonly mireza.Common.ICacheProvider cacheProvider;
         private readonly IPrimaryMigrationServiceClient primaryMigrationServiceClient;
         private readonly IServiceCaller serviceCaller;
 
-        public DomainStatisticsController(ICommonWebDependencies dependencies, IDataAccessDependencies dataAccessDependencies, MelveVia.Migrate.Common.ICacheProvider cacheProvider,
+        public DomainStatisticsController(ICommonWebDependencies dependencies, IDataAccessDependencies dataAccessDependencies, mireza.Common.ICacheProvider cacheProvider,
             IGrpcClientsFactory grpcClientFactory, IServiceCaller serviceCaller, IProjectConnectionRepository projectConnectionRepository, IPlatformConnectionRepository platformConnectionRepository) : base(dependencies)
         {
-            MelveVia.Migrate.Common.ThrowIf.Argument.IsNull(dataAccessDependencies, nameof(dataAccessDependencies));
-            MelveVia.Migrate.Common.ThrowIf.Argument.IsNull(cacheProvider, nameof(cacheProvider));
-            MelveVia.Migrate.Common.ThrowIf.Argument.IsNull(serviceCaller, nameof(serviceCaller));
-            MelveVia.Migrate.Common.ThrowIf.Argument.IsNull(projectConnectionRepository, nameof(projectConnectionRepository));
-            MelveVia.Migrate.Common.ThrowIf.Argument.IsNull(platformConnectionRepository, nameof(platformConnectionRepository));
+            mireza.Common.ThrowIf.Argument.IsNull(dataAccessDependencies, nameof(dataAccessDependencies));
+            mireza.Common.ThrowIf.Argument.IsNull(cacheProvider, nameof(cacheProvider));
+            mireza.Common.ThrowIf.Argument.IsNull(serviceCaller, nameof(serviceCaller));
+            mireza.Common.ThrowIf.Argument.IsNull(projectConnectionRepository, nameof(projectConnectionRepository));
+            mireza.Common.ThrowIf.Argument.IsNull(platformConnectionRepository, nameof(platformConnectionRepository));
 
             if (grpcClientFactory == null)
             {

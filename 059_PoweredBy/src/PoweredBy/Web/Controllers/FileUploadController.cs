@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Newtonsoft.Json;
 using NLog;
 using Pri.LongPath;

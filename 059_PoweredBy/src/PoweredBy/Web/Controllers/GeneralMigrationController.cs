@@ -8,7 +8,7 @@ using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Web.Helpers;
 using Microsoft.Ajax.Utilities;
 using System.Web.Http;
-using MelveVia.Migrate.Common.Configs;
+using mireza.Common.Configs;
 
 namespace PoweredBy.Web.Controllers
 {

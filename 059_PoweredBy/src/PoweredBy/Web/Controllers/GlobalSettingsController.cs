@@ -1,9 +1,9 @@
 using System;
 using System.Web.Mvc;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Utils;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Utils;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Common.Models.Constants;
 using PoweredBy.Common.User;

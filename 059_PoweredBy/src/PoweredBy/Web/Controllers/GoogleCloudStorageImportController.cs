@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common.Extensions;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Common.Domain;
 using PoweredBy.Domain.ConfigurationModels;

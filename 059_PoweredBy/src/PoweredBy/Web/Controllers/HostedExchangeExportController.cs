@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Admin;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using MelveVia.Shared.Common.Helpers;
 using NLog;
 using PoweredBy.Common.Domain;

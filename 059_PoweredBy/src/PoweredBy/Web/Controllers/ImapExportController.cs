@@ -1,8 +1,8 @@
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Common.Hepers;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Imap;
+using mireza.Common.Extensions;
+using mireza.Common.Hepers;
+using mireza.Migration.Core;
+using mireza.Migration.Imap;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Domain.ConfigurationModels;

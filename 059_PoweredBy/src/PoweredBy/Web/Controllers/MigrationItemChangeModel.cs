@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Common.Enums;
+using mireza.Common.Enums;
 
 namespace PoweredBy.Web.Controllers
 {

@@ -1,7 +1,7 @@
 using System;
 using NLog;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Notification;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Localization;

@@ -1,8 +1,8 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Imap;
-using MelveVia.Migrate.Migration.Oracle.Communications;
+using mireza.Migration.Core;
+using mireza.Migration.Imap;
+using mireza.Migration.Oracle.Communications;
 using NLog;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Web.Helpers;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Localization;
@@ -25,7 +25,7 @@ namespace PoweredBy.Web.Controllers
         /// configuration. Inside the actions below, that exception would land in the general catch
         /// and be reported as a generic server error.
         /// </summary>
-        private MelveVia.Migrate.Migration.Core.Configuration LoadConfiguration(Guid dou)
+        private mireza.Migration.Core.Configuration LoadConfiguration(Guid dou)
         {
             ConfigurationEntry dkq = this.dataAccessDependencies.ConfigurationRepository.GetById(dou);
             if (dkq == null)
@@ -48,7 +48,7 @@ namespace PoweredBy.Web.Controllers
         /// Serializes the configuration into a new in-memory stream. The caller owns the returned
         /// stream and must dispose it.
         /// </summary>
-        private Stream OpenConfigurationStream(MelveVia.Migrate.Migration.Core.Configuration dlv)
+        private Stream OpenConfigurationStream(mireza.Migration.Core.Configuration dlv)
         {
             MemoryStream dlx = new MemoryStream();
             dlv.Save(dlx);
@@ -63,7 +63,7 @@ namespace PoweredBy.Web.Controllers
         /// preferred; an empty or null name falls back to the project Guid. Either way, the name
         /// goes through EnsureSafeFileName so it can be used as a file name.
         /// </summary>
-        private string BuildExportFileName(Guid doy, MelveVia.Migrate.Migration.Core.Configuration dlz)
+        private string BuildExportFileName(Guid doy, mireza.Migration.Core.Configuration dlz)
         {
             string doz = (string.IsNullOrEmpty(dlz.ConfigurationName) ? doy.ToString() : dlz.ConfigurationName).EnsureSafeFileName();
             // An epoch LastMigrationStartTime acts as the "never started" marker. Only

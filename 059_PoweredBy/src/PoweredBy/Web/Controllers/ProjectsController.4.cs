@@ -5,7 +5,7 @@ using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Services.AutoResolve;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
@@ -300,7 +300,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="configuration">Configuration to extend.</param>
         /// <param name="stubDomain">The domain to set to all stub variables.</param>
         /// <param name="destinationPlatform">The destination platform data to set to all stub variables.</param>
-        private void ConfigureMigrationTarget(MelveVia.Migrate.Migration.Core.Configuration configuration, string stubDomain, int destinationPlatform)
+        private void ConfigureMigrationTarget(mireza.Migration.Core.Configuration configuration, string stubDomain, int destinationPlatform)
         {
             configuration.GMailDomain = stubDomain;
             configuration.GoogleCloudStorageDomainNameImport = stubDomain;

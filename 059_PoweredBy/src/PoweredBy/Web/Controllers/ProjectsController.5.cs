@@ -3,17 +3,17 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Interfaces.WebSocket;
-using MelveVia.Migrate.Common.Models;
-using MelveVia.Migrate.Common.Models.Scheduling;
-using MelveVia.Migrate.Common.WebSocket.Models;
-using MelveVia.Migrate.Common.WebSocket.Models.JsonMessage;
-using MelveVia.Migrate.Communication.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
-using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-using MelveVia.Migrate.Migration.Microsoft;
+using mireza.Common;
+using mireza.Common.Interfaces.WebSocket;
+using mireza.Common.Models;
+using mireza.Common.Models.Scheduling;
+using mireza.Common.WebSocket.Models;
+using mireza.Common.WebSocket.Models.JsonMessage;
+using mireza.Communication.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.OAuth.Microsoft;
+using mireza.Migration.Core.OAuth.MicrosoftGraph;
+using mireza.Migration.Microsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PoweredBy.Button.Communication;
@@ -835,7 +835,7 @@ namespace PoweredBy.Web.Controllers
                                 // "0".
                                 var authCacheName = jsonConfiguration.GetAccessToken3rdPartyName();
 
-                                MelveVia.Migrate.Common.Models.ConfigSubCacheModel subcache = new MelveVia.Migrate.Common.Models.ConfigSubCacheModel
+                                mireza.Common.Models.ConfigSubCacheModel subcache = new mireza.Common.Models.ConfigSubCacheModel
                                 {
                                     Key = "0",
                                     Value = responseToken,
@@ -900,7 +900,7 @@ namespace PoweredBy.Web.Controllers
                         //Save tokens and refresh token to database
                         var authCacheName = cacheObject.GetAccessTokenName();
 
-                        MelveVia.Migrate.Common.Models.ConfigSubCacheModel subcache = new MelveVia.Migrate.Common.Models.ConfigSubCacheModel
+                        mireza.Common.Models.ConfigSubCacheModel subcache = new mireza.Common.Models.ConfigSubCacheModel
                         {
                             Key = "0",
                             Value = tokenValue,
@@ -1030,7 +1030,7 @@ namespace PoweredBy.Web.Controllers
 
                                 var authCacheName = jsonConfiguration.GetDeviceCodeResponseName();
 
-                                MelveVia.Migrate.Common.Models.ConfigSubCacheModel subcache = new MelveVia.Migrate.Common.Models.ConfigSubCacheModel
+                                mireza.Common.Models.ConfigSubCacheModel subcache = new mireza.Common.Models.ConfigSubCacheModel
                                 {
                                     Key = "0",
                                     Value = responseToken,

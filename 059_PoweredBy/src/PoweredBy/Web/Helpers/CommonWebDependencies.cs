@@ -1,8 +1,8 @@
 using System;
 using AutoMapper;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Common.Configs;
+using mireza.Migration.Core.TotalStats;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Interfaces;

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.ConfigSection;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.ConfigSection;
+using mireza.Migration.Core.Enums;
 using NLog;
 using PoweredBy.Common.Notification;
 using PoweredBy.DataAccess;
@@ -216,7 +216,7 @@ namespace PoweredBy.Web.Helpers
 
                 // A platform-not-supported error that carries its own notification key replaces
                 // the generic load-failure message; any other exception keeps the generic one.
-                var nipaxe = ex as MelveVia.Migrate.Migration.Core.PlatformNotSupportedException;
+                var nipaxe = ex as mireza.Migration.Core.PlatformNotSupportedException;
                 if ( nipaxe != null && !string.IsNullOrEmpty( nipaxe.NotificationKey ) )
                     message = NotificationMessage.Create( nipaxe.NotificationKey );
 

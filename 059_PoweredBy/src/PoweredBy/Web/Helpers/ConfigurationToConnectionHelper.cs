@@ -1,9 +1,9 @@
 using Autofac;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.Windows;
-using MelveVia.Migrate.Migration.Microsoft.Core;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Core.Windows;
+using mireza.Migration.Microsoft.Core;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Common;
@@ -31,7 +31,7 @@ using System.Linq;
 using System.Text;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core.Helpers;
+using mireza.Migration.Core.Helpers;
 using PoweredBy.Domain.Constants;
 using PoweredBy.Domain.Models.MigrationQueueing;
 
@@ -1043,7 +1043,7 @@ namespace PoweredBy.Web.Helpers
 
                 // The exception's own notification key is preferred when the platform exception
                 // supplies one. Otherwise a generic unsupported message is used.
-                if (e is MelveVia.Migrate.Migration.Core.PlatformNotSupportedException exception && !string.IsNullOrEmpty(exception.NotificationKey))
+                if (e is mireza.Migration.Core.PlatformNotSupportedException exception && !string.IsNullOrEmpty(exception.NotificationKey))
                 {
                     message = NotificationMessage.Create(exception.NotificationKey);
                 }

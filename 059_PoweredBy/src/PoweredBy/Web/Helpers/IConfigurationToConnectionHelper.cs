@@ -1,6 +1,6 @@
 using System;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Flamingo;
 using PoweredBy.Domain.Models.Notification;

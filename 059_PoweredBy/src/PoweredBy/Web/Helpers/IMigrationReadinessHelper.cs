@@ -2,7 +2,7 @@ namespace PoweredBy.Web.Helpers
 {
 	using System;
 	using MelveVia.Grpc.Common.Models;
-	using MelveVia.Migrate.Migration.Core;
+	using mireza.Migration.Core;
 	using Models;
 	using PoweredBy.Web.Dependencies;
 

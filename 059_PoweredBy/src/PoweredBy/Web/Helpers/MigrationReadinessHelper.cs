@@ -5,7 +5,7 @@ using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Models.MigrationReadiness;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.MigrationReadiness.Validators;

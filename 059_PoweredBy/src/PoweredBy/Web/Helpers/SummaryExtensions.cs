@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Web;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Common;
 using PoweredBy.DataAccess.Entities;
 using PoweredBy.Domain;

@@ -15,7 +15,7 @@ namespace PoweredBy.Web.Helpers
 			// which only repeats work. The stored value is a deferred LINQ query, so it is
 			// re-enumerated on each use.
 			if (_windowsTzMapSelectItems == null) {
-				_windowsTzMapSelectItems = MelveVia.Migrate.Common.TimeZoneUtil.WindowsMap.Keys.Select(x => new SelectListItem {Value = x, Text = x});
+				_windowsTzMapSelectItems = mireza.Common.TimeZoneUtil.WindowsMap.Keys.Select(x => new SelectListItem {Value = x, Text = x});
 			}
 			return _windowsTzMapSelectItems;
 		}
@@ -24,7 +24,7 @@ namespace PoweredBy.Web.Helpers
 		{
 			if (_googleTzSelectItems == null) {
 				// This holds the sorted Olson zone ids, with value and text both set to the id.
-				_googleTzSelectItems = MelveVia.Migrate.Common.TimeZoneUtil.GetSortedOlsonTimeZones()
+				_googleTzSelectItems = mireza.Common.TimeZoneUtil.GetSortedOlsonTimeZones()
 					.Select(x => new SelectListItem {Value = x, Text = x});
 			}
 			return _googleTzSelectItems;

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 
 namespace PoweredBy.Web.Models
 {

@@ -38,6 +38,6 @@ namespace PoweredBy.Web.Models
         /// </summary>
         public System.DateTime Expiry { get; set; }
         public bool IsExpired { get; set; }
-        public MelveVia.Migrate.Migration.Core.LicenseV2.LicenseType LicenseType { get; set; }
+        public mireza.Migration.Core.LicenseV2.LicenseType LicenseType { get; set; }
     }
 }

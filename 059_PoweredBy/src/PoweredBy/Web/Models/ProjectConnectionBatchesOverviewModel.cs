@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using PoweredBy.Web.Models.Users;
 using System;

@@ -3,7 +3,7 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Services.Services;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Common.EncryptionManager;

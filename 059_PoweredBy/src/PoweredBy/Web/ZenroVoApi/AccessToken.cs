@@ -167,7 +167,7 @@ namespace PoweredBy.Web.ZenroVoApi
         /// <summary>
         /// The _cache provider
         /// </summary>
-        private readonly MelveVia.Migrate.Common.ICacheProvider cacheProvider;
+        private readonly mireza.Common.ICacheProvider cacheProvider;
 
         /// <summary>
         /// The _mapper
@@ -216,7 +216,7 @@ namespace PoweredBy.Web.ZenroVoApi
             DataAccess.Repositories.Interfaces.IArchiveStatisticMigrationRepository archiveStatsRep, IConfigurationSettingsResolver settingsResolver,
             DataAccess.Repositories.Interfaces.IProjectRepository projectRep,
             DataAccess.Repositories.Interfaces.IConfigurationFileRepository configurationFileRep, DataAccess.IConnectionFactory connectionFactory, Domain.License.ILicenseManager licenseManager, DataAccess.Repositories.Interfaces.IMigrationSchedulingRepository shedulingRepository, MelveVia.Grpc.Clients.Interfaces.IGrpcClientsFactory grpcClientsFactory, DataAccess.Repositories.Interfaces.IStatisticMigrationRepository statisticRepository, Domain.ConfigurationManagment.IConfigurationPreprocessor configurationPreprocessor,
-            DataAccess.Repositories.Interfaces.IMigrationResultRepository migrationResultRepository, DataAccess.Repositories.Interfaces.IMigrationItemRepository migrationItemRepository, Localization.ILocalizationProvider localizationProvider, IMigrationStatistics migrationStatistics, Domain.Interfaces.IConfigurationProvider configurationProvider, MelveVia.Migrate.Common.ICacheProvider cacheProvider, AutoMapper.IMapper mapper, Utils.IServiceCaller serviceCaller, DataAccess.Repositories.Interfaces.IProjectConnectionRepository projectConnectionRepository)
+            DataAccess.Repositories.Interfaces.IMigrationResultRepository migrationResultRepository, DataAccess.Repositories.Interfaces.IMigrationItemRepository migrationItemRepository, Localization.ILocalizationProvider localizationProvider, IMigrationStatistics migrationStatistics, Domain.Interfaces.IConfigurationProvider configurationProvider, mireza.Common.ICacheProvider cacheProvider, AutoMapper.IMapper mapper, Utils.IServiceCaller serviceCaller, DataAccess.Repositories.Interfaces.IProjectConnectionRepository projectConnectionRepository)
         {
             this.configurationRep = configurationRep ?? throw new ArgumentNullException(nameof(configurationRep));
             this.archiveStatsRep = archiveStatsRep ?? throw new ArgumentNullException(nameof(archiveStatsRep));
@@ -341,7 +341,7 @@ namespace PoweredBy.Web.ZenroVoApi
         /// <summary>
         /// Gets the cache provider
         /// </summary>
-        private MelveVia.Migrate.Common.ICacheProvider CacheProvider()
+        private mireza.Common.ICacheProvider CacheProvider()
         {
             return this.cacheProvider;
         }

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
-using MelveVia.Migrate.Common.Model.PlatformSettings;
-using MelveVia.Migrate.Common.Model.Exchange;
+using mireza.Common.Model.PlatformSettings;
+using mireza.Common.Model.Exchange;
 
 namespace PoweredBy.Web.ZenroVoApi
 {

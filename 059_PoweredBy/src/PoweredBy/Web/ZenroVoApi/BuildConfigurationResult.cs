@@ -1,7 +1,7 @@
 namespace PoweredBy.Web.ZenroVoApi
 {
     using System.Collections.Generic;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
     using global::PoweredBy.Web.RFC7807;
 
     public class BuildConfigurationResult

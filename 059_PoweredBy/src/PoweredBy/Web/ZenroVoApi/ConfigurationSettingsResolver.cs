@@ -7,8 +7,8 @@ namespace PoweredBy.Web.ZenroVoApi
     using System.Linq;
     using System.Reflection;
     using AutoMapper;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Common;
+    using mireza.Migration.Core;
     using global::PoweredBy.Common.Enums;
     using global::PoweredBy.DataAccess.Repositories.Interfaces;
     using global::PoweredBy.Domain.ZenroVoApi.Attributes;

@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.ZenroVoApi
 {
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
     using global::PoweredBy.Domain.Platforms;
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Migration.Core;
+using mireza.Migration.Core.TotalStats;
 
 namespace PoweredBy.Web.ZenroVoApi
 {

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Migration.Core;
+using mireza.Migration.Core.TotalStats;
 
 namespace PoweredBy.Web.ZenroVoApi
 {

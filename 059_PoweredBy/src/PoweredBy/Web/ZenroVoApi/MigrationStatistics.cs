@@ -1,7 +1,7 @@
 namespace PoweredBy.Web.ZenroVoApi
 {
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.TotalStats;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.TotalStats;
 
     /// <summary>
     /// <inheritdoc cref="IMigrationStatistics"/>.

@@ -7,14 +7,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PoweredBy.Common.Extensions;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using System.Runtime.InteropServices;
 using AutoMapper;
 using System.Runtime.CompilerServices;
 using NLog;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Localization.Attributes;
@@ -30,10 +30,10 @@ namespace PoweredBy.Web.ZenroVoApi
 		private IMapper mapper;
 
 		// Settings Resolver constructor
-		public SettingsResolver(MelveVia.Migrate.Migration.Core.Configuration configuration, ResolveSettingsMode resolveMode, IMapper mapper)
+		public SettingsResolver(mireza.Migration.Core.Configuration configuration, ResolveSettingsMode resolveMode, IMapper mapper)
 		{
 			// A null configuration is replaced by a new one, so Configuration is never null.
-			Configuration = configuration ?? new MelveVia.Migrate.Migration.Core.Configuration();
+			Configuration = configuration ?? new mireza.Migration.Core.Configuration();
 			Errors = new List<ErrorDetail>();
 			Files = new Dictionary<string, IList<byte>>();
 			resolveSettingsMode = resolveMode;
@@ -47,14 +47,14 @@ namespace PoweredBy.Web.ZenroVoApi
 		public IDictionary<string, IList<byte>> Files { get; private set; }
 
 		// Production Configuration
-		public MelveVia.Migrate.Migration.Core.Configuration Configuration { get; private set; }
+		public mireza.Migration.Core.Configuration Configuration { get; private set; }
 
 		// Resolve settigns mode
 		private ResolveSettingsMode resolveSettingsMode { get; }
 
 		// Migration configuration dictionary
 		private static readonly Lazy<IDictionary<string, PropertyInfo>> Properties = new Lazy<IDictionary<string, PropertyInfo>>(()
-			=> typeof(MelveVia.Migrate.Migration.Core.Configuration).GetProperties()
+			=> typeof(mireza.Migration.Core.Configuration).GetProperties()
 				.ToDictionary(x => x.Name, x => x));
 
 		#region Publics
@@ -183,10 +183,10 @@ namespace PoweredBy.Web.ZenroVoApi
 
 		// Update into the configuration
 		public static void UpdateConfiguration<TViewModel, TAdvancedModel, TDomainModel, TAdvancedDomainModel>
-			(MelveVia.Migrate.Migration.Core.Configuration configuration, TViewModel data, IMapper mapper)
+			(mireza.Migration.Core.Configuration configuration, TViewModel data, IMapper mapper)
 			where TViewModel : class, IConfigurationModel<TAdvancedModel>
 		{
-			MelveVia.Migrate.Migration.Core.Configuration config = configuration;
+			mireza.Migration.Core.Configuration config = configuration;
 			TDomainModel global = mapper.Map<TDomainModel>(data);
 			TAdvancedDomainModel advanced = mapper.Map<TAdvancedDomainModel>(data.AdvancedSettings);
 			// Every mapped domain property is copied, including null or default values, so a field
@@ -207,7 +207,7 @@ namespace PoweredBy.Web.ZenroVoApi
 		}
 
 		// Setting the value to the cofiguration model class
-		private static void SetConfigValue<T>(MelveVia.Migrate.Migration.Core.Configuration config, T obj, PropertyInfo prop)
+		private static void SetConfigValue<T>(mireza.Migration.Core.Configuration config, T obj, PropertyInfo prop)
 		{
 			string name = PoweredBy.Domain.ConfigurationManagment.SqlConfigurationProvider.GetMappingName(prop);
 
@@ -383,7 +383,7 @@ namespace PoweredBy.Web.ZenroVoApi
 		}
 
 		// Convert Model to Configuration Class 
-		private static T Convert<T>(MelveVia.Migrate.Migration.Core.Configuration data)
+		private static T Convert<T>(mireza.Migration.Core.Configuration data)
 			where T : class
 		{
 			// T needs a public parameterless constructor; properties whose mapping name is not on
@@ -397,7 +397,7 @@ namespace PoweredBy.Web.ZenroVoApi
 		}
 
 		// Settings value to configuration
-		private static void GetConfigValue<T>(MelveVia.Migrate.Migration.Core.Configuration config, T obj, PropertyInfo prop)
+		private static void GetConfigValue<T>(mireza.Migration.Core.Configuration config, T obj, PropertyInfo prop)
             where T : class
 		{
 			string name = PoweredBy.Domain.ConfigurationManagment.SqlConfigurationProvider.GetMappingName(prop);

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Domain.Attributes
+namespace PoweredBy.Domain.Attributes
 {
     /// <summary>
     /// Marker only; it carries no data and names no mapping logic itself.

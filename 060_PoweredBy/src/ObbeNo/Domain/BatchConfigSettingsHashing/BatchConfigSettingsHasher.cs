@@ -1,10 +1,10 @@
-namespace ObbeNo.Domain.BatchConfigSettingsHashing
+namespace PoweredBy.Domain.BatchConfigSettingsHashing
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Common;
+    using mireza.Migration.Core;
     using ConfigurationModels;
     using ConfigurationModels.Domain;
     using Interfaces;

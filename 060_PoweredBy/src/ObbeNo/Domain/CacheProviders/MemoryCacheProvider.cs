@@ -1,8 +1,8 @@
-using ObbeNo.Common.Interfaces;
+using PoweredBy.Common.Interfaces;
 using System;
 using System.Runtime.Caching;
 
-namespace ObbeNo.Domain.CacheProviders
+namespace PoweredBy.Domain.CacheProviders
 {
     public class MemoryCacheProvider : ICacheProvider
     {

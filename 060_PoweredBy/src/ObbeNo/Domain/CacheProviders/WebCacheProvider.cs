@@ -1,9 +1,9 @@
 using System;
 using System.Web;
 using System.Web.Caching;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.Domain.CacheProviders
+namespace PoweredBy.Domain.CacheProviders
 {
     /// <summary>
     /// Access to the ASP.NET cache

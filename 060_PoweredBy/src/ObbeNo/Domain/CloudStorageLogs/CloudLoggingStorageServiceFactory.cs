@@ -1,16 +1,16 @@
-namespace ObbeNo.Domain.CloudStorageLogs
+namespace PoweredBy.Domain.CloudStorageLogs
 {
     using System;
     using System.Linq;
 
     using MelveVia.Grpc.Common.Interfaces;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Google;
-    using MelveVia.Migrate.Migration.Azure;
-    using MelveVia.Migrate.Common.Utils;
+    using mireza.Common;
+    using mireza.Migration.Core;
+    using mireza.Migration.Google;
+    using mireza.Migration.Azure;
+    using mireza.Common.Utils;
 
-    using ObbeNo.DataAccess;
+    using PoweredBy.DataAccess;
     using DataAccess.Repositories.Interfaces;
     using Domain.ConfigurationManagment;
     using Domain.ConfigurationModels;

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.CloudStorageLogs
+namespace PoweredBy.Domain.CloudStorageLogs
 {
     /// <summary>
     /// Settings for the Google Cloud Storage log bucket, including a P12 certificate as Base64;

@@ -1,19 +1,19 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 
 using Microsoft.Extensions.Options;
 
 using NLog;
 
-using ObbeNo.Common.Utils;
-using ObbeNo.DataAccess;
-using ObbeNo.DataAccess.Entities;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Common;
-using ObbeNo.Domain.Interfaces;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.Common.Utils;
+using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.Entities;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Common;
+using PoweredBy.Domain.Interfaces;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
 
 using Polly;
 
@@ -24,7 +24,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace ObbeNo.Domain.CloudStorageLogs
+namespace PoweredBy.Domain.CloudStorageLogs
 {
     /// <summary>
     /// Sends settings and trace files to cloud storage. Bucket paths start with

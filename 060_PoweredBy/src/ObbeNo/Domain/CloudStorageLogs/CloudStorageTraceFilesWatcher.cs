@@ -1,12 +1,12 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Common;
-using ObbeNo.Common.Utils;
+using mireza.Common;
+using mireza.Migration.Common;
+using PoweredBy.Common.Utils;
 using NLog;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Interfaces;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Interfaces;
 using Polly;
 using System;
 using System.Collections.Generic;
@@ -14,10 +14,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ObbeNo.DataAccess.Entities;
-using ObbeNo.Domain.ConfigurationManagment;
+using PoweredBy.DataAccess.Entities;
+using PoweredBy.Domain.ConfigurationManagment;
 
-namespace ObbeNo.Domain.CloudStorageLogs
+namespace PoweredBy.Domain.CloudStorageLogs
 {
     public partial class CloudStorageTraceFilesWatcher : ICloudStorageTraceFilesWatcher, IDisposable
     {

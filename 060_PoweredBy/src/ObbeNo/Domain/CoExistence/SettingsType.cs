@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.CoExistence
+namespace PoweredBy.Domain.CoExistence
 {
     /// <summary>
     /// The numbers are explicit, so stored values keep their meaning even if members are reordered.

@@ -1,28 +1,28 @@
 #nullable disable
 using MelveVia.Grpc.Common;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.CeleryQueue;
-using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.CeleryQueue;
+using mireza.Migration.Core.Enums;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using ObbeNo.Common;
-using ObbeNo.Common.Models;
-using ObbeNo.DataAccess;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.BatchConfigSettingsHashing;
-using ObbeNo.Domain.License;
-using ObbeNo.Domain.Utils;
-using ObbeNo.Domain.Validation;
+using PoweredBy.Common;
+using PoweredBy.Common.Models;
+using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.BatchConfigSettingsHashing;
+using PoweredBy.Domain.License;
+using PoweredBy.Domain.Utils;
+using PoweredBy.Domain.Validation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ObbeNo.Domain.ConfigurationManagment;
+namespace PoweredBy.Domain.ConfigurationManagment;
 
 /// <summary>
 /// Builds and stores the encrypted start request for a web-started migration run. Reads the saved

@@ -3,16 +3,16 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Common.User;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.Interfaces;
+using PoweredBy.Common.User;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.Interfaces;
 
-namespace ObbeNo.Domain.ConfigurationManagment
+namespace PoweredBy.Domain.ConfigurationManagment
 {
     /// <summary>
     /// Serves configurations from a per-instance cache keyed by configuration id; typed settings

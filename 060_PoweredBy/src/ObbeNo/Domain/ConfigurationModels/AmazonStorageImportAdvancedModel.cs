@@ -1,7 +1,7 @@
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced Amazon import options, mapped onto Configuration by property name.

@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 
     /// <summary>

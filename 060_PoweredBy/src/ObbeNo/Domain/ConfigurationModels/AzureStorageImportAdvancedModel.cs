@@ -1,8 +1,8 @@
-using ObbeNo.Common.Enums;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Common.Enums;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class AzureStorageImportAdvancedModel
     {

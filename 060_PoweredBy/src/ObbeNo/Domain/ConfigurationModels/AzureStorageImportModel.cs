@@ -1,10 +1,10 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Adds the endpoint and environment to the inherited account fields. The advanced options are

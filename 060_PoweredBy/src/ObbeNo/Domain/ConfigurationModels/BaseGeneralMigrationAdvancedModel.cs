@@ -1,11 +1,11 @@
-using ObbeNo.Common.Enums;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using PoweredBy.Common.Enums;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
 using System.Collections.Generic;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// This class hold all the display and logic behaviours for the Advanced Settings control.

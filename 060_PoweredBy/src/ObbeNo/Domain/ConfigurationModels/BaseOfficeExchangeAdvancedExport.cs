@@ -1,9 +1,9 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using System.Collections.Generic;
 using mireza.Common;
 using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 
     /// <summary>

@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Abstract base holding the export-side settings shared by hosted mail exports; derived models

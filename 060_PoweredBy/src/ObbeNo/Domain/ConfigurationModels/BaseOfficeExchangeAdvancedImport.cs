@@ -1,10 +1,10 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using mireza.Common;
 using mireza.Migration.Core;
 using Independentsoft.Exchange;
 using System.Collections.Generic;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Base for Exchange, Office 365 and SharePoint import options; each property is bound to the

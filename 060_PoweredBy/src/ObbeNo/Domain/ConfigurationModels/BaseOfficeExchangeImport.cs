@@ -1,6 +1,6 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Admin login for the import side; the property names match BaseOfficeExchangeExport, but the

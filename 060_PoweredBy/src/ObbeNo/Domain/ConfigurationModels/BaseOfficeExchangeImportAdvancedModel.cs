@@ -1,13 +1,13 @@
-using ObbeNo.Common.Models;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.MigrationInterface.ConfigurationModels;
+using PoweredBy.Common.Models;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.MigrationInterface.ConfigurationModels;
 using System;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Helper;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Common.Helper;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Import-side advanced settings. Setters only store values; all checking is left to the

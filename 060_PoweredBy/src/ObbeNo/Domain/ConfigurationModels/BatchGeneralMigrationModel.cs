@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
-using MelveVia.Migrate.Common;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
+using mireza.Common;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Date windows per item kind. Each From property names its matching To property in

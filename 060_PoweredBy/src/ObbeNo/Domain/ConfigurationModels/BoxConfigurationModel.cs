@@ -1,7 +1,7 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Only the sharing type is set here; it is bound to its own Box key, separate from the Dropbox

@@ -1,6 +1,6 @@
 using mireza.Common;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// General run options. Unlike the other models, these properties have no ConfigurationMap

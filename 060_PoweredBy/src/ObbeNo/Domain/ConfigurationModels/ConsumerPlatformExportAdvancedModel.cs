@@ -1,10 +1,10 @@
 using Newtonsoft.Json;
-using ObbeNo.Common.Models;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Platforms;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Common.Models;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Platforms;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Has no members; it only fills the advanced-settings type argument of the consumer export

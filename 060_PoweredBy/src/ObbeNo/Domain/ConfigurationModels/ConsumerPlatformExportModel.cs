@@ -1,12 +1,12 @@
 using mireza.Common;
 using Newtonsoft.Json;
-using ObbeNo.Common.Models;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Platforms;
-using ObbeNo.Localization;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Common.Models;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Platforms;
+using PoweredBy.Localization;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Settings for exporting one consumer mailbox; the title comes from the chosen source

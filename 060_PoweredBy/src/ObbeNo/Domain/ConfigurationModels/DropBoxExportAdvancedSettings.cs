@@ -1,7 +1,7 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Gets or sets the drop box export advance settings.

@@ -1,26 +1,26 @@
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class DropBoxExportSettings    
     {
         /// <summary>
         /// The token is held as plain text in this settings object.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DropboxTeamMemberFileAccessTokenExport")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DropboxTeamMemberFileAccessTokenExport")]
         public string FileAccessToken { get; set; }
 
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DropboxTestUserNameExport")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DropboxTestUserNameExport")]
         public string TestUserName { get; set; }
 
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DropboxRetryCountExport")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DropboxRetryCountExport")]
         public int RetryCount { get; set; }
 
         /// <summary>
         /// Unset keys leave this and RetryCount at zero.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DropboxTimeoutExport")]        
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DropboxTimeoutExport")]        
         public int Timeout { get; set; }
      
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DropboxTeamFolderOwnerExport")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DropboxTeamFolderOwnerExport")]
         public string TeamFolderOwner { get; set; }
     }
 

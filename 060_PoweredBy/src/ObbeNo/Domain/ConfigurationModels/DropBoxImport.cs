@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.Interface;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.Interface;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Each property is filled from the stored configuration key named in its ConfigurationMap

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Each kind of content has its own From and To pair. An unset DateTime is DateTime.MinValue,
@@ -12,21 +12,21 @@ namespace ObbeNo.Domain.ConfigurationModels
         /// The attribute sits directly above the property it maps, so each key pairs with the next
         /// line.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("EmailFromDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("EmailFromDate")]
         public DateTime EmailFrom { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("EmailToDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("EmailToDate")]
         public DateTime EmailTo { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("AppointmentsFromDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("AppointmentsFromDate")]
         public DateTime AppointmentsFrom { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("AppointmentsToDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("AppointmentsToDate")]
         public DateTime AppointmentsTo { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentsFromDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentsFromDate")]
         public DateTime DocumentsFromDate { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentsToDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentsToDate")]
         public DateTime DocumentsToDate { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("ChatMessagesFromDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("ChatMessagesFromDate")]
         public DateTime ChatMessagesFromDate { get; set; }
-        [ObbeNo.Domain.Attributes.ConfigurationMap("ChatMessagesToDate")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("ChatMessagesToDate")]
         public DateTime ChatMessagesToDate { get; set; }
     }
 }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
-namespace ObbeNo.Domain.ConfigurationModels
+using PoweredBy.Domain.Attributes;
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class GeneralMigrationAdvanced
     {

@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
-    using ObbeNo.Domain.Attributes;
+    using PoweredBy.Domain.Attributes;
 
     /// <summary>
     /// Export options for the hosted suite; each property is filled from the stored configuration

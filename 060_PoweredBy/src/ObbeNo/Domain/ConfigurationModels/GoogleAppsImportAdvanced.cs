@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
-    using ObbeNo.Domain.Attributes;
+    using PoweredBy.Domain.Attributes;
 
     /// <summary>
     /// Adds calendar, contacts, documents, mail and drive options to the shared import settings of

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-using LocalizedRangeAttribute = ObbeNo.Localization.Attributes.LocalizedRangeAttribute;
+using LocalizedRangeAttribute = PoweredBy.Localization.Attributes.LocalizedRangeAttribute;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Each public property pairs a localization key pair with a settings section name. The section

@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Common.Enums;
-using ObbeNo.Domain.Extensions;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Common.Enums;
+using PoweredBy.Domain.Extensions;
+using mireza.Migration.Core;
+using PoweredBy.Localization.Attributes;
 using FluentValidation;
 
-namespace ObbeNo.Domain.ConfigurationModels;
+namespace PoweredBy.Domain.ConfigurationModels;
 
 /// <summary>
 /// Export settings for a Google Cloud Storage source. The authentication method is a non-nullable

@@ -1,11 +1,11 @@
 using FluentValidation;
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Extensions;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Extensions;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels;
+namespace PoweredBy.Domain.ConfigurationModels;
 
 /// <summary>
 /// Optional Google Cloud Storage export settings. A null value means the setting was not given and

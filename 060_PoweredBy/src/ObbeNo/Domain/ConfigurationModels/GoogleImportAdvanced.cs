@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
-    using ObbeNo.Domain.Attributes;
+    using PoweredBy.Domain.Attributes;
 
     /// <summary>
     /// Shared connection and retry settings that GoogleAppsImportAdvanced inherits.

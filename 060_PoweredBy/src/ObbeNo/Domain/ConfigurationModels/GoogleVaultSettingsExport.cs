@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Adds no members; it has exactly the settings of GoogleAppsExport.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced export options for archive vault sources, each bound to the stored key named in its

@@ -1,8 +1,8 @@
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced GroupWise source options; several keys are shared names without a GroupWise prefix.

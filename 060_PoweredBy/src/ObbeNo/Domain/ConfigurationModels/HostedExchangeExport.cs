@@ -1,6 +1,6 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Adds provider and platform choices on top of the inherited Exchange export settings.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Configuration models expose their advanced settings through this single typed property.

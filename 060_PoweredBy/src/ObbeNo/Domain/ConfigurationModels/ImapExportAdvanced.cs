@@ -1,9 +1,9 @@
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using System.Collections.Generic;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced IMAP source options.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Has no options yet; it exists so that the export has an advanced settings type.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// File-system mail archive options whose keys are prefixed FileSystemArchive.

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.MigrationInterface.Settings;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.MigrationInterface.Settings;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Class which contains properties that represent the user input when requested

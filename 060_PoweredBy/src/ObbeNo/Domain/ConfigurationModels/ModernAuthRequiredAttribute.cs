@@ -1,9 +1,9 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Localization.Attributes;
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Marks a property that is required only depending on whether the model's advanced settings

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Office 365 online archive export uses the Office export settings unchanged.

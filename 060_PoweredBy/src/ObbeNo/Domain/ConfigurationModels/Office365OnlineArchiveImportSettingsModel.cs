@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Office 365 online archive import uses the Office import settings unchanged.

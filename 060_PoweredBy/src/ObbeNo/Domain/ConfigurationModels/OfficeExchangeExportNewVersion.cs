@@ -1,6 +1,6 @@
 using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class ExchangeNewVersionExport : BaseOfficeExchangeExport
     {
@@ -8,16 +8,16 @@ namespace ObbeNo.Domain.ConfigurationModels
         /// Export keys carry an Export suffix to stay distinct from the import keys of the same
         /// meaning.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("ExchangeWsAutoDiscoveryUrlExport")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("ExchangeWsAutoDiscoveryUrlExport")]
         public string AutoDiscoveryUrl { get; set; }
 
         /// <summary>
         /// This key has no Export suffix, unlike its neighbours in this class.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("MigrationPlatform")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("MigrationPlatform")]
         public MigrationPlatformExport MigrationPlatformExport { get; set; }
 
-        [ObbeNo.Domain.Attributes.ConfigurationMap("ExchangeWsRequestVersionExport")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("ExchangeWsRequestVersionExport")]
         public ExchangeVersion SelectedExchangeVersion { get; set; }
         
     }

@@ -1,8 +1,8 @@
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.Interface;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.Interface;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class ExchangeNewVersionImport : BaseOfficeExchangeImport
     {

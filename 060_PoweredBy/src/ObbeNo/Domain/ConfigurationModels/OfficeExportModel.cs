@@ -1,10 +1,10 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Migrations.Http;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.MigrationInterface.Settings;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Migrations.Http;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.MigrationInterface.Settings;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	public class OfficeExportModel : BaseOfficeExchangeModel, IConfigurationModel<OfficeExportAdvancedModel>
 	{

@@ -1,7 +1,7 @@
 using mireza.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class OfficeImportAdvanced : BaseOfficeExchangeAdvancedImport
     {

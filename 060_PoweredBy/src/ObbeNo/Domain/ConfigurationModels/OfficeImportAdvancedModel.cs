@@ -1,12 +1,12 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Migrations.Http;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.MigrationInterface.Settings;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Migrations.Http;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.MigrationInterface.Settings;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Advanced import settings for Exchange and Office 365 destinations.

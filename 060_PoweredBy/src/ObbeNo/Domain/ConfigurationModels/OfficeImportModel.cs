@@ -1,11 +1,11 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Migrations.Http;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.MigrationInterface.Settings;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Migrations.Http;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.MigrationInterface.Settings;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Import counterpart of OfficeExportModel; its advanced settings also drive

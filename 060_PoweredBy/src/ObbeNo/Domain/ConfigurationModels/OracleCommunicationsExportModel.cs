@@ -1,9 +1,9 @@
-using ObbeNo.Localization;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 
     /// <summary>

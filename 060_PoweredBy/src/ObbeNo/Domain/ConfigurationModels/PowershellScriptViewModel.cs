@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using mireza.Common;
-using ObbeNo.Common.Models;
-using ObbeNo.Localization;
+using PoweredBy.Common.Models;
+using PoweredBy.Localization;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class PowershellScriptViewModel
     {
@@ -55,11 +55,11 @@ namespace ObbeNo.Domain.ConfigurationModels
         /// <summary>
         /// Rebuilt from the enum on every read, so the choices are not serialised as state.
         /// </summary>
-        public List<KeyValuePair<string, string>> UsageLocations => EnumExtensions.ToKeyValuePairs<ObbeNo.Common.Enums.O365UsageLocationEnum>();
+        public List<KeyValuePair<string, string>> UsageLocations => EnumExtensions.ToKeyValuePairs<PoweredBy.Common.Enums.O365UsageLocationEnum>();
 
         public string SelectedUsageLocation { get; set; }
 
-        public List<KeyValuePair<string, string>> LicenseKeys => EnumExtensions.ToKeyValuePairs<ObbeNo.Common.Enums.O365LicenseKeyEnum>();
+        public List<KeyValuePair<string, string>> LicenseKeys => EnumExtensions.ToKeyValuePairs<PoweredBy.Common.Enums.O365LicenseKeyEnum>();
 
         public string SelectedLicenseKey { get; set; }
 

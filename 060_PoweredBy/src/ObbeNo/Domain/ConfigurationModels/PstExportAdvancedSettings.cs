@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using mireza.Common;
 using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Plain holder for advanced PST export options. The empty constructor sets nothing, so a new

@@ -1,11 +1,11 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization;
-using ObbeNo.Localization.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Localization;
+using PoweredBy.Localization.Attributes;
 using System.Collections.Generic;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced settings for writing mail into PST archive files, held by

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using mireza.Migration.Core;
 
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Holds PST export options. Nothing is checked or defaulted: flags start false, the lists

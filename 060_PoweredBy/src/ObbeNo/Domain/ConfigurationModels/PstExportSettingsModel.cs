@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using ObbeNo.Localization;
-using ObbeNo.Localization.Attributes;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization;
+using PoweredBy.Localization.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Basic PST export settings, with the advanced settings nested under AdvancedSettings.

@@ -1,10 +1,10 @@
 using System.Web;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     using mireza.Migration.Core;
 
-    using ObbeNo.Domain.Attributes;
+    using PoweredBy.Domain.Attributes;
 
     using ConnectionProtocol = mireza.Migration.Core.ConnectionProtocol;
 

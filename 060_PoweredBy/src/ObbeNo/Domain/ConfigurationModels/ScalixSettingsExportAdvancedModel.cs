@@ -1,8 +1,8 @@
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced Scalix export options. Both are booleans that default to false, and they are

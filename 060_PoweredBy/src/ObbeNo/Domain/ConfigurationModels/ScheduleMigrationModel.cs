@@ -1,13 +1,13 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.CoExistence;
-using ObbeNo.Domain.License;
-using ObbeNo.Domain.VolumeSizeValidator;
-using ObbeNo.Localization.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.CoExistence;
+using PoweredBy.Domain.License;
+using PoweredBy.Domain.VolumeSizeValidator;
+using PoweredBy.Localization.Attributes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
 	/// <summary>
 	/// Represent the Schedule migration model

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
    /// <summary>
    /// Options that control how a settings form is shown.

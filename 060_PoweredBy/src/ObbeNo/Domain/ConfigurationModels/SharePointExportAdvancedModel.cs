@@ -1,10 +1,10 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Localization.Resources;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Localization.Resources;
 using System.Collections.Generic;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Advanced settings for an on-premises SharePoint source, grouped into the DocumentOptions and

@@ -1,10 +1,10 @@
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Common;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Localization.Resources;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Common;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Localization.Resources;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Settings for an on-premises SharePoint farm as the migration source. The admin name must be

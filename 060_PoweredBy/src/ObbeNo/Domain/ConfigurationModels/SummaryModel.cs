@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Platforms;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Platforms;
+using PoweredBy.Localization.Attributes;
 using System.Runtime.Serialization;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     /// <summary>
     /// Represent the summary model

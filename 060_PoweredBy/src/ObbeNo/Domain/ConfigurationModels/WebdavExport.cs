@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ObbeNo.Domain.ConfigurationModels
+namespace PoweredBy.Domain.ConfigurationModels
 {
     public class FileSystemExport
     {
@@ -8,22 +8,22 @@ namespace ObbeNo.Domain.ConfigurationModels
         /// These settings hold only keys prefixed for documents, so they stay apart from mail and
         /// calendar keys.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentsResolveAdEmailAddresses")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentsResolveAdEmailAddresses")]
         public bool DocumentsResolveAdEmailAddresses { get; set; }
 
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentsTopLevelFolder")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentsTopLevelFolder")]
         public bool DocumentsTopLevelFolder { get; set; }
 
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentFileSystemSharingType")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentFileSystemSharingType")]
         public mireza.Migration.Core.DocumentEmailSharingType DocumentSharingType { get; set; }
 
         /// <summary>
         /// A List defaults to null, not an empty list, when nothing sets it.
         /// </summary>
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentsExcludedActiveDirectoryAccounts")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentsExcludedActiveDirectoryAccounts")]
         public List<string> DocumentsExcludedADAccounts { get; set; }
 
-        [ObbeNo.Domain.Attributes.ConfigurationMap("DocumentsSetMigratingUserAsOwner")]
+        [PoweredBy.Domain.Attributes.ConfigurationMap("DocumentsSetMigratingUserAsOwner")]
         public bool DocumentsSetMigratingUserAsOwner { get; set; }
     }
 

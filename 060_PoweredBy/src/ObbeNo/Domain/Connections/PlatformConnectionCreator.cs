@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ConfigurationModels.Connections;
-using ObbeNo.Domain.Connections.ParameterModels;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ConfigurationModels.Connections;
+using PoweredBy.Domain.Connections.ParameterModels;
 
-namespace ObbeNo.Domain.Connections;
+namespace PoweredBy.Domain.Connections;
 
 /// <inheritdoc cref="IPlatformConnectionCreator"/>
 public class PlatformConnectionCreator : IPlatformConnectionCreator

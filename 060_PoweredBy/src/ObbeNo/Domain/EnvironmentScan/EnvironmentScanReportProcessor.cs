@@ -4,12 +4,12 @@ using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Google.EnvironmentScan;
+using mireza.Common;
+using mireza.Migration.Google.EnvironmentScan;
 using NLog;
-using ObbeNo.DataAccess.Repositories.Interfaces;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 
-namespace ObbeNo.Domain.EnvironmentScan
+namespace PoweredBy.Domain.EnvironmentScan
 {
     /// <summary>
     /// Uploads scan reports to storage in the background and records and publishes the outcome; the

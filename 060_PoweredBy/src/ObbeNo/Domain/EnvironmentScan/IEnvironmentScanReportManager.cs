@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Domain.EnvironmentScan
+namespace PoweredBy.Domain.EnvironmentScan
 {
     /// <summary>
     /// Disposable, so whoever owns it must dispose it to stop work such as the stale data watcher.

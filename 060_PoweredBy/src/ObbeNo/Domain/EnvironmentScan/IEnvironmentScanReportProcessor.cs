@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using MelveVia.Migrate.Migration.Google.EnvironmentScan;
+using mireza.Migration.Google.EnvironmentScan;
 
-namespace ObbeNo.Domain.EnvironmentScan
+namespace PoweredBy.Domain.EnvironmentScan
 {
     public interface IEnvironmentScanReportProcessor
     {

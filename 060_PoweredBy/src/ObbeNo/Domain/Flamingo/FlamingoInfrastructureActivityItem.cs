@@ -2,7 +2,7 @@ using MelveVia.Grpc.Common.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
-namespace ObbeNo.Domain.Flamingo
+namespace PoweredBy.Domain.Flamingo
 {
     public class FlamingoInfrastructureActivityItem
     {

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.Flamingo
+namespace PoweredBy.Domain.Flamingo
 {
     /// <summary>
     /// Data for inviting a user to share access, with the email of the inviter.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.Flamingo
+namespace PoweredBy.Domain.Flamingo
 {
     /// <summary>
     /// Status of one server in a multi-server setup, and the host name of the primary.

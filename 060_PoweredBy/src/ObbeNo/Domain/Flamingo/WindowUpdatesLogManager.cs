@@ -1,10 +1,10 @@
 using NLog;
-using ObbeNo.DataAccess.Models;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.MigrationInterface;
-using ObbeNo.MigrationInterface.Models;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.MigrationInterface;
+using PoweredBy.MigrationInterface.Models;
 
-namespace ObbeNo.Domain.Flamingo
+namespace PoweredBy.Domain.Flamingo
 {
     public partial class WindowUpdatesLogManager : IWindowUpdatesLogManager
     {

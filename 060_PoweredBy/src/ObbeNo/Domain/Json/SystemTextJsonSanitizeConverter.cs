@@ -2,9 +2,9 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Web;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
-namespace ObbeNo.Domain.Json
+namespace PoweredBy.Domain.Json
 {
     public class SystemTextJsonSanitizeConverter : JsonConverter<string>
     {

@@ -3,17 +3,17 @@ using System.Text;
 using System.Text.Json;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Interfaces;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Interfaces;
-using InstanceIdSource = MelveVia.Migrate.Common.InstanceIdSource;
-using ObbeNo.DataAccess;
-using ObbeNo.DataAccess.Models.AppMetadata;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.ConfigurationManagment;
+using mireza.Common;
+using mireza.Common.Interfaces;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
+using InstanceIdSource = mireza.Common.InstanceIdSource;
+using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.Models.AppMetadata;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.ConfigurationManagment;
 
-namespace ObbeNo.Domain.Jwt
+namespace PoweredBy.Domain.Jwt
 {
     [Serializable]
     public class JwtProviderException : Exception

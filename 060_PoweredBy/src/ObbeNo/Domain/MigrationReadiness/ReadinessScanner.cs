@@ -1,26 +1,26 @@
 using MelveVia;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.MigrationReadiness;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.DomainItems;
-using MelveVia.Migrate.Migration.Core.MigrationReadiness;
-using MelveVia.Migrate.Migration.Google.DriveReadiness;
-using MelveVia.Migrate.Migration.Microsoft.DomainReplacements;
+using mireza.Common;
+using mireza.Common.MigrationReadiness;
+using mireza.Migration.Core;
+using mireza.Migration.Core.DomainItems;
+using mireza.Migration.Core.MigrationReadiness;
+using mireza.Migration.Google.DriveReadiness;
+using mireza.Migration.Microsoft.DomainReplacements;
 using NLog;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.MigrationReadiness.DomainItems;
-using ObbeNo.Domain.MigrationReadiness.DomainReplacement;
-using ObbeNo.Domain.MigrationReadiness.Validators;
-using ObbeNo.Localization;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.MigrationReadiness.DomainItems;
+using PoweredBy.Domain.MigrationReadiness.DomainReplacement;
+using PoweredBy.Domain.MigrationReadiness.Validators;
+using PoweredBy.Localization;
+using PoweredBy.Localization.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-namespace ObbeNo.Domain.MigrationReadiness
+namespace PoweredBy.Domain.MigrationReadiness
 {
     public class ReadinessScanner : IReadinessScanner
     {

@@ -1,10 +1,10 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.DataAccess.Repositories.Interfaces;
-using ObbeNo.Domain.MigrationReadiness.DomainItems;
-using ObbeNo.Localization;
+using mireza.Migration.Core;
+using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.MigrationReadiness.DomainItems;
+using PoweredBy.Localization;
 using System;
 
-namespace ObbeNo.Domain.MigrationReadiness
+namespace PoweredBy.Domain.MigrationReadiness
 {
     /// <summary>
     /// Holds the shared dependencies so that each scan builds its own ReadinessScanner for a given

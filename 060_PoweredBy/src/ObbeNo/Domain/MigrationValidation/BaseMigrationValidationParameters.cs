@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.MigrationValidation;
+namespace PoweredBy.Domain.MigrationValidation;
 
 /// <summary>
 /// Common base for migration validation parameter types; the protected constructor allows creation

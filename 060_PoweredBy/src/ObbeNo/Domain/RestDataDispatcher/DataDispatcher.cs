@@ -8,7 +8,7 @@ using Newtonsoft.Json.Serialization;
 using RestSharp;
 using NLog;
 
-namespace ObbeNo.Domain.RestDataDispatcher
+namespace PoweredBy.Domain.RestDataDispatcher
 {
     public class DataDispatcher : IDataDispatcher
     {

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace ObbeNo.Domain.RestDataDispatcher
+namespace PoweredBy.Domain.RestDataDispatcher
 {
     /// <summary>
     /// Sends data as JSON and reports only whether the server answered OK.

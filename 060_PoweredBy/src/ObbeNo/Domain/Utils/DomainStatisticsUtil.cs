@@ -1,11 +1,11 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Utils;
+using mireza.Common;
+using mireza.Common.Utils;
 using Newtonsoft.Json;
 using NLog;
-using ObbeNo.Domain.Models.DomainStatistics;
+using PoweredBy.Domain.Models.DomainStatistics;
 using RestSharp;
 
-namespace ObbeNo.Domain.Utils;
+namespace PoweredBy.Domain.Utils;
 
 public static class DomainStatisticsUtil
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using ObbeNo.Domain.Platforms;
-using MelveVia.Migrate.Migration.Core;
+using PoweredBy.Domain.Platforms;
+using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.Utils
+namespace PoweredBy.Domain.Utils
 {
     public static partial class MigrationItemPropertiesConfiguration
     {

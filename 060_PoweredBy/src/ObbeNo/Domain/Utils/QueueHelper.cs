@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml.Serialization;
 using System.IO;
 
-namespace ObbeNo.Domain.Utils
+namespace PoweredBy.Domain.Utils
 {
     public class HeaderInfo
     {

@@ -8,15 +8,15 @@ using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Google.Vault;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Google.Vault;
 using Dapper;
 using NLog;
-using ObbeNo.DataAccess;
-using ObbeNo.Domain.Interfaces;
+using PoweredBy.DataAccess;
+using PoweredBy.Domain.Interfaces;
 
-namespace ObbeNo.Domain.Utils
+namespace PoweredBy.Domain.Utils
 {
     public class UploadedFileChecker : IUploadedFileChecker
     {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using MelveVia.Migrate.Common;
-using ObbeNo.Domain.Attributes;
+using mireza.Common;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.Utils
+namespace PoweredBy.Domain.Utils
 {
     public static class WriteOnlySecretHelper
     {

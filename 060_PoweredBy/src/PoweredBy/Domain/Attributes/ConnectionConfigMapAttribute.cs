@@ -1,7 +1,7 @@
 namespace PoweredBy.Domain.Attributes
 {
     using System;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     /// <summary>
     /// Repeatable on one property, so a single property can map to a differently named entry for

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using PoweredBy.Domain.AzureActiveDirectory.Models;
 
 namespace PoweredBy.Domain.AzureActiveDirectory
@@ -93,6 +93,6 @@ namespace PoweredBy.Domain.AzureActiveDirectory
 		/// </summary>
 		/// <param name="connectionId">Migration connection id</param>
 		/// <param name="powershellResult">Parsed results in AzureAppResultDelegated format of Powershell process execution</param>
-		void OnAzureAdDelegatedApplicationCreated(int connectionId, MelveVia.Migrate.Common.AzureAppResultDelegated powershellResult);
+		void OnAzureAdDelegatedApplicationCreated(int connectionId, mireza.Common.AzureAppResultDelegated powershellResult);
 	}
 }

@@ -1,5 +1,5 @@
 using PoweredBy.Domain.Models.CoExistence;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models.CoExistence;
 using PoweredBy.DataAccess.Models.OfficeCoExistence;
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.PowerShell;
-using MelveVia.Migrate.Migration.PowerShell.Scripts;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.PowerShell;
+using mireza.Migration.PowerShell.Scripts;
 using NLog;
 using PoweredBy.Common.Models.CoExistence;
 using PoweredBy.DataAccess.Repositories.Interfaces;
@@ -371,7 +371,7 @@ namespace PoweredBy.Domain.CoExistence
             // The id is SHA1 of the lowered, trimmed source domain followed by the destination
             // domain. For example, " A.com " and "b.com" hash "a.comb.com". Pairs whose joined
             // text matches, like "a.co"+"mb.com", hash to the same id. A null domain adds nothing.
-            return MelveVia.Migrate.Common.StringUtil.SHA1(sourceDomain?.Trim().ToLowerInvariant() + destinationDomain?.Trim().ToLowerInvariant());
+            return mireza.Common.StringUtil.SHA1(sourceDomain?.Trim().ToLowerInvariant() + destinationDomain?.Trim().ToLowerInvariant());
         }
 
         /// <summary>

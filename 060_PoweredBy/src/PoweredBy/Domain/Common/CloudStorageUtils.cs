@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using MigrationMiddleware.Common.Models;
 using NLog;
 using PoweredBy.BusinessLogicTypes.Common;
@@ -12,8 +12,8 @@ using PoweredBy.ServicesInterfaces;
 using PoweredBy.Domain.Migrations;
 using PoweredBy.Domain.Users;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Logging;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Logging;
 using PoweredBy.Domain.CloudStorageLogs;
 
 namespace PoweredBy.Domain.Common
@@ -97,7 +97,7 @@ namespace PoweredBy.Domain.Common
             PoweredBy.Domain.ConfigurationManagment.ConfigurationUtils.ConfigureStorage(configuration, customerId, false, storageLocationManager);
             MutexLocker.LockAndExecute(() =>
             {
-                MelveVia.Migrate.Common.Database.SqliteCacheCleaner.RemoveCacheFiles(configuration.ApplicationName, configuration.StorageContext);
+                mireza.Common.Database.SqliteCacheCleaner.RemoveCacheFiles(configuration.ApplicationName, configuration.StorageContext);
                 return true;
             }, LOGGING_STORAGE_SERVICE_MUTEX);
         }

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Database;
+using mireza.Common.Database;
 
 namespace PoweredBy.Domain.Common
 {

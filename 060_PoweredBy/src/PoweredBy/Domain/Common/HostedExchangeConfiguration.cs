@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

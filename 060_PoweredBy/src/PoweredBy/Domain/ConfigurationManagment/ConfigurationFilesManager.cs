@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Common;

@@ -1,11 +1,11 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Common.Utils;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using System;
 using PoweredBy.DataAccess;
 

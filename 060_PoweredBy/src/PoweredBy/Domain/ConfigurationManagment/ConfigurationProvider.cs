@@ -1,9 +1,9 @@
 using System.Collections;
 using System.Reflection;
 using PoweredBy.Domain.Attributes;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Extensions;
+using mireza.Migration.Core;
 using NLog;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;

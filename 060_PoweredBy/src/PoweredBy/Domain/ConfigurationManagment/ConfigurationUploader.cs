@@ -1,11 +1,11 @@
 using System.Runtime.Versioning;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Common.Serialization.Enums;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Common;
+using mireza.Common.Mappers;
+using mireza.Common.Serialization.Enums;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 
 using FluentValidation;
 

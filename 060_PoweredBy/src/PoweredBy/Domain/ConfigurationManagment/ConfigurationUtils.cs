@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using NLog;
@@ -32,12 +32,12 @@ namespace PoweredBy.Domain.ConfigurationManagment
         /// <summary>
         /// Encrypts using the migration id as text.
         /// </summary>
-        public static string SerializeConfiguration(MelveVia.Migrate.Migration.Core.Configuration configuration, Guid migrationId)
+        public static string SerializeConfiguration(mireza.Migration.Core.Configuration configuration, Guid migrationId)
         {
             return SerializeConfiguration(configuration, migrationId.ToString());
         }
 
-        private static string SerializeConfiguration(MelveVia.Migrate.Migration.Core.Configuration configuration, string migrationId)
+        private static string SerializeConfiguration(mireza.Migration.Core.Configuration configuration, string migrationId)
         {
             var keyParam = GetInstanceId();
 
@@ -60,7 +60,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             return InstanceHelper.GetInstanceId();
         }
 
-        public static MelveVia.Migrate.Migration.Core.Configuration DeserializeConfiguration(string configuration, Guid migrationId, bool slaveSide = true)
+        public static mireza.Migration.Core.Configuration DeserializeConfiguration(string configuration, Guid migrationId, bool slaveSide = true)
         {
             return DeserializeConfiguration(configuration, migrationId.ToString(), slaveSide);
         }
@@ -83,7 +83,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             return SerializeConfiguration(deserializedConfiguration, newConfigurationId);
         }
 
-        public static MelveVia.Migrate.Migration.Core.Configuration DeserializeConfiguration(string configuration, string migrationId, bool slaveSide = true)
+        public static mireza.Migration.Core.Configuration DeserializeConfiguration(string configuration, string migrationId, bool slaveSide = true)
         {
             // Parsing goes through ConfigurationWrapper, not the base Configuration type.
             var wrapper = DeserializeConfigurationWrapper(configuration, migrationId);
@@ -144,7 +144,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             return StringUtil.EncStr(configuration, keyParam + migrationId);
         }
 
-        public static Dictionary<string, MigrationStartFileData> GetConfigurationFiles(MelveVia.Migrate.Migration.Core.Configuration configuration, List<ConfigurationFile> projectFiles)
+        public static Dictionary<string, MigrationStartFileData> GetConfigurationFiles(mireza.Migration.Core.Configuration configuration, List<ConfigurationFile> projectFiles)
         {
             var filesDictionary = new Dictionary<string, MigrationStartFileData>();
             // A null or empty project file list gives an empty dictionary, and no configuration
@@ -268,7 +268,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
         /// This overload reads each file from disk using the path stored in the configuration. It
         /// throws FileNotFoundException for any selected path that does not exist.
         /// </summary>
-        public static Dictionary<string, MigrationStartFileData> GetConfigurationFiles(MelveVia.Migrate.Migration.Core.Configuration configuration)
+        public static Dictionary<string, MigrationStartFileData> GetConfigurationFiles(mireza.Migration.Core.Configuration configuration)
         {
             var filesDictionary = new Dictionary<string, MigrationStartFileData>();
             if (!string.IsNullOrEmpty(configuration.ExportGoogleCertificatePath))
@@ -390,7 +390,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
         /// Storage always points to the cloud. Desktop requests use the common application folder,
         /// and other requests use the customer's root folder.
         /// </summary>
-        public static void ConfigureStorage(MelveVia.Migrate.Migration.Core.Configuration configuration, Guid customerId, bool isRequestForDesktop, IStorageLocationManager storageLocationManager)
+        public static void ConfigureStorage(mireza.Migration.Core.Configuration configuration, Guid customerId, bool isRequestForDesktop, IStorageLocationManager storageLocationManager)
         {
             configuration.StorageLocation = StorageLocation.Cloud;
             configuration.StorageLocationFolder = isRequestForDesktop ? storageLocationManager.GetCommonApplicationFolder() : storageLocationManager.GetCustomerRootFolder(customerId);
@@ -415,7 +415,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             };
         }
 
-        private static PropertyInfo GetExpressionsPropertyInfo<T>(System.Linq.Expressions.Expression<Func<MelveVia.Migrate.Migration.Core.Configuration, T>> selector)
+        private static PropertyInfo GetExpressionsPropertyInfo<T>(System.Linq.Expressions.Expression<Func<mireza.Migration.Core.Configuration, T>> selector)
         {
             return Helpers.GetExpressionsPropertyInfo(selector);
         }
@@ -456,7 +456,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
         /// Adds a starter domain mapping only when the list is empty, so existing mappings are
         /// never changed. A null configuration does nothing.
         /// </summary>
-        public static void AutoFillFirstDomainReplacementItem(MelveVia.Migrate.Migration.Core.Configuration? configuration)
+        public static void AutoFillFirstDomainReplacementItem(mireza.Migration.Core.Configuration? configuration)
         {
             if (configuration is null)
                 return;
@@ -489,7 +489,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
         /// Subclass used only as the JSON parse target. DeserializeConfiguration returns it as the
         /// base Configuration type.
         /// </summary>
-        public class ConfigurationWrapper : MelveVia.Migrate.Migration.Core.Configuration
+        public class ConfigurationWrapper : mireza.Migration.Core.Configuration
         {
         }
     }

@@ -1,10 +1,10 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Clients.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.ExchangeWS;
-using MelveVia.Migrate.Migration.Google;
-using MelveVia.Migrate.Migration.Microsoft;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.ExchangeWS;
+using mireza.Migration.Google;
+using mireza.Migration.Microsoft;
 using PoweredBy.Common;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Domain.Attributes;
@@ -573,7 +573,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
         {
             if (ConnectionConfigurationHelper._configPropertyMap == null)
             {
-                ConnectionConfigurationHelper._configPropertyMap = typeof(MelveVia.Migrate.Migration.Core.Configuration).GetProperties()
+                ConnectionConfigurationHelper._configPropertyMap = typeof(mireza.Migration.Core.Configuration).GetProperties()
                     .ToDictionary(i => i.Name, i => i);
                 
             }

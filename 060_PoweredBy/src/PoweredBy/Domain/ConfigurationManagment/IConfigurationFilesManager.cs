@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models;
 
 namespace PoweredBy.Domain.ConfigurationManagment

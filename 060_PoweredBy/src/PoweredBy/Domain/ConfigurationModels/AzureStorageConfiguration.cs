@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using FluentValidation;
 using PoweredBy.Common.Enums;
 using PoweredBy.Domain.Attributes;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Localization.Attributes;
 using System.Collections.Generic;
 

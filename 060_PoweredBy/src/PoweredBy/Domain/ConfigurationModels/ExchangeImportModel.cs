@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using PoweredBy.Common.Models;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;

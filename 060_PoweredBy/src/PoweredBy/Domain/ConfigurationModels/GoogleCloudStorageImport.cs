@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Localization.Attributes;

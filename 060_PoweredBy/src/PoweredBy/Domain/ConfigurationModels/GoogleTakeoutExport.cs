@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using FluentValidation;
 using PoweredBy.Common.Enums;
 using PoweredBy.Domain.Attributes;

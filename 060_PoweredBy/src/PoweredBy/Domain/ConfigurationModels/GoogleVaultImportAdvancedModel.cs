@@ -1,6 +1,6 @@
 namespace PoweredBy.Domain.ConfigurationModels
 {
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
     using PoweredBy.Domain.ZenroVoApi.Attributes;
     using PoweredBy.Localization.Attributes;
 

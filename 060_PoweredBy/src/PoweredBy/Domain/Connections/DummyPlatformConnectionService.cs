@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Microsoft.Extensions.Logging;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;

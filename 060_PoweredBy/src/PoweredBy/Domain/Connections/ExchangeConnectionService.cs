@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Common;
@@ -59,20 +59,20 @@ public class ExchangeConnectionService : PlatformConnectionServiceBase<ExchangeS
         {
             PlatformConnectionType.Source => parameters.SelectedExchangeVersion switch
             {
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2003 => 10,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2007 => 11,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2010 => 12,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2013 => 13,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2016 => 14,
+                mireza.Common.ExchangeVersion.Exchange2003 => 10,
+                mireza.Common.ExchangeVersion.Exchange2007 => 11,
+                mireza.Common.ExchangeVersion.Exchange2010 => 12,
+                mireza.Common.ExchangeVersion.Exchange2013 => 13,
+                mireza.Common.ExchangeVersion.Exchange2016 => 14,
                 _ => throw new ArgumentOutOfRangeException()
             },
             PlatformConnectionType.Destination => parameters.SelectedExchangeVersion switch
             {
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2003 => 2,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2007 => 3,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2010 => 4,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2013 => 5,
-                MelveVia.Migrate.Common.ExchangeVersion.Exchange2016 => 6,
+                mireza.Common.ExchangeVersion.Exchange2003 => 2,
+                mireza.Common.ExchangeVersion.Exchange2007 => 3,
+                mireza.Common.ExchangeVersion.Exchange2010 => 4,
+                mireza.Common.ExchangeVersion.Exchange2013 => 5,
+                mireza.Common.ExchangeVersion.Exchange2016 => 6,
                 _ => throw new ArgumentOutOfRangeException()
             },
             _ => throw new ArgumentOutOfRangeException("connectionType", $"Unsupported connection type: {connectionType}")

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Connections.Helpers;
@@ -9,7 +9,7 @@ using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Domain.Connections.ParameterModels;
 
 namespace PoweredBy.Domain.Connections;

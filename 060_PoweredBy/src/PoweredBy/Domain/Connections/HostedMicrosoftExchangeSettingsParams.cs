@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Connections.ParameterModels;
 using PoweredBy.Domain.Common;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 namespace PoweredBy.Domain.Connections;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Connections.Helpers;

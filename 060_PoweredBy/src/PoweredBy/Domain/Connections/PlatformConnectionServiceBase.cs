@@ -1,6 +1,6 @@
 using System.ComponentModel;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using PoweredBy.Common.EncryptionManager;

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using Microsoft.Extensions.Logging;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;

@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using NLog;
 
 namespace PoweredBy.Domain.Flamingo;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using MelveVia.Grpc.Common.Interfaces;
 using System;
 

@@ -1,5 +1,5 @@
 #nullable enable
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Models;
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Google.LargeFileUpload;
+using mireza.Migration.Google.LargeFileUpload;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Google.LargeFileUpload;
+using mireza.Common;
+using mireza.Migration.Google.LargeFileUpload;
 using NLog;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 

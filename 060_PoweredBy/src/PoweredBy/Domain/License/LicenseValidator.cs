@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.LicenseV2;
+using mireza.Common.Configs;
+using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
 
 namespace PoweredBy.Domain.License;
 

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Connections.ParameterModels;
 

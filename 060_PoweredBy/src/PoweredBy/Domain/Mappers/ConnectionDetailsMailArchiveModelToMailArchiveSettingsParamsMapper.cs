@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Connections.ParameterModels;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ public class ConnectionDetailsMailArchiveModelToMailArchiveSettingsParamsMapper 
             ArchiveLabelMethod = source.DestinationFolderType,
             AutoGenerateMissingMessageIds = source.AutoMessageIds,
             MailArchiveFormatType = source.FormatType,
-            SpecialFolderNames = source.SpecialFolderNames ?? new List<MelveVia.Migrate.Common.NameValueStringPair> { }
+            SpecialFolderNames = source.SpecialFolderNames ?? new List<mireza.Common.NameValueStringPair> { }
         };
         return destination;
     }

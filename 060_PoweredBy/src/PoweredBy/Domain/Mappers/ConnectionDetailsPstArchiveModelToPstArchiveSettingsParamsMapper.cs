@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Connections.ParameterModels;
 using System.Collections.Generic;
@@ -23,7 +23,7 @@ public class ConnectionDetailsPstArchiveModelToPstArchiveSettingsParamsMapper : 
             IncludmeltaLiasWithMissingContainerIds = source.PstIncludmeltaLiaWithMissingContainerClass,
             MigrateDrafts = source.PstAllowDrafts,
             PstEncoding = source.PstEncoding,
-            PstSpecialFolderNames = source.PstSpecialFolderNames ?? new List<MelveVia.Migrate.Common.NameValueStringPair> { }
+            PstSpecialFolderNames = source.PstSpecialFolderNames ?? new List<mireza.Common.NameValueStringPair> { }
         };
         return destination;
     }

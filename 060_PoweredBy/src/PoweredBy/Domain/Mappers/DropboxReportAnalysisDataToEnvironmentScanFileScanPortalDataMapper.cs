@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Dropbox;
-using MelveVia.Migrate.Migration.Report.EnvironmentScan;
+using mireza.Common.Mappers;
+using mireza.Migration.Core.EnvironmentScan.Dropbox;
+using mireza.Migration.Report.EnvironmentScan;
 using System.Diagnostics.CodeAnalysis;
 
 namespace PoweredBy.Domain.Mappers;

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Models.Statistics;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Models;
 
 namespace PoweredBy.Domain.Mappers;

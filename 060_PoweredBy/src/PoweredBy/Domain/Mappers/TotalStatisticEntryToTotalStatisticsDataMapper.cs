@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Models.Statistics;
 

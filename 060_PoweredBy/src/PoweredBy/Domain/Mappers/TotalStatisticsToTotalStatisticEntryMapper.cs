@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Common.Mappers;
+using mireza.Migration.Core.TotalStats;
 using PoweredBy.DataAccess.Models;
 
 namespace PoweredBy.Domain.Mappers;

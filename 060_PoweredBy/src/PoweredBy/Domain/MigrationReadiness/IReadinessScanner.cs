@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.DomainItems;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.DomainItems;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.MigrationReadiness.Validators;
 using System;

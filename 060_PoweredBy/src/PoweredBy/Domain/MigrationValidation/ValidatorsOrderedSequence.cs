@@ -1,6 +1,6 @@
 using System.Collections;
 using PoweredBy.Domain.MigrationValidation.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.Domain.MigrationValidation;
 

@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using MelveVia.Grpc.Common.Models.Enums;
 using Microsoft.Extensions.Options;
 using PoweredBy.Common.Notification;

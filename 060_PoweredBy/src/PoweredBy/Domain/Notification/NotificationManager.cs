@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using Microsoft.Extensions.Options;
 using PoweredBy.Common.Notification;
 using PoweredBy.Common.User;

@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Extensions.Logging;
 using PoweredBy.Common.Notification;
 using PoweredBy.Common.User;

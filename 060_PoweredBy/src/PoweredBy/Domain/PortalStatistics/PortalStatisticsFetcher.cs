@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Extensions.Options;
 using PoweredBy.Domain.Settings;
 using PoweredBy.Domain.Utils;

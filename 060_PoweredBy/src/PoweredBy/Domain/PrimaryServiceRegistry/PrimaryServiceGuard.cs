@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using NLog;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;

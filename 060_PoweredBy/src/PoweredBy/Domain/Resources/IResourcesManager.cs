@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.HiddenConfigSettings;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.HiddenConfigSettings;
 
 namespace PoweredBy.Domain.Resources
 {

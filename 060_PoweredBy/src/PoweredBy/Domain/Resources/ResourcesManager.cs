@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.Interfaces;
+using mireza.Common;
+using mireza.Migration.Core.Interfaces;
 using NLog;
 using System;
 using System.IO;

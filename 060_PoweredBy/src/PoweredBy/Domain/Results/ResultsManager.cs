@@ -1,8 +1,8 @@
 using System.IO;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using PoweredBy.Common;
 
 namespace PoweredBy.Domain.Results

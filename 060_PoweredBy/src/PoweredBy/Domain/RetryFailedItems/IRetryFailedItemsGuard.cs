@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.Domain.RetryFailedItems
 {

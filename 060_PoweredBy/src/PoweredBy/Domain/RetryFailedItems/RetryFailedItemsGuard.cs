@@ -1,10 +1,10 @@
 using System.Text.Json;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.ParallelMigration;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Common.Configs;
+using mireza.Common.Extensions;
+using mireza.Migration.Core;
+using mireza.Migration.Core.ParallelMigration;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;

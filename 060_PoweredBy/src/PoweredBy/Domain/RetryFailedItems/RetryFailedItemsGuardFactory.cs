@@ -1,9 +1,9 @@
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using mireza.Common;
+using mireza.Common.Configs;
+using mireza.Migration.Core;
+using mireza.Migration.Core.SqlDatabase.Interfaces;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.BatchConfigSettingsHashing;

@@ -1,6 +1,6 @@
 namespace PoweredBy.Domain.Settings
 {
-    using MelveVia.Migrate.Common;
+    using mireza.Common;
     using NLog;
     using PoweredBy.Common.Enums;
     using PoweredBy.Common.Interfaces;

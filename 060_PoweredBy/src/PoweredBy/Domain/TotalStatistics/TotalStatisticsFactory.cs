@@ -1,10 +1,10 @@
 namespace PoweredBy.Domain.TotalStatistics
 {
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
-    using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
-    using MelveVia.Migrate.Migration.Core.TotalStats;
+    using mireza.Common;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.SqlDatabase.Interfaces;
+    using mireza.Migration.Core.SqlDatabase.Repositories.Postgre;
+    using mireza.Migration.Core.TotalStats;
     using PoweredBy.DataAccess;
     using PoweredBy.DataAccess.Models.DomainStatistics;
     using PoweredBy.DataAccess.Repositories.Interfaces;

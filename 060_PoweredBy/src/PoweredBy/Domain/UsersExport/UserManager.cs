@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Common.Mappers;
+using mireza.Migration.Core;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;

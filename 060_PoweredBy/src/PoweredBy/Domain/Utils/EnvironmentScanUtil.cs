@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Dropbox;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.GoogleDrive;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
+using mireza.Migration.Core.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan.Dropbox;
+using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
+using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
+using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using PoweredBy.Domain.Platforms;
 
 namespace PoweredBy.Domain.Utils;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.AspNetCore.Http;
 
 namespace PoweredBy.Domain.Utils;

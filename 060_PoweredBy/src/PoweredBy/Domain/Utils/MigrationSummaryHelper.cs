@@ -51,6 +51,6 @@ public static class MigrationSummaryHelper
 
     public static string FormatSizeMigration(long size)
     {
-        return MelveVia.Migrate.Common.StringUtil.GetFormattedBytes(size);
+        return mireza.Common.StringUtil.GetFormattedBytes(size);
     }
 }

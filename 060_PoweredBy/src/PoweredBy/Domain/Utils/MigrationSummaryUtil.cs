@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Report;
+using mireza.Migration.Report;
 using PoweredBy.Domain.Models.Mapping;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Models.MigrationSummaries;
@@ -18,7 +18,7 @@ public static class MigrationSummaryUtil
 {
     public static string FormatSizeMigration(long size)
     {
-        return MelveVia.Migrate.Common.StringUtil.GetFormattedBytes(size);
+        return mireza.Common.StringUtil.GetFormattedBytes(size);
     }
     /// <summary>
     /// A total of zero or less yields 0 formatted as a percentage. For example, total 200 and value

@@ -1,6 +1,6 @@
 using FluentValidation;
 using Microsoft.Extensions.Logging;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.Domain.Validation
 {

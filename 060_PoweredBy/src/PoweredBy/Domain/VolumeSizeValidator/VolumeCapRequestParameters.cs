@@ -1,7 +1,7 @@
 using NLog;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.LicenseV2;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
 
 namespace PoweredBy.Domain.VolumeSizeValidator;
 
@@ -33,7 +33,7 @@ public class VolumeCapRequestParameters
     public string ExportPlatform { get => _exportPlatform; set => _exportPlatform = value; }
     public string ImportPlatform { get => _importPlatform; set => _importPlatform = value; }
 
-    public static VolumeCapRequestParameters BuildParameters(IServerLicenseVerifier serverLicenseVerifier, MelveVia.Migrate.Migration.Core.Configuration configuration)
+    public static VolumeCapRequestParameters BuildParameters(IServerLicenseVerifier serverLicenseVerifier, mireza.Migration.Core.Configuration configuration)
     {
         ThrowIf.Argument.IsNull(serverLicenseVerifier, nameof(serverLicenseVerifier));
         ThrowIf.Argument.IsNull(configuration, nameof(configuration));
@@ -42,7 +42,7 @@ public class VolumeCapRequestParameters
         return BuildParameters(serverLicenseVerifier, configuration, configuration.LicenseKey);
     }
 
-    private static VolumeCapRequestParameters BuildParameters(IServerLicenseVerifier serverLicenseVerifier, MelveVia.Migrate.Migration.Core.Configuration configuration, string licenseKey)
+    private static VolumeCapRequestParameters BuildParameters(IServerLicenseVerifier serverLicenseVerifier, mireza.Migration.Core.Configuration configuration, string licenseKey)
     {
         ThrowIf.Argument.IsNull(serverLicenseVerifier, nameof(serverLicenseVerifier));
         ThrowIf.Argument.IsNull(configuration, nameof(configuration));

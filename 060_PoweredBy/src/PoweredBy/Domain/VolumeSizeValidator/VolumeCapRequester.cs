@@ -3,7 +3,7 @@ using NLog;
 using RestSharp;
 using PoweredBy.Common;
 using PoweredBy.Common.Models.VolumeCap;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Grpc = MelveVia.Grpc;
 
 namespace PoweredBy.Domain.VolumeSizeValidator;

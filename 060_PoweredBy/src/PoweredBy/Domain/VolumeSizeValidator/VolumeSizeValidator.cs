@@ -3,7 +3,7 @@ using NLog;
 using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common.Extensions;
 using PoweredBy.Common.Models.VolumeCap;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.Domain.VolumeSizeValidator;
 

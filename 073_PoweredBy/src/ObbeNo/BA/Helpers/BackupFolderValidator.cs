@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ObbeNo.BA.Helpers
+namespace PoweredBy.BA.Helpers
 {
     /// <summary>
     /// Gives the wizard a user-facing validation message when picking

@@ -1,4 +1,4 @@
-namespace ObbeNo.BA.Properties {
+namespace PoweredBy.BA.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     /// <summary>
     /// Bundle-level attributes read through XML serialization.

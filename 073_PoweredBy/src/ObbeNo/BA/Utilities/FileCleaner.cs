@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     /// <summary>
     /// Removes uploaded files through the storage context of a new configuration.

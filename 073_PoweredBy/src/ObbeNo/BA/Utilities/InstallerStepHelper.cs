@@ -1,9 +1,9 @@
-using ObbeNo.BA.Helpers;
-using ObbeNo.BA.ViewModels;
+using PoweredBy.BA.Helpers;
+using PoweredBy.BA.ViewModels;
 using System;
 using WixToolset.BootstrapperApplicationApi;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     internal static class InstallerStepHelper
     {

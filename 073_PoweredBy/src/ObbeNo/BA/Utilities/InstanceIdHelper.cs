@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using System;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     public class InstanceIdHelper
     {

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     /// <summary>
     /// Package metadata mapped from XML attributes. Id comes from the "Package" attribute.

@@ -3,7 +3,7 @@ using System.Net.NetworkInformation;
 using System;
 using System.Runtime.Serialization;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     internal class PortChecker
     {

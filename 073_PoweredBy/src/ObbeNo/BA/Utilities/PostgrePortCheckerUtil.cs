@@ -1,4 +1,4 @@
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     public static class PostgrePortCheckerUtil
     {

@@ -1,4 +1,4 @@
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     /// <summary>
     /// Installation settings as kept in the registry. The Sql properties hold the pre-PostgreSQL

@@ -1,10 +1,10 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Win32;
-using ObbeNo.BA.Enums;
-using ObbeNo.Common.User;
+using PoweredBy.BA.Enums;
+using PoweredBy.Common.User;
 using System;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     public class SettingsManager
     {
@@ -106,7 +106,7 @@ namespace ObbeNo.BA.Utilities
             // With no password entered, any existing PasswordHash is left unchanged.
             if (!string.IsNullOrEmpty(model.AdminPassword))
             {
-                string hashedPassword = ObbeNo.Common.User.PasswordHash.CreateHash(model.AdminPassword);
+                string hashedPassword = PoweredBy.Common.User.PasswordHash.CreateHash(model.AdminPassword);
                 model.PasswordHash = hashedPassword;
             }
         }

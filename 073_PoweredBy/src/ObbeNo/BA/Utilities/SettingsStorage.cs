@@ -1,9 +1,9 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Win32;
 using System;
-using static ObbeNo.BA.Helpers.SqlHelper;
+using static PoweredBy.BA.Helpers.SqlHelper;
 
-namespace ObbeNo.BA.Utilities
+namespace PoweredBy.BA.Utilities
 {
     public class SettingsStorage
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Npgsql;
 using PoweredBy.BA.Enums;
 using PoweredBy.BA.Utilities;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Common.Extensions;
 
 namespace PoweredBy.BA.Helpers

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Win32;
 
 namespace PoweredBy.BA.Helpers;

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.Windows;
+using mireza.Common;
+using mireza.Migration.Core.Windows;
 using System.Diagnostics.CodeAnalysis;
 
 

@@ -1,9 +1,9 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Npgsql;
 using PoweredBy.BA.Enums;
 using PoweredBy.DataAccess.DbManager.Postgre;
 using Dapper;
-using MelveVia.Migrate.Migration.Core.Windows;
+using mireza.Migration.Core.Windows;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Principal;
 using WixToolset.BootstrapperApplicationApi;

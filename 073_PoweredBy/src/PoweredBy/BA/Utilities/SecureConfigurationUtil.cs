@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace PoweredBy.BA.Utilities

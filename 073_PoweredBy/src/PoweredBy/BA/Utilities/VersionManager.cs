@@ -1,6 +1,6 @@
 using System;
 using WixToolset.BootstrapperApplicationApi;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.BA.Utilities
 {

@@ -12,7 +12,7 @@ using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.PostgreRepositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using WixToolset.BootstrapperApplicationApi;
 
 namespace PoweredBy.BA.Utilities

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationService.Configuration.Properties {
+namespace PoweredBy.MigrationService.Configuration.Properties {
     
     
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]

@@ -1,5 +1,5 @@
 using NLog;
-using ObbeNo.Domain.Utils;
+using PoweredBy.Domain.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,7 @@ using System.Messaging;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ObbeNo.MigrationService.Common.MSMQ
+namespace PoweredBy.MigrationService.Common.MSMQ
 {
     /// <summary>
     /// Listens on the transactional dead letter queue and notifies about dead lettered messages

@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Utils;
+using PoweredBy.Domain.Utils;
 using System;
 using System.Collections.Generic;
 
-namespace ObbeNo.MigrationService.Common.MSMQ
+namespace PoweredBy.MigrationService.Common.MSMQ
 {
     /// <summary>
     /// Data for one dead-lettered message: its extracted headers and its body read as a string.

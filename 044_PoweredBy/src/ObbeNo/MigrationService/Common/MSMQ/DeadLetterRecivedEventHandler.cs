@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationService.Common.MSMQ
+namespace PoweredBy.MigrationService.Common.MSMQ
 {
     /// <summary>
     /// Signature of handlers notified when a dead-lettered message is received.

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationService.Common.MSMQ
+namespace PoweredBy.MigrationService.Common.MSMQ
 {
     /// <summary>
     /// Starts dead letter monitoring and exposes the per-message notification.

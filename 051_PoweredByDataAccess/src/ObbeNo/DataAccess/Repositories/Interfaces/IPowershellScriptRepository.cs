@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using ObbeNo.Common.Models;
-using ObbeNo.DataAccess.Models;
+using PoweredBy.Common.Models;
+using PoweredBy.DataAccess.Models;
 
-namespace ObbeNo.DataAccess.Repositories.Interfaces
+namespace PoweredBy.DataAccess.Repositories.Interfaces
 {
     /// <summary>
     /// Every method returns only scripts usable by the current process bitness.

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace ObbeNo.Common.Models.CoExistence
+namespace PoweredBy.Common.Models.CoExistence
 {
     /// <summary>
     /// Values step by ten, so a stage can be inserted later without renumbering; Description

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Models.EnvironmentScan;
+namespace PoweredBy.Common.Models.EnvironmentScan;
 
 using MelveVia.Grpc.Common.Models.Enums;
 

@@ -1,6 +1,6 @@
-namespace ObbeNo.Common.Models.ServiceSettings;
+namespace PoweredBy.Common.Models.ServiceSettings;
 
-using ObbeNo.Common.Enums;
+using PoweredBy.Common.Enums;
 
 /// <summary>
 /// One persisted settings record per setting type. MachineName is nullable, so an entry may apply

@@ -1,4 +1,4 @@
-namespace ObbeNo.Common.Models.VolumeCap;
+namespace PoweredBy.Common.Models.VolumeCap;
 
 public static class VolumeCapMessages
 {

@@ -1,7 +1,7 @@
 using mireza.Migration.Core;
 using System.Web;
 
-namespace ObbeNo.Web.Models.Common
+namespace PoweredBy.Web.Models.Common
 {
     public class UsersDataTableParameters : BaseDataTableParameters
     {

@@ -1,11 +1,11 @@
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     using System.Collections.Generic;
 
     using mireza.Common;
     using mireza.Migration.Core;
 
-    using ObbeNo.Localization.Attributes;
+    using PoweredBy.Localization.Attributes;
 
     /// <summary>
     /// The base office exchange advanced model.

@@ -2,9 +2,9 @@ using System.ComponentModel.DataAnnotations;
 using mireza.Common;
 using mireza.Migration.Core;
 using Independentsoft.Exchange;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Advanced settings for importing into Office 365 and Exchange, adding size limits, PowerShell

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Shared admin and test-user credentials for Office 365 and Exchange models; all three fields

@@ -1,6 +1,6 @@
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Box export connection settings; every field except IsBoxCMGoApplication and AdvancedSettings

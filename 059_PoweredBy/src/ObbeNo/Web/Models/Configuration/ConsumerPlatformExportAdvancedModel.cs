@@ -1,4 +1,4 @@
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Empty placeholder that satisfies the generic IConfigurationModel parameter.

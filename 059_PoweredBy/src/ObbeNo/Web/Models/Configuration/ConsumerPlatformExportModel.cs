@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
-using ObbeNo.Domain.Platforms;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Platforms;
+using PoweredBy.Localization.Attributes;
 using mireza.Common;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Credentials for exporting from a consumer mail platform chosen by SourcePlatformType.

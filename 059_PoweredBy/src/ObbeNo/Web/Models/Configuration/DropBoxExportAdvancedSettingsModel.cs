@@ -1,7 +1,7 @@
 using mireza.Migration.Core;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Advanced Dropbox export options: the sharing type and the page size for listing requests.

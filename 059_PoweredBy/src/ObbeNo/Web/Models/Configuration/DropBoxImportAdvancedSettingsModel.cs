@@ -1,8 +1,8 @@
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     public class DropBoxImportAdvancedSettingsModel
     {

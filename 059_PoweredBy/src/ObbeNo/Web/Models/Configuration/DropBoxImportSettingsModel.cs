@@ -1,11 +1,11 @@
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
 using System.ComponentModel.DataAnnotations;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Dropbox import settings; the advanced block is typed through IConfigurationModel so the

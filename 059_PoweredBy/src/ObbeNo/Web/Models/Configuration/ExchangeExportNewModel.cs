@@ -1,16 +1,16 @@
 using System.ComponentModel.DataAnnotations;
 
-using ObbeNo.Domain;
+using PoweredBy.Domain;
 
-using ObbeNo.Domain.Extensions;
+using PoweredBy.Domain.Extensions;
 
-using ObbeNo.Domain.Spec;
+using PoweredBy.Domain.Spec;
 
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Exchange export settings; shares common fields with the import model through

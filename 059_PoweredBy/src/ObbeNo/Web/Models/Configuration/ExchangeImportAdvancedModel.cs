@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Domain;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain;
+using PoweredBy.Localization.Attributes;
 
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Adds nothing over its base; it gives the import model a distinct advanced settings type.

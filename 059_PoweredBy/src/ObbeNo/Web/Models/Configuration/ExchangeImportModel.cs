@@ -1,11 +1,11 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
 using System.ComponentModel.DataAnnotations;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Exchange import settings; uses the same localization keys as the export model for shared

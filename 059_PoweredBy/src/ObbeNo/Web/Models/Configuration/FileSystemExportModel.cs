@@ -1,9 +1,9 @@
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// File-share export settings; no field here carries a required rule.

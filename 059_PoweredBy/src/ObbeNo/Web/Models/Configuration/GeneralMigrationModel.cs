@@ -1,7 +1,7 @@
 using System;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     public class GeneralMigrationModel : IConfigurationModel<GeneralMigrationAdvancedModel>
     {

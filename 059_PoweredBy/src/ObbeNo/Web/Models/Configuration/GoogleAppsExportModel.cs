@@ -1,6 +1,6 @@
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Advanced options for exporting from a Google Workspace domain. Every flag defaults to false

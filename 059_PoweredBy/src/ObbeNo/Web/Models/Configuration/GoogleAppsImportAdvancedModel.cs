@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using mireza.Migration.Core;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Advanced options for importing into the cloud office suite, extending the vault import

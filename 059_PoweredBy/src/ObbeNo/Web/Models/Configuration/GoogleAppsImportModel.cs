@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Import settings for the suite, with the advanced options exposed through

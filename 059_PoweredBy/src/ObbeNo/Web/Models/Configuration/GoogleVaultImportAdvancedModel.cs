@@ -1,7 +1,7 @@
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Localization.Attributes;
 
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Base advanced options shared by vault imports and, through inheritance, the suite import

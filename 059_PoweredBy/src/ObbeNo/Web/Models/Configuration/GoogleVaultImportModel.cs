@@ -1,8 +1,8 @@
-using ObbeNo.Domain;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Settings for importing from the legal-archive service; the connection fields come from

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.Domain;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
 
     /// <summary>

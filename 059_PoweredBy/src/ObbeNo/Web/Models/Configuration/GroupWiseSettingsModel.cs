@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using mireza.Common;
 using mireza.Migration.Core;
-using ObbeNo.Domain;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Web.Common;
+using PoweredBy.Domain;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Web.Common;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Advanced options for reading from the groupware server, mostly on/off switches and choices

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using mireza.Migration.Core;
-using ObbeNo.Domain;
-using ObbeNo.Localization.Attributes;
-using ObbeNo.Web.Common;
+using PoweredBy.Domain;
+using PoweredBy.Localization.Attributes;
+using PoweredBy.Web.Common;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
     /// <summary>
     /// Adds a direct endpoint URL to the shared export options of the base class.

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Web.Models.Progress
+namespace PoweredBy.Web.Models.Progress
 {
     public enum StartMode
     {

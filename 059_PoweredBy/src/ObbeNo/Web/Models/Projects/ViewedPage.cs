@@ -1,6 +1,6 @@
-using ObbeNo.Common.Models;
+using PoweredBy.Common.Models;
 
-namespace ObbeNo.Web.Models.Projects
+namespace PoweredBy.Web.Models.Projects
 {
     /// <summary>
     /// Whether the user has seen one page of a migration project; one instance per page type.

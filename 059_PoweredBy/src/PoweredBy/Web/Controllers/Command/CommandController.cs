@@ -4,7 +4,7 @@ using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Services.Services;
 using System;
 using System.Web.Http;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using NLog;
 using PoweredBy.Web.ZenroVoApi.Attributes;
 

@@ -1,10 +1,10 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Common.Models;
-using MelveVia.Migrate.Common.Models.Rest;
-using MelveVia.Migrate.Common.ThrowIf;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.HiddenConfigSettings;
+using mireza.Common;
+using mireza.Common.Configs;
+using mireza.Common.Models;
+using mireza.Common.Models.Rest;
+using mireza.Common.ThrowIf;
+using mireza.Migration.Core;
+using mireza.Migration.Core.HiddenConfigSettings;
 using PoweredBy.Common.Enums;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;

@@ -17,12 +17,12 @@ namespace PoweredBy.Web.Controllers.Connections
     using MelveVia.Grpc.Common.Models;
     using MelveVia.Grpc.Common.Models.Enums;
     using MelveVia.Grpc.Clients.Interfaces;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Common.Configs;
-    using MelveVia.Migrate.Common.Extensions;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.Attributes;
-    using MelveVia.Migrate.Migration.Core.Enums;
+    using mireza.Common;
+    using mireza.Common.Configs;
+    using mireza.Common.Extensions;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.Attributes;
+    using mireza.Migration.Core.Enums;
     using DataAccess.Models;
     using DataAccess.Repositories.Interfaces;
     using Domain.ConfigurationManagment;

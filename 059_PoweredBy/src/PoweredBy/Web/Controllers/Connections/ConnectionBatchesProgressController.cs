@@ -5,12 +5,12 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Models.Reports;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Configs;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.LicenseV2;
-using MelveVia.Migrate.Migration.Core.ParallelMigration;
-using MelveVia.Migrate.Migration.Core.TotalStats;
+using mireza.Common;
+using mireza.Common.Configs;
+using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
+using mireza.Migration.Core.ParallelMigration;
+using mireza.Migration.Core.TotalStats;
 using Newtonsoft.Json;
 using PoweredBy.Common;
 using PoweredBy.Common.CoExistence;
@@ -1234,7 +1234,7 @@ namespace PoweredBy.Web.Controllers.Connections
 
         private NotificationActionResult<StatisticsViewModel> MakeStart(PoweredBy.Web.Models.Progress.StartMigrationParameters parameters,
             PoweredBy.DataAccess.Models.ConfigurationEntry configuration, DataAccess.Models.ProjectEntry project,
-            MelveVia.Migrate.Migration.Core.Configuration configuration0)
+            mireza.Migration.Core.Configuration configuration0)
         {
             StatisticsViewModel viewModel = new StatisticsViewModel();
             List<ConfigurationError> warnings;
@@ -1408,7 +1408,7 @@ namespace PoweredBy.Web.Controllers.Connections
         }
 
         private void updateConfiguration(DataAccess.Models.ConfigurationEntry configurationEntry,
-            MelveVia.Migrate.Migration.Core.Configuration migrationConfig)
+            mireza.Migration.Core.Configuration migrationConfig)
         {
             migrationConfig.ConfigurationName = configurationEntry.Name;
             configurationEntry.Configuration =

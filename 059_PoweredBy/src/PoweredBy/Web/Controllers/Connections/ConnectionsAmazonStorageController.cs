@@ -16,7 +16,7 @@ namespace PoweredBy.Web.Controllers.Connections
         private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger("controllers");
 
         [AuditAction("Audit_Get_Connection_Action", "AmazonStorage")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsAmazonStorageModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsAmazonStorageModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource)
         {
             var response = base.Get(id, platformConnectionType);
 
@@ -26,15 +26,15 @@ namespace PoweredBy.Web.Controllers.Connections
             {
                 // Any direction other than MigrationSource is treated as an export, so the export
                 // enum value is stored and the connection type is forced to MigrationExport.
-                if (platformConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+                if (platformConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource)
                 {
-                    response.Value.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformSource.AmazonStorage;
-                    response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource;
+                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AmazonStorage;
+                    response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource;
                 }
                 else
                 {
-                    response.Value.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AmazonStorage;
-                    response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport;
+                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AmazonStorage;
+                    response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationExport;
                 }
             }
 
@@ -55,13 +55,13 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 // A platform of 0 means the client sent none. The value is only filled in for
                 // source and export, and a platform the client already set is kept.
-                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformSource.AmazonStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AmazonStorage;
                 }
-                else if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationExport && model.Platform == 0)
+                else if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationExport && model.Platform == 0)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformExport.AmazonStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AmazonStorage;
                 }
             }
             catch (Exception e)

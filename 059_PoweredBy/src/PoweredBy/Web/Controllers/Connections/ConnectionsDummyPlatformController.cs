@@ -18,7 +18,7 @@ namespace PoweredBy.Web.Controllers.Connections
         [HttpGet]
         [AuthorizeAction(AccessLevel.Standard)]
         [AuditAction("Audit_Get_Connection_Action", "DummyPlatform")]
-        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsDummyPlatformModel> Get(int id = 0, MelveVia.Migrate.Migration.Core.PlatformConnectionType platformConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource)
+        public override MelveVia.Grpc.Common.Models.ActionResult<Domain.ConfigurationModels.Connections.ConnectionDetailsDummyPlatformModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource)
         {
             var response = base.Get(id, platformConnectionType);
 
@@ -28,7 +28,7 @@ namespace PoweredBy.Web.Controllers.Connections
             {
                 // The raw value 20 is stored here, not an enum member as the Post below uses.
                 response.Value.Platform = 20;
-                response.Value.ConnectionType = MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource;
+                response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource;
             }
 
             return response;
@@ -42,8 +42,8 @@ namespace PoweredBy.Web.Controllers.Connections
             {
                 // This Configuration is built only to read the ExportDomain for the DummyPlatform
                 // export platform.
-                var config = new MelveVia.Migrate.Migration.Core.Configuration()
-                { MigrationPlatform = MelveVia.Migrate.Migration.Core.MigrationPlatformExport.DummyPlatform };
+                var config = new mireza.Migration.Core.Configuration()
+                { MigrationPlatform = mireza.Migration.Core.MigrationPlatformExport.DummyPlatform };
 
                 // Any BaseDomainName sent by the client is always replaced, so the stored value
                 // never depends on user input.
@@ -51,9 +51,9 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 // Only the source direction gets a default platform. Other connection types keep
                 // whatever platform the client sent, including 0.
-                if (model.ConnectionType == MelveVia.Migrate.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)MelveVia.Migrate.Migration.Core.MigrationPlatformSource.DummyPlatform;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.DummyPlatform;
                 }
             }
             catch (Exception e)

@@ -5,7 +5,7 @@ using System;
 using System.Web.Http;
 
 using PoweredBy.Web.RFC7807;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using MelveVia.Grpc.Common.Models;
 
 namespace PoweredBy.Web.Controllers.ZenroVoApi

@@ -13,11 +13,11 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.TestConnection;
 using MelveVia.Grpc.Common.Models.Toolbox.MigrationCsvProcessor;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Migration;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Exporters;
+using mireza.Common;
+using mireza.Common.Extensions;
+using mireza.Migration;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Exporters;
 using NLog;
 using PoweredBy.Common;
 using PoweredBy.DataAccess.Models.Paged;
@@ -289,7 +289,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     Description = string.Empty,
                     Name = data.Name,
                     ProjectId = project.Id,
-                    MigrationItemsBatchType = MelveVia.Migrate.Migration.Core.Enums.MigrationItemsBatchType.Custom,
+                    MigrationItemsBatchType = mireza.Migration.Core.Enums.MigrationItemsBatchType.Custom,
                     UpgradeState = 1,
                 };
 
@@ -765,7 +765,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 {
                     // A retry of failed items runs as an incremental migration, so only this
                     // in-memory copy is changed. The stored configuration is not rewritten here.
-                    builtConfiguration.MigrationType = MelveVia.Migrate.Migration.Core.Enums.MigrationType.Incremental;
+                    builtConfiguration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Incremental;
                 }
                 else if (mode == StartMode.CheckUsersOnly)
                 {

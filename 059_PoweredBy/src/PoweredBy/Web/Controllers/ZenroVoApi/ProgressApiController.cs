@@ -45,7 +45,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi {
 
 				// If none of the requested states is restartable, the request is rejected with 400
 				// rather than treated as a no-op.
-				var filteredStates = model.States.Where(_ => _ == MelveVia.Migrate.Migration.Core.MigrationState.CompletedWithWarnings || _ == MelveVia.Migrate.Migration.Core.MigrationState.Error).ToList();
+				var filteredStates = model.States.Where(_ => _ == mireza.Migration.Core.MigrationState.CompletedWithWarnings || _ == mireza.Migration.Core.MigrationState.Error).ToList();
 				if (filteredStates == null || !filteredStates.Any())
 					throw new RFC7807Exception(problemDetails);
 

@@ -14,9 +14,9 @@ using System.Data;
 using System.Linq;
 using System.Web.Http;
 using MelveVia.Grpc.Services.Interfaces;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using Configuration = MelveVia.Migrate.Migration.Core.Configuration;
+using mireza.Common;
+using mireza.Migration.Core;
+using Configuration = mireza.Migration.Core.Configuration;
 using Npgsql;
 
 namespace PoweredBy.Web.Controllers.ZenroVoApi

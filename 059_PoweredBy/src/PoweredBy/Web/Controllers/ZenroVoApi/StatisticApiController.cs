@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.Web.Controllers.ZenroVoApi
 {

@@ -2,8 +2,8 @@ namespace PoweredBy.Web.Models.Connections
 {
     using System;
     using System.Collections.Generic;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Common;
+    using mireza.Migration.Core;
 
     /// <summary>
     /// Shared shape for source and destination connections; PlatformID stays an int here and each

@@ -1,8 +1,8 @@
 namespace PoweredBy.Web.Models.Connections
 {
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
-    using MelveVia.Migrate.Migration.Core.Attributes;
+    using mireza.Common;
+    using mireza.Migration.Core;
+    using mireza.Migration.Core.Attributes;
     using PoweredBy.Domain.Utils;
 
     public class ConnectionsSourceModel : ConnectionsBaseModel

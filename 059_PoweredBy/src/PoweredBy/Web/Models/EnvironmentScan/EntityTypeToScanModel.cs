@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Localization;
 using PoweredBy.Web.Models.Users;
 

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core.EnvironmentScan;
+using mireza.Migration.Core.EnvironmentScan;
 using PoweredBy.Domain.Platforms;
 using System;
 using System.Collections.Generic;

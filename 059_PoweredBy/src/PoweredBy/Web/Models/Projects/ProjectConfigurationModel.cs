@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using PoweredBy.Common.Models;
 using PoweredBy.Domain.Json;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core.ParallelMigration;
+using mireza.Migration.Core.ParallelMigration;
 using System.Collections.Generic;
 using System.Web;
 using PoweredBy.Domain.Models.Statistics;

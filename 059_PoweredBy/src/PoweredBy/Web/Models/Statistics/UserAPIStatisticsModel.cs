@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.Models.Statistics
 {
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
     using System;
 
     /// <summary>

@@ -1,7 +1,7 @@
 namespace PoweredBy.Web.Models.Users
 {
     using System;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
     using PoweredBy.Localization;
 
     /// <summary>

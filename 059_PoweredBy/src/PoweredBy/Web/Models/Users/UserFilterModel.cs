@@ -4,7 +4,7 @@ namespace PoweredBy.Web.Models.Users
 
     using PoweredBy.Web.Models;
 
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     public class UserFilterModel : IUserTypeSettings
     {

@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.Models.Users
 {
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     using PoweredBy.Core.Common.Models.Users;
 
@@ -25,7 +25,7 @@ namespace PoweredBy.Web.Models.Users
         /// </summary>
         public Dictionary<string, Dictionary<string, bool>> ColumnsConfiguration { get; set; }
 
-        public MelveVia.Migrate.Migration.Core.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
+        public mireza.Migration.Core.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
 
         public MigrationPlatformExport SourcePlatform { get; set; }
 

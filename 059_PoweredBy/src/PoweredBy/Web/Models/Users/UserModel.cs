@@ -4,7 +4,7 @@ namespace PoweredBy.Web.Models.Users
 
     using PoweredBy.Domain.Json;
 
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     /// <summary>
     /// A user row in the grid; the constructor sets the text fields to empty strings so a new

@@ -3,7 +3,7 @@ namespace PoweredBy.Web.Models.Users
     using Newtonsoft.Json;
     using Newtonsoft.Json.Converters;
 
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     /// <summary>
     /// Same user row, but the two user types serialize as enum names instead of numbers.

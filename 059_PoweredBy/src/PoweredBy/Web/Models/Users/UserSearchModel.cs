@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.Models.Users
 {
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     using System.Collections.Generic;
 

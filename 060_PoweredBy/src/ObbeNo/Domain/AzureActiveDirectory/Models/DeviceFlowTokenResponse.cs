@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.AzureActiveDirectory.Models
+namespace PoweredBy.Domain.AzureActiveDirectory.Models
 {
     using Newtonsoft.Json;
 

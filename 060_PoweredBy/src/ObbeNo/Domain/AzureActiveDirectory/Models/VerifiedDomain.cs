@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.AzureActiveDirectory.Models
+namespace PoweredBy.Domain.AzureActiveDirectory.Models
 {
     /// <summary>
     /// A domain verified on a tenant; IsDefault marks the tenant's default domain and is false

@@ -1,10 +1,10 @@
 using System;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Connections {
+namespace PoweredBy.Domain.ConfigurationModels.Connections {
     /// <summary>
     /// Import connection details; each field maps to a saved connection key through
     /// ConnectionConfigMap.

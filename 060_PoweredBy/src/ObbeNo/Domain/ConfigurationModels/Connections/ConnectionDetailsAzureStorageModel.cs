@@ -1,9 +1,9 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using System;
 
-namespace ObbeNo.Domain.ConfigurationModels.Connections
+namespace PoweredBy.Domain.ConfigurationModels.Connections
 {
-	using MelveVia.Migrate.Migration.Core;
+	using mireza.Migration.Core;
 	using Localization.Attributes;
 
 	/// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObbeNo.Domain.ConfigurationModels.Connections
+namespace PoweredBy.Domain.ConfigurationModels.Connections
 {
 	/// <summary>
 	/// This platform has no fields and adds nothing beyond the base connection details.

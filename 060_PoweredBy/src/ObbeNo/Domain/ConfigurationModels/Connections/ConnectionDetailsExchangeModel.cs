@@ -1,10 +1,10 @@
-namespace ObbeNo.Domain.ConfigurationModels.Connections
+namespace PoweredBy.Domain.ConfigurationModels.Connections
 {
-	using ObbeNo.Domain.Attributes;
-	using MelveVia.Migrate.Common;
-	using MelveVia.Migrate.Migration.Core;
+	using PoweredBy.Domain.Attributes;
+	using mireza.Common;
+	using mireza.Migration.Core;
 	using Localization.Attributes;
-	using ObbeNo.Domain.ZenroVoApi.Attributes;
+	using PoweredBy.Domain.ZenroVoApi.Attributes;
 	using System;
 
 	/// <summary>

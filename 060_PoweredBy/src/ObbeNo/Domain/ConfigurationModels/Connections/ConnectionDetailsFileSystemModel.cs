@@ -1,8 +1,8 @@
-namespace ObbeNo.Domain.ConfigurationModels.Connections
+namespace PoweredBy.Domain.ConfigurationModels.Connections
 {
 	using System.Collections.Generic;
 	using Attributes;
-	using MelveVia.Migrate.Migration.Core;
+	using mireza.Migration.Core;
 	using Localization.Attributes;
 	using System;
 

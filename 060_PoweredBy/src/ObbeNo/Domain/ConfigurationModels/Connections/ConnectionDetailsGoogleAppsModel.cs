@@ -1,10 +1,10 @@
-namespace ObbeNo.Domain.ConfigurationModels.Connections
+namespace PoweredBy.Domain.ConfigurationModels.Connections
 {
 	using System;
 	using Attributes;
-	using MelveVia.Migrate.Migration.Core;
+	using mireza.Migration.Core;
 	using Common;
-	using ObbeNo.Domain.Connections;
+	using PoweredBy.Domain.Connections;
 	using Localization.Attributes;
 
 	/// <summary>

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.Common;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.Common;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Connections;
+namespace PoweredBy.Domain.ConfigurationModels.Connections;
 
 /// <summary>
 /// Settings for reading mail from a hosted Exchange service; fields with a ConnectionConfigMap are

@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Connections;
+namespace PoweredBy.Domain.ConfigurationModels.Connections;
 
 /// <summary>
 /// Settings for reading mail from an IMAP server as the export side.

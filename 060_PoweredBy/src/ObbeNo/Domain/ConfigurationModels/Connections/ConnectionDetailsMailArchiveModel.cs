@@ -1,9 +1,9 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Connections;
+namespace PoweredBy.Domain.ConfigurationModels.Connections;
 
 /// <summary>
 /// Settings for reading mail from an archive on disk.

@@ -1,11 +1,11 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain
+namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     /// <summary>
     /// Settings bag for the advanced migration options. Each property with a ConfigurationMap

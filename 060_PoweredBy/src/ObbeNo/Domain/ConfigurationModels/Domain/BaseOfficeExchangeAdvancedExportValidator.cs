@@ -1,8 +1,8 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using FluentValidation;
-using ObbeNo.Domain.Extensions;
+using PoweredBy.Domain.Extensions;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 ///     Die Klasse enthält die Validierungsparameter für <see cref="BaseOfficeExchangeAdvancedExport" />.

@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Common.Enums;
-using ObbeNo.Domain.Attributes;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Common.Enums;
+using PoweredBy.Domain.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Base for the Exchange import settings. Every property is nullable, so null means the setting was

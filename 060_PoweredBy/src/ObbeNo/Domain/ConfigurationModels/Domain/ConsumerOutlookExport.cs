@@ -1,6 +1,6 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain
+namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     /// <summary>
     /// Each property maps to the configuration key with its own name, so renaming it changes the

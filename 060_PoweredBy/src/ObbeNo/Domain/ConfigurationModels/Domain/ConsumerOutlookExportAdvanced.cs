@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels.Domain
+namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     /// <summary>
     /// Empty advanced-settings counterpart for the Outlook export.

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Enums;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using mireza.Common;
+using mireza.Migration.Core;
+using PoweredBy.Common.Enums;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain
+namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     public class GeneralMigrationAdvanced
     {

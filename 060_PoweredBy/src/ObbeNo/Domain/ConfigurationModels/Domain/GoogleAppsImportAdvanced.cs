@@ -1,12 +1,12 @@
 #nullable enable
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain
+namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     /// <summary>
     /// Advanced import options layered on top of GoogleImportAdvanced. Every option is nullable, so

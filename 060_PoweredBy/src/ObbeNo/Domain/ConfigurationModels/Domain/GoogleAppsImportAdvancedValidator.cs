@@ -1,8 +1,8 @@
 using FluentValidation;
 
-using ObbeNo.Domain.Extensions;
+using PoweredBy.Domain.Extensions;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Every rule is guarded by HasValue, so an unset (null) setting is never range-checked and always

@@ -1,8 +1,8 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain
+namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     /// <summary>
     /// Settings for chat exports from Google. Both keys carry the "GoogleExport" prefix.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Adds no members. It reuses GoogleAppsExport unchanged under a Vault-specific type.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 using System.ComponentModel.DataAnnotations;
 using FluentValidation;

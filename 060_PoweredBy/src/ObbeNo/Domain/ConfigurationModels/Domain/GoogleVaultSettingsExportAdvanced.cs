@@ -1,13 +1,13 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Localization.Attributes;
 
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Null values mean "not set". Range and RegularExpression both accept null, so only

@@ -1,6 +1,6 @@
 using FluentValidation;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 public class HostedExchangeExportAdvanced : BaseOfficeExchangeAdvancedExport
 {

@@ -1,6 +1,6 @@
-using ObbeNo.Domain.Attributes;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 /// <summary>
 /// Connection and admin details for an IMAP source. The ConfigurationMap keys tie each property to
 /// its stored setting name.

@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Localization.Attributes;
 using FluentValidation;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Advanced IMAP export options. SettingsSection groups them as server, test, message and timeout

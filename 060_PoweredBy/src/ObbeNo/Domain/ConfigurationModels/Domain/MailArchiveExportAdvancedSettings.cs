@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Has no advanced options yet. The class holds the place of the advanced settings for the mail

@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Settings for a file-system mail archive source. Unlike the IMAP model, these members are not

@@ -1,6 +1,6 @@
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Attributes;
 
 public class OfficeExport : BaseOfficeExchangeExport

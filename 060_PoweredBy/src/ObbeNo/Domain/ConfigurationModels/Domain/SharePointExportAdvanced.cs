@@ -1,12 +1,12 @@
 using System.ComponentModel.DataAnnotations;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using FluentValidation;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Extensions;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Extensions;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Optional SharePoint export tuning. Every value is nullable so that null means the setting was

@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Zimbra connection settings for export. The ports are plain int rather than int?, so a missing

@@ -1,11 +1,11 @@
 using System.ComponentModel.DataAnnotations;
 using FluentValidation;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.Extensions;
-using ObbeNo.Localization.Attributes;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.Extensions;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.ConfigurationModels.Domain;
+namespace PoweredBy.Domain.ConfigurationModels.Domain;
 
 /// <summary>
 /// Optional Zimbra export switches. In every bool? here, null means the setting was not given,

@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.Connections.ParameterModels;
+namespace PoweredBy.Domain.Connections.ParameterModels;
 
 /// <summary>
 /// Online archive variant of the Microsoft 365 options: it has no hybrid flag, site URLs or group

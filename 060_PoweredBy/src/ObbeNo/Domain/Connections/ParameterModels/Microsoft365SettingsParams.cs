@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.Connections.ParameterModels;
+namespace PoweredBy.Domain.Connections.ParameterModels;
 
 /// <summary>
 /// Full Microsoft 365 options, covering mail and SharePoint site endpoints as well as both

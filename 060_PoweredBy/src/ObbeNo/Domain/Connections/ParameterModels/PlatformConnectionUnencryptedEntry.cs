@@ -1,7 +1,7 @@
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.ConfigurationModels.Connections;
+using mireza.Migration.Core;
+using PoweredBy.Domain.ConfigurationModels.Connections;
 
-namespace ObbeNo.Domain.Connections.ParameterModels;
+namespace PoweredBy.Domain.Connections.ParameterModels;
 
 /// <summary>
 /// A stored connection with its details held unencrypted; TConnectionDetails limits Settings to

@@ -1,6 +1,6 @@
-using ObbeNo.Domain.Common;
+using PoweredBy.Domain.Common;
 
-namespace ObbeNo.Domain.Connections.ParameterModels;
+namespace PoweredBy.Domain.Connections.ParameterModels;
 
 /// <summary>
 /// SharePoint options; the URL fields stay null until set, while the credential fields start empty.

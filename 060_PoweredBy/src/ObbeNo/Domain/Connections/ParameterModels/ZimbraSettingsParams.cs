@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
-namespace ObbeNo.Domain.Connections.ParameterModels;
+namespace PoweredBy.Domain.Connections.ParameterModels;
 
 /// <summary>
 /// Options for the other mail server, with separate protocol and port settings for REST and SOAP.

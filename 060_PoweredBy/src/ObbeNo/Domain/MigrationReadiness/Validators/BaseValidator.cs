@@ -1,9 +1,9 @@
-using MelveVia.Migrate.Common.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
 using MelveVia.Grpc.Common.Models.Enums;
-using ObbeNo.Common.Extensions;
-using ObbeNo.Localization;
+using PoweredBy.Common.Extensions;
+using PoweredBy.Localization;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Base for readiness checks: subclasses supply the test body and type, and Validate always stamps

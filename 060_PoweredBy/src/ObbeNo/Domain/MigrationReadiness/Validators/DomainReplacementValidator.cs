@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Address replacement check around a caller-supplied test; its Order is fixed at 1.

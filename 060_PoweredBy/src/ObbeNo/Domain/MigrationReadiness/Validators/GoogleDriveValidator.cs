@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Google Drive check around a caller-supplied test; Order comes from the caller.

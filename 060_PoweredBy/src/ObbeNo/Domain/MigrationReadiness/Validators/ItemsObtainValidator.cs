@@ -1,8 +1,8 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.MigrationReadiness;
-using MelveVia.Migrate.Migration.Core.DomainItems;
+using mireza.Common.MigrationReadiness;
+using mireza.Migration.Core.DomainItems;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Collects domain items and always reports success; a collector failure surfaces through Validate

@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Describes one setting to check: which Configuration property, its display name key, and which

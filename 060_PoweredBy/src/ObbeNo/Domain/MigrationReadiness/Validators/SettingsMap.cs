@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Pairs a platform's regular settings type with its advanced settings type, so both can be scanned

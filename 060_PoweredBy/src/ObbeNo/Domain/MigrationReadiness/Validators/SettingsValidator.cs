@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Generic settings check whose ValidatorType is chosen per instance, for source, destination or

@@ -1,13 +1,13 @@
 using System.Reflection;
-using MelveVia.Migrate.Common.MigrationReadiness;
-using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.ZenroVoApi.Attributes;
-using ObbeNo.Domain.ConfigurationModels;
-using ObbeNo.Domain.ConfigurationModels.Domain;
-using ObbeNo.Localization.Attributes;
+using mireza.Common.MigrationReadiness;
+using mireza.Migration.Core;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
+using PoweredBy.Domain.ConfigurationModels;
+using PoweredBy.Domain.ConfigurationModels.Domain;
+using PoweredBy.Localization.Attributes;
 
-namespace ObbeNo.Domain.MigrationReadiness.Validators;
+namespace PoweredBy.Domain.MigrationReadiness.Validators;
 
 /// <summary>
 /// Обеспечивает сопоставление настроек. Так необходим определенный набор настроек для каждой операции

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace ObbeNo.Domain.Models.Notification
+namespace PoweredBy.Domain.Models.Notification
 {
     /// <summary>
     /// Has no members; it serialises as an empty JSON object.

@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ZenroVoApi.Attributes
+namespace PoweredBy.Domain.ZenroVoApi.Attributes
 {
     using System;
     using Common.Enums;

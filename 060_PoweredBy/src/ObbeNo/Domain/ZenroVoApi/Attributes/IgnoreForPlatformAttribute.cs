@@ -1,4 +1,4 @@
-namespace ObbeNo.Domain.ZenroVoApi.Attributes
+namespace PoweredBy.Domain.ZenroVoApi.Attributes
 {
     using System;
     using System.Collections.Generic;
@@ -10,20 +10,20 @@ namespace ObbeNo.Domain.ZenroVoApi.Attributes
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
     public class IgnoreForPlatformAttribute : Attribute
     {
-        private List<MelveVia.Migrate.Migration.Core.MigrationPlatformExport> sourcePlatforms = new List<MelveVia.Migrate.Migration.Core.MigrationPlatformExport>();
-        private List<MelveVia.Migrate.Migration.Core.MigrationPlatformImport> destinationPlatforms = new List<MelveVia.Migrate.Migration.Core.MigrationPlatformImport>();
+        private List<mireza.Migration.Core.MigrationPlatformExport> sourcePlatforms = new List<mireza.Migration.Core.MigrationPlatformExport>();
+        private List<mireza.Migration.Core.MigrationPlatformImport> destinationPlatforms = new List<mireza.Migration.Core.MigrationPlatformImport>();
 
-        public IgnoreForPlatformAttribute(MelveVia.Migrate.Migration.Core.MigrationPlatformExport source )
+        public IgnoreForPlatformAttribute(mireza.Migration.Core.MigrationPlatformExport source )
         {
             this.SourcePlatforms.Add(source);
         }
 
-        public IgnoreForPlatformAttribute(MelveVia.Migrate.Migration.Core.MigrationPlatformImport destination)
+        public IgnoreForPlatformAttribute(mireza.Migration.Core.MigrationPlatformImport destination)
         {
             this.DestinationPlatforms.Add(destination);
         }
 
-        public IgnoreForPlatformAttribute(MelveVia.Migrate.Migration.Core.MigrationPlatformExport source, MelveVia.Migrate.Migration.Core.MigrationPlatformImport destination)
+        public IgnoreForPlatformAttribute(mireza.Migration.Core.MigrationPlatformExport source, mireza.Migration.Core.MigrationPlatformImport destination)
         {
             this.SourcePlatforms.Add(source);
             this.DestinationPlatforms.Add(destination);
@@ -37,24 +37,24 @@ namespace ObbeNo.Domain.ZenroVoApi.Attributes
         {
             foreach (var platform in platforms)
             {
-                if (platform is MelveVia.Migrate.Migration.Core.MigrationPlatformExport exportPlatform)
+                if (platform is mireza.Migration.Core.MigrationPlatformExport exportPlatform)
                 {
                     this.SourcePlatforms.Add(exportPlatform);
                 }
-                else if (platform is MelveVia.Migrate.Migration.Core.MigrationPlatformImport importPlatform)
+                else if (platform is mireza.Migration.Core.MigrationPlatformImport importPlatform)
                 {
                     this.DestinationPlatforms.Add(importPlatform);
                 }
             }
         }
 
-        public List<MelveVia.Migrate.Migration.Core.MigrationPlatformExport> SourcePlatforms
+        public List<mireza.Migration.Core.MigrationPlatformExport> SourcePlatforms
         {
             get { return this.sourcePlatforms; }
             private set { this.sourcePlatforms = value; }
         }
 
-        public List<MelveVia.Migrate.Migration.Core.MigrationPlatformImport> DestinationPlatforms
+        public List<mireza.Migration.Core.MigrationPlatformImport> DestinationPlatforms
         {
             get { return this.destinationPlatforms; }
             private set { this.destinationPlatforms = value; }
@@ -64,11 +64,11 @@ namespace ObbeNo.Domain.ZenroVoApi.Attributes
         /// True only when this export platform was listed; import platforms are checked through the
         /// other overload.
         /// </summary>
-        public bool Ignore(MelveVia.Migrate.Migration.Core.MigrationPlatformExport platform)
+        public bool Ignore(mireza.Migration.Core.MigrationPlatformExport platform)
         {
             return this.SourcePlatforms.Contains(platform);
         }
-        public bool Ignore(MelveVia.Migrate.Migration.Core.MigrationPlatformImport platform)
+        public bool Ignore(mireza.Migration.Core.MigrationPlatformImport platform)
         {
             return this.DestinationPlatforms.Contains(platform);
         }

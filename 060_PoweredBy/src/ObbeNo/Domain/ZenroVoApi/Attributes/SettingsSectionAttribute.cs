@@ -1,7 +1,7 @@
-namespace ObbeNo.Domain.ZenroVoApi.Attributes
+namespace PoweredBy.Domain.ZenroVoApi.Attributes
 {
     using System;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
 
     /// <summary>
     /// Places a property in a named settings section, either for all platforms or for one source or

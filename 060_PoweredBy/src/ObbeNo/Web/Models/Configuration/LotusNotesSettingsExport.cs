@@ -1,6 +1,6 @@
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
-    using ObbeNo.Domain.Attributes;
+    using PoweredBy.Domain.Attributes;
 
     /// <summary>
     /// The lotus notes settings export.

@@ -1,11 +1,11 @@
 using mireza.Migration.Core;
-using ObbeNo.Domain;
-using ObbeNo.Domain.Attributes;
-using ObbeNo.Domain.CoExistence;
-using ObbeNo.DataAccess;
+using PoweredBy.Domain;
+using PoweredBy.Domain.Attributes;
+using PoweredBy.Domain.CoExistence;
+using PoweredBy.DataAccess;
 using System.Collections.Generic;
 
-namespace ObbeNo.Web.Models.Configuration
+namespace PoweredBy.Web.Models.Configuration
 {
 	/// <summary>
 	/// Each property is tied to a setting name through ConfigurationMap, and that name often

@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common;
+using mireza.Common.Mappers;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 

@@ -1,5 +1,5 @@
 using System;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Common.Enums;
 using PoweredBy.Domain.ZenroVoApi.Attributes;

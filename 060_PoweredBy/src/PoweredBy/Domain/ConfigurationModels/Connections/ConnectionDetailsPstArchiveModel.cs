@@ -2,9 +2,9 @@ using PoweredBy.Localization.Attributes;
 using PoweredBy.Domain.Attributes;
 using System;
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.Domain.ConfigurationModels.Connections
 {

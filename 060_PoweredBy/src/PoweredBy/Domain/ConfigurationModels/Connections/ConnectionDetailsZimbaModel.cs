@@ -5,7 +5,7 @@ using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Localization.Attributes;
 
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 namespace PoweredBy.Domain.ConfigurationModels.Connections
 {

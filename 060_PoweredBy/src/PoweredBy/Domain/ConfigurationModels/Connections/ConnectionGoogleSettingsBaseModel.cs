@@ -1,6 +1,6 @@
 using System;
 
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Api.ConfigurationModels.Connections;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;

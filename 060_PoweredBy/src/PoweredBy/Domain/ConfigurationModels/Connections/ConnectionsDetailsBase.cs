@@ -4,8 +4,8 @@ using System.Text;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Localization.Attributes;
 
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Common;
+using mireza.Migration.Core;
+using mireza.Common;
 using System;
 using System.Reflection;
 

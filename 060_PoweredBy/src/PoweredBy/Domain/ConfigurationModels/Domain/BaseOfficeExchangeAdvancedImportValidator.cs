@@ -41,7 +41,7 @@ public class BaseOfficeExchangeAdvancedImportValidator : AbstractValidator<BaseO
         });
         // The inner When requires the value to be non-empty, so this NotEmpty rule can never fail;
         // OAuth does not force a client id here.
-        When(x => x.AuthenticationMethod == MelveVia.Migrate.Migration.Core.ExchangeWSAuthenticationMethod.OAuth, () => {
+        When(x => x.AuthenticationMethod == mireza.Migration.Core.ExchangeWSAuthenticationMethod.OAuth, () => {
             RuleFor(x => x.MicrosoftGraphClientId).NotEmpty().WithMessage("For AppOnly OAuth login Client Id and Certificate Path are both needed").When(x => !string.IsNullOrEmpty(x.MicrosoftGraphClientId));
         });
         When(x => !string.IsNullOrEmpty(x.MicrosoftGraphClientId), () =>
@@ -54,7 +54,7 @@ public class BaseOfficeExchangeAdvancedImportValidator : AbstractValidator<BaseO
         });
         // Same pattern as the client id rule: the certificate path is checked only when it is
         // already present.
-        When(x => x.AuthenticationMethod == MelveVia.Migrate.Migration.Core.ExchangeWSAuthenticationMethod.OAuth, () =>
+        When(x => x.AuthenticationMethod == mireza.Migration.Core.ExchangeWSAuthenticationMethod.OAuth, () =>
         {
             RuleFor(x => x.MicrosoftGraphPfxCertificatePath).NotEmpty().WithMessage("For AppOnly OAuth login Client Id and Certificate Path are both needed").When(x => !string.IsNullOrEmpty(x.MicrosoftGraphPfxCertificatePath));
         });

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.Domain.ConfigurationModels.Domain;
 

@@ -3,8 +3,8 @@ using PoweredBy.Localization.Attributes;
 using FluentValidation;
 using LocalizationResource = PoweredBy.Localization.Resources;
 using System;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 
 
 namespace PoweredBy.Domain.ConfigurationModels.Domain

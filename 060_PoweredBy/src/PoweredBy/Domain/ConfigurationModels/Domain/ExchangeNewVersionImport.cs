@@ -2,11 +2,11 @@ using PoweredBy.Domain.Attributes;
 using PoweredBy.Localization.Attributes;
 using FluentValidation;
 using LocalizationResource = PoweredBy.Localization.Resources;
-using MelveVia.Migrate.Common.Common;
+using mireza.Common.Common;
 using System;
 using System.ComponentModel.DataAnnotations;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Common;
+using mireza.Migration.Core;
+using mireza.Common;
 
 
 namespace PoweredBy.Domain.ConfigurationModels.Domain

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Localization.Attributes;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 
 
 namespace PoweredBy.Domain.ConfigurationModels.Domain

@@ -1,7 +1,7 @@
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Domain.Extensions;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using FluentValidation;
 using PoweredBy.Localization.Attributes;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Common.Enums;
 
 namespace PoweredBy.Domain.ConfigurationModels.Domain
@@ -43,6 +43,6 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
 		/// MigrationPlatform behaves the same way.
 		/// </summary>
 		[ConfigurationMap("GoogleImportAuthenticationMethod")]
-		public MelveVia.Migrate.Migration.Core.GoogleAuthenticationMethod GoogleAuthenticationMethod { set; get; }
+		public mireza.Migration.Core.GoogleAuthenticationMethod GoogleAuthenticationMethod { set; get; }
 	}
 }

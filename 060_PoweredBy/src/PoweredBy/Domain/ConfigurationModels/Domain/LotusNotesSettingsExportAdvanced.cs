@@ -1,8 +1,8 @@
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
     using System.Collections.Generic;
-    using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Common;
+    using mireza.Migration.Core;
     using Localization.Attributes;
     using PoweredBy.Domain.Attributes;
     using PoweredBy.Domain.ZenroVoApi.Attributes;

@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Enums;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.Enums;
 using FluentValidation;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
 	/// <summary>

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Common.User;
 namespace PoweredBy.Domain.Connections.Helpers;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using Microsoft.Extensions.Logging;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Connections.ParameterModels;
 
 namespace PoweredBy.Domain.Connections.ParameterModels

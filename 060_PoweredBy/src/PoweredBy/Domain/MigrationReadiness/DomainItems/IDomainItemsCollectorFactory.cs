@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.DomainItems;
+using mireza.Migration.Core;
+using mireza.Migration.Core.DomainItems;
 using System.Threading;
 
 namespace PoweredBy.Domain.MigrationReadiness.DomainItems

@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.MigrationReadiness;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
+using mireza.Migration.Core;
+using mireza.Migration.Core.MigrationReadiness;
 using PoweredBy.Localization;
 
 namespace PoweredBy.Domain.MigrationReadiness.DomainReplacement;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.MigrationReadiness;
+using mireza.Common.MigrationReadiness;
 using PoweredBy.Localization.Attributes;
 using System;
 

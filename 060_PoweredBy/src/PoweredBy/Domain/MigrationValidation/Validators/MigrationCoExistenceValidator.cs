@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.Domain.CoExistence;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.MigrationValidation.Interfaces;

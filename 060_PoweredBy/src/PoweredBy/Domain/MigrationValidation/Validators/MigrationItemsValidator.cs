@@ -1,5 +1,5 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using PoweredBy.Common.Constants;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.MigrationValidation.Interfaces;

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
+using mireza.Common;
+using mireza.Migration.Core;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.MigrationValidation.Interfaces;

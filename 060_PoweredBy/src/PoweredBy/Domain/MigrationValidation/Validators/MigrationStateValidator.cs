@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Extensions;
+using mireza.Common;
+using mireza.Common.Extensions;
 using PoweredBy.Domain.MigrationValidation.Interfaces;
 
 namespace PoweredBy.Domain.MigrationValidation.Validators;

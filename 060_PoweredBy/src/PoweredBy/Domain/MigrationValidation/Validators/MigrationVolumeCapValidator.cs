@@ -1,6 +1,6 @@
-using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.LicenseV2;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
 using PoweredBy.Common.Models.VolumeCap;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;

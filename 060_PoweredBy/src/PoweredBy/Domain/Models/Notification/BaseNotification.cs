@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using Microsoft.Extensions.Options;
 using NLog;
 using PoweredBy.Common.Notification;

@@ -1,5 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.Mappers;
+using mireza.Common.Mappers;
 using NLog;
 using PoweredBy.Common.Notification;
 using PoweredBy.DataAccess.Models;

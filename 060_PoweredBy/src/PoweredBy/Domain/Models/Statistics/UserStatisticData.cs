@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core;
+using mireza.Migration.Core;
 using PoweredBy.Domain.Json;
 using System.Collections.Generic;
 using Newtonsoft.Json;

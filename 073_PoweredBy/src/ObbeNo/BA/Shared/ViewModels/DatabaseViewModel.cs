@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using ObbeNo.BA.Helpers;
+using PoweredBy.BA.Helpers;
 using Npgsql;
-using ObbeNo.Common.Extensions;
+using PoweredBy.Common.Extensions;
 
-namespace ObbeNo.BA.Shared.ViewModels
+namespace PoweredBy.BA.Shared.ViewModels
 {
     /// <summary>
     /// Holds PostgreSQL connection details in an NpgsqlConnectionStringBuilder; each field property

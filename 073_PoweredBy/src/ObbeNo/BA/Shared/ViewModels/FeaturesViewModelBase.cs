@@ -2,20 +2,20 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using Npgsql;
-using ObbeNo.BA.Enums;
-using ObbeNo.BA.Helpers;
-using ObbeNo.BA.Interfaces;
-using ObbeNo.BA.Shared.Models;
-using ObbeNo.BA.Utilities;
-using ObbeNo.BA.Properties;
+using PoweredBy.BA.Enums;
+using PoweredBy.BA.Helpers;
+using PoweredBy.BA.Interfaces;
+using PoweredBy.BA.Shared.Models;
+using PoweredBy.BA.Utilities;
+using PoweredBy.BA.Properties;
 using WixToolset.BootstrapperApplicationApi;
-using MelveVia.Migrate.Migration.Core.Windows;
-using static MelveVia.Migrate.Migration.Core.Windows.Win32Native;
+using mireza.Migration.Core.Windows;
+using static mireza.Migration.Core.Windows.Win32Native;
 using Registry = Microsoft.Win32.Registry;
 
 #nullable enable
 
-namespace ObbeNo.BA.Shared.ViewModels;
+namespace PoweredBy.BA.Shared.ViewModels;
 
 /// <summary>
 /// Features screen of the wizard. It collects the component choices, the database source and the

@@ -3,15 +3,15 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Npgsql;
-using ObbeNo.BA.Enums;
-using ObbeNo.BA.Helpers;
-using ObbeNo.BA.Interfaces;
-using ObbeNo.BA.Shared.Models;
+using PoweredBy.BA.Enums;
+using PoweredBy.BA.Helpers;
+using PoweredBy.BA.Interfaces;
+using PoweredBy.BA.Shared.Models;
 using WixToolset.BootstrapperApplicationApi;
-using ObbeNo.BA.Properties;
+using PoweredBy.BA.Properties;
 using FileDialog = System.Windows.Forms.FileDialog;
 
-namespace ObbeNo.BA.Shared.ViewModels;
+namespace PoweredBy.BA.Shared.ViewModels;
 
 /// <summary>
 /// Final wizard screen. It reports the outcome, shows and exports the connection details for new

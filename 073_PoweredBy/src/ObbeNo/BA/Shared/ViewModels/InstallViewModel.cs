@@ -3,14 +3,14 @@ using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
-using ObbeNo.BA.Enums;
-using ObbeNo.BA.Helpers;
-using ObbeNo.BA.Interfaces;
-using ObbeNo.BA.Shared.Models;
-using ObbeNo.BA.Utilities;
-using ObbeNo.BA.Properties;
+using PoweredBy.BA.Enums;
+using PoweredBy.BA.Helpers;
+using PoweredBy.BA.Interfaces;
+using PoweredBy.BA.Shared.Models;
+using PoweredBy.BA.Utilities;
+using PoweredBy.BA.Properties;
 
-namespace ObbeNo.BA.Shared.ViewModels;
+namespace PoweredBy.BA.Shared.ViewModels;
 
 /// <summary>
 /// Licence screen. It shows the EULA, offers the installer download and help links, and only

@@ -1,9 +1,9 @@
 using System.Windows.Input;
 using WixToolset.BootstrapperApplicationApi;
-using ObbeNo.BA.Helpers;
-using ObbeNo.BA.Utilities;
+using PoweredBy.BA.Helpers;
+using PoweredBy.BA.Utilities;
 
-namespace ObbeNo.BA.Shared.ViewModels
+namespace PoweredBy.BA.Shared.ViewModels
 {
     /// <summary>
     /// Screen listing the machine's system details next to the requirements for the chosen role,

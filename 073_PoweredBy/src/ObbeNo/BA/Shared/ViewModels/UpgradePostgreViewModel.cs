@@ -1,10 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using ObbeNo.BA.Helpers;
+using PoweredBy.BA.Helpers;
 using WixToolset.BootstrapperApplicationApi;
 
-namespace ObbeNo.BA.Shared.ViewModels
+namespace PoweredBy.BA.Shared.ViewModels
 {
     /// <summary>
     /// Advisory screen for an outdated PostgreSQL: the user may proceed without upgrading, so Next

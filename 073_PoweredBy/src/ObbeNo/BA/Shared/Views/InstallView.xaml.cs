@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using ObbeNo.BA.Shared.ViewModels;
+using PoweredBy.BA.Shared.ViewModels;
 using WixToolset.BootstrapperApplicationApi;
 
-namespace ObbeNo.BA.Shared.Views
+namespace PoweredBy.BA.Shared.Views
 {
     /// <summary>
     /// Interaction logic for InstallView.xaml

@@ -1,10 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ObbeNo.BA.Shared.ViewModels;
-using ObbeNo.BA.Utilities;
+using PoweredBy.BA.Shared.ViewModels;
+using PoweredBy.BA.Utilities;
 
-namespace ObbeNo.BA.Shared.Views;
+namespace PoweredBy.BA.Shared.Views;
 
 /// <summary>
 /// Interaction logic for PostgresUpdateView.xaml

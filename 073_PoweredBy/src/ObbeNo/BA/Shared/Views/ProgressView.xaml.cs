@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObbeNo.BA.Shared.ViewModels;
+using PoweredBy.BA.Shared.ViewModels;
 
-namespace ObbeNo.BA.Shared.Views
+namespace PoweredBy.BA.Shared.Views
 {
     /// <summary>
     /// Interaction logic for ProgressView.xaml

@@ -2,9 +2,9 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using ObbeNo.BA.Shared.ViewModels;
+using PoweredBy.BA.Shared.ViewModels;
 
-namespace ObbeNo.BA.Shared.Views
+namespace PoweredBy.BA.Shared.Views
 {
     /// <summary>
     /// Interaction logic for SystemRequirementsView.xaml

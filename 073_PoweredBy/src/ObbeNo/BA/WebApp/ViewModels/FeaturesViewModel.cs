@@ -1,15 +1,15 @@
-using MelveVia.Migrate.Migration.Core.Windows;
-using ObbeNo.BA.Enums;
-using ObbeNo.BA.Helpers;
-using ObbeNo.BA.Shared.ViewModels;
-using ObbeNo.BA.Utilities;
+using mireza.Migration.Core.Windows;
+using PoweredBy.BA.Enums;
+using PoweredBy.BA.Helpers;
+using PoweredBy.BA.Shared.ViewModels;
+using PoweredBy.BA.Utilities;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
-using static ObbeNo.BA.Helpers.PasswordHelper;
+using static PoweredBy.BA.Helpers.PasswordHelper;
 
-namespace ObbeNo.BA.WebApp.ViewModels
+namespace PoweredBy.BA.WebApp.ViewModels
 {
     /// <summary>
     /// Setup wizard step for choosing components and entering the admin account, with validation of
@@ -32,7 +32,7 @@ namespace ObbeNo.BA.WebApp.ViewModels
         public FeaturesViewModel(MainWindowViewModel mainViewModel)
             : base(mainViewModel)
         {
-            this.Title = string.Format(ObbeNo.BA.Properties.Resources.strInstallLicenseTerms, this.Model.BundleInfo.Name);
+            this.Title = string.Format(PoweredBy.BA.Properties.Resources.strInstallLicenseTerms, this.Model.BundleInfo.Name);
 
             // The admin user is only asked for on a fresh install that includes the web app. In
             // Modify mode, or without the web app, the fields are not validated.

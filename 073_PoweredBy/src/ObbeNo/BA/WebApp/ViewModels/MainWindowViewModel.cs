@@ -1,9 +1,9 @@
-using ObbeNo.BA.WebApp.Views;
+using PoweredBy.BA.WebApp.Views;
 using System;
 using System.Windows;
-using static ObbeNo.BA.Helpers.HostFileHelper;
+using static PoweredBy.BA.Helpers.HostFileHelper;
 
-namespace ObbeNo.BA.WebApp.ViewModels
+namespace PoweredBy.BA.WebApp.ViewModels
 {
     /// <summary>
     /// Owns the features page and shows hosts file failures to the user.

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 using PoweredBy.BA.Enums;
 using PoweredBy.BA.Helpers;
 using PoweredBy.BA.Utilities;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Threading;
-using MelveVia.Migrate.Common;
+using mireza.Common;
 
 namespace PoweredBy.BA.Shared.Views
 {

@@ -1,4 +1,4 @@
-namespace ObbeNo.MigrationService.Manager.UI.Properties {
+namespace PoweredBy.MigrationService.Manager.UI.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -9,12 +9,12 @@ namespace PoweredBy.Web.Models.Connections.Batches
         /// as a number.
         /// </summary>
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        public MelveVia.Migrate.Migration.Core.MigrationPlatformExport SourcePlatform { get; set; }
+        public mireza.Migration.Core.MigrationPlatformExport SourcePlatform { get; set; }
 
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        public MelveVia.Migrate.Migration.Core.MigrationPlatformImport DestinationPlatform { get; set; }
+        public mireza.Migration.Core.MigrationPlatformImport DestinationPlatform { get; set; }
 
-        public MelveVia.Migrate.Migration.Core.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
+        public mireza.Migration.Core.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
         public PoweredBy.Domain.ConfigurationModels.BatchGeneralMigrationModel General { get; set; }
         public PoweredBy.Domain.ConfigurationModels.BatchGeneralMigrationModel GeneralDefault { get; set; }
         public PoweredBy.Domain.ConfigurationModels.BaseGeneralMigrationAdvancedModel GeneralAdvanced { get; set; }

@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.Models.Connections.Batches
 {
-    using MelveVia.Migrate.Common;
+    using mireza.Common;
     using System.Collections;
 
     /// <summary>

@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.Models.Connections.Batches
 {
-    using MelveVia.Migrate.Migration.Core;
+    using mireza.Migration.Core;
     using System;
 
     /// <summary>

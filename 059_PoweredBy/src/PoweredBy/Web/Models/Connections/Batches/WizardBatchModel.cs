@@ -1,6 +1,6 @@
 namespace PoweredBy.Web.Models.Connections.Batches
 {
-    using MelveVia.Migrate.Migration.Core.Enums;
+    using mireza.Migration.Core.Enums;
     using System;
 
     /// <summary>

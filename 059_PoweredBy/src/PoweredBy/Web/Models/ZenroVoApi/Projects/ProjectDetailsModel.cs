@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Migration.Core.LicenseV2;
+using mireza.Migration.Core.LicenseV2;
 using System;
 using System.Collections.Generic;
 using WebApi.Hal;

@@ -26,7 +26,7 @@ namespace PoweredBy.Web.Models.ZenroVoApi.Statistics
         /// data.
         /// </summary>
         public long SizeImported { get; set; }
-        public MelveVia.Migrate.Migration.Core.MigrationState State { get; set; }
+        public mireza.Migration.Core.MigrationState State { get; set; }
         public string SlaveId { get; set; }
         public int AppointmentExportFailure { get; set; }
         public int AppointmentExportSuccess { get; set; }

@@ -1,6 +1,6 @@
 using System.Web;
 
-namespace ObbeNo.Domain.Utils.ObbeNo.Web.Utils
+namespace PoweredBy.Domain.Utils.ObbeNo.Web.Utils
 {
     public static class EncodeUtil
     {
