@@ -147,7 +147,7 @@ namespace CloudConfig.Migration
                 // The failure is reported to the service under the old address. The send is not
                 // awaited.
                 _logger.Error(ex, "Migration outlook profile error.");
-                _serviceController.SentActionAsync(ActionType.Error, oldEmail, string.Format("Migration outlook profile error. Message: {0}", ex.Message));
+                _serviceController.SentActionAsync(ActionType.MigrationError, oldEmail, string.Format("Migration outlook profile error. Message: {0}", ex.Message));
             }
 
             return res;
