@@ -10,20 +10,20 @@ namespace mireza.Common {
     None=0,
     ScanError = 1,
     
-    ExternalSharing = 2,
-    MigrateAllDriveItems = 4,
-    MigrateItemsFromListedUsers = 8,
-    MigrateNonOwnedFolderContents = 16,
+    DriveSharing = 2,
+    NotMigratingAllDriveItems = 4,
+    MigrateItemsFromListedUsersRun = 8,
+    MigrateNonOwnedFolderContentsRun = 16,
     AllowAlternateUser = 32,
     EnableDeltaDriveMigration = 64,
     
-    UserList = 128,
-    UserListExtras = 256,
-    Users = 512,
-    Groups = 1024,
-    GroupMembers = 2048,
-    AddressReplacements = 4096,
-    ConflictedSettings = 8192,
-    SameAccount = 16384
+    InvalidUsers = 128,
+    InvalidExtraUsers = 256,
+    NoMatchingUsers = 512,
+    NoMatchingGroups = 1024,
+    MissingGroupMembers = 2048,
+    AddressReplacementsError = 4096,
+    BothConflictedDriveItemsMigrationSettings = 8192,
+    SameUserMigratedToSelf = 16384
   }
 }

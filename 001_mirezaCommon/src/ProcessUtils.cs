@@ -25,6 +25,18 @@ namespace mireza.Common
 		}
 		
 		/// <summary>
+		/// Starts processName from installationFolder, which is also the child's working directory.
+		/// </summary>
+		public static Process CreateProcessWithPath(string installationFolder, string processName, Dictionary<string, string> argumentList) {
+			Process process = getLauncherProcess(argumentList);
+			process.StartInfo.FileName = Path.Combine(installationFolder, processName);
+			process.StartInfo.WorkingDirectory = installationFolder;
+			process.StartInfo.UseShellExecute = false;
+
+			return process;
+		}
+
+		/// <summary>
 		/// processName is used as given; only the child's working directory is set to this
 		/// assembly's folder.
 		/// </summary>

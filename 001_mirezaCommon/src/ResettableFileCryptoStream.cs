@@ -26,7 +26,7 @@ namespace mireza.Common
 		{
 			_filename = fileName;
 			// Creates or truncates the file; the stream is owned and disposed by this object.
-			_internal = Pri.LongPath.File.Create(fileName);
+			_internal = File.Create(fileName);
 
 			// Only single whole blocks are ever encrypted (see CreateMask), so no padding is
 			// needed.
@@ -212,7 +212,7 @@ namespace mireza.Common
 
 			// A file already gone is fine; any other delete error escapes from Dispose.
 			try {
-				Pri.LongPath.File.Delete(_filename);
+				File.Delete(_filename);
 			} catch (FileNotFoundException) { }
 		}
 	}

@@ -1,3 +1,5 @@
+namespace mireza.Common.Properties;  // one assembly now: keeps this generated accessor apart from the other parts' ResourceStrings
+
 /// <summary>
 /// Strongly typed access to the "mireza.Common.Properties.Resource" resources in this
 /// assembly.

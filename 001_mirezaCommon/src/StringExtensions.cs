@@ -76,5 +76,29 @@ namespace mireza.Common
 			stringBuilder.Append(input, num, input.Length - num);
 			return stringBuilder.ToString();
 		}
+
+		/// <summary>
+		/// The string split at every occurrence of the separator text.
+		/// </summary>
+		public static string[] Split(this string value, string separator, StringSplitOptions options = StringSplitOptions.None)
+		{
+			return value.Split(new[] { separator }, options);
+		}
+
+		/// <summary>
+		/// The string begins with the character.
+		/// </summary>
+		public static bool StartsWith(this string value, char character)
+		{
+			return !string.IsNullOrEmpty(value) && value[0] == character;
+		}
+
+		/// <summary>
+		/// The string ends with the character.
+		/// </summary>
+		public static bool EndsWith(this string value, char character)
+		{
+			return !string.IsNullOrEmpty(value) && value[value.Length - 1] == character;
+		}
 	}
 }

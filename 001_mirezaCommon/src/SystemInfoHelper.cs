@@ -1,8 +1,8 @@
 namespace mireza.Common
 {
-	using mireza.Common.WorkstationHealth;
-	using mireza.Common.WorkstationHealth.Interface;
-	using mireza.Common.WorkstationHealth.Models;
+	using mireza.Migration.Core.Windows.WorkstationHealth;
+	using mireza.Migration.Core.Windows.WorkstationHealth.Interface;
+	using mireza.Migration.Core.Windows.WorkstationHealth.Models;
 	using Microsoft.Win32;
 	using NLog;
 	using System;

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Linq;
 using DDay.iCal;
 using NLog;
+using mireza.Common.Properties;
 using CultureInfo = System.Globalization.CultureInfo;
 
 namespace mireza.Common
@@ -414,7 +415,7 @@ namespace mireza.Common
             if (OlsonMap.ContainsKey(tzid))
             {
                 detail = OlsonMap[tzid];
-                return DateTimeUtility.ConvertTimeBySystem(localTime, detail.WindowsName, TimeZoneInfo.Local.Id);
+                return DateTimeUtility.ConvertTime(localTime, detail.WindowsName, TimeZoneInfo.Local.Id);
             }
 
             if (ics != null)
@@ -438,7 +439,7 @@ namespace mireza.Common
                             detail = OlsonMap[OffsetMap[hour]];
                         }
 
-                        return DateTimeUtility.ConvertTimeBySystem(time.UTC, TimeZoneInfo.Utc.Id, TimeZoneInfo.Local.Id);
+                        return DateTimeUtility.ConvertTime(time.UTC, TimeZoneInfo.Utc.Id, TimeZoneInfo.Local.Id);
                     }
                 }
                 catch (Exception e)

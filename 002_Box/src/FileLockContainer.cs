@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using mireza.Migration.Box;
+using mireza.Migration.Box.Models;
 
 
 sealed class FileLockContainer

@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using mireza.Migration.Box;
+using mireza.Migration.Box.Models;
 
 class OwnerInfo
      {

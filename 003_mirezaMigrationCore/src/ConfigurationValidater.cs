@@ -381,7 +381,7 @@ namespace mireza.Migration.Core
                     allFine = false;
                 }
             }
-            else if (configuration.MigrationPlatform == MigrationPlatformExport.Google ||
+            else if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration ||
                      configuration.MigrationPlatform == MigrationPlatformExport.GoogleVault)
             {
                 if (string.IsNullOrEmpty(configuration.GoogleExportAdminName))
@@ -567,7 +567,7 @@ namespace mireza.Migration.Core
 
             // Destination checks are independent of the source branch above, so one job can report
             // errors from both sections.
-            if (configuration.MigrationPlatformImport == MigrationPlatformImport.Google ||
+            if (configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                 configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleVault)
             {
                 if (string.IsNullOrEmpty(configuration.GMailAdminName))

@@ -479,6 +479,7 @@ namespace mireza.Migration.Core
 	}
 
 
+#if LEGACY_CORE_003 // second copy of TotalStatisticsManager: 062 has the one callers use
 	/// <summary>
 	/// Holds one statistics instance per application name and merges the per-server snapshots kept
 	/// in a Redis hash. The static dictionary and connection have no locking.
@@ -655,5 +656,6 @@ namespace mireza.Migration.Core
 			dbAccess.Save(totalStatistics, createIfNotExist: true);
         }
     }
+#endif
 
 }

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using Newtonsoft.Json;
 using NLog;
 using mireza.Common;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using mireza.Migration.Core;
-using mireza.Migration.Dropbox.Models.V2.DropboxListFolder;
+using static mireza.Migration.Dropbox.Models.V2.DropboxListFolder;
 using mireza.Common;
 
 internal static class EntryHelpers

@@ -5,8 +5,8 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using mireza.Migration.Core;
 using mireza.Migration.FileSystem;
-using DirectoryInfo = Pri.LongPath.DirectoryInfo;
-using Path = Pri.LongPath.Path;
+using DirectoryInfo = System.IO.DirectoryInfo;
+using Path = System.IO.Path;
 
 internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLiaNode
 {

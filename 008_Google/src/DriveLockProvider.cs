@@ -3,6 +3,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Google;
 using Google.Apis.Drive.v2;
 using Google.Apis.Drive.v2.Data;
+using File = Google.Apis.Drive.v2.Data.File;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -72,7 +73,7 @@ internal sealed class DriveLockProvider : DriveLockManager
     /// <param name="LocalHub"></param>
     /// <param name="BeginOfLock"></param>
     /// <returns></returns>
-    public override DriveLock GetPlatformLock(InternalDocument doc, string impersonationAccount, string pMutexName, Mutex LocalHub, DateTime BeginOfLock)
+    public override DriveLock GetPlatformLock(InternalDocument doc, string impersonationAccount, string pMutexName, Mutex LocalHub, DateTime BeginOfLock, bool forceDistributedLock)
     {
         // Wenn mehrer Sub-Accounts verwendet weren geht's los ...
         if (!IsMultiUserScenario())

@@ -1,5 +1,6 @@
 using System.Linq;
 using Google.Apis.Drive.v2.Data;
+using File = Google.Apis.Drive.v2.Data.File;
 using mireza.Common;
 
 /// <summary>

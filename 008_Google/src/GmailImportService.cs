@@ -123,7 +123,7 @@ internal sealed class GmailImportService :
             }
 
             batchRequest.Headers.Set(
-                Google.GData.Client.HttpRequestHeader.Authorization,
+                System.Net.HttpRequestHeader.Authorization,
                 string.Format(
                     "{0} {1}", _oAuthParameters.TokenType, _oAuthParameters.AccessToken));
             batchRequest.Headers.Add("Authorize-As", "authorize-as-value");
@@ -276,7 +276,7 @@ internal sealed class GmailImportService :
             }
 
             batchRequest.Headers.Set(
-                Google.GData.Client.HttpRequestHeader.Authorization,
+                System.Net.HttpRequestHeader.Authorization,
                 string.Format(
                     "{0} {1}", _oAuthParameters2.TokenType, _oAuthParameters2.AccessToken));
             batchRequest.Headers.Add("Authorize-As", "authorize-as-value");

@@ -2,6 +2,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Google;
 using Google.Apis.Tasks.v1.Data;
+using Task = Google.Apis.Tasks.v1.Data.Task;
 using Newtonsoft.Json;
 using NLog;
 using System;

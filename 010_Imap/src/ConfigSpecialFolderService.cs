@@ -19,8 +19,8 @@ internal sealed class ConfigSpecialFolderService : IImapSpecialFolderService
     public Dictionary<ImapSpecialFolderType, string> GetMappings() => new Dictionary<ImapSpecialFolderType, string>
     {
         {ImapSpecialFolderType.Inbox, _configuration.ImapSpecialFolderNames[0]},
-        {ImapSpecialFolderType.Sent, _configuration.ImapSpecialFolderNames[1]},
+        {ImapSpecialFolderType.SentItems, _configuration.ImapSpecialFolderNames[1]},
         {ImapSpecialFolderType.Drafts, _configuration.ImapSpecialFolderNames[2]},
-        {ImapSpecialFolderType.Trash, _configuration.ImapSpecialFolderNames[3]}
+        {ImapSpecialFolderType.Deleted, _configuration.ImapSpecialFolderNames[3]}
     };
 }

@@ -12,8 +12,8 @@ internal sealed class DefaultSpecialFolderService : IImapSpecialFolderService
     {
         {ImapSpecialFolderType.Inbox, StringConstants.Imap4InboxFolderName},
         {ImapSpecialFolderType.Drafts, StringConstants.Imap4DraftsFolderName},
-        {ImapSpecialFolderType.Sent, StringConstants.Imap4SentFolderName},
-        {ImapSpecialFolderType.Trash, StringConstants.Imap4TrashFolderName},
-        {ImapSpecialFolderType.Spam, StringConstants.Imap4SpamFolderName}
+        {ImapSpecialFolderType.SentItems, StringConstants.Imap4SentFolderName},
+        {ImapSpecialFolderType.Deleted, StringConstants.Imap4TrashFolderName},
+        {ImapSpecialFolderType.Junk, StringConstants.Imap4SpamFolderName}
     };
 }

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Models;
 
 namespace mireza.Migration.MigrationProcess {

@@ -1,3 +1,5 @@
+namespace mireza.Migration.Notes;
+
 /// <summary>
 /// Plain holder for a name and an enabled flag. A new instance has a null name and is disabled.
 /// </summary>

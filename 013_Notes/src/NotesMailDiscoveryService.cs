@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1636,7 +1638,7 @@ internal class MigrationForm : SingletonForm
             {
                 MigrationPowershellUtil.RunInitScript(ConfigurationProvider.Data, false, ConfigurationProvider.Data.PowershellGetUserInitScript, false, true);
 
-                PoweredBy.Common.ActionResult<List<UserConfiguration>> exchSet;
+                MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> exchSet;
 
                 using (ExchangeManagementService googleds = new ExchangeManagementService(ConfigurationProvider.Data.ImportDomain))
                 {
@@ -1736,7 +1738,7 @@ internal class MigrationForm : SingletonForm
 
         try
         {
-            PoweredBy.Common.ActionResult<List<UserConfiguration>> allUsers;
+            MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> allUsers;
 
             GoogleAdminService googleAdminService = new GoogleAdminService(ConfigurationProvider.Data,
                             ConfigurationProvider.Data.GoogleExportDomain,
@@ -1799,11 +1801,11 @@ internal class MigrationForm : SingletonForm
     /// Always returns a result. With no exporter for the platform, it succeeds with an empty list;
     /// on an exception, Success is false and Value stays empty.
     /// </summary>
-    private PoweredBy.Common.ActionResult<List<UserConfiguration>> GetSourceUsersAndGroups()
+    private MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> GetSourceUsersAndGroups()
     {
         logger.Debug("Reading users & groups");
 
-        PoweredBy.Common.ActionResult<List<UserConfiguration>> result = new PoweredBy.Common.ActionResult<List<UserConfiguration>> { Status = new PoweredBy.Common.Status(true, null), Value = new List<UserConfiguration>() };
+        MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> result = new MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> { Status = new MelveVia.Grpc.Common.Models.Status(true, null), Value = new List<UserConfiguration>() };
 
         try
         {
@@ -2118,7 +2120,7 @@ internal class MigrationForm : SingletonForm
                 isClosingOk = true;
             }
 
-            PoweredBy.Common.ActionResult<List<UserConfiguration>> usersAndGroups = GetSourceUsersAndGroups();
+            MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> usersAndGroups = GetSourceUsersAndGroups();
             if (usersAndGroups.Success)
             {
                 ConfigurationProvider.Data.UserConfigurations.AddRange(usersAndGroups.Value);

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -336,15 +337,15 @@ public sealed class MainForm : SingletonForm
                     _container.Value.Resolve<ISafeServiceCaller>();
 
 
-                ServiceCallResult<List<ActiveSlaveData>> getConnectedServerResult =
+                ServiceCallResult<List<ActiveSecondaryServiceData>> getConnectedServerResult =
                                safeServiceCaller.GetConnectedServers(migrationService, 10000);
 
                 // A failed or empty call yields an empty list. Every known row is then marked
                 // NotResponding, and no rows are ever removed.
-                List<ActiveSlaveData> slaves = getConnectedServerResult.State == ServiceCallState.Success && getConnectedServerResult.Value != null ? getConnectedServerResult.Value : new List<ActiveSlaveData>();
+                List<ActiveSecondaryServiceData> slaves = getConnectedServerResult.State == ServiceCallState.Success && getConnectedServerResult.Value != null ? getConnectedServerResult.Value : new List<ActiveSecondaryServiceData>();
                 // ToDictionary throws if two active entries share a machine name. The catch below
                 // then logs it and shows it, and this refresh changes nothing.
-                Dictionary<string, ActiveSlaveData> slaveNameToDataMap = slaves.ToDictionary(s => s.MachineName);
+                Dictionary<string, ActiveSecondaryServiceData> slaveNameToDataMap = slaves.ToDictionary(s => s.MachineName);
 
                 //Find slaves that are not connected toggle there status to NotResponding
                 for (int i = 0; i < SlavesData.Count; i++)
@@ -1016,12 +1017,12 @@ public sealed class MainForm : SingletonForm
     }
 
     /// <summary>
-    /// Maps the <see cref="ActiveSlaveData" /> to <see cref="MachineInfo" />
+    /// Maps the <see cref="ActiveSecondaryServiceData" /> to <see cref="MachineInfo" />
     /// </summary>
     /// <param name="sourceSlave">The source slave.</param>
     /// <param name="targetSlave"> The target slave. </param>
     /// <returns>The updated machine info.</returns>
-    internal static MachineInfo UpdateSlaveFromData(ActiveSlaveData sourceSlave, MachineInfo targetSlave)
+    internal static MachineInfo UpdateSlaveFromData(ActiveSecondaryServiceData sourceSlave, MachineInfo targetSlave)
     {
         // With no target, a new MachineInfo keyed by the source machine name is created. Otherwise
         // the existing row object is updated in place, so the bound list keeps its items and

@@ -15,7 +15,7 @@ namespace mireza.Migration.MailArchive
 
     using Pri.LongPath;
 
-    using Directory = Pri.LongPath.Directory;
+    using Directory = System.IO.Directory;
 
     public class FileArchiveUserExporter : UserExporterBase
     {
@@ -60,7 +60,7 @@ namespace mireza.Migration.MailArchive
                     ProcessMailSync(_user, statistics);
 
                     // Store the number of processed messages to the monitor in the very end
-                    _monitor?.ProcessStoredIds(statistics as IUserStatistics);
+                    _monitor?.ProcessStoredIds(statistics as IUserStatistics, MessageType.Mail);
                 }
                 
             }
@@ -77,7 +77,7 @@ namespace mireza.Migration.MailArchive
         {
             if (user.ProcessMail)
             {
-                statistics.UpdateStatus("Export PST to location", MigrationState.Pending);
+                statistics.UpdateStatus("Export PST to location", MigrationState.Waiting);
                 // Checked after the status is set to Pending, so a missing path fails with the
                 // status already shown.
                 if (string.IsNullOrEmpty(user.ArchivePath))

@@ -10,6 +10,8 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using System.Text.RegularExpressions;
 using mireza.Common.Logging;
+using FileVersion = Microsoft.SharePoint.Client.FileVersion;
+using ObjectSharingSettings = mireza.Migration.Core.ObjectSharingSettings;
 
 namespace mireza.Migration.SharePoint.Common
 {
@@ -17,7 +19,7 @@ namespace mireza.Migration.SharePoint.Common
     /// Static helpers that map CSOM list items into InternalSharePointItem records and read or
     /// write them in the local cache.
     /// </summary>
-    public static class ListItemCsomHelper
+    public static partial class ListItemCsomHelper
     {
         internal static Logger logger = LogManager.GetLogger($"{nameof(cloud)}.{nameof(solutions)}.{nameof(Migration)}.{nameof(SharePoint)}.{nameof(Common)}.ListItemCsomHelper");
 

@@ -20,6 +20,7 @@ using System.Text;
 using System.Text.Json;
 using Attachment = mireza.Migration.SharePoint.Common.Models.ChannelMessage.Attachment;
 using Message = mireza.Migration.SharePoint.Common.Models.ChannelMessage.Message;
+using UserType = mireza.Migration.Core.UserType;
 
 namespace mireza.Migration.SharePoint.Common
 {

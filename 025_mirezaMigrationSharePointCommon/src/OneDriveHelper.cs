@@ -14,6 +14,7 @@ using ObjectSharingInformation = mireza.Migration.Core.ObjectSharingInformation;
 using ObjectSharingInformationUser = mireza.Migration.Core.ObjectSharingInformationUser;
 using SharingLinkInfo = mireza.Migration.Core.SharingLinkInfo;
 using SharingLinkKind = mireza.Migration.Core.SharingLinkKind;
+using ObjectSharingSettings = Microsoft.SharePoint.Client.ObjectSharingSettings;
 
 namespace mireza.Migration.SharePoint.Common
 {

@@ -13,6 +13,7 @@ using mireza.Migration.SharePoint.Common.Interfaces;
 using Microsoft.Graph.Models.ODataErrors;
 using Newtonsoft.Json;
 using NLog;
+using ListItem = Microsoft.SharePoint.Client.ListItem;
 
 namespace mireza.Migration.SharePoint.Common;
 

@@ -8,7 +8,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static mireza.Migration.Core.OneDriveSharePoint.OneDriveAclHelper;
+using static mireza.Migration.SharePoint.Common.OneDriveAclHelper;
 
 namespace mireza.Migration.SharePoint.Common
 {

@@ -12,6 +12,7 @@ using NLog;
 using mireza.Migration.SharePoint.Common;
 using ItemAttachment = mireza.Migration.Core.ItemAttachment;
 using MessageType = mireza.Migration.Core.MessageType;
+using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
 internal class AttachmentImportMessage : ImportMessageBase
 {

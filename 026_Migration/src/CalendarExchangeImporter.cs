@@ -9,6 +9,7 @@ using mireza.Migration.Core;
 using mireza.Migration.ExchangeWS;
 using CalendarPermissionLevel = Independentsoft.Exchange.CalendarPermissionLevel;
 using ItemAttachment = mireza.Migration.Core.ItemAttachment;
+using Sensitivity = Independentsoft.Exchange.Sensitivity;
 
 internal sealed class CalendarExchangeImporter : CategoryAssignerBase
 {

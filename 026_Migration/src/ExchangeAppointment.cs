@@ -7,6 +7,7 @@ using mireza.Migration.Core;
 using mireza.Migration.ExchangeWS;
 using Independentsoft.Exchange;
 using NLog;
+using Sensitivity = Independentsoft.Exchange.Sensitivity;
 
 /// <summary>
 /// Carries one Exchange appointment through a migration. The static members convert in both

@@ -12,6 +12,7 @@ using mireza.Migration.ExchangeWS;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;
 using NLog;
+using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
 /// <summary>
 ///     Import service for migration of mailboxes to Exchange Web Services

@@ -73,7 +73,7 @@ internal sealed class NoteItem : AttachmentImportMessage
                        WidthPos = note.Width,
                        Height = note.Height,
                        LeftPos = note.Left,
-                       Color = note.Color,
+                       Color = (global::mireza.Migration.Core.InternalNote.NoteColor)note.Color,
                        LastModifiedTime = note.LastModifiedTime,
                        BodyHtmlText = (note.Body != null && note.Body.Type.Equals(BodyType.Html)) ? note.Body.Text : string.Empty,
                        BodyPlainText = (note.Body == null || note.Body.Type.Equals(BodyType.Html)) ? string.Empty : note.Body.Text
@@ -110,7 +110,7 @@ internal sealed class NoteItem : AttachmentImportMessage
                            Width = msg.WidthPos,
                            Left = msg.LeftPos,
                            Height = msg.Height,
-                           Color = msg.Color
+                           Color = (int)msg.Color
                        };
 
         note.Categories.AddAll(msg.Categories.Select(v => v.Name));

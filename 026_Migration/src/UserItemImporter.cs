@@ -123,8 +123,8 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                             ExternalReply = new ReplyBody(externalReply, !(internalOutOfOffice.ExternalReplyLanguage == string.Empty) ? internalOutOfOffice.ExternalReplyLanguage : null),
                             InternalReply = new ReplyBody(internalReply, !(internalOutOfOffice.InternalReplyLanguage == string.Empty) ? internalOutOfOffice.InternalReplyLanguage : null),
                             Duration = new global::Independentsoft.Exchange.TimeDuration(now, date),
-                            ExternalAudience = internalOutOfOffice.Audience,
-                            State = internalOutOfOffice.State
+                            ExternalAudience = (global::Independentsoft.Exchange.ExternalAudience)internalOutOfOffice.Audience,
+                            State = (global::Independentsoft.Exchange.OutOfOfficeState)internalOutOfOffice.State
                         };
 
                         // mailbox selects the target mailbox. userEmail only keys the stored rows

@@ -86,8 +86,8 @@ internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
                 StartTime = ooo.OutOfOffice.Duration.StartTime.ToUniversalTime().ToString(),
                 EndTime = ooo.OutOfOffice.Duration.EndTime.ToUniversalTime().ToString(),
                 Subject = ResourceLoader.GetString("uiMigrationSubjectOutOfOffice"),
-                State = ooo.OutOfOffice.State,
-                Audience = ooo.ExternalAudience
+                State = (global::mireza.Migration.Core.InternalOutOfOffice.OutOfOfficeState)ooo.OutOfOffice.State,
+                Audience = (global::mireza.Migration.Core.InternalOutOfOffice.ExternalAudience)ooo.ExternalAudience
             };
             converted.Save();
 

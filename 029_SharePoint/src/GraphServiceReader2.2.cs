@@ -21,6 +21,7 @@ using System.Threading;
 using Microsoft.Graph.Teams.Item.Channels.Item.Messages.Delta;
 using Channel = mireza.Migration.Core.Channel;
 using Message = mireza.Migration.SharePoint.Common.Models.ChannelMessage.Message;
+using Group = Microsoft.Graph.Models.Group;
 
 internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServiceReader
 {

@@ -24,6 +24,7 @@ using System.IO;
 using Microsoft.Kiota.Abstractions;
 using mireza.Common.Logging;
 using Microsoft.Graph.Users.Item.Chats.GetAllMessages;
+using ChannelMessage = mireza.Migration.SharePoint.Common.Models.ChannelMessage;
 
 internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServiceReader
 {

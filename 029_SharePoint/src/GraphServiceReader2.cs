@@ -16,6 +16,7 @@ using mireza.Migration.SharePoint.O365Group;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using NLog;
+using Team = Microsoft.Graph.Models.Team;
 
 internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServiceReader
 {

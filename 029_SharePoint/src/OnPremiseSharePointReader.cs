@@ -4,7 +4,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using mireza.Migration.Core.EnvironmentScan.SharePoint.Entities;
 using mireza.Migration.Core.OneDriveSharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;

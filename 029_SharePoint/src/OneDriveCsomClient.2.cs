@@ -9,7 +9,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Cancellation;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using mireza.Migration.Core.OneDriveSharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;
@@ -18,6 +18,7 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Utilities;
 using MoreLinq;
 using NLog;
+using PrincipalType = Microsoft.SharePoint.Client.Utilities.PrincipalType;
 
 internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDriveCsom
 {
@@ -109,8 +110,8 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
     /// Returns the item's role assignments, its sharing settings, and whether the item was found.
     /// The single context is disposed once all three have been read.
     /// </summary>
-    public (List<SharePointRoleAssignment> roleAssignments, mireza.Migration.Core.ObjectSharingSettings objectSharingSettings, bool
-        itemFound) GetAllItemPermissions(
+    public (List<SharePointRoleAssignment> fileSection, mireza.Migration.Core.ObjectSharingSettings sharing, bool
+        hasUniqueAces) GetAllItemPermissions(
             Guid unsharedSiteId,
             int listItemId,
             Guid uniqueListId,

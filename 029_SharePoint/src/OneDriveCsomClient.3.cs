@@ -1,5 +1,5 @@
 using mireza.Common.Exceptions;
-using mireza.Common.ThrowIf;
+using static mireza.Common.ThrowIf;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
+using File = Microsoft.SharePoint.Client.File;
 
 internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza.Migration.Core.OneDriveSharePoint.Interfaces.IOneDriveCsom
 {

@@ -14,6 +14,7 @@ using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;
 using UserType = mireza.Migration.Core.UserType;
+using PrincipalType = Microsoft.SharePoint.Client.Utilities.PrincipalType;
 
 internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDriveCsom
 {

@@ -4,6 +4,7 @@ using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using Microsoft.SharePoint.Client;
 using System;
 using System.Collections.Generic;
+using File = Microsoft.SharePoint.Client.File;
 
 // Implementations using CSOM
 internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDriveCsom

@@ -4,7 +4,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.Common;
-using mireza.Migration.SharePoint.Common.EndPoints;
+using static mireza.Migration.SharePoint.Common.EndPoints;
 using JetBrains.Annotations;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client;
@@ -21,6 +21,7 @@ using SharingLinkKind = mireza.Migration.Core.SharingLinkKind;
 using SharingLinkRole = mireza.Migration.Core.SharingLinkRole;
 using Microsoft.Online.SharePoint.TenantManagement;
 using Newtonsoft.Json.Linq;
+using Group = Microsoft.SharePoint.Client.Group;
 
 internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDriveCsom
 {

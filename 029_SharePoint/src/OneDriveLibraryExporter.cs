@@ -2,7 +2,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint;
 using NLog;

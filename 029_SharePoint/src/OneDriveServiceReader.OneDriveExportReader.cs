@@ -9,7 +9,7 @@ using global::mireza.Common;
 using global::mireza.Migration.Core;
 using global::mireza.Migration.Core.EnvironmentScan.SharePoint;
 using global::mireza.Migration.Core.OneDriveSharePoint;
-using global::mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static global::mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using global::mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using global::mireza.Migration.SharePoint;
 using global::mireza.Migration.SharePoint.Common;

@@ -1,7 +1,7 @@
 using System.Linq;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Constants;
+using static mireza.Migration.Core.Constants;
 using mireza.Migration.Core.Extensions;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;

@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 using global::mireza.Migration.Core;
 using global::mireza.Migration.Core.EnvironmentScan.SharePoint;
-using global::mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static global::mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using global::mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using global::mireza.Migration.SharePoint;
 using global::mireza.Migration.SharePoint.EnvironmentScan;

@@ -152,11 +152,11 @@ internal sealed class SharePointXmlParser
         //If the Item is checked out to a particular user
         if (node.ChildNodes[i].Attributes["ows_CheckoutUser"]?.Value?.Length > 0)
         {
-            item.CheckOutType = CheckOutType.Offline;
+            item.CheckOutType = (int)CheckOutType.Offline;
         }
         else
         {
-            item.CheckOutType = CheckOutType.None;
+            item.CheckOutType = (int)CheckOutType.None;
         }
 
         item.StreamLocation = node.ChildNodes[i].Attributes["ows_FileRef"].Value;

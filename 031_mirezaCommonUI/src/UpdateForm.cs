@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
-using mireza.Common.UI.Common.UI;
+using static mireza.Common.UI.Common.UI;  // UI is a resource class: its nested Ressources
 using Label = System.Windows.Forms.Label;
 
 namespace mireza.Common.UI;

@@ -126,7 +126,7 @@ namespace mireza.Migration.Oracle.Communications
             }
 
             // Runs even after a failure so the monitor always receives the current statistics.
-            _monitor?.ProcessContacts(_userStatistics);
+            _monitor?.ProcessContacts(_userStatistics, false);
         }
 
         /// <summary>

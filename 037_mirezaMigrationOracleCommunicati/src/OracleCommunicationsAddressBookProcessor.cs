@@ -35,7 +35,7 @@ namespace mireza.Migration.Oracle.Communications
                 if (_configuration.MigrationPlatformImport == MigrationPlatformImport.CalDAV &&
                     _configuration.CreateAddressBookGroups && addressBook.Name != "Default")
                 {
-                    ItemResult.SaveGroupExportResult(_configuration, _userStatistics, addressBook.Id, _userConfiguration.ImportName, "Group:" + addressBook.Name);
+                    ItemResult.SaveGroupExportResult(_configuration, _userStatistics, addressBook.Id, _userConfiguration.ImportName, "Group:" + addressBook.Name, null, ItemResult.RESULT_SUCCESS);
                 }
             }
         }
@@ -43,7 +43,7 @@ namespace mireza.Migration.Oracle.Communications
         public void SaveAddressBookError(InternalAddressBook addressBook, Exception ex = null)
         {
             // The book may be null, in which case its id and name are passed on as null.
-            ItemResult.SaveContactExportResult(_configuration, _userStatistics, addressBook?.Id, _userConfiguration.ImportName, "AddressBook Error:" + addressBook?.Name, ex);
+            ItemResult.SaveContactExportResult(_configuration, _userStatistics, addressBook?.Id, _userConfiguration.ImportName, "AddressBook Error:" + addressBook?.Name, ex, ItemResult.RESULT_FAILURE);
         }
     }
 }

@@ -53,7 +53,8 @@ namespace mireza.Migration.Oracle.Communications
                     calendarItem.Id,
                     this._userConfiguration.ImportName,
                     "Successfully exported appointment: " + calendarItem.Title,
-                    null);
+                    null,
+                    ItemResult.RESULT_SUCCESS);
             }
             catch (Exception ex)
             {
@@ -63,7 +64,8 @@ namespace mireza.Migration.Oracle.Communications
                     calendarItem?.Id,
                     this._userConfiguration.ImportName,
                     "Failed to export appointment: " + calendarItem?.Title,
-                    ex);
+                    ex,
+                    ItemResult.RESULT_FAILURE);
 
                 _logger.Error(ex, $"Failed to export Oracle Communications appointment.");
             }
@@ -87,7 +89,8 @@ namespace mireza.Migration.Oracle.Communications
                 calendar?.Id,
                 this._userConfiguration.ImportName,
                 "Failed to export calendar: " + calendar?.Name,
-                ex);
+                ex,
+                ItemResult.RESULT_FAILURE);
         }
     }
 }

@@ -33,7 +33,9 @@ namespace mireza.Migration.Oracle.Communications
                 this._userStatistics,
                 contact?.Id,
                 this._userConfiguration.ImportName,
-                "Successfully exported address book entry: " + contact?.DisplayName);
+                "Successfully exported address book entry: " + contact?.DisplayName,
+                null,
+                ItemResult.RESULT_SUCCESS);
         }
 
         public void TrackFailure(InternalContact contact, Exception ex)
@@ -44,7 +46,8 @@ namespace mireza.Migration.Oracle.Communications
                 contact?.Id,
                 this._userConfiguration.ImportName,
                 "Failed to export address book entry: " + contact?.DisplayName,
-                ex);
+                ex,
+                ItemResult.RESULT_FAILURE);
         }
 
         public void TrackWarning(InternalContact contact, string message)
@@ -55,7 +58,8 @@ namespace mireza.Migration.Oracle.Communications
                 contact?.Id,
                 this._userConfiguration.ImportName,
                 message,
-                httpStatusCode: 501);
+                null,
+                ItemResult.RESULT_WARNING);
         }
 
         public void SaveGroup(InternalGroup group)
@@ -67,7 +71,9 @@ namespace mireza.Migration.Oracle.Communications
                 this._userStatistics,
                 group?.Id,
                 this._userConfiguration.ImportName,
-                "Successfully exported contact group: " + group?.Name);
+                "Successfully exported contact group: " + group?.Name,
+                null,
+                ItemResult.RESULT_SUCCESS);
         }
 
         public void SaveGroupMember(InternalGroupMember groupMember, bool recordSuccessCount = true)
@@ -81,7 +87,9 @@ namespace mireza.Migration.Oracle.Communications
                     this._userStatistics,
                     groupMember?.Id,
                     this._userConfiguration.ImportName,
-                    "Successfully exported contact group member: " + groupMember?.Id);
+                    "Successfully exported contact group member: " + groupMember?.Id,
+                    null,
+                    ItemResult.RESULT_SUCCESS);
             }
         }
     }

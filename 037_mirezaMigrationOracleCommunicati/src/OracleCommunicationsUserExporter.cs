@@ -57,7 +57,7 @@ namespace mireza.Migration.Oracle.Communications
         {
             if (this._user.ProcessContacts)
             {
-                statistics.UpdateStatus(MigrationPhaseEnum.ExportContacts, MigrationState.Active);
+                statistics.UpdateStatus(MigrationPhaseEnum.ExportContacts, MigrationState.InProgress);
                 _logger.Info("Start exporting Oracle COmmunication's address books.");
                 this.CheckCredentials(this._user);
 
@@ -72,7 +72,7 @@ namespace mireza.Migration.Oracle.Communications
         {
             if (this._user.ProcessCalendar)
             {
-                statistics.UpdateStatus(MigrationPhaseEnum.ExportCalendar, MigrationState.Active);
+                statistics.UpdateStatus(MigrationPhaseEnum.ExportCalendar, MigrationState.InProgress);
                 _logger.Info("Start exporting Oracle Communication's calendars.");
                 this.CheckCredentials(this._user);
 
@@ -87,7 +87,7 @@ namespace mireza.Migration.Oracle.Communications
         {
             if (this._user.ProcessMail)
             {
-                statistics.UpdateStatus(MigrationPhaseEnum.ExportMail, MigrationState.Active);
+                statistics.UpdateStatus(MigrationPhaseEnum.ExportMail, MigrationState.InProgress);
                 _logger.Info(StringResources.GetText(1213402493));
                 this.CheckCredentials(this._user);
 
@@ -130,8 +130,8 @@ namespace mireza.Migration.Oracle.Communications
 
                 // Set user to use primary credentials by default (unless using impersonation)
                 UserConfiguration user =
-                    imapConfig.ImapAuthentication != ImapAuthentication.Basic
-                    && imapConfig.ImapAuthentication != ImapAuthentication.Ntlm
+                    imapConfig.ImapAuthentication != ImapAuthentication.AdminCredentials
+                    && imapConfig.ImapAuthentication != ImapAuthentication.ProxyAuth
                         ? new UserConfiguration(imapConfig)
                               {
                                   ExportName = imapConfig.ImapTestName,
@@ -143,7 +143,7 @@ namespace mireza.Migration.Oracle.Communications
                                   Password = imapConfig.ImapAdminPassword
                               };
 
-                using (var exporter = new GenericImapExporter(imapConfig, user))
+                using (var exporter = new GenericImapExporter(imapConfig, user, null, null))
                 {
                     return exporter.TestConnection();
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+namespace PoweredBy.Localization;  // one assembly now: keeps this helper apart from 052's ArrayHelper
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 internal static class ArrayHelper {

@@ -1,3 +1,5 @@
+namespace PoweredBy.Localization.Properties;  // one assembly now: keeps this generated accessor apart from the other parts' ResourceStrings
+
 /// <summary>
 /// Typed access to the library's embedded translated messages. All members are static, and an
 /// instance holds no state. One shared ResourceManager and one shared culture serve every accessor,

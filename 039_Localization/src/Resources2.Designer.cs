@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Resources;
+namespace PoweredBy.Localization.Properties;  // one assembly now: keeps this generated accessor apart from 047's Resources2
 
 [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]

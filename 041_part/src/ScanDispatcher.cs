@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using Autofac;
 using mireza.Common.DI;
 using mireza.Migration.Box;

@@ -78,24 +78,24 @@ public sealed class ImportMonitorFactory : IImportMonitorFactory
 
         // Checks run in this order, so a value matching both helper tests gets the Exchange
         // monitor.
-        if (configuration.MigrationPlatformImport.IsExchangeWSImportPlatform())
+        if (PlatformVersionHelper.IsExchangeWSImportPlatform(configuration.MigrationPlatformImport))
         {
             monitor = new ExchangeImportMonitor(configuration);
         }
 
-        else if(configuration.MigrationPlatformImport.IsGoogleImportPlatform())
+        else if (PlatformVersionHelper.IsGoogleImportPlatform(configuration.MigrationPlatformImport))
         {
             monitor = new GMailImportMonitor(configuration);
         }
-        else if (configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleStorage)
+        else if (configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage)
         {
             monitor = new GCSImportMonitor(configuration);
         }
-        else if (configuration.MigrationPlatformImport == MigrationPlatformImport.Azure)
+        else if (configuration.MigrationPlatformImport == MigrationPlatformImport.AzureStorage)
         {
             monitor = new AzureImportMonitor(configuration);
         }
-        else if (configuration.MigrationPlatformImport == MigrationPlatformImport.Amazon)
+        else if (configuration.MigrationPlatformImport == MigrationPlatformImport.AmazonStorage)
         {
             monitor = new AmazonImportMonitor(configuration);
         }

@@ -33,7 +33,7 @@ internal sealed class MigrationRunner
         ThrowIf.Argument.IsNull(options);
         var workerId = options.Name;
         configuration = new Configuration();
-        configuration.Load(options.File, ignoreVersion: true, checkVersion: true, options.EnableTrace);
+        configuration.Load(options.File, initialiseLogger: true, slaveSide: true, options.EnableTrace);
         configuration.ProgressStatsEnabled = options.ProgressStatsEnabled;
 
         // The logging context is set before the first log call so that every entry from this
@@ -50,7 +50,7 @@ internal sealed class MigrationRunner
 
         // The Backup platform skips the user lookup and builds a fixed user with export and import
         // names both set to "Backup", so the worker name does not need to match a configured user.
-        if (configuration.MigrationPlatform == MigrationPlatformExport.Backup)
+        if (configuration.MigrationPlatform == MigrationPlatformExport.BackupGoogleCloudStorage || configuration.MigrationPlatform == MigrationPlatformExport.BackupAmazonStorage)
         {
             _userConfiguration = new UserConfiguration(configuration){ExportName = "Backup", ImportName ="Backup"};
         }
@@ -113,7 +113,7 @@ internal sealed class MigrationRunner
         IUserExporter userExporter = null;
         switch (configuration.MigrationPlatform)
         {
-            case MigrationPlatformExport.Google:
+            case MigrationPlatformExport.GoogleAppsMigration:
                 userExporter = new mireza.Migration.Google.GoogleUserExporter(configuration);
                 break;
             case MigrationPlatformExport.Pst:
@@ -133,17 +133,14 @@ internal sealed class MigrationRunner
                     case MigrationPlatformExport.FileSystem:
                         userExporter = new mireza.Migration.FileSystem.FileSystemUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.GroupWise:
-                    case MigrationPlatformExport.GroupWiseMac:
-                    case MigrationPlatformExport.GroupWiseiPad:
-                    case MigrationPlatformExport.GroupWiseLion:
-                    case MigrationPlatformExport.GroupWiseIos:
-                    // Backup is grouped with the GroupWise family and processed by the GroupWise
-                    // exporter.
-                    case MigrationPlatformExport.Backup:
+                    case MigrationPlatformExport.GroupWise65:
+                    case MigrationPlatformExport.GroupWise70:
+                    case MigrationPlatformExport.GroupWise80:
+                    case MigrationPlatformExport.GroupWise2014:
+                    case MigrationPlatformExport.GroupWiseSystemAddressBook:
                         userExporter = new mireza.Migration.GroupWise.GroupWiseUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.Notes:
+                    case MigrationPlatformExport.LotusNotes:
                         userExporter = new mireza.Migration.Notes.NotesUserExporter(configuration);
                         break;
                     case MigrationPlatformExport.Scalix:
@@ -158,14 +155,14 @@ internal sealed class MigrationRunner
                     case MigrationPlatformExport.Box:
                         userExporter = new mireza.Migration.Box.BoxUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.DropBox:
+                    case MigrationPlatformExport.Dropbox:
                         userExporter = new mireza.Migration.Dropbox.DropboxUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.FileSystemArchive:
+                    case MigrationPlatformExport.MailArchive:
                         userExporter = new mireza.Migration.MailArchive.FileArchiveUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.FileSystemV134:
-                    case MigrationPlatformExport.SharePointOnPrem:
+                    case MigrationPlatformExport.SharePoint2013:
+                    case MigrationPlatformExport.SharePoint2016:
                         userExporter = new mireza.Migration.SharePoint.SharePointOnPremiseUserExporter(configuration);
                         break;
                     case MigrationPlatformExport.GoogleVault:
@@ -174,24 +171,24 @@ internal sealed class MigrationRunner
                     case MigrationPlatformExport.AzureStorage:
                         userExporter = new mireza.Migration.Azure.AzureStorageUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.GCSStorage:
+                    case MigrationPlatformExport.GoogleCloudStorage:
                         userExporter = new mireza.Migration.Google.CloudStorage.GCSUserExporter(configuration);
                         break;
                     case MigrationPlatformExport.AmazonStorage:
                         userExporter = new mireza.Migration.Amazon.AmazonStorageUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.AmazonBackup:
+                    case MigrationPlatformExport.BackupAmazonStorage:
                         // Backup exporters take their dependency factory from the DI container at
                         // construction time, so it must be registered before RunExport is called.
                         userExporter = new mireza.Migration.Amazon.BackupAmazonStorageUserExporter(configuration, DIProvider.Resolve<IBackupDependencyFactory>());
                         break;
-                    case MigrationPlatformExport.OracleCommunication:
+                    case MigrationPlatformExport.OracleCommunications:
                         userExporter = new mireza.Migration.Oracle.Communications.OracleCommunicationsUserExporter(configuration);
                         break;
-                    case MigrationPlatformExport.GoogleBackup:
+                    case MigrationPlatformExport.BackupGoogleCloudStorage:
                         userExporter = new mireza.Migration.Google.BackupGoogleCloudStorageUserExporter(configuration, DIProvider.Resolve<IBackupDependencyFactory>());
                         break;
-                    case MigrationPlatformExport.Takeout:
+                    case MigrationPlatformExport.GoogleTakeout:
                         userExporter = new mireza.Migration.Google.GoogleTakeoutUserExporter(configuration);
                         break;
                     default:
@@ -265,7 +262,7 @@ internal sealed class MigrationRunner
         {
             // The UseMyContacts switch is turned off only for a Google target. Contacts for other
             // targets keep their existing settings.
-            if (configuration.MigrationPlatformImport == MigrationPlatformImport.Google)
+            if (configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
             {
                 configuration.UseMyContacts = false;
             }

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Interfaces;
 using System;
 using System.IO;
 

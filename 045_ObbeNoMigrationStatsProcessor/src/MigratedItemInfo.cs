@@ -1,4 +1,4 @@
-namespace PoweredBy.MigrationStats.Processor
+namespace PoweredBy.MigrationStats
 {
     /// <summary>
     /// Size plus the absolute file offset of that size's 8 bytes, used for in-place rewrites.

@@ -89,7 +89,7 @@ namespace mireza.Common
         {
             // File.Create creates or truncates the file. The file is removed again when the
             // returned stream is disposed.
-            return new AutoDeleteFileStream(Pri.LongPath.File.Create(fileName), fileName);
+            return new AutoDeleteFileStream(File.Create(fileName), fileName);
         }
 
         /// <summary>
@@ -102,10 +102,10 @@ namespace mireza.Common
             // after disposal.
             if (fileOperation == BackingFileOperation.Delete)
             {
-                return new AutoDeleteFileStream(Pri.LongPath.File.OpenRead(fileName), fileName);
+                return new AutoDeleteFileStream(File.OpenRead(fileName), fileName);
             }
 
-            return Pri.LongPath.File.OpenRead(fileName);
+            return File.OpenRead(fileName);
         }
 
 
@@ -117,7 +117,7 @@ namespace mireza.Common
         {
             try
             {
-                Pri.LongPath.File.Delete(fileName);
+                File.Delete(fileName);
             }
             catch (FileNotFoundException)
             {

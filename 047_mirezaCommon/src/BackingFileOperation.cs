@@ -6,6 +6,10 @@ namespace mireza.Common
     public enum BackingFileOperation
     {
         Delete,
-        Persist
+        Persist,
+        /// <summary>
+        /// Leaves the backing file as it is (the default of MailMessageUtils' file operations).
+        /// </summary>
+        None
     }
 }

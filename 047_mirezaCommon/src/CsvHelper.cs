@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ConfigurationException = System.Configuration.ConfigurationException;
 
 namespace mireza.Common
 {

@@ -113,7 +113,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
         Paging paging = null, bool useOrOperator = false, int commandTimeout = -1) where TO : new()
     {
         if (constraints == null)
-            return base.GetObjectsDeferred<TO>(new List<DbConstraint>(), paging, useOrOperator,
+            return GetObjectsDeferred<TO>(new List<DbConstraint>(), paging, useOrOperator,
                 commandTimeout);
 
         var constraintsList = new List<DbConstraint>();
@@ -125,17 +125,17 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                 Value = pair.Value
             });
 
-        return base.GetObjectsDeferred<TO>(constraintsList, paging, useOrOperator, -1);
+        return GetObjectsDeferred<TO>(constraintsList, paging, useOrOperator, -1);
     }
 
     public IEnumerable<TO> GetObjectsDeferred<TO>(Dictionary<string, object> constraints = null,
         Paging paging = null, bool useOrOperator = false, int commandTimeout = -1) where TO : new()
     {
         if (constraints == null)
-            return base.GetObjectsDeferred<TO>(new List<DbConstraint>(), paging, useOrOperator,
+            return GetObjectsDeferred<TO>(new List<DbConstraint>(), paging, useOrOperator,
                 commandTimeout);
 
-        return base.GetObjectsDeferred<TO>(
+        return GetObjectsDeferred<TO>(
             constraints.Keys
                 .Select(i =>
                     new DbConstraint
@@ -263,7 +263,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
         bool useOrOperator = false, int commandTimeout = -1) where TO : new()
     {
         if (constraints == null)
-            return base.GetObjects<TO>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
+            return GetObjects<TO>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
 
         var constraintsList = new List<DbConstraint>();
 
@@ -274,16 +274,16 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                 Value = pair.Value
             });
 
-        return base.GetObjects<TO>(constraintsList, paging, useOrOperator, commandTimeout);
+        return GetObjects<TO>(constraintsList, paging, useOrOperator, commandTimeout);
     }
 
     public List<TO> GetObjects<TO>(Dictionary<string, object> constraints = null, Paging paging = null,
         bool useOrOperator = false, int commandTimeout = -1) where TO : new()
     {
         if (constraints == null)
-            return base.GetObjects<TO>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
+            return GetObjects<TO>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
 
-        return base.GetObjects<TO>(
+        return GetObjects<TO>(
             constraints.Keys
                 .Select(i =>
                     new DbConstraint
@@ -993,8 +993,8 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                 System.Data.SQLite.SQLiteConnection.ClearAllPools();
                 
                 var fileName = connectionString.GetDataLocation();
-                if (!string.IsNullOrEmpty(fileName) && Pri.LongPath.File.Exists(fileName))
-                    Pri.LongPath.File.Delete(fileName);
+                if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
+                    File.Delete(fileName);
             }
             else
             {
@@ -1030,7 +1030,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
             if (connection is System.Data.SQLite.SQLiteConnection)
             {
                 var fileName = connectionString.GetDataLocation();
-                if (!string.IsNullOrEmpty(fileName) && !Pri.LongPath.File.Exists(fileName))
+                if (!string.IsNullOrEmpty(fileName) && !File.Exists(fileName))
                     System.Data.SQLite.SQLiteConnection.CreateFile(fileName);
             }
             else

@@ -27,7 +27,7 @@ namespace mireza.Common
     /// Maps one record type to one table. Columns come from the type's public properties, and the
     /// table is created when the object is constructed.
     /// </summary>
-    public class DbBase {
+    public partial class DbBase {
         #region --- Private static variables ---
 
         protected static NLog.Logger _logger = LogManager.GetLogger("DbBase");

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using mireza.Common.Extensions;
 using NLog;
-using IO = Pri.LongPath;
+using IO = System.IO;  // Pri.LongPath stand-in hands on to System.IO
 
 namespace mireza.Common
 {
@@ -70,7 +70,7 @@ namespace mireza.Common
             }
 
             // The trailing separator lets every getter append names by plain concatenation.
-            if (!_storagmeltaLia.EndsWith(IO.Path.DirectorySeparatorChar))
+            if (!_storagmeltaLia.EndsWith(IO.Path.DirectorySeparatorChar.ToString()))
             {
                 _storagmeltaLia = $"{_storagmeltaLia}{IO.Path.DirectorySeparatorChar}";
             }

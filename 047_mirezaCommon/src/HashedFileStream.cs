@@ -1,6 +1,6 @@
 using System.IO;
 using System.Security.Cryptography;
-using IO = Pri.LongPath;
+using IO = System.IO;  // Pri.LongPath stand-in hands on to System.IO
 
 namespace mireza.Common
 {

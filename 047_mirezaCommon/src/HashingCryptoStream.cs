@@ -1,6 +1,6 @@
 using System.IO;
 using System.Security.Cryptography;
-using File = Pri.LongPath.File;
+using File = System.IO.File;  // Pri.LongPath stand-in hands on to System.IO
 
 namespace mireza.Common
 {

@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models;
+using mireza.Common.Database;
 using System.Collections.Generic;
 using System.Data;
 

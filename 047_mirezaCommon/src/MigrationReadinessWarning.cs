@@ -15,19 +15,19 @@ namespace mireza.Common
         /// depend on it.
         /// </summary>
         ScanError = 1<<0,
-        ExternalSharing = 1 << 1,
+        DriveSharingDiffers = 1 << 1,
         MigrateAllDriveItems = 1 << 2,
         MigrateItemsFromListedUsers = 1 << 3,
         MigrateNonOwnedFolderContents = 1 << 4,
-        AllowAlternateUser = 1 << 5,
+        MigratingToNewAccount = 1 << 5,
         EnableDeltaDriveMigration = 1 << 6,
         UserList = 1 << 7,
-        UserListExtras = 1 << 8,
-        Users = 1 << 9,
-        Groups = 1 << 10,
-        GroupMembers = 1 << 11,
-        AddressReplacements = 1 << 12,
-        ConflictedSettings = 1 << 13,
-        SameAccount = 1<<14
+        ExtraAccountsToMigrate = 1 << 8,
+        MigrateMissingUsers = 1 << 9,
+        MissingGroups = 1 << 10,
+        MissingGroupMembers = 1 << 11,
+        DomainReplacements = 1 << 12,
+        ConflictedMigrateItemSettings = 1 << 13,
+        MigrateToSameAccount = 1<<14
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using NLog;
-using File = Pri.LongPath.File;
+using File = System.IO.File;  // Pri.LongPath stand-in hands on to System.IO
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 

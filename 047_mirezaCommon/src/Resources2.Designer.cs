@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Resources;
 
+namespace mireza.Common.Properties;  // one assembly now: keeps this generated accessor apart from 039's Resources2
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
 [DebuggerNonUserCode]
 internal sealed class Resources2

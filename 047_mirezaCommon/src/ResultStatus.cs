@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace mireza.Common
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum ResultStatus
     {
@@ -13,5 +13,23 @@ namespace mireza.Common
         /// </summary>
         [Description("Warning")] NonFatalErrors,
         [Description("Failed")] Failed,
+        Cancelled,
+        Completed,
+        Error,
+        Failure,
+        FailureAndSendErrorEmail,
+        NoResult,
+        PartiallyCompleted,
+        Stoped,
+        SuccessOfflineImport,
+        Success_With_Warnings,
+        Successful,
+        Undefined,
+        Unknown,
+        UnknownException,
+        Unspecified,
+        UserStoppedByUser,
+        Warning,
+        WarningFileRelatedErrors
     }
 }

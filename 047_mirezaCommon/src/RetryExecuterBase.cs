@@ -69,7 +69,7 @@ namespace mireza.Common {
 		/// <typeparam name="TResult"></typeparam>
 		/// <returns></returns>
 		/// <exception cref="NonRetryableException"></exception>
-		public TResult Execute<TResult>(Func<TResult> action, string actionInfo, RetryErrorsData retryResult = null, bool logErrorOnly = false) {
+		public TResult Execute<TResult>(Func<TResult> action, string actionInfo, RetryErrorsData retryResult = null, bool logErrorOnly = false, bool useParallelism = false) {
 			try {
 				return syncPolicy.Execute(
 					context => {
@@ -111,11 +111,26 @@ namespace mireza.Common {
 		/// <param name="actionInfo"></param>
 		/// <param name="collectRetryErrors"></param>
 		/// <param name="logErrorOnly"></param>
-		public void Execute(Action action, string actionInfo, bool collectRetryErrors = false, bool logErrorOnly = false) {
-			Execute(() => {
-				action();
-				return true;
-			}, actionInfo, collectRetryErrors ? new RetryErrorsData() : null, logErrorOnly);
+		/// <remarks>
+		/// throwOnError or throwOnFail false: once the retries are used up the failure is logged (as
+		/// information with displayInfoOnError, else as an error) instead of thrown. The action runs on
+		/// the calling thread whatever useParallelism says, and as it returns no row count,
+		/// retryOnZeroRowsAffected has nothing to retry on.
+		/// </remarks>
+		public void Execute(Action action, string actionInfo, bool collectRetryErrors = false, bool logErrorOnly = false, bool useParallelism = false,
+			bool throwOnError = true, bool retryOnZeroRowsAffected = false, bool throwOnFail = true, bool displayInfoOnError = false) {
+			try {
+				Execute(() => {
+					action();
+					return true;
+				}, actionInfo, collectRetryErrors ? new RetryErrorsData() : null, logErrorOnly);
+			}
+			catch (Exception e) when (!throwOnError || !throwOnFail) {
+				if (displayInfoOnError)
+					log.Info(e, "{0} failed: {1}", actionInfo, e.Message);
+				else
+					log.Error(e, "{0} failed: {1}", actionInfo, e.Message);
+			}
 		}
 
 		/// <summary>

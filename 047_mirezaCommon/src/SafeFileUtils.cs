@@ -209,7 +209,7 @@ namespace mireza.Common
         /// <param name="fileName">Name of the file.</param>
         /// <param name="renameType">Type of the rename.</param>
         /// <returns>FileInfo.</returns>
-        public static FileInfo FileRenameSafe(string fileName, RenameFileType renameType)
+        public static FileInfo FileRenameSafe(string fileName, RenameFileType renameType = RenameFileType.AppendNumber)
         {
             int maxAttemptFile = 1000;
             var result = true;

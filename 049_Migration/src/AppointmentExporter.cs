@@ -9,19 +9,19 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Google;
+using Resources = mireza.Migration.Google.Resources;
 using mireza.Migration.Google.Export;
-using mireza.Migration.Google.Export.GmailWrapper;
 
 using Google.Apis.Calendar.v3.Data;
 
 /// <summary>
 /// Builds internal appointment and mail items for one message id and user.
 /// </summary>
-internal sealed class AppointmentExporter : ItemExporterBase, IDisposable
+internal sealed class GoogleAppointmentExporter : ItemExporterBase, IDisposable
 {
-	private static readonly NLog.Logger logger_ = NLog.LogManager.GetLogger(nameof(AppointmentExporter));
+	private static readonly NLog.Logger logger_ = NLog.LogManager.GetLogger(nameof(GoogleAppointmentExporter));
 
-	public AppointmentExporter(
+	public GoogleAppointmentExporter(
 		mireza.Migration.Core.Configuration configuration,
 		UserConfiguration user,
 		string messageId,

@@ -151,7 +151,7 @@ internal sealed class DriveFileExporter : ServiceBase
 					request,
 					this._configuration,
 					new List<HttpStatusCode>() { HttpStatusCode.NotFound },
-					ReturnBehaviour.ReturnDefaultValue,
+					ReturnBehaviour.Null,
 					retryReason: documentId);
 
 				if (file == null)

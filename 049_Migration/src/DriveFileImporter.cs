@@ -908,7 +908,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         };
 
         if (internalDocument.PreviousOriginalLocations != null
-            && CollectionHelpers.ListHasItems(internalDocument.PreviousOriginalLocations)
+            && CollectionHelpers.HasListElements(internalDocument.PreviousOriginalLocations)
             && _configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace)
         {
             foreach (var previousLocation in internalDocument.PreviousOriginalLocations)
@@ -964,7 +964,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         // The media mime type is inferred from the extension only when converting with no target
         // type; otherwise it stays empty.
         var suggestedMimeType = (shouldConvert && string.IsNullOrEmpty(mimeType))
-            ? StringUtil.GetMimeTypeFromExtension(Pri.LongPath.Path.GetExtension(destFileMetadata.OriginalFilename))
+            ? StringUtil.GetMimeTypeFromExtension(System.IO.Path.GetExtension(destFileMetadata.OriginalFilename))
             : string.Empty;
 
         logger.Debug("{taskId} convert to GoogleDoc using mimeType {suggestedMimeType}", internalDocument.Id, suggestedMimeType);

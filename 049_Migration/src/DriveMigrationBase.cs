@@ -3,11 +3,13 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
 using mireza.Migration.Core.Properties;
+using Resources = mireza.Migration.Core.Properties.Resources;
 using mireza.Migration.Google;
 using mireza.Migration.Google.OrphanedDocuments;
 using Google.Apis;
 using Google.Apis.Drive.v2;
 using Google.Apis.Drive.v2.Data;
+using File = Google.Apis.Drive.v2.Data.File;
 using Google.Apis.Requests;
 using Newtonsoft.Json;
 using NLog;
@@ -241,7 +243,7 @@ internal abstract class DriveMigrationBase : DriveBase
         var lockUsers =
             usersEmailList.Except(CachedGroups.Keys)
                 .ToList();
-        if (!CollectionHelpers.ListHasItems(lockUsers))
+        if (!CollectionHelpers.HasListElements(lockUsers))
         {
             throw new GoogleImporterException(Resources.EmptyUserListErrorMessage);
         }
@@ -823,7 +825,7 @@ internal abstract class DriveMigrationBase : DriveBase
 
         // Runs after the try block, so sharing-link cleanup and notification happen even when
         // inserting failed part-way.
-        if (CollectionHelpers.ListHasItems(sharingLinkAcls))
+        if (CollectionHelpers.HasListElements(sharingLinkAcls))
         {
             RemoveUnappliedSharingLinks(results, sharingLinkAcls);
             NotifySharingLinkMembers(document, sharingLinkAcls);
@@ -1201,7 +1203,7 @@ internal abstract class DriveMigrationBase : DriveBase
         }
 
         var permissionRecord = GoogleDrivePermissionsHelper.ToPermissionRecord(permission, index);
-        results.Add(permissionRecord.bqc(), permissionRecord);
+        results.Add(permissionRecord.User, permissionRecord);
         // Uses the non-short-circuit '&', but both operands are plain bools, so the result is the
         // same as '&&'. Root role levels are stored only for domain-admin drive roots.
         // IsAllowedForSharedDrive later compares child ACLs against these levels.
@@ -1211,7 +1213,7 @@ internal abstract class DriveMigrationBase : DriveBase
             // also guards the reads in IsAllowedForSharedDrive.
             lock (DestinationTeamDriveAclsLock)
             {
-                RoleLevelByUser[permissionRecord.bqc()] = Enum<DriveAclEnum>.Parse(permissionRecord.bqe(), true);
+                RoleLevelByUser[permissionRecord.User] = Enum<DriveAclEnum>.Parse(permissionRecord.Role, true);
             }
         }
     }
@@ -1379,7 +1381,7 @@ internal abstract class DriveMigrationBase : DriveBase
 
                 // For Box, items moved since the last run are also found through each previous
                 // location's lock title.
-                if (previousLocations != null && CollectionHelpers.ListHasItems(previousLocations) &&
+                if (previousLocations != null && CollectionHelpers.HasListElements(previousLocations) &&
                     _configuration.MigrationPlatform == MigrationPlatformExport.Box)
                 {
                     foreach (var previousLocation in previousLocations)
@@ -1686,7 +1688,7 @@ internal abstract class DriveMigrationBase : DriveBase
                 {
                     Logger.Trace(StringLookup.bpk(-1515439480), acl.User, acl.Role, updatedRole, file.Id);
                     PatchPermission(BuildPermission(acl.User, acl.Scope, updatedRole, acl.WithLink, null, false),
-                        file.Id, appliedPermissions[acl.User].bqi(), driveService, UseDomainAdmin);
+                        file.Id, appliedPermissions[acl.User].Scope, driveService, UseDomainAdmin);
                 }
             }
             else
@@ -1719,13 +1721,13 @@ internal abstract class DriveMigrationBase : DriveBase
             !string.IsNullOrEmpty(item.User) && item.User.Equals(acl.User, StringComparison.OrdinalIgnoreCase));
         if (sourceAcl == null)
         {
-            role = appliedPermissions[acl.User].bqe();
+            role = appliedPermissions[acl.User].Role;
             Logger.Trace(StringLookup.bpk(-1515439815), StringLookup.bpk(-1515439780));
             return false;
         }
 
         role = sourceAcl.Role;
-        return !sourceAcl.Role.Equals(appliedPermissions[acl.User].bqe());
+        return !sourceAcl.Role.Equals(appliedPermissions[acl.User].Role);
     }
 
     /// <summary>

@@ -462,7 +462,7 @@ internal sealed class GmailExporter : IDisposable
 
             // now get the keys and metadata values to prevent reupload
             // saves item only when allowed
-            AppointmentExporter historyManager = new AppointmentExporter(
+            GoogleAppointmentExporter historyManager = new GoogleAppointmentExporter(
                 this.configuration,
                 this.userConfiguration,
                 cacheEntryId,

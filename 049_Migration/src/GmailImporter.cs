@@ -338,7 +338,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
                             // A path that starts with a system label is rebuilt with every segment
                             // joined again and the outer '/' trimmed. For example, "INBOX/x/"
                             // becomes "INBOX/x".
-                            if (CollectionHelpers.ArrayHasItems(labelParts) && SystemLabelPrefixes.Contains(labelParts[0].ToUpperInvariant()))
+                            if (CollectionHelpers.HasArrayElements(labelParts) && SystemLabelPrefixes.Contains(labelParts[0].ToUpperInvariant()))
                             {
                                 thisLabel = (labelParts[0] + "/" + Join("/", labelParts.Skip(1))).Trim('/');
                             }

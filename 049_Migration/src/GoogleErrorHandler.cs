@@ -8,6 +8,7 @@ using mireza.Common;
 using mireza.Common.Exceptions;
 using mireza.Migration.Core;
 using mireza.Migration.Google;
+using Resources = mireza.Migration.Google.Resources;
 
 #pragma warning disable CA1031 // Do not catch general exception types
 

@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// Handles the Update Command for a specific group.
 /// </summary>
-internal sealed class GroupImporter
+internal sealed class GoogleGroupImporter
 {
     private readonly Configuration config;
 
@@ -28,9 +28,9 @@ internal sealed class GroupImporter
     /// Imports one group into the target domain, then adds its missing aliases and members and
     /// records a result for each item.
     /// </summary>
-    private Logger logger = LogManager.GetLogger(nameof(GroupImporter));
+    private Logger logger = LogManager.GetLogger(nameof(GoogleGroupImporter));
 
-    public GroupImporter(
+    public GoogleGroupImporter(
         Configuration config,
         IUserStatistics statistics,
         UserConfiguration userConfiguration)

@@ -9,6 +9,7 @@ using mireza.Common.Exceptions;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Google;
+using Resources = mireza.Migration.Google.Resources;
 
 /// <summary>
 /// Handle GMail Settings Service.

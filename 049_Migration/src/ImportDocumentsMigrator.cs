@@ -606,7 +606,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         // Depth counts ancestors reached through ParentFolders[0] within the given list. An item
         // whose parent is not in the list has depth 0. The parent links must not form a cycle, or
         // the recursion never ends.
-        if (document.ParentFolders != null && CollectionHelpers.ListHasItems(document.ParentFolders))
+        if (document.ParentFolders != null && CollectionHelpers.HasListElements(document.ParentFolders))
         {
             var parent = documents.FirstOrDefault(i => i.OriginalLocation.Equals(document.ParentFolders[0]));
             if (parent != null)
@@ -886,18 +886,18 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
 
                 var item = GoogleDrivePermissionsHelper.ToPermissionRecord(permission, -1);
 
-                if (item.bqe().Equals(Constants.Organizer) &&
-                    IsValidMigrationUser(item.bqc(), item.bqg(), false))
+                if (item.Role.Equals(Constants.Organizer) &&
+                    IsValidMigrationUser(item.User, item.PermissionType, false))
                 {
-                    RoleLevelByUser[item.bqc()] = Enum<DriveAclEnum>.Parse(item.bqe(), true);
-                    permissionEmails.Add(item.bqc());
+                    RoleLevelByUser[item.User] = Enum<DriveAclEnum>.Parse(item.Role, true);
+                    permissionEmails.Add(item.User);
 
-                    logger.Debug(Constants.DebugOrgnizerFromSharedDrivmeltaLias, item.bqc());
+                    logger.Debug(Constants.DebugOrgnizerFromSharedDrivmeltaLias, item.User);
 
                     // An organizer who is already on the drive is taken out of
                     // teamdriveDefaultAdministrators, so RemoveDefaultOrganizers never strips it
                     // later.
-                    teamdriveDefaultAdministrators.Remove(item.bqc());
+                    teamdriveDefaultAdministrators.Remove(item.User);
                 }
             }
         }
@@ -3443,7 +3443,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         var files = ListFilesByLocks(properties, service, StringLookup.bpk(-1515396666), null,
             StringLookup.bpk(-1515429342), StringLookup.bpk(-1515445505));
         logger.Trace(StringLookup.bpk(-1515336896), files.Count, StringLookup.bpk(-1515336921), shortcutKey);
-        return CollectionHelpers.ListHasItems(files);
+        return CollectionHelpers.HasListElements(files);
     }
 
     private File CreateShortcutFile(DriveService service, File file, string parentId, string shortcutKey,

@@ -1,9 +1,7 @@
 using System;
 using mireza.Migration.Core;
 using mireza.Migration.Google;
-using mireza.Migration.Google.Properties;
 using Google.GData.Apps;
-using Google.GData.Apps.Groups;
 using NLog;
 
 /// <summary>

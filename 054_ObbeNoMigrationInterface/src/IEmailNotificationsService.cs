@@ -2,15 +2,15 @@ using System;
 using System.ServiceModel;
 using PoweredBy.Common.Models;
 
-namespace PoweredBy.MigrationInterface
+namespace MelveVia.Grpc.Common.Interfaces
 {
     /// <summary>
     /// Email notifications related service methods
     /// </summary>
     public interface IEmailNotificationsService
     {
-        void ProjectScheduleSummarySendEmail(Guid projectId);
-        void ReloadEmailTemplate(int id);
+        System.Threading.Tasks.Task ProjectScheduleSummarySendEmail(Guid projectId);
+        System.Threading.Tasks.Task ReloadEmailTemplate(int id);
         
     }
 }

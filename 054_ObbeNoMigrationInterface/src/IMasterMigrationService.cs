@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using PoweredBy.Common.Models;
@@ -25,7 +27,7 @@ namespace PoweredBy.MigrationInterface
 
         MigrationStateInfo GetMigrationProcessStateInfo(string applicationName);
 
-        List<ActiveSlaveData> GetConnectedServers();
+        List<ActiveSecondaryServiceData> GetConnectedServers();
 
         Dictionary<string, MigrationProcessState> GetRunningOverallMigrations();
 

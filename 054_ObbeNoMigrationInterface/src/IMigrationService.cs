@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
@@ -25,7 +27,7 @@ namespace PoweredBy.MigrationInterface
 
         Task<MigrationStateInfoExtended> GetMigrationProcessStateInfoExtendedAsync(string applicationName);
 
-        Task<List<ActiveSlaveData>> GetConnectedServersAsync();
+        Task<List<ActiveSecondaryServiceData>> GetConnectedServersAsync();
 
         Task<Dictionary<string, MigrationProcessState>> GetRunningOverallMigrations();
 

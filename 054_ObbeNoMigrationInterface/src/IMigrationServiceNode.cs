@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using System.ServiceModel;
 using PoweredBy.MigrationInterface.Models;
 using PoweredBy.MigrationInterface;

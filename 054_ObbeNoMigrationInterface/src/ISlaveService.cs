@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System.Collections.Generic;
 using PoweredBy.Common.Models;
 
@@ -5,7 +7,7 @@ namespace PoweredBy.MigrationInterface
 {
     public interface ISlaveService
     {
-        Dictionary<string, List<SlaveProcessingItem>> GetState();
+        Dictionary<string, List<SecondaryServiceProcessingItem>> GetState();
 
         bool TemporaryStopped { get; }
 

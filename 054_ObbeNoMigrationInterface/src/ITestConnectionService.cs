@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.TestConnection;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using PoweredBy.Common.Requests;

@@ -1,3 +1,6 @@
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;

@@ -1,5 +1,7 @@
 using Domino;
 
+namespace mireza.Migration.Notes;
+
 /// <summary>
 /// Decides whether a document is accepted, reading the named field through the given getter.
 /// </summary>

@@ -72,11 +72,11 @@ namespace mireza.Migration.Core
         {
             var matchesExclusion =
                 configuration.ExcludeAppointmentAttachmentExtensions.Any(o =>
-                    string.Equals(Pri.LongPath.Path.GetExtension(o), Pri.LongPath.Path.GetExtension(fileName), StringComparison.OrdinalIgnoreCase));
+                    string.Equals(System.IO.Path.GetExtension(o), System.IO.Path.GetExtension(fileName), StringComparison.OrdinalIgnoreCase));
 
             if (matchesExclusion)
             {
-                _logger.Debug("Attachment '{0}' with name '{1}', excluded because its '{2}'extension matches the excusion list", id, fileName, Pri.LongPath.Path.GetExtension(fileName));
+                _logger.Debug("Attachment '{0}' with name '{1}', excluded because its '{2}'extension matches the excusion list", id, fileName, System.IO.Path.GetExtension(fileName));
             }
 
             return matchesExclusion;

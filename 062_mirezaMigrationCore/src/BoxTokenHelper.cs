@@ -12,7 +12,7 @@ using System.IO;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Security.Cryptography;
-using File = Pri.LongPath.File;
+using File = System.IO.File;
 
 namespace mireza.Migration.Core
 {

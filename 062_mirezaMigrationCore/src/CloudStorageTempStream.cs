@@ -1,6 +1,6 @@
 using System.IO;
 
-using File = Pri.LongPath.File;
+using File = System.IO.File;
 
 namespace mireza.Migration.Core
 {

@@ -8,12 +8,12 @@ namespace mireza.Migration.Core
     /// validation, so any range or null rule must be enforced by the code that reads it. Defaults
     /// come only from the field initializers.
     /// </summary>
-    public class Configuration
+    public partial class Configuration
     {
         #region Documents
 
         bool _documentsConvertOcr;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsConvertOcr", prefix: "Settings_Prefix_Document_Conversion")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsConvertOcr", settingPrefix: "Settings_Prefix_Document_Conversion")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Convert OCR", "Destination Platform Migration Settings", 218)]
@@ -24,7 +24,7 @@ namespace mireza.Migration.Core
         }
 
         bool _documentsConvertPresentation;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsConvertPresentation", prefix: "Settings_Prefix_Document_Conversion")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsConvertPresentation", settingPrefix: "Settings_Prefix_Document_Conversion")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Convert Presentations", "Destination Platform Migration Settings", 216)]
@@ -35,7 +35,7 @@ namespace mireza.Migration.Core
         }
 
         bool _documentsConvertSpreadsheet;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsConvertSpreadsheet", prefix: "Settings_Prefix_Document_Conversion")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsConvertSpreadsheet", settingPrefix: "Settings_Prefix_Document_Conversion")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Convert Spreadsheets", "Destination Platform Migration Settings", 215)]
@@ -50,7 +50,7 @@ namespace mireza.Migration.Core
         /// empty list as distinct states, or normalise them.
         /// </summary>
         List<string> _documentsFolderExtensions;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsFolderExtensions", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsFolderExtensions", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("File Extensions/MimeType Include", "Document Options", 136)]
         public List<string> DocumentsFolderExtensions
@@ -64,7 +64,7 @@ namespace mireza.Migration.Core
         /// MIME types, per its reporting label, so entries are not all of one format.
         /// </summary>
         List<string> _documentsFolderExtensionsExclude;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsFolderExtensionsExclude", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsFolderExtensionsExclude", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("File Extensions/MimeType Exclude", "Document Options", 137)]
         public List<string> DocumentsFolderExtensionsExclude
@@ -79,7 +79,7 @@ namespace mireza.Migration.Core
         /// ordering.
         /// </summary>
         List<string> _documentNameIncludePatterns;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentNameIncludePatterns", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentNameIncludePatterns", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("File names include", "Document Options", 137.5f)]
         public List<string> DocumentNameIncludePatterns
@@ -92,7 +92,7 @@ namespace mireza.Migration.Core
         /// Null until set, as with the include patterns.
         /// </summary>
         List<string> _documentNameExcludePatterns;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentNameExcludePatterns", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentNameExcludePatterns", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("File names exclude", "Document Options", 138.5f)]
         public List<string> DocumentNameExcludePatterns
@@ -106,7 +106,7 @@ namespace mireza.Migration.Core
         /// ModificationDate, not on the enum's zero member.
         /// </summary>
         DocumentFilterDateType _documentFilterDate = DocumentFilterDateType.ModificationDate;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentFilterDate", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentFilterDate", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("Filter Date Type", "Document Options", 650f)]
         public DocumentFilterDateType DocumentFilterDate
@@ -170,7 +170,7 @@ namespace mireza.Migration.Core
         /// general document prefix, so it is distinct from DocumentsFolderExtensions.
         /// </summary>
         List<string> _documentsEmailExtensions;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsEmailExtensions", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsEmailExtensions", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("File Extensions (Email Attachments)", "Document Options - Email Attachments", 118)]
         public List<string> DocumentsEmailExtensions
@@ -213,7 +213,7 @@ namespace mireza.Migration.Core
         /// text as it stands if reports match on it.
         /// </summary>
         bool _useCachedItemMappings;
-        [MigrationReadiness.MigrationReadiness("Settings_UseCachedItemMappings", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_UseCachedItemMappings", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Used Cached Item Mappings", "Destination Platform Migration Settings", 213)]
@@ -242,7 +242,7 @@ namespace mireza.Migration.Core
         /// settings start on (true) or at Owner even while this is None.
         /// </summary>
         DocumentMigrationType _documentsMigrationType = DocumentMigrationType.None;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsMigrationType", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsMigrationType", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("Email Attachment Document Migration", "Document Options - Email Attachments", 114)]
         public DocumentMigrationType DocumentsMigrationType
@@ -255,7 +255,7 @@ namespace mireza.Migration.Core
         /// Defaults to true, one of the few settings here that start on.
         /// </summary>
         bool _documentsModifyMessages = true;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsModifyMessages", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsModifyMessages", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("Add Document Links", "Document Options - Email Attachments", 116)]
         public bool DocumentsModifyMessages
@@ -269,7 +269,7 @@ namespace mireza.Migration.Core
         /// once this mode is turned on.
         /// </summary>
         bool _documentsDropAttachments = true;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsDropAttachments", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsDropAttachments", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("Drop Migrated Attachments", "Document Options - Email Attachments", 117)]
         public bool DocumentsDropAttachments
@@ -283,7 +283,7 @@ namespace mireza.Migration.Core
         /// system, Box and Dropbox settings below start at Account.
         /// </summary>
         DocumentEmailSharingType _documentEmailSharingType = DocumentEmailSharingType.Owner;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentEmailSharingType", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentEmailSharingType", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("Email Attachment Document Sharing", "Document Options - Email Attachments", 115)]
         public DocumentEmailSharingType DocumentEmailSharingType
@@ -311,7 +311,7 @@ namespace mireza.Migration.Core
         /// [Dropbox].
         /// </summary>
         DocumentEmailSharingType _boxDocumentSharingType = DocumentEmailSharingType.Account;
-        [MigrationReadiness.MigrationReadiness("Settings_BoxDocumentSharingType", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_BoxDocumentSharingType", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("Box Document Sharing", "Source Platform Migration Settings", 185)]
         [Box]
@@ -322,7 +322,7 @@ namespace mireza.Migration.Core
         }
 
         DocumentEmailSharingType _dropboxDocumentSharingType = DocumentEmailSharingType.Account;
-        [MigrationReadiness.MigrationReadiness("Settings_DropboxDocumentSharingType", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DropboxDocumentSharingType", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("Dropbox Document Sharing", "Source Platform Migration Settings", 183)]
         [Dropbox]
@@ -337,7 +337,7 @@ namespace mireza.Migration.Core
         /// it. The value is a signed int, so zero or negative values are not rejected here.
         /// </summary>
         int _documentsAttachmentsOverSize = 25;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsAttachmentsOverSize", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsAttachmentsOverSize", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("Documents Attachments OverSize", "Document Options - Email Attachments", 585f)]
         public int DocumentsAttachmentsOverSize
@@ -351,7 +351,7 @@ namespace mireza.Migration.Core
         /// unless it is overwritten. It shares sort value 585 with the size setting above.
         /// </summary>
         string _oversizedAttachmentsFolder = "[Oversized Attachments Folder]";
-        [MigrationReadiness.MigrationReadiness("Settings_OversizedAttachmentsFolder", prefix: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness.MigrationReadiness("Settings_OversizedAttachmentsFolder", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
         [ReportingLayout("Oversized Attachments Folder", "Document Options - Email Attachments", 585f)]
         public string OversizedAttachmentsFolder
@@ -365,7 +365,7 @@ namespace mireza.Migration.Core
         /// label but a different section, so the two are told apart by section.
         /// </summary>
         bool _exportGooglePreserveDocumentDate = false;
-        [MigrationReadiness.MigrationReadiness("Settings_ExportGooglePreserveDocumentDate", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_ExportGooglePreserveDocumentDate", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Google Preserve Document Date", "Source Platform Migration Settings", 586)]
@@ -380,7 +380,7 @@ namespace mireza.Migration.Core
         /// start false.
         /// </summary>
         bool _importGooglePreserveDocumentDate = false;
-        [MigrationReadiness.MigrationReadiness("Settings_ImportGooglePreserveDocumentDate", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_ImportGooglePreserveDocumentDate", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Google Preserve Document Date", "Destination Platform Migration Settings", 587)]
@@ -424,7 +424,7 @@ namespace mireza.Migration.Core
         /// Readiness key uses the "Setting_" spelling as well.
         /// </summary>
         bool _googleMigrateAllDriveItems;
-        [MigrationReadiness.MigrationReadiness("Setting_GoogleMigrateAllDriveItems", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Setting_GoogleMigrateAllDriveItems", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Migrate All Drive Items", "Source Platform Migration Settings", 588f)]
@@ -438,7 +438,7 @@ namespace mireza.Migration.Core
         /// Shares sort value 588 with GoogleMigrateAllDriveItems.
         /// </summary>
         bool _googleExcludeExternalPermissions;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExcludeExternalPermissions", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExcludeExternalPermissions", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Exclude External Permissions", "Source Platform Migration Settings", 588f)]
@@ -453,7 +453,7 @@ namespace mireza.Migration.Core
         /// configured.
         /// </summary>
         List<string> _googleExcludeExplicitDomainPermissions;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExcludeExplicitDomainPermissions", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExcludeExplicitDomainPermissions", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Exclude Explicit Domain Permissions", "Source Platform Migration Settings", 588.010f)]
@@ -468,7 +468,7 @@ namespace mireza.Migration.Core
         /// as floats, since 588.010 equals 588.01.
         /// </summary>
         bool _googleCheckDomainSharing;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleCheckDomainSharing", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleCheckDomainSharing", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Check External Drive Sharing", "Source Platform Migration Settings", 588.09f)]
@@ -482,7 +482,7 @@ namespace mireza.Migration.Core
         /// settings.
         /// </summary>
         bool _googleMigrateItemsFromListedUsers;
-        [MigrationReadiness.MigrationReadiness("Setting_GoogleMigrateItemsFromListedUsers", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Setting_GoogleMigrateItemsFromListedUsers", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Migrate Items Only From Listed Users", "Source Platform Migration Settings", 588.1f)]
@@ -493,7 +493,7 @@ namespace mireza.Migration.Core
         }
 
         bool _googleMigrateNonOwnedFolderContents;
-        [MigrationReadiness.MigrationReadiness("Setting_GoogleMigrateNonOwnedFolderContents", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Setting_GoogleMigrateNonOwnedFolderContents", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Migrate Non-Owned Folder Contents", "Source Platform Migration Settings", 588.2f)]
@@ -507,7 +507,7 @@ namespace mireza.Migration.Core
         /// Shares sort value 588.1 with the listed-users and shared-drive ACL settings.
         /// </summary>
         bool _googleMigrateOrphanedFolders;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleMigrateOrphanedFolders", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleMigrateOrphanedFolders", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Migrate Orphaned Folders", "Source Platform Migration Settings", 588.1f)]
@@ -518,7 +518,7 @@ namespace mireza.Migration.Core
         }
 
         bool _googleIgnoreSharedDriveFileAcls = false;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleIgnoreSharedDriveFileAcls", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleIgnoreSharedDriveFileAcls", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Ignore Shared Drive file ACLs", "Source Platform Migration Settings", 588.1f)]
@@ -546,7 +546,7 @@ namespace mireza.Migration.Core
         /// Starts false, so this option is off unless explicitly enabled.
         /// </summary>
         bool _googleExportDriveMigrateSuspiciousFiles = false;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportDriveMigrateSuspiciousFiles", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportDriveMigrateSuspiciousFiles", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Allow Migration of Suspicious Files", "Source Platform Migration Settings", 588.3f)]
@@ -561,7 +561,7 @@ namespace mireza.Migration.Core
         /// size.
         /// </summary>
         bool _documentsEnableDeltaDriveMigration = false;
-        [MigrationReadiness.MigrationReadiness("Settings_DocumentsEnableDeltaDriveMigration", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_DocumentsEnableDeltaDriveMigration", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("Enable Drive Delta Migrations", "Document Options", 137.5f)]
         public bool DocumentsEnableDeltaDriveMigration
@@ -594,7 +594,7 @@ namespace mireza.Migration.Core
         /// other is GoogleExportChatsLabel.
         /// </summary>
         bool _googleExportMigrateChats;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportMigrateChats", prefix: "Settings_Prefix_Chat")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportMigrateChats", settingPrefix: "Settings_Prefix_Chat")]
         [GlobalSetting]
         [GoogleApps]
         [GoogleVaultArchive]
@@ -611,7 +611,7 @@ namespace mireza.Migration.Core
         #region Calendar & Tasks
 
         bool _googleExportMigrateHangoutLinks;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportMigrateHangoutLinks", prefix: "Settings_Prefix_Calendar")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportMigrateHangoutLinks", settingPrefix: "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Google Migrate Hangout Links", "Source Platform Migration Settings", 590.1f)]
@@ -631,7 +631,7 @@ namespace mireza.Migration.Core
         /// with GoogleExportMigrateChats.
         /// </summary>
         string _googleExportChatsLabel = null;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportChatsLabel", prefix: "Settings_Prefix_Chat")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportChatsLabel", settingPrefix: "Settings_Prefix_Chat")]
         [GlobalSetting]
         [GoogleApps]
         [GoogleVaultArchive]
@@ -649,7 +649,7 @@ namespace mireza.Migration.Core
         /// while the property and readiness key say ExportGoogleDrive.
         /// </summary>
         int _exportDriveMaxItems = 100;
-        [MigrationReadiness.MigrationReadiness("Settings_ExportGoogleDriveMaxItems", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_ExportGoogleDriveMaxItems", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Maximum Results Per Request", "Source Platform Migration Settings", 592)]
@@ -664,7 +664,7 @@ namespace mireza.Migration.Core
         /// "Maximum Results Per Request" with the export setting, told apart by section.
         /// </summary>
         int _importGoogleDriveMaxItems = 25;
-        [MigrationReadiness.MigrationReadiness("Settings_ImportGoogleDriveMaxItems", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_ImportGoogleDriveMaxItems", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Maximum Results Per Request", "Destination Platform Migration Settings", 593)]
@@ -678,7 +678,7 @@ namespace mireza.Migration.Core
         /// Shares sort value 592 with the export page size and the comments page size.
         /// </summary>
         bool _googleExportDriveFileComments = false;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportDriveFileComments", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportDriveFileComments", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Export Drive File Comments", "Source Platform Migration Settings", 592)]
@@ -693,7 +693,7 @@ namespace mireza.Migration.Core
         /// ExportGoogleDriveMaxItems.
         /// </summary>
         int _googleExportDriveCommentsMaxItems = 25;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportDriveCommentsMaxItems", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportDriveCommentsMaxItems", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Comments Maximum Results Per Request", "Source Platform Migration Settings", 592)]
@@ -735,7 +735,7 @@ namespace mireza.Migration.Core
         /// Uses the calendar readiness prefix even though it sits outside the Calendar region.
         /// </summary>
         bool _googleColoredCategories;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleColoredCategories", prefix: "Settings_Prefix_Calendar")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleColoredCategories", settingPrefix: "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Color Categorized Appointments", "Destination Platform Migration Settings", 594f)]
@@ -750,7 +750,7 @@ namespace mireza.Migration.Core
         /// it with two; use each name exactly as written.
         /// </summary>
         bool _migrateGoogleApointmentAttachments = false;
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateGoogleApointmentAttachments", prefix: "Settings_Prefix_Calendar")]
+        [MigrationReadiness.MigrationReadiness("Settings_MigrateGoogleApointmentAttachments", settingPrefix: "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Migrate Attachments", "Destination Platform Migration Settings", 594.1f)]
@@ -789,7 +789,7 @@ namespace mireza.Migration.Core
         /// Uses the "Settings_Prefix_Migration" prefix, the only one in this class.
         /// </summary>
         bool _googleExportStripTestDomain = false;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportStripTestDomain", prefix: "Settings_Prefix_Migration")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleExportStripTestDomain", settingPrefix: "Settings_Prefix_Migration")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Google Export Strip Test Domain", "Source Platform Migration Settings", 594.2f)]
@@ -800,7 +800,7 @@ namespace mireza.Migration.Core
         }
 
         bool _googleImportReplaceCommentMentionsWithDisplayName = false;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleImportReplaceCommentMentionsWithDisplayName", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleImportReplaceCommentMentionsWithDisplayName", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Replace Comment Mentions with Display Name", "Destination Platform Migration Settings", 594.2f)]
@@ -814,7 +814,7 @@ namespace mireza.Migration.Core
         /// Starts false.
         /// </summary>
         bool _googleImportIgnoreFailedFolderMoves = false;
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleImportIgnoreFailedFolderMoves", prefix: "Settings_Prefix_Document")]
+        [MigrationReadiness.MigrationReadiness("Settings_GoogleImportIgnoreFailedFolderMoves", settingPrefix: "Settings_Prefix_Document")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Ignore Failed Folder Moves", "Destination Platform Migration Settings", 594.3f)]

@@ -15,7 +15,6 @@ using mireza.Common.MigrationReadiness;
 using System.Diagnostics;
 using NLog.Layouts;
 using NLog.Targets;
-using mireza.Common.Settings;
 
 namespace mireza.Migration.Core
 {
@@ -23,9 +22,9 @@ namespace mireza.Migration.Core
     {
         [GlobalSetting]
         [ReportingLayout(
-            title: "Application Identifier",
-            location: "General Settings",
-            weight: 003f)]
+            name: "Application Identifier",
+            category: "General Settings",
+            order: 003f)]
         public string ApplicationName
         {
             get => cxt;
@@ -48,17 +47,17 @@ namespace mireza.Migration.Core
             get
             {
                 ////Find which platform import is set to and grab it
-                if (PlatformVersionHelper.IsGoogleImportPlatform(this.bzg))
+                if (PlatformVersionHelper.IsGoogleImportPlatform(this.MigrationPlatformImport))
                 {
                     return GMailDomain;
                 }
 
-                if (PlatformVersionHelper.IsExchangeWSImportPlatform(this.bzg))
+                if (PlatformVersionHelper.IsExchangeWSImportPlatform(this.MigrationPlatformImport))
                 {
                     return ExchangeWsDomainName;
                 }
 
-                if (PlatformVersionHelper.IsCloudStorageImport(this.bzg))
+                if (PlatformVersionHelper.IsCloudStorageImport(this.MigrationPlatformImport))
                 {
                     return ImportDomain;
                 }
@@ -80,9 +79,9 @@ namespace mireza.Migration.Core
         }
 
         [GlobalSetting]
-        [ReportingLayout(title: "Migration Type",
-            location: "General Settings",
-            weight: 595.1f)]
+        [ReportingLayout(name: "Migration Type",
+            category: "General Settings",
+            order: 595.1f)]
         /// <summary>
         ///   How are we going to migration objects from the source platform.
         /// </summary>
@@ -154,11 +153,11 @@ namespace mireza.Migration.Core
             }
         }
 
-        [MigrationReadiness(messageId: "Settings_GoogleApointmentAttachmentSharing", category: "Settings_Prefix_Calendar")]
+        [MigrationReadiness(message: "Settings_GoogleApointmentAttachmentSharing", settingPrefix: "Settings_Prefix_Calendar")]
         [GlobalSetting]
-        [ReportingLayout(title: "Appointment Attachment Document Sharing",
-            location: "Document Options - Email Attachments",
-            weight: 594.4f)]
+        [ReportingLayout(name: "Appointment Attachment Document Sharing",
+            category: "Document Options - Email Attachments",
+            order: 594.4f)]
         public bool GoogleApointmentAttachmentSharing
         {
             get => cwl;
@@ -184,11 +183,11 @@ namespace mireza.Migration.Core
             return result;
         }
 
-        [MigrationReadiness(messageId: "Settings_DocumentsStripAllWhenOversized", category: "Settings_Prefix_Email_Attachments_To_Drive")]
+        [MigrationReadiness(message: "Settings_DocumentsStripAllWhenOversized", settingPrefix: "Settings_Prefix_Email_Attachments_To_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Migrate all Attachments for Oversized Messages",
-            location: "Document Options - Email Attachments",
-            weight: 119)]
+        [ReportingLayout(name: "Migrate all Attachments for Oversized Messages",
+            category: "Document Options - Email Attachments",
+            order: 119)]
         public bool DocumentsStripAllWhenOversized
         {
             get => cwm;
@@ -196,13 +195,13 @@ namespace mireza.Migration.Core
         }
 
         [MigrationReadiness(
-            messageId: "Settings_DocumentsUserListLockUsers",
-            category: "Settings_Prefix_Transfer")]
+            message: "Settings_DocumentsUserListLockUsers",
+            settingPrefix: "Settings_Prefix_Transfer")]
         [GlobalSetting]
         [GoogleApps]
-        [ReportingLayout(title: "Drive Locks from Listed Users",
-            location: "Destination Platform Migration Settings",
-            weight: 595.100f)]
+        [ReportingLayout(name: "Drive Locks from Listed Users",
+            category: "Destination Platform Migration Settings",
+            order: 595.100f)]
         public bool DocumentsUserListLockUsers
         {
             get => cwn;
@@ -211,9 +210,9 @@ namespace mireza.Migration.Core
 
         [GlobalSetting]
         [GoogleApps]
-        [ReportingLayout(title: "Initialize Spaces Import",
-            location: "Destination Platform Migration Settings",
-            weight: 603f)]
+        [ReportingLayout(name: "Initialize Spaces Import",
+            category: "Destination Platform Migration Settings",
+            order: 603f)]
         public bool GoogleSpacesInitializeImportModeMigration
         {
             get => cwo;
@@ -222,60 +221,60 @@ namespace mireza.Migration.Core
 
         [GlobalSetting]
         [GoogleApps]
-        [ReportingLayout(title: "Finalize Spaces Import",
-            location: "Destination Platform Migration Settings",
-            weight: 604f)]
+        [ReportingLayout(name: "Finalize Spaces Import",
+            category: "Destination Platform Migration Settings",
+            order: 604f)]
         public bool GoogleSpacesFinalizeImportModeMigration
         {
             get => cwp;
             set => cwp = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_DocumentsThreadCount", category: "Settings_Prefix_System")]
+        [MigrationReadiness(message: "Settings_DocumentsThreadCount", settingPrefix: "Settings_Prefix_System")]
         [GlobalSetting]
-        [ReportingLayout(title: "Documents Thread Count",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Documents Thread Count",
+            category: "Other Options",
+            order: 596f)]
         public int DocumentsThreadCount { get => bzl; set => bzl = value; }
 
-        [MigrationReadiness(messageId: "Settings_TeamDriveFilePermissions", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_TeamDriveFilePermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Shared Drive File Permissions",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Shared Drive File Permissions",
+            category: "Other Options",
+            order: 596f)]
         public GoogleSharedDriveFilePermissionsModel TeamDriveFilePermissions
         {
             get => cwq;
             set => cwq = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_TeamDrivmeltaLiaPermissions", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_TeamDrivmeltaLiaPermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Shared Drive Folder Permissions",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Shared Drive Folder Permissions",
+            category: "Other Options",
+            order: 596f)]
         public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions
         {
             get => cwr;
             set => cwr = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_TeamDriveDefaultOrganizers", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_TeamDriveDefaultOrganizers", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Shared Drive Default Organizers",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Shared Drive Default Organizers",
+            category: "Other Options",
+            order: 596f)]
         public List<string> TeamDriveDefaultOrganizers
         {
             get => cws;
             set => cws = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_TeamDriveDomainMigrationOperation", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_TeamDriveDomainMigrationOperation", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Shared Drive Domain Migration Operation",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Shared Drive Domain Migration Operation",
+            category: "Other Options",
+            order: 596f)]
         public GoogleSharedDriveDomainMigrationOperation TeamDriveDomainMigrationOperation
         {
             get => cwt;
@@ -283,64 +282,64 @@ namespace mireza.Migration.Core
         }
 
         [GlobalSetting]
-        [ReportingLayout(title: "Notify Sharing Link Members",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Notify Sharing Link Members",
+            category: "Other Options",
+            order: 596f)]
         public bool NotifySharingLinkMembers
         {
             get => cwu;
             set => cwu = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_RemoveTeamDriveDefaultOrganizers", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_RemoveTeamDriveDefaultOrganizers", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Remove Shared Drive Default Organizers",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Remove Shared Drive Default Organizers",
+            category: "Other Options",
+            order: 596f)]
         public bool RemoveTeamDriveDefaultOrganizers
         {
             get => cwv;
             set => cwv = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_RePatchSharedDrivePermissions", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_RePatchSharedDrivePermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Re-patch existing Shared Drive permissions.",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Re-patch existing Shared Drive permissions.",
+            category: "Other Options",
+            order: 596f)]
         public bool RePatchSharedDrivePermissions
         {
             get => cww;
             set => cww = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_MigrateTeamDriveMembers", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_MigrateTeamDriveMembers", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Migrate Shared Drive Members",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Migrate Shared Drive Members",
+            category: "Other Options",
+            order: 596f)]
         public bool MigrateTeamDriveMembers
         {
             get => cwx;
             set => cwx = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_MigrateExternalSharedDriveMembers", category: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_MigrateExternalSharedDriveMembers", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
-        [ReportingLayout(title: "Migrate External Shared Drive Members",
-            location: "Other Options",
-            weight: 596f)]
+        [ReportingLayout(name: "Migrate External Shared Drive Members",
+            category: "Other Options",
+            order: 596f)]
         public bool MigrateExternalSharedDriveMembers
         {
             get => cwy;
             set => cwy = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_ItemExportDelay", category: "Settings_Prefix_System")]
+        [MigrationReadiness(message: "Settings_ItemExportDelay", settingPrefix: "Settings_Prefix_System")]
         [GlobalSetting]
-        [ReportingLayout(title: "Item Export Delay",
-            location: "Other Options",
-            weight: 597f)]
+        [ReportingLayout(name: "Item Export Delay",
+            category: "Other Options",
+            order: 597f)]
         public int ItemExportDelay
         {
             get => cwz;
@@ -357,12 +356,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to export all group members.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraExportAllGroupMembers", category: "Settings_Prefix_Contact")]
+        [MigrationReadiness(message: "Settings_ZimbraExportAllGroupMembers", settingPrefix: "Settings_Prefix_Contact")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Migrate All Group Members",
-            location: "Source Platform Migration Settings",
-            weight: 172)]
+        [ReportingLayout(name: "Migrate All Group Members",
+            category: "Source Platform Migration Settings",
+            order: 172)]
         public bool ZimbraExportAllGroupMembers
         {
             get => cxb;
@@ -372,12 +371,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to export incoming mail folders.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraIncomingMailFolders", category: "Settings_Prefix_Email")]
+        [MigrationReadiness(message: "Settings_ZimbraIncomingMailFolders", settingPrefix: "Settings_Prefix_Email")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Migrate Incoming Shared Email Folders",
-            location: "Source Platform Migration Settings",
-            weight: 174)]
+        [ReportingLayout(name: "Migrate Incoming Shared Email Folders",
+            category: "Source Platform Migration Settings",
+            order: 174)]
         public bool ZimbraIncomingMailFolders
         {
             get => cxc;
@@ -387,12 +386,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to export incoming contact folders.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraIncomingContactFolders", category: "Settings_Prefix_Contact")]
+        [MigrationReadiness(message: "Settings_ZimbraIncomingContactFolders", settingPrefix: "Settings_Prefix_Contact")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Migrate Incoming Shared Contact Folders",
-            location: "Source Platform Migration Settings",
-            weight: 173)]
+        [ReportingLayout(name: "Migrate Incoming Shared Contact Folders",
+            category: "Source Platform Migration Settings",
+            order: 173)]
         public bool ZimbraIncomingContactFolders
         {
             get => cxd;
@@ -402,12 +401,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to export incoming calendar folders.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraIncomingAppointmentFolders", category: "Settings_Prefix_Calendar")]
+        [MigrationReadiness(message: "Settings_ZimbraIncomingAppointmentFolders", settingPrefix: "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Migrate Incoming Shared Calendar Folders",
-            location: "Source Platform Migration Settings",
-            weight: 175)]
+        [ReportingLayout(name: "Migrate Incoming Shared Calendar Folders",
+            category: "Source Platform Migration Settings",
+            order: 175)]
         public bool ZimbraIncomingAppointmentFolders
         {
             get => cxe;
@@ -417,12 +416,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to export incoming task folders.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraIncomingTaskFolders", category: "Settings_Prefix_Task")]
+        [MigrationReadiness(message: "Settings_ZimbraIncomingTaskFolders", settingPrefix: "Settings_Prefix_Task")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Migrate Incoming Task Folders",
-            location: "Source Platform Migration Settings",
-            weight: 599f)]
+        [ReportingLayout(name: "Migrate Incoming Task Folders",
+            category: "Source Platform Migration Settings",
+            order: 599f)]
         public bool ZimbraIncomingTaskFolders
         {
             get => cxf;
@@ -432,12 +431,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to migrate categories.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraCategories", category: "Settings_Prefix_Email")]
+        [MigrationReadiness(message: "Settings_ZimbraCategories", settingPrefix: "Settings_Prefix_Email")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Categories",
-            location: "Source Platform Migration Settings",
-            weight: 176)]
+        [ReportingLayout(name: "Categories",
+            category: "Source Platform Migration Settings",
+            order: 176)]
         public bool ZimbraCategories
         {
             get => cxg;
@@ -447,12 +446,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to define the delay per item export when the source is unavailable.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraUnavailableWait", category: "Settings_Prefix_Other")]
+        [MigrationReadiness(message: "Settings_ZimbraUnavailableWait", settingPrefix: "Settings_Prefix_Other")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Unavailable Wait",
-            location: "Source Platform Migration Settings",
-            weight: 177)]
+        [ReportingLayout(name: "Unavailable Wait",
+            category: "Source Platform Migration Settings",
+            order: 177)]
         public int ZimbraUnavailableWait
         {
             get => cxh;
@@ -462,12 +461,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to use Zimbra Direct Mailbox Connection.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraDirectMailboxConnection", category: "Settings_Prefix_Other")]
+        [MigrationReadiness(message: "Settings_ZimbraDirectMailboxConnection", settingPrefix: "Settings_Prefix_Other")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Zimbra Direct Mailbox Connection",
-            location: "Source Platform Migration Settings",
-            weight: 601)]
+        [ReportingLayout(name: "Zimbra Direct Mailbox Connection",
+            category: "Source Platform Migration Settings",
+            order: 601)]
         public bool ZimbraDirectMailboxConnection
         {
             get => cxi;
@@ -476,9 +475,9 @@ namespace mireza.Migration.Core
 
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Allow Duplicate Messages",
-            location: "Source Platform Migration Settings",
-            weight: 174)]
+        [ReportingLayout(name: "Allow Duplicate Messages",
+            category: "Source Platform Migration Settings",
+            order: 174)]
         public bool ZimbraAllowDuplicateMessages
         {
             get => cxj;
@@ -503,12 +502,12 @@ namespace mireza.Migration.Core
         /// <summary>
         ///   Zimbra setting to indicate if we need to use DateTime received from the SOAP API.
         /// </summary>
-        [MigrationReadiness(messageId: "Settings_ZimbraUseSoapDate", category: "Settings_Prefix_Email")]
+        [MigrationReadiness(message: "Settings_ZimbraUseSoapDate", settingPrefix: "Settings_Prefix_Email")]
         [GlobalSetting]
         [Zimbra]
-        [ReportingLayout(title: "Zimbra Use Soap Date",
-            location: "Source Platform Migration Settings",
-            weight: 602)]
+        [ReportingLayout(name: "Zimbra Use Soap Date",
+            category: "Source Platform Migration Settings",
+            order: 602)]
         public bool ZimbraUseSoapDate
         {
             get => cxk;
@@ -516,9 +515,9 @@ namespace mireza.Migration.Core
         }
 
         [GlobalSetting]
-        [ReportingLayout(title: "Migration History Storage",
-            location: "General Settings",
-            weight: 009f)]
+        [ReportingLayout(name: "Migration History Storage",
+            category: "General Settings",
+            order: 009f)]
         public DatabasePlatform MigrationHistoryLocation
         {
             get
@@ -531,22 +530,22 @@ namespace mireza.Migration.Core
             }
         }
 
-        [MigrationReadiness(messageId: "Settings_MigrationHistoryInterval", category: "Settings_Prefix_System")]
+        [MigrationReadiness(message: "Settings_MigrationHistoryInterval", settingPrefix: "Settings_Prefix_System")]
         [GlobalSetting]
-        [ReportingLayout(title: "Migration History Interval",
-            location: "General Settings",
-            weight: 010f)]
+        [ReportingLayout(name: "Migration History Interval",
+            category: "General Settings",
+            order: 010f)]
         public int MigrationHistoryInterval
         {
             get => cxm;
             set => cxm = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_MigrationPerformanceStatsInterval", category: "Settings_Prefix_System")]
+        [MigrationReadiness(message: "Settings_MigrationPerformanceStatsInterval", settingPrefix: "Settings_Prefix_System")]
         [GlobalSetting]
-        [ReportingLayout(title: "Migration Performance Interval",
-            location: "General Settings",
-            weight: 011f)]
+        [ReportingLayout(name: "Migration Performance Interval",
+            category: "General Settings",
+            order: 011f)]
         public int MigrationPerformanceStatsInterval { get => cxn; set => cxn = value; }
 
         [GlobalSetting]
@@ -556,11 +555,11 @@ namespace mireza.Migration.Core
             set => cxo = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_ExcludeEmailHeaderRegex", category: "Settings_Prefix_Email")]
+        [MigrationReadiness(message: "Settings_ExcludeEmailHeaderRegex", settingPrefix: "Settings_Prefix_Email")]
         [GlobalSetting]
-        [ReportingLayout(title: "Exclude Email Header Matches",
-            location: "Email Options",
-            weight: 598f)]
+        [ReportingLayout(name: "Exclude Email Header Matches",
+            category: "Email Options",
+            order: 598f)]
         public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => cxp; set => cxp = value; }
 
         [GlobalSetting]
@@ -570,11 +569,11 @@ namespace mireza.Migration.Core
             set => cxq = value;
         }
 
-        [MigrationReadiness(messageId: "Settings_Cache_Users_Groups", category: "Settings_Prefix_System")]
+        [MigrationReadiness(message: "Settings_Cache_Users_Groups", settingPrefix: "Settings_Prefix_System")]
         [GlobalSetting]
-        [ReportingLayout(title: "Cache Users/Groups",
-            location: "General Settings",
-            weight: 12f)]
+        [ReportingLayout(name: "Cache Users/Groups",
+            category: "General Settings",
+            order: 12f)]
         public bool CacheUsersAndGroups
         {
             get => clw;

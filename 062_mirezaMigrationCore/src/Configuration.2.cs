@@ -1,7 +1,5 @@
 using mireza.Common;
 using mireza.Migration.Core.ConfigSection;
-using mireza.Migration.Core.ConfigSection.Constants;
-using mireza.Migration.Core.ConfigSection.Google;
 using mireza.Migration.Core.ConfigSection.PartialMigration;
 using mireza.Migration.Core.Enums;
 using Newtonsoft.Json;
@@ -538,7 +536,6 @@ namespace mireza.Migration.Core
         private DocumentMigrationType _documentMigrationType = DocumentMigrationType.None;
         private bool _migrateDocumentMetadata = true;
         private bool _preserveDocumentDates = true;
-        private DocumentEmailSharingType _documentEmailSharingType = DocumentEmailSharingType.Share;
         private DocumentEmailSharingType _sharedDocumentEmailSharingType = DocumentEmailSharingType.Share;
         /// <summary>
         /// 20,971,520 bytes is 20 MiB per chunk.
@@ -705,18 +702,18 @@ namespace mireza.Migration.Core
         {
             get
             {
-                if (_migrationPlatformImport == MigrationPlatformImport.AzureStorage)
+                if (MigrationPlatformImport == MigrationPlatformImport.AzureStorage)
                 {
                     // For Azure the container name plays the role of the bucket.
                     return AzureStorageContainerNameImport;
                 }
 
-                if (_migrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage)
+                if (MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage)
                 {
                     return GoogleCloudStorageBucketNameImport;
                 }
 
-                if (_migrationPlatformImport == MigrationPlatformImport.AmazonStorage)
+                if (MigrationPlatformImport == MigrationPlatformImport.AmazonStorage)
                 {
                     return AmazonStorageBucketNameImport;
                 }
@@ -738,27 +735,27 @@ namespace mireza.Migration.Core
                 // The checks run in order. A platform that both the Google and the Exchange WS
                 // helper accept would resolve to the Gmail domain, because the Google check comes
                 // first.
-                if (PlatformVersionHelper.IsGoogleImportPlatform(_migrationPlatformImport))
+                if (PlatformVersionHelper.IsGoogleImportPlatform(MigrationPlatformImport))
                 {
                     return GMailDomain;
                 }
 
-                if (PlatformVersionHelper.IsExchangeWSImportPlatform(_migrationPlatformImport))
+                if (PlatformVersionHelper.IsExchangeWSImportPlatform(MigrationPlatformImport))
                 {
                     return ExchangeWsDomainName;
                 }
 
-                if (_migrationPlatformImport == MigrationPlatformImport.AzureStorage)
+                if (MigrationPlatformImport == MigrationPlatformImport.AzureStorage)
                 {
                     return AzureStorageDomainNameImport;
                 }
 
-                if (_migrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage)
+                if (MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage)
                 {
                     return GoogleCloudStorageDomainNameImport;
                 }
 
-                if (_migrationPlatformImport == MigrationPlatformImport.AmazonStorage)
+                if (MigrationPlatformImport == MigrationPlatformImport.AmazonStorage)
                 {
                     return AmazonStorageDomainNameImport;
                 }

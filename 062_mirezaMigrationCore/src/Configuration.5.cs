@@ -17,7 +17,7 @@ namespace mireza.Migration.Core
         /// <para>It will also be used to test the impersonation access rights and rights to migrate messages of the account used to impersonate export mailboxes.</para>
         /// <para>The account used to impersonate the export mailboxes will always be authenticated first, regardless of the selected authentication method.</para></userdoc>
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Test User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 28.1f, hasLongValue: false)]
+        [ReportingLayout("Test User Name", "Source Platform Server Settings", 28.1f)]
         public string ExchangeWsTestUserNameExport { get => ceu; set => ceu = value; }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace mireza.Migration.Core
         /// </summary>
         [MigrationReadiness("Settings_ExchangeWsPublicFolderUserNameExport", "Settings_Prefix_Public_Folders")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Public Folder User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 28.2f, hasLongValue: false)]
+        [ReportingLayout("Public Folder User Name", "Source Platform Server Settings", 28.2f)]
         public string ExchangeWsPublicFolderUserNameExport { get => cev; set => cev = value; }
 
         /// <value>Gets or sets retry count for the export EWS server requests</value>
@@ -36,7 +36,7 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_ExchangeWsRetryCountExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Retry Count", sectionName: "Source Platform Server Settings", orderOfAppearance: 36.0f, hasLongValue: false)]
+        [ReportingLayout("Retry Count", "Source Platform Server Settings", 36.0f)]
         public int ExchangeWsRetryCountExport { get => cew; set => cew = value; }
 
         /// <value>Gets or sets max wait time for the export EWS server back-off</value>
@@ -46,14 +46,14 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_ExchangeWsMaxWaitTimeExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Max Wait Time", sectionName: "Source Platform Server Settings", orderOfAppearance: 36.1f, hasLongValue: false)]
+        [ReportingLayout("Max Wait Time", "Source Platform Server Settings", 36.1f)]
         public long  ExchangeWsMaxWaitTimeExport { get => cex; set => cex = value; }
 
         /// <value>Gets or sets timeout for the export EWS server requests</value>
         /// <userdoc>This is the maximum number of seconds before the export EWS server request is considered to have failed due to connectivity issues or the request being too big.</userdoc>
         [MigrationReadiness("Settings_ExchangeWsTimeoutExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 37.0f, hasLongValue: false)]
+        [ReportingLayout("Timeout", "Source Platform Server Settings", 37.0f)]
         public int ExchangeWsTimeoutExport { get => cey; set => cey = value; }
 
         /// <value>What credential method to send through for Exchange Web Service Export</value>
@@ -64,7 +64,7 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_ExchangeWsCredentialMethodExport", "Settings_Prefix_Authentication")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Credential Method", sectionName: "Source Platform Server Settings", orderOfAppearance: 33.0f, hasLongValue: false)]
+        [ReportingLayout("Credential Method", "Source Platform Server Settings", 33.0f)]
         public ExchangeCredentialMethod ExchangeWsCredentialMethodExport
         {
             // The getter ignores the stored value when the migration platform is an Office 365
@@ -86,7 +86,7 @@ namespace mireza.Migration.Core
         /// <para><b>Basic</b> authentication uses existing user name and password</para>
         /// <para><b>Modern</b> authentication uses tokens. This requires the solution to use your own Azure application</para></userdoc>
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Authentication Method", sectionName: "Source Platform Server Settings", orderOfAppearance: 32.0f, hasLongValue: false)]
+        [ReportingLayout("Authentication Method", "Source Platform Server Settings", 32.0f)]
         public ExchangeWSAuthenticationMethod ExchangeWsAuthenticationMethodExport
         {
             // This works like the credential method above. For an Office 365 Exchange Online
@@ -108,14 +108,14 @@ namespace mireza.Migration.Core
         /// <para>If you select Local authentication, you must select to use your workstation's EWS credentials.</para></userdoc>
         [MigrationReadiness("Settings_ExchangeWsUseLoggedInCredentialsExport", "Settings_Prefix_Authentication")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Use Workstation Credentials", sectionName: "Source Platform Server Settings", orderOfAppearance: 32.1f, hasLongValue: false)]
+        [ReportingLayout("Use Workstation Credentials", "Source Platform Server Settings", 32.1f)]
         public bool ExchangeWsUseLoggedInCredentialsExport { get => cez; set => cez = value; }
 
         /// <value>Gets or sets the direct EWS URL to the export EWS endpoint</value>
         /// <userdoc><para>This is the direct URL to Exchange export EWS endpoint.</para>
         /// <para>If this is provided, the tool will not perform auto-discovery to find it. Clear this to force the auto-discovery.</para></userdoc>
         [ExchangeWsExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "Direct Exchange EWS URL", sectionName: "Source Platform Server Settings", orderOfAppearance: 31.1f, hasLongValue: false)]
+        [ReportingLayout("Direct Exchange EWS URL", "Source Platform Server Settings", 31.1f)]
         public string ExchangeWsDirectEWSUrlExport { get => cfa; set => cfa = value; }
 
         /// <value>Should the export include public folders as part of the mailbox list</value>
@@ -123,7 +123,7 @@ namespace mireza.Migration.Core
         /// <para>NOTE: this does not migrate public folders</para></userdoc>
         [MigrationReadiness("Settings_ExchangeWsIncludePublicFoldersListExport", "Settings_Prefix_Public_Folders")]
         [ExchangeWsSetting]
-        [ReportingLayout(label: "Include Public Folders List", sectionName: "Source Platform Server Settings", orderOfAppearance: 32.2f, hasLongValue: false)]
+        [ReportingLayout("Include Public Folders List", "Source Platform Server Settings", 32.2f)]
         public bool ExchangeWsIncludePublicFoldersListExport { get => cfb; set => cfb = value; }
 
         /// <value>SharePoint Admin Url containing SharePoint export data</value>
@@ -132,7 +132,7 @@ namespace mireza.Migration.Core
         /// <para>https://&lt;tenant&gt;-admin.sharepoint.com</para></userdoc>
         [MigrationReadiness("Settings_SharePointAdminUrlExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "SharePoint Admin Url", sectionName: "Source Platform Server Settings", orderOfAppearance: 38, hasLongValue: false)]
+        [ReportingLayout("SharePoint Admin Url", "Source Platform Server Settings", 38)]
         public string SharePointAdminUrlExport { get => cfc; set => cfc = value; }
 
         /// <value>What SharePoint azure deployment model to use to connect for exporting</value>
@@ -142,7 +142,7 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_Cloud_Deployment_Export", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Cloud Deployment", sectionName: "Source Platform Server Settings", orderOfAppearance: 38, hasLongValue: false)]
+        [ReportingLayout("Cloud Deployment", "Source Platform Server Settings", 38)]
         public AzureEnvironment AzureEnvironmentExport
         {
             // This is a plain read with no platform override, unlike the credential and
@@ -160,7 +160,7 @@ namespace mireza.Migration.Core
         /// <userdoc>For clients that have a hybrid setup, this needs to be set so that we import and publish to the modern team sites always.</userdoc>
         [MigrationReadiness("Settings_SharePointHybridExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Hybrid", sectionName: "Destination Platform Server Settings", orderOfAppearance: 98, hasLongValue: false)]
+        [ReportingLayout("Hybrid", "Destination Platform Server Settings", 98)]
         public bool SharePointHybridExport { get => cfe; set => cfe = value; }
 
         /// <value>Gets or sets retry count for the export SharePoint server requests</value>
@@ -170,14 +170,14 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_SharePointRetryCountExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "SharePoint Retry Count", sectionName: "Source Platform Server Settings", orderOfAppearance: 39.0f, hasLongValue: false)]
+        [ReportingLayout("SharePoint Retry Count", "Source Platform Server Settings", 39.0f)]
         public int SharePointRetryCountExport { get => cff; set => cff = value; }
 
         /// <value>Gets or sets timeout for the export SharePoint server requests</value>
         /// <userdoc>This is the maximum number of seconds before the export SharePoint server request is considered to have failed due to connectivity issues or the request being too big.</userdoc>
         [MigrationReadiness("Settings_SharePointTimeoutExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "SharePoint Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 40.0f, hasLongValue: false)]
+        [ReportingLayout("SharePoint Timeout", "Source Platform Server Settings", 40.0f)]
         public int SharePointTimeoutExport { get => cfg; set => cfg = value; }
 
         #region SharePoint Impersonation
@@ -185,7 +185,7 @@ namespace mireza.Migration.Core
         /// <value>The team site url to export</value>
         /// <userdoc>The team site url to export.</userdoc>
         [ExchangeWsExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "Team Sites Url", sectionName: "Source Platform Migration Settings", orderOfAppearance: 192, hasLongValue: false)]
+        [ReportingLayout("Team Sites Url", "Source Platform Migration Settings", 192)]
         public string SharePointTeamSiteUrlExport { get => clp; set => clp = value?.Trim('/'); }
 
         /// <value>The OneDrive My Sites url to export</value>
@@ -198,13 +198,13 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_SharePointMySitesUrl")]
         [ExchangeWsExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "My Sites Url", sectionName: "Source Platform Migration Settings", orderOfAppearance: 192, hasLongValue: false)]
+        [ReportingLayout("My Sites Url", "Source Platform Migration Settings", 192)]
         public string SharePointMySitesUrl { get => cfh; set => cfh = value; }
 
         /// <value>The size of each batch to pull from SharePoint</value>
         /// <userdoc>This solution uses this value for sampling the SharePoint collections prior to performing the bulk of the exports.  With this many objects the solution migrates in batches.  Each batch will contain the specified number of objects.  The solution will process one batch at a time for each SharePoint objects.  In most cases the larger the number the faster the export.</userdoc>
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Export Batch Size", sectionName: "Source Platform Migration Settings", orderOfAppearance: 195.5f, hasLongValue: false)]
+        [ReportingLayout("Export Batch Size", "Source Platform Migration Settings", 195.5f)]
         public int SharePointBatchSizeExport { get => cfi; set => cfi = value; }
 
         /// <value>Should the tool use X-AnchorMailbox header on EWS requests</value>
@@ -213,7 +213,7 @@ namespace mireza.Migration.Core
         /// <para>Set this to true as it results in increased throughout to the mailboxes</para></userdoc>
         [MigrationReadiness("Settings_ExchangeWsAnchorMailboxExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Use X-AnchorMailbox Header", sectionName: "Source Platform Server Settings", orderOfAppearance: 192.1f, hasLongValue: false)]
+        [ReportingLayout("Use X-AnchorMailbox Header", "Source Platform Server Settings", 192.1f)]
         public bool ExchangeWsAnchorMailboxExport { get => cfj; set => cfj = value; }
 
         /// <value>What to do with Recoverable Items folder of the mailbox</value>
@@ -225,7 +225,7 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_ExchangeWsIncludeRecoverableMailItems", "Settings_Prefix_Email")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Include Recoverable Mail Items", sectionName: "Source Platform Server Settings", orderOfAppearance: 192.2f, hasLongValue: false)]
+        [ReportingLayout("Include Recoverable Mail Items", "Source Platform Server Settings", 192.2f)]
         public RecoverableItemsMigration ExchangeWsIncludeRecoverableMailItems { get => cfk; set => cfk = value; }
 
         /// <value>Optionally used classify the recoverable items that the tool will place inside target user accounts</value>
@@ -237,7 +237,7 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_ExchangeWsRecoverableMailItemsLabel", "Settings_Prefix_Email")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Recoverable Mail Items Label/Category", sectionName: "Source Platform Server Settings", orderOfAppearance: 192.3f, hasLongValue: false)]
+        [ReportingLayout("Recoverable Mail Items Label/Category", "Source Platform Server Settings", 192.3f)]
         public string ExchangeWsRecoverableMailItemsLabel { get => cfl; set => cfl = value; }
 
         /// <value>Document Sharing mode for exported SharePoint Team Sites and OneDrive sites</value>
@@ -248,14 +248,14 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [MigrationReadiness("Settings_SharePointDocumentSharingType", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Document Sharing", sectionName: "Source Platform Migration Settings", orderOfAppearance: 195, hasLongValue: false)]
+        [ReportingLayout("Document Sharing", "Source Platform Migration Settings", 195)]
         public DocumentEmailSharingType SharePointDocumentSharingType { get => cfm; set => cfm = value; }
 
         /// <value>Include Team Sites User List</value>
         /// <userdoc>Options to Include Team Sites User List.</userdoc>
         [MigrationReadiness("Settings_SharePointIncludeTeamSitesUserListExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
-        [ReportingLayout(label: "Include Classic Team Sites User List Export", sectionName: "Source Platform Migration Settings", orderOfAppearance: 194, hasLongValue: false)]
+        [ReportingLayout("Include Classic Team Sites User List Export", "Source Platform Migration Settings", 194)]
         public bool SharePointIncludeTeamSitesUserListExport { get => cfn; set => cfn = value; }
 
 
@@ -267,19 +267,19 @@ namespace mireza.Migration.Core
         /// <value>Identify the address to your IMAP export server</value>
         /// <userdoc>This is typical the http or https address of your IMAP server.  Do not enter a URL that your admin portal uses.</userdoc>
         [ImapSetting(Sanitize = true)]
-        [ReportingLayout(label: "Server Address", sectionName: "Source Platform Server Settings", orderOfAppearance: 54, hasLongValue: false)]
+        [ReportingLayout("Server Address", "Source Platform Server Settings", 54)]
         public string ImapServerAddress { get => cfo; set => cfo = value; }
 
         /// <value>Identify your IMAP export server port</value>
         /// <userdoc>This is typically port 993 for SSL or 143 otherwise.  Do not enter a URL that your admin portal uses.</userdoc>
         [ImapSetting]
-        [ReportingLayout(label: "Server Port", sectionName: "Source Platform Server Settings", orderOfAppearance: 55, hasLongValue: false)]
+        [ReportingLayout("Server Port", "Source Platform Server Settings", 55)]
         public int ImapServerPort { get => cfp; set => cfp = value; }
 
         /// <value>The Administrator name that should be used to connect to the IMAP export server</value>
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
         [ImapSetting(Sanitize = true)]
-        [ReportingLayout(label: "Admin User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 57, hasLongValue: false)]
+        [ReportingLayout("Admin User Name", "Source Platform Server Settings", 57)]
         public string ImapAdminName { get => cfq; set => cfq = value; }
 
         /// <value>The Administrator password used to login into the admin name specified for export</value>
@@ -291,7 +291,7 @@ namespace mireza.Migration.Core
         /// <userdoc>This indicates if you wish to connect to the IMAP server using SSL.</userdoc>
         [MigrationReadiness("Settings_ImapSSL", "Settings_Prefix_Server")]
         [ImapSetting]
-        [ReportingLayout(label: "Use SSL", sectionName: "Source Platform Server Settings", orderOfAppearance: 56, hasLongValue: false)]
+        [ReportingLayout("Use SSL", "Source Platform Server Settings", 56)]
         public bool ImapSSL { get => cfs; set => cfs = value; }
 
         /// <value>Gets or sets the Authentication method used for IMAP requests</value>
@@ -300,14 +300,14 @@ namespace mireza.Migration.Core
         /// </userdoc>
 		[MigrationReadiness("Settings_ImapAuthentication", "Settings_Prefix_Server")]
 		[ImapSetting]
-		[ReportingLayout(label: "Authentication", sectionName: "Source Platform Server Settings", orderOfAppearance: 58, hasLongValue: false)]
+		[ReportingLayout("Authentication", "Source Platform Server Settings", 58)]
         public ImapAuthentication ImapAuthentication { get => cft; set => cft = value; }
 
         /// <value>The Impersonation Email address identifying the email address to test the impersonation rights</value>
         /// <userdoc>The Impersonation Email address identifying the email address to test the impersonation rights</userdoc>
 		[MigrationReadiness("Settings_ImapTestName", "Settings_Prefix_Test")]
 		[ImapSetting(Sanitize = true)]
-		[ReportingLayout(label: "Test User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 60, hasLongValue: false)]
+		[ReportingLayout("Test User Name", "Source Platform Server Settings", 60)]
         public string ImapTestName { get => cfu; set => cfu = value; }
 
         /// <value>The Impersonation test user password used to login into the admin name specified for export</value>
@@ -320,14 +320,14 @@ namespace mireza.Migration.Core
         /// <userdoc>This is the maximum number of seconds to establish a connection to the IMAP server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_ImapServerConnectTimeout", "Settings_Prefix_Timeout")]
 		[ImapSetting]
-		[ReportingLayout(label: "Connect Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 60.1f, hasLongValue: false)]
+		[ReportingLayout("Connect Timeout", "Source Platform Server Settings", 60.1f)]
         public int ImapServerConnectTimeout { get => cfw; set => cfw = value; }
 
         /// <value>Gets or sets the Read timeout for IMAP server</value>
         /// <userdoc>This is the maximum number of seconds to read from an open connection to the IMAP server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_ImapServerReadTimeout", "Settings_Prefix_Timeout")]
 		[ImapSetting]
-		[ReportingLayout(label: "Read Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 60.2f, hasLongValue: false)]
+		[ReportingLayout("Read Timeout", "Source Platform Server Settings", 60.2f)]
         public int ImapServerReadTimeout { get => cfx; set => cfx = value; }
 
         #endregion
@@ -336,19 +336,19 @@ namespace mireza.Migration.Core
         /// <value>Identify the export address of your server</value>
         /// <userdoc>This is typical the http or https address of your export server.  Do not enter a URL that your admin portal uses.</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
-        [ReportingLayout(label: "Server Address", sectionName: "Source Platform Server Settings", orderOfAppearance: 54, hasLongValue: false)]
+        [ReportingLayout("Server Address", "Source Platform Server Settings", 54)]
         public string OracleCommunicationsServerAddress { get => cfy; set => cfy = value; }
 
         /// <value>Identify the IMAP port used by your export server</value>
         /// <userdoc>This is typically port 143. Do not enter a URL that your admin portal uses.</userdoc>
         [OracleCommunicationsSetting]
-        [ReportingLayout(label: "Server Port", sectionName: "Source Platform Server Settings", orderOfAppearance: 55, hasLongValue: false)]
+        [ReportingLayout("Server Port", "Source Platform Server Settings", 55)]
         public int OracleCommunicationsServerPort { get => cfz; set => cfz = value; }
 
         /// <value>The Administrator name that should be used to connect to the server</value>
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
-        [ReportingLayout(label: "Admin User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 57, hasLongValue: false)]
+        [ReportingLayout("Admin User Name", "Source Platform Server Settings", 57)]
         public string OracleCommunicationsAdminName { get => cga; set => cga = value; }
 
         /// <value>The Administrator password used to login into the admin name specified for export</value>
@@ -360,21 +360,21 @@ namespace mireza.Migration.Core
         /// <userdoc>This indicates if you wish to connect to the IMAP export Server SSL Port 993 instead of the non-SSL Port 143.</userdoc>
         [MigrationReadiness("Settings_OracleCommunicationsSSL", "Settings_Prefix_Server")]
         [OracleCommunicationsSetting]
-        [ReportingLayout(label: "Use SSL", sectionName: "Source Platform Server Settings", orderOfAppearance: 56, hasLongValue: false)]
+        [ReportingLayout("Use SSL", "Source Platform Server Settings", 56)]
         public bool OracleCommunicationsSSL { get => cgc; set => cgc = value; }
 
         /// <value>Gets or sets the Authentication method used for Oracle Communications admin rights</value>
         /// <userdoc><para>This Is the authentication method used when connecting with admin rights. <b>IMAP Basic</b> authentication uses existing user name and password</para></userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsAuthentication", "Settings_Prefix_Server")]
 		[OracleCommunicationsSetting]
-		[ReportingLayout(label: "Authentication", sectionName: "Source Platform Server Settings", orderOfAppearance: 58, hasLongValue: false)]
+		[ReportingLayout("Authentication", "Source Platform Server Settings", 58)]
         public ImapAuthentication OracleCommunicationsAuthentication { get => cgd; set => cgd = value; }
 
         /// <value>The Impersonation Email address identifying the email address to test the administrator rights</value>
         /// <userdoc>The Impersonation Email address identifying the email address to test the administrator rights</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsTestName", "Settings_Prefix_Test")]
 		[OracleCommunicationsSetting(Sanitize = true)]
-		[ReportingLayout(label: "Test User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 60, hasLongValue: false)]
+		[ReportingLayout("Test User Name", "Source Platform Server Settings", 60)]
         public string OracleCommunicationsTestName { get => cge; set => cge = value; }
 
         /// <value>The Impersonation test user password used to login into the admin name specified for export</value>
@@ -387,26 +387,26 @@ namespace mireza.Migration.Core
         /// <userdoc>This is the maximum number of seconds to establish a connection to the server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsServerConnectTimeout", "Settings_Prefix_Timeout")]
 		[OracleCommunicationsSetting]
-		[ReportingLayout(label: "Connect Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 60.1f, hasLongValue: false)]
+		[ReportingLayout("Connect Timeout", "Source Platform Server Settings", 60.1f)]
         public int OracleCommunicationsServerConnectTimeout { get => cgg; set => cgg = value; }
 
         /// <value>Gets or sets the read timeout for server</value>
         /// <userdoc>This is the maximum number of seconds to read from an open connection to the server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsServerReadTimeout", "Settings_Prefix_Timeout")]
 		[OracleCommunicationsSetting]
-		[ReportingLayout(label: "Read Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 60.2f, hasLongValue: false)]
+		[ReportingLayout("Read Timeout", "Source Platform Server Settings", 60.2f)]
         public int OracleCommunicationsServerReadTimeout { get => cgh; set => cgh = value; }
 
         /// <value>Gets or sets the REST URL address for server connections</value>
         /// <userdoc>This is the URL to the server that is used to read user contacts</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
-        [ReportingLayout(label: "Contacts Server Rest Address", sectionName: "Source Platform Server Settings", orderOfAppearance: 54, hasLongValue: false)]
+        [ReportingLayout("Contacts Server Rest Address", "Source Platform Server Settings", 54)]
         public string OracleCommunicationsContactsRestEndpoint { get => cgi; set => cgi = value; }
 
         /// <value>The User name that should be used to connect to the server for contact management</value>
         /// <userdoc>This is the user used to read all contact folders and contents.  Failure to have rights will result in the migration not reading email, calendar, and source data.</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
-        [ReportingLayout(label: "Contacts server User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 57, hasLongValue: false)]
+        [ReportingLayout("Contacts server User Name", "Source Platform Server Settings", 57)]
         public string OracleCommunicationsContactsUsername { get => cgj; set => cgj = value; }
 
         /// <value>Gets or sets the Authentication password used for Oracle Communications contact rights</value>
@@ -421,13 +421,13 @@ namespace mireza.Migration.Core
         /// <value>Gets or sets the REST URL address for calendar</value>
         /// <userdoc>This is the URL to the server that is used to read user calendar</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
-        [ReportingLayout(label: "Calendar Server Address", sectionName: "Source Platform Server Settings", orderOfAppearance: 54, hasLongValue: false)]
+        [ReportingLayout("Calendar Server Address", "Source Platform Server Settings", 54)]
         public string OracleCommunicationsCalendarEndpoint { get => cgm; set => cgm = value; }
 
         /// <value>The User name that should be used to connect to the server for contact management</value>
         /// <userdoc>This is the user used to read all calendar items.  Failure to have rights will result in the migration not reading email, calendar, and source data.</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
-        [ReportingLayout(label: "Calendar server User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 57, hasLongValue: false)]
+        [ReportingLayout("Calendar server User Name", "Source Platform Server Settings", 57)]
         public string OracleCommunicationsCalendarUsername { get => cgn; set => cgn = value; }
 
         /// <value>Gets or sets the Authentication password used for Oracle Communications calendar rights</value>
@@ -436,7 +436,7 @@ namespace mireza.Migration.Core
 
         /// <value> Set of user name exclusions where appointment services may not be available due to revocation of service</value>
         [OracleCommunicationsSetting]
-        [ReportingLayout(label: "Calendar Exclusions", sectionName: "Source Platform Server Settings", orderOfAppearance: 57, hasLongValue: false)]
+        [ReportingLayout("Calendar Exclusions", "Source Platform Server Settings", 57)]
         public List<string> OracleCommunicationsCalendarExclusions { get => cgp; set => cgp = value; }
         #endregion
 
@@ -445,37 +445,37 @@ namespace mireza.Migration.Core
         /// <value>Identify the export address of your server</value>
         /// <userdoc>This is typical the http or https address of your export server.  Do not enter a URL that your admin portal uses.</userdoc>
         [ZimbraSetting(Sanitize = true)]
-        [ReportingLayout(label: "Server Address", sectionName: "Source Platform Server Settings", orderOfAppearance: 47, hasLongValue: false)]
+        [ReportingLayout("Server Address", "Source Platform Server Settings", 47)]
         public string ZimbraServerAddress { get => cgq; set => cgq = value; }
 
         /// <value>Identify the export protocol that should be used when connecting to your server</value>
         /// <userdoc>This is typical the same protocol you use to access your source admin portal</userdoc>
         [ZimbraSetting]
-        [ReportingLayout(label: "REST Connection Protocol", sectionName: "Source Platform Server Settings", orderOfAppearance: 48, hasLongValue: false)]
+        [ReportingLayout("REST Connection Protocol", "Source Platform Server Settings", 48)]
         public ConnectionProtocol ZimbraConnectionProtocol { get => cgr; set => cgr = value; }
 
         /// <value>Identify the export protocol that should be used when connecting to your server SOAP interface</value>
         /// <userdoc>This is typical the same protocol you use to access your source admin portal</userdoc>
         [ZimbraSetting]
-        [ReportingLayout(label: "SOAP Connection Protocol", sectionName: "Source Platform Server Settings", orderOfAppearance: 48, hasLongValue: false)]
+        [ReportingLayout("SOAP Connection Protocol", "Source Platform Server Settings", 48)]
         public ConnectionProtocol ZimbraSoapConnectionProtocol { get => cgs; set => cgs = value; }
 
         /// <value>Identify the export port of your server</value>
         /// <userdoc>This is typical the same port you use to access your source admin portal</userdoc>
         [ZimbraSetting]
-        [ReportingLayout(label: "SOAP Port", sectionName: "Source Platform Server Settings", orderOfAppearance: 49, hasLongValue: false)]
+        [ReportingLayout("SOAP Port", "Source Platform Server Settings", 49)]
         public int ZimbraSOAPPort { get => cgt; set => cgt = value; }
 
         /// <value>Identify the export port of your server</value>
         /// <userdoc>This is typical the same port you use to access your source admin portal</userdoc>
         [ZimbraSetting]
-        [ReportingLayout(label: "REST Port", sectionName: "Source Platform Server Settings", orderOfAppearance: 50, hasLongValue: false)]
+        [ReportingLayout("REST Port", "Source Platform Server Settings", 50)]
         public int ZimbraRESTPort { get => cgu; set => cgu = value; }
 
         /// <value>The Administrator name that should be used to connect to the server</value>
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
         [ZimbraSetting(Sanitize = true)]
-        [ReportingLayout(label: "Admin User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 51, hasLongValue: false)]
+        [ReportingLayout("Admin User Name", "Source Platform Server Settings", 51)]
         public string ZimbraAdminName { get => cgv; set => cgv = value; }
 
         /// <value>The Administrator password used to login into the admin name specified for export</value>
@@ -489,13 +489,13 @@ namespace mireza.Migration.Core
         /// though it is declared first.
         /// </summary>
         [ZimbraSetting]
-        [ReportingLayout(label: "Domain", sectionName: "Source Platform Server Settings", orderOfAppearance: 53, hasLongValue: false)]
+        [ReportingLayout("Domain", "Source Platform Server Settings", 53)]
         public string ZimbraDomain { get => cgy; set => cgy = value; }
 
         /// <value>The Impersonation Email address identifying the email address to test the impersonation rights</value>
         /// <userdoc>The Impersonation Email address identifying the email address to test the impersonation rights</userdoc>
         [ZimbraSetting(Sanitize = true)]
-        [ReportingLayout(label: "Test Email Address", sectionName: "Source Platform Server Settings", orderOfAppearance: 52, hasLongValue: false)]
+        [ReportingLayout("Test Email Address", "Source Platform Server Settings", 52)]
         public string ZimbraTestUserName { get => cgx; set => cgx = value; }
         #endregion
 
@@ -506,7 +506,7 @@ namespace mireza.Migration.Core
         /// <value>Gets or sets timeout for the export Dropbox service requests</value>
         /// <userdoc>This is the maximum number of seconds before the Dropbox service request is considered to have failed due to connectivity issues or the request being too big.</userdoc>
         [DropboxExportSetting]
-        [ReportingLayout(label: "Timeout", sectionName: "Source Platform Server Settings", orderOfAppearance: 66, hasLongValue: false)]
+        [ReportingLayout("Timeout", "Source Platform Server Settings", 66)]
         public int DropboxTimeoutExport { get => cgz; set => cgz = value; }
 
         /// <value>Gets or sets a team member file access token</value>
@@ -535,7 +535,7 @@ namespace mireza.Migration.Core
         /// <userdoc><para>This is the email address to establish rights to the Dropbox Team level.</para>
         /// <para>Although this is typically the admin account the tester uses, if an email address is specified, this email address is used.</para></userdoc>
         [DropboxExportSetting]
-        [ReportingLayout(label: "Admin Email", sectionName: "Source Platform Server Settings", orderOfAppearance: 64, hasLongValue: false)]
+        [ReportingLayout("Admin Email", "Source Platform Server Settings", 64)]
         public string DropboxAdminEmailExport { get => chc; set => chc = value; }
 
         /// <value>Gets or sets retry count for the export Dropbox service requests</value>
@@ -543,33 +543,33 @@ namespace mireza.Migration.Core
         /// <para>This is the number of times the app will attempt to connect and execute a request against the target service.</para>
         /// </userdoc>
         [DropboxExportSetting]
-        [ReportingLayout(label: "Retry Count", sectionName: "Source Platform Server Settings", orderOfAppearance: 65, hasLongValue: false)]
+        [ReportingLayout("Retry Count", "Source Platform Server Settings", 65)]
         public int DropboxRetryCountExport { get => chd; set => chd = value; }
 
         /// <value>Gets the test user name</value>
         /// <userdoc><para>This is the email address used to test export Dropbox service connectivity and rights.</para>
         /// <para>For Dropbox Teams, this is used to test export files and folders.</para></userdoc>
         [DropboxExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "Test User Name", sectionName: "Source Platform Server Settings", orderOfAppearance: 64, hasLongValue: false)]
+        [ReportingLayout("Test User Name", "Source Platform Server Settings", 64)]
         public string DropboxTestUserNameExport { get => che; set => che = value; }
 
         /// <value>Gets the test user name</value>
         /// <userdoc><para>This is the email address used to export Dropbox team folders.</para>
         /// <para>Team folders are not associated with a user.  This field should be populated with the email address of the assigned principal - otherwise where no user owns the team folder you can use the admin email name.</para></userdoc>
         [DropboxExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "Team Folders Owner", sectionName: "Source Platform Server Settings", orderOfAppearance: 65, hasLongValue: false)]
+        [ReportingLayout("Team Folders Owner", "Source Platform Server Settings", 65)]
         public string DropboxTeamFolderOwnerExport { get => chf; set => chf = value; }
 
         /// <value>Gets or sets the maximum results per request</value>
         /// <userdoc><para>This is the maximum number of files, folders, or belonging users per request</para></userdoc>
 		[MigrationReadiness("Settings_DropboxMaximumResultsPerRequestExport", "Settings_Prefix_Document")]
         [DropboxExportSetting]
-        [ReportingLayout(label: "Maximum Results Per Request", sectionName: "Source Platform Server Settings", orderOfAppearance: 65, hasLongValue: false)]
+        [ReportingLayout("Maximum Results Per Request", "Source Platform Server Settings", 65)]
         public int DropboxMaximumResultsPerRequestExport { get => chg; set => chg = value; }
 
         /// <value>Gets or sets the SharePoint domain name where root site collections will be created</value>
         [DropboxImportSetting]
-        [ReportingLayout(label: "Domain", sectionName: "Destination Platform Migration Settings", orderOfAppearance: 64, hasLongValue: false)]
+        [ReportingLayout("Domain", "Destination Platform Migration Settings", 64)]
         public string DropboxDomain { get => chh; set => chh = value; }
         #endregion
 
@@ -578,7 +578,7 @@ namespace mireza.Migration.Core
         /// <value>Gets or sets user developer client ID</value>
         /// <userdoc>This is the Box issued client ID used to call the Box export API.</userdoc>
         [BoxExportSetting]
-        [ReportingLayout(label: "Client Id", sectionName: "Source Platform Server Settings", orderOfAppearance: 67, hasLongValue: false)]
+        [ReportingLayout("Client Id", "Source Platform Server Settings", 67)]
         public string BoxClientIdExport { get => bzn; set => bzn = value; }
 
         /// <value>Gets or sets user developer client secret</value>
@@ -590,7 +590,7 @@ namespace mireza.Migration.Core
         /// <value>Gets or sets the admin email address</value>
         /// <userdoc><para>This is the email address of the admin.  This is used store export with an admin grant after they sign into the solution for export purposes.</para></userdoc>
         [BoxExportSetting(Sanitize = true)]
-        [ReportingLayout(label: "Admin Email", sectionName: "Source Platform Server Settings", orderOfAppearance: 69, hasLongValue: false)]
+        [ReportingLayout("Admin Email", "Source Platform Server Settings", 69)]
         public string BoxAdminEmailExport { get => chj; set => chj = value; }
         #endregion
     }

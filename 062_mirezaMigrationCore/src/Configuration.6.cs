@@ -302,7 +302,7 @@ public partial class Configuration
     /// GoogleCloudStorageCompressObjectsImport is also true. Any other import platform always
     /// yields false, so a new storage platform needs its own arm here before its flag takes effect.
     /// </summary>
-    public bool CloudStorageCompressItems => bzg switch
+    public bool CloudStorageCompressItems => MigrationPlatformImport switch
     {
         MigrationPlatformImport.AzureStorage => AzureStorageCompressObjectsImport,
         MigrationPlatformImport.GoogleCloudStorage => GoogleCloudStorageCompressObjectsImport,

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using mireza.Common;
+using MigrationReadiness = mireza.Common.MigrationReadiness;
 using Newtonsoft.Json;
 
 namespace mireza.Migration.Core

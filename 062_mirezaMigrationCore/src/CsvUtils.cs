@@ -26,7 +26,7 @@ namespace mireza.Migration.Core
                 MissingFieldFound = null,
                 HeaderValidated = null
             };
-            using (var reader = new CsvReader(new StreamReader(Pri.LongPath.File.OpenRead(location)), csvConfiguration, false))
+            using (var reader = new CsvReader(new StreamReader(System.IO.File.OpenRead(location)), csvConfiguration, false))
             {
                 result = reader.GetRecords<UserConfiguration>().ToList();
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using mireza.Common;
 using mireza.Migration.Core.InternalObjects;
-using mireza.Migration.Core.InternalObjects.FileShareMigration;
 using mireza.Migration.Core.InternalObjects.MailboxRules;
 using mireza.Migration.Core.InternalObjects.TeamPlanner;
 

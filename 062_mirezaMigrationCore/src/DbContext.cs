@@ -40,7 +40,7 @@ namespace mireza.Migration.Core {
         /// path.
         /// </summary>
         private static readonly HashSet<Type> domainDatabaseTypes;
-        private readonly gk connectionSettings;
+        private readonly DbContextSettings connectionSettings;
         private readonly bool useSqlite;
         private readonly Type entityType;
         private readonly bool ignoreCase;
@@ -290,20 +290,20 @@ namespace mireza.Migration.Core {
             // SQLite is chosen whenever bpt() returns false, whatever the type. When bpt() returns
             // true, only the types in sqliteTypes stay on SQLite, and forceSqlServer sends even
             // those to SQL Server.
-            useSqlite = !connectionSettings.bpt() || IsSqliteType(type, forceSqlServer);
+            useSqlite = !connectionSettings.GetUseHybridDb() || IsSqliteType(type, forceSqlServer);
             databaseName = parameters.DatabaseName;
             domainDatabase = parameters.DomainDatabase;
             // This must run after useSqlite is assigned, because UsesDomainDatabase reads that
             // field. Calling it earlier would see false, and domain types could be routed to the
             // domain database even when they end up in SQLite.
-            connectionSettings.bpw(UsesDomainDatabase(type) ? domainDatabase : databaseName);
+            connectionSettings.SetDatabaseName(UsesDomainDatabase(type) ? domainDatabase : databaseName);
             folderContext = parameters.FolderContext;
 
             // The key combines the type name, the user id as passed (before sanitising, with a
             // fallback text for null), inheritedMembers, bpv(), the SQLite choice and
             // forceSqlServer. Two contexts share a key only when all of these match, so a new
             // setting that changes the target store should be added here too.
-            SetDbKey(string.Format(fn.bmx(-1720731368), type.Name, userId ?? fn.bmx(-1720745420), inheritedMembers, connectionSettings.bpv(), useSqlite, forceSqlServer));
+            SetDbKey(string.Format(StringDecoder.alt(-1720731368), type.Name, userId ?? StringDecoder.alt(-1720745420), inheritedMembers, connectionSettings.GetDatabaseName(), useSqlite, forceSqlServer));
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace mireza.Migration.Core {
         /// context uses SQLite.
         /// </summary>
         public string ConnectionString {
-            get { return connectionSettings.bpx(); }
+            get { return connectionSettings.GetConnectionString(); }
         }
 
         /// <summary>
@@ -360,14 +360,14 @@ namespace mireza.Migration.Core {
         /// uses databaseName.
         /// </summary>
         private bool UsesDomainDatabase(Type type) {
-            return connectionSettings.bpt() && !useSqlite && domainDatabaseTypes.Contains(type);
+            return connectionSettings.GetUseHybridDb() && !useSqlite && domainDatabaseTypes.Contains(type);
         }
 
         private void InitializeDbAccess() {
             if (useSqlite) {
                 // A SQLite context gets its file from the location of entityType, not from
                 // databaseName or domainDatabase.
-                dbAccess = new DbAccess(CmtDbType.SQLite, GetSqliteConnectionString(), connectionSettings.bpv(), entityType, inheritedMembers, ignoreCase);
+                dbAccess = new DbAccess(CmtDbType.SQLite, GetSqliteConnectionString(), connectionSettings.GetDatabaseName(), entityType, inheritedMembers, ignoreCase);
                 return;
             }
 
@@ -379,13 +379,13 @@ namespace mireza.Migration.Core {
             // Each call builds a new saver, so savers from earlier calls are not reused or merged.
             schemaSaver = new HybridDbSchemaSaver();
             if (useSqlite) {
-                schemaSaver.Add(new DbSchemaSaver<SQLiteConnection, SQLiteCommand>(GetSqliteConnectionString(), connectionSettings.bpv(), folderContext));
+                schemaSaver.Add(new DbSchemaSaver<SQLiteConnection, SQLiteCommand>(GetSqliteConnectionString(), connectionSettings.GetDatabaseName(), folderContext));
             }
 
             // The SQL Server schema savers are added whenever bqd() returns true, even if this
             // context uses SQLite. One saver can therefore carry both a SQLite target and two SQL
             // Server targets.
-            if (connectionSettings.bqd())
+            if (connectionSettings.IsHybrid())
                 InitializeSqlServer(false, true);
         }
 
@@ -398,12 +398,12 @@ namespace mireza.Migration.Core {
                 // Schema is written to both the main database and the domain database on the same
                 // connection string, so that tables exist whichever of the two a type is routed
                 // to.
-                schemaSaver.Add(new DbSchemaSaver<System.Data.SqlClient.SqlConnection, System.Data.SqlClient.SqlCommand>(connectionSettings.bpx(), databaseName, folderContext));
-                schemaSaver.Add(new DbSchemaSaver<System.Data.SqlClient.SqlConnection, System.Data.SqlClient.SqlCommand>(connectionSettings.bpx(), domainDatabase, folderContext));
+                schemaSaver.Add(new DbSchemaSaver<System.Data.SqlClient.SqlConnection, System.Data.SqlClient.SqlCommand>(connectionSettings.GetConnectionString(), databaseName, folderContext));
+                schemaSaver.Add(new DbSchemaSaver<System.Data.SqlClient.SqlConnection, System.Data.SqlClient.SqlCommand>(connectionSettings.GetConnectionString(), domainDatabase, folderContext));
             }
 
             // With createDbAccess false, the field is set to null, not left as it was.
-            dbAccess = createDbAccess ? new DbAccess(CmtDbType.SqlServer, connectionSettings.bpx(), connectionSettings.bpv(), entityType, inheritedMembers, ignoreCase) : null;
+            dbAccess = createDbAccess ? new DbAccess(CmtDbType.SqlServer, connectionSettings.GetConnectionString(), connectionSettings.GetDatabaseName(), entityType, inheritedMembers, ignoreCase) : null;
         }
 
         /// <summary>
@@ -433,60 +433,60 @@ namespace mireza.Migration.Core {
 
             switch (GetLocation(entityType)) {
                 case DbContextLocation.Statistics:
-                    return folderContext.Database.GetStatisticsConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetStatisticsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.SystemAddressBook:
-                    return folderContext.Database.GetSystemAddressBookConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetSystemAddressBookConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.AuthCache:
-                    return folderContext.Database.GetAuthCacheConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetAuthCacheConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.Results:
-                    return folderContext.Database.GetResultsConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetResultsConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.DocumentMapping:
-                    return folderContext.Database.GetFolderMappingsConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetFolderMappingsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.History:
-                    return folderContext.Database.GetHistoryConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetHistoryConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.PersistentHistory:
-                    return folderContext.Database.GetPersistentHistoryConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetPersistentHistoryConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.FileData:
-                    return folderContext.Database.GetFileDataConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetFileDataConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.DocumentRecord:
-                    return folderContext.Database.GetDocumentRecordConnectionString(connectionSettings.bpv(), userId, false);
+                    return folderContext.Database.GetDocumentRecordConnectionString(connectionSettings.GetDatabaseName(), userId, false);
                 case DbContextLocation.DocumentRecordPersistent:
-                    return folderContext.Database.GetDocumentRecordConnectionString(connectionSettings.bpv(), userId, true);
+                    return folderContext.Database.GetDocumentRecordConnectionString(connectionSettings.GetDatabaseName(), userId, true);
                 case DbContextLocation.CentralisedObject:
-                    return folderContext.Database.GetCentralisedObjectConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetCentralisedObjectConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.FailedResultsCache:
-                    return folderContext.Database.GetItemResultFailureConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetItemResultFailureConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.FailedItemRetry:
-                    return folderContext.Database.GetFailedItemRetryConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetFailedItemRetryConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.HistoryCache:
-                    return folderContext.Database.GetHistoryCacheConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetHistoryCacheConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.SecureData:
-                    return folderContext.Database.GetDataConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetDataConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.SecureCacheData:
-                    return folderContext.Database.GetDataCacheConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetDataCacheConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.EnvironmentScan:
-                    return folderContext.Database.GetEnvironmentScanConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetEnvironmentScanConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanFileStatistics:
-                    return folderContext.Database.GetEnvironmentScanFileStatisticsConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetEnvironmentScanFileStatisticsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanUniqueFileStatistics:
-                    return folderContext.Database.GetEnvironmentScanUniqueFileStatisticsConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetEnvironmentScanUniqueFileStatisticsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanUniqumeltaLiaStatistics:
-                    return folderContext.Database.GetEnvironmentScanUniqumeltaLiaStatisticsConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetEnvironmentScanUniqumeltaLiaStatisticsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanFileCustomData:
-                    return folderContext.Database.GetEnvironmentScanFileCustomDataConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetEnvironmentScanFileCustomDataConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanEmailStatistics:
-                    return folderContext.Database.GetEnvironmentScanEmailConnectionString(connectionSettings.bpv());
+                    return folderContext.Database.GetEnvironmentScanEmailConnectionString(connectionSettings.GetDatabaseName());
                 // The central locations pass bqb() rather than bpv() as the first argument, unlike
                 // every other case.
                 case DbContextLocation.CentralHistory:
-                    return folderContext.Database.GetCentralHistoryConnectionString(connectionSettings.bqb(), userId);
+                    return folderContext.Database.GetCentralHistoryConnectionString(connectionSettings.GetDomainDatabase(), userId);
                 case DbContextLocation.DictionaryCache:
-                    return folderContext.Database.GetDictionaryCacheConnectionString(connectionSettings.bpv(), userId);
+                    return folderContext.Database.GetDictionaryCacheConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.CentralFailedItems:
                     // This case also passes bpv() as a third argument after the user id.
-                    return folderContext.Database.GetCentralFailedItemsConnectionString(connectionSettings.bqb(), userId, connectionSettings.bpv());
+                    return folderContext.Database.GetCentralFailedItemsConnectionString(connectionSettings.GetDomainDatabase(), userId, connectionSettings.GetDatabaseName());
                 case DbContextLocation.DomainDictionaryCache:
-                    return folderContext.Database.GetDomainDictionaryCacheConnectionString(connectionSettings.bqb(), userId);
+                    return folderContext.Database.GetDomainDictionaryCacheConnectionString(connectionSettings.GetDomainDatabase(), userId);
                 // This is reached only for a DbContextLocation value that has no case above.
                 // Adding a value to that enum without a case here makes SQLite connection building
                 // throw.

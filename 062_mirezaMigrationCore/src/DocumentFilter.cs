@@ -14,7 +14,7 @@ namespace mireza.Migration.Core
     /// </summary>
     public class DocumentFilter
 	{
-        private static readonly Logger logger = LogManager.GetLogger(fn.bmx(-1720731193));
+        private static readonly Logger logger = LogManager.GetLogger(StringDecoder.alt(-1720731193));
 
         /// <summary>
         /// Rules run in order (date, excluded types, allowed types, include patterns, exclude
@@ -32,7 +32,7 @@ namespace mireza.Migration.Core
                 // the date range.
                 if (date != DateTimeUtility.EpochTime && (date < configuration.DocumentsFromDate || date > configuration.DocumentsToDate))
                 {
-                    logger.Warn(fn.bmx(-1720731204), document.MessageId, document.Title, date, configuration.DocumentsFromDate, configuration.DocumentsToDate, configuration.DocumentFilterDate);
+                    logger.Warn(StringDecoder.alt(-1720731204), document.MessageId, document.Title, date, configuration.DocumentsFromDate, configuration.DocumentsToDate, configuration.DocumentFilterDate);
                     return false;
                 }
                 if (!string.IsNullOrEmpty(document.Extension) || !string.IsNullOrEmpty(document.MimeType))
@@ -40,20 +40,20 @@ namespace mireza.Migration.Core
                     string text;
                     // The extension is prefixed before lookup, so list entries must use that same
                     // prefixed form. An empty extension never matches an extension entry.
-                    text = ((!string.IsNullOrEmpty(document.Extension)) ? fn.bmx(-1720744736) + document.Extension : string.Empty);
+                    text = ((!string.IsNullOrEmpty(document.Extension)) ? StringDecoder.alt(-1720744736) + document.Extension : string.Empty);
                     string mimeType = document.MimeType;
                     // Exclusion is checked before inclusion, so a type on both lists is rejected.
                     if (configuration.DocumentsFolderExtensionsExclude.Count > 0 && (configuration.DocumentsFolderExtensionsExclude.Contains(text) || configuration.DocumentsFolderExtensionsExclude.Contains(mimeType)))
                     {
-                        logger.Warn(fn.bmx(-1720731575), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensionsExclude));
+                        logger.Warn(StringDecoder.alt(-1720731575), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensionsExclude));
                         return false;
                     }
                     // The allowed list must contain the mime type, the prefixed extension or the
                     // wildcard entry. When both extension and mime type are empty, this block is
                     // skipped and the document passes.
-                    if (!configuration.DocumentsFolderExtensions.Contains(mimeType) && !configuration.DocumentsFolderExtensions.Contains(text) && !configuration.DocumentsFolderExtensions.Contains(fn.bmx(-1720741463)))
+                    if (!configuration.DocumentsFolderExtensions.Contains(mimeType) && !configuration.DocumentsFolderExtensions.Contains(text) && !configuration.DocumentsFolderExtensions.Contains(StringDecoder.alt(-1720741463)))
                     {
-                        logger.Warn(fn.bmx(-1720731443), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensions));
+                        logger.Warn(StringDecoder.alt(-1720731443), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensions));
                         return false;
                     }
                 }
@@ -63,7 +63,7 @@ namespace mireza.Migration.Core
                     // Empty patterns are dropped. If no patterns remain, or the wildcard entry is
                     // present, every title passes the include step.
                     List<string> list = configuration.DocumentNameIncludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
-                    if (list.AnyItems() && !list.Contains(fn.bmx(-1720741463)))
+                    if (list.AnyItems() && !list.Contains(StringDecoder.alt(-1720741463)))
                     {
                         bool flag = false;
                         foreach (string item in list)
@@ -80,7 +80,7 @@ namespace mireza.Migration.Core
                         }
                         if (!flag)
                         {
-                            logger.Warn(fn.bmx(-1720730830), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameIncludePatterns));
+                            logger.Warn(StringDecoder.alt(-1720730830), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameIncludePatterns));
                             return false;
                         }
                     }
@@ -94,7 +94,7 @@ namespace mireza.Migration.Core
                             WildcardRegex wildcardRegex2 = new WildcardRegex(item2, RegexOptions.None);
                             if (wildcardRegex2.IsMatch(title))
                             {
-                                logger.Warn(fn.bmx(-1720730682), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameExcludePatterns));
+                                logger.Warn(StringDecoder.alt(-1720730682), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameExcludePatterns));
                                 return false;
                             }
                         }
@@ -104,7 +104,7 @@ namespace mireza.Migration.Core
                 {
                     // A pattern that fails to compile or match is logged, and the document is then
                     // accepted, not rejected.
-                    logger.Warn(ex, fn.bmx(-1720731026), document.Title);
+                    logger.Warn(ex, StringDecoder.alt(-1720731026), document.Title);
                 }
             }
             return true;
@@ -123,12 +123,12 @@ namespace mireza.Migration.Core
         /// </summary>
         public static DocumentFilterModel GetDocumentToFilter(string messageId, string userImportName, bool isFolder, string itemName, DateTime? createdDate, DateTime? lastModifiedDate, string definedMimeType = null)
         {
-            logger.Trace(fn.bmx(-1720731109), messageId, itemName);
+            logger.Trace(StringDecoder.alt(-1720731109), messageId, itemName);
             string text = !isFolder ? StringUtil.GetExtensionSafe(itemName) : string.Empty;
             string text2 = !isFolder ? StringUtil.GetMimeTypeFromExtension(text) : string.Empty;
             // A caller-supplied mime type replaces the derived one only when the lookup returned
             // that specific fallback value.
-            if (text2.Equals(fn.bmx(-1720730101)) && !string.IsNullOrEmpty(definedMimeType))
+            if (text2.Equals(StringDecoder.alt(-1720730101)) && !string.IsNullOrEmpty(definedMimeType))
             {
                 text2 = definedMimeType;
             }

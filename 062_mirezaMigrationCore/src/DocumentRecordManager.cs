@@ -22,7 +22,7 @@ namespace mireza.Migration.Core
         /// </summary>
         private static int consecutiveFailures;
 
-        private static readonly Logger logger = LogManager.GetLogger(fn.bmx(-1720730931));
+        private static readonly Logger logger = LogManager.GetLogger(StringDecoder.alt(-1720730931));
         private static readonly object syncRoot = new object();
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace mireza.Migration.Core
         {
             if (configuration.RecordDocumentIds)
             {
-                logger.Debug(fn.bmx(-1720730975), typeof(InternalDocumentRecord));
+                logger.Debug(StringDecoder.alt(-1720730975), typeof(InternalDocumentRecord));
                 var dbaccess = DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), true, true, false);
                 dbaccess.CheckSchema();
             }
@@ -54,7 +54,7 @@ namespace mireza.Migration.Core
         }
         static string GetLockObjectId(Configuration o, string user)
         {
-            return fn.bmx(-1720731008) + o.ApplicationName + user;
+            return StringDecoder.alt(-1720731008) + o.ApplicationName + user;
         }
         public static void SendDocumentRecords(Configuration configuration, IEnumerable<string> userIds, bool final = false)
         {
@@ -92,7 +92,7 @@ namespace mireza.Migration.Core
 
                     if (pendingRecords.Count > 0)
                     {
-                        logger.Debug(fn.bmx(-1720738150), pendingRecords.Count);
+                        logger.Debug(StringDecoder.alt(-1720738150), pendingRecords.Count);
                         list.AddRange(pendingRecords);
                     }
 
@@ -100,7 +100,7 @@ namespace mireza.Migration.Core
                     {
                         
                         var insertdictionary = list.Select(o => (Dictionary<string, object>)o.AsDictionary()).ToList();
-                        IDbAccess dbAccess2 = DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), fn.bmx(-1720745420), true, true, false);
+                        IDbAccess dbAccess2 = DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), StringDecoder.alt(-1720745420), true, true, false);
                         dbAccess2.BulkInsert(insertdictionary);
                     }
 
@@ -118,11 +118,11 @@ namespace mireza.Migration.Core
                                 // the cache file open and block the delete.
                                 DatabaseCreator.SQLiteClearAllPools();
                                 File.Delete(item);
-                                logger.Warn(fn.bmx(-1720732312), item);
+                                logger.Warn(StringDecoder.alt(-1720732312), item);
                             }
                             catch (Exception ex2)
                             {
-                                logger.Warn(fn.bmx(-1720732370), item, ex2.Message);
+                                logger.Warn(StringDecoder.alt(-1720732370), item, ex2.Message);
                             }
                         }
                     }
@@ -138,7 +138,7 @@ namespace mireza.Migration.Core
                     // The whole batch, including earlier pending records, is kept for the next
                     // call. Only the final call rethrows; earlier calls swallow the error.
                     pendingRecords.AddRange(list);
-                    logger.Warn(fn.bmx(-1720732196), list.Count, ex3.Message);
+                    logger.Warn(StringDecoder.alt(-1720732196), list.Count, ex3.Message);
                     if (final)
                     {
                         throw;

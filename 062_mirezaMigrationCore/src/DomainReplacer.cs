@@ -25,7 +25,7 @@ namespace mireza.Migration.Core
         public static HashSet<string> SourceDomains { get => sourceDomains; set => sourceDomains = value; }
         public static HashSet<string> SourceEmailAddresses { get => sourceEmailAddresses; set => sourceEmailAddresses = value; }
 
-        static readonly Logger logger = LogManager.GetLogger(fn.bmx(-1720732605));
+        static readonly Logger logger = LogManager.GetLogger(StringDecoder.alt(-1720732605));
 		static readonly object syncRoot = new object();
 
 		/// <summary>
@@ -61,12 +61,12 @@ namespace mireza.Migration.Core
 				try
 				{
 					domainReplacementsTable = mireza.Common.CsvHelper.ParseNameValueFileDictionary(configuration.DomainReplacementsFile, true);
-					logger.Debug((fn.bmx(-1720732616)), domainReplacementsTable.Count, configuration.DomainReplacementsFile);
+					logger.Debug((StringDecoder.alt(-1720732616)), domainReplacementsTable.Count, configuration.DomainReplacementsFile);
 					return domainReplacementsTable;
 				}
 				catch (Exception ex)
 				{
-					throw new Exception((string.Format(fn.bmx(-1720732463), ex.Message)));
+					throw new Exception((string.Format(StringDecoder.alt(-1720732463), ex.Message)));
 				}
 			}
 		}
@@ -82,7 +82,7 @@ namespace mireza.Migration.Core
 					string originalAddress = address;
 					if (GoogleAddressUtil.TryStripTestDomain(ref address))
 					{
-						logger.Debug(fn.bmx(-1720732507), originalAddress, address);
+						logger.Debug(StringDecoder.alt(-1720732507), originalAddress, address);
 					}
 				}
 			}
@@ -192,20 +192,20 @@ namespace mireza.Migration.Core
 		static void ApplyAclScope(string original, ref string address, ref AclItem aclItem)
 		{
 			address = original;
-			aclItem.Scope = fn.bmx(-1720744223);
+			aclItem.Scope = StringDecoder.alt(-1720744223);
 			int num = address.IndexOf(':');
 			if (num != -1)
 			{
 				address = original.Substring(0, num);
 				string groupScopeType = original.Substring(num + 1);
-				if (fn.bmx(-1720744337).Equals(groupScopeType) || fn.bmx(-1720744223).Equals(groupScopeType))
+				if (StringDecoder.alt(-1720744337).Equals(groupScopeType) || StringDecoder.alt(-1720744223).Equals(groupScopeType))
 				{
 					aclItem.WithLink = false;
 					aclItem.Scope = groupScopeType;
 					return;
 				}
 
-				if (fn.bmx(-1720744411).Equals(groupScopeType))
+				if (StringDecoder.alt(-1720744411).Equals(groupScopeType))
 				{
 					aclItem.Scope = groupScopeType;
 					return;
@@ -270,7 +270,7 @@ namespace mireza.Migration.Core
 				}
 				catch (Exception ex)
 				{
-					throw new Exception((string.Format(fn.bmx(-1720731831), ex.Message)));
+					throw new Exception((string.Format(StringDecoder.alt(-1720731831), ex.Message)));
 				}
 			}
 		}

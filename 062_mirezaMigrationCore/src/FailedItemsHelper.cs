@@ -7,8 +7,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using File = Pri.LongPath.File;
-using Path = Pri.LongPath.Path;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace mireza.Migration.Core
 {

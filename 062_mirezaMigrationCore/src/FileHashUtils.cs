@@ -1,5 +1,4 @@
 using mireza.Common;
-using mireza.Migration.Core.Constants;
 
 namespace mireza.Migration.Core
 {

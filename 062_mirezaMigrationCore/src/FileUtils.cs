@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Directory = Pri.LongPath.Directory;
-using File = Pri.LongPath.File;
-using FileInfo = Pri.LongPath.FileInfo;
-using Path = Pri.LongPath.Path;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
+using FileInfo = System.IO.FileInfo;
+using Path = System.IO.Path;
 
 namespace mireza.Migration.Core
 {
@@ -70,7 +70,7 @@ namespace mireza.Migration.Core
         public static void DeleteFilesWithPattern(string staticFolder, string pattern)
         {
             // Searches only the top-level folder.
-            var tempfiles = Pri.LongPath.Directory.GetFiles(staticFolder, pattern);
+            var tempfiles = System.IO.Directory.GetFiles(staticFolder, pattern);
             foreach (var f in tempfiles)
             {
                 if (File.Exists(f))

@@ -5,8 +5,8 @@ using Pri.LongPath;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Directory = Pri.LongPath.Directory;
-using Path = Pri.LongPath.Path;
+using Directory = System.IO.Directory;
+using Path = System.IO.Path;
 namespace mireza.Migration.Core
 {
     public class FolderUtils

@@ -9,7 +9,6 @@ using mireza.Common.DI;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Interfaces;
-using mireza.Migration.Core.Model.Messages;
 using NLog;
 
 namespace mireza.Migration.Core

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using mireza.Common;
 using JetBrains.Annotations;
 using Microsoft.Extensions.Logging;
 

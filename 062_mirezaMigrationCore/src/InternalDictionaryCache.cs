@@ -20,7 +20,7 @@ namespace mireza.Migration.Core
 
         private Dictionary<string, string> _items = new Dictionary<string, string>();
 
-        [LongText(appendStackTrace: true)]
+        [LongText(longText: true)]
         public Dictionary<string, string> Items { get { return _items; } set { _items = value; } }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace mireza.Migration.Core
         /// <summary>
         /// The primary-key attribute is marked as not a unique element.
         /// </summary>
-        [PrimaryKey(isUniqueElement: false)]
+        [PrimaryKey(true, ignoreDuplicates: false)]
         public override string Id
         {
             get { return _id; }

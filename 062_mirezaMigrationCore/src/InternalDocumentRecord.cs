@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using mireza.Common.Memory;
 
 namespace mireza.Migration.Core
 {

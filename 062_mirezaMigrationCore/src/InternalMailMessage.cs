@@ -1,6 +1,5 @@
 using Chilkat;
 using mireza.Common;
-using mireza.Common.Utils;
 using mireza.Migration.Core.MaaS.Database;
 using NLog;
 using System;
@@ -16,7 +15,7 @@ namespace mireza.Migration.Core
     /// </summary>
     public class InternalMailMessage : IInternalMailMessage, IDisposable, IPersistable, IFailedItemRetry, ICloudStorageMailMetadata
     {
-        private static readonly Logger logger = LogManager.GetLogger(Strings.Get(2944));
+        private static readonly Logger logger = LogManager.GetLogger(StringLookup.Get(2944));
 
         private IDbAccess dataAccess;
 
@@ -48,7 +47,7 @@ namespace mireza.Migration.Core
         /// Typically in the format "123456789.123456.1234567890@host.example"
         /// </summary>
         [LongText(true)]
-        public string MessageId { get => GetHeaderField(Strings.Get(2945));set => AddHeaderField(Strings.Get(2945), value); }
+        public string MessageId { get => GetHeaderField(StringLookup.Get(2945));set => AddHeaderField(StringLookup.Get(2945), value); }
 
         /// <summary>
         /// Exceptions encountered during processing.
@@ -554,7 +553,7 @@ namespace mireza.Migration.Core
             if (!string.IsNullOrEmpty(label))
             {
                 // remove system label from gw client
-                string l = label.Replace(Strings.Get(2947), string.Empty);
+                string l = label.Replace(StringLookup.Get(2947), string.Empty);
 
                 // add if it does not exist
                 if (!Labels.Contains(l))
@@ -746,7 +745,7 @@ namespace mireza.Migration.Core
                 // only be disposed.
                 email.Dispose();
 
-                throw new NonRetryableException(Strings.Get(2948), ex0);
+                throw new NonRetryableException(StringLookup.Get(2948), ex0);
             }
         }
 
@@ -763,7 +762,7 @@ namespace mireza.Migration.Core
                 // used again.
                 email.Dispose();
 
-                throw new NonRetryableException(Strings.Get(2948), ex0);
+                throw new NonRetryableException(StringLookup.Get(2948), ex0);
             }
         }
 
@@ -862,7 +861,7 @@ namespace mireza.Migration.Core
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(ex, Strings.Get(2950), Id);
+                    logger.Error(ex, StringLookup.Get(2950), Id);
                 }
             }
         }
@@ -897,7 +896,7 @@ namespace mireza.Migration.Core
             InitializeDataAccessLayer();
 
             // update label
-            object currentLabelObj = dataAccess.LoadSingleValue(Strings.Get(2951), this);
+            object currentLabelObj = dataAccess.LoadSingleValue(StringLookup.Get(2951), this);
 
             string labelStr;
 
@@ -914,28 +913,28 @@ namespace mireza.Migration.Core
                 labelStr = labelName;
             }
 
-            dataAccess.SaveSingleObject(this, Strings.Get(2951), labelStr);
+            dataAccess.SaveSingleObject(this, StringLookup.Get(2951), labelStr);
         }
 
         public override string ToString()
         {
             // This output is for logging. It reads EmailDate and Size, and both go through the
             // Chilkat email, so calling it after Dispose is not supported.
-            StringBuilder sb = new StringBuilder(Strings.Get(2953));
-            sb.Append(Strings.Get(2954) + UserId);
-            sb.Append(Strings.Get(2955) + MessageId);
-            sb.Append(Strings.Get(2956) + email.Subject);
-            sb.Append(Strings.Get(2957) + EmailDate.ToString());
-            sb.Append(Strings.Get(2958) + Id);
-            sb.Append(Strings.Get(2959) + IsArchive.ToString());
-            sb.Append(Strings.Get(2960) + IsDraft.ToString());
-            sb.Append(Strings.Get(2961) + IsFlagged.ToString());
-            sb.Append(Strings.Get(2962) + IsInbox.ToString());
-            sb.Append(Strings.Get(2963) + IsRead.ToString());
-            sb.Append(Strings.Get(2964) + IsSent.ToString());
-            sb.Append(Strings.Get(2965) + Size.ToString());
-            sb.Append(Strings.Get(2966) + IsTrash.ToString());
-            sb.Append(Strings.Get(2967) + IsRecoverableItem.ToString());
+            StringBuilder sb = new StringBuilder(StringLookup.Get(2953));
+            sb.Append(StringLookup.Get(2954) + UserId);
+            sb.Append(StringLookup.Get(2955) + MessageId);
+            sb.Append(StringLookup.Get(2956) + email.Subject);
+            sb.Append(StringLookup.Get(2957) + EmailDate.ToString());
+            sb.Append(StringLookup.Get(2958) + Id);
+            sb.Append(StringLookup.Get(2959) + IsArchive.ToString());
+            sb.Append(StringLookup.Get(2960) + IsDraft.ToString());
+            sb.Append(StringLookup.Get(2961) + IsFlagged.ToString());
+            sb.Append(StringLookup.Get(2962) + IsInbox.ToString());
+            sb.Append(StringLookup.Get(2963) + IsRead.ToString());
+            sb.Append(StringLookup.Get(2964) + IsSent.ToString());
+            sb.Append(StringLookup.Get(2965) + Size.ToString());
+            sb.Append(StringLookup.Get(2966) + IsTrash.ToString());
+            sb.Append(StringLookup.Get(2967) + IsRecoverableItem.ToString());
             return sb.ToString();
         }
         #endregion
@@ -948,31 +947,31 @@ namespace mireza.Migration.Core
         public string GetForwardedHeader()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendWindowsEndOfLine(Strings.Get(2968));
-            sb.AppendWindowsEndOfLine(Strings.Get(2969) + From);
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2968));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2969) + From);
             // To, Date and CC lines appear only when the header is present and not empty. From and
             // Subject are always written, even when empty.
-            string to = email.GetHeaderField(Strings.Get(2970));
+            string to = email.GetHeaderField(StringLookup.Get(2970));
 
             if (!string.IsNullOrEmpty(to))
             {
-                sb.AppendWindowsEndOfLine(Strings.Get(2971) + to);
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2971) + to);
             }
 
-            sb.AppendWindowsEndOfLine(Strings.Get(2972) + email.Subject);
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2972) + email.Subject);
 
-            string date = email.GetHeaderField(Strings.Get(2973));
+            string date = email.GetHeaderField(StringLookup.Get(2973));
 
             if (!string.IsNullOrEmpty(date))
             {
-                sb.AppendWindowsEndOfLine(Strings.Get(2974) + date);
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2974) + date);
             }
 
-            string cc = email.GetHeaderField(Strings.Get(2975));
+            string cc = email.GetHeaderField(StringLookup.Get(2975));
 
             if (!string.IsNullOrEmpty(cc))
             {
-                sb.AppendWindowsEndOfLine(Strings.Get(2976) + cc);
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2976) + cc);
             }
 
             // The two CRLFs end the header block with a blank line, separating it from the
@@ -989,34 +988,34 @@ namespace mireza.Migration.Core
         public string GetHtmlForwardedHeader()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendWindowsEndOfLine(Strings.Get(2977));
-            sb.AppendWindowsEndOfLine(Strings.Get(2969) + From + Strings.Get(2979));
-            string to = email.GetHeaderField(Strings.Get(2970));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2977));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2969) + From + StringLookup.Get(2979));
+            string to = email.GetHeaderField(StringLookup.Get(2970));
 
             if (!string.IsNullOrEmpty(to))
             {
-                sb.AppendWindowsEndOfLine(Strings.Get(2971) + to + Strings.Get(2979));
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2971) + to + StringLookup.Get(2979));
             }
 
-            sb.AppendWindowsEndOfLine(Strings.Get(2972) + email.Subject + Strings.Get(2979));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2972) + email.Subject + StringLookup.Get(2979));
 
-            string date = email.GetHeaderField(Strings.Get(2973));
+            string date = email.GetHeaderField(StringLookup.Get(2973));
 
             if (!string.IsNullOrEmpty(date))
             {
-                sb.AppendWindowsEndOfLine(Strings.Get(2974) + date + Strings.Get(2979));
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2974) + date + StringLookup.Get(2979));
             }
 
-            string cc = email.GetHeaderField(Strings.Get(2975));
+            string cc = email.GetHeaderField(StringLookup.Get(2975));
 
             if (!string.IsNullOrEmpty(cc))
             {
-                sb.AppendWindowsEndOfLine(Strings.Get(2976) + cc + Strings.Get(2979));
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2976) + cc + StringLookup.Get(2979));
             }
 
             // The HTML form ends with one extra closing fragment instead of the blank lines used
             // in the text form.
-            sb.AppendWindowsEndOfLine(Strings.Get(2979));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2979));
             return sb.ToString();
         }
         #endregion
@@ -1111,7 +1110,7 @@ namespace mireza.Migration.Core
         {
             // A null configuration is rejected here, whereas InitDbAccess accepts whatever it is
             // given.
-            ThrowIf.Argument.IsNull(configuration, Strings.Get(2992));
+            ThrowIf.Argument.IsNull(configuration, StringLookup.Get(2992));
             this.configuration = configuration;
         }
 

@@ -20,13 +20,13 @@ namespace mireza.Migration.Core
         /// <summary>
         /// LongText marks the reply bodies for long-text storage.
         /// </summary>
-        [mireza.Common.LongText]
+        [mireza.Common.LongText(true)]
         public string InternalReply { get => _internalReply; set => _internalReply = value; }
-        [mireza.Common.LongText]
+        [mireza.Common.LongText(true)]
         public string InternalReplyHtml { get => _internalReplyHtml; set => _internalReplyHtml = value; }
-        [mireza.Common.LongText]
+        [mireza.Common.LongText(true)]
         public string ExternalReply { get => _externalReply; set => _externalReply = value; }
-        [mireza.Common.LongText]
+        [mireza.Common.LongText(true)]
         public string ExternalReplyHtml { get => _externalReplyHtml; set => _externalReplyHtml = value; }
         /// <summary>
         /// Start and end are kept as strings, empty by default, and are not parsed here.

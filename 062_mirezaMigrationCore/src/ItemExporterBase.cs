@@ -652,7 +652,7 @@ namespace mireza.Migration.Core
             if (allowModification)
             {
                 bool recipientModified = false;
-                if (!_user.IsGroupOrPublicFolder() && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace)
+                if (!_user.IsGroupOrPublicFolder() && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
                 {
                     recipientModified = ModifySent();
                 }
@@ -681,7 +681,7 @@ namespace mireza.Migration.Core
                         _emailMessage.FromAddress = emailAddress;
                     }
                 }
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ||
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                     _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleVault)
                 {
                     string messageId = _emailMessage.MessageId;
@@ -1023,7 +1023,7 @@ namespace mireza.Migration.Core
             }
 
             bool recipientModified = false;
-            if (!_user.IsGroupOrPublicFolder() && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace)
+            if (!_user.IsGroupOrPublicFolder() && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
             {
                 recipientModified = ModifySent();
             }
@@ -1041,7 +1041,7 @@ namespace mireza.Migration.Core
                     _emailMessage.FromAddress = emailAddress;
                 }
             }
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ||
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                 _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleVault)
             {
                 // Same "<local@domain>" normalisation as in SaveMessage, e.g. "abc" becomes
@@ -1700,7 +1700,7 @@ namespace mireza.Migration.Core
 
         private void ProcessAttachmentHeaders(IInternalMailMessage message)
         {
-            if (_configuration.ModifyMessages && _configuration.MigrateAttachments && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace)
+            if (_configuration.ModifyMessages && _configuration.MigrateAttachments && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
             {
                 logger.Debug("MessageID {0}: Bad attachment checks specified", _messageId);
 

@@ -1,7 +1,7 @@
 using mireza.Common;
 using Pri.LongPath;
 using System.Collections.Generic;
-using File = Pri.LongPath.File;
+using File = System.IO.File;
 
 namespace mireza.Migration.Core
 {

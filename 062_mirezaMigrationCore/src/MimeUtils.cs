@@ -4,7 +4,6 @@ using System.Text;
 using Chilkat;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Drive;
 
 namespace mireza.Migration.Core
 {

@@ -3,25 +3,14 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Threading;
 using mireza.Common;
-using mireza.Common.Security;
 using System.Transactions;
 using mireza.Common.Exceptions;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using mireza.Migration.Core.Azure;
-using mireza.Migration.Core.Calendar;
-using mireza.Migration.Core.Contact;
-using mireza.Migration.Core.Drive;
-using mireza.Migration.Core.Google;
-using mireza.Migration.Core.Google.Drive;
-using mireza.Migration.Core.Google.Utils;
 using mireza.Migration.Core.Groups;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.MigrationStats;
-using mireza.Migration.Core.Exchange;
-using mireza.Migration.Core.Exchange.Mail;
-using mireza.Migration.Core.Gmail;
 using ChilkatMime=Chilkat.Mime;
 
 namespace mireza.Migration.Core

@@ -10,7 +10,7 @@ namespace mireza.Migration.Core
         private string _UniqueId;
         private string _UserId;
 
-        [PrimaryKey(singlePrimaryKey: true)]
+        [PrimaryKey(primaryKey: true)]
         public string UniqueId { get => _UniqueId; set => _UniqueId = value; }
 
         public override string UserId { get => _UserId; set => _UserId = value; }

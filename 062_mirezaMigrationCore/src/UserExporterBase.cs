@@ -1,14 +1,9 @@
 using AutoMapper;
 using mireza.Common;
 using mireza.Common.DI;
-using mireza.Common.Utils;
 using mireza.Migration.Core.FailedItems;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.LicenseV2;
-using mireza.Migration.Core.Utility;
-using mireza.Migration.Core.Utility.Diagnostics;
-using mireza.Migration.Core.Utility.RestClient;
-using mireza.Migration.Core.ManageAPI;
 using MelveVia.Grpc.Common.Models.Enums;
 using RestSharp;
 using System;
@@ -19,7 +14,7 @@ using System.Linq;
 
 namespace mireza.Migration.Core
 {
-    public abstract class UserExporterBase : IUserExporter, IDisposable
+    public abstract partial class UserExporterBase : IUserExporter, IDisposable
     {
         protected static NLog.Logger _logger;
 

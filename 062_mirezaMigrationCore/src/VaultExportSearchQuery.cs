@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Text;
-using mireza.Migration.Core.Exchange;
 using mireza.Common;
 using CsvHelper.Configuration.Attributes;
 using Newtonsoft.Json;

@@ -204,8 +204,8 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         private string user;
         private string userDisplayName;
         private global::System.Nullable<global::System.DateTime> expiryDate;
-        private string role = fn.bmx(-1720744326);
-        private string scope = fn.bmx(-1720744337);
+        private string role = StringDecoder.alt(-1720744326);
+        private string scope = StringDecoder.alt(-1720744337);
         private string permissionId;
         private global::System.Nullable<bool> withLink;
         private bool isSharingLinkPermission;
@@ -216,7 +216,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         /// A higher number means a stronger role. A role string missing from this map makes the
         /// priority helpers below throw KeyNotFoundException.
         /// </summary>
-        public static readonly global::System.Collections.Generic.Dictionary<string, int> RolePriorityMap = new global::System.Collections.Generic.Dictionary<string, int>(){{ fn.bmx(-1720744326), 0 }, { fn.bmx(-1720744366), 1 }, { fn.bmx(-1720744377), 2 }};
+        public static readonly global::System.Collections.Generic.Dictionary<string, int> RolePriorityMap = new global::System.Collections.Generic.Dictionary<string, int>(){{ StringDecoder.alt(-1720744326), 0 }, { StringDecoder.alt(-1720744366), 1 }, { StringDecoder.alt(-1720744377), 2 }};
         public string User {
             get {
                 return user;
@@ -274,7 +274,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
             }
         }
         public override string ToString() {
-            return string.Format(fn.bmx(-1720744373), (object)User, (object)Scope, (object)Role);
+            return string.Format(StringDecoder.alt(-1720744373), (object)User, (object)Scope, (object)Role);
         }
         /// <summary>
         /// Returns null for any scope other than the two checked here. A null WithLink counts as
@@ -282,17 +282,17 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         /// </summary>
         public string GetGlobalScopeString() {
             string currentScope = Scope;
-            if (currentScope == fn.bmx(-1720744411)) {
+            if (currentScope == StringDecoder.alt(-1720744411)) {
                 if (!WithLink.HasValue || !WithLink.Value) {
-                    return fn.bmx(-1720744411);
+                    return StringDecoder.alt(-1720744411);
                 }
-                return fn.bmx(-1720744417);
+                return StringDecoder.alt(-1720744417);
             }
-            if (currentScope == fn.bmx(-1720744406)) {
+            if (currentScope == StringDecoder.alt(-1720744406)) {
                 if (!WithLink.HasValue || !WithLink.Value) {
-                    return fn.bmx(-1720744406);
+                    return StringDecoder.alt(-1720744406);
                 }
-                return fn.bmx(-1720744204);
+                return StringDecoder.alt(-1720744204);
             }
             return null;
         }
@@ -321,13 +321,13 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         /// </summary>
         private int GetScopeOrder() {
             string currentScope = Scope;
-            if (currentScope == fn.bmx(-1720744406) || currentScope == fn.bmx(-1720744204)) {
+            if (currentScope == StringDecoder.alt(-1720744406) || currentScope == StringDecoder.alt(-1720744204)) {
                 return 1;
             }
-            if (currentScope == fn.bmx(-1720744411) || currentScope == fn.bmx(-1720744417)) {
+            if (currentScope == StringDecoder.alt(-1720744411) || currentScope == StringDecoder.alt(-1720744417)) {
                 return 2;
             }
-            if (currentScope == fn.bmx(-1720744223)) {
+            if (currentScope == StringDecoder.alt(-1720744223)) {
                 return 3;
             }
             return 4;
@@ -432,9 +432,9 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
     public class AddressBookExporterUtil {
         public AddressBookExporterUtil() {
         }
-        private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger(fn.bmx(-1720744235));
+        private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger(StringDecoder.alt(-1720744235));
         public static string GetAddressBookId(string name, string userId) {
-            return string.Format(fn.bmx(-1720744245), (object)name, (object)userId);
+            return string.Format(StringDecoder.alt(-1720744245), (object)name, (object)userId);
         }
         /// <summary>
         /// Returns null both when the group was already migrated and when saving failed. Callers
@@ -449,20 +449,20 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
                 // Skipping here keeps a rerun from creating the group twice. The skip is recorded
                 // as an already-migrated result instead of a success.
                 if (global::mireza.Common.DI.DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(configuration, userId, groupId)) {
-                    Logger.Debug(fn.bmx(-1720744275), groupId);
-                    ItemResult.SaveAlreadyMigratedResult(configuration, statistics, groupId, userId, MessageType.Group, true, true, fn.bmx(-1720745629));
+                    Logger.Debug(StringDecoder.alt(-1720744275), groupId);
+                    ItemResult.SaveAlreadyMigratedResult(configuration, statistics, groupId, userId, MessageType.Group, true, true, StringDecoder.alt(-1720745629));
                     return null;
                 }
                 InternalGroup group = new InternalGroup(configuration, userId){UserId = userId, Id = groupId, Name = name, AddressBook = name};
                 // The group is saved before its export result, so a failure in saving the result
                 // is caught below after the group already exists, and null is returned.
                 group.Save();
-                new ItemResultExport(configuration, userId){Id = group.Id, Details = string.Format(fn.bmx(-1720745638), (object)name), UserId = userId, DetailedType = MessageType.Group.ToString()}.Save(true, true);
+                new ItemResultExport(configuration, userId){Id = group.Id, Details = string.Format(StringDecoder.alt(-1720745638), (object)name), UserId = userId, DetailedType = MessageType.Group.ToString()}.Save(true, true);
                 // Counted only once both saves succeed.
                 statistics.GroupExportSuccess++;
                 result = group;
             } catch (global::System.Exception ex) {
-                Logger.Warn(ex, fn.bmx(-1720745653), new object[]{name});
+                Logger.Warn(ex, StringDecoder.alt(-1720745653), new object[]{name});
                 result = null;
             }
             return result;
@@ -474,7 +474,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
                     // skipped, so one bad member does not stop the rest.
                     new InternalGroupMember(configuration, userId){UserId = userId, GroupId = group.Id, GroupName = group.Name, IsGroup = false, MemberId = id}.Save();
                 } catch (global::System.Exception ex) {
-                    Logger.Warn(ex, fn.bmx(-1720745502));
+                    Logger.Warn(ex, StringDecoder.alt(-1720745502));
                 }
             }
         }

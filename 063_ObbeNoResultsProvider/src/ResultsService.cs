@@ -1,6 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
+using mireza.Common.Database;
 using mireza.Migration.Core;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models;
+using mireza.Migration.Core;
 using System.Reflection;
 
 namespace mireza.Migration.PowerShell

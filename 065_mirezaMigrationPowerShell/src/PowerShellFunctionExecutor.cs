@@ -7,6 +7,7 @@ using System.Linq;
 using NLog;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using mireza.Migration.PowerShell.Scripts;
 

@@ -11,7 +11,7 @@ namespace mireza.Migration.Imap
         private static readonly Logger _logger = LogManager.GetLogger(nameof(GenericImapExporter));
 
         public GenericImapExporter(Configuration configuration, UserConfiguration userConfiguration, UserStatistics statistics, IImportMonitor monitor)
-            : base(configuration, userConfiguration, statistics, monitor, new SpecialFolderMapper(configuration))
+            : base(configuration, userConfiguration, statistics, monitor, new ConfigSpecialFolderService(configuration), true, true)
         {
 
         }
@@ -39,16 +39,16 @@ namespace mireza.Migration.Imap
             var authSuccessful = false;
             switch (_configuration.ImapAuthentication)
             {
-                case ImapAuthentication.AdminProxy:
+                case ImapAuthentication.ProxyAuth:
                     _imap.AuthMethod = "Login";
 
                     _imap.AuthzId = user;
                     authSuccessful = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
                     break;
-                case ImapAuthentication.UserPassword:
+                case ImapAuthentication.UserCredentials:
                     authSuccessful = _imap.Login(user, _userConfiguration.Password);
                     break;
-                case ImapAuthentication.WorkplaceAdmin:
+                case ImapAuthentication.AdminCredentials:
                     authSuccessful = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
                     if (authSuccessful)
                     {

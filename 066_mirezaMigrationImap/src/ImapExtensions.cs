@@ -77,7 +77,7 @@ namespace mireza.Migration.Imap
                 // Login as admin user.
                 switch (config.ImapAuthentication)
                 {
-                    case ImapAuthentication.Plain:
+                    case ImapAuthentication.ProxyAuth:
                         imap.AuthMethod = "PLAIN";
                         // PLAIN authenticates with the admin credentials and uses AuthzId to act
                         // as the source user, so sourcePassword is not used.
@@ -85,10 +85,10 @@ namespace mireza.Migration.Imap
                         imap.Login(config.ImapAdminName, config.ImapAdminPassword);
                         break;
 
-                    case ImapAuthentication.Login:
+                    case ImapAuthentication.UserCredentials:
                            imap.Login(source, sourcePassword);
                         break;
-                    case ImapAuthentication.Cyrus:
+                    case ImapAuthentication.AdminCredentials:
                         // LOGIN-AS is sent only after a successful admin login; a failed admin
                         // login falls through to the response check.
                         if (imap.Login(config.ImapAdminName, config.ImapAdminPassword))

@@ -3,10 +3,9 @@
 using System;
 using Chilkat;
 using mireza.Common;
-using mireza.Common.Interface;
+using mireza.Common.Interfaces;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Interface;
-using mireza.Migration.Core.Status;
+using mireza.Migration.Core.Interfaces;
 using NLog;
 using Polly;
 
@@ -83,15 +82,15 @@ namespace mireza.Migration.Imap
 
                 // Exactly one of these flags can be true, and all are false for Public or other
                 // folder types.
-                _emailMessage.IsDraft = specialFolderType == ImapSpecialFolderType.Draft;
+                _emailMessage.IsDraft = specialFolderType == ImapSpecialFolderType.Drafts;
                 _emailMessage.IsInbox = specialFolderType == ImapSpecialFolderType.Inbox;
-                _emailMessage.IsSent = specialFolderType == ImapSpecialFolderType.Sent;
-                _emailMessage.IsTrash = specialFolderType == ImapSpecialFolderType.Trash;
+                _emailMessage.IsSent = specialFolderType == ImapSpecialFolderType.SentItems;
+                _emailMessage.IsTrash = specialFolderType == ImapSpecialFolderType.Deleted;
 
                 // Only public folders get a FolderName; prefix removal runs before the
                 // replacements, so a replacement cannot create or remove the prefix that is
                 // checked.
-                if (specialFolderType == ImapSpecialFolderType.Public)
+                if (specialFolderType == ImapSpecialFolderType.None)
                 {
                     // Remove prefix of folder name before setting it.
                     if (!string.IsNullOrEmpty(_configuration.ImapRemovePrefix) && folderName.StartsWith(_configuration.ImapRemovePrefix))

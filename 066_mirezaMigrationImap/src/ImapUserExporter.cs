@@ -50,7 +50,7 @@ namespace mireza.Migration.Imap
             // List Folders
             if (user.ProcessMail)
             {
-                stats.UpdateStatus(@"Exporting Mail", MigrationState.Processing);
+                stats.UpdateStatus(@"Exporting Mail", MigrationState.InProgress);
                 _logger.Info(@"Retrieving Folders");
                 // Export Process
                 using (var exporter = CreateExporter(_configuration, user, stats, _monitor))
@@ -63,8 +63,8 @@ namespace mireza.Migration.Imap
 
         public List<string> TestConnection()
         {
-            var connectUser = !(_configuration.ImapAuthentication == ImapAuthentication.AdminProxy ||
-                                _configuration.ImapAuthentication == ImapAuthentication.WorkplaceAdmin)
+            var connectUser = !(_configuration.ImapAuthentication == ImapAuthentication.ProxyAuth ||
+                                _configuration.ImapAuthentication == ImapAuthentication.AdminCredentials)
                 ? new UserConfiguration(_configuration)
                 {
                     ExportName = _configuration.ImapTestName,

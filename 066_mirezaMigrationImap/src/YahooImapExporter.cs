@@ -11,7 +11,7 @@ namespace mireza.Migration.Imap {
   /// </summary>
   public class YahooImapExporter : ImapBaseExporter {
     public YahooImapExporter(Configuration configuration, UserConfiguration userConfiguration, UserStatistics statistics, IImportMonitor monitor)
-      : base(configuration, userConfiguration, statistics, monitor, new YahooSpecialFolderService(), false, false) {
+      : base(configuration, userConfiguration, statistics, monitor, new DefaultSpecialFolderService(), false, false) {
     }
 
     private static readonly Logger logger = LogManager.GetCurrentClassLogger();

@@ -61,7 +61,7 @@ namespace mireza.Migration.Amazon
         /// <param name="isExport">if set to <c>true</c> [is export].</param>
         /// <param name="userConfiguration">User configuration. This is required for Export operations</param>
         /// <param name="objectType">StorageObject this instance will be responsible for.</param>
-        public AmazonCloudStorageService(Configuration configuration, bool isExport, UserConfiguration userConfiguration = null, StorageObjectType objectType = StorageObjectType.User) : base(configuration, isExport, configuration.AmazonStorageExportPageSize, userConfiguration, new[] { objectType })
+        public AmazonCloudStorageService(Configuration configuration, bool isExport, UserConfiguration userConfiguration = null, StorageObjectType objectType = StorageObjectType.Users) : base(configuration, isExport, configuration.AmazonStorageExportPageSize, userConfiguration, new[] { objectType })
         {
             // The export and import settings are separate, so the same class can read from one
             // account and write to another.
@@ -138,6 +138,14 @@ namespace mireza.Migration.Amazon
                             MaxErrorRetry = 10,
                             RegionEndpoint = _regionEndpoint
                         };
+                        // An S3-compatible endpoint set in the settings replaces AWS; its objects
+                        // are addressed by path, and requests are still signed for the region.
+                        if (AmazonConfigurationConstants.ServiceUrl != null)
+                        {
+                            s3Config.ServiceURL = AmazonConfigurationConstants.ServiceUrl;
+                            s3Config.ForcePathStyle = true;
+                            s3Config.AuthenticationRegion = _regionEndpoint.SystemName;
+                        }
 
                         _client = new AmazonS3Client(credentials: new BasicAWSCredentials(_accessKeyId, secretKey.SecretKey), s3Config);
 

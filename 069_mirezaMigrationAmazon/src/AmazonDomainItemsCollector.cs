@@ -33,7 +33,7 @@ namespace mireza.Migration.Amazon
 			};
 			// A Source platform opens the bucket with the export flag set, anything else opens it
 			// as import.
-			var storedUsers = new AmazonCloudStorageService(_configuration, _platformType == PlatformType.Source, null, StorageObjectType.Account).GetAllUsers();
+			var storedUsers = new AmazonCloudStorageService(_configuration, _platformType == PlatformType.Source, null, StorageObjectType.Users).GetAllUsers();
 			_token.ThrowIfCancellationRequested();
 			// Names compare case-insensitively, so export names differing only in case count as
 			// one user.

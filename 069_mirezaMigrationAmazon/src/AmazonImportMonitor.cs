@@ -62,7 +62,7 @@ namespace mireza.Migration.Amazon
 			{
 				// The account import runs before any item importer is created, regardless of which
 				// item kinds the user selected.
-				var acctservice = new AmazonCloudStorageService(_configuration, false, null, StorageObjectType.Account);
+				var acctservice = new AmazonCloudStorageService(_configuration, false, null, StorageObjectType.Users);
 				var origAcctImporter = new CloudStorageUserImporter(_configuration, User, acctservice);
 				origAcctImporter.Init();
 				origAcctImporter.ProcessUser();
@@ -85,33 +85,33 @@ namespace mireza.Migration.Amazon
 
 				if (User.ProcessCalendar)
 				{
-					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Calendar);
+					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Calendars);
 					_calendarImporter = new CloudStorageCalendarImporter(_configuration, User, statistics, service);
-					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Appointment);
+					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Appointments);
 					_appointmentImporter = new CloudStorageAppointmentImporter(_configuration, User, statistics, service);
 				}
 
 				if (User.ProcessContacts)
 				{
-					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.AddressBook);
+					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.AddressBooks);
 					_addressBookImporter = new CloudStorageAddressBookImporter(_configuration, User, statistics, service);
-					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Group);
+					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Groups);
 					_groupImporter = new CloudStorageGroupImporter(_configuration, User, statistics, service);
-					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.GroupMember);
+					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.GroupMembers);
 					_groupMemberImporter = new CloudStorageGroupMemberImporter(_configuration, User, statistics, service);
-					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Contact);
+					service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Contacts);
 					_contactImporter = new CloudStorageContactImporter(_configuration, User, statistics, service);
 				}
 
 				if (User.ProcessTasks)
 				{
-					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Task);
+					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Tasks);
 					_taskImporter = new CloudStorageTaskImporter(_configuration, User, statistics, service);
 				}
 
 				if (User.ProcessNotes)
 				{
-					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Note);
+					var service = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Notes);
 					_notesImporter = new CloudStorageNotesImporter(_configuration, User, statistics, service);
 				}
 			}

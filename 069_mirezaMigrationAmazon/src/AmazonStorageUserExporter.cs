@@ -25,6 +25,59 @@ namespace mireza.Migration.Amazon
 		}
 
 		/// <summary>
+		/// Exports each kind of item the user selected, in turn. Storage accounts (personal, shared
+		/// and group storage) hold documents only. A stop request ends the run between kinds.
+		/// </summary>
+		protected override void ProcessAccount(UserStatistics statistics)
+		{
+			// The import monitor reads document content through this exporter.
+			if (_monitor != null)
+			{
+				_monitor.SourceStreamGetter = GetStream;
+			}
+
+			if (_user.ProcessDocuments && !Controller.Stop)
+			{
+				ProcessUserDocuments(_user, statistics);
+			}
+
+			if (AmazonUserContentMigration())
+			{
+				return;
+			}
+
+			if (_user.ProcessMail && !Controller.Stop)
+			{
+				ProcessMailOrChat(_user, statistics, StorageObjectType.Mail);
+			}
+
+			if (_user.ProcessGoogleChat && !Controller.Stop)
+			{
+				ProcessMailOrChat(_user, statistics, StorageObjectType.GoogleChat);
+			}
+
+			if (_user.ProcessCalendar && !Controller.Stop)
+			{
+				ProcessUserCalendar(_user, statistics);
+			}
+
+			if (_user.ProcessContacts && !Controller.Stop)
+			{
+				ProcessUserContacts(_user, statistics);
+			}
+
+			if (_user.ProcessTasks && !Controller.Stop)
+			{
+				ProcessUserTasks(_user, statistics);
+			}
+
+			if (_user.ProcessNotes && !Controller.Stop)
+			{
+				ProcessUserNotes(_user, statistics);
+			}
+		}
+
+		/// <summary>
 		/// Retrying failed account items is not supported for this platform.
 		/// </summary>
 		protected override void ProcessAccountFailedItems(UserStatistics statistics)
@@ -87,12 +140,12 @@ namespace mireza.Migration.Amazon
 			{
 				// Calendars are exported before appointments, and a calendar failure skips
 				// appointments entirely.
-				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Calendar);
+				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Calendars);
 				var calendarExporter = new CloudStorageCalendarExporter(_configuration, user, statistics, service);
 				calendarExporter.Init();
 				calendarExporter.ProcessCalendars();
 
-				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Appointment);
+				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Appointments);
 				var appointmentExporter = new CloudStorageAppointmentExporter(_configuration, user, statistics, service);
 				appointmentExporter.Init();
 				appointmentExporter.ProcessAppointments();
@@ -113,22 +166,22 @@ namespace mireza.Migration.Amazon
 			{
 				// Address books, groups, group members and contacts export in this fixed order;
 				// the first failure stops the rest.
-				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.AddressBook);
+				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.AddressBooks);
 				var abExporter = new CloudStorageAddressBookExporter(_configuration, user, statistics, service);
 				abExporter.Init();
 				abExporter.ProcessAddressBooks();
 
-				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Group);
+				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Groups);
 				var groupExporter = new CloudStorageGroupExporter(_configuration, user, statistics, service);
 				groupExporter.Init();
 				groupExporter.ProcessGroups();
 
-				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.GroupMember);
+				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.GroupMembers);
 				var groupMemberExporter = new CloudStorageGroupMemberExporter(_configuration, user, statistics, service);
 				groupMemberExporter.Init();
 				groupMemberExporter.ProcessGroupMembers();
 
-				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Contact);
+				service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Contacts);
 				var contactExporter = new CloudStorageContactExporter(_configuration, user, statistics, service);
 				contactExporter.Init();
 				contactExporter.ProcessContacts();
@@ -147,7 +200,7 @@ namespace mireza.Migration.Amazon
 		{
 			try
 			{
-				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Task);
+				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Tasks);
 				var exporter = new CloudStorageTaskExporter(_configuration, user, statistics, service);
 				exporter.Init();
 				exporter.ProcessTasks();
@@ -166,7 +219,7 @@ namespace mireza.Migration.Amazon
 		{
 			try
 			{
-				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Note);
+				var service = new AmazonCloudStorageService(_configuration, true, user, StorageObjectType.Notes);
 				var exporter = new CloudStorageNoteExporter(_configuration, user, statistics, service);
 				exporter.Init();
 				exporter.ProcessNotes();

@@ -214,7 +214,10 @@ namespace mireza.Migration.Azure
         public override string GetCloudStorageContentUrl(string objectName)
         {
             ThrowIf.Argument.IsEmpty(objectName, nameof(objectName));
-            return string.Format("https://{0}.blob.core.windows.net/{1}/{2}", this._azureStorageAccountName, this._bucketName, objectName);
+            var endpoint = AzureStorageEndpoint.BlobEndpoint;
+            return endpoint == null
+                ? string.Format("https://{0}.blob.core.windows.net/{1}/{2}", this._azureStorageAccountName, this._bucketName, objectName)
+                : string.Format("{0}/{1}/{2}", endpoint.AbsoluteUri.TrimEnd('/'), this._bucketName, objectName);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using mireza.Common.Http;
 using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core;
 using mireza.Migration.Core.DomainItems;
@@ -36,7 +35,7 @@ namespace mireza.Migration.Azure
             // the import account.
             var cloudStorageService = new AzureCloudStorageService(
                 _configuration,
-                _platformType == PlatformType.Source, null, StorageObjectType.User);
+                _platformType == PlatformType.Source, null, StorageObjectType.Users);
 
             // Initialise
 

@@ -56,7 +56,7 @@ namespace mireza.Migration.Azure
             lock (SyncRoot)
             {
                 // The user lookup always reads the import storage account (isExport is false).
-                var cloudStorageService = new AzureCloudStorageService(_configuration, false, null, StorageObjectType.User);
+                var cloudStorageService = new AzureCloudStorageService(_configuration, false, null, StorageObjectType.Users);
 
                 var cloudStorageUserImporter = new CloudStorageUserImporter(_configuration, User, cloudStorageService);
 
@@ -74,7 +74,7 @@ namespace mireza.Migration.Azure
                     (User.ProcessMail
                      && _configuration.DocumentsMigrationType == DocumentMigrationType.AsFile))
                 {
-                    var storageService = new AzureCloudStorageService(_configuration, false, User, StorageObjectType.Document);
+                    var storageService = new AzureCloudStorageService(_configuration, false, User, StorageObjectType.Documents);
 
                     _cloudStorageDocumentImporter = new CloudStorageDocumentImporter(_configuration, User, statistics, storageService);
                 }
@@ -95,12 +95,12 @@ namespace mireza.Migration.Azure
                     // Appointments need the calendars from the calendar importer, so both are
                     // created together.
                     var calendarStorageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.Calendar);
+                        _configuration, false, User, StorageObjectType.Calendars);
                     _cloudStorageCalendarImporter = new CloudStorageCalendarImporter(
                         _configuration, User, statistics, calendarStorageService);
 
                     var appointmentStorageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.Appointment);
+                        _configuration, false, User, StorageObjectType.Appointments);
                     _cloudStorageAppointmentImporter = new CloudStorageAppointmentImporter(
                         _configuration, User, statistics, appointmentStorageService);
                 }
@@ -110,22 +110,22 @@ namespace mireza.Migration.Azure
                     // Groups, group members and contacts all hang off address books, so they are
                     // created together with the address book importer.
                     var addressBookStorageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.AddressBook);
+                        _configuration, false, User, StorageObjectType.AddressBooks);
                     _cloudStorageAddressBookImporter = new CloudStorageAddressBookImporter(
                         _configuration, User, statistics, addressBookStorageService);
 
                     var groupStorageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.Group);
+                        _configuration, false, User, StorageObjectType.Groups);
                     _cloudStorageGroupImporter = new CloudStorageGroupImporter(
                         _configuration, User, statistics, groupStorageService);
 
                     var groupMemberStorageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.GroupMember);
+                        _configuration, false, User, StorageObjectType.GroupMembers);
                     _cloudStorageGroupMemberImporter = new CloudStorageGroupMemberImporter(
                         _configuration, User, statistics, groupMemberStorageService);
 
                     var storageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.Contact);
+                        _configuration, false, User, StorageObjectType.Contacts);
                     _cloudStorageContactImporter = new CloudStorageContactImporter(
                         _configuration, User, statistics, storageService);
                 }
@@ -133,7 +133,7 @@ namespace mireza.Migration.Azure
                 if (User.ProcessTasks)
                 {
                     var storageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.Task);
+                        _configuration, false, User, StorageObjectType.Tasks);
                     _cloudStorageTaskImporter = new CloudStorageTaskImporter(
                         _configuration, User, statistics, storageService);
                 }
@@ -141,7 +141,7 @@ namespace mireza.Migration.Azure
                 if (User.ProcessNotes)
                 {
                     var storageService = new AzureCloudStorageService(
-                        _configuration, false, User, StorageObjectType.Note);
+                        _configuration, false, User, StorageObjectType.Notes);
                     _cloudStorageNotesImporter = new CloudStorageNotesImporter(
                         _configuration, User, statistics, storageService);
                 }

@@ -41,7 +41,11 @@ namespace mireza.Migration.Azure
         private CloudBlobContainer CreateCloudBlobClient()
         {
             // The true flag makes the storage account use HTTPS endpoints.
-            var cloudBlobClient = new CloudStorageAccount(new StorageCredentials(_accountName, _accountKey), true).CreateCloudBlobClient();
+            var credentials = new StorageCredentials(_accountName, _accountKey);
+            var endpoint = AzureStorageEndpoint.BlobEndpoint;
+            var cloudBlobClient = (endpoint == null
+                ? new CloudStorageAccount(credentials, true)
+                : new CloudStorageAccount(credentials, endpoint, null, null, null)).CreateCloudBlobClient();
 
             var container = cloudBlobClient.GetContainerReference(_containerName);
 

@@ -67,6 +67,49 @@ namespace mireza.Migration.Azure
             ProcessFailedItemsNotSupported();
         }
 
+        /// <summary>
+        /// Exports each kind of item the user selected, in turn; a stop request ends the run
+        /// between kinds.
+        /// </summary>
+        private void ExportItemsPlatform(UserStatistics statistics)
+        {
+            // The import monitor reads document content through this exporter.
+            if (_monitor != null)
+            {
+                _monitor.SourceStreamGetter = GetStream;
+            }
+
+            if (_user.ProcessDocuments && !Controller.Stop)
+            {
+                ProcessDocuments(_user, statistics);
+            }
+
+            if (_user.ProcessMail && !Controller.Stop)
+            {
+                ProcessMail(_user, statistics);
+            }
+
+            if (_user.ProcessCalendar && !Controller.Stop)
+            {
+                ProcessCalendar(_user, statistics);
+            }
+
+            if (_user.ProcessContacts && !Controller.Stop)
+            {
+                ProcessContacts(_user, statistics);
+            }
+
+            if (_user.ProcessTasks && !Controller.Stop)
+            {
+                ProcessTask(_user, statistics);
+            }
+
+            if (_user.ProcessNotes && !Controller.Stop)
+            {
+                ProcessNote(_user, statistics);
+            }
+        }
+
         #region Documents
         private void ProcessDocuments(UserConfiguration userMigrationInfo, UserStatistics taskItem)
         {
@@ -76,7 +119,7 @@ namespace mireza.Migration.Azure
                 // selects what the service reads.
                 var azureCloudStorageService = new AzureCloudStorageService(
                     _configuration, true, userMigrationInfo,
-                    StorageObjectType.UserDocument);
+                    StorageObjectType.Documents);
 
                 // Kept in a field rather than a local so that GetStream can later pull file
                 // contents through the same exporter.
@@ -142,7 +185,7 @@ namespace mireza.Migration.Azure
             try
             {
                 var azureCloudStorageService = new AzureCloudStorageService(
-                    _configuration, true, userMigrationInfo, StorageObjectType.Calendar);
+                    _configuration, true, userMigrationInfo, StorageObjectType.Calendars);
 
                 var cloudStorageCalendarExporter = new CloudStorageCalendarExporter(_configuration, userMigrationInfo,
                     taskItem, azureCloudStorageService);
@@ -189,7 +232,7 @@ namespace mireza.Migration.Azure
             {
                 var cloudStorageAddressBookService = new AzureCloudStorageService(
                     _configuration, true, userMigrationInfo,
-                        StorageObjectType.ContactFolder);
+                        StorageObjectType.AddressBooks);
 
                 var cloudStorageAddressBookExporter = new CloudStorageAddressBookExporter(_configuration,
                     userMigrationInfo, taskItem, cloudStorageAddressBookService);
@@ -201,7 +244,7 @@ namespace mireza.Migration.Azure
                 cloudStorageAddressBookExporter.ProcessAddressBooks();
 
                 var azureCloudStorageServiceGroup = new AzureCloudStorageService(
-                    _configuration, true, userMigrationInfo, StorageObjectType.Group);
+                    _configuration, true, userMigrationInfo, StorageObjectType.Groups);
 
                 var cloudStorageGroupExporter = new CloudStorageGroupExporter(_configuration, userMigrationInfo,
                     taskItem, azureCloudStorageServiceGroup);
@@ -214,7 +257,7 @@ namespace mireza.Migration.Azure
                 // that has not been processed yet.
                 var azureCloudStorageServiceGroupMember = new AzureCloudStorageService(
                     _configuration, true, userMigrationInfo,
-                    StorageObjectType.GroupMember);
+                    StorageObjectType.GroupMembers);
 
                 var cloudStorageGroupMemberExporter = new CloudStorageGroupMemberExporter(_configuration,
                     userMigrationInfo, taskItem, azureCloudStorageServiceGroupMember);
@@ -224,7 +267,7 @@ namespace mireza.Migration.Azure
                 cloudStorageGroupMemberExporter.ProcessGroupMembers();
 
                 var azureCloudStorageService = new AzureCloudStorageService(
-                    _configuration, true, userMigrationInfo, StorageObjectType.Contact);
+                    _configuration, true, userMigrationInfo, StorageObjectType.Contacts);
 
                 var cloudStorageContactExporter = new CloudStorageContactExporter(_configuration, userMigrationInfo,
                     taskItem, azureCloudStorageService);
@@ -256,7 +299,7 @@ namespace mireza.Migration.Azure
             {
 
                 var azureCloudStorageService = new AzureCloudStorageService(
-                    _configuration, true, userMigrationInfo, StorageObjectType.Task);
+                    _configuration, true, userMigrationInfo, StorageObjectType.Tasks);
 
                 var cloudStorageTaskExporter = new CloudStorageTaskExporter(_configuration, userMigrationInfo,
                     taskItem, azureCloudStorageService);
@@ -286,7 +329,7 @@ namespace mireza.Migration.Azure
             try
             {
                 var azureCloudStorageService = new AzureCloudStorageService(_configuration,
-                    true, userMigrationInfo, StorageObjectType.Note);
+                    true, userMigrationInfo, StorageObjectType.Notes);
 
                 var cloudStorageNoteExporter = new CloudStorageNoteExporter(_configuration, userMigrationInfo,
                     taskItem, azureCloudStorageService);

@@ -8,6 +8,10 @@ using NLog;
 using System;
 using System.Linq;
 using System.Text;
+using RecipientType = Independentsoft.Pst.RecipientType;
+using Sensitivity = Independentsoft.Pst.Sensitivity;
+
+namespace mireza.Migration.Pst;
 
 /// <summary>
 /// Exports Outlook calendar items to the migration store, skipping items with a history result,
@@ -61,14 +65,14 @@ internal sealed class AppointmentExporter : PstItemExporterBase<Appointment>
         if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _userId, itemKey))
         {
             logger.Debug(StringDecoder.Resolve(-315401390), itemKey);
-            ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemKey, _userId, MessageType.AppointmentMessage, true, true, StringDecoder.Resolve(-315401328));
+            ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemKey, _userId, MessageType.Appointment, true, true, StringDecoder.Resolve(-315401328));
             return;
         }
 
         var appointmentResult = new ItemResultExport(_configuration, _userId);
         appointmentResult.Id = itemKey;
         appointmentResult.UserId = _userId;
-        appointmentResult.DetailedType = MessageType.AppointmentMessage.ToString();
+        appointmentResult.DetailedType = MessageType.Appointment.ToString();
         // Add returns false for a key already seen in this exporter's lifetime, so a duplicate
         // item is dropped without writing any result or statistic.
         if (!replicatedItems.Add(itemKey))

@@ -6,6 +6,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Pst;
 using Message = Independentsoft.Email.Mime.Message;
+using FolderInfo = mireza.Migration.Pst.FolderInfo;
 
 /// <summary>
 /// Exports a single MIME mail message of a PST archive.
@@ -34,7 +35,7 @@ internal sealed class MailMessageExporter :
 		_folderName = folderInfo.Name;
 		_message = message;
 		_messageId = messageId;
-		_messageType = MessageType.MimeEmail;
+		_messageType = MessageType.Mail;
 		_archiveReference = archiveReference;
 		Initialize(folderInfo, messageId, categories, isDraft, isRead);
 	}
@@ -183,8 +184,8 @@ internal sealed class MailMessageExporter :
 
 	private void ApplyFolderFlags(FolderInfo folderInfo, bool isDraft)
 	{
-		if (_configuration.PstArchiveNaming == PstArchiveNaming.MapSystemFolders ||
-		    _configuration.PstArchiveNaming == PstArchiveNaming.MapSystemFoldersAndLabel)
+		if (_configuration.PstArchiveNaming == PstArchiveNaming.OriginalFolderStructure ||
+		    _configuration.PstArchiveNaming == PstArchiveNaming.OriginalLabelAndFolderStructure)
 		{
 			EmailMessage.IsSent = folderInfo.Type == PstFolderType.SentItems ||
 			                      folderInfo.Type == PstFolderType.SentItemsSub;
@@ -202,15 +203,15 @@ internal sealed class MailMessageExporter :
 				EmailMessage.FolderName = folderInfo.Name;
 			}
 
-			if (_configuration.PstArchiveNaming == PstArchiveNaming.MapSystemFoldersAndLabel)
+			if (_configuration.PstArchiveNaming == PstArchiveNaming.OriginalLabelAndFolderStructure)
 				EmailMessage.AddLabel(_configuration.PstArchiveLabel);
 		}
-		else if (_configuration.PstArchiveNaming == PstArchiveNaming.KeepFolders ||
-		         _configuration.PstArchiveNaming == PstArchiveNaming.KeepFoldersAndLabel)
+		else if (_configuration.PstArchiveNaming == PstArchiveNaming.PstFolderStructure ||
+		         _configuration.PstArchiveNaming == PstArchiveNaming.PstLabelAndFolderStructure)
 		{
 			EmailMessage.FolderName = folderInfo.Name;
 
-			if (_configuration.PstArchiveNaming == PstArchiveNaming.KeepFoldersAndLabel)
+			if (_configuration.PstArchiveNaming == PstArchiveNaming.PstLabelAndFolderStructure)
 				EmailMessage.AddLabel(_configuration.PstArchiveLabel);
 		}
 		else

@@ -6,6 +6,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Pst;
 using Independentsoft.Pst;
 using NLog;
+using Resources = mireza.Migration.Pst.Resources;
 
 /// <summary>
 /// Turns archive sticky notes into target notes, skipping ones already migrated or already present
@@ -39,7 +40,7 @@ internal sealed class NoteItemExporter :
 	}
 
 
-	public override void ProcessItem(Note note, UserStatistics stats, Folder folder, string folderName)
+	public override void ExportItem(Note note, UserStatistics stats, Folder folder, string folderName)
 	{
 		// The key is the Base64 entry id plus the import user, so the same note for two users
 		// gives two different keys.
@@ -145,7 +146,7 @@ internal sealed class NoteItemExporter :
 			WidthPos = (int)note.Width,
 			Height = (int)note.Height,
 			LeftPos = (int)note.Left,
-			Color = note.Color,
+			Color = (InternalNote.NoteColor)note.Color,
 			LastModifiedTime = note.LastModificationTime,
 			BodyHtmlText = note.BodyHtmlText ?? string.Empty,
 			BodyPlainText = note.Body ?? string.Empty

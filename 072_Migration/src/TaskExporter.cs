@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Task = Independentsoft.Pst.Task;
 
 /// <summary>
 /// Exports PST tasks using the same skip rules and result codes as the appointment exporter.
@@ -47,7 +48,7 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
         if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _userId, itemKey))
         {
             logger.Debug(StringDecoder.Resolve(-315401390), itemKey);
-            ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemKey, _userId, MessageType.TaskMessage, true, true, StringDecoder.Resolve(-315401328));
+            ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemKey, _userId, MessageType.Task, true, true, StringDecoder.Resolve(-315401328));
             return;
         }
 
@@ -55,7 +56,7 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
         {
             Id = itemKey,
             UserId = _userId,
-            DetailedType = MessageType.TaskMessage.ToString()
+            DetailedType = MessageType.Task.ToString()
         };
 
         // A repeated key within this run is dropped without writing any result or statistic.
@@ -139,7 +140,7 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
             inTask.Companies.AddRange(task.Companies);
         }
 
-        inTask.Importance = task.Importance;
+        inTask.Importance = (mireza.Migration.Core.Importance)task.Importance;
 
         inTask.IsTeamTask = task.IsTeamTask;
 
@@ -148,13 +149,13 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
             inTask.Mileage = task.Mileage;
         }
 
-        inTask.Priority = task.Priority;
+        inTask.Priority = (mireza.Migration.Core.Priority)task.Priority;
         inTask.Reminder = task.IsReminderSet;
         // This is copied without a check, so ReminderDate can hold MinValue. The guarded
         // assignment below sets the same value again when it is real.
         inTask.ReminderDate = task.ReminderTime;
-        inTask.Sensitivity = task.Sensitivity;
-        inTask.Status = task.Status;
+        inTask.Sensitivity = (mireza.Migration.Core.Sensitivity)task.Sensitivity;
+        inTask.Status = (mireza.Migration.Core.TaskStatus)task.Status;
         inTask.TotalWork = (int)task.TotalWork;
 
         if (task.Categories != null)
@@ -165,7 +166,7 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
         inTask.Completed = task.IsComplete;
         inTask.Private = task.IsPrivate;
         inTask.PercentageComplete = task.PercentComplete;
-        inTask.Priority = task.Priority;
+        inTask.Priority = (mireza.Migration.Core.Priority)task.Priority;
 
         // DateTime.MinValue marks a date that is not set. Such dates are left unset on the target
         // instead of being copied.

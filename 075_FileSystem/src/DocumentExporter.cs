@@ -9,10 +9,10 @@ using mireza.Migration.Core;
 using mireza.Migration.FileSystem;
 using NLog;
 using Pri.LongPath;
-using DirectoryInfo = Pri.LongPath.DirectoryInfo;
-using Directory = Pri.LongPath.Directory;
-using FileInfo = Pri.LongPath.FileInfo;
-using Path = Pri.LongPath.Path;
+using DirectoryInfo = System.IO.DirectoryInfo;
+using Directory = System.IO.Directory;
+using FileInfo = System.IO.FileInfo;
+using Path = System.IO.Path;
 
 internal sealed class DocumentExporter : ItemExporterBase, IDisposable
 {

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Interfaces;
 namespace PoweredBy.FolderExplorerService
 {
     using System;

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using mireza.Migration.Core.EnvironmentScan.Validation;

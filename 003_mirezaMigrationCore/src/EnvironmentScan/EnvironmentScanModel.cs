@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 

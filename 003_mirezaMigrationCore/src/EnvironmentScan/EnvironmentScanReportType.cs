@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using System.ComponentModel;
 
 namespace mireza.Migration.Core.EnvironmentScan

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using mireza.Migration.Core;
 using PoweredBy.Common.Models;

@@ -11,6 +11,8 @@ using System.Collections.Generic;
 using System.Net;
 using Channel = Microsoft.Graph.Models.Channel;
 using Message = mireza.Migration.SharePoint.Common.Models.ChannelMessage.Message;
+using Team = Microsoft.Graph.Models.Team;
+using User = Microsoft.Graph.Models.User;
 
 namespace mireza.Migration.SharePoint.Common.Interfaces
 {

@@ -8,6 +8,7 @@ using System.Net;
 using Task = System.Threading.Tasks.Task;
 using Channel = mireza.Migration.Core.Channel;
 using ChannelMember = mireza.Migration.Core.ChannelMember;
+using Team = Microsoft.Graph.Models.Team;
 
 namespace mireza.Migration.SharePoint.Common.Interfaces
 {

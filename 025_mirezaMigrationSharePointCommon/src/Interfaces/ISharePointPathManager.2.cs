@@ -8,7 +8,7 @@ namespace mireza.Migration.SharePoint.Common.Interfaces
     /// Builds target folder, file and attachment paths inside one library; Initialise sets the
     /// folder map and list before paths are requested.
     /// </summary>
-    public interface ISharePointPathManager
+    public interface ISharePointPathManager : IDisposable
     {
         /// <summary>
         /// a Flag that determines if failed items that are truncated should be stored in a folder

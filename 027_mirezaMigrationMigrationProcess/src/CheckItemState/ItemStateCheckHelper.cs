@@ -18,6 +18,18 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
     {
         #region Fields
 
+        // Names of the worker's command-line arguments (ProcessUtils writes each as /Name:"value"):
+        // they are the WorkerOptions properties that the worker (043 Program) reads them into.
+        public const string ImportNameParameterName = nameof(WorkerOptions.Name);
+        public const string ParameterConfigPath = nameof(WorkerOptions.File);
+        public const string ParameterLogDir = nameof(WorkerOptions.AssemblyName);
+        public const string ParameterWindowsAuthentication = nameof(WorkerOptions.IsDesktop);
+        public const string ParameterExceptionId = nameof(WorkerOptions.SkipId);
+        public const string ParameterGal = nameof(WorkerOptions.ProcessSystemAddressBook);
+        public const string ParameterRestart = nameof(WorkerOptions.IsRestarted);
+        public const string ParameterEnableTrace = nameof(WorkerOptions.EnableTrace);
+        public const string ParameterFailLogPath = nameof(WorkerOptions.FeatureFailureItemsRetryEnabled);
+
         private ItemStateCheckConfiguration configuration;
         private IItemStateCheckService service;
         private IItemStatisticsManager statisticsManager;
@@ -91,7 +103,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
         private bool CheckConfiguration_UserGoogle()
         {
             // Users are checked only for Google and iCloud imports; rooms accept only Google.
-            return this.CheckConfiguration_UserPlatform(new[] { MigrationPlatformImport.Google, MigrationPlatformImport.iCloud });
+            return this.CheckConfiguration_UserPlatform(new[] { MigrationPlatformImport.GoogleApps, MigrationPlatformImport.iCloud });
         }
 
         private void CheckUserState(UserConfiguration item)
@@ -275,7 +287,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
 
         private bool CheckConfiguration_ResourceGoogle()
         {
-            return this.CheckConfiguration_UserPlatform(new[] { MigrationPlatformImport.Google });
+            return this.CheckConfiguration_UserPlatform(new[] { MigrationPlatformImport.GoogleApps });
         }
 
         private void CheckResourceState(UserConfiguration item)

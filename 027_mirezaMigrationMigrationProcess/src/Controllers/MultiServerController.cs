@@ -10,7 +10,7 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using PoweredBy.Common;
-using PoweredBy.DataAccess.Exceptions;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.Domain.ConfigurationManagment;

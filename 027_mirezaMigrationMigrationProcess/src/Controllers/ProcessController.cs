@@ -576,46 +576,46 @@ namespace mireza.Migration.MigrationProcess.Controllers
         {
             var arguments = new Dictionary<string, string>
             {
-                ["RunProcess"] = importName,
-                ["LogLocation"] = _configLocation,
-                ["executeContext"] = Assembly.GetExecutingAssembly().GetName().Name
+                [nameof(WorkerOptions.Name)] = importName,
+                [nameof(WorkerOptions.File)] = _configLocation,
+                [nameof(WorkerOptions.AssemblyName)] = Assembly.GetExecutingAssembly().GetName().Name
             };
 
             if (_featuresConfiguration.FeatureFailureItemsRetryEnabled)
             {
                 // Flag options carry an empty value, so only the presence of the key matters to
                 // the worker.
-                arguments["RetryFailedItems"] = string.Empty;
+                arguments[nameof(WorkerOptions.FeatureFailureItemsRetryEnabled)] = string.Empty;
             }
 
             if (skipId != null)
             {
-                arguments["skipID"] = skipId;
+                arguments[nameof(WorkerOptions.SkipId)] = skipId;
             }
 
             if (SystemAddressBook)
             {
-                arguments["SystemAddressBook"] = string.Empty;
+                arguments[nameof(WorkerOptions.ProcessSystemAddressBook)] = string.Empty;
             }
 
             if (restart)
             {
-                arguments["Restart"] = string.Empty;
+                arguments[nameof(WorkerOptions.IsRestarted)] = string.Empty;
             }
 
             if (_isDesktop)
             {
-                arguments["isDesktop"] = string.Empty;
+                arguments[nameof(WorkerOptions.IsDesktop)] = string.Empty;
             }
 
             if (enableTrace)
             {
-                arguments["enableTrace"] = string.Empty;
+                arguments[nameof(WorkerOptions.EnableTrace)] = string.Empty;
             }
 
             if (_progressStatsEnabled)
             {
-                arguments["progressStats"] = string.Empty;
+                arguments[nameof(WorkerOptions.ProgressStatsEnabled)] = string.Empty;
             }
 
             return arguments;

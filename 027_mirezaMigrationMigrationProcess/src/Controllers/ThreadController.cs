@@ -431,7 +431,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
             {
                 UpdateAllUserStatus(usersToProcess, "Starting User Process", MigrationState.Starting);
 
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ||
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                     _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspaceFile)
                 {
                     FillGoogleApiClient(ref _googleAdminServiceDestinationTenant, ref _googleAdminServiceSourceTenant, ref _calendarResourceService);
@@ -531,7 +531,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                 {
                     _isStartingUsers = false;
                 }
-                else if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ||
+                else if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                     _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspaceFile)
                 {
                     RunItemStateCheck(googleAdminServiceDestination, googleAdminServiceSource, googleCalendarResourceService, user);

@@ -2,7 +2,6 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.LicenseV2;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using PoweredBy.Common.Extension;
 using mireza.Common.DI;
 using System;
 using System.Collections.Concurrent;

@@ -3,7 +3,6 @@ using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using mireza.Common.Configs;
 using PoweredBy.Domain.VolumeSizeValidator;
-using PoweredBy.Common.Extension;
 
 namespace mireza.Migration.MigrationProcess.Controllers
 {

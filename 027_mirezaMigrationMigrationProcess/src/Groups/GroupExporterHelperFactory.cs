@@ -27,10 +27,10 @@ namespace mireza.Migration.MigrationProcess.Groups
       {
         // Google sources get an exporter only when the target is GoogleWorkspaces or
         // TransportFile.
-        case MigrationPlatformExport.Google:
+        case MigrationPlatformExport.GoogleAppsMigration:
           switch (configuration.MigrationPlatformImport)
           {
-            case MigrationPlatformImport.GoogleWorkspaces:
+            case MigrationPlatformImport.GoogleApps:
             case MigrationPlatformImport.TransportFile:
               exporter = new GoogleGroupsExporterHelper(configuration);
               break;
@@ -44,7 +44,7 @@ namespace mireza.Migration.MigrationProcess.Groups
         case MigrationPlatformExport.OfflineLoad:
           switch (configuration.MigrationPlatformImport)
           {
-            case MigrationPlatformImport.GoogleWorkspaces:
+            case MigrationPlatformImport.GoogleApps:
             case MigrationPlatformImport.TransportFile:
               exporter = new GroupWiseGroupsExporterHelper(configuration);
               break;

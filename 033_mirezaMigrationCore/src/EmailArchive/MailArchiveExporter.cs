@@ -9,8 +9,8 @@ using mireza.Migration.Core.Interfaces;
 
 using Independentsoft.Pst;
 
-using File = Pri.LongPath.File;
-using Path = Pri.LongPath.Path;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 using LoggerService = NLog;
 
@@ -342,7 +342,7 @@ namespace mireza.Migration.Core.EmailArchive
                     var errMsg = "Matching item header missing from source file: " + loggingSource;
 
                     _logger.Warn(errMsg);
-                    ItemResult.RecordItemExportFailure(_configuration, null, _userConfiguration.ImportName, MessageType.Normal, errMsg, _statistics);
+                    ItemResult.RecordItemExportFailure(_configuration, null, _userConfiguration.ImportName, MessageType.Mail, errMsg, _statistics);
 
                     return false;
                 }
@@ -370,16 +370,16 @@ namespace mireza.Migration.Core.EmailArchive
                 _logger.Debug("Previously Exported, SKIP:id={messageHeaderId},folderName={folderName}", messageHeaderId, folderName);
 
                 ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, messageHeaderId, _userConfiguration.ImportName,
-                    MessageType.Normal, saveAsMessageResult: true, isViewable: true, reason: "Previously Exported, SKIP");
+                    MessageType.Mail, saveAsMessageResult: true, isViewable: true, reason: "Previously Exported, SKIP");
 
                 return false;
             }
 
-            if (_monitor.HadDestinationItem(MessageType.Normal, messageHeaderId))
+            if (_monitor.HadDestinationItem(MessageType.Mail, messageHeaderId))
             {
                 _logger.Debug("Previous sync, Skipping msg", messageHeaderId);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, messageHeaderId, _userConfiguration.ImportName,
-                    MessageType.Normal, saveAsMessageResult: true, isViewable: true, reason: "Previous sync complete, Skipping msg");
+                    MessageType.Mail, saveAsMessageResult: true, isViewable: true, reason: "Previous sync complete, Skipping msg");
 
                 return false;
             }
@@ -941,7 +941,7 @@ namespace mireza.Migration.Core.EmailArchive
                 // item in another account.
                 var successInsert = true; // detection of item does not cause failure
                 using (var target = new ItemExportRecord(_configuration, this._userConfiguration,
-                                    detailedItemId, MessageType.Normal))
+                                    detailedItemId, MessageType.Mail))
                 {
                     if (target.ItemHasBeenProcessed(this._userConfiguration.ImportName))
                     {
@@ -1008,7 +1008,7 @@ namespace mireza.Migration.Core.EmailArchive
 
         private MessageType GetMessageTypeName(IInternalMailMessage internalMessage)
         {
-            return internalMessage.IsChat ? MessageType.Chat : MessageType.Normal;
+            return internalMessage.IsChat ? MessageType.ChatMessage : MessageType.Mail;
         }
 
         #region IDisposable Members

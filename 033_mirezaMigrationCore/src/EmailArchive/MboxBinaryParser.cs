@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using mireza.Migration.Core;
 using NLog;
-using File = Pri.LongPath.File;
+using File = System.IO.File;
 using Ude;
 
 namespace mireza.Migration.Core.EmailArchive

@@ -1,7 +1,7 @@
 using System.IO;
 using Independentsoft.Msg;
 using NLog;
-using File = Pri.LongPath.File;
+using File = System.IO.File;
 using mireza.Common;
 using mireza.Migration.Core;
 

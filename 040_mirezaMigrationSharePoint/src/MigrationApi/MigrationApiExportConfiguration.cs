@@ -1,7 +1,7 @@
 using System;
 using mireza.Common;
 using mireza.Migration.Core.OneDriveSharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
 

@@ -168,7 +168,7 @@ namespace mireza.Common.Database
 
                 // Each delete is retried up to 10 times, starting at a 5 ms delay and capped at
                 // 10000 ms, to wait out file locks still held.
-                var retryBehaviour = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryDelayMs: 5, maxTryCount: 10, maxReTryDelayMs: 10000));
+                var retryBehaviour = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 10, sleepTime: 5, maxSleep: 10000));
 
                 foreach (var capturedFile in files)
                 {

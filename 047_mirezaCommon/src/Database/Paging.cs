@@ -67,6 +67,10 @@ namespace mireza.Common.Database
         Asc,
 
         [EnumMember]
-        Desc
+        Desc,
+
+        // Other names callers give the same orders.
+        Ascending = Asc,
+        Descending = Desc
     }
 }

@@ -5,13 +5,13 @@ namespace mireza.Common.MigrationReadiness
     /// </summary>
     public enum ReadinessIssueType
     {
-        MissingUserListEntry = 0,
-        ExtraUserListEntry = 10,
-        NoMatchingUser = 20,
-        NoMatchingGroup = 30,
-        MissingGroupMember = 40,
-        MissingAddressReplacement = 50,
+        ACL = 0,
+        ACLNotUsed = 10,
+        ACLNotFound = 20,
+        GroupNotFound = 30,
+        GroupMemberNotFound = 40,
+        DomainReplacements = 50,
         GroupMembership = 60,
-        SameUserMigration = 70
+        SelfMigration = 70
     }
 }

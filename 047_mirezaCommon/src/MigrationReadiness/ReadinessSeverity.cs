@@ -7,6 +7,6 @@ namespace mireza.Common.MigrationReadiness
     {
         Info = 0,
         Warning = 10,
-        Error = 20
+        Blocking = 20
     }
 }

@@ -8,6 +8,7 @@ namespace PoweredBy.DataAccess.Models;
 /// </summary>
 public class ParallelStatsArchiveEntry
 {
+    public int Id { get; set; }
     public long SizeImported { get; set; }
     /// <summary>
     /// Start and completion times are kept as strings.

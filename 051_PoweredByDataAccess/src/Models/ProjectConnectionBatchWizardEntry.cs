@@ -1,8 +1,8 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Helpers;
 using System;
-using PoweredBy.Common.Helpers;
 
 namespace PoweredBy.DataAccess.Models
 {

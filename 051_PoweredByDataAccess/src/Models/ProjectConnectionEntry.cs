@@ -1,7 +1,6 @@
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Helpers;
 using System;
-using PoweredBy.Common.Helpers;
 
 namespace PoweredBy.DataAccess.Models
 {

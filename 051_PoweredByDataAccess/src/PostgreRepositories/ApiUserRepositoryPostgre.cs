@@ -2,7 +2,6 @@ using mireza.Common;
 using Microsoft.EntityFrameworkCore;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.PostgreRepositories.Interfaces;
 using PoweredBy.DataAccess.Repositories;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.PostgreRepositories.Interfaces;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using mireza.Common;
 using Npgsql;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.PostgreRepositories.Interfaces;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.DataAccess.Repositories.ScriptProvider;
 using System;
 
 namespace PoweredBy.DataAccess.PostgreRepositories

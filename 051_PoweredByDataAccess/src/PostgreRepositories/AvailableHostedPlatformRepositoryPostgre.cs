@@ -2,9 +2,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using System;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.PostgreRepositories.Interfaces;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.DataAccess.Repositories.ScriptProvider;
 using System.Collections.Generic;
 
 namespace PoweredBy.DataAccess.PostgreRepositories

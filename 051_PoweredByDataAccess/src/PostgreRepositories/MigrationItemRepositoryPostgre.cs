@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using mireza.Migration.Core;
 using Dapper;
@@ -184,7 +185,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
                 query.AppendLine("OFFSET @PageStart;");
             }
 
-            var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource(_connectionFactory.ConnectionString);
+            var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource(_connectionFactory.ConnectionString);
             return _retryExecuter.Execute(() =>
             {
                 using var connection = dataSource.OpenConnection();
@@ -271,7 +272,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
             var countQueryFiltered = new StringBuilder("SELECT COUNT(*)");
             countQueryFiltered.AppendLine(fromClause);
 
-            var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource(_connectionFactory.ConnectionString);
+            var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource(_connectionFactory.ConnectionString);
             // The result object is created outside the retry delegate. Each attempt overwrites all
             // three fields, so a retry does not leave values from a failed attempt.
             var pagedItems = new PagedMigrationItemResult();
@@ -307,7 +308,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
             query.AppendLine("SELECT i.\"Id\"");
             query.AppendLine(fromClause);
 
-            var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource(_connectionFactory.ConnectionString);
+            var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource(_connectionFactory.ConnectionString);
             return _retryExecuter.Execute(() =>
             {
                 using var connection = dataSource.OpenConnection();
@@ -366,7 +367,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
 
             // This data source is resolved for the MigrationItemPostgre composite type so the item
             // array can be sent as one parameter.
-            var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_connectionFactory.ConnectionString, MIGRATION_ITEMS_TYPE);
+            var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_connectionFactory.ConnectionString, MIGRATION_ITEMS_TYPE);
             var param = new
             {
                 p_ConfigurationId = configurationId,
@@ -388,7 +389,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
             {
                 // The array data source maps the id list to the composite array type the stored
                 // functions expect.
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
 
                 var param = new
                 {
@@ -408,7 +409,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
 
                 var param = new
                 {
@@ -429,7 +430,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
 
                 var param = new
                 {
@@ -465,7 +466,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
                 var param = new
                 {
                     p_ConfigurationId = configurationId,
@@ -507,7 +508,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             return _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
                 var param = new
                 {
                     p_ConfigurationId = configurationId,
@@ -523,7 +524,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             return _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
                 var param = new
                 {
                     p_ConfigurationId = configurationId,
@@ -630,7 +631,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_connectionFactory.ConnectionString, MIGRATION_ITEMS_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_connectionFactory.ConnectionString, MIGRATION_ITEMS_TYPE);
                 var param = new
                 {
                     p_ConfigurationId = configurationId,
@@ -648,7 +649,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_connectionFactory.ConnectionString, MIGRATION_ITEMS_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_connectionFactory.ConnectionString, MIGRATION_ITEMS_TYPE);
                 var param = new
                 {
                     p_ConfigurationId = configurationId,
@@ -697,7 +698,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
         {
             return _retryExecuter.Execute(() =>
             {
-                var dataSource = Migrate.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
+                var dataSource = mireza.Common.NpgsqlDataSourceCache.GetDataSource<ArrayPostgre>(_connectionFactory.ConnectionString, ARRAY_TYPE);
                 var param = new
                 {
                     p_ConfigId = configurationId,

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Models.CoExistence;
 using PoweredBy.DataAccess.Models.OfficeCoExistence;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using PoweredBy.DataAccess.Extensions;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -1,5 +1,4 @@
 using mireza.Common;
-using PoweredBy.DataAccess.Extensions;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using PoweredBy.DataAccess.Enums;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
 using PoweredBy.Common.User;
-using PoweredBy.DataAccess.Enums;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -44,7 +44,7 @@ public abstract class UserRepositoryPostgre : BaseRepositoryPostgre<UserEntry>
     {
         // Roles are ranked by the enum's numeric order, and each one matches a role row by its
         // member name, so renaming or reordering members changes who qualifies.
-        var userRolesNames = Enum.GetValues<UserRole>().Where(x => x >= userRole).Select(x => x.ToString()).ToList();
+        var userRolesNames = Enum.GetValues(typeof(UserRole)).Cast<UserRole>().Where(x => x >= userRole).Select(x => x.ToString()).ToList();
         return dbContext.Roles.Where(x => !string.IsNullOrEmpty(x.Name) && userRolesNames.Contains(x.Name!)).Select(x => x.Id).ToList();
     }
 }

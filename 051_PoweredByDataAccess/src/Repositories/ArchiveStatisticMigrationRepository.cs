@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common;
 using MelveVia.Grpc.Common.Models;
 using mireza.Common;

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Repositories.Interfaces;

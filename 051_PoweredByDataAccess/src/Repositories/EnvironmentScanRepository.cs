@@ -2,7 +2,6 @@ using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using PoweredBy.Common.Interfaces;
 using PoweredBy.Common.Models.EnvironmentScan;
-using PoweredBy.DataAccess.Extensions;
 using System;
 using System.Data;
 

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using Dapper;
 using PoweredBy.Common.Models.CoExistence;

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Events;
 using System;
 using PoweredBy.MigrationInterface.Models;
 

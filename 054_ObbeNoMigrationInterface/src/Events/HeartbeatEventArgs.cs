@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using PoweredBy.Common.Models;
@@ -30,9 +32,9 @@ namespace PoweredBy.MigrationInterface.Events
         public DateTime Timestamp { get; }
         public int MaxUsers { get; }
         /// <summary>
-        /// Keyed by string, each entry listing SlaveProcessingItem values reported by the slave.
+        /// Keyed by string, each entry listing SecondaryServiceProcessingItem values reported by the slave.
         /// </summary>
-        public Dictionary<string, List<SlaveProcessingItem>> State { get; set; }
+        public Dictionary<string, List<SecondaryServiceProcessingItem>> State { get; set; }
         public string Version { get; set; }
         public bool IsPrimary { get; set; }
         public PendingOperation PendingOperation { get; set; }

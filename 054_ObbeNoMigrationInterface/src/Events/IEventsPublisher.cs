@@ -1,9 +1,11 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Models;
 using PoweredBy.MigrationInterface.Models;
 using PoweredBy.MigrationInterface.NServiceBus;
 using PoweredBy.MigrationInterface.NServiceBus.Events;
 using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
-using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 using mireza.Common;
 
 namespace PoweredBy.MigrationInterface.Events

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace PoweredBy.MigrationInterface.Models;
+namespace MelveVia.Grpc.Common.Models;
 
 public class BulkRestartMigrationItems
 {

@@ -1,12 +1,11 @@
-using NServiceBus;
 
-namespace PoweredBy.MigrationInterface.Models
+namespace MelveVia.Grpc.Common.Models.Events
 {
     /// <summary>
     /// Bus event describing a failed message: its type, serialized body and exception details as
     /// strings.
     /// </summary>
-    public class ErrorMessageEvent:IEvent
+    public class ErrorMessageEvent
     {
         public ErrorMessageEvent()
         {

@@ -1,4 +1,4 @@
-namespace PoweredBy.MigrationInterface.Models
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// One item to migrate within a migration process, identified by Id.

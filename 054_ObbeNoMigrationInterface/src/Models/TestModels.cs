@@ -1,9 +1,12 @@
+using MelveVia.Grpc.Common.Models;
+using PoweredBy.MigrationInterface.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using PoweredBy.Common;
 using PoweredBy.Common.Models;
 
-namespace PoweredBy.MigrationInterface.Models;
+namespace MelveVia.Grpc.Common.Models.TestConnection;
 
 /// <summary>
 /// Result of a connection test; Serializable so it can cross process boundaries.

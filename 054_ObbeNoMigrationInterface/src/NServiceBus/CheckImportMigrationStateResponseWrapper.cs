@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common;
 using PoweredBy.Common.Models;
 using NServiceBus;

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using System;
 using PoweredBy.Common;
 using PoweredBy.Common.Models;

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common.Models;
 using System.Collections.Generic;
 using NServiceBus;
@@ -7,7 +8,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus
     /// <summary>
     /// Reply listing the active slave servers.
     /// </summary>
-    public class ConnectedServersResponse : ResponseContainer<List<ActiveSlaveData>>, IMessage
+    public class ConnectedServersResponse : ResponseContainer<List<ActiveSecondaryServiceData>>, IMessage
     {
     }
 }

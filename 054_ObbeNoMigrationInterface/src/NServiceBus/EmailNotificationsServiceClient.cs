@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Interfaces;
 using NServiceBus;
 using System;
 

@@ -1,14 +1,14 @@
-using NServiceBus;
+using MelveVia.Grpc.Common.Models;
 using System;
 using mireza.Migration.Core.EnvironmentScan;
 
-namespace PoweredBy.MigrationInterface.NServiceBus
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// Command starting an environment scan of the export domain for a configuration, with scan
     /// options.
     /// </summary>
-    public class EnvironmentScanRequest : ICommand
+    public class EnvironmentScanRequest
     {
         public Guid ConfigurationId { get; set; }
         public string ExportDomainName { get; set; }

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Events;
 namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using global::NServiceBus;

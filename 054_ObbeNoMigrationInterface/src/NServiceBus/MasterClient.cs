@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -6,7 +8,6 @@ using NLog;
 using PoweredBy.Common.Models;
 using PoweredBy.MigrationInterface.Events;
 using PoweredBy.MigrationInterface.Models;
-using PoweredBy.MigrationInterface.NServiceBus.CoExistence;
 using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
 
 namespace PoweredBy.MigrationInterface.NServiceBus
@@ -145,12 +146,12 @@ namespace PoweredBy.MigrationInterface.NServiceBus
         /// <summary>
         /// Request and response: the result list comes from the master's ConnectedServersResponse.
         /// </summary>
-        public async Task<List<ActiveSlaveData>> GetConnectedServersAsync()
+        public async Task<List<ActiveSecondaryServiceData>> GetConnectedServersAsync()
         {
             try
             {
                 Logger.Debug($"MasterClient.GetConnectedServers: ");
-                return await Bus.Value.SendAsync<List<ActiveSlaveData>, ConnectedServersRequest, ConnectedServersResponse>(new ConnectedServersRequest()).ConfigureAwait(false);
+                return await Bus.Value.SendAsync<List<ActiveSecondaryServiceData>, ConnectedServersRequest, ConnectedServersResponse>(new ConnectedServersRequest()).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models;
 using System;
 using PoweredBy.Common.Notification;
 using PoweredBy.MigrationInterface.Events;

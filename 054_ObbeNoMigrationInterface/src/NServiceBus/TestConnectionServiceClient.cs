@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Interfaces;
+using MelveVia.Grpc.Common.Models.TestConnection;
 using NServiceBus;
 using PoweredBy.Common.Requests;
 using PoweredBy.MigrationInterface.Models;

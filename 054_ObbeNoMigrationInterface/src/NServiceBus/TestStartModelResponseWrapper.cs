@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.TestConnection;
 using NServiceBus;
 using PoweredBy.MigrationInterface.Models;
 

@@ -1,3 +1,8 @@
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Interfaces;
+using IEventsPublisher = PoweredBy.MigrationInterface.Events.IEventsPublisher;
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core;
 using NServiceBus;
 using PoweredBy.Common;
@@ -5,7 +10,6 @@ using PoweredBy.Common.Models;
 using PoweredBy.Common.Requests;
 using PoweredBy.MigrationInterface.Events;
 using PoweredBy.MigrationInterface.NServiceBus.Events;
-using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 using System;
 using System.Collections.Generic;
 

@@ -36,7 +36,7 @@ namespace mireza.Migration.Core.DomainItems
             }
             catch (Exception ex)
             {
-                LogError(ex, fn.bmx(-1720732574));
+                LogError(ex, StringDecoder.alt(-1720732574));
                 throw;
             }
         }
@@ -65,7 +65,7 @@ namespace mireza.Migration.Core.DomainItems
         {
             // A null configuration is rejected when the collector is constructed, not later when
             // it is used.
-            _configuration = configuration ?? throw new ArgumentNullException(fn.bmx(-1720732545));
+            _configuration = configuration ?? throw new ArgumentNullException(StringDecoder.alt(-1720732545));
             _token = token;
         }
         /// <summary>

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using Pri.LongPath;
 using Ude;
-using File = Pri.LongPath.File;
+using File = System.IO.File;
 
 namespace mireza.Migration.Core.EmailArchive
 {

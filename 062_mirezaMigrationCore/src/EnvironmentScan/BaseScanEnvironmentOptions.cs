@@ -1,23 +1,24 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using System.Collections.Generic;
 
-namespace mireza.Migration.Core.EnvironmentScan
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// Scan settings shared by every source. The concrete subclass fixes the report type.
     /// </summary>
     public class BaseScanEnvironmentOptions
     {
-        private mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType reportTypeField;
+        private MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType reportTypeField;
 
         private string outputFolderPathField;
 
-        private mireza.Migration.Core.EnvironmentScan.EnvironmentScanType scanTypeField;
+        private MelveVia.Grpc.Common.Models.Enums.EnvironmentScanType scanTypeField;
 
         private int maxThreadsField;
 
-        private System.Collections.Generic.List<mireza.Migration.Core.EnvironmentScan.ItemToScan> itemsToScanField;
+        private System.Collections.Generic.List<MelveVia.Grpc.Common.Models.ItemToScan> itemsToScanField;
 
-        private mireza.Migration.Core.EnvironmentScan.ScanSourceOption scanSourceOptionField;
+        private MelveVia.Grpc.Common.Models.Enums.ScanSourceOption scanSourceOptionField;
 
         private bool useScanDataForEstimateField;
 
@@ -34,14 +35,14 @@ namespace mireza.Migration.Core.EnvironmentScan
         /// </summary>
         public BaseScanEnvironmentOptions()
         {
-            this.ItemsToScan = new System.Collections.Generic.List<mireza.Migration.Core.EnvironmentScan.ItemToScan>();
+            this.ItemsToScan = new System.Collections.Generic.List<MelveVia.Grpc.Common.Models.ItemToScan>();
         }
 
         /// <summary>
         /// Not serialized and only set by subclasses, because each subclass reports a fixed source.
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]
-        public virtual mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        public virtual MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType ReportType
         {
             get
             {
@@ -69,7 +70,7 @@ namespace mireza.Migration.Core.EnvironmentScan
             }
         }
 
-        public mireza.Migration.Core.EnvironmentScan.EnvironmentScanType ScanType
+        public MelveVia.Grpc.Common.Models.Enums.EnvironmentScanType ScanType
         {
             get
             {
@@ -97,7 +98,7 @@ namespace mireza.Migration.Core.EnvironmentScan
         /// Not serialized; the items to scan are supplied separately from the saved options.
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]
-        public System.Collections.Generic.List<mireza.Migration.Core.EnvironmentScan.ItemToScan> ItemsToScan
+        public System.Collections.Generic.List<MelveVia.Grpc.Common.Models.ItemToScan> ItemsToScan
         {
             get
             {
@@ -109,7 +110,7 @@ namespace mireza.Migration.Core.EnvironmentScan
             }
         }
 
-        public mireza.Migration.Core.EnvironmentScan.ScanSourceOption ScanSourceOption
+        public MelveVia.Grpc.Common.Models.Enums.ScanSourceOption ScanSourceOption
         {
             get
             {
@@ -193,7 +194,7 @@ namespace mireza.Migration.Core.EnvironmentScan
         {
             get
             {
-                return this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.Both || this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.Email;
+                return this.ScanSourceOption == MelveVia.Grpc.Common.Models.Enums.ScanSourceOption.Both || this.ScanSourceOption == MelveVia.Grpc.Common.Models.Enums.ScanSourceOption.Email;
             }
         }
 
@@ -205,7 +206,7 @@ namespace mireza.Migration.Core.EnvironmentScan
         {
             get
             {
-                return this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.Both || this.ScanSourceOption == mireza.Migration.Core.EnvironmentScan.ScanSourceOption.File;
+                return this.ScanSourceOption == MelveVia.Grpc.Common.Models.Enums.ScanSourceOption.Both || this.ScanSourceOption == MelveVia.Grpc.Common.Models.Enums.ScanSourceOption.File;
             }
         }
     }

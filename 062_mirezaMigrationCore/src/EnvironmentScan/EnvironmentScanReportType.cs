@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace mireza.Migration.Core.EnvironmentScan
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     /// <summary>
     /// Defines the environments in which a scan can be run.
@@ -107,6 +107,56 @@ namespace mireza.Migration.Core.EnvironmentScan
         /// The group wise
         /// </summary>
         [Description("Groupwise")]
-        GroupWise = 16
+        GroupWise = 16,
+        BoxFolders,
+        BoxFoldersSharedLink,
+        BoxReport,
+        DYNAMODB,
+        DataTransferAndRemove,
+        DataTransferAndShare,
+        DeprecatedSharepoint2010,
+        Document,
+        DropBoxReport,
+        Email,
+        ExchangeEnvironmentScan,
+        ExchangeOnlineFileServer,
+        ExchangeScan,
+        File,
+        FilePermissions,
+        FileServer,
+        FileServerAll,
+        FileServerPermissions,
+        FileSystemReport,
+        FileSystemScan,
+        GDrive,
+        GROUP_WISE,
+        G_SUITE,
+        Generic,
+        Google,
+        GoogleDrive,
+        GoogleDriveFilesReport,
+        GoogleDriveReport,
+        GroupWiseScan,
+        ImapScan,
+        Mail,
+        NOTES,
+        NOVELL_GROUP_WISE,
+        NewDropbox,
+        NewSharepoint,
+        NotesScan,
+        ON_PREMISES_EXCHANGE_2003,
+        ORACLE,
+        O_365_ADMIN,
+        Office_365,
+        OneDrive,
+        Onedrive,
+        PstScan,
+        PublicFolder,
+        ShareDriveReport,
+        SharePointReport,
+        TRUSTWAVE_EMAIL,
+        TopMemoryConsumingFiles,
+        ZIMBRA,
+        ZimbraEmail
     }
 }

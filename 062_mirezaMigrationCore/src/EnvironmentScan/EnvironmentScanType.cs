@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace mireza.Migration.Core.EnvironmentScan
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     /// <summary>
     /// defines the different types of tenant scans that are available
@@ -17,6 +17,10 @@ namespace mireza.Migration.Core.EnvironmentScan
         /// The items to migrate only
         /// </summary>
         [Description("Selected Users")]
-        SelectedToMigrateItems = 1
+        SelectedToMigrateItems = 1,
+        ChangeMigrationSelection,
+        EnvironmentSummary,
+        ModifyAndApprove,
+        None
     }
 }

@@ -1,4 +1,4 @@
-namespace mireza.Migration.Core.EnvironmentScan
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     /// <summary>
     /// Lifecycle states of an environment scanner. Stopping comes before Stopped even though its
@@ -12,6 +12,18 @@ namespace mireza.Migration.Core.EnvironmentScan
         Error = 3,
         Complete = 4,
         Stopped = 5,
-        Stopping = 6
+        Stopping = 6,
+        Canceled,
+        Compete,
+        Completed,
+        Failed,
+        InProgress,
+        NoStatus,
+        NotStarted,
+        Preparing,
+        Running,
+        Scanning,
+        ScanningCanceled,
+        Unknown
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace mireza.Migration.Core.EnvironmentScan
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// One source/target pairing to scan, along with the content types to include.

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace mireza.Migration.Core.EnvironmentScan
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     /// <summary>
     /// Both is 0, so an options object left unset scans mail and files.
@@ -12,6 +12,16 @@ namespace mireza.Migration.Core.EnvironmentScan
         [Description("Email")]
         Email = 1,
         [Description("File")]
-        File = 2
+        File = 2,
+        All,
+        Archive,
+        Drive,
+        EmailOneDrive,
+        FileScanningOnly,
+        FullScan,
+        Mail,
+        MailScanOnly,
+        Mailbox,
+        TopFolder
     }
 }

@@ -1,7 +1,5 @@
 using mireza.Common;
 using mireza.Common.DI;
-using mireza.Common.Export;
-using mireza.ExportApi.Client.Model;
 using mireza.Migration.Core.Interfaces;
 using NLog;
 using System;

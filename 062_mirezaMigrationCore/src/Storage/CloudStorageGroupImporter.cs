@@ -2,7 +2,6 @@ namespace mireza.Migration.Core.Storage
 {
     using Common;
     using Common.DI;
-    using IO;
     using Migration.Core;
     using Newtonsoft.Json;
     using NLog;

@@ -1,7 +1,6 @@
 namespace mireza.Migration.Core.Storage
 {
     using Common;
-    using IO;
     using Newtonsoft.Json;
     using NLog;
     using System;

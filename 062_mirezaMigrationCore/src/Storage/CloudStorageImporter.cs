@@ -5,7 +5,6 @@ namespace mireza.Migration.Core.Storage
     using mireza.Common.DI.MaaS;
     using mireza.Migration.Core.MaaS;
     using mireza.Migration.Core.MaaS.Interfaces;
-    using IO;
     using Newtonsoft.Json;
     using NLog;
     using System;

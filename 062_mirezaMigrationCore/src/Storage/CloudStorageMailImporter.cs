@@ -87,7 +87,7 @@ namespace mireza.Migration.Core.Storage
 
 		private void ProcessMessage(IInternalMailMessage m)
 		{
-			var messageType = m.IsChat ? MessageType.Chat : MessageType.Mail;
+			var messageType = m.IsChat ? MessageType.ChatMessage : MessageType.Mail;
 			var details = $"Date and Time:  {m.EmailDate}{Environment.NewLine}Subject:  {m.InternalSubject}";
 			try
 			{

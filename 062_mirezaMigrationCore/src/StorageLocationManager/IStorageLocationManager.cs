@@ -1,6 +1,6 @@
 using System;
 
-namespace mireza.Migration.Core.StorageLocationManager
+namespace MelveVia.Grpc.Common.Interfaces
 {
     /// <summary>
     /// Interface IStorageLocationManager identifies the operations that are necessary to

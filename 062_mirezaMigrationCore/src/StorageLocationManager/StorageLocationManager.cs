@@ -230,6 +230,24 @@ namespace mireza.Migration.Core.StorageLocationManager
             return CreateDirectoryIsRequired(Path.Combine(GetProjectRootFolder(customerId, applicationName), "Temp"));
         }
 
+        /// <summary>
+        /// Returns the folder of the PowerShell data (scripts and their output) of a project.
+        /// </summary>
+        public string GetPowerShellDataFolder(Guid customerId, string applicationName)
+        {
+            return CreateDirectoryIsRequired(Path.Combine(GetProjectRootFolder(customerId, applicationName), "PowerShell"));
+        }
+
+        /// <summary>
+        /// Returns the folder of one results archive under the common Archives folder; it is created
+        /// only when createDir is true. The Windows manager also opens the Archives folder to all users.
+        /// </summary>
+        public virtual string GetArchivesFolder(int archiveId, bool createDir = false)
+        {
+            var archiveDir = Path.Combine(GetCommonApplicationFolder(), "Archives", archiveId.ToString());
+            return createDir ? CreateDirectoryIsRequired(archiveDir) : archiveDir;
+        }
+
         #region Utility functions
 
         /// <summary>

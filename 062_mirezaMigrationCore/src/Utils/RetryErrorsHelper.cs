@@ -2,8 +2,6 @@ using NLog;
 using System.Collections.Concurrent;
 using System.Net.Sockets;
 using mireza.Common;
-using mireza.Migration.Core.DataQualityGmailPrefilter;
-using mireza.Migration.Core.Exchange.Utils;
 
 namespace mireza.Migration.Core.Utils
 {

@@ -3,6 +3,7 @@ using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.PowerShell;
+using mireza.Migration.Core.StorageLocationManager;
 using mireza.Migration.PowerShell.Scripts;
 using Newtonsoft.Json;
 using NLog;

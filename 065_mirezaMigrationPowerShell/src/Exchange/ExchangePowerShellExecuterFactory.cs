@@ -1,5 +1,6 @@
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Migration.Core.PowerShell;
+using mireza.Migration.Core.StorageLocationManager;
 using System;
 
 namespace mireza.Migration.PowerShell.Exchange

@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models;
+using mireza.Migration.Core;
 using MelveVia.Grpc.Common.Models.Enums;
 using System.Collections.Generic;
 using mireza.Common;

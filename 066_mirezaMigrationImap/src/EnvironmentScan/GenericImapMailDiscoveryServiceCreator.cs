@@ -15,7 +15,7 @@ namespace mireza.Migration.Imap.EnvironmentScan
             System.Threading.CancellationToken cancellationToken)
         {
             var hostname = configuration.ImapServerAddress;
-            var mapping = ((IImapSpecialFolderService)new SpecialFolderMapper(configuration)).GetMappings();
+            var mapping = ((IImapSpecialFolderService)new ConfigSpecialFolderService(configuration)).GetMappings();
             var imapProductDetectionService = new GenericImapMailDiscoveryService(hostname, user, configuration, mapping, userErrorTracker);
             return imapProductDetectionService;
         }

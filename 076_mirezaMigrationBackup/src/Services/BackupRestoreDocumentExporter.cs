@@ -51,7 +51,7 @@ namespace mireza.Migration.Backup.Services
             IBackupItemsProvider backupItemsProvider,
             IBackupRestoreDocumentProcessor backupRestoreDocumentProcessor,
             IFailedItemManager failedItemManager)
-           : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Document)
+           : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Documents)
         {
             this.importMonitor = importMonitor ?? throw new ArgumentNullException("importMonitor");
             this.backupItemsProvider = backupItemsProvider ?? throw new ArgumentNullException("backupItemsProvider");
@@ -410,7 +410,7 @@ namespace mireza.Migration.Backup.Services
         /// Any failure here is logged as a warning and swallowed, so member errors never stop the
         /// document restore.
         /// </summary>
-        private void ProcessTeamDriveMembers(List<RestoreBackup.Permission> permissions)
+        private void ProcessTeamDriveMembers(List<Core.RestoreBackup.Permission> permissions)
         {
             try
             {

@@ -41,7 +41,7 @@ namespace mireza.Migration.Backup.Services
             ICloudStorageService storageService,
             IImportMonitor importMonitor,
             IBackupItemsProvider backupItemsProvider,
-            IFailedItemManager failedItemManager) : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Email)
+            IFailedItemManager failedItemManager) : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Mail)
         {
             _ = _cloudStorageMailExporterFactory = cloudStorageItemExporterFactory ?? throw new ArgumentNullException(nameof(cloudStorageItemExporterFactory));
             _ = _importMonitor = importMonitor ?? throw new ArgumentNullException(nameof(importMonitor));
@@ -64,7 +64,7 @@ namespace mireza.Migration.Backup.Services
             _userStatistics.UpdateStatus("Metadata Export", MigrationState.MetadataExport);
             // Recreated on every run so duplicate detection covers only the current run; the
             // finally block clears it again.
-            _exportedIds = new HybridSet<string>(rehydrate: true);
+            _exportedIds = new HybridSet<string>(caseInsensitive: true);
 
             try
             {

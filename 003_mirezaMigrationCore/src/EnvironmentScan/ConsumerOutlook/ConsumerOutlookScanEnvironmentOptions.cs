@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 namespace mireza.Migration.Core.EnvironmentScan.ConsumerOutlook
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using mireza.Core.Jobs;
 
 namespace mireza.Migration.Core.EnvironmentScan.GoogleDrive

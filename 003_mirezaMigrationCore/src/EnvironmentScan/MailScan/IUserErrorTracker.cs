@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace mireza.Migration.Core.EnvironmentScan.MailScan
 {
     /// <summary>

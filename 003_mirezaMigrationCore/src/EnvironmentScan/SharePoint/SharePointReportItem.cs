@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 namespace mireza.Migration.Core.EnvironmentScan.SharePoint
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;

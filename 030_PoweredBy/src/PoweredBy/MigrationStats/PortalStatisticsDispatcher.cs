@@ -26,7 +26,7 @@ namespace PoweredBy.MigrationStats
         private readonly IPlatformConnectionRepository _platformConnectionRepository;
         private readonly IProjectRepository _projectRepository;
 
-        private readonly IRetryExecuter _retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(noOfRetries: 5, timeToWaitForRetryInMilliseconds: 1000, timeToWaitBetweenRetries: 10000));
+        private readonly IRetryExecuter _retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(5, 1000, 10000));
 
         private IDataDispatcher _datadispatcher;
         private string _domainName;

@@ -78,7 +78,7 @@ public partial class StatsProcessor : IStatsProcessor, IDisposable
         // With the dictionary disabled, no portal statistics are scheduled.
         if (!_masterDictionaryManager.Disabled)
         {
-            _portalStatisticsDispatcher.Configure(_parameters.ImportDomainName, _parameters.LicenseKey, _parameters.CustomerId);
+            _portalStatisticsDispatcher.Configure(_parameters.ImportDomainName, _parameters.LicenseKey, _parameters.CustomerId.ToString());
 
             _tokenSourceUserAggregatesStatistics = new CancellationTokenSource();
             _portalStatisticsDispatcher.ScheduleSendUserAggregateStatistics(_tokenSourceUserAggregatesStatistics);

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Interfaces;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.IO;
 using System.ServiceModel;

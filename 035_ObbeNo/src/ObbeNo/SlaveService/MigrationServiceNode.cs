@@ -1,3 +1,6 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -605,9 +608,9 @@ namespace PoweredBy.SlaveService
             return migrationObject;
         }
 
-        public Dictionary<string, List<SlaveProcessingItem>> GetState()
+        public Dictionary<string, List<SecondaryServiceProcessingItem>> GetState()
         {
-            Dictionary<string, List<SlaveProcessingItem>> state = new Dictionary<string, List<SlaveProcessingItem>>();
+            Dictionary<string, List<SecondaryServiceProcessingItem>> state = new Dictionary<string, List<SecondaryServiceProcessingItem>>();
 
             // Returns an empty dictionary when there is nothing to report, or when the snapshot
             // throws, because SafeActionUtil hides the error.

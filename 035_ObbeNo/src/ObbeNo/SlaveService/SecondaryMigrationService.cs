@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;

@@ -8,7 +8,7 @@ namespace mireza.Migration.SharePoint.MigrationApi.Interfaces
     public interface IManifestReader
     {
         void SaveManifest(IManifestReaderOptions manifestReaderOptions);
-        (Dictionary<string, int>, Dictionary<string, int>) SaveDeploymentUserGroupMap(string deploymentUserGroupMapPath);
+        (Dictionary<string, int> UsersDictionary, Dictionary<string, int> GroupsDictionary) SaveDeploymentUserGroupMap(string deploymentUserGroupMapPath);
         int GetMaxListItemId();
         int DocumentLibrary { get; }
         int Files { get; }

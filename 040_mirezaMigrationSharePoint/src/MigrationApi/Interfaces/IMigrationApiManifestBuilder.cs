@@ -5,7 +5,6 @@ using System.IO;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
 using Microsoft.Azure.Storage.Queue;
-using mireza.Migration.SharePoint.MigrationApi.Helpers;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.SharePoint.DeploymentRequirements;
 using mireza.Migration.SharePoint.DeploymentSystemData;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using mireza.Migration.SharePoint.MigrationApi.Helpers;
 using mireza.Migration.SharePoint.MigrationApi.Models;
 
 namespace mireza.Migration.SharePoint.MigrationApi.Interfaces

@@ -1,5 +1,5 @@
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 
 namespace mireza.Migration.SharePoint.MigrationApi.ManifestReader {
     /// <summary>

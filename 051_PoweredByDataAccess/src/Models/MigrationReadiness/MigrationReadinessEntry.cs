@@ -2,7 +2,6 @@ using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Linq;
-using PoweredBy.Common.Helpers;
 
 namespace PoweredBy.DataAccess.Models.MigrationReadiness
 {

@@ -1,5 +1,5 @@
+using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
-using PoweredBy.Common.Helpers;
 using System;
 
 namespace PoweredBy.DataAccess.Models.MigrationReadiness

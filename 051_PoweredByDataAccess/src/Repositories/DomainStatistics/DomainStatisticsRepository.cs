@@ -1,5 +1,4 @@
 using Dapper;
-using PoweredBy.DataAccess.Connections;
 using PoweredBy.DataAccess.Models.DomainStatistics;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.DataAccess.Repositories.Migration;

@@ -1,3 +1,4 @@
+using mireza.Common;
 using PoweredBy.DataAccess.Models.MigrationReadiness;
 using MelveVia.Grpc.Common.Models.Enums;
 

@@ -11,6 +11,6 @@ namespace PoweredBy.DataAccess.Repositories.Interfaces
         TimeAggregateStatisticsForPortal GetTimeAggregateStatisticsForPortal(string domain);
         UserAggregateStatisticsForPortal GetUserAggregateStatisticsForPortal(string domain);
         void UpdateTimeAggregateStatisticsLastSendDate(string domain, DateTime date);
-        void UpdateUserAggregateStatisticsLastSendDate(string domain, List<string> userIds, DateTime? date);
+        void UpdateUserAggregateStatisticsLastSendDate(string domain, List<string> userIds, DateTime? date = null);
     }
 }

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -385,7 +387,7 @@ namespace PoweredBy.MasterService
         /// Get the active slaves
         /// </summary>
         /// <returns></returns>
-        public List<ActiveSlaveData> GetConnectedServers()
+        public List<ActiveSecondaryServiceData> GetConnectedServers()
         {
             log.Debug("GetConnectedServers() called");
             return this._migrationScanner.GetConnectedSlavesData();
@@ -875,7 +877,7 @@ namespace PoweredBy.MasterService
         }
 
         #region Environment Scan
-        public void StartEnvironmentScan(PoweredBy.MigrationInterface.NServiceBus.EnvironmentScanRequest request)
+        public void StartEnvironmentScan(MelveVia.Grpc.Common.Models.EnvironmentScanRequest request)
         {
             try
             {

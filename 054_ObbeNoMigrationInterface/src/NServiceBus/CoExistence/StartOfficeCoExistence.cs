@@ -1,13 +1,12 @@
-using NServiceBus;
 using System;
 
-namespace PoweredBy.MigrationInterface.NServiceBus.CoExistence
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// Command to start Office coexistence for a configuration, with an option to clean up
     /// contacts.
     /// </summary>
-    public class StartOfficeCoExistence : global::NServiceBus.ICommand
+    public class StartOfficeCoExistence
     {
         public string Id { get; set; }
         public Guid CustomerId { get; set; }

@@ -1,12 +1,11 @@
-using NServiceBus;
 using System;
 
-namespace PoweredBy.MigrationInterface.NServiceBus.CoExistence
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// Command to stop Office coexistence for the given configuration.
     /// </summary>
-    public class StopOfficeCoExistence : global::NServiceBus.ICommand
+    public class StopOfficeCoExistence
     {
         public string Id { get; set; }
         public Guid ConfigurationId { get; set; }

@@ -1,12 +1,11 @@
-using NServiceBus;
 using System;
 
-namespace PoweredBy.MigrationInterface.NServiceBus.Events
+namespace MelveVia.Grpc.Common.Models.Events
 {
     /// <summary>
     /// Published once an archived project has been deleted.
     /// </summary>
-    public class ArchivedProjectDeletedEvent : IEvent
+    public class ArchivedProjectDeletedEvent
     {
         public Guid ProjectId { get; set; }
     }

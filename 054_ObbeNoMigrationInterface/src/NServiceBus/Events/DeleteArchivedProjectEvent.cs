@@ -1,12 +1,11 @@
-using NServiceBus;
 using System;
 
-namespace PoweredBy.MigrationInterface.NServiceBus.Events
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// Event asking for deletion of an archived project on behalf of the given user and customer.
     /// </summary>
-    public class DeleteArchivedProjectEvent : IEvent
+    public class DeleteArchivedProjectEvent
     {
         public Guid ProjectId { get; set; }
         public Guid UserId { get; set; }

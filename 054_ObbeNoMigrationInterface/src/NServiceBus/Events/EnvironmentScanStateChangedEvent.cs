@@ -1,13 +1,13 @@
-using NServiceBus;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using mireza.Migration.Core.EnvironmentScan;
 
-namespace PoweredBy.MigrationInterface.NServiceBus.Events
+namespace MelveVia.Grpc.Common.Models.Events
 {
     /// <summary>
     /// Published when the environment scan of a configuration changes state.
     /// </summary>
-    public class EnvironmentScanStateChangedEvent : IEvent
+    public class EnvironmentScanStateChangedEvent
     {
         public Guid ConfigurationId { get; set; }
         public EnvironmentScannerStatus State { get; set; }

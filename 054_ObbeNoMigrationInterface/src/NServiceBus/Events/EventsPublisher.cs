@@ -1,3 +1,6 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models.Enums;
 namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using System;
@@ -7,7 +10,6 @@ namespace PoweredBy.MigrationInterface.NServiceBus.Events
     using PoweredBy.Common.Utils;
     using PoweredBy.MigrationInterface.Events;
     using PoweredBy.MigrationInterface.Models;
-    using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
     using PoweredBy.MigrationInterface.NServiceBus.MigrationReadiness;
 
     /// <summary>
@@ -36,7 +38,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus.Events
         /// <summary>
         /// failedOnStart defaults to false, so callers outside the start path need not pass it.
         /// </summary>
-        public void PublishStateChanged(string migrationId, string itemId, mireza.Common.ResultStatus resultStatus, bool failedOnStart = false)
+        public void PublishStateChanged(string migrationId, string itemId, MelveVia.Grpc.Common.Models.Enums.ResultStatus resultStatus, bool failedOnStart = false)
         {
             SafeActionUtil.Execute(() => m_bus.Publish(new StateChangedEvent { SlaveId = m_slaveName, MigrationId = migrationId, ItemId = itemId, ResultStatus = resultStatus, FailedOnStart = failedOnStart }));
         }

@@ -1,13 +1,13 @@
-namespace PoweredBy.MigrationInterface.NServiceBus.Events
+using MelveVia.Grpc.Common.Models.Enums;
+namespace MelveVia.Grpc.Common.Models.Events
 {
     using System;
-    using global::NServiceBus;
     using PoweredBy.Common.Models;
 
     /// <summary>
     /// GeneratedOn is nullable, so receivers must handle a missing generation time.
     /// </summary>
-    public class GenerateReportCompletedEvent : IEvent
+    public class GenerateReportCompletedEvent
     {
         public GenerateReportCompletedEvent()
         {

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {
     using System;
@@ -27,7 +28,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus.Events
         /// <summary>
         /// The dictionary may be null when the sender leaves it unset.
         /// </summary>
-        public Dictionary<string, List<SlaveProcessingItem>> State { get; set; }
+        public Dictionary<string, List<SecondaryServiceProcessingItem>> State { get; set; }
 
         public Guid SessionId { get; set; }
 

@@ -1,17 +1,17 @@
-namespace PoweredBy.MigrationInterface.NServiceBus.Events
+using MelveVia.Grpc.Common.Models.Enums;
+namespace MelveVia.Grpc.Common.Models.Events
 {
     using System;
-    using global::NServiceBus;
     using PoweredBy.Common.Notification;
 
-    public class NewNotificationEvent : NewNotificationInfo, IEvent
+    public class NewNotificationEvent : NewNotificationInfo
     {
         public NewNotificationEvent()
         {
             
         }
 
-        public NewNotificationEvent(NotificationLevel level, Guid? customerId, Guid? userId) : base(level, customerId, userId)
+        public NewNotificationEvent(NotificationLevel level, Guid? customerId, Guid? userId = null) : base(level, customerId, userId)
         {
         }
 

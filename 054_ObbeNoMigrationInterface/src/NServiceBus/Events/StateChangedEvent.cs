@@ -14,7 +14,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus.Events
         public string SlaveId { get; set; }
         public string MigrationId { get; set; }
         public string ItemId { get; set; }
-        public mireza.Common.ResultStatus ResultStatus { get; set; }
+        public MelveVia.Grpc.Common.Models.Enums.ResultStatus ResultStatus { get; set; }
 
         /// <summary>
         /// Defaults to false; set to true only when the item failed while starting.

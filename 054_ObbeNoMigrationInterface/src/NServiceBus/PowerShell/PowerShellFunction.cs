@@ -1,13 +1,12 @@
-namespace PoweredBy.MigrationInterface.NServiceBus.PowerShell
+namespace MelveVia.Grpc.Common.Models
 {
     using System;
     using System.Collections.Generic;
     using Common;
     using Common.Models;
     using mireza.Migration.Core;
-    using global::NServiceBus;
 
-    public class StartPowerShellFunction : IEvent
+    public class StartPowerShellFunction
     {
         public string Id { get; set; }
         public Guid ConfigurationId { get; set; }
@@ -24,7 +23,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus.PowerShell
         public TimeSpan? Timeout { get; set; }
     }
 
-    public class StopPowerShellFunction : IEvent
+    public class StopPowerShellFunction
     {
         public string Id { get; set; }
         public Guid ConfigurationId { get; set; }

@@ -1,6 +1,6 @@
 using System;
 
-namespace PoweredBy.Common
+namespace MelveVia.Grpc.Common.Models
 {
     [Serializable]
     public class ActionResult

@@ -1,7 +1,4 @@
 using mireza.Common;
-using mireza.Core;
-using mireza.Core.Attributes;
-using mireza.Migration.Core.Enumerations;
 using System;
 using System.Collections.Generic;
 

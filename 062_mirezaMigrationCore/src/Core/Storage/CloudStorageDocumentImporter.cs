@@ -1,9 +1,8 @@
-using Common;
-using Common.Extensions;
-using Core.Exceptions;
-using Core.Helpers;
-using Core.Interfaces;
-using Core.Utils;
+using mireza.Common;
+using mireza.Common.Extensions;
+using mireza.Migration.Core.Exceptions;
+using mireza.Migration.Core.Interfaces;
+using mireza.Migration.Core.Utils;
 using Newtonsoft.Json;
 using NLog;
 using System;
@@ -13,7 +12,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Core.Storage
+namespace mireza.Migration.Core.Storage
 {
 	/// <summary>
 	/// Implements the documents importer cloud storage importer.

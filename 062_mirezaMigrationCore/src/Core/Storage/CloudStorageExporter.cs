@@ -1,6 +1,5 @@
-using Common;
-using Common.Extensions;
-using Core.Models;
+using mireza.Common;
+using mireza.Common.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using NLog;
@@ -9,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-namespace Core.Storage
+namespace mireza.Migration.Core.Storage
 {
     /// <summary>
     /// Implements rules and logic for exporting User objects <see cref="CloudStorageObject"/> from the cloud 

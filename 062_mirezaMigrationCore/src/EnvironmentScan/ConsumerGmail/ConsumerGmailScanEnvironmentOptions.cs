@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace mireza.Migration.Core.EnvironmentScan.ConsumerGmail
 {
     /// <summary>
@@ -12,11 +13,11 @@ namespace mireza.Migration.Core.EnvironmentScan.ConsumerGmail
         /// <summary>
         /// Getter only; the protected base setter is not reachable through this override.
         /// </summary>
-        public override mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        public override MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType ReportType
         {
             get
             {
-                return mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType.ConsumerGmail;
+                return MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ConsumerGmail;
             }
         }
     }

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace mireza.Migration.Core.EnvironmentScan.ConsumerOutlook
 {
     /// <summary>
@@ -12,11 +13,11 @@ namespace mireza.Migration.Core.EnvironmentScan.ConsumerOutlook
         /// <summary>
         /// Getter only, so the report type always stays ConsumerOutlook for this class.
         /// </summary>
-        public override mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        public override MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType ReportType
         {
             get
             {
-                return mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType.ConsumerOutlook;
+                return MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ConsumerOutlook;
             }
         }
     }

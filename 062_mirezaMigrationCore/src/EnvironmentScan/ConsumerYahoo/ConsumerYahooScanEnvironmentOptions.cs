@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace mireza.Migration.Core.EnvironmentScan.ConsumerYahoo
 {
     /// <summary>
@@ -12,11 +13,11 @@ namespace mireza.Migration.Core.EnvironmentScan.ConsumerYahoo
         /// <summary>
         /// Getter only, so the report type always stays ConsumerYahoo for this class.
         /// </summary>
-        public override mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType ReportType
+        public override MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType ReportType
         {
             get
             {
-                return mireza.Migration.Core.EnvironmentScan.EnvironmentScanReportType.ConsumerYahoo;
+                return MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ConsumerYahoo;
             }
         }
     }

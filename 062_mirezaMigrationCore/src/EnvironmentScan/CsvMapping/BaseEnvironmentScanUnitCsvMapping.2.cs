@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using globalx;
+using CsvHelper.Configuration;
 using CsvHelper.Configuration;
 
 namespace mireza.Migration.Core.EnvironmentScan.CsvMapping

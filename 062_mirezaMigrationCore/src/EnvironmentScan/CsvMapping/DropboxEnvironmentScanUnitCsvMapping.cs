@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using globalx;
+using CsvHelper.Configuration;
 
 namespace mireza.Migration.Core.EnvironmentScan.CsvMapping
 {

@@ -1,4 +1,3 @@
-using mireza.Migration.Core.EnvironmentScan.FileSystemUser;
 
 namespace mireza.Migration.Core.EnvironmentScan.Dropbox
 {

@@ -1,4 +1,3 @@
-using mireza.Migration.Core.Models;
 
 using MelveVia.Grpc.Common.Models.Enums;
 

@@ -26,7 +26,7 @@ namespace mireza.Migration.Core.InternalObjects.TeamPlanner
         {
         }
 
-        [PrimaryKey]
+        [PrimaryKey(true)]
         public override string Id
         {
             get

@@ -150,6 +150,6 @@ namespace mireza.Migration.Core.MaaS.Interfaces
       /// <returns></returns>
       string ToJson();
 
-      (string topicName, string credentials) PubSubTopicSettings { get; }
+      (string TopicId, string TopicName) PubSubTopicSettings { get; }
    }
 }

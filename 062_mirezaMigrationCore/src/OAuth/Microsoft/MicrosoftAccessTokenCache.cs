@@ -20,7 +20,7 @@ namespace mireza.Migration.Core.OAuth.Microsoft
         /// <summary>
         /// Stored as long Unicode text since tokens can exceed ordinary column lengths.
         /// </summary>
-        [LongText(isUnicodeText: true)]
+        [LongText(longText: true)]
         public string AccessToken { get => _accessToken; set => _accessToken = value; }
 
         /// <summary>

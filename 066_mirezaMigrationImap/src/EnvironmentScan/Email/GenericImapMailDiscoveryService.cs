@@ -117,7 +117,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
                     {
                         yield return new EmailScanItem
                         {
-                            Date = EmailUtils.GetEmailDateTimeFromChilkat(email.Email, useZulu: true),
+                            Date = EmailUtils.GetEmailDateTimeFromChilkat(email.Email, local: false),
                             Size = email.Email.Size,
                             HasAttachments = email.Email.NumAttachments > 0,
                             FoldersOrLabels = string.IsNullOrEmpty(mailBoxName) ? new HashSet<EmailScanFolder>() : new HashSet<EmailScanFolder> { emailFolder },
@@ -160,7 +160,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
 
         private bool IsDeleted(string folder)
         {
-            return IsSpecialFolder(folder, ImapSpecialFolderType.Trash);
+            return IsSpecialFolder(folder, ImapSpecialFolderType.Deleted);
         }
 
         private bool IsSpecialFolder(string folder, ImapSpecialFolderType folderType, bool includeSubfolders = true)

@@ -90,7 +90,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email {
           yield break;
         }
 
-        foreach (var email in imap.EnumerateEmail(this.user.ExportUserName, selectableMailbox, this.configuration, null)) {
+        foreach (var email in imap.FetchEmails(this.user.ExportUserName, selectableMailbox, this.configuration, null)) {
           cancellationToken.ThrowIfCancellationRequested();
 
           var eMail = email.Email;

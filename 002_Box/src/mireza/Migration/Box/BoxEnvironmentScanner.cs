@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using Box.V2.Models;
 using mireza.Common;
 using mireza.Migration.Box.Interface;

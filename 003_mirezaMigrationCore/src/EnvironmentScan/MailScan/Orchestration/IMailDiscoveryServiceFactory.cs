@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using System.Threading;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 using NLog;
 using System;

@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
 using Polly;
 using Task = System.Threading.Tasks.Task;
 

@@ -13,6 +13,7 @@ using NLog;
 using mireza.Common;
 using mireza.Common.Database;
 using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Report;
 
 using Dropbox.Api;

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

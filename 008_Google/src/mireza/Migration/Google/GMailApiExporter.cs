@@ -14,6 +14,7 @@ namespace mireza.Migration.Google
     using global::mireza.Migration.Core;
     using global::mireza.Migration.Core.Enums;
     using NLog;
+    using mireza.Migration.Core.Interfaces;
     using StringUtil = global::mireza.Common.StringUtil;
 
     /// <summary>The g mail api exporter.</summary>

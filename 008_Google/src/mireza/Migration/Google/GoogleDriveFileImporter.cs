@@ -15,6 +15,7 @@ using System.Threading;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
+using mireza.Migration.Core.Interfaces;
 using File = Google.Apis.Drive.v2.Data.File;
 
 namespace mireza.Migration.Google
@@ -627,7 +628,7 @@ namespace mireza.Migration.Google
             // The MIME type is only derived from the original file extension when converting. An
             // empty string lets the library pick the content type for plain uploads.
             string mimeType = convert && string.IsNullOrEmpty(sMimeType)
-                ? StringUtil.GetMimeTypeFromExtension(Pri.LongPath.Path.GetExtension(insertRequest.OriginalFilename))
+                ? StringUtil.GetMimeTypeFromExtension(System.IO.Path.GetExtension(insertRequest.OriginalFilename))
                 : string.Empty;
 
             Logger.Debug("Upload: " + wfDocument.Id + " sMimeType:" + mimeType);

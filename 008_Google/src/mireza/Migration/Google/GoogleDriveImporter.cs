@@ -19,6 +19,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using mireza.Migration.Core.Interfaces;
 using File = Google.Apis.Drive.v2.Data.File;
 
 namespace mireza.Migration.Google

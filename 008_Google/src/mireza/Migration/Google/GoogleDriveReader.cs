@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Web;
+using mireza.Migration.Core.Interfaces;
 
 namespace mireza.Migration.Google
 {

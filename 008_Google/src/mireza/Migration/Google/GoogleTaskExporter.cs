@@ -4,6 +4,7 @@ using System.Xml;
 using NLog;
 
 using Google.Apis.Tasks.v1.Data;
+using Task = Google.Apis.Tasks.v1.Data.Task;
 
 using mireza.Common;
 using mireza.Migration.Core;
@@ -22,7 +23,7 @@ namespace mireza.Migration.Google
         private readonly HybridSet<string> _processedIds;
         private readonly IGoogleCalendarExporter _calendarExporter;
 
-        public GoogleTaskExporter(Configuration configuration, mireza.Migration.Core.UserConfiguration user, mireza.Migration.Core.IGoogleCalendarExporter calendarExporter, bool useDelegation):base(configuration)
+        public GoogleTaskExporter(Configuration configuration, mireza.Migration.Core.UserConfiguration user, IGoogleCalendarExporter calendarExporter, bool useDelegation):base(configuration)
         {            
             _user = user;
             _userId = user.ImportName;

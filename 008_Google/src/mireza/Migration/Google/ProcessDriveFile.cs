@@ -1,4 +1,5 @@
 using Google.Apis.Drive.v2.Data;
+using File = Google.Apis.Drive.v2.Data.File;
 
 namespace mireza.Migration.Google
 {    

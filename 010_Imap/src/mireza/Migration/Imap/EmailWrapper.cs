@@ -7,16 +7,16 @@ namespace mireza.Migration.Imap
     /// </summary>
     public class EmailWrapper
     {
-        readonly int _id;
+        readonly uint _id;
         readonly Email _email;
 
-        public EmailWrapper(int id, Email email)
+        public EmailWrapper(uint id, Email email)
         {
             _id = id;
             _email = email;
         }
         
-        public int Id => _id;
+        public uint Id => _id;
         public Email Email => _email;
     }
 }

@@ -15,6 +15,7 @@ using mireza.Migration.SharePoint.O365Group.Service;
 using mireza.Migration.SharePoint.OneDriveOnline;
 using Independentsoft.Exchange;
 using NLog;
+using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
 namespace mireza.Migration.ExchangeWS
 {

@@ -11,6 +11,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Common;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.ExchangeWS.ServiceResolver;
+using Importance = Independentsoft.Exchange.Importance;
 
 namespace mireza.Migration.ExchangeWS
 {

@@ -9,6 +9,7 @@ using mireza.Migration.ExchangeWS.ServiceResolver;
 using System.Collections.Concurrent;
 using mireza.Common.Extensions;
 using System.Net;
+using UserConfiguration = Independentsoft.Exchange.UserConfiguration;
 
 namespace mireza.Migration.ExchangeWS
 {

@@ -1,5 +1,5 @@
 using mireza.Common;
-using mireza.Common.ThrowIf;
+using static mireza.Common.ThrowIf;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Helpers;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
@@ -11,6 +11,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
 namespace mireza.Migration.ExchangeWS
 {

@@ -6,6 +6,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using Independentsoft.Exchange;
 using System.Text;
+using Importance = Independentsoft.Exchange.Importance;
 
 namespace mireza.Migration.ExchangeWS
 {

@@ -21,6 +21,7 @@ using mireza.Migration.SharePoint.Common.Interfaces;
 using mireza.Migration.SharePoint.O365Group.Service;
 using Microsoft.Graph.Models;
 using Microsoft.SharePoint.Client;
+using UserType = mireza.Migration.Core.UserType;
 
 namespace mireza.Migration.SharePoint
 {

@@ -1,6 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Dropbox.Models.V2.DropboxTeamMember;
+using static mireza.Migration.Dropbox.Models.V2.DropboxTeamMember;
 using System.Collections.Generic;
 
 namespace mireza.Migration.Dropbox

@@ -1,4 +1,4 @@
-using mireza.Migration.Dropbox.Models.V2.DropboxListFolder;
+using static mireza.Migration.Dropbox.Models.V2.DropboxListFolder;
 using System.Collections.Generic;
 
 namespace mireza.Migration.Dropbox

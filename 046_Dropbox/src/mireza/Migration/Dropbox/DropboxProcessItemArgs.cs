@@ -24,7 +24,7 @@ namespace mireza.Migration.Dropbox
     /// <summary>
     /// Represents the arguments required for processing a folder.
     /// </summary>
-    public DropboxProcessItemArgs(DropboxUserExporter.ProcessDropboxItemDelegate processItem, DropboxUserExporter.ProcessDropboxFolderDelegate processFolder, string adminMemberId, bool recursive)
+    public DropboxProcessItemArgs(DropboxUserExporter.ProcessDropboxItemDelegate processItem, DropboxUserExporter.ProcessDropboxFolderDelegate processFolder, string adminMemberId, bool recursive = false)
     {
       ProcessItemDelegate(processItem);
       ProcessFolderDelegate(processFolder);

@@ -28,6 +28,7 @@ namespace mireza.Migration.Dropbox
             string tempFile,
             int retryCount = 0);
 
+        void SetUp(string email);
         void SetUp(string email, bool getRootPathInfo);
 
         List<DropboxSharedListFolder.SharedEntry> GetFoldersUserCanAccess();

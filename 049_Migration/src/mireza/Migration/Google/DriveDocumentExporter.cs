@@ -436,25 +436,25 @@ namespace mireza.Migration.Google
 
                         permissionListItem = GoogleDrivePermissionsHelper.ToPermissionRecord(permission, permissionItemIndex);
 
-                        string name = StringUtil.GetEmailNamePart(permissionListItem.EmailAddress);
+                        string name = StringUtil.GetEmailNamePart(permissionListItem.User);
 
-                        if (!StringUtil.IsValidEmail(permissionListItem.EmailAddress))
+                        if (!StringUtil.IsValidEmail(permissionListItem.User))
                         {
-                            _logger.Warn("Found a member who is not an email: \"{0}\". Skipping.", permissionListItem.EmailAddress);
+                            _logger.Warn("Found a member who is not an email: \"{0}\". Skipping.", permissionListItem.User);
                             continue;
                         }
 
-                        string domain = StringUtil.GetEmailDomainPart(permissionListItem.EmailAddress);
+                        string domain = StringUtil.GetEmailDomainPart(permissionListItem.User);
 
                         // Domains are compared case-insensitively. External members are dropped
                         // unless external shared drive members are allowed.
                         if (!_configuration.MigrateExternalSharedDriveMembers && !string.Equals(_configuration.ExportDomain, domain, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            _logger.Warn("Skipping {0} in external domain: {1}", permissionListItem.EmailAddress, domain);
+                            _logger.Warn("Skipping {0} in external domain: {1}", permissionListItem.User, domain);
                             continue;
                         }
 
-                        string sourceId = MigrationPrefix.TeamDriveAcl + _userId + InternalBase.AccountSeparator + permissionListItem.EmailAddress;
+                        string sourceId = MigrationPrefix.TeamDriveAcl + _userId + InternalBase.AccountSeparator + permissionListItem.User;
                         bool skip = nameParts.Any(part => string.Equals(part.Key, name, StringComparison.InvariantCultureIgnoreCase) && part.Count() > 1);
 
                         if (skip)
@@ -473,8 +473,8 @@ namespace mireza.Migration.Google
                             continue;
                         }
 
-                        members.AddMember(permissionListItem.EmailAddress, permissionListItem.AccessRole, permissionListItem.Source);
-                        _logger.Trace("Found Team Drive ACL: {0} that is ExternalUser: {1} with Role {2}.", permissionListItem.EmailAddress, permissionListItem.AccessRole, permissionListItem.Source);
+                        members.AddMember(permissionListItem.User, permissionListItem.Role, permissionListItem.Scope);
+                        _logger.Trace("Found Team Drive ACL: {0} that is ExternalUser: {1} with Role {2}.", permissionListItem.User, permissionListItem.Role, permissionListItem.Scope);
 
                         // The role is kept per source id, so it can be written as the result once
                         // the member list is stored.
@@ -484,7 +484,7 @@ namespace mireza.Migration.Google
                     {
                         if (permissionListItem != null)
                         {
-                            _logger.Error(ex, "Error adding a Team Drive ACL entry {0} Permission Type: {1} Role: {2}", new object[] { permissionListItem.EmailAddress, permissionListItem.AccessRole, permissionListItem.Source });
+                            _logger.Error(ex, "Error adding a Team Drive ACL entry {0} Permission Type: {1} Role: {2}", new object[] { permissionListItem.User, permissionListItem.Role, permissionListItem.Scope });
                         }
                         else
                         {
@@ -1427,7 +1427,7 @@ namespace mireza.Migration.Google
                 }
 
                 if (_configuration.GoogleExcludeExplicitDomainPermissions != null
-                    && CollectionHelpers.ListHasItems(_configuration.GoogleExcludeExplicitDomainPermissions))
+                    && CollectionHelpers.HasListElements(_configuration.GoogleExcludeExplicitDomainPermissions))
                 {
                     _logger.Trace("Excluding external sharing domains: {0} {1}", internalDocument.Id, internalDocument.Title);
                     FilterExludeExplicitDomainPermissions(internalDocument);

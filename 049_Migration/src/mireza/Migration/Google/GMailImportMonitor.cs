@@ -522,7 +522,7 @@ namespace mireza.Migration.Google
 		{
 			try
 			{
-				if (_configuration.TeamDriveDefaultOrganizers == null || !CollectionHelpers.ListHasItems(_configuration.TeamDriveDefaultOrganizers))
+				if (_configuration.TeamDriveDefaultOrganizers == null || !CollectionHelpers.HasListElements(_configuration.TeamDriveDefaultOrganizers))
 				{
 					// Do Nothing
 					return;

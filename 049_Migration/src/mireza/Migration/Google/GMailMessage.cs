@@ -153,7 +153,7 @@ namespace mireza.Migration.Google
                     // still shows up somewhere; this applies only when exporting from the two
                     // named platforms.
                     if (!result.MailItem.Labels.Any() &&
-                        !CollectionHelpers.ListHasItems(message.Labels))
+                        !CollectionHelpers.HasListElements(message.Labels))
                     {
                         result.MailItem.Labels.Add(new LabelElement(Resources.MailMessageArchiveLabel));
                     }

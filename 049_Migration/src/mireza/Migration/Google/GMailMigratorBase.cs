@@ -4,10 +4,8 @@ using mireza.Migration.Core.Enums;
 using Google.GData.Client;
 using System;
 
-using mireza.Migration.Google.GroupsApi;
 using mireza.Migration.Google.PeopleApi;
 using mireza.Migration.Google.Export;
-using mireza.Migration.Google.ReportingApi;
 using Google.GData.Client.ResumableUpload;
 using System.Net.Http;
 

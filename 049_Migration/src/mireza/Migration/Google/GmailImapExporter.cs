@@ -141,6 +141,11 @@ namespace mireza.Migration.Google
             return new GoogleExporterException(errorMessage);
         }
 
+        protected override IImapItemExporter GetItemExporter(Configuration configuration, UserConfiguration userConfiguration, string itemId, MessageType messageType)
+        {
+            return new global::mireza.Migration.Imap.ImapItemExporter(configuration, userConfiguration, itemId, messageType);
+        }
+
 
         /// <summary>
         /// Authenticates the specified imap using OAuth for the User

@@ -165,8 +165,8 @@ namespace mireza.Migration.Google
 
 			arguments.AuthenticationPlatformType =
 				isExport
-					? AuthenticationPlatformType.Export
-					: AuthenticationPlatformType.Import;
+					? AuthenticationPlatformType.GoogleAppsExport
+					: AuthenticationPlatformType.GoogleAppsImport;
 		}
 	}
 }

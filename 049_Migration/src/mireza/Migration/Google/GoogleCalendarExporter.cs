@@ -245,7 +245,7 @@ namespace mireza.Migration.Google
                     return;
                 }
 
-                using (var itemPersistExport = new AppointmentExporter(_config, _configuration, eventId, MessageType.Appointment, startTime))
+                using (var itemPersistExport = new GoogleAppointmentExporter(_config, _configuration, eventId, MessageType.Appointment, startTime))
                 {
                     if (!itemPersistExport.ItemHasBeenProcessed(_importName))
                     {

@@ -99,7 +99,7 @@ namespace mireza.Migration.Google
                 {
                     HttpStatusCode.NotFound
                 },
-                ReturnBehaviour.ReturnDefaultValueWhenNotFound,
+                ReturnBehaviour.Null,
                 fileId,
                 caller: "GetDriveFilePermissionList",
                 expectedExceptions: new List<HttpStatusCode>

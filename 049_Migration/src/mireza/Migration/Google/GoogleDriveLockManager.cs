@@ -1,5 +1,6 @@
 using Google.Apis.Drive.v2;
 using Google.Apis.Drive.v2.Data;
+using File = Google.Apis.Drive.v2.Data.File;
 using Google.Apis.Requests;
 using mireza.Common;
 using mireza.Migration.Core;

@@ -180,14 +180,14 @@ namespace mireza.Migration.Google
         /// </summary>
         public static void DowngradePublicPermissionsIfNotAllowedAtDestination(string userEmail, List<AclItem> aclList, IUserDriveChecker driveChecker)
         {
-            if (aclList == null || !CollectionHelpers.ListHasItems(aclList))
+            if (aclList == null || !CollectionHelpers.HasListElements(aclList))
             {
                 return;
             }
 
             List<AclItem> anyOneList = aclList.Where(IsPublicAcl).ToList();
 
-            if (!CollectionHelpers.ListHasItems(anyOneList))
+            if (!CollectionHelpers.HasListElements(anyOneList))
             {
                 return;
             }

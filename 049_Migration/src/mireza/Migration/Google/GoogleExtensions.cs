@@ -49,7 +49,7 @@ namespace mireza.Migration.Google
     /// <param name="callerMemberName">Calling Method</param>
     /// <returns>The result</returns>
     public static T ExecuteWithRetry<T>(this ClientServiceRequest<T> req,
-      Core.Configuration configuration,
+      Core.Configuration config,
       List<HttpStatusCode> statusCodes = null,
       ReturnBehaviour behaviour = ReturnBehaviour.Default,
       string fileId = null,
@@ -57,8 +57,25 @@ namespace mireza.Migration.Google
       bool? isExport = null,
       ScopeMessageType scope = ScopeMessageType.Unknown,
       List<HttpStatusCode> retryableStatusCodes = null,
+      string message = null, string logger = null, string logKey = null, string traceCategory = null,
+      string callerMethod = null, string caller = null, string processName = null, string progressMsg = null,
+      string retryReason = null, int? maxRetries = null, ScopeMessageType? scopeMessageType = null,
+      List<HttpStatusCode> preventRetryDueToExceptionList = null,
+      string actionDescription = null, ReturnBehaviour? defaultBehaviourInCaseOfExpectedException = null,
+      List<HttpStatusCode> expectedExceptions = null, List<HttpStatusCode> scopeErrors = null,
+      List<HttpStatusCode> transientErrors = null, List<HttpStatusCode> retryBehaviours = null,
       [System.Runtime.CompilerServices.CallerMemberName] string callerMemberName = "")
     {
+      // The call forms of the callers: labels for the log line, and older names of the parameters.
+      var configuration = config;
+      statusCodes = statusCodes ?? preventRetryDueToExceptionList ?? expectedExceptions ?? scopeErrors;
+      retryableStatusCodes = retryableStatusCodes ?? transientErrors ?? retryBehaviours;
+      behaviour = defaultBehaviourInCaseOfExpectedException ?? behaviour;
+      fileId = fileId ?? logKey ?? retryReason;
+      maxRetry = maxRetries ?? maxRetry;
+      scope = scopeMessageType ?? scope;
+      callerMemberName = callerMethod ?? caller ?? processName ?? traceCategory ?? logger ?? message ?? progressMsg ?? actionDescription ?? callerMemberName;
+
       // -1 means "use the configured count", so passing 0 really means no retries.
       if (maxRetry == -1)
       {
@@ -77,10 +94,10 @@ namespace mireza.Migration.Google
 
       // Logging handlers are added to the request itself, so each call on a reused request adds
       // another pair and logs repeat.
-      if (logger.IsTraceEnabled)
+      if (GoogleExtensions.logger.IsTraceEnabled)
       {
-        req.AddExceptionHandler(new GoogleHttpExceptionLoggingHandler(logger));
-        req.AddUnsuccessfulResponseHandler(new GoogleUnsuccessfulResponseLoggingHandler(logger));
+        req.AddExceptionHandler(new GoogleHttpExceptionLoggingHandler(GoogleExtensions.logger));
+        req.AddUnsuccessfulResponseHandler(new GoogleUnsuccessfulResponseLoggingHandler(GoogleExtensions.logger));
       }
 
       var result = retryManager.Execute(() => executeWithRetry(req, configuration, callerMemberName, restMethodName, statusCodes, behaviour, fileId, isExport, scope, retryableStatusCodes), methodName);

@@ -3,6 +3,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using Google.Apis.Gmail.v1;
 using Google.Apis.Gmail.v1.Data;
+using Delegate = Google.Apis.Gmail.v1.Data.Delegate;
 
 namespace mireza.Migration.Google
 {

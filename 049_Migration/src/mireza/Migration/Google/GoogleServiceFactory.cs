@@ -60,7 +60,7 @@ namespace mireza.Migration.Google
         /// <returns></returns>
         public global::Google.Apis.Drive.v2.DriveService Drive(
             string emailAddress,
-            bool export,
+            bool export = false,
             AdminPermissionType adminPermission = AdminPermissionType.none)
         {
             string cacheKey = $"{emailAddress}@{(export ? "export" : "import")}@{adminPermission}".ToLowerInvariant();
@@ -232,7 +232,7 @@ namespace mireza.Migration.Google
         /// <returns></returns>
         public GmailService Gmail(
             string emailAddress,
-            bool export)
+            bool export = false)
         {
             string cacheKey = $"{emailAddress}@{(export ? "export" : "import")}".ToLowerInvariant();
 

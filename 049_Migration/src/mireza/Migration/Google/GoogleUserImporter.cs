@@ -11,7 +11,7 @@ namespace mireza.Migration.Google
     public class GoogleUserImporter : GMailMigratorBase
     {
         private static readonly NLog.Logger _logger = NLog.LogManager.GetLogger(nameof(GoogleUserImporter));
-        private GroupImporter _groupImporter;
+        private GoogleGroupImporter _groupImporter;
 
         private string _importName;
 
@@ -175,13 +175,13 @@ namespace mireza.Migration.Google
             GetSystemGroupHandler(statistics).SyncGroupMembers(internalSystemGroup);
         }
 
-        internal GroupImporter GetSystemGroupHandler(IUserStatistics statistics)
+        internal GoogleGroupImporter GetSystemGroupHandler(IUserStatistics statistics)
         {
             // The importer is made on the first call and reused after that, so later calls keep
             // the statistics from that first call.
             if (_groupImporter == null)
             {
-                _groupImporter = new GroupImporter(_configuration, statistics, _user);
+                _groupImporter = new GoogleGroupImporter(_configuration, statistics, _user);
             }
 
             return _groupImporter;

@@ -103,7 +103,7 @@ namespace mireza.Migration.Google
 
           var arguments = new ServiceAccountCredentialArguments()
           {
-              AuthenticationPlatformType = isExport ? AuthenticationPlatformType.Export : AuthenticationPlatformType.Import,
+              AuthenticationPlatformType = isExport ? AuthenticationPlatformType.GoogleAppsExport : AuthenticationPlatformType.GoogleAppsImport,
               UserId = tokenKeyPart,
               Scopes = applicationScopesString.Split(' '),
               MaasSettings = configuration.MaasSettings,

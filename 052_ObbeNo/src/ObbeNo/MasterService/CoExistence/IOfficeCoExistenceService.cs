@@ -1,7 +1,7 @@
+using MelveVia.Grpc.Common.Models;
 namespace PoweredBy.MasterService.CoExistence
 {
     using global::NServiceBus;
-    using PoweredBy.MigrationInterface.NServiceBus.CoExistence;
 
     /// <summary>Interface into Office CoExistence service library.</summary>
     public interface IOfficeCoExistenceService

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Interfaces;
 using NLog;
 using NServiceBus;
 using PoweredBy.MigrationInterface;

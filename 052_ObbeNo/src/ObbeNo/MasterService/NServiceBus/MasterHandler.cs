@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using NLog;
 using NServiceBus;
 using PoweredBy.Common.Models;

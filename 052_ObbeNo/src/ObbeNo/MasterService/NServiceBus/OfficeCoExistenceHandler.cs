@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace PoweredBy.MasterService.NServiceBus
 {
     using System;
@@ -5,7 +6,6 @@ namespace PoweredBy.MasterService.NServiceBus
     using global::NServiceBus;
     using PoweredBy.MasterService.CoExistence;
     using PoweredBy.MigrationInterface;
-    using PoweredBy.MigrationInterface.NServiceBus.CoExistence;
 
     /// <summary>Office CoExistence Handler.</summary>
     public class OfficeCoExistenceHandler : BaseNServiceBusHandle, IHandleMessages<StartOfficeCoExistence>,

@@ -1,3 +1,7 @@
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Interfaces;
+using IEventsPublisher = PoweredBy.MigrationInterface.Events.IEventsPublisher;
+using MelveVia.Grpc.Common.Models;
 using System;
 using System.Threading.Tasks;
 using PoweredBy.Common;
@@ -7,7 +11,6 @@ using NLog;
 using NServiceBus;
 using PoweredBy.MigrationInterface.NServiceBus.Events;
 using PoweredBy.MigrationInterface.Events;
-using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 
 namespace PoweredBy.ToolsService.NServiceBus
 {
@@ -255,7 +258,7 @@ namespace PoweredBy.ToolsService.NServiceBus
                     // Starting an import and checking its state both answer with
                     // ImportMigrationItemsState, so a requester can handle the start reply and
                     // later state replies with the same code.
-                    return new ActionResult<PoweredBy.Common.Models.ImportMigrationItemsState> { Status = new Status() };
+                    return new ActionResult<MelveVia.Grpc.Common.Models.Enums.ImportMigrationItemsState> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.RunImportMigrationItems), nameof(ImportMigrationItemsFromSourceRequestWrapper.Request));
@@ -277,7 +280,7 @@ namespace PoweredBy.ToolsService.NServiceBus
                 {
                     Logger.Error(ex, $"Failed to {nameof(IToolsService.CheckImportMigrationState)}.");
 
-                    return new ActionResult<PoweredBy.Common.Models.ImportMigrationItemsState> { Status = new Status() };
+                    return new ActionResult<MelveVia.Grpc.Common.Models.Enums.ImportMigrationItemsState> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.CheckImportMigrationState), nameof(CheckImportMigrationStateRequestWrapper.ConfigurationId));

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
-namespace PoweredBy.Common.MigrationReadiness
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     /// <summary>
     /// JSON uses member names, not these numbers, so renaming a member changes the serialized form.
@@ -17,6 +17,16 @@ namespace PoweredBy.Common.MigrationReadiness
         Failed = 50,
         Pending = 60,
         InProgress = 70,
-        ConfigurationChanged = 80
+        ConfigurationChanged = 80,
+        CheckRequired,
+        Collecting,
+        Error,
+        FoundErrors,
+        Gathering,
+        OutOfDate,
+        Paused,
+        Ready,
+        Running,
+        Unknown
     }
 }

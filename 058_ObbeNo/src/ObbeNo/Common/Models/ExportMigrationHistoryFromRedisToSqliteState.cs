@@ -1,4 +1,4 @@
-namespace PoweredBy.Common.Models
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum ExportMigrationHistoryFromRedisToSqliteState
     {
@@ -10,6 +10,14 @@ namespace PoweredBy.Common.Models
         Failed,        
         Success,       
         AlreadyRunning,
-        OverallMigrationInQueueOrProgress
+        OverallMigrationInQueueOrProgress,
+        Cancel,
+        Completed,
+        Ended,
+        Error,
+        Faulted,
+        IsBusy,
+        Running,
+        Started
     }
 }

@@ -1,4 +1,4 @@
-namespace PoweredBy.Common.Models
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum GenerateReportState
     {
@@ -7,6 +7,9 @@ namespace PoweredBy.Common.Models
         /// </summary>
         Completed,
         Failure,
-        FailureBigZize
+        FailureBigZize,
+        Failed,
+        Generated,
+        Success
     }
 }

@@ -1,4 +1,4 @@
-namespace PoweredBy.Common.Models
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum ImportMigrationItemsState
     {
@@ -7,6 +7,10 @@ namespace PoweredBy.Common.Models
         /// </summary>
         None,
         InProgress,
-        Completed    
+        Completed,
+        CompletedState,
+        InProcess,
+        RunningState,
+        UndefinedState
     }
 }

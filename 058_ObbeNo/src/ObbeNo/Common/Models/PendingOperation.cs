@@ -1,6 +1,6 @@
 using System;
 
-namespace PoweredBy.Common.Models
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     [Flags]
     public enum PendingOperation
@@ -12,6 +12,8 @@ namespace PoweredBy.Common.Models
         /// <summary>
         /// Both flags combined, value 6 (2 | 4); test it with HasFlag or a bitwise AND.
         /// </summary>
-        ProcessingHistoryAndLogs      = ProcessingMigrationHistory | ProcessingMigrationLogs
+        ProcessingHistoryAndLogs      = ProcessingMigrationHistory | ProcessingMigrationLogs,
+        OperationsInProgress,
+        Unknown
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace PoweredBy.Common.Models
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum ScheduleType
     {
@@ -9,6 +9,18 @@ namespace PoweredBy.Common.Models
         /// </summary>
         DateTime,
         WhenSpecificMigrationCompleted,
-        WhenSpecificMigrationPercentCompleted
+        WhenSpecificMigrationPercentCompleted,
+        ByConfigurationCompletePercent,
+        ByConfigurationCompleted,
+        ByDateTime,
+        Custom,
+        OnMigrationComplete,
+        OnMigrationProgress,
+        ScheduleByConfigurationComplete,
+        ScheduleByConfigurationCompletePercent,
+        ScheduleByDateTime,
+        ScheduleTypesConfigurationComplete,
+        ScheduleTypesConfigurationCompletePercent,
+        ScheduleTypesDateTime
     }
 }

@@ -1,4 +1,4 @@
-namespace PoweredBy.Common.Models
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum StopReason
     {
@@ -7,6 +7,21 @@ namespace PoweredBy.Common.Models
         /// </summary>
         None,
         UserStopMigration,
-        ErrorCapLimitExceeded
+        ErrorCapLimitExceeded,
+        Complete,
+        Hallu,
+        InMaintenance,
+        InterruptedForRetry,
+        MigrationProcess,
+        PlatformDoesNotSupportExchangeW,
+        RetryConnectionTimeout,
+        StopReasonManuallyStopped,
+        StopReasonNone,
+        User,
+        UserInitiated,
+        UserRequest,
+        VolumeCap,
+        VolumeCapExceeded,
+        VolumeExceeded
     }
 }

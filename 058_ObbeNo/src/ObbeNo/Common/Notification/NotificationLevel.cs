@@ -1,4 +1,4 @@
-namespace PoweredBy.Common.Notification
+namespace MelveVia.Grpc.Common.Models.Enums
 {
     public enum NotificationLevel
     {
@@ -7,6 +7,15 @@ namespace PoweredBy.Common.Notification
         /// </summary>
         System,
         Customer,
-        User
+        User,
+        Alert,
+        Configuration,
+        Error,
+        INFO,
+        Info,
+        Information,
+        Success,
+        UserEdit,
+        Warning
     }
 }

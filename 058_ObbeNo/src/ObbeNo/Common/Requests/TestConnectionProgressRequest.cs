@@ -1,6 +1,7 @@
+using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common.User;
 
-namespace PoweredBy.Common.Requests
+namespace MelveVia.Grpc.Common.Models.TestConnection
 {
     /// <summary>
     /// Inherits the caller's user context, so audit fields travel with the task id.

@@ -1,6 +1,8 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Models;
+using PoweredBy.Common.Requests;
 
-namespace PoweredBy.Common.Requests
+namespace MelveVia.Grpc.Common.Models.TestConnection
 {
     public class TestConnectionRequest : BaseTestConnectionRequest
     {

@@ -1,4 +1,5 @@
-namespace PoweredBy.Common.User
+using MelveVia.Grpc.Common.Interfaces;
+namespace MelveVia.Grpc.Common.Interfaces
 {
     /// <summary>
     /// Holds only client details, without user identifiers; IUserContext extends it.

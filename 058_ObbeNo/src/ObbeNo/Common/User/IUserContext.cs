@@ -1,6 +1,6 @@
 using System;
 
-namespace PoweredBy.Common.User
+namespace MelveVia.Grpc.Common.Interfaces
 {
     /// <summary>
     /// Getters only, so consumers can read the context through it but not change it.

@@ -1,6 +1,7 @@
 using System;
+using MelveVia.Grpc.Common.Interfaces;
 
-namespace PoweredBy.Common.User
+namespace MelveVia.Grpc.Common.Models
 {
     /// <summary>
     /// Plain mutable holder with no validation: unset identifiers stay Guid.Empty and unset strings

@@ -1,7 +1,7 @@
 using System;
-using System.IdentityModel.Tokens;
+using System.IdentityModel.Tokens.Jwt;  // served JWT package (its 5+ API)
+using Microsoft.IdentityModel.Tokens;
 using System.Security.Claims;
-using System.ServiceModel.Security.Tokens;
 
 namespace PoweredBy.Common.Utils
 {
@@ -11,10 +11,10 @@ namespace PoweredBy.Common.Utils
             ClaimsIdentity claims = null, DateTime? notBefore = null, DateTime? expires = null)
         {
             var tokenHandler = new JwtSecurityTokenHandler();
-            var signingCredentials = new SigningCredentials(new InMemorySymmetricSecurityKey(key),
+            var signingCredentials = new SigningCredentials(new SymmetricSecurityKey(key),
                 "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256",
                 "http://www.w3.org/2001/04/xmlenc#sha256");
-            var token = tokenHandler.CreateToken(issuer, audience, claims, notBefore, expires, signingCredentials);
+            var token = tokenHandler.CreateJwtSecurityToken(issuer, audience, claims, notBefore, expires, null, signingCredentials);
             return tokenHandler.WriteToken(token);
         }
 
@@ -25,7 +25,7 @@ namespace PoweredBy.Common.Utils
             {
                 ValidAudience = audience,
                 ValidIssuer = issuer,
-                IssuerSigningToken = new BinarySecretSecurityToken(key)
+                IssuerSigningKey = new SymmetricSecurityKey(key)
             };
 
             SecurityToken securityToken;

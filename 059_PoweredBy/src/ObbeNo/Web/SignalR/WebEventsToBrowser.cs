@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models;
 using System;
 using System.Linq;
 using Microsoft.AspNet.SignalR;

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common;
 using PoweredBy.Web.Models.ConfigurationModel;
 using System;

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using mireza.Migration.Core.EnvironmentScan;
 using Newtonsoft.Json;

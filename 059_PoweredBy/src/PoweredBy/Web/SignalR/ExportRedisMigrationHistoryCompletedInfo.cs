@@ -1,6 +1,7 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using Newtonsoft.Json;
 using PoweredBy.Common.Models;
-using ExportMigrationHistoryFromRedisToSqliteState = PoweredBy.Common.Models.ExportMigrationHistoryFromRedisToSqliteState;
+using ExportMigrationHistoryFromRedisToSqliteState = MelveVia.Grpc.Common.Models.Enums.ExportMigrationHistoryFromRedisToSqliteState;
 
 namespace PoweredBy.Web.SignalR
 {

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Events;
 using PoweredBy.MigrationInterface.NServiceBus.Events;
 using System;
 using NServiceBus;

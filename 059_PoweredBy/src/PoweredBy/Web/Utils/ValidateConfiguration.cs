@@ -294,11 +294,11 @@ namespace PoweredBy.Web.Utils
             if (configuration.MigrationPlatform != MigrationPlatformExport.Null)
 			{
                 SourcePlatform sourcePlatform =  PlatformsConverter.MapSourcePlatformByMigrationPlatformExport(configuration.MigrationPlatform);
-                ValidateModelState(ApiControllerExtensions.CreateController(controller, sourcePlatform, dependencies), errors, ConfigurationErrorSection.Source, ref isValid);
+                ValidateModelState(ApiControllerExtensions.CreateController(controller, sourcePlatform, dependencies), errors, ConfigurationErrorSection.SourcePlatform, ref isValid);
             }
 
             DestinationPlatform destinationPlatform = PlatformsConverter.MapDestinationPlatformByMigrationPlatformImport(configuration.MigrationPlatformImport);
-            ValidateModelState(ApiControllerExtensions.CreateController(controller, destinationPlatform, dependencies), errors, ConfigurationErrorSection.Destination, ref isValid);
+            ValidateModelState(ApiControllerExtensions.CreateController(controller, destinationPlatform, dependencies), errors, ConfigurationErrorSection.DestinationPlatform, ref isValid);
 		}
 
         private MigrationProcessState GetMigrationProcessState(string configId)

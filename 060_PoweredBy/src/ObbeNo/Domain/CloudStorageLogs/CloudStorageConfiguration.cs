@@ -40,5 +40,27 @@ namespace PoweredBy.Domain.CloudStorageLogs
             get { return this.p12CertificateInBase64; }
             set { this.p12CertificateInBase64 = value; }
         }
+
+        /// <summary>
+        /// The bucket settings of the "cloudStorage" section of the application configuration
+        /// (keys ServiceAccountEmail, ProjectId, BucketName, P12CertificateInBase64); null when the
+        /// section is missing.
+        /// </summary>
+        public static CloudStorageConfiguration GetConfiguration()
+        {
+            var section = System.Configuration.ConfigurationManager.GetSection("cloudStorage") as System.Collections.Specialized.NameValueCollection;
+            if (section == null)
+            {
+                return null;
+            }
+
+            return new CloudStorageConfiguration
+            {
+                ServiceAccountEmail = section["ServiceAccountEmail"] ?? string.Empty,
+                ProjectId = section["ProjectId"] ?? string.Empty,
+                BucketName = section["BucketName"] ?? string.Empty,
+                P12CertificateInBase64 = section["P12CertificateInBase64"] ?? string.Empty
+            };
+        }
     }
 }

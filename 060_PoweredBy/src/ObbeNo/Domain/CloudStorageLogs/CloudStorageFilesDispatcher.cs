@@ -8,7 +8,6 @@ using NLog;
 
 using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess;
-using PoweredBy.DataAccess.Entities;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Common;
 using PoweredBy.Domain.Interfaces;

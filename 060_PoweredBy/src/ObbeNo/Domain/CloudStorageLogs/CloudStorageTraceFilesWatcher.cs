@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using PoweredBy.DataAccess.Entities;
 using PoweredBy.Domain.ConfigurationManagment;
 
 namespace PoweredBy.Domain.CloudStorageLogs

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 #nullable disable
 using MelveVia.Grpc.Common;
 using MelveVia.Grpc.Common.Interfaces;

@@ -21,7 +21,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// unchanged.
         /// </summary>
         private int _maxMessageSize;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_MaxMessageSize_Name", "Configuration.Import_OfficeExchange_MaxMessageSize_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_MaxMessageSize_Name", "Configuration.Import_OfficeExchange_MaxMessageSize_Desc")]
         [SettingsSection("MessageOptions")]
         public int MaxMessageSize
         {
@@ -38,7 +38,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private bool _trimOversizedHeaders;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_TrimOversizedHeaders_Name", "Configuration.Import_OfficeExchange_TrimOversizedHeaders_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_TrimOversizedHeaders_Name", "Configuration.Import_OfficeExchange_TrimOversizedHeaders_Desc")]
         [SettingsSection("MessageOptions")]
         public bool TrimOversizedHeaders
         {
@@ -55,7 +55,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private bool _useChunkedWebRequests;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_UseChunkedWebRequests_Name", "Configuration.Import_OfficeExchange_UseChunkedWebRequests_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_UseChunkedWebRequests_Name", "Configuration.Import_OfficeExchange_UseChunkedWebRequests_Desc")]
         [SettingsSection("MessageOptions")]
         public bool UseChunkedWebRequests
         {
@@ -76,7 +76,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// no pattern. A value valid for one cannot be assumed valid for the other.
         /// </summary>
         private StandardTimeZone _exchange2007WsTimeZone;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_Exchange2007WsTimeZone_Name", "Configuration.Import_OfficeExchange_Exchange2007WsTimeZone_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_Exchange2007WsTimeZone_Name", "Configuration.Import_OfficeExchange_Exchange2007WsTimeZone_Desc")]
         [SettingsSection("CalendarTimezone")]
         public StandardTimeZone Exchange2007WsTimeZone
         {
@@ -93,7 +93,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private string _exchange2010WsTimeZone;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_Exchange2010WsTimeZone_Name", "Configuration.Import_OfficeExchange_Exchange2010WsTimeZone_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_Exchange2010WsTimeZone_Name", "Configuration.Import_OfficeExchange_Exchange2010WsTimeZone_Desc")]
         [SettingsSection("CalendarTimezone")]
         public string Exchange2010WsTimeZone
         {
@@ -110,7 +110,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private bool _stripReceivedHeaders;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_StripReceivedHeaders_Name", "Configuration.Import_OfficeExchange_StripReceivedHeaders_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_StripReceivedHeaders_Name", "Configuration.Import_OfficeExchange_StripReceivedHeaders_Desc")]
         [SettingsSection("MessageOptions")]
         public bool StripReceivedHeaders
         {
@@ -127,7 +127,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private RecoverableItemsDestination _exchangeWsRecoverableItemsDestination;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_ExchangeWsRecoverableItemsDestination_Name", "Configuration.Import_OfficeExchange_ExchangeWsRecoverableItemsDestination_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_ExchangeWsRecoverableItemsDestination_Name", "Configuration.Import_OfficeExchange_ExchangeWsRecoverableItemsDestination_Desc")]
         [SettingsSection("MessageOptions")]
         public RecoverableItemsDestination ExchangeWsRecoverableItemsDestination
         {
@@ -146,7 +146,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// Works with NestedPublicName below; both sit in the PublicFolderOptions group.
         /// </summary>
         private bool _nestPublic;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_NestPublic_Name", "Configuration.Import_OfficeExchange_NestPublic_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_NestPublic_Name", "Configuration.Import_OfficeExchange_NestPublic_Desc")]
         [SettingsSection("PublicFolderOptions")]
         public bool NestPublic
         {
@@ -163,7 +163,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         
 
         private string _nestedPublicName;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_NestedPublicName_Name", "Configuration.Import_OfficeExchange_NestedPublicName_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_NestedPublicName_Name", "Configuration.Import_OfficeExchange_NestedPublicName_Desc")]
         [LocalizedRegularExpression(@"^[^&+\/;:><()]+$")]
         [SettingsSection("PublicFolderOptions")]
         public string NestedPublicName
@@ -183,7 +183,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// follow the property.
         /// </summary>
         private bool _provisionOneDrive;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointProvisionOneDriveSite_Name", "Configuration.Import_OfficeExchange_SharePointProvisionOneDriveSite_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointProvisionOneDriveSite_Name", "Configuration.Import_OfficeExchange_SharePointProvisionOneDriveSite_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public bool SharePointProvisionOneDriveSite
         {
@@ -203,7 +203,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         [LocalizedRange()]
         [LocalizedRequired()]
         [IntegerOnly()]
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointProvisionSitesTimeoutCheck_Name", "Configuration.Import_OfficeExchange_SharePointProvisionSitesTimeoutCheck_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointProvisionSitesTimeoutCheck_Name", "Configuration.Import_OfficeExchange_SharePointProvisionSitesTimeoutCheck_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public int SharePointProvisionSitesTimeoutCheck
         {
@@ -220,7 +220,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private bool _sharePointTruncatmeltaLia;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Name", "Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Name", "Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public bool SharePointTruncatmeltaLia
         {
@@ -236,7 +236,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private bool _sharePointPreserveFileDates;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointPreserveFileDates_Name", "Configuration.Import_OfficeExchange_SharePointPreserveFileDates_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointPreserveFileDates_Name", "Configuration.Import_OfficeExchange_SharePointPreserveFileDates_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public bool SharePointPreserveFileCreatedModifiedDates
         {
@@ -258,7 +258,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         [LocalizedRange(typeof(int), 1, 999)]
         [LocalizedRequired()]
         [IntegerOnly()]
-        [Localization.LocalizationAttribute("Configuration.Export_Microsoft_Graph_Page_Size_Name", "Configuration.Export_Microsoft_Graph_Page_Size_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Export_Microsoft_Graph_Page_Size_Name", "Configuration.Export_Microsoft_Graph_Page_Size_Desc")]
         [SettingsSection("Office365Groups")]
         [IgnoreForPlatform(MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox, MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
         public int MicrosoftGraphPageSize
@@ -276,7 +276,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private bool _createOffice365Group;
-        [Localization.LocalizationAttribute("Configuration.Import_Create_Office_365_Group_Name", "Configuration.Import_Create_Office_365_Group_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_Create_Office_365_Group_Name", "Configuration.Import_Create_Office_365_Group_Desc")]
         [SettingsSection("Office365Groups")]
         [IgnoreForPlatform(MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox, MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
         public bool CreateOffice365Group
@@ -301,7 +301,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         [LocalizedRange(typeof(int), 3 * 60 * 1000, Int32.MaxValue)]
         [LocalizedRequired()]
         [IntegerOnly()]
-        [Localization.LocalizationAttribute("Configuration.Import_Office_365_Group_Timeout_Check_Name", "Configuration.Import_Office_365_Group_Timeout_Check_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_Office_365_Group_Timeout_Check_Name", "Configuration.Import_Office_365_Group_Timeout_Check_Desc")]
         [SettingsSection("Office365Groups")]
         [IgnoreForPlatform(MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox, MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
         public int Office365GroupTimeoutCheck
@@ -323,7 +323,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// excluded for it.
         /// </summary>
         private bool _rehydratePrivateChat;
-        [Localization.LocalizationAttribute("Configuration.Rehydrate_Teams_Private_Chats_Name", "Configuration.Rehydrate_Teams_Private_Chats_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Rehydrate_Teams_Private_Chats_Name", "Configuration.Rehydrate_Teams_Private_Chats_Desc")]
         [SettingsSection("Office365Groups")]
         public bool RehydrateTeamsPrivateChats
         {
@@ -339,7 +339,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
         private string _accountName;
-        [Localization.LocalizationAttribute("Configuration.Settings_Azure_Storage_Account_Name", "Configuration.Settings_Azure_Storage_Account_Name_Description")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Settings_Azure_Storage_Account_Name", "Configuration.Settings_Azure_Storage_Account_Name_Description")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public string AccountName
         {
@@ -357,7 +357,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// keys.
         /// </summary>
         private string _accountKey;
-        [Localization.LocalizationAttribute("Configuration.Settings_Azure_Storage_Account_Key", "Configuration.Settings_Azure_Storage_Account_Key_Description")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Settings_Azure_Storage_Account_Key", "Configuration.Settings_Azure_Storage_Account_Key_Description")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public string AccountKey
         {
@@ -377,7 +377,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
         private bool _sharePointOnlineMigrationApi;
         [LocalizedRequired()]
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointOnlineMigrationApi_Title", "Configuration.Import_OfficeExchange_SharePointOnlineMigrationApi_Description")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointOnlineMigrationApi_Title", "Configuration.Import_OfficeExchange_SharePointOnlineMigrationApi_Description")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public bool SharePointOnlineMigrationApi
         {
@@ -394,7 +394,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
         private SharePointMigrationApiStorage _sharePointOnlineMigrationApiStorage;
         [LocalizedRequired()]
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointOnlineMigrationApiStorage_Title", "Configuration.Import_OfficeExchange_SharePointOnlineMigrationApiStorage_Description")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointOnlineMigrationApiStorage_Title", "Configuration.Import_OfficeExchange_SharePointOnlineMigrationApiStorage_Description")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public SharePointMigrationApiStorage SharePointOnlineMigrationApiStorage
         {
@@ -414,7 +414,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         private int _migrationApiStorageRetryBackoffSeconds;
         [LocalizedRequired()]
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_MigrationApiStorageRetryBackoffSeconds_Title", "Configuration.Import_OfficeExchange_MigrationApiStorageRetryBackoffSeconds_Description")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_MigrationApiStorageRetryBackoffSeconds_Title", "Configuration.Import_OfficeExchange_MigrationApiStorageRetryBackoffSeconds_Description")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public int MigrationApiStorageRetryBackoffSeconds
         {
@@ -433,7 +433,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         private int _migrationApiStorageRetryCount;
         [LocalizedRequired()]
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_MigrationApiStorageRetryCount_Title", "Configuration.Import_OfficeExchange_MigrationApiStorageRetryCount_Description")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_MigrationApiStorageRetryCount_Title", "Configuration.Import_OfficeExchange_MigrationApiStorageRetryCount_Description")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public int MigrationApiStorageRetryCount
         {
@@ -452,7 +452,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// Labelled with the ConsolidatedLongPaths keys rather than keys named after the property.
         /// Searching the resources for OrphanedItemsFolder will not find its text.
         /// </summary>
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_ConsolidatedLongPaths_Name", "Configuration.Import_OfficeExchange_ConsolidatedLongPaths_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_ConsolidatedLongPaths_Name", "Configuration.Import_OfficeExchange_ConsolidatedLongPaths_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public string OrphanedItemsFolder
         {
@@ -467,7 +467,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         }
 
         private bool _sharePointDocumentMetadata;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_DocumentMetadata_Name", "Configuration.Import_OfficeExchange_DocumentMetadata_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_DocumentMetadata_Name", "Configuration.Import_OfficeExchange_DocumentMetadata_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         public bool SharePointDocumentMetadata
         {
@@ -482,7 +482,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         }
 
         private bool _sharePointPatchPermissions;
-        [Localization.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointPatchPermissions_Name", "Configuration.Import_OfficeExchange_SharePointPatchPermissions_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointPatchPermissions_Name", "Configuration.Import_OfficeExchange_SharePointPatchPermissions_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
         [IgnoreForPlatform(MigrationPlatformExport.EGnyte, MigrationPlatformExport.Exchange2010Ws,
             MigrationPlatformExport.ExchangeImap, MigrationPlatformExport.ExchangePublicFolders,
@@ -501,7 +501,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         }
 
         private string _sharePointDefaultDocumentLibraryName;
-        [Localization.LocalizationAttribute("Configuration.SharePointDefaultDocumentLibraryName_Name", "Configuration.SharePointDefaultDocumentLibraryName_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.SharePointDefaultDocumentLibraryName_Name", "Configuration.SharePointDefaultDocumentLibraryName_Desc")]
         [SettingsSection("Office365Groups")]
         [IgnoreForPlatform(MigrationPlatformExport.CityDirectoryAdvantage, MigrationPlatformExport.AzureTable, MigrationPlatformExport.EGnyte,
             MigrationPlatformExport.Exchange2010Ws, MigrationPlatformExport.ExchangeImap, MigrationPlatformExport.ExchangePublicFolders,
@@ -521,7 +521,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         }
 
         private bool _createUsers;
-        [Localization.LocalizationAttribute("Configuration.Import_Exchange_CreateUsers_Name", "Configuration.Import_Exchange_CreateUsers_Desc")]
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_Exchange_CreateUsers_Name", "Configuration.Import_Exchange_CreateUsers_Desc")]
         [SettingsSection("OtherOptions")]
         public bool CreateUsers
         {

@@ -1,6 +1,5 @@
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ConfigurationModels;
-using PoweredBy.Domain.Interface;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {

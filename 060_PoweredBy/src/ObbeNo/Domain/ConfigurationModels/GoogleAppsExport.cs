@@ -1,6 +1,5 @@
 using mireza.Migration.Core;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Helpers;
 using PoweredBy.Localization.Attributes;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -29,7 +29,7 @@ public class GoogleCloudStorageExportAdvanced
     [Localization("Configuration.Export_Google_Cloud_Storage_Decryption_Key_File_Path", "Configuration.Export_Google_Cloud_Storage_Decryption_Key_File_Path_Description")]
     [ConfigurationMap("GoogleCloudStorageDecryptionKeyPathExport")]
     [SettingsSection("DecryptionOptions")]
-    [File("GoogleCloudStorageDecryptionKeyPathExport", Common.Enums.SettingsType.Export, "Configuration.Export_Google_Cloud_Storage_Decryption_Key_File_Path_Description_API")]
+    [File("GoogleCloudStorageDecryptionKeyPathExport", PoweredBy.Common.Enums.SettingsType.Export, "Configuration.Export_Google_Cloud_Storage_Decryption_Key_File_Path_Description_API")]
     public string DecryptionKeyFilePath { get; set; }
 }
 

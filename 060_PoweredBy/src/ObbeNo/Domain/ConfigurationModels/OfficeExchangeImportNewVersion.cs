@@ -1,6 +1,5 @@
 using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
-using PoweredBy.Domain.Interface;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {

@@ -1,6 +1,5 @@
 using mireza.Migration.Core;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Migrations.Http;
 using PoweredBy.Localization.Attributes;
 using PoweredBy.MigrationInterface.Settings;
 

@@ -2,7 +2,6 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Migrations.Http;
 using PoweredBy.Localization.Attributes;
 using PoweredBy.MigrationInterface.Settings;
 

@@ -1,7 +1,6 @@
 using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Migrations.Http;
 using PoweredBy.Localization.Attributes;
 using PoweredBy.MigrationInterface.Settings;
 

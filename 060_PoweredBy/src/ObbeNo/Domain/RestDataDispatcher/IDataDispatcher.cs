@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace PoweredBy.Domain.RestDataDispatcher
+namespace mireza.Migration.Core
 {
     /// <summary>
     /// Sends data as JSON and reports only whether the server answered OK.

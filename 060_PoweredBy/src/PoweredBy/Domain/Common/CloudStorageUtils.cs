@@ -9,8 +9,6 @@ using PoweredBy.BusinessLogicTypes.Common;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Data;
 using PoweredBy.ServicesInterfaces;
-using PoweredBy.Domain.Migrations;
-using PoweredBy.Domain.Users;
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Logging;

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using System.Runtime.Versioning;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
@@ -21,7 +22,6 @@ using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Connections;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Models;
-using PoweredBy.Domain.Parsers;
 using PoweredBy.Domain.Utils;
 using PoweredBy.Localization.V1.Labels;
 

@@ -26,7 +26,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// while the name key is shared with the online model.
         /// </summary>
         [LocalizedRequired]
-        [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AdminName_Name", "Configuration.Export_OfficeOnPremExchange_AdminName_Desc")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AdminName_Name", "Configuration.Export_OfficeOnPremExchange_AdminName_Desc")]
         [SettingsSection("AccountDetails")]
         public string AdminName
         {
@@ -39,7 +39,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// carries the password with it.
         /// </summary>
         [LocalizedRequired]
-        [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AdminPassword_Name", "Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AdminPassword_Name", "Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
         [SettingsSection("AccountDetails")]
         public string AdminPassword
         {
@@ -49,7 +49,7 @@ namespace PoweredBy.Domain.ConfigurationModels
 
         [LocalizedRequired]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\\:\\/\\/)?(?:[w|W]{0,3}\\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
-        [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DomainName_Name", "Configuration.Export_OfficeExchange_DomainName_Desc")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DomainName_Name", "Configuration.Export_OfficeExchange_DomainName_Desc")]
         [Readonly]
         [SettingsSection("AccountDetails")]
         public string DomainName
@@ -61,7 +61,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// <summary>
         /// Left at the enum's default value until set.
         /// </summary>
-        [Localization.Attributes.Localization("Configuration.Export_Exchange_Version_Name", "Configuration.Export_Exchange_Version_Desc")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Exchange_Version_Name", "Configuration.Export_Exchange_Version_Desc")]
         [SettingsSection("Version")]
         public ExchangeVersion SelectedExchangeVersion
         {
@@ -74,7 +74,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// top-level domain; http, https or ftp schemes, a port and a path are allowed.
         /// </summary>
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
-        [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name", "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name", "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
         [SettingsSection("AccountDetails")]
         public string AutoDiscoveryUrl
         {

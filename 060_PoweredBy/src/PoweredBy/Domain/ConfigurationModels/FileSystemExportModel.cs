@@ -37,7 +37,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// Grouped under Active Directory options; the remaining document settings share the
         /// DocumentOptions section.
         /// </summary>
-        [Localization.Attributes.Localization("Configuration.Export_FileSystem_ResolveAdEmail_Name", "Configuration.Export_FileSystem_ResolveAdEmail_Description")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_FileSystem_ResolveAdEmail_Name", "Configuration.Export_FileSystem_ResolveAdEmail_Description")]
         [SettingsSection("ActiveDirectoryOptions")]
         public bool DocumentsResolveAdEmailAddresses
         {
@@ -45,7 +45,7 @@ namespace PoweredBy.Domain.ConfigurationModels
             set { documentsResolveAdEmailAddresses = value; }
         }
         
-        [Localization.Attributes.Localization("Configuration.Export_FileSystem_Migrate_Top_Level_Folder_Name", "Configuration.Export_FileSystem_Migrate_Top_Level_Folder_Description")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_FileSystem_Migrate_Top_Level_Folder_Name", "Configuration.Export_FileSystem_Migrate_Top_Level_Folder_Description")]
         [SettingsSection("DocumentOptions")]
         public bool DocumentsTopLevelFolder
         {
@@ -53,7 +53,7 @@ namespace PoweredBy.Domain.ConfigurationModels
             set { documentsTopLevelFolder = value; }
         }
         
-        [Localization.Attributes.Localization("Configuration.Export_FileSystem_SharingType_Name", "Configuration.Export_FileSystem_SharingType_Description")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_FileSystem_SharingType_Name", "Configuration.Export_FileSystem_SharingType_Description")]
         [SettingsSection("DocumentOptions")]
         public DocumentEmailSharingType DocumentSharingType
         {
@@ -64,7 +64,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// <summary>
         /// Null by default rather than empty, so readers must treat null as no exclusions.
         /// </summary>
-        [Localization.Attributes.Localization("Configuration.Export_FileSystem_DocumentsExcluded_Name", "Configuration.Export_FileSystem_DocumentsExcluded_Description")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_FileSystem_DocumentsExcluded_Name", "Configuration.Export_FileSystem_DocumentsExcluded_Description")]
         [SettingsSection("DocumentOptions")]
         public List<string> DocumentsExcludedADAccounts
         {
@@ -75,7 +75,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// <summary>
         /// Off by default, so ownership is not changed unless requested.
         /// </summary>
-        [Localization.Attributes.Localization("Configuration.Export_FileSystem_SetMigratingUserAsOwner_Name", "Configuration.Export_FileSystem_SetMigratingUserAsOwner_Description")]
+        [PoweredBy.Localization.Attributes.Localization("Configuration.Export_FileSystem_SetMigratingUserAsOwner_Name", "Configuration.Export_FileSystem_SetMigratingUserAsOwner_Description")]
         [SettingsSection("DocumentOptions")]
         public bool DocumentsSetMigratingUserAsOwner
         {

@@ -26,11 +26,11 @@ public class GoogleCloudStorageImport
     /// Both key paths are non-nullable unlike the other settings, and each carries a File attribute
     /// for the Import settings type.
     /// </summary>
-    [ZenroVoApi.Attributes.File("GoogleCloudStoragePrivateKeyPathImport", Common.Enums.SettingsType.Import, "Configuration.Settings_Google_Cloud_Storage_Private_Key_Path_Description_API", false)]
+    [ZenroVoApi.Attributes.File("GoogleCloudStoragePrivateKeyPathImport", PoweredBy.Common.Enums.SettingsType.Import, "Configuration.Settings_Google_Cloud_Storage_Private_Key_Path_Description_API", false)]
     [ConfigurationMap("GoogleCloudStoragePrivateKeyPathImport")]
     public string PrivateKeyPath { get; set; }
     
-    [ZenroVoApi.Attributes.File("GoogleCloudStorageJsonKeyPathImport", Common.Enums.SettingsType.Import, "Configuration.Settings_Google_Cloud_Storage_Json_Key_Path_Description_API", false)]
+    [ZenroVoApi.Attributes.File("GoogleCloudStorageJsonKeyPathImport", PoweredBy.Common.Enums.SettingsType.Import, "Configuration.Settings_Google_Cloud_Storage_Json_Key_Path_Description_API", false)]
     [ConfigurationMap("GoogleCloudStorageJsonKeyPathImport")]
     public string JsonKeyPath { get; set; }
 
@@ -66,7 +66,7 @@ public class GoogleCloudStorageImportAdvanced
     [LocalizationAttribute("Configuration.Import_Google_Cloud_Storage_Encryption_Key_File_Path", "Configuration.Import_Google_Cloud_Storage_Encryption_Key_File_Path_Description")]
     [ConfigurationMap("GoogleCloudStorageEncryptionKeyPathImport")]
     [ZenroVoApi.Attributes.SettingsSection("EncryptionOptions")]
-    [ZenroVoApi.Attributes.File("GoogleCloudStorageEncryptionKeyPathImport", Common.Enums.SettingsType.Import, "Configuration.Import_Google_Cloud_Storage_Encryption_Key_File_Path_Description_API", false)]
+    [ZenroVoApi.Attributes.File("GoogleCloudStorageEncryptionKeyPathImport", PoweredBy.Common.Enums.SettingsType.Import, "Configuration.Import_Google_Cloud_Storage_Encryption_Key_File_Path_Description_API", false)]
     public string? EncryptionKeyFilePath { get; set; }
 }
 

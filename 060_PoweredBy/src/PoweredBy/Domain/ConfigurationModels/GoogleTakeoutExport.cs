@@ -49,18 +49,18 @@ public class GoogleTakeoutExport
 /// </summary>
 public class GoogleTakeoutExportAdvancedSettings
 {
-    [Localization.Attributes.LocalizationAttribute("Configuration.Export_GoogleTakeout_TemporaryLocalStorage_Name", "Configuration.Export_GoogleTakeout_TemporaryLocalStorage_Desc")]
+    [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Export_GoogleTakeout_TemporaryLocalStorage_Name", "Configuration.Export_GoogleTakeout_TemporaryLocalStorage_Desc")]
     [ConfigurationMap("GoogleTakeoutTemporaryLocalStorageExport")]
     [ZenroVoApi.Attributes.SettingsSection("Options")]
     public string? TemporaryLocalStorage { get; set; }
     /// <summary>
     /// A null list means nothing was configured.
     /// </summary>
-    [Localization.Attributes.LocalizationAttribute("Configuration.Export_GoogleTakeout_Included_Mbox_Files_Name", "Configuration.Export_GoogleTakeout_Included_Mbox_Files_Desc")]
+    [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Export_GoogleTakeout_Included_Mbox_Files_Name", "Configuration.Export_GoogleTakeout_Included_Mbox_Files_Desc")]
     [ConfigurationMap("GoogleTakeoutIncludedMboxFiles")]
     [ZenroVoApi.Attributes.SettingsSection("Options")]
     public List<string>? IncludedMboxFiles { get; set; }
-    [Localization.Attributes.LocalizationAttribute("Configuration.Export_GoogleTakeout_Always_Process_Quarantine_Mbox_Name", "Configuration.Export_GoogleTakeout_Always_Process_Quarantine_Mbox_Desc")]
+    [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Export_GoogleTakeout_Always_Process_Quarantine_Mbox_Name", "Configuration.Export_GoogleTakeout_Always_Process_Quarantine_Mbox_Desc")]
     [ConfigurationMap("GoogleTakeoutAlwaysProcessQuarantineMbox")]
     [ZenroVoApi.Attributes.SettingsSection("Options")]
     public bool? AlwaysProcessQuarantineMbox { get; set; } 

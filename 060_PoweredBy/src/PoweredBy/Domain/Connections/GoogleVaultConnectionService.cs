@@ -3,7 +3,6 @@ using mireza.Migration.Core;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Connections.Helpers;
-using PoweredBy.Domain.ConfigurationModels.Common.Helpers;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -4,7 +4,6 @@ using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Connections.Helpers;
 using PoweredBy.Domain.Connections.ParameterModels;
-using PoweredBy.Domain.ConfigurationModels.Common.Helpers;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using mireza.Migration.Core;
 using Microsoft.Extensions.Logging;
 using PoweredBy.Common.EncryptionManager;
-using PoweredBy.Common.Helpers;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;

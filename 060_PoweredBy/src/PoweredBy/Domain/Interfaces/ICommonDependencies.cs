@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Common.Configs;
 using mireza.Migration.Core.TotalStats;

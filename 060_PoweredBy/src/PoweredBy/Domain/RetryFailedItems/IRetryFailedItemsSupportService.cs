@@ -8,6 +8,6 @@ namespace PoweredBy.Domain.RetryFailedItems
         /// <summary>
         /// A read-only set, so callers test membership but cannot change it.
         /// </summary>
-        IReadOnlySet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform);
+        ISet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform);
     }
 }

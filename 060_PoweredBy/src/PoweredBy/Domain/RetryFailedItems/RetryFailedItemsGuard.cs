@@ -27,7 +27,7 @@ public class RetryFailedItemsGuard : IRetryFailedItemsGuard
     private readonly IMigrationItemRepository migrationItemRepository;
     private readonly IBatchConfigSettingsHasher batchConfigSettingsHasher;
     private readonly Guid configurationId;
-    private readonly IReadOnlyDictionary<string, IReadOnlySet<MessageType>> failedMessageTypesByUser;
+    private readonly IReadOnlyDictionary<string, ISet<MessageType>> failedMessageTypesByUser;
 
     public RetryFailedItemsGuard(
         Configuration configuration,
@@ -181,7 +181,7 @@ public class RetryFailedItemsGuard : IRetryFailedItemsGuard
             parallelMigrationType.Supports(messageType));
     }
 
-    private IReadOnlySet<MessageType> GetFailedMessageTypes(string userId)
+    private ISet<MessageType> GetFailedMessageTypes(string userId)
     {
         // Unknown users and empty sets both yield a new empty set, so callers never get null.
         if (failedMessageTypesByUser.TryGetValue(userId, out var failedMessageTypes) && failedMessageTypes.Count > 0)

@@ -7,16 +7,16 @@ namespace PoweredBy.Domain.RetryFailedItems;
 /// </summary>
 public class RetryFailedItemsSupportService : IRetryFailedItemsSupportService
 {
-    private static readonly IReadOnlySet<MessageType> UnsupportedMessageTypes = new HashSet<MessageType>();
+    private static readonly ISet<MessageType> UnsupportedMessageTypes = new HashSet<MessageType>();
 
-    private static readonly IReadOnlyDictionary<MigrationPlatformExport, IReadOnlySet<MessageType>> SupportedMessageTypesByPlatform =
-        new Dictionary<MigrationPlatformExport, IReadOnlySet<MessageType>>
+    private static readonly IReadOnlyDictionary<MigrationPlatformExport, ISet<MessageType>> SupportedMessageTypesByPlatform =
+        new Dictionary<MigrationPlatformExport, ISet<MessageType>>
         {
             [MigrationPlatformExport.GoogleImap] = new HashSet<MessageType> { MessageType.Mail, MessageType.Drive, MessageType.LinksParser },
             [MigrationPlatformExport.GoogleWorkspace] = new HashSet<MessageType> { MessageType.Mail, MessageType.Drive },
         };
 
-    public IReadOnlySet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform)
+    public ISet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform)
     {
         // Unlisted platforms get a shared empty set, which callers read as platform not supported.
         return SupportedMessageTypesByPlatform.GetValueOrDefault(platform, UnsupportedMessageTypes);

@@ -10,7 +10,7 @@ namespace PoweredBy.Domain.Settings
     /// Settings are stored as JSON text keyed by setting type and, for individual secondary
     /// settings, a machine name.
     /// </summary>
-    public class ServiceSettingsManager : IServiceSettingsManager
+    public partial class ServiceSettingsManager : IServiceSettingsManager
     {
         private static readonly Logger logger = LogManager.GetLogger(nameof(ServiceSettingsManager));
 

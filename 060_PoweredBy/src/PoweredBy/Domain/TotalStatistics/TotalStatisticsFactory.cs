@@ -112,6 +112,50 @@ namespace PoweredBy.Domain.TotalStatistics
         }
 
         /// <summary>
+        /// The collector that recalculates the totals of a migration process from its statistics
+        /// database; one per process (and domain) is kept for 30 minutes.
+        /// </summary>
+        public ITotalStatisticsCollector GetCollector(Guid migrationProcessId)
+        {
+            return GetCollector(migrationProcessId, null);
+        }
+
+        /// <summary>
+        /// As GetCollector(Guid); with a domain name, the link parser figures of the users that the
+        /// collector reads are also merged into the domain statistics.
+        /// </summary>
+        public ITotalStatisticsCollector GetCollector(Guid migrationProcessId, string domainName)
+        {
+            return GetOrAdd<ITotalStatisticsCollector>(
+                createCollectorLock,
+                $"TotalStatisticsCollector_{migrationProcessId}_{domainName}",
+                () => new TotalStatisticsCollector(
+                    migrationProcessId,
+                    BuildAppConnectionString(migrationProcessId),
+                    connectionFactory.DatabaseProvider,
+                    repositoryFactory,
+                    rows =>
+                    {
+                        if (!string.IsNullOrEmpty(domainName))
+                        {
+                            statisticsAggregatorRepository.MergeLinkParserStats(domainName, migrationProcessId, MapToEntries(migrationProcessId, rows));
+                        }
+                    }));
+        }
+
+        /// <summary>
+        /// The reader of a configuration's stored totals; one per configuration is kept for 30
+        /// minutes.
+        /// </summary>
+        public ITotalStatisticsReader GetReader(Guid configurationId)
+        {
+            return GetOrAdd<ITotalStatisticsReader>(
+                createReaderLock,
+                $"TotalStatisticsReader_{configurationId}",
+                () => new TotalStatisticsReader(configurationId, BuildAppConnectionString(configurationId), connectionFactory.DatabaseProvider));
+        }
+
+        /// <summary>
         /// The lock serializes creation per service kind so concurrent callers share one cached
         /// instance rather than building several; entries expire 30 minutes after being added.
         /// </summary>

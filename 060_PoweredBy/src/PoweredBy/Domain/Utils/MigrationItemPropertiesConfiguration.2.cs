@@ -16,7 +16,7 @@ public static partial class MigrationItemPropertiesConfiguration
         {
             // Azure visible columns
             {
-                SourcePlatform.Azure, new Dictionary<MigrationItemColumnName, bool>
+                SourcePlatform.AzureStorage, new Dictionary<MigrationItemColumnName, bool>
                 {
                     { MigrationItemColumnName.ExportName, true },
                     { MigrationItemColumnName.ImportName, true },
@@ -188,7 +188,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 // Azure visible columns
                 {
-                    DestinationPlatform.Azure, new Dictionary<MigrationItemColumnName, bool>
+                    DestinationPlatform.AzureStorage, new Dictionary<MigrationItemColumnName, bool>
                     {
                         { MigrationItemColumnName.ExportName, true },
                         { MigrationItemColumnName.ImportName, true },
@@ -234,7 +234,7 @@ public static partial class MigrationItemPropertiesConfiguration
                 },
                 // Microsoft visible columns
                 {
-                    DestinationPlatform.Microsoft, new Dictionary<MigrationItemColumnName, bool>
+                    DestinationPlatform.Office, new Dictionary<MigrationItemColumnName, bool>
                     {
                         { MigrationItemColumnName.ExportName, true },
                         { MigrationItemColumnName.ImportName, true },

@@ -5,7 +5,6 @@ using PoweredBy.Domain.Models.Mapping;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Models.MigrationSummaries;
 using PoweredBy.Domain.Models.Statistics;
-using PoweredBy.Domain.Migrations;
 using PoweredBy.Localization.Properties;
 
 namespace PoweredBy.Domain.Utils;

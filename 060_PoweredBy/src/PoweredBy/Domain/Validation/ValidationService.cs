@@ -4,7 +4,7 @@ using mireza.Common;
 
 namespace PoweredBy.Domain.Validation
 {
-    public class FluentValidationModelValidator : IModelValidationService
+    public partial class FluentValidationModelValidator : IModelValidationService
     {
         private readonly ILogger<FluentValidationModelValidator> _logger;
         private readonly ICacheProvider _validatorsCache;

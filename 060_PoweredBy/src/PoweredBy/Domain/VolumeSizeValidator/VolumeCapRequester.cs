@@ -4,7 +4,6 @@ using RestSharp;
 using PoweredBy.Common;
 using PoweredBy.Common.Models.VolumeCap;
 using mireza.Common;
-using Grpc = MelveVia.Grpc;
 
 namespace PoweredBy.Domain.VolumeSizeValidator;
 
@@ -24,14 +23,14 @@ public partial class VolumeCapRequester : IVolumeCapRequester
     /// Never throws: any failure is logged and returned as status Error with other fields left at
     /// defaults.
     /// </summary>
-    public Grpc.Common.Models.VolumeCapState GetVolumeState(VolumeCapRequestParameters parameters, bool useCache = true)
+    public MelveVia.Grpc.Common.Models.VolumeCapState GetVolumeState(VolumeCapRequestParameters parameters, bool useCache = true)
     {
-        Grpc.Common.Models.VolumeCapState state = new();
+        MelveVia.Grpc.Common.Models.VolumeCapState state = new();
         try
         {
             // Stays UnableToCalculate when the account is uncapped or CapSize is zero, which also
             // avoids dividing by zero.
-            Grpc.Common.Models.Enums.VolumeCapStatus status = Grpc.Common.Models.Enums.VolumeCapStatus.UnableToCalculate;
+            MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus status = MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus.UnableToCalculate;
             VolumeCapResponse volumeCapData = GetVolumeCapData(parameters, useCache);
             if (volumeCapData.Capped && volumeCapData.CapSize > 0)
             {
@@ -46,22 +45,22 @@ public partial class VolumeCapRequester : IVolumeCapRequester
                     if (state.UsedPercentage >= 80)
                     {
                         _logger.Debug($"Capped account has reached 80% of cap, size: {volumeCapData.SizeDocuments} and cap: {volumeCapData.CapSize} for domain: {parameters.Domain}");
-                        status = Grpc.Common.Models.Enums.VolumeCapStatus.Over80;
+                        status = MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus.Over80;
                     }
                     else
                     {
-                        status = Grpc.Common.Models.Enums.VolumeCapStatus.Below80;
+                        status = MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus.Below80;
                     }
                 }
                 else if (state.UsedPercentage < 110)
                 {
                     _logger.Debug($"Capped account has reached cap, size: {volumeCapData.SizeDocuments} and cap: {volumeCapData.CapSize} for domain: {parameters.Domain}");
-                    status = Grpc.Common.Models.Enums.VolumeCapStatus.Over110;
+                    status = MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus.Over110;
                 }
                 else
                 {
                     _logger.Debug($"Capped account is critical over tolerance cap, size: {volumeCapData.SizeDocuments} and cap: {volumeCapData.CapSize} for domain: {parameters.Domain}");
-                    status = Grpc.Common.Models.Enums.VolumeCapStatus.OverTolerance;
+                    status = MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus.OverTolerance;
                 }
             }
             state.Status = status;
@@ -73,7 +72,7 @@ public partial class VolumeCapRequester : IVolumeCapRequester
         catch (Exception ex)
         {
             _logger.Error(ex, $"Error occured while checking local migration's volume cap...");
-            state.Status = Grpc.Common.Models.Enums.VolumeCapStatus.Error;
+            state.Status = MelveVia.Grpc.Common.Models.Enums.VolumeCapStatus.Error;
         }
         return state;
     }

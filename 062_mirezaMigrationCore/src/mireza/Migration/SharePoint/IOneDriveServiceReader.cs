@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using mireza.Migration.Core;
-using mireza.Migration.Core.OneDriveGroupCollection;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
-using mireza.Migration.Core.OneDriveSharePoint.OneDriveUserCollection;
 
 namespace mireza.Migration.SharePoint
 {

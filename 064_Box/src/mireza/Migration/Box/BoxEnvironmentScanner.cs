@@ -11,11 +11,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using static mireza.Migration.Core.Constants;
 using static mireza.Migration.Core.EnvironmentScan.ScanProcessUserContextBase;
-using mireza.Migration.Report.EnvironmentScan.Statistics;
 using mireza.Migration.Core.EnvironmentScan;
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.Box;
-using mireza.Migration.Report.EnvironmentScan.Statistics.File;
 using mireza.Migration.Core.EnvironmentScan.CsvMapping;
 using mireza.Migration.Core.EnvironmentScan.Statistics.File;
 using mireza.Common;
@@ -178,7 +176,7 @@ namespace mireza.Migration.Box
             try
             {
                 var collaborations = service.GetCollaborations(boxItem, boxItem.Name);
-                if (collaborations?.Entries != null && ListChecks.HasItems(collaborations.Entries))
+                if (collaborations?.Entries != null && ListExtensions.HasItems(collaborations.Entries))
                 {
                     foreach (var itemCollaboration in collaborations.Entries)
                     {
@@ -241,7 +239,7 @@ namespace mireza.Migration.Box
                     // Web links are sent to ScanFiles together with files, where they are counted
                     // but skipped rather than validated.
                     var files = boxItems.Where(x => x.Type == Constants.Box.FileType || x.Type == Constants.Box.WebLinkType).ToList();
-                    if (ListChecks.HasItems(files))
+                    if (ListExtensions.HasItems(files))
                     {
                         ScanFiles(service, files, scanProcessUserContext);
                     }
@@ -428,7 +426,7 @@ namespace mireza.Migration.Box
             {
                 // The item counts as shared externally when at least one collaborator login is
                 // missing from the internal user list.
-                sharedExternally = ListChecks.HasItems(GetExternalCollaborators(service, boxItem));
+                sharedExternally = ListExtensions.HasItems(GetExternalCollaborators(service, boxItem));
             }
 
             string parentId = boxItem.Parent != null ? boxItem.Parent.Id : string.Empty;
@@ -529,7 +527,7 @@ namespace mireza.Migration.Box
                 var allUsers = bollServiceReader.GetUsers(1000);
 
                 // When no users are returned, the internal list keeps its previous contents.
-                if (allUsers == null || !ListChecks.HasItems(allUsers))
+                if (allUsers == null || !ListExtensions.HasItems(allUsers))
                 {
                     _logger.Warn(Constants.Status.NO_USERS_FOUND);
                     return;

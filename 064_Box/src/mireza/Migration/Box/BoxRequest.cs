@@ -346,7 +346,7 @@ namespace mireza.Migration.Box
             else
             {
                 // -1 is passed as the wait for the lock.
-                MutexLocker.LockAndExecute(UpdateTokenLock, "UpdateToken", -1);
+                MutexLocker.LockAndExecute(UpdateTokenLock, "UpdateToken", Timeout.InfiniteTimeSpan);
             }
         }
 

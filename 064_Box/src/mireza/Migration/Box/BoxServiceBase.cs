@@ -424,7 +424,7 @@ namespace mireza.Migration.Box
                 {
                     item.PathCollection.Entries.RemoveRange(0, alternateRootFolderDepth);
 
-                    if (!ListChecks.HasItems(item.PathCollection.Entries))
+                    if (!ListExtensions.HasItems(item.PathCollection.Entries))
                     {
                         item.Parent.Id = Constants.RootFolderId;
                     }

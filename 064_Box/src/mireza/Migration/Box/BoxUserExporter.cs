@@ -1,14 +1,10 @@
 using mireza.Common;
-using mireza.Common.Configuration;
 using mireza.Common.DI;
 using mireza.Migration.Box.Exceptions;
 using mireza.Migration.Box.Models;
 using mireza.Migration.Core;
 using mireza.Migration.Core.CustomExceptions;
-using mireza.Migration.Core.Identity;
 using mireza.Migration.Core.Interfaces;
-using mireza.Migration.Core.Protection;
-using mireza.Migration.Core.Statistics;
 using MelveVia.Grpc.Common;
 using Newtonsoft.Json;
 using NLog;
@@ -140,7 +136,7 @@ namespace mireza.Migration.Box
             // is filled through the ref argument.
             if (!forceRemigration && !isBoxNote
                 && DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration,
-                    _user.ImportName, uniqueDocumentId, ref historyHash))
+                    _user.ImportName, uniqueDocumentId, out historyHash))
             {
                 forceRemigration = FileUtils.ForceRemigration(_configuration, uniqueDocumentId, historyHash,
                     readerIdentifier, item.Size.GetValueOrDefault(), false, false, false);
@@ -150,7 +146,7 @@ namespace mireza.Migration.Box
                     // Unchanged since the last run: the item is recorded as already migrated and
                     // nothing is uploaded.
                     ItemResult.SaveAlreadyMigratedResult(_configuration, _statisticsCurrent, uniqueDocumentId,
-                        _user.ImportName, MessageType.Documents, true, true, StringResolver.Resolve(-1449148425));
+                        _user.ImportName, MessageType.Document, true, true, StringResolver.Resolve(-1449148425));
                     return false;
                 }
 
@@ -158,14 +154,14 @@ namespace mireza.Migration.Box
             }
 
             var itemResult = ItemExporterBase.GetItemResultExport(_configuration, uniqueDocumentId, _user.ImportName,
-                MessageType.Documents);
+                MessageType.Document);
             itemResult.Details = string.Format(StringResolver.Resolve(-1449148561), replacedLocation,
                 isBoxNote ? StringResolver.Resolve(-1449148598) : StringResolver.Resolve(-1449148545));
 
             // The retry record is built before export but is attached to the result only when a
             // file fails.
             var failedItem = GetFailedItemManager().CreateFailedItemRetry(_configuration, _user.ImportName, item.Id,
-                MessageType.Documents, BoxFailedItemHelper.CreateFailedDocumentDictionary(item.Id),
+                MessageType.Document, BoxFailedItemHelper.CreateFailedDocumentDictionary(item.Id),
                 _statisticsCurrent.UserExportName);
 
             try
@@ -181,7 +177,7 @@ namespace mireza.Migration.Box
                 else
                 {
                     using (var fileExporter =
-                        new BoxFileExporter(_configuration, _user, uniqueDocumentId, MessageType.Documents))
+                        new BoxFileExporter(_configuration, _user, uniqueDocumentId, MessageType.Document))
                     {
                         if (fileExporter.ExportItem(item, collaboration, _statisticsCurrent,
                             isBoxNote, readerIdentifier, forceRemigration))
@@ -205,7 +201,7 @@ namespace mireza.Migration.Box
                     itemResult.FailedItem = failedItem;
 
                 }
-                ItemExporterBase.SaveItemError(itemResult, uniqueDocumentId, MessageType.Documents, e);
+                ItemExporterBase.SaveItemError(itemResult, uniqueDocumentId, MessageType.Document, e);
 
                 // Web link failures, join timeouts and inner fail-migration exceptions end the
                 // run. Other file failures are swallowed so the walk continues.
@@ -409,12 +405,12 @@ namespace mireza.Migration.Box
                 var uniqueDocumnetId = item.Id + "@" + _user.ImportName;
                 var replacedLocation = GetBoxPath(item, null);
                 _logger.Debug("Item location: {ReplacedLocation}", replacedLocation);
-                _monitor?.CheckImport(uniqueDocumnetId, 0, _statisticsCurrent, MessageType.Documents);
+                _monitor?.CheckImport(uniqueDocumnetId, 0, _statisticsCurrent, MessageType.Document);
             }
 
             if (_monitor != null)
             {
-                _monitor.ProcessStoredIds(_statisticsCurrent, MessageType.Documents);
+                _monitor.ProcessStoredIds(_statisticsCurrent, MessageType.Document);
                 if (isBoxNote)
                 {
                     _monitor.ProcessFolders = false;

@@ -12,7 +12,7 @@ using Independentsoft.Email.Mime;
 using Independentsoft.Msg;
 using Independentsoft.Pst;
 using NLog;
-using G = _.G;
+using G = mireza.Migration.Pst.G;
 
 #endregion
 
@@ -39,6 +39,27 @@ namespace mireza.Migration.Pst
 			processedIds = new HybridSet<string>(false);
 			this.monitor = monitor;
 			this.failedItemManager = failedItemManager;
+		}
+
+		/// <summary>
+		/// Exports the mail of one PST file: the folder map is built first (names, types and the
+		/// folders left out), then every mapped folder is walked item by item.
+		/// </summary>
+		public void ProcessPst(string filePath)
+		{
+			using (var pstFile = new PstFile(filePath, Encoding.GetEncoding(configuration.PstEncoding)))
+			{
+				statistics.UpdateStatus("Exporting PST mail", MigrationState.InProgress);
+				ExtractFolderStructure(pstFile);
+
+				foreach (var folderId in folders.Keys.ToList())
+				{
+					if (Controller.Stop) return;
+
+					var folder = pstFile.GetFolder(folderId);
+					if (folder != null) ProcessFolder(folder, filePath);
+				}
+			}
 		}
 
 		/// <summary>
@@ -72,7 +93,7 @@ namespace mireza.Migration.Pst
 					}
 
 				// Memory is flushed on every tenth child index, starting at index 0.
-				if (i % 10 == 0) MemoryUtils.FlushMemory();
+				if (i % 10 == 0) MemoryUtils.FlushMemory(true);
 			}
 		}
 
@@ -178,7 +199,7 @@ namespace mireza.Migration.Pst
 			// item's parent folder.
 			using (var f = new PstFile(filePath, Encoding.GetEncoding(configuration.PstEncoding)))
 			{
-				statistics.UpdateStatus(G._(27244817), MigrationState.Y);
+				statistics.UpdateStatus(G._(27244817), MigrationState.InProgress);
 				ExtractFolderStructure(f);
 				var entryIds = new HashSet<string>();
 
@@ -253,7 +274,7 @@ namespace mireza.Migration.Pst
 					}
 				}
 
-				if (j % 10 == 0) MemoryUtils.FlushMemory();
+				if (j % 10 == 0) MemoryUtils.FlushMemory(true);
 
 				// Each match counts once, so the scan stops as soon as the number of matches
 				// reaches the number of failed items. With 3 failed items, the walk ends after the
@@ -298,7 +319,7 @@ namespace mireza.Migration.Pst
 			{
 				Id = G._(27244336) + Guid.NewGuid() + G._(27247326),
 				UserId = user.ImportName,
-				DetailedType = MessageType.Email.ToString()
+				DetailedType = MessageType.Mail.ToString()
 			};
 			string originalMessageId = null;
 			Independentsoft.Email.Mime.Message message;
@@ -317,7 +338,7 @@ namespace mireza.Migration.Pst
 				// later in this method can be saved together with the folder id and file path
 				// needed for a retry.
 				result.FailedItem = failedItemManager.CreateFailedItemRetry(configuration,
-					result.UserId, originalMessageId, MessageType.Email,
+					result.UserId, originalMessageId, MessageType.Mail,
 					PSTFailedItemHelper.CreateFailedMailItemDictionary(originalMessageId, folder.Id.ToString(), filePath), statistics.UserExportName);
 
 				// A message in a draft folder, or one with no date, counts as an unspecified
@@ -395,17 +416,17 @@ namespace mireza.Migration.Pst
 				{
 					logger.Debug(G._(27244765), originalMessageId);
 					ItemResult.SaveAlreadyMigratedResult(configuration, statistics, originalMessageId,
-						user.ImportName, MessageType.Email, true, true, G._(27242983));
+						user.ImportName, MessageType.Mail, true, true, G._(27242983));
 					return;
 				}
 
 				//check if already on the target
 
-				if (monitor.HadDestinationItem(MessageType.Email, originalMessageId))
+				if (monitor.HadDestinationItem(MessageType.Mail, originalMessageId))
 				{
 					logger.Debug(G._(27244689), originalMessageId);
 					ItemResult.SaveAlreadyMigratedResult(configuration, statistics, originalMessageId,
-						user.ImportName, MessageType.Email, true, true, G._(27241995));
+						user.ImportName, MessageType.Mail, true, true, G._(27241995));
 					return;
 				}
 
@@ -436,9 +457,9 @@ namespace mireza.Migration.Pst
 					// success.
 					if (success)
 					{
-						result.Save();
+						result.Save(true);
 						statistics.EmailExportSuccess++;
-						monitor?.CheckImport(originalMessageId, e.OriginalSize, statistics, MessageType.Email);
+						monitor?.CheckImport(originalMessageId, e.OriginalSize, statistics, MessageType.Mail);
 					}
 				}
 			}
@@ -449,7 +470,7 @@ namespace mireza.Migration.Pst
 			catch (Exception ex)
 			{
 				statistics.EmailExportFailure++;
-				ItemExporterBase.SaveItemError(result, originalMessageId, MessageType.Email, ex, null);
+				ItemExporterBase.SaveItemError(result, originalMessageId, MessageType.Mail, ex, null);
 			}
 		}
 

@@ -237,7 +237,7 @@ namespace mireza.Migration.Pst
         /// </summary>
         public static string GetRootFolderName(Configuration configuration)
         {
-            if (configuration.PstArchiveNaming == PstArchiveNaming.CustomLabel || configuration.PstArchiveNaming == PstArchiveNaming.Tags)
+            if (configuration.PstArchiveNaming == PstArchiveNaming.SingleLabel || configuration.PstArchiveNaming == PstArchiveNaming.PstLabelAndFolderStructure)
             {
                 return configuration.PstArchiveLabel;
             }
@@ -416,11 +416,11 @@ namespace mireza.Migration.Pst
                 return FolderLocation.Sent;
             case PstFolderType.DeletedItems:
             case PstFolderType.DeletedItemsSub:
-                return FolderLocation.Trash;
+                return FolderLocation.Deleted;
             case PstFolderType.Draft:
-                return FolderLocation.Draft;
+                return FolderLocation.Drafts;
             default:
-                return FolderLocation.PersonalMail;
+                return FolderLocation.Other;
             }
         }
     }

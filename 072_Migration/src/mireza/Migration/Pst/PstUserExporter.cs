@@ -58,7 +58,7 @@ namespace mireza.Migration.Pst
                 throw new ItemExportException("No archive path defined");
             }
 
-            statistics.UpdateStatus("Extract Mail", MigrationState.Processing);
+            statistics.UpdateStatus("Extract Mail", MigrationState.InProgress);
             // Several archives may be given as one string separated by semicolons; empty entries
             // such as a trailing ';' are dropped. Archives are processed one after another, and an
             // exception stops the remaining archives.
@@ -66,7 +66,7 @@ namespace mireza.Migration.Pst
             foreach (var filePath in list)
             {
                 // Only keep this for .PST migrations.  Based on testing, this delay will timeout with other exporter types.
-                WindowsFileUtils.EnsureUncAvailability(Pri.LongPath.Path.GetDirectoryName(filePath));
+                WindowsFileUtils.EnsureUncAvailability(System.IO.Path.GetDirectoryName(filePath));
                 ProcessPst(filePath, statistics);
             }
         }
@@ -193,7 +193,7 @@ namespace mireza.Migration.Pst
         /// <param name="statistics">The statistics.</param>
         protected override void ProcessAccountFailedItems(UserStatistics statistics)
         {
-            statistics.UpdateStatus("Processing Failed Items", MigrationState.Processing);
+            statistics.UpdateStatus("Processing Failed Items", MigrationState.InProgress);
 
             // load from configured folder
             var failedItems = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.Mail, _user.ExportName);

@@ -156,7 +156,7 @@ using System; using System.Collections.Concurrent; using System.Collections.Gene
                     return;
                 }
                 // Recursive call to the subfolder:
-                if (subDirs.AnyItem())
+                if (subDirs.Any())
                 {
                     foreach (string subFolder in subDirs)
                     {

@@ -14,7 +14,7 @@ namespace mireza.Migration.FileSystem
     using mireza.Common.Exceptions;
     using NLog;
     using Pri.LongPath;
-    using File = Pri.LongPath.File;
+    using File = System.IO.File;
 
     public class FileSystemUserExporter : UserExporterBase
     {
@@ -22,7 +22,7 @@ namespace mireza.Migration.FileSystem
 
         static FileSystemUserExporter()
         {
-            _logger = LogManager.GetLogger($"{nameof(SharedDriveExporter)}.{nameof(FileSystemUserExporter)}");
+            _logger = LogManager.GetLogger($"SharedDriveExporter.{nameof(FileSystemUserExporter)}");
         }
 
         public FileSystemUserExporter(Configuration configuration) : base(configuration)
@@ -95,7 +95,7 @@ namespace mireza.Migration.FileSystem
                 throw new FileSystemExporterException(string.Format($"{Resource.IDS_IDENTITIES}: {{0}}", ex.Message));
             }
 
-            statistics.UpdateStatus($"{Resource.IDS_SYNCHRONIZE_DOCUMENT}.", MigrationState.Exporting);
+            statistics.UpdateStatus($"{Resource.IDS_SYNCHRONIZE_DOCUMENT}.", MigrationState.InProgress);
 
             this.ProcessFileSystemDocuments(statistics, _user.DocumentsPath);
         }
@@ -232,7 +232,7 @@ namespace mireza.Migration.FileSystem
 
                     // Each root gets its own duplicate set, so a path reached from two configured
                     // roots is exported twice.
-                    foreach (string directoryPath in pathToProcess.GetDirectoryPaths())
+                    foreach (string directoryPath in FolderUtils.GetDirectoryPaths(pathToProcess))
                     {
                         DirectoryInfo folder = new DirectoryInfo(directoryPath);
 
@@ -327,7 +327,7 @@ namespace mireza.Migration.FileSystem
                 if (Directory.Exists(pathToProcess))
                 {
                     HashSet<string> processed = new HashSet<string>();
-                    List<string> directories = pathToProcess.GetDirectoryPaths();
+                    List<string> directories = FolderUtils.GetDirectoryPaths(pathToProcess);
 
                     // The root is built from the raw docFolder, not the trimmed path, so it may
                     // keep a trailing separator.
@@ -337,7 +337,7 @@ namespace mireza.Migration.FileSystem
                     {
                         _logger.Debug(Resource.IDS_ANALYZING_FOLDER_FOR_FILES, currentDirectory, _configuration.DocumentsFolderExtensions.GetListString());
 
-                        foreach (string filePath in currentDirectory.GetFilePaths(_configuration.DocumentsFolderExtensions))
+                        foreach (string filePath in FileUtils.GetFilePaths(currentDirectory, _configuration.DocumentsFolderExtensions))
                         {
                             // A file can disappear between listing and processing. It is then
                             // logged and skipped, and no error is recorded for it.
@@ -368,7 +368,7 @@ namespace mireza.Migration.FileSystem
                             // The history lookup is skipped when a size rule already forces
                             // remigration. A previous result only stops the export if
                             // ForceRemigration also returns false.
-                            if (!forceRemigrationOnSize && DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _user.ImportName, importName, ref previousResultKey))
+                            if (!forceRemigrationOnSize && DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _user.ImportName, importName, out previousResultKey))
                             {
                                 forceRemigrationOnSize = FileUtils.ForceRemigration(
                                     _configuration,
@@ -429,7 +429,7 @@ namespace mireza.Migration.FileSystem
             ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, key, _user.ImportName, MessageType.Document);
 
             // Filter-out or skip
-            var documentFilter = DocumentFilter.GetDocumentToFilter(key, _user.ImportName, isFolder, fileInfo.Name, FileMetadataReader.GetLastWriteTime(fileInfo), FileMetadataReader.GetCreationTime(fileInfo), destinationFolderPath: null);
+            var documentFilter = DocumentFilter.GetDocumentToFilter(key, _user.ImportName, isFolder, fileInfo.Name, FileMetadataReader.GetCreationTime(fileInfo), FileMetadataReader.GetLastWriteTime(fileInfo));
             if (!DocumentFilter.CheckDocumentRules(_configuration, documentFilter))
             {
                 return;

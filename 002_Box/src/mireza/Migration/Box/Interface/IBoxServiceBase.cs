@@ -1,4 +1,5 @@
 using mireza.Migration.Core;
+using mireza.Migration.Box.Models;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace mireza.Migration.ExchangeWS.O365Group
+namespace mireza.Migration.Core  // the newer callers (029, 025) find it with Core's other O365 group classes
 {
     /// <summary>
     /// Error body returned by the token endpoint. The snake_case keys match the reply, so renaming

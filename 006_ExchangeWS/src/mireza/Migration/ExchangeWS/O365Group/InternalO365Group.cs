@@ -1,6 +1,6 @@
 using System;
 
-namespace mireza.Migration.ExchangeWS.O365Group
+namespace mireza.Migration.Core  // the newer callers (029, 025) find it with Core's other O365 group classes
 {
     /// <summary>
     /// Has no JSON attributes, so if it is serialized the C# property names are used as keys.

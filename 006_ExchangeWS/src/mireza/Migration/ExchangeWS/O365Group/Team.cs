@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace mireza.Migration.ExchangeWS.O365Group
+namespace mireza.Migration.Core  // the newer callers (029: Core.Team) find it with Core's other team settings
 {
     /// <summary>
     /// Create and/or retrieve a team from a group.

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan;

@@ -15,7 +15,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
 
     public interface IEndpointTester
     {
-        bool TestConnection(Independentsoft.Exchange.Service service, ExchangeServiceResolverArgs args);
+        bool TestConnection(IAuthenticatedService service, ExchangeServiceResolverArgs args);
     }
 
     public interface IEndpointResolver

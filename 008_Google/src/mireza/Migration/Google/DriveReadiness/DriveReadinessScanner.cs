@@ -11,9 +11,9 @@ using NLog;
 using Localization = PoweredBy.Localization;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using Directory = Pri.LongPath.Directory;
-using File = Pri.LongPath.File;
-using Path = Pri.LongPath.Path;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace mireza.Migration.Google.DriveReadiness
 {
@@ -23,7 +23,7 @@ namespace mireza.Migration.Google.DriveReadiness
 
         private readonly Core.Configuration config;
         private readonly GoogleServiceFactory serviceFactory;
-        private readonly CsvHelper.Configuration.Configuration csvConfig = new CsvHelper.Configuration.Configuration {QuoteAllFields = true};
+        private readonly CsvConfiguration csvConfig = new CsvConfiguration(System.Globalization.CultureInfo.InvariantCulture) {ShouldQuote = (field, context) => true};
         private GoogleAdminService source;
         private GoogleAdminService destination;
         private HashSet<string> exportUsers;

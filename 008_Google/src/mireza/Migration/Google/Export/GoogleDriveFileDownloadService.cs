@@ -11,6 +11,7 @@ namespace mireza.Migration.Google.Export
     using global::mireza.Common;
     using global::mireza.Migration.Core;
     using NLog;
+    using mireza.Migration.Core.Interfaces;
     using File = global::Google.Apis.Drive.v2.Data.File;
 
     /// <summary>The google drive file download service.</summary>

@@ -47,7 +47,7 @@ namespace mireza.Migration.Google.Vault
 
         private readonly IVaultExportSearchQueryBuilder vaultExportSearchQueryBuilder;
 
-        private readonly PoweredBy.Common.StorageLocationManager.IStorageLocationManager storageLocationManager;
+        private readonly MelveVia.Grpc.Common.Interfaces.IStorageLocationManager storageLocationManager;
 
         private readonly IGoogleVaultExportFileProcessor exportFileProcessor;
 

@@ -14,6 +14,6 @@ namespace mireza.Migration.Report.EnvironmentScan
         /// The parameters of the method are the results and the location where the reports should be written to.
         /// The result is a list of all the file names actually generated in the given location.
         /// </summary>
-        List<string> GenerateReports(MailScanResults results, string outputFolder);
+        List<string> GenerateReports(MailScanResults results, string outputFolder, bool showAdditionalInformation);
     }
 }

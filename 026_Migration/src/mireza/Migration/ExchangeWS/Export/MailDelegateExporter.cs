@@ -1,6 +1,6 @@
 using mireza.Common;
 using mireza.Common.DI;
-using mireza.Common.ThrowIf;
+using static mireza.Common.ThrowIf;
 using mireza.Migration.Core;
 using mireza.Migration.Core.InternalObjects;
 using System;

@@ -9,6 +9,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
 namespace mireza.Migration.ExchangeWS.Import
 {

@@ -118,11 +118,11 @@ namespace mireza.Migration.ExchangeWS.MailRules
             InternalConditions.ContainsSenderStrings = (conditions.ContainsSenderStrings == null) ? new List<string>() : conditions.ContainsSenderStrings;
             InternalConditions.ContainsSubjectOrBodyStrings = (conditions.ContainsSubjectOrBodyStrings == null) ? new List<string>() : conditions.ContainsSubjectOrBodyStrings;
             InternalConditions.ContainsSubjectStrings = (conditions.ContainsSubjectStrings == null) ? new List<string>() : conditions.ContainsSubjectStrings;
-            InternalConditions.FlaggedForAction = conditions.FlaggedForAction;
+            InternalConditions.FlaggedForAction = (global::mireza.Migration.Core.InternalObjects.MailboxRules.MailRuleFlaggedForAction)conditions.FlaggedForAction;
             InternalConditions.FromAddresses = FormatMailboxesList(conditions.FromAddresses);
             InternalConditions.FromConnectedAccounts = (conditions.FromConnectedAccounts == null) ? new List<string>() : conditions.FromConnectedAccounts;
             InternalConditions.HasAttachments = conditions.HasAttachments;
-            InternalConditions.Importance = conditions.Importance;
+            InternalConditions.Importance = (global::mireza.Migration.Core.Importance)conditions.Importance;
             InternalConditions.IsApprovalRequest = conditions.IsApprovalRequest;
             InternalConditions.IsAutomaticForward = conditions.IsAutomaticForward;
             InternalConditions.IsAutomaticReply = conditions.IsAutomaticReply;
@@ -142,7 +142,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
             InternalConditions.SentToAddresses = FormatMailboxesList(conditions.SentToAddresses);
             InternalConditions.SentToMe = conditions.SentToMe;
             InternalConditions.SentToOrCcMe = conditions.SentToOrCcMe;
-            InternalConditions.Sensitivity = conditions.Sensitivity;
+            InternalConditions.Sensitivity = (global::mireza.Migration.Core.Sensitivity)conditions.Sensitivity;
             InternalConditions.WithinDateRange = (conditions.WithinDateRange == null) ? new Core.InternalObjects.MailboxRules.MailRuleDateRange() : new Core.InternalObjects.MailboxRules.MailRuleDateRange(conditions.WithinDateRange.StartDate, conditions.WithinDateRange.EndDate);
             InternalConditions.WithinSizeRange = (conditions.WithinSizeRange == null) ? new Core.InternalObjects.MailboxRules.MailRuleSizeRange() : new Core.InternalObjects.MailboxRules.MailRuleSizeRange(conditions.WithinSizeRange.MinimumSize, conditions.WithinSizeRange.MaximumSize);
 
@@ -170,11 +170,11 @@ namespace mireza.Migration.ExchangeWS.MailRules
             internalExceptions.ContainsSenderStrings = (exceptions.ContainsSenderStrings == null) ? new List<string>() : exceptions.ContainsSenderStrings;
             internalExceptions.ContainsSubjectOrBodyStrings = (exceptions.ContainsSubjectOrBodyStrings == null) ? new List<string>() : exceptions.ContainsSubjectOrBodyStrings;
             internalExceptions.ContainsSubjectStrings = (exceptions.ContainsSubjectStrings == null) ? new List<string>() : exceptions.ContainsSubjectStrings;
-            internalExceptions.FlaggedForAction = exceptions.FlaggedForAction;
+            internalExceptions.FlaggedForAction = (global::mireza.Migration.Core.InternalObjects.MailboxRules.MailRuleFlaggedForAction)exceptions.FlaggedForAction;
             internalExceptions.FromAddresses = FormatMailboxesList(exceptions.FromAddresses);
             internalExceptions.FromConnectedAccounts = (exceptions.FromConnectedAccounts == null) ? new List<string>() : exceptions.FromConnectedAccounts;
             internalExceptions.HasAttachments = exceptions.HasAttachments;
-            internalExceptions.Importance = exceptions.Importance;
+            internalExceptions.Importance = (global::mireza.Migration.Core.Importance)exceptions.Importance;
             internalExceptions.IsApprovalRequest = exceptions.IsApprovalRequest;
             internalExceptions.IsAutomaticForward = exceptions.IsAutomaticForward;
             internalExceptions.IsAutomaticReply = exceptions.IsAutomaticReply;
@@ -194,7 +194,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
             internalExceptions.SentToAddresses = FormatMailboxesList(exceptions.SentToAddresses);
             internalExceptions.SentToMe = exceptions.SentToMe;
             internalExceptions.SentToOrCcMe = exceptions.SentToOrCcMe;
-            internalExceptions.Sensitivity = exceptions.Sensitivity;
+            internalExceptions.Sensitivity = (global::mireza.Migration.Core.Sensitivity)exceptions.Sensitivity;
             internalExceptions.WithinDateRange = (exceptions.WithinDateRange == null) ? new Core.InternalObjects.MailboxRules.MailRuleDateRange() : new Core.InternalObjects.MailboxRules.MailRuleDateRange(exceptions.WithinDateRange.StartDate, exceptions.WithinDateRange.EndDate);
             internalExceptions.WithinSizeRange = (exceptions.WithinSizeRange == null) ? new Core.InternalObjects.MailboxRules.MailRuleSizeRange() : new Core.InternalObjects.MailboxRules.MailRuleSizeRange(exceptions.WithinSizeRange.MinimumSize, exceptions.WithinSizeRange.MaximumSize);
 
@@ -220,7 +220,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
             internalActions.Delete = actions.Delete;
             internalActions.ForwardAsAttachmentToRecipients = FormatMailboxesList(actions.ForwardAsAttachmentToRecipients);
             internalActions.ForwardToRecipients = FormatMailboxesList(actions.ForwardToRecipients); 
-            internalActions.MarkImportance = actions.MarkImportance;
+            internalActions.MarkImportance = (global::mireza.Migration.Core.Importance)actions.MarkImportance;
             internalActions.MarkAsRead = actions.MarkAsRead;
             internalActions.MoveToFolder = (actions.MoveToFolder == null) ? string.Empty : ConvertRulmeltaLiaId(actions.MoveToFolder.Id, true);
             internalActions.PermanentDelete = actions.PermanentDelete;
@@ -315,7 +315,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
                 conditions.ContainsSubjectStrings.Add(str6);
             }
 
-            conditions.FlaggedForAction = internalConditions.FlaggedForAction;
+            conditions.FlaggedForAction = (global::Independentsoft.Exchange.FlaggedForAction)internalConditions.FlaggedForAction;
 
             foreach (string str7 in internalConditions.FromAddresses)
             {
@@ -332,7 +332,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
             }
 
             conditions.HasAttachments = internalConditions.HasAttachments;
-            conditions.Importance = internalConditions.Importance;
+            conditions.Importance = (global::Independentsoft.Exchange.Importance)internalConditions.Importance;
             conditions.IsApprovalRequest = internalConditions.IsApprovalRequest;
             conditions.IsAutomaticForward = internalConditions.IsAutomaticForward;
             conditions.IsAutomaticReply = internalConditions.IsAutomaticReply;
@@ -370,7 +370,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
 
             conditions.SentToMe = internalConditions.SentToMe;
             conditions.SentToOrCcMe = internalConditions.SentToOrCcMe;
-            conditions.Sensitivity = internalConditions.Sensitivity;
+            conditions.Sensitivity = (global::Independentsoft.Exchange.Sensitivity)internalConditions.Sensitivity;
 
             if ((internalConditions.WithinDateRange != null) && (internalConditions.WithinDateRange.StartDate != DateTimeUtility.EpochTime && internalConditions.WithinDateRange.EndDate != DateTimeUtility.EpochTime))
             {
@@ -442,7 +442,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
                 exceptions.ContainsSubjectStrings.Add(str6);
             }
 
-            exceptions.FlaggedForAction = internalExceptions.FlaggedForAction;
+            exceptions.FlaggedForAction = (global::Independentsoft.Exchange.FlaggedForAction)internalExceptions.FlaggedForAction;
 
             foreach (string str7 in internalExceptions.FromAddresses)
             {
@@ -459,7 +459,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
             }
 
             exceptions.HasAttachments = internalExceptions.HasAttachments;
-            exceptions.Importance = internalExceptions.Importance;
+            exceptions.Importance = (global::Independentsoft.Exchange.Importance)internalExceptions.Importance;
             exceptions.IsApprovalRequest = internalExceptions.IsApprovalRequest;
             exceptions.IsAutomaticForward = internalExceptions.IsAutomaticForward;
             exceptions.IsAutomaticReply = internalExceptions.IsAutomaticReply;
@@ -497,7 +497,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
 
             exceptions.SentToMe = internalExceptions.SentToMe;
             exceptions.SentToOrCcMe = internalExceptions.SentToOrCcMe;
-            exceptions.Sensitivity = internalExceptions.Sensitivity;
+            exceptions.Sensitivity = (global::Independentsoft.Exchange.Sensitivity)internalExceptions.Sensitivity;
 
             if ((internalExceptions.WithinDateRange != null) && (internalExceptions.WithinDateRange.StartDate != DateTimeUtility.EpochTime && internalExceptions.WithinDateRange.EndDate != DateTimeUtility.EpochTime))
             {
@@ -566,7 +566,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
                 actions.ForwardToRecipients.Add(item);
             }
 
-            actions.MarkImportance = internalActions.MarkImportance;
+            actions.MarkImportance = (global::Independentsoft.Exchange.Importance)internalActions.MarkImportance;
             actions.MarkAsRead = internalActions.MarkAsRead;
             if (!string.IsNullOrEmpty(internalActions.MoveToFolder))
             {

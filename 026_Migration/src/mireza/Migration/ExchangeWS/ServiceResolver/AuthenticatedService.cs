@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using static mireza.Migration.ExchangeWS.ExchangeStrings;
+using UserConfiguration = Independentsoft.Exchange.UserConfiguration;
+using Task = Independentsoft.Exchange.Task;
 
 namespace mireza.Migration.ExchangeWS.ServiceResolver
 {

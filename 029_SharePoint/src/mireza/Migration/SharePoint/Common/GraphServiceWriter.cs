@@ -21,6 +21,7 @@ using System.Net.Http;
 using System.Threading;
 using Channel = mireza.Migration.Core.Channel;
 using ChannelMember = mireza.Migration.Core.ChannelMember;
+using Team = Microsoft.Graph.Models.Team;
 
 namespace mireza.Migration.SharePoint.Common
 {

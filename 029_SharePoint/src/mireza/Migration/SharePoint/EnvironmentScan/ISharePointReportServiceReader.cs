@@ -1,6 +1,6 @@
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 
 namespace mireza.Migration.SharePoint.EnvironmentScan
 {

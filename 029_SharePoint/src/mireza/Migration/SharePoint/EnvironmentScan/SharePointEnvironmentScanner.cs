@@ -14,7 +14,7 @@ using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using mireza.Migration.Core.EnvironmentScan.Validation;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint;
-using mireza.Migration.Core.OneDriveSharePoint.Delegates;
+using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.Report.EnvironmentScan;
 using mireza.Migration.SharePoint.Common;

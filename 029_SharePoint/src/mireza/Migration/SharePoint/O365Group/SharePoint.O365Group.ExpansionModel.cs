@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
+using InternalO365Group = mireza.Migration.Core.InternalO365Group;
 
 namespace mireza.Migration.SharePoint.O365Group
 {

@@ -65,6 +65,7 @@ namespace mireza.Migration.MigrationWorker.Utils
 
             builder.RegisterType<RetryExecuterConfiguration>()
               .As<IRetryExecuterConfiguration>()
+              .Named<IRetryExecuterConfiguration>("retryConfiguration")
               .SingleInstance();
 
             builder.RegisterType<RetryExecuterBase>()
@@ -141,6 +142,12 @@ namespace mireza.Migration.MigrationWorker.Utils
 
             builder.RegisterType<DataDispatcher>()
                 .As<IDataDispatcher>()
+                .SingleInstance();
+
+            // The backup exporters (Google Cloud Storage and Amazon backups) resolve their
+            // dependencies through this factory.
+            builder.RegisterType<mireza.Migration.Backup.Services.BackupDependencyFactory>()
+                .As<mireza.Migration.Backup.Interfaces.IBackupDependencyFactory>()
                 .SingleInstance();
 
             // Build can be called only once per ContainerBuilder, so every registration has to

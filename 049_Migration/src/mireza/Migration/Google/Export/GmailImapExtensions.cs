@@ -10,6 +10,7 @@ using NLog;
 
 namespace mireza.Migration.Google.Export
 {
+    using Imap = global::Chilkat.Imap;
     public static class GmailImapExtensions
     {
         static readonly Logger _logger = LogManager.GetLogger(nameof(GmailImapExtensions));

@@ -16,7 +16,7 @@ namespace mireza.Migration.Google.Export
 
     using NLog;
 
-    using Path = Pri.LongPath.Path;
+    using Path = System.IO.Path;
 
     /// <summary>
     ///     A class for exporting a Google Forms file.

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using static mireza.Migration.Google.DocumentHandlerNativeApi.DocumentExporterFactory;
 
 namespace mireza.Migration.Google.OrphanedDocuments
 {

@@ -139,7 +139,7 @@ namespace mireza.Migration.Google.PeopleApi
                 }
               }
             }
-            if (CollectionHelpers.ListHasItems(filteredContactsList))
+            if (CollectionHelpers.HasListElements(filteredContactsList))
             {
               otherContacts.AddRange(filteredContactsList);
             }

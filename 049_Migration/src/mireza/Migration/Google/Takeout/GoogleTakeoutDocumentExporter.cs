@@ -199,7 +199,7 @@ namespace mireza.Migration.Google.Takeout
         // Compute the file's hash.
         private string CreateSHA1Hash2(string filename)
         {
-            using (BufferedStream bufferedStream = new BufferedStream(Pri.LongPath.File.OpenRead(filename), 10000))
+            using (BufferedStream bufferedStream = new BufferedStream(System.IO.File.OpenRead(filename), 10000))
             {
                 using (SHA1 md5 = SHA1.Create())
                 {

@@ -24,7 +24,7 @@ namespace mireza.Migration.Google.Takeout
             ThrowIf.Argument.IsNull(manifestFileName,
                 nameof(manifestFileName));
 
-            Pri.LongPath.FileInfo path = new(manifestFileName);
+            System.IO.FileInfo path = new(manifestFileName);
             if (!path.Exists)
             {
                 return null;
@@ -333,7 +333,7 @@ namespace mireza.Migration.Google.Takeout
                 = node.AllDirectories().ToList();
 
             // Returns null rather than an empty list when the traversal yields nothing.
-            if (!CollectionHelpers.ListHasItems(allDirectories))
+            if (!CollectionHelpers.HasListElements(allDirectories))
             {
                 return null;
             }
@@ -429,7 +429,7 @@ namespace mireza.Migration.Google.Takeout
         /// adds 1. A folder holding only files has Height 2.
         /// </summary>
         public int Height => (this.ChildItems == null || 
-                              !CollectionHelpers.ListHasItems(this.ChildItems))
+                              !CollectionHelpers.HasListElements(this.ChildItems))
             ? 1
             : this.ChildItems.Max(element => element.Height) + 1;
 

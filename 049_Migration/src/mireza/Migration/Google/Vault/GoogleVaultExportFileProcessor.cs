@@ -17,6 +17,7 @@ using System.Xml;
 using System.Xml.Serialization;
 
 namespace mireza.Migration.Google.Vault;
+using Export = global::Google.Apis.Vault.v1.Data.Export;
 
 /// <summary>
 /// Handles the processing of GoogleVault Export.

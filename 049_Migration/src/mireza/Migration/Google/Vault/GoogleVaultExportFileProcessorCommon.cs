@@ -13,10 +13,11 @@ using System.Linq;
 using System.
     Security.Cryptography;
 using System.Text;
-using Path = Pri.LongPath.Path;
+using Path = System.IO.Path;
 
 namespace mireza.Migration.Google.Vault
 {
+    using Export = global::Google.Apis.Vault.v1.Data.Export;
     /// <summary>
     /// Helper class for GoogleVaultExportFileProcessor
     /// Handles custom events passed in from the caller.

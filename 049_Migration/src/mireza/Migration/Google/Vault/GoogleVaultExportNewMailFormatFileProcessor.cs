@@ -1,6 +1,5 @@
 using mireza.Common;
 using mireza.Common.Extensions;
-using mireza.Google.Vault.Apis.Vault;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Cache;
 using mireza.Migration.Core.EmailArchive;
@@ -15,6 +14,7 @@ using System.Xml.Serialization;
 
 namespace mireza.Migration.Google.Vault
 {
+    using Export = global::Google.Apis.Vault.v1.Data.Export;
     /// <summary>
     /// Handles the new export layout, where each archive part carries message files directly and
     /// metadata arrives as a label list.

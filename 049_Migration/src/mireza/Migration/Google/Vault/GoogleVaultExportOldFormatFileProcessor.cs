@@ -1,6 +1,5 @@
 using mireza.Common;
 using mireza.Common.Extensions;
-using mireza.Google.Vault.Apis.Vault;
 using mireza.Migration.Core;
 using mireza.Migration.Core.EmailArchive;
 using Google.Apis.Vault.v1.Data;
@@ -14,6 +13,7 @@ using System.Xml;
 
 namespace mireza.Migration.Google.Vault
 {
+    using Export = global::Google.Apis.Vault.v1.Data.Export;
     public partial class GoogleVaultExportOldFormatFileProcessor : IGoogleVaultExportFileProcessor
     {
         private static NLog.Logger logger = LogManager.GetCurrentClassLogger();

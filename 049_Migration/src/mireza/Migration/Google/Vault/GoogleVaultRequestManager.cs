@@ -10,6 +10,7 @@ using System.Linq;
 
 namespace mireza.Migration.Google.Vault
 {
+    using Export = global::Google.Apis.Vault.v1.Data.Export;
 	public partial class GoogleVaultRequestManager : IGoogleVaultRequestManager
 	{
 		private static readonly Logger logger = LogManager.GetLogger( "VaultRequestManager" );

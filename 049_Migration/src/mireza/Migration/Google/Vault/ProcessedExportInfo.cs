@@ -157,7 +157,7 @@ namespace mireza.Migration.Google.Vault
             // directly, so a null list or a row without an email throws here rather than counting
             // as no content.
             return (MessageCSVResults.Any(id => id.Email.Equals(accountName, StringComparison.OrdinalIgnoreCase) && id.SuccessCount > 0) ||
-                CollectionHelpers.ListHasItems(ArchiveFiles)) && HasItemMetaData;
+                CollectionHelpers.HasListElements(ArchiveFiles)) && HasItemMetaData;
         }
 
         private bool HasDriveContent()
@@ -165,7 +165,7 @@ namespace mireza.Migration.Google.Vault
             // Same shape as the chat check: any positive Drive row or any archive file qualifies,
             // gated on HasItemMetaData. Because both checks share the ArchiveFiles term, one
             // archive file plus metadata makes HasContent true even with no result rows.
-            return (DriveCSVResults.Any(id => id.Count > 0) || CollectionHelpers.ListHasItems(ArchiveFiles)) && HasItemMetaData;
+            return (DriveCSVResults.Any(id => id.Count > 0) || CollectionHelpers.HasListElements(ArchiveFiles)) && HasItemMetaData;
         }
     }
 

@@ -2,6 +2,7 @@ using Google.Cloud.Storage.V1;
 using Google.Apis.Vault.v1.Data;
 namespace mireza.Migration.Google.Vault
 {
+    using Export = global::Google.Apis.Vault.v1.Data.Export;
     /// <summary>
     /// Describles an export file available for download in Cloud Storage.
     /// </summary>

@@ -151,7 +151,7 @@ namespace mireza.Migration.Google.Vault
             senderTimer.Dispose();
             _semaphoreLockTimers.Remove(senderTimer);
 
-            if (!CollectionHelpers.ListHasItems(_semaphoreLockTimers))
+            if (!CollectionHelpers.HasListElements(_semaphoreLockTimers))
             {
                 _resetEvent?.Set();
             }

@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Constants;
 using mireza.Migration.Core.EnvironmentScan;
 using mireza.Migration.Core.EnvironmentScan.CsvMapping;
 using mireza.Migration.Core.EnvironmentScan.Report;

@@ -14,8 +14,8 @@ using mireza.Migration.Core.EnvironmentScan.Dropbox;
 using mireza.Migration.Core.EnvironmentScan.GoogleDrive;
 using mireza.Migration.Core.EnvironmentScan.Report;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
-using File = Pri.LongPath.File;
-using Path = Pri.LongPath.Path;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 using NLog;
 

@@ -14,7 +14,7 @@ using mireza.Migration.Core.EnvironmentScan.Report;
 using mireza.Migration.Report.EnvironmentScan; 
 using mireza.Migration.Report;
 using NLog;
-using Path = Pri.LongPath.Path;
+using Path = System.IO.Path;
 
 namespace mireza.Migration.Report.EnvironmentScan
 {
@@ -91,7 +91,7 @@ namespace mireza.Migration.Report.EnvironmentScan
 
           sw.AddBasicOverviewRow("Total Email Message Count", scanResults.Email.TotalEmails.ToString());
           // Google is the only platform whose folders are called labels.
-          var totalFolderLabel = configuration.MigrationPlatform == MigrationPlatformExport.Google ? "Total Email Label Count" : "Total Email Folder Count";
+          var totalFolderLabel = configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration ? "Total Email Label Count" : "Total Email Folder Count";
           sw.AddBasicOverviewRow(totalFolderLabel, scanResults.Email.TotalFolders.ToString());
         
           sw.AddBasicOverviewRow("Total Email Size", StringUtil.StrFormatByteSizeCustom(scanResults.Email.TotalSizeBytes));

@@ -33,6 +33,11 @@ namespace PoweredBy.Common.Models.CoExistence
         Failed = 70,
 
         [Description("Completed")]
-        Completed = 80
+        Completed = 80,
+
+        // Other names callers give the same states.
+        Created = Queueing,
+        Started = InProgress,
+        Canceling = Cancelling
     }
 }

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace PoweredBy.Common.Models.EnvironmentScan;
 
 using MelveVia.Grpc.Common.Models.Enums;

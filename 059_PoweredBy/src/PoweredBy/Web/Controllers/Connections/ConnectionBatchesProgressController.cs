@@ -1376,14 +1376,14 @@ namespace PoweredBy.Web.Controllers.Connections
                     warnings.Insert(0, new ConfigurationError()
                     {
                         Message = GetLocalizationProvider().Get(StringResolver.ResolveString(-755341169)),
-                        Section = ConfigurationErrorSection.General
+                        Section = ConfigurationErrorSection.GeneralSettings
                     });
                     break;
                 case PoweredBy.Web.Enums.StartMode.StartMigration:
                     warnings.Insert(0, new ConfigurationError()
                     {
                         Message = GetLocalizationProvider().Get(StringResolver.ResolveString(-755340933)),
-                        Section = ConfigurationErrorSection.General
+                        Section = ConfigurationErrorSection.GeneralSettings
                     });
                     break;
             }

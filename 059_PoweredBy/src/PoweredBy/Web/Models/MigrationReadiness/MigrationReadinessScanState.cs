@@ -1,7 +1,7 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using System;
 using System.Collections.Generic;
 using PoweredBy.Domain.MigrationReadiness;
-using PoweredBy.Common.MigrationReadiness;
 
 namespace PoweredBy.Web.Models.MigrationReadiness
 {

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using NLog;
 using NServiceBus;
 using PoweredBy.Common;
@@ -91,7 +93,7 @@ namespace PoweredBy.Web.SignalR.MigrationReadiness
                 // scan state.
                 return new NotificationActionResult<MigrationReadinessScanState>(notification, _commonDependencies.LocalizationProvider)
                 {
-                    Status = new PoweredBy.Common.Status(true),
+                    Status = new MelveVia.Grpc.Common.Models.Status(true),
                     Value = state
                 };
             }
@@ -115,7 +117,7 @@ namespace PoweredBy.Web.SignalR.MigrationReadiness
 
                 return new ActionResult<MigrationReadinessScanState>()
                 {
-                    Status = new PoweredBy.Common.Status(true),
+                    Status = new MelveVia.Grpc.Common.Models.Status(true),
                     Value = state
                 };
             }
@@ -143,7 +145,7 @@ namespace PoweredBy.Web.SignalR.MigrationReadiness
 
                 return new NotificationActionResult<MigrationReadinessScanState>(notification, _commonDependencies.LocalizationProvider)
                 {
-                    Status = new PoweredBy.Common.Status()
+                    Status = new MelveVia.Grpc.Common.Models.Status()
                     {
                         Success = false,
                         Message = e.Message
@@ -153,7 +155,7 @@ namespace PoweredBy.Web.SignalR.MigrationReadiness
 
             return new ActionResult<MigrationReadinessScanState>()
             {
-                Status = new PoweredBy.Common.Status()
+                Status = new MelveVia.Grpc.Common.Models.Status()
                 {
                     Success = false,
                     Message = e.Message

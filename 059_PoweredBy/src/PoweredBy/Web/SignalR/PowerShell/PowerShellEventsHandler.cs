@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using Newtonsoft.Json;
 using NLog;
@@ -8,7 +10,6 @@ using PoweredBy.Common.User;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models.Notification;
-using PoweredBy.MigrationInterface.NServiceBus.PowerShell;
 using PoweredBy.Web.Configuration.Notifications;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
@@ -194,7 +195,7 @@ namespace PoweredBy.Web.SignalR.PowerShell
         /// <param name="notificationType"></param>
         /// <param name="notificationLevel"></param>
         /// <returns></returns>
-        private INotification CreateAndPublishNotification(string title, string description, PoweredBy.Common.Notification.NotificationType notificationType, PoweredBy.Common.Notification.NotificationLevel notificationLevel)
+        private INotification CreateAndPublishNotification(string title, string description, PoweredBy.Common.Notification.NotificationType notificationType, MelveVia.Grpc.Common.Models.Enums.NotificationLevel notificationLevel)
         {
             var primaryMessage = NotificationMessage.Create(title, null);
             var descriptionMessage = NotificationMessage.Create(description, null);

@@ -4,7 +4,7 @@ using System;
 namespace PoweredBy.Domain.ConfigurationModels.Connections
 {
 	using mireza.Migration.Core;
-	using Localization.Attributes;
+	using PoweredBy.Localization.Attributes;
 
 	/// <summary>
 	/// Settings for a cloud storage platform, usable as an export source, an import target or an
@@ -17,19 +17,19 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		#region Properties
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Settings_Azure_Storage_Domain_Name",
-			Description = "Configuration.Settings_Azure_Storage_Domain_Name_Description")]
+		[Localization("Configuration.Settings_Azure_Storage_Domain_Name",
+			"Configuration.Settings_Azure_Storage_Domain_Name_Description")]
 		[LocalizedRegularExpression(
-			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
+			@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
 		[IsHashed]
 		[ConnectionConfigMap("AzureStorageDomainNameExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("AzureStorageDomainNameImport", PlatformConnectionType.Import)]
 		public string DomainName { get; set; }
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Settings_Azure_Storage_Account_Name",
-			Description = "Configuration.Settings_Azure_Storage_Account_Name_Description")]
-		[LocalizedRegularExpression(RegularExpression = @"^[a-zA-Z0-9]{3,24}$")]
+		[Localization("Configuration.Settings_Azure_Storage_Account_Name",
+			"Configuration.Settings_Azure_Storage_Account_Name_Description")]
+		[LocalizedRegularExpression(@"^[a-zA-Z0-9]{3,24}$")]
 		[IsHashed]
 		[ConnectionConfigMap("AzureStorageAccountNameExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("AzureStorageAccountNameImport", PlatformConnectionType.Import)]
@@ -37,29 +37,29 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		public string AccountName { get; set; }
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Settings_Azure_Storage_Account_Key",
-			Description = "Configuration.Settings_Azure_Storage_Account_Key_Description")]
-		[IsHashed(isPassword: true)]
+		[Localization("Configuration.Settings_Azure_Storage_Account_Key",
+			"Configuration.Settings_Azure_Storage_Account_Key_Description")]
+		[IsHashed(true)]
 		[ConnectionConfigMap("AzureStorageAccountKeyExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("AzureStorageAccountKeyImport", PlatformConnectionType.Import)]
 		[ConnectionConfigMap("AzureStorageAccountKeyImport", PlatformConnectionType.ImportReport)]
-		[Domain.Attributes.WriteOnlySecret("StorageAccountKey")]
+		[PoweredBy.Domain.Attributes.WriteOnlySecret("StorageAccountKey")]
 		public string AccountKey { get; set; }
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Settings_Azure_Storage_Container_Name",
-			Description = "Configuration.Settings_Azure_Storage_Container_Name_Description")]
-		[LocalizedRegularExpression(RegularExpression = @"^[a-z0-9](?!.*--)[a-z0-9-]{1,61}[a-z0-9]$")]
-		[IsHashed(isPassword: true)]
+		[Localization("Configuration.Settings_Azure_Storage_Container_Name",
+			"Configuration.Settings_Azure_Storage_Container_Name_Description")]
+		[LocalizedRegularExpression(@"^[a-z0-9](?!.*--)[a-z0-9-]{1,61}[a-z0-9]$")]
+		[IsHashed(true)]
 		[ConnectionConfigMap("AzureStorageContainerNameExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("AzureStorageContainerNameImport", PlatformConnectionType.Import)]
 		[ConnectionConfigMap("AzureStorageContainerNameImport", PlatformConnectionType.ImportReport)]
 		public string ContainerName { get; set; }
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.AzureStorage_AzureEnvironment_Name",
-			Description = "Configuration.AzureStorage_AzureEnvironment_Desc")]
-		[IsHashed(isPassword: true)]
+		[Localization("Configuration.AzureStorage_AzureEnvironment_Name",
+			"Configuration.AzureStorage_AzureEnvironment_Desc")]
+		[IsHashed(true)]
 		[ConnectionConfigMap("AzureStorageEnvironmentExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("AzureStorageEnvironmentImport", PlatformConnectionType.Import)]
 		[ConnectionConfigMap("AzureStorageEnvironmentImport", PlatformConnectionType.ImportReport)]

@@ -3,7 +3,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 	using PoweredBy.Domain.Attributes;
 	using mireza.Common;
 	using mireza.Migration.Core;
-	using Localization.Attributes;
+	using PoweredBy.Localization.Attributes;
 	using PoweredBy.Domain.ZenroVoApi.Attributes;
 	using System;
 
@@ -27,37 +27,37 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		/// The version is not marked required. For an enum this means the default value is accepted
 		/// whenever the user leaves it unset.
 		/// </summary>
-		[Localization(Name = "Configuration.Export_Exchange_Version_Name",
-			Description = "Configuration.Export_Exchange_Version_Desc")]
+		[Localization("Configuration.Export_Exchange_Version_Name",
+			"Configuration.Export_Exchange_Version_Desc")]
 		[IsHashed]
 		[ConnectionConfigMap("ExchangeWsRequestVersionExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsRequestVersion", PlatformConnectionType.Import)]
 		public ExchangeVersion SelectedExchangeVersion { get; set; }
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Export_OfficeExchange_AdminPassword_Name",
-			Description = "Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
-		[IsHashed(isPassword: true)]
+		[Localization("Configuration.Export_OfficeExchange_AdminPassword_Name",
+			"Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
+		[IsHashed(true)]
 		[ConnectionConfigMap("ExchangeWsAdminPasswordExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsAdminPassword", PlatformConnectionType.Import)]
-		[Domain.Attributes.WriteOnlySecret(null)]
+		[PoweredBy.Domain.Attributes.WriteOnlySecret(null)]
 		public string AdminPassword { get; set; }
 
 		[LocalizedRequired]
 		[LocalizedRegularExpression(
-			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
-		[Localization(Name = "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name",
-			Description = "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
+			@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
+		[Localization("Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name",
+			"Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
 		[IsHashed]
 		[ConnectionConfigMap("ExchangeWsAutoDiscoveryUrlExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsAutoDiscoveryUrl", PlatformConnectionType.Import)]
 		public string AutoDiscoveryUrl { get; set; }
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Export_OfficeExchange_DomainName_Name",
-			Description = "Configuration.Export_OfficeExchange_DomainName_Desc")]
+		[Localization("Configuration.Export_OfficeExchange_DomainName_Name",
+			"Configuration.Export_OfficeExchange_DomainName_Desc")]
 		[LocalizedRegularExpression(
-			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
+			@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
 		[IsHashed]
 		[ConnectionConfigMap("ExchangeWsDomainNameExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsDomainName", PlatformConnectionType.Import)]
@@ -67,25 +67,25 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		/// This field is optional: it has no required attribute, and it is skipped for the
 		/// ExchangeWs export and import platforms.
 		/// </summary>
-		[Localization(Name = "Configuration.Export_OfficeExchange_DirectEwsUrl_Name",
-			Description = "Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
+		[Localization("Configuration.Export_OfficeExchange_DirectEwsUrl_Name",
+			"Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
 		[LocalizedRegularExpression(
-			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
+			@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
 		[IsHashed]
 		[IgnoreForPlatform(MigrationPlatformExport.ExchangeWs, MigrationPlatformImport.ExchangeWs)]
 		[ConnectionConfigMap("ExchangeWsDirectEWSUrlExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsDirectEWSUrl", PlatformConnectionType.Import)]
 		public string DirectEwsUrl { get; set; }
 
-		[Localization(Name = "Configuration.Export_OfficeExchange_AuthenticationMethod_Name",
-			Description = "Configuration.Export_OfficeExchange_AuthenticationMethod_Desc")]
+		[Localization("Configuration.Export_OfficeExchange_AuthenticationMethod_Name",
+			"Configuration.Export_OfficeExchange_AuthenticationMethod_Desc")]
 		[IsHashed]
 		[ConnectionConfigMap("ExchangeWsAuthenticationMethodExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsAuthenticationMethod", PlatformConnectionType.Import)]
 		public ExchangeWSAuthenticationMethod AuthenticationMethod { get; set; }
 
-		[Localization(Name = "Configuration.Export_OfficeExchange_CredentialMethod_Name",
-			Description = "Configuration.Export_OfficeExchange_CredentialMethod_Desc")]
+		[Localization("Configuration.Export_OfficeExchange_CredentialMethod_Name",
+			"Configuration.Export_OfficeExchange_CredentialMethod_Desc")]
 		[IsHashed]
 		[ConnectionConfigMap("ExchangeWsCredentialMethodExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsCredentialMethod", PlatformConnectionType.Import)]
@@ -95,8 +95,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		/// This flag is not hashed, so changing it leaves the hashed settings value unchanged,
 		/// unlike the neighbouring fields.
 		/// </summary>
-		[Localization(Name = "Configuration.Export_OfficeExchange_UseLoggedInCredentials_Name",
-			Description = "Configuration.Export_OfficeExchange_UseLoggedInCredentials_Desc")]
+		[Localization("Configuration.Export_OfficeExchange_UseLoggedInCredentials_Name",
+			"Configuration.Export_OfficeExchange_UseLoggedInCredentials_Desc")]
 		[ConnectionConfigMap("ExchangeWsUseLoggedInCredentialsExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsUseLoggedInCredentials", PlatformConnectionType.Import)]
 		public bool UseLoggedInCredentials { get; set; }

@@ -5,7 +5,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 	using mireza.Migration.Core;
 	using Common;
 	using PoweredBy.Domain.Connections;
-	using Localization.Attributes;
+	using PoweredBy.Localization.Attributes;
 
 	/// <summary>
 	/// Settings for a hosted office suite. Shared settings come from the base class, and this class
@@ -17,10 +17,10 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		#region Properties
 
 		[LocalizedRequired]
-		[Localization(Name = "Configuration.Export_GoogleApps_DomainName_Name",
-			Description = "Configuration.Export_GoogleApps_DomainName_Description")]
+		[Localization("Configuration.Export_GoogleApps_DomainName_Name",
+			"Configuration.Export_GoogleApps_DomainName_Description")]
 		[LocalizedRegularExpression(
-			RegularExpression = @"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
+			@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
 		[IsHashed]
 		[ConnectionConfigMap("GoogleExportDomain", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("GMailDomain", PlatformConnectionType.Import)]

@@ -90,9 +90,9 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections {
             "Configuration.Import_GoogleApps_PrivateKeyPath_Description")]
         [RequiredIf("GoogleAuthenticationMethod", GoogleAuthenticationMethod.ServiceAccount)]
         [SettingsSection("ServiceAccountDetails")]
-        [File("ExportGoogleCertificatePath", Common.Enums.SettingsType.Export,
+        [File("ExportGoogleCertificatePath", PoweredBy.Common.Enums.SettingsType.Export,
             "Configuration.Import_GoogleApps_PrivateKeyPath_Description_API", false)]
-        [File("ImportGoogleCertificatePath", Common.Enums.SettingsType.Import,
+        [File("ImportGoogleCertificatePath", PoweredBy.Common.Enums.SettingsType.Import,
             "Configuration.Import_GoogleApps_PrivateKeyPath_Description_API", false)]
         [ConnectionConfigMap("GoogleCloudStoragePrivateKeyPathImport", PlatformConnectionType.GoogleCloudStorageExport)]
         public string PrivateKeyPath { get; set; }
@@ -105,9 +105,9 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections {
             "Configuration.Import_GoogleApps_JsonKeyPath_Description")]
         [RequiredIf("GoogleAuthenticationMethod", GoogleAuthenticationMethod.JsonKey)]
         [SettingsSection("ServiceAccountDetails")]
-        [File("ExportGoogleJsonPath", Common.Enums.SettingsType.Export,
+        [File("ExportGoogleJsonPath", PoweredBy.Common.Enums.SettingsType.Export,
             "Configuration.Import_GoogleApps_JsonKeyPath_Description_API", false)]
-        [File("ImportGoogleJsonPath", Common.Enums.SettingsType.Import,
+        [File("ImportGoogleJsonPath", PoweredBy.Common.Enums.SettingsType.Import,
             "Configuration.Import_GoogleApps_JsonKeyPath_Description_API", false)]
         [ConnectionConfigMap("GoogleCloudStorageJsonKeyPathImport", PlatformConnectionType.GoogleCloudStorageExport)]
         public string JsonKeyPath { get; set; }

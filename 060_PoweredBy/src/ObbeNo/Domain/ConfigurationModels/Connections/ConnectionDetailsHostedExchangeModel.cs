@@ -20,12 +20,12 @@ public class ConnectionDetailsHostedExchangeModel : BaseConnectionDetailsOfficeM
     }
 
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Provider", "Configuration.Export_Hosted_Exchange_Provider_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Provider", "Configuration.Export_Hosted_Exchange_Provider_Desc")]
     [IsHashed]
     public HostedExchangeProvider SelectedProvider { get; set; }
 
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Platform", "Configuration.Export_Hosted_Exchange_Platform_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Platform", "Configuration.Export_Hosted_Exchange_Platform_Desc")]
     [IsHashed]
     public HostedExchangePlatform SelectedPlatform { get; set; }
 
@@ -33,27 +33,27 @@ public class ConnectionDetailsHostedExchangeModel : BaseConnectionDetailsOfficeM
     /// Carries no ConnectionConfigMap and no IsHashed, so it is neither exported nor part of the
     /// hash.
     /// </summary>
-    [Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Providers", "Configuration.Export_Hosted_Exchange_Providers_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Providers", "Configuration.Export_Hosted_Exchange_Providers_Desc")]
     public List<HostedExchangeProvider>? HostedExchangeProviders { get; set; }
 
     /// <summary>
     /// The pattern demands https and a two- or three-letter top-level domain, so plain http or a
     /// longer top-level domain fails validation.
     /// </summary>
-    [Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Exchange_Url_Name", "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Hosted_Exchange_Exchange_Url_Name", "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
     [LocalizedRequired]
     [LocalizedRegularExpression(@"^([Hh][Tt][Tt][Pp][Ss]):\/\/[a-zA-Z0-9-.]+\.[a-zA-Z]{2,3}(:[0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
     [IsHashed]
     [ConnectionConfigMap("ExchangeWsAutoDiscoveryUrlExport", PlatformConnectionType.Export)]
     public string ExchangeUrl { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_Exchange_Version_Name", "Configuration.Export_Exchange_Version_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Exchange_Version_Name", "Configuration.Export_Exchange_Version_Desc")]
     [IsHashed]
     [ConnectionConfigMap("ExchangeWsRequestVersionExport", PlatformConnectionType.Export)]
     public ExchangeVersion SelectedExchangeVersion { get; set; }
 
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DomainName_Name", "Configuration.Export_OfficeExchange_DomainName_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DomainName_Name", "Configuration.Export_OfficeExchange_DomainName_Desc")]
     [LocalizedRegularExpression(@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\:\/\/)?(?:[w|W]{0,3}\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
     [IsHashed]
     [ConnectionConfigMap("ExchangeWsDomainNameExport", PlatformConnectionType.Export)]
@@ -63,24 +63,24 @@ public class ConnectionDetailsHostedExchangeModel : BaseConnectionDetailsOfficeM
     /// Unlike ExchangeUrl this accepts http, https, ftp or no scheme, and the port part allows
     /// letters; it is not required.
     /// </summary>
-    [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DirectEwsUrl_Name", "Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DirectEwsUrl_Name", "Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
     [LocalizedRegularExpression(@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
     [IsHashed]
     [IgnoreForPlatform(MigrationPlatformExport.HostedExchange, MigrationPlatformImport.HostedExchange)]
     [ConnectionConfigMap("ExchangeWsDirectEWSUrlExport", PlatformConnectionType.Export)]
     public string DirectEwsUrl { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AuthenticationMethod_Name", "Configuration.Export_OfficeExchange_AuthenticationMethod_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AuthenticationMethod_Name", "Configuration.Export_OfficeExchange_AuthenticationMethod_Desc")]
     [IsHashed]
     [ConnectionConfigMap("ExchangeWsAuthenticationMethodExport", PlatformConnectionType.Export)]
     public ExchangeWSAuthenticationMethod AuthenticationMethod { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_CredentialMethod_Name", "Configuration.Export_OfficeExchange_CredentialMethod_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_CredentialMethod_Name", "Configuration.Export_OfficeExchange_CredentialMethod_Desc")]
     [IsHashed]
     [ConnectionConfigMap("ExchangeWsCredentialMethodExport", PlatformConnectionType.Export)]
     public ExchangeCredentialMethod CredentialMethod { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_UseLoggedInCredentials_Name", "Configuration.Export_OfficeExchange_UseLoggedInCredentials_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_UseLoggedInCredentials_Name", "Configuration.Export_OfficeExchange_UseLoggedInCredentials_Desc")]
     [IsHashed]
     [ConnectionConfigMap("ExchangeWsUseLoggedInCredentialsExport", PlatformConnectionType.Export)]
     public bool UseLoggedInCredentials{ get; set; }
@@ -90,7 +90,7 @@ public class ConnectionDetailsHostedExchangeModel : BaseConnectionDetailsOfficeM
     /// is still required and still mapped for export.
     /// </summary>
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AdminPassword_Name", "Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_AdminPassword_Name", "Configuration.Export_OfficeExchange_AdminPapssword_Desc")]
     [IsHashed(true)]
     [ConnectionConfigMap("ExchangeWsAdminPasswordExport", PlatformConnectionType.Export)]
     [WriteOnlySecret]

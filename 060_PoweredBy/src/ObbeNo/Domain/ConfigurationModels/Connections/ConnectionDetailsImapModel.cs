@@ -20,7 +20,7 @@ public class ConnectionDetailsImapModel : ConnectionsDetailsBase
     /// any character, so "1a2b3c4" is accepted.
     /// </summary>
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Imap_ServerAddress_Name", "Configuration.Export_Imap_ServerAddress_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_ServerAddress_Name", "Configuration.Export_Imap_ServerAddress_Description")]
     [LocalizedRegularExpression(@"^(([a-z0-9\-\.]+)|(\d{1,3}.\d{1,3}.\d{1,3}.\d{1,3}))(:[0-9]{1,5})?$")]
     [IsHashed]
     [ConnectionConfigMap("ImapServerAddress", PlatformConnectionType.Export)]
@@ -30,20 +30,20 @@ public class ConnectionDetailsImapModel : ConnectionsDetailsBase
     /// A non-nullable int always has a value, so Required cannot flag it as missing; 0 passes.
     /// </summary>
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Imap_Port_Name", "Configuration.Export_Imap_Port_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_Port_Name", "Configuration.Export_Imap_Port_Description")]
     [IsHashed]
     [ConnectionConfigMap("ImapServerPort", PlatformConnectionType.Export)]
     public int Port { get; set; }
 
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Imap_AdminName_Name", "Configuration.Export_Imap_AdminName_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_AdminName_Name", "Configuration.Export_Imap_AdminName_Description")]
     [LocalizedRegularExpression(@"(^[a-zA-Z0-9!#$%&'*+\/=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#$%&'*+\/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-z0-9])?\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])$)|((^[a-zA-Z0-9!#\/$%&'*+=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#\/$%&'*+=?^_`{|}~-]+)*)$)")]
     [IsHashed]
     [ConnectionConfigMap("ImapAdminName", PlatformConnectionType.Export)]
     public string? AdminName { get; set; }
 
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Imap_AdminPassword_Name", "Configuration.Export_Imap_AdminPassword_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_AdminPassword_Name", "Configuration.Export_Imap_AdminPassword_Description")]
     [IsHashed(true)]
     [ConnectionConfigMap("ImapAdminPassword", PlatformConnectionType.Export)]
     public string? AdminPassword { get; set; }
@@ -51,12 +51,12 @@ public class ConnectionDetailsImapModel : ConnectionsDetailsBase
     /// <summary>
     /// Exported under the key ImapSSL, so the export side reads this flag under that name.
     /// </summary>
-    [Localization.Attributes.Localization("Configuration.Export_Imap_StartTls_Name", "Configuration.Export_Imap_StartTls_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_StartTls_Name", "Configuration.Export_Imap_StartTls_Description")]
     [IsHashed]
     [ConnectionConfigMap("ImapSSL", PlatformConnectionType.Export)]
     public bool StartTls { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_Imap_AuthenticationType_Name", "Configuration.Export_Imap_AuthenticationType_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_AuthenticationType_Name", "Configuration.Export_Imap_AuthenticationType_Description")]
     [IsHashed]
     [ConnectionConfigMap("ImapAuthentication", PlatformConnectionType.Export)]
     public ImapAuthentication AuthenticationType { get; set; }
@@ -66,7 +66,7 @@ public class ConnectionDetailsImapModel : ConnectionsDetailsBase
     /// was.
     /// </summary>
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Imap_TestName_Name", "Configuration.Export_Imap_TestName_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_TestName_Name", "Configuration.Export_Imap_TestName_Description")]
     [LocalizedRegularExpression(@"(^[a-zA-Z0-9!#$%&'*+\/=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#$%&'*+\/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-z0-9])?\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])$)|((^[a-zA-Z0-9!#\/$%&'*+=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#\/$%&'*+=?^_`{|}~-]+)*)$)")]
     [ConnectionConfigMap("ImapTestName", PlatformConnectionType.Export)]
     public string? TestName { get; set; }
@@ -75,7 +75,7 @@ public class ConnectionDetailsImapModel : ConnectionsDetailsBase
     /// Unlike AdminPassword this is write-only, and it is not hashed.
     /// </summary>
     [LocalizedRequired]
-    [Localization.Attributes.Localization("Configuration.Export_Imap_TestPassword_Name", "Configuration.Export_Imap_TestPassword_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_Imap_TestPassword_Name", "Configuration.Export_Imap_TestPassword_Description")]
     [ConnectionConfigMap("ImapTestPassword", PlatformConnectionType.Export)]
     [WriteOnlySecret]
     public string? TestPassword { get; set; }

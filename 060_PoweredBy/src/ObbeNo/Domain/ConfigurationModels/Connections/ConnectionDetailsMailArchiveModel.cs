@@ -19,16 +19,16 @@ public class ConnectionDetailsMailArchiveModel : ConnectionsDetailsBase
     /// The only field here without IsHashed, so editing folder name pairs does not change the hash;
     /// as a non-nullable list with no initializer it may still be null after construction.
     /// </summary>
-    [Localization.Attributes.Localization("Configuration.Export_MailArchive_SpecialFolderNames_Name", "Configuration.Export_MailArchive_SpecialFolderNames_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_MailArchive_SpecialFolderNames_Name", "Configuration.Export_MailArchive_SpecialFolderNames_Description")]
     [ConnectionConfigMap("FileSystemArchiveSpecialFolderNames", PlatformConnectionType.Export)]
     public List<NameValueStringPair> SpecialFolderNames { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_MailArchive_AutoMessageIds_Name", "Configuration.Export_MailArchive_AutoMessageIds_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_MailArchive_AutoMessageIds_Name", "Configuration.Export_MailArchive_AutoMessageIds_Description")]
     [IsHashed]
     [ConnectionConfigMap("FileSystemArchiveAutoMessageIds", PlatformConnectionType.Export)]
     public bool AutoMessageIds { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_MailArchive_DestinationFolderType_Name", "Configuration.Export_MailArchive_DestinationFolderType_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_MailArchive_DestinationFolderType_Name", "Configuration.Export_MailArchive_DestinationFolderType_Description")]
     [IsHashed]
     [ConnectionConfigMap("FileSystemArchiveDestinationFolderType", PlatformConnectionType.Export)]
     public FileSystemArchiveDestinationFolderType DestinationFolderType { get; set; }
@@ -37,13 +37,13 @@ public class ConnectionDetailsMailArchiveModel : ConnectionsDetailsBase
     /// The only required field in this model; the enum and bool fields always hold a value, even
     /// when left unset.
     /// </summary>
-    [Localization.Attributes.Localization("Configuration.Export_MailArchive_ArchiveLabel_Name", "Configuration.Export_MailArchive_ArchiveLabel_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_MailArchive_ArchiveLabel_Name", "Configuration.Export_MailArchive_ArchiveLabel_Description")]
     [LocalizedRequired]
     [IsHashed]
     [ConnectionConfigMap("FileSystemArchiveLabel", PlatformConnectionType.Export)]
     public string ArchiveLabel { get; set; }
 
-    [Localization.Attributes.Localization("Configuration.Export_MailArchive_FormatType_Name", "Configuration.Export_MailArchive_FormatType_Description")]
+    [PoweredBy.Localization.Attributes.Localization("Configuration.Export_MailArchive_FormatType_Name", "Configuration.Export_MailArchive_FormatType_Description")]
     [IsHashed]
     [ConnectionConfigMap("FileSystemArchiveFormatType", PlatformConnectionType.Export)]
     public FileSystemArchiveFormatType FormatType { get; set; }

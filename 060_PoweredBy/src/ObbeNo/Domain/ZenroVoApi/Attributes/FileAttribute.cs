@@ -1,7 +1,7 @@
 namespace PoweredBy.Domain.ZenroVoApi.Attributes
 {
     using System;
-    using Common.Enums;
+    using PoweredBy.Common.Enums;
 
     /// <summary>
     /// Marks a property as a settings file; it may be applied several times to one property.

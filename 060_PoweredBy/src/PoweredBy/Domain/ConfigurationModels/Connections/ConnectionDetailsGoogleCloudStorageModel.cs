@@ -14,7 +14,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
     /// configuration.
     /// </summary>
     [Serializable]
-    public class ConnectionDetailsGoogleCloudStorageModel : ConnectionsDetailsBase, Domain.Connections.IConnectionDetailsGoogleModel
+    public class ConnectionDetailsGoogleCloudStorageModel : ConnectionsDetailsBase, PoweredBy.Domain.Connections.IConnectionDetailsGoogleModel
     {
         public ConnectionDetailsGoogleCloudStorageModel()
         {

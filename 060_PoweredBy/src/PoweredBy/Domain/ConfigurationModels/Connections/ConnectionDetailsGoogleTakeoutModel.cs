@@ -13,7 +13,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
     /// source and never an import target or storage.
     /// </summary>
     [Serializable]
-    public class ConnectionDetailsGoogleTakeoutModel : ConnectionsDetailsBase, Domain.Connections.IConnectionDetailsGoogleModel
+    public class ConnectionDetailsGoogleTakeoutModel : ConnectionsDetailsBase, PoweredBy.Domain.Connections.IConnectionDetailsGoogleModel
     {
         public ConnectionDetailsGoogleTakeoutModel()
         {

@@ -14,7 +14,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
     /// Google connections.
     /// </summary>
     [Serializable]
-    public class ConnectionDetailsGoogleVaultModel : ConnectionsDetailsBase, Domain.Connections.IConnectionDetailsGoogleModel
+    public class ConnectionDetailsGoogleVaultModel : ConnectionsDetailsBase, PoweredBy.Domain.Connections.IConnectionDetailsGoogleModel
     {
         public ConnectionDetailsGoogleVaultModel()
         {

@@ -3,7 +3,6 @@ using PoweredBy.Domain.Attributes;
 using System;
 using PoweredBy.Common.Enums;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using SettingsSection = PoweredBy.Domain.ZenroVoApi.Attributes.SettingsSection;
 using PoweredBy.Domain.Common;
 using PoweredBy.Localization.Attributes;
 
@@ -53,7 +52,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		/// Password and TrustedAppKey are the only GroupWise fields marked IsEncrypted; a new
 		/// secret field needs the same flag.
 		/// </summary>
-		[IsHashed(IsEncrypted: true)]
+		[IsHashed(true)]
 		[ConnectionConfigMap(GroupwiseAgentSetting.PasswordKey, PlatformConnectionType.Export)]
 		[SettingsSection(GroupwiseAgentSetting.ServerDetails)]
 		[LocalizedRequired]
@@ -71,7 +70,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Must match the Base64Encoded pattern as well as being present, so a pasted key with
         /// stray characters fails validation.
         /// </summary>
-        [IsHashed(IsEncrypted: true)]
+        [IsHashed(true)]
 		[ConnectionConfigMap(GroupwiseAgentSetting.TrustedAppKey, PlatformConnectionType.Export)]
 		[SettingsSection(GroupwiseAgentSetting.TrustedApplication)]
 		[LocalizedRequired]

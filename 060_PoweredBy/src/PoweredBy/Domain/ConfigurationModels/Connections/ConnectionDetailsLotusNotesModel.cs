@@ -3,7 +3,6 @@ using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Common.Enums;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using SettingsSection = PoweredBy.Domain.ZenroVoApi.Attributes.SettingsSection;
 using PoweredBy.Localization.Attributes;
 
 namespace PoweredBy.Domain.ConfigurationModels.Connections
@@ -49,7 +48,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		/// <summary>
 		/// Both passwords are encrypted; the matching user names are only hashed.
 		/// </summary>
-		[IsHashed(IsEncrypted: true)]
+		[IsHashed(true)]
 		[ConnectionConfigMap(LotusNotesAgentSetting.LotusAdminPassword, PlatformConnectionType.Export)]
 		[SettingsSection(LotusNotesAgentSetting.ClientAuthorizationSettings)]
 		[LocalizedRequired]
@@ -73,7 +72,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		[LocalizationAttribute("Configuration.Export_LotusNotes_WindowsUsername_Name", "Configuration.Export_LotusNotes_WindowsUsername_Description")]
         public string LotusWindowsUserName { get; set; }
 		
-		[IsHashed(IsEncrypted: true)]
+		[IsHashed(true)]
 		[ConnectionConfigMap(LotusNotesAgentSetting.LotusWindowsPassword, PlatformConnectionType.Export)]
 		[SettingsSection(LotusNotesAgentSetting.WindowsAuthorizationSettings)]
 		[LocalizedRequired]

@@ -2,7 +2,6 @@ using mireza.Migration.Core;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
 using PoweredBy.Domain.Attributes;
-using PoweredBy.Domain.Messages;
 using System;
 
 namespace PoweredBy.Domain.ConfigurationModels.Connections

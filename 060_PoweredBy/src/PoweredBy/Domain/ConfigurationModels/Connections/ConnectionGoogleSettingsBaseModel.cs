@@ -1,7 +1,6 @@
 using System;
 
 using mireza.Migration.Core;
-using PoweredBy.Domain.Api.ConfigurationModels.Connections;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization;
@@ -67,8 +66,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// </summary>
         [LocalizationAttribute("Configuration.Import_GoogleApps_PrivateKeyPath_Name", "Configuration.Import_GoogleApps_PrivateKeyPath_Description")]
         [RequiredIf("GoogleAuthenticationMethod", GoogleAuthenticationMethod.ServiceAccount)]
-        [File("ExportGoogleCertificatePath", Common.Enums.SettingsType.EXPORT, "Configuration.Import_GoogleApps_PrivateKeyPath_Description_API")]
-        [File("ImportGoogleCertificatePath", Common.Enums.SettingsType.IMPORT, "Configuration.Import_GoogleApps_PrivateKeyPath_Description_API")]
+        [File("ExportGoogleCertificatePath", PoweredBy.Common.Enums.SettingsType.EXPORT, "Configuration.Import_GoogleApps_PrivateKeyPath_Description_API")]
+        [File("ImportGoogleCertificatePath", PoweredBy.Common.Enums.SettingsType.IMPORT, "Configuration.Import_GoogleApps_PrivateKeyPath_Description_API")]
         [ConnectionConfigMap("ExportGoogleCertificatePath", PlatformConnectionType.EXPORT)]
         [ConnectionConfigMap("ImportGoogleCertificatePath", PlatformConnectionType.IMPORT)]
         public string PrivateKeyPath { get; set; }
@@ -79,8 +78,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// </summary>
         [LocalizationAttribute("Configuration.Import_GoogleApps_JsonKeyPath_Name", "Configuration.Import_GoogleApps_JsonKeyPath_Description")]
         [RequiredIf("GoogleAuthenticationMethod", GoogleAuthenticationMethod.ServiceAccountWithJson)]
-        [File("ExportGoogleJsonPath", Common.Enums.SettingsType.EXPORT, "Configuration.Import_GoogleApps_JsonKeyPath_Description_API")]
-        [File("ImportGoogleJsonPath", Common.Enums.SettingsType.IMPORT, "Configuration.Import_GoogleApps_JsonKeyPath_Description_API")]
+        [File("ExportGoogleJsonPath", PoweredBy.Common.Enums.SettingsType.EXPORT, "Configuration.Import_GoogleApps_JsonKeyPath_Description_API")]
+        [File("ImportGoogleJsonPath", PoweredBy.Common.Enums.SettingsType.IMPORT, "Configuration.Import_GoogleApps_JsonKeyPath_Description_API")]
         [ConnectionConfigMap("ExportGoogleJsonPath", PlatformConnectionType.EXPORT)]
         [ConnectionConfigMap("ImportGoogleJsonPath", PlatformConnectionType.IMPORT)]
         public string JsonKeyPath { get; set; }

@@ -205,7 +205,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         [Localization(Constants.LocalizedStrings.Configuration.MicrosoftGraphPfxCertificatePath_Name, Constants.LocalizedStrings.Configuration.MicrosoftGraphPfxCertificatePath_Desc)]
         [File(
             Constants.ConfigurationSettingsKeys.MicrosoftGraphPfxCertificatePathExport,
-            Common.Enums.SettingsType.ExpressSetup,
+            PoweredBy.Common.Enums.SettingsType.ExpressSetup,
             Constants.LocalizedStrings.Configuration.MicrosoftGraphPfxCertificatePath_Desc_API,
             true
         )]

@@ -3,7 +3,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
     using System.Collections.Generic;
     using mireza.Common;
     using mireza.Migration.Core;
-    using Localization.Attributes;
+    using PoweredBy.Localization.Attributes;
     using PoweredBy.Domain.Attributes;
     using PoweredBy.Domain.ZenroVoApi.Attributes;
 

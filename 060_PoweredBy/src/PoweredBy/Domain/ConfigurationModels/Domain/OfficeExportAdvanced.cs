@@ -7,7 +7,6 @@ using FluentValidation;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Domain.Extensions;
-using PoweredBy.Domain.Shared.ConfigurationModels;
 using PoweredBy.Localization.Attributes;
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Shared.ConfigurationModels;
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
 	/// <summary>

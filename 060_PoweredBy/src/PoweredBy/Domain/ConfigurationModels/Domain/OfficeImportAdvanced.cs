@@ -1,7 +1,6 @@
 using mireza.Common;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Shared.ConfigurationModels;
 using PoweredBy.Localization.Attributes;
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {

@@ -1,6 +1,5 @@
 using FluentValidation;
 using PoweredBy.Domain.Extensions;
-using PoweredBy.Domain.Shared.ConfigurationModels;
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {
 	/// <summary>

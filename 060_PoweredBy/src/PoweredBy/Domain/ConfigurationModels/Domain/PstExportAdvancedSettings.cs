@@ -4,7 +4,6 @@ using mireza.Migration.Core;
 using FluentValidation;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
-using PoweredBy.Domain.Shared.ConfigurationModels;
 using PoweredBy.Localization.Attributes;
 namespace PoweredBy.Domain.ConfigurationModels.Domain
 {

@@ -2,6 +2,7 @@ using System.Text.Json;
 using PoweredBy.Common.Models;
 using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess.Models;
+using EmailNotificationType = PoweredBy.DataAccess.Models.EmailNotificationType;
 
 namespace PoweredBy.Domain.Models.EmailNotifications;
 
@@ -61,7 +62,7 @@ public class EmailNotificationModel
     {
         switch (entry.Type)
         {
-            case EmailNotificationType.Scheduled:
+            case EmailNotificationType.ScheduledEmailNotification:
                 return (ScheduledEmailNotificationModel)entry;
             case EmailNotificationType.UserCompleted:
                 return (MigrationItemCompletedEmailNotificationModel)entry;

@@ -126,6 +126,9 @@ namespace mireza.Migration.Dropbox.Models.V2
             [JsonProperty("account_id")]
             public string AccountId { get => _accountId; set => _accountId = value; }
 
+            [JsonProperty("member_folder_id")]
+            public string MemberFolderId { get; set; }
+
             /// <summary>
             /// Serializes back to JSON with the same field names, which makes logged profiles match
             /// the wire format.

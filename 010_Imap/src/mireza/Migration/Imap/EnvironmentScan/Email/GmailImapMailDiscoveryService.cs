@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using Chilkat;
 using mireza.Common;
 using mireza.Migration.Core;

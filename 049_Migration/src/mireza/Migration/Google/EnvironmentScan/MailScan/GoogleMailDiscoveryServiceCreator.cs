@@ -2,7 +2,6 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.MailScan;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Orchestration;
-using mireza.Migration.Google.Clients;
 using mireza.Migration.Google.EnvironmentScan.MailScan.Email;
 using mireza.Migration.Google.Policies;
 using Google.Apis.Gmail.v1.Data;

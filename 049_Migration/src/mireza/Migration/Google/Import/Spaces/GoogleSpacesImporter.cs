@@ -342,6 +342,25 @@ namespace mireza.Migration.Google.Import.Spaces
             }
         }
 
+        /// <summary>
+        /// Google rooms are imported whole by ImportGoogleSpaces; the per-channel and per-team steps belong to
+        /// Teams sources (TeamsSpaceImporter).
+        /// </summary>
+        public void ImportSpaceMessages(string channelId, bool isPrivate, List<string> exportedChatMessageIds)
+        {
+            throw new System.NotSupportedException("Channel messages are imported by TeamsSpaceImporter; Google rooms by ImportGoogleSpaces.");
+        }
+
+        public void InitializeSpaceImport(InternalO365Group group)
+        {
+            throw new System.NotSupportedException("Teams groups are imported by TeamsSpaceImporter.");
+        }
+
+        public void FinalizeSpaceImport(InternalO365Group group)
+        {
+            throw new System.NotSupportedException("Teams groups are imported by TeamsSpaceImporter.");
+        }
+
         private bool IsOwner(InternalSpaceMember internalSpaceMember)
         {
             return System.String.Equals(internalSpaceMember.Email, _exportEmail, System.StringComparison.InvariantCultureIgnoreCase);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using mireza.Migration.Core;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 
 namespace mireza.Migration.Google.Import.Spaces

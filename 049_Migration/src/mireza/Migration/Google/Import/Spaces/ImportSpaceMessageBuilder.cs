@@ -7,7 +7,6 @@ using Google.Apis.HangoutsChat.v1.Data;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.InternalObjects;
-using mireza.Migration.Google.Import.Spaces.Models;
 using NLog;
 using HtmlAgilityPack;
 using mireza.Migration.Google.Models;

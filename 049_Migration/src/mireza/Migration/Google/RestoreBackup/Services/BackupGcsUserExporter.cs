@@ -31,6 +31,11 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             // skip bucket's account credentials check
         }
 
+        protected override void ProcessAccountFailedItems(UserStatistics statistics)
+        {
+            base.ProcessFailedItemsNotSupported();
+        }
+
         protected override void ProcessAccount(UserStatistics statistics)
         {
             _logger.Info("user.ProcessMail {mail}, user.ProcessMail {docs}", _user.ProcessMail, _user.ProcessDocuments);

@@ -1,4 +1,4 @@
-using mireza.Common.Core.Extensions;
+using mireza.Common.Extensions;
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.MailScan;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;

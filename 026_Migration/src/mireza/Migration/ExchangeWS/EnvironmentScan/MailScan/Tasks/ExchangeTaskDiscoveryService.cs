@@ -10,6 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Task = Independentsoft.Exchange.Task;
+using Importance = Independentsoft.Exchange.Importance;
 
 namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Tasks
 {

@@ -63,7 +63,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
             this.user = user ?? throw new ArgumentNullException("user");
             this.configuration = configuration ?? throw new ArgumentNullException("configuration");
 
-            this.gMailService = new GoogleServiceFactory(this.configuration).Gmail(user.ExportUserName, useNativeAppAuth: true);
+            this.gMailService = new GoogleServiceFactory(this.configuration).Gmail(user.ExportUserName, export: true);
             // Captured once so every per-page BatchRequest posts to the same batch endpoint as the
             // service.
             this.gMailBatchUriOverride = this.gMailService.BatchUri;

@@ -1,0 +1,9 @@
+namespace PoweredBy.DataAccess.Models;
+
+/// <summary>
+/// A batch configuration under a parent configuration (ParentId), with its archived runs.
+/// </summary>
+public class ChildConfigurationEntry : ConfigurationEntry
+{
+    public int Archive { get; set; }
+}

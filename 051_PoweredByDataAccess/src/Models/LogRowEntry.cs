@@ -1,0 +1,5 @@
+namespace PoweredBy.DataAccess.Models;
+
+public class LogRowEntry
+{
+}

@@ -1,0 +1,55 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum BasicFolderType
+    {
+        None,
+        BasicCalendarFolder,
+        CALENDAR,
+        Calendar,
+        Contacts,
+        Custom,
+        Deleted,
+        DeletedItems,
+        DeletedSub,
+        Draft,
+        Drafts,
+        Inbox,
+        InboxElement,
+        InboxFolder,
+        InboxMail,
+        InboxMailSub,
+        Journal,
+        Junk,
+        JunkEmail,
+        Mail,
+        Mix,
+        Outbox,
+        OutboxElement,
+        ParentInbox,
+        PublicContactFolder,
+        RecoverableItems,
+        RecoveryPoints,
+        RecycleBin,
+        Root,
+        RootFolder,
+        Search,
+        SearchFolder,
+        Sent,
+        SentItems,
+        SentItemsSub,
+        Spam,
+        SyncIssues,
+        TASK,
+        Task,
+        Tasks,
+        Trash,
+        TrashElement,
+        Unclassified,
+        UserCalendar,
+        UserContacts,
+        UserView
+    }
+}

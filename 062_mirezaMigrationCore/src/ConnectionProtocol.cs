@@ -1,0 +1,19 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum ConnectionProtocol
+    {
+        None,
+        Clear,
+        HTTP,
+        HTTPS,
+        Https,
+        IMAPS,
+        SSL,
+        Secure,
+        TLS,
+        https
+    }
+}

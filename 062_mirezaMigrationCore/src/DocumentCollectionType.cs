@@ -1,0 +1,22 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum DocumentCollectionType
+    {
+        None,
+        All,
+        AllFolders,
+        Any,
+        Central,
+        CollectionPerUser,
+        Default,
+        Document,
+        Folder,
+        FolderName,
+        MyFiles,
+        PerUser,
+        PerUserCentral
+    }
+}

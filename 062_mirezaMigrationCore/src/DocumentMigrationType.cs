@@ -1,0 +1,16 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum DocumentMigrationType
+    {
+        None,
+        AsFile,
+        Documents,
+        InPlaceOnly,
+        Metadata,
+        Migrate,
+        RawLabelingFiles
+    }
+}

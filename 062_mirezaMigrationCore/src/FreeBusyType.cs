@@ -1,0 +1,17 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum FreeBusyType
+    {
+        None,
+        Busy,
+        Free,
+        NoInformation,
+        OutOfOffice,
+        Tentative,
+        Unknown,
+        WorkingElsewhere
+    }
+}

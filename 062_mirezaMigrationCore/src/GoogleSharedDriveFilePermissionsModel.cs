@@ -1,0 +1,15 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum GoogleSharedDriveFilePermissionsModel
+    {
+        None,
+        Complete,
+        File,
+        MigrateItemPermissions,
+        SharedDrive,
+        TemporyOrganizerOnSpecificFiles
+    }
+}

@@ -1,0 +1,14 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum GoogleVaultArchiveDestinationFolderType
+    {
+        AllOnmeltaLiaPerDay,
+        EmailLabel,
+        FolderPath,
+        Label,
+        SinglmeltaLia
+    }
+}

@@ -1,0 +1,10 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum GoogleVaultExportDataScopeTypes
+    {
+        AllData
+    }
+}

@@ -1,0 +1,12 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum GroupPermissionLevel
+    {
+        Member,
+        Private,
+        Public
+    }
+}

@@ -1,0 +1,13 @@
+namespace mireza.Migration.Core
+{
+    /// <summary>
+    /// Values that the configuration and its callers use for this setting.
+    /// </summary>
+    public enum GroupWiseArchiveNaming
+    {
+        ArchivmeltaLiaMigrated,
+        LabelAndFolderStructure,
+        NameOfFolderMigrated,
+        NameOfYearMigrated
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace MelveVia.Grpc.Common.Models
+{
+    /// <summary>
+    /// Deletes the Google spaces created for the given migration items.
+    /// </summary>
+    public class DeleteGoogleSpaceRequest : BaseToolsRequest
+    {
+    }
+}

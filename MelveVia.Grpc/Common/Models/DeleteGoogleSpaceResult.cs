@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using MelveVia.Grpc.Common.Models.Enums;
+
+namespace MelveVia.Grpc.Common.Models
+{
+    /// <summary>
+    /// The Google spaces that a clean-up deleted.
+    /// </summary>
+    public class DeleteGoogleSpaceResult
+    {
+        public string DeletedSpaces { get; set; }
+    }
+}
