@@ -33,6 +33,18 @@ namespace mireza.Migration.Core
 		_dbAccess  = DbAccessFactory.Create(this.configuration, this.GetType(), null, true);
 	}
 
+	/// <summary>
+	/// As the constructor above, with a given database handle; without one (null) the handle is
+	/// created as there.
+	/// </summary>
+	public TotalStatistics(Configuration configuration, IDbAccess dbAccess) : this(configuration)
+	{
+		if (dbAccess != null)
+		{
+			_dbAccess = dbAccess;
+		}
+	}
+
         [PrimaryKey(true)]
         public string Id { get; set; }
 
@@ -83,11 +95,35 @@ namespace mireza.Migration.Core
         public int NoteExportFailure { get; set; }
         public int NoteImportSuccess { get; set; }
         public int NoteImportFailure { get; set; }
+        public int SiteMetadataExportSuccess { get; set; }
+        public int SiteMetadataExportFailure { get; set; }
+        public int SiteMetadataImportSuccess { get; set; }
+        public int SiteMetadataImportFailure { get; set; }
 
         public int ChatMessageExportSuccess { get; set; }
         public int ChatMessageExportFailure { get; set; }
         public int ChatMessageImportSuccess { get; set; }
         public int ChatMessageImportFailure { get; set; }
+
+        public int DocumentFolderExportSuccess { get; set; }
+        public int DocumentFolderExportFailure { get; set; }
+        public int DocumentFolderImportSuccess { get; set; }
+        public int DocumentFolderImportFailure { get; set; }
+        public int FolderExportSuccess { get; set; }
+        public int FolderExportFailure { get; set; }
+        public int FolderImportSuccess { get; set; }
+        public int FolderImportFailure { get; set; }
+        public int LinkParserExportSuccess { get; set; }
+        public int LinkParserExportFailure { get; set; }
+        public int LinkParserImportSuccess { get; set; }
+        public int LinkParserImportFailure { get; set; }
+
+        /// <summary>
+        /// The link parser figures of all users; kept as one JSON value, which the platform's
+        /// statistics readers fill (the counters above are the per-column values).
+        /// </summary>
+        [NotPersistable]
+        public mireza.Migration.Core.TotalStats.LinkParserStatistics LinkParserStats { get; set; } = new mireza.Migration.Core.TotalStats.LinkParserStatistics();
 
         /// <summary>
         /// Formatted with "0.0%", so 3 successes out of 4 items gives "75.0%"; with no items the
@@ -281,6 +317,30 @@ namespace mireza.Migration.Core
 			IncrementItem("ChatMessageImportFailure", 1);
 		}
 
+
+		public void IncrementSiteMetadataExportSuccess()
+		{
+			this.SiteMetadataExportSuccess++;
+			IncrementItem("SiteMetadataExportSuccess", 1);
+		}
+
+		public void IncrementSiteMetadataImportSuccess()
+		{
+			this.SiteMetadataImportSuccess++;
+			IncrementItem("SiteMetadataImportSuccess", 1);
+		}
+
+		public void IncrementSiteMetadataExportFailure()
+		{
+			this.SiteMetadataExportFailure++;
+			IncrementItem("SiteMetadataExportFailure", 1);
+		}
+
+		public void IncrementSiteMetadataImportFailure()
+		{
+			this.SiteMetadataImportFailure++;
+			IncrementItem("SiteMetadataImportFailure", 1);
+		}
 
 		public void IncrementOtherExportSuccess()
 		{

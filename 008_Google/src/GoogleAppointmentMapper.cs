@@ -758,7 +758,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 			return rule.ToString("yyyy-MM-dd");
 		}
 		TimeZoneDetail tzDetails = TimeZoneUtil.OlsonMap[windowsTimeZoneId];
-		DateTime destDateTime = DateTimeUtility.ConvertTimeBySystem(
+		DateTime destDateTime = DateTimeUtility.ConvertTime(
 			rule,
 			tzDetails.WindowsName);
 		return destDateTime.ToString("yyyy-MM-dd");

@@ -1,8 +1,11 @@
 using System;
 using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
 using Domino;
 using NLog;
+using mireza.Migration.Notes;
+using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
 
 internal sealed class CalendarImporter : CalendarImporterBase
 {
@@ -52,7 +55,7 @@ internal sealed class CalendarImporter : CalendarImporterBase
 	private void ProcessDatabase(NotesDatabase dBase, String name)
 	{
 		Logger.Debug("Migrating appointment for file " + dBase.Title);
-		Iterate(dBase, Constants.MailCalendarView, new DocumentFilter(ExportAppointment), ImportMode.MasterCachedInFolder, new AppointmentFactory(PrepareAppointment), null);
+		Iterate(dBase, Constants.MailCalendarView, new DocumentFilter(ExportAppointment), ImportMode.MasterCachedInFolder, new FieldValueGetter(PrepareAppointment), null);
 	}
 
 	public void ImportResourceCalendar(String additionalFile)
@@ -73,7 +76,7 @@ internal sealed class CalendarImporter : CalendarImporterBase
 	{
 		Logger.Debug("Migrating resource appointments for file " + dBase.Title);
 		Iterate(dBase, _configuration.NotesResourceCalendarView, new DocumentFilter(ExportAppointment), ImportMode.LocalInFolder,
-			new AppointmentFactory(PrepareResourceAppointment), null);
+			new FieldValueGetter(PrepareResourceAppointment), null);
 	}
 
 	private InternalAppointment PrepareAppointment(NotesDocument note, String uniqueId)
@@ -90,7 +93,7 @@ internal sealed class CalendarImporter : CalendarImporterBase
 	/// Returns true only when an appointment was built and saved; skipped, null, already existing
 	/// and failed entries return false.
 	/// </summary>
-	public bool ExportAppointment(NotesDatabase db, NotesDocument note, string name, AppointmentFactory process)
+	public bool ExportAppointment(NotesDatabase db, NotesDocument note, string name, FieldValueGetter process)
 	{
 		String uniqueId = AppointmentBuilder.BuildDocumentKey(note, _userId);
 

@@ -4,9 +4,11 @@ using System.IO;
 using System.Runtime.InteropServices;
 using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Notes;
 using Domino;
 using NLog;
+using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
 
 /// <summary>
 /// Common base for the Notes item importers. Opens the source databases and iterates
@@ -32,7 +34,7 @@ class CalendarImporterBase : ItemExporterBase
     /// <param name="databaseFilePaths"></param>
     /// <param name="folder"></param>
     /// <param name="callback"></param>
-    protected void ProcessDatabases(string[] databaseFilePaths, ImportMode folder, DatabaseProcessor callback)
+    protected void ProcessDatabases(string[] databaseFilePaths, ImportMode folder, DatabaseAction callback)
     {
         // Databases are handled one at a time. An exception from opening or from the callback ends
         // the whole loop, but the finally block still releases the current database first.
@@ -121,7 +123,7 @@ class CalendarImporterBase : ItemExporterBase
 
     }
 
-    public void ProcessView(NotesDatabase oDb, string notesViewFql, string viewName, string folderName, DocumentFilter callback, ImportMode dbCategory, AppointmentFactory factory, NotesDateRange notesDateRange)
+    public void ProcessView(NotesDatabase oDb, string notesViewFql, string viewName, string folderName, DocumentFilter callback, ImportMode dbCategory, FieldValueGetter factory, NotesDateRange notesDateRange)
     {
         NotesView oViewBase = null;
         // One-based position of the next entry to export. It survives retries, so a new attempt
@@ -268,7 +270,7 @@ class CalendarImporterBase : ItemExporterBase
         }
 
     }
-    public void ProcessView(NotesDatabase oDb, string viewName, DocumentFilter callback, ImportMode dbCategory, AppointmentFactory factory, NotesDateRange notesDateRange)
+    public void ProcessView(NotesDatabase oDb, string viewName, DocumentFilter callback, ImportMode dbCategory, FieldValueGetter factory, NotesDateRange notesDateRange)
     {
         ProcessView(oDb, null, viewName, viewName, callback, dbCategory, factory, notesDateRange);
     }

@@ -1,9 +1,12 @@
 using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
 using Domino;
 using NLog;
 using System;
 using System.Collections.Generic;
+using mireza.Migration.Notes;
+using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
 
 /// <summary>
 /// Exports a user's contacts and groups into the migration store, resolving each group's members to
@@ -53,7 +56,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
                 || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergeContactsIntoEachAddressBook)
                 || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergeContactsIntoMailContacts)
                 || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergeAllAddressbookAndContacts)) {
-                jv(new string[] { this._configuration.NotesUserDatabase }, ImportMode.Contact, this.ExportFromUserDatabase);
+                jv(new string[] { this._configuration.NotesUserDatabase }, ImportMode.Contacts, this.ExportFromUserDatabase);
             }
 
             if ((this._configuration.NotesAddressBookMigration == AddressBookMigration.LocalFilesOnly)
@@ -61,7 +64,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
                 || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergeAllAddressbookAndContacts)) {
                 // Local files are read with the user-database method, so people and groups come
                 // from the configured people and groups views rather than "($All)".
-                jv(files, ImportMode.Contact, this.ExportFromUserDatabase);
+                jv(files, ImportMode.Contacts, this.ExportFromUserDatabase);
             }
 
             if ((this._configuration.NotesAddressBookMigration == AddressBookMigration.MergePublicContacts)
@@ -69,7 +72,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
                 || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergeAllAddressbookAndContacts)) {
                 // Reads the same files again through "($All)", which exports contacts only; groups
                 // from these files are reached only through member resolution.
-                jv(files, ImportMode.Contact, this.ExportFromAddressBook);
+                jv(files, ImportMode.Contacts, this.ExportFromAddressBook);
             }
         }
         catch (ExportStopException ex) {
@@ -91,7 +94,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
         if ((this._configuration.NotesAddressBookMigration == AddressBookMigration.MergePublicContacts)
             || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergePrivateContacts)
             || (this._configuration.NotesAddressBookMigration == AddressBookMigration.MergeAllAddressbookAndContacts)) {
-            jx(database, "($All)", this.ExportContactDocument, ImportMode.Contact, this.CreateContact, null);
+            jx(database, "($All)", this.ExportContactDocument, ImportMode.Contacts, this.CreateContact, null);
         }
     }
 
@@ -99,7 +102,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
         _logger.Debug("Exporting contacts from user database: " + database.Title);
         // People are exported before groups so that member lookups during group export find most
         // contacts already in _processedContacts.
-        jx(database, this._configuration.NotesPeopleView, this.ExportContactDocument, ImportMode.Contact, this.CreateContact, null);
+        jx(database, this._configuration.NotesPeopleView, this.ExportContactDocument, ImportMode.Contacts, this.CreateContact, null);
         jx(database, this._configuration.NotesGroupsView, this.ExportGroupDocument, ImportMode.Group, null, null);
     }
 
@@ -130,7 +133,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
             // Opens a names database through a pipe-separated descriptor built from the server
             // address and user database; a null result leaves only the group's own database for
             // lookups.
-            mailFile = this.jw(string.Format("names.nsf|{0}|{1}|!!Names.nsf", this._configuration.NotesServerAddress, this._configuration.NotesUserDatabase), ImportMode.Contact);
+            mailFile = this.jw(string.Format("names.nsf|{0}|{1}|!!Names.nsf", this._configuration.NotesServerAddress, this._configuration.NotesUserDatabase), ImportMode.Contacts);
 
             if (mailFile != null) {
                 lookupPeopleInDirectory = mailFile.GetView(this._configuration.NotesPeopleView);
@@ -336,7 +339,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
     /// <param name="fileName">File to be processed</param>
     /// <param name="exportMethod">Method to be called for export</param>
     /// <returns>Returns true, if the contact was processed, otherwise false</returns>
-    public bool ExportGroupDocument(NotesDatabase disposableDatabase, NotesDocument contactDocument, string fileName, AppointmentFactory exportMethod) {
+    public bool ExportGroupDocument(NotesDatabase disposableDatabase, NotesDocument contactDocument, string fileName, FieldValueGetter exportMethod) {
         // determine unique id
         string userId = ExportHelper.fh(contactDocument, this._userId);
         _logger.Debug("Checking groupId: " + userId);
@@ -417,7 +420,7 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
     /// <param name="fileName">File to be processed</param>
     /// <param name="exportMethod">Method to be called for export</param>
     /// <returns>Returns true, if the contact was processed, otherwise false</returns>
-    public bool ExportContactDocument(NotesDatabase disposableDatabase, NotesDocument contactDocument, string fileName, AppointmentFactory exportMethod) {
+    public bool ExportContactDocument(NotesDatabase disposableDatabase, NotesDocument contactDocument, string fileName, FieldValueGetter exportMethod) {
         // determine unique id
         string userId = ExportHelper.fi(contactDocument, this._userId);
         _logger.Debug("Checking contactId: " + userId);

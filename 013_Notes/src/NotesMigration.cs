@@ -1,5 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Notes;
 using Domino;
 using NLog;
@@ -10,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
 
 internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
 {
@@ -918,7 +920,7 @@ internal sealed class NotesTaskImporter : CalendarImporterBase
     }
 
     public bool ImportDocument(NotesDatabase database, NotesDocument document,
-                    string viewName, AppointmentFactory processItemDocument)
+                    string viewName, FieldValueGetter processItemDocument)
     {
         var messageId = TaskHelper.GetMessageId(document, _userId);
 

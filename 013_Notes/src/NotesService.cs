@@ -84,8 +84,8 @@ internal sealed class NotesMigrationHelper {
         return dateRange;
     }
 
-    internal IList<MigrationState> BuildMigrationItems(NotesSession session, string username, string databaseSubset, out string domino9Template, UserConfiguration userConfig) {
-        var allTargetDbs = new List<MigrationState>();
+    internal IList<ExportState> BuildMigrationItems(NotesSession session, string username, string databaseSubset, out string domino9Template, UserConfiguration userConfig) {
+        var allTargetDbs = new List<ExportState>();
         domino9Template = string.Empty;
 
         if (configuration.NotesArchiveMigration == ArchiveMigration.LocalOnly || configuration.NotesArchiveMigration == ArchiveMigration.All) {
@@ -121,10 +121,10 @@ internal sealed class NotesMigrationHelper {
         return allTargetDbsArray;
     }
 
-    private static MigrationState CreateItem(string path, bool enabled) {
-        var item = new MigrationState();
-        item.SetName(path);
-        item.SetEnabled(enabled);
+    private static ExportState CreateItem(string path, bool enabled) {
+        var item = new ExportState();
+        item.SetLabel(path);
+        item.SetFlagged(enabled);
         return item;
     }
 
@@ -176,8 +176,8 @@ internal sealed class NotesMigrationHelper {
         }
     }
 
-    private void CheckTargetDatabasePaths(IList<MigrationState> dbs) {
-        foreach (var path in dbs.Select(x => x.GetName())) {
+    private void CheckTargetDatabasePaths(IList<ExportState> dbs) {
+        foreach (var path in dbs.Select(x => x.GetLabel())) {
             Trace.Trace("Checking path " + path);
             if (Path.IsPathRooted(path) || File.Exists(path) ||
                 (path.Split(new[] {'!'}, StringSplitOptions.RemoveEmptyEntries).Length == 2)) continue;
@@ -187,11 +187,11 @@ internal sealed class NotesMigrationHelper {
         }
     }
 
-    private void MapServerPaths(IList<MigrationState> dbs) {
+    private void MapServerPaths(IList<ExportState> dbs) {
         // With no mappings configured, names are left unchanged.
         if (configuration.NotesServerToIPMapping.Count <= 0) return;
         foreach (var namedDatabase in dbs) {
-            var parts = namedDatabase.GetName().Split(new[] { '!' }, StringSplitOptions.RemoveEmptyEntries);
+            var parts = namedDatabase.GetLabel().Split(new[] { '!' }, StringSplitOptions.RemoveEmptyEntries);
             // Paths without a server part are local and need no mapping.
             if (parts.Length <= 1) continue;
             var domino = GetDominoServerName(parts[0]);
@@ -202,8 +202,8 @@ internal sealed class NotesMigrationHelper {
                 // The double mark keeps the rewritten name in the two-part form that OpenDatabase
                 // splits on '!'.
                 var dbUrl = nvsp.Value + "!!" + parts[1];
-                Trace.Debug("Temporarily mapped " + namedDatabase.GetName() + " to " + dbUrl);
-                namedDatabase.SetName(dbUrl);
+                Trace.Debug("Temporarily mapped " + namedDatabase.GetLabel() + " to " + dbUrl);
+                namedDatabase.SetLabel(dbUrl);
                 break;
             }
         }
@@ -224,8 +224,8 @@ internal sealed class NotesMigrationHelper {
         return short_name;
     }
 
-    internal NotesDatabase OpenDatabase(NotesSession session, MigrationState databasePath, ImportMode notesContext, string session_user) {
-        Trace.Debug("Locating Notes database "+ databasePath.GetName());
+    internal NotesDatabase OpenDatabase(NotesSession session, ExportState databasePath, ImportMode notesContext, string session_user) {
+        Trace.Debug("Locating Notes database "+ databasePath.GetLabel());
 
         // Replay prepares the unread table before the database is opened, under the Windows
         // account when multi-server migration is on.
@@ -233,24 +233,24 @@ internal sealed class NotesMigrationHelper {
             Trace.Debug("Replay invocation, initializing cache..");
             if (configuration.MultiServerMigration) {
                 using var imp = new Impersonator(configuration.NotesWindowsUserName, configuration.NotesWindowsPassword);
-                NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetName(), session_user);
+                NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetLabel(), session_user);
             }
             else {
-                NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetName(), session_user);
+                NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetLabel(), session_user);
             }
             Trace.Debug("..done.");
         }
 
-        if (!databasePath.GetName().Contains("ln://")) { FileUtils.EnsureUncAvailability(Path.GetDirectoryName(databasePath.GetName())); }
+        if (!databasePath.GetLabel().Contains("ln://")) { FileUtils.EnsureUncAvailability(Path.GetDirectoryName(databasePath.GetLabel())); }
         NotesDatabase mailDatabase;
         // Support local and not full UNC path
-        if (Path.IsPathRooted(databasePath.GetName()) || File.Exists(databasePath.GetName())) {
-            Trace.Debug("Using Non-Notes.ini DB access: " + databasePath.GetName());
+        if (Path.IsPathRooted(databasePath.GetLabel()) || File.Exists(databasePath.GetLabel())) {
+            Trace.Debug("Using Non-Notes.ini DB access: " + databasePath.GetLabel());
             // An empty server name opens the file through local access. The false argument means
             // nothing is created if it is absent.
-            mailDatabase = session.GetDatabase(string.Empty, databasePath.GetName(), false);
+            mailDatabase = session.GetDatabase(string.Empty, databasePath.GetLabel(), false);
         } else {
-            var parts = databasePath.GetName().Split(new[] {'!'}, StringSplitOptions.RemoveEmptyEntries);
+            var parts = databasePath.GetLabel().Split(new[] {'!'}, StringSplitOptions.RemoveEmptyEntries);
             // Only "server!!database" names reach this point. Anything else stops the export.
             if (parts.Length != 2) throw new ExportStopException(string.Format("Invalid path. Ln:// type path expected. Got {0}", databasePath));
 

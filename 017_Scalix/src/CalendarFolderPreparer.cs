@@ -31,7 +31,7 @@ sealed class CalendarFolderPreparer
 
         InternalCalendar calendar = new InternalCalendar(_configuration, _userId);
         calendar.UserId = _userId;
-        if (_folder.GetFolderKind() == FolderKind.CalendarMain)
+        if (_folder.GetFolderKind() == MailFolderKind.CalendarMain)
         {
             // The main calendar id is the user id plus the import domain; "u" and "d" give "u/d".
             calendar.Id = _userId + "/" + _configuration.ImportDomain;

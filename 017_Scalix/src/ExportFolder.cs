@@ -18,8 +18,8 @@ sealed class ExportFolder
     /// Both the export mode and the folder kind start as Unknown until they are set, and an Unknown
     /// folder kind matches none of the exporter's kind checks.
     /// </summary>
-    ExportMode exportMode = ExportMode.Unknown;
-    FolderKind folderKind = FolderKind.Unknown;
+    ShareScope exportMode = ShareScope.Unknown;
+    MailFolderKind folderKind = MailFolderKind.Unknown;
 
     /// <summary>
     /// The exporter appends "&amp;start=" and "&amp;limit=" to this path, so the path must already
@@ -65,22 +65,22 @@ sealed class ExportFolder
         count = value;
     }
 
-    public ExportMode GetExportMode()
+    public ShareScope GetExportMode()
     {
         return exportMode;
     }
 
-    public void SetExportMode(ExportMode value)
+    public void SetExportMode(ShareScope value)
     {
         exportMode = value;
     }
 
-    public FolderKind GetFolderKind()
+    public MailFolderKind GetFolderKind()
     {
         return folderKind;
     }
 
-    public void SetFolderKind(FolderKind value)
+    public void SetFolderKind(MailFolderKind value)
     {
         folderKind = value;
     }
@@ -108,9 +108,9 @@ sealed class ExportFolder
         builder.Append(GetDisplayName());
         builder.Append(", ParentPath: ");
         builder.Append(GetParentPath());
-        builder.Append(", FolderKind: ");
+        builder.Append(", MailFolderKind: ");
         builder.Append(GetFolderKind());
-        builder.Append(", ExportMode: ");
+        builder.Append(", ShareScope: ");
         builder.Append(GetExportMode());
         builder.Append(", Count: ");
         builder.Append(GetCount());

@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 
 namespace mireza.Migration.SharePoint.Common
 {
-    public static class CsomExpressionHelper
+    public static partial class CsomExpressionHelper
     {
         /// <summary>
         /// Returns the CSOM load expressions for a report pass over library items. The result has

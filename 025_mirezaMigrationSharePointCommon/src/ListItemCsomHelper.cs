@@ -21,7 +21,7 @@ namespace mireza.Migration.SharePoint.Common
     /// </summary>
     public static partial class ListItemCsomHelper
     {
-        internal static Logger logger = LogManager.GetLogger($"{nameof(cloud)}.{nameof(solutions)}.{nameof(Migration)}.{nameof(SharePoint)}.{nameof(Common)}.ListItemCsomHelper");
+        internal static Logger logger = LogManager.GetLogger($"{nameof(mireza)}.{nameof(Migration)}.{nameof(SharePoint)}.{nameof(Common)}.ListItemCsomHelper");
 
         /// <summary>
         /// Returns null for checked-out or pending items on non-Google sources so they are skipped;

@@ -110,7 +110,7 @@ namespace mireza.Migration.SharePoint.Common
         /// <param name="siteId">The site id.</param>
         /// <param name="webId">The web id.</param>
         /// <returns>The <see cref="InternalSharePointList"/>.</returns>
-        public static InternalSharePointList BuildInternalSharePointList(List list, bool getAllFields, bool getSchemaXml, Guid siteId, Guid webId)
+        public static InternalSharePointList BuildInternalSharePointList(this List list, bool getAllFields, bool getSchemaXml, Guid siteId, Guid webId)
         {
             ThrowIf.Argument.IsNull(list, nameof(list));
             // The root folder properties must already be loaded on the list; without them no
@@ -475,7 +475,7 @@ namespace mireza.Migration.SharePoint.Common
         /// <param name="folderPath">The folder path.</param>
         /// <param name="fileName">Name of the file.</param>
         /// <returns>A valid CSOM path.</returns>
-        public static string EnsureCorrectCsomPath(string listName, string folderPath, string fileName)
+        public static string EnsureCorrectCsomPath(string listName, string folderPath, string fileName = null)
         {
             ThrowIf.Argument.IsEmpty(listName, nameof(listName));
             // Slashes are trimmed from both ends of each part so joining with "/" never doubles

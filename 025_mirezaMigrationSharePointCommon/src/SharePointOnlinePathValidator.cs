@@ -61,7 +61,7 @@ namespace mireza.Migration.SharePoint.Common
                     .GetFileNameWithoutExtensionSafe()
                     .RemoveInvalidFilmeltaLiaNameChars()
                     .RemoveCharacterLiterals()
-                    .ReplaceNonPrintableCharacters()
+                    .ReplaceNonPrintableCharacters('_')
                     ;
                 // A name with only an extension, such as ".gitignore", leaves an empty base name.
                 // The extension is then used as the base name so the file keeps a name.

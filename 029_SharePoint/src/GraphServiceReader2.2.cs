@@ -22,6 +22,7 @@ using Microsoft.Graph.Teams.Item.Channels.Item.Messages.Delta;
 using Channel = mireza.Migration.Core.Channel;
 using Message = mireza.Migration.SharePoint.Common.Models.ChannelMessage.Message;
 using Group = Microsoft.Graph.Models.Group;
+using UserType = mireza.Migration.Core.UserType;
 
 internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServiceReader
 {

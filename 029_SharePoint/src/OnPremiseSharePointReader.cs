@@ -2,7 +2,6 @@ using System;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
-using mireza.Migration.Core.EnvironmentScan.SharePoint.Entities;
 using mireza.Migration.Core.OneDriveSharePoint;
 using static mireza.Migration.Core.OneDriveSharePoint.Delegates;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
@@ -10,6 +9,7 @@ using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.EnvironmentScan;
 using NLog;
+using Resources = mireza.Migration.SharePoint.Common.Resources;
 
 internal sealed class OnPremiseSharePointReader : OneDriveExportReader, ISharePointReportServiceReader, IOneDriveServiceReader
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Cancellation;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using mireza.Migration.Core.OneDriveSharePoint;
 using static mireza.Migration.Core.OneDriveSharePoint.Delegates;

@@ -2,7 +2,6 @@ using System.Linq;
 using mireza.Common;
 using mireza.Migration.Core;
 using static mireza.Migration.Core.Constants;
-using mireza.Migration.Core.Extensions;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint;

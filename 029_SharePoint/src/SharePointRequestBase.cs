@@ -97,7 +97,7 @@ class SharePointRequestBase
 		logger.Warn(exception, Localization.DisableServerSideDebugError, webException.Status, exception.Message);
 		return new mireza.Migration.SharePoint.Common.SharePointMigrationException(string.Format(Localization.DisableServerSideDebugError, webException.Status, webException.Message));
 	}
-	public void HandleWebException(string url, int retryCount, System.Net.WebException webException, System.Collections.Generic.List<System.Net.HttpStatusCode> retryStatusCodes, System.Collections.Generic.List<System.Net.HttpStatusCode> restrictedStatusCodes, mireza.Migration.Core.IUserStatistics userStatistics)
+	public void HandleWebException(string url, int retryCount, System.Net.WebException webException, System.Collections.Generic.List<System.Net.HttpStatusCode> retryStatusCodes = null, System.Collections.Generic.List<System.Net.HttpStatusCode> restrictedStatusCodes = null, mireza.Migration.Core.IUserStatistics userStatistics = null)
 	{
 		//Check parameters
 		if (webException == null)

@@ -1,10 +1,8 @@
 using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
-using mireza.Migration.Core.EnvironmentScan.SharePoint.Entities;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.MigrationApi;
-using Microsoft.Azure.SharePoint.Migration.Api.Models;
 using Microsoft.SharePoint.Client;
 using NLog;
 using System;

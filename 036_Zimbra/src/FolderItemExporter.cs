@@ -1,3 +1,5 @@
+namespace mireza.Migration.Zimbra;
+
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +12,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Zimbra;
+using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
 /// <summary>
 /// Exports the items of one folder for one user, one exporter per item, and records a result row

@@ -8,8 +8,6 @@ using mireza.Migration.Core;
 using Interop.GroupwareTypeLibrary;
 using NLog;
 using static mireza.Migration.GroupWise.GroupWiseItemExporter;
-using AddressBookEntry = mireza.Migration.Core.AddressBookEntry;
-using ImAddress = mireza.Migration.Core.ImAddress;
 
 namespace mireza.Migration.GroupWise
 {

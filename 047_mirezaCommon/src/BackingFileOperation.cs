@@ -10,6 +10,14 @@ namespace mireza.Common
         /// <summary>
         /// Leaves the backing file as it is (the default of MailMessageUtils' file operations).
         /// </summary>
-        None
+        None,
+
+        // Other names callers give the operations above.
+        DeleteOnDispose = Delete,
+        DeleteBackingFileOnDispose = Delete,
+        SelfCleaning = Delete,
+        NoDelete = Persist,
+        Save = Persist,
+        Preserve = Persist
     }
 }

@@ -10,6 +10,8 @@ namespace mireza.Common
         [Description("Microsoft SQL Server")]
         SqlServer,
         [Description("Redis")]
-        Redis
+        Redis,
+        [Description("SQLite")]
+        SQLite
     }
 }

@@ -1706,6 +1706,37 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
         }
     }
 
+    public List<T> GetObjectsByCustomQuery<T>(string query, Dictionary<string, object> parameters) where T : new()
+    {
+        return RetryExecuter.Execute(() =>
+        {
+            var result = new List<T>();
+            using (var connection = GetConnection())
+            using (var command = _typeHelper.GetCommand())
+            {
+                command.Connection = connection;
+                command.CommandText = query;
+                if (parameters != null)
+                {
+                    foreach (var pair in parameters)
+                        command.Parameters.Add(_typeHelper.GetParameter(pair.Key, pair.Value ?? DBNull.Value));
+                }
+
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var obj = new T();
+                        SetRowValues(obj, reader);
+                        result.Add(obj);
+                    }
+                }
+            }
+
+            return result;
+        }, "Execute custom object query");
+    }
+
     public Dictionary<string, object> ExecuteCustomQuery(string query, Dictionary<string, object> parameters = null)
     {
         return RetryExecuter.Execute(() => ExecuteCustomQueryInternal(query, parameters), "Execute custom query");

@@ -10,6 +10,11 @@ namespace mireza.Common
         Warning,
         Information,
         Debug,
-        Trace
+        Trace,
+
+        /// <summary>
+        /// The name other callers give Trace.
+        /// </summary>
+        Verbose = Trace
     }
 }

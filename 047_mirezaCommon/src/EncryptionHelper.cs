@@ -13,6 +13,23 @@ namespace mireza.Common
         private static readonly object KeyLock = new object();
         private static string _key;
 
+        /// <summary>
+        /// Encrypts a setting (a password in a configuration file) with this machine's key, as
+        /// StringUtil.EncStr does; null or empty text comes back unchanged.
+        /// </summary>
+        public static string Encrypt(this string plainText)
+        {
+            return StringUtil.EncStr(plainText, GetOrCreateSqliteEncryptionKey());
+        }
+
+        /// <summary>
+        /// Reverses Encrypt on the machine that encrypted the text.
+        /// </summary>
+        public static string Decrypt(this string cipherText)
+        {
+            return StringUtil.DeStr(cipherText, GetOrCreateSqliteEncryptionKey());
+        }
+
         public static string GetOrCreateSqliteEncryptionKey()
         {
             lock (KeyLock)

@@ -24,7 +24,9 @@ namespace mireza.Common
         MicrosoftExchange2019 = 7,
 
         [Description("Pst Archives")]
-        PstArchives = 5
+        PstArchives = 5,
+        [Description("Microsoft Office 365")]
+        Office365 = 8
     }
 
 }

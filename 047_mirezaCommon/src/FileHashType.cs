@@ -9,6 +9,14 @@ namespace mireza.Common
         Sha1,
         DropBoxSha256,
         QuickXor,
-        None
+        None,
+        CRC32C,
+        TempJSon,
+        Sha512,
+
+        // Other names callers give the hashes above.
+        MD5 = Md5,
+        dropbox = DropBoxSha256,
+        XSHA256 = QuickXor
     }
 }

@@ -36,6 +36,16 @@ namespace mireza.Common
                     hashAlgorithm = QuickXorHash.Create();
                     hashAlgorithm.Initialize();
                     break;
+
+                case FileHashType.CRC32C:
+                    hashAlgorithm = Crc32C.Create();
+                    hashAlgorithm.Initialize();
+                    break;
+
+                case FileHashType.Sha512:
+                    hashAlgorithm = SHA512.Create();
+                    hashAlgorithm.Initialize();
+                    break;
             }
 
             return hashAlgorithm;

@@ -29,6 +29,11 @@ namespace mireza.Common
         /// </summary>
         TableEntry[] GetEntriesOrdered<TO>(Dictionary<string, object> constraints, List<SortColumn> sortColumns);
         TableEntry[] GetAllEntries();
+        /// <summary>
+        /// The rows a caller-written query returns, read into T like GetObjects does; each
+        /// parameter is bound by its name.
+        /// </summary>
+        List<T> GetObjectsByCustomQuery<T>(string query, Dictionary<string, object> parameters) where T : new();
         TableEntry[] GetEntries(string name, string value);
         /// <summary>
         /// The "Not" variants match the first pair and exclude both other values, like

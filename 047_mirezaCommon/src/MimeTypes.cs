@@ -46,5 +46,19 @@ namespace mireza.Common
         /// </summary>
         public const string MimeTypeUnknown = "application/vnd.google-apps.unknown";
         public const string MimeTypeFile = "application/vnd.google-apps.file";
+
+        // The names other callers give the same types.
+        public const string GoogleScript = MimeTypeScript;
+        public const string GoogleShortcut = MimeTypeShortcut;
+        public const string GooglmeltaLia = MimeTypmeltaLia;
+
+        /// <summary>
+        /// Drive item types that have no content to export: forms, sites, My Maps, Data Studio
+        /// reports and third-party shortcuts.
+        /// </summary>
+        public static readonly IReadOnlyCollection<string> UnmigratableGoogleMimeTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            MimeTypeForm, MimeTypeGoogleSite, MimeTypeMyMap, MimeTypeDataStudioReport, MimeTypeThirdPartyShortcut
+        };
     }
 }

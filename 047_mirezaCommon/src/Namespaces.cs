@@ -4,3 +4,8 @@ namespace mireza.Common.Configuration { }
 namespace mireza.Common.Http { }
 namespace mireza.Common.Services.Google { }
 namespace PoweredBy.Common.Json { }
+namespace mireza.Common.Logging { }
+namespace mireza.Common.Security { }
+namespace mireza.Common.XmlHelpers { }
+namespace mireza.Common.Serialization.Enums { }
+namespace mireza.Common.Common { }

@@ -21,7 +21,22 @@ namespace mireza.Common
         /// Only OtherFolder uses a user-specified path.
         /// </summary>
         [Description("Other Folder (Specify Below)")]
-        OtherFolder
+        OtherFolder,
+
+        /// <summary>
+        /// Set by the platform for configurations whose data lives in cloud storage or in the
+        /// database; locally they work in the default (Program Data) folder.
+        /// </summary>
+        [Description("Cloud")]
+        Cloud,
+
+        [Description("Database")]
+        Database,
+
+        // Other names callers give the folders above.
+        FileSystem = CommonApplicationData,
+        Local = LocalApplicationData,
+        Internal = OtherFolder
     }
 
 }

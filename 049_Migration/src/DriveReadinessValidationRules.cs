@@ -1,5 +1,4 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using mireza.Migration.Core.MigrationReadiness;
 using mireza.Common;
 using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core;

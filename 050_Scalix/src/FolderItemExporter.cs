@@ -1,3 +1,5 @@
+namespace mireza.Migration.Scalix;
+
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;

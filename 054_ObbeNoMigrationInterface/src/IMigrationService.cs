@@ -56,7 +56,7 @@ namespace PoweredBy.MigrationInterface
 
         void StartMigrationReadinessScan(NServiceBus.MigrationReadiness.StartMigrationReadinessScan options);
         void StopMigrationReadinessScan(NServiceBus.MigrationReadiness.StopMigrationReadinessScan options);
-        void StartOfficeCoExistenceProcess(NServiceBus.CoExistence.StartOfficeCoExistence options);
-        void StopOfficeCoExistenceProcess(NServiceBus.CoExistence.StopOfficeCoExistence options);
+        void StartOfficeCoExistenceProcess(StartOfficeCoExistence options);
+        void StopOfficeCoExistenceProcess(StopOfficeCoExistence options);
     }
 }

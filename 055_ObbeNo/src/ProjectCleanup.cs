@@ -66,6 +66,42 @@ internal static class ProjectCleanup
     /// names across every configuration of the project. When the project has no configuration,
     /// nothing happens and Status stays null.
     /// </summary>
+    /// <summary>
+    /// Reads the users of the configuration's source platform and stores them as the
+    /// configuration's migration items (replacing the existing ones when the request says
+    /// Overwrite). Value is the configuration id, which the caller uses to find its tracking entry.
+    /// </summary>
+    public static ActionResult<string> RunImportMigrationItems(IToolsDependencies deps, ImportMigrationItemsFromSourceRequest request, bool domainScanEnvironment, CancellationToken cancellationToken)
+    {
+        ActionResult<string> result = new() { Value = request.ConfigurationId.ToString() };
+        try
+        {
+            _dataCleanupLogger.Info("RunImportMigrationItems({ConfigurationId}, domain scan: {DomainScan})", request.ConfigurationId, domainScanEnvironment);
+
+            Configuration configuration = deps.ConfigurationHelper.GetMultiServerConfiguration(request.ConfigurationId, request.CustomerId, request.ApplicationName, false);
+            List<UserConfiguration> users = deps.MigrationItemsProvider.GetUsers(configuration, cancellationToken);
+            cancellationToken.ThrowIfCancellationRequested();
+
+            List<MigrationItem> items = deps.Mapper.Map<List<UserConfiguration>, List<MigrationItem>>(users);
+            deps.MigrationItemRepository.SetMigrationItemsForConfiguration(request.ConfigurationId, request.UserId, items, request.Overwrite);
+
+            result.Status = new Status() { Success = true };
+            _dataCleanupLogger.Info("RunImportMigrationItems({ConfigurationId}) imported {Count} items.", request.ConfigurationId, items.Count);
+        }
+        catch (OperationCanceledException)
+        {
+            result.Status = new Status() { Success = false, Message = "Import of migration items was cancelled." };
+        }
+        catch (Exception e)
+        {
+            string message = $"Failed to import migration items. {e}";
+            _dataCleanupLogger.Error(message);
+            result.Status = new Status() { Success = false, Message = message };
+        }
+
+        return result;
+    }
+
     public static ActionResult<DeleteMigrationHistoryResult> ClearMigrationHistory(IToolsDependencies deps, ClearHistoryRequest request)
     {
         ActionResult<DeleteMigrationHistoryResult> result = new();

@@ -296,7 +296,7 @@ internal sealed class AddressBookExporter : NotesExporterBase
                 _log.Debug("found match - exporting person");
                 // Persons are keyed by FormatDocumentLabel, groups by FormatDocumentKey; both must
                 // match what ExportContact and ExportGroup put in the hash sets.
-                var externalIdentity = ContactMapper.FormatDocumentLabel(doc, _userId);
+                var externalIdentity = ExportHelper.FormatDocumentLink(doc, _userId);
                 if (_contactHashes.Contains(externalIdentity))
                 {
                     _log.Debug("already processed");
@@ -325,7 +325,7 @@ internal sealed class AddressBookExporter : NotesExporterBase
                 if (doc != null)
                 {
                     _log.Debug("found match - exporting public group");
-                    var externalIdentity = ContactMapper.FormatDocumentKey(doc, _userId);
+                    var externalIdentity = ExportHelper.FormatDocumentPath(doc, _userId);
                     if (_groupHashes.Contains(externalIdentity))
                     {
                         _log.Debug("already processed");
@@ -361,7 +361,7 @@ internal sealed class AddressBookExporter : NotesExporterBase
 
     public bool ExportGroup(NotesDatabase database, NotesDocument tempGroup, string category, FieldValueGetter getter)
     {
-        var id = ContactMapper.FormatDocumentKey(tempGroup, _userId);
+        var id = ExportHelper.FormatDocumentPath(tempGroup, _userId);
         _log.Debug("Trace: {0}", id);
 
         // Skips groups that ContinueMigration rejects, presumably duplicates already in
@@ -383,7 +383,7 @@ internal sealed class AddressBookExporter : NotesExporterBase
             {
                 List<string> memberNames = null;
                 // have to create the group
-                var result = ContactMapper.CreateInternalGroup(_configuration, Session, tempGroup, id, _userId,
+                var result = ExportHelper.CreateInternalGroup(_configuration, Session, tempGroup, id, _userId,
                     ref memberNames);
                 // A group whose member list could not be read is skipped without an error record.
                 if (result != null && memberNames != null)
@@ -433,12 +433,12 @@ internal sealed class AddressBookExporter : NotesExporterBase
 
     private InternalContact ToContactConversion(NotesDocument tempUser, string category)
     {
-        return ContactMapper.CreateContactFromDocument(_configuration, Session, tempUser, category, _userId);
+        return ExportHelper.CreateContactFromDocument(_configuration, Session, tempUser, category, _userId);
     }
 
     public bool ExportContact(NotesDatabase session, NotesDocument tempUser, string category, FieldValueGetter conversion)
     {
-        var id = ContactMapper.FormatDocumentLabel(tempUser, _userId);
+        var id = ExportHelper.FormatDocumentLink(tempUser, _userId);
         _log.Debug("Trace: {0}", id);
 
         if (!ItemExporterBase.ContinueMigration(_configuration, id, _contactHashes, MessageType.Contact, Statistics, _userId))
@@ -455,7 +455,7 @@ internal sealed class AddressBookExporter : NotesExporterBase
             {
                 // The conversion receives the identity in its category slot, so
                 // ToContactConversion stores the id as category.
-                var result = conversion != null ? (InternalContact) conversion(tempUser, id) : ContactMapper.CreateContactFromDocument(_configuration, Session, tempUser, id, _userId);
+                var result = conversion != null ? (InternalContact) conversion(tempUser, id) : ExportHelper.CreateContactFromDocument(_configuration, Session, tempUser, id, _userId);
                 if (result != null)
                 {
                     resultExport.Details = string.Format("Contact: {0}", result.DisplayName);
@@ -501,7 +501,7 @@ internal sealed class AddressBookExporter : NotesExporterBase
         {
             if (!ContactExists(externalIdentity, _userId))
             {
-                var result = ContactMapper.CreateContactFromEntry(_configuration, Session, externalIdentity, emailAddress, displayName, _userId);
+                var result = ExportHelper.CreateContactFromEntry(_configuration, Session, externalIdentity, emailAddress, displayName, _userId);
                 if (result != null)
                 {
                     resultExport.Details = string.Format("Contact: {0}", displayName);

@@ -1,3 +1,5 @@
+namespace mireza.Migration.Notes;
+
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Notes;
@@ -148,7 +150,7 @@ internal sealed class AppointmentBuilder : AppointmentEnricher
                 }
             }
 
-            var result = MailItemExport.GetEmailAddresses(configuration, session,
+            var result = NotesMailImporter.ResolveRecipientList(configuration, session,
                 ownerRef, configuration.NotesNameResolutionAppointments);
 
             if (result.Count > 0)
@@ -416,7 +418,7 @@ internal sealed class AppointmentBuilder : AppointmentEnricher
         var notesSender = NotesItemHelper.GetFirstItemText(doc, "$Ref");
         if (!String.IsNullOrEmpty(notesSender))
         {
-            var result = MailItemExport.GetEmailAddresses(configuration, session, notesSender, configuration.NotesNameResolutionAppointments);
+            var result = NotesMailImporter.ResolveRecipientList(configuration, session, notesSender, configuration.NotesNameResolutionAppointments);
             if (result.Count > 0)
             {
                 item.FromAddress = result[0].Value;
@@ -515,7 +517,7 @@ internal sealed class AppointmentBuilder : AppointmentEnricher
                         logger.Debug("	responder '{0}' '{1}'", sender, responseStatus);
                         if (!string.IsNullOrEmpty(sender) && !string.IsNullOrEmpty(responseStatus))
                         {
-                            var findResult = MailItemExport.SearchEmail(configuration, session, sender, configuration.NotesNameResolutionAppointments);
+                            var findResult = NotesMailImporter.ResolveNameEntry(configuration, session, sender, configuration.NotesNameResolutionAppointments);
                             // Senders that don't resolve to an address are left out.
                             if (!string.IsNullOrEmpty(findResult.Value))
                             {
@@ -594,7 +596,7 @@ internal sealed class AppointmentBuilder : AppointmentEnricher
         if (!String.IsNullOrEmpty(orginazingSource))
         {
             logger.Debug("processing {0}", orginazingSource);
-            var result = MailItemExport.GetEmailAddresses(configuration, session, orginazingSource, configuration.NotesNameResolutionAppointments);
+            var result = NotesMailImporter.ResolveRecipientList(configuration, session, orginazingSource, configuration.NotesNameResolutionAppointments);
 
             foreach (var item1 in result)
             {

@@ -1,3 +1,5 @@
+namespace mireza.Migration.Notes;
+
 using Domino;
 using mireza.Common;
 using mireza.Migration.Core;
@@ -11,6 +13,9 @@ using System;
 /// </summary>
 internal sealed class AppointmentExporter : NotesExporterBase
 {
+    /// <summary>Reason stored for an appointment that the target already has (as the older 013 importers store it).</summary>
+    private const string multipleItemExists = "success already exists";
+
     /// <summary>
     /// Item keys already handled in this run, passed to the continue check so a key is not exported
     /// twice.
@@ -55,7 +60,7 @@ internal sealed class AppointmentExporter : NotesExporterBase
             // The default calendar must exist before the first appointment is saved, because
             // appointments are always given the main calendar's name.
             CreateDefaultCalendar();
-            InvokeForEachDatabase(mailboxes, ImportScope.appointment, CopyAppointments);
+            InvokeForEachDatabase(mailboxes, ImportScope.Calendar, CopyAppointments);
         }
         catch (NotesExporterException e)
         {
@@ -75,7 +80,7 @@ internal sealed class AppointmentExporter : NotesExporterBase
         ExportViewDocuments(db,
              "($Calendar)",
              this.ExportAppointment,
-             ImportScope.appointment,
+             ImportScope.Calendar,
              CreateCalendarEntryNoSchedulingObject,
              null);
     }
@@ -85,7 +90,7 @@ internal sealed class AppointmentExporter : NotesExporterBase
         try
         {
             CreateDefaultCalendar();
-            InvokeForEachDatabase(new string[] { resouceMailboxName }, ImportScope.resource, CopyResourceCalendarAppointments);
+            InvokeForEachDatabase(new string[] { resouceMailboxName }, ImportScope.Resource, CopyResourceCalendarAppointments);
         }
         catch (NotesExporterException e)
         {
@@ -104,7 +109,7 @@ internal sealed class AppointmentExporter : NotesExporterBase
         ExportViewDocuments(db,
             _configuration.NotesResourceCalendarView,
             this.ExportAppointment,
-            ImportScope.resource,
+            ImportScope.Resource,
             (doc, CalEntryData) => { return AppointmentBuilder.BuildResourceAppointment(_configuration, Session, doc, Statistics, CalEntryData, _user); },
             null);
     }

@@ -10,6 +10,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.Windows;
 using mireza.Migration.Notes;
+using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
 
 // ReSharper disable SpecifyStringComparison
 /// <summary>

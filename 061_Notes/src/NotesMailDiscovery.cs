@@ -11,6 +11,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.EnvironmentScan.MailScan;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 using mireza.Migration.Notes.EnvironmentScan.Email;
+using mireza.Migration.Notes;
 
 internal sealed class NotesMailDiscovery : INotesMailDiscoveryService
 {

@@ -185,19 +185,19 @@ internal sealed class NotesMailExporter : NotesExporterBase
             try
             {
                 // A handle of 0 means no native cache database is open.
-                if (MailItemExport.GetCacheDbHandle() != 0u)
+                if (NotesMailImporter.GetTempDatabaseHandle() != 0u)
                 {
-                    NotesNativeHelper.NSFDbClose(MailItemExport.GetCacheDbHandle());
+                    NotesNativeHelper.NSFDbClose(NotesMailImporter.GetTempDatabaseHandle());
                 }
 
-                if (MailItemExport.GetCacheDatabase() != null)
+                if (NotesMailImporter.GetTempDatabase() != null)
                 {
                     // The path is read before the COM release, since the object cannot be used
                     // once it is released.
-                    string fileName = MailItemExport.GetCacheDatabase().FilePath;
-                    Marshal.FinalReleaseComObject(MailItemExport.GetCacheDatabase());
+                    string fileName = NotesMailImporter.GetTempDatabase().FilePath;
+                    Marshal.FinalReleaseComObject(NotesMailImporter.GetTempDatabase());
                     System.IO.File.Delete(fileName);
-                    MailItemExport.SetCacheDatabase(null);
+                    NotesMailImporter.SetTempDatabase(null);
                 }
             }
             catch (Exception ex)
@@ -336,11 +336,11 @@ internal sealed class NotesMailExporter : NotesExporterBase
 
             var status = true;
 
-            using (var im = new MailItemExport(_configuration, Session, _user, itemId, MessageType.Email))
+            using (var im = new NotesMailImporter(_configuration, Session, _user, itemId, MessageType.Email))
             {
                 if (!im.ItemHasBeenProcessed(_userId))
                 {
-                    if (im.Process(notesMessage, db, itemList, folderName, createdDate, Statistics))
+                    if (im.ImportMessage(notesMessage, db, itemList, folderName, createdDate, Statistics))
                     {
                         if (im.Save(Statistics, true, null))
                         {

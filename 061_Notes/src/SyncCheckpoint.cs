@@ -1,3 +1,5 @@
+namespace mireza.Migration.Notes;
+
 using System;
 
 /// <summary>

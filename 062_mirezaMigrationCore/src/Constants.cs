@@ -5,7 +5,7 @@ namespace mireza.Migration.Core
     /// messages of Dropbox uploads, and the Box item types, roles and scan messages. Box role names
     /// are the values of the Box API "role" field; Box item types those of its "type" field.
     /// </summary>
-    public static class Constants
+    public static partial class Constants
     {
         public const string Separator = "================================================================";
 
@@ -40,6 +40,32 @@ namespace mireza.Migration.Core
         public const string DROPBOX_UPLOAD_SESSION_FINISH_ERROR_PROPERTIES_UNSUPPORTED_FOLDER = "File properties are not supported in this folder.";
         public const string DROPBOX_UPLOAD_SESSION_FINISH_ERROR_TEAM_FOLDER = "Files cannot be written to the root of a team folder.";
         public const string DROPBOX_UPLOAD_SESSION_FINISH_ERROR_TOO_LARGE = "The file is too large for Dropbox.";
+
+        /// <summary>Header that keeps a message's original date when the Date header is rewritten.</summary>
+        public const string HEADER_ORIGINAL_DATE = "X-Original-Date";
+
+        /// <summary>Put before HEADER_ORIGINAL_DATE values that the migration edited.</summary>
+        public const string IS_EDITED_BY_MELVEVIA = "edited; ";
+
+        /// <summary>Local part (with the @) of the sender address given to MAPI items that have none.</summary>
+        public const string MAPIMAIL_LOCALPART = "mapimail@";
+
+        /// <summary>Columns of the MigrationProcess table.</summary>
+        public const string MigrationProcess_StateColumn = "State";
+        public const string MigrationProcess_ProcessingStateMessageColumnName = "ProcessingStateMessage";
+
+        /// <summary>Metadata key of the id an item got on the target cloud storage.</summary>
+        public const string CloudStorageTargetFootprintId = "TargetFootprintId";
+
+        /// <summary>Joins a source id and an account id into one key when one destination has several sources.</summary>
+        public const string IdSeperatorBetweenAccounts = "__";
+
+        /// <summary>How files that had to be renamed are named.</summary>
+        public static class FileConstants
+        {
+            public const string RENAMED_FILE_DATE_PATTERN = "yyyyMMddHHmmss";
+            public const string RENAMED_FILE_DATE_SEPARATOR = "_";
+        }
 
         /// <summary>Box item types.</summary>
         public static class Box

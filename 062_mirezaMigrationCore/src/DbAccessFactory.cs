@@ -22,7 +22,7 @@ namespace mireza.Migration.Core
             return Create(new DbContext(configuration, type, DbContext.SHARED_USER_KEY, inheritedMembers, forceSqlServer, ignoreCase));
         }
 
-        public static IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers, bool forceSqlServer = false, bool ignoreCase = false)
+        public static IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers = true, bool forceSqlServer = false, bool ignoreCase = false)
         {
             return Create(new DbContext(configuration, type, userId, inheritedMembers, forceSqlServer, ignoreCase));
         }

@@ -21,6 +21,12 @@ namespace mireza.Migration.Core {
     /// </summary>
     public class DbContext {
         /// <summary>
+        /// The user id given for tables that all users share (types without a user id): no user,
+        /// so the key and the database are those of the migration, not of one user.
+        /// </summary>
+        public const string SHARED_USER_KEY = null;
+
+        /// <summary>
         /// Maps an entity type to the SQLite file it lives in. Unmapped types default to
         /// SecureCacheData in GetLocation.
         /// </summary>

@@ -26,7 +26,7 @@ namespace mireza.Migration.Core
         /// </summary>
         public override bool Save()
         {
-            return Save(persistImmediately: true);
+            return base.Save();
         }
     }
 }

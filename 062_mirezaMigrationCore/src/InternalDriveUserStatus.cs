@@ -48,7 +48,7 @@ namespace mireza.Migration.Core
         /// </summary>
         public override bool Save()
         {
-            return Save(persistImmediately: true);
+            return base.Save();
         }
     }
 }

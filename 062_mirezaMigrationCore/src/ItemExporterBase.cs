@@ -705,9 +705,9 @@ namespace mireza.Migration.Core
                 _emailMessage.CharacterSet = _emailMessage.Charset;
             }
             _emailMessage.InternalMessageId = _emailMessage.MessageId;
-            _emailMessage.InternalToAddresses = _emailMessage.GetUniqueRecipients(RecipientType.TO);
-            _emailMessage.InternalCcAddresses = _emailMessage.GetUniqueRecipients(RecipientType.CC);
-            _emailMessage.InternalBccAddresses = _emailMessage.GetUniqueRecipients(RecipientType.BCC);
+            _emailMessage.InternalToAddresses = _emailMessage.GetUniqueRecipients(RecipientType.To);
+            _emailMessage.InternalCcAddresses = _emailMessage.GetUniqueRecipients(RecipientType.Cc);
+            _emailMessage.InternalBccAddresses = _emailMessage.GetUniqueRecipients(RecipientType.Bcc);
             _emailMessage.InternalFromAddress = _emailMessage.FromAddress;
             _emailMessage.InternalHasAttachment = _emailMessage.InternalHasAttachment || _emailMessage.NumAttachments > 0;
             // EpochTime marks an unset internal date; the message date is used in its place.

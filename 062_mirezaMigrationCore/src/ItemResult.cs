@@ -247,7 +247,7 @@ namespace mireza.Migration.Core
         /// _config. The return value comes from the save strategy, or is true when nothing is saved
         /// or the row already exists after a restart.
         /// </summary>
-        public bool Save(bool saveResult, bool incrementImportedItem = true)
+        public bool Save(bool saveResult = true, bool incrementImportedItem = true)
         {
             // The user's in-progress marker is removed before anything else is checked. This
             // happens even when the method later returns early because the result was already

@@ -33,7 +33,7 @@ namespace mireza.Migration.Core
         public static bool SaveItemResultCache(Configuration configuration, IDbAccess dbAccess, ItemResult result)
         {
             //skip over logic if not a Multiserver migration. Use simple database save method.
-            if (configuration.MultiServerMigration || Utils.MigrationModeResolver.IsMaasMigrationMode)
+            if (configuration.MultiServerMigration || MigrationModeResolver.IsMaasMigrationMode)
             {
                 // The lock name is built per application and user, so workers on other servers
                 // saving the same user's results take turns while different users run in parallel.

@@ -484,7 +484,7 @@ namespace mireza.Migration.Core
 
             // In MaaS mode failed items are never trimmed. Otherwise only mail and documents are
             // capped.
-            if (!Utils.MigrationModeResolver.IsMaasMigrationMode)
+            if (!MigrationModeResolver.IsMaasMigrationMode)
             {
                 switch (failedItemRetry.MigrationItemType)
                 {

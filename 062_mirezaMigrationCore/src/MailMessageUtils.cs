@@ -150,7 +150,7 @@ namespace mireza.Migration.Core
             email.AddMultipleTo(GetHeaderValue(headers, HEADER_TO));
             email.InternalToAddresses = email.GetUniqueRecipients(RecipientType.To);
             email.AddMultipleCC(GetHeaderValue(headers, HEADER_CC));
-            email.InternalCcAddresses = email.GetUniqueRecipients(RecipientType.CC);
+            email.InternalCcAddresses = email.GetUniqueRecipients(RecipientType.Cc);
             email.AddMultipleBcc(GetHeaderValue(headers, HEADER_BCC));
             email.InternalBccAddresses = email.GetUniqueRecipients(RecipientType.Bcc);
             email.From = GetHeaderValue(headers, HEADER_FROM);

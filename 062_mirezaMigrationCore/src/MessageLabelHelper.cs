@@ -12,6 +12,9 @@ namespace mireza.Migration.Core
 
         private static readonly Logger Logger = LogManager.GetLogger("MessageLabelHelper");
 
+        /// <summary>Separates a label's top-level folder from the folder path below it.</summary>
+        public const string FOLDERSEPARATER = "/";
+
         #endregion Private Fields
 
         #region Public Methods

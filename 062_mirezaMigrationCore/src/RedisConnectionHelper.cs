@@ -19,6 +19,17 @@ namespace mireza.Migration.Core
         /// <param name="requester">the requestor returned by the backup plugin for the purpose of more detailed casching</param>
         /// <param name="cacheName">the key to a dictionary of unique connections</param>
         /// <returns>a redis connection</returns>
+        /// <summary>
+        /// Opens a new Redis connection of its own (not cached), for callers that dispose it when
+        /// done.
+        /// </summary>
+        public static ConnectionMultiplexer GetConnection(Configuration configuration, string requester)
+        {
+            string redisHost = GetOrUpdateRedisLocation(configuration.SqlConnectionString);
+            Log.Trace("Creating a separate Redis connection for {0}.", requester ?? "unnamed");
+            return RetryHelper.GetDefault().Execute(() => ConnectionMultiplexer.Connect($"{redisHost},syncTimeout=600000"), @"Create Redis Connection");
+        }
+
         public static ConnectionMultiplexer GetCachedConnection(Configuration configuration, string requester, string cacheName = null)
         {
             return GetCachedConnection(configuration.SqlConnectionString, requester, cacheName);

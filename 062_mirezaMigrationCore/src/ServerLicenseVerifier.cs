@@ -12,7 +12,7 @@ namespace mireza.Migration.Core
     /// Licence checks against the licence server; the public entry points all hand this instance to
     /// Mandrill, which holds the checking logic.
     /// </summary>
-    public class ServerLicenseVerifier : IServerLicenseVerifier
+    public partial class ServerLicenseVerifier : IServerLicenseVerifier
     {
         private static readonly Logger logger = LogManager.GetLogger("ServerLicenseVerifier");
         private static readonly object syncVerifier = new object();
@@ -119,13 +119,13 @@ namespace mireza.Migration.Core
                     defaultError = errorMessage;
                     break;
                 case StatisticsResult.InvalidKey:
-                    defaultError = mireza.Common.Constants.InvalidLicense;
+                    defaultError = Constants.InvalidLicense;
                     break;
                 case StatisticsResult.MaximumDomainUsersReached:
                     defaultError = "Your maximum configured users have already been migrated!";
                     break;                
                 case StatisticsResult.InvalidMigrationProvider:
-                    defaultError = mireza.Common.Constants.InvalidLicense;
+                    defaultError = Constants.InvalidLicense;
                     break;
                 case StatisticsResult.MigrationNotAllowed:
                     defaultError = "Your license does not allow any migrations right now!";

@@ -50,7 +50,7 @@ namespace mireza.Migration.Core
         {
             var userConfig = configuration.LocateUserFromUserId(user);
             var exportName = userConfig != null ? userConfig.ExportName : string.Empty;
-            var userStats = new UserStatistics(configuration, bypassCache: true)
+            var userStats = new UserStatistics(configuration, createDbAccessors: true)
             {
                 UserId = user,
                 UserExportName = exportName
@@ -79,7 +79,7 @@ namespace mireza.Migration.Core
                 {
                     var userConfig = configuration.LocateUserFromUserId(user);
                     var exportName = userConfig != null ? userConfig.ExportName : string.Empty;
-                    var stats = new UserStatistics(configuration, bypassCache: true)
+                    var stats = new UserStatistics(configuration, createDbAccessors: true)
                     {
                         UserId = user,
                         UserExportName = exportName

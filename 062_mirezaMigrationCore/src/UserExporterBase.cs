@@ -184,7 +184,7 @@ namespace mireza.Migration.Core
 
                             switch (_configuration.MigrationType)
                             {
-                                case Enums.MigrationType.RunFullMigration:
+                                case Enums.MigrationType.RunMigration:
                                     ProcessAccount(statistics);
                                     break;
 
@@ -233,7 +233,7 @@ namespace mireza.Migration.Core
                     statistics.UserExportName = _user.ExportName;
                     switch (_configuration.MigrationType)
                     {
-                        case Enums.MigrationType.RunFullMigration:
+                        case Enums.MigrationType.RunMigration:
                             ProcessAccount(statistics);
                             break;
 
@@ -481,7 +481,7 @@ namespace mireza.Migration.Core
                     ImportPlatform = _configuration.MigrationPlatformImport.ToString(),
                     ExportPlatform = _configuration.MigrationPlatform.ToString()
                 };
-                GetDataDispatcher().Send<ApiStatistics>(aps, mireza.Common.Constants.Urls.Portal.PLATFORM_API_STATS, false);
+                GetDataDispatcher().Send<ApiStatistics>(aps, Constants.Urls.Portal.PLATFORM_API_STATS, false);
             }
         }
 

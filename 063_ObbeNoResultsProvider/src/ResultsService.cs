@@ -28,6 +28,19 @@ namespace PoweredBy.ResultsProvider
         }
 
         /// <summary>
+        /// The service contract's form: no search text, all parallel types and item states.
+        /// </summary>
+        public ItemResultWrapper GetExportResults(string applicationName, string userId, Paging paging = null, string customerFolderPath = null)
+        {
+            return GetExportResults(applicationName, userId, null, paging, customerFolderPath);
+        }
+
+        public ItemResultWrapper GetImportResults(string applicationName, string userId, Paging paging = null, string customerFolderPath = null)
+        {
+            return GetImportResults(applicationName, userId, null, paging, customerFolderPath);
+        }
+
+        /// <summary>
         /// The table name is spliced straight into the SQL as "PW#" plus the name, so it must be
         /// one of the fixed names passed by the two public methods above.
         /// </summary>

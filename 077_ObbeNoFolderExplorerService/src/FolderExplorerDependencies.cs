@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
 namespace PoweredBy.FolderExplorerService
 {

@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 namespace PoweredBy.FolderExplorerService
 {
     using PoweredBy.DataAccess.Repositories;

@@ -311,6 +311,16 @@ namespace Independentsoft.Exchange
         private bool isRecurring;
         public int ActualWork { get; set; }
         public int TotalWork { get; set; }
+        public string Comment { get; set; }
+        public bool IsTeamTask { get; set; }
+        /// <summary>Outlook task priority: 0 low, 1 normal, 2 high.</summary>
+        public int Priority { get; set; } = 1;
+        public DateTime ReminderTime { get; set; }
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsPrivate { get => Sensitivity == Sensitivity.Private; set { if (value) Sensitivity = Sensitivity.Private; else if (Sensitivity == Sensitivity.Private) Sensitivity = Sensitivity.Normal; } }
+        /// <summary>PidLidCommonStart/PidLidCommonEnd (Outlook keeps them equal to start/due).</summary>
+        public DateTime CommonStartDate { get; set; }
+        public DateTime CommonEndDate { get; set; }
     }
 
     public class Note : Item

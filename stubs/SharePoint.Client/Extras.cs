@@ -280,10 +280,33 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
         public int PollingInterval => 1000;
     }
 
+    public class SiteProperties : ClientObject
+    {
+        internal SiteProperties(ClientRuntimeContext context, string url, string host) : base(context, url) { this.host = host; }
+        private readonly string host;
+        public new string Url => "https://" + host + (base.Url == "/" ? "" : base.Url);
+        public string Title => SpStore.Read<WebInfo>(Path.Combine(SpStore.Dir(host, base.Url), SpStore.WebFile))?.Title;
+        public string Template => "STS#0";
+    }
+
+    public class SPOSitePropertiesEnumerable : ClientObjectCollection<SiteProperties>
+    {
+        internal SPOSitePropertiesEnumerable(ClientRuntimeContext context, Func<IEnumerable<SiteProperties>> source) : base(context, "/", source) { }
+        /// <summary>Null: every site comes in one page.</summary>
+        public string NextStartIndexFromSharePoint => null;
+    }
+
     /// <summary>The tenant admin API: sites are created in the store at once.</summary>
     public class Tenant : ClientObject
     {
         public Tenant(ClientRuntimeContext context) : base(context, "/") { }
+
+        /// <summary>The tenant's site collections: the sites of the admin host's tenant.</summary>
+        public SPOSitePropertiesEnumerable GetSitePropertiesFromSharePoint(string startIndex, bool includeDetail)
+        {
+            var host = Host.Replace("-admin.", ".");
+            return new SPOSitePropertiesEnumerable(Context, () => SpStore.SiteCollections(host).Select(u => new SiteProperties(Context, u, host)));
+        }
 
         public SpoOperation CreateSite(SiteCreationProperties properties)
         {

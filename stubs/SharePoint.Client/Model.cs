@@ -19,7 +19,15 @@ namespace Microsoft.SharePoint.Client
     public enum FieldType { Invalid = 0, Integer = 1, Text = 2, Note = 3, DateTime = 4, Counter = 5, Choice = 6, Lookup = 7, Boolean = 8, Number = 9, Currency = 10, URL = 11, Computed = 12, Threading = 13, Guid = 14, MultiChoice = 15, GridChoice = 16, Calculated = 17, File = 18, Attachments = 19, User = 20, Recurrence = 21, CrossProjectLink = 22, ModStat = 23, Error = 24, ContentTypeId = 25, PageSeparator = 26, ThreadIndex = 27, WorkflowStatus = 28, AllDayEvent = 29, WorkflowEventType = 30, Geolocation = 31, OutcomeChoice = 32 }
     public enum AddFieldOptions { DefaultValue = 0, AddToDefaultContentType = 1, AddFieldInternalNameHint = 8 }
 
-    public class Web : ClientObject
+    /// <summary>An object with its own permissions (role assignments).</summary>
+    public abstract class SecurableObject : ClientObject
+    {
+        protected SecurableObject(ClientRuntimeContext context, string url) : base(context, url) { }
+        public abstract RoleAssignmentCollection RoleAssignments { get; }
+        public abstract bool HasUniqueRoleAssignments { get; }
+    }
+
+    public class Web : SecurableObject
     {
         internal Web(ClientRuntimeContext context, string url) : base(context, url) { }
         private WebInfo Info => SpStore.Read<WebInfo>(Path.Combine(FullPath, SpStore.WebFile)) ?? new WebInfo();
@@ -46,7 +54,8 @@ namespace Microsoft.SharePoint.Client
         public GroupCollection SiteGroups => new GroupCollection(Context, base.Url);
         public List SiteUserInfoList => Lists.GetByTitle("User Information List");
         public RoleDefinitionCollection RoleDefinitions => new RoleDefinitionCollection(Context, base.Url);
-        public RoleAssignmentCollection RoleAssignments => new Folder(Context, base.Url).ListItemAllFields.RoleAssignments;
+        public override RoleAssignmentCollection RoleAssignments => new Folder(Context, base.Url).ListItemAllFields.RoleAssignments;
+        public override bool HasUniqueRoleAssignments => new Folder(Context, base.Url).ListItemAllFields.HasUniqueRoleAssignments;
         /// <summary>The fields of the web's lists, each once.</summary>
         public FieldCollection AvailableFields => new FieldCollection(Context, base.Url, () => Lists.SelectMany(l => l.Fields).GroupBy(f => f.InternalName).Select(g => g.First()));
 
@@ -177,6 +186,9 @@ namespace Microsoft.SharePoint.Client
         public Guid Id => RootWeb.Id;
         public Web RootWeb => new Web(Context, Url);
         public string ServerRelativeUrl => Url;
+        /// <summary>The list view threshold: the site record's MaxItemsPerThrottledOperation, else
+        /// SharePoint Online's 5000.</summary>
+        public uint MaxItemsPerThrottledOperation => (SpStore.Read<WebInfo>(Path.Combine(FullPath, SpStore.WebFile)) ?? new WebInfo()).MaxItemsPerThrottledOperation;
 
         private ClientResult<T> Record<T>(Func<MigrationData, T> change)
         {
@@ -268,7 +280,7 @@ namespace Microsoft.SharePoint.Client
 
     public enum ListTemplateType { GenericList = 100, DocumentLibrary = 101 }
 
-    public class List : ClientObject
+    public class List : SecurableObject
     {
         internal string missingTitle;
         internal List(ClientRuntimeContext context, string url) : base(context, url) { }
@@ -291,8 +303,8 @@ namespace Microsoft.SharePoint.Client
         public FieldCollection Fields => new FieldCollection(Context, Url);
         public string DefaultViewUrl => Url + "/Forms/AllItems.aspx";
         public bool EnableVersioning { get; set; } = true;
-        public bool HasUniqueRoleAssignments => RootFolder.ListItemAllFields.HasUniqueRoleAssignments;
-        public RoleAssignmentCollection RoleAssignments => RootFolder.ListItemAllFields.RoleAssignments;
+        public override bool HasUniqueRoleAssignments => RootFolder.ListItemAllFields.HasUniqueRoleAssignments;
+        public override RoleAssignmentCollection RoleAssignments => RootFolder.ListItemAllFields.RoleAssignments;
         public Web ParentWeb => new Web(Context, SpStore.WebUrlOf(Host, SpStore.Parent(Url)));
 
         public ListItem GetItemById(int id)
@@ -400,7 +412,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public class ListItem : ClientObject
+    public class ListItem : SecurableObject
     {
         internal ListItem(ClientRuntimeContext context, string url) : base(context, url) { }
         internal ItemMeta Meta => SpStore.Meta(Host, Url);
@@ -418,8 +430,8 @@ namespace Microsoft.SharePoint.Client
         public Folder Folder => new Folder(Context, Url);
         public List ParentList => new List(Context, SpStore.ListUrlOf(Host, Url));
         public string DisplayName => SpStore.Name(Url);
-        public bool HasUniqueRoleAssignments => Meta.HasUniqueRoleAssignments;
-        public RoleAssignmentCollection RoleAssignments => new RoleAssignmentCollection(this);
+        public override bool HasUniqueRoleAssignments => Meta.HasUniqueRoleAssignments;
+        public override RoleAssignmentCollection RoleAssignments => new RoleAssignmentCollection(this);
         public ContentType ContentType => new ContentType(Context, Url, FileSystemObjectType == FileSystemObjectType.Folder ? "Folder" : "Document");
 
         public void Update()

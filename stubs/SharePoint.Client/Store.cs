@@ -16,6 +16,7 @@ namespace Microsoft.SharePoint.Client
     {
         public Guid Id { get; set; } = Guid.NewGuid();
         public string Title { get; set; }
+        public uint MaxItemsPerThrottledOperation { get; set; } = 5000;
     }
 
     internal class ListInfo
@@ -192,6 +193,22 @@ namespace Microsoft.SharePoint.Client
             if (!Directory.Exists(dir)) return Enumerable.Empty<string>();
             var names = folders ? Directory.GetDirectories(dir).Select(Path.GetFileName) : Directory.GetFiles(dir).Select(Path.GetFileName);
             return names.Where(n => !IsStoreName(n)).OrderBy(n => n, StringComparer.Ordinal).Select(n => Combine(url, n));
+        }
+
+        /// <summary>The server-relative urls of the site collections of a host: every web whose
+        /// parent directories hold no web record.</summary>
+        public static IEnumerable<string> SiteCollections(string host)
+        {
+            var root = Path.Combine(Root, host.ToLowerInvariant());
+            if (!Directory.Exists(root)) yield break;
+            var pending = new Stack<string>();
+            pending.Push("/");
+            while (pending.Count > 0)
+            {
+                var url = pending.Pop();
+                if (System.IO.File.Exists(Path.Combine(Dir(host, url), WebFile))) { yield return url; continue; }
+                foreach (var child in Children(host, url, true)) pending.Push(child);
+            }
         }
 
         public static SiteUsersData Users(string host, string webUrl)

@@ -27,6 +27,10 @@ namespace mireza.Migration.SharePoint.Common.Authentication
     /// </summary>
     public class ExtendedAuthenticationManager : AuthenticationManager
     {
+        // (added: the constant was missing from the sources) The token client is based on the login host;
+        // each request carries the "/{tenant}/oauth2/v2.0/token" path itself.
+        private const string OAuth2TokenEndpoint = "";
+
         /// <summary>
         ///     Constructor
         /// </summary>

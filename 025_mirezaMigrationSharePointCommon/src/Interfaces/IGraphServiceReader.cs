@@ -31,7 +31,7 @@ namespace mireza.Migration.SharePoint.Common.Interfaces
         /// <summary>
         /// Fills the user cache behind AllUsers; progress takes a count and a flag.
         /// </summary>
-        void InitialiseUsersCache(string user, Action<int, bool> progress);
+        void InitialiseUsersCache(string user, Action<int, bool> progress = null);
 
         string GetO365GroupSharePointUrl(Guid groupId);
 
@@ -162,7 +162,7 @@ namespace mireza.Migration.SharePoint.Common.Interfaces
         // get share point drives
         List<Drive> GetSiteSharePointDrives(string siteId, string selectFields = null);
 
-        List<User> GetUserQuery(string userEmail, string selectProperties);
+        List<User> GetUserQuery(string userEmail, string selectProperties = "mail");
         User GetUserDelegated();
 
         PlannerTask GetTeamPlanTaskById(string taskId);

@@ -155,7 +155,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
                 // migration.
                 if (!userExists)
                 {
-                    statistics.UpdateStatus("Exclude user - not created", MigrationState.Error);
+                    statistics.UpdateStatus("Exclude user - not created", MigrationState.Failed);
                     item.PreMigrationStepFail = true;
                     return;
                 }
@@ -170,7 +170,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
 
         private void SyncService(IItemStatistics statistics, UserConfiguration item)
         {
-            statistics.UpdateStatus("Cannot check user exists - no service account", MigrationState.Error);
+            statistics.UpdateStatus("Cannot check user exists - no service account", MigrationState.Failed);
             item.PreMigrationStepFail = true;
         }
 
@@ -201,7 +201,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
                     this.service.CheckCommonUserCheckStates(statistics, userEmail, importState);
                     break;
                 case UserCheckState.Exception:
-                    statistics.UpdateStatus("Unable to verify target domain user", MigrationState.Error);
+                    statistics.UpdateStatus("Unable to verify target domain user", MigrationState.Failed);
                     // Throwing sends control to HandleItemStateException, which excludes the user.
                     throw new Exception("Unable to verify target domain user");
             }
@@ -249,7 +249,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
                         (createdUser ? "Created User" : "User Exists") +
                         ", Services not enabled: " + string.Join(";", serviceErrors) +
                         ", exceptions: " + string.Join(";", serviceExceptions),
-                        MigrationState.Error);
+                        MigrationState.Failed);
 
                     return;
                 }
@@ -258,7 +258,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
                     string.Format(
                         "User state checked - {0} user subscribed to services, configuration valid",
                         (createdUser ? "Created" : "Existing")),
-                    MigrationState.Completed);
+                    MigrationState.Success);
             }
         }
 
@@ -278,7 +278,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
 
             _logger.Trace(ex, "Exclude user - fail importing user");
 
-            statistics.UpdateStatus("User state checked - Error: " + errorMessage, MigrationState.Error);
+            statistics.UpdateStatus("User state checked - Error: " + errorMessage, MigrationState.Failed);
         }
 
         #endregion
@@ -329,7 +329,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
 
                 if (!resourceExists)
                 {
-                    statistics.UpdateStatus("Exclude Room - not created", MigrationState.Error);
+                    statistics.UpdateStatus("Exclude Room - not created", MigrationState.Failed);
                     item.PreMigrationStepFail = true;
                     return;
                 }
@@ -341,7 +341,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
                         string.Format(
                             "User state checked - {0} user subscribed to services, configuration valid",
                             (createdResource ? "Created" : "Existing")),
-                            MigrationState.Completed);
+                            MigrationState.Success);
                 }
                 else
                 {
@@ -356,7 +356,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
 
         private void SyncServiceForRoom(IItemStatistics statistics, UserConfiguration item)
         {
-            statistics.UpdateStatus("Cannot Check Resource exists - no service account", MigrationState.Error);
+            statistics.UpdateStatus("Cannot Check Resource exists - no service account", MigrationState.Failed);
             item.PreMigrationStepFail = true;
         }
 
@@ -394,7 +394,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
             // Exclude room from migration (fatal error)
             item.PreMigrationStepFail = true;
 
-            statistics.UpdateStatus("User state checked - Error: " + errorMessage, MigrationState.Error);
+            statistics.UpdateStatus("User state checked - Error: " + errorMessage, MigrationState.Failed);
         }
 
         #endregion
@@ -408,7 +408,7 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
             {
                 IItemStatistics statistics = this.statisticsManager.GetItemStatistics(this.configuration.Configuration, item.ImportName);
 
-                statistics.UpdateStatus("Unknown state " + item.ObjectType.ToString(), MigrationState.Completed);
+                statistics.UpdateStatus("Unknown state " + item.ObjectType.ToString(), MigrationState.Success);
             }
         }
 

@@ -2,6 +2,7 @@ using Autofac;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;
+using RegistryHelper = mireza.Migration.Core.Windows.RegistryHelper;
 using mireza.Migration.MigrationProcess.Interfaces;
 using mireza.Migration.MigrationProcess.Service;
 using MelveVia.Grpc.Clients.Interfaces;
@@ -247,7 +248,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                 // the database and the callbacks.
                 List<string> userIds = this.GetUserConfigurations().ToList().FindAll(u => u.ProcessUser).Select(u => u.ImportName).ToList();
 
-                this.SetUserStatus(userIds, Constants.MigrationProcess_ProcessingStateStarted, MigrationState.Queued);
+                this.SetUserStatus(userIds, Constants.MigrationProcess_ProcessingStateStarted, MigrationState.Waiting);
 
                 // Start is asynchronous; Process returns before it finishes, and errors from this
                 // continuation are not caught by the surrounding catch.

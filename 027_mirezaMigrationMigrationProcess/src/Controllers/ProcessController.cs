@@ -15,6 +15,7 @@ using mireza.Common;
 using mireza.Common.Configs;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;
+using RegistryHelper = mireza.Migration.Core.Windows.RegistryHelper;
 using mireza.Migration.Google;
 using mireza.Migration.PowerShell;
 using mireza.Migration.MigrationProcess.CheckItemState;
@@ -421,7 +422,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                     {
                         if (restart && stats != null)
                         {
-                            stats.UpdateStatus("User import retry started", MigrationState.Processing);
+                            stats.UpdateStatus("User import retry started", MigrationState.InProgress);
                             if (!string.IsNullOrEmpty(slaveId))
                             {
                                 stats.SlaveId = slaveId;
@@ -480,11 +481,8 @@ namespace mireza.Migration.MigrationProcess.Controllers
                         case MigrationState.Failed:
                             migrationResult = ResultStatus.Error;
                             break;
-                        case MigrationState.SuccessWithWarnings:
+                        case MigrationState.Warning:
                             migrationResult = ResultStatus.WarningFileRelatedErrors;
-                            break;
-                        case MigrationState.SuccessOffline:
-                            migrationResult = ResultStatus.SuccessOfflineImport;
                             break;
                         case MigrationState.Stopped:
                             migrationResult = ResultStatus.Stopped;
@@ -500,8 +498,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
         {
             return state == MigrationState.Failed
                    || state == MigrationState.Stopped
-                   || state == MigrationState.SuccessWithWarnings
-                   || state == MigrationState.SuccessOffline;
+                   || state == MigrationState.Warning;
         }
 
         private void AddItemToDictionaryAndRun(UserConfiguration configuration, Process process, ProcessPriorityClass priority)
@@ -780,7 +777,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
             {
                 // Any load failure yields Unknown, which is not a finished state, so the caller
                 // treats the user as having exited unexpectedly.
-                return MigrationState.Unknown;
+                return MigrationState.None;
             }
         }
 

@@ -11,6 +11,7 @@ using mireza.Common.DI;
 using mireza.Migration.Core;
 using mireza.Migration.Core.LicenseV2;
 using mireza.Migration.Core.Windows;
+using RegistryHelper = mireza.Migration.Core.Windows.RegistryHelper;
 using mireza.Migration.Google;
 using mireza.Migration.MigrationProcess.CheckItemState;
 using mireza.Migration.MigrationProcess.Interfaces;
@@ -429,7 +430,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
             // and the monitor thread is never created.
             if (!Controller.Stop && usersToProcess.Length > 0)
             {
-                UpdateAllUserStatus(usersToProcess, "Starting User Process", MigrationState.Starting);
+                UpdateAllUserStatus(usersToProcess, "Starting User Process", MigrationState.InProgress);
 
                 if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                     _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspaceFile)
@@ -444,7 +445,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                     // controller instances in the process.
                     if (!_exchangeWsInitScriptResult)
                     {
-                        UpdateAllUserStatus("Failed running pre migration" + result, MigrationState.StartFailed);
+                        UpdateAllUserStatus("Failed running pre migration" + result, MigrationState.Failed);
                         _isAlive = false;
                         _cachedState = MigrationProcessState.Cancelled;
                         return;
@@ -544,7 +545,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                     }
                     else
                     {
-                        userStats?.UpdateStatus("No Pre-Migration actions for this object", MigrationState.Idle);
+                        userStats?.UpdateStatus("No Pre-Migration actions for this object", MigrationState.Waiting);
                     }
                 }
 
@@ -569,7 +570,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                         {
                             if (isRestarted && userStats != null)
                             {
-                                userStats.UpdateStatus("Restarting Migration", MigrationState.Idle);
+                                userStats.UpdateStatus("Restarting Migration", MigrationState.Waiting);
                             }
 
                             // document dbs
@@ -609,7 +610,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
             catch (Exception ex)
             {
                 Logger.Warn(ex, "Failed starting user {0}: {1}", user.ImportName, ex.Message);
-                userStats?.UpdateStatus(string.Format("Failed Start:{0}", ex.Message), MigrationState.StartFailed);
+                userStats?.UpdateStatus(string.Format("Failed Start:{0}", ex.Message), MigrationState.Failed);
             }
 
             // This runs on every path, including failure, so the callback always hears about the

@@ -2,6 +2,7 @@ using mireza.Common;
 using mireza.Common.Database;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;
+using RegistryHelper = mireza.Migration.Core.Windows.RegistryHelper;
 using MelveVia.Grpc.Common.Utilities;
 using System;
 using System.Collections.Generic;
@@ -256,7 +257,7 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
             {
                 results = _dataAccess.GetObjects<UserStatistics>(
                     new List<DbConstraint>(){
-                        new DbConstraint(){ Name="Status", Value=MigrationState.Finished.ToString("d"), Operator="<>" }
+                        new DbConstraint(){ Name="Status", Value=MigrationState.Success.ToString("d"), Operator="<>" }
                     }, null, false, -1) as List<UserStatistics>;
             }
             else

@@ -279,7 +279,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
                 {
                     // The script's error text becomes the user's status, and the failure flag is
                     // passed on through the item.
-                    userStatistics?.UpdateStatus(result.ErrorMessage, MigrationState.Error);
+                    userStatistics?.UpdateStatus(result.ErrorMessage, MigrationState.Failed);
                     {
                         item.PreMigrationStepFail = true;
                     }
@@ -300,7 +300,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
                     });
                 if (!result.Success)
                 {
-                    userStatistics?.UpdateStatus(result.ErrorMessage, MigrationState.Error);
+                    userStatistics?.UpdateStatus(result.ErrorMessage, MigrationState.Failed);
                     item.PreMigrationStepFail = true;
                 }
             }
@@ -490,7 +490,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
                 {
                     statistics.UpdateStatus(
                         string.Format(AppDomainConstants.PsStepExecutedSuccessfully, parameters.Step),
-                        MigrationState.Complete);
+                        MigrationState.Success);
                 }
 
                 return new PowershellExecuteResult(true, null, results);
@@ -505,7 +505,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
                 {
                     statistics?.UpdateStatus(
                         string.Format(AppDomainConstants.PsStep, parameters.Step, e.Message),
-                        MigrationState.Error);
+                        MigrationState.Failed);
                     Logger.Error(e, string.Format(errorMessage, userName, parameters.Step, e.Message));
                 }
                 else

@@ -1,5 +1,4 @@
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
-using mireza.Migration.SharePoint.Common.Csom.Interfaces;
 using mireza.Migration.SharePoint.MigrationApi.AzureServiceWrapper;
 using mireza.Migration.SharePoint.MigrationApi.Interfaces;
 using mireza.Migration.SharePoint.MigrationApi.Models;

@@ -3,7 +3,6 @@ using System.Linq;
 using mireza.Common.Utils;
 using mireza.Grpc.Common.Utils;
 using mireza.Migration.Core;
-using mireza.Migration.SharePoint.MigrationApi.Grpc;
 using Microsoft.Azure.Storage;
 using NLog;
 

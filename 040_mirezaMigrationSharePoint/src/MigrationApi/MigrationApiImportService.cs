@@ -12,7 +12,6 @@ using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.InternalObjects;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
-using mireza.Migration.Exceptions;
 using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.Common.Interfaces;
 using mireza.Migration.SharePoint.DeploymentManifest;

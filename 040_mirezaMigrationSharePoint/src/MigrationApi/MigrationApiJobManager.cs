@@ -15,6 +15,7 @@ using mireza.Migration.SharePoint.MigrationApi.Interfaces;
 using mireza.Migration.SharePoint.MigrationApi.Models;
 using Microsoft.Azure.Storage.Queue;
 using NLog;
+using TaskStatus = System.Threading.Tasks.TaskStatus;
 
 namespace mireza.Migration.SharePoint.MigrationApi
 {

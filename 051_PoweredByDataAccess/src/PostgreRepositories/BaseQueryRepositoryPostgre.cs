@@ -329,7 +329,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
             return $"Execute query: {functionName}.";
         }
 
-        protected IEnumerable<T> GetList<T>(string functionName, object parameters) where T : class
+        protected IEnumerable<T> GetList<T>(string functionName, object parameters = null) where T : class
         {
             return this._retryExecuter.Execute(
                 () =>
@@ -351,7 +351,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         /// Zero rows or a missing named database give default(T). More than one row throws from
         /// SingleOrDefault.
         /// </summary>
-        protected T ExecuteQuerySingle<T>(string query, object parameters, string database = null)
+        protected T ExecuteQuerySingle<T>(string query, object parameters = null, string database = null)
         {
             return this._retryExecuter.Execute(
                 () =>
@@ -388,7 +388,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         /// <param name="query">The query.</param>
         /// <param name="parameters">The parameters.</param>
         /// <param name="database">The database name where the query will be run. If null the query will be executed to default database</param>
-        protected List<T> ExecuteQuery<T>(string query, object parameters, string database = null)
+        protected List<T> ExecuteQuery<T>(string query, object parameters = null, string database = null)
         {
             return this._retryExecuter.Execute(
                 () =>
@@ -477,7 +477,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         /// Calls a procedure that opens two refcursors: rows first, then a single total. Both are
         /// read inside one transaction because PostgreSQL closes unnamed cursors at commit.
         /// </summary>
-        protected (List<I>, T) GetPagedResult<I, T>(
+        protected (List<I> Data, T TotalCount) GetPagedResult<I, T>(
             string storedProcedureName,
             object parameters)
         {

@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;

@@ -8,7 +8,6 @@ using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Models.Postgre;
 using PoweredBy.DataAccess.PostgreRepositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.DataAccess.Repositories.PostgreSqlTypeHandlers;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -622,7 +621,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
                     // SingleOrDefault gives 0 when the count cursor is empty.
                     result.TotalCount = connection.Query<int>(BaseQueryRepositoryPostgre.FetchQuery(recordRefcursor2)).SingleOrDefault();
                 }
-            }, "Get paged migration items", useTransaction: false);
+            }, "Get paged migration items"); // the lambda opens its own transaction for the ref cursors
 
             return result;
         }
@@ -833,14 +832,19 @@ WHERE ""Id"" = @Id AND ""Password"" = @CurrentPassword", new
             if (payload == null)
                 return false;
 
-            // The buffer is sized to the Base64 text length, which is always at least the decoded
-            // length, so a too-small buffer never makes TryFromBase64String fail. For example, 24
-            // Base64 characters decode to at most 18 bytes.
-            var buffer = new byte[payload.Length];
             // Only a whole number of 16-byte blocks counts as ciphertext. For example, "v3:" plus
             // 24 Base64 characters that decode to 16 bytes passes, while a value that decodes to
             // 12 bytes is treated as plaintext and gets encrypted again on the next save.
-            return Convert.TryFromBase64String(payload, buffer, out var bytesWritten) && bytesWritten >= 16 && bytesWritten % 16 == 0;
+            // (net48 has no TryFromBase64String: malformed Base64 throws FormatException.)
+            try
+            {
+                var bytesWritten = Convert.FromBase64String(payload).Length;
+                return bytesWritten >= 16 && bytesWritten % 16 == 0;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
         }
 
         private static MigrationItemPostgre ToPostgreWithEncryptedPassword(MigrationItem item)

@@ -47,7 +47,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         public IList<ScanReportUploadEntry> GetExpired()
         {
             // Which entries count as expired is decided inside the stored function, not here.
-            return ExecuteListFunctionInternal<ScanReportUploadEntry>(GET_EXPIRED_SCAN_REPORT_UPLOADS_FUNCTION);
+            return ExecuteListFunctionInternal<ScanReportUploadEntry>(GET_EXPIRED_SCAN_REPORT_UPLOADS_FUNCTION, parameters: null);
         }
 
         public void Insert(ScanReportUploadEntry entry)

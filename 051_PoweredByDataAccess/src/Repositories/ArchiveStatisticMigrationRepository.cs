@@ -19,7 +19,7 @@ using ILogger = NLog.ILogger;
 
 namespace PoweredBy.DataAccess.Repositories
 {
-	public class ArchiveStatisticMigrationRepository : BaseQueryRepository, IArchiveStatisticMigrationRepository
+	public partial class ArchiveStatisticMigrationRepository : BaseQueryRepository, IArchiveStatisticMigrationRepository
 	{
 		private const string INSERT_ARCHIVE_SP = "InsertArchive";
 		private const string GET_BY_PROJECT_ID_SP = "GetArchivesByProjectId";

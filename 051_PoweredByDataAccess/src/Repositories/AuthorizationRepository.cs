@@ -13,7 +13,7 @@ namespace PoweredBy.DataAccess.Repositories
 	/// Answers access questions for the current user and caches each answer for an hour, keeping a
 	/// per-user index of cache keys so ClearCache can drop them together.
 	/// </summary>
-	public class AuthorizationRepository : BaseQueryRepository, IAuthorizationRepository
+	public partial class AuthorizationRepository : BaseQueryRepository, IAuthorizationRepository
 	{
 		private enum CacheType
 		{
@@ -22,7 +22,8 @@ namespace PoweredBy.DataAccess.Repositories
 			IsUserCanAccessToCustomerData,
 			IsUserCanAccessToArchiveData,
 			IsUserCanAccessToAuditDetails,
-			IsUserBelongCustomer
+			IsUserBelongCustomer,
+			IsUserCanAccessToPlatformConnectionData
 		}
 
 		/// <summary>

@@ -166,7 +166,7 @@ namespace PoweredBy.DataAccess.Repositories
 			return $"Execute query: {query}.";
 		}
 
-		protected IEnumerable<T> GetList<T>(string sp, object parameters) where T : class
+		protected IEnumerable<T> GetList<T>(string sp, object parameters = null) where T : class
 		{
 			string logInfo = QueryLogInfo(sp);
 			return _retryExecuter.Execute(delegate

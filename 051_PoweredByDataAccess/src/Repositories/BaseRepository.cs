@@ -58,7 +58,7 @@ namespace PoweredBy.DataAccess.Repositories
 		/// <summary>
 		/// Failures are retried and then swallowed; the caller gets no error.
 		/// </summary>
-		protected void Execute(string sp, object parameters)
+		protected void Execute(string sp, object parameters = null)
 		{
 			string logInfo = QueryLogInfo(sp);
 			_retryExecuter.Execute(delegate

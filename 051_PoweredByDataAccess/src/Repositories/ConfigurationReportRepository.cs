@@ -9,7 +9,7 @@ namespace PoweredBy.DataAccess.Repositories
     /// Saves, reads and deletes configuration reports through stored procedures, kept separately
     /// per migration item and for the whole configuration, each with a failure-items variant.
     /// </summary>
-    public class ConfigurationReportRepository : BaseRepository<ConfigurationReportEntry>,
+    public partial class ConfigurationReportRepository : BaseRepository<ConfigurationReportEntry>,
         IConfigurationReportRepository
     {
         /// <summary>

@@ -18,7 +18,7 @@ namespace PoweredBy.DataAccess.Repositories
     /// Repository for configuration rows; every call goes through a stored procedure except Exists,
     /// which runs inline SQL against the Configurations table.
     /// </summary>
-    public class ConfigurationRepository : Repository<ConfigurationEntry, Guid>, IConfigurationRepository
+    public partial class ConfigurationRepository : Repository<ConfigurationEntry, Guid>, IConfigurationRepository
     {
         private const string GET_LICENSE_KEY_SP = "GetConfigurationLicenseKey";
         private const string UPDATE_PROJECT_CONFIGURATION_SP = "UpdateConfigurationData";

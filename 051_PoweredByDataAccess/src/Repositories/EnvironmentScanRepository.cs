@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using PoweredBy.Common.Interfaces;
@@ -33,7 +34,7 @@ namespace PoweredBy.DataAccess.Repositories
         public void StartScan(Guid configurationId, EnvironmentScanReportType scanReportType, string options, string progressState)
         {
             this.ExecuteQuery(START_SCAN_ENVIRONMENT_SP,
-                              param: new
+                              parameters: new
                               {
                                   ConfigurationId   = configurationId,
                                   ScanType          = scanReportType,
@@ -52,7 +53,7 @@ namespace PoweredBy.DataAccess.Repositories
         public void UpdateScanReport(Guid configurationId, EnvironmentScanReportType scanReportType, EnvironmentScannerStatus status, string fileReport, string mailReport, string progressState)
         {
             this.ExecuteQuery(UPDATE_SCAN_ENVIRONMENT_REPORT_SP,
-                              param: new
+                              parameters: new
                               {
                                   ConfigurationId   = configurationId,
                                   ScanType          = scanReportType,
@@ -72,7 +73,7 @@ namespace PoweredBy.DataAccess.Repositories
         public EnvironmentScanEntry GetScanReport(Guid configurationId, EnvironmentScanReportType scanReportType)
         {
             return this.ExecuteSingleQueryInternal<EnvironmentScanEntry>(GET_SCAN_ENVIRONMENT_REPORT_SP,
-                                                                         param: new
+                                                                         parameters: new
                                                                          {
                                                                              ConfigurationId   = configurationId,
                                                                              ScanType          = scanReportType
@@ -87,7 +88,7 @@ namespace PoweredBy.DataAccess.Repositories
         public void UpdateImportItemsState(Guid configurationId, DateTime completedOn, int itemsCount)
         {
             this.ExecuteQuery(UPDATE_SCAN_ENVIRONMENT_IMPORT_ITEMS_STATE_SP,
-                              param: new
+                              parameters: new
                               {
                                   ConfigurationId   = configurationId,
                                   CompletedOn       = completedOn,

@@ -17,7 +17,7 @@ namespace PoweredBy.DataAccess.Repositories
     /// Reads and writes the migration items of a configuration through stored procedures. Most
     /// calls go through the retry executer, and writes pass the acting user as audit data.
     /// </summary>
-    public class MigrationItemRepository : AuditingRepository<MigrationItem, int>, IMigrationItemRepository
+    public partial class MigrationItemRepository : AuditingRepository<MigrationItem, int>, IMigrationItemRepository
     {
         private const string CHANGE_MIGRATION_FLAG_SP = "MigrationItem_ChangeMigrateFlag";
         private const string CHANGE_SEND_EMAIL_ON_COMPLETE_SP = "MigrationItem_ChangeMigrateFlag";

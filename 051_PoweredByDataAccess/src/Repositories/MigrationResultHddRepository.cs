@@ -33,7 +33,7 @@ namespace PoweredBy.DataAccess.Repositories
 		/// </summary>
 		public int Insert(int archiveId, DateTime dateTime, Stream results)
 		{
-			var archivmeltaLia = this._locationManager.GetArchivesFolder(archiveId, createIfNotExists: true);
+			var archivmeltaLia = this._locationManager.GetArchivesFolder(archiveId, createDir: true);
 			var filename = $"{dateTime.ToString(DatePattern)}.zip";
 			var filePath = Path.Combine(archivmeltaLia, filename);
 
@@ -58,7 +58,7 @@ namespace PoweredBy.DataAccess.Repositories
 
 		public MigrationResultEntry Get(int archiveId)
 		{
-			var archivmeltaLia = this._locationManager.GetArchivesFolder(archiveId, createIfNotExists: false);
+			var archivmeltaLia = this._locationManager.GetArchivesFolder(archiveId, createDir: false);
 
 			string path;
 			string filename;
@@ -85,7 +85,7 @@ namespace PoweredBy.DataAccess.Repositories
 
 		public void Delete(int archiveId)
 		{
-			var archivmeltaLia = _locationManager.GetArchivesFolder(archiveId, createIfNotExists: false);
+			var archivmeltaLia = _locationManager.GetArchivesFolder(archiveId, createDir: false);
 			var archiveDirectory = new DirectoryInfo(archivmeltaLia);
 
 			if (archiveDirectory.Exists)

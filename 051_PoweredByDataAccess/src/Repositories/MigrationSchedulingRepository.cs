@@ -24,7 +24,7 @@ namespace PoweredBy.DataAccess.Repositories
         /// </summary>
         public MigrationSchedulingEntry Get(Guid configurationId)
         {
-            return Get(configurationId: configurationId).FirstOrDefault();
+            return Get(configurationId: (Guid?)configurationId).FirstOrDefault();
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace PoweredBy.DataAccess.Repositories
 {
-    public class NotificationRepository : BaseRepository<NotificationEntry>, INotificationRepository
+    public partial class NotificationRepository : BaseRepository<NotificationEntry>, INotificationRepository
     {
         /// <summary>
         /// The value is a format specifier for a 64-bit integer; nothing in this class reads it.

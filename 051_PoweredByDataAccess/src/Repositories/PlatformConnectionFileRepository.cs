@@ -13,7 +13,7 @@ namespace PoweredBy.DataAccess.Repositories
     /// Data is stored encrypted and decrypted on read; the key is the instance id joined with
     /// ConnectionId and Name.
     /// </summary>
-    public class PlatformConnectionFileRepository : Repository<PlatformConnectionFile, int>, IPlatformConnectionFileRepository
+    public partial class PlatformConnectionFileRepository : Repository<PlatformConnectionFile, int>, IPlatformConnectionFileRepository
     {
         public PlatformConnectionFileRepository(IConnectionFactory sqlConnectionFactory, IRetryExecuter retryExecuter) : base(sqlConnectionFactory, retryExecuter, "GetPlatformConnectionFiles", "GetPlatformConnectionFiles", "InsertPlatformConnectionFile", "DeletePlatformConnectionFile", "UpdatePlatformConnectionFile") { }
 

@@ -10,7 +10,7 @@ namespace PoweredBy.DataAccess.Repositories
     /// The base get and get-all use the same procedure; the customer methods below add lookups and
     /// deletes by customer.
     /// </summary>
-    public class PlatformConnectionRepository : Repository<PlatformConnectionEntry, int>, IPlatformConnectionRepository
+    public partial class PlatformConnectionRepository : Repository<PlatformConnectionEntry, int>, IPlatformConnectionRepository
     {
         public PlatformConnectionRepository(IConnectionFactory connectionFactory, IRetryExecuter retryExecuter) : base(connectionFactory, retryExecuter, "GetPlatformConnections", "GetPlatformConnections", "InsertPlatformConnection", "DeletePlatformConnection", "UpdatePlatformConnection") { }
 

@@ -12,7 +12,7 @@ namespace PoweredBy.DataAccess.Repositories
     /// The constants mirror the procedure names given to the base constructor; the base methods use
     /// those passed values.
     /// </summary>
-    public class ProjectConnectionRepository : Repository<ProjectConnectionEntry, int>, IProjectConnectionRepository
+    public partial class ProjectConnectionRepository : Repository<ProjectConnectionEntry, int>, IProjectConnectionRepository
     {
         #region SP Name
         private const string SP_GET_PROJECTCONNECTION = "GetProjectConnections";

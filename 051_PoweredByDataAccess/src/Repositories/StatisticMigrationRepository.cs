@@ -14,7 +14,7 @@ using System.Text;
 
 namespace PoweredBy.DataAccess.Repositories
 {
-    public class StatisticMigrationRepository : BaseQueryRepository, IStatisticMigrationRepository
+    public partial class StatisticMigrationRepository : BaseQueryRepository, IStatisticMigrationRepository
     {
         public StatisticMigrationRepository(IConnectionFactory connectionFactory, IRetryExecuter retryExecuter)
             : base(connectionFactory, retryExecuter)

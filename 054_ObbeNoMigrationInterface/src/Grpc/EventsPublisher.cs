@@ -194,6 +194,13 @@ public class EventsPublisher : IEventsPublisher
         await _webServiceClient.PublishLargeFileUploadCompleted(request);
     }
 
+    public async Task PublishEnvScanReportUploadCompleted(EnvScanReportUploadCompletedRequest request)
+    {
+        ThrowIf.Argument.IsNull(request, nameof(request));
+        Logger.Trace("Executing {MethodName}", nameof(PublishEnvScanReportUploadCompleted));
+        await _webServiceClient.PublishEnvScanReportUploadCompleted(request);
+    }
+
     /// <summary>
     /// Runs when the executer reports a deadline error. It only sets the flag, and the actual
     /// rebuild is left to the next BuildPrimaryMigrationServiceClient call. The write happens

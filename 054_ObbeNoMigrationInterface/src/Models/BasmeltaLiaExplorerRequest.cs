@@ -1,4 +1,5 @@
 using mireza.Migration.Core;
+using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common.Requests;
 using System;
 

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using NServiceBus;
 using PoweredBy.Common.Requests;
 

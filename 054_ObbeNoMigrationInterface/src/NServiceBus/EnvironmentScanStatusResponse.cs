@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common.Models;
 using NServiceBus;
 

@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models;
 namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using global::NServiceBus;

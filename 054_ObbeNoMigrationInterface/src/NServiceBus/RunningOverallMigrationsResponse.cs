@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 namespace PoweredBy.MigrationInterface.NServiceBus
 {
     using System.Collections.Generic;

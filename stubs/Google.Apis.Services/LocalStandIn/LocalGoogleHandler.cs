@@ -92,7 +92,7 @@ namespace Google.Apis.LocalStandIn
                 {
                     if (path.StartsWith("upload/session/", StringComparison.Ordinal))
                         return ContinueUpload(path.Substring("upload/session/".Length), headers, body);
-                    if (path.EndsWith("batch", StringComparison.Ordinal) && contentType != null && contentType.StartsWith("multipart/mixed", StringComparison.OrdinalIgnoreCase))
+                    if (method == "POST" && contentType != null && contentType.StartsWith("multipart/mixed", StringComparison.OrdinalIgnoreCase))
                         return Batch(body, contentType);
                     bool upload = path.StartsWith("upload/", StringComparison.Ordinal);
                     if (upload) path = path.Substring("upload/".Length);

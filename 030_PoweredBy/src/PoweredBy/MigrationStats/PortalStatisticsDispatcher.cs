@@ -1,5 +1,5 @@
 using mireza.Common;
-using mireza.Common.Constants;
+using static mireza.Migration.Core.Constants;
 using mireza.Migration.Core;
 using mireza.Migration.Core.MigrationStats;
 using NLog;

@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Models.Enums;
@@ -9,9 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Customizations.Common;
 using mireza.Migration.Core.LicenseV2;
-using mireza.Migration.MigrationProcess.Common.Enums;
 using mireza.Migration.MigrationProcess.Controllers;
 using mireza.Migration.MigrationProcess.Interfaces;
 using Polly;

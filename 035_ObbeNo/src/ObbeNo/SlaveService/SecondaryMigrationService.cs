@@ -16,7 +16,6 @@ using NLog;
 using NLog.Config;
 using PoweredBy.Common.Models;
 using PoweredBy.Common.Utils;
-using PoweredBy.DataAccess.Exceptions;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.ConfigurationManagment;

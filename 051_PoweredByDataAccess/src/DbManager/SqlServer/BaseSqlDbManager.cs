@@ -16,7 +16,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
     /// Shared SQL Server helpers for creating, upgrading, backing up and restoring
     /// per-configuration and per-domain databases.
     /// </summary>
-    public abstract class BaseSqlDbManager
+    public abstract partial class BaseSqlDbManager
     {
         /// <summary>
         /// Set after the first successful backup and never reset here.

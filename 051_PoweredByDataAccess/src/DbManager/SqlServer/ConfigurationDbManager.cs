@@ -12,7 +12,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
     /// <summary>
     /// Keeps and upgrades the per-configuration databases, which are named by configuration Guid.
     /// </summary>
-    public class ConfigurationDbManager : BaseSqlDbManager, IConfigurationDbManager
+    public partial class ConfigurationDbManager : BaseSqlDbManager, IConfigurationDbManager
     {
         private const string MIGRATION_SCRIPT_NAME = "ConfigurationTotalMigrationScript.sql";
         /// <summary>

@@ -12,7 +12,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
     /// <summary>
     /// Keeps and upgrades the per-domain databases, which are named by lower-cased domain.
     /// </summary>
-    public class DomainSqlDbManager : BaseSqlDbManager, IDomainSqlDbManager
+    public partial class DomainSqlDbManager : BaseSqlDbManager, IDomainSqlDbManager
     {
         private const string MIGRATION_SCRIPT_NAME = "DomainTotalMigrationScript.sql";
         private const string CREATE_DATABASE_SCRIPT = "CREATE DATABASE [{0}]; ALTER DATABASE [{0}] SET RECOVERY SIMPLE; ALTER DATABASE [{0}] SET AUTO_CLOSE OFF;";

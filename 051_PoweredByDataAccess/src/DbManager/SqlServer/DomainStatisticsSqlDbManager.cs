@@ -17,7 +17,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
     /// BaseDomainStatisticsRepository. Databases backed up during the current run are recorded so
     /// RevertToPreviousVersion can restore them.
     /// </summary>
-    public class DomainStatisticsSqlDbManager : BaseSqlDbManager, IDomainStatisticsSqlDbManager
+    public partial class DomainStatisticsSqlDbManager : BaseSqlDbManager, IDomainStatisticsSqlDbManager
     {
         private const string MIGRATION_SCRIPT_NAME = "DomainStatisticsTotalMigrationScript.sql";
 
@@ -124,7 +124,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
 
             return domainCreated;
         }
-        public void UpdateDomainStatisticsDatabasesDuringInstallation()
+        public void UpdateDomainStatisticsDatabasesDuringInstallation(bool backUpDatabase)
         {
             _backupDatabases.Clear();
             var domainNames = GetDomainNames(_dbConnectionString);
@@ -140,7 +140,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
                     // 0), gets no database created.
                     databaseExists = totalDuration > 0;
                 }
-                var result = EnsureDbUpToDate(domainName, databaseExists, true);
+                var result = EnsureDbUpToDate(domainName, databaseExists, backUpDatabase);
                 // The whole archived time is stored as a single row ending now, so only its length
                 // carries over and the real dates are lost.
                 if (result && totalDuration > 0)

@@ -1,7 +1,6 @@
 using Dapper;
 using PoweredBy.DataAccess.Models.DomainStatistics;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.DataAccess.Repositories.Migration;
 using mireza.Common;
 using mireza.Migration.Core;
 using System;
@@ -11,7 +10,7 @@ using System.Linq;
 
 namespace PoweredBy.DataAccess.Repositories.DomainStatistics
 {
-    public class DomainStatisticsRepository : BaseDomainStatisticsRepository, IDomainStatisticsRepository
+    public partial class DomainStatisticsRepository : BaseDomainStatisticsRepository, IDomainStatisticsRepository
     {
         private const string GET_USER_DOMAIN_STATISTICS_SP = "GetUserDomainStatistics";
         private const string GET_USERS_DOMAIN_STATISTICS_SP = "GetUsersDomainStatistics";

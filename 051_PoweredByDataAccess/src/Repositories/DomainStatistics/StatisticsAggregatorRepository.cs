@@ -14,7 +14,7 @@ namespace PoweredBy.DataAccess.Repositories.DomainStatistics
     /// Merges migrated-item statistics into the domain database and reads back what is still to be
     /// sent to the portal.
     /// </summary>
-    public class StatisticsAggregatorRepository : BaseDomainStatisticsRepository, IStatisticsAggregatorRepository
+    public partial class StatisticsAggregatorRepository : BaseDomainStatisticsRepository, IStatisticsAggregatorRepository
     {
         private const string MERGE_USER_SP = "MergeUserAggregateStatistics";
         private const string MERGE_TIME_SP = "MergeTimeAggregateStatistics";

@@ -1,3 +1,4 @@
+using PoweredBy.Common.Models.EnvironmentScan;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core.EnvironmentScan;
 using PoweredBy.DataAccess.Models;

@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using NLog;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;

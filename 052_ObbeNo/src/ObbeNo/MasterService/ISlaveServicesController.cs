@@ -25,7 +25,7 @@ namespace PoweredBy.MasterService
         /// </summary>
         bool IsItemInProgress(string slaveId, string migrationId, string itemId);
 
-        List<SlaveService> GetActiveServices();
+        List<Models.SlaveService> GetActiveServices();
 
         SecondaryServiceStateResult GetSecondaryServiceState(string serviceId);
 

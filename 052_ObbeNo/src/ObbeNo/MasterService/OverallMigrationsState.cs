@@ -1,3 +1,4 @@
+using PoweredBy.MasterService.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -34,7 +34,7 @@ namespace PoweredBy.MasterService
         private readonly IServiceSettingsDefaultsCache _serviceSettingsDefaultsCache;
 
         private readonly Timer _heartbeatTimer;
-        private readonly ConcurrentDictionary<string, SlaveService> _slavesDictionary = new();
+        private readonly ConcurrentDictionary<string, Models.SlaveService> _slavesDictionary = new();
         private readonly ReaderWriterLockSlim _lock = new(LockRecursionPolicy.NoRecursion);
         private readonly ConcurrentDictionary<string, DateTime> _failedSlavesTimeUtcDictionary = new();
         private readonly bool _autoUpgradeOutdatedSecondaryServices;
@@ -128,7 +128,7 @@ namespace PoweredBy.MasterService
                     }
 
                     //add the new slave service
-                    if (_slavesDictionary.TryAdd(e.SlaveName, new SlaveService
+                    if (_slavesDictionary.TryAdd(e.SlaveName, new Models.SlaveService
                     {
                         SlaveId = e.SlaveName,
                         HostName = e.HostName,
@@ -395,13 +395,13 @@ namespace PoweredBy.MasterService
         /// Get all the active service whom heart beat is not dead
         /// </summary>
         /// <returns>Returns a list of active services</returns>
-        public List<SlaveService> GetActiveServices()
+        public List<Models.SlaveService> GetActiveServices()
         {
             var _locker = new ReadLocker(_lock);
             try
             {
                 return _slavesDictionary.Values.Where(x => !SlaveIsDead(x))
-                    .Select(x => new SlaveService
+                    .Select(x => new Models.SlaveService
                     {
                         SlaveId = x.SlaveId,
                         HostName = x.HostName,
@@ -531,7 +531,7 @@ namespace PoweredBy.MasterService
             }
         }
 
-        private bool SlaveIsDead(SlaveService e)
+        private bool SlaveIsDead(Models.SlaveService e)
         {
             // Dead means no heartbeat for more than SecondaryServiceDeadTimeoutMins. With 5
             // minutes, a slave last seen 5.5 minutes ago is dead.

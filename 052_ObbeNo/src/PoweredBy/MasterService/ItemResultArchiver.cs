@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using NLog;
 using mireza.Migration.Core;
-using PoweredBy.DataAccess.Common;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.MigrationService.Common;

@@ -1122,6 +1122,51 @@ namespace PoweredBy.MasterService
             return true;
         }
 
+        /// <summary>
+        /// Every secondary service this primary knows, with its state as the heartbeats show it.
+        /// </summary>
+        public List<ActiveSecondaryServiceData> GetActiveSlaves()
+        {
+            Dictionary<string, Models.SlaveService> services = _slaveServiceController.GetActiveServices()
+                .GroupBy(e => e.SlaveId)
+                .ToDictionary(g => g.Key, g => g.First());
+
+            return _slaves.Values.Select(slave =>
+            {
+                services.TryGetValue(slave.SlaveId, out Models.SlaveService service);
+                return new ActiveSecondaryServiceData
+                {
+                    MachineName = slave.SlaveId,
+                    StartTime = slave.StartTimeUtc,
+                    LastMigrationStartTimeUtc = slave.LastMigrationStartTimeUtc,
+                    RunningMigrationsCount = slave.State?.GetCopyRunningMigration()?.Count ?? 0,
+                    Status = GetSecondaryServiceStatus(slave, service),
+                    Version = service?.Version ?? slave.Version,
+                    PendingOperation = slave.PendingOperation
+                };
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The id of the secondary service that should take the next item: among the services with
+        /// free room, the least busy one (the busiest one when AllocateMigrationItemsBusyFirst is
+        /// set); null when none has room.
+        /// </summary>
+        public string GetNextAvailableSecondaryId()
+        {
+            UpdateSlavesRunningMigrationsCacheAndAvailableServices();
+            List<AvailableSecondaryServiceWrapper> available = _availableServicesCache;
+            if (available == null || available.Count == 0)
+            {
+                return null;
+            }
+
+            IOrderedEnumerable<AvailableSecondaryServiceWrapper> ordered = _serviceConfig.Value.AllocateMigrationItemsBusyFirst
+                ? available.OrderByDescending(e => e.ActiveProcessWorkers)
+                : available.OrderBy(e => e.ActiveProcessWorkers);
+            return ordered.First().SlaveId;
+        }
+
         public SecondaryServiceStateResult GetSecondaryServiceState(string serviceId)
         {
             return _slaveServiceController.GetSecondaryServiceState(serviceId);
@@ -1291,7 +1336,7 @@ namespace PoweredBy.MasterService
         /// Any recorded error marks the service unhealthy. When the controller still knows the
         /// service, missing five heartbeats does too.
         /// </summary>
-        private bool IsSlaveUnhealthy(SlaveServiceInfo slaveInfo, SlaveService slaveService)
+        private bool IsSlaveUnhealthy(SlaveServiceInfo slaveInfo, Models.SlaveService slaveService)
         {
             if (slaveService != null)
             {
@@ -1304,7 +1349,7 @@ namespace PoweredBy.MasterService
         /// The deadline is the last heartbeat plus heartBeats times the configured interval. The
         /// service counts as silent once the current UTC time is past it.
         /// </summary>
-        private bool IsServiceNotRespondingTooLong(SlaveService slaveService, int heartBeats)
+        private bool IsServiceNotRespondingTooLong(Models.SlaveService slaveService, int heartBeats)
         {
             return (slaveService.LatestHeartbeatActivityTimeUtc.AddMilliseconds(heartBeats * _serviceConfig.Value.PrimaryHeartbeatIntervalMilliseconds)) < DateTime.UtcNow;
         }
@@ -1325,7 +1370,7 @@ namespace PoweredBy.MasterService
         /// A version mismatch wins over health. The controller's version is used when known,
         /// otherwise the stored one. The default status means neither check failed.
         /// </summary>
-        private SecondaryServiceStatus GetSecondaryServiceStatus(SlaveServiceInfo slaveInfo, SlaveService slaveService)
+        private SecondaryServiceStatus GetSecondaryServiceStatus(SlaveServiceInfo slaveInfo, Models.SlaveService slaveService)
         {
             SecondaryServiceStatus status = default;
             if (_appVersion != (slaveService?.Version ?? slaveInfo.Version))

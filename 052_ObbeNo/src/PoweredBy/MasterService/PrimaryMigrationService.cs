@@ -1,3 +1,5 @@
+using PoweredBy.MasterService.CoExistence;
+using PoweredBy.MasterService.MigrationReadiness;
 namespace PoweredBy.MasterService
 {
     using MelveVia.Grpc.Common;
@@ -8,14 +10,11 @@ namespace PoweredBy.MasterService
     using MelveVia.Grpc.MessageQueue;
     using mireza.Common;
     using mireza.Migration.Core;
-    using mireza.Migration.Core.DataModel;
     using mireza.Migration.Core.OAuth.MicrosoftGraph;
     using mireza.Migration.Report;
     using Microsoft.Extensions.Options;
     using NLog;
     using Newtonsoft.Json;
-    using PoweredBy.Common.ConnectionFactory;
-    using PoweredBy.Common.MessageQueue;
     using PoweredBy.Common.Models;
     using PoweredBy.Common.Notification;
     using PoweredBy.Common.Utils;
@@ -23,7 +22,6 @@ namespace PoweredBy.MasterService
     using PoweredBy.DataAccess.Models;
     using PoweredBy.Domain.ConfigurationManagment;
     using PoweredBy.Domain.CoExistence;
-    using PoweredBy.Domain.FileManager;
     using PoweredBy.Domain.LargeFileUpload;
     using PoweredBy.Domain.Localization;
     using PoweredBy.Domain.Settings;
@@ -153,6 +151,26 @@ namespace PoweredBy.MasterService
         #endregion
 
         #region Start/Stop
+        /// <summary>
+        /// Starts the primary: the balancer, e-mail monitor, scheduler, state recovery, the
+        /// queue looper, the notification cleanup and the secondary-services tracker.
+        /// </summary>
+        public void Initialize()
+        {
+            var config = this.serviceConfig.Value;
+            this.maxItems = config.MaxCompleteMigrations;
+            this.dependencies.MigrationBalancer.Initialize(config);
+            _ = this.dependencies.EmailNotificationsMonitor.InitializeAsync();
+            SafeActionUtil.Execute(() => this.dependencies.NotificationManager.DeletePerServiceNotifications());
+            SafeActionUtil.Execute(() => this.dependencies.MigrationReadinessRepository.ResetRunningStatuses());
+            SafeActionUtil.Execute(() => this.recovery = new MasterRecovery(this, this.dependencies, config.PrimaryPersistStateIntervalMinutes));
+            this.StartLooper();
+            this.StartNotificationCleanupLooper();
+            this.dependencies.ScheduleMigrationManager.Init();
+            this.dependencies.MasterEventsManager.OnScheduleMigrationEvent += this.OnScheduleMigration;
+            _ = this.service.RefreshAsync();
+        }
+
         /// <summary>
         /// Start processing file migration with given configuration.
         /// </summary>

@@ -7,10 +7,8 @@ using mireza.Migration.Core;
 using PoweredBy.Domain.ConfigurationManagment;
 using System.Linq;
 using MelveVia.Grpc.Common.Models.Enums;
-using mireza.Migration.Core.UserAccessHandlers;
 using Microsoft.Extensions.Options;
 using PoweredBy.Common.Models;
-using PoweredBy.DataAccess.Entities;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.MigrationInterface.Grpc;
 

@@ -5,10 +5,6 @@ using NLog;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.MasterService.Models;
 using PoweredBy.MigrationInterface.Models;
-using PoweredBy.MigrationService.Common.ApplicationEventArgs;
-using PoweredBy.MigrationService.Common.Constants;
-using PoweredBy.MigrationService.Common.Contracts;
-using PoweredBy.MigrationService.Common.Managers;
 using PoweredBy.MigrationService.Common.Utils;
 using System;
 using System.Linq;
@@ -44,7 +40,7 @@ namespace PoweredBy.MasterService
         private readonly object recreateClientlock = new object();
 
         public SlaveServiceInfo(IGrpcClientsFactory grpcClientsFactory,
-            SlaveService slave,
+            Models.SlaveService slave,
             ISecondaryMigrationServiceClient secondaryServiceClient,
             IUserMigrationTimeRepository userMigrationTimeRepository)
         {

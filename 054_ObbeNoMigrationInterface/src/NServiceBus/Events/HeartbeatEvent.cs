@@ -1,3 +1,4 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models;
 namespace PoweredBy.MigrationInterface.NServiceBus.Events
 {

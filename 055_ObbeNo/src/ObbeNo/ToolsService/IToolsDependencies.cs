@@ -7,7 +7,6 @@ using PoweredBy.DataAccess.DbManager.Interfaces;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Interfaces;
-using PoweredBy.Domain.Services;
 using PoweredBy.MigrationService.Common;
 using PoweredBy.MigrationService.Common.Dependencies;
 
@@ -19,7 +18,7 @@ namespace PoweredBy.ToolsService;
 /// members declared there are reachable through it too. Adding a member here means every
 /// implementation has to supply it.
 /// </summary>
-public interface IToolsDependencies : IBaseServiceDependencies, ICommonDependencies
+public interface IToolsDependencies : IBaseServiceDependencies, PoweredBy.MigrationService.Common.Dependencies.ICommonDependencies
 {
     /// <summary>
     /// <see cref="IMigrationHistoryRepository"/>

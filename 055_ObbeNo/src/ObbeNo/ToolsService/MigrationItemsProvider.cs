@@ -23,7 +23,6 @@ using mireza.Migration.PowerShell;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;
 using mireza.Migration.Zimbra;
-using PoweredBy.Common.Logging;
 using PoweredBy.Common.Utils;
 using mireza.Migration.Amazon;
 using mireza.Migration.Azure;

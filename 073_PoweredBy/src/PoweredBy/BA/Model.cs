@@ -48,6 +48,7 @@ namespace PoweredBy.BA
 		public string SqlConnectionString { get; set; }
 		public string EmbeddedConnectionString { get; set; }
 		public InstallationMode InstallationMode { get; set; }
+		public UpgradeScenario UpgradeScenario { get; set; }
 		public string AdminEmail { get; set; }
 		public string AdminPassword { get; set; }
 		public string PasswordHash { get; set; }

@@ -15,14 +15,14 @@ public class ValidatableViewModelBase : NotifyPropertyChanged, INotifyDataErrorI
 
     public IEnumerable GetErrors(string propertyName)
     {
-        var errors = Volatile.Read(in _validationErrors);
+        var errors = Volatile.Read(ref _validationErrors);
         // Returns null rather than an empty list for a property without errors, which WPF treats
         // as no errors.
         if (string.IsNullOrEmpty(propertyName) || !errors.ContainsKey(propertyName)) return null;
         return errors[propertyName];
     }
 
-    public bool HasErrors => Volatile.Read(in _validationErrors).Count > 0;
+    public bool HasErrors => Volatile.Read(ref _validationErrors).Count > 0;
 
     private string? _summaryError;
 

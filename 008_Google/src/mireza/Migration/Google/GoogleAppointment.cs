@@ -763,7 +763,7 @@ namespace mireza.Migration.Google
                 return s;
             }
             var tzd = TimeZoneUtil.OlsonMap[windowTzId];
-            return DateTimeUtility.ConvertTimeBySystem(date, tzd.WindowsName).ToString("yyyy'-'MM'-'dd");
+            return DateTimeUtility.ConvertTime(date, tzd.WindowsName).ToString("yyyy'-'MM'-'dd");
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Independentsoft.Exchange;
-using mireza.Migration.Common;
 using mireza.Migration.Core;
 using mireza.Migration.ExchangeWS.ServiceResolver;
 

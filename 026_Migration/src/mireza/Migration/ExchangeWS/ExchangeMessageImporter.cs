@@ -8,7 +8,6 @@ using System.Diagnostics;
 using Independentsoft.Exchange;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Common;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.ExchangeWS.ServiceResolver;
 using Importance = Independentsoft.Exchange.Importance;

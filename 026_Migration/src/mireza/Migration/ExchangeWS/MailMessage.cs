@@ -117,9 +117,9 @@ namespace mireza.Migration.ExchangeWS
           // XML characters.
           sb.Append(BackendConstants.CreateMessageCategory + cat.ReplaceXmlEntities() + BackendConstants.CreateMessageCategoryEnd);
         }
-        // The category end constant closes both each item and the whole list, so it is appended
-        // once more here.
-        sb.Append(BackendConstants.CreateMessageCategoryEnd);
+        // The list gets its own end tag (the original appended the item end tag again here,
+        // which leaves <t:Categories> unclosed).
+        sb.Append(BackendConstants.CreateMessageCategoriesEnd);
 
         return sb.ToString();
       }

@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Common.Exceptions;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Extensions;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.InternalObjects;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;

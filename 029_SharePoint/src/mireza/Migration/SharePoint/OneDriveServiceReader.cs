@@ -4,7 +4,6 @@ using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.Common;
-using mireza.Migration.SharePoint.Diagnostics;
 using mireza.Migration.SharePoint.Exceptions;
 using NLog;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.ExchangeWS;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.Common;

@@ -11,7 +11,7 @@ namespace mireza.Migration.SharePoint
     {
         private static readonly Logger Log = LogManager.GetLogger("ExponentialDelayHelper");
 
-        public static void ExponentialDelay(int retryCount, string resourceUrl, Exception ex, int maxSleepTime, int retryAfterSeconds = 0)
+        public static void ExponentialDelay(int retryCount, string resourceUrl, Exception ex, int maxSleepTime = 180000, int retryAfterSeconds = 0)
         {
             // Base delay of 400 ms, doubled on each retry: retry 0 gives 400, retry 3 gives 3200,
             // retry 10 gives 409600 before the cap.

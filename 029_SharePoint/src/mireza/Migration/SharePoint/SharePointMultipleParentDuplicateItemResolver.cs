@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.OneDriveSharePoint.Common.Exceptions;
 using mireza.Migration.SharePoint.Common;
 
 namespace mireza.Migration.SharePoint

@@ -6,12 +6,9 @@ using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using mireza.Migration.Core.Extensions;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.Common;
-using mireza.Migration.SharePoint.Common.LoggingReporting;
-using mireza.Migration.SharePoint.Common.SharePoint;
 using mireza.Migration.SharePoint.Exceptions;
 using NLog;
 

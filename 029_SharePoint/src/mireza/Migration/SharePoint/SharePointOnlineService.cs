@@ -6,13 +6,13 @@ using mireza.Common;
 using mireza.Common.Exceptions;
 using mireza.Common.Interfaces;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Extensions;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.Common.Interfaces;
 using NLog;
+using InternalObjects = mireza.Migration.Core.InternalObjects;
 
 namespace mireza.Migration.SharePoint
 {

@@ -1,3 +1,5 @@
+using PoweredBy.MigrationService.Common.Utils;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using Newtonsoft.Json;
 
 using NLog;

@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.O365Group;
-using Data.Resources;
 using System;
 using System.Collections.Generic;
 

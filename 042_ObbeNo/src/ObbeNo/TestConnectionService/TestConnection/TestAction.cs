@@ -28,7 +28,8 @@ namespace PoweredBy.TestConnectionService.TestConnection
         /// If it's critical and an exception is thrown then all the test is stopped
         /// Otherwise it continues
         /// </summary>
-        public bool? IsCritical { get; set; }
+        public bool IsCritical { get; set; }
+        public TestExtraInformation? ExtraInformation { get; set; }
 
     }
 }

@@ -46,14 +46,14 @@ namespace PoweredBy.DataAccess.Repositories
         {
             // Ids travel as one table-valued parameter of type [dbo].[Array], so any number of ids
             // costs a single round trip.
-            return GetList<PowershellScriptEntry>(GET_FOR_IDS_SP, new { ids = DbHelpers.AsTableValuedParameter(ids: ids, typeName: "[dbo].[Array]") }).Where(ScriptValidForBuild);
+            return GetList<PowershellScriptEntry>(GET_FOR_IDS_SP, new { ids = DbHelpers.AsTableValuedParameter(enumerable: ids, typeName: "[dbo].[Array]") }).Where(ScriptValidForBuild);
         }
 
         public IEnumerable<PowershellScriptEntry> GetForIdsCategoryAndStage(IEnumerable<int> ids, PowershellScriptCategory category, PowershellScriptStage stage)
         {
             return GetList<PowershellScriptEntry>(GET_FOR_IDS_CAT_STAGE_SP, new
             {
-                ids = DbHelpers.AsTableValuedParameter(ids: ids, typeName: "[dbo].[Array]"),
+                ids = DbHelpers.AsTableValuedParameter(enumerable: ids, typeName: "[dbo].[Array]"),
                 category = Convert.ToInt16(category),
                 stage = Convert.ToInt16(stage)
             }).Where(ScriptValidForBuild);

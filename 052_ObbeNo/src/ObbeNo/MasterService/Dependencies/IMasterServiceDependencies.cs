@@ -18,7 +18,7 @@ namespace PoweredBy.MasterService.Dependencies
     /// Bundle of the services the coordinating service needs, on top of the base and common
     /// dependencies, so they are handed over as one object.
     /// </summary>
-    public interface IMasterServiceDependencies : IBaseServiceDependencies, ICommonDependencies
+    public interface IMasterServiceDependencies : IBaseServiceDependencies, PoweredBy.MigrationService.Common.Dependencies.ICommonDependencies
     {
         /// <summary>
         /// The running state of each overall migration kept by the coordinator.

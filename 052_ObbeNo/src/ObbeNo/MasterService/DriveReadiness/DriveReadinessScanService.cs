@@ -1,3 +1,4 @@
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PoweredBy.Common.Models.Migration;
 using PoweredBy.Common.User;
-using PoweredBy.Domain.Services.Migration;
 using mireza.Migration.Core;
 using mireza.Migration.Report;
 

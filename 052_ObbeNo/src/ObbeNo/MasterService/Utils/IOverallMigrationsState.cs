@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Models;
-using PoweredBy.Common.Models.Logging;
 
 namespace PoweredBy.MasterService.Utils
 {

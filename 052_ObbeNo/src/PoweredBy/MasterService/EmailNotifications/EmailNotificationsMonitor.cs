@@ -1,6 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
+using EmailNotificationType = PoweredBy.DataAccess.Models.EmailNotificationType;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Models.EmailNotifications;
@@ -314,6 +315,41 @@ namespace PoweredBy.MasterService.EmailNotifications
         /// <summary>
         /// Notification manager should reload data from repository by id and check on isEnabled after email notification updating
         /// </summary>
+        /// <summary>
+        /// Sends the project's schedule summary e-mail now. With checkIsEnabled, it is sent only
+        /// when the project has an enabled scheduled e-mail notification.
+        /// </summary>
+        public async Task SendScheduleSummaryEmailAsync(Guid projectId, bool checkIsEnabled = false)
+        {
+            try
+            {
+                if (checkIsEnabled)
+                {
+                    var enabled = _emailNotificationsManager.Get((Guid?)projectId)?
+                        .Any(x => x.Type == EmailNotificationType.ScheduledEmailNotification && x.Enable) ?? false;
+                    if (!enabled)
+                    {
+                        zc.Trace($"SendScheduleSummaryEmail for [{projectId}] skipped: no enabled scheduled notification.");
+                        return;
+                    }
+                }
+
+                var data = await _emailNotificationsManager.GetScheduleSummaryDataAsync(projectId);
+                if (data == null)
+                {
+                    zc.Warn("Email message wasn't prepared.");
+                    return;
+                }
+
+                var message = _emailBuilder.BuildEmailNotificationMessage(data);
+                await _emailSender.SendNotificationEmailAsync(data.Connection, message);
+            }
+            catch (Exception ex)
+            {
+                zc.Error(ex, "SendScheduleSummaryEmail - Error");
+            }
+        }
+
         public async Task ReloadEmailTemplateAsync(int id)
         {
             await Task.Run(() => ReloadEmailTemplateById(id));

@@ -168,7 +168,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
         /// <param name="configurationPath">Configuration file path.</param>
         /// <param name="failedUsers">List of failed users.</param>
         /// <returns>A <see cref="Task"/> object would like to Start environment scan.</returns>
-        public async Task Start(EnvironmentScanRequest request, Configuration configuration, string configurationPath, (List<string> enableEmails, List<string> enableFiles) failedUsers)
+        public async Task Start(EnvironmentScanRequest request, Configuration configuration, string configurationPath, (List<string> failedSources, List<string> failedDests) failedUsers)
         {
             this._request = request;
             this._configuration = configuration;

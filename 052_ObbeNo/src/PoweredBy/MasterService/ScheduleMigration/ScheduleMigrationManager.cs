@@ -1,6 +1,5 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using mireza.Common.Models.MigrationReportData;
 
 using Newtonsoft.Json;
 

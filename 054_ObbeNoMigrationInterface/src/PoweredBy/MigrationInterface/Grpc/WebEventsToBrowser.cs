@@ -141,4 +141,10 @@ public class WebEventsToBrowser : MelveVia.Grpc.Common.Interfaces.IWebEventsToBr
         var connections = MainHub.Connections.GetConnections();
         await _hub.Clients.Clients(connections).SendAsync("OnLargeFileUploadCompleted", eventResult);
     }
+
+    public async Task OnEnvScanReportUploadCompleted(EnvScanReportUploadCompletedEventArgs eventResult)
+    {
+        var connections = MainHub.Connections.GetConnections();
+        await _hub.Clients.Clients(connections).SendAsync("OnEnvScanReportUploadCompleted", eventResult);
+    }
 }

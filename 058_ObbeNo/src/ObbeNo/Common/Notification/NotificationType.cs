@@ -9,7 +9,13 @@ namespace PoweredBy.Common.Notification
         InProgress = 1,
         FailedUser = 2,
         MigrationStarted = 3,
-        MigrationCompleted = 4
+        MigrationCompleted = 4,
+        RoleRecoveryRequiredStandard = 5,
+
+        // Other names callers give the kinds above.
+        Standard = None,
+        FailedUsers = FailedUser,
+        MigrationInProgress = InProgress
     }
 
     public enum NotificationType
@@ -17,6 +23,12 @@ namespace PoweredBy.Common.Notification
         Success = 0,
         Error = 1,
         Info = 2,
-        Warning = 3
+        Warning = 3,
+
+        // Who a notification is for, and migration progress messages.
+        User = 4,
+        System = 5,
+        Both = 6,
+        MigrationProgress = 7
     }
 }

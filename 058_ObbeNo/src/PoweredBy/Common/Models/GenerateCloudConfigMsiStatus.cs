@@ -4,6 +4,11 @@ namespace PoweredBy.Common.Models
     {
         Success,
         WixNotFound,
-        Failed
+        Failed,
+
+        /// <summary>
+        /// The name other callers give Success.
+        /// </summary>
+        Ok = Success
     }
 }

@@ -20,12 +20,12 @@ namespace PoweredBy.Common.Models
 
         public int SleepIntervalInMilliseconds { get; set; } = DefaultSleepIntervalInMilliseconds;
 
-        public DebugLevel TraceLevel { get; set; } = DebugLevel.Information;
+        public DebugLevel LogLevel { get; set; } = DebugLevel.Information;
 
         /// <summary>
         /// Takes "-name value", "--name value", "/name:value" or "name=value" pairs; names are not
         /// case sensitive: customerId, applicationName (or migrationId), importDomainName (or domain),
-        /// licenseKey, sleepIntervalInMilliseconds (or sleepInterval) and traceLevel. A value that
+        /// licenseKey, sleepIntervalInMilliseconds (or sleepInterval) and logLevel (or traceLevel). A value that
         /// does not parse throws ArgumentException naming it; an unknown name is ignored.
         /// </summary>
         public void ParseArgs(string[] args)
@@ -96,12 +96,13 @@ namespace PoweredBy.Common.Models
                     }
                     SleepIntervalInMilliseconds = sleep;
                     break;
+                case "loglevel":
                 case "tracelevel":
                     if (!Enum.TryParse(value, true, out DebugLevel level))
                     {
-                        throw new ArgumentException($"TraceLevel '{value}' is not a debug level.", nameof(TraceLevel));
+                        throw new ArgumentException($"LogLevel '{value}' is not a debug level.", nameof(LogLevel));
                     }
-                    TraceLevel = level;
+                    LogLevel = level;
                     break;
             }
         }

@@ -69,11 +69,11 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
             {
                 case MigrationPlatformExport.Amazon:
                     return this.configurationProvider.GetConfiguration<AmazonStorageExportAdvanced>(configuration);
-                case MigrationPlatformExport.Azure:
+                case MigrationPlatformExport.AzureStorage:
                     return this.configurationProvider.GetConfiguration<AzureStorageExportAdvanced>(configuration);
                 case MigrationPlatformExport.Box:
                     return this.configurationProvider.GetConfiguration<BoxExportAdvancedSettings>(configuration);
-                case MigrationPlatformExport.DropBox:
+                case MigrationPlatformExport.Dropbox:
                     return this.configurationProvider.GetConfiguration<DropBoxExportAdvancedSettings>(configuration);
                 case MigrationPlatformExport.Exchange2007_Out:
                 case MigrationPlatformExport.Exchange2010_Out:
@@ -84,7 +84,7 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
                     return this.configurationProvider.GetConfiguration<ExchangeNewVersionExportAdvanced>(configuration);
                 case MigrationPlatformExport.FileSystem:
                     return this.configurationProvider.GetConfiguration<FileSystemExportAdvanced>(configuration);
-                case MigrationPlatformExport.GoogleApps:
+                case MigrationPlatformExport.GoogleAppsMigration:
                     return this.configurationProvider.GetConfiguration<GoogleAppsExportAdvanced>(configuration);
                 case MigrationPlatformExport.GoogleCloudStorage:
                     return this.configurationProvider.GetConfiguration<GoogleCloudStorageExportAdvanced>(configuration);
@@ -127,7 +127,7 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
             {
                 case MigrationPlatformImport.Amazon:
                     return this.configurationProvider.GetConfiguration<AmazonStorageImportAdvanced>(configuration);
-                case MigrationPlatformImport.Azure:
+                case MigrationPlatformImport.AzureStorage:
                     return this.configurationProvider.GetConfiguration<AzureStorageImportAdvanced>(configuration);
                 case MigrationPlatformImport.Exchange2007_In:
                 case MigrationPlatformImport.Exchange2010_In:

@@ -88,7 +88,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
             configuration.DatabaseProvider = ConfigurationDatabaseProvider.GetDatabaseProvider();
             switch (destinationTestType)
             {
-                case MigrationPlatformImport.Azure:
+                case MigrationPlatformImport.AzureStorage:
                     // Storage setup, folder creation and file sync run under a named mutex so
                     // concurrent creations do not interleave; -1 is passed as the timeout
                     // argument.

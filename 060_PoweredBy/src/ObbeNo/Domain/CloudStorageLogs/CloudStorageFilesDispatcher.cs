@@ -173,7 +173,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
                     _platformConnectionFilesManager,
                     _connectionFactory,
                     new RetryExecuterBase(
-                        new RetryExecuterManualConfiguration(maxRetries: 6, delayInitialMs: 1000, maxDelayMs: 10000)),
+                        new RetryExecuterManualConfiguration(6, 1000, 10000)),
                     customerId,
                     _cloudStorageConfiguration);
             }

@@ -1,6 +1,5 @@
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Common;
-using mireza.Migration.Common;
 using PoweredBy.Common.Utils;
 using NLog;
 using PoweredBy.MigrationInterface;

@@ -11,6 +11,7 @@ using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.Interfaces;
+using ConfigurationData = PoweredBy.Domain.ConfigurationManagment.ConfigurationProvider.ConfigurationData; // one copy: ConfigurationProvider holds the class both providers return
 
 namespace PoweredBy.Domain.ConfigurationManagment
 {
@@ -307,28 +308,5 @@ namespace PoweredBy.Domain.ConfigurationManagment
         }
 
         #endregion
-
-        public class ConfigurationData
-        {
-            public Configuration Configuration { get; set; }
-            public string Name { get; set; }
-            public Guid ConfigurationId { get; set; }
-            public Guid ProjectId { get; set; }
-            public string ProjectName { get; set; }
-
-            public ConfigurationData(ConfigurationEntry entry)
-            {
-                if (entry == null)
-                {
-                    throw new ArgumentNullException(nameof(entry));
-                }
-                // Mapping fills from the entry row; ProjectName is set by the caller after the
-                // project lookup.
-                Configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, entry.Id, true);
-                Name = entry.Name;
-                ConfigurationId = entry.Id;
-                ProjectId = entry.ProjectId;
-            }
-        }
     }
 }

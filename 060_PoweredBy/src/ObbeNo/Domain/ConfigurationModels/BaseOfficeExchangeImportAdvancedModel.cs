@@ -1,7 +1,6 @@
 using PoweredBy.Common.Models;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
-using PoweredBy.MigrationInterface.ConfigurationModels;
 using System;
 using mireza.Common;
 using mireza.Migration.Core;
@@ -260,7 +259,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         [IntegerOnly()]
         [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Export_Microsoft_Graph_Page_Size_Name", "Configuration.Export_Microsoft_Graph_Page_Size_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox, MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
+        [IgnoreForPlatform(MigrationPlatformImport.AzureStorage)]
         public int MicrosoftGraphPageSize
         {
             get
@@ -278,7 +277,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         private bool _createOffice365Group;
         [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_Create_Office_365_Group_Name", "Configuration.Import_Create_Office_365_Group_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox, MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
+        [IgnoreForPlatform(MigrationPlatformImport.AzureStorage)]
         public bool CreateOffice365Group
         {
             get
@@ -303,7 +302,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         [IntegerOnly()]
         [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_Office_365_Group_Timeout_Check_Name", "Configuration.Import_Office_365_Group_Timeout_Check_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox, MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
+        [IgnoreForPlatform(MigrationPlatformImport.AzureStorage)]
         public int Office365GroupTimeoutCheck
         {
             get
@@ -484,10 +483,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         private bool _sharePointPatchPermissions;
         [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointPatchPermissions_Name", "Configuration.Import_OfficeExchange_SharePointPatchPermissions_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
-        [IgnoreForPlatform(MigrationPlatformExport.EGnyte, MigrationPlatformExport.Exchange2010Ws,
-            MigrationPlatformExport.ExchangeImap, MigrationPlatformExport.ExchangePublicFolders,
-            MigrationPlatformExport.Lotus, MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox,
-            MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook, MigrationPlatformExport.Exchange2016Ws)]
+        [IgnoreForPlatform(MigrationPlatformExport.LotusNotes, MigrationPlatformImport.AzureStorage)]
         public bool SharePointPatchPermissions
         {
             get
@@ -503,11 +499,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         private string _sharePointDefaultDocumentLibraryName;
         [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.SharePointDefaultDocumentLibraryName_Name", "Configuration.SharePointDefaultDocumentLibraryName_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.CityDirectoryAdvantage, MigrationPlatformExport.AzureTable, MigrationPlatformExport.EGnyte,
-            MigrationPlatformExport.Exchange2010Ws, MigrationPlatformExport.ExchangeImap, MigrationPlatformExport.ExchangePublicFolders,
-            MigrationPlatformExport.Lotus, MigrationPlatformExport.Exchange2016Ws,
-            MigrationPlatformImport.Azure, MigrationPlatformImport.DropBox,
-            MigrationPlatformImport.EGnyte, MigrationPlatformImport.OneDriveBusiness, MigrationPlatformImport.Outlook)]
+        [IgnoreForPlatform(MigrationPlatformExport.LotusNotes, MigrationPlatformImport.AzureStorage)]
         public string SharePointDefaultDocumentLibraryName
         {
             get

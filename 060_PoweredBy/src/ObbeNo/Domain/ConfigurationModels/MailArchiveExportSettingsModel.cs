@@ -3,7 +3,6 @@ using mireza.Common;
 using mireza.Migration.Core;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
-using PoweredBy.MigrationInterface.Settings;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {

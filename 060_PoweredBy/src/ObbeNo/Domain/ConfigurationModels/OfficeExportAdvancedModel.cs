@@ -3,7 +3,6 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
-using PoweredBy.MigrationInterface.Settings;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {
@@ -25,8 +24,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 		[LocalizationAttribute("Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name", "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
 		[LocalizedRegularExpressionAttribute(@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
 		[SettingsSection("PlanDetails")]
-		[SettingsSection("AccountDetails", MigrationPlatformExport.AmazonWorkMailExport)]
-		[IgnoreForPlatform(MigrationPlatformExport.AmazonWorkDocsExport)]
 		public string AutoDiscoveryUrl { get; set; }
 
 		/// <summary>
@@ -107,7 +104,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 		/// </summary>
 		[LocalizationAttribute("Configuration.SharePointDefaultDocumentLibraryName_Name", "Configuration.SharePointDefaultDocumentLibraryName_Source_Desc")]
 		[SettingsSection("Office365Groups")]
-		[IgnoreForPlatform(MigrationPlatformExport.AmazonWorkDocsExport, MigrationPlatformExport.AmazonWorkMailExport, MigrationPlatformExport.Sharepoint2007Export, MigrationPlatformExport.Sharepoint2010Export, MigrationPlatformExport.Sharepoint2013Export, MigrationPlatformExport.Sharepoint2016Export, MigrationPlatformExport.Sharepoint2019Export, MigrationPlatformExport.MSTeamsExport, MigrationPlatformImport.Sharepoint2007Import, MigrationPlatformImport.Sharepoint2010Import, MigrationPlatformImport.Sharepoint2013Import, MigrationPlatformImport.Sharepoint2019Import, MigrationPlatformImport.Sharepoint2016Import)]
 		public string SharePointDefaultDocumentLibraryName { get; set; }
 
 		/// <summary>

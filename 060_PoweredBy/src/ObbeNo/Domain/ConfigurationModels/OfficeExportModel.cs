@@ -1,7 +1,6 @@
 using mireza.Migration.Core;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
-using PoweredBy.MigrationInterface.Settings;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {
@@ -18,7 +17,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 		/// </summary>
 		[LocalizationAttribute("Configuration.Office_Plan_Title", "Configuration.Office_Plan_Help")]
 		[SettingsSection("PlanDetails")]
-		[IgnoreForPlatform(MigrationPlatformExport.AmazonWorkMailExport)]
 		public O365Plan Office365PlanOption { get; set; }
 
 		/// <summary>

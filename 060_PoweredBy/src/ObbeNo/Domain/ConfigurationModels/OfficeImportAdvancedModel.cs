@@ -3,7 +3,6 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
-using PoweredBy.MigrationInterface.Settings;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {
@@ -27,8 +26,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 		[LocalizationAttribute("Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name", "Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
 		[LocalizedRegularExpressionAttribute(@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
 		[SettingsSection("AccountDetails")]
-		[SettingsSection("PlanDetails", MigrationPlatformImport.AmazonWorkMailExport)]
-		[IgnoreForPlatform(MigrationPlatformImport.AmazonWorkMailExport)]
 		public string AutoDiscoveryUrl { get; set; }
 	}
 }

@@ -2,7 +2,6 @@ using mireza.Migration.Core;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Localization.Attributes;
-using PoweredBy.MigrationInterface.Settings;
 
 namespace PoweredBy.Domain.ConfigurationModels
 {
@@ -28,7 +27,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 		/// </summary>
 		[LocalizationAttribute("Configuration.Office_Plan_Title", "Configuration.Office_Plan_Help")]
 		[SettingsSection("PlanDetails")]
-		[IgnoreForPlatform(MigrationPlatformImport.Office2003Import)]
 		public O365Plan Office365PlanOption { get; set; }
 
 		/// <summary>

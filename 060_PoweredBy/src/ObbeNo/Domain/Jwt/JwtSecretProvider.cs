@@ -267,7 +267,10 @@ namespace PoweredBy.Domain.Jwt
         private static string GenerateSecureKey()
         {
             var bytes = new byte[48];
-            RandomNumberGenerator.Fill(bytes);
+            using (var rng = RandomNumberGenerator.Create()) // net48 has no RandomNumberGenerator.Fill
+            {
+                rng.GetBytes(bytes);
+            }
             return Convert.ToBase64String(bytes);
         }
     }

@@ -4,7 +4,6 @@ using mireza.Common;
 using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core;
 using mireza.Migration.Core.DomainItems;
-using mireza.Migration.Core.MigrationReadiness;
 using mireza.Migration.Google.DriveReadiness;
 using mireza.Migration.Microsoft.DomainReplacements;
 using NLog;

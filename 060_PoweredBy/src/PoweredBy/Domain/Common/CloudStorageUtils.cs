@@ -3,15 +3,10 @@ using System.IO;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using mireza.Common;
-using MigrationMiddleware.Common.Models;
 using NLog;
-using PoweredBy.BusinessLogicTypes.Common;
 using PoweredBy.Domain.ConfigurationManagment;
-using PoweredBy.Data;
-using PoweredBy.ServicesInterfaces;
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Logging;
 using PoweredBy.Domain.CloudStorageLogs;
 
 namespace PoweredBy.Domain.Common

@@ -24,6 +24,7 @@ using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Models;
 using PoweredBy.Domain.Utils;
 using PoweredBy.Localization.V1.Labels;
+using PoweredBy.Localization; // Labels
 
 using System.IO;
 

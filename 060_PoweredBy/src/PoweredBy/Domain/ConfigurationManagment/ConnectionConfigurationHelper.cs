@@ -351,7 +351,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformImport.GoogleCloudStorage:
                         return new ConnectionDetailsGoogleCloudStorageModel();
 
-                    case MigrationPlatformImport.AmazonS3:
+                    case MigrationPlatformImport.AmazonStorage:
                         return new ConnectionDetailsAmazonStorageModel();
 
                 }
@@ -467,7 +467,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformImport.GoogleCloudStorage:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleCloudStorageModel>(json);
 
-                    case MigrationPlatformImport.AmazonS3:
+                    case MigrationPlatformImport.AmazonStorage:
                         return JsonConvert.DeserializeObject<ConnectionDetailsAmazonStorageModel>(json);
                 }
             }

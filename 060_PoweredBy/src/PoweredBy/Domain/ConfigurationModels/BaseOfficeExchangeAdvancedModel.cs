@@ -24,8 +24,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         [Localization("Configuration.Export_OfficeExchange_DirectEwsUrl_Name", "Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [SettingsSection("AccountDetails")]
-        [SettingsSection("PlanDetails", MigrationPlatformExport.EwsDirectApi)]
-        [IgnoreForPlatform(MigrationPlatformExport.EwsDirectApi, MigrationPlatformImport.Office365Groups)]
         public string DirectEwsUrl { get; set; }
 
         #endregion
@@ -124,12 +122,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Import_OfficeExchange_SharePoint_Hybrid_Name", "Configuration.Import_OfficeExchange_SharePoint_Hybrid_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-            MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-            MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformExport.GoogleTeamDriveList)]
         public bool SharePointHybrid { get; set; }
 
         [Localization("Configuration.Import_OfficeExchange_Document_Versions_Name", "Configuration.Import_OfficeExchange_Document_Versions_Desc")]
@@ -150,12 +142,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 
         [Localization("Configuration.Export_OfficeExchange_SharePoint_MySites_Url_Name", "Configuration.Export_OfficeExchange_SharePoint_MySites_Url_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-            MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-            MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformExport.GoogleTeamDriveList)]
         public string SharePointMySitesUrl { get; set; }
 
         /// <summary>
@@ -165,10 +151,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_OfficeExchange_DocumentSharing_Name", "Configuration.Export_OfficeExchange_DocumentSharing_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public DocumentEmailSharingType SharePointDocumentSharingType { get; set; }
 
         #endregion
@@ -177,26 +159,14 @@ namespace PoweredBy.Domain.ConfigurationModels
 
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsDelegates_Name", "Configuration.Export_OfficeExchange_ExchangeWsDelegates_Desc")]
         [SettingsSection("OtherOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public bool ExchangeWsDelegates { get; set; }
 
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsSignatures_Name", "Configuration.Export_OfficeExchange_ExchangeWsSignatures_Desc")]
         [SettingsSection("OtherOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public bool ExchangeWsSignatures { get; set; }
 
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsOutOfOffice_Name", "Configuration.Export_OfficeExchange_ExchangeWsOutOfOffice_Desc")]
         [SettingsSection("OtherOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public bool ExchangeWsOutOfOffice { get; set; }
 
         /// <summary>
@@ -213,18 +183,10 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsExcludedItemTypes_Name", "Configuration.Export_OfficeExchange_ExchangeWsExcludedItemTypes_Desc")]
         [SettingsSection("MessageOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public List<string> ExchangeWsExcludedItemTypes { get; set; }
 
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsMigrateSmimeUnmodified_Name", "Configuration.Export_OfficeExchange_ExchangeWsMigrateSmimeUnmodified_Desc")]
         [SettingsSection("MessageOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public bool ExchangeWsMigrateSmimeUnmodified { get; set; }
 
         /// <summary>
@@ -233,10 +195,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsIncludeRecoverableMailItems_Name", "Configuration.Export_OfficeExchange_ExchangeWsIncludeRecoverableMailItems_Desc")]
         [SettingsSection("MessageOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public RecoverableItemsMigration ExchangeWsIncludeRecoverableMailItems { get; set; }
 
         /// <summary>
@@ -247,10 +205,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsRecoverableMailItemsLabel_Name", "Configuration.Export_OfficeExchange_ExchangeWsRecoverableMailItemsLabel_Desc")]
         [LocalizedRegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;&#34&#39<>.?\\/.]+$")]
         [SettingsSection("MessageOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public string ExchangeWsRecoverableMailItemsLabel { get; set; }
 
         /// <summary>
@@ -271,10 +225,6 @@ namespace PoweredBy.Domain.ConfigurationModels
 
         [Localization("Configuration.Export_ExchangeWsLogExcludedItems", "Configuration.Export_ExchangeWsLogExcludedItems_Description")]
         [SettingsSection("MessageOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public bool ExchangeWsLogExcludedItems { get; set; }
 
         /// <summary>
@@ -283,10 +233,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsIncludedItemTypes_Name", "Configuration.Export_OfficeExchange_ExchangeWsIncludedItemTypes_Desc")]
         [SettingsSection("MessageOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public List<string> ExchangeWsIncludedItemTypes { get; set; }
 
         /// <summary>
@@ -294,10 +240,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_Exchange_PstExtendedMapiProperties_Name", "Configuration.Export_Exchange_PstExtendedMapiProperties_Description")]
         [SettingsSection("MapiPropertiesOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public List<ExtendedMapiPropertyName> ExtendedMapiProperties { get; set; }
 
         #endregion
@@ -309,26 +251,14 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_Exchange_PstArchive2AnywhereType_Name", "Configuration.Export_Exchange_PstArchive2AnywhereType_Description")]
         [SettingsSection("Archive2Anywhere")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public StubArchiveType ExchangeWsArchive2AnywhereType { get; set; }
 
         [Localization("Configuration.Export_Exchange_PstArchive2AnywhereUri_Name", "Configuration.Export_Exchange_PstArchive2AnywhereUri_Description")]
         [SettingsSection("Archive2Anywhere")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public string ExchangeWsArchive2AnywhereUri { get; set; }
 
         [Localization("Configuration.Export_Exchange_PstArchive2AnywhereApiKey_Name", "Configuration.Export_Exchange_PstArchive2AnywhereApiKey_Description")]
         [SettingsSection("Archive2Anywhere")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public string ExchangeWsArchive2AnywhereApiKey { get; set; }
 
         /// <summary>
@@ -337,18 +267,10 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Export_Exchange_PstArchive2AnywhereRetry_Name", "Configuration.Export_Exchange_PstArchive2AnywhereRetry_Description")]
         [SettingsSection("Archive2Anywhere")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public int ExchangeWsArchive2AnywhereRetry { get; set; }
 
         [Localization("Configuration.Export_Exchange_PstArchive2AnywhereTimeout_Name", "Configuration.Export_Exchange_PstArchive2AnywhereTimeout_Description")]
         [SettingsSection("Archive2Anywhere")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public int ExchangeWsArchive2AnywhereTimeout { get; set; }
 
         #endregion
@@ -356,10 +278,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         #region Calendar Options
         [Localization("Configuration.Export_ExchangeWsMigrateNonOrganizerAttendeeStatus_Name", "Configuration.Export_ExchangeWsMigrateNonOrganizerAttendeeStatus_Description")]
         [SettingsSection("CalendarOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.Office365Groups, MigrationPlatformImport.PublicFolder,
-            MigrationPlatformImport.PublicFolderAdvanced, MigrationPlatformImport.PublicFolderAzureBlob,
-            MigrationPlatformImport.PublicFolderFile, MigrationPlatformImport.PublicFolderPst,
-            MigrationPlatformImport.PublicFolderSamsungRepliWeb)]
         public bool ExchangeWsMigrateNonOrganizerAttendeeStatus { get; set; }
         #endregion
 
@@ -373,12 +291,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         [LocalizedRegularExpression("^[{]?[0-9a-fA-F]{8}-([0-9a-fA-F]{4}-){3}[0-9a-fA-F]{12}[}]?$")]
         [ModernAuthRequired(false)]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public string MicrosoftGraphClientId { get; set; }
 
         /// <summary>
@@ -386,12 +298,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Microsoft_Graph_Client_Id_Delegated_Name", "Configuration.Microsoft_Graph_Client_Id_Delegated_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public string MicrosoftGraphClientIdDelegated { get; set; }
 
         /// <summary>
@@ -400,12 +306,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Microsoft_Graph_Client_Secret_Name", "Configuration.Microsoft_Graph_Client_Secret_Desc")]
         [SettingsSection("AccountDetails")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public string MicrosoftGraphClientSecret { get; set; }
 
         /// <summary>
@@ -416,12 +316,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         [Localization("Configuration.Office_365_Group_Email_Name", "Configuration.Office_365_Group_Email_Desc")]
         [LocalizedRegularExpression("^[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-z0-9])?\\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])$")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public string Office365GroupEmail { get; set; }
 
         /// <summary>
@@ -430,22 +324,10 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Microsoft_Graph_Timeout_Name", "Configuration.Microsoft_Graph_Timeout_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public int MicrosoftGraphTimeout { get; set; }
 
         [Localization("Configuration.Microsoft_Graph_RetryCount_Name", "Configuration.Microsoft_Graph_RetryCount_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public int MicrosoftGraphRetryCount { get; set; }
 
         /// <summary>
@@ -474,13 +356,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Office365_Group_Document_Library_Name_Name", "Configuration.Office365_Group_Document_Library_Name_Desc")]
         [SettingsSection("Office365Groups")]
-        [IgnoreForPlatform(MigrationPlatformExport.EwsDirectApi, MigrationPlatformExport.Exchange,
-             MigrationPlatformExport.GoogleSites, MigrationPlatformExport.GoogleSitesAdvanced,
-             MigrationPlatformExport.GoogleSitesPst, MigrationPlatformExport.GoogleSitesFile,
-             MigrationPlatformExport.GoogleSitesAzureBlob, MigrationPlatformExport.GoogleTeamDriveList,
-             MigrationPlatformImport.PublicFolder, MigrationPlatformImport.PublicFolderAdvanced,
-             MigrationPlatformImport.PublicFolderAzureBlob, MigrationPlatformImport.PublicFolderFile,
-             MigrationPlatformImport.PublicFolderPst)]
         public string Office365GroupDocumentLibraryName { get; set; }
         #endregion
 

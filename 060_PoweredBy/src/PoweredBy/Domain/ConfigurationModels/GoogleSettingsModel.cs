@@ -47,7 +47,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Import_GoogleApps_TestUsername_Name", "Configuration.Import_GoogleApps_TestUsername_Description")]
         [SettingsSection("AccountDetails")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleExchange, MigrationPlatformExport.GoogleTenantToTenant_OutlookPst, MigrationPlatformImport.GoogleMailArchive, MigrationPlatformImport.GoogleMailArchive_OutlookPst)]
         public string TestUsername
         {
             get

@@ -109,7 +109,6 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// </summary>
         [Localization("Configuration.Google_Use_Limited_Scopes_Name", "Configuration.Google_Use_Limited_Scopes_Export_Desc")]
         [SettingsSection("EmailOptions")]
-        [IgnoreForPlatform(MigrationPlatformImport.GoogleMailArchive_OutlookPst)]
         public bool GoogleMailLimitedScopes
         {
             get

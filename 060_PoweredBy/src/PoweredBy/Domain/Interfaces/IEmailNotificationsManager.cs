@@ -25,7 +25,7 @@ public interface IEmailNotificationsManager
 	/// <param name="localizationProvider">The localization provider.</param>
 	/// <param name="emailNotificationType">Email notification type.</param>
 	/// <returns></returns>
-	IReadOnlyCollection<EmailNotificationParameter> GetParameters( ILocalizationProvider localizationProvider, Common.Models.EmailNotificationType emailNotificationType );
+	IReadOnlyCollection<EmailNotificationParameter> GetParameters( ILocalizationProvider localizationProvider, global::PoweredBy.Common.Models.EmailNotificationType emailNotificationType );
 	/// <summary>
 	/// Refreshes one cached notification after it has been changed.
 	/// </summary>

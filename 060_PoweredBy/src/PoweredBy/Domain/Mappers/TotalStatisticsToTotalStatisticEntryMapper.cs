@@ -8,13 +8,13 @@ namespace PoweredBy.Domain.Mappers;
 /// Converts the engine's running totals into the stored row. It is the only mapper shown here that
 /// carries the Id and the Folder and SiteMetadata counters.
 /// </summary>
-public class TotalStatisticsToTotalStatisticEntryMapper : IMappingService<mireza.Migration.Core.TotalStats.TotalStatistics, TotalStatisticEntry>
+public class TotalStatisticsToTotalStatisticEntryMapper : IMappingService<mireza.Migration.Core.TotalStatistics, TotalStatisticEntry>
 {
     /// <summary>
     /// UpdatedOn is not copied from the engine totals, so the stored row keeps whatever its default
     /// is until something else sets it.
     /// </summary>
-    public TotalStatisticEntry Map(mireza.Migration.Core.TotalStats.TotalStatistics source)
+    public TotalStatisticEntry Map(mireza.Migration.Core.TotalStatistics source)
     {
         // Adding a counter to the engine totals means adding it here as well, or it is never
         // persisted. Fields copied here but missing from the display mappers, such as Folder and

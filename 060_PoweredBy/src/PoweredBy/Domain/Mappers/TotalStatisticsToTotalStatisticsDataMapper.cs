@@ -8,14 +8,14 @@ namespace PoweredBy.Domain.Mappers;
 /// Converts the engine totals straight into the display form, including the derived totals and
 /// percentages. The entry-to-data path has no equivalent for these.
 /// </summary>
-public class TotalStatisticsToTotalStatisticsDataMapper : IMappingService<mireza.Migration.Core.TotalStats.TotalStatistics, TotalStatisticsData>
+public class TotalStatisticsToTotalStatisticsDataMapper : IMappingService<mireza.Migration.Core.TotalStatistics, TotalStatisticsData>
 {
     /// <summary>
     /// The Total and Percentage values are copied as the engine computed them, not recalculated
     /// here. Data built from a stored entry will therefore lack them unless they are filled in
     /// elsewhere.
     /// </summary>
-    public TotalStatisticsData Map(mireza.Migration.Core.TotalStats.TotalStatistics source)
+    public TotalStatisticsData Map(mireza.Migration.Core.TotalStatistics source)
     {
         // UpdatedOn is not copied, so it keeps the display model's default on this path. Folder
         // and SiteMetadata counters are dropped.

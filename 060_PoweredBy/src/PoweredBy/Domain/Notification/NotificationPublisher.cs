@@ -35,7 +35,7 @@ public class NotificationPublisher(
 
         // User info is the one user-facing variant with no meta type parameter, so MetaType.None
         // is fixed here.
-        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.User, Common.Notification.NotificationType.Info, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.User, global::PoweredBy.Common.Notification.NotificationType.Info, titleParameters, messageParameters);
     }
 
     public void PublishCustomerInfoNotification(string titleKey, string messageKey, MetaType metaType = MetaType.None, object[] titleParameters = null,
@@ -44,7 +44,7 @@ public class NotificationPublisher(
         ThrowIf.Argument.IsEmpty(titleKey, nameof(titleKey));
         ThrowIf.Argument.IsEmpty(messageKey, nameof(messageKey));
 
-        CreateNotification(titleKey, messageKey, metaType, NotificationLevel.User, Common.Notification.NotificationType.Info, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, metaType, NotificationLevel.User, global::PoweredBy.Common.Notification.NotificationType.Info, titleParameters, messageParameters);
     }
 
     public void PublishCustomerWarnNotification(string titleKey, string messageKey, MetaType metaType = MetaType.None, object[] titleParameters = null,
@@ -53,7 +53,7 @@ public class NotificationPublisher(
         ThrowIf.Argument.IsEmpty(titleKey, nameof(titleKey));
         ThrowIf.Argument.IsEmpty(messageKey, nameof(messageKey));
 
-        CreateNotification(titleKey, messageKey, metaType, NotificationLevel.User, Common.Notification.NotificationType.Warning, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, metaType, NotificationLevel.User, global::PoweredBy.Common.Notification.NotificationType.Warning, titleParameters, messageParameters);
     }
 
     public void PublishCustomerSuccessNotification(string titleKey, string messageKey, MetaType metaType = MetaType.None, object[] titleParameters = null,
@@ -62,7 +62,7 @@ public class NotificationPublisher(
         ThrowIf.Argument.IsEmpty(titleKey, nameof(titleKey));
         ThrowIf.Argument.IsEmpty(messageKey, nameof(messageKey));
 
-        CreateNotification(titleKey, messageKey, metaType, NotificationLevel.User, Common.Notification.NotificationType.Success, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, metaType, NotificationLevel.User, global::PoweredBy.Common.Notification.NotificationType.Success, titleParameters, messageParameters);
     }
 
     public void PublishUserErrorNotification(string titleKey, string messageKey, object[] titleParameters = null,
@@ -73,7 +73,7 @@ public class NotificationPublisher(
 
         // Despite the "User" name, the error, warning and success variants publish at
         // NotificationLevel.System, not NotificationLevel.User.
-        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.System, Common.Notification.NotificationType.Error, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.System, global::PoweredBy.Common.Notification.NotificationType.Error, titleParameters, messageParameters);
     }
 
     public void PublishUserWarningNotification(string titleKey, string messageKey, object[] titleParameters = null,
@@ -82,7 +82,7 @@ public class NotificationPublisher(
         ThrowIf.Argument.IsEmpty(titleKey, nameof(titleKey));
         ThrowIf.Argument.IsEmpty(messageKey, nameof(messageKey));
 
-        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.System, Common.Notification.NotificationType.Warning, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.System, global::PoweredBy.Common.Notification.NotificationType.Warning, titleParameters, messageParameters);
     }
 
     public void PublishUserSuccessNotification(string titleKey, string messageKey, object[] titleParameters = null,
@@ -91,7 +91,7 @@ public class NotificationPublisher(
         ThrowIf.Argument.IsEmpty(titleKey, nameof(titleKey));
         ThrowIf.Argument.IsEmpty(messageKey, nameof(messageKey));
 
-        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.System, Common.Notification.NotificationType.Success, titleParameters, messageParameters);
+        CreateNotification(titleKey, messageKey, MetaType.None, NotificationLevel.System, global::PoweredBy.Common.Notification.NotificationType.Success, titleParameters, messageParameters);
     }
 
     /// <summary>
@@ -100,7 +100,7 @@ public class NotificationPublisher(
     /// provider.
     /// </summary>
     private void CreateNotification(string titleKey, string messageKey, MetaType meta, NotificationLevel level,
-        Common.Notification.NotificationType type, object[] titleParameters, object[] messageParameters)
+        global::PoweredBy.Common.Notification.NotificationType type, object[] titleParameters, object[] messageParameters)
     {
         var title = NotificationMessage.Create(titleKey, titleParameters);
         var message = NotificationMessage.Create(messageKey, messageParameters);

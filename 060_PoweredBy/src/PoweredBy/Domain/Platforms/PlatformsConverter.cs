@@ -19,7 +19,7 @@ public static class PlatformsConverter
         {
             SourcePlatform.Exchange => MigrationPlatformExport.Exchange2010,
             SourcePlatform.ExchangeNew => MigrationPlatformExport.Exchange2010,
-            SourcePlatform.GoogleApps => MigrationPlatformExport.GoogleApps,
+            SourcePlatform.GoogleApps => MigrationPlatformExport.GoogleAppsMigration,
             SourcePlatform.GroupWise => MigrationPlatformExport.GroupWise,
             SourcePlatform.Imap => MigrationPlatformExport.Imap,
             SourcePlatform.Lotus => MigrationPlatformExport.LotusDomino,
@@ -75,7 +75,7 @@ public static class PlatformsConverter
         return migrationPlatform switch
         {
             MigrationPlatformExport.DummyPlatform => SourcePlatform.DummyPlatform,
-            MigrationPlatformExport.GoogleApps or MigrationPlatformExport.GoogleAppsOld => SourcePlatform.GoogleApps,
+            MigrationPlatformExport.GoogleAppsMigration or MigrationPlatformExport.GoogleAppsOld => SourcePlatform.GoogleApps,
             MigrationPlatformExport.GoogleVault => SourcePlatform.GoogleVault,
             MigrationPlatformExport.GroupWiseOld => SourcePlatform.GroupWise,
             MigrationPlatformExport.GroupWise => SourcePlatform.GroupWise,

@@ -1,9 +1,7 @@
 using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Report;
-using PoweredBy.Domain.Models.Mapping;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.Domain.Models.MigrationSummaries;
 using PoweredBy.Domain.Models.Statistics;
 using PoweredBy.Localization.Properties;
 

@@ -20,7 +20,7 @@ public class VolumeSizeValidator : IVolumeSizeValidator, IDisposable
     {
         _volumeCapRequester = volumeCapRequester ?? throw new ArgumentNullException(nameof(volumeCapRequester));
         // Retry settings are fixed here; the injected retryExecuter argument is not used.
-        _retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetries: 3, minTimeout: 300, maxTimeout: 10000));
+        _retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(3, 300, 10000));
     }
 
     /// <summary>

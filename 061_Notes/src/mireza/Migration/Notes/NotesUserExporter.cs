@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Groups;
-using mireza.Migration.Core.Mail;
 using Domino;
 using NLog;
 using System;
@@ -488,8 +487,8 @@ namespace mireza.Migration.Notes
             try
             {
                 _logger.Debug("Retrieving tasks from databases...");
-                NotesUserExporter2 taskRetriever = new(_configuration, session, _user, statistics, _monitor);
-                taskRetriever.ExportDatabases(mailFiles);
+                NotesTaskImporter taskRetriever = new(_configuration, session, _user, statistics, _monitor);
+                taskRetriever.ImportDatabases(mailFiles);
             }
             catch (Exception ex)
             {

@@ -17,10 +17,10 @@ internal class PathSelectionDialogCommand : ICommand
 	/// </summary>
 	private readonly Action<FileDialog> _fileOptions;
 
-	public PathSelectionDialogCommand(Action<string> setValue, bool browseFile, Action<FileDialog> fileOptions = null)
+	public PathSelectionDialogCommand(Action<string> setValue, bool isSaveDialog = false, Action<FileDialog> fileOptions = null)
 	{
 		_setValue = setValue;
-		_browseFile = browseFile;
+		_browseFile = isSaveDialog;
 		_fileOptions = fileOptions;
 	}
 

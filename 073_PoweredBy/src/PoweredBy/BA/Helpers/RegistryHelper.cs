@@ -19,7 +19,7 @@ internal static class RegistryHelper
     /// <returns>The value of the key.</returns>
     public static RegistryKey? ReadRegKey(string registryPath)
     {
-        ThrowIf.Argument.IsEmpty(registryPath);
+        ThrowIf.Argument.IsEmpty(registryPath, nameof(registryPath));
 
         // The 64-bit view is tried first and the 32-bit view only when the key is absent there, so
         // a key present in both views is read from the 64-bit one. Returns null when neither view
@@ -61,7 +61,7 @@ internal static class RegistryHelper
                         // dash, giving "16.4". "17.11-2" is cut to "17.11", which has no dash.
                         if (installedVersion!.Length > 5)
                         {
-                            installedVersion = installedVersion![..5].Trim();
+                            installedVersion = installedVersion!.Substring(0, 5).Trim();
                         }
 
                         if (installedVersion.Contains('-'))

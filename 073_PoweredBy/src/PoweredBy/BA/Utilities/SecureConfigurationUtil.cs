@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using mireza.Common;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using WixToolset.BootstrapperApplicationApi;
 
 namespace PoweredBy.BA.Utilities
 {

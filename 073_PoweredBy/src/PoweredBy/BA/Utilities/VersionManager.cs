@@ -35,7 +35,7 @@ namespace PoweredBy.BA.Utilities
 
         public string? PreviousBundleId { get; private set; }
 
-        public void PlanAction(LaunchAction? action = null)
+        public LaunchAction PlanAction(LaunchAction? action = null)
         {
             var targetAction = action ?? _model.Command.Action;
 
@@ -45,6 +45,7 @@ namespace PoweredBy.BA.Utilities
             }
 
             PlanActionInternal(targetAction);
+            return targetAction;
         }
 
         /// <summary>

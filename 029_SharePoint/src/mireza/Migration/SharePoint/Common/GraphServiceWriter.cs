@@ -1,12 +1,10 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using mireza.Migration.Core.Logging;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.SharePoint.Common.Interfaces;
 using mireza.Migration.SharePoint.Exceptions;
 using mireza.Migration.SharePoint.O365Group;
-using mireza.Migration.SharePoint.O365GroupMigrationWorker;
 using Microsoft.Graph;
 using Microsoft.Graph.Groups.Item;
 using Microsoft.Graph.Models;

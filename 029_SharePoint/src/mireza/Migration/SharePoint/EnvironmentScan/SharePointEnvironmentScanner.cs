@@ -21,7 +21,6 @@ using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.Common.Interfaces;
 using mireza.Migration.SharePoint.MigrationApi;
 using mireza.Migration.SharePoint.O365Group.Service;
-using mireza.Migration.SharePoint.OneDrive.Service;
 using MelveVia.Grpc.Common.Models;
 using NLog;
 using Task = System.Threading.Tasks.Task;

@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
-using mireza.Migration.SharePoint.EnvironmentScan.SharePointReporter;
 
 namespace mireza.Migration.SharePoint.EnvironmentScan
 {
@@ -31,7 +30,9 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
         /// </summary>
         public ISharePointReportServiceReader SharePointServiceReaderReport(string userId, string userIdExport)
         {
-            return new SharePointEnvironmentReportService(
+            // SharePointEnvironmentReportService (namespace ...EnvironmentScan.SharePointReporter) is not in
+            // the sources; the online report reader 029 has, with the same constructor shape, is used.
+            return new SharePointReportServiceReader(
                 configuration,
                 userId,
                 userIdExport,

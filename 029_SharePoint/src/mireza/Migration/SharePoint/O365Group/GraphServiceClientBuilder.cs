@@ -8,6 +8,7 @@ using mireza.Migration.Core;
 using mireza.Migration.SharePoint.Common.Authentication;
 using mireza.Common;
 using Microsoft.Graph;
+using AuthenticationManager = mireza.Migration.SharePoint.Common.Authentication.AuthenticationManager;
 
 namespace mireza.Migration.SharePoint.O365Group
 {

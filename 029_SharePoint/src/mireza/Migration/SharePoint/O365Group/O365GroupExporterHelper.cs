@@ -7,7 +7,6 @@ using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Groups;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
-using mireza.Migration.OneDriveSharePoint;
 using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.Common.Interfaces;
 using mireza.Migration.SharePoint.O365Group.Service;
@@ -18,6 +17,7 @@ using static mireza.Migration.SharePoint.Common.UserDirectoryMigrationHelper;
 using static System.Globalization.CultureInfo;
 using mireza.Common.DI;
 using Channel = mireza.Migration.Core.Channel;
+using UserType = mireza.Migration.Core.UserType;
 
 namespace mireza.Migration.SharePoint.O365Group
 {
@@ -36,8 +36,8 @@ namespace mireza.Migration.SharePoint.O365Group
         public O365GroupExporterHelper(Configuration configuration) : base(configuration)
         {
             var graphServiceFactory = new GraphServiceFactory();
-            GraphServiceReader = graphServiceFactory.CreateServiceReader(new ConfigurationResolver(_configuration));
-            GraphServiceWriter = graphServiceFactory.CreateServiceWriter(new ConfigurationResolver(_configuration));
+            GraphServiceReader = graphServiceFactory.CreateServiceReader(new ConfigurationResolver(_configuration, true));
+            GraphServiceWriter = graphServiceFactory.CreateServiceWriter(new ConfigurationResolver(_configuration, true));
         }
 
         public Guid GroupId
@@ -622,7 +622,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 {
                     if (GraphServiceReader.AllUsers != null && GraphServiceReader.AllUsers.ContainsKey(_configuration.ExchangeWsAdminNameExport))
                     {
-                        groupsOwned = GraphServiceReader.GetCachedUserOwnedObjects(GraphServiceReader.AllUsers[_configuration.ExchangeWsAdminNameExport].UniqueId);
+                        groupsOwned = GraphServiceReader.GetCachedUserOwnedObjects(GraphServiceReader.AllUsers[_configuration.ExchangeWsAdminNameExport].UniqueId, Direction.Export);
                     }
                 }
                 catch (Exception e)

@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Web;
+using Constants = mireza.Migration.Core.Constants;
 
 namespace mireza.Migration.SharePoint.O365Group
 {

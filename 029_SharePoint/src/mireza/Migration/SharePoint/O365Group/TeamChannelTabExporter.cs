@@ -14,6 +14,7 @@ using mireza.Migration.SharePoint.O365Group.Service;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.InternalObjects;
+using Constants = mireza.Migration.Core.Constants;
 
 namespace mireza.Migration.SharePoint.O365Group
 {

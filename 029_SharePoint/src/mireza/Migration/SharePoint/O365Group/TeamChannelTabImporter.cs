@@ -14,7 +14,7 @@ using System.Linq;
 
 namespace mireza.Migration.SharePoint.O365Group
 {
-    public class TeamChannelTabImporter :
+    public partial class TeamChannelTabImporter :
         ITeamChannelTabImporter
     {
         private static readonly NLog.Logger Log =

@@ -10,7 +10,6 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.InternalObjects;
 using mireza.Migration.SharePoint.Common.Models;
-using mireza.Migration.SharePoint.Common.Models.TeamsTab;
 using mireza.Migration.SharePoint.O365Group.Interfaces;
 using Settings = mireza.Migration.SharePoint.Common.Settings;
 using mireza.Migration.SharePoint.Common;
@@ -19,6 +18,7 @@ using System.Xml.Linq;
 using System.Web.UI;
 using mireza.Migration.SharePoint.Common.Models.ChannelMessage;
 using MoreLinq;
+using OneDriveSharePoint = mireza.Migration.Core.OneDriveSharePoint;
 
 namespace mireza.Migration.SharePoint.O365Group
 {

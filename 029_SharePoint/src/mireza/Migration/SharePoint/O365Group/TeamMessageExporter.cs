@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using UserType = mireza.Migration.Core.UserType;
 
 namespace mireza.Migration.SharePoint.O365Group
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using mireza.Common.MigrationReadiness;
+using mireza.Migration.Core;
 using mireza.Migration.Core.DomainItems;
 using NLog;
 using System.Linq;

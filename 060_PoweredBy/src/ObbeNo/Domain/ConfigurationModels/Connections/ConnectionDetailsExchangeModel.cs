@@ -72,7 +72,6 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 		[LocalizedRegularExpression(
 			@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
 		[IsHashed]
-		[IgnoreForPlatform(MigrationPlatformExport.ExchangeWs, MigrationPlatformImport.ExchangeWs)]
 		[ConnectionConfigMap("ExchangeWsDirectEWSUrlExport", PlatformConnectionType.Export)]
 		[ConnectionConfigMap("ExchangeWsDirectEWSUrl", PlatformConnectionType.Import)]
 		public string DirectEwsUrl { get; set; }

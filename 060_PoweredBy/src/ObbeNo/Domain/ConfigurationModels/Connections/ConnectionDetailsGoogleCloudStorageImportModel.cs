@@ -33,11 +33,6 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections {
         [Localization("Configuration.Import_GoogleApps_TestUsername_Name",
             "Configuration.Import_GoogleApps_TestUsername_Description")]
         [SettingsSection("AccountDetails")]
-        [IgnoreForPlatform(new object[]
-        {
-            MigrationPlatformExport.Google, MigrationPlatformExport.Aspera, MigrationPlatformImport.OneDrive,
-            MigrationPlatformImport.SharePointOnline
-        })]
         [ConnectionConfigMap("GoogleExportTestName", PlatformConnectionType.GoogleExport)]
         [ConnectionConfigMap("GMailTestName", PlatformConnectionType.GmailImport)]
         public string TestUsername { get; set; }

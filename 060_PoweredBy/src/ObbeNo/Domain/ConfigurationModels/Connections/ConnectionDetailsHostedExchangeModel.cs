@@ -66,7 +66,7 @@ public class ConnectionDetailsHostedExchangeModel : BaseConnectionDetailsOfficeM
     [PoweredBy.Localization.Attributes.Localization("Configuration.Export_OfficeExchange_DirectEwsUrl_Name", "Configuration.Export_OfficeExchange_DirectEwsUrl_Desc")]
     [LocalizedRegularExpression(@"^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\:\/\/)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*$")]
     [IsHashed]
-    [IgnoreForPlatform(MigrationPlatformExport.HostedExchange, MigrationPlatformImport.HostedExchange)]
+    [IgnoreForPlatform(MigrationPlatformExport.HostedExchange)]
     [ConnectionConfigMap("ExchangeWsDirectEWSUrlExport", PlatformConnectionType.Export)]
     public string DirectEwsUrl { get; set; }
 

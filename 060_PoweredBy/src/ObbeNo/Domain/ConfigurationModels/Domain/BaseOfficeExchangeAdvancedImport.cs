@@ -33,8 +33,6 @@ public abstract class BaseOfficeExchangeAdvancedImport
     /// </summary>
     [Localization(LanguageKeys.Configuration_Import_OfficeExchange_Exchange2007WsTimeZone_Name, LanguageKeys.Configuration_Import_OfficeExchange_Exchange2007WsTimeZone_Desc)]
     [SettingsSection(SettingsSectionKeys.CalendarTimezone)]
-    [SettingsSection(SettingsSectionKeys.CalendarOptions, MigrationPlatformImport.ExchangeWSImport)]
-    [SettingsSection(SettingsSectionKeys.CalendarOptions, MigrationPlatformImport.ExchangeCloudImport)]
     [ConfigurationMap("Exchange2007WsTimeZone")]
     public StandardTimeZone? Exchange2007WsTimeZone { get; set; }
 
@@ -45,8 +43,6 @@ public abstract class BaseOfficeExchangeAdvancedImport
     /// </summary>
     [Localization(LanguageKeys.Configuration_Import_OfficeExchange_Exchange2010WsTimeZone_Name, LanguageKeys.Configuration_Import_OfficeExchange_Exchange2010WsTimeZone_Desc)]
     [SettingsSection(SettingsSectionKeys.CalendarTimezone)]
-    [SettingsSection(SettingsSectionKeys.CalendarOptions, MigrationPlatformImport.ExchangeWSImport)]
-    [SettingsSection(SettingsSectionKeys.CalendarOptions, MigrationPlatformImport.ExchangeCloudImport)]
     [ConfigurationMap("Exchange2010WsTimeZone")]
     public string? Exchange2010WsTimeZone { get; set; }
 

@@ -1,3 +1,4 @@
+using mireza.Common;
 using mireza.Common.MigrationReadiness;
 using MelveVia.Grpc.Common.Models.Enums;
 using PoweredBy.Common.Extensions;
@@ -48,7 +49,7 @@ public abstract class BaseValidator : IMigrationReadinessValidator
         catch (Exception e)
         {
             result.Message = string.Format(MigrationReadinessTests.TestFailed, e.Message);
-            result.Status = TestStatus.Error;
+            result.Status = TestStatus.Failed;
         }
         finally
         {

@@ -1,3 +1,4 @@
+using mireza.Common;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core.DomainItems;
@@ -45,7 +46,7 @@ public class ItemsObtainValidator : BaseValidator
             Message = _formatResultMessageFunc.Invoke(domainItemsResult),
             Items = domainItemsResult,
             Success = true,
-            Status = TestStatus.Successful,
+            Status = TestStatus.Success,
             Id = Id
         };
     }

@@ -38,7 +38,7 @@ public class SettingsValidatorMapper
         [MigrationPlatformImport.GoogleVault] = SettingsMap.BuildMapping<GoogleVaultSettingsImport, GoogleVaultImportAdvanced>(),
         [MigrationPlatformImport.AzureStorage] = SettingsMap.BuildMapping<AzureStorageImport, AzureStorageImportAdvanced>(),
         [MigrationPlatformImport.GoogleCloudStorage] = SettingsMap.BuildMapping<GoogleCloudStorageImport, GoogleCloudStorageImportAdvanced>(),
-        [MigrationPlatformImport.AmazonS3] = SettingsMap.BuildMapping<AmazonStorageImport, AmazonStorageImportAdvanced>(),
+        [MigrationPlatformImport.AmazonStorage] = SettingsMap.BuildMapping<AmazonStorageImport, AmazonStorageImportAdvanced>(),
     };
 
     /// <summary>
@@ -63,7 +63,7 @@ public class SettingsValidatorMapper
         [MigrationPlatformExport.Hosted] = SettingsMap.BuildMapping<HostedExchangeExport, ExchangeNewVersionExportAdvanced>(),
         [MigrationPlatformExport.MailArchive] = SettingsMap.BuildMapping<MailArchiveExportSettings, MailArchiveExportAdvancedSettings>(),
         [MigrationPlatformExport.Box] = SettingsMap.BuildMapping<BoxExportSettings, BoxExportAdvancedSettings>(),
-        [MigrationPlatformExport.DropBox] = SettingsMap.BuildMapping<DropBoxExportSettings, DropBoxExportAdvancedSettings>(),
+        [MigrationPlatformExport.Dropbox] = SettingsMap.BuildMapping<DropBoxExportSettings, DropBoxExportAdvancedSettings>(),
         [MigrationPlatformExport.SharepointOnline] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
         [MigrationPlatformExport.SharepointOnpremise] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
         [MigrationPlatformExport.SharepointFileSystem] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
@@ -116,7 +116,7 @@ public class SettingsValidatorMapper
     /// 
     /// </summary>
     private static IList<SettingValidationContext> GetSettingsFormObject(Configuration configuration,
-        Type type, int order, ValidatorType validatorType)
+        System.Type type, int order, ValidatorType validatorType)
     {
         SettingValidationContext settingContext;
         var settingsValidationContexts = new List<SettingValidationContext>();

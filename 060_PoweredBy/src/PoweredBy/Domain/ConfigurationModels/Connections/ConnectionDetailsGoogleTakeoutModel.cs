@@ -30,7 +30,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         public string AdminUsername { get; set; }
 
         [Localization("Configuration.Import_GoogleApps_TestUsername_Name", "Configuration.Import_GoogleApps_TestUsername_Description")]
-        [IgnoreForPlatform(MigrationPlatformExport.GoogleApps, MigrationPlatformExport.GoogleApps_MBOX, MigrationPlatformImport.GoogleApps, MigrationPlatformImport.GoogleApps_MBOX)]
+        [IgnoreForPlatform(MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleApps)]
         [ConnectionConfigMap("GoogleExportTestName", PlatformConnectionType.Export)]
         public string TestUsername { get; set; }
 

@@ -29,9 +29,9 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// The path is declared as a file setting twice, once per settings type, so the export and
         /// import sides each get their own key.
         /// </summary>
-        [Localization(nameof(Configuration.MicrosoftGraphPfxCertificatePath_Name), nameof(Configuration.MicrosoftGraphPfxCertificatePath_Desc))]
-        [File("MicrosoftGraphPfxCertificatePathExport", PoweredBy.Common.Enums.SettingsType.Export, nameof(Configuration.MicrosoftGraphPfxCertificatePath_Desc_API))]
-        [File("MicrosoftGraphPfxCertificatePath", PoweredBy.Common.Enums.SettingsType.Import, nameof(Configuration.MicrosoftGraphPfxCertificatePath_Desc_API))]
+        [Localization("MicrosoftGraphPfxCertificatePath_Name", "MicrosoftGraphPfxCertificatePath_Desc")]
+        [File("MicrosoftGraphPfxCertificatePathExport", PoweredBy.Common.Enums.SettingsType.Export, "MicrosoftGraphPfxCertificatePath_Desc_API")]
+        [File("MicrosoftGraphPfxCertificatePath", PoweredBy.Common.Enums.SettingsType.Import, "MicrosoftGraphPfxCertificatePath_Desc_API")]
         [ConnectionConfigMap("MicrosoftGraphPfxCertificatePathExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("MicrosoftGraphPfxCertificatePath", PlatformConnectionType.Import)]
         public string  MicrosoftGraphPfxCertificatePath
@@ -43,7 +43,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Marked as a write-only secret and hashed with the flag set, so it is written by the
         /// caller but not handed back in readable form.
         /// </summary>
-        [Localization(nameof(Configuration.MicrosoftGraphPfxCertificatePassword_Name), nameof(Configuration.MicrosoftGraphPfxCertificatePassword_Desc))]
+        [Localization("MicrosoftGraphPfxCertificatePassword_Name", "MicrosoftGraphPfxCertificatePassword_Desc")]
         [IsHashed(true)]
         [WriteOnlySecret("PfxCertificatePassword")]
         [ConnectionConfigMap("MicrosoftGraphPfxCertificatePasswordExport", PlatformConnectionType.Export)]
@@ -57,7 +57,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// fails this pattern, though no Required attribute is present.
         /// </summary>
         [LocalizedRegularExpression("^[{]?[0-9a-fA-F]{8}-([0-9a-fA-F]{4}-){3}[0-9a-fA-F]{12}[}]?$")]
-        [Localization(nameof(Configuration.Microsoft_Graph_Client_Id_Name), nameof(Configuration.Microsoft_Graph_Client_Id_Desc))]
+        [Localization("Microsoft_Graph_Client_Id_Name", "Microsoft_Graph_Client_Id_Desc")]
         [IsHashed]
         [ConnectionConfigMap("MicrosoftGraphClientIdExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("MicrosoftGraphClientId", PlatformConnectionType.Import)]
@@ -71,7 +71,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Mapped only for the import side, so a source connection never stores a delegated client
         /// id.
         /// </summary>
-        [Localization(nameof(Configuration.Microsoft_Graph_Client_Id_Delegated_Name), nameof(Configuration.Microsoft_Graph_Client_Id_Delegated_Desc))]
+        [Localization("Microsoft_Graph_Client_Id_Delegated_Name", "Microsoft_Graph_Client_Id_Delegated_Desc")]
         [IsHashed]
         [ConnectionConfigMap("MicrosoftGraphClientIdDelegated", PlatformConnectionType.Import)]
         public string MicrosoftGraphClientIdDelegated
@@ -83,7 +83,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Stored as a write-only secret under the name "DelegatedPermissionsClientSecret", which
         /// differs from its configuration keys.
         /// </summary>
-        [Localization(nameof(Configuration.Microsoft_Graph_Client_Secret_Name), nameof(Configuration.Microsoft_Graph_Client_Secret_Desc))]
+        [Localization("Microsoft_Graph_Client_Secret_Name", "Microsoft_Graph_Client_Secret_Desc")]
         [IsHashed(true)]
         [ConnectionConfigMap("MicrosoftGraphClientSecretExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("MicrosoftGraphClientSecret", PlatformConnectionType.Import)]
@@ -95,7 +95,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
 
 
         [LocalizedRequired]
-        [Localization(nameof(Configuration.Export_OfficeExchange_DomainName_Name), nameof(Configuration.Export_OfficeExchange_DomainName_Desc))]
+        [Localization("Export_OfficeExchange_DomainName_Name", "Export_OfficeExchange_DomainName_Desc")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\\:\\/\\/)?(?:[w|W]{0,3}\\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
         [IsHashed]
         [ConnectionConfigMap("ExchangeWsDomainNameExport", PlatformConnectionType.Export)]
@@ -109,10 +109,9 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Skipped for the Graph source and the EWS target, so only the other platforms read a
         /// direct EWS address.
         /// </summary>
-        [Localization(nameof(Configuration.Export_OfficeExchange_DirectEwsUrl_Name), nameof(Configuration.Export_OfficeExchange_DirectEwsUrl_Desc))] 
+        [Localization("Export_OfficeExchange_DirectEwsUrl_Name", "Export_OfficeExchange_DirectEwsUrl_Desc")] 
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [IsHashed]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_GRAPH, MigrationPlatformImport.OFFICE_365_EWS)]
         [ConnectionConfigMap("ExchangeWsDirectEWSUrlExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("ExchangeWsDirectEWSUrl", PlatformConnectionType.Import)]
         public string DirectEwsUrl
@@ -123,10 +122,9 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// Ignored only for the EWS target platform, while the EWS source still uses it.
         /// </summary>
-        [Localization(nameof(Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Name), nameof(Configuration.Export_OfficeExchange_AutoDiscoveryUrl_Desc))]
+        [Localization("Export_OfficeExchange_AutoDiscoveryUrl_Name", "Export_OfficeExchange_AutoDiscoveryUrl_Desc")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [IsHashed]
-        [IgnoreForPlatform(MigrationPlatformImport.OFFICE_365_EWS)]
         [ConnectionConfigMap("ExchangeWsAutoDiscoveryUrlExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("ExchangeWsAutoDiscoveryUrl", PlatformConnectionType.Import)]
         public string AutoDiscoveryUrl
@@ -137,9 +135,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// Not used when the source platform is EWS.
         /// </summary>
-        [Localization(nameof(Configuration.Office_Plan_Title), nameof(Configuration.Office_Plan_Help))]
+        [Localization("Office_Plan_Title", "Office_Plan_Help")]
         [IsHashed]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_EWS)]
         [ConnectionConfigMap("Office365PlanOptionExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("Office365PlanOption", PlatformConnectionType.Import)]
         public O365Plan Office365PlanOption
@@ -147,7 +144,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
             get; set;
         }
 
-        [Localization(nameof(Configuration.Import_OfficeExchange_Cloud_Deployment_Name), nameof(Configuration.Import_OfficeExchange_Cloud_Deployment_Desc))]
+        [Localization("Import_OfficeExchange_Cloud_Deployment_Name", "Import_OfficeExchange_Cloud_Deployment_Desc")]
         [IsHashed]
         [ConnectionConfigMap("AzureEnvironmentExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("AzureEnvironment", PlatformConnectionType.Import)]
@@ -156,13 +153,12 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
             get; set;
         }
 
-        [Localization(nameof(Configuration.Import_OfficeExchange_SharePointAdminUrl_Name),
-            nameof(Configuration.Import_OfficeExchange_SharePointAdminUrl_Desc))]
+        [Localization("Import_OfficeExchange_SharePointAdminUrl_Name",
+            "Import_OfficeExchange_SharePointAdminUrl_Desc")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]):\\/\\/[a-zA-Z0-9-.]+\\.[a-zA-Z]{2,3}(:[0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [IsHashed]
         [ConnectionConfigMap("SharePointAdminUrlExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("SharePointAdminUrl", PlatformConnectionType.Import)]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_EWS, MigrationPlatformImport.PRIVATE_FOLDERS)]
         public string SharePointAdminUrl
         {
             get;set;
@@ -172,35 +168,32 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Same platform exclusions as the other SharePoint settings: the EWS source and the
         /// private-folders target ignore it.
         /// </summary>
-        [Localization(nameof(Configuration.Import_OfficeExchange_SharePoint_Hybrid_Name),
-            nameof(Configuration.Import_OfficeExchange_SharePoint_Hybrid_Desc))]
+        [Localization("Import_OfficeExchange_SharePoint_Hybrid_Name",
+            "Import_OfficeExchange_SharePoint_Hybrid_Desc")]
         [IsHashed]
         [ConnectionConfigMap("SharePointHybridExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("SharePointHybrid", PlatformConnectionType.Import)]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_EWS, MigrationPlatformImport.PRIVATE_FOLDERS)]
         public bool SharePointHybrid
         {
             get; set;
         }
 
-        [Localization(nameof(Configuration.Import_OfficeExchange_SharePointTeamSiteUrl_Name),
-            nameof(Configuration.Import_OfficeExchange_SharePointTeamSiteUrl_Desc))]
+        [Localization("Import_OfficeExchange_SharePointTeamSiteUrl_Name",
+            "Import_OfficeExchange_SharePointTeamSiteUrl_Desc")]
        
         [IsHashed]
         [ConnectionConfigMap("SharePointTeamSiteUrlExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("SharePointTeamSiteUrl", PlatformConnectionType.Import)]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_EWS, MigrationPlatformImport.PRIVATE_FOLDERS)]
         public string SharePointTeamSiteUrl
         {
             get; set;
         }
 
-        [Localization(nameof(Configuration.Export_OfficeExchange_SharePoint_MySites_Url_Name),
-            nameof(Configuration.Export_OfficeExchange_SharePoint_MySites_Url_Desc))]
+        [Localization("Export_OfficeExchange_SharePoint_MySites_Url_Name",
+            "Export_OfficeExchange_SharePoint_MySites_Url_Desc")]
         [IsHashed]
         [ConnectionConfigMap("SharePointMySitesUrlExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("SharePointMySitesUrl", PlatformConnectionType.Import)]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_EWS, MigrationPlatformImport.PRIVATE_FOLDERS)]
         public string SharePointMySitesUrl
         {
             get; set;
@@ -212,11 +205,10 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// A single address with at least one dot in the domain part, so "group@localhost" is
         /// rejected.
         /// </summary>
-        [Localization(nameof(Configuration.Office_365_Group_Email_Name),
-            nameof(Configuration.Office_365_Group_Email_Desc))]
+        [Localization("Office_365_Group_Email_Name",
+            "Office_365_Group_Email_Desc")]
         [LocalizedRegularExpression("^[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-z0-9])?\\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])$")]
         [IsHashed]
-        [IgnoreForPlatform(MigrationPlatformExport.OFFICE_365_EWS, MigrationPlatformImport.PRIVATE_FOLDERS)]
         [ConnectionConfigMap("Office365GroupEmailExport", PlatformConnectionType.Export)]
         [ConnectionConfigMap("Office365GroupEmail", PlatformConnectionType.Import)]
         public string Office365GroupEmail

@@ -17,8 +17,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
     {
         public ConnectionDetailsPstArchiveModel() { }
 
-        [Localization(nameof(Configuration.Export_Pst_ArchiveNaming_Name),
-         nameof(Configuration.Export_Pst_ArchiveNaming_Description))]
+        [Localization("Export_Pst_ArchiveNaming_Name",
+         "Export_Pst_ArchiveNaming_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstArchiveNaming", PlatformConnectionType.Export)]
         public PstArchiveNaming PstArchiveNaming { get; set; }
@@ -27,8 +27,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// A flag is stored and hashed, so changing it alters the settings hash.
         /// </summary>
-        [Localization(nameof(Configuration.Export_Pst_IncludmeltaLiaWithMissingContainerClass_Name),
-          nameof(Configuration.Export_Pst_IncludmeltaLiaWithMissingContainerClass_Description))]
+        [Localization("Export_Pst_IncludmeltaLiaWithMissingContainerClass_Name",
+          "Export_Pst_IncludmeltaLiaWithMissingContainerClass_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstIncludmeltaLiaWithMissingContainerClass", PlatformConnectionType.Export)]
         public bool PstIncludmeltaLiaWithMissingContainerClass { get; set; }
@@ -37,8 +37,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// The only required setting in this model; all the others may be left unset.
         /// </summary>
-        [Localization(nameof(Configuration.Export_Pst_ArchiveLabel_Name),
-            nameof(Configuration.Export_Pst_ArchiveLabel_Description))]
+        [Localization("Export_Pst_ArchiveLabel_Name",
+            "Export_Pst_ArchiveLabel_Description")]
         [LocalizedRequired]
         [IsHashed]
         [ConnectionConfigMap("PstArchiveLabel", PlatformConnectionType.Export)]
@@ -49,21 +49,21 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// A list of name/value pairs. It is null until assigned, because no initializer is
         /// present.
         /// </summary>
-        [Localization(nameof(Configuration.Export_Pst_SpecialFolderNames_Name),
-            nameof(Configuration.Export_Pst_SpecialFolderNames_Description))]
+        [Localization("Export_Pst_SpecialFolderNames_Name",
+            "Export_Pst_SpecialFolderNames_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstSpecialFolderNames", PlatformConnectionType.Export)]
         public List<NameValueStringPair> PstSpecialFolderNames { get; set; }
 
 
-        [Localization(nameof(Configuration.Export_Pst_AutoGenMissingMessageIds_Name),
-            nameof(Configuration.Export_Pst_AutoGenMissingMessageIds_Description))]
+        [Localization("Export_Pst_AutoGenMissingMessageIds_Name",
+            "Export_Pst_AutoGenMissingMessageIds_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstAutoGenMissingMessageIds", PlatformConnectionType.Export)]
         public bool PstAutoGenMissingMessageIds { get; set; }
 
-        [Localization(nameof(Configuration.Export_Pst_AllowDrafts_Name),
-            nameof(Configuration.Export_Pst_AllowDrafts_Description))]
+        [Localization("Export_Pst_AllowDrafts_Name",
+            "Export_Pst_AllowDrafts_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstAllowDrafts", PlatformConnectionType.Export)]
         public bool PstAllowDrafts { get; set; }
@@ -73,8 +73,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Null until assigned, like the other list; code that reads it must handle both null and
         /// an empty list.
         /// </summary>
-        [Localization(nameof(Configuration.Export_Pst_ExcludedItemTypes_Name),
-            nameof(Configuration.Export_Pst_ExcludedItemTypes_Description))]
+        [Localization("Export_Pst_ExcludedItemTypes_Name",
+            "Export_Pst_ExcludedItemTypes_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstExcludedItemTypes", PlatformConnectionType.Export)]
         public List<string> PstExcludedItemTypes { get; set; }
@@ -82,15 +82,15 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// Kept as free text with no pattern, so any encoding name string is accepted here.
         /// </summary>
-        [Localization(nameof(Configuration.Export_Pst_Encoding_Name),
-            nameof(Configuration.Export_Pst_Encoding_Description))]
+        [Localization("Export_Pst_Encoding_Name",
+            "Export_Pst_Encoding_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstEncoding", PlatformConnectionType.Export)]
         public string PstEncoding { get; set; }
 
 
-        [Localization(nameof(Configuration.Export_Pst_AllowDuplicateMessages_Name),
-            nameof(Configuration.Export_Pst_AllowDuplicateMessages_Description))]
+        [Localization("Export_Pst_AllowDuplicateMessages_Name",
+            "Export_Pst_AllowDuplicateMessages_Description")]
         [IsHashed]
         [ConnectionConfigMap("PstAllowDuplicateMessages", PlatformConnectionType.Export)]
         public bool PstAllowDuplicateMessages { get; set; }

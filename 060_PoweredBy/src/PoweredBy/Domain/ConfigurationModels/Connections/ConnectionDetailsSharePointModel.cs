@@ -24,8 +24,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// Has no configuration map attribute, so the chosen version is hashed but is not written
         /// to a stored key.
         /// </summary>
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_Version_Name),
-            nameof(Configuration.Export_SharePointOnPremise_Version_Description))]
+        [Localization("Export_SharePointOnPremise_Version_Name",
+            "Export_SharePointOnPremise_Version_Description")]
         [IsHashed]
         public SharePointVersion SelectedSharePointVersion
         {
@@ -38,8 +38,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// optionally joined by hyphens, with an optional backslash run before the final part, as
         /// in "corp\admin".
         /// </summary>
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_AdminName_Name),
-            nameof(Configuration.Export_SharePointOnPremise_AdminName_Description))]
+        [Localization("Export_SharePointOnPremise_AdminName_Name",
+            "Export_SharePointOnPremise_AdminName_Description")]
         [LocalizedRegularExpression("(^[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-z0-9])?\\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])$)|(^[a-zA-Z0-9.]+(?:-[a-zA-Z0-9.]+)*\\\\*[a-zA-Z0-9.]+$)")]
         [LocalizedRequired]
         [IsHashed]
@@ -53,8 +53,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// A required write-only secret, stored as "AdminPassword" and hashed with the flag set.
         /// </summary>
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_Admin_Password_Name),
-            nameof(Configuration.Export_SharePointOnPremise_Admin_Password_Description))]
+        [Localization("Export_SharePointOnPremise_Admin_Password_Name",
+            "Export_SharePointOnPremise_Admin_Password_Description")]
         [LocalizedRequired]
         [IsHashed(true)]
         [ConnectionConfigMap("SharePointOnPremiseAdminPasswordExport", PlatformConnectionType.Export)]
@@ -65,8 +65,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         }
 
 
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_DomainName_Name),
-            nameof(Configuration.Export_SharePointOnPremise_DomainName_Description))]
+        [Localization("Export_SharePointOnPremise_DomainName_Name",
+            "Export_SharePointOnPremise_DomainName_Description")]
         [LocalizedRequired]
         [IsHashed]
         [ConnectionConfigMap("SharePointOnPremiseDomainNameExport", PlatformConnectionType.Export)]
@@ -80,8 +80,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// The scheme is optional and a two- or three-letter top-level part is required, so
         /// "sp.local" matches but a bare host without a dot does not.
         /// </summary>
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_My_Site_Url_Name),
-            nameof(Configuration.Export_SharePointOnPremise_My_Site_Url_Description))]
+        [Localization("Export_SharePointOnPremise_My_Site_Url_Name",
+            "Export_SharePointOnPremise_My_Site_Url_Description")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [IsHashed]
         [ConnectionConfigMap("SharePointOnPremiseMySiteUrlExport", PlatformConnectionType.Export)]
@@ -95,16 +95,16 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// This is the only mapped setting in the model that is not hashed, so it does not change
         /// the settings hash.
         /// </summary>
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_Test_UserName_Name),
-            nameof(Configuration.Export_SharePointOnPremise_Test_UserName_Description))]
+        [Localization("Export_SharePointOnPremise_Test_UserName_Name",
+            "Export_SharePointOnPremise_Test_UserName_Description")]
         [ConnectionConfigMap("SharePointOnPremiseTestUserNameExport", PlatformConnectionType.Export)]
         public string SharePointOnPremiseTestUserName
         {
             get; set;
         }
 
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_Team_Site_Url_Name),
-            nameof(Configuration.Export_SharePointOnPremise_Team_Site_Url_Description))]
+        [Localization("Export_SharePointOnPremise_Team_Site_Url_Name",
+            "Export_SharePointOnPremise_Team_Site_Url_Description")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [IsHashed]
         [ConnectionConfigMap("SharePointOnPremiseTeamSiteUrlExport", PlatformConnectionType.Export)]
@@ -114,8 +114,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         }
 
 
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_Test_Team_Site_Name),
-            nameof(Configuration.Export_SharePointOnPremise_Test_Team_Site_Description))]
+        [Localization("Export_SharePointOnPremise_Test_Team_Site_Name",
+            "Export_SharePointOnPremise_Test_Team_Site_Description")]
         [IsHashed]
         [ConnectionConfigMap("SharePointOnPremiseTestTeamSiteExport", PlatformConnectionType.Export)]
         public string SharePointOnPremiseTestTeamSite
@@ -124,8 +124,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         }
 
 
-        [Localization(nameof(Configuration.Export_SharePointOnPremise_Central_Administration_Url_Name),
-            nameof(Configuration.Export_SharePointOnPremise_Central_Administration_Url_Description))]
+        [Localization("Export_SharePointOnPremise_Central_Administration_Url_Name",
+            "Export_SharePointOnPremise_Central_Administration_Url_Description")]
         [LocalizedRegularExpression("^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp]|[Ff][Tt][Pp])?(\\:\\/\\/)?[a-zA-Z0-9\\-\\.]+\\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\\-\\._\\?\\,\\'/\\\\\\+&amp;%\\$#\\=~])*$")]
         [IsHashed]
         [ConnectionConfigMap("SharePointOnPremiseCentralAdministrationUrlExport", PlatformConnectionType.Export)]

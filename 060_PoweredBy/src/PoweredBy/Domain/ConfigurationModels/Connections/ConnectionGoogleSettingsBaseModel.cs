@@ -43,7 +43,6 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// changes the fingerprint.
         /// </summary>
         [LocalizationAttribute("Configuration.Import_GoogleApps_TestUsername_Name", "Configuration.Import_GoogleApps_TestUsername_Description")]
-        [IgnoreForPlatform(MigrationPlatformExport.GMail, MigrationPlatformExport.GoogleWorkspace, MigrationPlatformImport.GMail, MigrationPlatformImport.GoogleWorkspace)]
         [ConnectionConfigMap("GoogleExportTestName", PlatformConnectionType.EXPORT)]
         [ConnectionConfigMap("GMailTestName", PlatformConnectionType.IMPORT)]
         public string TestUsername { get; set; }

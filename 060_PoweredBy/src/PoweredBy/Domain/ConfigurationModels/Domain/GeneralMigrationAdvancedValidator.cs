@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using FluentValidation;
 using PoweredBy.Domain.Extensions;
-using PoweredBy.Domain.ZenroVoApi.Extensions;
 
 namespace PoweredBy.Domain.ConfigurationModels.Domain;
 

@@ -12,7 +12,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         /// <summary>
         /// Mapped from the general MigrationPlatform key, not a GroupWise agent key.
         /// </summary>
-        [ConfigurationMap(Configurations.MigrationPlatform)]
+        [ConfigurationMap(nameof(mireza.Migration.Core.Configuration.MigrationPlatform))]
         public MigrationPlatformExport MigrationPlatformExport { get; set; }
         [ConfigurationMap(GroupwiseAgentSetting.ServerAddressKey)]
         public string ServerAddress { get; set; }

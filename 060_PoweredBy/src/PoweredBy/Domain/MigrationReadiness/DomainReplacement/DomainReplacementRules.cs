@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
+using mireza.Common;
 using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core;
-using mireza.Migration.Core.MigrationReadiness;
 using PoweredBy.Localization;
 
 namespace PoweredBy.Domain.MigrationReadiness.DomainReplacement;
@@ -39,7 +39,7 @@ public class DomainReplacementRules : BaseReadinessRules
                     MigrationReadinessTests.AddressReplacementsCheck_FailedFile,
                     _configuration.DomainReplacementsFile
                 );
-                result.Status = TestStatus.Blocking;
+                result.Status = TestStatus.Failed;
                 result.Warnings = MigrationReadinessWarning.DomainReplacements;
                 return result;
             }
@@ -120,7 +120,7 @@ public class DomainReplacementRules : BaseReadinessRules
 
     private static void SetupSuccessResult(BaseValidateResult result)
     {
-        result.Status = TestStatus.OK;
+        result.Status = TestStatus.Success;
         result.Message = MigrationReadinessTests.AddressReplacementsCheck_Success;
     }
 
@@ -133,7 +133,7 @@ public class DomainReplacementRules : BaseReadinessRules
     {
         if (_configuration.DomainReplacementsFromCsvOnly)
         {
-            result.Status = TestStatus.Blocking;
+            result.Status = TestStatus.Failed;
             result.Warnings = MigrationReadinessWarning.DomainReplacements;
             result.Message = string.Format(
                 MigrationReadinessTests.AddressReplacementsCsvOnly_Failed,
@@ -145,7 +145,7 @@ public class DomainReplacementRules : BaseReadinessRules
         if (_configuration.NonMatchedAddressReplacementBehaviour ==
             NonMatchedAddressReplacementBehaviour.LeaveOriginalAddresses)
         {
-            result.Status = TestStatus.Warnings;
+            result.Status = TestStatus.Warning;
             result.Warnings = MigrationReadinessWarning.DomainReplacements;
             result.Message = string.Format(
                 MigrationReadinessTests.AddressReplacementsLeaveOriginal_Warning,

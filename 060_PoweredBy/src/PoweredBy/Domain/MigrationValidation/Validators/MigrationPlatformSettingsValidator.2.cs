@@ -116,7 +116,7 @@ public class MigrationPlatformSettingsValidator : IMigrationPlatformSettingsVali
                 return ValidatePlatformSettings<ExchangeNewVersionExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.FileSystem:
                 return ValidatePlatformSettings<FileSystemExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.GoogleApps:
+            case MigrationPlatformExport.GoogleAppsMigration:
                 return ValidatePlatformSettings<GoogleAppsExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.GoogleCloudStorage:
                 return ValidatePlatformSettings<ConfigurationModels.GoogleCloudStorageExportAdvanced>(configuration, out errors);

@@ -1,14 +1,12 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using PoweredBy.Common.Constants;
-using PoweredBy.Domain.Common.Resources;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Extensions;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.MigrationValidation.Interfaces;
-using PoweredBy.Domain.MigrationValidation.Resources;
 using PoweredBy.Domain.Validation;
 
 namespace PoweredBy.Domain.MigrationValidation.Validators;
@@ -21,6 +19,11 @@ namespace PoweredBy.Domain.MigrationValidation.Validators;
 public class MigrationPlatformSettingsValidator<T> : IMigrationPlatformSettingsValidator<T>
     where T : BaseMigrationValidationParameters, IConfigurationIdValidationParameter
 {
+    /// <summary>
+    /// Key in MigrationValidationResult.Data under which the validation messages are returned.
+    /// </summary>
+    public const string RESULT_DATA_KEY_VALIDATION_ERRORS = "ValidationErrors";
+
     private readonly IConfigurationProvider _configurationProvider;
     private readonly IModelValidationService _validationService;
 

@@ -1,3 +1,5 @@
+using MelveVia.Grpc.Common.Models.Enums;
+using mireza.Migration.Core.Enums;
 using PoweredBy.Common.Models;
 
 namespace PoweredBy.Domain.Models.Statistics;

@@ -146,6 +146,16 @@ public class MaintenanceViewModel(MainWindowViewModelBase mainViewModel) : ViewM
                     // later PlanAction both run as an Update.
                     Model.InstallationMode = InstallationMode.Update;
 
+                    // An update from the SQL Server era first asks where PostgreSQL is: the primary
+                    // may set up a new server, a secondary connects to the primary's.
+                    if (Model.UpgradeScenario != UpgradeScenario.None)
+                    {
+                        MainWindowViewModel.CurrentView = Model.UpgradeScenario == UpgradeScenario.UpgradeFromSqlServerPrimaryMachine
+                            ? MainWindowViewModel.GetPostgreUpdateView()
+                            : MainWindowViewModel.GetPostgreConnectionDetailsView();
+                        return;
+                    }
+
                     // If PostgreSQL needs to be upgraded for this release, present the Upgrade-PostgreSQL
                     // step first instead of proceeding with the update.
                     var recommendation =
@@ -158,7 +168,7 @@ public class MaintenanceViewModel(MainWindowViewModelBase mainViewModel) : ViewM
                         MainWindowViewModel.CurrentView = MainWindowViewModel.GetUpgradePostgreView(
                             () => MainWindowViewModel.GetMaintenanceView(),
                             recommendation,
-                            isFromNext: true);
+                            isMaintenanceMode: true);
                         return;
                     }
 

@@ -1,4 +1,5 @@
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
+using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.Common.Interfaces;
 
 namespace mireza.Migration.SharePoint.O365Group.Service

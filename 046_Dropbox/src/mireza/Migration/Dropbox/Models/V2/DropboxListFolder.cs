@@ -1,4 +1,4 @@
-using mireza.Migration.Common.Logging;
+using mireza.Migration.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using mireza.Migration.Core;
-using mireza.Migration.Core.Extensions;
 using NLog;
 
 

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using mireza.Migration.Core;
+
+namespace mireza.Migration.Zimbra
+{
+    /// <summary>
+    /// Reads a mailbox's folder tree from the admin XML and says which folders are migrated. The
+    /// parsing is FolderListBuilder's (019); this class gives it the names the exporters call.
+    /// </summary>
+    internal sealed class ZimbraFolderParser
+    {
+        private readonly FolderListBuilder _builder;
+
+        public ZimbraFolderParser(Configuration configuration, string basePath)
+        {
+            _builder = new FolderListBuilder(configuration, basePath);
+        }
+
+        public void LoadFromXml(string xml)
+        {
+            _builder.ParsmeltaLiaTree(xml);
+        }
+
+        public List<ZimbraFolder> GetFolders()
+        {
+            return _builder.GetAllFolders();
+        }
+
+        public List<ZimbraFolder> GetMailFolders()
+        {
+            return _builder.GetMailFolders();
+        }
+
+        public bool IsMigrationAllowed(ZimbraFolder folder)
+        {
+            return _builder.ShouldMigratmeltaLia(folder);
+        }
+    }
+}
