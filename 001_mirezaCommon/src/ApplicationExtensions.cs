@@ -19,10 +19,34 @@ public class ApplicationExtensions
     /// RegisterWindowMessage returns the same id for the same string in every process, so other
     /// instances can recognise this broadcast.
     /// </summary>
-    public static readonly int WM_SHOWTHIS = RegisterWindowMessage("WM_SHOWTHIS");
+    public static readonly int WM_SHOWTHIS = RegisterShowThisMessage();
+
+    /// <summary>
+    /// Where user32 is not there (Mono on Linux), an application-private message id (WM_APP + 1)
+    /// stands in: windows still compare against it, and no other process broadcasts it.
+    /// </summary>
+    private static int RegisterShowThisMessage()
+    {
+        try
+        {
+            return RegisterWindowMessage("WM_SHOWTHIS");
+        }
+        catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+        {
+            return 0x8000 + 1;
+        }
+    }
+
     public static void ShowThis()
     {
-        PostMessage((IntPtr)HWND_BROADCAST, WM_SHOWTHIS, IntPtr.Zero, IntPtr.Zero);
+        try
+        {
+            PostMessage((IntPtr)HWND_BROADCAST, WM_SHOWTHIS, IntPtr.Zero, IntPtr.Zero);
+        }
+        catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+        {
+            // No window broadcast without user32: the running instance is not raised.
+        }
     }
     public static void RestartApplication()
     {

@@ -5,6 +5,9 @@ namespace mireza.Common
 	/// </summary>
 	public class TableEntry
 	{
+		/// <summary>The column that keys an entry to the user (mailbox) it belongs to.</summary>
+		public const string DEFAULT_TABLE_NAME = "UserId";
+
 		private string id;
 		private int size;
 

@@ -25,10 +25,19 @@ namespace mireza.Common
 			/// <param name="argument">The argument to check.</param>
 			/// <param name="argumentName">The name of the argument in the code.</param>
 			[DebuggerStepThrough]
-			public static void IsNull(object argument, String argumentName)
+			public static void IsNull(object argument, [System.Runtime.CompilerServices.CallerArgumentExpression("argument")] String argumentName = null)
 			{
 				if (argument == null)
 					throw new ArgumentNullException(argumentName);
+			}
+
+			/// <summary>
+			/// IsNull for callers that name the type (IsNull&lt;string&gt;(value, "name")).
+			/// </summary>
+			[DebuggerStepThrough]
+			public static void IsNull<T>(T argument, [System.Runtime.CompilerServices.CallerArgumentExpression("argument")] String argumentName = null) where T : class
+			{
+				IsNull((object)argument, argumentName);
 			}
 
 			/// <summary>
@@ -98,7 +107,7 @@ namespace mireza.Common
 			}
 
 			[DebuggerStepThrough]
-			public static void IsEmpty(Guid argument, String argumentName)
+			public static void IsEmpty(Guid argument, [System.Runtime.CompilerServices.CallerArgumentExpression("argument")] String argumentName = null)
 			{
 				if (argument.Equals(Guid.Empty))
 					throw new ArgumentException("\"" + argumentName + "\" cannot be empty guid.", argumentName);
@@ -109,7 +118,7 @@ namespace mireza.Common
 			/// ArgumentNullException.
 			/// </summary>
 			[DebuggerStepThrough]
-			public static void IsEmpty(String argument, String argumentName)
+			public static void IsEmpty(String argument, [System.Runtime.CompilerServices.CallerArgumentExpression("argument")] String argumentName = null)
 			{
 				if (String.IsNullOrEmpty((argument ?? String.Empty).Trim()))
 					throw new ArgumentException("\"" + argumentName + "\" cannot be blank.", argumentName);

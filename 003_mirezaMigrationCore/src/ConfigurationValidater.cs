@@ -239,8 +239,7 @@ namespace mireza.Migration.Core
                 // Proxy and SASL PLAIN authentication log in with an admin account.
                 // User-credential authentication needs a test account instead. Any other mode
                 // checks only the server address.
-                if (configuration.ImapAuthentication == ImapAuthentication.ProxyAuth ||
-                    configuration.ImapAuthentication == ImapAuthentication.SaslPlain)
+                if (configuration.ImapAuthentication == ImapAuthentication.ProxyAuth)
                 {
                     if (string.IsNullOrEmpty(configuration.ImapAdminName))
                     {

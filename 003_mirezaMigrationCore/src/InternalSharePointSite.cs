@@ -30,6 +30,8 @@ namespace mireza.Migration.Core
     /// <summary>
     /// Id is overridden to be marked as the primary key for this record type.
     /// </summary>
+    private string _id;
+
     [PrimaryKey(true,false,false)]
     public override string Id { get => _id; set => _id = value; }
 

@@ -385,7 +385,7 @@ namespace mireza.Migration.Core
         private static void SendBytesToRedis<T>(Configuration configuration, RedisDatabase redisDatabase, string userId, byte[] key) where T : IByteConvertible, new()
         {
             // Opened with writes disabled, yet Clear is called on it after pushing.
-            var db = DbAccessFactory.Create(configuration, typeof(T), userId, true, writeEnabled: false);
+            var db = DbAccessFactory.Create(configuration, typeof(T), userId, true);
 
             // select the user's items.
             var selected = db.GetObjects<T>(

@@ -235,7 +235,7 @@ internal sealed class ContactConverter : IEntryHolder
                         string address = emailSec[0].ToLowerInvariant();
                         DomainReplacer.ReplaceDomainAddreses(
                             ref address,
-                            DomainReplacementType.Core, _Configuration, null);
+                            DomainReplacementType.General, _Configuration, null);
 
                         EMail mail = new EMail(address);
                         // Every uploaded e-mail is tagged as work, whatever its type was at the
@@ -347,7 +347,7 @@ internal sealed class ContactConverter : IEntryHolder
                     IMAddress imAddress = new IMAddress();
                     string address = imSec[0].ToLowerInvariant().Trim();
                     DomainReplacer.ReplaceDomainAddreses(ref address,
-                        DomainReplacementType.Core, _Configuration, null);
+                        DomainReplacementType.General, _Configuration, null);
 
                     // Checked after domain replacement, which may leave the address empty.
                     if (!string.IsNullOrEmpty(address))

@@ -84,7 +84,7 @@ internal sealed class DriveFileLock : DriveLock
                     timer.Dispose();
                     timer = null;
                 }
-                log.Trace("lock deleting " + this._originId + " at " + this.fileName);
+                log.Trace("lock deleting " + this.OriginId + " at " + this.fileName);
                 var result = gdrive.Files.Delete(this.fileName).ExecuteWithRetry(_configuration, new System.Collections.Generic.List<HttpStatusCode>() { HttpStatusCode.NotFound }, ReturnBehaviour.Null, fileName);
 
                 // A null result means the delete found no file, because NotFound returns null.
@@ -96,7 +96,7 @@ internal sealed class DriveFileLock : DriveLock
         }
         catch (Exception ex)
         {
-            log.Warn(ex, "Error while deleting lock file: {0} :: {1} - {2}", _originId, this.fileName, ex.Message);
+            log.Warn(ex, "Error while deleting lock file: {0} :: {1} - {2}", OriginId, this.fileName, ex.Message);
         }
         // Runs even when deleting fails, so the base class always releases its part of the lock.
         base.Dispose();

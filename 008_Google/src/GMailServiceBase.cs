@@ -143,7 +143,7 @@ internal class GMailServiceBase
                 }
                 else
                 {
-                    string email = GoogleAddressUtil.GetEmail(uri.Substring(l + 1), Config).ToLowerInvariant();
+                    string email = GoogleAddressUtil.GetEmail(uri.Substring(l + 1), Config, false).ToLowerInvariant();
                     // Within a page a repeated key silently replaces the earlier entry.
                     result[email] = entry;
                 }
@@ -159,7 +159,7 @@ internal class GMailServiceBase
             }
         }
 
-        var link = feed.Links.FindService(GDataSpecialKeys.Next, null);
+        var link = feed.Links.FindService(mireza.Migration.Google.GDataParserSource.Next, null);
         if (link != null)
         {
             string next = link.HRef.ToString();
@@ -363,7 +363,7 @@ internal class GMailServiceBase
             }
         }
 
-        var link = feed.Links.FindService(GDataSpecialKeys.Next, null);
+        var link = feed.Links.FindService(mireza.Migration.Google.GDataParserSource.Next, null);
         if (link != null)
         {
             string next = link.HRef.ToString();

@@ -51,9 +51,9 @@ internal sealed class GmailImportService :
         _user2 = user2;
         _user = user;
 
-        _oAuthParameters = CreateOAuth2Parameters(configuration, cloudKey, false);
+        _oAuthParameters = BuildAuthParameters(configuration, cloudKey, false, GetMailScopes(configuration, false));
 
-        _oAuthParameters2 = CreateOAuth2Parameters(configuration, user, false,
+        _oAuthParameters2 = BuildAuthParameters(configuration, user, false,
                                                    GetMailScopes(configuration, false));
     }
 
@@ -111,7 +111,7 @@ internal sealed class GmailImportService :
             // request fails before it is sent.
             batchRequest.AllowWriteStreamBuffering = false;
 
-            GoogleTokenHelper tokenInfo = new GoogleTokenHelper(_configuration);
+            GoogleTokenHelper tokenInfo = new GoogleTokenHelper(_configuration, mireza.Migration.Core.Enums.Direction.Import);
             // The token is refreshed only when absent or expired, so one parameters object is
             // reused across calls and retries of this instance.
             if (string.IsNullOrEmpty(_oAuthParameters.AccessToken) ||
@@ -205,27 +205,27 @@ internal sealed class GmailImportService :
             {
                 switch (property.Value)
                 {
-                    case MailItemPropertyElement.MailItemProperty.IsUnread:
+                    case MailItemPropertyElement.MailItemProperty.IS_UNREAD:
                         message.LabelIds.Add("UNREAD");
                         break;
 
-                    case MailItemPropertyElement.MailItemProperty.IsInbox:
+                    case MailItemPropertyElement.MailItemProperty.IS_INBOX:
                         message.LabelIds.Add("INBOX");
                         break;
 
-                    case MailItemPropertyElement.MailItemProperty.IsSent:
+                    case MailItemPropertyElement.MailItemProperty.IS_SENT:
                         message.LabelIds.Add("SENT");
                         break;
 
-                    case MailItemPropertyElement.MailItemProperty.IsStarred:
+                    case MailItemPropertyElement.MailItemProperty.IS_STARRED:
                         message.LabelIds.Add("STARRED");
                         break;
 
-                    case MailItemPropertyElement.MailItemProperty.IsTrash:
+                    case MailItemPropertyElement.MailItemProperty.IS_TRASH:
                         message.LabelIds.Add("TRASH");
                         break;
 
-                    case MailItemPropertyElement.MailItemProperty.IsDraft:
+                    case MailItemPropertyElement.MailItemProperty.IS_DRAFT:
                         message.LabelIds.Add("DRAFT");
                         break;
 
@@ -266,7 +266,7 @@ internal sealed class GmailImportService :
             batchRequest.ReadWriteTimeout = _configuration.GMailTimeout;
             batchRequest.AllowWriteStreamBuffering = false;
 
-            GoogleTokenHelper tokenInfo = new GoogleTokenHelper(_configuration);
+            GoogleTokenHelper tokenInfo = new GoogleTokenHelper(_configuration, mireza.Migration.Core.Enums.Direction.Import);
             if (string.IsNullOrEmpty(_oAuthParameters2.AccessToken) ||
                 DateTime.UtcNow >= _oAuthParameters2.TokenExpiry)
             {

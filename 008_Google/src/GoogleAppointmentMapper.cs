@@ -327,7 +327,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 		{
 			// The owner address is URL-decoded only for the default-recipient check; the attendee
 			// keeps the raw address.
-			if (!calItem.CheckDefaultRecipient(HttpUtility.UrlDecode(sourceAddress)))
+			if (!calItem.CheckDefaultRecipient(System.Web.HttpUtility.UrlDecode(sourceAddress)))
 			{
 				googleItem.GetGoogleEvent().Attendees.Add(new EventAttendee
 				{
@@ -628,7 +628,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 	{
 		switch (m_configuration.AppointmentPrivacy)
 		{
-			case AppointmentPrivacy.Public:
+			case AppointmentPrivacy.PublicDomain:
 				GetGoogleEvent().Visibility = "default";
 				break;
 			case AppointmentPrivacy.Confidential:
@@ -733,7 +733,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 			// kept.
 			recurrenceRule = ICalHelper.RemoveRange(recurrenceRule, "BEGIN:VTIMEZONE");
 			GetGoogleEvent().Recurrence = ICalHelper.GetItems(recurrenceRule,
-				"RRULE", "EXDATE", "RDATE", "EXRULE");
+				new[] { "RRULE", "EXDATE", "RDATE", "EXRULE" });
 		}
 
 		if (appointment.ShowBusy)
@@ -881,6 +881,6 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 	private static bool IsProviderEmail(
 		MigrationPlatformImport platformRecurrence)
 	{
-		return platformRecurrence.Equals(MigrationPlatformImport.GoogleWorkspace);
+		return platformRecurrence.Equals(MigrationPlatformImport.GoogleApps);
 	}
 }

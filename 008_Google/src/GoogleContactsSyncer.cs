@@ -320,7 +320,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
     {
         ContactConverter iyInternalContactEntry;
         var list = new List<ContactConverter>();
-        if (Config.SystemAddressBookSyncType == SystemAddressBookSyncType.All || Config.SystemAddressBookSyncType == SystemAddressBookSyncType.None)
+        if (Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Both || Config.SystemAddressBookSyncType == SystemAddressBookSyncType.None)
         {
             if (!string.IsNullOrEmpty(contact.EmailAddress))
             {
@@ -341,7 +341,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
             }
         }
 
-        if (Config.SystemAddressBookSyncType == SystemAddressBookSyncType.All || Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Normal)
+        if (Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Both || Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Normal)
         {
             iyInternalContactEntry = null;
             if (domainContacts.ContainsKey(contact.Id))

@@ -27,7 +27,7 @@ internal sealed class ImportGroupsTask : GMailServiceBase
     {
         this.ContextName = migrationConfiguration.ImportName;
         this.GMailService = contactsClient;
-        this._userAddress = GoogleAddressUtil.GetEmail(migrationConfiguration, configuration, Direction.Importing);
+        this._userAddress = GoogleAddressUtil.GetEmail(migrationConfiguration, configuration, Direction.Import);
     }
 
     /// <summary>Gets the label ids that already exist for the user.</summary>

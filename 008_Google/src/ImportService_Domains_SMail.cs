@@ -31,7 +31,7 @@ internal sealed class SettingsImporter : ServiceBase
         bool isOauth)
         : base(configuration)
     {
-        this.settingsApi = new GoogleMailSettingsApi(isOauth, emailManager, configuration);
+        this.settingsApi = new GoogleMailSettingsApi(isOauth, configuration);
     }
 
     /// <summary>The get labels.</summary>
@@ -76,20 +76,20 @@ internal sealed class SettingsImporter : ServiceBase
         // Ajust the vacation dates accordingly to the target timezone (in which the vacation responder will be active).
         if (vacation.StartTime.HasValue)
         {
-            var startDate = vacation.StartTime.Value.FromEpochMilliseconds();
+            var startDate = DateTimeUtility.FromEpochMilliseconds(vacation.StartTime.Value);
             // When the target calendar zone is ahead of UTC, start and end are shifted one day
             // later; an end time at or before the epoch is left unchanged.
             if (IsNegativeTimeZoneOffset(startDate, userConfiguration))
             {
-                startTime = startDate.AddDays(1).MillisecondsSinceEpoch();
+                startTime = DateTimeUtility.MillisecondsSinceEpoch(startDate.AddDays(1));
 
                 if (vacation.EndTime.HasValue)
                 {
-                    var endDate = vacation.EndTime.Value.FromEpochMilliseconds();
+                    var endDate = DateTimeUtility.FromEpochMilliseconds(vacation.EndTime.Value);
                     // An end time not after the epoch is treated as unset and not shifted.
                     if (endDate > DateTimeUtility.EpochTime)
                     {
-                        endTime = endDate.AddDays(1).MillisecondsSinceEpoch();
+                        endTime = DateTimeUtility.MillisecondsSinceEpoch(endDate.AddDays(1));
                     }
                 }
             }
@@ -112,7 +112,7 @@ internal sealed class SettingsImporter : ServiceBase
         result.Audience = InternalOutOfOffice.ExternalAudience.All;
         if (vacation.RestrictToContacts.HasValue && vacation.RestrictToContacts.Value)
         {
-            result.Audience = InternalOutOfOffice.ExternalAudience.Contacts;
+            result.Audience = InternalOutOfOffice.ExternalAudience.Known;
         }
 
         // Restricting to both domain and contacts maps back to the All audience, overriding the
@@ -304,7 +304,7 @@ internal sealed class SettingsImporter : ServiceBase
         }
         else if (DateTime.TryParse(oOf.StartTime, out startDate))
         {
-            isStartTime = startDate.MillisecondsSinceEpoch();
+            isStartTime = DateTimeUtility.MillisecondsSinceEpoch(startDate);
         }
 
         long endTime;
@@ -316,7 +316,7 @@ internal sealed class SettingsImporter : ServiceBase
         }
         else if (DateTime.TryParse(oOf.EndTime, out endDate))
         {
-            isEndTime = endDate.MillisecondsSinceEpoch();
+            isEndTime = DateTimeUtility.MillisecondsSinceEpoch(endDate);
         }
 
         // A scheduled responder is sent as enabled, with the start and end times limiting when it
@@ -324,7 +324,7 @@ internal sealed class SettingsImporter : ServiceBase
         var isEnabled = oOf.State == InternalOutOfOffice.OutOfOfficeState.Enabled
                         || oOf.State == InternalOutOfOffice.OutOfOfficeState.Scheduled;
 
-        var isAudience = oOf.Audience == InternalOutOfOffice.ExternalAudience.Contacts
+        var isAudience = oOf.Audience == InternalOutOfOffice.ExternalAudience.Known
                          || oOf.Audience == InternalOutOfOffice.ExternalAudience.All;
         // Only the All audience clears the domain restriction flag passed as isDomain; Contacts
         // keeps it, so the audience rules of GetVacationSettings are not inverted exactly.
@@ -405,8 +405,8 @@ internal sealed class SettingsImporter : ServiceBase
                 string.Empty,
                 null,
                 string.Empty,
-                setAsTrash: true,
-                markAsRead: false);
+                shouldTrash: true,
+                shouldMarkAsRead: false);
         }
         else if (labelConstraint == "^MarkAsRead")
         {
@@ -419,8 +419,8 @@ internal sealed class SettingsImporter : ServiceBase
                 string.Empty,
                 null,
                 string.Empty,
-                setAsTrash: false,
-                markAsRead: true);
+                shouldTrash: false,
+                shouldMarkAsRead: true);
         }
         else
         {
@@ -433,8 +433,8 @@ internal sealed class SettingsImporter : ServiceBase
                 string.Empty,
                 null,
                 labelConstraint,
-                setAsTrash: false,
-                markAsRead: false);
+                shouldTrash: false,
+                shouldMarkAsRead: false);
         }
     }
 }

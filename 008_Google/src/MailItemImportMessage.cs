@@ -95,7 +95,7 @@ internal sealed class MailItemImportMessage : ImportMessageBase, IDisposable
         }
         else if (!mailMessage.IsChat)
         {
-            if ((config.MigrationPlatform == MigrationPlatformExport.Exchange) || (config.MigrationPlatform == MigrationPlatformExport.ExchangeWs))
+            if ((config.MigrationPlatform == MigrationPlatformExport.Exchange) || (config.MigrationPlatform == MigrationPlatformExport.Exchange))
             {
                 if (item.GetMailItemEntry().Labels.Count == 0)
                 {

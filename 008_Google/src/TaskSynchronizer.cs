@@ -21,7 +21,7 @@ internal sealed class TaskSynchronizer : TaskListExporter
         _userId = user.ImportName;
 
         var factory = new GoogleServiceFactory(_configuration);
-        TasksService = factory.Tasks(GoogleAddressUtil.GetEmail(_user, _configuration), false);
+        TasksService = factory.Tasks(GoogleAddressUtil.GetEmail(_user, _configuration, mireza.Migration.Core.Enums.Direction.Import), false);
     }
 
     private static readonly Logger log = LogManager.GetLogger("google.gtask");

@@ -64,7 +64,7 @@ internal sealed class UserSettingsImporter : GMailServiceBase {
                         // adds "..." past that, so a 100-character value is saved as 64 characters
                         // plus "...".
                         ItemResult.SaveOtherImportResult(Config, aliasStatistics, tableEntry.Id, ContextName, string.Format("Migrated {0}: {1}", pretty,
-                            ((internalOutOfOffice.InternalReplyLanguage.Length > 64) ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + "..." : internalOutOfOffice.InternalReplyLanguage)));
+                            ((internalOutOfOffice.InternalReplyLanguage.Length > 64) ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + "..." : internalOutOfOffice.InternalReplyLanguage)), null, ItemResult.RESULT_SUCCESS);
                         // History is written only after a successful update, so a failed entry is
                         // tried again on a later run.
                         MigrationHistoryManager.SaveHistoryResult(Config, ContextName, tableEntry.Id);
@@ -122,7 +122,7 @@ internal sealed class UserSettingsImporter : GMailServiceBase {
                     // Value is cut to 64 characters plus "..." for the result text, the same rule
                     // as for out-of-office.
                     ItemResult.SaveOtherImportResult(Config, aliasStatistics, tableEntry.Id, ContextName, string.Format("Migrated {0}: {1}", pretty,
-                        ((iItem.Value.Length > 64) ? iItem.Value.Substring(0, 64) + "..." : iItem.Value)));
+                        ((iItem.Value.Length > 64) ? iItem.Value.Substring(0, 64) + "..." : iItem.Value)), null, ItemResult.RESULT_SUCCESS);
                     MigrationHistoryManager.SaveHistoryResult(Config, ContextName, tableEntry.Id);
                 } catch (Exception ex) {
                     string reason = string.Empty;

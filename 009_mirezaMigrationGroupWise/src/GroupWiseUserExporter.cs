@@ -48,7 +48,7 @@ namespace mireza.Migration.GroupWise
                 var exportedMessageIds = new HybridSet<String>(useBloomFilter: true);
 
                 #region "Unsupported type"
-                if (_user.ObjectType == UserType.External)
+                if (_user.ObjectType == UserType.ExternalEntity)
                 {
                     statistics.UpdateStatus("Warning: External entities cannot be migrated", MigrationState.NotMigrated);
                     return;

@@ -76,12 +76,9 @@ class CalendarImporterBase : ItemExporterBase
             Logger.Debug("Initializing Read markes");
             if (_configuration.MultiServerMigration)
             {
-                using (var impersonator = new Impersonator(_configuration.NotesWindowsUserName,
-                    _configuration.NotesWindowsPassword))
-                {
-                    NotesNativeHelper.InitUnreadTable(_configuration, _configuration.NotesAdminUsername,
-                        _configuration.NotesAdminPassword, databaseFilePath, _user.ObjectRef);
-                }
+                Impersonator.RunAsUser(_configuration.NotesWindowsUserName, _configuration.NotesWindowsPassword, _configuration.NotesLogonType,
+                    () => NotesNativeHelper.InitUnreadTable(_configuration, _configuration.NotesAdminUsername,
+                        _configuration.NotesAdminPassword, databaseFilePath, _user.ObjectRef));
             }
             else
             {

@@ -23,7 +23,7 @@ internal sealed class NoteFieldReader
         {
             return FolderNameUtils.AllowFolderMigration(config, string.Empty, FolderLocationMap.FolderLocations[folderName]);
         }
-        return FolderNameUtils.AllowFolderMigration(config, folderName, FolderLocation.OTHER);
+        return FolderNameUtils.AllowFolderMigration(config, folderName, FolderLocation.Other);
     }
 
     /// <summary>
@@ -145,6 +145,32 @@ internal sealed class NoteFieldReader
 
         return properties;
 
+    }
+
+    /// <summary>
+    /// The item's values as text ("a; b" for several), empty when the item is missing.
+    /// </summary>
+    public static string GetDocumentItemValue(NotesDocument doc, String key)
+    {
+        return GetItemText(doc, key);
+    }
+
+    /// <summary>
+    /// The item's first date, DateTime.MinValue when the item is missing.
+    /// </summary>
+    public static DateTime GetDocumentItemValueDate(NotesDocument doc, String key)
+    {
+        return GetItemDate(doc, key);
+    }
+
+    /// <summary>
+    /// Reads the item through its NotesItem text rather than its values, which also gives text for
+    /// name, rich-text and number items; empty when the item is missing.
+    /// </summary>
+    public static string GetItemValueStringWorkaround(NotesDocument doc, String key)
+    {
+        var item = doc.GetFirstItem(key);
+        return item == null ? string.Empty : item.Text ?? string.Empty;
     }
 
     /// <summary>

@@ -97,14 +97,14 @@ internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
                     {
                         switch (_configuration.NotesSentItemsDestination)
                         {
-                            case NotesSentItemsDestination.SentFolder:
+                            case NotesSentItemsDestination.SentItemsOnly:
                                 _emailMessage.IsSent = true;
                                 break;
-                            case NotesSentItemsDestination.SammeltaLia:
+                            case NotesSentItemsDestination.SentItemsFolder:
                                 _emailMessage.FolderName = GetViewFolder(viewName);
                                 _emailMessage.IsSent = true;
                                 break;
-                            case NotesSentItemsDestination.SubfolderOfInbox:
+                            case NotesSentItemsDestination.OriginalFolder:
                                  _emailMessage.FolderName = GetViewFolder(viewName);
                                 break;
                         }
@@ -540,7 +540,7 @@ internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
         {
             return new NameValueStringPair {Name = String.Empty, Value = String.Empty};
         }
-        if (notesNameResolution == NotesNameResolution.LeaveAsIs)
+        if (notesNameResolution == NotesNameResolution.None)
         {
             return new NameValueStringPair { Name = String.Empty, Value = rawText.ToLowerInvariant() };
         }
@@ -579,7 +579,7 @@ internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
 
         // Automatic prefers the provisioned user, then the cached user, and builds the address
         // from the import name and the domain, using the replacement domain when one is set.
-        if (notesNameResolution == NotesNameResolution.Automatic)
+        if (notesNameResolution == NotesNameResolution.DestinationSystem)
         {
             var user = notesUser ?? notesCacheUser;
             if (user != null)
@@ -748,7 +748,7 @@ internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
                 // be modified and its decoded content is larger than the allowed message size; its
                 // headers are kept and its body is skipped.
                 var truncateAttachment = 
-                    _configuration.DocumentsMigrationType == DocumentMigrationType.Attachment &&
+                    _configuration.DocumentsMigrationType == DocumentMigrationType.AsFile &&
                     _configuration.ModifyMessages &&
                     notesStream.Bytes > _configuration.GetMaxMessageSize(_user.IsGroupOrPublicFolder());
  
@@ -879,15 +879,22 @@ internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
 
 internal sealed class NotesTaskImporter : CalendarImporterBase
 {
+    /// <summary>Names of the mail database views that the importers read.</summary>
+    public const string INBOXVIEW = "($Inbox)";
+    public const string SENTVIEW = "($Sent)";
+    public const string DRAFTVIEW = "($Drafts)";
+    public const string TRASHVIEW = "($Trash)";
+    public const string JUNKFOLDER = "($JunkMail)";
+
     private HybridSet<string> _exportedItemIds;
     public NotesTaskImporter(Configuration configuration, NotesSession session,
         UserConfiguration user, UserStatistics userStatistics, IImportMonitor monitor) : base(configuration)
     {
-        _session = session;
+        Session = session;
         _user = user;
         _userId = user.ImportName;
-        _statistics = userStatistics;
-        _monitor = monitor;
+        Statistics = userStatistics;
+        Monitor = monitor;
         _exportedItemIds = new HybridSet<string>(true);
     }
 
@@ -897,7 +904,7 @@ internal sealed class NotesTaskImporter : CalendarImporterBase
     {
         try
         {
-            ExportDatabases(databasePaths, ImportMode.Tasks, ExportDatabase);
+            ProcessDatabases(databasePaths, ImportMode.Tasks, ExportDatabase);
         }
         catch (ExportStopException dbe)
         {
@@ -910,29 +917,29 @@ internal sealed class NotesTaskImporter : CalendarImporterBase
     {
         _exporterLogger.Debug(@"exporting database with Title = " + database.Title);
 
-        ExportDocuments(database, NotesTaskImporter.INBOXVIEW, ImportDocument, ImportMode.Tasks,
+        ProcessView(database, NotesTaskImporter.INBOXVIEW, ImportDocument, ImportMode.Tasks,
                         ProcessItem, null);
     }
 
     private InternalTask ProcessItem(NotesDocument document, string messageId)
     {
-        return TaskHelper.GetMessage(_configuration, _session, document, messageId, _userId);
+        return TaskHelper.CreateTask(_configuration, Session, document, messageId, _userId);
     }
 
     public bool ImportDocument(NotesDatabase database, NotesDocument document,
                     string viewName, FieldValueGetter processItemDocument)
     {
-        var messageId = TaskHelper.GetMessageId(document, _userId);
+        var messageId = TaskHelper.BuildTaskId(document, _userId);
 
         _exporterLogger.Debug(@"exporting document with Id = " + messageId);
 
         // Items that should not be migrated again are skipped before any result is created.
-        if (!ContinueMigration(_configuration, messageId, _exportedItemIds, MessageType.Message, _statistics, _userId))
+        if (!ContinueMigration(_configuration, messageId, _exportedItemIds, MessageType.Task, Statistics, _userId))
         {
             return false;
         }
 
-        var itemResult = GetItemResultExport(_configuration, messageId, _userId, MessageType.Message);
+        var itemResult = GetItemResultExport(_configuration, messageId, _userId, MessageType.Task);
 
         var success = false;
 
@@ -940,14 +947,14 @@ internal sealed class NotesTaskImporter : CalendarImporterBase
         {
             if (!ItemAlreadyExists(messageId, _userId))
             {
-                var task = processItemDocument != null ? (InternalTask)processItemDocument(document, messageId) : TaskHelper.GetMessage(_configuration, _session, document, messageId, _userId);
+                var task = processItemDocument != null ? (InternalTask)processItemDocument(document, messageId) : TaskHelper.CreateTask(_configuration, Session, document, messageId, _userId);
 
                 if (task != null)
                 {
                     itemResult.Details = String.Format(@"Migrated as {0}",task.Title);
                     task.Save();
 
-                    _totalMessages++;
+                    TotalCount++;
                     success = true;
                 }
                 else
@@ -966,7 +973,7 @@ internal sealed class NotesTaskImporter : CalendarImporterBase
             if (success)
             {
                 itemResult.Save(true);
-                _statistics.TaskExportSuccess++;
+                Statistics.TaskExportSuccess++;
             }
             return success;
         }
@@ -978,8 +985,8 @@ internal sealed class NotesTaskImporter : CalendarImporterBase
         }
         catch (Exception exc)
         {
-            _statistics.TaskExportFailure++;
-            SaveItemError(itemResult, _userId, messageId, MessageType.Message, exc);
+            Statistics.TaskExportFailure++;
+            SaveItemError(itemResult, messageId, MessageType.Task, exc);
             return false;
         }
     }

@@ -43,8 +43,8 @@ internal sealed class NotesMigrationHelper {
         Trace.Debug("Performing implicit login as "+configuration.NotesWindowsUserName);
         // The impersonation lasts only until this method returns, so only session initialization
         // runs as the Windows account.
-        using var imp = new Impersonator(configuration.NotesWindowsUserName, configuration.NotesWindowsPassword);
-        return InitNotesSessionInternal(attempt);
+        return Impersonator.RunAsUser(configuration.NotesWindowsUserName, configuration.NotesWindowsPassword, configuration.NotesLogonType,
+            () => InitNotesSessionInternal(attempt));
     }
 
     private NotesSession InitNotesSessionInternal(int attempt) {
@@ -88,7 +88,7 @@ internal sealed class NotesMigrationHelper {
         var allTargetDbs = new List<ExportState>();
         domino9Template = string.Empty;
 
-        if (configuration.NotesArchiveMigration == ArchiveMigration.LocalOnly || configuration.NotesArchiveMigration == ArchiveMigration.All) {
+        if (configuration.NotesArchiveMigration == ArchiveMigration.UserArchives || configuration.NotesArchiveMigration == ArchiveMigration.All) {
             // The user lookup is serialized across callers. Passing isReplay false builds a fresh
             // connection map.
             var cachedUserInfo = MutexLocker.LockAndExecute(() => GetUserConfiguration(session, username, false), "NCS_USER_LOOKUP", -1);
@@ -99,11 +99,11 @@ internal sealed class NotesMigrationHelper {
 
             var baseArchivePath = cachedUserInfo.BaseArchivePath;
             domino9Template = cachedUserInfo.ObjectRef;
-            if (configuration.NotesArchiveMigration == ArchiveMigration.LocalOnly ||
+            if (configuration.NotesArchiveMigration == ArchiveMigration.UserArchives ||
                 configuration.NotesArchiveMigration == ArchiveMigration.All)
                 allTargetDbs.AddRange(from db in baseArchivePath.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries) select CreateItem(db, false));
 
-            if (configuration.NotesArchiveMigration == ArchiveMigration.ServerArchivesOnly ||
+            if (configuration.NotesArchiveMigration == ArchiveMigration.ListedArchives ||
                 configuration.NotesArchiveMigration == ArchiveMigration.All)
                 allTargetDbs.AddRange(from db in databaseSubset.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries) select CreateItem(db, true));
         }
@@ -149,7 +149,7 @@ internal sealed class NotesMigrationHelper {
 
                 NoteFieldReader.ReadItems(configuration, userDocument, "MailServerInfo");
 
-                var userConfiguration = isReplay ? NotesUserService.GetCachedServerConnectionMap(session, configuration) : NotesUserService.BuildConnectionMap(session, configuration);
+                var userConfiguration = isReplay ? NotesUserService.GetCachedServerConnectionMap(session, configuration) : NotesUserService.ReadConnectionMap(session, configuration);
                 var result = NotesUserService.GetUserConfiguration(configuration, session, userDocument, userConfiguration);
                 if (result == null) {
                     throw new ExportStopException("unable to load user profile");
@@ -232,8 +232,8 @@ internal sealed class NotesMigrationHelper {
         if (notesContext == ImportMode.Replay) {
             Trace.Debug("Replay invocation, initializing cache..");
             if (configuration.MultiServerMigration) {
-                using var imp = new Impersonator(configuration.NotesWindowsUserName, configuration.NotesWindowsPassword);
-                NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetLabel(), session_user);
+                Impersonator.RunAsUser(configuration.NotesWindowsUserName, configuration.NotesWindowsPassword, configuration.NotesLogonType,
+                    () => NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetLabel(), session_user));
             }
             else {
                 NotesNativeHelper.InitUnreadTable(configuration, configuration.NotesAdminUsername, configuration.NotesAdminPassword, databasePath.GetLabel(), session_user);

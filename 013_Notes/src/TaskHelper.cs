@@ -3,6 +3,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using Domino;
 using NLog;
+using TaskStatus = mireza.Migration.Core.TaskStatus;
 
 sealed class TaskHelper : AppointmentImporterBase
 {

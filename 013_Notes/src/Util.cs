@@ -10,9 +10,9 @@ internal sealed class FolderLocationMap
     /// exactly. Any other name is treated as a user folder.
     /// </summary>
     public static readonly Dictionary<string, mireza.Migration.Core.Enums.FolderLocation> FolderLocations = new Dictionary<string, FolderLocation>() {
-        { $"($Inbox)", FolderLocation.INBOX},
-        { $"($Sent)", FolderLocation.SENT},
-        { $"($Drafts)", FolderLocation.DRAFTS},
+        { $"($Inbox)", FolderLocation.Inbox},
+        { $"($Sent)", FolderLocation.Sent},
+        { $"($Drafts)", FolderLocation.Drafts},
         { $"($Junk)", FolderLocation.JUNK }
     };
 }

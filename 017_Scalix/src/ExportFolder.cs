@@ -95,6 +95,43 @@ sealed class ExportFolder
         owner = value;
     }
 
+    // The names below are the ones the 050 listing and exporters call; they read and write the
+    // fields above (URL = path, visible path = display name, record count = count).
+    int entryNumber;
+
+    public void bhq(string url) => SetPath(url);
+    public string GetFolderUrl() => GetPath();
+    public string bhr() => GetPath();
+    public void bhs(string parent) => SetParentPath(parent);
+    public string bht() => GetParentPath();
+
+    /// <summary>
+    /// The listing's range attribute: a count ("25") or an inclusive range ("1-25"), stored as the
+    /// number of records.
+    /// </summary>
+    public void bhu(string range)
+    {
+        var numbers = System.Text.RegularExpressions.Regex.Matches(range ?? string.Empty, @"\d+");
+        if (numbers.Count >= 2)
+            SetCount(int.Parse(numbers[1].Value) - int.Parse(numbers[0].Value) + 1);
+        else if (numbers.Count == 1)
+            SetCount(int.Parse(numbers[0].Value));
+    }
+
+    public int GetRecordCount() => GetCount();
+    public void bhw(int value) => entryNumber = value;
+    public int GetEntryNumber() => entryNumber;
+    public ShareScope bhx() => GetExportMode();
+    public void bhy(ShareScope value) => SetExportMode(value);
+    public MailFolderKind bhz() => GetFolderKind();
+    public void bia(MailFolderKind value) => SetFolderKind(value);
+    public MailFolderKind FolderType => GetFolderKind();
+    public MailFolderKind GetSelectedWorkSpace() => GetFolderKind();
+    public string bib() => GetDisplayName();
+    public void bic(string path) => SetDisplayName(path);
+    public string GetVisibleURL() => GetDisplayName();
+    public string GetWorkBase() => GetDisplayName();
+
     /// <summary>
     /// Used for logging and lists every field, including unset ones.
     /// </summary>

@@ -1,8 +1,6 @@
 using System.IO;
 using System.IO.Compression;
 using System.Drawing.Design;
-using Resources.TranslatedStrings;
-using mireza.Migration.Core.Common;
 
 sealed class CommandLineOptions : mireza.Common.CommandLineParser
 {

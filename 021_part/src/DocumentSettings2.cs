@@ -1,15 +1,7 @@
 using Autofac;
 using mireza.Common;
-using mireza.Common.UserInterface;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Common;
-using mireza.Migration.Core.ServiceContracts;
-using mireza.Migration.Core.ServiceContracts.DataContracts;
-using mireza.Migration.Google.Common;
-using mireza.Migration.MigrationProcess.Common.ServiceContracts.DataContracts;
 using NLog;
-using SystemFramework;
-using Resources.TranslatedStrings;
 
 internal sealed class DocumentSettings2
 {

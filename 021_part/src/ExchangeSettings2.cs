@@ -67,7 +67,7 @@ sealed class ExchangeSettings2
 
     [Category("Account Details")]
     [DisplayName("Exchange Request Version")]
-    [DefaultValue(ExchangeVersion.Exchange2010_SP2)]
+    [DefaultValue(ExchangeVersion.Exchange2010Sp2)]
     [Description("The schema request version to use for communication with Exchange Web Services. Ignored for Exchange, as this is inferred from the platform selection.")]
     public ExchangeVersion ExchangeWsRequestVersion
     {

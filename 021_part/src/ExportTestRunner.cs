@@ -267,7 +267,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                         new mireza.Migration.Core.UserConfiguration
                         {
                             ProcessDocuments = true,
-                            ExportObjectType = mireza.Migration.Core.UserType.Account
+                            ExportObjectType = mireza.Migration.Core.UserType.User
                         },
                         mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsTestUserNameExport, true);
 
@@ -1139,7 +1139,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             helper.Init(
                 new mireza.Migration.Core.UserConfiguration
                 {
-                    ObjectType = mireza.Migration.Core.UserType.Account,
+                    ObjectType = mireza.Migration.Core.UserType.User,
                     ImportName = mireza.Common.UI.ConfigurationProvider.Data.DropboxTestUserName
                 },
                 new mireza.Migration.Core.UserStatistics(), true);

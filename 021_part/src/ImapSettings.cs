@@ -43,12 +43,12 @@ sealed class ImapSettings
     /// <summary>
     /// CommonEnumConverter supplies the display text for the enum values in the grid's drop-down.
     /// </summary>
-    [DefaultValue(ImapAuthentication.AdminPassword)]
+    [DefaultValue(ImapAuthentication.AdminCredentials)]
     [Category("Server Details")]
     [TypeConverter(typeof(CommonEnumConverter))]
     [DisplayName("Authentication Type")]
     [Description("Choose whether to use admin or user credentials to authenticate to the IMAP server.")]
-    public ImapAuthentication ImapAuthentication { get; set; } = ImapAuthentication.AdminPassword;
+    public ImapAuthentication ImapAuthentication { get; set; } = ImapAuthentication.AdminCredentials;
 
     [DefaultValue("")]
     [Category("Server Details")]

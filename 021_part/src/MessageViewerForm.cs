@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows.Forms;
 using mireza.Common;
 using mireza.Common.UI;
-using mireza.IndieMigration;
 using mireza.Migration.Core;
 using MaterialSkin.Controls;
 using MessageType = mireza.Migration.Core.MessageType;

@@ -48,6 +48,7 @@ using PoweredBy.Common.Models;
 using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Utils;
 using PoweredBy.Domain.VolumeSizeValidator;
@@ -269,7 +270,7 @@ internal class MigrationForm : SingletonForm
                     sb.AppendLine(string.Format(StringDecoder.alt(-1609025736), fileItems));
                 }
 
-                siteItems = ConfigurationProvider.Data.UserConfigurations.Count(u => u.ExportObjectType == UserType.SharePointSite);
+                siteItems = ConfigurationProvider.Data.UserConfigurations.Count(u => u.ExportObjectType == UserType.TeamSite);
                 if (siteItems > 0)
                 {
                     sb.AppendLine(string.Format(StringDecoder.alt(-1609025769), siteItems));
@@ -498,7 +499,7 @@ internal class MigrationForm : SingletonForm
                         // Verifies the SQL connection before clearing, so a bad connection string
                         // fails with a clear message instead of partway through.
                         SqlConnectionVerifier.CheckConnection(ConfigurationProvider.Data.SqlConnectionString, 15);
-                        new MigrationHistoryRepository(new SqlConnectionFactory(ConfigurationProvider.Data.SqlConnectionString), new RetryExecuter())
+                        new MigrationHistoryRepository(new SqlConnectionFactory(ConfigurationProvider.Data.SqlConnectionString), new RetryExecuterBase())
                             .ClearHistory(ConfigurationProvider.Data.ImportDomain, userNames);
                         break;
                     case DatabasePlatform.SQLite:

@@ -8,7 +8,6 @@ using System.ServiceModel.Dispatcher;
 using System.Text;
 using System.Windows.Forms;
 using mireza.Common;
-using NHibernate.Util;
 using NLog;
 
 static class Program

@@ -10,7 +10,7 @@ using mireza.Common;
 
 using mireza.Common.UI;
 using mireza.Migration.Core;
-using mireza.Migration.ExchangeWS.Powershell;
+using mireza.Migration.PowerShell;
 
 using MaterialSkin.Controls;
 

@@ -443,7 +443,7 @@ partial class UserConfigurationsControl
             changeToDataStoreToolStripMenuItem.Visible = enabledImport.Contains(UserType.DataStore) && !hasSelected;
             changeToWorkstationToolStripMenuItem.Visible = enabledImport.Contains(UserType.Workstation);
             changeToApplicationUserToolStripMenuItem.Visible = enabledImport.Contains(UserType.ApplicationUser);
-            changeToTeamToolStripMenuItem.Visible = enabledImport.Contains(UserType.Team);
+            changeToTeamToolStripMenuItem.Visible = enabledImport.Contains(UserType.MicrosoftTeam);
 
             imToolStripMenuItemImportGroup.Visible = enabledExport.Contains(UserType.Group);
             addWorkstationToolStripMenuItem.Visible = enabledExport.Contains(UserType.Workstation);
@@ -453,7 +453,7 @@ partial class UserConfigurationsControl
             addApplicationUserToolStripMenuItem.Visible = enabledExport.Contains(UserType.ApplicationUser);
             addArchiveToolStripMenuItem.Visible = enabledExport.Contains(UserType.Archive);
             addDelegationToolStripMenuItem.Visible = enabledExport.Contains(UserType.Delegation);
-            addTeamToolStripMenuItem.Visible = enabledExport.Contains(UserType.Team);
+            addTeamToolStripMenuItem.Visible = enabledExport.Contains(UserType.MicrosoftTeam);
         });
         // 
         // imToolStripMenuItemImportUser
@@ -510,7 +510,7 @@ partial class UserConfigurationsControl
         this.addTeamToolStripMenuItem.Name = "addTeamToolStripMenuItem";
         this.addTeamToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.addTeamToolStripMenuItem.Text = StringDecoder.alt(-1609007799);
-        this.addTeamToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.Team); };
+        this.addTeamToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.MicrosoftTeam); };
         // 
         // addArchiveToolStripMenuItem
         // 
@@ -693,7 +693,7 @@ partial class UserConfigurationsControl
         this.changeToTeamToolStripMenuItem.Name = "changeToTeamToolStripMenuItem";
         this.changeToTeamToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.changeToTeamToolStripMenuItem.Text = StringDecoder.alt(-1609011049);
-        this.changeToTeamToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.Team); };
+        this.changeToTeamToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.MicrosoftTeam); };
         //
         // bsUserConfigurations
         //

@@ -112,14 +112,14 @@ internal sealed partial class UserConfigurationsControl : UserControl
         this.olvUserImportName.AspectToStringConverter = delegate (object x) { return string.Empty; };
 
         // setup column restrictions
-        this.olvUserExportNotes.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Group, UserType.ApplicationUser, UserType.Team }, new List<UserType>() { UserType.User, UserType.Archive, UserType.Group, UserType.ApplicationUser, UserType.Team });
+        this.olvUserExportNotes.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Group, UserType.ApplicationUser, UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.Archive, UserType.Group, UserType.ApplicationUser, UserType.MicrosoftTeam });
         this.olvUserExportContacts.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Delegation }, new List<UserType>() { UserType.User, UserType.Delegation });
-        this.olvUserExportDocuments.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Resource, UserType.ApplicationUser, UserType.Team }, new List<UserType>() { UserType.User, UserType.Resource, UserType.ApplicationUser, UserType.Team });
+        this.olvUserExportDocuments.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Resource, UserType.ApplicationUser, UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.Resource, UserType.ApplicationUser, UserType.MicrosoftTeam });
         this.olvUserInfoUrl.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User }, new List<UserType>() { UserType.User });
         this.olvUserExportWorkstationPath.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User }, new List<UserType>() { UserType.User });
         this.olvUserExportSites.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Workstation }, new List<UserType>() { UserType.User, UserType.Workstation });
-        this.olvUserExportWorkstationUrl.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Workstation, UserType.DataStore, UserType.Team, UserType.ApplicationUser }, new List<UserType>() { UserType.User, UserType.Workstation, UserType.DataStore, UserType.Team, UserType.ApplicationUser });
-        this.olvUserExportChannels.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.Team }, new List<UserType>() { UserType.User, UserType.Team, UserType.Archive, UserType.DataStore, UserType.Workstation, UserType.ApplicationUser });
+        this.olvUserExportWorkstationUrl.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Workstation, UserType.DataStore, UserType.MicrosoftTeam, UserType.ApplicationUser }, new List<UserType>() { UserType.User, UserType.Workstation, UserType.DataStore, UserType.MicrosoftTeam, UserType.ApplicationUser });
+        this.olvUserExportChannels.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.MicrosoftTeam, UserType.Archive, UserType.DataStore, UserType.Workstation, UserType.ApplicationUser });
 
         this.UserObjectListView.HeaderWordWrap = true;
 
@@ -413,7 +413,7 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
                 // This checks the export type, not the new import type, so Team and
                 // ApplicationUser sources lose these kinds of data on any retype.
-                if (entry.ExportObjectType == UserType.Team || entry.ExportObjectType == UserType.ApplicationUser)
+                if (entry.ExportObjectType == UserType.MicrosoftTeam || entry.ExportObjectType == UserType.ApplicationUser)
                 {
                     entry.ProcessContacts = false;
                     entry.ProcessNotes = false;
@@ -436,7 +436,7 @@ internal sealed partial class UserConfigurationsControl : UserControl
     {
         // The dialog receives the current entries, and a new entry is only added when the dialog
         // returns OK.
-        var uc = new UserConfigurationForm(this.exportMigration(), this.importMigration(), t, bsUserConfigurations.List.Cast<UserConfiguration>().ToList(), authenticate());
+        var uc = new UserEditDialog(this.exportMigration(), this.importMigration(), t, bsUserConfigurations.List.Cast<UserConfiguration>().ToList(), authenticate());
         if (uc.ShowDialog() == DialogResult.OK)
         {
             bsUserConfigurations.Add(uc.GetSelectedConfiguration());

@@ -166,7 +166,7 @@ internal sealed class ReportSettings
     [DisplayName("Report format")]
     [TypeConverter(typeof(CommonEnumConverter))]
     [Description("Format of the report file")]
-    [DefaultValue(mireza.Common.ReportFormatType.PDF)]
+    [DefaultValue(mireza.Common.ReportFormatType.Pdf)]
     [Category("Reports")]
     public ReportFormatType ReportFormatType
     {
@@ -178,7 +178,7 @@ internal sealed class ReportSettings
             _reportFormat = value;
             // Assigning the format before ProduceUserReports matters: after PDF is set, a later
             // false is ignored.
-            if (value == mireza.Common.ReportFormatType.PDF) ProduceUserReports = true;
+            if (value == mireza.Common.ReportFormatType.Pdf) ProduceUserReports = true;
         }
     }
 
@@ -206,7 +206,7 @@ internal sealed class ReportSettings
         // always stored.
         set
         {
-            if (ReportFormatType == mireza.Common.ReportFormatType.PDF && !value)
+            if (ReportFormatType == mireza.Common.ReportFormatType.Pdf && !value)
                 return;
             _produceUserReports = value;
         }

@@ -5,7 +5,7 @@
 // Ha módosítani szeretné, futtassa újra a ResGen-t az .ResX fájlból vagy törölje, majd építse újra a Visual Studio-projektet.
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal sealed class Icons {
+internal sealed partial class Icons {
     
     private static global::System.Resources.ResourceManager resourceMan;
     

@@ -59,7 +59,7 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
   {
     ILogsService logsService = new LogsServiceClient(endpointConfigurationName: "NSBShortRes339504629ROr", remoteAddress: this.machineName);
     // The remote stream is disposed after the copy even if the copy throws.
-    using (Stream stream = await logsService.DownloadAsync(logType: logType, migName: this.migrationName))
+    using (Stream stream = await logsService.DownloadAsync(type: logType, applicationName: this.migrationName))
       await stream.CopyToAsync(destination: file);
   }
 

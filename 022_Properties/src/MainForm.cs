@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Clients.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Autofac;
+using Autofac.Configuration;
 using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Common.UI;
@@ -21,6 +23,7 @@ using NServiceBus;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.MigrationInterface;
 using PoweredBy.MigrationInterface.NServiceBus;
 using PoweredBy.MigrationService.Manager.UI;
@@ -34,6 +37,7 @@ public sealed class MainForm : SingletonForm
     /// in the constructor. If building fails, the error is rethrown to the caller who first used
     /// it.
     /// </summary>
+    private static readonly NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
     private readonly Lazy<Autofac.IContainer> _container = new Lazy<Autofac.IContainer>(() => InitializeContainer());
     /// <summary>
     /// This lock is static, so all instances share it and only one slave refresh runs in the
@@ -330,8 +334,8 @@ public sealed class MainForm : SingletonForm
             try
             {
                 //Query web service to get list of active slaves
-                IMigrationService migrationService =
-                    _container.Value.Resolve<IMigrationService>();
+                IPrimaryMigrationServiceClient migrationService =
+                    _container.Value.Resolve<IPrimaryMigrationServiceClient>();
 
                 ISafeServiceCaller safeServiceCaller =
                     _container.Value.Resolve<ISafeServiceCaller>();
@@ -1034,7 +1038,7 @@ public sealed class MainForm : SingletonForm
 
         targetSlave.LastMigrationStartTime = sourceSlave.LastMigrationStartTimeUtc.ToLocalTime();
         targetSlave.NumberOfRunningTasks = sourceSlave.RunningMigrationsCount;
-        targetSlave.Status = sourceSlave.Status;
+        targetSlave.Status = SlaveStatusMapper.ToSlaveStatus(sourceSlave);
 
         // An empty version, or the unknown-version marker, becomes a Version built from that
         // marker. The display text adds " (Unknown)" so it reads differently from a parsed
@@ -1071,7 +1075,7 @@ public sealed class MainForm : SingletonForm
         // Days above zero put the day count in front, so 1 day 2 h 3 min 4 s shows as
         // "1:02:03:04". Shorter spans show "02:03:04", and the day part is then dropped rather
         // than folded into the hours.
-        var ts = sourceSlave.Uptime;
+        var ts = DateTime.UtcNow - sourceSlave.StartTime;
         targetSlave.Uptime = ts.Days > 0 ?
             ts.ToString(@"d\:hh\:mm\:ss") :
             ts.ToString(@"hh\:mm\:ss");

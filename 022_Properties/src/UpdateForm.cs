@@ -27,9 +27,9 @@ public sealed class UpdateForm : SingletonForm
     /// </summary>
     private static readonly Dictionary<UpdateStatus, Icon> _statusIcons = new Dictionary<UpdateStatus, Icon>
     {
-        [UpdateStatus.None] = Icons.GetPendingIcon(),
-        [UpdateStatus.InProgress] = Icons.GetInProgressIcon(),
-        [UpdateStatus.Succeeded] = Icons.GetOkIcon(),
+        [UpdateStatus.NotUpdated] = Icons.GetPendingIcon(),
+        [UpdateStatus.Updating] = Icons.GetInProgressIcon(),
+        [UpdateStatus.Updated] = Icons.GetOkIcon(),
         [UpdateStatus.Failed] = Icons.GetErrorIcon()
     };
 
@@ -37,6 +37,8 @@ public sealed class UpdateForm : SingletonForm
     /// Static, so it is shared by all instances of this form.
     /// </summary>
     private static object LockObject = new object();
+
+    private static readonly NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
 
     private Version _appVersion;
     private string _installerUrl;
@@ -101,7 +103,7 @@ public sealed class UpdateForm : SingletonForm
             Version = zenroVoItemFile.Version,
             MachineName = zenroVoItemFile.MachineName,
             IpAddress = GetIpAddress(zenroVoItemFile.MachineName).ToString(),
-            UpdateStatus = UpdateStatus.None,
+            UpdateStatus = UpdateStatus.NotUpdated,
             UpdateDetails = string.Empty
         };
 
@@ -144,11 +146,11 @@ public sealed class UpdateForm : SingletonForm
             // Machines that already succeeded are dropped from the list, and the others are reset
             // to pending, so a second click retries only the ones that failed or were never run.
             var machines = Machines.ToList();
-            machines.RemoveAll(p => p.UpdateStatus == UpdateStatus.Succeeded);
+            machines.RemoveAll(p => p.UpdateStatus == UpdateStatus.Updated);
 
             machines.ForEach(p =>
             {
-                p.UpdateStatus = UpdateStatus.None;
+                p.UpdateStatus = UpdateStatus.NotUpdated;
                 p.UpdateDetails = string.Empty;
             });
 
@@ -217,7 +219,7 @@ public sealed class UpdateForm : SingletonForm
         MachinesSelected.ForEach(p =>
         {
             p.UpdateDetails = "Waiting for update...";
-            p.UpdateStatus = UpdateStatus.InProgress;
+            p.UpdateStatus = UpdateStatus.Updating;
         });
 
         RefreshDataGridViewMachines();
@@ -699,7 +701,7 @@ public sealed class UpdateForm : SingletonForm
                     {
                         if (value == 0)
                         {
-                            updateStatus = UpdateStatus.Succeeded;
+                            updateStatus = UpdateStatus.Updated;
                         }
                     }
 

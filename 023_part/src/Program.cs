@@ -45,7 +45,7 @@ internal sealed class ReportProgram
             if (configuration.LaunchReportViewer)
             {
                 // Now show the report
-                var reportFile = $"{parser.Directory}ExecutedMigrations {parser.DateTimeStr}{Path.DirectorySeparatorChar}*.html";
+                var reportFile = Path.Combine(parser.Directory, $"ExecutedMigrations {parser.DateTimeStr}", "*.html");
 
                 try
                 {

@@ -9,6 +9,8 @@ using mireza.Migration.Report;
 
 using MelveVia.Grpc.Common.Models.Enums;
 
+using ReportType = mireza.Migration.Report.ReportType;
+
 using NLog;
 
 /// <summary>
@@ -47,6 +49,46 @@ internal sealed class ReportBuilder
     }
 
     /// <summary>
+    /// Writes the HTML reports of the executed migrations (the summary report and one report per
+    /// user, as the report type asks) into the folder "ExecutedMigrations {DateTimeStr}" under
+    /// Directory, the folder that the program opens afterwards.
+    /// </summary>
+    /// <returns>
+    /// Success (2, the exit code that the callers of the report program wait for) once the
+    /// reports are written.
+    /// </returns>
+    public ResultStatus GenerateReports()
+    {
+        var userStats = this.GetUserStatistics(this.configuration);
+        var exportResults = this.GetItemResults<ItemResultExport>(userStats);
+        var importResults = this.GetItemResults<ItemResultImport>(userStats);
+        var totalStatistics = TotalStatisticsManager.GetAndLoadInstance(this.configuration);
+
+        var location = System.IO.Path.Combine(parser.Directory, $"ExecutedMigrations {parser.DateTimeStr}");
+
+        // The report writer creates the files, not their folders: the user reports go to "users".
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(location, "users"));
+
+        log.Info("Writing the {0} report of {1} users to {2}", parser.ReportType, userStats.Count, location);
+
+        ReportGenerator.GenerateHtmlReports(
+            this.configuration,
+            location,
+            this.configuration.ImportDomain,
+            totalStatistics,
+            userStats,
+            exportResults,
+            importResults,
+            parser.AverageItemExport,
+            parser.AverageItemImport,
+            parser.RunTime,
+            parser.DateTimeStr,
+            parser.ReportType);
+
+        return ResultStatus.Success;
+    }
+
+    /// <summary>
     /// Gets all user statistics.
     /// </summary>
     /// <param name="config">
@@ -58,14 +100,14 @@ internal sealed class ReportBuilder
     private List<UserStatistics> GetUserStatistics(Configuration config)
     {
         // get the Access Layer
-        IDbAccess adminDao = DbAccessFactory.Create(config, typeof(UserStatistics));
+        IDbAccess adminDao = DbAccessFactory.Create(config, typeof(UserStatistics), true);
 
         var constraint = new List<DbConstraint>();
 
         List<UserStatistics> userStats;
 
         // If the user has selected different users
-        if ((int)parser.ReportType >= (int)ReportType.Summary && !string.IsNullOrEmpty(parser.SerializedItemIds))
+        if ((int)parser.ReportType >= (int)ReportType.SingleIndividual && !string.IsNullOrEmpty(parser.SerializedItemIds))
         {
             var items = Convert.FromBase64String(parser.SerializedItemIds);
 
@@ -74,7 +116,7 @@ internal sealed class ReportBuilder
             var selectedUsers = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(strings);
 
             selectedUsers.ForEach(
-                s => constraint.Add(new DbConstraint { Name = "UId", Value = s, Operator = "=" }));
+                s => constraint.Add(new DbConstraint { Name = "UserId", Value = s, Operator = "=" }));
 
             userStats = adminDao.GetObjects<UserStatistics>(constraint, null, true);
         }
@@ -83,7 +125,7 @@ internal sealed class ReportBuilder
             constraint.Add(
                 new DbConstraint
                 {
-                    Name = "state", Value = MigrationState.Completed.ToString("d"), Operator = "=" });
+                    Name = "state", Value = MigrationState.Success.ToString("d"), Operator = "=" });
 
             userStats = adminDao.GetObjects<UserStatistics>(constraint);
         }
@@ -103,19 +145,20 @@ internal sealed class ReportBuilder
     {
         var itemResults = new List<T>();
 
-        if (parser.ReportType == ReportType.Schedule)
+        // The total report is the summary alone: no user report, so no item results are read.
+        if (parser.ReportType == ReportType.Total)
         {
             return itemResults;
         }
 
         var constraints = new List<DbConstraint>
                               {
-                                  new DbConstraint { Name = "Status", Value = ((int)Code.Created).ToString(), Operator = "=" }, 
+                                  new DbConstraint { Name = "Code", Value = ((int)Code.Created).ToString(), Operator = "=" }, 
                                   new DbConstraint
                                       {
-                                          Name = "Status", Value = ((int)Code.Updated).ToString(), Operator = "=" 
+                                          Name = "Code", Value = ((int)Code.Updated).ToString(), Operator = "=" 
                                       }, 
-                                  new DbConstraint { Name = "Status", Value = ((int)Code.Warning).ToString(), Operator = "=" }
+                                  new DbConstraint { Name = "Code", Value = ((int)Code.Warning).ToString(), Operator = "=" }
                               };
 
         if (this.configuration.MultiServerMigration)
@@ -125,7 +168,7 @@ internal sealed class ReportBuilder
             IDbAccess adminDao = DbAccessFactory.Create(this.configuration, typeof(T), ItemResult.ItemResultDirectory);
 
             // get all item results
-            itemResults = adminDao.GetObjects<T>(constraints);
+            itemResults = adminDao.GetObjects<T>(constraints, null, true);
         }
         else
         {
@@ -138,10 +181,10 @@ internal sealed class ReportBuilder
                     continue;
                 }
 
-                var dao = DbAccessFactory.Create(this.configuration, typeof(T), stats.UserId, hasNoIdentityColumn: true, refresh: false);
+                var dao = DbAccessFactory.Create(this.configuration, typeof(T), stats.UserId, inheritedMembers: true, forceSqlServer: false);
 
                 // and collect all results depending on the report type
-                itemResults.AddRange(dao.GetObjects<T>(constraints));
+                itemResults.AddRange(dao.GetObjects<T>(constraints, null, true));
             }
         }
 

@@ -83,7 +83,7 @@ namespace mireza.Migration.SharePoint.Common
                         ? configuration.SharePointOnlineMigrationApiStorageAccountKeyExport
                         : configuration.SharePointOnlineMigrationApiStorageAccountKey;
 
-                    if (MigrationApiAzureStorage == SharePointMigrationApiStorage.Azure)
+                    if (MigrationApiAzureStorage == SharePointMigrationApiStorage.AzureHosted)
                     {
                         if (string.IsNullOrEmpty(AzureAccountName) || string.IsNullOrEmpty(AzureAccountKey))
                         {
@@ -162,7 +162,7 @@ namespace mireza.Migration.SharePoint.Common
 
             // OAuth2MSAL needs a client id and certificate path, except in deprovisioning mode
             // with certificate-based settings. Every other method needs a password instead.
-            if (AuthenticationMethod == Core.ExchangeWSAuthenticationMethod.OAuth2MSAL)
+            if (AuthenticationMethod == Core.ExchangeWSAuthenticationMethod.ModernAuthentication)
             {
                 if (!(configuration.IsDeprovisioningMode && configuration.MaasSettings?.AuthBasedOnCertificate == true))
                 {

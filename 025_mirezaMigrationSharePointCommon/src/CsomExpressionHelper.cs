@@ -43,7 +43,7 @@ namespace mireza.Migration.SharePoint.Common
             objList.Add((Expression<System.Func<Microsoft.SharePoint.Client.ListItem, object>>) (i => (object) i.Folder.ListItemAllFields.HasUniqueRoleAssignments));
             // Only the cloud and cloud_2019 platforms request UniqueId from the file, the folder
             // and the item field. Any other platform gets no UniqueId expression.
-            if (configuration.MigrationPlatform == mireza.Migration.Core.MigrationPlatformExport.cloud || configuration.MigrationPlatform == mireza.Migration.Core.MigrationPlatformExport.cloud_2019)
+            if (configuration.MigrationPlatform == mireza.Migration.Core.MigrationPlatformExport.Office365 || configuration.MigrationPlatform == mireza.Migration.Core.MigrationPlatformExport.Office365)
             {
                 objList.Add((Expression<System.Func<Microsoft.SharePoint.Client.ListItem, object>>) (i => (object) i.File.UniqueId));
                 objList.Add((Expression<System.Func<Microsoft.SharePoint.Client.ListItem, object>>) (i => (object) i.Folder.UniqueId));
@@ -51,7 +51,7 @@ namespace mireza.Migration.SharePoint.Common
             }
             // This branch and the one above test different platform values, so at most one of them
             // adds expressions. A platform matching neither gets only the shared list.
-            if (configuration.MigrationPlatform == mireza.Migration.Core.MigrationPlatformExport.server_2013)
+            if (configuration.MigrationPlatform == mireza.Migration.Core.MigrationPlatformExport.SharePoint2013)
             {
                 objList.Add((Expression<System.Func<Microsoft.SharePoint.Client.ListItem, object>>) (i => i["Author"]));
                 objList.Add((Expression<System.Func<Microsoft.SharePoint.Client.ListItem, object>>) (i => i["Editor"]));

@@ -31,7 +31,7 @@ namespace mireza.Migration.SharePoint.Common
             // template 700 shortcut below.
             if (userConfiguration.ExportObjectType == mireza.Migration.Core.UserType.ArchiveSite
                 || userConfiguration.ExportObjectType == mireza.Migration.Core.UserType.Group
-                || userConfiguration.ExportObjectType == mireza.Migration.Core.UserType.Team)
+                || userConfiguration.ExportObjectType == mireza.Migration.Core.UserType.MicrosoftTeam)
             {
                 Log.Debug("Is Teams/Group Document Library: '{0}'", list.Title);
 

@@ -30,7 +30,7 @@ namespace mireza.Migration.SharePoint.Common
         {
             // createTable true lets a lookup run before anything has been saved, and the table is
             // created when missing.
-            var itemsOrNull = DbAccessFactory.Create(configuration, typeof(InternalSharePointItem), importName, createTable: true)
+            var itemsOrNull = DbAccessFactory.Create(configuration, typeof(InternalSharePointItem), importName)
                 .GetObjectsDeferred<InternalSharePointItem>(dbConstraints);
 
             // Returns null when nothing matches, and the first row when several match.

@@ -141,7 +141,7 @@ namespace mireza.Migration.SharePoint.Common
 
         private static InternalSharePointItemImport GetById(Configuration configuration, string importName, List<DbConstraint> dbConstraints)
         {
-            var objects = DbAccessFactory.Create(configuration, typeof(InternalSharePointItemImport), importName, createTable: true)
+            var objects = DbAccessFactory.Create(configuration, typeof(InternalSharePointItemImport), importName)
                 .GetObjectsDeferred<InternalSharePointItemImport>(dbConstraints);
             return objects?.FirstOrDefault();
         }

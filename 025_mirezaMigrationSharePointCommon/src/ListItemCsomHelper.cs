@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Concurrent;
 using NLog;
 using Microsoft.SharePoint.Client;
+using mireza.Common;
 using mireza.Common.Database;
 using mireza.Migration.Core;
 using MelveVia.Grpc.Common.Models;
@@ -35,7 +36,7 @@ namespace mireza.Migration.SharePoint.Common
 
             try
             {
-                if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace)
+                if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
                 {
                     // Google-sourced items carry their id in a field, so a missing value is fatal
                     // and the exception message is just the field name.
@@ -73,7 +74,7 @@ namespace mireza.Migration.SharePoint.Common
                 // Direct casts: a null Modified or Created value throws and aborts the whole item.
                 returnItem.LastModified = (DateTime)item[Field.Modified];
 
-                if(configuration.MigrationPlatform == MigrationPlatformExport.MicrosoftSharePoint)
+                if(configuration.MigrationPlatform == MigrationPlatformExport.SharePoint)
                 {
                     if (item.FieldValues.ContainsKey(Field.DocumentDescription) && item[Field.DocumentDescription] != null)
                     {
@@ -104,7 +105,7 @@ namespace mireza.Migration.SharePoint.Common
                     returnItem.CreatedBy = GetUserEmail(createdBy);
                 }
 
-                if (configuration.MigrationPlatform == MigrationPlatformExport.MicrosoftSharePoint)
+                if (configuration.MigrationPlatform == MigrationPlatformExport.SharePoint)
                 {
                     returnItem.IsOneNoteNotebook = item[Field.CheckInItems_Status]?.Equals(CheckInItemsStatus.OneNoteNotebook) ?? false;
                 }
@@ -114,7 +115,7 @@ namespace mireza.Migration.SharePoint.Common
                 // on MigrationPlatform.
                 returnItem.StreamType = configuration.IsSharePointOnPremise(true) ? DocumentLocationType.SharePoint : DocumentLocationType.Google;
 
-                if (configuration.MigrationPlatform == MigrationPlatformExport.MicrosoftSharePoint)
+                if (configuration.MigrationPlatform == MigrationPlatformExport.SharePoint)
                 {
                     // Files prefer LinkingUrl when present; folders and files without one fall
                     // back to FileRef.
@@ -145,7 +146,7 @@ namespace mireza.Migration.SharePoint.Common
                 // this line is not part of it.
                 returnItem.Hash = item.GetHash(configuration, returnItem);
 
-                if(sharingSettings != null && configuration.MigrationPlatform == MigrationPlatformExport.MicrosoftSharePoint)
+                if(sharingSettings != null && configuration.MigrationPlatform == MigrationPlatformExport.SharePoint)
                 {
                     returnItem.ObjectSharingSettings = sharingSettings;
                 }
@@ -155,7 +156,7 @@ namespace mireza.Migration.SharePoint.Common
                 // RootFolderUniqueId must be stored in that form to match.
                 if (libraryTitle.RootFolderUniqueId == returnItem.ParentId)
                 {
-                    if(configuration.MigrationPlatformImport == MigrationPlatformImport.MicrosoftSharePoint)
+                    if(configuration.MigrationPlatformImport == MigrationPlatformImport.SharePoint)
                     {
                         // A SharePoint import target expects this fixed parent key for root-level
                         // items.

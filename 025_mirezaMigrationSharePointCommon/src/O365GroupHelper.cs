@@ -133,9 +133,9 @@ namespace mireza.Migration.SharePoint.Common
             {
                 // Up to 5 retries, with a backoff between 250 ms and 10 s.
                 var retryExecuterManual = new RetryExecuterBase(new RetryExecuterManualConfiguration(
-                maxRetries: 5,
-                minBackoffMilliseconds: 250,
-                maxBackoffMilliseconds: 10 * 1000));
+                retryCount: 5,
+                sleepTime: 250,
+                maxSleep: 10 * 1000));
 
                 retryExecuterManual.Execute(() =>
                 {
@@ -384,12 +384,12 @@ namespace mireza.Migration.SharePoint.Common
 
         public static string GetAttachmentLocation(UserType userType, Configuration configuration)
         {
-            bool isGoogleSource = configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace;
+            bool isGoogleSource = configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps;
 
             switch (userType)
             {
-                case UserType.PublicChannel:
-                case UserType.UnifiedDistributionList:
+                case UserType.TeamChannel:
+                case UserType.DistributionList:
                     return Constants.YOUR_TEAM_SITE;
 
                 case UserType.User:
@@ -400,10 +400,10 @@ namespace mireza.Migration.SharePoint.Common
 
                     return Constants.ORIGINAL_SENDER_LIBRARY;
 
-                case UserType.O365Group:
+                case UserType.UnifiedGroup:
                     return Constants.YOUR_GROUP_SITE;
 
-                case UserType.SharedDrive:
+                case UserType.TeamDrive:
                     return Constants.YOUR_SHARED_DRIVE_LIBRARY;
             }
 

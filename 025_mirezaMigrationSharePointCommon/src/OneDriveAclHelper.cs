@@ -37,13 +37,13 @@ namespace mireza.Migration.SharePoint.Common
 
             switch (aclRole)
             {
-                case RoleDefId.Reader:
-                case RoleDefId.Designer:
+                case RoleDefId.Read:
+                case RoleDefId.Design:
                     return OneDriveRoleDef.FoRead;
-                case RoleDefId.Writer:
-                case RoleDefId.Editor:
+                case RoleDefId.Contribute:
+                case RoleDefId.Edit:
                     return OneDriveRoleDef.FoContribute;
-                case RoleDefId.Owner:
+                case RoleDefId.FullControl:
                     // Only reached when isGoogle is true, so Google owners always become
                     // contributors here.
                     if (isGoogle)
@@ -54,7 +54,7 @@ namespace mireza.Migration.SharePoint.Common
                     {
                         return OneDriveRoleDef.Owner;
                     }
-                case RoleDefId.ViewOnly:
+                case RoleDefId.Viewer:
                     return OneDriveRoleDef.FoRead;
             }
 
@@ -66,16 +66,16 @@ namespace mireza.Migration.SharePoint.Common
         {
             switch (aclRole)
             {
-                case RoleDefId.Reader:
+                case RoleDefId.Read:
                     return OneDriveRoleDef.FoRead;
-                case RoleDefId.Designer:
-                case RoleDefId.Editor:
+                case RoleDefId.Design:
+                case RoleDefId.Edit:
                     return OneDriveRoleDef.FoContributeGoogle;
-                case RoleDefId.Writer:
+                case RoleDefId.Contribute:
                     return OneDriveRoleDef.FoContribute;
-                case RoleDefId.Owner:
+                case RoleDefId.FullControl:
                     return OneDriveRoleDef.Owner;
-                case RoleDefId.ViewOnly:
+                case RoleDefId.Viewer:
                     return OneDriveRoleDef.FoRead;
             }
 
@@ -90,15 +90,15 @@ namespace mireza.Migration.SharePoint.Common
         {
             if (aclRole == OneDriveRoleDef.FoRead || aclRole == OneDriveRoleDef.FoReadGoogle)
             {
-                return RoleDefId.Reader;
+                return RoleDefId.Read;
             }
             else if (aclRole == OneDriveRoleDef.FoContribute || aclRole == OneDriveRoleDef.FoContributeGoogle)
             {
-                return RoleDefId.Writer;
+                return RoleDefId.Contribute;
             }
             else if (aclRole == OneDriveRoleDef.Owner)
             {
-                return RoleDefId.Owner;
+                return RoleDefId.FullControl;
             }
             else if (Enum.TryParse(aclRole, out RoleDefId aclId))
             {
@@ -191,25 +191,25 @@ namespace mireza.Migration.SharePoint.Common
             switch (roleDefinitionId)
             {
                 case "full control":
-                    return (int)RoleDefId.Owner;
+                    return (int)RoleDefId.FullControl;
 
                 case "design":
-                    return (int)RoleDefId.Designer;
+                    return (int)RoleDefId.Design;
 
                 case "contribute":
-                    return (int)RoleDefId.Writer;
+                    return (int)RoleDefId.Contribute;
 
                 case "read":
-                    return (int)RoleDefId.Reader;
+                    return (int)RoleDefId.Read;
 
                 case "view only":
-                    return (int)RoleDefId.ViewOnly;
+                    return (int)RoleDefId.Viewer;
 
                 case "edit":
-                    return (int)RoleDefId.Editor;
+                    return (int)RoleDefId.Edit;
 
                 case "limited access":
-                    return (int)RoleDefId.Guest;
+                    return (int)RoleDefId.LimitedAccess;
 
                 case "none":
                     return 0;

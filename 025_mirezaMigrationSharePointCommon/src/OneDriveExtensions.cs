@@ -37,7 +37,7 @@ namespace mireza.Migration.SharePoint.Common {
             return fields.Any(f => f.Id == fieldId);
         }
 
-        public static string Acls(List<SharePointRoleAssignment> roleAssignments) {
+        public static string Acls(this List<SharePointRoleAssignment> roleAssignments) {
             StringBuilder stringBuilder = new StringBuilder();
 
             if (roleAssignments != null) {

@@ -371,7 +371,7 @@ namespace mireza.Migration.SharePoint.Common
                         IsFormsLink = s.IsFormsLink,
                         IsUnhealthy = s.IsUnhealthy,
                         LastModified = s.LastModified,
-                        LinkKind = s.LinkKind,
+                        LinkKind = (SharingLinkKind)s.LinkKind,
                         RequiresPassword = s.RequiresPassword,
                         RestrictedShareMembership = s.RestrictedShareMembership,
                         ShareId = s.ShareId,
@@ -427,7 +427,7 @@ namespace mireza.Migration.SharePoint.Common
         public static SharingLinkKind ResolveLinkKind(string scope, string role, string user)
         {
             var rd = OneDriveAclHelper.GetRoleDef(role);
-            if (rd == RoleDefId.NoAccess)
+            if (rd == RoleDefId.NotFound)
             {
                 logger.Trace("Could not resolve SharingLinkKind from {0} {1}", role, scope);
                 return SharingLinkKind.Uninitialized;
@@ -475,7 +475,7 @@ namespace mireza.Migration.SharePoint.Common
             if (roleAssignments == null) return new List<AclItem>();
 
             if ((configuration.SharePointDocumentSharingType == DocumentEmailSharingType.NoDocumentPermissions &&
-                 configuration.MigrationPlatform == MigrationPlatformExport.SharePointOnline))
+                 configuration.MigrationPlatform == MigrationPlatformExport.Office365))
             {
                 return new List<AclItem>();
             }
@@ -505,7 +505,7 @@ namespace mireza.Migration.SharePoint.Common
                             acl = ResolveUsers(ra.Member, rd, isGoogle, overrideAcl,
                                 isGoogleSharedDrive);
                             break;
-                        case SharePointPrincipalType.DomainGroup:
+                        case SharePointPrincipalType.SecurityGroup:
                             acl = ResolveDomainUsers(ra.Member, rd, isGoogle,
                                 overrideAcl, isGoogleSharedDrive);
                             // Ordinal, case-sensitive search; "spo-grid-all-users/" marks the
@@ -552,7 +552,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 case SharePointPrincipalType.User:
                     return @"user";
-                case SharePointPrincipalType.DomainGroup:
+                case SharePointPrincipalType.SecurityGroup:
                     if (loginName?.IndexOf(@"spo-grid-all-users/", StringComparison.OrdinalIgnoreCase) < 0)
                     {
                         // The longer claim contains "spo-grid-all-users/", which the outer test

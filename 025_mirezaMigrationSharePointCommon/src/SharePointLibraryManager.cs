@@ -281,7 +281,7 @@ namespace mireza.Migration.SharePoint.Common
             // The previous status text is restored after creation. If creation throws, the
             // temporary text stays.
             var existingMessage = _userStatistics.Status;
-            _userStatistics.UpdateStatus("Creating document library " + libraryIdTitle.Name + " if not exists", MigrationState.Running);
+            _userStatistics.UpdateStatus("Creating document library " + libraryIdTitle.Name + " if not exists", MigrationState.InProgress);
             var uniqueId = _oneDriveCsom.CreateDocumentLibrary(_siteUrl, libraryIdTitle.Name);
             // A null result is treated as the library being held by another migration, and the
             // step aborts.
@@ -290,7 +290,7 @@ namespace mireza.Migration.SharePoint.Common
                 throw new Exception(Strings.LibraryCreationFailedPossibleCauseAreAlreadyInUseByOtherMigration);
             }
 
-            _userStatistics.UpdateStatus(existingMessage, MigrationState.Running);
+            _userStatistics.UpdateStatus(existingMessage, MigrationState.InProgress);
 
             Logger.Debug("Document library {0} UniqueId {1} created successfully for {2} {3} ", uniqueId.Title, uniqueId.Id, libraryIdTitle.Name, libraryIdTitle.Id);
             if (defaultLibraryIdTitle != null)
@@ -313,7 +313,7 @@ namespace mireza.Migration.SharePoint.Common
         {
             // True only when DocumentsPath holds exactly one non-empty ';'-separated entry. For
             // example, "Docs;" counts as one entry, while "A;B" counts as two and yields null.
-            var documentsPath = _userConfiguration.DocumentsPath.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Length == 1 && _userConfiguration.ObjectType == UserType.GeneralTeamSite;
+            var documentsPath = _userConfiguration.DocumentsPath.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Length == 1 && _userConfiguration.ObjectType == UserType.TeamSite;
             if (!documentsPath) return null;
 
             var defaultLibrary = SiteLists.FirstOrDefault(IsDefaultLibraryTitle).Value;

@@ -40,7 +40,7 @@ namespace mireza.Migration.SharePoint.Common
             _graphServiceReader = graphServiceReader;
         }
 
-        private static readonly Logger Logger = LogManager.GetLogger(LoggerFactory.LoggerName);
+        private static readonly Logger Logger = LogManager.GetLogger(Strings.LoggerName);
 
         /// <summary>
         /// Checks if user is site collection administrator

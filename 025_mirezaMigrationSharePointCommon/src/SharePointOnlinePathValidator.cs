@@ -122,7 +122,7 @@ namespace mireza.Migration.SharePoint.Common
             base.Dispose();
             lock (Lock)
             {
-                _entries.DisposeSqliteBackedDictionary(nameof(SharePointOnlinePathValidator));
+                SqliteBackedDictionaryHelper.DisposeSqliteBackedDictionary(_entries, nameof(SharePointOnlinePathValidator));
             }
         }
 

@@ -90,7 +90,7 @@ public abstract class SharePointOnlineServiceBase
                     ExtraDetail = extraDetail ?? string.Empty,
                     FailedItem = failedItemRetry
                 }
-            }, MessageType.Items, new List<IImportMessage> { new ImportMessageBase(documentId, size) },
+            }, MessageType.Document, new List<IImportMessage> { new ImportMessageBase(documentId, size) },
             UserConfiguration.ImportName);
     }
 
@@ -151,7 +151,7 @@ public abstract class SharePointOnlineServiceBase
             while (stopWatchSiteProvisioning.Elapsed <
                    TimeSpan.FromMilliseconds(ConfigurationResolver.Configuration.SharePointProvisionSitesTimeoutCheck))
             {
-                UserStatistics?.UpdateStatus("Site check existing", MigrationState.Running);
+                UserStatistics?.UpdateStatus("Site check existing", MigrationState.InProgress);
 
                 if (!subSiteProvisioning)
                 {
@@ -167,7 +167,7 @@ public abstract class SharePointOnlineServiceBase
                 // Anticipate for if already created before or data collector - sub site may be first or quicker also, just ignore the error
                 if (subSiteProvisioning)
                 {
-                    UserStatistics?.UpdateStatus("Site creating SubTeamSite", MigrationState.Running);
+                    UserStatistics?.UpdateStatus("Site creating SubTeamSite", MigrationState.InProgress);
                     Log.Debug("Start check subsite url");
                     siteExist = GetSharePointSite(sharePointTeamSiteImport.SiteUrl) != null;
                     // Creation is requested at most once per run, guarded by reCreateSubSite;
@@ -176,13 +176,13 @@ public abstract class SharePointOnlineServiceBase
                     if (!siteExist && !reCreateSubSite &&
                         ConfigurationResolver.Configuration.SharePointProvisionOneDriveSite)
                     {
-                        UserStatistics?.UpdateStatus("Site check creation", MigrationState.Running);
+                        UserStatistics?.UpdateStatus("Site check creation", MigrationState.InProgress);
                         Log.Debug("Create subsite url {url}", sharePointTeamSiteImport.SiteUrl);
                         OneDriveCsom.CreateSubTeamSite(
                             sharePointTeamSiteImport.ParentSiteUrl, sharePointTeamSiteImport, 0
                         );
                         Log.Debug("Created subsite url {url}", sharePointTeamSiteImport.SiteUrl);
-                        UserStatistics?.UpdateStatus("Site created SubTeamSite", MigrationState.Running);
+                        UserStatistics?.UpdateStatus("Site created SubTeamSite", MigrationState.InProgress);
                         reCreateSubSite = true;
                     }
                     else if (!siteExist && !ConfigurationResolver.Configuration.SharePointProvisionOneDriveSite)
@@ -228,7 +228,7 @@ public abstract class SharePointOnlineServiceBase
                     var stopWatch = new Stopwatch();
                     stopWatch.Start();
                     Log.Debug("Create new TeamSite: {SiteUrl}", sharePointTeamSiteImport.SiteUrl);
-                    UserStatistics?.UpdateStatus("Site creating", MigrationState.Running);
+                    UserStatistics?.UpdateStatus("Site creating", MigrationState.InProgress);
 
                     OneDriveCsom.CreateTeamSite(
                         ConfigurationResolver.SharePointAdminUrl,
@@ -313,12 +313,12 @@ public abstract class SharePointOnlineServiceBase
 
                 if (!string.IsNullOrEmpty(url)) return;
 
-                UserStatistics?.UpdateStatus("Site creating", MigrationState.Running);
+                UserStatistics?.UpdateStatus("Site creating", MigrationState.InProgress);
                 EnqueueCreateOneDrive(importName);
             }
             else
             {
-                UserStatistics?.UpdateStatus("Site creating", MigrationState.Running);
+                UserStatistics?.UpdateStatus("Site creating", MigrationState.InProgress);
                 EnqueueCreateOneDrive(importName);
             }
         }
@@ -348,7 +348,7 @@ public abstract class SharePointOnlineServiceBase
 
             Stopwatch stopWatchOneDriveProvisioning = new Stopwatch();
             stopWatchOneDriveProvisioning.Start();
-            UserStatistics?.UpdateStatus("Site check creation", MigrationState.Running);
+            UserStatistics?.UpdateStatus("Site check creation", MigrationState.InProgress);
             var onedrive = false;
 
             string onedriveUrl;
@@ -378,12 +378,12 @@ public abstract class SharePointOnlineServiceBase
                     if ("UserHasNoOneDrive".Equals(onedriveUrl))
                     {
                         Log.Debug("Site creating");
-                        UserStatistics?.UpdateStatus("Site creating", MigrationState.Running);
+                        UserStatistics?.UpdateStatus("Site creating", MigrationState.InProgress);
                     }
                     else
                     {
                         Log.Debug("Site creation invalid url");
-                        UserStatistics?.UpdateStatus("Site check creation", MigrationState.Running);
+                        UserStatistics?.UpdateStatus("Site check creation", MigrationState.InProgress);
                     }
 
                     Thread.CurrentThread.Join(30 * 1000);
@@ -714,7 +714,7 @@ public abstract class SharePointOnlineServiceBase
                 Log.Debug("Have {Count} items and new Uri {NextLink}", count, jsonObject.d.__next);
                 UserStatistics.UpdateStatus(
                     $"{_migrationApiConfiguration.ListServerRelativePathLastSegment} library, existing items {count}",
-                    MigrationState.Running);
+                    MigrationState.InProgress);
                 if (jsonObject.d.__next == null)
                 {
                     break; //no more data

@@ -201,7 +201,7 @@ namespace mireza.Migration.SharePoint.Common
           foreach (var roleDef in roleDefinitions)
           {
             var roleDefId = GetRoleDef(roleDef);
-            if (roleDefId == RoleDefId.Empty)
+            if (roleDefId == RoleDefId.NotFound)
             {
               m_logger.Warn("Unsupported role: {0} DocumentId: {1}", roleDef, documentId);
               continue;
@@ -221,7 +221,7 @@ namespace mireza.Migration.SharePoint.Common
               continue;
             }
 
-            if (roleDefId == RoleDefId.Empty)
+            if (roleDefId == RoleDefId.NotFound)
             {
               m_logger.Debug("Invalid assignment skipped user: {0} Role: {1} DocumentId: {2}", user, roleDefId, documentId);
               continue;

@@ -20,7 +20,7 @@ namespace mireza.Migration.SharePoint.Common
         {
             string teamSiteName;
             string teamSiteLastName = null;
-            if (configuration.MigrationPlatformImport != MigrationPlatformImport.ExchangeOnline)
+            if (configuration.MigrationPlatformImport != MigrationPlatformImport.Office365)
             {
                 teamSiteName = siteDetail.Name;
             }
@@ -35,7 +35,7 @@ namespace mireza.Migration.SharePoint.Common
             if (configuration.IsExchangeWsExport())
             {
                 if (!string.IsNullOrEmpty(siteDetail.UserImportName) &&
-                    configuration.MigrationPlatformImport == MigrationPlatformImport.ExchangeOnline)
+                    configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
                 {
                     // Skip(2) drops the "sites"/"teams" prefix and site segment, e.g.
                     // "sites/a/b/c" yields "SharePoint_u_b/c".
@@ -46,7 +46,7 @@ namespace mireza.Migration.SharePoint.Common
                 else
                 {
                     // An empty relative address imports to the root "/".
-                    if (configuration.MigrationPlatformImport == MigrationPlatformImport.ExchangeOnline)
+                    if (configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
                         userName = string.IsNullOrEmpty(siteDetail.ServerRelativeUrl)
                             ? "/"
                             : siteDetail.ServerRelativeUrl;
@@ -59,13 +59,13 @@ namespace mireza.Migration.SharePoint.Common
                 // Joining a single string returns it unchanged, so this uses the whole relative
                 // address, unlike the export branch above.
                 if (siteDetail.SiteUrl.Contains(configuration.SharePointOnPremiseMySiteUrlExport + "/") &&
-                     configuration.MigrationPlatformImport == MigrationPlatformImport.ExchangeOnline)
+                     configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
                     userName =
                          $"SharePoint_{siteDetail.UserImportName}_" +
                          string.Join("/", siteDetail.ServerRelativeUrl);
                 else
                 {
-                    if (configuration.MigrationPlatformImport == MigrationPlatformImport.ExchangeOnline)
+                    if (configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
                         userName = string.IsNullOrEmpty(siteDetail.ServerRelativeUrl)
                             ? "/"
                             : siteDetail.ServerRelativeUrl;
@@ -79,10 +79,10 @@ namespace mireza.Migration.SharePoint.Common
             // sites and tasks are off.
             siteConfig.Add(new UserConfiguration(configuration)
             {
-                ObjectType = configuration.MigrationPlatformImport == MigrationPlatformImport.ExchangeOnline ?
-                UserType.SharePointTeamSite
+                ObjectType = configuration.MigrationPlatformImport == MigrationPlatformImport.Office365 ?
+                UserType.TeamSite
                 : (configuration.IsCloudStorageImport() ? UserType.OneDrive : UserType.SharePointTeamSitesMysite),
-                ExportObjectType = UserType.SharePointTeamSite,
+                ExportObjectType = UserType.TeamSite,
                 ExportName = siteDetail.SiteUrl,
                 GivenName = teamSiteName,
                 FamilyName = teamSiteLastName,

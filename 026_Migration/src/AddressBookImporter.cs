@@ -134,7 +134,7 @@ internal sealed class AddressBookImporter
                 ItemResultsHelper.ProcessResults(_configuration, contactDatabase, userStatistics, new BatchResult[]
                 {
                     new BatchResult(internalContact.Id, 201, "Contact already exists!", null)
-                }, MessageType.ContactImport, new ImportMessageBase[]
+                }, MessageType.Contact, new ImportMessageBase[]
                 {
                     new ImportMessageBase(internalContact.Id, -1)
                 }, _userId);
@@ -148,7 +148,7 @@ internal sealed class AddressBookImporter
             ItemResultsHelper.ProcessResults(_configuration, contactDatabase, userStatistics, new BatchResult[]
             {
                 new BatchResult(internalContact.Id, (int)HttpStatusCode.OK, "OK")
-            }, MessageType.ContactImport, new IImportMessage[]
+            }, MessageType.Contact, new IImportMessage[]
             {
                 exchangeContact
             }, _userId);
@@ -158,7 +158,7 @@ internal sealed class AddressBookImporter
             ItemResultsHelper.ProcessResults(_configuration, contactDatabase, userStatistics, new BatchResult[]
             {
                 new BatchResult(internalContact.Id, (int)HttpStatusCode.InternalServerError, exception.Message)
-            }, MessageType.ContactImport, _userId);
+            }, MessageType.Contact, _userId);
         }
     }
 
@@ -216,7 +216,7 @@ internal sealed class AddressBookImporter
                 ItemResultsHelper.ProcessResults(_configuration, groupDatabase, userStatistics, new BatchResult[]
                 {
                     new BatchResult(group.Id, 201, "Contact group already exists!", null)
-                }, MessageType.ContactGroupImport, new ImportMessageBase[]
+                }, MessageType.Group, new ImportMessageBase[]
                 {
                     new ImportMessageBase(group.Id, -1)
                 }, _userId);
@@ -228,14 +228,14 @@ internal sealed class AddressBookImporter
             ItemCache.GetDistributionListTable()[group.Id] = ExchangeClient.GetDistributionList(itemId, 0);
             // check if we are importing a system group
             // then we need to add it to reapply the system group
-            if(_configuration.MigrationPlatform == MigrationPlatformExport.Google && !string.IsNullOrEmpty(group.SystemGroup))
+            if(_configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration && !string.IsNullOrEmpty(group.SystemGroup))
             {
                 _contactGroups.Add(group);
             }
             ItemResultsHelper.ProcessResults(_configuration, groupDatabase, userStatistics, new BatchResult[]
             {
                 new BatchResult(group.Id, (int)HttpStatusCode.OK, "OK")
-            }, MessageType.ContactGroupImport, new IImportMessage[]
+            }, MessageType.Group, new IImportMessage[]
             {
                 converted
             }, _userId);
@@ -245,7 +245,7 @@ internal sealed class AddressBookImporter
             ItemResultsHelper.ProcessResults(_configuration, groupDatabase, userStatistics, new BatchResult[]
             {
                 new BatchResult(group.Id, (int)HttpStatusCode.InternalServerError, exception.Message)
-            }, MessageType.ContactGroupImport, _userId);
+            }, MessageType.Group, _userId);
         }
     }
 
@@ -344,7 +344,7 @@ internal sealed class AddressBookImporter
                 exchangeMembers.Add(metadata);
             }
 
-            if(_configuration.MigrationPlatform == MigrationPlatformExport.Google)
+            if(_configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
             {
                 //for system group apply the stored group name like
                 //Buddies" is for "Frequent" "lastGroupName":"system_group:Buddies"

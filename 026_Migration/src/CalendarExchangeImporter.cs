@@ -62,7 +62,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
 
                     // Permissions are copied only for non-user mailbox types, and never for groups
                     // or public folders.
-                    if (this.configuration.MigrateCalendarACLs && (this.userConfig.ObjectType != UserType.USER) && (!this.userConfig.IsGroupOrPublicFolder()))
+                    if (this.configuration.MigrateCalendarACLs && (this.userConfig.ObjectType != UserType.User) && (!this.userConfig.IsGroupOrPublicFolder()))
                     {
                         this.ImportPermissions(statistics, calendar, folderId);
                     }
@@ -520,7 +520,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
             if (folderManager.ContainsAppointment(appointment.Id) || folderManager.ContainsAppointment(appointment.GetMetadataId()) || this.DoRestoreByLegacyEventId(appointment))
             {
                 // Process Results
-                ItemResultsHelper.ProcessResults(this.configuration, entryDb, statistics, new[] { new BatchResult(appointment.Id, 201, "Existing item", null, null, null) }, MessageType.Appointment, new[] { new ImportMessageBase(appointment.Id) }, this.userEmail, false, false, true);
+                ItemResultsHelper.ProcessResults(this.configuration, entryDb, statistics, new[] { new BatchResult(appointment.Id, 201, "Existing item", null, null, null) }, MessageType.Appointment, new[] { new ImportMessageBase(appointment.Id, 0) }, this.userEmail, false, false, true);
                 return;
             }
 
@@ -1027,7 +1027,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
                 nativeAppointment.GetAppointment().EndTimeZone = timeZoneDefinition;
             }
         }
-        else if (this.configuration.MigrationPlatformImport == MigrationPlatformImport.EXCHANGE2007)
+        else if (this.configuration.MigrationPlatformImport == MigrationPlatformImport.Exchange2007)
         {
             nativeAppointment.GetAppointment().MeetingTimeZone = new Independentsoft.Exchange.TimeZone(this.configuration.Exchange2007WsTimeZone.ConvertEnum<StandardTimeZone>());
         }

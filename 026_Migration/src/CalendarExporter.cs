@@ -55,7 +55,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
             // Extended properties are requested only when ExportAppointment will read them:
             // attendee status or room mailbox, with impersonation. The plain path never touches
             // them.
-            List<PropertyPath> properties = (this._configuration.ExchangeWsMigrateNonOrganizerAttendeeStatus || this._user.ExportObjectType == UserType.RoomMailbox)
+            List<PropertyPath> properties = (this._configuration.ExchangeWsMigrateNonOrganizerAttendeeStatus || this._user.ExportObjectType == UserType.Resource)
                 && this._configuration.ExchangeWsCredentialMethodExport == ExchangeCredentialMethod.Impersonation
                 ? PropertyPathSets.GetExtendedItemProperties()
                 : PropertyPathSets.GetItemBaseProperties();
@@ -257,7 +257,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
                 string cleanGlobalObjectId = null;
                 // The organizer's copy is looked up only under impersonation and only for the
                 // default calendar, since the mailbox must be switched to the organizer.
-                if (this._configuration.ExchangeWsMigrateNonOrganizerAttendeeStatus || this._user.ExportObjectType == UserType.RoomMailbox)
+                if (this._configuration.ExchangeWsMigrateNonOrganizerAttendeeStatus || this._user.ExportObjectType == UserType.Resource)
                 {
                     if (this._configuration.ExchangeWsCredentialMethodExport == ExchangeCredentialMethod.Impersonation
                         && folder.FolderType == BasicFolderType.Calendar)
@@ -352,7 +352,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
 
                 // For a room mailbox the organizer's copy is exported as is; for other users this
                 // mailbox's copy is exported with attendees taken from the organizer's copy below.
-                if (this._user.ExportObjectType == UserType.RoomMailbox && primary != null)
+                if (this._user.ExportObjectType == UserType.Resource && primary != null)
                 {
                     recurring = primary;
                     primary = null;

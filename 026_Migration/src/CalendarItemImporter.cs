@@ -34,7 +34,7 @@ internal sealed class CalendarItemImporter : CategoryAssignerBase
         // One repository is opened for the whole run and passed to every result call.
         IDbAccess localRepository = DbAccessFactory.Create( configuration, typeof( InternalTask ) , userDbName, true, false, false);
         TableEntry[] entries = localRepository.GetEntries( ResourceTextLookup.LookupString( -1681630738 ), userDbName );
-        status.UpdateStatus( "Importing calendar items", MigrationState.Migrating );
+        status.UpdateStatus( "Importing calendar items", MigrationState.InProgress );
         foreach( TableEntry entry in entries )
         {
             item = new InternalTask( configuration, userDbName );
@@ -60,7 +60,7 @@ internal sealed class CalendarItemImporter : CategoryAssignerBase
                 ItemResultsHelper.ProcessResults( configuration, localRepository, status,
                      new BatchResult[ ]{ new BatchResult( inetTask.Id, 201
                       , ResourceTextLookup.LookupString( -1681628501 ), string.Format(ResourceTextLookup.LookupString( -1681631053 ), inetTask.Title),null,null)},
-                     MessageType.CalendarItem
+                     MessageType.Appointment
                      , new IImportMessage[] { new ImportMessageBase( inetTask.Id, 0 )}, userDbName, false, false, true );
                 return;
             }
@@ -103,7 +103,7 @@ internal sealed class CalendarItemImporter : CategoryAssignerBase
                 ItemResultsHelper.ProcessResults( configuration, localRepository, status,
                     new BatchResult[ ]{ new BatchResult( inetTask.Id, 200
                         , ResourceTextLookup.LookupString( -1681628565 ), string.Format(ResourceTextLookup.LookupString( -1681631053 ), inetTask.Title),null,null)},
-                    MessageType.CalendarItem
+                    MessageType.Appointment
                     , new IImportMessage[] { exEvent }, userDbName, true, false, true );
                 return;
             }
@@ -115,7 +115,7 @@ internal sealed class CalendarItemImporter : CategoryAssignerBase
             ItemResultsHelper.ProcessResults( configuration, localRepository, status,
                 new BatchResult[ ]{new BatchResult( inetTask.Id, 500
                 , ex.Message, string.Format(ResourceTextLookup.LookupString( -1681631053 ), inetTask.Title), null,null)},
-                MessageType.CalendarItem
+                MessageType.Appointment
                 , userDbName );
         }
     }

@@ -15,6 +15,10 @@ using System.Linq;
 /// </summary>
 sealed class ContactImportMessage : ImportMessageBase
 {
+    /// <summary>Address types: an SMTP address, and an X.500 (Exchange legacy DN) address.</summary>
+    private const string cSmtp = "SMTP";
+    private const string cX500 = "X500";
+
     /// <summary>
     /// The native item instance.
     /// </summary>
@@ -819,11 +823,11 @@ sealed class ContactImportMessage : ImportMessageBase
     {
         string refinedEmail = null;
 
-        string preference = type == PrimaryContactType.Smtp ? $"{cSmtp}:" : $"{cX500}:";
+        string preference = type == PrimaryContactType.SMTP ? $"{cSmtp}:" : $"{cX500}:";
 
         // This length is used both to strip the prefix and as the sort key, so it has to stay in
         // step with the length of the preference string.
-        int emailDescriptionLength = type == PrimaryContactType.Smtp ? 5 : 4;
+        int emailDescriptionLength = type == PrimaryContactType.SMTP ? 5 : 4;
 
         // Ordinal sorting puts upper-case prefixes before lower-case ones, because upper-case
         // letters have lower code points. For example "smtp:b@x" and "SMTP:a@x" sort with

@@ -135,7 +135,7 @@ internal sealed class ContactListItemBuilder
         }
         else // 2007 does not support distribution list and creates invalid non displayable items
         {
-            if (importPlatform == MigrationPlatformImport.ExchangeWS2007)
+            if (importPlatform == MigrationPlatformImport.Exchange2007)
             {
                 dList = new Message
                 {

@@ -424,7 +424,7 @@ internal sealed class ExchangeAppointment : AttachmentImportMessage
 	/// </summary>
 	private static bool IsImportableResource(Configuration configuration, Attendee resource, ExchangeService service)
 	{
-		if (configuration.MigrationPlatformImport != MigrationPlatformImport.OFFICE365)
+		if (configuration.MigrationPlatformImport != MigrationPlatformImport.Office365)
 		{
 			return true;
 		}
@@ -771,7 +771,7 @@ internal sealed class ExchangeAppointment : AttachmentImportMessage
 			}
 		}
 
-		if (configuration.MigrationPlatform == MigrationPlatformExport.Gmail && HasHangoutEntryPoint(source))
+		if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration && HasHangoutEntryPoint(source))
 		{
 			var notes = source.ConferenceData.Notes;
 			var hangoutUri = source.ConferenceData.EntryPoints.First().Uri;

@@ -393,10 +393,10 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
                 case IntermediateMailStorage.Memory:
                     tempMailStream = new MemoryStream();
                     break;
-                case IntermediateMailStorage.AESEncrypted:
+                case IntermediateMailStorage.EncryptedFile:
                     tempMailStream = new ResettableCryptoStream(tempFilePath, FileHashType.AES, FileHashType.AES, BackingFileOperation.Preserve);
                     break;
-                case IntermediateMailStorage.Normal:
+                case IntermediateMailStorage.SystemFile:
                     tempMailStream = AutoDeleteFileStream.Create(tempFilePath);
                     break;
             }

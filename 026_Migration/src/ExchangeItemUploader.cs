@@ -30,7 +30,7 @@ sealed class ExchangeItemUploader
     public ExchangeItemUploader(Configuration configuration)
     {
         _configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
-        _authenticatedServiceConfiguration = new AuthenticatedServiceConfiguration(_configuration);
+        _authenticatedServiceConfiguration = new AuthenticatedServiceConfiguration(_configuration, isExport: false);
         _microsoftTokenManager = MicrosoftTokenManagerResolver.ResolveMicrosoftTokenManager(configuration);
     }
 
@@ -157,7 +157,7 @@ sealed class ExchangeItemUploader
         // Chunked, unbuffered sending without keep-alive is forced for Exchange365 as well as when
         // configured. This keeps large messages out of memory on the client side.
         if (_configuration.ExchangeUseChunkedWebRequests ||
-            _configuration.MigrationPlatformImport == MigrationPlatformImport.Exchange365)
+            _configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
         {
             request.KeepAlive = false;
             request.SendChunked = true;

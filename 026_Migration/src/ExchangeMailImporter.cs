@@ -109,7 +109,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                         ItemResultsHelper.ProcessResults(configuration, db, stats, new List<BatchResult>(new[]
                         {
                             new BatchResult(entries[i].Id, 500, errMsg, null, null, null)
-                        }), MessageType.EMAIL, new ImportMessageBase[]{new ImportMessageBase(entries[i].Id, 0L)}, folderName, false, false, true);
+                        }), MessageType.Mail, new ImportMessageBase[]{new ImportMessageBase(entries[i].Id, 0L)}, folderName, false, false, true);
                     }
 
                     if (accumlatedSize > 300000L)
@@ -148,7 +148,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
 	{
 	    var importId = ((IPersistable) email).Id;
 	    Independentsoft.Exchange.FolderId f = null;
-	    var messageType = email.IsChat ? MessageType.CHAT : MessageType.EMAIL;
+	    var messageType = email.IsChat ? MessageType.ChatMessage : MessageType.Mail;
 	    var itemDescription = string.Format("{0} {1}", email.EmailDate, email.InternalSubject);
 		
         try
@@ -185,7 +185,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
 
                 if (this.configuration.DocumentsModifyMessages && documentUrisForDocuments.Count > 0)
                 {
-                    EmailUtils.ModifyMessagesWithDocumentUris(email, documentUrisForDocuments, DriveType.OneDrive);
+                    EmailUtils.ModifyMessagesWithDocumentUris(email, documentUrisForDocuments, mireza.Migration.Core.DriveType.OneDrive);
                 }
 
             }
@@ -214,7 +214,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                     
                     
 
-                    if (user.ObjectType == UserType.MailContact || user.ObjectType == UserType.MailUser)
+                    if (user.ObjectType == UserType.ExternalEntity || user.ObjectType == UserType.ExternalEntity)
                         f = folders.GetInboxFolderId();
                     else if(user.IsGroupOrPublicFolder())
                         f = folders.GetOrCreatmeltaLiaByPath(user.ImportName, mireza.Migration.Core.BasicFolderType.Inbox);
@@ -241,7 +241,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
 
                             if (email.IsTask)
                             {
-                                if (email.MailFlagStatus.Equals(MailFlagStatus.MarkedDone))
+                                if (email.MailFlagStatus.Equals(MailFlagStatus.Complete))
                                 {
                                     logger.Debug("task is done {0}", importId);
 

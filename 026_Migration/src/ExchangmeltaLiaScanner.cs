@@ -523,7 +523,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// </summary>
 	public static bool IsMigratablmeltaLiaType(BasicFolderType folderType)
 	{
-		return folderType == BasicFolderType.Inbox || folderType == BasicFolderType.InboxFolder || folderType == BasicFolderType.MailRoot || folderType == BasicFolderType.MailFolder || folderType == BasicFolderType.SentItems || folderType == BasicFolderType.DeletedItems || folderType == BasicFolderType.Drafts || folderType == BasicFolderType.RecoverableItems;
+		return folderType == BasicFolderType.Inbox || folderType == BasicFolderType.InboxFolder || folderType == BasicFolderType.Root || folderType == BasicFolderType.Mail || folderType == BasicFolderType.SentItems || folderType == BasicFolderType.DeletedItems || folderType == BasicFolderType.Drafts || folderType == BasicFolderType.RecoverableItems;
 	}
 
 	/// <summary>
@@ -533,13 +533,13 @@ internal sealed class ExchangmeltaLiaScanner
 	{
 		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.RecoverableItems));
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.MailRoot));
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.MailFolder));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.Root));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.Mail));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Inbox));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.InboxFolder));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Drafts));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.DeletedItems));
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.DeletedItemsFolder));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.DeletedItems));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.SentItems));
 		return result;
 	}
@@ -547,7 +547,7 @@ internal sealed class ExchangmeltaLiaScanner
 	public List<ExchangmeltaLia> GetCalendarFolders()
 	{
 		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.MainCalendar));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.Calendar));
 		// Secondary calendars are included only when all calendars are to be migrated.
 		if (config.MigrateAllCalendars)
 		{
@@ -559,7 +559,7 @@ internal sealed class ExchangmeltaLiaScanner
 	public List<ExchangmeltaLia> GetContactFolders()
 	{
 		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.MainContacts));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.Contacts));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Contacts));
 		return result;
 	}
@@ -567,7 +567,7 @@ internal sealed class ExchangmeltaLiaScanner
 	public List<ExchangmeltaLia> GetTaskFolders()
 	{
 		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.MainTasks));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.Tasks));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Tasks));
 		return result;
 	}
@@ -575,7 +575,7 @@ internal sealed class ExchangmeltaLiaScanner
 	public List<ExchangmeltaLia> GetNotmeltaLias()
 	{
 		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
-		result.AddRange(GetStandardFoldersByType(BasicFolderType.MainNotes));
+		result.AddRange(GetStandardFoldersByType(BasicFolderType.Notes));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Notes));
 		return result;
 	}
@@ -636,7 +636,7 @@ internal sealed class ExchangmeltaLiaScanner
 		}
 		str += folderPath;
 		Dictionary<string, FolderId> dictionary;
-		if (wellKnownFolderType == BasicFolderType.MailRoot)
+		if (wellKnownFolderType == BasicFolderType.Root)
 		{
 			// A path equal to a reserved non-mail folder name gets the suffix, so it does not
 			// resolve to that folder.
@@ -662,7 +662,7 @@ internal sealed class ExchangmeltaLiaScanner
 			string text2 = str.Substring(str.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)) + 1);
 			Log.Debug(ResourceTextLookup.LookupString(-1681596388), text);
 			Log.Debug(ResourceTextLookup.LookupString(-1681595957), text2);
-			FolderId folderId = GetOrCreatmeltaLiaByPath(text, BasicFolderType.MailRoot);
+			FolderId folderId = GetOrCreatmeltaLiaByPath(text, BasicFolderType.Root);
 			if (folderId == null)
 			{
 				throw new ExchangeWSImporterException(string.Format(ResourceTextLookup.LookupString(-1681595972), folderPath));
@@ -1221,7 +1221,7 @@ internal sealed class ExchangmeltaLiaScanner
 						_wellKnownFolders.Add(new ExchangmeltaLia
 						{
 							FolderId = rootFolder.FolderId,
-							FolderType = BasicFolderType.MailRoot,
+							FolderType = BasicFolderType.Root,
 							Name = string.Empty
 						});
 					}
@@ -1317,7 +1317,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// </summary>
 	private bool IsIncludeStandardFolders()
 	{
-		return config.ExchangeWsIncludeRecoverableMailItems != RecoverableItemsMigration.DELETED_ITEMS;
+		return config.ExchangeWsIncludeRecoverableMailItems != RecoverableItemsMigration.None;
 	}
 
 	/// <summary>
@@ -1326,7 +1326,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// </summary>
 	private bool IsIncludeRecoverableItems()
 	{
-		return config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.DELETED_ITEMS_TO_PURGES || config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.DELETED_ITEMS || config.MigrateDeletedItemsToLitigationHold;
+		return config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.IncludeRecoverableItems || config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.None || config.MigrateDeletedItemsToLitigationHold;
 	}
 
 	/// <summary>
@@ -1387,7 +1387,7 @@ internal sealed class ExchangmeltaLiaScanner
 			folder.DisplayName,
 			folder.TotalCount
 		});
-		BasicFolderType basicFolderType = BasicFolderType.Unknown;
+		BasicFolderType basicFolderType = BasicFolderType.None;
 		if (folder.IsHidden || folder.IsReadOnly)
 		{
 			return;
@@ -1514,7 +1514,7 @@ internal sealed class ExchangmeltaLiaScanner
 					// Any other top-level mail folder becomes a MailRoot entry, or a
 					// RecoverableItems entry when it came from the recoverable root. A recoverable
 					// root entry gets an empty name.
-					basicFolderType = (isRecoverableRoot ? BasicFolderType.RecoverableItems : BasicFolderType.MailRoot);
+					basicFolderType = (isRecoverableRoot ? BasicFolderType.RecoverableItems : BasicFolderType.Root);
 					_wellKnownFolders.Add(new ExchangmeltaLia
 					{
 						FolderId = folder.FolderId,
@@ -1532,7 +1532,7 @@ internal sealed class ExchangmeltaLiaScanner
 			}
 			// On export, only folders that received a type have their children walked. A folder
 			// still Unknown here is left out together with its subtree.
-			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.Unknown))
+			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.None))
 			{
 				return;
 			}
@@ -1556,11 +1556,11 @@ internal sealed class ExchangmeltaLiaScanner
 					GetCalendarFolderCache()[ResourceTextLookup.LookupString(-1681595351)] = folder.FolderId;
 					GetCalendarFolderCache()[GetCalendarFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681595351);
-					basicFolderType = BasicFolderType.MainCalendar;
+					basicFolderType = BasicFolderType.Calendar;
 					_wellKnownFolders.Add(new ExchangmeltaLia
 					{
 						FolderId = folder.FolderId,
-						FolderType = BasicFolderType.MainCalendar,
+						FolderType = BasicFolderType.Calendar,
 						Name = ResourceTextLookup.LookupString(-1681593080)
 					});
 					indexFolder = true;
@@ -1582,7 +1582,7 @@ internal sealed class ExchangmeltaLiaScanner
 			{
 				IndexCalGlobally(folder);
 			}
-			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.Unknown))
+			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.None))
 			{
 				return;
 			}
@@ -1605,11 +1605,11 @@ internal sealed class ExchangmeltaLiaScanner
 					GetContactsFolderCache()[ResourceTextLookup.LookupString(-1681594944)] = folder.FolderId;
 					GetContactsFolderCache()[GetContactsFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681594944);
-					basicFolderType = BasicFolderType.MainContacts;
+					basicFolderType = BasicFolderType.Contacts;
 					_wellKnownFolders.Add(new ExchangmeltaLia
 					{
 						FolderId = folder.FolderId,
-						FolderType = BasicFolderType.MainContacts,
+						FolderType = BasicFolderType.Contacts,
 						Name = ResourceTextLookup.LookupString(-1681592689)
 					});
 					indexFolder = true;
@@ -1631,7 +1631,7 @@ internal sealed class ExchangmeltaLiaScanner
 			{
 				IndexContactsGlobally(folder);
 			}
-			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.Unknown))
+			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.None))
 			{
 				return;
 			}
@@ -1652,11 +1652,11 @@ internal sealed class ExchangmeltaLiaScanner
 					GetTasksFolderCache()[ResourceTextLookup.LookupString(-1681594988)] = folder.FolderId;
 					GetTasksFolderCache()[GetTasksFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681594988);
-					basicFolderType = BasicFolderType.MainTasks;
+					basicFolderType = BasicFolderType.Tasks;
 					_wellKnownFolders.Add(new ExchangmeltaLia
 					{
 						FolderId = folder.FolderId,
-						FolderType = BasicFolderType.MainTasks,
+						FolderType = BasicFolderType.Tasks,
 						Name = ResourceTextLookup.LookupString(-1681592814)
 					});
 					indexFolder = true;
@@ -1678,7 +1678,7 @@ internal sealed class ExchangmeltaLiaScanner
 			{
 				IndexTasksGlobally(folder);
 			}
-			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.Unknown))
+			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.None))
 			{
 				return;
 			}
@@ -1699,11 +1699,11 @@ internal sealed class ExchangmeltaLiaScanner
 					GetNotesFolderCache()[ResourceTextLookup.LookupString(-1681595096)] = folder.FolderId;
 					GetNotesFolderCache()[GetNotesFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681595096);
-					basicFolderType = BasicFolderType.MainNotes;
+					basicFolderType = BasicFolderType.Notes;
 					_wellKnownFolders.Add(new ExchangmeltaLia
 					{
 						FolderId = folder.FolderId,
-						FolderType = BasicFolderType.MainNotes,
+						FolderType = BasicFolderType.Notes,
 						Name = ResourceTextLookup.LookupString(-1681597636)
 					});
 					indexFolder = true;
@@ -1725,7 +1725,7 @@ internal sealed class ExchangmeltaLiaScanner
 			{
 				IndexNotesGlobally(folder);
 			}
-			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.Unknown))
+			if (folder.ChildFolderCount <= 0 || (!import && basicFolderType == BasicFolderType.None))
 			{
 				return;
 			}
@@ -1746,7 +1746,7 @@ internal sealed class ExchangmeltaLiaScanner
 
 	private bool IsProcessMail()
 	{
-		return runConfig.ProcessMail || (runConfig.ProcessChannels && (config.ExportChannelMessageType == ExportChatMessage.POST_MESSAGE || config.ExportChannelMessageType == ExportChatMessage.POST_CONVERSATION));
+		return runConfig.ProcessMail || (runConfig.ProcessChannels && (config.ExportChannelMessageType == ExportChatMessage.Email || config.ExportChannelMessageType == ExportChatMessage.ThreadedEmail));
 	}
 
 	/// <summary>
@@ -1965,20 +1965,17 @@ internal sealed class ExchangmeltaLiaScanner
 			case BasicFolderType.InboxFolder:
 				basicFolderType = BasicFolderType.InboxFolder;
 				break;
-			case BasicFolderType.MailRoot:
-			case BasicFolderType.MailFolder:
-				basicFolderType = BasicFolderType.MailFolder;
+			case BasicFolderType.Root:
+			case BasicFolderType.Mail:
+				basicFolderType = BasicFolderType.Mail;
 				break;
 			case BasicFolderType.SentItems:
 				basicFolderType = BasicFolderType.SentItems;
 				break;
 			case BasicFolderType.DeletedItems:
-			case BasicFolderType.DeletedItemsFolder:
-				basicFolderType = BasicFolderType.DeletedItemsFolder;
+				basicFolderType = BasicFolderType.DeletedItems;
 				break;
-			case BasicFolderType.MainCalendar:
 			case BasicFolderType.Calendar:
-			case BasicFolderType.MainContacts:
 			case BasicFolderType.Contacts:
 				break;
 			}

@@ -26,7 +26,7 @@ internal sealed class NoteMigrator : CategoryAssignerBase
     NoteMigrator.logger.Debug(ResourceTextLookup.LookupString(-1681601850));
     IDbAccess dataAccess = DbAccessFactory.Create(this.configuration, typeof (InternalNote), this.storeId, true, false, false);
     TableEntry[] entries = dataAccess.GetEntries(ResourceTextLookup.LookupString(-1681630738), this.storeId);
-    statistics.UpdateStatus(ResourceTextLookup.LookupString(-1681614981), MigrationState.Processing);
+    statistics.UpdateStatus(ResourceTextLookup.LookupString(-1681614981), MigrationState.InProgress);
     foreach (TableEntry tableEntry in entries)
     {
       InternalNote internalNote = new InternalNote(this.configuration, this.storeId);
@@ -45,7 +45,7 @@ internal sealed class NoteMigrator : CategoryAssignerBase
         ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, (IEnumerable<BatchResult>) new BatchResult[1]
         {
           new BatchResult(note.Id, 201, ResourceTextLookup.LookupString(-1681628501), string.Format(ResourceTextLookup.LookupString(-1681614863), (object) note.Subject), (string) null, (FailedItemRetry) null)
-        }, MessageType.DefaultType, (IEnumerable<IImportMessage>) new IImportMessage[1]
+        }, MessageType.Other, (IEnumerable<IImportMessage>) new IImportMessage[1]
         {
           (IImportMessage) new ImportMessageBase(note.Id, 0L)
         }, this.storeId, false, false, true);
@@ -61,7 +61,7 @@ internal sealed class NoteMigrator : CategoryAssignerBase
         ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, (IEnumerable<BatchResult>) new BatchResult[1]
         {
           new BatchResult(note.Id, 200, ResourceTextLookup.LookupString(-1681628565), string.Format(ResourceTextLookup.LookupString(-1681631053), (object) note.Subject), (string) null, (FailedItemRetry) null)
-        }, MessageType.DefaultType, (IEnumerable<IImportMessage>) new IImportMessage[1]
+        }, MessageType.Other, (IEnumerable<IImportMessage>) new IImportMessage[1]
         {
           (IImportMessage) noteItem
         }, this.storeId, false, false, true);
@@ -72,7 +72,7 @@ internal sealed class NoteMigrator : CategoryAssignerBase
       ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, new BatchResult[1]
       {
         new BatchResult(note.Id, 500, ex.Message, string.Format(ResourceTextLookup.LookupString(-1681631053), (object) note.Subject), (string) null, (FailedItemRetry) null)
-      }, MessageType.DefaultType, this.storeId);
+      }, MessageType.Other, this.storeId);
       if (!mireza.Migration.Core.Exception.IsRetryableError(ex))
         return;
       throw;

@@ -13,6 +13,9 @@ using ExchangeService = mireza.Migration.ExchangeWS.ExchangeService;
 /// </summary>
 internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
 {
+    /// <summary>Where the user id goes in an item id format (filled by string.Format).</summary>
+    private const string UserIdPlaceholder = "{0}";
+
     private readonly IMigrationHistoryWorkerManager _metadataManager;
 
     public UserSettingsExporter(Configuration config, ExchangeService exchangeService, mireza.Migration.Core.UserConfiguration user)
@@ -30,7 +33,7 @@ internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
     {
         if(_configuration.ExchangeWsSignatures)
         {
-            if(_configuration.MigrationPlatform == MigrationPlatformExport.GoogleUnified)
+            if(_configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
             {
                 s_Logger.Warn("GoogleUnified does not support signatures");
             }

@@ -10,7 +10,7 @@ using Autofac;
 using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using mireza.Common.UI;
-using mireza.Common.UI.Extensions;
+using mireza.Common.Extensions;
 using PoweredBy.DataAccess;
 using mireza.Migration.Core;
 using mireza.Migration.PowerShell;
@@ -25,6 +25,7 @@ public sealed partial class UpgradeForm : SingletonForm
     private readonly IConnectionFactory _connectionFactory;
     private BindingList<MachineUpdate> _dataSource = new BindingList<MachineUpdate>();
     private readonly static object _synchronizer = new object();
+    private static readonly NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
     private Task _task;
     private CancellationTokenSource _cancellationTokenSource;
     private MigrationSettings _upgradeRequestConnectionInfo = new MigrationSettings();
@@ -378,11 +379,11 @@ public sealed partial class UpgradeForm : SingletonForm
         if (InvokeRequired)
             return (DialogResult)Invoke(new Func<DialogResult>(() =>
             {
-                ConfirmDialog confirmDialog = new ConfirmDialog(message, isWarning);
+                MessageDialog confirmDialog = new MessageDialog(message, isWarning);
                 return confirmDialog.ShowDialog(this);
             }));
 
-        ConfirmDialog confirmDialog1 = new ConfirmDialog(message, isWarning);
+        MessageDialog confirmDialog1 = new MessageDialog(message, isWarning);
         return confirmDialog1.ShowDialog(this);
     }
 

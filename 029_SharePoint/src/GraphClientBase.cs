@@ -53,6 +53,9 @@ internal abstract class GraphClientBase
         return _applicationGraphClient;
     }
 
+    /// <summary>The application (app-only) client.</summary>
+    protected GraphServiceClient Client => GetApplicationClient();
+
     protected GraphServiceClient GetDelegatedClient()
     {
         return _delegatedGraphClient;

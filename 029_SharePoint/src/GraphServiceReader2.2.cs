@@ -230,11 +230,11 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         // group's additional data marks it as a team.
         if (O365GroupHelper.IsMicrosoftTeam(@group.AdditionalData))
         {
-            importUserType = UserType.O365GroupTeams;
+            importUserType = UserType.MicrosoftTeam;
         }
         else
         {
-            importUserType = UserType.O365Group;
+            importUserType = UserType.UnifiedGroup;
         }
 
         // Only the exact, case-sensitive value "Private" maps to a private permission; any other
@@ -339,7 +339,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
                     return request;
                 });
-            TaskHelper.ExecuteSyncTask(() => pageIterator.IterateAsync(), CancellationToken.None);
+            TaskHelper.ExecuteSyncTask(() => pageIterator.IterateAsync(CancellationToken.None));
             // The final report always carries true, even when no page was ever requested, so
             // callers can treat it as the end signal.
             recordsReceivedDelegate?.Invoke(totalRecords, true);

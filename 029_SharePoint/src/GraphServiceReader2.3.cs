@@ -29,7 +29,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
     private void AddConvertedMessage(ChatMessage GraphChatMessage, List<ChannelMessage.Message> lstMessages)
     {
         // Messages that fail IsActiveMessage are dropped and never added to the list.
-        if (!this.IsActiveMessage(GraphChatMessage))
+        if (!IsActiveMessage(GraphChatMessage))
             return;
 
         // Hosted contents are extracted before the body is copied, because extraction rewrites
@@ -317,7 +317,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         if (migrationStat != null)
         {
             migrationStatus = migrationStat.Status;
-            migrationStat.UpdateStatus(StringTable.GetString(-1728271120), MigrationState.Discovering);
+            migrationStat.UpdateStatus(StringTable.GetString(-1728271120), MigrationState.InProgress);
         }
 
         try
@@ -326,7 +326,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         }
         finally
         {
-            migrationStat?.UpdateStatus(migrationStatus, MigrationState.Discovering);
+            migrationStat?.UpdateStatus(migrationStatus, MigrationState.InProgress);
         }
 
     }

@@ -1,3 +1,4 @@
+using mireza.Migration.Core;
 using mireza.Common;
 using mireza.Migration.SharePoint.Common.Interfaces;
 using mireza.Migration.SharePoint.Common.Models;

@@ -1,3 +1,4 @@
+using mireza.Migration.Core;
 using System;
 using System.Linq;
 using System.Threading;
@@ -9,7 +10,7 @@ using Microsoft.Graph.Models;
 // matches (case-insensitive), or null.
 internal sealed partial class GraphServiceReader2
 {
-    public Channel GetChannelByName(string groupId, string name)
+    public Microsoft.Graph.Models.Channel GetChannelByName(string groupId, string name)
     {
         ThrowIf.Argument.IsEmpty(groupId, nameof(groupId));
         if (string.IsNullOrEmpty(name))

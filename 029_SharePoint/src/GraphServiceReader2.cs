@@ -38,12 +38,12 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
     public void InitialiseUsersCache(string stateFile, Action<int, bool> cb)
     {
         ThrowIf.Argument.IsEmpty(stateFile, nameof(stateFile));
-        var userProgress = StatisticsManager.GetUserStatistics(MigrationSettings.Configuration, stateFile);
+        var userProgress = StatisticsManager.GetUserStatistics(configurationResolver.Configuration, stateFile);
         string previousStatus = null;
         if (userProgress != null)
         {
             previousStatus = userProgress.Status;
-            userProgress.UpdateStatus("Reading Users", MigrationState.Running);
+            userProgress.UpdateStatus("Reading Users", MigrationState.InProgress);
         }
 
         try
@@ -52,7 +52,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         }
         finally
         {
-            userProgress?.UpdateStatus(previousStatus, MigrationState.Running);
+            userProgress?.UpdateStatus(previousStatus, MigrationState.InProgress);
         }
     }
 
@@ -263,7 +263,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         if (result != null && result.Count == 1)
         {
-            return this.MapToInternalGroup(result.First());
+            return MapToInternalGroup(result.First());
         }
 
         if (result != null && result.Count > 1)
@@ -281,7 +281,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         foreach (var o365Group in this.GetOffice365GroupList())
         {
-            result.Add(this.MapToInternalGroup(o365Group));
+            result.Add(MapToInternalGroup(o365Group));
         }
 
         return result;
@@ -481,7 +481,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
     private void LoadUsersInParallel(IDictionary<string, UserGroupDetailed> result, Action<int, bool> cb)
     {
-        System.Threading.Tasks.Parallel.ForEach(this.GetAlphanumericTokens(),
+        System.Threading.Tasks.Parallel.ForEach(GetAlphanumericTokens(),
             new ParallelOptions { MaxDegreeOfParallelism = 10 }, token =>
             {
                 this.AddUsersFromQuery(token, result);
@@ -491,7 +491,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
     private void LoadGroupsInParallel(IDictionary<string, UserGroupDetailed> result, Action<int, bool> cb)
     {
-        System.Threading.Tasks.Parallel.ForEach(this.GetAlphanumericTokens(),
+        System.Threading.Tasks.Parallel.ForEach(GetAlphanumericTokens(),
             new ParallelOptions { MaxDegreeOfParallelism = 10 }, token =>
             {
                 this.AddGroupsFromQuery(token, result);
@@ -547,7 +547,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
                 cnt++;
                 lock (result)
                 {
-                    AddGroupViewModel(group, result);
+                    AddGroupDetails(group, result);
                 }
 
                 return true;

@@ -279,7 +279,7 @@ internal static class SharePointItemMapper
   /// </summary>
   public static InternalSharePointItem CreateInternalItem(Configuration configuration, List<RoleAssignment> roleAssignments, ListItem s, bool hasUniqueRoleAssignments, Microsoft.SharePoint.Client.ObjectSharingSettings objectSharingSettings)
   {
-    var item = new InternalSharePointItem(configuration)
+    var item = new InternalSharePointItem(configuration, null)
 
     {
       // Basic Fields all Platforms

@@ -144,6 +144,6 @@ internal sealed class DocumentItemExporter : ItemExporterBase
 	/// </summary>
 	private string GetTitle(InternalSharePointItem item)
 	{
-		return _configuration.MigrationPlatformImport != MigrationPlatformImport.SharePointOnline ? item.Name : item.Title ?? string.Empty;
+		return _configuration.MigrationPlatformImport != MigrationPlatformImport.SharePoint ? item.Name : item.Title ?? string.Empty;
 	}
 }

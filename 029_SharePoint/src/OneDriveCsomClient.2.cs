@@ -482,7 +482,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
     {
         // Sharing settings are fetched only when exporting from SharePoint. For any other
         // platform, callers receive null.
-        if (configurationResolver.Configuration.MigrationPlatform != MigrationPlatformExport.Sharepoint)
+        if (configurationResolver.Configuration.MigrationPlatform != MigrationPlatformExport.SharePoint)
         {
             return null;
         }

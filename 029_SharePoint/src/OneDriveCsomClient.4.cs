@@ -70,7 +70,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
 
                 // All lists of the web are loaded and built, then filtered by exact,
                 // case-sensitive title; the first match wins and null is returned when none match.
-                return SharePointHelper.BuildInternalSharePointLists(lists.ToList(), loadAllRoleAssignments, includeDeepProperties, site.Id, web.Id).FirstOrDefault(l => l.sharePointList.Title == listName);
+                return SharePointHelper.BuildInternalSharePointLists(lists.ToList(), loadAllRoleAssignments, includeDeepProperties, site.Id, web.Id).FirstOrDefault(l => l.Title == listName);
             }
         }
         catch (System.Exception exc)
@@ -417,7 +417,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
                         OwnerIsUser = g.OwnerIsUser,
                         RequestToJoinLeaveEmailSetting = g.RequestToJoinLeaveEmailSetting,
                         Title = g.Title,
-                        PrincipalType = g.PrincipalType.ToString(),
+                        PrincipalType = (mireza.Migration.Core.SharePointPrincipalType)(int)g.PrincipalType,
                     });
                 });
                 return resultList;

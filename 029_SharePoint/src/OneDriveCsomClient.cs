@@ -457,7 +457,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
 					var linkRole = SharingLinkRole.View;
 					// Only the FullMask and Administrator roles map to an Edit link. Every other
 					// role gets View.
-					if (role == RoleDefId.FullMask || role == RoleDefId.Administrator)
+					if (role == RoleDefId.FullControl || role == RoleDefId.FullControl)
 					{
 						linkRole = SharingLinkRole.Edit;
 					}

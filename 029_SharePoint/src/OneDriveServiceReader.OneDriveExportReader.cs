@@ -57,8 +57,8 @@ internal class OneDriveExportReader : OneDriveServiceReader
 
 		switch (_configuration.MigrationPlatform)
 		{
-			case MigrationPlatformExport.SharePointOnline:
-			case MigrationPlatformExport.SharePointOnPremiseAPI2013:
+			case MigrationPlatformExport.Office365:
+			case MigrationPlatformExport.SharePoint2013:
 				GetServerRelativeUrls(requestUrl);
 				break;
 			default:

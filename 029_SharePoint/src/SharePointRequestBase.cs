@@ -42,7 +42,7 @@ class SharePointRequestBase
 		{
 			return authenticationManager.GetNetworkCredentialAuthenticatedContext(siteUrl);
 		}
-		if (configurationResolver.AuthenticationMethod == mireza.Migration.Core.ExchangeWSAuthenticationMethod.AzureAppCertPrincipalAccessToken)
+		if (configurationResolver.AuthenticationMethod == mireza.Migration.Core.ExchangeWSAuthenticationMethod.ClientCertificateOAuth)
 		{
 			return authenticationManager.GetAzureADAppOnlyAuthenticatedCertificateContext(siteUrl, authenticationManager.AzureEnvironment);
 		}
@@ -182,7 +182,7 @@ class SharePointRequestBase
 			// A failure to report status must not stop the wait and retry.
 			try
 			{
-				userStatistics.UpdateStatus(statusMessage, mireza.Migration.Core.MigrationState.Throttling);
+				userStatistics.UpdateStatus(statusMessage, mireza.Migration.Core.MigrationState.InProgress);
 			}
 			catch (System.Exception ex)
 			{

@@ -8,6 +8,17 @@ internal static class StringTable
     {
         return StringDecoder.GetString(id);
     }
+
+    /// <summary>Other names callers use for <see cref="GetString"/> (004); they hand on the same way.</summary>
+    internal static string Get(int id)
+    {
+        return StringDecoder.GetString(id);
+    }
+
+    internal static string jh(int id)
+    {
+        return StringDecoder.GetString(id);
+    }
 }
 
 /// <summary>

@@ -208,7 +208,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 }
             }
 
-            this._statistics.UpdateStatus(SharePointConstants.CheckPermissionNameCompleted, MigrationState.Gathering);
+            this._statistics.UpdateStatus(SharePointConstants.CheckPermissionNameCompleted, MigrationState.InProgress);
 
             // Checked after the slow cache setup and before the group is created, so a stop
             // request does not leave a group half built.
@@ -270,7 +270,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 }
             }
 
-            if (this._userConfiguration.ObjectType == UserType.Teams)
+            if (this._userConfiguration.ObjectType == UserType.MicrosoftTeam)
             {
                 // Update the team settings
                 if (!this._configurationResolver.Configuration.TeamsDirectMigration)
@@ -280,7 +280,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 
                 this.ProcessO365TeamChannelMembers(o365Group);
 
-                this._statistics.UpdateStatus(SharePointConstants.CheckPermissionNameCompleted, MigrationState.Gathering);
+                this._statistics.UpdateStatus(SharePointConstants.CheckPermissionNameCompleted, MigrationState.InProgress);
             }
             // Updating the Groups Properties after adding the admin and members to the group!!
             if (!this._configurationResolver.Configuration.TeamsDirectMigration)
@@ -310,7 +310,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
         this._statistics.UpdateStatus(
             string.Format(LanguageResource.GetLanguageResource("EntityMessage"),
                 isUser ? LanguageResource.GetLanguageResource("D4OHelperUsers") : LanguageResource.GetLanguageResource("GroupLabel"), count),
-            MigrationState.Gathering);
+            MigrationState.InProgress);
     }
 
     private void UpdateGroupProperties(InternalO365Group o365Group)
@@ -589,7 +589,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             args.SharePointOnlineService?.InitialiseLibrary(documentLibrary);
             
             // Catch for any users that failed to create channels
-            if (this._userConfiguration.ObjectType == UserType.Teams && !this._channelCacheBySource.ContainsKey(channelDisplayName))
+            if (this._userConfiguration.ObjectType == UserType.MicrosoftTeam && !this._channelCacheBySource.ContainsKey(channelDisplayName))
             {
                 _logger.Debug(string.Format("We do not have a channel ({0}) to migrate for '{1}'...", channelDisplayName, args.GroupId));
                 return;
@@ -1015,7 +1015,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 if (result == null)
                 {
                     _logger.Debug("The document library cannot be found in the first attempt (repeating after a sleep...). The Channel (::tab::{0}) may not be ready to support migration.", channel.DisplayName);
-                    this._statistics.UpdateStatus("WAITING_CREATE_CHANNEL_SPACE: " + channel.DisplayName, MigrationState.Gathering);
+                    this._statistics.UpdateStatus("WAITING_CREATE_CHANNEL_SPACE: " + channel.DisplayName, MigrationState.InProgress);
 
                     // Waits five minutes for the private channel's site to be provisioned, then
                     // tries once more.
@@ -1114,7 +1114,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
         var timer = new Stopwatch();
         timer.Start();
 
-        this._statistics.UpdateStatus(SharePointConstants.GroupProvisioningCheck, MigrationState.Gathering);
+        this._statistics.UpdateStatus(SharePointConstants.GroupProvisioningCheck, MigrationState.InProgress);
 
         // Polls once a minute until both the drive and the conversations answer, or until the
         // configured timeout in milliseconds runs out; a 404 counts as not ready yet.
@@ -1267,7 +1267,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                     ? LanguageResource.GetLanguageResource("D4OHelperUsers")
                     : LanguageResource.GetLanguageResource("GroupLabel"),
                 count),
-            MigrationState.Gathering);
+            MigrationState.InProgress);
     }
 
     private List<UploadedDocument> ProcessChatMessages(
@@ -1381,7 +1381,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
         // We have all our updated/new content that does not exist in group
         this._statistics.UpdateStatus(
             LanguageResource.GetLanguageResource("OnedriveProvisioning_Cleaning"),
-            MigrationState.Gathering);
+            MigrationState.InProgress);
 
         List<BatchResult> batchResults = new List<BatchResult>();
         bool hasAdminToBeRemained = false;

@@ -1,6 +1,7 @@
 using mireza.Common.UI;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;
+using RegistryHelper = mireza.Migration.Core.Windows.RegistryHelper;
 using MaterialSkin.Controls;
 using System;
 using System.Windows.Forms;

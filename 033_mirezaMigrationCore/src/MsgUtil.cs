@@ -60,7 +60,7 @@ namespace mireza.Migration.Core
       // An HTML body that is already set is kept; RTF is used only when it is missing.
       if (string.IsNullOrEmpty(ms.BodyHtmlText) && ms.BodyRtf != null && ms.BodyRtf.Length > 0)
       {
-        ms.BodyHtmlText = ms.BodyRtf.GetHtmlBodyFromRtf();
+        ms.BodyHtmlText = StringUtil.GetHtmlBodyFromRtf(ms.BodyRtf);
       }
 
       return ms.ConvertToMimeMessage();

@@ -24,7 +24,7 @@ namespace mireza.Migration.Core
       string archiveId = null;
       switch (archiveType)
       {
-        case StubArchiveType.EvA2:
+        case StubArchiveType.EV:
           // Both properties are looked up under the same property set id.
           saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.EvSavesetId, "8C30");
           archiveId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.EvArchiveId, "8C30");
@@ -34,7 +34,7 @@ namespace mireza.Migration.Core
             return null;
           }
           break;
-        case StubArchiveType.EasA2:
+        case StubArchiveType.EAS:
           saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.EasSavesetId, ExtendedMapiPropertyDefinitions.GS1EXSTUBGUID, ExtendedMapiPropertyDefinitions.GS1EXSTUB86119GUID);
           // An EasA2 stub also needs a message class ending in MANAGEDBY_EAS.AR; archiveId stays
           // null for this type.
@@ -44,7 +44,7 @@ namespace mireza.Migration.Core
             return null;
           }
           break;
-        case StubArchiveType.S1Ex:
+        case StubArchiveType.S1:
           // The shortcut and MD5 properties are taken as saveset and archive ids, under either of
           // the two stub property sets.
           saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.S1ExShortcut, ExtendedMapiPropertyDefinitions.GS1EXSTUBGUID, ExtendedMapiPropertyDefinitions.GS1EXSTUB86119GUID);

@@ -45,7 +45,7 @@ namespace mireza.Migration.Oracle.Communications
             _logger.Info("Starting Oracle Communications migration import.");
 
             // Only run oc migration exporter if the user type is MAIL (0) or shared mailbox (4)
-            if (this._user.ObjectType == UserType.MAIL || this._user.ObjectType == UserType.SHARED_MAILBOX)
+            if (this._user.ObjectType == UserType.Mail || this._user.ObjectType == UserType.SharedMailbox)
             {
                 this.ExportContacts(statistics);
                 this.ExportCalendars(statistics);

@@ -12,8 +12,8 @@ namespace mireza.Migration.GroupWise
         {
             try
             {
-                // A null object is skipped; release failures are logged and rethrown.
-                if (obj != null)
+                // A null object, or one that is no COM object (the stand-ins here), is skipped; release failures are logged and rethrown.
+                if (obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj))
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(obj);
             }
             catch (Exception e)
@@ -31,7 +31,7 @@ namespace mireza.Migration.GroupWise
         {
             try
             {
-                if (obj != null)
+                if (obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj))
                 {
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(obj);
                     obj = null;

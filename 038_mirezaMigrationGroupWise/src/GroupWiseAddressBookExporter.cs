@@ -167,7 +167,7 @@ namespace mireza.Migration.GroupWise
 
         private void WriteAddressBookSyncIds()
         {
-            foreach (var contactId in _exportedContactIds.Keys)
+            foreach (string contactId in _exportedContactIds.Keys)
             {
                 var contact = new InternalSystemAddressBookContact(_configuration, _configuration.GroupwiseUserName) {Id = contactId};
                 contact.Save(false);
@@ -228,7 +228,7 @@ namespace mireza.Migration.GroupWise
                             {
                                 // AddressBook contacts with '@remote' append to email
                                 // address not supported by GroupWiseExport
-                                ItemResult.RecordItemExportFailure(_configuration, null, _userId, MessageType.AddressBook, ex.Message, statistics, null);
+                                ItemResult.RecordItemExportFailure(_configuration, null, _userId, MessageType.Contact, ex.Message, statistics, null);
                                 continue;
                             }
 
@@ -266,7 +266,7 @@ namespace mireza.Migration.GroupWise
                             {
                                 // AddressBook groups with '@remote' append to email
                                 // address not supported by GroupWiseExport
-                                ItemResult.RecordItemExportFailure(_configuration, null, _userId, MessageType.AddressBookGroup, ex.Message, statistics, null);
+                                ItemResult.RecordItemExportFailure(_configuration, null, _userId, MessageType.Group, ex.Message, statistics, null);
                                 continue;
                             }
 
@@ -327,7 +327,7 @@ namespace mireza.Migration.GroupWise
                 {
                     _logger.Debug("Item with id '{Id}' has already been migrated, skipping", id);
 
-                    ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId, MessageType.AddressBook, true, true, "Already Migrated");
+                    ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId, MessageType.Contact, true, true, "Already Migrated");
                     return;
                 }
 
@@ -338,7 +338,7 @@ namespace mireza.Migration.GroupWise
                     return;
                 }
 
-                itemResult.DetailedType = MessageType.AddressBook.ToString();
+                itemResult.DetailedType = MessageType.Contact.ToString();
             }
             else if (addressBookEntry.ObjType == AddressTypeConstants.AddressGroup)
             {
@@ -346,7 +346,7 @@ namespace mireza.Migration.GroupWise
                 {
                     _logger.Debug("Item with id '{Id}' has already been migrated, skipping", id);
 
-                    ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId, MessageType.AddressBookGroup, true, true, "Already Migrated");
+                    ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId, MessageType.Group, true, true, "Already Migrated");
                     return;
                 }
 
@@ -355,7 +355,7 @@ namespace mireza.Migration.GroupWise
                     return;
                 }
 
-                itemResult.DetailedType = MessageType.AddressBookGroup.ToString();
+                itemResult.DetailedType = MessageType.Group.ToString();
             }
 
             try
@@ -474,7 +474,7 @@ namespace mireza.Migration.GroupWise
             {
                 _logger.Debug("Item with id '{Id}' has already been migrated, skipping", id);
 
-                ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId, MessageType.AddressBook, true, true, "Already Migrated");
+                ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId, MessageType.Contact, true, true, "Already Migrated");
                 return;
             }
 
@@ -492,7 +492,7 @@ namespace mireza.Migration.GroupWise
                     return;
                 }
 
-                itemResult.DetailedType = MessageType.AddressBook.ToString();
+                itemResult.DetailedType = MessageType.Contact.ToString();
             }
 
             try

@@ -78,7 +78,7 @@ namespace mireza.Migration.GroupWise
             internalCalendar.UserId = _userId;
             // A primary calendar always gets the fixed main-calendar name, whatever its folder is
             // called, while other calendar types keep their folder name.
-            if (_calendarType == CalendarType.Primary)
+            if (_calendarType == CalendarType.MainCalendar)
                 internalCalendar.Name = Core.InternalCalendar.MAIN_CALENDAR;
             else
                 internalCalendar.Name = _calendar.Name;
@@ -218,7 +218,7 @@ namespace mireza.Migration.GroupWise
                                 // The rights address must resolve through the user resolver; when
                                 // it doesn't, the entry is logged and dropped instead of being
                                 // recorded with an unresolved address.
-                                if (GroupWiseUserResolver.GetDelegate(_configuration, accountRights.Address.EmailAddress, out delegateEmail))
+                                if (GroupWiseUserResolver.GetDelegate(_configuration, accountRights.Address.EmailAddress, ref delegateEmail))
                                 {
                                     Core.SharedUser sharedUser = new Core.SharedUser()
                                     {

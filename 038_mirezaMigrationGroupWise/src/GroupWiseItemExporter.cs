@@ -9,6 +9,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using mireza.Common;
 using mireza.Migration.Core;
+using TaskStatus = mireza.Migration.Core.TaskStatus;
 
 namespace mireza.Migration.GroupWise
 {
@@ -92,7 +93,7 @@ namespace mireza.Migration.GroupWise
             }
             else if (_message.ClassName.StartsWith(@"GW.MESSAGE.APPOINTMENT"))
             {
-                _messageType = MessageType.Calendar;
+                _messageType = MessageType.Appointment;
                 // Posted appointments carry no invitation workflow. The flag is used later to mark
                 // the exported appointment as owned by the user.
                 if (StrPostedAppointment.Equals(_message.ViewName))
@@ -104,12 +105,12 @@ namespace mireza.Migration.GroupWise
             {
                 // Notes share the Calendar type. _isNote sends them to ProcessNoteMessage, which
                 // exports them as all-day appointments.
-                _messageType = MessageType.Calendar;
+                _messageType = MessageType.Appointment;
                 _isNote = true;
             }
             else
             {
-                _messageType = MessageType.Unsupported;
+                _messageType = MessageType.Other;
             }
 
             _isArchive = isArchive;
@@ -153,7 +154,7 @@ namespace mireza.Migration.GroupWise
                 // every other class returns false.
                 if (_message.ClassName.StartsWith(@"GW.MESSAGE.MAIL")
                     && _configuration.MigrationPlatformImport ==
-                    MigrationPlatformImport.GmailImport)
+                    MigrationPlatformImport.GoogleApps)
                 {
                     ProcessTaskMail();
                 }
@@ -1621,9 +1622,9 @@ namespace mireza.Migration.GroupWise
                                 {
                                     attachedItemResult.DetailedType = MessageType.Mail.ToString();
                                 }
-                                else if (attachedExporter.MessageType == MessageType.Calendar)
+                                else if (attachedExporter.MessageType == MessageType.Appointment)
                                 {
-                                    attachedItemResult.DetailedType = MessageType.Calendar.ToString();
+                                    attachedItemResult.DetailedType = MessageType.Appointment.ToString();
 
                                 }
 
@@ -1645,7 +1646,7 @@ namespace mireza.Migration.GroupWise
                                     }
                                     else if (_configuration.GroupWiseMigrateAppointmentAttachments
                                              && attachedExporter.MessageType ==
-                                             MessageType.Calendar
+                                             MessageType.Appointment
                                              && _user.ProcessCalendar
                                              && !attachedExporter.ItemHasBeenProcessed(_userId)
                                              && attachedExporter.ProcessAppointmentMessage(
@@ -1672,7 +1673,7 @@ namespace mireza.Migration.GroupWise
                                         attachedStatistics.EmailExportFailure++;
                                     }
                                     else if (attachedExporter.MessageType ==
-                                             MessageType.Calendar)
+                                             MessageType.Appointment)
                                     {
                                         attachedStatistics.AppointmentExportFailure++;
                                     }

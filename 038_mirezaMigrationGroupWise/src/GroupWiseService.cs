@@ -15,7 +15,7 @@ namespace mireza.Migration.GroupWise {
   /// Wraps the COM admin object for the older connection path and the HTTPS admin REST service for
   /// the 2014 path. Callers must call Connect or ConnectByDN before any member that reads _system.
   /// </summary>
-  public class GroupWiseService {
+  public class GroupWiseService : IDisposable {
     private static Logger _logger = LogManager.GetLogger("GroupWiseService");
 
     private Interop.AdminTypeLibrary.System _system;

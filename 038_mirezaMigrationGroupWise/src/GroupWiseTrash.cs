@@ -49,7 +49,7 @@ namespace mireza.Migration.GroupWise
 			{
 				_logger.Trace("Processing trash messages");
 
-				statistics.UpdateStatus("Processing Trash...", MigrationState.ProcessingItems);
+				statistics.UpdateStatus("Processing Trash...", MigrationState.InProgress);
 
 				var trashedItems = _trash.TrashEntries;
 
@@ -174,11 +174,11 @@ namespace mireza.Migration.GroupWise
 
 			void ProcessError(GroupWiseItemExporter itemExporter, ItemResultExport itemResult, Exception ex)
 			{
-				if (itemExporter.MessageType == MessageType.Email)
+				if (itemExporter.MessageType == MessageType.Mail)
 				{
 					statistics.EmailExportFailure++;
 				}
-				else if (itemExporter.MessageType == MessageType.Calendar)
+				else if (itemExporter.MessageType == MessageType.Appointment)
 				{
 					statistics.AppointmentExportFailure++;
 				}
@@ -273,7 +273,7 @@ namespace mireza.Migration.GroupWise
 
 				// Items already found at the destination are reported as existing, so a rerun does
 				// not duplicate them.
-				if(_monitor.HadDestinationItem(MessageType.Email, messageId, null, null))
+				if(_monitor.HadDestinationItem(MessageType.Mail, messageId, null, null))
 				{
 					_logger.Debug("Item with Id '{Id}' has already been migrated as identified by destination matched ID, skipping", messageId);
 
@@ -291,7 +291,7 @@ namespace mireza.Migration.GroupWise
 				{
 					// Only email is exported from the trash, and only when mail processing is on
 					// for the user; other types get no result saved here.
-					if (itemExporter.MessageType == MessageType.Email && _userConfiguration.ProcessMail)
+					if (itemExporter.MessageType == MessageType.Mail && _userConfiguration.ProcessMail)
 					{
 						bool ok = true;
 
@@ -322,7 +322,7 @@ namespace mireza.Migration.GroupWise
 							exportResult.Save(true, true);
 							statistics.EmailExportSuccess++;
 
-							_monitor?.CheckImport(messageId, itemExporter.OriginalSize, statistics, MessageType.Email, null);
+							_monitor?.CheckImport(messageId, itemExporter.OriginalSize, statistics, MessageType.Mail, null);
 						}
 					}
 

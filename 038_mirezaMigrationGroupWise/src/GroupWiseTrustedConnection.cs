@@ -17,6 +17,14 @@ namespace mireza.Migration.GroupWise
 		public Application3 Application { get; private set; }
 
 		/// <summary>
+		/// The error code of the last failed login of this connection (0 when none failed).
+		/// </summary>
+		public int GetLoginError()
+		{
+			return Application?.LastLoginError ?? 0;
+		}
+
+		/// <summary>
 		/// The Name of the trusted application configured in GroupWise
 		/// </summary>
 		public string TrustedAppName { get; }

@@ -1,8 +1,6 @@
 using mireza.Common;
-using mireza.Common.Models.Enums;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using mireza.Migration.Core.Models;
 using Interop.AdminTypeLibrary;
 using Interop.GroupwareTypeLibrary;
 using MelveVia.Grpc.Common.Models.Enums;
@@ -59,7 +57,7 @@ namespace mireza.Migration.GroupWise
                 // when both are migrated.
                 var exportedItemIds = new HybridSet<string>(true);
 
-                if (_user.ObjectType == UserType.External)
+                if (_user.ObjectType == UserType.ExternalEntity)
                 {
                     statistics.UpdateStatus("Warning: External entities cannot be migrated", MigrationState.Warning);
                     return;
@@ -68,8 +66,8 @@ namespace mireza.Migration.GroupWise
                 // Only a resource-calendar object whose export type is group or resource calendar
                 // goes to the groups path. A resource calendar exported as something else falls
                 // through to a normal account login.
-                if ((_user.ExportObjectType == UserType.Group || _user.ExportObjectType == UserType.ResourceCalendar) &&
-                    _user.ObjectType == UserType.ResourceCalendar)
+                if ((_user.ExportObjectType == UserType.Group || _user.ExportObjectType == UserType.Resource) &&
+                    _user.ObjectType == UserType.Resource)
                 {
                     ProcessGroup(statistics);
                     return;
@@ -85,7 +83,7 @@ namespace mireza.Migration.GroupWise
                 catch (Exception ex)
                 {
                     // Currently GPRS api does not return a code in the exception response
-                    if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise2012)
+                    if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
                     {
                         // From GroupWise 2012 on, the message is rebuilt with the trusted
                         // connection's last error code in hex. For older platforms the original
@@ -105,7 +103,7 @@ namespace mireza.Migration.GroupWise
                     // Always get GroupWise Users before processing an account
                     _logger.Info("Getting all GroupWise users for name resolution");
 
-                    statistics.UpdateStatus("Preparing Migration Data", MigrationState.Statistics);
+                    statistics.UpdateStatus("Preparing Migration Data", MigrationState.InProgress);
 
                     GetGroupWiseUsers(
                         _configuration,
@@ -352,7 +350,7 @@ namespace mireza.Migration.GroupWise
 
             // Mail is exported for mail users and resources only. Groups and other types reach the
             // later steps without a mail pass.
-            if (_user.ProcessMail && (_user.ObjectType == UserType.Mail || _user.ObjectType == UserType.ResourceCalendar)) //Process mail for resources only if its the only option user have selected
+            if (_user.ProcessMail && (_user.ObjectType == UserType.Mail || _user.ObjectType == UserType.Resource)) //Process mail for resources only if its the only option user have selected
             {
                 // Now process the individual items
                 _logger.Info("Processing mail");
@@ -643,7 +641,7 @@ namespace mireza.Migration.GroupWise
         /// </summary>
         private bool AllowSharedAddressBookMigration(AddressBook addressBook)
         {
-            if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise2012)
+            if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
             {
                 if (_configuration.MigrateSharedContacts) return true;
 

@@ -1,8 +1,6 @@
 using mireza.Common;
 using mireza.Common.DI;
-using mireza.Interop.Interfaces;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Config;
 using mireza.Migration.Core.Interfaces;
 using Interop.GroupwareTypeLibrary;
 using NLog;
@@ -41,7 +39,7 @@ namespace mireza.Migration.GroupWise
         public GroupWismeltaLia(Configuration configuration, Account8 account, Folder6 folder,
             UserConfiguration userConfiguration,
             bool isSentFolder, bool isCalendarFolder,
-            bool isChecklist, bool isArchive, bool insideMailbox, bool insideCabinet, bool rootFolder, string folderName, IImportMonitor monitor)
+            bool isChecklist, bool isArchive, bool insideMailbox, bool insideCabinet, bool rootFolder, string folderName = null, IImportMonitor monitor = null)
         {
             _configuration = configuration;
             _account = account;
@@ -391,8 +389,8 @@ namespace mireza.Migration.GroupWise
             void ProcessError(GroupWiseItemExporter itemExporter, ItemResultExport itemResult, Exception ex)
             {
                 if (itemExporter.MessageType == Core.MessageType.Mail) statistics.EmailExportFailure++;
-                else if (itemExporter.MessageType == Core.MessageType.Calendar) statistics.AppointmentExportFailure++;
-                else if (itemExporter.MessageType == Core.MessageType.Tasks) statistics.TaskExportFailure++;
+                else if (itemExporter.MessageType == Core.MessageType.Appointment) statistics.AppointmentExportFailure++;
+                else if (itemExporter.MessageType == Core.MessageType.Task) statistics.TaskExportFailure++;
 
                 var exMessage = ex.Message;
                 // The diagnostic code is not appended for null-reference errors.
@@ -564,7 +562,7 @@ namespace mireza.Migration.GroupWise
                     // This comes after the skip checks, so a calendar item met during mail
                     // processing may still be logged as already migrated before it is left for the
                     // calendar pass.
-                    if (processingMailbox && emailMessage.MessageType == Core.MessageType.Calendar)
+                    if (processingMailbox && emailMessage.MessageType == Core.MessageType.Appointment)
                     {
                         // a calendar item is in a message folder, so skip this when processing the mailbox
                         return;
@@ -581,7 +579,7 @@ namespace mireza.Migration.GroupWise
                         // items in the sent folder, fall through without any result being saved.
                         // The 201 code records a duplicate as created, and it still counts as a
                         // success.
-                        if (emailMessage.MessageType == Core.MessageType.Tasks && _userConfiguration.ProcessTasks)
+                        if (emailMessage.MessageType == Core.MessageType.Task && _userConfiguration.ProcessTasks)
                         {
                             if (!emailMessage.ItemHasBeenProcessed(_userId)) // deals with messageIds that are not unique
                             {
@@ -643,7 +641,7 @@ namespace mireza.Migration.GroupWise
                                 _monitor?.CheckImport(messageId, emailMessage.OriginalSize, statistics, Core.MessageType.Mail);
                             }
                         }
-                        else if (emailMessage.MessageType == Core.MessageType.Calendar && !_isSentFolder &&
+                        else if (emailMessage.MessageType == Core.MessageType.Appointment && !_isSentFolder &&
                                  _userConfiguration.ProcessCalendar)
                         {
                             if (!emailMessage.ItemHasBeenProcessed(_userId)) // deals with messageIds that are not unique

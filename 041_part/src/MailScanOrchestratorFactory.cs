@@ -31,7 +31,7 @@ public sealed class MailScanOrchestratorFactory : IMailScanOrchestratorFactory
         var emailStatsAggregator = new EmailStatsAggregator(configuration, _dbAccessCreator);
         switch (configuration.MigrationPlatform)
         {
-            case MigrationPlatformExport.ExportFromGoogleToOffice365:
+            case MigrationPlatformExport.GoogleAppsMigration:
                 return new MailScanOrchestrator(configuration, emailStatsAggregator, new GoogleMailDiscoveryServiceCreator());
             // Case labels are tested in order, so the Google case is matched before this guard
             // runs. A platform the helper accepts but that also has its own label below would
@@ -40,23 +40,23 @@ public sealed class MailScanOrchestratorFactory : IMailScanOrchestratorFactory
                 return new MailScanOrchestrator(configuration, emailStatsAggregator,
                     new ExchangeMailDiscoveryServiceCreator());
             
-            case MigrationPlatformExport.ExportFromNotesToOffice365:
+            case MigrationPlatformExport.LotusNotes:
                 return new MailScanOrchestrator(configuration, emailStatsAggregator, new NotesMailDiscoveryServiceCreator());
-            // All four GroupWise targets use the same discovery creator. Only the source platform
+            // All four GroupWise versions use the same discovery creator. Only the source platform
             // decides which scanner runs.
-            case MigrationPlatformExport.ExportFromGroupWiseToOffice365:
-            case MigrationPlatformExport.ExportFromGroupWiseToStoragePoint:
-            case MigrationPlatformExport.ExportFromGroupWiseToMigrationReadyStorage:
-            case MigrationPlatformExport.ExportFromGroupWiseToDevNull:
+            case MigrationPlatformExport.GroupWise65:
+            case MigrationPlatformExport.GroupWise70:
+            case MigrationPlatformExport.GroupWise80:
+            case MigrationPlatformExport.GroupWise2014:
                 return new MailScanOrchestrator(configuration, emailStatsAggregator, new GroupwiseMailDiscoveryCreator());
-            case MigrationPlatformExport.ExportFromPstToMigrationReadyStorage:
+            case MigrationPlatformExport.Pst:
                 return new MailScanOrchestrator(configuration, emailStatsAggregator, new PstMailDiscoveryServiceCreator());
                 
-            case MigrationPlatformExport.ExportFromZimbraToLiveTargetApi:
+            case MigrationPlatformExport.Zimbra:
                 return new MailScanOrchestrator(configuration, emailStatsAggregator,
                     new ZimbraMailDiscoveryServiceCreator());
                 
-            case MigrationPlatformExport.ExportFromGenericToOffice365:
+            case MigrationPlatformExport.Imap:
                 return new MailScanOrchestrator(configuration, emailStatsAggregator,
                     new GenericImapMailDiscoveryServiceCreator());
         }

@@ -23,6 +23,7 @@ using PoweredBy.Common.User;
 using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories;
+using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Interfaces;
@@ -70,7 +71,7 @@ internal static class Program
                 .SingleInstance();
             // Every registration is SingleInstance, so one instance of each service is shared for
             // the whole life of this single-mailbox process.
-            builder.RegisterType<RetryExecuter>().As<IRetryExecuter>().SingleInstance();
+            builder.RegisterType<RetryExecuterBase>().As<IRetryExecuter>().SingleInstance();
             builder.RegisterType<ConfigurationRepository>().As<IConfigurationRepository>().SingleInstance();
 
             builder.RegisterType<StorageLocationManager>().As<IStorageLocationManager>().SingleInstance();

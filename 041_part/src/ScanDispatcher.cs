@@ -153,7 +153,7 @@ public sealed class ScanDispatcher
 
         // Orchestrator.Run is pushed onto the thread pool so a blocking call cannot hold the
         // caller's thread while the file scan runs alongside it.
-        await Task.Run(() => orchestrator.Run(options)).ConfigureAwait(false);
+        await Task.Run(() => orchestrator.RunScan(options)).ConfigureAwait(false);
 
         watch.Stop();
         logger.Trace($"Processing Mail Scan Done in {watch.Elapsed.TotalSeconds} seconds");

@@ -152,7 +152,13 @@ sealed class ConnectionTestRunner
             TestConnectionType = _testConnectionRequest.TestType,
             Results = testConnectionResult.Results.Select(a => new TestResultModel()
             {
-                Status = a.Status,
+                Status = a.Status switch
+                {
+                    MelveVia.Grpc.Common.Models.Enums.TestConnectionStatus.Success => PoweredBy.MigrationInterface.Models.TestStatus.Success,
+                    MelveVia.Grpc.Common.Models.Enums.TestConnectionStatus.Warning => PoweredBy.MigrationInterface.Models.TestStatus.Warning,
+                    MelveVia.Grpc.Common.Models.Enums.TestConnectionStatus.Testing => PoweredBy.MigrationInterface.Models.TestStatus.InProgress,
+                    _ => PoweredBy.MigrationInterface.Models.TestStatus.Failed
+                },
                 Message = a.Message,
                 Name = a.Title,
                 ExtraInformation = a.ExtraInformation == null ? null : new TestExtraInformationModel()

@@ -1,7 +1,6 @@
 using MelveVia.Grpc.Common.Models.TestConnection;
 using mireza.Common;
 using mireza.Migration.Google;
-using mireza.Migration.SharePoint.Migrator;
 using NLog;
 using PoweredBy.TestConnectionService.TestConnection;
 using System;
@@ -9,7 +8,7 @@ using System;
 /// <summary>
 /// It provides to create a TestAction object for a specific actions
 /// </summary>
-internal sealed class TestActionFactory
+internal sealed partial class TestActionFactory
 {
     
     /// <summary>
@@ -25,7 +24,7 @@ internal sealed class TestActionFactory
         {
             try
             {
-                exporter.TestSpacesService(isBeta, adminUser);
+                exporter.TestSpacesService(true);
             }
             catch (Exception ex)
             {
@@ -44,7 +43,7 @@ internal sealed class TestActionFactory
         {
             try
             {
-                importer.TestSpacesService(isBeta, adminUser);
+                importer.TestSpacesService(false);
             }
             catch (Exception ex)
             {

@@ -5,7 +5,7 @@ namespace mireza.Common
     public static class AsUserEmailHelper
     {
 
-        public static string ImportExportAsEmailAddress(string importExportName, string importExportDomain, bool isTeamSite = false)
+        public static string ImportExportAsEmailAddress(this string importExportName, string importExportDomain, bool isTeamSite = false)
         {
             if (string.IsNullOrWhiteSpace(importExportName))
                 throw new ArgumentNullException("importExportName");

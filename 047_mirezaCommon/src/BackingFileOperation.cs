@@ -18,6 +18,7 @@ namespace mireza.Common
         SelfCleaning = Delete,
         NoDelete = Persist,
         Save = Persist,
-        Preserve = Persist
+        Preserve = Persist,
+        Create = Persist
     }
 }

@@ -27,6 +27,19 @@ namespace mireza.Common
         }
 
         /// <summary>
+        /// The names other callers give <see cref="IsAny{T}"/>: not null and at least one item.
+        /// </summary>
+        public static bool HasAny<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
+
+        public static bool AnyNN<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
+
+        /// <summary>
         /// The sequence has no item (a null sequence counts as empty).
         /// </summary>
         public static bool None<T>(this IEnumerable<T> items)

@@ -13,8 +13,9 @@ namespace mireza.Common
         Trace,
 
         /// <summary>
-        /// The name other callers give Trace.
+        /// The names other callers give Trace.
         /// </summary>
-        Verbose = Trace
+        Verbose = Trace,
+        Full = Trace
     }
 }

@@ -6,7 +6,7 @@ namespace mireza.Common
     /// <summary>
     /// Helpers for enum types.
     /// </summary>
-    public static class EnumUtil
+    public static partial class EnumUtil
     {
         /// <summary>
         /// The value an enum type names in its [DefaultValue] attribute (a number or a member

@@ -26,7 +26,25 @@ namespace mireza.Common
         [Description("Pst Archives")]
         PstArchives = 5,
         [Description("Microsoft Office 365")]
-        Office365 = 8
+        Office365 = 8,
+
+        // EWS request schema versions (Configuration.ExchangeWsRequestVersion[Export]), added by the
+        // exchange helper for 026 ExchangeVersionMapper, which maps them to Independentsoft
+        // RequestServerVersion; the values are new and do not collide with the products above.
+        [Description("Exchange 2010")]
+        Exchange2010 = 20,
+
+        [Description("Exchange 2010 SP1")]
+        Exchange2010Sp1 = 21,
+
+        [Description("Exchange 2010 SP2")]
+        Exchange2010Sp2 = 22,
+
+        [Description("Exchange 2013")]
+        Exchange2013 = 23,
+
+        [Description("Exchange 2013 SP1")]
+        Exchange2013Sp1 = 24
     }
 
 }

@@ -17,6 +17,7 @@ namespace mireza.Common
         // Other names callers give the hashes above.
         MD5 = Md5,
         dropbox = DropBoxSha256,
-        XSHA256 = QuickXor
+        XSHA256 = QuickXor,
+        Hex = Md5
     }
 }

@@ -46,7 +46,7 @@ namespace mireza.Common
         /// GET_ENTRIES_BY_PARAMETERS_OR_QUERY.
         /// </summary>
         TableEntry[] GetEntriesOr(string name, string value, string name2, string value2, string name3, string value3);
-        TableEntry[] GetEntries(Dictionary<string, object> constraints, bool distinct);
+        TableEntry[] GetEntries(Dictionary<string, object> constraints, bool distinct = false);
         /// <summary>
         /// A null constraint set means no filter. useOrOperator joins constraints with OR instead
         /// of AND. A commandTimeout of -1 leaves the provider default.

@@ -9,7 +9,8 @@ namespace mireza.Common
     {
         Sqlite,
         EncryptedFile,
-        SystemFile
+        SystemFile,
+        Memory
     }
 
 }

@@ -47,6 +47,12 @@ namespace mireza.Common
             return LockAndExecute(function, mutexName, Timeout.InfiniteTimeSpan);
         }
 
+        /// <summary>The timeout in milliseconds; a negative one waits without limit.</summary>
+        public static T LockAndExecute<T>(Func<T> function, string mutexName, int timeoutMilliseconds)
+        {
+            return LockAndExecute(function, mutexName, timeoutMilliseconds < 0 ? Timeout.InfiniteTimeSpan : TimeSpan.FromMilliseconds(timeoutMilliseconds));
+        }
+
         /// <summary>
         /// Waits up to the timeout for the mutex; not getting it throws TimeoutException naming the
         /// mutex. The mutex is released even when the work throws.

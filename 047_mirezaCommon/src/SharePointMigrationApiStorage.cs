@@ -11,7 +11,9 @@ namespace mireza.Common
         AzureOffice365,
 
         [Description("Azure Hosted")]
-        AzureHosted
+        AzureHosted,
+        None,
+        Queue
     }
 
 }

@@ -62,6 +62,12 @@ namespace mireza.Common
         /// </summary>
         public const string SECONDARY_SERVICE_MIN_VERSION = "3.12.1.0";
 
+        /// <summary>
+        /// The oldest installed version that this release upgrades in place: the oldest that its
+        /// services still work with (SECONDARY_SERVICE_MIN_VERSION). Older installs upgrade to it first.
+        /// </summary>
+        public static readonly Version MinVersionSupportedUpgrade = new Version(SECONDARY_SERVICE_MIN_VERSION);
+
         public static string BuildInstallerUrl()
         {
             string url;

@@ -58,7 +58,7 @@ internal sealed class GoogleAppointmentExporter : ItemExporterBase, IDisposable
 				return false;
 			}
 
-			var ownerEmail = GoogleAddressUtil.GetEmail(this._user, this._configuration, Direction.ForImport);
+			var ownerEmail = GoogleAddressUtil.GetEmail(this._user, this._configuration, Direction.Import);
 
 			logger_.Debug("preparing event", this._messageId);
 
@@ -332,7 +332,7 @@ internal sealed class GoogleAppointmentExporter : ItemExporterBase, IDisposable
 			}
 
 			// Messages failing the required-field check return false without post-processing.
-			if (!CheckRequiredFields(this._emailMessage, this._configuration.GoogleExportDomain))
+			if (!CheckRequiredFields(this._emailMessage, this._configuration.GoogleExportDomain, false))
 			{
 				result = false;
 				return result;

@@ -185,7 +185,7 @@ internal sealed class DriveFileExporter : ServiceBase
 			{
 				var tokenHelper = new GoogleTokenHelper(
 					this._configuration,
-					this.isHybridMaasAdmin ? Direction.ForImport : Direction.ForExport);
+					this.isHybridMaasAdmin ? Direction.Import : Direction.Export);
 
 				global::Google.GData.Client.OAuthUtil.GetServiceAccountAccessToken(
 					this.parameters_,
@@ -213,7 +213,8 @@ internal sealed class DriveFileExporter : ServiceBase
 					MessageSize = document.FileSize,
 				},
 			},
-			document.Id);
+			document.Id,
+			false);
 
 		return result;
 	}

@@ -244,7 +244,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         try
         {
             this.EnsureInitialized(this.UseDomainAdmin, useInternalLock);
-            this.Statistics?.UpdateStatus("Uploading to target", MigrationState.Importing);
+            this.Statistics?.UpdateStatus("Uploading to target", MigrationState.InProgress);
 
             // Fast path without a lock. An item already imported in this run returns its cached
             // destination id, and no result is written for it a second time.
@@ -346,7 +346,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                                     new BatchResult(internalDocument.Id,(int)HttpStatusCode.Created,"exists",null,
                                     internalDocument.Hash, null)
                                 },
-                                MessageType.DocumentImported, new IImportMessage[]
+                                MessageType.Document, new IImportMessage[]
                                 {
                                     new ImportMessageBase(internalDocument.Id, 0L)
                                 },
@@ -707,7 +707,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                                 Hash = internalDocument.Hash
                             }
                         },
-                        MessageType.DocumentImported, new IImportMessage[]
+                        MessageType.Document, new IImportMessage[]
                         {
                             new ImportMessageBase(internalDocument.Id, internalDocument.FileSize)
                         },
@@ -727,7 +727,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                     new BatchResult(internalDocument.Id, (int) HttpStatusCode.InternalServerError,
                         error.Message,null,null,null)
                 },
-                MessageType.DocumentImported, this._userId);
+                MessageType.Document, this._userId);
 
             if (error is GoogleApiException)
             {
@@ -760,7 +760,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                 //compare only on restore to original account
                 this._configuration.IsDeprovisioningMode
                 //avoid on saas case as new files would have different item Ids anyway
-                && configuration.MigrationPlatformImport == MigrationPlatformImport.Gmail;
+                && configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps;
 
         if (this._shouldCompareWithBackup.Value)
         {
@@ -909,7 +909,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
 
         if (internalDocument.PreviousOriginalLocations != null
             && CollectionHelpers.HasListElements(internalDocument.PreviousOriginalLocations)
-            && _configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace)
+            && _configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
         {
             foreach (var previousLocation in internalDocument.PreviousOriginalLocations)
             {
@@ -917,7 +917,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
             }
         }
 
-        if (_configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace)
+        if (_configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
         {
             filterValues.Add(new(Defaults.GMigrationDocumentOriginalLocationPropertyKey, GlobalLockManager.GetLockTitle(internalDocument.OriginalLocation, _configuration.MigrationPlatform)));
         }
@@ -1221,7 +1221,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                 Visibility = "PRIVATE"
             };
         }
-        else if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace)
+        else if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
         {
             return new Property()
             {

@@ -179,7 +179,7 @@ internal abstract class DriveMigrationBase : DriveBase
         if (userStatistics != null)
         {
             previousStatus = userStatistics.Status;
-            userStatistics.UpdateStatus(Resources.ProcessingUserNameProgressMessage, MigrationState.Processing);
+            userStatistics.UpdateStatus(Resources.ProcessingUserNameProgressMessage, MigrationState.InProgress);
         }
 
         try
@@ -201,7 +201,7 @@ internal abstract class DriveMigrationBase : DriveBase
         finally
         {
             if (userStatistics != null)
-                userStatistics.UpdateStatus(previousStatus, MigrationState.Processing);
+                userStatistics.UpdateStatus(previousStatus, MigrationState.InProgress);
         }
     }
 
@@ -216,12 +216,12 @@ internal abstract class DriveMigrationBase : DriveBase
         {
             usersStatistics.UpdateStatus(
                 string.Format(Resources.CachedUserCountStatisticsMessage, userCount),
-                MigrationState.Processing);
+                MigrationState.InProgress);
         }
         else
         {
             usersStatistics.UpdateStatus(
-                string.Format(Resources.StoringUsersNameProgressMessage, currentPage), MigrationState.Processing);
+                string.Format(Resources.StoringUsersNameProgressMessage, currentPage), MigrationState.InProgress);
         }
     }
 
@@ -322,7 +322,7 @@ internal abstract class DriveMigrationBase : DriveBase
                                 : file.Title.Replace('/', '-');
                         }
 
-                        Statistics?.UpdateStatus(Resources.AddedDocumentStatisticsMessage + file.Title, MigrationState.Processing);
+                        Statistics?.UpdateStatus(Resources.AddedDocumentStatisticsMessage + file.Title, MigrationState.InProgress);
 
                         //add the file id to a list of complete files
                         allFiles.Add(file.Id, file);
@@ -346,7 +346,7 @@ internal abstract class DriveMigrationBase : DriveBase
             }
         }
         while (!string.IsNullOrEmpty(listRequest.PageToken));
-        Statistics?.UpdateStatus(Resources.ProcessedDriveFilesStatisticsMessage, MigrationState.Processing);
+        Statistics?.UpdateStatus(Resources.ProcessedDriveFilesStatisticsMessage, MigrationState.InProgress);
         //Get file parents
         bool isAuthenticatedUserAnOwner;
         {
@@ -418,7 +418,7 @@ internal abstract class DriveMigrationBase : DriveBase
             // empty root.
             foreach (var fileId in locallyCompletedFiles)
             {
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.Google)
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
                 {
                     ImportFolderTree(fileId, @"/", isSource, false, null);
                 }
@@ -592,7 +592,7 @@ internal abstract class DriveMigrationBase : DriveBase
                     Logger.Debug(StringLookup.bpk(-1515432491), obtainedFiles.Items.Count, displayPath, parentId);
                     foreach (var file in obtainedFiles.Items)
                     {
-                        Statistics?.UpdateStatus(Resources.AddedDocumentStatisticsMessage + file.Title, MigrationState.Processing);
+                        Statistics?.UpdateStatus(Resources.AddedDocumentStatisticsMessage + file.Title, MigrationState.InProgress);
                         // RegisterFile returns null for trashed items, so trashed folders are not
                         // descended into.
                         string filePath = RegisterFile(parentId, parentPath, file);
@@ -889,7 +889,7 @@ internal abstract class DriveMigrationBase : DriveBase
             // link. If no copy is found, existingFile is null and the catch below logs the
             // failure, so no rows are written.
             var existingFile = FindExistingExport(document.OriginalLocation,
-                ServiceFactory.Drive(AdminEmail, false, MaaS.AdminPermissionType.Discovery), DefaultFolderName, true, false,
+                ServiceFactory.Drive(AdminEmail, false, mireza.Migration.Core.MaaS.AdminPermissionType.Discovery), DefaultFolderName, true, false,
                 document.Id, document.PreviousOriginalLocations);
             string fileTitle = existingFile.Title;
             string fileUrl = existingFile.AlternateLink;
@@ -1362,8 +1362,8 @@ internal abstract class DriveMigrationBase : DriveBase
 
             // Only Google-to-Google migrations store the lock as split properties, which need a
             // different join operator.
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.Google &&
-                _configuration.MigrationPlatform == MigrationPlatformExport.Google)
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps &&
+                _configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
             {
                 foreach (var splitProperty in GooglePropertyUtil.CreateSplitProperties(Constants.MIGRATION_TAG_PREFIX,
                     migrationLock))
@@ -1397,7 +1397,7 @@ internal abstract class DriveMigrationBase : DriveBase
                     GlobalLockManager.GetLockTitle(migrationLock, _configuration.MigrationPlatform)));
                 }
 
-                if (_configuration.MigrationPlatform == MigrationPlatformExport.OneDrive)
+                if (_configuration.MigrationPlatform == MigrationPlatformExport.Office365)
                 {
                     migrationLocks.Add(new KeyValuePair<string, string>(Constants.PROPERTY_KEY_PREFIX,
                         GlobalLockManager.GetMetadataId(migrationLock)));
@@ -1473,7 +1473,7 @@ internal abstract class DriveMigrationBase : DriveBase
                                 {
                                     //Use authenticated user instance
                                     var foundDuplicateUserDriveService =
-                                        ServiceFactory.Drive(file.Owners[0].EmailAddress, false, MaaS.AdminPermissionType.Discovery);
+                                        ServiceFactory.Drive(file.Owners[0].EmailAddress, false, mireza.Migration.Core.MaaS.AdminPermissionType.Discovery);
                                     driveTrashRequest = foundDuplicateUserDriveService.Files.Trash(file.Id);
                                 }
                                 driveTrashRequest.SupportsAllDrives = UseDomainAdmin;
@@ -1670,7 +1670,7 @@ internal abstract class DriveMigrationBase : DriveBase
         // driveService.
         var readerService = ownerEmail == null
             ? driveService
-            : ServiceFactory.Drive(ownerEmail, false, MaaS.AdminPermissionType.Discovery);
+            : ServiceFactory.Drive(ownerEmail, false, mireza.Migration.Core.MaaS.AdminPermissionType.Discovery);
 
         // nextPageToken is passed by reference and the loop only runs ReadAcl once. Permissions
         // beyond the first page returned are not synced here.
@@ -1757,14 +1757,14 @@ internal abstract class DriveMigrationBase : DriveBase
             if (!PermissionIdsByEmail.ContainsKey(newOwner))
             {
                 Logger.Trace(StringLookup.bpk(-1515439757), newOwner);
-                var permissionId = ServiceFactory.Drive(newOwner, forceOAuth, MaaS.AdminPermissionType.Discovery)
+                var permissionId = ServiceFactory.Drive(newOwner, forceOAuth, mireza.Migration.Core.MaaS.AdminPermissionType.Discovery)
                     .Permissions.GetIdForEmail(newOwner).ExecuteWithRetry(_configuration);
                 PermissionIdsByEmail.Add(newOwner, permissionId.Id);
             }
         }
 
         Logger.Trace(StringLookup.bpk(-1515439660), PermissionIdsByEmail[newOwner]);
-        var patchRequest = ServiceFactory.Drive(currentOwner, forceOAuth, MaaS.AdminPermissionType.Discovery).Permissions.Patch(
+        var patchRequest = ServiceFactory.Drive(currentOwner, forceOAuth, mireza.Migration.Core.MaaS.AdminPermissionType.Discovery).Permissions.Patch(
             new Permission
             {
                 Value = newOwner,
@@ -1925,7 +1925,7 @@ internal abstract class DriveMigrationBase : DriveBase
     private bool IsRoleAdjustmentRequired()
     {
         return (_configuration.MigrationPlatform == MigrationPlatformExport.SharePoint ||
-                _configuration.MigrationPlatform == MigrationPlatformExport.OneDrive) &&
-               _user.ObjectType == UserType.Site;
+                _configuration.MigrationPlatform == MigrationPlatformExport.Office365) &&
+               _user.ObjectType == UserType.TeamSite;
     }
 }

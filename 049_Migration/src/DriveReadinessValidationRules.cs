@@ -48,7 +48,7 @@ namespace
             result.Message = result.Success
                 ? MigrationReadinessTests.ExternalSharing_Success
                 : MigrationReadinessTests.ExternalSharing_Warning;
-            result.Status = result.Success ? TestStatus.success : TestStatus.warning;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.DriveSharingDiffers;
@@ -90,7 +90,7 @@ namespace
                 ? MigrationReadinessTests.UserListCheck_Success
                 : string.Format(MigrationReadinessTests.UserListCheck_Warning,
                     issues.Count, exportUsers.Count);
-            result.Status = result.Success ? TestStatus.success : TestStatus.warning;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.MigrateMissingUsers;
@@ -135,8 +135,8 @@ namespace
                 ? MigrationReadinessTests.UserCheckSameUser_Success
                 : MigrationReadinessTests.UserCheckSameUser_Failed;
             result.Status = result.Success
-                ? TestStatus.success
-                : TestStatus.warning;
+                ? TestStatus.Success
+                : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.MigrateToSameAccount;
@@ -181,7 +181,7 @@ namespace
                 ? MigrationReadinessTests.UserListExtraCheck_Success
                 : string.Format(MigrationReadinessTests.UserListExtraCheck_Warning,
                     issues.Count);
-            result.Status = result.Success ? TestStatus.success : TestStatus.warning;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.ExtraAccountsToMigrate;
@@ -228,7 +228,7 @@ namespace
                 ? MigrationReadinessTests.UserCheck_Success
                 : string.Format(MigrationReadinessTests.UserCheck_Warning,
                     issues.Count, exportUsers.Count);
-            result.Status = result.Success ? TestStatus.success : TestStatus.warning;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.MigratingToNewAccount;
@@ -275,7 +275,7 @@ namespace
             result.Message = result.Success
                 ? MigrationReadinessTests.GroupCheck_Success
                 : string.Format(MigrationReadinessTests.GroupCheck_Warning, issues.Count, exportGroups.Count);
-            result.Status = result.Success ? TestStatus.success : TestStatus.warning;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.MissingGroups;
@@ -355,7 +355,7 @@ namespace
                     skipped, exportGroups.Count)
                 : string.Format(MigrationReadinessTests.GroupMemberCheck_Warning,
                 skipped, exportGroups.Count, hasIssues, issues.Count);
-            result.Status = result.Success ? TestStatus.success : TestStatus.warning;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
             if (!result.Success)
             {
                 result.Warnings = MigrationReadinessWarning.MissingGroupMembers;
@@ -376,14 +376,14 @@ namespace
             && _configuration.GoogleMigrateNonOwnedFolderContents)
             {
                 // Success keeps its default value here. Only Status and Warnings show the failure.
-                result.Status = TestStatus.failed;
+                result.Status = TestStatus.Failed;
                 result.Message = MigrationReadinessTests.SettingConflictedItems_Error;
                 result.Warnings = MigrationReadinessWarning.ConflictedMigrateItemSettings;
             }
             else
             {
                 result.Success = true;
-                result.Status = TestStatus.success;
+                result.Status = TestStatus.Success;
                 result.Message = MigrationReadinessTests.SettingConflictedItems_Info;
             }
 

@@ -143,7 +143,7 @@ internal class GMailRequestBase
 				else
 				{
 					var itemId2 = GoogleAddressUtil
-						.GetEmail(itemId.Substring(index + 1), AppConfig, Direction.OUTBOUND)
+						.GetEmail(itemId.Substring(index + 1), AppConfig, Direction.Export)
 						.ToLowerInvariant();
 					// Within one page a repeated key overwrites the earlier entry.
 					entryList[itemId2] = entry;

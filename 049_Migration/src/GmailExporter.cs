@@ -100,7 +100,7 @@ internal sealed class GmailExporter : IDisposable
         try
         {
             logger.Debug("Loading Labels");
-            this.userStatistics.UpdateStatus("Loading Labels", MigrationState.Processing);
+            this.userStatistics.UpdateStatus("Loading Labels", MigrationState.InProgress);
 
             // The label load is wrapped in a retry executor. A final failure is rethrown as
             // GoogleExporterException with the error message.
@@ -137,7 +137,7 @@ internal sealed class GmailExporter : IDisposable
         lock (GmailExporter.lockObjectImportMonitor)
         {
             // Process the rest of the migrations of this user
-            this.importMonitor?.ProcessStoredIds(this.userStatistics);
+            this.importMonitor?.ProcessStoredIds(this.userStatistics, MessageType.Mail);
         }
     }
 
@@ -196,13 +196,13 @@ internal sealed class GmailExporter : IDisposable
 
         lock (GmailExporter.lockObjectImportMonitor)
         {
-            this.importMonitor?.ProcessStoredIds(this.userStatistics);
+            this.importMonitor?.ProcessStoredIds(this.userStatistics, MessageType.Mail);
         }
     }
 
     private void GetEmailMessagesAndLabels(MailProcessingMode mode)
     {
-        this.userStatistics.UpdateStatus("Start Message Processing", MigrationState.Processing);
+        this.userStatistics.UpdateStatus("Start Message Processing", MigrationState.InProgress);
         UsersResource.MessagesResource.ListRequest request = this.gmailService.Users.Messages.List(this.importEmailAddress);
 
         request.Q = GmailQueryHelper.GetQuery(this.configuration, mode);
@@ -397,7 +397,7 @@ internal sealed class GmailExporter : IDisposable
                             downloadUriGmail);
                         break;
 
-                    case IntermediateMailStorage.File:
+                    case IntermediateMailStorage.SystemFile:
                         values = this.writeMessageToFile(
                             cacheEntryId,
                             mailMesage,
@@ -511,7 +511,7 @@ internal sealed class GmailExporter : IDisposable
                         this.importMonitor?.CheckImport(
                             cacheEntryId,
                             historyManager.OriginalSize,
-                            this.userStatistics);
+                            this.userStatistics, MessageType.Mail);
                     }
                 }
                 else
@@ -533,7 +533,7 @@ internal sealed class GmailExporter : IDisposable
         {
             throw;
         }
-        catch (CustomExceptions.ThreadJoinTimeoutIsOverException)
+        catch (mireza.Migration.Core.CustomExceptions.ThreadJoinTimeoutIsOverException)
         {
             throw;
         }
@@ -906,7 +906,7 @@ internal sealed class GmailExporter : IDisposable
         {
             // The body data is URL-safe base64 decoded as UTF-8, and the same text is set as the
             // HTML body.
-            mailMesage.Body = Encoding.UTF8.GetString(hasMessage.Payload.Body.Data.UrlSafeBase64Decode());
+            mailMesage.Body = Encoding.UTF8.GetString(StringUtil.UrlSafeBase64Decode(hasMessage.Payload.Body.Data));
             mailMesage.SetHtmlBody(mailMesage.Body);
         }
 

@@ -123,7 +123,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
                 var retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(100, 250, 10_000));
 
                 retryExecuter.Execute(RetrieveLabels, "RetrieveLabels",
-                                      swallowAllExceptions: false, noThrow: false);
+                                      throwOnError: true, throwOnFail: true);
             }
             catch (GoogleScopeException)
             {
@@ -230,7 +230,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
                 sourceMail.SetFromMimeBytes(sourceMail.Rfc822Message);
 
                 // Every unique recipient of the mail is given access to the uploaded attachments.
-                List<UploadedDocument> uploadedDocuments = ImportAttachments(userStats, sourceMail.GetUniqueRecipients().Select(o => new AclItem() { User = o }).ToList(), uniqueId, chatMessage: false);
+                List<UploadedDocument> uploadedDocuments = ImportAttachments(userStats, sourceMail.GetUniqueRecipients(RecipientType.All).Select(o => new AclItem() { User = o }).ToList(), uniqueId, chatMessage: false);
 
                 int failedUploadsCount = uploadedDocuments.Count(o => o.HasException);
                 if (failedUploadsCount > 0)
@@ -240,7 +240,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
 
                 if (AppConfig.DocumentsModifyMessages && uploadedDocuments != null && uploadedDocuments.Count > 0)
                 {
-                    EmailUtils.ModifyMessagesWithDocumentUris(sourceMail, uploadedDocuments, DriveType.MyDrive);
+                    EmailUtils.ModifyMessagesWithDocumentUris(sourceMail, uploadedDocuments, mireza.Migration.Core.DriveType.GoogleDrive);
                 }
             }
 
@@ -285,10 +285,10 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
         // Since these might be failing for different reason, we need to log
         // success/failure for both (shorter) lists
         ProcessResults(AppConfig, batchMode, userStats, importSuccessList,
-                       MessageType.Email, importedMessages, Domain, false, false, true);
+                       MessageType.Mail, importedMessages, Domain, false, false, true);
 
         ProcessResults(AppConfig, batchMode, userStats, importFailedList,
-                  MessageType.UndeletedEmail, importedMessages, Domain, false, false, true);
+                  MessageType.Mail, importedMessages, Domain, false, false, true);
     }
 
     /// <summary>

@@ -446,8 +446,8 @@ internal sealed class GoogleContactImporter : GMailRequestBase
 
         // Start with 'Domain Profiles' sync direction
         // this is ensure the that if the same contact is in both domain and shared it will eventually be deleted from shared
-        if (AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.Bidirectional ||
-            AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.DomainProfiles)
+        if (AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.Both ||
+            AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.Profiles)
         {
             log.Trace("Checking Domain Profiles for email:{0}", internalContact.EmailAddress);
             if (!string.IsNullOrEmpty(internalContact.EmailAddress))
@@ -470,8 +470,8 @@ internal sealed class GoogleContactImporter : GMailRequestBase
             }
         }
 
-        if (AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.Bidirectional ||
-            AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.ContactsProfiles)
+        if (AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.Both ||
+            AppConfig.SystemAddressBookSyncType == SystemAddressBookSyncType.SharedContacts)
         {
             log.Trace("Checking Shared Contacts for email:{0}", internalContact.EmailAddress);
             googleContact = null;
@@ -729,7 +729,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
 
         // The returned guids are the items to retry; an empty list means nothing is retried.
         List<string> categoryCategoryGuids = ItemResultsHelper.ProcessResults(AppConfig, tableAccess, contactResults,
-                           batchResponse.ToArray(), MessageType.Create, Domain);
+                           batchResponse.ToArray(), MessageType.Contact, Domain);
 
         if (categoryCategoryGuids.Count > 0)
         {

@@ -412,7 +412,7 @@ internal sealed class GoogleEventMapper : IEntryContainer
                 var googleColor = string.Empty;
 
                 // Migrate directly from google - already in Google ID format - send index instead
-                if ( configuration.MigrationPlatform == MigrationPlatformExport.Google )
+                if ( configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration )
                 {
                     googleColor = String.Format( "{0}", item.Categories[0].ColorIndex );
                 }
@@ -507,7 +507,7 @@ internal sealed class GoogleEventMapper : IEntryContainer
         // Gmail. The CheckDefaultRecipient call then skips URL decoding.
         var organizer =
             targetUserEmailAddress == null
-                ? GoogleAddressUtil.GetEmail( item.UserId, configuration, Direction.ToGmail )
+                ? GoogleAddressUtil.GetEmail( item.UserId, configuration, Direction.Import )
                 : targetUserEmailAddress;
 
         // The organiser address here is the mailbox owner, not the event organiser. When the owner
@@ -535,7 +535,7 @@ internal sealed class GoogleEventMapper : IEntryContainer
         {
             // The target address may arrive URL-encoded. It is decoded only for the default
             // recipient check, and the stored Email keeps the raw value.
-            if ( !item.CheckDefaultRecipient( HttpUtility.UrlDecode( organizer ) ) )
+            if ( !item.CheckDefaultRecipient( System.Web.HttpUtility.UrlDecode( organizer ) ) )
             {
                 converter.GetEvent().Attendees.Add(
                   new EventAttendee
@@ -1023,11 +1023,11 @@ internal sealed class GoogleEventMapper : IEntryContainer
 
             appointmentItem.Recurrence =
                  ICalHelper
-                     .GetItems( recurranceString,
+                     .GetItems( recurranceString, new[] {
                                 "RRULE",
                                 "EXRULE",
                                 "RDATE",
-                                "EXDATE" ).ToList();
+                                "EXDATE" }).ToList();
 
         }
 
@@ -1207,7 +1207,7 @@ internal sealed class GoogleEventMapper : IEntryContainer
     private static bool IsGoogleToGoogleMigration( MigrationPlatformImport migrationPlatformImport )
     {
         // An undefined import platform is taken to mean a Google to Google migration.
-        return migrationPlatformImport == MigrationPlatformImport.Undefined;
+        return migrationPlatformImport == MigrationPlatformImport.None;
     }
 
     #endregion

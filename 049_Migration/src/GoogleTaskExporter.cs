@@ -32,7 +32,7 @@ internal sealed class GoogleTaskExporter : TaskListExporter
         _userId = user.ImportName;
         this.calendarExporter = calendarExporter;
         var factory = new GoogleServiceFactory(_configuration);
-        tasksService = factory.Tasks(GoogleAddressUtil.GetEmail(user, config, Direction.Source), isGoogleAccount);
+        tasksService = factory.Tasks(GoogleAddressUtil.GetEmail(user, config, Direction.Export), isGoogleAccount);
         // Tracks message ids already handled in this run. It is passed to ContinueMigration for
         // the skip decision.
         migratedMessageIds = new HybridSet<string>(true);
@@ -155,7 +155,7 @@ internal sealed class GoogleTaskExporter : TaskListExporter
 
                             ParentId = string.IsNullOrEmpty(gTask.Parent) ? string.Empty : string.Format("{0}_{1}", gTask.Parent, _userId),
                             Position = string.IsNullOrEmpty(gTask.Position) ? string.Empty : gTask.Position,
-                            Status = gTask.Status.Equals(GOOGLE_TASK_COMPLETED_STATUS) ? TaskStatus.Complete : TaskStatus.Pending,
+                            Status = gTask.Status.Equals(GOOGLE_TASK_COMPLETED_STATUS) ? mireza.Migration.Core.TaskStatus.Completed : mireza.Migration.Core.TaskStatus.NotStarted,
                             Title = string.IsNullOrEmpty(gTask.Title) ? string.Empty : gTask.Title,
                             CalendarName = taskList,
                             EndDate = dueTimestamp,

@@ -23,7 +23,7 @@ internal sealed class GoogleTaskImporter : TaskListExporter
       _user = user;
       _userId = user.ImportName;
       var serviceFactory = new GoogleServiceFactory(_configuration);
-      tasksService = serviceFactory.Tasks(GoogleAddressUtil.GetEmail(_user, _configuration));
+      tasksService = serviceFactory.Tasks(GoogleAddressUtil.GetEmail(_user, _configuration, mireza.Migration.Core.Enums.Direction.Import), false);
     }
 
     private void CreateTaskList(string title)

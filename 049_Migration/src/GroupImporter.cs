@@ -79,7 +79,7 @@ internal sealed class GoogleGroupImporter
                 new ItemResultImport(this.config, this.importBatchId),
                 groupItemId,
                 this.importBatchId,
-                MessageType.Groups,
+                MessageType.Group,
                 MigrationConstants.BatchRequestOKMessage,
                 null,
                 201);
@@ -92,7 +92,7 @@ internal sealed class GoogleGroupImporter
 
             try
             {
-                this.statistics.UpdateStatus("Checking if group exists in target system", MigrationState.Running);
+                this.statistics.UpdateStatus("Checking if group exists in target system", MigrationState.InProgress);
 
                 // first ensure that the group exists
 
@@ -108,7 +108,7 @@ internal sealed class GoogleGroupImporter
                         {
                                 new BatchResult(groupItemId, 201, MigrationConstants.BatchRequestOKMessage)
                         },
-                        MessageType.Groups,
+                        MessageType.Group,
                         null,
                         this.statistics.UserId);
                 }
@@ -130,7 +130,7 @@ internal sealed class GoogleGroupImporter
                         {
                                 new BatchResult(groupItemId, 200, MigrationConstants.BatchRequestCreatedMessage)
                         },
-                        MessageType.Groups,
+                        MessageType.Group,
                         null,
                         this.statistics.UserId);
                 }
@@ -172,7 +172,7 @@ internal sealed class GoogleGroupImporter
 
             this.logger.Debug("Processing GROUP {GroupName}", group.Name);
 
-            this.statistics.UpdateStatus("Importing Group Settings", MigrationState.Running);
+            this.statistics.UpdateStatus("Importing Group Settings", MigrationState.InProgress);
 
             List<InternalSystemGroupMember> targetGroupMembers = new List<InternalSystemGroupMember>();
 
@@ -250,7 +250,7 @@ internal sealed class GoogleGroupImporter
 
                 this.statistics.UpdateStatus(
                     "Importing Group Aliases",
-                    MigrationState.Running);
+                    MigrationState.InProgress);
 
                 var results = new List<BatchResult>();
 
@@ -300,7 +300,7 @@ internal sealed class GoogleGroupImporter
                         this.statistics,
                         results.ToArray(),
                         MessageType.Aliases,
-                        importBatchId: this.importBatchId);
+                        userId: this.importBatchId);
                 }
             }
 
@@ -315,7 +315,7 @@ internal sealed class GoogleGroupImporter
 
             this.statistics.UpdateStatus(
                 "Importing Group Members",
-                MigrationState.Running);
+                MigrationState.InProgress);
 
             var batchResults = new List<BatchResult>();
 
@@ -381,8 +381,8 @@ internal sealed class GoogleGroupImporter
                     null,
                     this.statistics,
                     batchResults.ToArray(),
-                    MessageType.MemberOfGroup,
-                    importBatchId: this.importBatchId);
+                    MessageType.GroupMember,
+                    userId: this.importBatchId);
             }
         }
         catch (Exception ex)

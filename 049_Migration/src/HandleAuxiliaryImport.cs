@@ -153,7 +153,7 @@ internal sealed class GoogleUserSettingsExporter : GMailRequestBase
             _log.Debug(Resources.MigrationHistoryFound, id);
             ItemResult.SaveAlreadyMigratedResult(
                 AppConfig, userStatistic, id, Domain,
-                MessageType.OtherSetting, true, true, Resources.NoteAlreadyMigrated);
+                MessageType.Other, true, true, Resources.NoteAlreadyMigrated);
             return;
         }
 
@@ -172,16 +172,16 @@ internal sealed class GoogleUserSettingsExporter : GMailRequestBase
                 // dates.
                 if (!string.IsNullOrEmpty(internalOutOfOffice.StartTime) &&
                     !string.IsNullOrEmpty(internalOutOfOffice.EndTime) &&
-                    (internalOutOfOffice.State != InternalOutOfOffice.OutOfOfficeState.OutOfOfficeDisabled))
+                    (internalOutOfOffice.State != InternalOutOfOffice.OutOfOfficeState.Disabled))
                 {
-                    internalOutOfOffice.State = InternalOutOfOffice.OutOfOfficeState.OutOfOfficeTimeEnabled;
+                    internalOutOfOffice.State = InternalOutOfOffice.OutOfOfficeState.Scheduled;
                 }
 
                 internalOutOfOffice.Save();
 
                 _log.Debug(Resources.ItemMigrated, outOfOfficeOtherType);
                 ItemResult.SaveOtherExportResult(
-                    AppConfig, userStatistic, id, Domain, outOfOfficeOtherType);
+                    AppConfig, userStatistic, id, Domain, outOfOfficeOtherType, null, ItemResult.RESULT_SUCCESS);
             }
         }
         catch (Exception exception)
@@ -244,7 +244,7 @@ internal sealed class GoogleUserSettingsExporter : GMailRequestBase
             _log.Debug(Resources.MigrationHistoryFound, id);
             ItemResult.SaveAlreadyMigratedResult(
                 AppConfig, userStatistic, id, Domain,
-                MessageType.OtherSetting, true, true, Resources.NoteAlreadyMigrated);
+                MessageType.Other, true, true, Resources.NoteAlreadyMigrated);
             return;
         }
 
@@ -262,7 +262,7 @@ internal sealed class GoogleUserSettingsExporter : GMailRequestBase
 
             _log.Debug(Resources.ItemMigrated, migrationUserSettings);
             ItemResult.SaveOtherExportResult(
-                AppConfig, userStatistic, id, Domain, migrationUserSettings);
+                AppConfig, userStatistic, id, Domain, migrationUserSettings, null, ItemResult.RESULT_SUCCESS);
         }
         catch (Exception exception)
         {
@@ -323,7 +323,7 @@ internal sealed class GoogleUserSettingsExporter : GMailRequestBase
                     _log.Debug(Resources.MigrationHistoryFound, id);
                     ItemResult.SaveAlreadyMigratedResult(
                         AppConfig, userStatistic, id, Domain,
-                        MessageType.OtherSetting, true, true, Resources.NoteAlreadyMigrated);
+                        MessageType.Other, true, true, Resources.NoteAlreadyMigrated);
                     continue;
                 }
 
@@ -337,7 +337,7 @@ internal sealed class GoogleUserSettingsExporter : GMailRequestBase
 
                     _log.Debug(Resources.ItemMigrated, migrationUserSettings);
                     ItemResult.SaveOtherExportResult(
-                        AppConfig, userStatistic, id, Domain, migrationUserSettings);
+                        AppConfig, userStatistic, id, Domain, migrationUserSettings, null, ItemResult.RESULT_SUCCESS);
                 }
                 catch (Exception exception)
                 {

@@ -294,11 +294,11 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
             {
                 var documentsIdsFilter = new Dictionary<string, object>
                 {
-                    { TableSchema.UserId, _userId },
-                    { TableSchema.IsFolder, foldersOnly },
+                    { nameof(InternalDocument.UserId), _userId },
+                    { nameof(InternalDocument.IsFolder), foldersOnly },
                 };
 
-                documentIds = internalDocumentsDbAccess.GetEntries(documentsIdsFilter).Select(i => i.Id).ToList();
+                documentIds = internalDocumentsDbAccess.GetEntries(documentsIdsFilter, false).Select(i => i.Id).ToList();
             }
             else
             {
@@ -360,7 +360,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
             // For local exports the folder phase is reordered by how many ancestors each folder
             // has within the list, following ParentFolders links.
             if (!foldersOnly &&
-                _configuration.MigrationPlatform == MigrationPlatformExport.Local)
+                _configuration.MigrationPlatform == MigrationPlatformExport.FileSystem)
             {
                 folderList[0] = folderList[0]
                     .OrderBy(i => GetDocumentDepthReletiveToSharmeltaLia(folderList[0], i)).ToList();
@@ -394,7 +394,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
 
                     var folderDepthCount = CountFolderDepth(documentInfo);
                     if (!foldersOnly && documentInfo.IsFolder &&
-                        _configuration.MigrationPlatform == MigrationPlatformExport.Local)
+                        _configuration.MigrationPlatform == MigrationPlatformExport.FileSystem)
                     {
                         folderDepthCount = GetDocumentDepthReletiveToSharmeltaLia(childList, documentInfo);
                     }
@@ -410,7 +410,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                         folderDepthCount,
                         foldersOnly ||
                         documentInfo.IsFolder && _configuration.MigrationPlatform ==
-                        MigrationPlatformExport.Local));
+                        MigrationPlatformExport.FileSystem));
 
                     var waitingItemsCount = threadMonitor.Increment();
 
@@ -479,7 +479,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         DisposableStreamGetter streamGetter, GetRefreshedSourceFileHash hashRefresher,
         ThreadCountMonitor threadMonitor, Action<Exception> reportFailure)
     {
-        using (NLog.ScopeContext.PushProperty(StringLookup.bpk(-1515454213), document.OriginalLocation))
+        using (NLog.MappedDiagnosticsLogicalContext.SetScoped(StringLookup.bpk(-1515454213), document.OriginalLocation))
         {
             try
             {
@@ -2054,7 +2054,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
     private void GrantTemporaryAccess(InternalDocument documentInfo, string targetOwner, bool sameDomain,
         ref bool temporaryAccessGranted, ref Exception grantError)
     {
-        using (NLog.ScopeContext.PushProperty(StringLookup.bpk(-1515454213), documentInfo.OriginalLocation))
+        using (NLog.MappedDiagnosticsLogicalContext.SetScoped(StringLookup.bpk(-1515454213), documentInfo.OriginalLocation))
         {
             try
             {
@@ -2121,7 +2121,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
 
     private void RemoveTemporaryAccess(InternalDocument documentInfo, string email)
     {
-        using (NLog.ScopeContext.PushProperty(StringLookup.bpk(-1515454213), documentInfo.OriginalLocation))
+        using (NLog.MappedDiagnosticsLogicalContext.SetScoped(StringLookup.bpk(-1515454213), documentInfo.OriginalLocation))
         {
             try
             {
@@ -2546,7 +2546,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                 if (GoogleApiExceptionExtensions.GetFullErrorMessage(exception)
                     .Contains(StringLookup.bpk(-1515324861)))
                 {
-                    throw new FailMigrationException(exception);
+                    throw new FailMigrationException(exception.Message, exception);
                 }
             }
             else

@@ -15,6 +15,12 @@ internal class TaskListExporter : ItemExporterBase
 {
 	protected TasksService tasksService;
 
+	/// <summary>The Tasks API's alias of a user's default task list.</summary>
+	protected const string TASK_DEFAULT_TASKLIST_ID = "@default";
+
+	/// <summary>Status of a completed task in the Tasks API.</summary>
+	protected const string GOOGLE_TASK_COMPLETED_STATUS = "completed";
+
 	public TaskListExporter(mireza.Migration.Core.Configuration configuration) : base(configuration)
 	{
 	}

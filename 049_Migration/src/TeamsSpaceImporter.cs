@@ -69,9 +69,9 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
 
 
         // initialize spaces API Service
-        this.googleChatSpaceService = new GoogleHangoutsServiceWrapper(configuration, configuration.ImportGoogleServiceAccountEmail);
+        this.googleChatSpaceService = new GoogleHangoutsServiceWrapper(configuration, configuration.ImportGoogleServiceAccountEmail, false);
 
-        this.googleChatChannelOwnerService = new GoogleHangoutsServiceWrapper(configuration, importAdminEmail);
+        this.googleChatChannelOwnerService = new GoogleHangoutsServiceWrapper(configuration, importAdminEmail, false);
 
         // Init Admin and Space API services
         var googleAdminService = GoogleAdminServiceFactory.GetAdminService(configuration, configuration.GMailDomain, configuration.GMailAdminName, false);
@@ -172,7 +172,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                         logger.Error(SpaceOutcomes.FailedSpaceCreate, space.Id);
                         if (this.dbAccess != null)
                         {
-                            ItemResultsHelper.ProcessResults(this.configuration, this.dbAccess, this.userStatistics, new[] { new BatchResult(uniqueName, (int)System.Net.HttpStatusCode.InternalServerError, ItemResult.STATUS_FAILED, String.Format(StatusInformation.FailedSpaceToCreateTeamTemplate, uniqueName, countOfExistingMessages)) }, MessageType.SpaceMessages, this.importEmailAddress);
+                            ItemResultsHelper.ProcessResults(this.configuration, this.dbAccess, this.userStatistics, new[] { new BatchResult(uniqueName, (int)System.Net.HttpStatusCode.InternalServerError, ItemResult.STATUS_FAILED, String.Format(StatusInformation.FailedSpaceToCreateTeamTemplate, uniqueName, countOfExistingMessages)) }, MessageType.ChatMessage, this.importEmailAddress);
                         }
 
                         continue;
@@ -203,7 +203,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                             spaceCreationOutcome = StatusInformation.FILED_ALREADY_EXISTS;
                         }
 
-                        ItemResultsHelper.ProcessResults(this.configuration, this.dbAccess, this.userStatistics, new[] { new BatchResult(uniqueName, (int)System.Net.HttpStatusCode.OK, spaceCreationOutcome, String.Format("{0}: space for '{1}' ({2}) provisioned with {3} rehydration messages.", spaceCreationOutcome, uniqueName, spaceName, countOfExistingMessages)) }, MessageType.SpaceMessages, this.importEmailAddress);
+                        ItemResultsHelper.ProcessResults(this.configuration, this.dbAccess, this.userStatistics, new[] { new BatchResult(uniqueName, (int)System.Net.HttpStatusCode.OK, spaceCreationOutcome, String.Format("{0}: space for '{1}' ({2}) provisioned with {3} rehydration messages.", spaceCreationOutcome, uniqueName, spaceName, countOfExistingMessages)) }, MessageType.ChatMessage, this.importEmailAddress);
                     }
                 }
                 catch (Exception ex)
@@ -211,7 +211,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                     logger.Error(ex, "Group ({0} - failed to import into Google Spaces, with exception '{1}'.", new object[] { uniqueName });
                     if (this.dbAccess != null)
                     {
-                        ItemResultsHelper.ProcessResults(this.configuration, this.dbAccess, this.userStatistics, new[] { new BatchResult(uniqueName, (int)System.Net.HttpStatusCode.InternalServerError, ItemResult.STATUS_FAILED, String.Format(StatusInformation.FailedSpaceToCreateTeamTemplate, uniqueName, countOfExistingMessages)) }, MessageType.SpaceMessages, this.importEmailAddress);
+                        ItemResultsHelper.ProcessResults(this.configuration, this.dbAccess, this.userStatistics, new[] { new BatchResult(uniqueName, (int)System.Net.HttpStatusCode.InternalServerError, ItemResult.STATUS_FAILED, String.Format(StatusInformation.FailedSpaceToCreateTeamTemplate, uniqueName, countOfExistingMessages)) }, MessageType.ChatMessage, this.importEmailAddress);
                     }
                 }
             }
@@ -238,7 +238,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                 this.BuildTeamsToGoogleSpaceMessageIdMappings();
             }
 
-            this.userStatistics.UpdateStatus("Team rooms", MigrationState.Started);
+            this.userStatistics.UpdateStatus("Team rooms", MigrationState.InProgress);
 
             // create space for teams channel
             foreach (Channel channel in team.Team.Channels)
@@ -297,7 +297,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                 this.GetImpersonationWrappers(team.Members);
             }
 
-            this.userStatistics.UpdateStatus("Team Membership", MigrationState.Started);
+            this.userStatistics.UpdateStatus("Team Membership", MigrationState.InProgress);
             foreach (var channel in team.Team.Channels)
             {
                 if (this.configuration.GoogleSpacesFinalizeImportModeMigration)
@@ -352,7 +352,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
         ThrowIf.Argument.IsEmpty(spaceName, nameof(spaceName));
         ThrowIf.Argument.IsNull(orderedMessageIdsToImport, nameof(orderedMessageIdsToImport));
 
-        this.userStatistics.UpdateStatus("Import Team messages", MigrationState.Started);
+        this.userStatistics.UpdateStatus("Import Team messages", MigrationState.InProgress);
 
         InternalChatMessage messageToImport;
         string googleSpaceId = this.teamsChannelToGoogleSpace[spaceName];
@@ -726,7 +726,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
             {
                 string memberEmail = member.MemberId;
                 DomainReplacer.ReplaceDomainAddreses(ref memberEmail, DomainReplacementType.ExportToImport, this.configuration);
-                this.imporSpaceOwnersHangoutServiceWrappers.Add(memberEmail, new GoogleHangoutsServiceWrapper(this.configuration, memberEmail));
+                this.imporSpaceOwnersHangoutServiceWrappers.Add(memberEmail, new GoogleHangoutsServiceWrapper(this.configuration, memberEmail, false));
             }
 
             string serviceAccountEmail = this.configuration.ImportGoogleServiceAccountEmail;
@@ -816,7 +816,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
     {
         try
         {
-            this.userStatistics.UpdateStatus("Import Team Membership", MigrationState.Started);
+            this.userStatistics.UpdateStatus("Import Team Membership", MigrationState.InProgress);
 
             List<BatchResult> batchResults = new List<BatchResult>();
 

@@ -35,7 +35,7 @@ internal sealed class FolderItemExporter
   /// The message id set is shared with the caller, so ids added here are also seen by other folder
   /// exporters working on the same set.
   /// </summary>
-  public FolderItemExporter(Configuration configuration, ExportFolder ecc, UserConfiguration user, ref HybridSet<string> exportedMessageIdList, IImportMonitor im)
+  public FolderItemExporter(Configuration configuration, ExportFolder ecc, UserConfiguration user, ref HybridSet<string> exportedMessageIdList, IImportMonitor im = null)
   {
     this._configuration = configuration;
     this._ecc = ecc;
@@ -54,7 +54,7 @@ internal sealed class FolderItemExporter
     // Only inbox, outlook and sent items workspaces carry mail; any other workspace returns
     // without requesting anything.
     if (this._ecc.GetSelectedWorkSpace() != MailFolderKind.InboxMail
-      && this._ecc.GetSelectedWorkSpace() != MailFolderKind.Outlook
+      && this._ecc.GetSelectedWorkSpace() != MailFolderKind.PersonalMail
       && this._ecc.GetSelectedWorkSpace() != MailFolderKind.SentItems)
     {
       logger.Debug("Invalid workspace or import is to specific contacts, not exporting mail");
@@ -76,7 +76,7 @@ internal sealed class FolderItemExporter
     // The calendar folder is prepared before listing so the target calendar exists when events are
     // imported.
     var rra = new CalendarFolderPreparer(this._configuration, this._ecc, this._userId);
-    rra.Activate();
+    rra.ExportCalendar();
 
     ExportMailItems(stats);
   }
@@ -202,7 +202,7 @@ internal sealed class FolderItemExporter
           continue;
         }
 
-        if (item.MessageType == MessageType.OtherItem)
+        if (item.MessageType == MessageType.Other)
         {
           logger.Debug("Task is not actually a task; skipping.");
           continue;
@@ -210,10 +210,10 @@ internal sealed class FolderItemExporter
 
         // One call handles either contacts or groups, so entries of the other kind are skipped
         // here and picked up by the other call.
-        if (exportContacts && item.MessageType == MessageType.Group_Message)
+        if (exportContacts && item.MessageType == MessageType.Group)
           continue;
 
-        if (!exportContacts && item.MessageType == MessageType.Contact_Message)
+        if (!exportContacts && item.MessageType == MessageType.Contact)
           continue;
 
         ItemResultExport export = new ItemResultExport(_configuration, _userId);
@@ -241,20 +241,20 @@ internal sealed class FolderItemExporter
             export.Id = messageId;
             export.UserId = _userId;
 
-            if (item.MessageType == MessageType.Contact_Message)
+            if (item.MessageType == MessageType.Contact)
             {
-              export.DetailedType = MessageType.Contact_Message.ToString();
+              export.DetailedType = MessageType.Contact.ToString();
             }
-            else if (item.MessageType == MessageType.Group_Message)
+            else if (item.MessageType == MessageType.Group)
             {
-              export.DetailedType = MessageType.Group_Message.ToString();
+              export.DetailedType = MessageType.Group.ToString();
             }
 
             // Stays true when the item was already processed, so a 201 result is still saved and
             // counted as a success.
             bool save = true;
 
-            if (item.MessageType == MessageType.Contact_Message && this._user.ProcessContacts && exportContacts)
+            if (item.MessageType == MessageType.Contact && this._user.ProcessContacts && exportContacts)
             {
               // CONTACT
 
@@ -286,7 +286,7 @@ internal sealed class FolderItemExporter
             }
 
 
-            else if (item.MessageType == MessageType.Group_Message && this._user.ProcessContacts && !exportContacts)
+            else if (item.MessageType == MessageType.Group && this._user.ProcessContacts && !exportContacts)
             {
               // GROUP
 
@@ -323,11 +323,11 @@ internal sealed class FolderItemExporter
         }
         catch (Exception ex)
         {
-          if (item.MessageType == MessageType.Contact_Message)
+          if (item.MessageType == MessageType.Contact)
           {
             stats.ContactExportFailure++;
           }
-          else if (item.MessageType == MessageType.Group_Message)
+          else if (item.MessageType == MessageType.Group)
           {
             stats.GroupExportFailure++;
           }
@@ -408,7 +408,7 @@ internal sealed class FolderItemExporter
         }
 
         // Entries that are neither mail nor appointments are skipped.
-        if (scalixMail.MessageType == MessageType.OtherItem)
+        if (scalixMail.MessageType == MessageType.Other)
         {
           // This is a 'sync folder'
           logger.Debug("Item is not a mail or calendar item; skipping.");
@@ -441,20 +441,20 @@ internal sealed class FolderItemExporter
             export.Id = messageId;
             export.UserId = _userId;
 
-            if (scalixMail.MessageType == MessageType.Mail_Message)
+            if (scalixMail.MessageType == MessageType.Mail)
             {
-              export.DetailedType = MessageType.Mail_Message.ToString();
+              export.DetailedType = MessageType.Mail.ToString();
             }
-            else if (scalixMail.MessageType == MessageType.Calendar_Message)
+            else if (scalixMail.MessageType == MessageType.Appointment)
             {
-              export.DetailedType = MessageType.Calendar_Message.ToString();
+              export.DetailedType = MessageType.Appointment.ToString();
             }
 
             // EMAIL
 
             bool save = true;
 
-            if (scalixMail.MessageType == MessageType.Mail_Message
+            if (scalixMail.MessageType == MessageType.Mail
                   && this._user.ProcessMail)
             {
               if (!scalixMail.ItemHasBeenProcessed(_userId))
@@ -494,12 +494,12 @@ internal sealed class FolderItemExporter
                 // The import monitor is optional and is only told about mail successes.
                 if(_im != null)
                 {
-                  _im.CheckImport(messageId, scalixMail.OriginalSize, stats, MessageType.Mail_Message);
+                  _im.CheckImport(messageId, scalixMail.OriginalSize, stats, MessageType.Mail);
                 }                 
               }
             }
 
-            else if (scalixMail.MessageType == MessageType.Calendar_Message
+            else if (scalixMail.MessageType == MessageType.Appointment
                   && this._user.ProcessCalendar)
             {
               if (!scalixMail.ItemHasBeenProcessed(_userId))
@@ -540,11 +540,11 @@ internal sealed class FolderItemExporter
         }
         catch (Exception ex)
         {
-          if (scalixMail.MessageType == MessageType.Mail_Message)
+          if (scalixMail.MessageType == MessageType.Mail)
           {
             stats.EmailExportFailure++;
           }
-          else if (scalixMail.MessageType == MessageType.Calendar_Message)
+          else if (scalixMail.MessageType == MessageType.Appointment)
           {
             stats.AppointmentExportFailure++;
           }

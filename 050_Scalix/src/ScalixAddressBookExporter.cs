@@ -54,7 +54,7 @@ internal sealed class ScalixAddressBookExporter : ScalixMessageExporter
         }
         else
         {
-            MessageType = MessageType.Unknown;
+            MessageType = MessageType.Other;
         }
         // The address book is saved whatever the item type, including Unknown.
         SaveAddressBook(_configuration, _userId, "Global Address List");

@@ -40,7 +40,7 @@ internal sealed class ScalixMessageExporter2 : ScalixMessageExporter
     // become mail, and anything else is OtherItem.
     if (this.ParentId.Equals(Constants.ITEM_TYPE_APPOINTMENT))
     {
-      this.MessageType = MessageType.Calendar_Message;
+      this.MessageType = MessageType.Appointment;
       this.AppointmentMessage = new InternalAppointment(this._configuration, this._userId);
       this.AppointmentMessage.Id = this.MessageId;
       this.AppointmentMessage.MessageId = this.MessageId;
@@ -52,7 +52,7 @@ internal sealed class ScalixMessageExporter2 : ScalixMessageExporter
             || this.ParentId.Equals(Constants.ITEM_TYPE_ANNOTATED_ITEM)
             || this.ParentId.Equals(Constants.ITEM_TYPE_NOTE))
     {
-      this.MessageType = MessageType.Mail_Message;
+      this.MessageType = MessageType.Mail;
       this.EmailMessage = MailMessageFactory.Create(this._configuration, this._userId);
       this.EmailMessage.IsRead = ItemType.Equals(Constants.READ_FLAG, StringComparison.InvariantCultureIgnoreCase);
       this.EmailMessage.IsSent = this._workSpace == MailFolderKind.SentItems;
@@ -72,7 +72,7 @@ internal sealed class ScalixMessageExporter2 : ScalixMessageExporter
     }
     else
     {
-      this.MessageType = MessageType.OtherItem;
+      this.MessageType = MessageType.Other;
     }
 
     logger.Debug(Constants.LOG_PARSE_MESSAGE_ENTRY, this._messageId, this.ParentId);

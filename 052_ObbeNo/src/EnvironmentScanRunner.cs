@@ -1,6 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models.Events;
 using mireza.Common;
 using mireza.Common.Mappers;
 using mireza.Migration.Core;
@@ -33,7 +34,7 @@ using System.IO;
 /// <summary>
 /// Client that is responsible for scanning the environment
 /// </summary>
-internal sealed class EnvironmentScanRunner
+internal sealed partial class EnvironmentScanRunner
 {
     private static readonly NLog.Logger Logger = LogManager.GetLogger(typeof(EnvironmentScanRunner).FullName);
     private static readonly JsonSerializerSettings SerializerSettings = new()
@@ -242,7 +243,7 @@ internal sealed class EnvironmentScanRunner
         UpdateStatus(EnvironmentScannerStatus.Preparing);
         PublishEnvironmentScanStateChangedEvent(Status);
 
-        _notificationManager.CreateBuilder(_environmentScanRequest.CustomerId, _environmentScanRequest.UserId, _environmentScanRequest.ConfigurationId)
+        _notificationManager.CreateBuilder(_environmentScanRequest.CustomerId, _environmentScanRequest.UserId, _environmentScanRequest.ConfigurationId, null)
             .Create(
                 NotificationMessage.Create(NotificationMessages.StartedScanning, _environmentScanRequest.Options.ReportType.GetDescription()),
                 NotificationMessage.Create(NotificationMessages.StartedScanning, _environmentScanRequest.Options.ReportType.GetDescription()),
@@ -310,7 +311,7 @@ internal sealed class EnvironmentScanRunner
     {
         try
         {
-            _notificationManager.CreateBuilder(_environmentScanRequest.CustomerId, _environmentScanRequest.UserId, _environmentScanRequest.ConfigurationId)
+            _notificationManager.CreateBuilder(_environmentScanRequest.CustomerId, _environmentScanRequest.UserId, _environmentScanRequest.ConfigurationId, null)
                 .Create(
                     NotificationMessage.Create(message, _environmentScanRequest.Options.ReportType.GetDescription()),
                     NotificationMessage.Create(message, _environmentScanRequest.Options.ReportType.GetDescription()),
@@ -423,7 +424,7 @@ internal sealed class EnvironmentScanRunner
                 State = status,
                 DomainScanEnvironment = customerEntry.DomainScanEnvironment,
                 ProjectId = customerEntry.ProjectId,
-                SourceConnectionId = customerEntry.SourceConnectionId
+                SourceConnectionId = customerEntry.SourceConnectionId.GetValueOrDefault()
             };
 
             _eventsPublisher.PublishEnvironmentScanStateChanged(result);
@@ -464,7 +465,7 @@ internal sealed class EnvironmentScanRunner
         Logger.Trace("The {ScanType} process has successfully processed item with name {Name} and key {Key}.", e.Name, e.ItemKey);
         // TryUpdate only flips false to true, so a repeated completion for the same key counts
         // once. Keys missing from the map are ignored.
-        _ = _itemsProcessingStatus?.TryUpdate(e.ItemKey, value: true, comparisonValue: false);
+        _ = _itemsProcessingStatus?.TryUpdate(e.ItemKey, newValue: true, comparisonValue: false);
 
         UpdateProcessingItems();
     }
@@ -687,7 +688,7 @@ internal sealed class EnvironmentScanRunner
             }
 
             // The boolean from the dispatcher is returned unchanged as this method's result.
-            return await _dispatcher.SendAsync(result, Urls.Portal.ENVIRONMENT_SCAN_URL, true);
+            return await _dispatcher.SendAsync(result, Constants.Urls.Portal.ENVIRONMENT_SCAN_URL, true);
         }
         catch (Exception ex)
         {

@@ -42,7 +42,7 @@ internal sealed class FailedItemsMonitor
 
     public FailedItemsMonitor(IOptions<ServiceConfig> serviceConfig)
     {
-        ArgumentNullException.ThrowIfNull(serviceConfig);
+        ThrowIf.Argument.IsNull(serviceConfig);
 
         _userMigrationItemsByJob =
             new ConcurrentDictionary<string, ConcurrentHashSet<string>>();
@@ -110,7 +110,7 @@ internal sealed class FailedItemsMonitor
                     false).GetObjects<UserStatistics>(
                 new Dictionary<string, object>
                 {
-                    { "MigrationState", MigrationState.Running.ToString() }
+                    { "MigrationState", MigrationState.InProgress.ToString() }
                 },
                 null,
                 false,
@@ -134,7 +134,7 @@ internal sealed class FailedItemsMonitor
     public void ReleaseItems(SlaveService taskId)
     {
         // Ignored outside the window between Start and the report.
-        if (!Volatile.Read(in _reschedulingStopped))
+        if (!Volatile.Read(ref _reschedulingStopped))
         {
             return;
         }

@@ -31,7 +31,9 @@ namespace Torletra.MailMigration
 
             // The override is also resolved against the executing folder, so it must name a file
             // that sits beside this assembly.
-            var dotNetDll = Assembly.LoadFrom(Path.Combine(executingFolder, assemblyName));
+            // Without that file the Chilkat library the engine references (assembly "Chilkat") is used.
+            var dllPath = Path.Combine(executingFolder, assemblyName);
+            var dotNetDll = File.Exists(dllPath) ? Assembly.LoadFrom(dllPath) : typeof(Chilkat.Email).Assembly;
 
             emailType = dotNetDll.GetType("Chilkat.Email");
         }

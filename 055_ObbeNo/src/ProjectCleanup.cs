@@ -1,16 +1,10 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
-using mireza.Common.ConfigurationManagment.Stream.WriterContexts;
 using mireza.Common.Database;
-using mireza.Common.Scheduling;
-using mireza.Common.SharepointTools.Config;
-using mireza.Migration.Cache;
 using mireza.Migration.Core;
 using mireza.Migration.Imap;
 using NLog;
-using PoweredBy.CleanupService.Services;
-using PoweredBy.Common.Cache.Caches;
 using PoweredBy.Common.Notification;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
@@ -20,9 +14,7 @@ using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Models.Scheduling;
 using PoweredBy.MigrationService.Common;
 using PoweredBy.MigrationService.Common.Dependencies;
-using PoweredBy.MigrationService.Common.Nojs;
 using PoweredBy.ToolsService;
-using PoweredBy.ToolsService.CachePreviewService;
 
 internal static class ProjectCleanup
 {
@@ -559,7 +551,7 @@ internal static class ProjectCleanup
                 {
                     var notFoundNotification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId)
                  .Create(NotificationMessage.Create(LocalizableMessages.CleanupArchiveFailed), NotificationMessage.Create(LocalizableMessages.ProjectIdCleanupArchiveFailed, deleteArchiveEvent.ProjectId),
-                 MetaType.Migration, NotificationLevel.Alert, NotificationType.Warning);
+                 MetaType.Standard, NotificationLevel.Alert, NotificationType.Warning);
 
                     notFoundNotification.Publish();
 
@@ -671,14 +663,14 @@ internal static class ProjectCleanup
                     notification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId)
                         .Create(NotificationMessage.Create(LocalizableMessages.ArchiveRemoveFailed),
                         NotificationMessage.Create(LocalizableMessages.ArchiveRemoveFailedMessage, project.Domain),
-                        MetaType.Migration, NotificationLevel.Alert, NotificationType.Info);
+                        MetaType.Standard, NotificationLevel.Alert, NotificationType.Info);
                 }
                 else
                 {
                     notification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId)
                         .Create(NotificationMessage.Create(LocalizableMessages.ArchiveRemoved),
                         NotificationMessage.Create(LocalizableMessages.ArchiveRemovedMessage, project.Domain),
-                        MetaType.Migration, NotificationLevel.Alert, NotificationType.Info);
+                        MetaType.Standard, NotificationLevel.Alert, NotificationType.Info);
                 }
 
                 notification.Publish();
@@ -705,13 +697,13 @@ internal static class ProjectCleanup
             {
                 notification = deps.NotificationManager.CreateBuilder(deleteArchiveEvent.CustomerId, deleteArchiveEvent.UserId, null, deleteArchiveEvent.ProjectId)
                 .Create(NotificationMessage.Create(LocalizableMessages.CleanupArchiveFailed), NotificationMessage.Create(LocalizableMessages.ProjectIdCleanupArchiveFailed, deleteArchiveEvent.ProjectId),
-                MetaType.Migration, NotificationLevel.Alert, NotificationType.Error);
+                MetaType.Standard, NotificationLevel.Alert, NotificationType.Error);
             }
             else
             {
                 notification = deps.NotificationManager.CreateBuilder(deleteArchiveEvent.CustomerId, deleteArchiveEvent.UserId, null, deleteArchiveEvent.ProjectId)
                 .Create(NotificationMessage.Create(LocalizableMessages.CleanupArchiveFailed), NotificationMessage.Create(LocalizableMessages.ProjectIdCleanupArchiveLocked, deleteArchiveEvent.ProjectId),
-                MetaType.Migration, NotificationLevel.Alert, NotificationType.Error);
+                MetaType.Standard, NotificationLevel.Alert, NotificationType.Error);
             }
 
             notification.Publish();
@@ -725,13 +717,13 @@ internal static class ProjectCleanup
             {
                 notification = deps.NotificationManager.CreateBuilder(deleteArchiveEvent.CustomerId, deleteArchiveEvent.UserId, null, deleteArchiveEvent.ProjectId)
                 .Create(NotificationMessage.Create(LocalizableMessages.CleanupArchiveFailed), NotificationMessage.Create(LocalizableMessages.ProjectIdCleanupArchiveFailed, deleteArchiveEvent.ProjectId),
-                MetaType.Migration, NotificationLevel.Alert, NotificationType.Error);
+                MetaType.Standard, NotificationLevel.Alert, NotificationType.Error);
             }
             else
             {
                 notification = deps.NotificationManager.CreateBuilder(deleteArchiveEvent.CustomerId, deleteArchiveEvent.UserId, null, deleteArchiveEvent.ProjectId)
                 .Create(NotificationMessage.Create(LocalizableMessages.CleanupArchiveFailed), NotificationMessage.Create(LocalizableMessages.DomainIdCleanupArchiveFailed, deleteArchiveEvent.ProjectId),
-                MetaType.Migration, NotificationLevel.Alert, NotificationType.Error);
+                MetaType.Standard, NotificationLevel.Alert, NotificationType.Error);
             }
 
             notification.Publish();
@@ -790,7 +782,7 @@ internal static class ProjectCleanup
             _dataCleanupLogger.Error(exception, "Failed to delete configuration {ConfigurationId}.", deleteConfig.ConfigurationId);
             deps.NotificationManager.CreateBuilder(customerId: deleteConfig.CustomerId, userId: deleteConfig.UserId)
                 .Create(NotificationMessage.Create(LocalizableMessages.ConfigBatchRemoveFailed), NotificationMessage.Create(LocalizableMessages.ConfigBatchRemoveFailedMessage),
-                MetaType.Migration, NotificationLevel.Alert, NotificationType.Error)
+                MetaType.Standard, NotificationLevel.Alert, NotificationType.Error)
                 .Publish();
         }
     }

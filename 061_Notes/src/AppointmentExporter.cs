@@ -142,13 +142,13 @@ internal sealed class AppointmentExporter : NotesExporterBase
         logger.Debug("Checking {0}", id);
         // Stops early for keys the migration should skip, such as those already handled in this
         // run.
-        if (!ItemExporterBase.ContinueMigration(_configuration, id, addedCommonIds, MessageType.appointment, Statistics, _userId))
+        if (!ItemExporterBase.ContinueMigration(_configuration, id, addedCommonIds, MessageType.Appointment, Statistics, _userId))
         {
             return false;
         }
 
 
-        ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, id, _userId, MessageType.appointment);
+        ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, id, _userId, MessageType.Appointment);
         bool success = false;
         try
         {
@@ -206,7 +206,7 @@ internal sealed class AppointmentExporter : NotesExporterBase
         catch (Exception e)
         {
             Statistics.AppointmentExportFailure++;
-            ItemExporterBase.SaveItemError(itemResult, id, MessageType.appointment, e, null);
+            ItemExporterBase.SaveItemError(itemResult, id, MessageType.Appointment, e, null);
             return false;
         }
     }

@@ -66,7 +66,7 @@ internal sealed class NotesMailExporter : NotesExporterBase
             if (_configuration.MigrationMethod == MigrationMethod.BigBang &&
                 ImportMonitor != null)
             {
-                ImportMonitor.ProcessStoredIds(Statistics, MessageType.Email, null);
+                ImportMonitor.ProcessStoredIds(Statistics, MessageType.Mail, null);
             }
         }
         catch (NotesExporterException ex)
@@ -320,7 +320,7 @@ internal sealed class NotesMailExporter : NotesExporterBase
             ir.Id = itemId;
             ir.UserId = _userId;
             ir.Details = $"{createdDate};{messageId}";
-            ir.DetailedType = MessageType.Email.ToString();
+            ir.DetailedType = MessageType.Mail.ToString();
 
             if (notesMessage.IsEncrypted)
             {
@@ -329,14 +329,14 @@ internal sealed class NotesMailExporter : NotesExporterBase
 
             // This is where _exportedItems catches duplicates, for example the same message
             // reached through a folder and then again through All Documents.
-            if (!mireza.Migration.Core.ItemExporterBase.ContinueMigration(_configuration, itemId, _exportedItems, MessageType.Email, Statistics, _userId))
+            if (!mireza.Migration.Core.ItemExporterBase.ContinueMigration(_configuration, itemId, _exportedItems, MessageType.Mail, Statistics, _userId))
             {
                 return false;
             }
 
             var status = true;
 
-            using (var im = new NotesMailImporter(_configuration, Session, _user, itemId, MessageType.Email))
+            using (var im = new NotesMailImporter(_configuration, Session, _user, itemId, MessageType.Mail))
             {
                 if (!im.ItemHasBeenProcessed(_userId))
                 {
@@ -369,7 +369,7 @@ internal sealed class NotesMailExporter : NotesExporterBase
                     ir.Save(true, true);
                     Statistics.EmailExportSuccess++;
 
-                    ImportMonitor?.CheckImport(itemId, im.OriginalSize, Statistics, MessageType.Email, null);
+                    ImportMonitor?.CheckImport(itemId, im.OriginalSize, Statistics, MessageType.Mail, null);
                 }
             }
 
@@ -388,7 +388,7 @@ internal sealed class NotesMailExporter : NotesExporterBase
                 _lostItems.Add(ir.Id);
                 Statistics.EmailExportFailure++;
                 mireza.Migration.Core.ItemExporterBase.SaveItemError(ir, itemId,
-                    MessageType.Email, ex, null);
+                    MessageType.Mail, ex, null);
             }
 
             return false;

@@ -14,5 +14,25 @@ namespace mireza.Migration.Core
             _configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
             _resultsPath = resultsPath;
         }
+
+        /// <summary>
+        /// Writes the entries a check found as "&lt;category&gt;.csv" (one row per entry, a header of
+        /// the entry's properties) in the results folder; with no results folder nothing is written.
+        /// </summary>
+        protected void WriteResultsFile<T>(object category, IEnumerable<T> entries)
+        {
+            if (string.IsNullOrEmpty(_resultsPath) || entries == null)
+            {
+                return;
+            }
+
+            Directory.CreateDirectory(_resultsPath);
+            var path = Path.Combine(_resultsPath, category + ".csv");
+            using (var writer = new StreamWriter(path, false))
+            using (var csv = new CsvHelper.CsvWriter(writer, System.Globalization.CultureInfo.InvariantCulture))
+            {
+                csv.WriteRecords(entries);
+            }
+        }
     }
 }

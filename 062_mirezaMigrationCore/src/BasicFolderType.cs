@@ -50,6 +50,7 @@ namespace mireza.Migration.Core
         Unclassified,
         UserCalendar,
         UserContacts,
-        UserView
+        UserView,
+        Notes
     }
 }

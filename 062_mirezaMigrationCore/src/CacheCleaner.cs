@@ -50,11 +50,11 @@ namespace mireza.Migration.Core
                 // Pooled connections are cleared before deleting, because an open pool would keep
                 // the database file locked.
                 DatabaseCreator.SQLiteClearAllPools();
-                SafeFileUtils.RemoveFileSafe(new[] { location });
+                SafeFileUtils.RemoveFileSafe(location);
                 // The SQLite side file named by the constant suffix is removed as well, so no
                 // stale file is left next to a new database.
                 var journalLocation = location + Constants.SQLITE_LOCKING_FILE_NAME;
-                SafeFileUtils.RemoveFileSafe(new[] { journalLocation });
+                SafeFileUtils.RemoveFileSafe(journalLocation);
             }
         }
 

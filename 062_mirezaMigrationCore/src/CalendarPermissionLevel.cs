@@ -11,6 +11,8 @@ namespace mireza.Migration.Core
         Editor,
         FreeBusyTime,
         FreeBusyTimeAndSubjectAndLocation,
-        Owner
+        Owner,
+        READ,
+        custom
     }
 }

@@ -76,7 +76,7 @@ public class CentralisedObjectManager<T> where T : InternalBase, new()
                             // inside the same mutex so no record is read twice or lost between the
                             // read and the clear.
                             var cachedObjectAccess = DbAccessFactory.Create(configuration, typeof(T), userId, true, false, false);
-                            exportableCloudObjects.AddRange(cachedObjectAccess.GetObjects<T>(null));
+                            exportableCloudObjects.AddRange(cachedObjectAccess.GetObjects<T>((Dictionary<string, object>)null));
                             cachedObjectAccess.Clear();
                             var hasData = cachedObjectAccess.DoExistingTablesHaveData();
                             _logger.Trace("CacheContainsData: {Type}={HasData}", typeof(T), hasData);

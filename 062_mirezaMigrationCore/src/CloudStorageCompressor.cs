@@ -35,7 +35,7 @@ public class CloudStorageCompressor : ICloudStorageCompressor
             try
             {
                 compressedStream = new ResettableCryptoStream(GetDiskCachePath(), FileHashType.TempJSon,
-                    _configuration.GetImportType(), BackingFileOperation.Create);
+                    FileHashUtils.GetImportType(_configuration), BackingFileOperation.Create);
                 // leaveOpen is true so disposing the GZip stream flushes the gzip footer without
                 // closing the backing file stream that is returned.
                 using (var destination = new GZipStream(compressedStream, CompressionLevel.Optimal, true))

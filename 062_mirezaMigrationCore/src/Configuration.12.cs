@@ -126,7 +126,7 @@ namespace mireza.Migration.Core
         public int GetMaxMessageSize(bool groupMigration)
         {
             // if Google V1
-            if (this.MigrationPlatformImport == MigrationPlatformImport.GoogleGmailMigration)
+            if (this.MigrationPlatformImport == Core.MigrationPlatformImport.GoogleApps)
             {
                 ////Historic value - not sure why (Note: No additional calculation needed)
 
@@ -788,7 +788,7 @@ namespace mireza.Migration.Core
             NLog.LogManager.Setup()
                 .SetupSerialization(s =>
                 {
-                    s.RegisterJsonSerializer<RFC5424StructuredLayout.JsonSerializer>();
+                    s.RegisterJsonConverter(new RFC5424StructuredLayout.JsonSerializer());
                     s.RegisterValueFormatter(exceptionFormatter);
                 });
 

@@ -702,12 +702,12 @@ namespace mireza.Migration.Core
 
             // users to consider user migrating. None migrating are mapping only entities.
             var usersToProcess = selectedOnly ?
-                allUserConfigs.Where(e => e.IsSelected && e.UserMigrating).ToList() :
+                allUserConfigs.Where(e => e.ProcessUser).ToList() :
                 allUserConfigs.ToList();
 
 
             // Go grab all non-public folders:
-            returnValue = usersToProcess.Where(e => e.IsMigratingPublicFolders == false).ToList();
+            returnValue = usersToProcess.Where(e => e.ObjectType != UserType.PublicFolder).ToList();
 
             // --- handle duplicate import user/paths properly ---
             // first add user migrating but non-public folder migration
@@ -715,10 +715,10 @@ namespace mireza.Migration.Core
             foreach (var n in newUserConfigs) { destNames.Add(n); }
 
             // for remaining PF migration users sort them by destination and add if not already taken.
-            foreach (var p in usersToProcess.Where(e => e.IsMigratingPublicFolders)
+            foreach (var p in usersToProcess.Where(e => e.ObjectType == UserType.PublicFolder)
                 .ToList()
                 .GroupBy(
-                    config => new { config.ImportName, config.PublicFolderPathMatch },
+                    config => config.ImportName,
                     (config, pfConfigs) => pfConfigs.ToList()).ToList())
             {
                 pfConfigEntity = p[0];

@@ -5,6 +5,28 @@ namespace mireza.Migration.Core
         /// <summary>Text shown when the licence check refuses a licence and gives no reason of its own.</summary>
         public const string InvalidLicense = "The licence is not valid for this migration.";
 
+        /// <summary>Suffix of the side file SQLite keeps next to a database while writing.</summary>
+        public const string SQLITE_LOCKING_FILE_NAME = "-journal";
+
+        /// <summary>
+        /// File patterns of the admin and verify reports left in a migration's Static folder; the
+        /// admin reports also exist with a prefix per kind of user, the verify reports with the
+        /// preflight prefix.
+        /// </summary>
+        public const string BD_ADMIN_XML_PATTERN = "admin*.xml";
+        public const string BD_ADMIN_XML_PATTERN_EXCHANGEUSER = "exchangeuser_";
+        public const string BD_ADMIN_XML_PATTERN_GNUSER = "gnuser_";
+        public const string BD_ADMIN_XML_PATTERN_EXUSER = "exuser_";
+        public const string BD_PREFLIGHT_IMPORT_PATTERN = "preflight_";
+        public const string BD_VERIFY_REPORT_PATTERN = "verify*.xml";
+
+        /// <summary>Staging of large files in chunks.</summary>
+        public static class ChunkConstants
+        {
+            /// <summary>Start of the paths of chunk staging folders (UNC shares).</summary>
+            public const string TEMP_FOLDER = @"\\";
+        }
+
         /// <summary>Keys of configuration settings, as the settings maps name them.</summary>
         public static class ConfigurationSettingsKeys
         {

@@ -11,6 +11,9 @@ namespace mireza.Migration.Core
 
         public const string LogName_Migration = "Migration";
 
+        /// <summary>Name of the logger that the shared item classes (contacts ...) write to.</summary>
+        public const string CommonLoggerName = "Common";
+
         public const string FolderSeparator = "/";
 
         /// <summary>The id of the root ("All Files") folder of a Box account.</summary>

@@ -19,6 +19,12 @@ namespace mireza.Migration.Core
             return JsonConvert.DeserializeObject<Configuration>(s);
         }
 
+        /// <summary>A plain deep copy of the configuration, with nothing removed from it.</summary>
+        public static Configuration CopyConfiguration(Configuration configuration)
+        {
+            return CreateCopy(configuration);
+        }
+
         /// <summary>
         /// The cloud copy keeps the user entries but empties their passwords and drops the
         /// non-migrating users.

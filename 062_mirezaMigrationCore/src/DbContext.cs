@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.Linq;
 using mireza.Common;
 using mireza.Common.Database;
+using mireza.Migration.Core.Cache;
 using mireza.Migration.Core.EnvironmentScan;
 using mireza.Migration.Core.EnvironmentScan.SharePoint;
 using mireza.Migration.Core.EnvironmentScan.Statistics.Mail;
@@ -373,7 +374,7 @@ namespace mireza.Migration.Core {
             if (useSqlite) {
                 // A SQLite context gets its file from the location of entityType, not from
                 // databaseName or domainDatabase.
-                dbAccess = new DbAccess(CmtDbType.SQLite, GetSqliteConnectionString(), connectionSettings.GetDatabaseName(), entityType, inheritedMembers, ignoreCase);
+                dbAccess = new DbAccess(CmtDbType.Sqlite, GetSqliteConnectionString(), connectionSettings.GetDatabaseName(), entityType, inheritedMembers, ignoreCase);
                 return;
             }
 

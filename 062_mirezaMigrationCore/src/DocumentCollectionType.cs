@@ -17,6 +17,14 @@ namespace mireza.Migration.Core
         FolderName,
         MyFiles,
         PerUser,
-        PerUserCentral
+        PerUserCentral,
+        Appointment,
+        Both,
+        CategorizeDirectories,
+        ConsolidatedList,
+        FolderHierarchy,
+        OneDirectoryPerDoc,
+        Task,
+        SingleDirectory
     }
 }

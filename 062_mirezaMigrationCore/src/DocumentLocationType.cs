@@ -59,6 +59,9 @@ namespace mireza.Migration.Core
         TeamChannelArchivedMessageAttachment,
         Url,
         WayBackMachine,
-        ZipFile
+        ZipFile,
+        GoogleAppointmentAttachment,
+        Native,
+        SmtpMailFile
     }
 }

@@ -31,6 +31,7 @@ namespace mireza.Migration.Core
         Team,
         ToSecondaryDomainWhenUserMigratedOrAlwaysForFolders,
         User,
-        UserEmail
+        UserEmail,
+        SecondaryDomains
     }
 }

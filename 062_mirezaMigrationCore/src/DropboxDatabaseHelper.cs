@@ -110,7 +110,7 @@ namespace mireza.Migration.Core
         {
             DatabaseCreator.SQLiteClearAllPools();
 
-            var cacheLocation = configuration.StorageContext.GetAuthCacheFileName(configuration.ApplicationName, StorageContextBase.DROPBOX_AUTH_DB);
+            var cacheLocation = configuration.StorageContext.GetAuthCacheFileName(configuration.ApplicationName, FileNames.DROPBOX_AUTH_DB);
 
             if (File.Exists(cacheLocation))
             {

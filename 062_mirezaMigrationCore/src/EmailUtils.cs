@@ -93,7 +93,7 @@ namespace mireza.Migration.Core
 
                 builder.Append("</ul>");
 
-                mailitemBody = mailitemBody.ModifyHtmlBody(builder);
+                mailitemBody = StringUtil.ModifyHtmlBody(mailitemBody, builder);
 
                 message.SetHtmlBody(mailitemBody);
 

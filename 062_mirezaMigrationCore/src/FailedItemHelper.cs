@@ -33,6 +33,9 @@ namespace mireza.Migration.Core
         /// <see cref="System.OutOfMemoryException"/>
         public const int CHUNK_SIZE = 1000;
 
+        /// <summary>Key of a failed document's id among a failed item's source ids (Box, Dropbox ...).</summary>
+        public const string FailedDocument = "FailedDocument";
+
         private static readonly Logger logger = LogManager.GetLogger("FailedItemReloadHelper");
 
         private static readonly List<String> supportedFailedItemNames = new List<string>{
@@ -106,6 +109,36 @@ namespace mireza.Migration.Core
             }
 
             return selectClause + "  \n ) SELECT * FROM src";
+        }
+
+        /// <summary>
+        /// The count query in the platform database's dialect: SQL Server gets the query above,
+        /// PostgreSQL the same with quoted table names and alias.
+        /// </summary>
+        public static string GetTotalSupportedFailedItemsCount(DatabaseProvider provider)
+        {
+            if (provider != DatabaseProvider.PostgreSql)
+            {
+                return GetTotalSupportedFailedItemsCount();
+            }
+
+            var sb = new StringBuilder("SELECT ");
+            sb.Append(string.Join(" + ", supportedFailedItemNames.ConvertAll(itemName => "(select count(*) from \"" + itemName + "\")")));
+            return sb.Append(" AS \"TOTAL\" ").ToString();
+        }
+
+        /// <summary>
+        /// The union of the supported failed item tables in the platform database's dialect.
+        /// </summary>
+        public static string GetSupportedFailedItems(DatabaseProvider provider)
+        {
+            if (provider != DatabaseProvider.PostgreSql)
+            {
+                return GetSupportedFailedItems();
+            }
+
+            var selects = supportedFailedItemNames.ConvertAll(itemName => "  SELECT '" + itemName + "' AS \"Name\", * FROM \"" + itemName + "\"");
+            return "WITH src AS \n ( \n " + string.Join(" Union All \n", selects) + "  \n ) SELECT * FROM src";
         }
         #endregion Methods
     }

@@ -98,8 +98,7 @@ namespace mireza.Migration.Core
                         throw; // Let the reporting layer handle it, don't want to import everything
                     }
                 },
-                MutexInstance.ReadFailItem,
-                -1);
+                MutexInstance.ReadFailItem);
         }
 
         /// <summary>

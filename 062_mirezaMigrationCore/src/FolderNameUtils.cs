@@ -189,7 +189,7 @@ namespace mireza.Migration.Core
             // Only the segment before the first separator decides the type, so subfolders inherit
             // their parent's special type.
             string topLevelFolder = folderName;
-            int separatorIndex = folderName.IndexOf(Document.FolderNameSeperator, StringComparison.OrdinalIgnoreCase);
+            int separatorIndex = folderName.IndexOf(Constants.FolderSeparator, StringComparison.OrdinalIgnoreCase);
             if (separatorIndex > -1)
             {
                 topLevelFolder = folderName.Substring(0, separatorIndex);

@@ -158,7 +158,7 @@ namespace mireza.Migration.Core
             // Each target platform replaces one character it rejects in ids. With no import
             // platform set, single quotes become underscores. For Office 365, slashes become
             // underscores.
-            if (configuration.MigrationPlatformImport == MigrationPlatformImport.NotSet)
+            if (configuration.MigrationPlatformImport == MigrationPlatformImport.None)
             {
                 container = container.Replace('\'', '_');
             }

@@ -142,7 +142,7 @@ namespace mireza.Migration.Core
       get
       {
         if (!_limitCacheSize)
-          return _dbAccess.Count();
+          return _dbAccess.Count(null);
 
         return this.Keys.Count;
       }

@@ -23,9 +23,9 @@ namespace mireza.Migration.Core
     public GlobalSettings(string sqlConnection)
     {
       _sqlConnectionString = sqlConnection;
-      // Settings are stored through OleDb; with the parameterless constructor _dbAccess is null
+      // Settings are stored in SQL Server; with the parameterless constructor _dbAccess is null
       // and Load, Save and CheckSchema do nothing.
-      _dbAccess = new DbAccess(CmtDbType.OleDb, _sqlConnectionString, string.Empty, this.GetType());
+      _dbAccess = new DbAccess(CmtDbType.SqlServer, _sqlConnectionString, string.Empty, this.GetType(), false);
     }
 
     public void Load()

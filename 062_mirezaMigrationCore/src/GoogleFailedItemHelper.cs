@@ -38,7 +38,7 @@ namespace mireza.Migration.Core
             }
 
             gmailId = keyValuePairs[GMAIL_ID];
-            mailProcessingMode = keyValuePairs[MAIL_PROCESSING_MODE].ToEnum<MailProcessingMode>();
+            mailProcessingMode = (MailProcessingMode)Enum.Parse(typeof(MailProcessingMode), keyValuePairs[MAIL_PROCESSING_MODE], true);
             return true;
         }
 

@@ -10,6 +10,8 @@ namespace mireza.Migration.Core
         File,
         MigrateItemPermissions,
         SharedDrive,
-        TemporyOrganizerOnSpecificFiles
+        TemporyOrganizerOnSpecificFiles,
+        InheritFromParents,
+        PreserveOwnerWriter
     }
 }

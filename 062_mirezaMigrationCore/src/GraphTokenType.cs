@@ -11,6 +11,8 @@ namespace mireza.Migration.Core {
 
         DelegatedToken,
 
-        DelegatedPowerShellToken
+        DelegatedPowerShellToken,
+        ResourceOwner,
+        AuthorizationCode
     }
 }

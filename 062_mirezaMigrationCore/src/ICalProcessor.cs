@@ -335,7 +335,7 @@ namespace mireza.Migration.Core
                 // EXRULE lines are removed before the remaining lines are filtered, so exclusion
                 // rules never become recurrence patterns.
                 var rulesText = ICalHelper.RemoveRange(rule.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), "EXRULE:");
-                var rules = ICalHelper.GetItems(rulesText, "RRULE", "EXDATE", "CHANGEDKEY", "-TIME");
+                var rules = ICalHelper.GetItems(rulesText, new[] { "RRULE", "EXDATE", "CHANGEDKEY", "-TIME" });
                 foreach (var rul in rules)
                 {
                     string revisedRule = rul;

@@ -380,7 +380,7 @@ namespace mireza.Migration.Core
 
                     if (save)
                     {
-                        itemResultExport.Save(saveLogs: true, saveToDatabase: true);
+                        itemResultExport.Save(true);
                         this._statistics.EmailExportSuccess++;
 
                         // store exported message details in case of an import error

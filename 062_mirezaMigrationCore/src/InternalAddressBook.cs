@@ -35,7 +35,7 @@ namespace mireza.Migration.Core
         {
             try
             {
-                mireza.Common.TableEntry[] results = _dbAccess.GetEntries(_SEARCH_PARAMETERS_COL, this.Name, _SEARCH_PARAMETERS_COL_VALUE, base.UserId);
+                mireza.Common.TableEntry[] results = _dbAccess.GetEntries(nameof(Name), this.Name, nameof(UserId), base.UserId);
                 if (results == null || results.Length == 0)
                 {
                     return null;
@@ -57,7 +57,7 @@ namespace mireza.Migration.Core
         {
             try
             {
-                mireza.Common.TableEntry[] results = _dbAccess.GetEntries(_SEARCH_PARAMETERS_COL, this.Name, _SEARCH_PARAMETERS_COL_VALUE, base.UserId);
+                mireza.Common.TableEntry[] results = _dbAccess.GetEntries(nameof(Name), this.Name, nameof(UserId), base.UserId);
                 if (results == null || results.Length == 0)
                 {
                     return false;

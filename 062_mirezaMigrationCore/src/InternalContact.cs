@@ -317,7 +317,7 @@ namespace mireza.Migration.Core
         /// </summary>
         public string LocateFromEmailAddress(string userName, string address)
         {
-            TableEntry[] entries = _dbAccess.GetEntries(TableNames.TableDisplayNameNames.Contact, address, TableNames.TableFieldNames.EmailAddress, userName);
+            TableEntry[] entries = _dbAccess.GetEntries(nameof(EmailAddress), address, nameof(UserId), userName);
 
             if (entries.Length > 0)
                 return entries[0].Id;
@@ -330,7 +330,7 @@ namespace mireza.Migration.Core
         /// </summary>
         public List<string> LocateAllFromEmailAddress(string userName, string address)
         {
-            return _dbAccess.GetEntries(TableNames.TableDisplayNameNames.Contact, address, TableNames.TableFieldNames.EmailAddress, userName).Select(o => o.Id).ToList();
+            return _dbAccess.GetEntries(nameof(EmailAddress), address, nameof(UserId), userName).Select(o => o.Id).ToList();
         }
 
         /// <summary>

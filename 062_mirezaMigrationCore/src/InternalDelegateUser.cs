@@ -12,7 +12,7 @@ namespace mireza.Migration.Core
         /// Each instance built this way gets a fresh random GUID string as its Id, so two of them
         /// never share an Id.
         /// </summary>
-        public InternalDelegateUser(Configuration configuration) : base(configuration)
+        public InternalDelegateUser(Configuration configuration) : base(configuration, null)
         {
             this.Id = Guid.NewGuid().ToString();
         }
@@ -21,7 +21,7 @@ namespace mireza.Migration.Core
         /// The given user id becomes the Id unchanged, so every instance built for the same user id
         /// carries the same Id.
         /// </summary>
-        public InternalDelegateUser(Configuration configuration, string userId) : base(configuration)
+        public InternalDelegateUser(Configuration configuration, string userId) : base(configuration, null)
         {
             this.Id = userId;
         }

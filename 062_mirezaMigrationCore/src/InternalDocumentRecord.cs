@@ -161,7 +161,7 @@ namespace mireza.Migration.Core
                         new DbConstraint(){
                                 Name = "DataOwner",
                                 Value =   userId,
-                                 CollatingSequence= TableEntry.BINARY
+                                 CollatingSequence= "BINARY"
                             }
                         };
                 }
@@ -232,7 +232,7 @@ namespace mireza.Migration.Core
                         new DbConstraint(){
                                     Name = "DataOwner",
                                     Value =   userId,
-                                     CollatingSequence= TableEntry.BINARY
+                                     CollatingSequence= "BINARY"
                                 }
                     };
 

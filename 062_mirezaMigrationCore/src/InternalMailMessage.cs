@@ -1030,7 +1030,7 @@ namespace mireza.Migration.Core
         {
             List<string> recipients = new List<string>();
             string addr;
-            if (type == RecipientType.All || type == RecipientType.to)
+            if (type == RecipientType.All || type == RecipientType.To)
             {
                 for (int i = 0; i < NumTo; i++)
                 {
@@ -1045,7 +1045,7 @@ namespace mireza.Migration.Core
                     }
                 }
             }
-            if (type == RecipientType.All || type == RecipientType.cc)
+            if (type == RecipientType.All || type == RecipientType.Cc)
             {
                 string ccAddr;
                 for (int i = 0; i < email.NumCC; i++)
@@ -1061,7 +1061,7 @@ namespace mireza.Migration.Core
                     }
                 }
             }
-            if (type == RecipientType.All || type == RecipientType.bcc)
+            if (type == RecipientType.All || type == RecipientType.Bcc)
             {
                 string bccAddr;
                 for (int i = 0; i < NumBcc; i++)
@@ -1077,7 +1077,7 @@ namespace mireza.Migration.Core
                     }
                 }
             }
-            if (type == RecipientType.All || type == RecipientType.sender)
+            if (type == RecipientType.All || type == RecipientType.From)
             {
                 // The sender is included only for the sender or all types. It is added only if it
                 // is not already a recipient, so a sender who also appears in To adds nothing.

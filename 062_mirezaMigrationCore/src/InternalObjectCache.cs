@@ -15,6 +15,11 @@ namespace mireza.Migration.Core
 
         }
 
+        /// <summary>A cache entry under no name; callers set UserId and Id themselves.</summary>
+        public InternalObjectCache(Configuration configuration) : this(configuration, null)
+        {
+        }
+
         public InternalObjectCache(Configuration configuration, string name) : base(configuration, name)
         {
             this.Id = System.Guid.NewGuid().ToString();

@@ -1142,7 +1142,7 @@ namespace mireza.Migration.Core
             {
                 return;
             }
-            if (_configuration.DocumentsMigrationType == DocumentsMigration.Address)
+            if (_configuration.DocumentsMigrationType == DocumentMigrationType.Migrate)
             {
                 bool allAttachmentsRemoved = false;
                 try
@@ -1304,7 +1304,7 @@ namespace mireza.Migration.Core
                     logger.Debug("Creating CdmStream.");
                     TotalStatisticsManager.GetInstance(_configuration).IncrementSizeExported(attachmentBytes.Length);
                     ItemResult.SaveDocumentExportResult(_configuration, statistics, streamId, _userId,
-                        "Message Attachment: " + attachmentFileName);
+                        "Message Attachment: " + attachmentFileName, null, ItemResult.RESULT_SUCCESS);
                 }
                 else
                 {

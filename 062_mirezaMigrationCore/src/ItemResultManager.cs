@@ -38,7 +38,7 @@ namespace mireza.Migration.Core
                 // The lock name is built per application and user, so workers on other servers
                 // saving the same user's results take turns while different users run in parallel.
                 string lockName = GetItemResultLockName(configuration, result.UserId);
-                return MutexLocker.LockAndExecute(() => dbAccess.Save(result), lockName, -1);
+                return MutexLocker.LockAndExecute(() => dbAccess.Save(result), lockName);
             }
             else
             {

@@ -20,7 +20,7 @@ namespace mireza.Migration.Core
             Configuration configuration,
             IDbAccess dbAccess,
             IUserStatistics statistics,
-            BatchResult[] results,
+            IEnumerable<BatchResult> results,
             MessageType messageType,
             string userId)
         {

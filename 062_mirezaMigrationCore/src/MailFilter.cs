@@ -1,3 +1,4 @@
+using mireza.Common;
 using mireza.Migration.Core.Enums;
 using NLog;
 using System;

@@ -81,7 +81,7 @@ namespace mireza.Migration.Core
             {
                 // Reads the whole stream into memory, so the stream must report its Length.
                 var bytes = new byte[str.Length];
-                str.FillBufferFromStream(bytes);
+                str.FillBufferFromStream(bytes, 0);
                 message.Rfc822Message = bytes;
             }
         }
@@ -101,10 +101,10 @@ namespace mireza.Migration.Core
             // are.
             switch (configuration.MailStorage)
             {
-                case IntermediateMailStorage.FileSystem:
+                case IntermediateMailStorage.Sqlite:
                     EnsureMimeBinary(message);
                     break;
-                case IntermediateMailStorage.FileSystemWithEncryption:
+                case IntermediateMailStorage.EncryptedFile:
                     EnsureMimeBinary(message);
                     // A fresh key and IV, plus a random value from 0 to 4095, are kept on the
                     // message. GetDataStream needs all three to read the file back.
@@ -120,7 +120,7 @@ namespace mireza.Migration.Core
                     // array, rather than null, is what counts as "not in memory".
                     message.Rfc822Message = new byte[0];
                     break;
-                case IntermediateMailStorage.RfcFile:
+                case IntermediateMailStorage.SystemFile:
                     EnsureMimeBinary(message);
                     message.SaveEml(fileName);
                     message.Rfc822Message = new byte[0];

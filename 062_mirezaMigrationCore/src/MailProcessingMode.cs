@@ -6,6 +6,8 @@ namespace mireza.Migration.Core
     public enum MailProcessingMode
     {
         Mail,
-        Chat
+        Chat,
+        Archive,
+        Backup
     }
 }

@@ -21,6 +21,16 @@ namespace mireza.Migration.Core
         ChannelTab,
         PrivateChatRehydrationMessage,
         SiteMetadata,
-        GoogleSpace
+        GoogleSpace,
+        None,
+        All,
+        Aliases,
+        Exported,
+        LinksParser,
+        ListField,
+        OfficeGroupConversation,
+        SpaceMembership,
+        TeamDriveAcl,
+        TeamDriveMember
     }
 }

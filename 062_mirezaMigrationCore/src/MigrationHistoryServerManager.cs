@@ -180,7 +180,7 @@ namespace mireza.Migration.Core
         }
         private static void SendHashesToRedis<T>(Configuration configuration, RedisDatabase redisDatabase, string ueserId, byte[] historyKey) where T : IByteConvertible, new()
         {
-            IDbAccess dbAccess = DbAccessFactory.Create(configuration, typeof(T), ueserId, queryDatabase: true);
+            IDbAccess dbAccess = DbAccessFactory.Create(configuration, typeof(T), ueserId, true);
             // Only the local records for this user are loaded, and they are pushed as a single
             // batch.
             List<T> historyItems = dbAccess.GetObjects<T>(new Dictionary<string, object> { { "UserId", ueserId } });
@@ -235,7 +235,7 @@ namespace mireza.Migration.Core
                 // the records of all users in that domain share one list.
                 SendHashesToRedis<PersistentHistoryItem>(tempConfiguration, RedisDatabase.TempDataStatistics, tempuserId, Encoding.ASCII.GetBytes(tempConfiguration.ImportDomain));
 
-            }, MigrationHistoryHelper.GetMutexId(tempConfiguration, tempuserId), -1);
+            }, MigrationHistoryHelper.GetMutexId(tempConfiguration, tempuserId));
         }
     }
 }

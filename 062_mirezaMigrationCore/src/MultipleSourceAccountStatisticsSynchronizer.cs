@@ -218,7 +218,7 @@ namespace mireza.Migration.Core
 
                 DatabaseCreator.CreateMultipleSourceAccountStatisticsTable(configuration);
 
-                dbAccess = DbAccessFactory.Create(configuration, typeof(MultipleSourceAccountUserStatistics));
+                dbAccess = DbAccessFactory.Create(configuration, typeof(MultipleSourceAccountUserStatistics), true);
 
                 // Check if schema already exist
                 dbAccess.CheckSchema();
@@ -227,8 +227,7 @@ namespace mireza.Migration.Core
                 // insert.
                 Dictionary<string, object> row = new Dictionary<string, object>()
                 {
-                    { nameof(MigrationSummary.TimeStamp), default(DateTime) },
-                    { nameof(MigrationSummary.MigrationState), MigrationState.Waiting.ToString() },
+                    { nameof(MultipleSourceAccountUserStatistics.State), MigrationState.Waiting.ToString() },
                     { nameof(MultipleSourceAccountUserStatistics.UserExportName), string.Empty },
                     { nameof(MultipleSourceAccountUserStatistics.UserId), string.Empty }
                 };

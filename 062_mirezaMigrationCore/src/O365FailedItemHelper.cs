@@ -8,6 +8,9 @@ namespace mireza.Migration.Core
 {
     public class O365FailedItemHelper
     {
+        /// <summary>How dates are written into (and read back from) a failed item's source ids.</summary>
+        private const string FailedItemDateFormat = "yyyy-MM-dd'T'HH:mm:ss.fff";
+
         /// <summary>
         /// Dictionary keys shared by the Create and Get methods; changing them breaks reading
         /// previously stored failed items.
@@ -119,7 +122,7 @@ namespace mireza.Migration.Core
             if (!string.IsNullOrEmpty(keyValuePairs[O365IDs.DOCUMENT_LIBRARY_CREATED]))
             {
                 o365FailedDocumentItem.LibraryCreated = DateTime.ParseExact(keyValuePairs[O365IDs.DOCUMENT_LIBRARY_CREATED],
-                    BaseDatabaseAccess.DATE_FORMAT, CultureInfo.InvariantCulture);
+                    FailedItemDateFormat, CultureInfo.InvariantCulture);
             }
 
             return o365FailedDocumentItem;
@@ -133,7 +136,7 @@ namespace mireza.Migration.Core
             return new Dictionary<string, string>
             {
                 { O365IDs.DOCUMENT_LIBRARY_ID,internalSharePointItem.LibraryIdTitle.Id},
-                { O365IDs.DOCUMENT_LIBRARY_CREATED,internalSharePointItem.LibraryIdTitle.Created.ToString(BaseDatabaseAccess.DATE_FORMAT)},
+                { O365IDs.DOCUMENT_LIBRARY_CREATED,internalSharePointItem.LibraryIdTitle.Created.ToString(FailedItemDateFormat)},
                 { O365IDs.DOCUMENT_ITEM_ID,isSharePointOnPremise ? internalSharePointItem.ItemId.ToString() : internalSharePointItem.UniqueId}
             };
         }

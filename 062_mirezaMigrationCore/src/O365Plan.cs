@@ -9,6 +9,7 @@ namespace mireza.Migration.Core
     {
         [Description("Office 365")] Default,
         [Description("Office 365 Germany")] Germany,
-        [Description("Custom")] Custom
+        [Description("Custom")] Custom,
+        [Description("Office 365 operated by 21Vianet (China)")] China21Vianet
     }
 }

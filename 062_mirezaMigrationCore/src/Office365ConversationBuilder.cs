@@ -93,7 +93,7 @@ namespace mireza.Migration.Core
                 foreach (var id in conversationIds)
                 {
                     mireza.Common.TableEntry[] conversations = dbAccess.GetEntries(
-                        new Dictionary<string, object> { { InternalChatMessage.QueryKey_UserId, importUserName }, { InternalChatMessage.QueryKey_ChannelId, channelId }, { InternalChatMessage.QueryKey_ConversationId, id } }, false);
+                        new Dictionary<string, object> { { nameof(InternalChatMessage.UserId), importUserName }, { nameof(InternalChatMessage.ChannelId), channelId }, { nameof(InternalChatMessage.ConversationId), id } }, false);
 
                     var conversation = new StringBuilder();
                     var replies = new StringBuilder();

@@ -11,6 +11,9 @@ namespace mireza.Migration.Core
     /// </summary>
     public class PathHelper
     {
+        /// <summary>The parent id given to items that stand at the root of a library.</summary>
+        public const string RootLevelParentPath = "/";
+
         #region Public Methods
 
         /// <summary>

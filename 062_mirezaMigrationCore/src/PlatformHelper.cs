@@ -75,8 +75,7 @@ namespace mireza.Migration.Core
             return configuration.MigrationPlatform != MigrationPlatformExport.GoogleAppsMigration ||
                            !(configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage ||
                            configuration.MigrationPlatformImport == MigrationPlatformImport.AzureStorage ||
-                           configuration.MigrationPlatformImport == MigrationPlatformImport.AmazonStorage ||
-                           configuration.MigrationPlatformImport == MigrationPlatformImport.FileSystem);
+                           configuration.MigrationPlatformImport == MigrationPlatformImport.AmazonStorage);
         }
         public static bool IsResourceMigrationAllowed(MigrationPlatformImport migrationPlatformImport)
         {
@@ -141,7 +140,7 @@ namespace mireza.Migration.Core
                                  configuration.ExportChannelMessageType.Equals(ExportChatMessage.EmailDocument) ||
                                  configuration.ExportChannelMessageType.Equals(ExportChatMessage.Document));
 
-            var isGoogleDriveToSharePointOrOneDrive = configuration.DocumentsMigrationType == DocumentsMigrationType.GoogleDriveToSharePoint && (user.ObjectType == UserType.User);
+            var isGoogleDriveToSharePointOrOneDrive = configuration.DocumentsMigrationType == DocumentMigrationType.Migrate && (user.ObjectType == UserType.User);
             isGroupSharePointSite = user.ObjectType == UserType.MicrosoftTeam ||
                                     user.ObjectType == UserType.UnifiedGroup;
             // Teams and unified groups need their site URL; without it the method returns false.
@@ -205,7 +204,7 @@ namespace mireza.Migration.Core
         /// </summary>
         public static bool IsFailedItemTypeSupported(MessageType messageType)
         {
-            return messageType == MessageType.Email || messageType == MessageType.Document;
+            return messageType == MessageType.Mail || messageType == MessageType.Document;
         }
 
         public static bool IsFailedItemPlatformSupported(MigrationPlatformExport exportPlatform)

@@ -161,13 +161,13 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
-        /// Rules are checked in order, so the first match wins. Any import into Mail always counts.
+        /// Rules are checked in order, so the first match wins. Any import into a user (mailbox) always counts.
         /// Group imports count unless the source is also a Group, so Group to Group is free.
         /// Example: Group to UnifiedGroup is free, User to UnifiedGroup counts.
         /// </summary>
         private static bool IsLicensableMigration(UserType exportType, UserType importType)
         {
-            if (importType == UserType.Mail)
+            if (importType == UserType.User)
             {
                 return true;
             }

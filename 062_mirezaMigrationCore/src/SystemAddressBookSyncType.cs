@@ -9,6 +9,8 @@ namespace mireza.Migration.Core
     {
         [Description("Domain Profiles")] Profiles,
         [Description("Shared Contacts")] SharedContacts,
-        [Description("Domain Profiles and Shared Contacts")] Both
+        [Description("Domain Profiles and Shared Contacts")] Both,
+        None,
+        Normal
     }
 }

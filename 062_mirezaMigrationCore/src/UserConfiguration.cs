@@ -430,6 +430,13 @@ namespace mireza.Migration.Core
             set { this.processNotes = value; }
         }
 
+        /// <summary>
+        /// Whether the link parser rewrites the links in this user's migrated documents.
+        /// </summary>
+        [Name("ProcessLinksParser")]
+        [Default(false)]
+        public bool ProcessLinksParser { get; set; }
+
         #endregion Public Properties
 
         #region Public Methods

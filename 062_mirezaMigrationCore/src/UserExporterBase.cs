@@ -278,7 +278,7 @@ namespace mireza.Migration.Core
                         errorMessage = ex.Message;
                     }
 
-                    string errorDetail = StringUtil.GetWebExceptionResponse(ex);
+                    string errorDetail = StringUtil.GetWebExceptionResponse(ex as System.Net.WebException);
 
                     if (!string.IsNullOrEmpty(errorDetail))
                     {
@@ -392,7 +392,7 @@ namespace mireza.Migration.Core
             var dbAccess = DbAccessFactory.Create(_configuration, typeof(InternalSkipItem), _user.ImportName, true, false, false);
             // Loads the skip entries filtered on Processed and caches their values in the static
             // SkipsIds for later checks.
-            var ids = dbAccess.GetEntries($"{nameof(InternalSkipItem.Processed)} = @{nameof(InternalSkipItem.Processed)}", _user.ImportName);
+            var ids = dbAccess.GetEntries(nameof(InternalSkipItem.UserId), _user.ImportName);
             var skipped = ids.Select(o => new InternalSkipItem(_configuration, _user.ImportName, o.Id));
 
             // Preload all skipped items for future checks

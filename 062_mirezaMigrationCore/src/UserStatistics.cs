@@ -1337,6 +1337,28 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
+        /// whether the user's items were migrated in parallel (several workers for one user); the
+        /// portal shows it beside the user's statistics
+        /// </summary>
+        public bool MigrateItemsInParallel
+        {
+            get
+            {
+                return _migrateItemsInParallel;
+            }
+            set
+            {
+                _migrateItemsInParallel = value;
+                if (_update)
+                {
+                    UpdateItem(nameof(MigrateItemsInParallel), _migrateItemsInParallel);
+                }
+            }
+        }
+
+        private bool _migrateItemsInParallel;
+
+        /// <summary>
         /// the name we'll use when uploading exported source user data in cloud storage
         /// </summary>
         [AllowNull(true)]

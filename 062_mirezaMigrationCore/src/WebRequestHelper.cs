@@ -87,12 +87,12 @@ namespace mireza.Migration.Core
         /// <param name="configuration">Provides access to the current configuration</param>
         public static void SetDefaultWebProxy(Configuration configuration)
         {
-            if (configuration.DefaultProxy == ProxyType.None)
+            if (configuration.DefaultProxy == ProxyType.Default)
             {
                 // Just use the current web request, no proxy
                 WebRequest.DefaultWebProxy.Credentials = CredentialCache.DefaultCredentials;
             }
-            else if (configuration.DefaultProxy == ProxyType.Custom)
+            else if (configuration.DefaultProxy == ProxyType.Explicit)
             {
                 if (string.IsNullOrEmpty(configuration.ProxyAddress))
                 {

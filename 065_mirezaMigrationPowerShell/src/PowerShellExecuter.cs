@@ -330,7 +330,7 @@ namespace mireza.Migration.PowerShell
                         // path, when blanking credential values in the log.
                         string sDebugCommandParameterValue = (replacementVariable.Name == "srcCred" || replacementVariable.Name == "destCred") ? String.Empty : replacementVariable.Value;
                         e.AppendLine(@"set variable: '" + replacementVariable.Name + "' value: '" + sDebugCommandParameterValue + "'");
-                        script = script.Replace(replacementVariable.Name.EscapePs(false), replacementVariable.Value.EscapePs(false));
+                        script = script.Replace(replacementVariable.Name, replacementVariable.Value);
                     }
                 }
             }

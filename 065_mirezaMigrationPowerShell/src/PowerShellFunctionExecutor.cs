@@ -210,7 +210,7 @@ namespace mireza.Migration.PowerShell
         {
             // For String references, Script holds the script text itself rather than a resource
             // name.
-            if (scriptReference.Type == ScriptType.String)
+            if (scriptReference.Type == ScriptType.Script)
             {
                 return scriptReference.Script;
             }

@@ -415,7 +415,7 @@ namespace mireza.Migration.Amazon
                      // When the metadata response is null or the get is not OK, an empty in-memory
                      // stream is returned instead of an error. Callers cannot tell this apart from
                      // an empty object.
-                     return CreateStream(StreamType.Memory).Result;
+                     return CreateStream(StreamType.Memory).Item1;
                  }
                  catch (Exception e)
                  {
@@ -426,7 +426,7 @@ namespace mireza.Migration.Amazon
                      _logger.Error(e, "Error downloading file:{0}", objectName);
                      throw;
                  }
-             }, customMessage: "Downloading object"); //Amazon has built in retry mechanisms. Therefore keep inner retries to minimum level.
+             }, actionInfo: "Downloading object"); //Amazon has built in retry mechanisms. Therefore keep inner retries to minimum level.
 
             downloaded.Stream.Seek(0, System.IO.SeekOrigin.Begin);
 
@@ -568,7 +568,7 @@ namespace mireza.Migration.Amazon
 
                         pageCounter++;
                     } while (response.IsTruncated && nextToken != null);
-                }, customMessage: "Listing objects");
+                }, actionInfo: "Listing objects");
             }
             catch (Exception e)
             {
@@ -826,7 +826,7 @@ namespace mireza.Migration.Amazon
                         {
                             throw new AmazonException($"File '{objectName}' could not be downloaded.");//Note: Fail fast. It's less expensive to upload a file again if it has an issue, rather than failing
                         }
-                    }, customMessage: $"Partial {objectName}");//Amazon has built in retry mechanisms. Therefore keep inner retries to minimum level.
+                    }, actionInfo: $"Partial {objectName}");//Amazon has built in retry mechanisms. Therefore keep inner retries to minimum level.
                 }
                 catch (Exception e)
                 {

@@ -142,7 +142,7 @@ namespace mireza.Migration.Amazon
 						}
 						ExportedDocumentIds.Add(id);
 						break;
-					case MessageType.Message:
+					case MessageType.Mail:
 						_logger1.Trace("Current size: {0}, file Size: {1}", _mailBatchSize, messageSize);
 						// A batch is never flushed empty, so a single message over the size limit
 						// still forms a batch of one.
@@ -186,7 +186,7 @@ namespace mireza.Migration.Amazon
 					case MessageType.Document:
 						ImportDocuments(ExportedDocumentIds);
 						break;
-					case MessageType.Message:
+					case MessageType.Mail:
 						if (_mailImporter != null)
 						{
 							_logger1.Trace("Calling mail-importer.ProcessMessages()");
@@ -217,7 +217,7 @@ namespace mireza.Migration.Amazon
 
 			switch (messageType)
 			{
-				case MessageType.Message:
+				case MessageType.Mail:
 					if (_mailImporter != null)
 					{
 						threadStart = () =>
@@ -409,9 +409,9 @@ namespace mireza.Migration.Amazon
 		/// </summary>
 		public bool HadDestinationItem(MessageType type, string id, DateTime? date, string sourceId = null)
 		{
-			if (type == MessageType.Message || type == MessageType.GoogleChatMessage)
+			if (type == MessageType.Mail || type == MessageType.ChatMessage)
 			{
-				var objType = type == MessageType.Message ? StorageObjectType.Mail : StorageObjectType.GoogleChat;
+				var objType = type == MessageType.Mail ? StorageObjectType.Mail : StorageObjectType.GoogleChat;
 				if (_mailImporter == null)
 				{
 					return false;

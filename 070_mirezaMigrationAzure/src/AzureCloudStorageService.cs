@@ -826,7 +826,7 @@ namespace mireza.Migration.Azure
                             // A missing blob throws a NonRetryableException.
                             throw new NonRetryableException("Object was not found in Azure Storage even though it supposedly exists, this causes a retry operation" + objectId + " in Container: " + this._bucketName);
                         }
-                    }, "Getting Object " + objectId, continueOnCapturedContext: false, suppressErrorLog: false);
+                    }, "Getting Object " + objectId);
                 }
                 catch (Exception ex)
                 {

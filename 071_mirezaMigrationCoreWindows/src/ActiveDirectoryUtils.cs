@@ -70,7 +70,7 @@ namespace mireza.Migration.Core.Windows
                                 // as Address, so Address is never empty for a group.
                                 var attribute = ((System.DirectoryServices.DirectoryEntry)p.GetUnderlyingObject())?.Properties["mail"]?.Value?.ToString();
                                 var sid = p.Sid.Translate(typeof(NTAccount)).ToString();
-                                    principals.Add(new ActiveDirectoryPrincipal { Id = sid, Address = (string.IsNullOrEmpty(attribute)) ? sid : attribute, PrincipalType = PrincipalType.AdGroup });
+                                    principals.Add(new ActiveDirectoryPrincipal { Id = sid, Address = (string.IsNullOrEmpty(attribute)) ? sid : attribute, PrincipalType = PrincipalType.Group });
                                 }
                                 catch (Exception e)
                             {
@@ -89,7 +89,7 @@ namespace mireza.Migration.Core.Windows
         }
 
         /// <summary>
-        /// Local accounts come from WMI; Win32_Group entries are tagged AdGroup, and a fixed
+        /// Local accounts come from WMI; Win32_Group entries are tagged Group, and a fixed
         /// Authenticated Users entry is always appended.
         /// </summary>
         public static List<ActiveDirectoryPrincipal> GetLocalUsers()
@@ -97,7 +97,7 @@ namespace mireza.Migration.Core.Windows
             var localUsers = new List<ActiveDirectoryPrincipal>();
 
             SearchPrincipalType(new SelectQuery("Win32_UserAccount"), localUsers, PrincipalType.User);
-            SearchPrincipalType(new SelectQuery("Win32_Group"), localUsers, PrincipalType.AdGroup);
+            SearchPrincipalType(new SelectQuery("Win32_Group"), localUsers, PrincipalType.Group);
             SearchPrincipalType(new SelectQuery("Win32_SystemAccount"), localUsers, PrincipalType.User);
             localUsers.Add(new ActiveDirectoryPrincipal { Id = @"NT AUTHORITY\Authenticated Users", Address = @"NT AUTHORITY\Authenticated Users", PrincipalType = PrincipalType.User });
 
@@ -109,7 +109,7 @@ namespace mireza.Migration.Core.Windows
         {
             var localUsers = new List<ActiveDirectoryPrincipal>();
 
-            SearchPrincipalType(new SelectQuery("Win32_Group"), localUsers, PrincipalType.AdGroup);
+            SearchPrincipalType(new SelectQuery("Win32_Group"), localUsers, PrincipalType.Group);
 
             return localUsers.OrderBy(x => x.Id).ToList();
         }

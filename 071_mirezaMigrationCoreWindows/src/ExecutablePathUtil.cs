@@ -48,7 +48,7 @@ namespace mireza.Migration.Core.Windows
 
             var currentExecutionComponents = currentExecutionPath.Split(new[] { Path.DirectorySeparatorChar }, System.StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            if (currentExecutionComponents.HasItems())
+            if (currentExecutionComponents.Count > 0)
             {
                 var srcDirectoryIndex = currentExecutionComponents.IndexOf("src");
 

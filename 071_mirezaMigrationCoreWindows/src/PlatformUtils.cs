@@ -1,5 +1,5 @@
 using System;
-using static Win32Native;
+using static mireza.Migration.Core.Windows.Win32Native;
 
 namespace mireza.Migration.Core.Windows
 {

@@ -1,5 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
+
+namespace mireza.Migration.Core.Windows;
 
 /// <summary>
 /// kernel32 calls that PlatformUtils uses (imported with "using static"), and the computer name formats.
@@ -26,6 +29,10 @@ public static class Win32Native
 
     [DllImport("kernel32.dll")]
     public static extern IntPtr GetCurrentProcess();
+
+    [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    public static extern bool GetComputerNameEx(ComputerNameFormat nameType, StringBuilder lpBuffer, ref uint lpnSize);
 
     [DllImport("kernel32.dll", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]

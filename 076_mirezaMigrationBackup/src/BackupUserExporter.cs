@@ -32,7 +32,7 @@ namespace mireza.Migration.Backup
             _logger.Trace($"{nameof(BackupUserExporter)}.{nameof(ProcessAccountFailedItems)}(), started");
             _logger.Trace("Configuration:\n\tconfiguration.BackupRestoreSettings:{BackupRestoreSettings}", _configuration.BackupRestoreSettings);
 
-            statistics.UpdateStatus($"{nameof(ProcessAccountFailedItems)}(), starting failed items.", MigrationState.Processing);
+            statistics.UpdateStatus($"{nameof(ProcessAccountFailedItems)}(), starting failed items.", MigrationState.InProgress);
 
             if (_user.ObjectType == UserType.User && _user.ProcessMail)
             {
@@ -62,7 +62,7 @@ namespace mireza.Migration.Backup
 
             _logger.Trace("Configuration:\n\tconfiguration.BackupRestoreSettings:{BackupRestoreSettings}", _configuration.BackupRestoreSettings);
 
-            statistics.UpdateStatus($"{nameof(ProcessAccount)}(), starting full run", MigrationState.Processing);
+            statistics.UpdateStatus($"{nameof(ProcessAccount)}(), starting full run", MigrationState.InProgress);
 
             if (_user.ObjectType == UserType.User && _user.ProcessMail)
             {

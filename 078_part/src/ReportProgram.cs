@@ -9,6 +9,8 @@ using mireza.Migration.Report;
 using Newtonsoft.Json;
 using NLog;
 
+using ReportType = mireza.Migration.Report.ReportType;
+
 internal sealed class Launcher
 {
     #region Private Members
@@ -44,31 +46,30 @@ internal sealed class Launcher
             {
                 returnCode = generator.BuildHtmlReports();
             }
-            if (configuration.ReportFormatType == ReportFormatType.Json)
+            if (configuration.ReportFormatType == ReportFormatType.Pdf)
             {
                 returnCode = generator.BuildReports();
             }
-            // With a format other than Html or Json, no report is built, the code stays None and
-            // the path ends at the run folder with no file name.
+            // With a format other than Html or Pdf, no report is built, the code stays None and
+            // the path ends at Directory with no file name.
             if (configuration.LaunchReportViewer)
             {
                 // launch report viewer
                 var auditFileName = string.Empty;
                 if (configuration.ReportFormatType == ReportFormatType.Html)
                 {
-                    // The leading backslash separates the file name from the run folder built
-                    // below.
-                    auditFileName = "\\FullMigrationHistory.htm";
+                    // ReportGenerator.GenerateHtmlReports writes the summary report as
+                    // "{DateTimeStr}-agencyreport.html" in Directory.
+                    auditFileName = clp.DateTimeStr + "-agencyreport.html";
                 }
-                if (configuration.ReportFormatType == ReportFormatType.Json)
+                if (configuration.ReportFormatType == ReportFormatType.Pdf)
                 {
-                    auditFileName = "\\jsonReports.html";
+                    // ReportGenerator.GenerateReports writes it as "_Report_{DateTimeStr}.pdf".
+                    auditFileName = "_Report_" + clp.DateTimeStr + ".pdf";
                 }
-                // The viewer path is Directory + "\" + DateTimrStr + file name, so DateTimrStr is
-                // expected to name the run's subfolder under Directory, e.g. "C:\out" and "run1"
-                // give "C:\out\run1\FullMigrationHistory.htm".
-                var param = string.Format("{0}{1}", clp.Directory + "\\", clp.DateTimrStr);
-                param += auditFileName;
+                // The viewer path is Directory + separator + the report's file name, e.g. "C:\out"
+                // and "run1" give "C:\out\run1-agencyreport.html".
+                var param = string.Format("{0}{1}", clp.Directory + Path.DirectorySeparatorChar, auditFileName);
 
                 try
                 {
@@ -125,6 +126,7 @@ internal sealed class ReportArguments : CommandLineParser
     /// <summary>
     /// Configuration file path + name
     /// </summary>
+    [Option("Configuration file path + name")]
     public string Configuration
     {
         get { return mConfig; }
@@ -134,6 +136,7 @@ internal sealed class ReportArguments : CommandLineParser
     /// <summary>
     /// Directory where the result file will be saved
     /// </summary>
+    [Option("Directory where the result file will be saved")]
     public string Directory
     {
         get { return mDirectory; }
@@ -143,6 +146,7 @@ internal sealed class ReportArguments : CommandLineParser
     /// <summary>
     /// Run time string
     /// </summary>
+    [Option("Run time string")]
     public string RunTime
     {
         get { return mRunTime; }
@@ -152,24 +156,28 @@ internal sealed class ReportArguments : CommandLineParser
     /// <summary>
     /// Run date and time string
     /// </summary>
-    public string DateTimrStr
+    [Option("Run date and time string")]
+    public string DateTimeStr
     {
         get { return mDateTimeStr; }
         set { mDateTimeStr = value; }
     }
 
+    [Option("Average number of items imported per second")]
     public string AverageItemImport
     {
         get { return mAverageItemImport; }
         set { mAverageItemImport = value; }
     }
 
+    [Option("Average number of items exported per second")]
     public string AverageItemExport
     {
         get { return mAverageItemExport; }
         set { mAverageItemExport = value; }
     }
 
+    [Option("Report type")]
     public ReportType ReportType
     {
         get { return mReportType; }
@@ -179,6 +187,7 @@ internal sealed class ReportArguments : CommandLineParser
     /// <summary>
     /// If serialized item IDs are provided. report will be generated only for these item IDs
     /// </summary>
+    [Option("Base64 of a UTF-8 JSON list of the user ids to report on")]
     public string SerializedItemIds
     {
         get { return mSerializedItemIds; }
@@ -190,7 +199,7 @@ internal sealed class ReportArguments : CommandLineParser
 
 /// <summary>
 /// Collects report data from the migration database and hands it to ReportGenerator; output goes
-/// under Directory with a trailing backslash added.
+/// under Directory with a trailing separator added.
 /// </summary>
 internal sealed class ReportBuilder
 {
@@ -237,7 +246,7 @@ internal sealed class ReportBuilder
         // call report generator class
         ReportGenerator.GenerateHtmlReports(
             _configuration,
-            _parser.Directory + "\\",
+            _parser.Directory + Path.DirectorySeparatorChar,
             _configuration.ImportDomain,
             total_stats,
             user_list,
@@ -246,7 +255,7 @@ internal sealed class ReportBuilder
             _parser.AverageItemExport,
             _parser.AverageItemImport,
             _parser.RunTime,
-            _parser.DateTimrStr,
+            _parser.DateTimeStr,
             _parser.ReportType);
         return ResultStatus.Completed;
     }
@@ -267,7 +276,7 @@ internal sealed class ReportBuilder
         // call report generator class
         ReportGenerator.GenerateReports(
             _configuration,
-            _parser.Directory + "\\",
+            _parser.Directory + Path.DirectorySeparatorChar,
             _configuration.ImportDomain,
             total_stats,
             user_list,
@@ -276,7 +285,7 @@ internal sealed class ReportBuilder
             _parser.AverageItemExport,
             _parser.AverageItemImport,
             _parser.RunTime,
-            _parser.DateTimrStr);
+            _parser.DateTimeStr);
         return ResultStatus.Completed;
     }
 
@@ -325,8 +334,8 @@ internal sealed class ReportBuilder
             //get all finished user objects
             constr_user.Add(new DbConstraint()
             {
-                Name = "MigrationState",
-                Value = MigrationState.Finished.ToString("d"),
+                Name = "State",
+                Value = MigrationState.Success.ToString("d"),
                 Operator = "="
             });
             user_list = db.GetObjects<UserStatistics>(constr_user, null, false);
@@ -339,31 +348,31 @@ internal sealed class ReportBuilder
     private List<T> FetchItemList<T>(List<UserStatistics> user_list) where T : ItemResult, new()
     {
         var item_list = new List<T>();
-        // In a Json report type no item results are read, so both item lists stay empty and no
-        // database is touched.
-        if (_parser.ReportType == ReportType.Json)
+        // The total report is the summary alone (no user report), so no item results are read:
+        // both item lists stay empty and no database is touched.
+        if (_parser.ReportType == ReportType.Total)
         {
             return item_list;
         }
         // query constraints for the item results
         var constr_item = new List<DbConstraint>();
-        // Three constraints on the same ResultsCode column are only useful if GetObjects combines
-        // them as alternatives; the codes 200, 201 and 501 pick which results are reported.
+        // Three constraints on the same Code column, combined as alternatives (OR); the codes 200,
+        // 201 and 501 pick which results are reported.
         constr_item.Add(new DbConstraint()
         {
-            Name = "ResultsCode",
+            Name = "Code",
             Value = 200.ToString(),
             Operator = "="
         });
         constr_item.Add(new DbConstraint()
         {
-            Name = "ResultsCode",
+            Name = "Code",
             Value = 201.ToString(),
             Operator = "="
         });
         constr_item.Add(new DbConstraint()
         {
-            Name = "ResultsCode",
+            Name = "Code",
             Value = 501.ToString(),
             Operator = "="
         });
@@ -379,7 +388,7 @@ internal sealed class ReportBuilder
                 true);
             // In multi-server mode every matching row in the master table is returned, not just
             // rows for the users in user_list.
-            item_list = method.GetObjects<T>(constr_item, null, false);
+            item_list = method.GetObjects<T>(constr_item, null, true);
         }
         else
         {
@@ -398,7 +407,7 @@ internal sealed class ReportBuilder
                         user.UserId,
                         true,
                         false);
-                    item_list.AddRange(db.GetObjects<T>(constr_item, null, false));
+                    item_list.AddRange(db.GetObjects<T>(constr_item, null, true));
                 }
             }
         }

@@ -227,6 +227,12 @@ namespace Google.Apis.Calendar.v3
             public virtual string SyncToken { get; set; }
             [RequestParameter("q", RequestParameterType.Query)]
             public virtual string Q { get; set; }
+            [RequestParameter("eventTypes", RequestParameterType.Query)]
+            public virtual Repeatable<string> EventTypes { get; set; }
+            [RequestParameter("timeMin", RequestParameterType.Query)]
+            public virtual DateTimeOffset? TimeMinDateTimeOffset { get; set; }
+            [RequestParameter("timeMax", RequestParameterType.Query)]
+            public virtual DateTimeOffset? TimeMaxDateTimeOffset { get; set; }
         }
         public virtual GetRequest Get(string calendarId, string eventId)
         {
@@ -711,6 +717,44 @@ namespace Google.Apis.Calendar.v3.Data
         public virtual IList<EntryPoint> EntryPoints { get; set; }
         [JsonProperty("notes")]
         public virtual string Notes { get; set; }
+        [JsonProperty("conferenceSolution")]
+        public virtual ConferenceSolution ConferenceSolution { get; set; }
+        [JsonProperty("signature")]
+        public virtual string Signature { get; set; }
+        [JsonProperty("parameters")]
+        public virtual ConferenceParameters Parameters { get; set; }
+    }
+    public class ConferenceSolution : Google.Apis.Requests.IDirectResponseSchema
+    {
+        [JsonProperty("etag")]
+        public virtual string ETag { get; set; }
+        [JsonProperty("key")]
+        public virtual ConferenceSolutionKey Key { get; set; }
+        [JsonProperty("name")]
+        public virtual string Name { get; set; }
+        [JsonProperty("iconUri")]
+        public virtual string IconUri { get; set; }
+    }
+    public class ConferenceSolutionKey : Google.Apis.Requests.IDirectResponseSchema
+    {
+        [JsonProperty("etag")]
+        public virtual string ETag { get; set; }
+        [JsonProperty("type")]
+        public virtual string Type { get; set; }
+    }
+    public class ConferenceParameters : Google.Apis.Requests.IDirectResponseSchema
+    {
+        [JsonProperty("etag")]
+        public virtual string ETag { get; set; }
+        [JsonProperty("addOnParameters")]
+        public virtual ConferenceParametersAddOnParameters AddOnParameters { get; set; }
+    }
+    public class ConferenceParametersAddOnParameters : Google.Apis.Requests.IDirectResponseSchema
+    {
+        [JsonProperty("etag")]
+        public virtual string ETag { get; set; }
+        [JsonProperty("parameters")]
+        public virtual IDictionary<string,string> Parameters { get; set; }
     }
     public class EntryPoint : Google.Apis.Requests.IDirectResponseSchema
     {
@@ -722,5 +766,19 @@ namespace Google.Apis.Calendar.v3.Data
         public virtual string Uri { get; set; }
         [JsonProperty("label")]
         public virtual string Label { get; set; }
+        [JsonProperty("accessCode")]
+        public virtual string AccessCode { get; set; }
+        [JsonProperty("entryPointFeatures")]
+        public virtual IList<string> EntryPointFeatures { get; set; }
+        [JsonProperty("meetingCode")]
+        public virtual string MeetingCode { get; set; }
+        [JsonProperty("passcode")]
+        public virtual string Passcode { get; set; }
+        [JsonProperty("password")]
+        public virtual string Password { get; set; }
+        [JsonProperty("pin")]
+        public virtual string Pin { get; set; }
+        [JsonProperty("regionCode")]
+        public virtual string RegionCode { get; set; }
     }
 }

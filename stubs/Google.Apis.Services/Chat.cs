@@ -29,6 +29,11 @@ namespace Google.Apis.HangoutsChat.v1
             public const string ChatSpaces = "https://www.googleapis.com/auth/chat.spaces";
             public const string ChatMessages = "https://www.googleapis.com/auth/chat.messages";
             public const string ChatMemberships = "https://www.googleapis.com/auth/chat.memberships";
+            public const string ChatBot = "https://www.googleapis.com/auth/chat.bot";
+            public const string ChatAdminSpaces = "https://www.googleapis.com/auth/chat.admin.spaces";
+            public const string ChatAdminMemberships = "https://www.googleapis.com/auth/chat.admin.memberships";
+            public const string ChatDelete = "https://www.googleapis.com/auth/chat.delete";
+            public const string ChatMessagesReadonly = "https://www.googleapis.com/auth/chat.messages.readonly";
         }
         public static class ScopeConstants
         {
@@ -36,6 +41,11 @@ namespace Google.Apis.HangoutsChat.v1
             public const string ChatSpaces = "https://www.googleapis.com/auth/chat.spaces";
             public const string ChatMessages = "https://www.googleapis.com/auth/chat.messages";
             public const string ChatMemberships = "https://www.googleapis.com/auth/chat.memberships";
+            public const string ChatBot = "https://www.googleapis.com/auth/chat.bot";
+            public const string ChatAdminSpaces = "https://www.googleapis.com/auth/chat.admin.spaces";
+            public const string ChatAdminMemberships = "https://www.googleapis.com/auth/chat.admin.memberships";
+            public const string ChatDelete = "https://www.googleapis.com/auth/chat.delete";
+            public const string ChatMessagesReadonly = "https://www.googleapis.com/auth/chat.messages.readonly";
         }
     }
 

@@ -393,6 +393,10 @@ namespace Google.Apis.Drive.v2
             public virtual string FileId { get; private set; }
             [RequestParameter("parentId", RequestParameterType.Path)]
             public virtual string ParentId { get; private set; }
+            [RequestParameter("supportsAllDrives", RequestParameterType.Query)]
+            public virtual bool? SupportsAllDrives { get; set; }
+            [RequestParameter("supportsTeamDrives", RequestParameterType.Query)]
+            public virtual bool? SupportsTeamDrives { get; set; }
         }
         public virtual ListRequest List(string fileId)
         {

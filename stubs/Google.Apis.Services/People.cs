@@ -32,12 +32,30 @@ namespace Google.Apis.PeopleService.v1
             public const string Contacts = "https://www.googleapis.com/auth/contacts";
             public const string ContactsOtherReadonly = "https://www.googleapis.com/auth/contacts.other.readonly";
             public const string DirectoryReadonly = "https://www.googleapis.com/auth/directory.readonly";
+            public const string ContactsReadonly = "https://www.googleapis.com/auth/contacts.readonly";
+            public const string UserEmailsRead = "https://www.googleapis.com/auth/user.emails.read";
+            public const string UserAddressesRead = "https://www.googleapis.com/auth/user.addresses.read";
+            public const string UserOrganizationRead = "https://www.googleapis.com/auth/user.organization.read";
+            public const string UserPhonenumbersRead = "https://www.googleapis.com/auth/user.phonenumbers.read";
+            public const string UserEmailsWrite = "https://www.googleapis.com/auth/user.emails.write";
+            public const string UserAddressesWrite = "https://www.googleapis.com/auth/user.addresses.write";
+            public const string UserOrganizationWrite = "https://www.googleapis.com/auth/user.organization.write";
+            public const string UserPhonenumbersWrite = "https://www.googleapis.com/auth/user.phonenumbers.write";
         }
         public static class ScopeConstants
         {
             public const string Contacts = "https://www.googleapis.com/auth/contacts";
             public const string ContactsOtherReadonly = "https://www.googleapis.com/auth/contacts.other.readonly";
             public const string DirectoryReadonly = "https://www.googleapis.com/auth/directory.readonly";
+            public const string ContactsReadonly = "https://www.googleapis.com/auth/contacts.readonly";
+            public const string UserEmailsRead = "https://www.googleapis.com/auth/user.emails.read";
+            public const string UserAddressesRead = "https://www.googleapis.com/auth/user.addresses.read";
+            public const string UserOrganizationRead = "https://www.googleapis.com/auth/user.organization.read";
+            public const string UserPhonenumbersRead = "https://www.googleapis.com/auth/user.phonenumbers.read";
+            public const string UserEmailsWrite = "https://www.googleapis.com/auth/user.emails.write";
+            public const string UserAddressesWrite = "https://www.googleapis.com/auth/user.addresses.write";
+            public const string UserOrganizationWrite = "https://www.googleapis.com/auth/user.organization.write";
+            public const string UserPhonenumbersWrite = "https://www.googleapis.com/auth/user.phonenumbers.write";
         }
     }
 
@@ -805,6 +823,8 @@ namespace Google.Apis.PeopleService.v1.Data
         public virtual int? Code { get; set; }
         [JsonProperty("message")]
         public virtual string Message { get; set; }
+        [JsonProperty("details")]
+        public virtual IList<IDictionary<string,object>> Details { get; set; }
     }
     public class BatchCreateContactsResponse : Google.Apis.Requests.IDirectResponseSchema
     {

@@ -450,7 +450,7 @@ namespace Google.GData.Client
         public string AccessType { get; set; }
         public string ApprovalPrompt { get; set; }
         public System.Security.Cryptography.X509Certificates.X509Certificate2 Certificate { get; set; }
-        public string PrivateKey { get; set; }
+        public System.Security.Cryptography.RSA PrivateKey { get; set; }
         public Action<OAuth2Parameters> GetAccessTokenByExternalServiceAction { get; set; }
     }
 

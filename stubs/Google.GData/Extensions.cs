@@ -373,6 +373,20 @@ namespace Google.GData.Extensions.Apps
         public Rfc822MsgElement() : base("rfc822Msg", "apps", AppsMigrationNameTable.AppsMigrationNamespace) { }
         public Rfc822MsgElement(string message) : this() { Value = message; }
         public Rfc822MsgElement(byte[] message) : this() { Value = System.Text.Encoding.UTF8.GetString(message); }
+        /// <summary>The message written as base64 text (Encoding "base64") or as it is.</summary>
+        public Rfc822MsgElement(byte[] message, EncodingMethod encoding) : this()
+        {
+            if (encoding == EncodingMethod.BASE64)
+            {
+                Value = Convert.ToBase64String(message ?? new byte[0]);
+                Encoding = "base64";
+            }
+            else
+            {
+                Value = System.Text.Encoding.UTF8.GetString(message ?? new byte[0]);
+            }
+        }
+        public enum EncodingMethod { NONE, BASE64 }
         public string Encoding { get; set; }
     }
 }

@@ -173,7 +173,7 @@ namespace Independentsoft.Exchange
         public int AppointmentSequenceNumber { get; set; }
         public int AppointmentState { get; set; }
         public IList<Occurrence> ModifiedOccurrences { get; set; } = new List<Occurrence>();
-        public IList<Occurrence> DeletedOccurrences { get; set; } = new List<Occurrence>();
+        public IList<DeletedOccurrence> DeletedOccurrences { get; set; } = new List<DeletedOccurrence>();
         public string NetShowUrl { get; set; }
     }
 
@@ -183,6 +183,12 @@ namespace Independentsoft.Exchange
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
         public DateTime OriginalStartTime { get; set; }
+    }
+
+    /// <summary>A cancelled occurrence of a recurring appointment (its start time).</summary>
+    public class DeletedOccurrence
+    {
+        public DateTime StartTime { get; set; }
     }
 
     public class Attendee

@@ -18,7 +18,7 @@ namespace Interop.GroupwareTypeLibrary
     public enum RuleActionConstants { egwRuleActionApplyToFolder, egwRuleActionDelete, egwRuleActionMarkRead, egwRuleActionMove }
     public enum RuleConstants { egwNewItem }
     public enum SharedFolderConstants { SHAREDFOLDER_INCOMING, gwSharedFolderExternal, olSharedIncoming }
-    public enum SignatureAutoDisplayConstants { egwSignatureAutoDisplayNone }
+    public enum SignatureAutoDisplayConstants { egwSignatureAutoDisplayNone, egwSignatureAutoDisplayNewMails }
     public enum SignatureTypeConstants { egwSignatureTypeHtml, egwSignatureTypePlain }
     public enum TimeBlockConstants { GWFB_BUSY, GWFB_FREE, GWFB_NOINFORMATION, GWFB_OUTOFOFFICE }
 }

@@ -11,16 +11,7 @@ using System.Threading;
 
 namespace System.Management.Automation.Runspaces
 {
-    public enum PipelineState
-    {
-        NotStarted,
-        Running,
-        Stopping,
-        Stopped,
-        Completed,
-        Failed,
-        Disconnected
-    }
+    // PipelineState is PowerShellStandard's (System.Management.Automation.Runspaces).
 
     public sealed class PipelineStateInfo
     {

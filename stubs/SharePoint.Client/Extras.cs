@@ -23,18 +23,18 @@ namespace Microsoft.SharePoint.Client
     public class SharingLinkInfo
     {
         public bool AllowsAnonymousAccess { get; set; }
-        public DateTime Created { get; set; }
+        public string Created { get; set; }
         public string Expiration { get; set; }
         public bool HasExternalGuestInvitees { get; set; }
         public bool IsActive { get; set; }
         public bool IsEditLink { get; set; }
         public bool IsFormsLink { get; set; }
         public bool IsUnhealthy { get; set; }
-        public DateTime LastModified { get; set; }
+        public string LastModified { get; set; }
         public int LinkKind { get; set; }
         public bool RequiresPassword { get; set; }
         public bool RestrictedShareMembership { get; set; }
-        public string ShareId { get; set; }
+        public Guid ShareId { get; set; }
         public string TypeId { get; set; }
         public string Url { get; set; }
     }

@@ -229,8 +229,9 @@ namespace Microsoft.SharePoint.Client
         public ClientResult<AsyncReadJobInfo> CreateSPAsyncReadJob(string url, AsyncReadOptions readOptions, EncryptionOption encryptionOption, string azureContainerManifestUri, string azureQueueReportUri)
             => Record(d => new AsyncReadJobInfo { JobId = AddJob(d, new MigrationJobRecord { Kind = "Read", Urls = new[] { url }, MetadataContainerUri = azureContainerManifestUri, ListName = azureQueueReportUri, Encrypted = encryptionOption?.AES256CBCKey != null }).JobId, JobQueueUri = azureQueueReportUri, ManifestContainerUri = azureContainerManifestUri });
 
-        public ClientResult<AsyncReadJobInfo[]> CreateSPAsyncReadJobWithMultiUrl(string[] urls, AsyncReadOptions readOptions, EncryptionOption encryptionOption, string azureContainerManifestUri, string azureQueueReportUri)
-            => Record(d => new[] { new AsyncReadJobInfo { JobId = AddJob(d, new MigrationJobRecord { Kind = "Read", Urls = urls, MetadataContainerUri = azureContainerManifestUri, ListName = azureQueueReportUri, Encrypted = encryptionOption?.AES256CBCKey != null }).JobId, JobQueueUri = azureQueueReportUri, ManifestContainerUri = azureContainerManifestUri } });
+        /// <summary>One read job for all the urls.</summary>
+        public ClientResult<AsyncReadJobInfo> CreateSPAsyncReadJobWithMultiUrl(string[] urls, AsyncReadOptions readOptions, EncryptionOption encryptionOption, string azureContainerManifestUri, string azureQueueReportUri)
+            => Record(d => new AsyncReadJobInfo { JobId = AddJob(d, new MigrationJobRecord { Kind = "Read", Urls = urls, MetadataContainerUri = azureContainerManifestUri, ListName = azureQueueReportUri, Encrypted = encryptionOption?.AES256CBCKey != null }).JobId, JobQueueUri = azureQueueReportUri, ManifestContainerUri = azureContainerManifestUri });
 
         private static MigrationJobRecord AddJob(MigrationData d, MigrationJobRecord job)
         {
@@ -292,7 +293,7 @@ namespace Microsoft.SharePoint.Client
         public string Description => Info.Description;
         public int BaseTemplate => Info.BaseTemplate;
         public BaseType BaseType => Info.BaseTemplate == 101 || Info.BaseTemplate == 700 ? BaseType.DocumentLibrary : BaseType.GenericList;
-        public bool Hidden => Info.Hidden;
+        public bool Hidden { get => Info.Hidden; set { Ctx.Enqueue(() => { var i = Info; i.Hidden = value; Save(i); }); } }
         public int ItemCount => Info.Items.Count;
         public string EntityTypeName => (Info.Title ?? "").Replace(" ", "_x0020_") + (BaseType == BaseType.DocumentLibrary ? "" : "List");
         public bool IsCatalog => Info.BaseTemplate >= 110 && Info.BaseTemplate <= 125;
@@ -420,7 +421,7 @@ namespace Microsoft.SharePoint.Client
         public int Id => Meta.Id;
         public FileSystemObjectType FileSystemObjectType => Directory.Exists(FullPath) ? FileSystemObjectType.Folder : FileSystemObjectType.File;
         public Dictionary<string, object> FieldValues => Meta.Fields.Concat(changes).GroupBy(k => k.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.Last().Value);
-        public Dictionary<string, string> FieldValuesAsText => FieldValues.ToDictionary(k => k.Key, k => Convert.ToString(k.Value, System.Globalization.CultureInfo.InvariantCulture));
+        public FieldStringValues FieldValuesAsText => new FieldStringValues(FieldValues.ToDictionary(k => k.Key, k => Convert.ToString(k.Value, System.Globalization.CultureInfo.InvariantCulture)));
         public object this[string fieldName]
         {
             get => FieldValues.TryGetValue(fieldName, out var v) ? v : null;
@@ -912,5 +913,12 @@ namespace Microsoft.SharePoint.Client
         }
 
         public RoleAssignment GetByPrincipalId(int principalId) => Items.FirstOrDefault(r => r.PrincipalId == principalId) ?? throw new ServerException("Can not find the principal with id: " + principalId + ".");
+    }
+
+    /// <summary>The field values of an item as text; also readable through <see cref="FieldValues"/>.</summary>
+    public class FieldStringValues : Dictionary<string, string>
+    {
+        public FieldStringValues(IDictionary<string, string> values) : base(values, StringComparer.OrdinalIgnoreCase) { }
+        public Dictionary<string, string> FieldValues => this;
     }
 }

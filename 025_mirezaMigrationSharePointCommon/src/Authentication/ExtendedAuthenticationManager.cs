@@ -84,7 +84,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
 
             switch (tokenType)
             {
-                case GraphTokenType.Client:
+                case GraphTokenType.Application:
                     try
                     {
                         var clientToken = GetAzureAccessTokenClientCertificate(GraphScope, _configurationResolver.ClientId, _configurationResolver.Domain, _configurationResolver.CertificatePath, AzureEnvironment, _configurationResolver.CertificatePassword);
@@ -305,14 +305,14 @@ namespace mireza.Migration.SharePoint.Common.Authentication
 
             MicrosoftGraphToken result;
             var domain = GetTenantId(_configurationResolver.Domain);
-            if (tokenType == GraphTokenType.Client || tokenType == GraphTokenType.ResourceOwner || tokenType == GraphTokenType.AuthorizationCode)
+            if (tokenType == GraphTokenType.Application || tokenType == GraphTokenType.ResourceOwner || tokenType == GraphTokenType.AuthorizationCode)
             {
                 // When MFA was detected for the admin account, password and code grants are
                 // replaced by the certificate grant.
                 if (_configurationResolver.IsModernAuthentication)
                 {
                     if (IsMfaEnabled)
-                        tokenType = GraphTokenType.Client;
+                        tokenType = GraphTokenType.Application;
                 }
 
                 // The stored refresh token is passed as the authorization code, so for the

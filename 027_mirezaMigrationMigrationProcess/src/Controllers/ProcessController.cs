@@ -328,7 +328,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                 try
                 {
                     googleAdminService = GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GMailDomain, _configuration.GMailAdminName, false);
-                    if (_configuration.MigrationPlatform == MigrationPlatformExport.GoogleApps
+                    if (_configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration
                         || _configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsPowerShell)
                     {
                         googleExportService = GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GoogleExportDomain, _configuration.GoogleExportAdminName, true);
@@ -375,7 +375,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
         {
             // The import name is pushed as a logging scope property so every log line written
             // while starting this user carries it.
-            using (ScopeContext.PushProperty("MigrationImportName", $"{configuration?.ImportName}"))
+            using (NLog.MappedDiagnosticsLogicalContext.SetScoped("MigrationImportName", $"{configuration?.ImportName}"))
             {
                 MigrateItem();
             }
@@ -521,7 +521,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                     _processes[configuration.ImportName] = process;
                     Logger.Debug("AddItemToDictionaryAndRun: Process added.");
                     
-                    if (_configuration.MigrationPlatform == MigrationPlatformExport.O365)
+                    if (_configuration.MigrationPlatform == MigrationPlatformExport.Office365)
                     {
                         Logger.Debug("AddItemToDictionaryAndRun: Delay starting O365 jobs {timeout} milliseconds.", _defaultTimeoutValue);
                         // This delay runs while holding _dictionaryLock, so every other add, stop,

@@ -771,7 +771,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
         {
             string exeArguments;
 
-            if (_platformExportStrategy == MigrationPlatformExport.ExchangeOnline)
+            if (_platformExportStrategy == MigrationPlatformExport.Office365)
             {
                 // there is some delay
                 Thread.Sleep(1000);
@@ -827,7 +827,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                         false
                         );
 
-                    if (_configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace
+                    if (_configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration
                         || _configuration.MigrationPlatform == MigrationPlatformExport.Gsa)
                     {
                         googleAdminServiceSource = GoogleAdminServiceFactory.GetAdminService(
@@ -863,14 +863,14 @@ namespace mireza.Migration.MigrationProcess.Controllers
             {
                 { nameof(UserStatistics.Status), status },
                 { nameof(UserStatistics.State), state.ToString() },
-                { nameof(UserStatistics.ExportName), string.Empty }
+                { nameof(UserStatistics.UserExportName), string.Empty }
             };
 
             foreach (var option in options)
             {
                 // A single dictionary is reused for every user, and only ExportName changes
                 // between inserts.
-                fieldToValue[nameof(UserStatistics.ExportName)] = option?.ExportName;
+                fieldToValue[nameof(UserStatistics.UserExportName)] = option?.ExportName;
                 accessor.BulkInsert(new List<string> { option.ImportName }, fieldToValue, new UserStatistics());
             }
 

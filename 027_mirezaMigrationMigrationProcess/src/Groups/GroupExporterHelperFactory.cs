@@ -39,8 +39,8 @@ namespace mireza.Migration.MigrationProcess.Groups
         // These four sources share the GroupWise exporter, again only for GoogleWorkspaces or
         // TransportFile targets.
         case MigrationPlatformExport.GroupWise:
-        case MigrationPlatformExport.O365Mail:
-        case MigrationPlatformExport.O365Archive:
+        case MigrationPlatformExport.Office365:
+        case MigrationPlatformExport.ExchangeOnlineArchive:
         case MigrationPlatformExport.OfflineLoad:
           switch (configuration.MigrationPlatformImport)
           {

@@ -124,7 +124,8 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
             // A null or empty userId becomes an empty list rather than a list with one empty
             // entry.
             List<string> userIds = !string.IsNullOrEmpty(userId) ? new List<string>() { userId } : new List<string>();
-            return WriteUserStatistics(configuration, directoryName, userIds);
+            WriteUserStatisticsToFile(configuration, directoryName, userIds);
+            return userIds;
         }
 
         private static void WriteUserStatisticsToFile(Configuration configuration, string directoryName, List<string> userIds)
@@ -219,8 +220,8 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
         private static IEnumerable<T> GetDataAccessObjects<T>(Configuration configuration, string userId, bool hasNonTransactionalData) where T : new()
         {
             var keyValues = new List<DbConstraint>() { new DbConstraint() { Name = "UserId", Value = userId } };
-            IDbAccess dataAccess = DbAccessFactory.Create(configuration, typeof(T), userId: userId, isReadOnly: true, hasNonTransactionalData: hasNonTransactionalData, isDistributedMigration: false);
-            return dataAccess.GetObjectsDeferred<T>(dbConstraints: keyValues);
+            IDbAccess dataAccess = DbAccessFactory.Create(configuration, typeof(T), userId, true);
+            return dataAccess.GetObjectsDeferred<T>(keyValues);
         }
 
 

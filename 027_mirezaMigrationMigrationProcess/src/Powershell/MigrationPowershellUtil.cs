@@ -128,7 +128,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
             {
                 // Exchange Online uses its own OAuth init command; other Exchange targets use the
                 // plain init command.
-                if (configuration.IsExchangeOnline())
+                if (configuration.IsExchangeOnline(isImport))
                 {
                     result = MigrationPowershellUtil.RunInitScript(configuration, checkUsersOnly, AppDomainConstants.InitScriptExchangeOnlineOAuthCommand, isImport);
                 }
@@ -270,7 +270,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
                         Configuration = configuration,
                         MigrationItem = item,
                         CheckUsersOnly = checkUsersOnly,
-                        ReplacementVars = PsReplacementVariables.GetReplacementVariables(configuration, item),
+                        ReplacementVars = PsReplacementVariables.GetReplacementVariables(configuration, item, true),
                         Script = AppDomainConstants.UserExistsScriptCommand,
                         Step = AppDomainConstants.PreScriptStep,
                         UseLegacyExecution = useLegacyExecution
@@ -293,7 +293,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
                         Configuration = configuration,
                         MigrationItem = item,
                         CheckUsersOnly = checkUsersOnly,
-                        ReplacementVars = PsReplacementVariables.GetReplacementVariables(configuration, item),
+                        ReplacementVars = PsReplacementVariables.GetReplacementVariables(configuration, item, true),
                         Script = AppDomainConstants.CreateUserScriptCommand,
                         Step = AppDomainConstants.UserCreateStep,
                         UseLegacyExecution = useLegacyExecution
@@ -346,7 +346,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
             // Only the script is conditional; the executor for the domain is disposed either way.
             if (checkUsersOnly || createUser)
             {
-                var script = configuration.IsExchangeOnline() ? AppDomainConstants.FinalizeScriptExchangeOnline : AppDomainConstants.FinalizeScript;
+                var script = configuration.IsExchangeOnline(isImport) ? AppDomainConstants.FinalizeScriptExchangeOnline : AppDomainConstants.FinalizeScript;
                 MigrationPowershellUtil.ExecutePowerShellPipeline(
                     new ExecutePowershellParameters
                     {
@@ -611,7 +611,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
         {
             // The delegate user and type are added to the per-user variables so the script can
             // read them by name.
-            var replacementVariables = PsReplacementVariables.GetReplacementVariables(configuration, item);
+            var replacementVariables = PsReplacementVariables.GetReplacementVariables(configuration, item, true);
             replacementVariables.Add(
                 new NameValueStringPair
                 {

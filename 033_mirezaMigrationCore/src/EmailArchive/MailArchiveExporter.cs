@@ -168,7 +168,10 @@ namespace mireza.Migration.Core.EmailArchive
                         else if (tempStream is MemoryStream)
                         {
                             var memoryStream = tempStream as MemoryStream;
-                            internalMessage.Md5Hash = StringUtil.MD5(memoryStream.GetBuffer(), size: (int)memoryStream.Length);
+                            using (var md5 = System.Security.Cryptography.MD5.Create())
+                            {
+                                internalMessage.Md5Hash = StringUtil.ByteArrayToString(md5.ComputeHash(memoryStream.GetBuffer(), 0, (int)memoryStream.Length));
+                            }
                         }
 
                         if (tempStream != null && tempStream.Length > 0)
@@ -370,7 +373,7 @@ namespace mireza.Migration.Core.EmailArchive
                 _logger.Debug("Previously Exported, SKIP:id={messageHeaderId},folderName={folderName}", messageHeaderId, folderName);
 
                 ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, messageHeaderId, _userConfiguration.ImportName,
-                    MessageType.Mail, saveAsMessageResult: true, isViewable: true, reason: "Previously Exported, SKIP");
+                    MessageType.Mail, message: "Previously Exported, SKIP");
 
                 return false;
             }
@@ -379,7 +382,7 @@ namespace mireza.Migration.Core.EmailArchive
             {
                 _logger.Debug("Previous sync, Skipping msg", messageHeaderId);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, messageHeaderId, _userConfiguration.ImportName,
-                    MessageType.Mail, saveAsMessageResult: true, isViewable: true, reason: "Previous sync complete, Skipping msg");
+                    MessageType.Mail, message: "Previous sync complete, Skipping msg");
 
                 return false;
             }
@@ -503,7 +506,7 @@ namespace mireza.Migration.Core.EmailArchive
                     {
                         return true;
                     }
-                case MigrationFolders.Specific:
+                case MigrationFolders.SpecifiedOnly:
                     {
                         // Allow only listed folders
                         if (_configuration.IncludedFolders
@@ -521,7 +524,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultInboxOnly:
+                case MigrationFolders.InboxOnly:
                     {
                         if (folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[2])))
                         {
@@ -538,7 +541,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultSentOnly:
+                case MigrationFolders.SentOnly:
                     {
                         if (folderNames.Any(n => n.Equals(this._archiveSpecialFolderNames[0])) &&
                             folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[1])) &&
@@ -604,7 +607,7 @@ namespace mireza.Migration.Core.EmailArchive
                     {
                         return true;
                     }
-                case MigrationFolders.Specific:
+                case MigrationFolders.SpecifiedOnly:
                     {
                         // Allow only listed folders
                         if (_configuration.IncludedFolders.Contains(folderName))
@@ -621,7 +624,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultInboxOnly:
+                case MigrationFolders.InboxOnly:
                     {
                         if (!folderName.Equals(this._archiveSpecialFolderNames[2]))
                         {
@@ -637,7 +640,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultSentOnly:
+                case MigrationFolders.SentOnly:
                     {
                         if (folderName.Equals(this._archiveSpecialFolderNames[0]))
                         {
@@ -715,7 +718,7 @@ namespace mireza.Migration.Core.EmailArchive
             // When you just read the labels from file is slower than getting from sqlite query
             if (!string.IsNullOrEmpty(uniqueMessageukHeaderKey))
             {
-                var loadCache = new InternalObjectCache(_configuration)
+                var loadCache = new InternalObjectCache(_configuration, this._userConfiguration.ImportName)
                 {
                     Id = uniqueMessageukHeaderKey + StringConstants.PkIdSeparator,
                     UserId = this._userConfiguration.ImportName
@@ -779,7 +782,7 @@ namespace mireza.Migration.Core.EmailArchive
                     }
                 }
             }
-            else if (_configuration.MigrationPlatform == MigrationPlatformExport.MBoxOffice365)
+            else if (_configuration.MigrationPlatform == MigrationPlatformExport.MailArchive)
             {
                 var labelsList = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
                 if (!String.IsNullOrEmpty(labelsList))
@@ -975,7 +978,7 @@ namespace mireza.Migration.Core.EmailArchive
 
                         if (_monitor != null)
                         {
-                            _monitor.CheckImport(detailedItemId, target.OriginalSize, this._statistics);
+                            _monitor.CheckImport(detailedItemId, target.OriginalSize, this._statistics, internalMessage.IsChat ? MessageType.ChatMessage : MessageType.Mail);
                         }
                     }
 

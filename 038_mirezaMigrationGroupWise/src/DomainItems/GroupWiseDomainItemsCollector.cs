@@ -39,7 +39,7 @@ namespace mireza.Migration.Groupwise.DomainItems
 
                 // The 2014 platform takes priority over the address-book setting; only when
                 // neither applies is a direct connection made.
-                if (_configuration.MigrationPlatform == MigrationPlatformExport.Groupwise2014) {
+                if (_configuration.MigrationPlatform == MigrationPlatformExport.GroupWise2014) {
                     groupWiseUsers = groupWise.GetGroupWise2014UserList(_configuration, true);
                 }
                 else if (_configuration.GroupWiseUsersFromSystemAddressBook) {

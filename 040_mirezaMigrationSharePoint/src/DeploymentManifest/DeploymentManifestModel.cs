@@ -101,7 +101,17 @@ namespace mireza.Migration.SharePoint.DeploymentManifest
     public partial class SPSharedWithEventCollection
     {
         [XmlElement("SharedWithEvent")]
-        public SPSharedWithMember[] SharedWithEvent { get; set; }
+        public SPSharedWithEvent SharedWithEvent { get; set; }
+    }
+
+    [Serializable]
+    [XmlType(Namespace = "urn:deployment-manifest-schema")]
+    public partial class SPSharedWithEvent
+    {
+        [XmlAttribute] public int SharedById { get; set; }
+        [XmlAttribute] public DateTime SharedTime { get; set; }
+        [XmlAttribute] public int SharingInitiatorId { get; set; }
+        [XmlElement("SharedWithMember")] public SPSharedWithMember[] SharedWithMembers { get; set; }
     }
 
     [Serializable]

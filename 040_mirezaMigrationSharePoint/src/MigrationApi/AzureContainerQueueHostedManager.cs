@@ -307,7 +307,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
 
             // The stored expiry is taken from the signed link itself, so it matches what storage
             // will enforce.
-            this.QueueExpiryDateTime = Utilities.GetExpiryDateTimeFromSASUri(this._queueUri);
+            this.QueueExpiryDateTime = SasToken.GetExpiryFromWrapTokenUri(this._queueUri);
 
             Logger.Debug(
                 "metadata queueName={0}:queueExpiryDateTime={1}",

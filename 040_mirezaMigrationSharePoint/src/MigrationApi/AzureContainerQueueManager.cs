@@ -13,7 +13,7 @@ using mireza.Migration.SharePoint.MigrationApi.Interfaces;
 using mireza.Migration.SharePoint.Common;
 using mireza.Migration.SharePoint.MigrationApi.Models;
 using DisposableStreamGetter = mireza.Migration.Core.Interfaces.DisposableStreamGetter;
-using File = Pri.LongPath.File;
+using File = System.IO.File;  // Pri.LongPath stand-in hands File to System.IO (see stubs/Pri.LongPath)
 
 namespace mireza.Migration.SharePoint.MigrationApi
 {
@@ -38,7 +38,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
             // Queue polling gets its own short retry policy (10 tries, 250 ms to 10 s) so that a
             // brief queue outage does not stop the monitor loop, while blob work uses the injected
             // executer.
-            _queueRetryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(maximumRetryCount: 10, minRetryWaitInMs: 250, maxRetryWaitInMs: 10*1000));
+            _queueRetryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 10, sleepTime: 250, maxSleep: 10*1000));
         }
 
         public DateTime? QueueExpiryDateTime { get; set; }
@@ -136,7 +136,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
 
             // Getting the reference has its own slow retry (5 tries, 1 to 6 minutes apart), which
             // gives the blob time to show up when it is not yet readable.
-            new RetryExecuterBase(new RetryExecuterManualConfiguration(maximumRetryCount: 5, minRetryWaitInMs: 60*1000, maxRetryWaitInMs: 6*60*1000)).Execute(() => 
+            new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 5, sleepTime: 60*1000, maxSleep: 6*60*1000)).Execute(() => 
                 {
                     cloudBlockBlob = cloudContainerWrapper.GetBlockBlobReference(blobName);
                     cloudBlockBlob.FetchAttributes();

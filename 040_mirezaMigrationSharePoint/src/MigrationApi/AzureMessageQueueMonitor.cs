@@ -21,6 +21,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
         private static readonly Logger Log = LogManager.GetLogger(nameof(AzureMessageQueueMonitor));
         private static readonly object Locker = new object();
 
+        /// <summary>The log line with which an import starts monitoring its reporting queue.</summary>
+        public const string ImportRootQueueName = "Initialise Migration API import queue";
+
         private readonly IAzureContainerQueueManager _azureContainerQueueManager;
         private readonly IConfigurationResolver _configurationResolver;
         private readonly IMigrationApiJobManager _migrationApiJobManager;

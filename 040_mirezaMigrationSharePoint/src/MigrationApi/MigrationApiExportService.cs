@@ -94,7 +94,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
             if (encrypt && string.IsNullOrEmpty(aes256CbcKey))
             {
                 //set things up for an encrypted exchange
-                this.aes256CbcKey = AzureMessageFileHelper.GenerateAes256CBCKey();
+                this.aes256CbcKey = AzureMessageFileHelper.GenerateKey();
             }
             else
             {
@@ -306,7 +306,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                             throw new SharePointMigrationException(MigrationLogLocalization.MigrationMessageMissingInitializationVector);
                         }
 
-                        message = AzureMessageFileHelper.TransformMessageFromBase64(this.aes256CbcKey, encryptedMessage.Iv, encryptedMessage.Content);
+                        message = AzureMessageFileHelper.DecryptMessage(this.aes256CbcKey, encryptedMessage.Iv, encryptedMessage.Content);
                     }
                     else
                     {

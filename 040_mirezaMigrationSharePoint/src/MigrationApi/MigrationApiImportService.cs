@@ -367,14 +367,14 @@ namespace mireza.Migration.SharePoint.MigrationApi
                 if (this.jobManager.IsEmpty(out messageCount))
                     break;
                 m_logger.Trace("# Migration Jobs `{0}` remaining", messageCount);
-                this.UserStatistics.UpdateStatus($"{messageCount} remaining", MigrationState.Full);
+                this.UserStatistics.UpdateStatus($"{messageCount} remaining", MigrationState.InProgress);
                 // Without this check inside the loop, a failed background component would leave
                 // the wait spinning forever on jobs that never finish.
                 this.ThrowIfAnyError();
                 Thread.CurrentThread.Join(10000); // Wait for 10 sec before probing again...
             }
 
-            this.UserStatistics.UpdateStatus(currentStatus, MigrationState.Full);
+            this.UserStatistics.UpdateStatus(currentStatus, MigrationState.InProgress);
 
             // The results processor closes only after all jobs are done, so no result arrives
             // after it closes. Queue monitoring is cancelled last.
@@ -1146,15 +1146,15 @@ namespace mireza.Migration.SharePoint.MigrationApi
         private void InitialiseMigrationInfrastructure()
         {
             m_logger.Debug(StaticMessages.SharePointOnlineCreateLibrary, "Migration API", this._migrationApiConfiguration.SiteUrl);
-            this.UserStatistics.UpdateStatus(StaticMessages.StatusInfraBuild, MigrationState.Full);
+            this.UserStatistics.UpdateStatus(StaticMessages.StatusInfraBuild, MigrationState.InProgress);
 
             // Import loop can fail if there are unprocessed jobs sitted in the queue.
             this.jobManager.ProcessExistingJobs();
 
             // Processed document libraries passed from API
-            this.UserStatistics.UpdateStatus(StaticMessages.DocsImportStarted + this._migrationApiConfiguration.ListServerRelativePathLastSegment, MigrationState.Full);
+            this.UserStatistics.UpdateStatus(StaticMessages.DocsImportStarted + this._migrationApiConfiguration.ListServerRelativePathLastSegment, MigrationState.InProgress);
             base.DocumentLibraryItems(this._migrationApiConfiguration.ListId);
-            this.UserStatistics.UpdateStatus(StaticMessages.DocsCommittingLast + this._migrationApiConfiguration.ListServerRelativePathLastSegment, MigrationState.Full);
+            this.UserStatistics.UpdateStatus(StaticMessages.DocsCommittingLast + this._migrationApiConfiguration.ListServerRelativePathLastSegment, MigrationState.InProgress);
 
             m_logger.Debug("Starting file upload, current list item id `{0}'", this._currentListItemId);
             // These components are created here rather than in the constructor because they need

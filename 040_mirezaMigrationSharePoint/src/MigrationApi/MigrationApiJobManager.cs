@@ -570,7 +570,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                     }
                     else
                     {
-                        if (jobQueueType == SharePointMigrationApiStorage.Azure)
+                        if (jobQueueType == SharePointMigrationApiStorage.AzureHosted)
                         {
                             // This branch runs the cleanup here and again after the if/else below,
                             // so the group is processed twice. By the second pass the queue has

@@ -756,7 +756,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                 MD5Hash = manifestArguments.Md5Hash,
                 InitializationVector = manifestArguments.InitializationVector,
                 FileValue = manifestArguments.AzureId,
-                Properties = new List<DictionaryEntry>().ToArray(),
+                Properties = new SPFieldCollection { Field = new List<SPField>().ToArray() },
                 ParentWebId = _migrationApiConfiguration.WebId.ToString(),
                 ParentWebUrl = _migrationApiConfiguration.ParentWebUrl,
                 Url = (_migrationApiConfiguration.ListServerRelativePathLastSegment + "/" + manifestArguments.Path).Trim('/'),

@@ -6,5 +6,7 @@ namespace mireza.Common.Configs
     public interface IFeaturesConfiguration
     {
         bool FeatureFailureItemsRetryEnabled { get; }
+
+        bool FeatureDummyPlatformEnabled { get; }
     }
 }

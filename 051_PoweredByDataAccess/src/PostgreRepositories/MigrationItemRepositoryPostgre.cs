@@ -7,6 +7,7 @@ using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Models.Paged;
 using PoweredBy.DataAccess.Models.Postgre;
 using PoweredBy.DataAccess.PostgreRepositories;
+using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         {
             // The password is encrypted here rather than on the entity, which keeps the caller's
             // clear value.
-            ExecuteFunction(_insertSp, new
+            ExecuteFunction(_insertSp, DbHelpers.ExtendWithAudit(new
             {
                 p_IdField = entity.IdField,
                 p_ConfigId = entity.ConfigurationId,
@@ -86,12 +87,12 @@ namespace PoweredBy.DataAccess.PostgreRepositories
                 p_Channels = entity.Channels,
                 p_DestinationPath = entity.DocumentsDestinationPath,
                 p_LinksParser = entity.LinksParser
-            }, userId);
+            }, userId));
         }
 
         public override void Update(MigrationItem entity, Guid userId)
         {
-            ExecuteFunction(_updateSp, new
+            ExecuteFunction(_updateSp, DbHelpers.ExtendWithAudit(new
             {
                 p_IdFiled = entity.IdField,
                 p_ConfigId = entity.ConfigurationId,
@@ -121,7 +122,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
                 p_DestinationPath = entity.DocumentsDestinationPath,
                 p_LinksParser = entity.LinksParser,
                 p_Id = entity.Id
-            }, userId);
+            }, userId));
         }
 
         public override void Insert(MigrationItem entity)

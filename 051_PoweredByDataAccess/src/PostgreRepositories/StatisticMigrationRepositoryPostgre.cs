@@ -326,7 +326,7 @@ public class StatisticMigrationRepositoryPostgre : BaseQueryRepositoryPostgre, I
             return state;
         }
         
-        return MigrationState.Queued;
+        return MigrationState.Waiting;
     }
 
     public string GetMigrationItemStatus(string applicationName, string userId)
@@ -451,9 +451,9 @@ public class StatisticMigrationRepositoryPostgre : BaseQueryRepositoryPostgre, I
         StringBuilder stringBuilder = new StringBuilder();
 
         // Counts running users, split by whether their items move in parallel.
-        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = true AND \"State\" = '{MigrationState.Running}';");
-        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"ParallelStatistics\" WHERE \"State\" = '{MigrationState.Running}';");
-        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = false AND \"State\" = '{MigrationState.Running}';");
+        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = true AND \"State\" = '{MigrationState.InProgress}';");
+        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"ParallelStatistics\" WHERE \"State\" = '{MigrationState.InProgress}';");
+        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = false AND \"State\" = '{MigrationState.InProgress}';");
 
         ActiveParallelStatsState activeParallelStatsStateState = new ActiveParallelStatsState();
         

@@ -332,7 +332,7 @@ namespace PoweredBy.DataAccess.Repositories
                 SourceConnectionId = (int?)entity.SourceConnectionId,
                 DestinationConnectionId = (int?)entity.DestinationConnectionId,
                 MigrationPhase = entity.MigrationPhase,
-                MigrationItemsBatchType = entity.MigrationItemsBatchType ?? MigrationItemsBatchType.NotACopyOfMigrationItemsFromExistingBatch,
+                MigrationItemsBatchType = entity.MigrationItemsBatchType ?? MigrationItemsBatchType.Directly,
                 Status = entity.Status ?? "Not started",
                 Tags = entity.Tags,
                 DomainScanEnvironment = domainScanEnvironment,

@@ -98,7 +98,7 @@ namespace PoweredBy.DataAccess.Repositories
             {
                 // Name and ConnectionId are part of the key, so changing either alone leaves
                 // stored Data unreadable with the new key.
-                entity.Data = entity.Data.En(instanceId + entity.ConnectionId + entity.Name);
+                entity.Data = StringUtil.En(entity.Data, instanceId + entity.ConnectionId + entity.Name);
             }
         }
 
@@ -128,7 +128,7 @@ namespace PoweredBy.DataAccess.Repositories
                     // rest of the list is still processed.
                     try
                     {
-                        connectionFile.Data = connectionFile.Data.De(key + connectionFile.ConnectionId + connectionFile.Name);
+                        connectionFile.Data = StringUtil.De(connectionFile.Data, key + connectionFile.ConnectionId + connectionFile.Name);
                     }
                     catch (Exception)
                     {

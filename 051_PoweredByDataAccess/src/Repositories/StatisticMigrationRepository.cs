@@ -281,7 +281,7 @@ namespace PoweredBy.DataAccess.Repositories
 
             MigrationState migrationState;
             // A missing row or an unrecognised state text is reported as Pending.
-            return Enum.TryParse(status, out migrationState) ? migrationState : MigrationState.Pending;
+            return Enum.TryParse(status, out migrationState) ? migrationState : MigrationState.Waiting;
         }
 
         public List<ParallelStatistics> GetParallelStatistics(string applicationName, List<string> userIds)
@@ -309,9 +309,9 @@ namespace PoweredBy.DataAccess.Repositories
             var query = new StringBuilder();
             // The state is written as the enum name, which matches the text stored in the State
             // column.
-            query.AppendLine($"SELECT COUNT(*) FROM [UserStatistics] WHERE [MigrateItemsInParallel] = 1 AND [State] = '{MigrationState.Running}';");
-            query.AppendLine($"SELECT COUNT(*) FROM [ParallelStatistics] WHERE [State] = '{MigrationState.Running}';");
-            query.AppendLine($"SELECT COUNT(*) FROM [UserStatistics] WHERE [MigrateItemsInParallel] = 0 AND [State] = '{MigrationState.Running}';");
+            query.AppendLine($"SELECT COUNT(*) FROM [UserStatistics] WHERE [MigrateItemsInParallel] = 1 AND [State] = '{MigrationState.InProgress}';");
+            query.AppendLine($"SELECT COUNT(*) FROM [ParallelStatistics] WHERE [State] = '{MigrationState.InProgress}';");
+            query.AppendLine($"SELECT COUNT(*) FROM [UserStatistics] WHERE [MigrateItemsInParallel] = 0 AND [State] = '{MigrationState.InProgress}';");
 
             var result = new ActiveParallelStatsState();
             // Unlike the other multi-statement reads, this one runs without the retry executer, so

@@ -11,8 +11,31 @@ namespace PoweredBy.MigrationInterface.Grpc;
 /// ControlMigrationDependOnAvailableMemory is true. With both defaults, a service with less than 50
 /// MB free picks no new item.
 /// </summary>
-public class ServiceConfig
+public class ServiceConfig : System.Configuration.ConfigurationSection
 {
+    /// <summary>
+    /// The "ServiceConfig" section of the service's .config file; the defaults below when the
+    /// file has no such section.
+    /// </summary>
+    public static ServiceConfig GetConfiguration() =>
+        System.Configuration.ConfigurationManager.GetSection("ServiceConfig") as ServiceConfig ?? new ServiceConfig();
+
+    /// <summary>
+    /// Each attribute of the section sets the property of the same name (case ignored), converted
+    /// to the property's type with the invariant culture; an unknown name is a configuration error.
+    /// </summary>
+    protected override bool OnDeserializeUnrecognizedAttribute(string name, string value)
+    {
+        var property = GetType().GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.DeclaredOnly);
+        if (property == null || !property.CanWrite)
+        {
+            return false;
+        }
+
+        property.SetValue(this, Convert.ChangeType(value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+        return true;
+    }
+
     /// <summary>
     /// Determines whether primary service need to be run by current service or not.
     /// This property provides whether the service will process migration items or not. 

@@ -12,4 +12,6 @@ public class BulkRestartMigrationItems
     public string MigrationProcessId { get; set; }
     public bool EnableTrace { get; set; }
     public List<string> UserIds { get; set; }
+    /// <summary>The restarted items migrate only their failed items again.</summary>
+    public bool RetryFailedItemsMode { get; set; }
 }

@@ -11,13 +11,4 @@ namespace mireza.Migration.Core.DomainItems
       Func<DomainItemsResult, string> FormatResultMessageFunc { get; }
    }
 
-   /// <summary>
-   /// Destination is pinned to 10 rather than 1, so any stored or compared numbers must keep that
-   /// value.
-   /// </summary>
-   public enum PlatformType
-   {
-      Source,
-      Destination = 10
-   }
 }

@@ -11,6 +11,13 @@ namespace mireza.Migration.Core.Enums
       [Description("Normal Migration")]
       RunMigration,
       [Description("Failed Items Only")]
-      RunFailedItemsOnly
+      RunFailedItemsOnly,
+      Initial,
+      Documents,
+      DomainToDomainWorkspace,
+      Upload,
+      CreateMigration,
+      Restore,
+      BackupRestore
    }
 }

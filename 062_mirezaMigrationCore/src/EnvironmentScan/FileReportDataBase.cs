@@ -31,6 +31,10 @@ namespace mireza.Migration.Core.EnvironmentScan {
       this.TotalExternalPermissionCount = baseData.TotalExternalPermissionCount;
       this.TotalUserLevelErrors = baseData.TotalUserLevelErrors;
       this.TotalUniqueUserLevelErrors = baseData.TotalUniqueUserLevelErrors;
+      this.NegativeAclFolderCount = baseData.NegativeAclFolderCount;
+      this.NegativeAclFileCount = baseData.NegativeAclFileCount;
+      this.UserRemovedCount = baseData.UserRemovedCount;
+      this.UserDowngradedCount = baseData.UserDowngradedCount;
     }
 
     /// <summary>
@@ -111,6 +115,18 @@ namespace mireza.Migration.Core.EnvironmentScan {
       get;
       set;
     }
+
+    /// <summary>
+    /// Folders and files whose permissions deny access (negative ACL entries), and permissions
+    /// whose user was removed or given a lower role on the target; the portal shows them.
+    /// </summary>
+    public long NegativeAclFolderCount { get; set; }
+
+    public long NegativeAclFileCount { get; set; }
+
+    public long UserRemovedCount { get; set; }
+
+    public long UserDowngradedCount { get; set; }
 
   }
 }

@@ -36,10 +36,10 @@ namespace mireza.Migration.Core.EnvironmentScan
             applicationName = configuration.ApplicationName;
             // The stores are opened with append on and deleteExisting off, so the errors from
             // earlier runs stay and can be read.
-            fileErrorsDb = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), applicationName, append: true, deleteExisting: false);
-            fileErrorsDb = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), applicationName, append: true, deleteExisting: false);
-            emailErrorsDb = dbAccessCreator.Create(configuration, typeof(EmailScanErrorEntity), applicationName, append: true, deleteExisting: false);
-            fileErrorsDb = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), applicationName, append: true, deleteExisting: false);
+            fileErrorsDb = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), applicationName, true);
+            fileErrorsDb = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), applicationName, true);
+            emailErrorsDb = dbAccessCreator.Create(configuration, typeof(EmailScanErrorEntity), applicationName, true);
+            fileErrorsDb = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), applicationName, true);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace mireza.Migration.Core.EnvironmentScan
             {
                 new DbConstraint
                 {
-                    Name = nameof(EmailScanErrorEntity.Retry),
+                    Name = nameof(EmailScanErrorEntity.UserLevelError),
                     Value = true
                 }
             };
@@ -70,7 +70,7 @@ namespace mireza.Migration.Core.EnvironmentScan
             {
                 new DbConstraint
                 {
-                    Name = nameof(EmailScanErrorEntity.Retry),
+                    Name = nameof(EmailScanErrorEntity.UserLevelError),
                     Value = true
                 }
             };

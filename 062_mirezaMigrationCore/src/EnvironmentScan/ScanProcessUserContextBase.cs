@@ -54,7 +54,9 @@ namespace mireza.Migration.Core.EnvironmentScan
             NotRun,
             Completed,
             NoData,
-            Failed
+            Failed,
+            ScanActionNotAllowed,
+            ScanInterruptedMigrationLimitReached
         }
 
         public ScanProcessStatus ScanStatus { get; set; }

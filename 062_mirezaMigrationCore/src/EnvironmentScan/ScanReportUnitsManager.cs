@@ -39,7 +39,7 @@ namespace mireza.Migration.Core.EnvironmentScan
 
             // The database handle is created once here and reused by every Save and report call on
             // this instance.
-            _dbAccess = dbAccessCreator.Create(configuration, typeof(T), configuration.ApplicationName);
+            _dbAccess = dbAccessCreator.Create(configuration, typeof(T), configuration.ApplicationName, true);
         }
 
         public void Save(BaseEnvironmentScanUnit unit)
@@ -89,7 +89,7 @@ namespace mireza.Migration.Core.EnvironmentScan
                 using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite))
                 using (var csv = new CsvWriter(new StreamWriter(fs, Encoding.UTF8), CultureInfo.InvariantCulture, false))
                 {
-                    csv.Context.RegisterClassMap(mapping);
+                    csv.Configuration.RegisterClassMap(mapping);
 
                     // An empty user list still produces a file and returns true.
                     foreach (var userId in userIds)

@@ -109,7 +109,7 @@ namespace mireza.Migration.Core.Groups
                         else
                         {
                             // Save the List Item "Created" Already
-                            ItemResult.SaveGroupMemberExportResult(_configuration, statistics, targetGroupMemberItemId, targetlistImportId, "List Item Create");
+                            ItemResult.SaveGroupMemberExportResult(_configuration, statistics, targetGroupMemberItemId, targetlistImportId, "List Item Create", null, ItemResult.RESULT_SUCCESS);
 
                             validMembers.Add(groupMember);
                             Logger.Trace("Created List Item({0}) for New collection...", listMemberId);

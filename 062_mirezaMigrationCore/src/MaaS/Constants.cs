@@ -10,6 +10,8 @@ namespace mireza.Migration.Core.MaaS
          /// </summary>
          public const string MIGRATION_ID = nameof(MIGRATION_ID);
          public const string PUBLISH_MIGRATION_ITEM_COMPLETED_EVENT = nameof(PUBLISH_MIGRATION_ITEM_COMPLETED_EVENT);
+         /// <summary>"true" when the service runs the export of a deprovisioning (the items are published to the metadata service).</summary>
+         public const string MAAS_DEPROVISIONING_EXPORT = nameof(MAAS_DEPROVISIONING_EXPORT);
       }
    }
 }

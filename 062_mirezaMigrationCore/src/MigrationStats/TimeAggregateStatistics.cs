@@ -23,6 +23,11 @@ namespace mireza.Migration.Core.MigrationStats
         public long Count { get; set; }
 
         public long Size { get; set; }
+
+        /// <summary>
+        /// Start of the bucket (UTC); a month or day left 0 counts as the first.
+        /// </summary>
+        public DateTime DateTime => new DateTime(Year, Math.Max(Month, 1), Math.Max(Day, 1), Hour, Minute, 0, DateTimeKind.Utc);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using mireza.Common;
 using System.Xml.Serialization;
 
 namespace mireza.Migration.Core.MigrationStats
@@ -24,7 +25,7 @@ namespace mireza.Migration.Core.MigrationStats
         /// </summary>
         public bool HasAny()
         {
-            return StaticItems.HasAny() || DynamicItems.HasAny();
+            return StaticItems.IsAny() || DynamicItems.IsAny();
         }
 
     }

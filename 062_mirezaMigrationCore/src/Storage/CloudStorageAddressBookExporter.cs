@@ -38,7 +38,7 @@ namespace mireza.Migration.Core.Storage
                         {
                             ProcessAddressBookObject(o);
                         }
-                    }, retryMissing: true);
+                    });
                 }
             }
             catch (System.Exception e)

@@ -111,11 +111,11 @@ namespace mireza.Migration.Core.Storage
                     // stop the remaining IDs.
                     try
                     {
-                        var result = GetItemResultExport(_configuration, id, _userStatistics.UserId, MessageType.Document);
+                        var result = ItemExporterBase.GetItemResultExport(_configuration, id, _userStatistics.UserId, MessageType.Document);
                         // The failure counter is raised before the error is saved, so it still
                         // counts when SaveItemError throws.
                         _userStatistics.DocumentExportFailure++;
-                        SaveItemError(result, null, MessageType.Document, ex, null);
+                        ItemExporterBase.SaveItemError(result, null, MessageType.Document, ex, null);
                     }
                     catch (Exception e)
                     {

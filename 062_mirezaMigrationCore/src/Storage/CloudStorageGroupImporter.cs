@@ -35,8 +35,8 @@ namespace mireza.Migration.Core.Storage
             try
             {
                 // Load all group ids.
-                var where = new System.Collections.Generic.Dictionary<string, object> { { Constants.UserId, _userId }, { nameof(InternalGroup.Source), addressBookName } };
-                // The filter keeps only this user's groups whose Source is this address book.
+                var where = new System.Collections.Generic.Dictionary<string, object> { { Constants.UserId, _userId }, { nameof(InternalGroup.AddressBook), addressBookName } };
+                // The filter keeps only this user's groups of this address book.
                 foreach (var k in _dbAccess.GetEntries(where, false))
                 {
                     group = new InternalGroup(_configuration, _userId);
@@ -79,14 +79,14 @@ namespace mireza.Migration.Core.Storage
                 if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _userId, group.Id))
                 {
                     _log.Debug("Ignoring deleted item Id=[{0}]", group.Id);
-                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(group.Id, 201, _userId) }, MessageType.Group, new ImportMessageBase[] { new ImportMessageBase(group.Id) }, _userId, false, false, true);
+                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(group.Id, 201, _userId) }, MessageType.Group, new ImportMessageBase[] { new ImportMessageBase(group.Id, 0) }, _userId, false, false, true);
                 }
                 else
                 {
                     SaveTemporaryMetaDataFile(group);
                     // The 200 result is recorded only after the upload returns, so a failed upload
                     // falls through to the 500 result instead.
-                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(group.Id, 200, _userId) }, MessageType.Group, new ImportMessageBase[] { new ImportMessageBase(group.Id) }, _userId, false, false, true);
+                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(group.Id, 200, _userId) }, MessageType.Group, new ImportMessageBase[] { new ImportMessageBase(group.Id, 0) }, _userId, false, false, true);
                     save = true;
                 }
             }

@@ -5,6 +5,7 @@ namespace mireza.Migration.Core.Storage
     using mireza.Common.DI.MaaS;
     using mireza.Migration.Core.MaaS;
     using mireza.Migration.Core.MaaS.Interfaces;
+    using Constants = mireza.Migration.Core.Constants;  // the Constants of the engine, not MaaS.Constants
     using Newtonsoft.Json;
     using NLog;
     using System;
@@ -143,28 +144,28 @@ namespace mireza.Migration.Core.Storage
             var jsonObjectName = _storageService.BuildMetadataObjectName(_userId, _configuration.ImportDomain, StorageObjectType.Documents, fileDate, hashedId, fileObjectType);
             var jsonMetadata = new Dictionary<string, string>
             {
-                { nameof(document.Exporter), _configuration.ExportDomain },
-                { nameof(document.User), _userId },
+                { "Exporter", _configuration.ExportDomain },
+                { "User", _userId },
                 { nameof(document.Id), document.Id },
                 { nameof(document.Hash), document.Hash },
                 { nameof(document.TargetFileHash), document.TargetFileHash },
-                { nameof(document.Content), string.Empty },
-                { nameof(document.IsDeleted), false.ToString() },
+                { "Content", string.Empty },
+                { "IsDeleted", false.ToString() },
                 { Constants.CloudStorageTargetFootprintId, string.Empty }
             };
             var fileContentObjectName = BuildDocumentContentObjectName(document.Id);
             var fileMetadata = new Dictionary<string, string>
             {
-                { nameof(document.Exporter), _configuration.ExportDomain },
-                { nameof(document.User), _userId },
+                { "Exporter", _configuration.ExportDomain },
+                { "User", _userId },
                 { nameof(document.Id), document.Id },
                 { nameof(document.Hash), document.Hash },
-                { nameof(document.Content), jsonObjectName },
-                { nameof(document.IsDeleted), false.ToString() },
+                { "Content", jsonObjectName },
+                { "IsDeleted", false.ToString() },
                 { Constants.CloudStorageTargetFootprintId, string.Empty }
             };
             // Overwrites the empty Content placeholder with the content object name.
-            jsonMetadata[nameof(document.Content)] = fileContentObjectName;
+            jsonMetadata["Content"] = fileContentObjectName;
             // Add throws on a duplicate key, so these keys must not already be in the initial
             // dictionary.
             jsonMetadata.Add(nameof(document.FileName), document.FileName);
@@ -205,12 +206,12 @@ namespace mireza.Migration.Core.Storage
             jsonObjectName = _storageService.BuildMetadataObjectName(_userId, _configuration.ImportDomain, objectType, date, savedHashedId, fileObjectType);
             var jsonMetadata = new Dictionary<string, string>
             {
-                { nameof(InternalDocument.Exporter), _configuration.ExportDomain },
-                { nameof(InternalDocument.User), _userId },
+                { "Exporter", _configuration.ExportDomain },
+                { "User", _userId },
                 { nameof(InternalDocument.Id), id },
                 { nameof(InternalDocument.Hash), hash },
-                { nameof(InternalDocument.Content), string.Empty },
-                { nameof(InternalDocument.IsDeleted), false.ToString() },
+                { "Content", string.Empty },
+                { "IsDeleted", false.ToString() },
                 { Constants.CloudStorageTargetFootprintId, string.Empty }
             };
             // Extra keys are added with Add, so a key that is already present, such as Id or Hash,
@@ -230,15 +231,15 @@ namespace mireza.Migration.Core.Storage
                 fileContentObjectName = _storageService.BuildContentObjectName(fileId);
                 fileMetadata = new Dictionary<string, string>
                 {
-                    { nameof(InternalDocument.Exporter), _configuration.ExportDomain },
-                    { nameof(InternalDocument.User), _userId },
+                    { "Exporter", _configuration.ExportDomain },
+                    { "User", _userId },
                     { nameof(InternalDocument.Id), id },
                     { nameof(InternalDocument.Hash), hash },
-                    { nameof(InternalDocument.Content), jsonObjectName },
-                    { nameof(InternalDocument.IsDeleted), false.ToString() },
+                    { "Content", jsonObjectName },
+                    { "IsDeleted", false.ToString() },
                     { Constants.CloudStorageTargetFootprintId, string.Empty }
                 };
-                jsonMetadata[nameof(InternalDocument.Content)] = fileContentObjectName;
+                jsonMetadata["Content"] = fileContentObjectName;
             }
             csContentReferences = new CloudStorageContentReferences
             {
@@ -312,7 +313,7 @@ namespace mireza.Migration.Core.Storage
                 var isMaasMigration = DIProvider.Resolve<IMigrationMode>()?.MaasMigration;
                 if (isMaasMigration == true)
                 {
-                    var maaSDeprovisioningStr = System.Environment.GetEnvironmentVariable(MigrationCompletedEventsPublisher.MAAS_DEPROVISIONING_EXPORT);
+                    var maaSDeprovisioningStr = System.Environment.GetEnvironmentVariable(MaaS.Constants.EnvironmentVariables.MAAS_DEPROVISIONING_EXPORT);
 
                     // A missing or unparseable value is cached as false; only a parseable "true"
                     // turns publishing on.

@@ -214,7 +214,7 @@ namespace mireza.Migration.Core.Storage
 
 			// Chat and mail share this path; the type picked here decides which history result is
 			// looked up and recorded.
-			var messageType = message.IsChat ? MessageType.Chat : MessageType.Mail;
+			var messageType = message.IsChat ? MessageType.ChatMessage : MessageType.Mail;
 			var details = $"Date and Time:  {message.EmailDate}{Environment.NewLine}Subject:  {message.InternalSubject}";
 			var resultExport = GetItemResultExport(messageType);
 			if (resultExport == null)
@@ -234,7 +234,7 @@ namespace mireza.Migration.Core.Storage
 
 					// If the required fields are missing, success stays true and the item is still
 					// marked saved and counted without being posted.
-					if (CheckRequiredFields(message, domain))
+					if (CheckRequiredFields(message, domain, false))
 					{
 						Logger.Debug("SaveMail (Processing): id [{0}] - Completed Getting the email from cloud storage.", _messageId);
 						PostProcessMessage(_userStatistics, _user);

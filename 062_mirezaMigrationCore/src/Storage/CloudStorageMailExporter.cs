@@ -114,9 +114,9 @@ namespace mireza.Migration.Core.Storage
 					{
 						// Errors from a partial run are always recorded as Mail, even for chat
 						// ids.
-						var resultExport = GetItemResultExport(_configuration, messageId, _userStatistics.UserId, MessageType.Mail);
+						var resultExport = ItemExporterBase.GetItemResultExport(_configuration, messageId, _userStatistics.UserId, MessageType.Mail);
 						_userStatistics.EmailExportFailure++;
-						SaveItemError(resultExport, null, MessageType.Mail, ex);
+						ItemExporterBase.SaveItemError(resultExport, null, MessageType.Mail, ex);
 					}
 					catch (Exception ex2)
 					{
@@ -206,7 +206,7 @@ namespace mireza.Migration.Core.Storage
 						}
 						Logger.Trace("SetMessageContent: MD5 of .eml [{0}] matches expected hash.", mail.Md5Hash);
 					}
-					fileCryptoStream.BackingFileOperation = BackingFileOperation.Dotnet40Backport;
+					fileCryptoStream.BackingFileOperation = BackingFileOperation.Persist;
 					// The IV, key and random block are kept on the message so the archive can be
 					// decrypted again on restore.
 					mail.StoreIVBytes = fileCryptoStream.Aes.IV;

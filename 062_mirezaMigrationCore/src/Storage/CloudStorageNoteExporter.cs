@@ -88,7 +88,7 @@ namespace mireza.Migration.Core.Storage
         private void GetNoteContent(InternalCloudStorageObject cloudStorageObject, InternalNote note)
         {
             string refObjectName = cloudStorageObject.GetRefObjectName();
-            using (Stream contentStream = _storageService.DownloadObject(refObjectName, StreamType.Data, (GetFileOptions)null).Stream)
+            using (Stream contentStream = _storageService.DownloadObject(refObjectName, StreamType.Data, (string)null).Stream)
             using (var reader = new StreamReader(contentStream, Encoding.UTF8, true))
             {
                 var body = reader.ReadToEnd();

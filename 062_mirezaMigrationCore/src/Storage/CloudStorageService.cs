@@ -110,7 +110,7 @@ namespace mireza.Migration.Core.Storage
 						Configuration,
 						typeof(InternalCloudStorageObject),
 						UserConfiguration.ImportName,
-						importDb: true);
+						true);
 
 					foreach (StorageObjectType storageObjectType in ObjectTypes.Where(o => o != StorageObjectType.None))
 					{
@@ -182,7 +182,7 @@ namespace mireza.Migration.Core.Storage
 						tempFile,
 						FileHashUtils.GetType(Configuration.MigrationPlatform),
 						FileHashUtils.GetImportType(Configuration),
-						destructionOnDispose: true);
+						modifyMessageIds: false);
 
 					return (fileRfc822Stream, true);
 				default:

@@ -485,8 +485,8 @@ namespace mireza.Migration.PowerShell.Exchange
             // Create a userconfiguration with an export and import name
             UserConfiguration userConfig = new UserConfiguration(configuration)
             {
-                ObjectType = isImport ? UserType.O365Group : UserType.User,
-                ExportObjectType = UserType.O365Group,
+                ObjectType = isImport ? UserType.UnifiedGroup : UserType.User,
+                ExportObjectType = UserType.UnifiedGroup,
                 ExportName = exportEmailName,
                 ImportName = exportEmailName,
                 GivenName = sharepointGivenName,

@@ -43,7 +43,7 @@ namespace mireza.Migration.PowerShell.Scripts
             {
                 return new ScriptReference()
                 {
-                    Type = ScriptType.File,
+                    Type = ScriptType.EmbeddedResource,
                     Script = typeof(PowerShellFunctions).Namespace + "." + func
                 };
             }

@@ -105,7 +105,7 @@ public class InstalledAppsReader : IAppsReader, ISystemInfoReader<List<Installed
     {
 
         var res = this.Read();
-        if(CollectionHelpers.bf(applicationPatterns))
+        if(applicationPatterns?.Count > 0)
            res = res.Where(x => applicationPatterns.Any(y => (x.DisplayName.ToLower().Contains(y.ToLower())))).ToList();
         return res;
 

@@ -23,7 +23,7 @@ namespace mireza.Migration.Core.Windows.WorkstationHealth
         private string BuildQuery(string wmiClassName, List<string> selectProperties)
         {
             // With no marked properties the query selects every column with "*".
-            var props = selectProperties.IsNotNullOrEmpty() ? String.Join(",", selectProperties.ToArray()) : "*";
+            var props = selectProperties?.Count > 0 ? String.Join(",", selectProperties.ToArray()) : "*";
             return $"select {props} from {wmiClassName}";
         }
 

@@ -102,7 +102,7 @@ namespace mireza.Migration.Backup.Services
                 }
 
                 ////// Update status to executing
-                this._userStatistics.UpdateStatus("Exporting documents", MigrationState.Executing);
+                this._userStatistics.UpdateStatus("Exporting documents", MigrationState.InProgress);
 
                 // Initialize the HashSet... We delay this until now to avoid allocating unless we actually need it
                 this._exportedIds = new HybridSet<string>(false);
@@ -123,7 +123,7 @@ namespace mireza.Migration.Backup.Services
                 // permissions and folder paths are saved before import.
                 this.backupRestoreDocumentProcessor.SetPermissionsAndFolderNames(this.folderList, this.rootFolder);
 
-                this._userStatistics.UpdateStatus("Exporting documents", MigrationState.Executing);
+                this._userStatistics.UpdateStatus("Exporting documents", MigrationState.InProgress);
                 logger.Debug("ProcessStoredIds - Pre");
 
                 this.importMonitor.ProcessStoredIds(this._userStatistics, MessageType.Document);
@@ -132,7 +132,7 @@ namespace mireza.Migration.Backup.Services
                 this.importMonitor.ProcessFolders = false;
                 logger.Debug("ProcessStoredIds - Post");
                 // Update status to uploading
-                this._userStatistics.UpdateStatus("Uploading documents", MigrationState.Executing);
+                this._userStatistics.UpdateStatus("Uploading documents", MigrationState.InProgress);
 
                 this.ProcessItems(false);
             }

@@ -61,7 +61,7 @@ namespace mireza.Migration.Backup.Services
 
         public void Process()
         {
-            _userStatistics.UpdateStatus("Metadata Export", MigrationState.MetadataExport);
+            _userStatistics.UpdateStatus("Metadata Export", MigrationState.InProgress);
             // Recreated on every run so duplicate detection covers only the current run; the
             // finally block clears it again.
             _exportedIds = new HybridSet<string>(caseInsensitive: true);
@@ -73,7 +73,7 @@ namespace mireza.Migration.Backup.Services
                     _logger.Trace("Going to retrieve failed emails ids for user \"{UserStatatisticsUserId}\" with export name \"{UserStatatisticsUserExportName}\"", _userStatistics.UserId, _userStatistics.UserExportName);
                     // Failed items whose source ids carry no mail id are dropped, so they can
                     // never be matched or retried here.
-                    _retryMailsIds = _failedItemManager.GetFailedItems(_configuration, _userStatistics.UserId, MessageType.Email, _userStatistics.UserExportName)
+                    _retryMailsIds = _failedItemManager.GetFailedItems(_configuration, _userStatistics.UserId, MessageType.Mail, _userStatistics.UserExportName)
                         .Select(x => { BackupFailedItemHelper.GetMailId(x.SourceIds, out string mailId); return mailId; })
                         .Where(x => !string.IsNullOrEmpty(x))
                         .ToList();
@@ -176,7 +176,7 @@ namespace mireza.Migration.Backup.Services
 
                     // Runs once per non-empty page, after all of that page's mails are handed to
                     // the exporter.
-                    _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Email, null);
+                    _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Mail, null);
                 }
 
                 nextPageToken = response?.Result?.NextPageToken;
@@ -199,7 +199,7 @@ namespace mireza.Migration.Backup.Services
             var failedItemRetry = _failedItemManager.CreateFailedItemRetry(_configuration,
                _importUserId,
                item.Id,
-               MessageType.Email,
+               MessageType.Mail,
                BackupFailedItemHelper.CreateMailDictionary(item.Id),
                _exportUserId);
 
@@ -234,7 +234,7 @@ namespace mireza.Migration.Backup.Services
                 }
 
                 using (ICloudStorageItemExporter mailExporter = _cloudStorageMailExporterFactory.BuildCloudStorageItemExporter(
-                    _configuration, _userConfiguration, _userStatistics, mailMetadata.Id, MessageType.Email))
+                    _configuration, _userConfiguration, _userStatistics, mailMetadata.Id, MessageType.Mail))
                 {
                     var mailMessage = _mapper.Map(mailMetadata, typeof(CloudStorageMailMetadata), MailMessageFactory.GetConcreteType()) as IInternalMailMessage;
                     mailMessage.FailedItemRetry = failedItemRetry;

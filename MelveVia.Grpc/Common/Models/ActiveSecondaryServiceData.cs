@@ -16,5 +16,9 @@ namespace MelveVia.Grpc.Common.Models
         public SecondaryServiceStatus Status { get; set; }
         public string Version { get; set; }
         public PendingOperation PendingOperation { get; set; }
+        public string HostName { get; set; }
+        public bool IsPrimary { get; set; }
+        /// <summary>Worker processes the service is running now (an item may use more than one).</summary>
+        public int ActiveProcessWorkers { get; set; }
     }
 }

@@ -8,5 +8,7 @@ namespace MelveVia.Grpc.Common.Models
     /// </summary>
     public class DeleteGoogleSpaceRequest : BaseToolsRequest
     {
+        /// <summary>The source space ids (migration items' import names) whose mappings are deleted.</summary>
+        public new List<string> Ids { get; set; }
     }
 }

@@ -9,6 +9,6 @@ namespace MelveVia.Grpc.Common.Models
     /// </summary>
     public class DeleteGoogleSpaceResult
     {
-        public string DeletedSpaces { get; set; }
+        public List<DeleteGoogleSpaceItemResult> DeletedSpaces { get; set; }
     }
 }

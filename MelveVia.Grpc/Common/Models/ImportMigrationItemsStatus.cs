@@ -11,5 +11,9 @@ namespace MelveVia.Grpc.Common.Models
     {
         public Guid ConfigurationId { get; set; }
         public DateTime StartTime { get; set; }
+        /// <summary>Set once the import has finished, whatever its outcome.</summary>
+        public bool Completed { get; set; }
+        /// <summary>The finished import's outcome.</summary>
+        public Status Status { get; set; }
     }
 }

@@ -11,5 +11,7 @@ namespace MelveVia.Grpc.Common.Models
     {
         public string Id { get; set; }
         public DateTime StartTimeUtc { get; set; }
+        /// <summary>Worker processes this item runs (its parallel parts included).</summary>
+        public int ActiveProcessWorkers { get; set; }
     }
 }

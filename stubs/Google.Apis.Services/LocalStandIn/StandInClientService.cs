@@ -103,6 +103,10 @@ namespace Google.Apis.LocalStandIn
         [Util.RequestParameter("quotaUser", Util.RequestParameterType.Query)]
         public virtual string QuotaUser { get; set; }
 
+        /// <summary>Whether the reply is indented; the local store ignores it.</summary>
+        [Util.RequestParameter("prettyPrint", Util.RequestParameterType.Query)]
+        public virtual bool? PrettyPrint { get; set; }
+
         /// <summary>The request body, where the method has one.</summary>
         protected virtual object Body => null;
 

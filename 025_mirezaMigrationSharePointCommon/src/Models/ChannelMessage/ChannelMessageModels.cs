@@ -86,7 +86,7 @@ namespace mireza.Migration.SharePoint.Common.Models.ChannelMessage
     public class HostedContent
     {
         [JsonProperty("id")] public string Id { get; set; }
-        [JsonProperty("contentBytes")] public string ContentBytes { get; set; }
+        [JsonProperty("contentBytes")] public byte[] ContentBytes { get; set; } // Base64 in the JSON (Newtonsoft writes byte[] so)
         [JsonProperty("contentType")] public string ContentType { get; set; }
         [JsonProperty("@microsoft.graph.temporaryId")] public string TemporaryId { get; set; }
         [JsonExtensionData] public IDictionary<string, object> AdditionalData { get; set; } = new Dictionary<string, object>();

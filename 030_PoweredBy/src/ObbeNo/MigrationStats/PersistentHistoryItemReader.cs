@@ -53,7 +53,7 @@ namespace PoweredBy.MigrationStats
             ConnectionMultiplexer connection = RedisConnectionHelper.GetCachedConnection(_RedisConnectionString, _DatabaseProvider, "ObbeNo.MigrationStats", null);
             if (connection != null)
             {
-                IDatabase db = connection.GetDatabase(RedisDatabase.PersistentHistory);
+                IDatabase db = connection.GetDatabase(RedisDatabase.TempDataStatistics);
                 if (db != null)
                 {
                     // Both methods build the key the same way, so reads and trims address the same
@@ -89,7 +89,7 @@ namespace PoweredBy.MigrationStats
             ConnectionMultiplexer connection = RedisConnectionHelper.GetCachedConnection(_RedisConnectionString, _DatabaseProvider, "ObbeNo.MigrationStats", null);
             if (connection != null)
             {
-                IDatabase db = connection.GetDatabase(RedisDatabase.PersistentHistory);
+                IDatabase db = connection.GetDatabase(RedisDatabase.TempDataStatistics);
                 if (db != null)
                 {
                     byte[] key = Encoding.ASCII.GetBytes(domain);

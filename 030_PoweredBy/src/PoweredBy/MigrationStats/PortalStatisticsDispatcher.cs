@@ -401,13 +401,13 @@ namespace PoweredBy.MigrationStats
             domainStatisticsForPortal.LinkParserReplaced = linkParserStatistics.Replaced;
             domainStatisticsForPortal.LinkParserAlreadyReplaced = linkParserStatistics.AlreadyReplaced;
             domainStatisticsForPortal.LinkParserNoLinksUsers = linkParserStatistics.NoLinksUsers;
-            domainStatisticsForPortal.LinkParserReplacedDocs = GetLinkParserReplacedByMimeType(linkParserStatistics, MimeType.APPLICATION_WORDPROCESSINGML_DOCUMENT);
-            domainStatisticsForPortal.LinkParserReplacedSheets = GetLinkParserReplacedByMimeType(linkParserStatistics, MimeType.APPLICATION_SPREADSHEETML_SHEET);
-            domainStatisticsForPortal.LinkParserReplacedSlides = GetLinkParserReplacedByMimeType(linkParserStatistics, MimeType.APPLICATION_PRESENTATIONML_PRESENTATION);
-            domainStatisticsForPortal.LinkParserReplacedFolders = GetLinkParserReplacedByMimeType(linkParserStatistics, MimeType.APPLICATION_VND_GOOGLE_APPS_FOLDER);
-            // Replacements that are not counted under one of the four listed mime types are stored
-            // under the "other" key.
-            domainStatisticsForPortal.LinkParserReplacedOther = GetLinkParserReplacedByMimeType(linkParserStatistics, "other");
+            domainStatisticsForPortal.LinkParserReplacedDocs = GetLinkParserReplacedByMimeType(linkParserStatistics, "Docs");
+            domainStatisticsForPortal.LinkParserReplacedSheets = GetLinkParserReplacedByMimeType(linkParserStatistics, "Sheets");
+            domainStatisticsForPortal.LinkParserReplacedSlides = GetLinkParserReplacedByMimeType(linkParserStatistics, "Slides");
+            domainStatisticsForPortal.LinkParserReplacedFolders = GetLinkParserReplacedByMimeType(linkParserStatistics, "Folders");
+            // The keys are those the domain statistics repositories fill (Docs, Sheets, Slides,
+            // Folders, Other); replacements of any other mime type are counted under "Other".
+            domainStatisticsForPortal.LinkParserReplacedOther = GetLinkParserReplacedByMimeType(linkParserStatistics, "Other");
         }
 
         private static long GetLinkParserReplacedByMimeType(LinkParserDomainStatistics linkParserStatistics, string mime)

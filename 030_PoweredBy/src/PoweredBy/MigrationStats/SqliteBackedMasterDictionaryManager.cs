@@ -125,7 +125,7 @@ public class SqliteBackedMasterDictionaryManager : IMasterDictionaryManager, IDi
         if (_dbAccess!.Load(persistedEntity, ToDatabaseKey(key)))
         {
             persistedEntity.Size = size;
-            _dbAccess.Save(persistedEntity, overwrite: true);
+            _dbAccess.Save(persistedEntity, allowUpdate: true);
         }
     }
 

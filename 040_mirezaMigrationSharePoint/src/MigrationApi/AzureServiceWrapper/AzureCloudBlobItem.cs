@@ -82,7 +82,7 @@ namespace mireza.Migration.SharePoint.MigrationApi.AzureServiceWrapper
         /// </summary>
         public void DeleteIfExists()
         {
-            if (_sharePointMigrationApiStorage != SharePointMigrationApiStorage.MigrationStorage)
+            if (_sharePointMigrationApiStorage != SharePointMigrationApiStorage.AzureOffice365)
             {
                 Log.Debug("{0} - SkipCheck", nameof(_sharePointMigrationApiStorage));
                 return;

@@ -27,7 +27,7 @@ namespace mireza.Migration.SharePoint.MigrationApi.AzureServiceWrapper
         {
             // Containers from this client count as migration storage, so they and their blobs may
             // be deleted.
-            return new CloudContainerWrapper(_cloudBlobClient.GetContainerReference(containerName), _blobRequestOptions, _operationContext, SharePointMigrationApiStorage.MigrationStorage);
+            return new CloudContainerWrapper(_cloudBlobClient.GetContainerReference(containerName), _blobRequestOptions, _operationContext, SharePointMigrationApiStorage.AzureOffice365);
         }
 
         public IEnumerable<IListBlobItem> ListBlobs(string prefix, bool useFlatBlobListing, BlobListingDetails blobListingDetails)

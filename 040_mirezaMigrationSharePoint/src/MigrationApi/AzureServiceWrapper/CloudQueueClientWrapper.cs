@@ -29,7 +29,7 @@ namespace mireza.Migration.SharePoint.MigrationApi.AzureServiceWrapper
 
         public ICloudQueueWrapper GetQueueReference(string queueName)
         {
-            return new CloudQueueWrapper(_cloudQueueClient.GetQueueReference(queueName), _queueRequestOptions, _operationContext, SharePointMigrationApiStorage.MigrationStorage);
+            return new CloudQueueWrapper(_cloudQueueClient.GetQueueReference(queueName), _queueRequestOptions, _operationContext, SharePointMigrationApiStorage.AzureOffice365);
         }
     }
 }

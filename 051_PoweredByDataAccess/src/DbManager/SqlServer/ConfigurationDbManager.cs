@@ -80,7 +80,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
 
                 // The migration script is read from the application base directory and applied in
                 // full every time, so its batches must be safe to rerun.
-                string script = ReadScriptFromFile(Pri.LongPath.Path.Combine(baseDirectory, MIGRATION_SCRIPT_NAME));
+                string script = ReadScriptFromFile(System.IO.Path.Combine(baseDirectory, MIGRATION_SCRIPT_NAME));
                 string[] statements = ParseSqlBatch(script);
 
                 using (SqlConnection connection = new SqlConnection(_dbConnectionString))

@@ -145,7 +145,7 @@ namespace PoweredBy.MasterService
                             NotificationMessage.Create(message),
                             MetaType.None,
                             NotificationLevel.Information,
-                            NotificationType.ScheduleMigration)
+                            NotificationType.Info)
                         .Publish();
                 }
                 else
@@ -247,7 +247,7 @@ namespace PoweredBy.MasterService
                         NotificationMessage.Create(Resources.MasterMigrationService_Sync_is_already_running__next_Sync_scheduled, migrationData.ConfigurationName),
                         MetaType.None,
                         NotificationLevel.Information,
-                        NotificationType.ScheduleMigration)
+                        NotificationType.Info)
                     .Publish();
             }
             catch (Exception ex)
@@ -322,7 +322,7 @@ namespace PoweredBy.MasterService
                             NotificationMessage.Create(Resources.MasterMigrationService_Migration_LabelText, projectName, DateTime.UtcNow),
                             MetaType.None,
                             NotificationLevel.Information,
-                            NotificationType.MigrationPaused)
+                            NotificationType.Warning)
                         .Publish();
                 }
                 else
@@ -333,9 +333,9 @@ namespace PoweredBy.MasterService
                         .Create(
                             NotificationMessage.Create(title),
                             NotificationMessage.Create(message, projectName),
-                            MetaType.Config,
+                            MetaType.Standard,
                             NotificationLevel.Information,
-                            NotificationType.MigrationPaused)
+                            NotificationType.Warning)
                         .Publish();
                 }
             }
@@ -615,7 +615,7 @@ namespace PoweredBy.MasterService
                         .Create(
                         NotificationMessage.Create(Resources.MasterMigrationService_ExportMigrationHistory),
                         NotificationMessage.Create(Resources.MasterMigrationService_ExportMigrationHistoryFinishSuccess),
-                        MetaType.None, NotificationLevel.Information, NotificationType.General)
+                        MetaType.None, NotificationLevel.Information, NotificationType.Info)
                         .Publish();
                 }
                 else
@@ -911,7 +911,7 @@ namespace PoweredBy.MasterService
                         NotificationMessage.Create(Resources.MasterMigrationService_ReportCreation_NotAvailable_Title),
                         MetaType.None,
                         NotificationLevel.Information,
-                        NotificationType.ScheduleMigration)
+                        NotificationType.Info)
                         .Publish();
 
                     // notify
@@ -1032,7 +1032,7 @@ namespace PoweredBy.MasterService
                             NotificationMessage.Create(Resources.MasterMigrationService_ReportCreation_NoItemsToScan_Title, reportType.GetDescription()),
                             NotificationMessage.Create(Resources.MasterMigrationService_ReportCreation_NoItemsToScan_Title, reportType.GetDescription()),
                             MetaType.None, NotificationLevel.Information,
-                            NotificationType.ScheduleMigration)
+                            NotificationType.Info)
                             .Publish();
 
                         // notify

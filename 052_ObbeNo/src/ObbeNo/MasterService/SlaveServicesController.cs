@@ -8,7 +8,6 @@ using Microsoft.Extensions.Options;
 using NLog;
 using PoweredBy.Common.Extensions;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.Domain.Extensions;
 using PoweredBy.MasterService.Models;
 using PoweredBy.MasterService.ServiceSettings;
 using PoweredBy.MigrationInterface.Grpc;
@@ -85,7 +84,7 @@ namespace PoweredBy.MasterService
             }
         }
 
-        private void OnSlaveHeartbeatRaised(HeartbeatEventArgs e)
+        private void OnSlaveHeartbeatRaised(object sender, HeartbeatEventArgs e)
         {
             // A slave removed through RemoveFailedSlave is quarantined: its heartbeats are dropped
             // until IgnoreFailedSecondaryServiceTimeMins have passed since the failure. For
@@ -151,7 +150,7 @@ namespace PoweredBy.MasterService
                             // SafeTaskWait blocks until it finishes. Other heartbeats and readers
                             // wait that long. Per its message, a failure is logged and never
                             // retried.
-                            TaskHelper.SafeTaskWait(Task.Run(() =>
+                            mireza.Migration.Core.TaskHelper.SafeTaskWait(Task.Run(() =>
                                 _grpcClientsFactory.BuildServiceControllerClient(e.SlaveName)
                                     .Upgrade(VersionHelper.BuildInstallerUrl(), VersionHelper.GetAppVersionString())),
                                 $"Failed to upgrade service `{e.SlaveName}` to version {VersionHelper.GetAppVersion()} (won't retry)");
@@ -218,7 +217,7 @@ namespace PoweredBy.MasterService
                 && _autoUpgradeOutdatedSecondaryServices
                 && Version.TryParse(slaveVersion, out var slaveServiceVersion)
                 && slaveServiceVersion < VersionHelper.GetAppVersion()
-                && slaveServiceVersion >= VersionHelper.MinVersionSupportedAutoUpgrade)
+                && slaveServiceVersion >= VersionHelper.MinVersionSupportedUpgrade)
             {
                 var dbService = _servicesRepository.GetByServiceId(slaveName);
                 //Its possible that the service is running but wasn't registered with the database for some unknown reason(because of some previous exceptions for instance)

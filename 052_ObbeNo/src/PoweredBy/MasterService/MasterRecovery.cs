@@ -64,10 +64,10 @@ namespace PoweredBy.MasterService
                 // hosts can share one repository.
                 var states = _masterStateRepository.GetAll(Environment.MachineName).ToDictionary(e => e.Id, e => e.Data);
                 states.TryGetValue(GetUniqueId(nameof(IRestorable)), out var primaryMigrationServiceState);
-                states.TryGetValue(GetUniqueId(typeof(IMacMigrationBalancer).Name), out var balancerState);
-                states.TryGetValue(GetUniqueId(typeof(PoweredBy.MasterService.Events.IMigrationSlavesManager).Name), out var migrationSlavesManagerState);
+                states.TryGetValue(GetUniqueId(typeof(IMigrationBalancer).Name), out var balancerState);
+                states.TryGetValue(GetUniqueId(typeof(IMigrationSlavesManager).Name), out var migrationSlavesManagerState);
                 states.TryGetValue(GetUniqueId(typeof(IOverallMigrationsState).Name), out var overallMigrationsState);
-                states.TryGetValue(GetUniqueId(typeof(PoweredBy.DataAccess.Models.HistoryMigrationItemAllocationEntity).Name), out var historyAllocatorState);
+                states.TryGetValue(GetUniqueId(typeof(MigrationHistory.IMigrationHistoryAllocator).Name), out var historyAllocatorState);
                 // Restores only when all five states are present; a partial set is ignored and
                 // every component starts fresh, so components are never restored from mismatched
                 // snapshots.
@@ -115,10 +115,10 @@ namespace PoweredBy.MasterService
                 var overallMigrationsState = _overallMigrationsState.GetState();
                 var historyAllocatorState = _historyAllocator.GetState();
                 Persist(nameof(IRestorable), primaryMigrationServiceState);
-                Persist(typeof(IMacMigrationBalancer).Name, balancerState);
-                Persist(typeof(PoweredBy.MasterService.Events.IMigrationSlavesManager).Name, migrationSlavesManagerState);
+                Persist(typeof(IMigrationBalancer).Name, balancerState);
+                Persist(typeof(IMigrationSlavesManager).Name, migrationSlavesManagerState);
                 Persist(typeof(IOverallMigrationsState).Name, overallMigrationsState);
-                Persist(typeof(PoweredBy.DataAccess.Models.HistoryMigrationItemAllocationEntity).Name, historyAllocatorState);
+                Persist(typeof(MigrationHistory.IMigrationHistoryAllocator).Name, historyAllocatorState);
             }
             catch (Exception ex)
             {

@@ -99,8 +99,8 @@ namespace PoweredBy.MasterService
                     }
                     // The first log lists ids already marked ended, the second those still
                     // running.
-                    _logger.Debug("After timer's elapsed event. Migrations with domain: {0}. before deleting migration with id: {1}. {2}", domain, string.Join(Const.CUSTOM_DELIMITER, migrationsRun.Where(e => !e.Value).Select(e => e.Key)));
-                    _logger.Debug("After timer's elapsed event. Migrations with domain: {0}. after deleting migration with id: {1}. {2}", domain, string.Join(Const.CUSTOM_DELIMITER, migrationsRun.Where(e => e.Value).Select(e => e.Key)));
+                    _logger.Debug("After timer's elapsed event. Migrations with domain: {0}. before deleting migration with id: {1}. {2}", domain, string.Join(", ", migrationsRun.Where(e => !e.Value).Select(e => e.Key)));
+                    _logger.Debug("After timer's elapsed event. Migrations with domain: {0}. after deleting migration with id: {1}. {2}", domain, string.Join(", ", migrationsRun.Where(e => e.Value).Select(e => e.Key)));
                     // Also true for an empty inner dictionary, so a domain with no recorded runs
                     // ends at once.
                     if (migrationsRun.All(e => !e.Value))
@@ -204,7 +204,7 @@ namespace PoweredBy.MasterService
                         {
                             Id = Guid.Empty.ToString().Replace("-", string.Empty),
                             Size = 0,
-                            ItemType = ConfigurationType.None,
+                            ItemType = (int)PoweredBy.Common.Models.ConfigurationType.None,
                             Time = DateTime.UtcNow,
                             UserId = "AggregationHistoryGenerator",
                             ConfigurationId = configId.ToString()
@@ -219,7 +219,7 @@ namespace PoweredBy.MasterService
                         RetryHelper.GetDefault().Execute(() =>
                         {
                             return db.ListRightPush(key, listByteValues);
-                        });
+                        }, "Redis_AggregationPipe");
                     }
                 }
             }

@@ -58,7 +58,7 @@ namespace PoweredBy.MasterService
 
         public void StartMigration(StartMigrationData migrationData)
         {
-            Logger.Info("Adding migration {0} to the balancer.", migrationData?.MigrationId);
+            Logger.Info("Adding migration {0} to the balancer.", migrationData.ApplicationName);
             this.slavesManager.AddNewMigration(migrationData);
         }
 

@@ -424,7 +424,7 @@ namespace PoweredBy.MasterService
                                 {
                                     // Every item the failed service held is marked as an error.
                                     // Items are not requeued here.
-                                    UpdateStatusAndMigrationDataEventFor(processingMigration.Configuration, i.ItemId, EmbeddedStringResolver.GetString(1386462158), MigrationState.Error);
+                                    UpdateStatusAndMigrationDataEventFor(processingMigration.Configuration, i.ItemId, EmbeddedStringResolver.GetString(1386462158), MigrationState.Failed);
                                     if (!_disposed)
                                     {
                                         _eventsPublisher.PublishStateChanged(e.Key, i.ItemId, default(ResultStatus));
@@ -818,7 +818,7 @@ namespace PoweredBy.MasterService
                         if (overallMigrationConfiguration?.UserConfigurations != null)
                         {
                             item.PreMigrationStepFail = false;
-                            MigrationPowershellUtil.TryRunPreMigrationScriptExchange(_statisticsManager, overallMigrationConfiguration, processingMigrationInfo.UsersByImportName[item.Id], processingMigrationInfo.CheckUsersOnly);
+                            MigrationPowershellUtil.TryRunPreMigrationScriptExchange(overallMigrationConfiguration, processingMigrationInfo.UsersByImportName[item.Id], processingMigrationInfo.CheckUsersOnly);
                             _eventsPublisher.PublishStateChanged(overallMigrationConfiguration.ApplicationName, item.Id, processingMigrationInfo.UsersByImportName[item.Id].PreMigrationStepFail ? ResultStatus.Error : ResultStatus.Success);
                             return;
                         }
@@ -831,7 +831,7 @@ namespace PoweredBy.MasterService
                         if (overallMigrationConfiguration?.UserConfigurations != null && overallMigrationConfiguration.ExchangeWsCreateUsers)
                         {
                             item.PreMigrationStepFail = false;
-                            MigrationPowershellUtil.TryRunPreMigrationScriptExchange(_statisticsManager, overallMigrationConfiguration, processingMigrationInfo.UsersByImportName[item.Id], processingMigrationInfo.CheckUsersOnly);
+                            MigrationPowershellUtil.TryRunPreMigrationScriptExchange(overallMigrationConfiguration, processingMigrationInfo.UsersByImportName[item.Id], processingMigrationInfo.CheckUsersOnly);
                             if (processingMigrationInfo.UsersByImportName[item.Id].PreMigrationStepFail)
                             {
                                 _eventsPublisher.PublishStateChanged(overallMigrationConfiguration.ApplicationName, item.Id, ResultStatus.Error);
@@ -842,7 +842,7 @@ namespace PoweredBy.MasterService
 
                     if (PlatformHelper.ShouldMigrateDelegates(overallMigrationConfiguration))
                     {
-                        UpdateStatusAndMigrationDataEventFor(overallMigrationConfiguration, item.Id, "Migrating delegates", MigrationState.UnprocessedByServices);
+                        UpdateStatusAndMigrationDataEventFor(overallMigrationConfiguration, item.Id, "Migrating delegates", MigrationState.Waiting);
                         _migrationHistoryAllocator.LoadMigrationHistoryToRedisAsync(overallMigrationConfiguration, item.Id, cancellationTokenSource);
                         ProcessDelegates(overallMigrationConfiguration, item.Id);
                     }
@@ -869,7 +869,7 @@ namespace PoweredBy.MasterService
 
             try
             {
-                PowershellExecuteResult result = MigrationPowershellUtil.TryRunGetMailDelegatesScript(_statisticsManager, configuration, user);
+                PowershellExecuteResult result = MigrationPowershellUtil.TryRunGetMailDelegatesScript(configuration, user);
 
                 // A failed script, or one returning an empty message, leaves delegates untouched.
                 if (!result.Success || String.Equals(result.Message, String.Empty))
@@ -1049,9 +1049,9 @@ namespace PoweredBy.MasterService
                         ResultStatus status = default;
                         switch (actionResult.Value)
                         {
-                            case MigrationState.PartiallyCompleted: status = ResultStatus.PartiallyCompleted; break;
-                            case MigrationState.Completed: status = ResultStatus.Success; break;
-                            case MigrationState.Error: status = ResultStatus.Error; break;
+                            case MigrationState.Warning: status = ResultStatus.PartiallyCompleted; break;
+                            case MigrationState.Success: status = ResultStatus.Success; break;
+                            case MigrationState.Failed: status = ResultStatus.Error; break;
                             case MigrationState.Stopped: status = ResultStatus.Stopped; break;
                         }
                         _eventsPublisher.PublishStateChanged(overallMigrationId, itemId, status);
@@ -1087,7 +1087,7 @@ namespace PoweredBy.MasterService
                     if (result)
                     {
                         _logger.Error($"The maximum number of failures for the item '{item.Id}' in the overall migration '{item.MigrationProcessId}' has been reached.");
-                        UpdateStatusAndMigrationDataEventFor(processingMigration.Configuration, item.Id, "Restarted item exceeded the number of restarts configured", MigrationState.Error);
+                        UpdateStatusAndMigrationDataEventFor(processingMigration.Configuration, item.Id, "Restarted item exceeded the number of restarts configured", MigrationState.Failed);
                         SafeActionUtil.Execute(() =>
                         {
                             if (!_disposed)
@@ -1098,7 +1098,7 @@ namespace PoweredBy.MasterService
                     }
                     else 
                     {
-                        UpdateStatusAndMigrationDataEventFor(processingMigration.Configuration, item.Id, "Restarted item", MigrationState.UnprocessedByServices);
+                        UpdateStatusAndMigrationDataEventFor(processingMigration.Configuration, item.Id, "Restarted item", MigrationState.Waiting);
                         _logger.Info("An error has been detected during the migration of the item '{1}' in the overall migration '{0}', numer of restarts for queue group '{2}' incremented.", item.MigrationProcessId, item.Id, queueGroupId);
                     }
                 }
@@ -1137,6 +1137,8 @@ namespace PoweredBy.MasterService
                 return new ActiveSecondaryServiceData
                 {
                     MachineName = slave.SlaveId,
+                    HostName = slave.HostName,
+                    IsPrimary = slave.IsPrimary,
                     StartTime = slave.StartTimeUtc,
                     LastMigrationStartTimeUtc = slave.LastMigrationStartTimeUtc,
                     RunningMigrationsCount = slave.State?.GetCopyRunningMigration()?.Count ?? 0,
@@ -1226,7 +1228,7 @@ namespace PoweredBy.MasterService
                         pm.RestartMigration(item.Id, item.EnableTrace, item.ParallelMigrationType, item.RetryFailedItemsMode);
                         if (_processingMigrations.TryGetValue(item.MigrationProcessId, out ProcessingMigration pm1))
                         {
-                            UpdateStatusAndMigrationDataEventFor(pm1.Configuration, item.Id, "Restarted item", MigrationState.UnprocessedByServices);
+                            UpdateStatusAndMigrationDataEventFor(pm1.Configuration, item.Id, "Restarted item", MigrationState.Waiting);
                         }
                     }
                 }
@@ -1244,19 +1246,19 @@ namespace PoweredBy.MasterService
                     _logger.Error("MigrationProcessId cannot be null");
                     return;
                 }
-                if (items == null || !items.Items.Any())
+                if (items == null || !items.UserIds.Any())
                 {
                     _logger.Warn("No items to restart in batch.");
                     return;
                 }
-                foreach (var item in items.Items)
+                foreach (var userId in items.UserIds)
                 {
                     ItemToMigrate itemToMigrate = new ItemToMigrate
                     {
                         EnableTrace = items.EnableTrace,
                         MigrationProcessId = items.MigrationProcessId,
-                        Id = item.UserId,
-                        ParallelMigrationType = item.ParallelMigrationType,
+                        Id = userId,
+                        ParallelMigrationType = ParallelMigrationType.None,
                         RetryFailedItemsMode = items.RetryFailedItemsMode,
                     };
                     RestartMigrateItem(itemToMigrate);
@@ -1358,9 +1360,9 @@ namespace PoweredBy.MasterService
         {
             switch (state)
             {
-                case MigrationState.PartiallyCompleted:
-                case MigrationState.Completed:
-                case MigrationState.Error:
+                case MigrationState.Warning:
+                case MigrationState.Success:
+                case MigrationState.Failed:
                 case MigrationState.Stopped: return true;
             }
             return false;
@@ -1459,7 +1461,7 @@ namespace PoweredBy.MasterService
             // The setting is read on the first call and reused for the life of this instance.
             if (_shouldAllocateBusyServicesFirst == null)
             {
-                IServiceSettings primaryServiceSettings = _serviceSettingsResolver.GetPrimaryServiceSettings();
+                var primaryServiceSettings = _serviceSettingsResolver.GetPrimaryServiceSettings();
                 _shouldAllocateBusyServicesFirst = primaryServiceSettings.AllocateMigrationItemsBusyFirst;
             }
             return (bool)_shouldAllocateBusyServicesFirst;

@@ -241,7 +241,7 @@ namespace PoweredBy.MasterService
         /// <inheritdoc />
         public void BulkRestartMigrationItems(BulkRestartMigrationItems items)
         {
-            Logger.Debug("BulkRestartMigrationItems with [{count}] items", items.Items.Count);
+            Logger.Debug("BulkRestartMigrationItems with [{count}] items", items.UserIds.Count);
             this.dependencies.MigrationBalancer.BulkRestartMigrationItems(items);
         }
 
@@ -459,8 +459,8 @@ namespace PoweredBy.MasterService
             // An empty or null item id requests a report for the whole migration. Any other value
             // requests a report for that single item.
             var type = string.IsNullOrEmpty(migrationItemId) ?
-                ReportType.Migration :
-                ReportType.MigrationItem;
+                ReportType.Total :
+                ReportType.SingleIndividual;
 
             this.dependencies.ReportManager.GenerateReport(configurationId, migrationItemId, type);
         }
@@ -513,9 +513,9 @@ namespace PoweredBy.MasterService
                         // The user notification goes out only when a customer id was given. It is
                         // sent only for the Ended and Faulted states. The completed event is
                         // published in every case.
-                        if (command.CustomerId.HasValue)
+                        if (command.CustomerId != Guid.Empty)
                         {
-                            this.PublishExportRedisMigrationHistoryNotification(command.CustomerId.Value, this.exportMigrationHistoryFromRedisToSqliteState);
+                            this.PublishExportRedisMigrationHistoryNotification(command.CustomerId, this.exportMigrationHistoryFromRedisToSqliteState);
                         }
 
                         this.PublishExportRedisMigrationHistoryCompleted(this.exportMigrationHistoryFromRedisToSqliteState);
@@ -792,13 +792,13 @@ namespace PoweredBy.MasterService
 
                 if (configurationAlreadyScanning)
                 {
-                    this.dependencies.NotificationManager.CreateBuilder(request.CustomerId, request.UserId, request.ConfigurationId)
+                    this.dependencies.NotificationManager.CreateBuilder(request.CustomerId, request.UserId, request.ConfigurationId, null)
                         .Create(
                             NotificationMessage.Create(NotificationMessageBundleKeys.ConfigurationAlreadyScanningTitle, request.Options.ReportType.GetDescription()),
                             NotificationMessage.Create(NotificationMessageBundleKeys.ConfigurationAlreadyScanningMessage),
                             MetaType.None,
                             NotificationLevel.Success,
-                            NotificationType.Progress)
+                            NotificationType.MigrationProgress)
                         .Publish();
 
                     this.dependencies.EnvironmentScanService.PublishScanStateChangedEvent(request.ConfigurationId, EnvironmentScannerStatus.Error);
@@ -817,13 +817,13 @@ namespace PoweredBy.MasterService
             catch (Exception e)
             {
                 Logger.Error(e, "Error Starting Scan");
-                this.dependencies.NotificationManager.CreateBuilder(request.CustomerId, request.UserId, request.ConfigurationId)
+                this.dependencies.NotificationManager.CreateBuilder(request.CustomerId, request.UserId, request.ConfigurationId, null)
                     .Create(
                         NotificationMessage.Create(NotificationMessageBundleKeys.ConfigurationAlreadyScanningTitle, request.Options.ReportType.GetDescription()),
                         NotificationMessage.Create(NotificationMessageBundleKeys.ConfigurationAlreadyScanningTitle, request.Options.ReportType.GetDescription()),
                         MetaType.None,
                         NotificationLevel.Success,
-                        NotificationType.Failed)
+                        NotificationType.Error)
                     .Publish();
 
                 this.dependencies.EnvironmentScanService.PublishScanStateChangedEvent(request.ConfigurationId, EnvironmentScannerStatus.Error);
@@ -897,7 +897,7 @@ namespace PoweredBy.MasterService
                 if (exportMigrationHistoryFromRedisState == ExportMigrationHistoryFromRedisToSqliteState.Ended)
                 {
                     this.dependencies.NotificationManager
-                        .CreateBuilder(customerId)
+                        .CreateBuilder(customerId, null, null, null)
                         .Create(
                             NotificationMessage.Create(NotificationMessageBundleKeys.MigrationHistoryExportTitle),
                             NotificationMessage.Create(NotificationMessageBundleKeys.MigrationHistoryExportMessageSucceeded),
@@ -909,13 +909,13 @@ namespace PoweredBy.MasterService
                 else if (exportMigrationHistoryFromRedisState == ExportMigrationHistoryFromRedisToSqliteState.Faulted)
                 {
                     this.dependencies.NotificationManager
-                        .CreateBuilder(customerId)
+                        .CreateBuilder(customerId, null, null, null)
                         .Create(
                             NotificationMessage.Create(NotificationMessageBundleKeys.MigrationHistoryExportTitle),
                             NotificationMessage.Create(NotificationMessageBundleKeys.MigrationHistoryExportMessageFailed),
                             MetaType.None,
                             NotificationLevel.Success,
-                            NotificationType.Failed)
+                            NotificationType.Error)
                         .Publish();
                 }
             }
@@ -938,7 +938,7 @@ namespace PoweredBy.MasterService
                         NotificationMessage.Create(NotificationMessageBundleKeys.MigrationStartMessage, data.ConfigurationName),
                         MetaType.None,
                         NotificationLevel.Success,
-                        NotificationType.Progress)
+                        NotificationType.MigrationProgress)
                     .Publish();
             }
             catch (Exception e)
@@ -970,13 +970,13 @@ namespace PoweredBy.MasterService
                     var title = NotificationMessageBundleKeys.ScheduledMigrationAlreadyRunningTitle;
                     var message = NotificationMessageBundleKeys.ScheduledMigrationAlreadyRunningMessage;
                     this.dependencies.NotificationManager
-                        .CreateBuilder(args.CustomerId)
+                        .CreateBuilder(args.CustomerId, null, null, null)
                         .Create(
                             NotificationMessage.Create(title),
                             NotificationMessage.Create(message),
                             MetaType.None,
                             NotificationLevel.Success,
-                            NotificationType.Progress)
+                            NotificationType.MigrationProgress)
                         .Publish();
                 }
                 else
@@ -990,6 +990,16 @@ namespace PoweredBy.MasterService
             {
                 Logger.Error(e, "Failed to start scheduled migration");
             }
+        }
+
+        /// <summary>
+        /// The start data the web stored (encrypted, keyed by migration id) before it sent the
+        /// start request.
+        /// </summary>
+        private StartMigrationData GetStartMigrationData(StartMigrationRequest request)
+        {
+            var migDataEncr = this.dependencies.MigrationProcessInternalRepository.Get(request.MigrationId).MigrationData;
+            return ConfigurationPreprocessor.TransformOut(migDataEncr, request.MigrationId);
         }
 
         private void AddMigrationToQueue(StartMigrationData startMigrationData)
@@ -1037,7 +1047,7 @@ namespace PoweredBy.MasterService
                                 DateTime.UtcNow),
                             MetaType.None,
                             NotificationLevel.Success,
-                            NotificationType.StartDrivenProgress)
+                            NotificationType.MigrationProgress)
                         .Publish();
                 }
                 else
@@ -1053,9 +1063,9 @@ namespace PoweredBy.MasterService
                         .Create(
                             NotificationMessage.Create(title),
                             NotificationMessage.Create(message, configurationName),
-                            MetaType.Link,
+                            MetaType.Standard,
                             NotificationLevel.Success,
-                            NotificationType.StartDrivenProgress)
+                            NotificationType.MigrationProgress)
                         .Publish();
                 }
             }

@@ -48,6 +48,13 @@ public class ProcessingMigration
 
     public bool IsWaitingToComplete { get; set; }
 
+    /// <summary>
+    /// Items still waiting to be handed out: the fresh users not yet allocated plus the queued
+    /// retries and restarts.
+    /// </summary>
+    public int CountQueuedMigrationItems =>
+        Math.Max(0, _itemsById.Count - (_nextUserIndex + 1)) + _failedUsersQueue.Count + _restartMigrationQueue.Count;
+
     private static readonly NLog.Logger _logger = NLog.LogManager.GetLogger("ProcessingMigration2");
 
     public ProcessingMigration(
@@ -284,9 +291,9 @@ public class ProcessingMigration
                                 true
                                 );
 
-        List<UserStatistics> foundStatistics = dbAccess.GetObjects<UserStatistics>(new()
+        List<UserStatistics> foundStatistics = dbAccess.GetObjects<UserStatistics>(new Dictionary<string, object>()
         {
-            { nameof(UserStatistics.State), MigrationState.Complete.ToString() }
+            { nameof(UserStatistics.State), MigrationState.Success.ToString() }
         });
 
         // Assumes completed users form the tail of the order already handed out. Example: 10 users

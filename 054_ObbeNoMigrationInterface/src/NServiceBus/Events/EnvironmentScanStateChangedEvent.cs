@@ -11,5 +11,8 @@ namespace MelveVia.Grpc.Common.Models.Events
     {
         public Guid ConfigurationId { get; set; }
         public EnvironmentScannerStatus State { get; set; }
+        public Guid ProjectId { get; set; }
+        public int SourceConnectionId { get; set; }
+        public bool DomainScanEnvironment { get; set; }
     }
 }

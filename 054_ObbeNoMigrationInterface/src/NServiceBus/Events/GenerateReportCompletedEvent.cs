@@ -17,5 +17,6 @@ namespace MelveVia.Grpc.Common.Models.Events
         public string MigrationItemId { get; set; }
         public GenerateReportState State { get; set; }
         public DateTime? GeneratedOn { get; set; }
+        public bool IsFailureItemsReport { get; set; }
     }
 }

@@ -11,6 +11,10 @@ namespace MelveVia.Grpc.Common.Models
         public string Id { get; set; }
         public Guid ConfigurationId { get; set; }
         public PowerShellFunctionContext Context { get; set; }
+        public Guid CustomerId { get; set; }
+        public Guid UserId { get; set; }
+        public Guid ProjectId { get; set; }
+        public int PlatformConnectionId { get; set; }
 
         /// <summary>
         /// Starts as an empty dictionary so callers can add entries without a null check.
@@ -28,6 +32,10 @@ namespace MelveVia.Grpc.Common.Models
         public string Id { get; set; }
         public Guid ConfigurationId { get; set; }
         public PowerShellFunctionContext Context { get; set; }
+        public Guid CustomerId { get; set; }
+        public Guid UserId { get; set; }
+        public Guid ProjectId { get; set; }
+        public int PlatformConnectionId { get; set; }
 
         public IDictionary<string, object> ContextParameters { get; set; } = new Dictionary<string, object>();
 

@@ -1,5 +1,6 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Events;
 using PoweredBy.Common.Notification;
 using System;
 

@@ -13,7 +13,7 @@ using mireza.Migration.Core.PowerShell;
 using mireza.Migration.Core.SqlDatabase;
 using mireza.Migration.Core.SqlDatabase.Interfaces;
 using mireza.Migration.Core.Storage;
-using mireza.Migration.Dropbox.Services;
+using mireza.Migration.Dropbox;
 using mireza.Migration.ExchangeWS;
 using mireza.Migration.Google;
 using mireza.Migration.Google.CloudStorage;

@@ -1,8 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.CloudStorageLogs;
-using PoweredBy.Domain.Helpers;
-using PoweredBy.Migration.Core.MigrationService;
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Common;
 using mireza.Migration.Core;
@@ -16,9 +14,7 @@ using NLog;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Localization;
-using PoweredBy.Domain.Models.Configuration;
 using PoweredBy.Domain.Models.Notification;
-using PoweredBy.Domain.Models.Project;
 using PoweredBy.MigrationService.Common;
 using PoweredBy.MigrationService.Common.Utils;
 using Environment = System.Environment;
@@ -28,7 +24,6 @@ using PoweredBy.MigrationService.Common.Dependencies;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Transactions;
-using mireza.Migration.Core.Services;
 using PoweredBy.Common;
 using PoweredBy.Common.Utils;
 using NotificationType = PoweredBy.Common.Notification.NotificationType;
@@ -216,7 +211,7 @@ public class ToolsService : IToolsService
 
             // On enable, the stored URL is replaced with the one AddPolicy returns. On disable,
             // the policy is removed before the URL is cleared.
-            if (request.Enabled)
+            if (request.Enabled == true)
             {
                customer.CloudLoggingUrl = storageService.AddPolicy();
             }
@@ -338,7 +333,7 @@ public class ToolsService : IToolsService
                 {
                     var importMigrationItemsStatus = new ImportMigrationItemsStatus
                     {
-                        ConfigurationId = configurationIdString,
+                        ConfigurationId = request.ConfigurationId,
                         StartTime = DateTime.UtcNow,
                     };
 
@@ -412,8 +407,8 @@ public class ToolsService : IToolsService
                 .Create(NotificationMessage.Create(NotificationMessageConstants.ImportSubject),
                     NotificationMessage.Create(NotificationMessageConstants.ImportMappingFromLegacyDataFinished,
                         configurationName),
-                    metaType: Common.Notification.MetaType.System, level: NotificationLevel.Info,
-                    type: NotificationType.Action);
+                    metaType: Common.Notification.MetaType.Standard, level: NotificationLevel.Info,
+                    type: NotificationType.Both);
         }
         else
         {
@@ -421,8 +416,8 @@ public class ToolsService : IToolsService
                     request.ConfigurationId, projectId)
                 .Create(NotificationMessage.Create(NotificationMessageConstants.ImportSubject),
                     NotificationMessage.Create(NotificationMessageConstants.ImportFinished, configurationName),
-                    metaType: Common.Notification.MetaType.System, level: NotificationLevel.Info,
-                    type: NotificationType.Action);
+                    metaType: Common.Notification.MetaType.Standard, level: NotificationLevel.Info,
+                    type: NotificationType.Both);
         }
 
         notification.Publish();
@@ -520,14 +515,14 @@ public class ToolsService : IToolsService
             {
                 Configuration = configuration,
                 Script = data.Script,
-                ReplacementVars = configuration != null ? mireza.Migration.Core.PsReplacementVariables.GetReplacementVariables(configuration) : [],
+                ReplacementVars = configuration != null ? mireza.Migration.Core.PsReplacementVariables.GetReplacementVariables(configuration, null, data.IsImport) : [],
                 Step = data.Step,
                 ThrowException = data.ThrowException,
                 CheckUsersOnly = data.CheckUsersOnly,
                 UseLegacyExecution = true
             };
 
-            var executionResult = MigrationPowershellUtil.ExecutePowerShellPipeline(_dependencies.StatisticsManager, executeParameters, isImport: data.IsImport, toFile: false, isInternalExecution: true);
+            var executionResult = MigrationPowershellUtil.ExecutePowerShellPipeline(executeParameters, isImport: data.IsImport);
             
             // The per-domain executor is disposed after each run. Which domain is used follows
             // IsImport: ImportDomain for imports and ExportDomain otherwise.
@@ -785,7 +780,7 @@ public class ToolsService : IToolsService
                 .Select(x => x.ImportMigrationItemsStatus)
                 .ToList()
                 .FindAll(x => (currentTime - x.StartTime).TotalHours > 5)
-                .Select(x => x.ConfigurationId)
+                .Select(x => x.ConfigurationId.ToString())
                 .ToList()
                 .ForEach(RemoveImportTask);
         }

@@ -29,14 +29,14 @@ namespace PoweredBy.Domain
     public static IServiceCollection RegisterDomainMapping(this IServiceCollection services)
     {
       services.AddSingleton<IMappingService<UserStatistics, UserStatisticData>, UserStatisticsToUserStatisticDataMapper>();
-      services.AddSingleton<IMappingService<TotalStatistics, TotalStatisticsData>, TotalStatisticsToTotalStatisticsDataMapper>();
+      services.AddSingleton<IMappingService<mireza.Migration.Core.TotalStatistics, TotalStatisticsData>, TotalStatisticsToTotalStatisticsDataMapper>();
       services.AddSingleton<IMappingService<ItemResult, MigrationResultData>, ItemResultToMigrationResultDataMapper>();
       services.AddSingleton<IMappingService<UserConfiguration, MigrationItem>, UserConfigurationToMigrationItemMapper>();
       services.AddSingleton<IMappingService<MigrationItem, UserConfiguration>, MigrationItemToUserConfigurationMapper>();
       services.AddSingleton<IMappingService<INotification, NotificationEntry>, INotificationToNotificationEntryMapper>();
       services.AddSingleton<IMappingService<TotalStatisticEntry, TotalStatisticsData>, TotalStatisticEntryToTotalStatisticsDataMapper>();
       services.AddSingleton<IMappingService<TotalStatisticsData, TotalStatisticEntry>, TotalStatisticsDataToTotalStatisticEntryMapper>();
-      services.AddSingleton<IMappingService<TotalStatistics, TotalStatisticEntry>, TotalStatisticsToTotalStatisticEntryMapper>();
+      services.AddSingleton<IMappingService<mireza.Migration.Core.TotalStatistics, TotalStatisticEntry>, TotalStatisticsToTotalStatisticEntryMapper>();
       services.AddSingleton<IMappingService<GoogleDriveReportAnalysisData, EnvironmentScanFileScanPortalData>, GoogleDriveReportAnalysisDataToEnvironmentScanFileScanPortalDataMapper>();
       services.AddSingleton<IMappingService<FileReportDataBase, EnvironmentScanFileScanPortalData>, FileReportDataBaseToEnvironmentScanFileScanPortalDataMapper>();
       services.AddSingleton<IMappingService<DropboxReportAnalysisData, EnvironmentScanFileScanPortalData>, DropboxReportAnalysisDataToEnvironmentScanFileScanPortalDataMapper>();

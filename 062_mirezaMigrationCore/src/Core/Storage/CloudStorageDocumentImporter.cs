@@ -90,7 +90,7 @@ namespace mireza.Migration.Core.Storage
 				HashSet<string> knownLocations = new HashSet<string>();
 				// Work is done in chunks of 100 ids; all threads of one chunk finish before the
 				// next chunk is loaded, which bounds how many documents are held in memory.
-				foreach (string[] chunk in ids.ChunkItems(100))
+				foreach (List<string> chunk in ids.ChunkItems(100))
 				{
 					CloudStorageDocumentImporter._logger.Debug("Z1510", chunk.Count<string>());
 					Dictionary<string, InternalDocument> documentMap = new Dictionary<string, InternalDocument>();
@@ -242,9 +242,9 @@ namespace mireza.Migration.Core.Storage
 			{
 				case DocumentLocationType.Google:
 				case DocumentLocationType.FileSystem:
-				case DocumentLocationType.OneDriveStream:
-				case DocumentLocationType.DropboxStream:
-				case DocumentLocationType.BoxStream:
+				case DocumentLocationType.OneDrive:
+				case DocumentLocationType.Dropbox:
+				case DocumentLocationType.Box:
 				case DocumentLocationType.SharePoint:
 				case DocumentLocationType.AzureStorage:
 				case DocumentLocationType.GoogleStorage:
@@ -313,9 +313,9 @@ namespace mireza.Migration.Core.Storage
 					{
 						case DocumentLocationType.Google:
 						case DocumentLocationType.FileSystem:
-						case DocumentLocationType.OneDriveStream:
-						case DocumentLocationType.DropboxStream:
-						case DocumentLocationType.BoxStream:
+						case DocumentLocationType.OneDrive:
+						case DocumentLocationType.Dropbox:
+						case DocumentLocationType.Box:
 						case DocumentLocationType.SharePoint:
 						case DocumentLocationType.AzureStorage:
 						case DocumentLocationType.GoogleStorage:

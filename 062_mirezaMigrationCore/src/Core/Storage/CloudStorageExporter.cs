@@ -75,6 +75,8 @@ namespace mireza.Migration.Core.Storage
         /// _loggerName is declared elsewhere in this partial class and must be initialised before
         /// this static constructor runs.
         /// </summary>
+        private static readonly string _loggerName = nameof(CloudStorageExporter);
+
         static CloudStorageExporter()
         {
             CloudStorageExporter._logger = LogManager.GetLogger(CloudStorageExporter._loggerName);
@@ -139,7 +141,7 @@ namespace mireza.Migration.Core.Storage
             try
             {
                 _logger.Debug("Get Object from metadata: {0}, {1}", (object)objectName, (object)typeof(T).Name);
-                using (Stream stream = _storageService.DownloadObject(objectName, StreamType.Data, (GetFileOptions)null).Stream)
+                using (Stream stream = _storageService.DownloadObject(objectName, StreamType.Data, (string)null).Stream)
                 {
                     t = _storageService.CreateInternalObjectFromJsonMetaDataStream<T>(stream, _importUserId);
                     if ((object)t != null)
@@ -170,7 +172,7 @@ namespace mireza.Migration.Core.Storage
         protected void GetRepeatingItemContent<T>(InternalCloudStorageObject cloudStorageObject, T item) where T : InternalRepeatingItem, IRepeatingItem, IHasAttachments
         {
             string refObjectName = cloudStorageObject.GetRefObjectName();
-            using (Stream contentStream = _storageService.DownloadObject(refObjectName, StreamType.Data, (GetFileOptions)null).Stream)
+            using (Stream contentStream = _storageService.DownloadObject(refObjectName, StreamType.Data, (string)null).Stream)
             {
                 // Rewound before each reader because the same stream is read twice, first as iCal
                 // text and then for attachments. The reader's leaveOpen argument is true, so

@@ -27,7 +27,7 @@ namespace mireza.Migration.Core.EnvironmentScan.CsvMapping
             // When a record is read, a row whose IsFolder column parses as true gets Size 0,
             // whatever the Size column holds. Both fields are looked up by header name, so the
             // file must have a header row.
-            Map(m => m.Size).Name(nameof(BaseEnvironmentScanUnit.Size)).Index(ColumnIndex++).Convert(o => o.Row.GetField<bool>(nameof(BaseEnvironmentScanUnit.IsFolder)) ? 0L : o.Row.GetField<long>(nameof(BaseEnvironmentScanUnit.Size)));
+            Map(m => m.Size).Name(nameof(BaseEnvironmentScanUnit.Size)).Index(ColumnIndex++).ConvertUsing(row => row.GetField<bool>(nameof(BaseEnvironmentScanUnit.IsFolder)) ? 0L : row.GetField<long>(nameof(BaseEnvironmentScanUnit.Size)));
             Map(m => m.IsFolder).Name(nameof(BaseEnvironmentScanUnit.IsFolder)).Index(ColumnIndex++);
             Map(m => m.MimeType).Name(nameof(BaseEnvironmentScanUnit.MimeType)).Index(ColumnIndex++);
             Map(m => m.SharedExternally).Name(nameof(BaseEnvironmentScanUnit.SharedExternally)).Index(ColumnIndex++);

@@ -239,7 +239,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                 {
                     if (mapClass is object)
                     {
-                        csvWriter.Context.RegisterClassMap(mapClass);
+                        csvWriter.Configuration.RegisterClassMap(mapClass);
                     }
                     csvWriter.WriteRecords(entities);
                 }
@@ -265,7 +265,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                                               typeof(SharePointUserLibraryReport),
                                               configuration.ApplicationName,
                                               true, false)
-                                      .GetObjects<SharePointUserLibraryReport>(null, null, false, -1);
+                                      .GetObjects<SharePointUserLibraryReport>((Dictionary<string, object>)null, null, false, -1);
             _log.Debug($"{nameof(WriteSharedDriveMembershipReportToFile)} - Preparing to write shared library users to file");
             WriteToFile(data, options.OutputFolderPath + Path.DirectorySeparatorChar + reportname, new SharePointLibraryCsvMapping());
             _log.Debug($"{nameof(WriteSharedDriveMembershipReportToFile)} - writing to file - done");

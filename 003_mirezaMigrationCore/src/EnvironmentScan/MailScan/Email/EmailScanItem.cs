@@ -28,6 +28,12 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 
         public long Size { get; set; }
 
+        /// <summary>The message's id on the source, used to ask the source for its attachment sizes.</summary>
+        public string ItemID { get; set; }
+
+        /// <summary>Total size of the attachments; filled only when additional information is asked for.</summary>
+        public long AttachmentsSize { get; set; }
+
         /// <summary>
         /// Starts empty, so a count above one marks a message filed under several folders or
         /// labels.

@@ -26,5 +26,8 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
         public long TotalSizeBytes { get; set; }
 
         public long TotalErrors { get; set; }
+
+        /// <summary>Errors that stopped the scan of a whole user (part of TotalErrors).</summary>
+        public long TotalUserLevelErrors { get; set; }
     }
 }

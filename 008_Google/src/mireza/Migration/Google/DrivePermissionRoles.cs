@@ -21,4 +21,15 @@ namespace mireza.Migration.Google
         ORGANIZER,
         WRITER
     }
+
+    /// <summary>
+    /// The Drive permission scopes (types) the older Drive importer names.
+    /// </summary>
+    internal enum DriveAclScopeTypeEnum
+    {
+        USER,
+        GROUP,
+        DOMAIN,
+        DEFAULT
+    }
 }

@@ -91,7 +91,7 @@ namespace mireza.Migration.Google
             try
             {
                 Log.Debug(r.fu(-988725522));
-                this.statistics.UpdateStatus(r.fu(-988725522), MigrationState.Active);
+                this.statistics.UpdateStatus(r.fu(-988725522), MigrationState.InProgress);
 
                 // The label list is retried as a whole. Assigning by id lets a repeated pass
                 // overwrite entries instead of failing on duplicates.
@@ -169,7 +169,7 @@ namespace mireza.Migration.Google
             {
                 if (this.importMonitor != null)
                 {
-                    this.importMonitor.ProcessStoredIds(this.statistics, MessageType.Email);
+                    this.importMonitor.ProcessStoredIds(this.statistics, MessageType.Mail);
                 }
             }
         }
@@ -178,10 +178,10 @@ namespace mireza.Migration.Google
         /// <param name="forChats">Is a chat export.</param>
         private void ExportMessages(bool forChats)
         {
-            this.statistics.UpdateStatus(r.fu(-988725655), MigrationState.Active);
+            this.statistics.UpdateStatus(r.fu(-988725655), MigrationState.InProgress);
 
             var listRequest = this.apiService.Users.Messages.List(this.sourceEmail);
-            listRequest.Q = GmailQueryHelper.GetQuery(this.config, forChats);
+            listRequest.Q = GmailQueryHelper.GetQuery(this.config, forChats ? MailProcessingMode.Chat : MailProcessingMode.Mail);
             // Spam and trash are included, so those messages are exported too.
             listRequest.IncludeSpamTrash = true;
 
@@ -268,7 +268,7 @@ namespace mireza.Migration.Google
                     this.statistics,
                     hashId,
                     this.userConfig.ImportName,
-                    MessageType.Email,
+                    MessageType.Mail,
                     true,
                     true,
                     r.fu(-988726102));
@@ -280,7 +280,7 @@ namespace mireza.Migration.Google
                                  {
                                      UserId = this.importName, 
                                      Details = string.Format(r.fu(-988726141), fromValue, itemId),
-                                     DetailedType = MessageType.Email.ToString(),
+                                     DetailedType = MessageType.Mail.ToString(),
                                      Id = hashId
                                  };
 
@@ -308,7 +308,7 @@ namespace mireza.Migration.Google
                     this.config,
                     null,
                     this.importName,
-                    MessageType.Email,
+                    MessageType.Mail,
                     string.Format(r.fu(-988726115), messageSummary.Id, exception.Message),
                     this.statistics);
 
@@ -334,7 +334,7 @@ namespace mireza.Migration.Google
                 var labelNames = this.GetLabels(forChats, completeMessage, hashId);
 
                 bool result = true;
-                using (var exporter = new GMailItemExporter(this.config, this.userConfig, hashId, MessageType.Email, importTime))
+                using (var exporter = new GMailItemExporter(this.config, this.userConfig, hashId, MessageType.Mail, importTime))
                 {
                     // An item already processed for this import is not exported again. Result
                     // stays true, so it is still saved with code 201 and counted as a success.
@@ -345,7 +345,7 @@ namespace mireza.Migration.Google
                                 email.GetMimeBinary(),
                                 labelNames,
                                 this.statistics,
-                                GoogleExportEmailApi.Gmail,
+                                GoogleExportEmailApi.GMailAPI,
                                 forChats))
                         {
                             result = exporter.Save(this.statistics, true);
@@ -372,7 +372,7 @@ namespace mireza.Migration.Google
                         {
                             if (this.importMonitor != null)
                             {
-                                this.importMonitor.CheckImport(hashId, exporter.OriginalSize, this.statistics, MessageType.Email);
+                                this.importMonitor.CheckImport(hashId, exporter.OriginalSize, this.statistics, MessageType.Mail);
                             }
                         }
                     }
@@ -392,7 +392,7 @@ namespace mireza.Migration.Google
             {
                 this.statistics.EmailExportFailure++;
 
-                ItemExporterBase.SaveItemError(itemResult, this.importName, hashId, MessageType.Email, exception);
+                ItemExporterBase.SaveItemError(itemResult, hashId, MessageType.Mail, exception);
             }
         }
 
@@ -526,7 +526,7 @@ namespace mireza.Migration.Google
                         this.config,
                         null,
                         this.importName,
-                        MessageType.Email,
+                        MessageType.Mail,
                         string.Format(r.fu(-988725838), messageSummary.Id, exception.Message),
                         this.statistics);
 

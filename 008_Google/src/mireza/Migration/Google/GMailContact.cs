@@ -199,7 +199,7 @@ namespace mireza.Migration.Google {
               // lowercase domains.
               DomainReplacer.ReplaceDomainAddreses(
                 ref emailAddress,
-                DomainReplacementType.Addresses,
+                DomainReplacementType.EmailAddress,
                 this.profile,
                 null);
               email = new EMail(emailAddress);
@@ -310,7 +310,7 @@ namespace mireza.Migration.Google {
             emailAddress = tempArry[0].ToLowerInvariant().Trim();
             DomainReplacer.ReplaceDomainAddreses(
               ref emailAddress,
-              DomainReplacementType.Addresses,
+              DomainReplacementType.EmailAddress,
               this.profile,
               null);
             // Domain replacement can leave the address empty. Such an IM address is dropped.

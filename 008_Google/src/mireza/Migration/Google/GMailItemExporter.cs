@@ -81,7 +81,7 @@ namespace mireza.Migration.Google
           return false;
         }
 
-        var currentUserEmail = GoogleAddressUtil.GetEmail(_user, _configuration, Enums.Direction.Export);
+        var currentUserEmail = GoogleAddressUtil.GetEmail(_user, _configuration, Core.Enums.Direction.Export);
         Log.Debug(Resources.ExportingCalenderMessageIdLogMessage + _messageId);
 
 
@@ -302,7 +302,7 @@ namespace mireza.Migration.Google
 
             folders = LabelHelper.GetNonSpecialImapLabels(gmailLabels);
             break;
-          case GoogleExportEmailApi.Gmail:
+          case GoogleExportEmailApi.GMailAPI:
             // In the Gmail API, a message counts as read when it lacks the unread label.
             _emailMessage.IsRead = !gmailLabels.Contains(Resources.GmailUnreadLabel);
             _emailMessage.IsDraft = gmailLabels.Contains(Resources.GmailDraftLabel);

@@ -78,7 +78,7 @@ namespace mireza.Migration.Google
                             // The result label is built from the reply language, cut to 64
                             // characters plus "...".
                             ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.InternalReplyLanguage.Length > 64 ? loader.InternalReplyLanguage.Substring(0, 64) + "..." : loader.InternalReplyLanguage)}", null, 200);
-                            MigrationHistoryManager.SaveHistoryResult(_configuration, _userId, item.Id, string.Empty, MessageType.Settings, 0L, 200);
+                            MigrationHistoryManager.SaveHistoryResult(_configuration, _userId, item.Id, string.Empty, MessageType.Other, 0L, 200);
                         }
                         catch (Exception ex)
                         {
@@ -146,7 +146,7 @@ namespace mireza.Migration.Google
                             // kept whole. A null Value would throw here and be handled as a
                             // failure of this item.
                             ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.Value.Length > 64 ? loader.Value.Substring(0, 64) + "..." : loader.Value)}", null, 200);
-                            MigrationHistoryManager.SaveHistoryResult(_configuration, _userId, item.Id, string.Empty, MessageType.Settings, 0L, 200);
+                            MigrationHistoryManager.SaveHistoryResult(_configuration, _userId, item.Id, string.Empty, MessageType.Other, 0L, 200);
                         }
                         catch (Exception ex)
                         {

@@ -126,7 +126,7 @@ namespace mireza.Migration.Google
                         // '/' is keyed by the full URI with its case unchanged.
                         string actualEmail = GoogleAddressUtil.GetEmail(extractedMail
                                                 , this._configuration
-                                                , Enums.Direction.MSG_TO_GOOGLE);
+                                                , Core.Enums.Direction.Import);
                         map[actualEmail.ToLowerInvariant()] = entry;
                     }
                 }

@@ -322,7 +322,7 @@ namespace mireza.Migration.Google
 
         private static void PutRecipients(Configuration config, InternalAppointment item, string currentUserKey, GoogleAppointment appointment)
         {
-            string recipient = currentUserKey != null ? currentUserKey : GoogleAddressUtil.GetEmail(item.UserId, config, Direction.Source);
+            string recipient = currentUserKey != null ? currentUserKey : GoogleAddressUtil.GetEmail(item.UserId, config, Direction.Export);
 
             // Exact, case-sensitive comparison here, unlike the case-insensitive checks used
             // elsewhere.
@@ -343,7 +343,7 @@ namespace mireza.Migration.Google
             {
                 // The URL-decoded form is used only for the default-recipient check. The stored
                 // email stays encoded.
-                if (!item.CheckDefaultRecipient(HttpUtility.UrlDecode(recipient)))
+                if (!item.CheckDefaultRecipient(System.Web.HttpUtility.UrlDecode(recipient)))
                 {
                     appointment.EntryV3.Attendees.Add(new EventAttendee()
                     {
@@ -423,7 +423,7 @@ namespace mireza.Migration.Google
             else
             {
                 // Apply domain flattening.
-                DomainReplacer.ReplaceDomainAddreses(ref fromAddress, DomainReplacementType.From, _config);
+                DomainReplacer.ReplaceDomainAddreses(ref fromAddress, DomainReplacementType.EmailAddress, _config);
             }
             if (StringUtil.IsValidEmail(fromAddress))
             {
@@ -554,7 +554,7 @@ namespace mireza.Migration.Google
             }
             else
             {
-                DomainReplacer.ReplaceDomainAddreses(ref recipientAddress, DomainReplacementType.From, _config);
+                DomainReplacer.ReplaceDomainAddreses(ref recipientAddress, DomainReplacementType.EmailAddress, _config);
             }
             // IsValidAttendee also rejects duplicates, so the check that follows repeats it.
             if (!IsValidAttendee(recipientAddress))
@@ -652,16 +652,16 @@ namespace mireza.Migration.Google
             // By default, a non-private item becomes public rather than default visibility.
             switch (_config.AppointmentPrivacy)
             {
-                case AppointmentPrivacy.publicEvent:
+                case AppointmentPrivacy.PublicDomain:
                     Event.Visibility = "public";
                     break;
-                case AppointmentPrivacy.confidential:
+                case AppointmentPrivacy.Confidential:
                     Event.Visibility = "confidential";
                     break;
-                case AppointmentPrivacy.privateEvent:
+                case AppointmentPrivacy.Private:
                     Event.Visibility = "private";
                     break;
-                case AppointmentPrivacy.defaultEvent:
+                case AppointmentPrivacy.Default:
                 default:
                     // Honor the original entry's privacy
                     if (internalItem.Private)
@@ -876,7 +876,7 @@ namespace mireza.Migration.Google
 
         private static bool IsV3NativeMigration(MigrationPlatformImport platform)
         {
-            return platform == MigrationPlatformImport.Google;
+            return platform == MigrationPlatformImport.GoogleApps;
         }
     }
 }

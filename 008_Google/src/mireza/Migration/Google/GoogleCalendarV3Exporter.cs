@@ -51,8 +51,8 @@ namespace mireza.Migration.Google
       // Users are read through their own address. Other object types, such as resource rooms, are
       // read through the export admin account.
       calendarOwner =
-        currentUserConfiguration.ObjectType.Equals(UserType.USER)
-          ? GoogleAddressUtil.GetEmail(userConfiguration, configuration, Direction.EXPORT)
+        currentUserConfiguration.ObjectType.Equals(UserType.User)
+          ? GoogleAddressUtil.GetEmail(userConfiguration, configuration, Direction.Export)
           : configuration.GoogleExportAdminName;
 
 
@@ -82,7 +82,7 @@ namespace mireza.Migration.Google
     public void ProcessCalendars(UserStatistics userExportStatistics)
     {
       log.Debug("ProcessingCalendars");
-      userExportStatistics.UpdateStatus("ProcessCalendars", MigrationState.RUNNING);
+      userExportStatistics.UpdateStatus("ProcessCalendars", MigrationState.InProgress);
 
       log.Debug("Get Calendar List");
 
@@ -103,7 +103,7 @@ namespace mireza.Migration.Google
         if (isMainCalendar || exportConfiguration.MigrateAllCalendars)
         {
           userExportStatistics.UpdateStatus($"ProcessCalendar {(isMainCalendar ? "MAIN" : calendarKey)}",
-                                            MigrationState.RUNNING);
+                                            MigrationState.InProgress);
 
           log.Debug("Processing {0}", isMainCalendar ? "MAIN" : calendarKey);
           ExportCalendarItems(userExportStatistics, userCalendars[calendarKey].Id, calendarKey, isMainCalendar);
@@ -206,7 +206,7 @@ namespace mireza.Migration.Google
           exportResult.Details = $"Event: [{googleEvent.Summary}]";
         }
 
-        exportResult.DetailedType = MessageType.GoogleCalendarEvent.ToString();
+        exportResult.DetailedType = MessageType.Appointment.ToString();
 
         // The key is built as event id + separator + user id + separator + calendarKey. For
         // example, "e1<sep>u1<sep>Work", so the same event in two calendars gets two distinct
@@ -225,7 +225,7 @@ namespace mireza.Migration.Google
         {
           log.Debug($"Thread {calendarEventKey} exist on local storage");
           ItemResult.SaveAlreadyMigratedResult(exportConfiguration, userStatistics, calendarEventKey,
-                                               currentUserId, MessageType.GoogleCalendarEvent);
+                                               currentUserId, MessageType.Appointment);
 
           return;
         }
@@ -239,7 +239,7 @@ namespace mireza.Migration.Google
         }
 
         using (var appointment = new GMailItemExporter(exportConfiguration, currentUserConfiguration,
-                                                       calendarEventKey, MessageType.GoogleCalendarEvent,
+                                                       calendarEventKey, MessageType.Appointment,
                                                        processingStart))
         {
           if (!appointment.ItemHasBeenProcessed(currentUserId))
@@ -272,8 +272,8 @@ namespace mireza.Migration.Google
         // Any failure in a single event is counted and stored as an item error, so the remaining
         // events keep being processed.
         userStatistics.AppointmentExportFailure++;
-        ItemExporterBase.SaveItemError(exportResult, currentUserId, calendarEventKey,
-                                       MessageType.GoogleCalendarEvent, e);
+        ItemExporterBase.SaveItemError(exportResult, calendarEventKey,
+                                       MessageType.Appointment, e);
       }
     }
 
@@ -419,17 +419,17 @@ namespace mireza.Migration.Google
               }
               else if (calendarAclRule.Role.Equals("writer"))
               {
-                permissionLevel = CalendarPermissionLevel.EDIT;
+                permissionLevel = CalendarPermissionLevel.Editor;
                 mask = InternalCalendar.RIGHTS_EDIT;
               }
               else if (calendarAclRule.Role.Equals("owner"))
               {
-                permissionLevel = CalendarPermissionLevel.OWNER;
+                permissionLevel = CalendarPermissionLevel.Owner;
                 mask = InternalCalendar.RIGHTS_ALL;
               }
               else if (calendarAclRule.Role.Equals("freeBusyReader"))
               {
-                permissionLevel = CalendarPermissionLevel.FREE_BUSY;
+                permissionLevel = CalendarPermissionLevel.FreeBusyTime;
                 mask = InternalCalendar.RIGHTS_FREE_BUSY;
               }
               else
@@ -447,7 +447,7 @@ namespace mireza.Migration.Google
               log.Debug($"Adding SharedUser={calendarUser} to calendar");
               sharedUsers.Add(calendarUser.ToString());
 
-              if (permissionLevel == CalendarPermissionLevel.OWNER)
+              if (permissionLevel == CalendarPermissionLevel.Owner)
               {
                 // entryIsGlobal becomes true only when the first owner rule on the list belongs to
                 // calendarOwner. Once any owner rule has been seen, loginIsOnSharedList stays set,

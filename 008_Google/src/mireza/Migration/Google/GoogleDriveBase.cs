@@ -227,7 +227,7 @@ namespace mireza.Migration.Google
             if (stats != null)
             {
                 previousStatus = stats.Status;
-                stats.UpdateStatus("Exporting Domain Users", MigrationState.Running);
+                stats.UpdateStatus("Exporting Domain Users", MigrationState.InProgress);
             }
 
             try
@@ -250,7 +250,7 @@ namespace mireza.Migration.Google
             finally
             {
                 // The previous status is restored even when loading users throws.
-                stats?.UpdateStatus(previousStatus, MigrationState.Running);
+                stats?.UpdateStatus(previousStatus, MigrationState.InProgress);
             }
         }
 
@@ -258,7 +258,7 @@ namespace mireza.Migration.Google
         {
             var stats = StatisticsManager.GetUserStatistics(_configuration, id);
 
-            stats.UpdateStatus(string.Format(Strings.GetUsersBatchFormat, userCount), MigrationState.Running);
+            stats.UpdateStatus(string.Format(Strings.GetUsersBatchFormat, userCount), MigrationState.InProgress);
         }
 
         protected HashSet<string> GetLockUsers()
@@ -276,7 +276,7 @@ namespace mireza.Migration.Google
             // Suspended users are removed from the lock list; if none are left the run stops with
             // an error instead of continuing with no users.
             var activeUsers = lockUsers.Except(_suspendedUsers.Keys).ToList();
-            if (!activeUsers.AnyOrNotNull())
+            if (!CollectionHelpers.HasListElements(activeUsers))
             {
                 throw new GoogleImporterException(Strings.NoActiveUsersFound);
             }
@@ -377,7 +377,7 @@ namespace mireza.Migration.Google
 
             foreach (string exportedFolderId in exportedFolders)
             {
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GSuite)
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
                 {
                     ProcessFolders(exportedFolderId, Strings.RootFolderText, isExport);
                 }
@@ -682,7 +682,7 @@ namespace mireza.Migration.Google
 
                 // The user is rewritten to the destination domain before deduplication, so two
                 // source addresses that map to one destination user merge into one entry.
-                DomainReplacer.ReplaceDomainAddreses(ref userId, DomainReplacementType.SharedUsers, _configuration, sourceAclItem);
+                DomainReplacer.ReplaceDomainAddreses(ref userId, DomainReplacementType.Acl, _configuration, sourceAclItem);
 
                 // If this should be deferred until after importing, then the user will not have access to the top level shared drive folder.
                 if (!_supportsTeamDrives && GoogleDrivePermissionsHelper.IsNonRootFileOrFolderPermissionAllowed(sourceAclItem))
@@ -867,7 +867,7 @@ namespace mireza.Migration.Google
                 foreach (string userItem in aclItem.SharingLinkUsers)
                 {
                     string user = userItem;
-                    DomainReplacer.ReplaceDomainAddreses(ref user, DomainReplacementType.SharedUsers, _configuration);
+                    DomainReplacer.ReplaceDomainAddreses(ref user, DomainReplacementType.Acl, _configuration);
                     sharingLinkUsers.Add(user);
                 }
             }
@@ -1297,8 +1297,8 @@ namespace mireza.Migration.Google
                 // A Google-to-Google run matches on the given property and value; other sources
                 // match on file-origin keys built from the lock title, plus a metadata id for
                 // EmailVault and a migrating-user key when one is given.
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GSuite
-                    && _configuration.MigrationPlatform == MigrationPlatformExport.GSuite)
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
+                    && _configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
                 {
                     lookups.Add(new KeyValuePair<string, string>(property, value));
                 }
@@ -1569,7 +1569,7 @@ namespace mireza.Migration.Google
 
             // Only the ACL page the reader returns for a null token is enumerated, and the token
             // is passed by ref.
-            foreach (AclItem destinationAcl in _aclReader.GetFileAcls(
+            foreach (AclItem destinationAcl in _aclReader.ReadAcl(
                   destinationOwnerEmail == null ? destinationService : _serviceFactory.Drive(destinationOwnerEmail), destinationFile.Id, ref aclsPageToken, _supportsTeamDrives))
             {
                 // Owner and organizer entries are never changed or removed here.
@@ -1694,7 +1694,7 @@ namespace mireza.Migration.Google
                 return userToRoleMapping;
             }
    
-            DomainReplacer.ReplaceDomainAddreses(ref destinationOwnerEmail, DomainReplacementType.SharedUsers, _configuration);
+            DomainReplacer.ReplaceDomainAddreses(ref destinationOwnerEmail, DomainReplacementType.Acl, _configuration);
 
             // The owner is kept only when the mapped address is a known active user with Drive
             // enabled; otherwise the call throws or falls back to the mapped user, as the flag

@@ -52,7 +52,7 @@ namespace mireza.Migration.Google
 
             _wfReportDbAccess = DbAccessFactory.Create(_configuration, typeof(InternalDocument), _userId, true);
             _serviceFactory = new GoogleServiceFactory(_configuration);
-            _aclReader = new GoogleDriveAclReader(_configuration, _userId);
+            _aclReader = new GoogleDriveAclReader(_configuration);
 
             if (isTeamDrives)
             {
@@ -105,7 +105,7 @@ namespace mireza.Migration.Google
                 {
                     // The placeholder root id is resolved to the user's shared drive root only
                     // once, on first initialization under the lock.
-                    if (isTeamDrive && mireza.Common.Constants.RootFolderId.Equals(_rootFolderId))
+                    if (isTeamDrive && mireza.Migration.Core.Constants.Root.Equals(_rootFolderId))
                     {
                         _rootFolderId = GetSharedDriveRootFolder(_user.ImportName).Id;
                     }
@@ -134,7 +134,7 @@ namespace mireza.Migration.Google
 
         public List<UploadedDocument> ProcessDocumentId(UserStatistics statistics, string documentId, List<AclItem> aclItems, bool returnUploadedItems = false)
         {
-            TableEntry[] tableEntries = _wfReportDbAccess.GetEntries(new Dictionary<string, object> { { mireza.Migration.Core.Constants.SourceUserRefCol, _userId }, { mireza.Migration.Core.Constants.DocumentIdCol, documentId } });
+            TableEntry[] tableEntries = _wfReportDbAccess.GetEntries(new Dictionary<string, object> { { mireza.Migration.Core.Constants.SourceUserRefCol, _userId }, { mireza.Migration.Core.Constants.DocumentIdCol, documentId } }, false);
             var results = new List<UploadedDocument>();
      
             foreach (TableEntry row in tableEntries)
@@ -195,7 +195,7 @@ namespace mireza.Migration.Google
                     return;
                 }
                 documentOwner = SetOwnerFromDomainReplacement(wfDocument, documentOwner, _configuration.ImportGoogleAllowAlternateUser);
-                DriveLock fileLock = _driveLockManager.AquireLock(wfDocument, documentOwner, _configuration.MigrationPlatform, null);
+                GlobalLock fileLock = _driveLockManager.AquireLock(wfDocument, documentOwner, _configuration.MigrationPlatform, null);
 
                 try
                 {
@@ -556,13 +556,13 @@ namespace mireza.Migration.Google
             {
                 // Sharing is applied only when the item has an ACL list and sharing is enabled for
                 // its source type. Any other source type never gets ACLs.
-                if (wfDocument.StreamType == DocumentLocationType.Box && _configuration.BoxDocumentSharingType != DocumentEmailSharingType.Disabled
-                    || wfDocument.StreamType == DocumentLocationType.Dropbox && _configuration.DropboxDocumentSharingType != DocumentEmailSharingType.Disabled
-                    || wfDocument.StreamType == DocumentLocationType.FileSystem && _configuration.DocumentFileSystemSharingType != DocumentEmailSharingType.Disabled
+                if (wfDocument.StreamType == DocumentLocationType.Box && _configuration.BoxDocumentSharingType != DocumentEmailSharingType.None
+                    || wfDocument.StreamType == DocumentLocationType.Dropbox && _configuration.DropboxDocumentSharingType != DocumentEmailSharingType.None
+                    || wfDocument.StreamType == DocumentLocationType.FileSystem && _configuration.DocumentFileSystemSharingType != DocumentEmailSharingType.None
                     || wfDocument.StreamType == DocumentLocationType.GoogleAppointmentAttachment && _configuration.GoogleApointmentAttachmentSharing
-                    || wfDocument.StreamType == DocumentLocationType.SharePoint && _configuration.SharePointDocumentSharingType != DocumentEmailSharingType.Disabled
-                    || wfDocument.StreamType == DocumentLocationType.SmtpMailFile && _configuration.DocumentEmailSharingType != DocumentEmailSharingType.Disabled
-                    || wfDocument.StreamType == DocumentLocationType.SharePointOnPremise && _configuration.SharePointOnPremiseDocumentSharingType != DocumentEmailSharingType.Disabled)
+                    || wfDocument.StreamType == DocumentLocationType.SharePoint && _configuration.SharePointDocumentSharingType != DocumentEmailSharingType.None
+                    || wfDocument.StreamType == DocumentLocationType.SmtpMailFile && _configuration.DocumentEmailSharingType != DocumentEmailSharingType.None
+                    || wfDocument.StreamType == DocumentLocationType.SharePointOnPremises && _configuration.SharePointOnPremiseDocumentSharingType != DocumentEmailSharingType.None)
                 {
                     return true;
                 }
@@ -668,7 +668,7 @@ namespace mireza.Migration.Google
                             Logger.Debug("Uploaded file hash is null for file: " + result.Id + ". Requesting again");
                             RetryHelper.Backoff(index++, 500, 20000);
                             FilesResource.GetRequest request = _serviceFactory.Drive(documentOwner, false).Files.Get(result.Id);
-                            request.Fields = mireza.Common.Constants.FieldGMail;
+                            request.Fields = mireza.Migration.Core.Constants.FieldGMail;
                             result.Md5Checksum = request.ExecuteWithRetry(_configuration).Md5Checksum;
                         }
                         catch (Exception e)
@@ -917,7 +917,7 @@ namespace mireza.Migration.Google
         private string ProcessFolderPath(string folderPath, InternalDocument wfDocument, string owner)
         {
             Logger.Debug("Process Folder:" + folderPath);
-            DriveLock folderLock = _driveLockManager.AquireLock(wfDocument, owner, _configuration.MigrationPlatform,
+            GlobalLock folderLock = _driveLockManager.AquireLock(wfDocument, owner, _configuration.MigrationPlatform,
                 $"{folderPath}.task/{_userId}");
 
             try

@@ -227,7 +227,7 @@ namespace mireza.Migration.Google
             }
 
             // Local exports always run one item at a time once folders are involved.
-            if (_configuration.MigrationPlatform == MigrationPlatformExport.Local)
+            if (_configuration.MigrationPlatform == MigrationPlatformExport.FileSystem)
             {
                 // block on foldes when exporting to local
                 return 1;
@@ -308,7 +308,7 @@ namespace mireza.Migration.Google
                         { Configuration.CONTENTS_MAP_ONLY, isCachedContentMap },
                     };
 
-                    workItemIds = dbaccess.GetEntries(whereParameters)
+                    workItemIds = dbaccess.GetEntries(whereParameters, false)
                         .Select(_ => _.Id).ToList();
                 }
 
@@ -454,7 +454,7 @@ namespace mireza.Migration.Google
                                             }
 
                                             break;
-                                        case DocumentLocationType.ZipArchive:
+                                        case DocumentLocationType.ZipFile:
                                         case DocumentLocationType.Disk:
                                         case DocumentLocationType.Data:
                                         case DocumentLocationType.WebLink:
@@ -729,7 +729,7 @@ namespace mireza.Migration.Google
                 // use domain replacement configuration if exists
                 DomainReplacer.ReplaceDomainAddreses(
                     ref userEmail,
-                    DomainReplacementType.UserEmailAddress,
+                    DomainReplacementType.UserEmail,
                     _configuration);
 
                 logger.Trace($"importing domain replacement for {member.User}=>{userEmail}");
@@ -1122,14 +1122,14 @@ namespace mireza.Migration.Google
             using (Stream stream = sourceStream.Stream(
                 document,
                 0L,
-                document.StreamType == DocumentLocationType.ZipArchive ? 0L : document.FileSize))
+                document.StreamType == DocumentLocationType.ZipFile ? 0L : document.FileSize))
             {
                 fileImporter.ImportFile(
                     document,
                     stream,
                     _statistics,
                     null,
-                    document.StreamType != DocumentLocationType.ZipArchive ? sourceStream.Stream : null,
+                    document.StreamType != DocumentLocationType.ZipFile ? sourceStream.Stream : null,
                     userEmailAddress,
                     true,
                     false,
@@ -1396,7 +1396,7 @@ namespace mireza.Migration.Google
                     string authorEmail = authorComments.Email;
                     DomainReplacer.ReplaceDomainAddreses(
                         ref authorEmail,
-                        DomainReplacementType.UserEmailAddress,
+                        DomainReplacementType.UserEmail,
                         _configuration);
                     logger.Trace("Comment author " + authorComments.Email + "=>" + authorEmail);
 
@@ -1510,7 +1510,7 @@ namespace mireza.Migration.Google
                     logger.Debug("Replacing mention " + mentionEmail + "=>" + replacedEmail + " documentId=" + documentId);
                     DomainReplacer.ReplaceDomainAddreses(
                         ref replacedEmail,
-                        DomainReplacementType.UserEmailAddress,
+                        DomainReplacementType.UserEmail,
                         _configuration);
                     content = content.Replace(mention, "+" + replacedEmail);
                 }
@@ -1559,7 +1559,7 @@ namespace mireza.Migration.Google
                                     string replyUserEmail = reply.Author.EmailAddress;
                                     DomainReplacer.ReplaceDomainAddreses(
                                         ref replyUserEmail,
-                                        DomainReplacementType.UserEmailAddress,
+                                        DomainReplacementType.UserEmail,
                                         _configuration);
                                     bool useAlternateAuthor = this.IsCommentAuthorWithoutAccess(destinationFile, replyUserEmail, permittedUsers);
                                     string content = reply.Content;
@@ -2035,13 +2035,13 @@ namespace mireza.Migration.Google
                             assignedOwnerEmail,
                             destinationUserEmail,
                             destinationService,
-                            _configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.SharedDriveRoot);
+                            _configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.SharedDrive);
                     }
                     else if (_configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.None)
                     {
                         this.RevokeUnwantedDocumentPermissions(destinationService, destinationFile);
                     }
-                    else if (_configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.SharedDriveRoot)
+                    else if (_configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.SharedDrive)
                     {
                         permissions = this.HandleSharedDrivePermissions(
                             document,
@@ -2613,7 +2613,7 @@ namespace mireza.Migration.Google
             if (string.IsNullOrEmpty(ownerEmail))
             {
                 logger.Debug("Owner not found for driveFileId=" + driveFile.Id + ", reading acls as " + userEmailAddress);
-                _aclReader.GetFileAcls(
+                _aclReader.ReadAcl(
                     _serviceFactory.Drive(userEmailAddress),
                     driveFile.Id,
                     ref ownerEmail,
@@ -3694,7 +3694,7 @@ namespace mireza.Migration.Google
             string idReference = null;
 
             // By the way, we need file get anyway (owners are not included in the acl list operation).
-            AclItem result = _aclReader.GetFileAcls(
+            AclItem result = _aclReader.ReadAcl(
                 driveService,
                 document.OriginalLocation,
                 ref idReference,

@@ -98,7 +98,7 @@ namespace mireza.Migration.Google
                         _refreshTimer = null;
                     }
 
-                    log.Trace($"{_originId} deletes locking file {_fileId}");
+                    log.Trace($"{OriginId} deletes locking file {_fileId}");
                     // Null here means the delete returned 404, so the file was already gone.
                     if (_service.Files.Delete(_fileId).ExecuteWithRetry(_cfg, new List<HttpStatusCode> { HttpStatusCode.NotFound }, ReturnBehaviour.Null, _fileId) == null)
                         log.Warn("Did someone else delete my locking file during the import?");
@@ -106,7 +106,7 @@ namespace mireza.Migration.Google
             }
             catch (Exception ex) // all errors are sniced to be suppressed
             {
-                log.Warn(ex, "OriginId {0}: Error deleting locking file {1}@{2}", _originId, _fileId, ex.Message);
+                log.Warn(ex, "OriginId {0}: Error deleting locking file {1}@{2}", OriginId, _fileId, ex.Message);
             }
 
             // Runs even when deleting the file failed, so the base class still does its part of

@@ -140,7 +140,7 @@ namespace mireza.Migration.Google
             if (_supportsTeamDrives)
             {
                 _statistics.UpdateStatus($"Located '{_user.ExportName}' as Shared Drive. Reading Information.",
-                                         MigrationState.Started);
+                                         MigrationState.InProgress);
 
                 sharedDrive = LocateSharedDrive(_configuration, _defaultService, _user.ExportName, _userId);
 
@@ -169,7 +169,7 @@ namespace mireza.Migration.Google
                 }
             }
 
-            _statistics.UpdateStatus($"Located '{_user.ExportName}' as Google Drive. Reading Information.", MigrationState.Started);
+            _statistics.UpdateStatus($"Located '{_user.ExportName}' as Google Drive. Reading Information.", MigrationState.InProgress);
 
             Logger.Debug($"Starting Recursive DriveItemExport.");
 
@@ -234,7 +234,7 @@ namespace mireza.Migration.Google
             }
 
             _statistics.UpdateStatus("Completed reading folder information. Reading items information.",
-                                     MigrationState.Started);
+                                     MigrationState.InProgress);
 
             Logger.Debug($"There were {_tremeltaLiaIds.Count} folders below {_rootFolderId} root-folder.");
 
@@ -272,7 +272,7 @@ namespace mireza.Migration.Google
             // items not shared with the user, then the root's direct children.
             if (!_legacyFolders &&
                 _configuration.GoogleMigrateAllDriveItems &&
-                _configuration.MigrationPlatformImport == MigrationPlatformImport.GSuite)
+                _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
             {
                 ProcessFiles(null, "root", null, true);
 
@@ -366,7 +366,7 @@ namespace mireza.Migration.Google
 
         private void GetDomainSharingStatus()
         {
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GSuite
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
                 && _configuration.GoogleCheckDomainSharing)
             {
                 // For a shared drive the About data is read as the export admin rather than as the
@@ -481,7 +481,7 @@ namespace mireza.Migration.Google
                     // && binds tighter than ||, so the G Suite check applies only to the first
                     // pair. Shared-drive folders and owned folders always have their files read.
                     if ((_configuration.GoogleMigrateNonOwnedFolderContents || isMyDriveImport)
-                        && _configuration.MigrationPlatformImport == MigrationPlatformImport.GSuite
+                        && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
                         || _supportsTeamDrives
                         || IsOwnedByUser(parentFolder))
                     {
@@ -602,7 +602,7 @@ namespace mireza.Migration.Google
             // Comments are read only when comment export is on and the target is G Suite. In all
             // other cases an empty list is returned, never null.
             if (!_configuration.GoogleExportDriveFileComments ||
-                _configuration.MigrationPlatformImport != MigrationPlatformImport.GSuite)
+                _configuration.MigrationPlatformImport != MigrationPlatformImport.GoogleApps)
             {
                 return (new List<DocumentComment>());
             }
@@ -812,7 +812,7 @@ namespace mireza.Migration.Google
                 return false;
             }
 
-            var fileChecksum = file.GetHash();
+            var fileChecksum = file.ComputeFingerprint();
             var forceRemigration = false;
 
             // The order of checks inside decides the result. A duplicate visit wins over a forced
@@ -885,7 +885,7 @@ namespace mireza.Migration.Google
                     if (string.IsNullOrEmpty(ownerEmail) || _supportsTeamDrives)
                     {
                         Logger.Debug($"Getting ACLs for item:{file.Title} ({file.Id}) in drive:{_userEmail}.");
-                        aclList = _aclReader.GetFileAcls(_serviceFactory.Drive(_userEmail, true), file.Id, ref ownerEmail, ref unknownAclPermissionIds, _supportsTeamDrives);
+                        aclList = _aclReader.ReadAcl(_serviceFactory.Drive(_userEmail, true), file.Id, ref ownerEmail, ref unknownAclPermissionIds, _supportsTeamDrives, false);
                     }
 
                     internalDocument.UnknownPermissionIds = unknownAclPermissionIds;
@@ -965,7 +965,7 @@ namespace mireza.Migration.Google
                             {
                                 try
                                 {
-                                    internalDocument.AclList.AddRange(_aclReader.GetFileAcls(_serviceFactory.Drive(ownerEmail, true), file.Id,
+                                    internalDocument.AclList.AddRange(_aclReader.ReadAcl(_serviceFactory.Drive(ownerEmail, true), file.Id,
                                         ref ownerEmail, _supportsTeamDrives));
                                 }
                                 catch (GoogleApiException exc)
@@ -1048,7 +1048,7 @@ namespace mireza.Migration.Google
                 // skipped.
                 if (!internalDocument.IsOwnDocument &&
                     (!_configuration.GoogleMigrateAllDriveItems ||
-                     _configuration.MigrationPlatformImport != MigrationPlatformImport.GSuite))
+                     _configuration.MigrationPlatformImport != MigrationPlatformImport.GoogleApps))
                 {
                     if (isFolder)
                     {
@@ -1134,7 +1134,7 @@ namespace mireza.Migration.Google
 
                 // A G Suite target goes through SaveDocument using the _document field. Other
                 // targets save the document directly.
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GSuite)
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
                 {
                     _document = internalDocument;
                     SaveDocument();
@@ -1301,7 +1301,7 @@ namespace mireza.Migration.Google
         private List<AclItem> GetFileAcls(global::Google.Apis.Drive.v2.Data.File file, ref string ownerEmail, bool supportsTeamDrives)
         {
             Logger.Debug($"Using current user {_userEmail} to get ACLs for {file.Title} ({file.Id}).");
-            return _aclReader.GetFileAcls(_serviceFactory.Drive(_userEmail, true), file.Id, ref ownerEmail, supportsTeamDrives);
+            return _aclReader.ReadAcl(_serviceFactory.Drive(_userEmail, true), file.Id, ref ownerEmail, supportsTeamDrives);
         }
 
         private void SetEmailDetails(InternalDocument internalDocument, global::Google.Apis.Drive.v2.Data.File file, string ownerEmail)

@@ -110,7 +110,7 @@ namespace mireza.Migration.Notes {
         protected override void ProcessAccount(UserStatistics statistics) {            
             _logger.Info("NotesUserExporter.ProcessAccount");
             _logger.Info("  MigrationProcessMail=" + this._user.ProcessMail + ", MigrationProcessCalendar=" + this._user.ProcessCalendar + ", MigrationProcessContacts=" + this._user.ProcessContacts);
-            statistics.UpdateStatus("Mail-Count", MigrationState.Start);
+            statistics.UpdateStatus("Mail-Count", MigrationState.InProgress);
 
             // Create new session, because we are running multhreaded
             _logger.Info("Login to notes");
@@ -174,7 +174,7 @@ namespace mireza.Migration.Notes {
                 }
 
                 _logger.Info("  Cache active users");
-                statistics.UpdateStatus("Users", MigrationState.Start);
+                statistics.UpdateStatus("Users", MigrationState.InProgress);
                 // A failure while caching users is only logged. The export continues with whatever
                 // UserCache.AllUsers already held.
                 try {
@@ -367,7 +367,7 @@ namespace mireza.Migration.Notes {
         /// </summary>
         /// <param name="session"></param>
         void ProcessMail(NotesSession session, UserStatistics statistics, string[] paths) {
-            statistics.UpdateStatus("Mail", MigrationState.Start);
+            statistics.UpdateStatus("Mail", MigrationState.InProgress);
 
             try {
                 _logger.Debug("  Start ProcessNotesMail()");
@@ -389,7 +389,7 @@ namespace mireza.Migration.Notes {
         /// </summary>
         /// <param name="session"></param>
         void ProcessContacts(NotesSession session, UserStatistics statistics, string[] paths) {
-            statistics.UpdateStatus("Contacts", MigrationState.Start);
+            statistics.UpdateStatus("Contacts", MigrationState.InProgress);
             try {
                 _logger.Debug("  Start ProcessContacts()");
 
@@ -409,7 +409,7 @@ namespace mireza.Migration.Notes {
         /// </summary>
         /// <param name="session"></param>
         void ProcessCalendar(NotesSession session, UserStatistics statistics, string[] paths) {
-            statistics.UpdateStatus("Calendar", MigrationState.Start);
+            statistics.UpdateStatus("Calendar", MigrationState.InProgress);
 
             try {
                 _logger.Debug("  ProcessKalendar()");
@@ -435,7 +435,7 @@ namespace mireza.Migration.Notes {
         /// </summary>
         /// <param name="session"></param>
         void ProcessToDo(NotesSession session, UserStatistics statistics, string[] paths) {
-            statistics.UpdateStatus("To-Do", MigrationState.Start);
+            statistics.UpdateStatus("To-Do", MigrationState.InProgress);
 
             try {
                 _logger.Debug("  ProcessToDo()");

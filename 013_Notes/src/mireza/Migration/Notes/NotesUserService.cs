@@ -476,8 +476,8 @@ namespace mireza.Migration.Notes
                 GivenName = FirstName,
                 FamilyName = LastName,
 
-                ObjectType = UserType.Person,
-                ExportObjectType = UserType.Person,
+                ObjectType = UserType.User,
+                ExportObjectType = UserType.User,
                 ProcessUser = true, //only call this api if its a person
                 ProcessMail = true,
                 ProcessCalendar = true,

@@ -54,7 +54,7 @@ namespace mireza.Migration.Scalix
 			}
 			else if (ServerName.Equals("IPM.Note") || ServerName.Equals("IPM.Note.Rules.OofTemplate.Microsoft") || ServerName.Equals("Default Message View") || ServerName.Equals("Draft IPM.Note Message View"))
 			{
-				this.MessageType = MessageType.Email;
+				this.MessageType = MessageType.Mail;
 				base.EmailMessage = new InternalMailMessage(_configuration, this._userId) { 
 					IsRead = MailboxName.Equals("Success", StringComparison.InvariantCultureIgnoreCase),
 					IsSent = (_exportFolderType == FolderKind.SentItems),

@@ -46,8 +46,8 @@ namespace mireza.Migration.Zimbra
 						.Where(x => x.Attribute("n").Value.Equals("mail"))
 						.Where(x => x != null).Select(y => y.Value.ToLowerInvariant()).ToList()),
 
-				Forename = ut.Equals(UserType.Account) == true ? (string)a.Descendants(ns + "a").FirstOrDefault(x => x.Attribute("n").Value.Equals("givenName")) : (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("sn")),
-				Surname = ut.Equals(UserType.Account) == true ? (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("sn")) : (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals(StringLookup.yu(671882781))),
+				Forename = ut.Equals(UserType.User) == true ? (string)a.Descendants(ns + "a").FirstOrDefault(x => x.Attribute("n").Value.Equals("givenName")) : (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("sn")),
+				Surname = ut.Equals(UserType.User) == true ? (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("sn")) : (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals(StringLookup.yu(671882781))),
 				Server = (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("zimbraMailHost")),
 				Locale = (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("zimbraPrefLocale")),
 				ObjectType = ut
@@ -64,7 +64,7 @@ namespace mireza.Migration.Zimbra
 		{
 			var response = _zimbraSoap.SendGetAccount(soapUrl, account);
 
-			return Users(response, "account", UserType.Account);
+			return Users(response, "account", UserType.User);
 		}
 
 		public List<ZimbraUser> GetResource(string soapUrl, string account)
@@ -80,7 +80,7 @@ namespace mireza.Migration.Zimbra
 		public List<ZimbraUser> GetAllZimbraUsers(string soapUrl, string server, string domain)
 		{
 			var response = _zimbraSoap.SendGetAllAccounts(soapUrl, server, domain);
-			var users = Users(response, "account", UserType.Account);
+			var users = Users(response, "account", UserType.User);
 			return users;
 		}
 

@@ -351,7 +351,7 @@ namespace mireza.Migration.ExchangeWS
             // Lines are walked from the end so that the last RRULE wins. Time zone blocks are
             // removed first, so an RRULE inside a VTIMEZONE definition is never mistaken for the
             // event's own rule.
-            foreach (string line in lines.Reverse())
+            foreach (string line in Enumerable.Reverse(lines))
             {
                 if (line.StartsWith("RRULE;"))
                 {
@@ -448,7 +448,7 @@ namespace mireza.Migration.ExchangeWS
             string[] lines = ICalHelper.RemoveRange(str.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries), "BEGIN:VTIMEZONE");
 
             string rruleString = null;
-            foreach (string line in lines.Reverse())
+            foreach (string line in Enumerable.Reverse(lines))
             {
                 if (line.StartsWith("RRULE;"))
                 {

@@ -150,7 +150,7 @@ namespace mireza.Migration.ExchangeWS
                     Log.Debug("Instantiate of exchange service");
                     statistics.UpdateStatus(
                         "[PROCESSING STARTED] Initialising Exchange Service",
-                        MigrationState.Processing);
+                        MigrationState.InProgress);
 
                     _exchangeWsUserImporter = new ExchangeWsUserImporter(
                         _configuration,
@@ -168,7 +168,7 @@ namespace mireza.Migration.ExchangeWS
                         null
                     );
 
-                    statistics.UpdateStatus("Exchange Service initialised", MigrationState.Processing);
+                    statistics.UpdateStatus("Exchange Service initialised", MigrationState.InProgress);
 
                     Log.Debug("Instantiate of document uploader");
                     _folderScanner = new ExchangmeltaLiaScanner(
@@ -201,7 +201,7 @@ namespace mireza.Migration.ExchangeWS
                     {
                         statistics.UpdateStatus(
                             "[PROCESSING STARTED] Instantiate of Exchange Calendar receive interval",
-                            MigrationState.Processing);
+                            MigrationState.InProgress);
                         _categoryManager.Initialize();
                     }
 
@@ -219,7 +219,7 @@ namespace mireza.Migration.ExchangeWS
 
             statistics.UpdateStatus(
                 "[PROCESSING STARTED] Exchange started  processing",
-                MigrationState.Processing);
+                MigrationState.InProgress);
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace mireza.Migration.ExchangeWS
                     _isOneDriveEnabled || _isMigrateDocumentsInClonedTeam
                         ? "[PROCESSING STARTED] Instantiate of OneDrive context"
                         : "[PROCESSING STARTED] Instantiate of Sharepoint context for group",
-                    MigrationState.Processing);
+                    MigrationState.InProgress);
 
                 // Passing isO365Group true always rebuilds the service and importer; otherwise
                 // existing instances are reused.
@@ -389,7 +389,7 @@ namespace mireza.Migration.ExchangeWS
             }
 
             if (!User.ObjectType.Equals(UserType.Group)
-                && !User.ObjectType.Equals(UserType.Public))
+                && !User.ObjectType.Equals(UserType.PublicFolder))
             {
                 return StandardFolder.MsgFolderRoot;
             }
@@ -414,7 +414,7 @@ namespace mireza.Migration.ExchangeWS
             {
                 CheckException();
 
-                if (messageType != MessageType.Chat)
+                if (messageType != MessageType.ChatMessage)
                 {
                     // Chat messages skip PreProcess, so a chat-only run never builds the Exchange
                     // services; every other type calls it, and after the first call it returns
@@ -486,22 +486,22 @@ namespace mireza.Migration.ExchangeWS
                         ExportedDocumentIds.Add(id);
 
                         break;
-                    case MessageType.Chat:
+                    case MessageType.ChatMessage:
                         ExportedChatMessageIds.Add(id);
                         break;
-                    case MessageType.Planner:
+                    case MessageType.TeamPlan:
                         ExportedTeamPlanIds.Add(id);
                         break;
-                    case MessageType.ChannelApp:
+                    case MessageType.ChannelTab:
                         ExportedTeamChannelTabIds.Add(id);
                         break;
-                    case MessageType.MailboxRules:
+                    case MessageType.MailRule:
                         ExportedMailRulesIds.Add(id);
                         break;
-                    case MessageType.PrivateChatMessage:
+                    case MessageType.PrivateChatRehydrationMessage:
                         ExportedPrivateChatRehydrationMessageIds.Add(id);
                         break;
-                    case MessageType.SiteMetaData:
+                    case MessageType.SiteMetadata:
                         ExportedSiteMetadataIds.Add(id);
                         break;
                     case MessageType.Site:
@@ -593,7 +593,7 @@ namespace mireza.Migration.ExchangeWS
                             keyValues);
 
                         break;
-                    case MessageType.Chat:
+                    case MessageType.ChatMessage:
                         // A true result means required team or channel data was missing. The
                         // method then returns at once and keeps the buffered chat ids for a later
                         // call.
@@ -606,23 +606,23 @@ namespace mireza.Migration.ExchangeWS
                         ExportedChatMessageIds.Clear();
 
                         break;
-                    case MessageType.Planner:
+                    case MessageType.TeamPlan:
 
                         ProcessPlannerPlans(statistics);
 
                         break;
-                    case MessageType.ChannelApp:
+                    case MessageType.ChannelTab:
 
                         ProcessChannelApps(statistics);
 
                         break;
-                    case MessageType.MailboxRules:
+                    case MessageType.MailRule:
 
                         // Mailbox rules are imported only when rules export is on and a Google
                         // Workspace Gmail source goes to an O365 group target.
                         if (_configuration.ExportMailboxRules
                             && _configuration.MigrationPlatform
-                            == MigrationPlatformExport.GoogleWorkspaceGmail
+                            == MigrationPlatformExport.GoogleAppsMigration
                             && _configuration.MigrationPlatformImport
                             == MigrationPlatformImport.O365Group)
                         {
@@ -630,10 +630,10 @@ namespace mireza.Migration.ExchangeWS
                         }
 
                         break;
-                    case MessageType.PrivateChatMessage:
+                    case MessageType.PrivateChatRehydrationMessage:
 
                         if (_configuration.MigrationPlatform
-                            == MigrationPlatformExport.GoogleWorkspaceGmail
+                            == MigrationPlatformExport.GoogleAppsMigration
                             && _configuration.MigrationPlatformImport
                             == MigrationPlatformImport.O365Group)
                         {
@@ -871,7 +871,7 @@ namespace mireza.Migration.ExchangeWS
             // users. The group id stays empty until ProcessGroup sets it, so group-less users
             // always pass through here.
             if (_groupId != Guid.Empty
-                || User.ObjectType != UserType.Team
+                || User.ObjectType != UserType.MicrosoftTeam
                 && User.ObjectType != UserType.TeamChannel
             )
             {
@@ -1061,7 +1061,7 @@ namespace mireza.Migration.ExchangeWS
 
         public void ProcessGroup(InternalSystemGroup group, IUserStatistics statistics)
         {
-            if (User.ObjectType == UserType.Team
+            if (User.ObjectType == UserType.MicrosoftTeam
                 || User.ObjectType == UserType.TeamChannel
             )
             {
@@ -1159,7 +1159,7 @@ namespace mireza.Migration.ExchangeWS
 
                 statistics.UpdateStatus(
                     "[PROCESSING STARTED] Starting partial version check",
-                    MigrationState.Processing);
+                    MigrationState.InProgress);
 
                 _documentImporter?.ProcessDocuments(
                     statistics,
@@ -1172,7 +1172,7 @@ namespace mireza.Migration.ExchangeWS
 
                 statistics.UpdateStatus(
                     "[PROCESSING STARTED] Starting partial version import",
-                    MigrationState.Processing);
+                    MigrationState.InProgress);
 
                 _documentImporter?.ProcessDocuments(
                     statistics,
@@ -1258,7 +1258,7 @@ namespace mireza.Migration.ExchangeWS
                 return false;
             }
 
-            if (type == MessageType.Mail || type == MessageType.Chat)
+            if (type == MessageType.Mail || type == MessageType.ChatMessage)
             {
                 // An item counts as present if either its own id or its per-user metadata id,
                 // turned into a tag or MD5, is in the scanned mail table. Without a scanner the

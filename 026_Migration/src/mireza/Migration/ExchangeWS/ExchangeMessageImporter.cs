@@ -498,7 +498,7 @@ namespace mireza.Migration.ExchangeWS
         /// </summary>
         private static void adjustEmailSender(ref MailMessage MyMessage, Configuration Config, Core.UserConfiguration Mailbox, string impersonationEmail)
         {
-            var authConfiguration = new AuthenticatedServiceConfiguration(Config);
+            var authConfiguration = new AuthenticatedServiceConfiguration(Config, isExport: false);
 
             var useModernAuthentication = authConfiguration.UseModernAuthentication;
             var isGoogleUser = Mailbox.ObjectType == Core.UserType.GoogleUser || Mailbox.ObjectType == Core.UserType.GoogleUserOnDisk;

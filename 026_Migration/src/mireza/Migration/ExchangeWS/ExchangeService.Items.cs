@@ -85,6 +85,12 @@ namespace mireza.Migration.ExchangeWS
             return GetFolder(folderId, retryCount) as T;
         }
 
+        /// <summary>The folder with its default property set (the only shape there is).</summary>
+        public T GetFolder<T>(FolderId folderId, DefaultShape shape, int retryCount = 0) where T : Folder
+        {
+            return GetFolder<T>(folderId, retryCount);
+        }
+
         public T GetFolder<T>(FolderId folderId, List<PropertyPath> propertyPaths, int retryCount = 0) where T : Folder
         {
             try

@@ -63,7 +63,7 @@ namespace mireza.Migration.ExchangeWS
                 {
                     // Google Workspace imports resolve the endpoint in Placeholders mode. Every
                     // other platform uses SOAP autodiscovery.
-                    var currentMode = configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ?
+                    var currentMode = configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ?
                                              ExchangeServiceResolverMode.Placeholders :
                                              ExchangeServiceResolverMode.DiscoverySoap;
 
@@ -74,7 +74,7 @@ namespace mireza.Migration.ExchangeWS
                         UseDelegation = false,
                         UserEmail = userEmail,
                         UserId = userEmail,
-                        AuthenticationConfiguration = new Core.OAuth.Microsoft.AuthenticatedServiceConfiguration(configuration)
+                        AuthenticationConfiguration = new Core.OAuth.Microsoft.AuthenticatedServiceConfiguration(configuration, isExport: false)
                     };
                     string pnote_original = null;
                     // Besides the URL, the resolver fills the three offline address book fields
@@ -148,7 +148,7 @@ namespace mireza.Migration.ExchangeWS
             {
                 exchangeService.ApplyImpersonation(userId, userEmail, userType);
             }
-            exchangeService.RequestServerVersion = ExchangeVersionMapper.Map(configuration);
+            exchangeService.RequestServerVersion = ExchangeVersionMapper.Map(configuration, mireza.Migration.Core.Enums.Direction.Import);
             logger.Debug("(RequestServerVersion={0})", exchangeService.RequestServerVersion);
             // PreAuthenticate is set so that credentials go with each request, rather than waiting
             // for a challenge first.
@@ -225,7 +225,7 @@ namespace mireza.Migration.ExchangeWS
         {
             if (userConfiguration.ProcessCalendar)
             {
-                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.Import);
+                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.InProgress);
                 logger.Info("Processing calendar");
                 var calendarImporter = new CalendarExchangeImporter(configuration, GetExchangeService(), userConfiguration,
                                                                                 folderScanner, categoryManager,
@@ -289,7 +289,7 @@ namespace mireza.Migration.ExchangeWS
         {
             if (userConfiguration.ProcessContacts)
             {
-                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.Import);
+                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.InProgress);
                 logger.Info("Processing contacts");
                 var contactImporter = new AddressBookImporter(configuration, GetExchangeService(),
                                                                       userConfiguration.ImportName, folderScanner);
@@ -302,7 +302,7 @@ namespace mireza.Migration.ExchangeWS
         {
             if (userConfiguration.ProcessTasks)
             {
-                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.Import);
+                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.InProgress);
                 logger.Info("Processing tasks");
                 var taskImporter = new CalendarItemImporter(configuration, GetExchangeService(),
                                                                         userConfiguration.ImportName, folderScanner, categoryManager);
@@ -315,7 +315,7 @@ namespace mireza.Migration.ExchangeWS
         {
             if (userConfiguration.ProcessNotes)
             {
-                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.Import);
+                statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.InProgress);
                 logger.Info("Processing notes");
                 var noteImporter = new NoteMigrator(configuration, GetExchangeService(),
                                                                       userConfiguration.ImportName, folderScanner, categoryManager);
@@ -382,7 +382,7 @@ namespace mireza.Migration.ExchangeWS
         public void TestGetUserDelegated(bool checkIsSharePointTestShouldRun)
         {
             // A fresh resolver is built on every call. This test does not use the cached factory.
-            mireza.Migration.SharePoint.O365Group.Service.IGraphServiceReader graphService = 
+            mireza.Migration.SharePoint.Common.Interfaces.IGraphServiceReader graphService = 
                 new mireza.Migration.SharePoint.O365Group.Service.GraphServiceFactory().CreateServiceReader(new ConfigurationResolver(configuration, false, checkIsSharePointTestShouldRun));
 
             graphService.GetUserDelegated();

@@ -125,7 +125,7 @@ namespace mireza.Migration.ExchangeWS
 				Folder folder = findFolderResponse.Folders[i];
 				// The mail type depends on the import platform: Google imports use
 				// GoogleGroupMail, all others GroupMail.
-				UserType userType = PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport) ? UserType.GoogleGroupMail : UserType.GroupMail;
+				UserType userType = PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport) ? UserType.GoogleGroupMail : UserType.Group;
 
 				// This is to check it is a Calendar
 				if (!string.IsNullOrEmpty(folder.FolderClass) && folder.FolderClass.Equals("IPF.Appointment"))
@@ -133,7 +133,7 @@ namespace mireza.Migration.ExchangeWS
 					userType = UserType.Resource;
 				}
 
-				UserConfiguration userConfiguration = new UserConfiguration(_configuration) { ObjectType = userType, ExportObjectType = UserType.GroupMail };
+				UserConfiguration userConfiguration = new UserConfiguration(_configuration) { ObjectType = userType, ExportObjectType = UserType.Group };
 
 				if (parentUserConfiguration != null)
 				{
@@ -151,7 +151,7 @@ namespace mireza.Migration.ExchangeWS
 
 				// Only mail-type folders become entries; a folder whose class is "IPF.Appointment"
 				// was switched to Resource above and is skipped here.
-				if (userType.Equals(UserType.GroupMail) || userType.Equals(UserType.GoogleGroupMail))
+				if (userType.Equals(UserType.Group) || userType.Equals(UserType.GoogleGroupMail))
 				{
 					lstPublicFolders.Add(userConfiguration);
 				}
@@ -404,7 +404,7 @@ namespace mireza.Migration.ExchangeWS
 
 		private bool CanMigrateGroup(UserConfiguration user)
 		{
-			return (_configuration.MigrationPlatformImport == MigrationPlatformImport.Gws
+			return (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
 			        || _configuration.IsCloudStorageImport()
 			        || _configuration.MigrationPlatformImport == MigrationPlatformImport.SharePoint
 			        )
@@ -414,7 +414,7 @@ namespace mireza.Migration.ExchangeWS
 
 		private bool CanMigrateChats(UserConfiguration user)
 		{
-			return (_configuration.MigrationPlatformImport == MigrationPlatformImport.Gws
+			return (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
 			        || _configuration.IsCloudStorageImport()
 			        || _configuration.MigrationPlatformImport == MigrationPlatformImport.SharePoint
 			        )
@@ -449,7 +449,7 @@ namespace mireza.Migration.ExchangeWS
 
 			// folderScanner is null when _proceedPlatformMigration is false; every branch that
 			// uses it also tests that flag, and that pairing must be kept.
-			if (_user.ExportObjectType.Equals(UserType.GroupMail) && _proceedPlatformMigration && !CanMigrateGroup(_user))
+			if (_user.ExportObjectType.Equals(UserType.Group) && _proceedPlatformMigration && !CanMigrateGroup(_user))
 			{
 				folderScanner.BeginExportScan(StandardFolder.PublicFoldersRoot);
 				ExportPublicFolderMails(statistics, folderScanner);
@@ -492,7 +492,7 @@ namespace mireza.Migration.ExchangeWS
 			if (_oneDriveSharePointObjectFactory == null)
 			{
 				_oneDriveSharePointObjectFactory = new OneDriveSharePointObjectFactory(
-					new ConfigurationResolver(_configuration));
+					new ConfigurationResolver(_configuration, isExport: true));
 			}
 			ISharePointAdminService sharePointAdminService =
 				_oneDriveSharePointObjectFactory.CreateOneDriveAdminService(false);
@@ -591,7 +591,7 @@ namespace mireza.Migration.ExchangeWS
 			// contacts, calendars, tasks, notes, documents, Teams data, rules and Google Spaces
 			// finalisation are all skipped, not just recoverable items.
 			if (_configuration.MigrationPlatformImport == MigrationPlatformImport.O365Group &&
-			    _configuration.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.Exclude)
+			    _configuration.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.None)
 			{
 				_logger.Info("Skipping recoverable items as recoverable items migration is disabled.");
 				return;
@@ -607,7 +607,7 @@ namespace mireza.Migration.ExchangeWS
 				// Public folder mail entries have no calendar export; they are handled through the
 				// mail path only.
 				if (_user.ObjectType != UserType.GoogleGroupMail &&
-				    _user.ObjectType != UserType.GroupMail)
+				    _user.ObjectType != UserType.Group)
 				{
 					ExportCalendar(_user, stats, folderScanner);
 				}
@@ -647,7 +647,7 @@ namespace mireza.Migration.ExchangeWS
 			// Process Mailbox Rules and restrictions
 			if (_configuration.ExportMailboxRules && 
 			    _configuration.MigrationPlatform == MigrationPlatformExport.Exchange &&
-			    _configuration.MigrationPlatformImport == MigrationPlatformImport.Gws)
+			    _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
 			{
 				ProcessMailboxRules(_user, stats, folderScanner);
 			}
@@ -655,7 +655,7 @@ namespace mireza.Migration.ExchangeWS
 			// Google Spaces finalisation runs last, after all content for the account has been
 			// exported.
 			if (_configuration.GoogleSpacesFinalizeImportModeMigration 
-			    && _user.ObjectType == UserType.GoogleSpaces)
+			    && _user.ObjectType == UserType.GoogleSpace)
 			{
 				ProcessGroup(stats);
 			}
@@ -766,9 +766,9 @@ namespace mireza.Migration.ExchangeWS
 		private bool CanExportChannelMessages()
 		{
 			return _user.ExportObjectType == UserType.TeamChannelDocument
-			       && _user.ObjectType != UserType.Contact
+			       && _user.ObjectType != UserType.ExternalEntity
 			       && _user.ObjectType != UserType.GoogleContact
-			       && _user.ObjectType != UserType.GroupMail
+			       && _user.ObjectType != UserType.Group
 			       && !(_user.ObjectType == UserType.Resource);
 		}
 
@@ -819,7 +819,7 @@ namespace mireza.Migration.ExchangeWS
 				ExchangeItemExporter itemExporter = new ExchangeItemExporter(_configuration, GetExchangeService(), folderScanner, user,
 					_categoryManager, _monitor, GetFailedItemManager());
 				itemExporter.ExportFolderItems(stats, folders);
-				_monitor?.ProcessStoredIds(stats, MessageType.MailBox);
+				_monitor?.ProcessStoredIds(stats, MessageType.Mail);
 			}
 		}
 
@@ -1071,7 +1071,7 @@ namespace mireza.Migration.ExchangeWS
 		{
 			// Full migrations export everything; any other migration type only retries the failed
 			// items passed in, which may be null on the normal export path.
-			if (_configuration.MigrationType == MigrationType.Full)
+			if (_configuration.MigrationType == MigrationType.RunMigration)
 			{
 				exporter.Process();
 			}
@@ -1285,7 +1285,7 @@ namespace mireza.Migration.ExchangeWS
 				folderScanner = new ExchangmeltaLiaScanner(_configuration, GetExchangeService(), _user);
 			}
 
-			if (_user.ExportObjectType.Equals(UserType.GroupMail) && _proceedPlatformMigration && !CanMigrateGroup(_user))
+			if (_user.ExportObjectType.Equals(UserType.Group) && _proceedPlatformMigration && !CanMigrateGroup(_user))
 			{
 				folderScanner.BeginExportScan(StandardFolder.PublicFoldersRoot);
 				ExportPublicFolderMails(statistics, folderScanner);
@@ -1300,7 +1300,7 @@ namespace mireza.Migration.ExchangeWS
 			// Mail failures are retried before documents; the method ends early when there are no
 			// failed documents.
 			IEnumerable<FailedItemRetry> failedItemKeys = this.GetFailedItemManager().GetFailedItems(_configuration,
-				_user.ImportName, MessageType.MailBox, _user.ExportName);
+				_user.ImportName, MessageType.Mail, _user.ExportName);
 			if (failedItemKeys == null || !failedItemKeys.Any())
 			{
 				_logger.Debug("No failed mail items to process for {user}.", _user.ImportName);
@@ -1334,7 +1334,7 @@ namespace mireza.Migration.ExchangeWS
 				folderScanner = new ExchangmeltaLiaScanner(_configuration, GetExchangeService(), _user);
 			}
 
-			if (_user.ExportObjectType.Equals(UserType.GroupMail) && _proceedPlatformMigration && !CanMigrateGroup(_user))
+			if (_user.ExportObjectType.Equals(UserType.Group) && _proceedPlatformMigration && !CanMigrateGroup(_user))
 			{
 				folderScanner.BeginExportScan(StandardFolder.PublicFoldersRoot);
 			}
@@ -1364,17 +1364,17 @@ namespace mireza.Migration.ExchangeWS
 				{
 					ItemResultExport itemResult = ItemExporterBase
 						.GetItemResultExport(_configuration, failedItemKey.Id, _user.ImportName,
-							MessageType.MailBox);
+							MessageType.Mail);
 					itemResult.Details = string.Format("Failed to retry the mail item.");
 					statistics.EmailExportFailure++;
 					itemResult.FailedItem = failedItemKey;
 					ItemExporterBase.SaveItemError(itemResult,
 						failedItemKey.Id,
-						MessageType.MailBox, ex);
+						MessageType.Mail, ex);
 				}
 			}
 
-			_monitor?.ProcessStoredIds(statistics, MessageType.MailBox);
+			_monitor?.ProcessStoredIds(statistics, MessageType.Mail);
 		}
 
 		private void ExportMessageItemFromEWS(UserStatistics statistics, FailedItemRetry row, ExchangeItemExporter itemExporter, IEnumerable<ExchangmeltaLia> mailFolders)

@@ -373,7 +373,7 @@ namespace mireza.Migration.SharePoint
                     _monitor.ProcessFolders = true;
 
                     if (_configuration.MigrationPlatformImport == MigrationPlatformImport.MigrationB2B &&
-                        _user.ObjectType != UserType.Site)
+                        _user.ObjectType != UserType.TeamSite)
                     {
                         // this will create a folder with the name of the team site, containing all source folders for all teams, so we don't need to create top level 
                         ProcessTopLevelFolder(_listDetail);
@@ -390,14 +390,14 @@ namespace mireza.Migration.SharePoint
                     if (_configuration.SharePointDocumentMetadata)
                     {
                         _statistics.UpdateStatus(
-                            $"Get Library metadata for library {sharePointSiteLibrary.Title} starting", MigrationState.Processing);
+                            $"Get Library metadata for library {sharePointSiteLibrary.Title} starting", MigrationState.InProgress);
                         // Saves the list metadata and records one ListField result for each custom
                         // field before the items are processed.
                         ProcessLibraryMetadata(sharePointSiteLibrary, _configuration, _userId);
                     }
 
                     _statistics.UpdateStatus($"Process {sharePointSiteLibrary.Title} Library starting",
-                        MigrationState.Processing);
+                        MigrationState.InProgress);
 
                     if (_configuration.SharePointDocumentMetadata)
                     {
@@ -409,7 +409,7 @@ namespace mireza.Migration.SharePoint
                     }
 
                     _statistics.UpdateStatus($"Process {sharePointSiteLibrary.Title} Library completed",
-                        MigrationState.Processing);
+                        MigrationState.InProgress);
                     // Folders run first so parent folders exist at the destination before
                     // documents are imported into them.
                     ProcessItems(true);
@@ -562,7 +562,7 @@ namespace mireza.Migration.SharePoint
                         // A destination URL, when set, is passed to the monitor as the
                         // "DestinationSite" parameter; without one the monitor uses its default
                         // target.
-                        _monitor.ProcessStoredIds(_statistics, MessageType.DriveItem);
+                        _monitor.ProcessStoredIds(_statistics, MessageType.Document);
                     }
                     else
                     {
@@ -570,7 +570,7 @@ namespace mireza.Migration.SharePoint
                         {
                             { "DestinationSite", _destinationUrl }
                         };
-                        _monitor.ProcessStoredIds(_statistics, MessageType.DriveItem, importParameters);
+                        _monitor.ProcessStoredIds(_statistics, MessageType.Document, importParameters);
                     }
 
                     // no need to call post process complete if nothing was done             
@@ -707,7 +707,7 @@ namespace mireza.Migration.SharePoint
                         _statistics,
                         sourceId,
                         _user.ImportName,
-                        MessageType.DriveItem
+                        MessageType.Document
                     );
 
                     // When versions are being migrated, each version also gets an already-migrated
@@ -731,7 +731,7 @@ namespace mireza.Migration.SharePoint
                             _statistics,
                             versionId,
                             _user.ImportName,
-                            MessageType.DriveItem
+                            MessageType.Document
                         );
                     }
 
@@ -744,7 +744,7 @@ namespace mireza.Migration.SharePoint
             }
 
             var itemResultExport =
-                ItemExporterBase.GetItemResultExport(_configuration, sourceId, _user.ImportName, MessageType.DriveItem);
+                ItemExporterBase.GetItemResultExport(_configuration, sourceId, _user.ImportName, MessageType.Document);
             itemResultExport.Details = $"{nameof(ProcessOneDriveItem)}:ServerRelativeUrl:{internalSharePointItem.ServerRelativeUrl}";
             // O365OneDriveMulti records no retry data; every other platform stores the source ids
             // needed for ProcessFailedItems.
@@ -754,7 +754,7 @@ namespace mireza.Migration.SharePoint
                 _configuration,
                 _user.ImportName,
                 sourceId,
-                MessageType.DriveItem,
+                MessageType.Document,
                 mireza.Migration.Core.O365FailedItemHelper.CreateFailedDocumentItem(
                     _configuration.IsSharePointOnPremise(true), internalSharePointItem),
                 _user.ExportName);
@@ -773,7 +773,7 @@ namespace mireza.Migration.SharePoint
                     return false;
                 }
 
-                DocumentItemExporter exporter = new DocumentItemExporter(_configuration, _user, sourceId, MessageType.DriveItem);
+                DocumentItemExporter exporter = new DocumentItemExporter(_configuration, _user, sourceId, MessageType.Document);
                 try
                 {
                     if (PlatformHelper.ShouldMigrateVersions(_configuration))
@@ -848,7 +848,7 @@ namespace mireza.Migration.SharePoint
             {
                 // Every failure is recorded before the decision below on whether it stops the run.
                 _statistics.DocumentExportFailure++;
-                ItemExporterBase.SaveItemError(itemResultExport, sourceId, MessageType.DriveItem, e);
+                ItemExporterBase.SaveItemError(itemResultExport, sourceId, MessageType.Document, e);
                 // Do not want to swallow, or do not need to swallow
                 if (internalSharePointItem.IsFolder)
                 {
@@ -948,15 +948,15 @@ namespace mireza.Migration.SharePoint
             // record the versions that failed
             foreach (var failedVersion in failedToUploadVersions)
             {
-                var itemResult = ItemExporterBase.GetItemResultExport(_configuration, failedVersion.Key, _user.ImportName, MessageType.DriveItem);
+                var itemResult = ItemExporterBase.GetItemResultExport(_configuration, failedVersion.Key, _user.ImportName, MessageType.Document);
                 _statistics.DocumentExportFailure++;
-                ItemExporterBase.SaveItemError(itemResult, failedVersion.Key, MessageType.DriveItem, failedVersion.Value);
+                ItemExporterBase.SaveItemError(itemResult, failedVersion.Key, MessageType.Document, failedVersion.Value);
             }
 
             // save the versions that are still pending
             foreach (var taskVersionId in processingVersions.Where(version => StringTable.GetString(-1728301612).Equals(version.Value.Status)))
             {
-                var itemResult = ItemExporterBase.GetItemResultExport(_configuration, taskVersionId.Key, _user.ImportName, MessageType.DriveItem);
+                var itemResult = ItemExporterBase.GetItemResultExport(_configuration, taskVersionId.Key, _user.ImportName, MessageType.Document);
                 try
                 {
                     Logger.Debug("Waiting for version {versionId} to complete, task result is {task}", taskVersionId.Value);
@@ -987,7 +987,7 @@ namespace mireza.Migration.SharePoint
                     else
                     {
                         _statistics.DocumentExportFailure++;
-                        ItemExporterBase.SaveItemError(itemResult, taskVersionId.Key, MessageType.DriveItem, e);
+                        ItemExporterBase.SaveItemError(itemResult, taskVersionId.Key, MessageType.Document, e);
                     }
                 }
             }
@@ -1004,7 +1004,7 @@ namespace mireza.Migration.SharePoint
         {
             if (string.IsNullOrEmpty(_destinationUrl))
             {
-                _monitor?.CheckImport(sourceId, 0, _statistics, MessageType.DriveItem, null);
+                _monitor?.CheckImport(sourceId, 0, _statistics, MessageType.Document, null);
             }
             else
             {
@@ -1012,7 +1012,7 @@ namespace mireza.Migration.SharePoint
                 {
                     { "DestinationSite", _destinationUrl }
                 };
-                _monitor?.CheckImport(sourceId, 0, _statistics, MessageType.DriveItem, importParameters);
+                _monitor?.CheckImport(sourceId, 0, _statistics, MessageType.Document, importParameters);
             }
         }
 
@@ -1303,10 +1303,10 @@ namespace mireza.Migration.SharePoint
                     {
                         var exMsg = $"Failed to find library for ID {libId}";
                         var itemResultExport =
-                            ItemExporterBase.GetItemResultExport(_configuration, sourceId.Id, this._user.ImportName, MessageType.DriveItem);
+                            ItemExporterBase.GetItemResultExport(_configuration, sourceId.Id, this._user.ImportName, MessageType.Document);
                         itemResultExport.FailedItem = sourceId;
                         this._statistics.DocumentExportFailure++;
-                        ItemExporterBase.SaveItemError(itemResultExport, sourceId.Id, MessageType.DriveItem, new SharePointExporterException(exMsg));
+                        ItemExporterBase.SaveItemError(itemResultExport, sourceId.Id, MessageType.Document, new SharePointExporterException(exMsg));
                     }
                     continue;
                 }
@@ -1318,7 +1318,7 @@ namespace mireza.Migration.SharePoint
                 foreach (var failedSourceItem in sourceIdItems.Items)
                 {
                     var itemResultExport =
-                        ItemExporterBase.GetItemResultExport(_configuration, failedSourceItem.Id, this._user.ImportName, MessageType.DriveItem);
+                        ItemExporterBase.GetItemResultExport(_configuration, failedSourceItem.Id, this._user.ImportName, MessageType.Document);
                     itemResultExport.FailedItem = failedSourceItem;
                     try
                     {
@@ -1328,7 +1328,7 @@ namespace mireza.Migration.SharePoint
                     catch (Exception e)
                     {
                         this._statistics.DocumentExportFailure++;
-                        ItemExporterBase.SaveItemError(itemResultExport, failedSourceItem.Id, MessageType.DriveItem, e);
+                        ItemExporterBase.SaveItemError(itemResultExport, failedSourceItem.Id, MessageType.Document, e);
                     }
                 }
 

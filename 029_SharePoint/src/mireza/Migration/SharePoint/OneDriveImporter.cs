@@ -99,7 +99,7 @@ namespace mireza.Migration.SharePoint
 
                     // On platforms other than the personal drive, a missing file name falls back
                     // to the title so the upload still has a name.
-                    if (Configuration.MigrationPlatform != MigrationPlatformExport.PersonalOneDrive && string.IsNullOrEmpty(document.FileName))
+                    if (Configuration.MigrationPlatform != MigrationPlatformExport.Office365 && string.IsNullOrEmpty(document.FileName))
                     {
                         document.FileName = document.Title;
                     }
@@ -307,7 +307,7 @@ namespace mireza.Migration.SharePoint
             }
 
             // if structure, or list with metadata IF structure
-            if (Configuration.SharePointDocumentMetadata && Configuration.MigrationPlatform != MigrationPlatformExport.PersonalOneDrive)
+            if (Configuration.SharePointDocumentMetadata && Configuration.MigrationPlatform != MigrationPlatformExport.Office365)
             {
                 return;
             }

@@ -123,7 +123,7 @@ namespace mireza.Migration.SharePoint
             this._adminUserName = adminUserName;
             this._sharePointAdminUrl = sharePointAdminUrl;
             this._isSharePointOnPremise = isSharePointOnPremise;
-            this._isGoogle = this._configuration.MigrationPlatformImport == MigrationPlatformImport.Google;
+            this._isGoogle = this._configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps;
             this._userId = userId;
             this._configurationResolver = new ConfigurationResolver(_configuration, true, true);
             this._csom = new OneDriveCsomClient(this._configurationResolver);

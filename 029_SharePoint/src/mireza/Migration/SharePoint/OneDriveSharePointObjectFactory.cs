@@ -119,7 +119,7 @@ namespace mireza.Migration.SharePoint
 
 			// With the Azure setting the storage is supplied through the SharePoint service via
 			// the CSOM client; otherwise the configured account name and key are used.
-			if (_configurationResolver.Configuration.SharePointOnlineMigrationApiStorage == SharePointMigrationApiStorage.Azure)
+			if (_configurationResolver.Configuration.SharePointOnlineMigrationApiStorage == SharePointMigrationApiStorage.AzureHosted)
 			{
 				azureContainerQueueManager = new AzureContainerQueueOffice365Manager(_configurationResolver.Configuration, oneDriveCsom, new AzureServiceWrapperO365(queueRequestOptions, operationContext, blobRequestOptions), retryExecute);
 			}

@@ -76,7 +76,7 @@ namespace mireza.Migration.SharePoint
             // GetContentDatabases must run first. It fills the content-database and group-member
             // maps that every later step reads. GetFarmMapping must precede GetTeamSites, because
             // GetTeamSites iterates the map it builds.
-            if (_configuration.MigrationPlatform is MigrationPlatformExport.OnPremisesSPVersionWithUserProfileYaml or MigrationPlatformExport.SP2013)
+            if (_configuration.MigrationPlatform is MigrationPlatformExport.OnPremisesSPVersionWithUserProfileYaml or MigrationPlatformExport.SharePoint2013)
             {
                 userConfigurations.AddRange(GetUserConfigList(siteUrl));
                 GetFarmMapping();

@@ -39,7 +39,7 @@ namespace mireza.Migration.SharePoint
         /// </summary>
         private bool DocumentMigrationBatchAllowed()
         {
-            return (_user.ObjectType == UserType.User || _user.ObjectType == UserType.Site || _user.ObjectType == UserType.Shared_Mailbox) &&
+            return (_user.ObjectType == UserType.User || _user.ObjectType == UserType.TeamSite || _user.ObjectType == UserType.SharedMailbox) &&
                     (IsSharedDocumentsExport() || _user.ProcessDocuments);
         }
 
@@ -270,7 +270,7 @@ namespace mireza.Migration.SharePoint
                     throw new SharePointOnPremiseExporterException($"Invalid Migration mode - ProcessDocuments is FALSE");
                 }
             }
-            else if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GmailApi ||
+            else if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                 _configuration.IsCloudStorageImport())
             {
                 if (!_user.ProcessDocuments)
@@ -298,10 +298,10 @@ namespace mireza.Migration.SharePoint
             return (
                 _configuration.MigrationPlatformImport == MigrationPlatformImport.Exchange ||
                 _configuration.IsCloudStorageImport() ||
-                _configuration.MigrationPlatformImport == MigrationPlatformImport.GmailApi
+                _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
             ) &&
             (
-                _user.ExportObjectType == UserType.Site && _user.ProcessDocuments
+                _user.ExportObjectType == UserType.TeamSite && _user.ProcessDocuments
             );
         }
 
@@ -327,7 +327,7 @@ namespace mireza.Migration.SharePoint
                 return;
             }
 
-            statistics.UpdateStatus("Loading Failed Items", MigrationState.Inprogress);
+            statistics.UpdateStatus("Loading Failed Items", MigrationState.InProgress);
             _logger.Info("Loading Failed Items ...");
             // The batch manager is given 262144000 bytes (250 MiB, 250 × 1024 × 1024) and a count
             // of 250.

@@ -87,7 +87,7 @@ namespace mireza.Migration.SharePoint
             // The path manager is built here, so Initialise must run before any folder or file
             // import.
             _sharePointPathManager = new SharePointPathManager(ConfigurationResolver.Configuration, userImportName, _oneDriveConfig,
-                _documentListUniqueId, UserConfiguration.ObjectType == UserType.Team);
+                _documentListUniqueId, UserConfiguration.ObjectType == UserType.MicrosoftTeam);
             sharePointUserGroupManager = new MicrosoftGraphSharePointUserGroupManager(
                 GraphServiceReader,
                 ConfigurationResolver,
@@ -283,7 +283,7 @@ namespace mireza.Migration.SharePoint
                 // the outcome is logged even when the exception is swallowed.
                 ItemResultsHelper.ProcessResults(ConfigurationResolver.Configuration, DocumentLoader, UserStatistics,
                     new[] { new BatchResult(document.Id, (int)ImportResult.RequestException, exception.Message, null, null, document.FailedItemRetry) },
-                    MessageType.BatchDocument, userImportName);
+                    MessageType.Document, userImportName);
 
                 // A FailMigrationException always propagates, whatever throwException says.
                 if (exception is FailMigrationException)
@@ -343,7 +343,7 @@ namespace mireza.Migration.SharePoint
             {
                new BatchResult(document.Id, (int)ImportResult.Success, "File uploaded", null, null, null) {Hash = document.Hash}
             },
-            MessageType.BatchDocument,
+            MessageType.Document,
             new[] { new ImportMessageBase(document.Id, document.FileSize) },
             userImportName, false, false, true);
 
@@ -532,7 +532,7 @@ namespace mireza.Migration.SharePoint
                     DocumentLoader,
                     UserStatistics, new[] {
                new BatchResult(folderDocument.Id, (int)ImportResult.Success, "Folder created", null, null, null) },
-                    MessageType.BatchDocument,
+                    MessageType.Document,
                     new[] { new ImportMessageBase(folderDocument.Id, 0) },
                     userImportName, false, false, logBackUploadingFiles);
             }

@@ -121,7 +121,7 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
                 {
                     SlaveId = Environment.MachineName,
                     ConfigurationName = configurationName,
-                    LastMigrationStartTime = config.LastMigrationStartTime.ToString(UrlExtensions.MigrationDateTimeFormat),
+                    LastMigrationStartTime = config.LastMigrationStartTime.ToString("yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture),
                     ApplicationName = applicationName,
                     DomainName = domain,
                     ParentConfigurationName = parentConfigName,
@@ -135,9 +135,9 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
                     Logger.Trace("Created settings: {0}", JsonConvert.SerializeObject(Settings));
                 }
 
-                // Only MigrationTrace gets FileToWatch. For any other type it stays null, and the
+                // Only Migration traces get FileToWatch. For any other type it stays null, and the
                 // first ScanFiles call stops the watch.
-                if (Settings.TraceType == CloudStorageTraceType.MigrationTrace)
+                if (Settings.TraceType == CloudStorageTraceType.Migration)
                 {
                     Settings.FileToWatch = BuildFileOptions();
                     SetupMigrationFolder();

@@ -157,7 +157,7 @@ namespace mireza.Migration.Zimbra {
         /// </summary>
         public MessageType GetMessageType(XElement element, string messageType) {
             if (messageType.Equals(ZimbraConstants.ELEMENT_APPOINTMENT)) {
-                return MessageType.Calendar;
+                return MessageType.Appointment;
             }
             if (messageType.Equals(ZimbraConstants.ELEMENT_TASK))
             {
@@ -172,14 +172,14 @@ namespace mireza.Migration.Zimbra {
                     x => x.Attribute("section").Value.Equals("meta_header_info"));
 
                 if (!string.IsNullOrEmpty(uid) && uid.Equals("uid")) {
-                    return MessageType.ContactGroup;
+                    return MessageType.Group;
                 }
                 else {
                     return MessageType.Contact;
                 }
 
             }
-            return MessageType.Unknown;
+            return MessageType.Other;
         }
 
   

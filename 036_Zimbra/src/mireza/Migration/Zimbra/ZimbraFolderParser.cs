@@ -31,6 +31,21 @@ namespace mireza.Migration.Zimbra
             return _builder.GetMailFolders();
         }
 
+        public List<ZimbraFolder> GetCalendarFolders()
+        {
+            return _builder.GetCalendarFolders();
+        }
+
+        public List<ZimbraFolder> GetContactFolders()
+        {
+            return _builder.GetContactFolders();
+        }
+
+        public List<ZimbraFolder> GetTaskFolders()
+        {
+            return _builder.GetTaskFolders();
+        }
+
         public bool IsMigrationAllowed(ZimbraFolder folder)
         {
             return _builder.ShouldMigratmeltaLia(folder);

@@ -25,20 +25,20 @@ namespace mireza.Migration.Zimbra
         public List<ZimbraUser> GetAccount(string soapUrl, string account)
         {
             var xml = _soap.SendAdminRequest(soapUrl,account);
-            return GetUsers(xml, ZimbraConstants.ELEMENT_ACCOUNT, UserType.Account);
+            return GetUsers(xml, ZimbraConstants.ELEMENT_ACCOUNT, UserType.User);
         }
         public List<ZimbraUser> GetResource(string soapUrl, string account)
         {
             var xml = _soap.SendAdminCommand(soapUrl, account);
             // Single resource lookups are tagged as Account, unlike GetAllZimbraResources, so
             // names come from givenName/displayName rather than displayName/zimbraCalResOrganizer.
-            return GetUsers(xml, ZimbraConstants.ELEMENT_CALENDAR_RESOURCE, UserType.Account);
+            return GetUsers(xml, ZimbraConstants.ELEMENT_CALENDAR_RESOURCE, UserType.User);
         }
 
         public List<ZimbraUser> GetAllZimbraUsers(string soapUrl, string server,  string domain)
         {
             var xml = _soap.SendAdminSearch(soapUrl,server, domain);
-            return GetUsers(xml, ZimbraConstants.ELEMENT_ACCOUNT, UserType.Account);
+            return GetUsers(xml, ZimbraConstants.ELEMENT_ACCOUNT, UserType.User);
         }
         public List<ZimbraUser> GetAllZimbraResources(string soapUrl, string server,  string domain)
         {
@@ -72,13 +72,13 @@ namespace mireza.Migration.Zimbra
                         where elements != null
                         select elements.Value.ToLowerInvariant()).ToList()),
                 Forename =
-                    userType.Equals(UserType.Account)? (string)
+                    userType.Equals(UserType.User)? (string)
                         t.Descendants(aw + ZimbraConstants.ELEMENT_ATTRIBUTE).FirstOrDefault(
                             x => x.Attribute(ZimbraConstants.ATTR_NAME).Value.Equals("givenName"))
                     : (string)t.Descendants(aw + ZimbraConstants.ELEMENT_ATTRIBUTE).SingleOrDefault(
                             x => x.Attribute(ZimbraConstants.ATTR_NAME).Value.Equals("displayName")),
                     
-                Surname =userType.Equals(UserType.Account)? 
+                Surname =userType.Equals(UserType.User)? 
                         (string)t.Descendants(aw + ZimbraConstants.ELEMENT_ATTRIBUTE).SingleOrDefault(
                             x => x.Attribute(ZimbraConstants.ATTR_NAME).Value.Equals("displayName"))
                         : (string)t.Descendants(aw + ZimbraConstants.ELEMENT_ATTRIBUTE).SingleOrDefault(

@@ -49,7 +49,7 @@ namespace mireza.Migration.Zimbra
             var zimbraRestConnection = CreateRestConnection(statistics);
             if (_user.ProcessMail)
                 {
-                if (_user.ObjectType == UserType.USER || _user.ObjectType == UserType.ROOM)
+                if (_user.ObjectType == UserType.User || _user.ObjectType == UserType.Resource)
                     {
                     ProcessMailAttachmentFailedItems(statistics, zimbraRestConnection);
                     ProcessMailItemFailedItems(statistics, zimbraRestConnection);
@@ -105,7 +105,7 @@ namespace mireza.Migration.Zimbra
 
             List<ZimbraUser> zimbraUsers;
 
-            if (!_user.ExportObjectType.Equals(UserType.USER) && !_user.ExportObjectType.Equals(UserType.ROOM))
+            if (!_user.ExportObjectType.Equals(UserType.User) && !_user.ExportObjectType.Equals(UserType.Resource))
                 {
                 zimbraUsers = _zimbraService.GetResource(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress), _user.ExportName);
                 }
@@ -131,7 +131,7 @@ namespace mireza.Migration.Zimbra
             try
                 {
 
-                statistics.UpdateStatus(@"Getting Zimbra Folders", MigrationState.PROCESSING);
+                statistics.UpdateStatus(@"Getting Zimbra Folders", MigrationState.InProgress);
 
                 var soapAccountLoginResponse = _zimbraService.GetDomainInfo(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress));
 
@@ -167,7 +167,7 @@ namespace mireza.Migration.Zimbra
             {
             HybridSet<string> folderIds = new HybridSet<string>(true);
 
-            statistics.UpdateStatus(@"Exporting Mails", MigrationState.PROCESSING);
+            statistics.UpdateStatus(@"Exporting Mails", MigrationState.InProgress);
             try
                 {
                 foreach (ZimbraFolder folder in folders)
@@ -180,7 +180,7 @@ namespace mireza.Migration.Zimbra
                     string sourceId = folder.UuId + "|" + _user.ImportName;
 
                     var failedItem = GetFailedItemManager()
-                        .CreateFailedItemRetry(_configuration, _user.ImportName, sourceId, MessageType.FOLDER, ZimbraFailedItemHelper.CreateMailId(folder.FolderId), _user.ExportName);
+                        .CreateFailedItemRetry(_configuration, _user.ImportName, sourceId, MessageType.Folder, ZimbraFailedItemHelper.CreateMailId(folder.FolderId), _user.ExportName);
 
 
                     try
@@ -203,7 +203,7 @@ namespace mireza.Migration.Zimbra
                     MemoryUtils.FlushMemory(newCleanup: true);
                     }
 
-                _monitor?.ProcessStoredIds(statistics, MessageType.MAIL, null);
+                _monitor?.ProcessStoredIds(statistics, MessageType.Mail, null);
                 }
             catch (Exception ex)
                 {
@@ -230,7 +230,7 @@ namespace mireza.Migration.Zimbra
             {
             HybridSet<string> folderIds = new HybridSet<string>(true);
 
-            statistics.UpdateStatus(@"Exporting Contacts", MigrationState.PROCESSING);
+            statistics.UpdateStatus(@"Exporting Contacts", MigrationState.InProgress);
 
             try
                 {
@@ -275,7 +275,7 @@ namespace mireza.Migration.Zimbra
             {
             HybridSet<string> folderIds = new HybridSet<string>(true);
 
-            statistics.UpdateStatus(@"Exporting Calendars", MigrationState.PROCESSING);
+            statistics.UpdateStatus(@"Exporting Calendars", MigrationState.InProgress);
 
             try
                 {
@@ -336,7 +336,7 @@ namespace mireza.Migration.Zimbra
             {
             HybridSet<string> folderIds = new HybridSet<string>(true);
 
-            statistics.UpdateStatus(@"Exporting TASKS", MigrationState.PROCESSING);
+            statistics.UpdateStatus(@"Exporting TASKS", MigrationState.InProgress);
 
             try
                 {
@@ -458,7 +458,7 @@ namespace mireza.Migration.Zimbra
         /// <param name="client">The client.</param>
         private void ProcessMailItemFailedItems(UserStatistics statistics, ZimbraFolderParser client)
             {
-            var failedItems = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.MAIL, statistics.UserExportName);
+            var failedItems = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.Mail, statistics.UserExportName);
 
             if (failedItems.IsNullOrEmpty())
                 {
@@ -472,7 +472,7 @@ namespace mireza.Migration.Zimbra
 
             foreach (var failedItem in failedItems)
                 {
-                if (!ZimbraFailedItemHelper.GetMail(failedItem.SourceIds, ref path))
+                if (!ZimbraFailedItemHelper.GetMail(failedItem.SourceIds, out path))
                     {
                     _logger.Warn("Failed item of unknown type in {0}: {1}", "GetMailItemFailedItems", failedItem.Id);
 
@@ -519,7 +519,7 @@ namespace mireza.Migration.Zimbra
                     }
                 }
 
-            _monitor?.ProcessStoredIds(statistics, MessageType.MAIL, null);
+            _monitor?.ProcessStoredIds(statistics, MessageType.Mail, null);
             }
 
         /// <summary>
@@ -529,7 +529,7 @@ namespace mireza.Migration.Zimbra
         /// <param name="client">The client.</param>
         private void ProcessMailAttachmentFailedItems(UserStatistics statistics, ZimbraFolderParser client)
             {
-            var failedItems = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.FOLDER, statistics.UserExportName);
+            var failedItems = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.Folder, statistics.UserExportName);
 
             if (failedItems.IsNullOrEmpty())
                 {
@@ -540,7 +540,7 @@ namespace mireza.Migration.Zimbra
             foreach (var failedItem in failedItems)
                 {
                 string path = null;
-                if (!ZimbraFailedItemHelper.GetMail(failedItem.SourceIds, ref path))
+                if (!ZimbraFailedItemHelper.GetMail(failedItem.SourceIds, out path))
                     {
                     _logger.Warn("Failed item of unknown type in {0}: {1}", "GetMailItemFailedItems", failedItem.Id);
 
@@ -555,7 +555,7 @@ namespace mireza.Migration.Zimbra
                     }
                 }
 
-            _monitor?.ProcessStoredIds(statistics, MessageType.FOLDER, null);
+            _monitor?.ProcessStoredIds(statistics, MessageType.Folder, null);
             }
         }
     }

@@ -34,7 +34,7 @@ public class BoxTestConnection : BaseTestConnection
                 {
                     // Must succeed before users are tested; being critical, a failure skips the
                     // later steps.
-                    userExporter.InitTests(StringLoader.GetString(580720235), configuration.BoxTestUserNameExport, _platformConnectionId);
+                    userExporter.InitTests(StringLoader.GetString(580720235), configuration.BoxTestUserNameExport);
                 }, true),
             CreateAction(
                 GetLocalizationResource(StringLoader.GetString(580720129)), 

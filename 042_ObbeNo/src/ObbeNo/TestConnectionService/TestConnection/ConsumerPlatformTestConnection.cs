@@ -26,11 +26,11 @@ namespace PoweredBy.TestConnectionService.TestConnection
             {
                 switch (_exportPlatform)
                 {
-                    case MigrationPlatformExport.GMail:
+                    case MigrationPlatformExport.ConsumerGmail:
                         return GetLocalizationResource("ConsumerPlatformTestConnection_GMailConnectionTitle");
                     case MigrationPlatformExport.Imap:
                         return GetLocalizationResource("ConsumerPlatformTestConnection_IMAPConnectionTitle");
-                    case MigrationPlatformExport.Outlook:
+                    case MigrationPlatformExport.ConsumerOutlook:
                         return GetLocalizationResource("ConsumerPlatformTestConnection_OutlookConnectionTitle");
                     // Any other platform falls back to the GMail title.
                     default:
@@ -50,12 +50,12 @@ namespace PoweredBy.TestConnectionService.TestConnection
                     // and test can differ if the two disagree.
                     switch (migrationPlatform)
                     {
-                        case MigrationPlatformExport.GMail:
+                        case MigrationPlatformExport.ConsumerGmail:
                             new GoogleUserExporter(configuration).TestConsumerImapConnection();
                             break;
                         case MigrationPlatformExport.Imap:
                         // Outlook is tested over plain IMAP, the same as a generic IMAP source.
-                        case MigrationPlatformExport.Outlook:
+                        case MigrationPlatformExport.ConsumerOutlook:
                             new ImapUserExporter(configuration).TestConnection();
                             break;
                         default:

@@ -1,6 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Dropbox.Export;
+using mireza.Migration.Dropbox;
 
 namespace PoweredBy.TestConnectionService.TestConnection;
 
@@ -33,7 +33,7 @@ public class DropboxExportTestConnection : BaseTestConnection
             configuration.SourceConnectionId = _platformConnectionId;
         }
 
-        var userExporter = new DropboxUserExporter(configuration, _dependencies.RepositoryFactory);
+        var userExporter = new DropboxUserExporter(configuration);
         List<TestAction> actions = new()
         {
             CreateAction(

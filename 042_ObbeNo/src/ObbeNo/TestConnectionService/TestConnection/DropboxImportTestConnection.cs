@@ -60,7 +60,7 @@ namespace PoweredBy.TestConnectionService.TestConnection
                 {
                     dropboxImportMonitor.Init(new UserConfiguration
                     {
-                        ObjectType = UserType.Team,
+                        ObjectType = UserType.MicrosoftTeam,
                         ImportName = configuration.DropboxTestTeamFolder
                     }, new UserStatistics(), true);
                 }, GetLocalizationResource(ResourceKeys.BOLD_INFORMATION_COLOR), GetLocalizationResource(ResourceKeys.DEFAULT_INFORMATION_COLOR))

@@ -20,13 +20,13 @@ public class TestConnectionFactory
     {
         switch (platform)
         {
-            case MigrationPlatformExport.GSuite:
+            case MigrationPlatformExport.GoogleAppsMigration:
                 return new GoogleExportTestConnection(this.dependencies);
 
             case MigrationPlatformExport.Zimbra:
                 return new ZimbraTestConnection(dependencies);
 
-            case MigrationPlatformExport.GenericImapImport:
+            case MigrationPlatformExport.Imap:
                 return new GenericImapTestConnection(dependencies);
         }
 
@@ -48,15 +48,15 @@ public class TestConnectionFactory
                 return new BoxTestConnection(this.dependencies, platformConnectionId);
 
             // Both SharePoint variants and OneDrive share one check.
-            case MigrationPlatformExport.SharePoint:
+            case MigrationPlatformExport.SharePoint2013:
             case MigrationPlatformExport.SharePoint2010:
-            case MigrationPlatformExport.OneDrive:
+            case MigrationPlatformExport.SharePoint2016:
                 return new SharePointTestConnection(this.dependencies);
 
             case MigrationPlatformExport.AzureStorage:
                 return new AzureStorageExportTestConnection(this.dependencies);
 
-            case MigrationPlatformExport.AmazonS3:
+            case MigrationPlatformExport.AmazonStorage:
                 return new AmazonStorageExportTestConnection(this.dependencies);
 
             case MigrationPlatformExport.GoogleCloudStorage:
@@ -81,12 +81,12 @@ public class TestConnectionFactory
     {
         switch (platform)
         {
-            case MigrationPlatformImport.Google:
-                // The second argument is false for Google and true for GSuite; that flag is the
+            case MigrationPlatformImport.GoogleApps:
+                // The second argument is false for GoogleApps and true for GoogleVault; that flag is the
                 // only difference between the two.
                 return new GoogleImportTestConnection(this.dependencies, false, emailSendTestConnnection);
 
-            case MigrationPlatformImport.GSuite:
+            case MigrationPlatformImport.GoogleVault:
                 return new GoogleImportTestConnection(this.dependencies, true, emailSendTestConnnection);
         }
 
@@ -101,7 +101,7 @@ public class TestConnectionFactory
             case MigrationPlatformImport.AzureStorage:
                 return new AzureStorageImportTestConnection(this.dependencies);
 
-            case MigrationPlatformImport.AmazonS3:
+            case MigrationPlatformImport.AmazonStorage:
                 return new AmazonStorageImportTestConnection(this.dependencies);
 
             case MigrationPlatformImport.GoogleCloudStorage:

@@ -24,9 +24,9 @@ public class ZimbraTestConnection : BaseTestConnection
     {
         return new List<TestAction>
         {
-            CreateAction(GetLocalizationResource("EWSTESTCONN_ADMIN_TITLE"), () => ZimbraUserExporter.TestAdminConnection(configuration), critical: true),
-            CreateAction(GetLocalizationResource("EWSTESTCONN_MBX_SOAP_TITLE"), () => ZimbraUserExporter.TestDelegatedSOAPConnection(configuration), critical: true),
-            CreateAction(GetLocalizationResource("EWSTESTCONN_MBX_REST_TITLE"), () => ZimbraUserExporter.TestDelegatedRESTConnection(configuration), critical: false),
+            CreateAction(GetLocalizationResource("EWSTESTCONN_ADMIN_TITLE"), () => ZimbraUserExporter.TestAdminConnection(configuration), isCritical: true),
+            CreateAction(GetLocalizationResource("EWSTESTCONN_MBX_SOAP_TITLE"), () => ZimbraUserExporter.TestDelegatedSOAPConnection(configuration), isCritical: true),
+            CreateAction(GetLocalizationResource("EWSTESTCONN_MBX_REST_TITLE"), () => ZimbraUserExporter.TestDelegatedRESTConnection(configuration), isCritical: false),
         };
     }
 }

@@ -1,7 +1,7 @@
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using mireza.Migration.Microsoft;
+using mireza.Migration.SharePoint.Common.Authentication;
 using System;
 using System.Linq;
 using static NLog.Logger;
@@ -32,7 +32,7 @@ namespace PoweredBy.TestConnectionService.TestConnection
                 {
                     try
                     {
-                        var authenticationManager = new MicrosoftAuthenticationManager(new GraphConfigurationResolver(configuration, direction));
+                        var authenticationManager = new MicrosoftAuthenticationManager(new mireza.Migration.SharePoint.Common.ConfigurationResolver(configuration, direction == Direction.Export));
                         var missingPermissions = authenticationManager.GetGraphApplicationPermissionsFromToken();
                         if (!missingPermissions.Any())
                         {

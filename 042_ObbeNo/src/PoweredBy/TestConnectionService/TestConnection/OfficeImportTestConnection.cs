@@ -4,7 +4,7 @@ using mireza.Migration.Core.CustomExceptions;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.ExchangeWS;
-using mireza.Migration.Microsoft;
+using mireza.Migration.SharePoint.Common.Authentication;
 using mireza.Migration.SharePoint.Common;
 using System;
 using System.Collections.Generic;
@@ -134,11 +134,11 @@ namespace PoweredBy.TestConnectionService.TestConnection
                 actions.Add(CreateAction(GetLocalizationResource("TestConnection_O365Import_TestOffice365Group"), () => exchangeConnector.TestO365Group(configuration.Office365GroupEmail, runSharepointTest), true));
             }
 
-            // Application permissions are checked only for OneDrive imports, with the direction
+            // Application permissions are checked only for Office 365 (OneDrive) imports, with the direction
             // set to migrate in.
-            if (configuration.MigrationPlatformImport == MigrationPlatformImport.OneDrive)
+            if (configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
             {
-                actions.Add(Office365SharedTests.TestGraphApplicationPermissionsToken(configuration, GetLocalizationResource, Direction.MigrateIn, SuccessTestMessage, FailedTestMessage));
+                actions.Add(Office365SharedTests.TestGraphApplicationPermissionsToken(configuration, GetLocalizationResource, Direction.Import, SuccessTestMessage, FailedTestMessage));
             }
 
             return actions;

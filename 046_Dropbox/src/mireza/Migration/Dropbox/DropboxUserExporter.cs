@@ -1,3 +1,4 @@
+using mireza.Common;
 using mireza.Common.DI;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
@@ -354,7 +355,7 @@ namespace mireza.Migration.Dropbox
                 return;
             }
 
-            _statistics.UpdateStatus("Processing documents", MigrationState.Processing);
+            _statistics.UpdateStatus("Processing documents", MigrationState.InProgress);
 
             FolderUtils.ProcessTopLevelFolder(
                 _configuration,

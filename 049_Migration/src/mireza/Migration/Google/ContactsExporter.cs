@@ -38,7 +38,7 @@ namespace mireza.Migration.Google
         {
             this.configuration = config;
             this.importName = user.ImportName;
-            var email = GoogleAddressUtil.GetEmail(user, config, Direction.IN);
+            var email = GoogleAddressUtil.GetEmail(user, config, Direction.Export);
             // The address has its at symbol encoded once here, and the result is reused to build
             // every contact and group ID.
             this.encodedAtSymbolEmail = GoogleAddressUtil.EncodeAtSymbol(email);
@@ -183,7 +183,7 @@ namespace mireza.Migration.Google
                     requestStatistics,
                     internalContactId,
                     this.importName,
-                    MessageType.PERSON);
+                    MessageType.Contact);
 
                 return;
             }
@@ -192,7 +192,7 @@ namespace mireza.Migration.Google
             {
                 Id = internalContactId,
                 UserId = this.importName,
-                DetailedType = MessageType.PERSON.ToString(),
+                DetailedType = MessageType.Contact.ToString(),
             };
 
             // check for duplicated contacts and drop
@@ -286,7 +286,7 @@ namespace mireza.Migration.Google
                     requestStatistics,
                     internalContactGroupId,
                     this.importName,
-                    MessageType.GROUP);
+                    MessageType.Group);
                 return;
             }
 
@@ -299,7 +299,7 @@ namespace mireza.Migration.Google
                 itemResultExport.Details = $"Migrated user contact :{group.Name}";
             }
 
-            itemResultExport.DetailedType = MessageType.GROUP.ToString();
+            itemResultExport.DetailedType = MessageType.Group.ToString();
 
             var saveResult = true;
             try

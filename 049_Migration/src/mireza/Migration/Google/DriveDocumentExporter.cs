@@ -227,7 +227,7 @@ namespace mireza.Migration.Google
 
             if (UseDomainAdmin)
             {
-                Statistics?.UpdateStatus("Resolving Shared Drive", MigrationState.Processing);
+                Statistics?.UpdateStatus("Resolving Shared Drive", MigrationState.InProgress);
                 sharedDriveId = CheckAndGetSharedDriveId();
             }
 
@@ -237,7 +237,7 @@ namespace mireza.Migration.Google
         internal void ExportDocuments()
         {
             string sharedDriveId = PrepareExport();
-            Statistics.UpdateStatus("Reading folders", MigrationState.Processing);
+            Statistics.UpdateStatus("Reading folders", MigrationState.InProgress);
             _logger.Debug("MigrateDocuments - beginning folder processing");
 
             FolderUtils.ProcessTopLevelFolder(_configuration, _importMonitor, Statistics, _user);
@@ -323,7 +323,7 @@ namespace mireza.Migration.Google
                 LoadUserDriveFiles(AdminEmail, true);
             }
 
-            Statistics?.UpdateStatus("Waiting on orphan checking", MigrationState.Processing);
+            Statistics?.UpdateStatus("Waiting on orphan checking", MigrationState.InProgress);
             _logger.Debug("Folder processing complete. Found {0} folders in total for ParentId {1}.", ProcessedFileIds.Count, DefaultFolderName);
 
             // Folders are exported only for these collection types. Files are exported regardless.
@@ -338,7 +338,7 @@ namespace mireza.Migration.Google
                 }
             }
 
-            Statistics?.UpdateStatus("Processing DriveId Cache", MigrationState.Processing);
+            Statistics?.UpdateStatus("Processing DriveId Cache", MigrationState.InProgress);
 
             // Stored folder ids are flushed before any file is listed and folder processing is
             // then switched off, so folders reach the store ahead of the files they contain.
@@ -348,7 +348,7 @@ namespace mireza.Migration.Google
                 _importMonitor.ProcessFolders = false;
             }
 
-            Statistics?.UpdateStatus("Processing Drive", MigrationState.Processing);
+            Statistics?.UpdateStatus("Processing Drive", MigrationState.InProgress);
             // Without structure, this lists every item owned by the account anywhere in the drive.
             // With structure, it lists only direct children of the default folder; deeper levels
             // come from ProcessAllChildDocuments.
@@ -363,7 +363,7 @@ namespace mireza.Migration.Google
 
             // The extra passes for migrate-all into Google take non-folder items not owned by
             // AdminEmail across the drive, then the non-owned children of the default folder.
-            if (!_preserveUserFolderStructure && _configuration.GoogleMigrateAllDriveItems && _configuration.MigrationPlatformImport == MigrationPlatformImport.Google)
+            if (!_preserveUserFolderStructure && _configuration.GoogleMigrateAllDriveItems && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
             {
                 ListAndExportFiles(null, "Processing Drive Items", null, true, false, null);
                 ListAndExportFiles(DefaultFolderName, DefaultFolderName, null, false, false, null);
@@ -516,7 +516,7 @@ namespace mireza.Migration.Google
 
         private void CheckDomainSharingPolicy()
         {
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.Google && _configuration.GoogleCheckDomainSharing)
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps && _configuration.GoogleCheckDomainSharing)
             {
                 About about = UseDomainAdmin
                     ? ServiceFactory.Drive(_configuration.GoogleExportAdminName, true, AdminPermissionType.Unknown).About.Get().ExecuteWithRetry(_configuration, message: "Reading domain sharing policy")
@@ -577,7 +577,7 @@ namespace mireza.Migration.Google
                     // A folder's files are listed only when non-owned contents may go to Google,
                     // on shared drives, or when the user owns the folder. Recursion into
                     // subfolders happens in every case.
-                    if ((_configuration.GoogleMigrateNonOwnedFolderContents || _isGoogleDriveToGoogleDrive) && _configuration.MigrationPlatformImport == MigrationPlatformImport.Google
+                    if ((_configuration.GoogleMigrateNonOwnedFolderContents || _isGoogleDriveToGoogleDrive) && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
                         || UseDomainAdmin
                         || IsFileOwnedByMigratingUser(folder))
                     {
@@ -679,7 +679,7 @@ namespace mireza.Migration.Google
 
                     // For user drives into Google, when the file is not eligible, its parent
                     // folders are exported first so the file has a folder to land in.
-                    if (!UseDomainAdmin && _configuration.MigrationPlatformImport == MigrationPlatformImport.Google && !IsFileEligible(folder))
+                    if (!UseDomainAdmin && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps && !IsFileEligible(folder))
                     {
                         FindAllParentFolders(folder);
                     }
@@ -766,7 +766,7 @@ namespace mireza.Migration.Google
             }
 
             if (!_configuration.GoogleExportDriveFileComments
-                || _configuration.MigrationPlatformImport != MigrationPlatformImport.Google)
+                || _configuration.MigrationPlatformImport != MigrationPlatformImport.GoogleApps)
             {
                 // Comments are only exported for Google targets, and only when enabled.
                 return [];
@@ -1310,7 +1310,7 @@ namespace mireza.Migration.Google
                 // structure survives, and their ACL is cleared except in MaaS mode. Files are
                 // skipped.
                 if (!internalDocument.IsOwnDocument && (!_configuration.GoogleMigrateAllDriveItems
-                    || _configuration.MigrationPlatformImport != MigrationPlatformImport.Google))
+                    || _configuration.MigrationPlatformImport != MigrationPlatformImport.GoogleApps))
                 {
                     if (isFolder)
                     {
@@ -1442,7 +1442,7 @@ namespace mireza.Migration.Google
                     internalDocument);
 
                 // UPDATE THE DATABASE - NO LOGIC ALLOWED BETWEEN THESE POINTS.
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.Google)
+                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
                 {
                     // The exported size is counted only when Save reports a stored document.
                     if (internalDocument.Save())

@@ -39,9 +39,9 @@ namespace mireza.Migration.Google
 			_googleUserImporter = new GoogleUserImporter(_configuration, User);
 			_mailImporter = new GmailImporter(_configuration, User, _googleUserImporter.GetMailService(), _googleUserImporter.GetAdminService());
 
-			if (_configuration.MigrationPlatformImport.IsGoogleImport())
+			if (PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
 			{
-				var allowTeamDrive = User.ObjectType == UserType.GoogleTeamDrive;
+				var allowTeamDrive = User.ObjectType == UserType.TeamDrive;
 				if (PlatformHelper.CanMigrateGoogleSpaceDocumentsSharedDrive(User, _configuration.MigrationPlatform, _configuration.MigrationPlatformImport))
 				{
 					allowTeamDrive = true;
@@ -53,7 +53,7 @@ namespace mireza.Migration.Google
 			}
 
 			// Check this is not an export to a group, site or calendar
-			if (_configuration.CheckUsersExist && User.ExportObjectType != UserType.Group && User.ExportObjectType != UserType.SharepointSite && User.ExportObjectType != UserType.OteamSite && User.ExportObjectType != UserType.Calendar)
+			if (_configuration.CheckUsersExist && User.ExportObjectType != UserType.Group && User.ExportObjectType != UserType.TeamSite && User.ExportObjectType != UserType.TeamSite && User.ExportObjectType != UserType.Calendar)
 			{
 				if (User.ObjectType == UserType.Group || User.ObjectType == UserType.ContactGroup)
 				{
@@ -67,7 +67,7 @@ namespace mireza.Migration.Google
 						EmailPermission = GroupPermissionLevel.Member
 					};
 
-					_googleUserImporter.GetSystemGroupHandler(statistics).CreateGroup(group);
+					_googleUserImporter.GetSystemGroupHandler(statistics).ImportGroup(group);
 				}
 			}
 		}
@@ -80,7 +80,7 @@ namespace mireza.Migration.Google
 
 				switch (messageType)
 				{
-					case MessageType.EMail:
+					case MessageType.Mail:
 						{
 							// Must process the exports when the aggregate size is greater than 1Meg or 100 items.
 							mLogger.Debug("CheckImport for Gmail: " + _mailBatchSize + " new file size: " + messageSize);
@@ -113,7 +113,7 @@ namespace mireza.Migration.Google
 							// With shared-drive default organizers the document batch shrinks to
 							// 15 per organizer beyond the first. Example: 3 organizers give 15 * 2
 							// = 30; with zero or one organizer the default of 200 stays.
-							if (User.ObjectType == UserType.GoogleTeamDrive && _configuration.TeamDriveDefaultOrganizers != null && _configuration.TeamDriveDefaultOrganizers.Count > 1)
+							if (User.ObjectType == UserType.TeamDrive && _configuration.TeamDriveDefaultOrganizers != null && _configuration.TeamDriveDefaultOrganizers.Count > 1)
 							{
 								batchSize = 15 * (_configuration.TeamDriveDefaultOrganizers.Count - 1);
 							}
@@ -134,7 +134,7 @@ namespace mireza.Migration.Google
 							break;
 						}
 
-					case MessageType.TeamChatMessage:
+					case MessageType.ChatMessage:
 						ExportedChatMessageIds.Add(id);
 						break;
 
@@ -157,7 +157,7 @@ namespace mireza.Migration.Google
 
 				switch (messageType)
 				{
-					case MessageType.EMail:
+					case MessageType.Mail:
 						mLogger.Debug("Processing gmail messages");
 
 						// The final mail batch runs on the calling thread, inside the lock, unlike
@@ -174,7 +174,7 @@ namespace mireza.Migration.Google
 						ProcessStoredIds(ExportedDocumentIds, statistics);
 						break;
 
-					case MessageType.TeamChatMessage:
+					case MessageType.ChatMessage:
 						mLogger.Debug("Processing {0} chat message(s)", ExportedChatMessageIds.Count);
 
 						var chatIds = new List<string>(ExportedChatMessageIds);
@@ -214,7 +214,7 @@ namespace mireza.Migration.Google
 			CheckException();
 
 			ThreadStart mailCallThread = null;
-			if (messageType == MessageType.EMail)
+			if (messageType == MessageType.Mail)
 			{
 				mailCallThread = delegate
 				{
@@ -316,7 +316,7 @@ namespace mireza.Migration.Google
 			}
 			else
 			{
-				_googleUserImporter.GetSystemGroupHandler(statistics).UpdateGroup(group);
+				_googleUserImporter.GetSystemGroupHandler(statistics).SyncGroupMembers(group);
 			}
 		}
 
@@ -368,7 +368,7 @@ namespace mireza.Migration.Google
 
 		public void PostProcess(IUserStatistics statistics)
 		{
-			if (User.ObjectType == UserType.GoogleTeamDrive && _configuration.RemoveTeamDriveDefaultOrganizers)
+			if (User.ObjectType == UserType.TeamDrive && _configuration.RemoveTeamDriveDefaultOrganizers)
 			{
 				// Assumes PreProcess created a document importer; for a shared-drive user on a
 				// non-Google import this field is null.
@@ -528,7 +528,7 @@ namespace mireza.Migration.Google
 					return;
 				}
 
-				var adminservice = GoogleAdminServiceFactory.GetAdminService(this._configuration, _configuration.ImportDomain, _configuration.GMailAdminName);
+				var adminservice = GoogleAdminServiceFactory.GetAdminService(this._configuration, _configuration.ImportDomain, _configuration.GMailAdminName, false);
 				adminservice.LoadCachedGroups(User.ImportName, CancellationToken.None, out var vUserGroups);
 				// With no group membership, the organizer list is returned unchanged, including
 				// organizers that might not exist.
@@ -552,7 +552,7 @@ namespace mireza.Migration.Google
 					else
 					{
 						var vDefaultOrgState = adminservice.UserExists(defaultOrganizer);
-						if (vDefaultOrgState != UserPreferenceResult.Exists && _configuration.TeamDriveDefaultOrganizers.Remove(defaultOrganizer))
+						if (vDefaultOrgState != UserCheckState.Exists && _configuration.TeamDriveDefaultOrganizers.Remove(defaultOrganizer))
 						{
 							mLogger.Warn($"[EnsureTeamDriveOrganizersAreVerifiedUsers] Removing default organizer {defaultOrganizer} for {User.ImportName} as it does not exist.");
 						}
@@ -584,7 +584,7 @@ namespace mireza.Migration.Google
 				mLogger.Debug("[GetUserStableId] getting UID for: {0}", email);
 				// The lookup goes to the source Gmail domain although the address was built with
 				// the import domain.
-				var userId = GoogleAdminServiceFactory.GetAdminService(this._configuration, _configuration.GMailDomain, _configuration.GMailAdminName).GetUser(email)?.Id;
+				var userId = GoogleAdminServiceFactory.GetAdminService(this._configuration, _configuration.GMailDomain, _configuration.GMailAdminName, false).GetUser(email)?.Id;
 				mLogger.Debug("[GetUserStableId] got UID for: {0}: '{1}'", email, userId);
 				return userId;
 			}

@@ -147,7 +147,7 @@ namespace mireza.Migration.Google
             else
             {
                 if (configuration.MigrationPlatform == MigrationPlatformExport.Office365
-                    || configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace)
+                    || configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
                 {
                     // An item with no folder-derived or source labels gets the archive label so it
                     // still shows up somewhere; this applies only when exporting from the two

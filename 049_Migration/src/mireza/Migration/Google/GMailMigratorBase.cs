@@ -155,10 +155,20 @@ namespace mireza.Migration.Google
             }
         }
 
+        /// <summary>
+        /// Docs, Sheets and Slides files are read and written through the Drive API (exported and
+        /// uploaded as Drive files), so their checks are the Drive access check.
+        /// </summary>
+        public void TestDocsService(bool export) => this.TestDriveService(export);
+
+        public void TestSheetsService(bool export) => this.TestDriveService(export);
+
+        public void TestSlidesService(bool export) => this.TestDriveService(export);
+
         public void TestTasksService(bool export)
         {
-            GoogleTaskExporter tasksExporter =
-                new GoogleTaskExporter(
+            global::GoogleTaskExporter tasksExporter =
+                new global::GoogleTaskExporter(
                     this._configuration, this.GetUser(), null, export);
 
             tasksExporter.CheckTaskListAccess();
@@ -195,7 +205,7 @@ namespace mireza.Migration.Google
             {
                 GoogleTokenHelper tokenHelper =
                     new GoogleTokenHelper(
-                        this._configuration, Direction.None);
+                        this._configuration, Direction.Import);
                 OAuthUtil.GetServiceAccountAccessToken(
                     parameters,
                     tokenHelper.OAuth2TokenIssued);
@@ -227,7 +237,7 @@ namespace mireza.Migration.Google
             {
                 GoogleTokenHelper tokenHelper =
                     new GoogleTokenHelper(
-                        this._configuration, Direction.None);
+                        this._configuration, Direction.Import);
                 OAuthUtil.GetServiceAccountAccessToken(
                     parameters,
                     tokenHelper.OAuth2TokenIssued);

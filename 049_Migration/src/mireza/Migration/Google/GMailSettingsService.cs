@@ -108,35 +108,35 @@ namespace mireza.Migration.Google
         private InternalOutOfOffice.ExternalAudience GetGoogleAudience(
             global::Google.Apis.Gmail.v1.Data.VacationSettings vacationSettings)
         {
-            InternalOutOfOffice.ExternalAudience result = InternalOutOfOffice.ExternalAudience.BlockedSenders;
+            InternalOutOfOffice.ExternalAudience result = InternalOutOfOffice.ExternalAudience.All;
             if (vacationSettings.RestrictToContacts == true)
             {
-                result = InternalOutOfOffice.ExternalAudience.Contacts;
+                result = InternalOutOfOffice.ExternalAudience.Known;
             }
 
             if (vacationSettings.RestrictToDomain == false && vacationSettings.RestrictToContacts == false)
             {
-                result = InternalOutOfOffice.ExternalAudience.BlockedSenders;
+                result = InternalOutOfOffice.ExternalAudience.All;
             }
 
             if (vacationSettings.RestrictToDomain == true && vacationSettings.RestrictToContacts == true)
             {
-                result = InternalOutOfOffice.ExternalAudience.Contacts;
+                result = InternalOutOfOffice.ExternalAudience.Known;
             }
 
             if (vacationSettings.RestrictToDomain == null && vacationSettings.RestrictToContacts == true)
             {
-                result = InternalOutOfOffice.ExternalAudience.Contacts;
+                result = InternalOutOfOffice.ExternalAudience.Known;
             }
 
             if (vacationSettings.RestrictToDomain == false && vacationSettings.RestrictToContacts == true)
             {
-                result = InternalOutOfOffice.ExternalAudience.Contacts;
+                result = InternalOutOfOffice.ExternalAudience.Known;
             }
 
             if (vacationSettings.RestrictToDomain == true && vacationSettings.RestrictToContacts == false)
             {
-                result = InternalOutOfOffice.ExternalAudience.OnlyDomain;
+                result = InternalOutOfOffice.ExternalAudience.None;
             }
 
             return result;
@@ -149,16 +149,16 @@ namespace mireza.Migration.Google
         private InternalOutOfOffice.OutOfOfficeState GetGoogleOOOState(
             global::Google.Apis.Gmail.v1.Data.VacationSettings vacationSettings)
         {
-            InternalOutOfOffice.OutOfOfficeState oooState = InternalOutOfOffice.OutOfOfficeState.OutOfOfficeDisabled;
+            InternalOutOfOffice.OutOfOfficeState oooState = InternalOutOfOffice.OutOfOfficeState.Disabled;
             if (vacationSettings.EnableAutoReply == true)
             {
                 if (vacationSettings.EndTime != null)
                 {
-                    oooState = InternalOutOfOffice.OutOfOfficeState.OutOfOfficeTimed;
+                    oooState = InternalOutOfOffice.OutOfOfficeState.Scheduled;
                 }
                 else
                 {
-                    oooState = InternalOutOfOffice.OutOfOfficeState.OutOfOfficeEnabled;
+                    oooState = InternalOutOfOffice.OutOfOfficeState.Enabled;
                 }
             }
 
@@ -374,12 +374,12 @@ namespace mireza.Migration.Google
                 epochEnd = DateTimeUtility.MillisecondsSinceEpoch(endDate);
             }
 
-            bool enableAutoReply = ooo.State == InternalOutOfOffice.OutOfOfficeState.OutOfOfficeEnabled || ooo.State == InternalOutOfOffice.OutOfOfficeState.OutOfOfficeTimed;
+            bool enableAutoReply = ooo.State == InternalOutOfOffice.OutOfOfficeState.Enabled || ooo.State == InternalOutOfOffice.OutOfOfficeState.Scheduled;
 
             // The audience enum maps onto two flags: Contacts and BlockedSenders set the first,
             // only BlockedSenders sets the second, and OnlyDomain sets neither.
-            bool autoReplyAllDomains = ooo.Audience == InternalOutOfOffice.ExternalAudience.Contacts || ooo.Audience == InternalOutOfOffice.ExternalAudience.BlockedSenders;
-            bool autoReplyDomainAndDirectoryContactOnly = ooo.Audience == InternalOutOfOffice.ExternalAudience.BlockedSenders;
+            bool autoReplyAllDomains = ooo.Audience == InternalOutOfOffice.ExternalAudience.Known || ooo.Audience == InternalOutOfOffice.ExternalAudience.All;
+            bool autoReplyDomainAndDirectoryContactOnly = ooo.Audience == InternalOutOfOffice.ExternalAudience.All;
 
             dto.UpdateVacation(
                 userName.IndexOf('@') != -1 ? userName.Substring(0, userName.IndexOf('@')) : userName,

@@ -75,7 +75,7 @@ namespace mireza.Migration.Google
         public GMailImapExporter(Configuration configuration, UserConfiguration userConfiguration, UserStatistics statistics, IImportMonitor monitor)
             : base(configuration, userConfiguration, statistics, monitor, new GMailImapSpecialFolderService(), false, false)
         {
-            _oauth2Parameters = ServiceBase.CreateOAuth2Parameters(_configuration, GoogleAddressUtil.GetEmail(userConfiguration, configuration, Enums.Direction.export), true, ServiceBase.GetMailScopes(_configuration, true));
+            _oauth2Parameters = ServiceBase.BuildAuthParameters(_configuration, GoogleAddressUtil.GetEmail(userConfiguration, configuration, Core.Enums.Direction.Export), true, ServiceBase.GetMailScopes(_configuration, true));
         }
 
 
@@ -111,7 +111,7 @@ namespace mireza.Migration.Google
 
             if (_monitor != null)
             {
-                _monitor.ProcessStoredIds(this._statistics);
+                _monitor.ProcessStoredIds(this._statistics, MessageType.Mail);
             }
         }
 
@@ -243,7 +243,7 @@ namespace mireza.Migration.Google
             {
                 itemResult.UserId = this._userConfiguration.ImportName;
                 itemResult.Details = String.Format("Email Date:{0}, Subject:{1}", emailMessage.EmailDate, emailMessage.Subject);
-                itemResult.DetailedType = MessageType.Email.ToString();
+                itemResult.DetailedType = MessageType.Mail.ToString();
 
                 messageIdLog = emailMessage?.GetHeaderField("Message-Id");
 
@@ -271,7 +271,7 @@ namespace mireza.Migration.Google
 
                 bool success = true;
                 // Any error on processing the the item message-id is stored
-                using (EmaiItemProcessor emailItemProcessor = new EmaiItemProcessor(_configuration, _userConfiguration, messageIdLog, MessageType.Email, startTime))
+                using (EmaiItemProcessor emailItemProcessor = new EmaiItemProcessor(_configuration, _userConfiguration, messageIdLog, MessageType.Mail, startTime))
                 {
                     // An item processed in an earlier run is reported with code 201 and still
                     // counted as a success.
@@ -321,7 +321,7 @@ namespace mireza.Migration.Google
                 // On error, increment the count statistics
                 this._statistics.EmailExportFailure++;
                 // In case of any exception the item is saved in the error table to be further analyzed.
-                ItemExporterBase.SaveItemError(itemResult, this._userConfiguration.ImportName, messageIdLog, MessageType.Email, ex);
+                ItemExporterBase.SaveItemError(itemResult, messageIdLog, MessageType.Mail, ex);
             }
         }
 
@@ -472,7 +472,7 @@ namespace mireza.Migration.Google
             // Refreshes the service-account token only when it is missing or expired, in UTC.
             if (string.IsNullOrEmpty(_oauth2Parameters.AccessToken) || DateTime.UtcNow >= _oauth2Parameters.TokenExpiry)
             {
-                GoogleTokenHelper gth = new GoogleTokenHelper(_configuration, Enums.Direction.export);
+                GoogleTokenHelper gth = new GoogleTokenHelper(_configuration, Core.Enums.Direction.Export);
                 global::Google.GData.Client.OAuthUtil.GetServiceAccountAccessToken(_oauth2Parameters, gth.OAuth2TokenIssued);
             }
 
@@ -480,7 +480,7 @@ namespace mireza.Migration.Google
             char StandardDelimiter = '\x01';
             StringBuilder sb = new StringBuilder();
 
-            sb.AppendFormat("user={0}", GoogleAddressUtil.GetEmail(user, _configuration, Enums.Direction.export));
+            sb.AppendFormat("user={0}", GoogleAddressUtil.GetEmail(user, _configuration, Core.Enums.Direction.Export));
             sb.Append(StandardDelimiter);
 
             sb.AppendFormat("auth=Bearer {0}", _oauth2Parameters.AccessToken);
@@ -489,7 +489,7 @@ namespace mireza.Migration.Google
 
             var result = sb.ToString();
 
-            _logger.Debug("Authentication User: {0}", GoogleAddressUtil.GetEmail(user, _configuration, Enums.Direction.export));
+            _logger.Debug("Authentication User: {0}", GoogleAddressUtil.GetEmail(user, _configuration, Core.Enums.Direction.Export));
 
 
             result = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(result));

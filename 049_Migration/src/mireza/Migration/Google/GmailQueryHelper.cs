@@ -42,7 +42,7 @@ namespace mireza.Migration.Google
                 // left out.
                 switch (configuration.MigrationFolders)
                 {
-                    case MigrationFolders.IncludedFolders:
+                    case MigrationFolders.SpecifiedOnly:
                         includmeltaLias.AddRange(
                             configuration.IncludedFolders.Where(s => !string.IsNullOrEmpty(s)).Select(GetLabelName));
                         break;
@@ -76,7 +76,7 @@ namespace mireza.Migration.Google
 
             StringBuilder result = new StringBuilder();
 
-            if (mode == MailProcessingMode.Normal)
+            if (mode == MailProcessingMode.Mail)
             {
                 // Dates use yyyy/MM/dd in the invariant culture. The doubled space is harmless in
                 // the search text.

@@ -888,7 +888,7 @@ namespace mireza.Migration.Google
                         statistics.UpdateStatus(
                             string.Format(this.userCheckMessages[state],
                                 userEmail),
-                            MigrationState.Error);
+                            MigrationState.Failed);
                         throw new GoogleExporterException(
                             string.Format(this.userCheckMessages[state],
                                 userEmail));
@@ -898,7 +898,7 @@ namespace mireza.Migration.Google
                         statistics.UpdateStatus(
                             string.Format(this.userCheckMessages[state],
                                 userEmail),
-                            MigrationState.Error);
+                            MigrationState.Failed);
                         throw new GoogleImporterException(
                             string.Format(this.userCheckMessages[state],
                                 userEmail));
@@ -1267,9 +1267,9 @@ namespace mireza.Migration.Google
                         {
                             drives.Add(new UserConfiguration()
                             {
-                                ExportObjectType = UserType.SharedDrive,
+                                ExportObjectType = UserType.TeamDrive,
                                 ObjectType = _configuration.MigrationPlatformImport ==
-                                 MigrationPlatformImport.Team ? UserType.Team : UserType.SharedDrive,
+                                 MigrationPlatformImport.Team ? UserType.MicrosoftTeam : UserType.TeamDrive,
                                 ExportName = entry.Id,
                                 ImportName = entry.Name,
                                 ProcessMail = false,

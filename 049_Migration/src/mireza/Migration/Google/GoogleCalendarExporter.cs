@@ -41,7 +41,7 @@ namespace mireza.Migration.Google
             // export admin account.
             _userName = _configuration.ObjectType.Equals(UserType.GoogleUser) ? GoogleAddressUtil.GetEmail(configuration, _config, Direction.Export) : _config.GoogleExportAdminName;
             var calendar = new GoogleServiceFactory(_config);
-            _calendarService = calendar.Calendar(_userName, adminService: true);
+            _calendarService = calendar.Calendar(_userName, export: true);
             // The drive exporter is created only when attachments are enabled. Otherwise it stays
             // null and is passed as null to every appointment export.
             if (_config.MigrateGoogleApointmentAttachments == true)
@@ -60,7 +60,7 @@ namespace mireza.Migration.Google
         public void ProcessCalendars(UserStatistics userStatistics)
         {
             logger.Debug(StringLookup.bpk(-1515427852));
-            userStatistics.UpdateStatus(StringLookup.bpk(-1515428330), MigrationState.Running);
+            userStatistics.UpdateStatus(StringLookup.bpk(-1515428330), MigrationState.InProgress);
 
             logger.Debug(StringLookup.bpk(-1515428282));
             var calendarList = GetUserCalendarListEntries();
@@ -88,7 +88,7 @@ namespace mireza.Migration.Google
                 var isMainCalendar = calendar.Equals(selectedCalendarName);
                 if ((isMainCalendar) || (_config.MigrateAllCalendars == true))
                 {
-                    userStatistics.UpdateStatus(string.Format(StringLookup.bpk(-1515428568), (isMainCalendar ? StringLookup.bpk(-1515428536) : calendar)), MigrationState.Running);
+                    userStatistics.UpdateStatus(string.Format(StringLookup.bpk(-1515428568), (isMainCalendar ? StringLookup.bpk(-1515428536) : calendar)), MigrationState.InProgress);
 
                     logger.Debug(StringLookup.bpk(-1515428518), (isMainCalendar ? StringLookup.bpk(-1515428536) : calendar));
                     ProcessCalendar(userStatistics, calendarList[calendar].Id, calendar, infoData, isMainCalendar);

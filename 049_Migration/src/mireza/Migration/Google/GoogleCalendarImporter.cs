@@ -77,9 +77,9 @@ namespace mireza.Migration.Google
             _config = config;
             _adminService = googleAdminService;
 
-            if (config.ObjectType.Equals(UserType.Account))
+            if (config.ObjectType.Equals(UserType.User))
             {
-                _adminName = GoogleAddressUtil.GetEmail(config, appConfig);
+                _adminName = GoogleAddressUtil.GetEmail(config, appConfig, Core.Enums.Direction.Import);
             }
             else
             {
@@ -110,7 +110,7 @@ namespace mireza.Migration.Google
         {
             try
             {
-                userStatistics.UpdateStatus(Resources.GoogleCalendarCreateUpdateMessage, MigrationState.Started);
+                userStatistics.UpdateStatus(Resources.GoogleCalendarCreateUpdateMessage, MigrationState.InProgress);
 
                 Logger.Debug("Creating Google Calendars Started");
                 // get  existing calendars from Google
@@ -459,7 +459,7 @@ namespace mireza.Migration.Google
                                 new BatchResult(appointment.Id, 201, Resources.AppointmentQuotaExceedsStatus,
                                     String.Format(Resources.AppointmentQuotaExceedsMessage, appointment.StartDate,
                                         appointment.Title), null, null)
-                            }, MessageType.Error, new ImportMessageBase[] {new ImportMessageBase(appointment.Id, 0)},
+                            }, MessageType.Appointment, new ImportMessageBase[] {new ImportMessageBase(appointment.Id, 0)},
                             _domainMappedName, false, false, true);
                     }
                     else
@@ -559,7 +559,7 @@ namespace mireza.Migration.Google
                     Dictionary<string, string> cachedUsers;
                     _adminService.LoadCachedUsers(_domainMappedName, out cachedUsers, out _,
                         new UsersObtainedHandler(MigrationDocumentHelper.OnUsersObtained), false);
-                    userStatistics.UpdateStatus(status, MigrationState.Started);
+                    userStatistics.UpdateStatus(status, MigrationState.InProgress);
 
                     if (cachedUsers == null || !cachedUsers.ContainsKey(ownerEmail))
                     {
@@ -738,7 +738,7 @@ namespace mireza.Migration.Google
             // here because the batch holds at least one item and every item goes down one of the
             // two paths.
             ItemResultsHelper.ProcessResults(_appConfig, dam, userStatistics, batchResults.ToArray(),
-                MessageType.Error,
+                MessageType.Appointment,
                 new[] {new ImportMessageBase(batchResults.First().Id, sizeOfBatch)},
                 _domainMappedName,
                 true, false, true);

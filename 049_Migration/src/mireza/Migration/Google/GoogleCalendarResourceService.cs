@@ -137,8 +137,8 @@ namespace mireza.Migration.Google
 		private UserConfiguration BuildUserConfiguration(CalendarResource calendarResource) =>
 			new UserConfiguration(this.configuration)
 			{
-				ObjectType = UserType.ResourceCalendar,
-				ExportObjectType = UserType.ResourceCalendar,
+				ObjectType = UserType.Resource,
+				ExportObjectType = UserType.Resource,
 				ExportName = calendarResource.ResourceEmail,
 				ImportName = calendarResource.ResourceEmail,
 				GivenName = calendarResource.ResourceName,

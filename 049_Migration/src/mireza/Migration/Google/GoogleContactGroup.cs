@@ -38,10 +38,10 @@ namespace mireza.Migration.Google
         /// </summary>
         static Dictionary<string, string> SYSTEM_GROUP_RESOURCE_MAP = new Dictionary<string, string>
         {
-            { PersonContactGroupNames.blocked , PersonContactGroupTypes.BLOCKED_CONTACT_GROUP },
-            { PersonContactGroupNames.family , PersonContactGroupTypes.FAMILY_CONTACT_GROUP },
-            { PersonContactGroupNames.friends , PersonContactGroupTypes.FRIENDS_CONTACT_GROUP },
-            { PersonContactGroupNames.starred , PersonContactGroupTypes.STARRED_CONTACT_GROUP }
+            { PersonContactGroupNames.blocked , PersonContactGroupNames.BLOCKED_CONTACT_GROUP },
+            { PersonContactGroupNames.family , PersonContactGroupNames.FAMILY_CONTACT_GROUP },
+            { PersonContactGroupNames.friends , PersonContactGroupNames.FRIENDS_CONTACT_GROUP },
+            { PersonContactGroupNames.starred , PersonContactGroupNames.STARRED_CONTACT_GROUP }
         };
 
         public ContactOperation Operation
@@ -136,7 +136,7 @@ namespace mireza.Migration.Google
                 {
                     Name = string.IsNullOrEmpty(groupName) ? GoogleContactGroup.UNKNOWN_GROUP : groupName,
                 },
-                Operation = ContactOperation.Insert
+                Operation = ContactOperation.New
             };
             google_contact_group.Entry.ClientData = new List<GroupClientData>();
             GroupClientData clientData = new GroupClientData()

@@ -171,7 +171,7 @@ namespace mireza.Migration.Google
                 if (!(parameters.UsersObtainedHandler is null) &&
                 parameters.UserId != null)
                 {
-                    parameters.UsersObtainedHandler(parameters.UserId, userList.Count);
+                    parameters.UsersObtainedHandler(parameters.UserId, userList.Count, 0, 0);
                 }
             } while (!(string.IsNullOrEmpty(getUserListRequest.PageToken)));
 
@@ -252,8 +252,8 @@ namespace mireza.Migration.Google
                     FamilyName = user.Name is null ? string.Empty
                     : user.Name.FamilyName,
 
-                    ObjectType = UserType.USER_ACCOUNT,
-                    ExportObjectType = UserType.USER_ACCOUNT,
+                    ObjectType = UserType.User,
+                    ExportObjectType = UserType.User,
 
                     ProcessMail = true,
                     ProcessCalendar = true,

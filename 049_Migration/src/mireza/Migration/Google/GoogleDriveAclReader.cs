@@ -68,6 +68,20 @@ namespace mireza.Migration.Google
         }
 
         /// <summary>
+        /// As ReadAcl, also handing back every permission read (all pages in one list).
+        /// </summary>
+        internal List<AclItem> ReadAcl(
+            DriveService driveService, string fileId,
+            ref string id, ref List<string> existingOwners,
+            out PermissionList permissions, bool useSharedDrive)
+        {
+            var read = new List<Permission>();
+            var acls = ReadAcl(driveService, fileId, ref id, ref existingOwners, useSharedDrive, false, read);
+            permissions = new PermissionList { Items = read };
+            return acls;
+        }
+
+        /// <summary>
         /// Returns an ACL List for a give File/ID
         /// </summary>
         internal List<AclItem> ReadAcl(
@@ -75,7 +89,7 @@ namespace mireza.Migration.Google
         string fileId,
         ref string id,
         ref List<string> existingOwners,
-        bool useSharedDrive, bool onlyFilePermissions)
+        bool useSharedDrive, bool onlyFilePermissions, List<Permission> readPermissions = null)
         {
             PermissionList permissionList;
 
@@ -109,6 +123,7 @@ namespace mireza.Migration.Google
                 if (!(permissionList is null) &&
                     !(permissionList.Items is null))
                 {
+                    readPermissions?.AddRange(permissionList.Items);
                     foreach (Permission
                     permission in permissionList?.Items)
                     {
@@ -162,7 +177,7 @@ namespace mireza.Migration.Google
             // Owner is mapped to writer, so the owner check below sees the writer role.
             if (Role.FILE_ROLE_OWNER.Equals(role))
             {
-                role = GoogleSharedFilePermissions.ROLE_WRITER;
+                role = GoogleConsts.ROLE_WRITER;
             }
 
             string user;

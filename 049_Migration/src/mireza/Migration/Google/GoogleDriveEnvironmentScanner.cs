@@ -189,7 +189,7 @@ namespace mireza.Migration.Google
                     // is written.
                     if (scanProcessContext.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.Failed)
                     {
-                        scanProcessContext.ScanStatus = scanProcessContext.IsZeroItems ? ScanProcessUserContextBase.ScanProcessStatus.Empty : ScanProcessUserContextBase.ScanProcessStatus.Success;
+                        scanProcessContext.ScanStatus = scanProcessContext.IsZeroItems ? ScanProcessUserContextBase.ScanProcessStatus.NoData : ScanProcessUserContextBase.ScanProcessStatus.Completed;
                     }
                     _htmlReportWriter.WriteSingleUserFileReportRow(scanProcessContext);
                 }

@@ -153,7 +153,7 @@ namespace mireza.Migration.Google
 
         private bool IsDistributedLockRequired()
         {
-            return configuration.MigrationPlatform == MigrationPlatformExport.File && configuration.MigrationPlatformImport == MigrationPlatformImport.Google_API && supports_teamdrives == false ;
+            return configuration.MigrationPlatform == MigrationPlatformExport.FileSystem && configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps && supports_teamdrives == false ;
         }
 
         /// <summary>

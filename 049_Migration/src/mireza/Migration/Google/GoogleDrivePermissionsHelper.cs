@@ -12,7 +12,7 @@ using Permission = Google.Apis.Drive.v2.Data.Permission;
 
 namespace mireza.Migration.Google
 {
-    public static class GoogleDrivePermissionsHelper
+    public static partial class GoogleDrivePermissionsHelper
     {
         private static readonly Logger Logger = LogManager.GetLogger("GoogleDrivePermissionsHelper");
 

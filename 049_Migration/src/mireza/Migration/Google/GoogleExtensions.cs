@@ -1,7 +1,6 @@
 using mireza.Common.Exceptions;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Common;
 using mireza.Migration.Google.Policies;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Auth.OAuth2.Responses;

@@ -1,7 +1,6 @@
 using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Entities;
 using mireza.Migration.Core.Enums;
 using Google.Apis;
 using Google.Apis.Gmail.v1;
@@ -60,7 +59,7 @@ namespace mireza.Migration.Google
             _direction = direction;
             // Export mode is on only for the provisioning direction. It picks the credentials and
             // scopes for both the admin and the user token parameters.
-            _isExportMode = direction == Direction.ForProvisioning;
+            _isExportMode = direction == Direction.Export;
             _adminParameters = BuildAuthParameters(_configuration, adminEmail, _isExportMode, _configuration.AdminScopes);
             _userParameters = BuildAuthParameters(_configuration, userEmail, _isExportMode, GetMailScopes(configuration, _isExportMode));
         }

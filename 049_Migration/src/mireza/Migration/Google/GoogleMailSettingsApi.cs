@@ -68,9 +68,9 @@ namespace mireza.Migration.Google
                 labelId, shouldMarkAsRead, shouldArchive, false, false, false);
         }
 
-        private Filter CreateFilter(string userName, string from, string to, string subject, string hasTheWords,
-            string doesNotHaveTheWords, bool? hasAttachment, string labelId, bool shouldMarkAsRead, bool shouldArchive,
-            bool shouldTrash, bool shouldNeverSpam, bool shouldStar)
+        public Filter CreateFilter(string userName, string from, string to, string subject, string hasTheWords,
+            string doesNotHaveTheWords, bool? hasAttachment, string labelId, bool shouldMarkAsRead = false, bool shouldArchive = false,
+            bool shouldTrash = false, bool shouldNeverMarkAsSpam = false, bool shouldStar = false, bool shouldMarkImportant = false)
         {
             var userEmail = GoogleAddressUtil.GetEmail(userName, this.configuration, this.direction);
 
@@ -92,6 +92,8 @@ namespace mireza.Migration.Google
                 addlabels.Add("TRASH");
             if (shouldStar)
                 addlabels.Add("STARRED");
+            if (shouldMarkImportant)
+                addlabels.Add("IMPORTANT");
 
             // Gmail has no read flag, so marking as read means removing UNREAD; archiving likewise
             // means removing INBOX.
@@ -100,7 +102,7 @@ namespace mireza.Migration.Google
 
             if (shouldArchive)
                 removelabels.Add("INBOX");
-            if (shouldNeverSpam)
+            if (shouldNeverMarkAsSpam)
                 removelabels.Add("SPAM");
 
             filter.Action.AddLabelIds = addlabels;

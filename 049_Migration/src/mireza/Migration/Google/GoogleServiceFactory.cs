@@ -61,7 +61,7 @@ namespace mireza.Migration.Google
         public global::Google.Apis.Drive.v2.DriveService Drive(
             string emailAddress,
             bool export = false,
-            AdminPermissionType adminPermission = AdminPermissionType.none)
+            AdminPermissionType adminPermission = AdminPermissionType.None)
         {
             string cacheKey = $"{emailAddress}@{(export ? "export" : "import")}@{adminPermission}".ToLowerInvariant();
 
@@ -532,7 +532,7 @@ namespace mireza.Migration.Google
         private string GetPath(Configuration configuration, bool isExport)
         {
             // this is Takeout Export
-            if (configuration.MigrationPlatform == MigrationPlatformExport.Takeout && isExport)
+            if (configuration.MigrationPlatform == MigrationPlatformExport.GoogleTakeout && isExport)
             {
                 if (configuration.GoogleCloudStorageAuthenticationMethodExport != GoogleAuthenticationMethod.Google2Loauth)
                 {

@@ -126,7 +126,7 @@ namespace mireza.Migration.Google
             return new DirectoryService(GetInitializer(configuration,
               serviceEmail, userEmail, certificatePath,
              $"{DirectoryService.Scope.AdminDirectoryUser} {DirectoryService.Scope.AdminDirectoryGroup}",
-              isExport, true, AdminPermissionType.full));
+              isExport, true, AdminPermissionType.Full));
         }
 
         /// <summary>
@@ -295,18 +295,18 @@ namespace mireza.Migration.Google
         {
             return new PeopleServiceService(GetInitializer(configuration,
                 serviceEmail, userEmail, certificatePath,
-                $"{Google.Apis.PeopleService.v1.PeopleService.Scope.ContactsReadonly } " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.DirectoryReadonly} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.ContactsOtherReadonly} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.Contacts} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserEmailsRead} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserAddressesRead} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserOrganizationRead} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserPhonenumbersRead} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserEmailsWrite} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserAddressesWrite} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserOrganizationWrite} " +
-                    $"{Google.Apis.PeopleService.v1.PeopleService.Scope.UserPhonenumbersWrite} "
+                $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.ContactsReadonly)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.DirectoryReadonly)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.ContactsOtherReadonly)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.Contacts)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserEmailsRead)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserAddressesRead)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserOrganizationRead)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserPhonenumbersRead)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserEmailsWrite)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserAddressesWrite)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserOrganizationWrite)} " +
+                    $"{(global::Google.Apis.PeopleService.v1.PeopleServiceService.Scope.UserPhonenumbersWrite)} "
                     ,
               isExport));
         }

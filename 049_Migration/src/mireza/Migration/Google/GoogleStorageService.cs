@@ -33,7 +33,7 @@ namespace mireza.Migration.Google
             ThrowIf.Argument.IsEmpty(serviceAccountEmail, nameof(serviceAccountEmail));
             var googleServices = new GoogleServiceFactory(configuration);
             StorageService storageService;
-            if(configuration.MigrationPlatform == MigrationPlatformExport.Takeout) {
+            if(configuration.MigrationPlatform == MigrationPlatformExport.GoogleTakeout) {
                 storageService = googleServices.TakeoutStorage(userId, isExport);
             }
             else

@@ -1,6 +1,4 @@
-using mireza.Backup.Core;
 using mireza.Migration.Core;
-using mireza.Migration.Core.ApiClient;
 using mireza.Migration.Google.Takeout;
 using NLog;
 using System;
@@ -62,7 +60,7 @@ namespace mireza.Migration.Google
 
         private bool ExportFromSupportedMigrationPlatform()
         {
-            return _configuration.MigrationPlatform == MigrationPlatformExport.Google;
+            return _configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration;
         }
 
         private bool IsProcessMail()
@@ -81,7 +79,7 @@ namespace mireza.Migration.Google
         {
             try
             {
-                statistics.UpdateStatus(BackupConstants.ExportToConfigurationCacheFile, MigrationState.Running);
+                statistics.UpdateStatus(BackupConstants.ExportToConfigurationCacheFile, MigrationState.InProgress);
 
                 GoogleTakeoutExporter fileExport = new GoogleTakeoutExporter(_configuration, _user, statistics, GoogleCloudStorageDomainNameExport, _monitor);
                 try
@@ -93,7 +91,7 @@ namespace mireza.Migration.Google
                     {
                         if (IsProcessMail())
                         {
-                            _monitor.ProcessStoredIds(statistics, MessageType.Message, null);
+                            _monitor.ProcessStoredIds(statistics, MessageType.Mail, null);
                         }
                         if (IsProcessDrive())
                         {

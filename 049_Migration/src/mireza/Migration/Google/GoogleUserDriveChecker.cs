@@ -141,7 +141,7 @@ namespace mireza.Migration.Google
                     .Drive(email, _export, Core.MaaS.AdminPermissionType.Unknown)
                     .About
                     .Get()
-                    .ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, scopeMessage: ScopeMessageType.Unknown, messageDetails: "ValidateUserIsAllowedToShareExternally");
+                    .ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, scope: ScopeMessageType.Unknown, message: "ValidateUserIsAllowedToShareExternally");
             }
             catch (global::Google.GoogleApiException gex)
             {
@@ -178,6 +178,10 @@ namespace mireza.Migration.Google
         {
             return $"DRIVE-{_domain}-{userEmail}";
         }
+
+        /// <summary>Domain sharing policies that GetAllowShareExternally counts (compared ignoring case).</summary>
+        private const string INTERNAL = "INTERNAL";
+        private const string PRIVATE = "PRIVATE";
 
         private bool GetAllowShareExternally(About about)
         {

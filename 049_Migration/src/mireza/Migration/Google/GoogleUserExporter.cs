@@ -100,7 +100,7 @@ namespace mireza.Migration.Google
                     statistics.UserExportName);
 
                 var items = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName,
-                    MessageType.GoogleDrive, statistics.UserExportName);
+                    MessageType.Document, statistics.UserExportName);
                 if (items.IsNullOrEmpty())
                 {
                     _logger.Debug("No failed items for {0}.", _user.ImportName);
@@ -135,7 +135,7 @@ namespace mireza.Migration.Google
 
         protected override void CheckProceedPlatformMigration(UserConfiguration user, UserStatistics statistics)
         {
-            statistics.UpdateStatus("Getting user domain information.", MigrationState.Processing);
+            statistics.UpdateStatus("Getting user domain information.", MigrationState.InProgress);
 
             // The cached users feed both the domain list and the existence check below.
             adminService.LoadCachedUsers(_user.ImportName,
@@ -202,13 +202,13 @@ namespace mireza.Migration.Google
                 userstatistics.UpdateStatus(
                     string.Format(
                         "Completed scan of Google Workspace account, {0} available user licenses found in the domain.",
-                        activeUserCount), MigrationState.Processing);
+                        activeUserCount), MigrationState.InProgress);
             }
             else
             {
                 userstatistics.UpdateStatus(
                     string.Format("Found {0} user objects, on Google Workspace account.", userObjectCount),
-                    MigrationState.Processing);
+                    MigrationState.InProgress);
             }
         }
 
@@ -226,7 +226,7 @@ namespace mireza.Migration.Google
 
             // Settings are exported only for a user object that is not a vault export, and never
             // to cloud or Azure Storage targets.
-            if (!_configuration.IsCloudStorageImport() && _configuration.MigrationPlatformImport != MigrationPlatformImport.MicrosoftAzureStorage
+            if (!_configuration.IsCloudStorageImport() && _configuration.MigrationPlatformImport != MigrationPlatformImport.AzureStorage
                 && _user.ObjectType == UserType.User && _user.ExportObjectType != UserType.Vault)
             {
                 // For Exchange Web Services imports the settings are skipped unless the Exchange
@@ -260,14 +260,14 @@ namespace mireza.Migration.Google
                 }
             }
 
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace &&
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps &&
                 _user.ObjectType == UserType.Group)
             {
                 _logger.Info("Processing user is Group, no need to process Calendars/Tasks.");
                 return;
             }
 
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.MicrosoftAzureStorage)
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.AzureStorage)
             {
                 _logger.Info("This migration does not need to process Calendars/Tasks.");
                 return;
@@ -345,7 +345,7 @@ namespace mireza.Migration.Google
 
             // The drive step only checks for GoogleWorkspace, while the retry path accepts any
             // Google import platform.
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ||
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
                 _configuration.MigrationPlatformImport == MigrationPlatformImport.CloudStorageImports ||
                 _configuration.IsCloudStorageImport())
             {
@@ -369,7 +369,7 @@ namespace mireza.Migration.Google
             _logger.Info("CheckExportType Verify -> {0}", _user.ExportObjectType.ToString("F"));
             _logger.Info("ProcessMail {0}; ProcessCalendar {1}; ProcessContacts {2}", _user.ProcessMail, _user.ProcessCalendar, _user.ProcessContacts);
 
-            statistics.UpdateStatus("Getting user domain information.", MigrationState.Processing);
+            statistics.UpdateStatus("Getting user domain information.", MigrationState.InProgress);
 
             adminService.LoadCachedUsers(_user.ImportName,
                 out System.Collections.Generic.Dictionary<string, string> userNames,
@@ -385,19 +385,19 @@ namespace mireza.Migration.Google
 
             DomainReplacer.SourceDomains.UnionWith(sourceDomains);
 
-            statistics.UpdateStatus("Retrieved user domain information.", MigrationState.Processing);
+            statistics.UpdateStatus("Retrieved user domain information.", MigrationState.InProgress);
         }
 
         private bool IsSitesProcess()
         {
             // The same-domain and vault conditions here are not part of IsSite.
-            return _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace &&
+            return _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps &&
                    _user.ProcessSites && _user.ObjectType == UserType.User && _user.ExportObjectType != UserType.Vault;
         }
 
         private bool IsSite()
         {
-            return _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace &&
+            return _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps &&
                    _configuration.ExportDomain.Equals(_configuration.ImportDomain,
                        StringComparison.OrdinalIgnoreCase) && _user.ExportObjectType == UserType.Vault;
         }
@@ -424,7 +424,7 @@ namespace mireza.Migration.Google
             // This holds only for an alias or shared mailbox source going to an alias, team or
             // privilege target.
             return (_user.ExportObjectType == UserType.Alias || _user.ExportObjectType == UserType.SharedMailbox) &&
-                   (_user.ObjectType == UserType.Alias || _user.ObjectType == UserType.Team || _user.ObjectType == UserType.Privilege);
+                   (_user.ObjectType == UserType.Alias || _user.ObjectType == UserType.MicrosoftTeam || _user.ObjectType == UserType.Privilege);
         }
 
         private bool IsChannelProcess()
@@ -434,8 +434,8 @@ namespace mireza.Migration.Google
 
         private void Verify()
         {
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace ||
-               _configuration.MigrationPlatformImport == MigrationPlatformImport.MicrosoftAzureStorage)
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps ||
+               _configuration.MigrationPlatformImport == MigrationPlatformImport.AzureStorage)
             {
                 var importUserEmail =
                       GoogleAddressUtil.GetEmail(_user, _configuration, Direction.Import);
@@ -456,7 +456,7 @@ namespace mireza.Migration.Google
         {
             // With both listed-user and non-owned-folder options set, the destination from the
             // export name would be ignored, so this combination is rejected.
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace && _user.ProcessDocuments &&
+            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps && _user.ProcessDocuments &&
                 _configuration.GoogleMigrateItemsFromListedUsers && _configuration.GoogleMigrateNonOwnedFolderContents)
             {
                 // If migrating items from listed user 
@@ -469,7 +469,7 @@ namespace mireza.Migration.Google
 
         private bool IsUserExportAccountProcess()
         {
-            return _user.ExportObjectType == UserType.User && (_user.ObjectType == UserType.User || _user.ObjectType == UserType.Alias || _user.ObjectType == UserType.Team || _user.ObjectType == UserType.Privilege);
+            return _user.ExportObjectType == UserType.User && (_user.ObjectType == UserType.User || _user.ObjectType == UserType.Alias || _user.ObjectType == UserType.MicrosoftTeam || _user.ObjectType == UserType.Privilege);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace mireza.Migration.Google
         /// </summary>
         private void ProcessUser(UserStatistics statistics)
         {
-            statistics.UpdateStatus("Processing user settings.", MigrationState.Processing);
+            statistics.UpdateStatus("Processing user settings.", MigrationState.InProgress);
             var settingsExporter = new GoogleUserSettingsExporter(_configuration, _user, gmailSettingsService, adminService);
             settingsExporter.ExportSettings(statistics);
             if (_monitor != null)
@@ -491,12 +491,12 @@ namespace mireza.Migration.Google
         /// </summary>
         private void ProcessMails(UserStatistics statistics)
         {
-            statistics.UpdateStatus("Migrate Mails for Export User.", MigrationState.Processing);
+            statistics.UpdateStatus("Migrate Mails for Export User.", MigrationState.InProgress);
             try
             {
                 using (var emailExporter = new GmailExporter(_configuration, _user, statistics, _monitor, GetFailedItemManager()))
                 {
-                    emailExporter.ExportMail(MailProcessingMode.Default);
+                    emailExporter.ExportMail(MailProcessingMode.Mail);
                 }
             }
             catch (Exception e)
@@ -516,7 +516,7 @@ namespace mireza.Migration.Google
         /// </summary>
         private void ProcessChats(UserStatistics statistics)
         {
-            statistics.UpdateStatus("Processing Google Chat messages.", MigrationState.Processing);
+            statistics.UpdateStatus("Processing Google Chat messages.", MigrationState.InProgress);
             try
             {
                 _logger.Debug("ProcessChats Get");
@@ -544,9 +544,9 @@ namespace mireza.Migration.Google
             try
             {
                 var migrator = new ContactsExporter(_configuration, _user, peopleService);
-                statistics.UpdateStatus("Processing contact items.", MigrationState.Processing);
+                statistics.UpdateStatus("Processing contact items.", MigrationState.InProgress);
                 migrator.ExportContactGroups(statistics);
-                statistics.UpdateStatus("Migrating Google Contacts.", MigrationState.Processing);
+                statistics.UpdateStatus("Migrating Google Contacts.", MigrationState.InProgress);
                 migrator.ExportContacts(statistics);
             }
             catch (Exception e)
@@ -570,7 +570,7 @@ namespace mireza.Migration.Google
                 // The set is passed by ref and is only used to build the calendar exporter that
                 // the task exporter needs.
                 var taskSetIds = new HybridSet<string>(true);
-                statistics.UpdateStatus("Migrating Google Tasks.", MigrationState.Processing);
+                statistics.UpdateStatus("Migrating Google Tasks.", MigrationState.InProgress);
                 IGoogleCalendarExporter calendarExporter =
                     new GoogleCalendarExporter(_configuration, _user, ref taskSetIds);
                 var exporter = new GoogleTaskExporter(_configuration, _user, calendarExporter, true);
@@ -593,7 +593,7 @@ namespace mireza.Migration.Google
         private void ProcessGoogleCalendar(UserStatistics statistics)
         {
             var calendarSetIds = new HybridSet<string>(true);
-            statistics.UpdateStatus("Migrating Google Calendars.", MigrationState.Processing);
+            statistics.UpdateStatus("Migrating Google Calendars.", MigrationState.InProgress);
 
             try
             {
@@ -635,7 +635,7 @@ namespace mireza.Migration.Google
         {
             try
             {
-                statistics.UpdateStatus("Migrating Google Drive.", MigrationState.Processing);
+                statistics.UpdateStatus("Migrating Google Drive.", MigrationState.InProgress);
                 if (string.IsNullOrWhiteSpace(_user.DocumentsPath))
                 {
                     ExportDocuments(statistics);

@@ -97,7 +97,7 @@ namespace mireza.Migration.Google
         {
             if (_user.ProcessCalendar)
             {
-                statistics.UpdateStatus("Processing calendar items.", MigrationState.Processing);
+                statistics.UpdateStatus("Processing calendar items.", MigrationState.InProgress);
                 _logger.Info("Creating Calendar...");
                 IGoogleCalendarImporter calendarImporter = new GoogleCalendarImporter(_configuration, _user, adminService);
                 // Calendars are created before their events are processed; a resource only has its
@@ -105,12 +105,12 @@ namespace mireza.Migration.Google
                 if (_user.ObjectType == UserType.User)
                 {
                     calendarImporter.CreateCalendars(statistics);
-                    statistics.UpdateStatus("Processing calendar item events.", MigrationState.Processing);
+                    statistics.UpdateStatus("Processing calendar item events.", MigrationState.InProgress);
                     calendarImporter.ProcessCalendars(statistics);
                 }
                 else if (_user.ObjectType == UserType.Resource)
                 {
-                    statistics.UpdateStatus("Processing calendar item events.", MigrationState.Processing);
+                    statistics.UpdateStatus("Processing calendar item events.", MigrationState.InProgress);
                     calendarImporter.ProcessResourceCalendar(statistics);
                 }
             }
@@ -121,7 +121,7 @@ namespace mireza.Migration.Google
             if (_user.ProcessTasks)
             {
                 var importer = new GoogleTaskImporter(_configuration, _user);
-                statistics.UpdateStatus("Processing task items.", MigrationState.Processing);
+                statistics.UpdateStatus("Processing task items.", MigrationState.InProgress);
                 _logger.Info("Creating Tasks...");
                 importer.ImportAll(statistics);
             }
@@ -129,7 +129,7 @@ namespace mireza.Migration.Google
 
         internal void ImportDirectoryContacts(IUserStatistics statistics)
         {
-            statistics.UpdateStatus("Creating contact items.", MigrationState.Processing);
+            statistics.UpdateStatus("Creating contact items.", MigrationState.InProgress);
             _logger.Info("Creating contact items.");
             var contactsSaver = new GoogleContactImporter(_configuration, _user, peopleService);
             contactsSaver.ImportContacts(statistics, Core.InternalContact.ContactType.Origin, true);
@@ -148,14 +148,14 @@ namespace mireza.Migration.Google
 
             if (_user.ProcessContacts)
             {
-                statistics.UpdateStatus("Getting contact items.", MigrationState.Processing);
+                statistics.UpdateStatus("Getting contact items.", MigrationState.InProgress);
                 _logger.Info("Getting Contacts...");
                 var batchImporter = new ContactsBatchImporter(_configuration, _user, peopleService);
                 // The batch is prepared first, so the save step below has the gathered contacts to
                 // write.
                 batchImporter.PrepareMigration(statistics);
 
-                statistics.UpdateStatus("Creating contact items.", MigrationState.Processing);
+                statistics.UpdateStatus("Creating contact items.", MigrationState.InProgress);
                 _logger.Info("Creating Contacts...");
                 var contactsSaver = new GoogleContactImporter(_configuration, _user, peopleService);
                 contactsSaver.ImportContacts(statistics, Core.InternalContact.ContactType.Origin, false);
@@ -164,7 +164,7 @@ namespace mireza.Migration.Google
 
         internal void ImportGroups(IUserStatistics statistics)
         {
-            statistics.UpdateStatus("Processing group mappings.", MigrationState.Processing);
+            statistics.UpdateStatus("Processing group mappings.", MigrationState.InProgress);
             _logger.Info("Setting Groups...");
             var groupsMigator = new UserSettingsMigrator(_configuration, _user.ImportName, gmailSettingsService, adminService);
             groupsMigator.MigrateUserSettings(statistics, _user, UserEmail);

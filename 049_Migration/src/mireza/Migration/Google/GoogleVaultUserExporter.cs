@@ -86,7 +86,7 @@ namespace mireza.Migration.Google
 
         private bool CheckNeedsUserProcess()
         {
-            if (_configuration.MigrationPlatform != MigrationPlatformExport.Google)
+            if (_configuration.MigrationPlatform != MigrationPlatformExport.GoogleAppsMigration)
             {
                 return false;
             }
@@ -141,12 +141,12 @@ namespace mireza.Migration.Google
                         if (CheckNeedsMailProcess() || CheckNeedsChatProcess())
                         {
                             // save any new mail or chat ids
-                            _monitor.ProcessStoredIds(statistics, MessageType.mail, null);
+                            _monitor.ProcessStoredIds(statistics, MessageType.Mail, null);
                         }
                         if (CheckNeedsDriveProcess())
                         {
                             // save any new doc ids
-                            _monitor.ProcessStoredIds(statistics, MessageType.document, null);
+                            _monitor.ProcessStoredIds(statistics, MessageType.Document, null);
                         }
                     }
                 }

@@ -6,7 +6,6 @@ using Google.Apis.Auth.OAuth2.Requests;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Cache;
 using mireza.Migration.Core.Enums;
-using mireza.Migration.Core.Model;
 using mireza.Migration.Google.Auth;
 using mireza.Migration.Google.Policies;
 using Google.GData.Client;
@@ -24,7 +23,7 @@ namespace mireza.Migration.Google
   /// <summary>
   ///   Base class providing ways to use Google Service Accounts with Google Services
   /// </summary>
-  public class ServiceBase
+  public partial class ServiceBase
   {
     private static readonly ILogger Logger = LogManager.GetLogger(nameof(ServiceBase));
 

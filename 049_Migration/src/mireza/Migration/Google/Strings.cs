@@ -6,6 +6,11 @@ namespace mireza.Migration.Google
     public static class Strings
     {
         public const string DebugProcessSetting = "Processing {0} settings";
+
+        // Drive lock users of the older Drive reader/importer (GoogleDriveBase).
+        public const string GetUsersBatchFormat = "Reading domain users: {0} read";
+        public const string NoActiveUsersFound = "No active (unsuspended) user found to hold Drive locks";
+        public const string RootFolderText = "My Drive";
         public const string DebugAddOutOfOffice = "Adding {0} out of office entries";
         public const string DebugProcessEntry = "Processing entry {0}";
         public const string DebugProcessEntries = "Processing {0} entries of {1}";

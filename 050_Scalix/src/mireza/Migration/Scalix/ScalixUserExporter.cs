@@ -113,7 +113,7 @@ namespace mireza.Migration.Scalix
         private void ProcessFolders(IEnumerable<ExportFolder> folders, UserStatistics statistics)
         {
             HybridSet<string> threadSet = new HybridSet<string>(true);
-            statistics.UpdateStatus(MigrationLogStatus.Running.ToString(), MigrationState.Processing);
+            statistics.UpdateStatus(MigrationLogStatus.Running.ToString(), MigrationState.InProgress);
             try
             {
                 foreach (var folder in folders)
@@ -160,7 +160,7 @@ namespace mireza.Migration.Scalix
         private void ProcessTasks(IEnumerable<ExportFolder> folders, UserStatistics statistics)
         {
             HybridSet<string> threadSet = new HybridSet<string>(true);
-            statistics.UpdateStatus(MigrationLogStatus.ProcessingContacts.ToString(), MigrationState.Processing);
+            statistics.UpdateStatus(MigrationLogStatus.ProcessingContacts.ToString(), MigrationState.InProgress);
             try
             {
                 foreach (var folder in folders)
@@ -200,7 +200,7 @@ namespace mireza.Migration.Scalix
         private void ProcessContacts(List<ExportFolder> folders, UserStatistics statistics)
         {
             HybridSet<string> threadSet = new HybridSet<string>(true);
-            statistics.UpdateStatus(MigrationLogStatus.ProcessingcCalendar.ToString(), MigrationState.Processing);
+            statistics.UpdateStatus(MigrationLogStatus.ProcessingcCalendar.ToString(), MigrationState.InProgress);
             try
             {
                 foreach (var folder in folders)
@@ -252,7 +252,7 @@ namespace mireza.Migration.Scalix
         private void ProcessCalendar(List<ExportFolder> folders, UserStatistics statistics)
         {
             HybridSet<string> threadSet = new HybridSet<string>(true);
-            statistics.UpdateStatus(MigrationLogStatus.ProcessingcCalendar.ToString(), MigrationState.Processing);
+            statistics.UpdateStatus(MigrationLogStatus.ProcessingcCalendar.ToString(), MigrationState.InProgress);
             try
             {
                 foreach (var folder in folders)

@@ -134,7 +134,7 @@ public class CloudStorageConfigurationFilesWatcher : ICloudStorageConfigurationF
                     ConfigurationName = configurationEntry.Name,
                     ParentConfigurationName = configurationEntry.ParentConfigurationName,
                     DomainName = configurationEntry.Domain,
-                    DispatchType = DispatchFilesType.Configuration
+                    DispatchType = DispatchFilesType.RegularConfiguration
                 };
 
                 //Try to load the user mapping items

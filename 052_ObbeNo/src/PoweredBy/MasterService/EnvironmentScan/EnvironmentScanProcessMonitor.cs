@@ -261,7 +261,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
 
                     // All options reach the child process as one JSON string in an environment
                     // variable, not on the command line.
-                    var args = new Dictionary<string, string> { ["SCANNER_PROCESS_ARGS"] = JsonConvert.SerializeObject(processArgs) };
+                    var args = new Dictionary<string, string> { ["Options"] = JsonConvert.SerializeObject(processArgs) };
 
                     var process = ProcessUtils.CreateProcessWithEnvironmentVariables(ENVIRONMENT_SCAN_PROCESS_NAME, args);
 

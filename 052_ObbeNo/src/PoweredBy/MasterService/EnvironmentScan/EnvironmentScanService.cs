@@ -24,7 +24,7 @@ using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.Common.Localization;
+using MelveVia.Grpc.Common.Models.Events;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 using MelveVia.Grpc.Common.Models.EnvironmentScan;
 using PoweredBy.MigrationInterface;
@@ -123,11 +123,11 @@ namespace PoweredBy.MasterService.EnvironmentScan
                     ScanningLogger.Warn("Another scan is working at the moment.");
 
                     _notificationManager
-                        .CreateBuilder(customerId: request.CustomerId, publisherId: request.UserId, configurationId: request.ConfigurationId)
+                        .CreateBuilder(customerId: request.CustomerId, userId: request.UserId, configurationId: request.ConfigurationId, projectId: null)
                         .Create(NotificationMessage.Create(LocalizationStrings.AnotherScanIsRunning),
                             NotificationMessage.Create(LocalizationStrings.AnotherScanIsRunning), MetaType.None,
                             NotificationLevel.Info,
-                            NotificationType.EnvironmentScan)
+                            NotificationType.Both)
                         .Publish();
 
                     // The rejected request is announced as Failed, though its start row written
@@ -336,7 +336,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
                 State = status,
                 DomainScanEnvironment = shortInfo.DomainScanEnvironment,
                 ProjectId = shortInfo.ProjectId,
-                SourceConnectionId = shortInfo.SourceConnectionId
+                SourceConnectionId = shortInfo.SourceConnectionId.GetValueOrDefault()
             };
 
             _eventsPublisher.PublishEnvironmentScanStateChanged(evt);

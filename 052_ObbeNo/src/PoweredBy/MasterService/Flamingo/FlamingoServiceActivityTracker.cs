@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Flamingo;
-using PoweredBy.Domain.User;
 using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Localization;
@@ -69,7 +68,7 @@ namespace PoweredBy.MasterService.Flamingo
                 // The status message is wrapped in a new Exception only to go through the
                 // exception overload of the logger; it carries no stack trace of the original
                 // failure.
-                m_logger.Error(new Exception(activityTrackResult.Status.Message), nameof(TrackCancelMigration), ActivityType.CancelMigration.ToString());
+                m_logger.Error(new Exception(activityTrackResult.Status.Message), nameof(TrackCancelMigration), ActivityType.MigrationCanceled.ToString());
             }
 
         }
@@ -133,7 +132,7 @@ namespace PoweredBy.MasterService.Flamingo
 
                 var activityItem = new FlamingoActivityItem
                 {
-                    ActivityType = ActivityType.ActiveMigration,
+                    ActivityType = ActivityType.MigrationStarted,
                     ActivityTime = DateTime.UtcNow.ToString("s"),
                     Platform = config.MigrationPlatform,
                     Message = Resource.Out.FlamingoActivityTrackerMigrationStarted,
@@ -147,7 +146,7 @@ namespace PoweredBy.MasterService.Flamingo
             catch (Exception ex)
             {
 
-                m_logger.Error(ex, nameof(CreateTrackStartMigrationItem), (ActivityType.ActiveMigration).ToString());
+                m_logger.Error(ex, nameof(CreateTrackStartMigrationItem), (ActivityType.MigrationStarted).ToString());
 
             }
         }
@@ -164,7 +163,7 @@ namespace PoweredBy.MasterService.Flamingo
             {
                 FlamingoActivityItem activityItem = new()
                 {
-                    ActivityType = ActivityType.CancelMigration,
+                    ActivityType = ActivityType.MigrationCanceled,
                     ActivityTime = DateTime.UtcNow.ToString("s"),
                     Platform = configuration.MigrationPlatform,
                     Message = Resource.Out.FlamingoActivityTrackerMigrationEnded,
@@ -177,7 +176,7 @@ namespace PoweredBy.MasterService.Flamingo
             catch (Exception ex)
             {
 
-                m_logger.Error(ex, nameof(CreateMigrationInformation), ActivityType.CancelMigration.ToString());
+                m_logger.Error(ex, nameof(CreateMigrationInformation), ActivityType.MigrationCanceled.ToString());
             }
             
         }
@@ -213,7 +212,7 @@ namespace PoweredBy.MasterService.Flamingo
 
                     var activityItem = new FlamingoActivityItem
                     {
-                        ActivityType = ActivityType.ActiveMigration,
+                        ActivityType = ActivityType.MigrationStarted,
                         ActivityTime = DateTime.UtcNow.ToString("s"),
                         Platform = result.Value.MigrationPlatform,
                         Message = string.Format(Resource.Out.FlamingoActivityTrackerInvalidMigreationInfo, errorMessage),
@@ -227,14 +226,14 @@ namespace PoweredBy.MasterService.Flamingo
                 catch (Exception e)
                 {
 
-                    m_logger.Error(e, nameof(TrackFailedMigrationItemInfo), ActivityType.Error.ToString());
+                    m_logger.Error(e, nameof(TrackFailedMigrationItemInfo), ActivityType.MigrationFailed.ToString());
                 }
             }
             else
             {
                 // Unlike the cancel path, the status message is logged directly without an
                 // exception wrapper.
-                m_logger.Error(result.Status.Message, nameof(TrackFailedMigrationItemInfo), ActivityType.Error.ToString());
+                m_logger.Error(result.Status.Message, nameof(TrackFailedMigrationItemInfo), ActivityType.MigrationFailed.ToString());
 
             }
 
@@ -256,7 +255,7 @@ namespace PoweredBy.MasterService.Flamingo
 
                 var activityItem = new FlamingoActivityItem
                 {
-                    ActivityType = ActivityType.MigrationError,
+                    ActivityType = ActivityType.MigrationItemFailed,
                     ActivityTime = DateTime.UtcNow.ToString("s"),
                     Platform = processingMigration.Configuration.MigrationPlatform,
                     Message = migrationItem,
@@ -269,7 +268,7 @@ namespace PoweredBy.MasterService.Flamingo
             catch (Exception e)
             {
 
-                m_logger.Error(e, nameof(TrackFailedMigrationItemInfo), ActivityType.MigrationError.ToString());
+                m_logger.Error(e, nameof(TrackFailedMigrationItemInfo), ActivityType.MigrationItemFailed.ToString());
             }
         }
 
@@ -283,7 +282,7 @@ namespace PoweredBy.MasterService.Flamingo
                 // own callback without an import domain.
                 var activityItem = new FlamingoInfrastructureActivityItem
                 {
-                    ActivityType = ActivityType.InfrastructureMessage,
+                    ActivityType = ActivityType.Infrastructure,
                     ActivityTime = DateTime.UtcNow.ToString("s"),
                     Message = Resource.Out.FlamingoActivityTrackerMessage,
                     ActiveSecondaries = activeSecondaries,
@@ -298,7 +297,7 @@ namespace PoweredBy.MasterService.Flamingo
                 // The log entry uses the name TrackFailedMigrationItemInfo, so infrastructure
                 // failures are told apart in the log only by the InfrastructureMessage activity
                 // type.
-                m_logger.Error(e, nameof(TrackFailedMigrationItemInfo), ActivityType.InfrastructureMessage.ToString());
+                m_logger.Error(e, nameof(TrackFailedMigrationItemInfo), ActivityType.Infrastructure.ToString());
             }
         }
 

@@ -332,7 +332,7 @@ public partial class MigrationHistoryAllocator : IMigrationHistoryAllocator, IRe
     private static IEnumerable<IMigrationHistory> GetItems<T>(Configuration configuration, string domainName) where T : IMigrationHistory, new()
     {
         var dicParams = new Dictionary<string, object> { { "ImportDomain", domainName } };
-        return DbAccessFactory.CreateNonCached(configuration, typeof(T), domainName).GetObjectsDeferred<T>(dicParams)
+        return DbAccessFactory.CreateNonCached(configuration, typeof(T), domainName, true).GetObjectsDeferred<T>(dicParams)
             .OfType<IMigrationHistory>();
     }
 

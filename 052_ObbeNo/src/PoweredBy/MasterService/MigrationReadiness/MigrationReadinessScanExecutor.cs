@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
+using mireza.Common;
 using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core;
 using mireza.Migration.Core.DomainItems;
@@ -220,7 +221,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
 
                 // Only non-OK results are stored, one entry each. A group where every check passes
                 // gets a single summary entry instead.
-                var currentValidationResults = validationTasks.Select(x => x.Result).Where(e => e.Status != TestStatus.OK).ToList();
+                var currentValidationResults = validationTasks.Select(x => x.Result).Where(e => e.Status != TestStatus.Success).ToList();
                 if (currentValidationResults.Count > 0)
                     currentValidationResults.ForEach(e =>
                     {
@@ -242,7 +243,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
                         Id = Guid.NewGuid(),
                         ConfigurationId = GetConfigurationId(),
                         Message = MigrationReadinessTests.Configuration_Settings_Check_Completed,
-                        Status = TestStatus.OK,
+                        Status = TestStatus.Success,
                         Title = MigrationReadinessTests.Configuration_Settings_Check_Title,
                         ValidatorType = (int)settingValidatorGroup.Key
                     });
@@ -357,7 +358,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
 
             // Both Error and Fail count as errors. Warnings and other statuses still allow Ready.
             // The check reads every entry stored for this configuration, from all stages.
-            bool noErrorsOccured = !scanner.ReadinessRepository.GetProgress(GetConfigurationId()).Any(x => x.Status == TestStatus.Error || x.Status == TestStatus.Fail);
+            bool noErrorsOccured = !scanner.ReadinessRepository.GetProgress(GetConfigurationId()).Any(x => x.Status == TestStatus.Failed);
             CompleteScan(noErrorsOccured ? MigrationReadinessStatus.Ready : MigrationReadinessStatus.FoundErrors);
         }
 
@@ -377,7 +378,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
                 {
                     Id = validator.Id,
                     ConfigurationId = GetConfigurationId(),
-                    Status = TestStatus.Running,
+                    Status = TestStatus.Progress,
                     Title = validator.TestTitle,
                     Message = MigrationReadinessTests.Text_Testing,
                     ValidatorType = (int)validator.ValidatorType
@@ -427,19 +428,19 @@ namespace PoweredBy.MasterService.MigrationReadiness
             // example, users=-1, groups=5, groupMembers=12 writes only the groups message.
             if (users != -1)
             {
-                scanner.ReadinessRepository.UpdateProgressEntry(progressId, string.Format(MigrationReadinessTests.DataUsers_Progress, users, accountName), TestStatus.Running);
+                scanner.ReadinessRepository.UpdateProgressEntry(progressId, string.Format(MigrationReadinessTests.DataUsers_Progress, users, accountName), TestStatus.Progress);
                 return;
             }
 
             if (groups != -1)
             {
-                scanner.ReadinessRepository.UpdateProgressEntry(progressId, string.Format(MigrationReadinessTests.DataGroups_Progress, groups, accountName), TestStatus.Running);
+                scanner.ReadinessRepository.UpdateProgressEntry(progressId, string.Format(MigrationReadinessTests.DataGroups_Progress, groups, accountName), TestStatus.Progress);
                 return;
             }
 
             if (groupMembers != -1)
             {
-                scanner.ReadinessRepository.UpdateProgressEntry(progressId, string.Format(MigrationReadinessTests.DataGroupMembers_Progress, groupMembers, accountName), TestStatus.Running);
+                scanner.ReadinessRepository.UpdateProgressEntry(progressId, string.Format(MigrationReadinessTests.DataGroupMembers_Progress, groupMembers, accountName), TestStatus.Progress);
                 return;
             }
         }

@@ -1,6 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models.Events;
 using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
@@ -337,12 +338,12 @@ namespace PoweredBy.MasterService.Report
 
                     var args = new Dictionary<string, string>()
                     {
-                        {"path", tempFileName},
-                        {"exportFolder", tempExportFolder},
-                        {"elapsedTime", DateTimeUtility.ToStringWithoutFractionalDigits(elapsedTime)},
-                        {"exportSubfolderPath", exportSubfolderPath},
-                        {"elapsedSecondsExport", elapsedSecondsImport},
-                        {"elapsedSecondsImport", elapsedSeconds}
+                        {"Configuration", tempFileName},
+                        {"Directory", tempExportFolder},
+                        {"RunTime", DateTimeUtility.ToStringWithoutFractionalDigits(elapsedTime)},
+                        {"DateTimeStr", exportSubfolderPath},
+                        {"AverageItemExport", elapsedSecondsImport},
+                        {"AverageItemImport", elapsedSeconds}
                     };
 
                     switch (reportType)
@@ -352,11 +353,11 @@ namespace PoweredBy.MasterService.Report
                                 MigrationResultsGenerator.WriteUserStatistics(configuration, tempExportFolder));
                             break;
 
-                        case ReportType.Individual:
-                        case ReportType.FailureItems:
+                        case ReportType.SingleIndividual:
+                        case ReportType.MultiIndividual:
                             // The item ids go to the external process as JSON, UTF-8 encoded and
                             // then Base64, so commas and quotes survive the command line.
-                            args.Add("MigrationItemsBase64String",
+                            args.Add("SerializedItemIds",
                                 Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(migrationIDs))));
                             SafeActionUtil.Execute(() =>
                                 MigrationResultsGenerator.WriteUserStatistics(configuration, tempExportFolder, migrationIDs));
@@ -364,9 +365,9 @@ namespace PoweredBy.MasterService.Report
                     }
 
                     // The report type is passed by its numeric value ("D" format), not its name.
-                    args.Add("reportType", reportType.ToString("D"));
+                    args.Add("ReportType", reportType.ToString("D"));
 
-                    string resultsGeneratorPath = RegistryHelper.GetResultsGeneratorInstallationPath();
+                    string resultsGeneratorPath = mireza.Migration.Core.Windows.RegistryHelper.GetResultsGeneratorInstallationPath();
                     if (string.IsNullOrEmpty(resultsGeneratorPath))
                     {
                         throw new Exception("ResultsGenerator InstallPath resgitry value was not found");
@@ -386,7 +387,7 @@ namespace PoweredBy.MasterService.Report
                         result.State = GenerateReportState.Failed;
                         // Only Individual and Total requests announce their outcome here.
                         // FailureItems runs through this method end silently.
-                        if (reportType == ReportType.Individual || reportType == ReportType.Total)
+                        if (reportType == ReportType.SingleIndividual || reportType == ReportType.Total)
                         {
                             PublishGenerateReportCompleted(configurationId, migrationIDs.FirstOrDefault(),
                                 GenerateReportState.Failed);
@@ -413,7 +414,7 @@ namespace PoweredBy.MasterService.Report
                             result.GeneratedOn = DateTime.UtcNow;
                             // FailureItems results are returned to the caller but never stored or
                             // announced from this method.
-                            if (reportType == ReportType.Individual || reportType == ReportType.Total)
+                            if (reportType == ReportType.SingleIndividual || reportType == ReportType.Total)
                             {
                                 var configurationReportEntry = new ConfigurationReportEntry
                                 {
@@ -446,7 +447,7 @@ namespace PoweredBy.MasterService.Report
                 {
                     log.Debug("Could not create report because configuration with Id {0} does not exist.", configurationId);
                     result.State = GenerateReportState.Failed;
-                    if (reportType == ReportType.Individual || reportType == ReportType.Total)
+                    if (reportType == ReportType.SingleIndividual || reportType == ReportType.Total)
                     {
                         PublishGenerateReportCompleted(configurationId, migrationIDs.FirstOrDefault(),
                             GenerateReportState.Failed);
@@ -457,7 +458,7 @@ namespace PoweredBy.MasterService.Report
             {
                 log.Error(e, "Report was not generated.");
                 result.State = GenerateReportState.Failed;
-                if (reportType == ReportType.Individual || reportType == ReportType.Total)
+                if (reportType == ReportType.SingleIndividual || reportType == ReportType.Total)
                 {
                     PublishGenerateReportCompleted(configurationId, migrationIDs.FirstOrDefault(),
                         GenerateReportState.Failed);

@@ -219,7 +219,7 @@ namespace PoweredBy.MasterService.ScheduleMigration
 									return;
 								}
 
-								model.ScheduleOn = model.ScheduleOn.GetNextMigrationScheduleDateTime(model.RepeatType);
+								model.ScheduleOn = ScheduleMigrationUtil.GetNextMigrationScheduleDateTime(model.ScheduleOn, model.RepeatType);
 							}
 
 							// A repeating time is advanced only once, so it can still be in the
@@ -334,7 +334,7 @@ namespace PoweredBy.MasterService.ScheduleMigration
 							{
 								// The next time is computed from the stored ScheduleOn, not from
 								// now.
-								scheduleByDateTime.ScheduleOn = scheduleByDateTime.ScheduleOn.GetNextMigrationScheduleDateTime(scheduleByDateTime.RepeatType);
+								scheduleByDateTime.ScheduleOn = ScheduleMigrationUtil.GetNextMigrationScheduleDateTime(scheduleByDateTime.ScheduleOn, scheduleByDateTime.RepeatType);
 
 								var delay = scheduleByDateTime.ScheduleOn - DateTime.UtcNow;
 

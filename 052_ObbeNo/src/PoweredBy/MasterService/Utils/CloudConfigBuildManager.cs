@@ -202,12 +202,12 @@ namespace PoweredBy.MasterService.Utils
                 if (!PrepareCloudConfigSourceFilesIfNeeded())
                 {
                     Logger.Warn("Cloud config source is not available");
-                    return GenerateCloudConfigMsiStatus.Error;
+                    return GenerateCloudConfigMsiStatus.Failed;
                 }
 
                 if (!GenerationPackageIsAvailable())
                 {
-                    return GenerateCloudConfigMsiStatus.NoPackages;
+                    return GenerateCloudConfigMsiStatus.WixNotFound;
                 }
 
                 var folderPath = Path.Combine(CloudConfigRootFolder(), "Installers", parameters.ProjectId.ToString());
@@ -282,7 +282,7 @@ namespace PoweredBy.MasterService.Utils
                 Logger.Error(ex, "Unexpected cloud config generation error");
             }
 
-            return GenerateCloudConfigMsiStatus.Error;
+            return GenerateCloudConfigMsiStatus.Failed;
         }
 
         private static string EscapeArgument(string value)

@@ -38,11 +38,11 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
     /// Picks a collector by platform side and configured service. Throws NotSupportedException when
     /// the configured service has no collector on that side.
     /// </summary>
-    public Core.DomainItems.IDomainItemsCollector BuildDomainItemsCollector(Core.DomainItems.PlatformType platformType,
+    public Core.DomainItems.IDomainItemsCollector BuildDomainItemsCollector(Core.PlatformType platformType,
         Core.Configuration configuration, CancellationToken token) {
         // Only SOURCE selects the export side; every other platform type, not just DESTINATION,
         // falls through to the import switch.
-        if (platformType == Core.DomainItems.PlatformType.SOURCE) {
+        if (platformType == Core.PlatformType.Source) {
             return BuildExportDomainItemsCollector(configuration, token);
         }
 
@@ -55,11 +55,11 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
         // MigrationPlatformImport, so the two enums are never mixed.
         switch (configuration.MigrationPlatform) {
             case Core.MigrationPlatformExport.Google:
-                return new Google.DomainItems.GoogleDomainItemsCollector(configuration, Core.DomainItems.PlatformType.SOURCE, token);
+                return new Google.DomainItems.GoogleDomainItemsCollector(configuration, Core.PlatformType.Source, token);
             case Core.MigrationPlatformExport.Dropbox:
                 // Dropbox is the only collector given the repository factory, and it has no import
                 // case.
-                return new MigDropbox.DomainItems.DropboxDomainItemsCollector(configuration, Core.DomainItems.PlatformType.SOURCE,
+                return new MigDropbox.DomainItems.DropboxDomainItemsCollector(configuration, Core.PlatformType.Source,
                     _repositoryFactory, token);
             case Core.MigrationPlatformExport.Box:
                 // Box, Zimbra and SharePoint collectors take no platform type, so they exist only
@@ -75,7 +75,7 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
             case Core.MigrationPlatformExport.ExchangeOnline2GCCHigh:
                 // All listed Exchange export variants share one collector; only this one and its
                 // import counterpart receive the group exporter and PowerShell factories.
-                return new ExchangeWS.DomainItems.ExchangeDomainItemsCollector(configuration, Core.DomainItems.PlatformType.SOURCE,
+                return new ExchangeWS.DomainItems.ExchangeDomainItemsCollector(configuration, Core.PlatformType.Source,
                     token, _groupExporterHelperFactory, _powerShellExecuterFactory);
             case Core.MigrationPlatformExport.Zimbra:
                 return new Zimbra.DomainItems.ZimbraDomainItemsCollector(configuration, token);
@@ -85,15 +85,15 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
                 // SharePoint variants are served by a collector from the ExchangeWS namespace.
                 return new ExchangeWS.DomainItems.SharePointDomainItemsCollector(configuration, token);
             case Core.MigrationPlatformExport.GoogleVault:
-                return new Google.DomainItems.GoogleVaultDomainItemsCollector(configuration, Core.DomainItems.PlatformType.SOURCE,
+                return new Google.DomainItems.GoogleVaultDomainItemsCollector(configuration, Core.PlatformType.Source,
                     token);
             case Core.MigrationPlatformExport.GoogleCloudStorage:
                 return new Google.DomainItems.GoogleCloudStorageDomainItemsCollector(configuration,
-                    Core.DomainItems.PlatformType.SOURCE, token);
+                    Core.PlatformType.Source, token);
             case Core.MigrationPlatformExport.Azure:
-                return new MigAzure.AzureDomainItemsCollector(configuration, Core.DomainItems.PlatformType.SOURCE, token);
+                return new MigAzure.AzureDomainItemsCollector(configuration, Core.PlatformType.Source, token);
             case Core.MigrationPlatformExport.Amazon:
-                return new MigAmazon.AmazonDomainItemsCollector(configuration, Core.DomainItems.PlatformType.SOURCE, token);
+                return new MigAmazon.AmazonDomainItemsCollector(configuration, Core.PlatformType.Source, token);
             default:
                 // Any export service without a case, including new enum values, is rejected here.
                 throw new NotSupportedException();
@@ -104,11 +104,11 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
         CancellationToken token) {
         switch (configuration.MigrationPlatformImport) {
             case Core.MigrationPlatformImport.Google:
-                return new Google.DomainItems.GoogleDomainItemsCollector(configuration, Core.DomainItems.PlatformType.DESTINATION,
+                return new Google.DomainItems.GoogleDomainItemsCollector(configuration, Core.PlatformType.Destination,
                     token);
             case Core.MigrationPlatformImport.GoogleVault:
                 return new Google.DomainItems.GoogleVaultDomainItemsCollector(configuration,
-                    Core.DomainItems.PlatformType.DESTINATION, token);
+                    Core.PlatformType.Destination, token);
             case Core.MigrationPlatformImport.ExchangeOnlinePremium2007:
             case Core.MigrationPlatformImport.ExchangeOnline:
             case Core.MigrationPlatformImport.ExchangeDOType2007:
@@ -117,16 +117,16 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
             case Core.MigrationPlatformImport.ExchangeOnFlyUpload2016:
             case Core.MigrationPlatformImport.ExchangeOnline365Business:
                 return new ExchangeWS.DomainItems.ExchangeDomainItemsCollector(configuration,
-                    Core.DomainItems.PlatformType.DESTINATION, token, _groupExporterHelperFactory, _powerShellExecuterFactory);
+                    Core.PlatformType.Destination, token, _groupExporterHelperFactory, _powerShellExecuterFactory);
             case Core.MigrationPlatformImport.GoogleCloudStorage:
                 return new Google.DomainItems.GoogleCloudStorageDomainItemsCollector(configuration,
-                    Core.DomainItems.PlatformType.DESTINATION, token);
+                    Core.PlatformType.Destination, token);
             case Core.MigrationPlatformImport.Azure:
-                return new MigAzure.AzureDomainItemsCollector(configuration, Core.DomainItems.PlatformType.DESTINATION, token);
+                return new MigAzure.AzureDomainItemsCollector(configuration, Core.PlatformType.Destination, token);
             // The import enum names Amazon storage S3, while the export enum calls it Amazon; both
             // map to the same collector.
             case Core.MigrationPlatformImport.S3:
-                return new MigAmazon.AmazonDomainItemsCollector(configuration, Core.DomainItems.PlatformType.DESTINATION, token);
+                return new MigAmazon.AmazonDomainItemsCollector(configuration, Core.PlatformType.Destination, token);
             default:
                 // Import services not listed, such as Dropbox or Box, are rejected here.
                 throw new NotSupportedException();

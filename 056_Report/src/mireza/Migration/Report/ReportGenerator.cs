@@ -123,6 +123,34 @@ namespace mireza.Migration.Report
 		}
 
 		/// <summary>
+		/// The settings of a category that belong to the given platforms: a property marked for a
+		/// platform or category whose attribute type is not allowed is skipped (global settings
+		/// always pass). The caller's list is not changed.
+		/// </summary>
+		public static IOrderedEnumerable<ReportingLayoutEntity> GetItems(Configuration configuration, string categoryName, List<Type> allowedAttributes)
+		{
+			var allowed = new List<Type>(allowedAttributes ?? new List<Type>()) { typeof(GlobalSettingAttribute) };
+			List<ReportingLayoutEntity> rle = new List<ReportingLayoutEntity>();
+
+			foreach (PropertyInfo pfi in typeof(Configuration).GetProperties()
+				.Where(x => Attribute.IsDefined(x, typeof(ReportingLayoutAttribute))))
+			{
+				if (IsConfigAttr(pfi, allowed))
+				{
+					continue;
+				}
+
+				var rla = (ReportingLayoutAttribute)pfi.GetCustomAttributes(typeof(ReportingLayoutAttribute), false).First();
+				if (rla.Category == categoryName)
+				{
+					rle.Add(GetLayoutEntity(configuration, pfi, rla));
+				}
+			}
+
+			return rle.OrderBy(x => x.Order);
+		}
+
+		/// <summary>
 		/// Collects every Configuration property tagged with ReportingLayoutAttribute in the given
 		/// category. If shouldBeOnPropertyToo is set, the property must also carry that attribute,
 		/// which narrows the list to one platform's settings. OrderBy is stable, so entries with
@@ -221,11 +249,10 @@ namespace mireza.Migration.Report
 			{
 				case MigrationPlatformExport.LotusNotes:
 					return new List<Type> { typeof(NotesSettingAttribute), typeof(LotusNotes) };
-				case MigrationPlatformExport.GroupWiseV18:
+				case MigrationPlatformExport.GroupWise65:
+				case MigrationPlatformExport.GroupWise70:
+				case MigrationPlatformExport.GroupWise80:
 				case MigrationPlatformExport.GroupWise2014:
-				case MigrationPlatformExport.GroupWiseV12:
-				case MigrationPlatformExport.GroupWiseV18MAPI:
-				case MigrationPlatformExport.GroupWise2012:
 					return new List<Type> { typeof(GroupWiseSettingAttribute), typeof(GroupWise) };
 			}
 
@@ -236,7 +263,7 @@ namespace mireza.Migration.Report
 
 			switch (migrationPlatform)
 			{
-				case MigrationPlatformExport.GoogleExport:
+				case MigrationPlatformExport.GoogleAppsMigration:
 					return new List<Type> { typeof(GoogleExportSettingAttribute), typeof(GoogleApps), typeof(GMailSettingAttribute) };
 				case MigrationPlatformExport.Scalix:
 					return new List<Type> { typeof(ScalixSettingAttribute), typeof(Scalix) };
@@ -249,27 +276,27 @@ namespace mireza.Migration.Report
 					// attribute.
 					return new List<Type> { typeof(OracleCommunicationsSettingAttribute), typeof(ImapCategory) };
 				case MigrationPlatformExport.FileSystem:
-					return new List<Type> { typeof(FileSystemSettingAttribute), typeof(FileSystem) };
-				case MigrationPlatformExport.DropboxExport:
-					return new List<Type> { typeof(DropboxExportSettingAttribute), typeof(Dropbox) };
-				case MigrationPlatformExport.BoxExport:
-					return new List<Type> { typeof(BoxExportSettingAttribute), typeof(Box) };
-				case MigrationPlatformExport.PST:
+					return new List<Type> { typeof(FileSystemSettingAttribute), typeof(Core.FileSystem) };
+				case MigrationPlatformExport.Dropbox:
+					return new List<Type> { typeof(DropboxExportSettingAttribute), typeof(Core.Dropbox) };
+				case MigrationPlatformExport.Box:
+					return new List<Type> { typeof(BoxExportSettingAttribute), typeof(Core.Box) };
+				case MigrationPlatformExport.Pst:
 					// PST and MailArchiveBackup return only a category type with no setting
 					// attribute.
-					return new List<Type> { typeof(Pst) };
-                case MigrationPlatformExport.MailArchiveBackup:
-                    return new List<Type> { typeof(MailArchive) };
+					return new List<Type> { typeof(Core.Pst) };
+                case MigrationPlatformExport.MailArchive:
+                    return new List<Type> { typeof(Core.MailArchive) };
 				case MigrationPlatformExport.SharePoint2010:
 				case MigrationPlatformExport.SharePoint2013:
-					return new List<Type> { typeof(SharePointOnPremiseExportSettingAttribute), typeof(SharePoint) };
+					return new List<Type> { typeof(SharePointOnPremiseExportSettingAttribute), typeof(Core.SharePoint) };
 				case MigrationPlatformExport.AzureStorage:
-					return new List<Type> { typeof(AzureStorageSettingsAttribute), typeof(Azure) };
-                case MigrationPlatformExport.AmazonS3:
-                    return new List<Type> { typeof(AmazonStorageSettingsAttribute), typeof(Amazon) };
+					return new List<Type> { typeof(AzureStorageSettingsAttribute), typeof(Core.Azure) };
+                case MigrationPlatformExport.AmazonStorage:
+                    return new List<Type> { typeof(AmazonStorageSettingsAttribute), typeof(Core.Amazon) };
                 case MigrationPlatformExport.GoogleCloudStorage:
 					return new List<Type> { typeof(GoogleCloudStorageSettingsAttribute), typeof(GoogleCloudStorage) };
-				case MigrationPlatformExport.Google2GoogleMigration:
+				case MigrationPlatformExport.GoogleVault:
 					return new List<Type> { typeof(GoogleExportSettingAttribute), typeof(GMailSettingAttribute), typeof(GoogleVaultSettingAttribute), typeof(GoogleVaultArchive) };
 				case MigrationPlatformExport.GoogleTakeout:
 					return new List<Type> { typeof(GoogleCloudStorageSettingsAttribute), typeof(GoogleTakeoutSettingsAttribute), typeof(GoogleCloudStorage) };
@@ -294,11 +321,11 @@ namespace mireza.Migration.Report
 			}
 			if (migrationPlatformImport == MigrationPlatformImport.AzureStorage)
 			{
-				return new List<Type> { typeof(AzureStorageSettingsAttribute), typeof(Azure) };
+				return new List<Type> { typeof(AzureStorageSettingsAttribute), typeof(Core.Azure) };
 			}
-			if (migrationPlatformImport == MigrationPlatformImport.AmazonS3)
+			if (migrationPlatformImport == MigrationPlatformImport.AmazonStorage)
 			{
-				return new List<Type> { typeof(AmazonStorageSettingsAttribute), typeof(Amazon) };
+				return new List<Type> { typeof(AmazonStorageSettingsAttribute), typeof(Core.Amazon) };
 			}
 			if (migrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage)
 			{

@@ -8,22 +8,23 @@ namespace PoweredBy.Common.User
     public enum EventSignalR
     {
         MigrationGroups = 1,
-        RemoteConnections = 2
+        RemoteConnections = 2,
+        SelectProjectEvents = 3
     }
 
 
     public enum UserRole
     {
-        [Description("Super Admin")]
-        SuperAdmin = 1,
+        [Description("System Admin")]
+        SystemAdmin = 1,
 
         [Description("Customer Admin")]
         CustomerAdmin = 2,
 
-        [Description("Project Admin")]
-        ProjectAdmin = 3,
+        [Description("Admin")]
+        Admin = 3,
 
-        [Description("Configuration Admin")]
-        ConfigurationAdmin = 4
+        [Description("User")]
+        User = 4
     }
 }

@@ -41,7 +41,7 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
         /// </summary>
         public string ComputeHash(Configuration configuration)
         {
-            ArgumentNullException.ThrowIfNull(configuration, nameof(configuration));
+            if (configuration == null) throw new ArgumentNullException(nameof(configuration)); // net48 has no ArgumentNullException.ThrowIfNull
 
             // The order of these four entries is part of the hash; reordering changes every
             // fingerprint already computed.
@@ -67,7 +67,7 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
         {
             switch (configuration.MigrationPlatform)
             {
-                case MigrationPlatformExport.Amazon:
+                case MigrationPlatformExport.AmazonStorage:
                     return this.configurationProvider.GetConfiguration<AmazonStorageExportAdvanced>(configuration);
                 case MigrationPlatformExport.AzureStorage:
                     return this.configurationProvider.GetConfiguration<AzureStorageExportAdvanced>(configuration);
@@ -75,12 +75,7 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
                     return this.configurationProvider.GetConfiguration<BoxExportAdvancedSettings>(configuration);
                 case MigrationPlatformExport.Dropbox:
                     return this.configurationProvider.GetConfiguration<DropBoxExportAdvancedSettings>(configuration);
-                case MigrationPlatformExport.Exchange2007_Out:
-                case MigrationPlatformExport.Exchange2010_Out:
-                case MigrationPlatformExport.Exchange2013_Out:
-                case MigrationPlatformExport.Exchange2016_Out:
-                case MigrationPlatformExport.Exchange2019_Out:
-                case MigrationPlatformExport.Exchange_Office365_Out:
+                case MigrationPlatformExport.Exchange:
                     return this.configurationProvider.GetConfiguration<ExchangeNewVersionExportAdvanced>(configuration);
                 case MigrationPlatformExport.FileSystem:
                     return this.configurationProvider.GetConfiguration<FileSystemExportAdvanced>(configuration);
@@ -92,7 +87,7 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
                     return this.configurationProvider.GetConfiguration<GoogleTakeoutExportAdvancedSettings>(configuration);
                 case MigrationPlatformExport.GoogleVault:
                     return this.configurationProvider.GetConfiguration<GoogleVaultSettingsExportAdvanced>(configuration);
-                case MigrationPlatformExport.HostedExchange_Out:
+                case MigrationPlatformExport.HostedExchange:
                     return this.configurationProvider.GetConfiguration<HostedExchangeExportAdvanced>(configuration);
                 case MigrationPlatformExport.Imap:
                     return this.configurationProvider.GetConfiguration<ImapExportAdvanced>(configuration);
@@ -100,15 +95,14 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
                     return this.configurationProvider.GetConfiguration<MailArchiveExportAdvancedSettings>(configuration);
                 case MigrationPlatformExport.Office365:
                     return this.configurationProvider.GetConfiguration<OfficeExportAdvanced>(configuration);
-                case MigrationPlatformExport.PstOutlook:
+                case MigrationPlatformExport.Pst:
                     return this.configurationProvider.GetConfiguration<PstExportAdvancedSettings>(configuration);
                     case MigrationPlatformExport.SharePoint2007:
                 case MigrationPlatformExport.SharePoint2010:
-                case MigrationPlatformExport.SharePointHosted:
                     return this.configurationProvider.GetConfiguration<SharePointExportAdvanced>(configuration);
                 case MigrationPlatformExport.Zimbra:
                     return this.configurationProvider.GetConfiguration<ZimbraSettingsExportAdvanced>(configuration);
-                case MigrationPlatformExport.Dummy:
+                case MigrationPlatformExport.DummyPlatform:
                     return this.configurationProvider.GetConfiguration<DummyPlatformAdvanced>(configuration);
                 // A new source platform must get a case here, or hashing any batch that uses it
                 // throws.
@@ -125,22 +119,17 @@ namespace PoweredBy.Domain.BatchConfigSettingsHashing
         {
             switch (configuration.MigrationPlatformImport)
             {
-                case MigrationPlatformImport.Amazon:
+                case MigrationPlatformImport.AmazonStorage:
                     return this.configurationProvider.GetConfiguration<AmazonStorageImportAdvanced>(configuration);
                 case MigrationPlatformImport.AzureStorage:
                     return this.configurationProvider.GetConfiguration<AzureStorageImportAdvanced>(configuration);
-                case MigrationPlatformImport.Exchange2007_In:
-                case MigrationPlatformImport.Exchange2010_In:
-                case MigrationPlatformImport.Exchange2013_In:
-                case MigrationPlatformImport.Exchange2016_In:
-                case MigrationPlatformImport.Exchange2019_In:
-                case MigrationPlatformImport.Exchange_Office365_In:
+                case MigrationPlatformImport.Exchange:
                     return this.configurationProvider.GetConfiguration<ExchangeNewVersionImportAdvanced>(configuration);
                 case MigrationPlatformImport.GoogleApps:
                     return this.configurationProvider.GetConfiguration<GoogleAppsImportAdvanced>(configuration);
                 case MigrationPlatformImport.GoogleVault:
                     return this.configurationProvider.GetConfiguration<GoogleVaultImportAdvanced>(configuration);
-                case MigrationPlatformImport.GoogleCloudStorageWrite:
+                case MigrationPlatformImport.GoogleCloudStorage:
                     return this.configurationProvider.GetConfiguration<GoogleCloudStorageImportAdvanced>(configuration);
                 case MigrationPlatformImport.Office365:
                     return this.configurationProvider.GetConfiguration<OfficeImportAdvanced>(configuration);

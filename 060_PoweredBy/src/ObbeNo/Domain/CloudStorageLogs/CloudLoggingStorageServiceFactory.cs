@@ -103,7 +103,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
                         return new AzureLoggingStorageService(configuration, retryExecuter);
                     }, "CloudLoggingStorageService", -1);
                 // Same steps as the Azure branch, but building the Google storage service.
-                case MigrationPlatformImport.GoogleCloudStorageWrite:
+                case MigrationPlatformImport.GoogleCloudStorage:
                     return MutexLocker.LockAndExecute(() =>
                     {
                         var destinationTestCertificatePath = connectionEntry.Id;

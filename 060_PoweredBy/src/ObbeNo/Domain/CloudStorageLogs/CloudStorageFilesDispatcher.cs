@@ -1,6 +1,7 @@
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Google;
 
 using Microsoft.Extensions.Options;
 
@@ -10,6 +11,7 @@ using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Common;
+using Constants = PoweredBy.Domain.Common.Constants;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.MigrationInterface;
 using PoweredBy.MigrationInterface.Models;

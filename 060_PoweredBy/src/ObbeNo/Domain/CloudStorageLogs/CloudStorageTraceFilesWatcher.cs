@@ -267,7 +267,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
             List<TraceFileCloudStorageJob> result = new List<TraceFileCloudStorageJob>();
             // The template describes the dot-separated name fields used to group the files, for
             // both main and queue logs.
-            var groupedFilesInfo = MigrationTraceFilesGroupingUtil.GroupFileInfosByFileNameDate(filesToSave, "{name}.{skipTo}.{executionguid}.{hash}.{filestart}.{date}.{id}.{fileend}.{procesid}.main.log,{date}.{id}.{procesid}.queue.main.log", true);
+            var groupedFilesInfo = PoweredBy.MigrationService.Common.Utils.MigrationTraceFilesGroupingUtil.GroupFileInfosByFileNameDate(filesToSave, "{name}.{skipTo}.{executionguid}.{hash}.{filestart}.{date}.{id}.{fileend}.{procesid}.main.log,{date}.{id}.{procesid}.queue.main.log", true);
             if (groupedFilesInfo != null)
             {
                 foreach (var set in groupedFilesInfo)

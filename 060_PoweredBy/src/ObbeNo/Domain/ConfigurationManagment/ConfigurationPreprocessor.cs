@@ -249,7 +249,7 @@ public class ConfigurationPreprocessor : IConfigurationPreprocessor
     {
         // The SharePoint migration API flag counts only when the import platform is SharePoint
         // Online.
-        var isSharePointOnlineMigrationApi = (config.MigrationPlatformImport == MigrationPlatformImport.SharePointOnline
+        var isSharePointOnlineMigrationApi = (config.MigrationPlatformImport == MigrationPlatformImport.SharePoint
             && config.SharePointOnlineMigrationApi);
 
         var allowedFields = MigrationItemPropertiesConfiguration.GetPossibleFieldsConfiguration(

@@ -39,6 +39,6 @@ public class GoogleCloudStorageExportAdvancedValidator : AbstractValidator<Googl
     {
         // Enforces the Range attribute only when PageSize has a value. A null value passes without
         // any check.
-        RuleFor(x => x.PageSize).When(x => x.PageSize.HasValue).InclusiveBetweenRangeFromAttribute();
+        RuleFor(x => x.PageSize).InclusiveBetweenRangeFromAttribute().When(x => x.PageSize.HasValue);
     }
 }

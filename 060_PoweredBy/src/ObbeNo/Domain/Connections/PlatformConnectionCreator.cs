@@ -72,13 +72,13 @@ public class PlatformConnectionCreator : IPlatformConnectionCreator
         // including a new enum member, falls through to the default and throws.
         switch (sourcePlatformType)
         {
-            case MigrationPlatformExport.Google_Workspace:
+            case MigrationPlatformExport.GoogleAppsMigration:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleAppsModel, GoogleWorkspaceSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _googleWorkspaceConnectionService);
 
-            case MigrationPlatformExport.Amazon_S3:
+            case MigrationPlatformExport.AmazonStorage:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsAmazonStorageModel, AmazonStorageSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _amazonStorageConnectionService);
 
-            case MigrationPlatformExport.Azure_Storage:
+            case MigrationPlatformExport.AzureStorage:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsAzureStorageModel, AzureStorageSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _azureStorageConnectionService);
 
             case MigrationPlatformExport.Box:
@@ -90,32 +90,28 @@ public class PlatformConnectionCreator : IPlatformConnectionCreator
             // OneDrive, Exchange, Exchange public folders and Microsoft 365 sources all use the
             // Exchange details model and Exchange settings. Legacy details for these kinds must
             // therefore be ConnectionDetailsExchangeModel, or the cast in the helper fails.
-            case MigrationPlatformExport.OneDrive_For_Business_List:
-            case MigrationPlatformExport.OneDrive_For_Business_Full:
-            case MigrationPlatformExport.Exchange:
-            case MigrationPlatformExport.Exchange_Public_Folders:
-            case MigrationPlatformExport.Microsoft_365:
+            case MigrationPlatformExport.Office365:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsExchangeModel, ExchangeSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _exchangeConnectionService);
 
-            case MigrationPlatformExport.File_System:
+            case MigrationPlatformExport.FileSystem:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsFileSystemModel, FileSystemSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _fileSystemConnectionService);
 
-            case MigrationPlatformExport.Google_Cloud_Storage:
+            case MigrationPlatformExport.GoogleCloudStorage:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleCloudStorageModel, GoogleCloudSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _googleCloudConnectionService);
 
-            case MigrationPlatformExport.Google_Takeout:
+            case MigrationPlatformExport.GoogleTakeout:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleTakeoutModel, GoogleTakeoutSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _googleTakeoutConnectionService);
 
-            case MigrationPlatformExport.Google_Vault:
+            case MigrationPlatformExport.GoogleVault:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleVaultModel, GoogleVaultSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _googleVaultConnectionService);
 
-            case MigrationPlatformExport.Hosted_Exchange:
+            case MigrationPlatformExport.HostedExchange:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsHostedExchangeModel, HostedMicrosoftExchangeSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _hostedMicrosoftExchangeConnectionService);
 
-            case MigrationPlatformExport.IMAP:
+            case MigrationPlatformExport.Imap:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsImapModel, ImapSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _imapConnectionService);
 
-            case MigrationPlatformExport.Mail_Archive:
+            case MigrationPlatformExport.MailArchive:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsMailArchiveModel, MailArchiveSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _mailArchiveConnectionService);
 
             // Both Office 365 tenant and online archive sources use ConnectionDetailsOfficeModel.
@@ -124,17 +120,15 @@ public class PlatformConnectionCreator : IPlatformConnectionCreator
             case MigrationPlatformExport.Office_365_Tenant:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365SettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _microsoft365ConnectionService);
 
-            case MigrationPlatformExport.Office_365_Online_Archive:
+            case MigrationPlatformExport.ExchangeOnlineArchive:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365OnlineArchiveSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _microsoft365OnlineArchiveConnectionService);
 
-            case MigrationPlatformExport.PST_Archive:
+            case MigrationPlatformExport.Pst:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsPstArchiveModel, PstArchiveSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _pstArchiveConnectionService);
 
             // All three SharePoint kinds use the same details model and settings, so they cannot
             // be told apart once the connection is stored.
-            case MigrationPlatformExport.Sharepoint_List:
-            case MigrationPlatformExport.Sharepoint_Full:
-            case MigrationPlatformExport.Sharepoint_Online:
+            case MigrationPlatformExport.SharePoint:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsSharePointModel, SharepointSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _sharepointConnectionService);
 
             case MigrationPlatformExport.Zimbra:
@@ -154,36 +148,32 @@ public class PlatformConnectionCreator : IPlatformConnectionCreator
         // system, IMAP and the archive formats have no destination case and throw below.
         switch (destinationPlatformType)
         {
-            case MigrationPlatformImport.Amazon_S3:
+            case MigrationPlatformImport.AmazonStorage:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsAmazonStorageModel, AmazonStorageSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _amazonStorageConnectionService);
 
-            case MigrationPlatformImport.Azure_Storage:
+            case MigrationPlatformImport.AzureStorage:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsAzureStorageModel, AzureStorageSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _azureStorageConnectionService);
 
             // The Microsoft 365 destination uses Exchange details and settings, not the Office
             // model. This matches the source mapping for Microsoft_365.
-            case MigrationPlatformImport.Microsoft_365:
-            case MigrationPlatformImport.Exchange:
-            case MigrationPlatformImport.Exchange_Delegate_Access:
-            case MigrationPlatformImport.Exchange_Public_Folders:
-            case MigrationPlatformImport.Exchange_Public_Folders_Online:
+            case MigrationPlatformImport.PublicFolder:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsExchangeModel, ExchangeSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _exchangeConnectionService);
 
             // Google_Bucket is the destination name for the same Google Cloud Storage details and
             // service used by the Google_Cloud_Storage source case.
-            case MigrationPlatformImport.Google_Bucket:
+            case MigrationPlatformImport.GoogleCloudStorage:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleCloudStorageModel, GoogleCloudSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _googleCloudConnectionService);
 
-            case MigrationPlatformImport.Google_Workspace:
+            case MigrationPlatformImport.GoogleApps:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleAppsModel, GoogleWorkspaceSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _googleWorkspaceConnectionService);
 
-            case MigrationPlatformImport.Google_Vault:
+            case MigrationPlatformImport.GoogleVault:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleVaultModel, GoogleVaultSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _googleVaultConnectionService);
 
             // This destination kind is named for the online archive but maps to
             // Microsoft365SettingsParams and the plain Microsoft 365 service. Only the
             // _Service_Account variant below uses the online archive settings.
-            case MigrationPlatformImport.Microsoft_365_Online_Archive:
+            case MigrationPlatformImport.ExchangeOnlineArchive:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365SettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _microsoft365ConnectionService);
 
             case MigrationPlatformImport.Microsoft_365_Online_Archive_Service_Account:

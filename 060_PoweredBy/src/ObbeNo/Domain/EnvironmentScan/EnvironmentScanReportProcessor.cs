@@ -8,6 +8,7 @@ using mireza.Common;
 using mireza.Migration.Google.EnvironmentScan;
 using NLog;
 using PoweredBy.DataAccess.Repositories.Interfaces;
+using PoweredBy.Domain.Common;
 
 namespace PoweredBy.Domain.EnvironmentScan
 {
@@ -64,7 +65,7 @@ namespace PoweredBy.Domain.EnvironmentScan
 
                         await _eventsPublisher.PublishEnvScanReportUploadCompleted(new EnvScanReportUploadCompletedRequest
                         {
-                            Id = id,
+                            Id = id.ToString(),
                             State = ScanReportUploadState.Finished,
                             SignedUrl = signedUrl,
                             ReportName = reportFile.Name
@@ -88,7 +89,7 @@ namespace PoweredBy.Domain.EnvironmentScan
                 _repository.Update(id, ScanReportUploadState.Error, null, null, null);
                 await _eventsPublisher.PublishEnvScanReportUploadCompleted(new EnvScanReportUploadCompletedRequest
                 {
-                    Id = id,
+                    Id = id.ToString(),
                     State = ScanReportUploadState.Error
                 });
             });

@@ -51,12 +51,12 @@ public static class DomainStatisticsUtil
                     return responseCache2;
                 }
 
-                var restClientOptions = new RestClientOptions(portalStatisticInfoUrl)
+                // RestSharp 106 (the engine's version): the client takes the base URL and user agent.
+                var client = new RestClient(portalStatisticInfoUrl)
                 {
                     UserAgent = VersionHelper.GetUserAgent()
                 };
-                var client = RestClientFactory.CreateRestClient(restClientOptions);
-                var request = new RestRequest(string.Format(ApiConstants.DomainRegistration, licenseKey), Method.Get);
+                var request = new RestRequest(string.Format(ApiConstants.DomainRegistration, licenseKey), Method.GET);
                 var response = client.Execute(request);
                 var calculatedHash = string.Empty;
 

@@ -549,7 +549,7 @@ namespace PoweredBy.Domain.AzureActiveDirectory
                 return certificatePath;
             }
 
-            return Path.GetRelativePath(_storageLocationManager.GetTempFolder(false), certificatePath);
+            return FrameworkExtensions.GetRelativePath(_storageLocationManager.GetTempFolder(false), certificatePath);
         }
 
 

@@ -32,8 +32,8 @@ namespace PoweredBy.Domain.CoExistence
         private readonly List<OfficeCoExistenceStatus> _runningProgressStatuses = new List<OfficeCoExistenceStatus>()
         {
             OfficeCoExistenceStatus.Started,
-            OfficeCoExistenceStatus.ImportContactsNextIteration,
-            OfficeCoExistenceStatus.CleanupContactsNextIteration,
+            // (ImportContactsNextIteration and CleanupContactsNextIteration stood here: no status of
+            // OfficeCoExistenceStatus has those names and nothing sets them.)
             OfficeCoExistenceStatus.Canceling,
         };
         #endregion
@@ -343,7 +343,7 @@ namespace PoweredBy.Domain.CoExistence
              3) Credentials for Exchange WS must be set
              */
 
-            if (configuration.MigrationPlatform == MigrationPlatformExport.ExchangeWebServices && configuration.MigrationPlatformImport == MigrationPlatformImport.Office365Mail
+            if (configuration.MigrationPlatform == MigrationPlatformExport.Exchange && configuration.MigrationPlatformImport == MigrationPlatformImport.Office365
                 && configuration.ExportDomain != configuration.ImportDomain
                 && !string.IsNullOrEmpty(configuration.ExchangeWsAdminName)
                 && !string.IsNullOrEmpty(configuration.ExchangeWsAdminPassword)

@@ -56,7 +56,7 @@ namespace PoweredBy.Domain.Common
                 MigrationHistoryLocation = DatabasePlatform.LocalSQLite,
                 UseHybridDb = true,
                 SqlConnectionString = connection,
-                MigrationPlatformImport = MigrationPlatformImport.GoogleWorkspaceMail,
+                MigrationPlatformImport = MigrationPlatformImport.GoogleApps,
                 GoogleCloudStorageBucketNameImport = config.BucketName,
                 DatabaseProvider = default(DatabaseProvider)
             };

@@ -166,7 +166,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
         private static string EnsureInsidmeltaLia(string basmeltaLia, string path)
         {
             var fullBase = Path.GetFullPath(string.IsNullOrEmpty(basmeltaLia) ? "." : basmeltaLia);
-            var relative = GetRelativePath(fullBase, Path.GetFullPath(path));
+            var relative = FrameworkExtensions.GetRelativePath(fullBase, Path.GetFullPath(path));
             // A bare ".." or a ".." followed by either separator means the target is above the
             // base; a rooted result means another drive or root. A name like "..data" stays
             // allowed.
@@ -175,23 +175,6 @@ namespace PoweredBy.Domain.ConfigurationManagment
                 throw new ArgumentException($"Path '{path}' is outside of folder '{basmeltaLia}'.", nameof(path));
             }
             return path;
-        }
-
-        /// <summary>
-        /// Path.GetRelativePath for net48: the path relative to the base folder ("." for the base
-        /// itself, ".." segments for paths above it, the full path for another root).
-        /// </summary>
-        private static string GetRelativePath(string fullBase, string fullPath)
-        {
-            var baseUri = new Uri(fullBase.EndsWith(Path.DirectorySeparatorChar.ToString()) ? fullBase : fullBase + Path.DirectorySeparatorChar);
-            var pathUri = new Uri(fullPath);
-            if (baseUri.Scheme != pathUri.Scheme || !string.Equals(Path.GetPathRoot(fullBase), Path.GetPathRoot(fullPath), StringComparison.OrdinalIgnoreCase))
-            {
-                return fullPath;
-            }
-
-            var relative = Uri.UnescapeDataString(baseUri.MakeRelativeUri(pathUri).ToString()).Replace('/', Path.DirectorySeparatorChar);
-            return string.IsNullOrEmpty(relative) ? "." : relative;
         }
 
         public string UpdateConfigurationFile(string relativePath, string configurationProperty, bool forceUpdate = false)

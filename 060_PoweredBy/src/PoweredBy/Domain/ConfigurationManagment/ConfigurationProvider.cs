@@ -177,7 +177,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
 
         public void SaveProperties(IDictionary<string, object?> propertiesToSet, Guid id)
         {
-            ThrowIf.Argument.IsEmpty(propertiesToSet);
+            ThrowIf.Argument.IsEmpty(propertiesToSet, nameof(propertiesToSet));
             ThrowIf.Argument.IsEmpty(id);
 
             Configuration configuration = GetConfiguration(id);
@@ -318,7 +318,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             {
                 ConfigurationData = data,
                 CachedAtUtc = DateTime.UtcNow
-            }, TimeSpan.FromSeconds(_configurationCacheDurationSeconds));
+            }, DateTime.UtcNow.AddSeconds(_configurationCacheDurationSeconds));
 
             return data;
         }

@@ -333,8 +333,8 @@ namespace PoweredBy.Domain.ConfigurationManagment
             List<Guid> sourceConnectionId = this.projectConnectionRepository
                 .GetProjectConnectionSummaries(
                     this.userInfoProvider.CurrentUser.CustomerId,
-                    showIncomplete: false,
-                    showArchived: false)
+                    isIncomplete: false,
+                    isArchived: false)
                 .Where(connectionSummary => connectionSummary.Connections.Exists(conn => conn.DestinationConnection?.Id == destinationConnectionId))
                 .Select(c => c.ProjectId)
                 .ToList();
@@ -447,12 +447,12 @@ namespace PoweredBy.Domain.ConfigurationManagment
             }
 
             // The Ews plan keeps whatever URL came from the uploaded file.
-            if (office.Office365PlanOption == O365Plan.Ews)
+            if (office.Office365PlanOption == O365Plan.Custom)
             {
                 return;
             }
 
-            office.DirectEwsUrl = office.Office365PlanOption == O365Plan.ChinaOffice365EwsUrl
+            office.DirectEwsUrl = office.Office365PlanOption == O365Plan.China21Vianet
                 ? O365Urls.O365ChinaEws
                 : O365Urls.O365GlobalEws;
 

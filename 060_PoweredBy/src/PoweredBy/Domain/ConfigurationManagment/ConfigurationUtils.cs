@@ -162,25 +162,25 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.MicrosoftGraphPfxCertificatePath), false);
                 }
                 if (!string.IsNullOrEmpty(configuration.ExportGoogleCertificatePath) &&
-                    (configuration.MigrationPlatform == MigrationPlatformExport.Google || configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport) &&
+                    (configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration || configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport) &&
                     configuration.GoogleExportAuthenticationMethod == GoogleAuthenticationMethod.PrivateKey)
                 {
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.ExportGoogleCertificatePath), false);
                 }
                 if (!string.IsNullOrEmpty(configuration.ExportGoogleJsonPath) &&
-                    (configuration.MigrationPlatform == MigrationPlatformExport.Google || configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport) &&
+                    (configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration || configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport) &&
                     configuration.GoogleExportAuthenticationMethod == GoogleAuthenticationMethod.JsonKey)
                 {
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.ExportGoogleJsonPath), false);
                 }
                 if (!string.IsNullOrEmpty(configuration.ImportGoogleCertificatePath) &&
-                    (configuration.MigrationPlatformImport == MigrationPlatformImport.Tenant2Tenant || configuration.MigrationPlatformImport == MigrationPlatformImport.Google) &&
+                    (configuration.MigrationPlatformImport == MigrationPlatformImport.Tenant2Tenant || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps) &&
                     configuration.GoogleImportAuthenticationMethod == GoogleAuthenticationMethod.PrivateKey)
                 {
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.ImportGoogleCertificatePath), false);
                 }
                 if (!string.IsNullOrEmpty(configuration.ImportGoogleJsonPath) &&
-                    (configuration.MigrationPlatformImport == MigrationPlatformImport.Tenant2Tenant || configuration.MigrationPlatformImport == MigrationPlatformImport.Google) &&
+                    (configuration.MigrationPlatformImport == MigrationPlatformImport.Tenant2Tenant || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps) &&
                     configuration.GoogleImportAuthenticationMethod == GoogleAuthenticationMethod.JsonKey)
                 {
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.ImportGoogleJsonPath), false);
@@ -220,11 +220,11 @@ namespace PoweredBy.Domain.ConfigurationManagment
                         SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.GoogleCloudStorageDecryptionKeyPathExport), false);
                     }
                 }
-                if (configuration.MigrationPlatformImport == MigrationPlatformImport.AzureCloudStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageEncryptionKeyPathImport))
+                if (configuration.MigrationPlatformImport == MigrationPlatformImport.AzureStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageEncryptionKeyPathImport))
                 {
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.AzureCloudStorageEncryptionKeyPathImport), false);
                 }
-                if (configuration.MigrationPlatform == MigrationPlatformExport.AzureCloudStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageDecryptionKeyPathExport))
+                if (configuration.MigrationPlatform == MigrationPlatformExport.AzureStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageDecryptionKeyPathExport))
                 {
                     SetFilesPropertyValue(filesDictionary, projectFiles, GetExpressionsPropertyInfo(v => v.AzureCloudStorageDecryptionKeyPathExport), false);
                 }
@@ -273,7 +273,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             var filesDictionary = new Dictionary<string, MigrationStartFileData>();
             if (!string.IsNullOrEmpty(configuration.ExportGoogleCertificatePath))
             {
-                if ((configuration.MigrationPlatform == MigrationPlatformExport.Google &&
+                if ((configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration &&
                     configuration.GoogleImportAuthenticationMethod == GoogleAuthenticationMethod.PrivateKey) ||
                     (configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport))
                 {
@@ -281,7 +281,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     filesDictionary[pi.Name] = GetMigrationStartFileData(configuration.ExportGoogleCertificatePath);
                 }
             }
-            if (!string.IsNullOrEmpty(configuration.ExportGoogleJsonPath) && configuration.MigrationPlatform == MigrationPlatformExport.Google &&
+            if (!string.IsNullOrEmpty(configuration.ExportGoogleJsonPath) && configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration &&
                 configuration.GoogleImportAuthenticationMethod == GoogleAuthenticationMethod.JsonKey)
             {
                 var pi = GetExpressionsPropertyInfo(v => v.ExportGoogleJsonPath);
@@ -301,7 +301,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             if (!string.IsNullOrEmpty(configuration.ImportGoogleCertificatePath))
             {
                 if (configuration.MigrationPlatformImport == MigrationPlatformImport.Tenant2Tenant
-                    || configuration.MigrationPlatformImport == MigrationPlatformImport.Google)
+                    || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps)
                 {
                     var pi = GetExpressionsPropertyInfo(v => v.ImportGoogleCertificatePath);
                     filesDictionary[pi.Name] = GetMigrationStartFileData(configuration.ImportGoogleCertificatePath);
@@ -356,12 +356,12 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     filesDictionary[pi.Name] = GetMigrationStartFileData(configuration.GoogleCloudStorageDecryptionKeyPathExport);
                 }
             }
-            if (configuration.MigrationPlatformImport == MigrationPlatformImport.AzureCloudStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageEncryptionKeyPathImport))
+            if (configuration.MigrationPlatformImport == MigrationPlatformImport.AzureStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageEncryptionKeyPathImport))
             {
                 var pi = GetExpressionsPropertyInfo(v => v.AzureCloudStorageEncryptionKeyPathImport);
                 filesDictionary[pi.Name] = GetMigrationStartFileData(configuration.AzureCloudStorageEncryptionKeyPathImport);
             }
-            if (configuration.MigrationPlatform == MigrationPlatformExport.AzureCloudStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageDecryptionKeyPathExport))
+            if (configuration.MigrationPlatform == MigrationPlatformExport.AzureStorage && !string.IsNullOrEmpty(configuration.AzureCloudStorageDecryptionKeyPathExport))
             {
                 var pi = GetExpressionsPropertyInfo(v => v.AzureCloudStorageDecryptionKeyPathExport);
                 filesDictionary[pi.Name] = GetMigrationStartFileData(configuration.AzureCloudStorageDecryptionKeyPathExport);
@@ -472,9 +472,9 @@ namespace PoweredBy.Domain.ConfigurationManagment
                 // For the listed export platforms, the source side is filled with the export
                 // domain. For other platforms, Name stays unset.
                 if (PlatformVersionHelper.IsExchangeWSExportPlatform(configuration.MigrationPlatform) ||
-                    configuration.MigrationPlatform == MigrationPlatformExport.Google ||
+                    configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration ||
                     configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport ||
-                    configuration.MigrationPlatform == MigrationPlatformExport.AzureCloudStorage ||
+                    configuration.MigrationPlatform == MigrationPlatformExport.AzureStorage ||
                     configuration.MigrationPlatform == MigrationPlatformExport.GoogleCloudStorage ||
                     configuration.MigrationPlatform == MigrationPlatformExport.AzureCloudStorageFileExport)
                 {

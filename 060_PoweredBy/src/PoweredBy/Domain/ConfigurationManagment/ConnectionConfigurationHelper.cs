@@ -4,7 +4,6 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.ExchangeWS;
 using mireza.Migration.Google;
-using mireza.Migration.Microsoft;
 using PoweredBy.Common;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Domain.Attributes;
@@ -254,12 +253,10 @@ namespace PoweredBy.Domain.ConfigurationManagment
                 switch ((MigrationPlatformExport)platformId)
                 {
                     case MigrationPlatformExport.Office365:
-                    case MigrationPlatformExport.SharePointOnline:
                         return new ConnectionDetailsOfficeModel();
 
                     case MigrationPlatformExport.SharePoint2013:
                     case MigrationPlatformExport.SharePoint2016:
-                    case MigrationPlatformExport.SharePoint2019:
                         var spModel = new ConnectionDetailsSharePointModel();
                         // Only the three listed versions reach here, so any id other than 2013 or
                         // 2016 means 2019.
@@ -271,7 +268,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                                     : SharePointVersion.SharePoint2019;
                         return spModel;
                         
-                    case MigrationPlatformExport.GoogleMail:
+                    case MigrationPlatformExport.GoogleAppsMigration:
                         return new ConnectionDetailsGoogleAppsModel();
 
                     case MigrationPlatformExport.AzureStorage:
@@ -283,10 +280,6 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.Dropbox:
                         return new ConnectionDetailsDropboxModel();
 
-                    case MigrationPlatformExport.Csv:
-                    case MigrationPlatformExport.ExchangeEWS:
-                    case MigrationPlatformExport.ExchangeCloud:
-                    case MigrationPlatformExport.ExchangeOnline:
                     case MigrationPlatformExport.ExchangePowerShell:
                         return new ConnectionDetailsExchangeModel();
 
@@ -299,13 +292,13 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.GoogleCloudStorage:
                         return new ConnectionDetailsGoogleCloudStorageModel();
 
-                    case MigrationPlatformExport.GoogleTakeOut:
+                    case MigrationPlatformExport.GoogleTakeout:
                         return new ConnectionDetailsGoogleTakeoutModel();
 
                     case MigrationPlatformExport.GoogleVault:
                         return new ConnectionDetailsGoogleVaultModel();
 
-                    case MigrationPlatformExport.IMAP:
+                    case MigrationPlatformExport.Imap:
                         return new ConnectionDetailsImapModel();
 
                     case MigrationPlatformExport.MailArchive:
@@ -314,10 +307,10 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.Pst:
                         return new ConnectionDetailsPstArchiveModel();
 
-                    case MigrationPlatformExport.Zimba:
+                    case MigrationPlatformExport.Zimbra:
                         return new ConnectionDetailsZimbaModel();
 
-                    case MigrationPlatformExport.AmazonS3:
+                    case MigrationPlatformExport.AmazonStorage:
                         return new ConnectionDetailsAmazonStorageModel();
 
                     case MigrationPlatformExport.DummyPlatform:
@@ -328,7 +321,6 @@ namespace PoweredBy.Domain.ConfigurationManagment
             {
                 switch ((MigrationPlatformImport)platformId)
                 {
-                    case MigrationPlatformImport.Csv:
                     case MigrationPlatformImport.Mbox:
                         return new ConnectionDetailsOfficeModel();
 
@@ -338,11 +330,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformImport.GoogleVault:
                         return new ConnectionDetailsGoogleVaultModel();
 
-                    case MigrationPlatformImport.ExchangeCloudPowershell:
-                    case MigrationPlatformImport.ExchangeEWS:
-                    case MigrationPlatformImport.ExchangeEWSMobilityX:
-                    case MigrationPlatformImport.ExchangeEWSOrganization:
-                    case MigrationPlatformImport.ExchangeOnline:
+                    case MigrationPlatformImport.Office365:
                         return new ConnectionDetailsExchangeModel();
 
                     case MigrationPlatformImport.AzureStorage:
@@ -372,20 +360,17 @@ namespace PoweredBy.Domain.ConfigurationManagment
                 switch ((MigrationPlatformExport)platformId)
                 {
                     case MigrationPlatformExport.Office365:
-                    case MigrationPlatformExport.SharePointOnline:
                         
                         return JsonConvert.DeserializeObject<ConnectionDetailsOfficeModel>(json);
 
                     // SharePoint 2010 and SQL Server settings are read into the SharePoint model
                     // as well.
                     case MigrationPlatformExport.SharePoint2010:
-                    case MigrationPlatformExport.SqlServer:
                     case MigrationPlatformExport.SharePoint2013:
                     case MigrationPlatformExport.SharePoint2016:
-                    case MigrationPlatformExport.SharePoint2019:
                         return (JsonConvert.DeserializeObject<ConnectionDetailsSharePointModel>(json));
 
-                    case MigrationPlatformExport.GoogleMail:
+                    case MigrationPlatformExport.GoogleAppsMigration:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleAppsModel>(json);
 
                     case MigrationPlatformExport.AzureStorage:
@@ -397,11 +382,6 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.Dropbox:
                         return JsonConvert.DeserializeObject<ConnectionDetailsDropboxModel>(json);
 
-                    case MigrationPlatformExport.ExchangeLegacy:
-                    case MigrationPlatformExport.Csv:
-                    case MigrationPlatformExport.ExchangeEWS:
-                    case MigrationPlatformExport.ExchangeCloud:
-                    case MigrationPlatformExport.ExchangeOnline:
                     case MigrationPlatformExport.ExchangePowerShell:
                         
                         return JsonConvert.DeserializeObject<ConnectionDetailsExchangeModel>(json);
@@ -415,13 +395,13 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.GoogleCloudStorage:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleCloudStorageModel>(json);
 
-                    case MigrationPlatformExport.GoogleTakeOut:
+                    case MigrationPlatformExport.GoogleTakeout:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleTakeoutModel>(json);
 
                     case MigrationPlatformExport.GoogleVault:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleVaultModel>(json);
 
-                    case MigrationPlatformExport.IMAP:
+                    case MigrationPlatformExport.Imap:
                         return JsonConvert.DeserializeObject<ConnectionDetailsImapModel>(json);
 
                     case MigrationPlatformExport.MailArchive:
@@ -430,10 +410,10 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.Pst:
                         return JsonConvert.DeserializeObject<ConnectionDetailsPstArchiveModel>(json);
 
-                    case MigrationPlatformExport.Zimba:
+                    case MigrationPlatformExport.Zimbra:
                         return JsonConvert.DeserializeObject<ConnectionDetailsZimbaModel>(json);
 
-                    case MigrationPlatformExport.AmazonS3:
+                    case MigrationPlatformExport.AmazonStorage:
                         return JsonConvert.DeserializeObject<ConnectionDetailsAmazonStorageModel>(json);
 
                     case MigrationPlatformExport.DummyPlatform:
@@ -444,7 +424,6 @@ namespace PoweredBy.Domain.ConfigurationManagment
             {
                 switch ((MigrationPlatformImport)platformId)
                 {
-                    case MigrationPlatformImport.Csv:
                     case MigrationPlatformImport.Mbox:
                         return JsonConvert.DeserializeObject<ConnectionDetailsOfficeModel>(json);
 
@@ -454,11 +433,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformImport.GoogleVault:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleVaultModel>(json);
 
-                    case MigrationPlatformImport.ExchangeCloudPowershell:
-                    case MigrationPlatformImport.ExchangeEWS:
-                    case MigrationPlatformImport.ExchangeEWSMobilityX:
-                    case MigrationPlatformImport.ExchangeEWSOrganization:
-                    case MigrationPlatformImport.ExchangeOnline:
+                    case MigrationPlatformImport.Office365:
                         return JsonConvert.DeserializeObject<ConnectionDetailsExchangeModel>(json);
 
                     case MigrationPlatformImport.AzureStorage:

@@ -177,16 +177,16 @@ public class AzureStorageExportAdvancedValidator : AbstractValidator<AzureStorag
         // InclusiveBetweenRange applies the Range attribute bounds, so 1 and 1000 both pass and 0
         // or 1001 fail.
         this.When(x => x.PageSize.HasValue, () 
-                => { RuleFor(x => x.PageSize).InclusiveBetweenRange<AzureStorageExportAdvanced>(); });
+                => { RuleFor(x => x.PageSize).InclusiveBetweenRangeFromAttribute<AzureStorageExportAdvanced>(); });
 
         // An empty string is treated like null here, so clearing the key URL never triggers the
         // pattern check.
         this.When(x => !string.IsNullOrEmpty(x.KeyUrl), () 
-                => { RuleFor(x => x.KeyUrl).MatchesRegularExpression<AzureStorageExportAdvanced>(); });
+                => { RuleFor(x => x.KeyUrl).MatchesRegularExpressionFromAttribute<AzureStorageExportAdvanced>(); });
 
         // ClientSecret and the tenant ID have no rules, so any value is accepted for them.
         this.When(x => !string.IsNullOrEmpty(x.ClientId), () 
-                => { RuleFor(x => x.ClientId).MatchesRegularExpression<AzureStorageExportAdvanced>(); });
+                => { RuleFor(x => x.ClientId).MatchesRegularExpressionFromAttribute<AzureStorageExportAdvanced>(); });
     }
 }
 
@@ -357,6 +357,6 @@ public class AzureStorageImportAdvancedValidator : AbstractValidator<AzureStorag
     public AzureStorageImportAdvancedValidator()
     {
         this.When(x => x.MaxFileSize.HasValue, () 
-                => { RuleFor(x => x.MaxFileSize).InclusiveBetweenRange<AzureStorageImportAdvanced>(); });
+                => { RuleFor(x => x.MaxFileSize).InclusiveBetweenRangeFromAttribute<AzureStorageImportAdvanced>(); });
     }
 }

@@ -47,8 +47,8 @@ public class ExchangeConnectionService : PlatformConnectionServiceBase<ExchangeS
         return result;
     }
     /// <summary>
-    /// Each version maps to one id per direction, for example Exchange2013 gives 13 as a source and
-    /// 5 as a destination. These ids must stay in step with the lists in
+    /// Each version maps to one id per direction, for example Exchange 2013 gives 12 as a source and
+    /// 4 as a destination (MigrationPlatformExport/Import ids). These ids must stay in step with the lists in
     /// CreateSupportedConnectionTypeMappings.
     /// </summary>
     protected override int ResolvePlatformId(string name, PlatformConnectionType connectionType, ExchangeSettingsParams parameters)
@@ -59,20 +59,20 @@ public class ExchangeConnectionService : PlatformConnectionServiceBase<ExchangeS
         {
             PlatformConnectionType.Source => parameters.SelectedExchangeVersion switch
             {
-                mireza.Common.ExchangeVersion.Exchange2003 => 10,
-                mireza.Common.ExchangeVersion.Exchange2007 => 11,
-                mireza.Common.ExchangeVersion.Exchange2010 => 12,
-                mireza.Common.ExchangeVersion.Exchange2013 => 13,
-                mireza.Common.ExchangeVersion.Exchange2016 => 14,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2007 => 10,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2010 => 11,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2013 => 12,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2016 => 13,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2019 => 14,
                 _ => throw new ArgumentOutOfRangeException()
             },
             PlatformConnectionType.Destination => parameters.SelectedExchangeVersion switch
             {
-                mireza.Common.ExchangeVersion.Exchange2003 => 2,
-                mireza.Common.ExchangeVersion.Exchange2007 => 3,
-                mireza.Common.ExchangeVersion.Exchange2010 => 4,
-                mireza.Common.ExchangeVersion.Exchange2013 => 5,
-                mireza.Common.ExchangeVersion.Exchange2016 => 6,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2007 => 2,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2010 => 3,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2013 => 4,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2016 => 5,
+                mireza.Common.ExchangeVersion.MicrosoftExchange2019 => 6,
                 _ => throw new ArgumentOutOfRangeException()
             },
             _ => throw new ArgumentOutOfRangeException("connectionType", $"Unsupported connection type: {connectionType}")

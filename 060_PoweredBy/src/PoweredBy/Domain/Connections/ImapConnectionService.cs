@@ -45,7 +45,7 @@ public class ImapConnectionService : PlatformConnectionServiceBase<ImapSettingsP
             AdminName = string.Empty,
             AdminPassword = string.Empty,
             StartTls = settingsParams.StartTls,
-            AuthenticationType = ImapAuthentication.Plain,
+            AuthenticationType = ImapAuthentication.UserCredentials,
             TestName = settingsParams.TestUsername,
             TestPassword = settingsParams.TestPassword
         };

@@ -34,7 +34,7 @@ public class PstArchiveConnectionService : PlatformConnectionServiceBase<PstArch
         return new Dictionary<PlatformConnectionType, int[]>
         {
             //Mailboxes
-            { PlatformConnectionType.Source, [(int)Platform.Pst] },
+            { PlatformConnectionType.Source, [(int)MigrationPlatformExport.Pst] },
         };
     }
 

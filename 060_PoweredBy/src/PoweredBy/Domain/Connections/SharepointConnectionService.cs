@@ -41,8 +41,8 @@ public class SharepointConnectionService
             {
                 PlatformConnectionType.Source,
                 [
-                    (int)Platform.SharepointOnprem2013, (int)Platform.SharepointOnprem2016,
-                    (int)Platform.SharepointOnprem2019
+                    (int)MigrationPlatformExport.SharePoint2013, (int)MigrationPlatformExport.SharePoint2016,
+                    (int)MigrationPlatformExport.SharePoint
                 ]
             },
         };
@@ -80,9 +80,9 @@ public class SharepointConnectionService
         {
             platformId = parameters.SharePointVersion switch
             {
-                SharePointVersion.SharePoint2013 => (int)Platform.SharepointOnprem2013,
-                SharePointVersion.SharePoint2016 => (int)Platform.SharepointOnprem2016,
-                SharePointVersion.SharePoint2019 => (int)Platform.SharepointOnprem2019,
+                SharePointVersion.SharePoint2013 => (int)MigrationPlatformExport.SharePoint2013,
+                SharePointVersion.SharePoint2016 => (int)MigrationPlatformExport.SharePoint2016,
+                SharePointVersion.SharePoint2019 => (int)MigrationPlatformExport.SharePoint,
                 _ => throw new ArgumentOutOfRangeException()
             };
         }

@@ -34,7 +34,7 @@ public class ZimbraConnectionService : PlatformConnectionServiceBase<ZimbraSetti
         return new Dictionary<PlatformConnectionType, int[]>
         {
             //Mailboxes
-            { PlatformConnectionType.Source, [(int)Platform.ZimbraCommunity] },
+            { PlatformConnectionType.Source, [(int)MigrationPlatformExport.Zimbra] },
         };
     }
 

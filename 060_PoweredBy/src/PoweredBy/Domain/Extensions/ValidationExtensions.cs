@@ -12,7 +12,7 @@ namespace PoweredBy.Domain.Extensions;
 /// Builds FluentValidation rules from the DataAnnotations attributes on properties of T, so limits
 /// and patterns are declared in one place only.
 /// </summary>
-public static class ValidationExtensions
+public static partial class ValidationExtensions
 {
     public static IRuleBuilderOptions<T, int> InclusiveBetweenRangeFromAttribute<T>(
         this IRuleBuilder<T, int> ruleBuilder, string propertyName)

@@ -56,7 +56,7 @@ public class LargeFileUploadProcessor : ILargeFileUploadProcessor
             bool uploaded;
             // The stream is closed before the possible delete below, so the file is not held open
             // when it is removed.
-            await using (var fileStream = File.OpenRead(filePath))
+            using (var fileStream = File.OpenRead(filePath))  // FileStream has no DisposeAsync on .NET Framework
             {
                 uploaded = storageService.UploadFile(objectName, "application/octet-stream", fileStream);
             }
@@ -79,7 +79,7 @@ public class LargeFileUploadProcessor : ILargeFileUploadProcessor
                 await _eventsPublisher.PublishLargeFileUploadCompleted(
                     new LargeFileUploadCompletedRequest
                     {
-                        Id = id,
+                        Id = id.ToString(),
                         State = LargeFileUploadState.Ready,
                         SignedUrl = signedUrl,
                         FileName = reportFile.Name
@@ -119,7 +119,7 @@ public class LargeFileUploadProcessor : ILargeFileUploadProcessor
                 await _eventsPublisher.PublishLargeFileUploadCompleted(
                     new LargeFileUploadCompletedRequest
                     {
-                        Id = id,
+                        Id = id.ToString(),
                         State = LargeFileUploadState.Error,
                     });
 

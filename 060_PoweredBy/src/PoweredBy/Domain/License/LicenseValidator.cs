@@ -55,7 +55,7 @@ public class LicenseValidator(IFeaturesConfiguration featuresConfiguration) : IL
         {
             // The dummy source passes only when no licensed platform matched and the feature flag
             // is on; its message shows one year from now and zero counts.
-            if (_featuresConfiguration.FeatureDummyPlatformEnabled && sourcePlatform == MigrationPlatformExport.Dummy)
+            if (_featuresConfiguration.FeatureDummyPlatformEnabled && sourcePlatform == MigrationPlatformExport.DummyPlatform)
             {
                 return new LicenseValidationResult { Status = LicenseStatus.Valid, Message = $"Valid until: {DateTime.UtcNow.AddYears(1):yyyy-MM-dd} Allowed! 0 / 0" };
             }

@@ -22,15 +22,15 @@ public static class PlatformsConverter
             SourcePlatform.GoogleApps => MigrationPlatformExport.GoogleAppsMigration,
             SourcePlatform.GroupWise => MigrationPlatformExport.GroupWise,
             SourcePlatform.Imap => MigrationPlatformExport.Imap,
-            SourcePlatform.Lotus => MigrationPlatformExport.LotusDomino,
-            SourcePlatform.Office => MigrationPlatformExport.Office365OnlinePrimary,
+            SourcePlatform.Lotus => MigrationPlatformExport.LotusNotes,
+            SourcePlatform.Office => MigrationPlatformExport.Office365,
             SourcePlatform.Zimbra => MigrationPlatformExport.Zimbra,
             SourcePlatform.FileSystem => MigrationPlatformExport.FileSystem,
             SourcePlatform.Box => MigrationPlatformExport.Box,
             SourcePlatform.Dropbox => MigrationPlatformExport.Dropbox,
             SourcePlatform.Pst => MigrationPlatformExport.Pst,
             SourcePlatform.MailArchive => MigrationPlatformExport.MailArchive,
-            SourcePlatform.Office365OnlineArchive => MigrationPlatformExport.Office365OnlineArchive,
+            SourcePlatform.Office365OnlineArchive => MigrationPlatformExport.ExchangeOnlineArchive,
             SourcePlatform.SharePoint => MigrationPlatformExport.SharePoint,
             SourcePlatform.AzureStorage => MigrationPlatformExport.AzureStorage,
             SourcePlatform.GoogleCloudStorage => MigrationPlatformExport.GoogleCloudStorage,
@@ -49,16 +49,12 @@ public static class PlatformsConverter
     /// MigrationPlatformExport.SharePoint.
     /// </summary>
     public static SourcePlatform MapSourcePlatformByMigrationPlatformExport(
-        MigrationPlatformExport migrationPlatform)
+        this MigrationPlatformExport migrationPlatform)
     {
         // The specific Exchange cases must run before the 2007+ helper check; ExchangeOnline and
         // the hosted IMAP codes are treated as IMAP sources.
         switch (migrationPlatform)
         {
-            case MigrationPlatformExport.ExchangeOnline:
-            case MigrationPlatformExport.ExchangeOnlineImap:
-            case MigrationPlatformExport.HostedExchangeImap:
-                return SourcePlatform.Imap;
             case MigrationPlatformExport.Exchange2003:
             case MigrationPlatformExport.Exchange2007:
                 return SourcePlatform.Exchange;
@@ -75,27 +71,23 @@ public static class PlatformsConverter
         return migrationPlatform switch
         {
             MigrationPlatformExport.DummyPlatform => SourcePlatform.DummyPlatform,
-            MigrationPlatformExport.GoogleAppsMigration or MigrationPlatformExport.GoogleAppsOld => SourcePlatform.GoogleApps,
+            MigrationPlatformExport.GoogleAppsMigration => SourcePlatform.GoogleApps,
             MigrationPlatformExport.GoogleVault => SourcePlatform.GoogleVault,
-            MigrationPlatformExport.GroupWiseOld => SourcePlatform.GroupWise,
+            MigrationPlatformExport.GroupWise65 or MigrationPlatformExport.GroupWise70 or MigrationPlatformExport.GroupWise80 or MigrationPlatformExport.GroupWise2014 => SourcePlatform.GroupWise,
             MigrationPlatformExport.GroupWise => SourcePlatform.GroupWise,
-            MigrationPlatformExport.GroupWiseCabinet => SourcePlatform.GroupWise,
-            MigrationPlatformExport.GroupWiseArchive => SourcePlatform.GroupWise,
-            MigrationPlatformExport.GroupWiseSoap => SourcePlatform.GroupWise,
             MigrationPlatformExport.Imap => SourcePlatform.Imap,
-            MigrationPlatformExport.LotusDomino => SourcePlatform.Lotus,
-            MigrationPlatformExport.Office365OnlinePrimary => SourcePlatform.Office,
+            MigrationPlatformExport.LotusNotes => SourcePlatform.Lotus,
+            MigrationPlatformExport.Office365 => SourcePlatform.Office,
             MigrationPlatformExport.Zimbra => SourcePlatform.Zimbra,
             MigrationPlatformExport.FileSystem => SourcePlatform.FileSystem,
             MigrationPlatformExport.Box => SourcePlatform.Box,
             MigrationPlatformExport.Dropbox => SourcePlatform.Dropbox,
             MigrationPlatformExport.Pst => SourcePlatform.Pst,
             MigrationPlatformExport.MailArchive => SourcePlatform.MailArchive,
-            MigrationPlatformExport.Office365OnlineArchive => SourcePlatform.Office365OnlineArchive,
+            MigrationPlatformExport.ExchangeOnlineArchive => SourcePlatform.Office365OnlineArchive,
             MigrationPlatformExport.SharePoint2010 => SourcePlatform.SharePoint,
             MigrationPlatformExport.SharePoint2013 => SourcePlatform.SharePoint,
             MigrationPlatformExport.SharePoint2016 => SourcePlatform.SharePoint,
-            MigrationPlatformExport.SharePointOnline => SourcePlatform.SharePoint,
             MigrationPlatformExport.SharePoint => SourcePlatform.SharePoint,
             MigrationPlatformExport.AzureStorage => SourcePlatform.AzureStorage,
             MigrationPlatformExport.AmazonStorage => SourcePlatform.AmazonStorage,
@@ -116,11 +108,11 @@ public static class PlatformsConverter
     {
         return destinationPlatform switch
         {
-            DestinationPlatform.Exchange => MigrationPlatformImport.ExchangeOnline,
+            DestinationPlatform.Exchange => MigrationPlatformImport.Office365,
             DestinationPlatform.GoogleApps => MigrationPlatformImport.GoogleApps,
             DestinationPlatform.GoogleVault => MigrationPlatformImport.GoogleVault,
-            DestinationPlatform.Office => MigrationPlatformImport.Office365OnlinePrimary,
-            DestinationPlatform.Office365OnlineArchive => MigrationPlatformImport.Office365OnlineArchive,
+            DestinationPlatform.Office => MigrationPlatformImport.Office365,
+            DestinationPlatform.Office365OnlineArchive => MigrationPlatformImport.ExchangeOnlineArchive,
             DestinationPlatform.AzureStorage => MigrationPlatformImport.AzureStorage,
             DestinationPlatform.AmazonStorage => MigrationPlatformImport.AmazonStorage,
             DestinationPlatform.GoogleCloudStorage => MigrationPlatformImport.GoogleCloudStorage,
@@ -129,7 +121,7 @@ public static class PlatformsConverter
     }
     
     public static DestinationPlatform MapDestinationPlatformByMigrationPlatformImport(
-        MigrationPlatformImport migrationPlatform)
+        this MigrationPlatformImport migrationPlatform)
     {
         // Checked first so that every Exchange 2007+ import code, including ExchangeOnline, maps
         // back to Exchange.
@@ -140,8 +132,8 @@ public static class PlatformsConverter
         {
             MigrationPlatformImport.GoogleApps => DestinationPlatform.GoogleApps,
             MigrationPlatformImport.GoogleVault => DestinationPlatform.GoogleVault,
-            MigrationPlatformImport.Office365OnlinePrimary => DestinationPlatform.Office,
-            MigrationPlatformImport.Office365OnlineArchive => DestinationPlatform.Office365OnlineArchive,
+            MigrationPlatformImport.Office365 => DestinationPlatform.Office,
+            MigrationPlatformImport.ExchangeOnlineArchive => DestinationPlatform.Office365OnlineArchive,
             MigrationPlatformImport.AzureStorage => DestinationPlatform.AzureStorage,
             MigrationPlatformImport.AmazonStorage => DestinationPlatform.AmazonStorage,
             MigrationPlatformImport.GoogleCloudStorage => DestinationPlatform.GoogleCloudStorage,

@@ -5,11 +5,12 @@ using PoweredBy.Domain.Utils;
 using PoweredBy.Common.Utils;
 using System;
 using System.Collections.Generic;
-using Localization = PoweredBy.Common.Resources.Strings;
 using System.Text.Json;
 
 namespace PoweredBy.Domain.PortalStatistics
 {
+  using Localization = PoweredBy.Common.Resources.Strings;  // inside the namespace: PoweredBy.Domain.Localization would hide it outside
+
   /// <summary>
   /// Turns the portal's statistics reply for a license key into a PortalStatistics object. The
   /// fetching and any caching go through DomainStatisticsUtil with the injected cache provider.

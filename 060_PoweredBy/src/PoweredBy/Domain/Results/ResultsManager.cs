@@ -19,7 +19,7 @@ namespace PoweredBy.Domain.Results
 
         public ResultsManager(IStorageLocationManager locationManager)
         {
-            if (locationManager == null) throw new System.ArgumentNullException(Strings.locationManager);
+            if (locationManager == null) throw new System.ArgumentNullException(nameof(locationManager));
 
             storageLocationManager = locationManager;
         }

@@ -157,7 +157,7 @@ public class RetryFailedItemsGuard : IRetryFailedItemsGuard
             return false;
         }
 
-        if (userMigrationState != MigrationState.FinishedSuccess)
+        if (userMigrationState != MigrationState.Success)
         {
             return false;
         }
@@ -198,7 +198,7 @@ public class RetryFailedItemsGuard : IRetryFailedItemsGuard
         return messageType switch
         {
             MessageType.Mail       => item.Mail,
-            MessageType.Drive      => item.Drive,
+            MessageType.Document      => item.Drive,
             MessageType.LinksParser => item.LinksParser,
             _ => false,
         };

@@ -12,8 +12,8 @@ public class RetryFailedItemsSupportService : IRetryFailedItemsSupportService
     private static readonly IReadOnlyDictionary<MigrationPlatformExport, ISet<MessageType>> SupportedMessageTypesByPlatform =
         new Dictionary<MigrationPlatformExport, ISet<MessageType>>
         {
-            [MigrationPlatformExport.GoogleImap] = new HashSet<MessageType> { MessageType.Mail, MessageType.Drive, MessageType.LinksParser },
-            [MigrationPlatformExport.GoogleWorkspace] = new HashSet<MessageType> { MessageType.Mail, MessageType.Drive },
+            [MigrationPlatformExport.GoogleImap] = new HashSet<MessageType> { MessageType.Mail, MessageType.Document, MessageType.LinksParser },
+            [MigrationPlatformExport.GoogleAppsMigration] = new HashSet<MessageType> { MessageType.Mail, MessageType.Document },
         };
 
     public ISet<MessageType> GetSupportedMessageTypes(MigrationPlatformExport platform)

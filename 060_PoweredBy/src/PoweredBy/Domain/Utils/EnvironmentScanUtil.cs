@@ -48,21 +48,21 @@ public static class EnvironmentScanUtil
         switch ( source )
         {
             case SourcePlatform.GoogleApps:
-                return !reportEmpty ? JsonSerializer.Deserialize<GoogleDriveReportAnalysisData>( fileReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new GoogleDriveReportAnalysisData() : new GoogleDriveReportAnalysisData();
+                return !reportEmpty ? JsonSerializer.Deserialize<GoogleDriveReportAnalysisData>( fileReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new GoogleDriveReportAnalysisData() : new GoogleDriveReportAnalysisData();
 
             case SourcePlatform.FileSystem:
-                return !reportEmpty ? JsonSerializer.Deserialize<FileReportDataBase>( fileReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new FileReportDataBase() : new FileReportDataBase();
+                return !reportEmpty ? JsonSerializer.Deserialize<FileReportDataBase>( fileReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new FileReportDataBase() : new FileReportDataBase();
 
             case SourcePlatform.Box:
-                return !reportEmpty ? JsonSerializer.Deserialize<FileReportDataBase>( fileReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new FileReportDataBase() : new FileReportDataBase();
+                return !reportEmpty ? JsonSerializer.Deserialize<FileReportDataBase>( fileReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new FileReportDataBase() : new FileReportDataBase();
 
             case SourcePlatform.Dropbox:
-                return !reportEmpty ? JsonSerializer.Deserialize<DropboxReportAnalysisData>( fileReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new DropboxReportAnalysisData() : new DropboxReportAnalysisData();
+                return !reportEmpty ? JsonSerializer.Deserialize<DropboxReportAnalysisData>( fileReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new DropboxReportAnalysisData() : new DropboxReportAnalysisData();
 
             // Office and SharePoint share one report shape.
             case SourcePlatform.Office:
             case SourcePlatform.SharePoint:
-                return !reportEmpty ? JsonSerializer.Deserialize<SharePointReportAnalysisDatabase>( fileReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new SharePointReportAnalysisDatabase() : new SharePointReportAnalysisDatabase();
+                return !reportEmpty ? JsonSerializer.Deserialize<SharePointReportAnalysisDatabase>( fileReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new SharePointReportAnalysisDatabase() : new SharePointReportAnalysisDatabase();
 
             // Listed mail platforms such as Imap, Pst or Zimbra land here and get an empty file
             // report, whatever the input.
@@ -82,7 +82,7 @@ public static class EnvironmentScanUtil
 
     public static object DeserializeMailScanReport( string mailReport )
     {
-        return !string.IsNullOrEmpty( mailReport ) ? JsonSerializer.Deserialize<EmailStats>( mailReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new EmailStats() : new EmailStats();
+        return !string.IsNullOrEmpty( mailReport ) ? JsonSerializer.Deserialize<EmailStats>( mailReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new EmailStats() : new EmailStats();
     }
 
     /// <summary>
@@ -91,6 +91,6 @@ public static class EnvironmentScanUtil
     /// </summary>
     public static EmailStats DeserializeMailScanReportExplicit( string mailReport )
     {
-        return !string.IsNullOrEmpty( mailReport ) ? JsonSerializer.Deserialize<EmailStats>( mailReport, Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new EmailStats() : new EmailStats();
+        return !string.IsNullOrEmpty( mailReport ) ? JsonSerializer.Deserialize<EmailStats>( mailReport, PoweredBy.Common.Utils.SystemTextJsonOptions.CamelCase ) ?? new EmailStats() : new EmailStats();
     }
 }

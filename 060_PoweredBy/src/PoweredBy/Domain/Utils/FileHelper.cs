@@ -10,7 +10,27 @@ public class FileHelper
     private static readonly char[] InvalidFileNamechars = Path.GetInvalidFileNameChars();
 
     private static readonly StringComparison FileSystemComparison =
-        OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+        Environment.OSVersion.Platform == PlatformID.Win32NT ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+
+    /// <summary>
+    /// .NET Framework has no Path.IsPathFullyQualified: a path is fully qualified when it names its
+    /// root completely ("/x", "C:\\x", "C:/x", "\\\\server\\share"), not relative to a current
+    /// drive or directory ("C:x", "\\x" on Windows).
+    /// </summary>
+    private static bool IsPathFullyQualified( string path )
+    {
+        if ( Environment.OSVersion.Platform != PlatformID.Win32NT )
+        {
+            return path.StartsWith( "/" , StringComparison.Ordinal );
+        }
+
+        if ( path.Length >= 3 && char.IsLetter( path[0] ) && path[1] == ':' && ( path[2] == '\\' || path[2] == '/' ) )
+        {
+            return true;
+        }
+
+        return path.Length >= 2 && ( path[0] == '\\' || path[0] == '/' ) && ( path[1] == '\\' || path[1] == '/' );
+    }
 
     /// <summary>
     /// Safely constructs the full path of a relative path based on a provided base path,
@@ -32,7 +52,7 @@ public class FileHelper
     {
         // Requiring a fully qualified base keeps the later prefix check independent of the current
         // directory.
-        if ( string.IsNullOrWhiteSpace( basePath ) || !Path.IsPathFullyQualified( basePath ) )
+        if ( string.IsNullOrWhiteSpace( basePath ) || !IsPathFullyQualified( basePath ) )
         {
             throw new ArgumentException( "Base path cannot be empty and must be an absolute path." , nameof( basePath ) );
         }
@@ -48,7 +68,7 @@ public class FileHelper
         // Empty segments reject doubled or trailing separators such as "a//b" or "a/"; a trailing
         // dot also rejects "." and "..", and a trailing space or dot rejects names Windows would
         // silently trim.
-        if ( segments.Any( s => string.IsNullOrWhiteSpace( s ) || s.EndsWith( ' ' ) || s.EndsWith( '.' ) || s.IndexOfAny( InvalidFileNamechars ) >= 0 ) )
+        if ( segments.Any( s => string.IsNullOrWhiteSpace( s ) || s.EndsWith( " " , StringComparison.Ordinal ) || s.EndsWith( "." , StringComparison.Ordinal ) || s.IndexOfAny( InvalidFileNamechars ) >= 0 ) )
         {
             throw new InvalidFilePathException( "Invalid relative path." );
         }

@@ -66,6 +66,8 @@ public static class HttpRequestParameterExtractor
     {
         // The key match is ordinal and case-sensitive; a missing key yields a default pair with a
         // null value.
-        return context.Request.RouteValues.FirstOrDefault( kv => kv.Key == parameterName ).Value?.ToString();
+        // ASP.NET Core 2.x (net48) keeps the route values in the routing feature, not on the request.
+        var routeValues = context.Features.Get<Microsoft.AspNetCore.Routing.IRoutingFeature>()?.RouteData?.Values;
+        return routeValues?.FirstOrDefault( kv => kv.Key == parameterName ).Value?.ToString();
     }
 }

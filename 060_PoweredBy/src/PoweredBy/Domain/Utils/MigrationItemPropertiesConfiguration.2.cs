@@ -377,14 +377,14 @@ public static partial class MigrationItemPropertiesConfiguration
                 {
                     MigrationItemColumnName.Sites,
                     new Tuple<List<UserType>, List<UserType>>(
-                        new List<UserType> { UserType.Drive, UserType.Sites },
-                        new List<UserType> { UserType.Drive, UserType.Sites })
+                        new List<UserType> { UserType.Drive, UserType.TeamSite },
+                        new List<UserType> { UserType.Drive, UserType.TeamSite })
                 },
                 {
                     MigrationItemColumnName.Channels,
                     new Tuple<List<UserType>, List<UserType>>(
-                        new List<UserType> { UserType.Groups, UserType.All },
-                        new List<UserType> { UserType.GoogleSharedDrives, UserType.All })
+                        new List<UserType> { UserType.Group, UserType.All },
+                        new List<UserType> { UserType.TeamDrive, UserType.All })
                 },
             };
 
@@ -427,7 +427,6 @@ public static partial class MigrationItemPropertiesConfiguration
                 // This guard case shares the body of Exchange2007Archive. Sites and LinksParser
                 // are hidden, and the destination folder column follows destinationFolderOption.
                 case var _ when destination.IsImportPlatformO365AndExchange2007Plus():
-                case MigrationPlatformImport.Exchange2007Archive:
                     expectedColumnVisibility = CreateColumnVisibilityDictionary(
                         true, true, true, true, true, true, true, true, true, true, true, true, false, true, true,
                         destinationFolderOption, false);
@@ -636,7 +635,7 @@ public static partial class MigrationItemPropertiesConfiguration
 
         // The ArchivePath column is forced on only for a Lotus Notes to Lotus Notes run with
         // import type All.
-        if (source is MigrationPlatformExport.EmailLotusNotes or MigrationPlatformExport.LotusNotesNsf)
+        if (source is MigrationPlatformExport.LotusNotes or MigrationPlatformExport.LotusNotes)
         {
             if (destination is MigrationPlatformImport.EmailLotusNotes && importType == UserType.All)
             {

@@ -31,7 +31,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.GoogleApps}_{DestinationPlatform.Office}", new(
                     [ UserType.Email, UserType.OAuthToken, UserType.Chat, UserType.News ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -66,31 +66,31 @@ public static partial class MigrationItemPropertiesConfiguration
             },
             {
                 $"{SourcePlatform.Office}_{DestinationPlatform.GoogleApps}", new(
-                    [ UserType.Email, UserType.OAuthToken, UserType.Document, UserType.User, UserType.Exchange, UserType.Room ],
+                    [ UserType.Email, UserType.OAuthToken, UserType.Document, UserType.User, UserType.Exchange, UserType.Resource ],
                     [ UserType.Email, UserType.OAuthToken, UserType.News, UserType.Chat, UserType.Group ]
                 )
             },
             {
                 $"{SourcePlatform.Office}_{DestinationPlatform.GoogleVault}", new(
-                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Room ],
+                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Resource ],
                     [ UserType.Email ]
                 )
             },
             {
                 $"{SourcePlatform.Office}_{DestinationPlatform.Office}", new(
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ],
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
                 $"{SourcePlatform.Office}_{DestinationPlatform.Exchange}", new(
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ],
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ],
                     [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document ]
                 )
             },
             {
                 $"{SourcePlatform.Office}_{DestinationPlatform.Office365OnlineArchive}", new(
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ],
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ],
                     [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document ]
                 )
             },
@@ -127,7 +127,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.Zimbra}_{DestinationPlatform.Office}", new(
                     [ UserType.Email, UserType.OAuthToken ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -175,7 +175,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.Imap}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -223,7 +223,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.ExchangeNew}_{DestinationPlatform.Office}", new(
                     [ UserType.Email, UserType.OAuthToken, UserType.User ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -271,7 +271,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.HostedExchange}_{DestinationPlatform.Office}", new(
                     [ UserType.Email, UserType.OAuthToken, UserType.User ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -319,7 +319,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.FileSystem}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.User, UserType.Document, UserType.Room, UserType.Exchange ]
+                    [ UserType.Email, UserType.User, UserType.Document, UserType.Resource, UserType.Exchange ]
                 )
             },
             {
@@ -354,7 +354,7 @@ public static partial class MigrationItemPropertiesConfiguration
             },
             {
                 $"{SourcePlatform.Dropbox}_{DestinationPlatform.GoogleApps}", new(
-                    [ UserType.Email, UserType.Team ],
+                    [ UserType.Email, UserType.MicrosoftTeam ],
                     [ UserType.Email, UserType.Chat ]
                 )
             },
@@ -366,8 +366,8 @@ public static partial class MigrationItemPropertiesConfiguration
             },
             {
                 $"{SourcePlatform.Dropbox}_{DestinationPlatform.Office}", new(
-                    [ UserType.Email, UserType.Team ],
-                    [ UserType.Email, UserType.User, UserType.Document, UserType.Room, UserType.Exchange ]
+                    [ UserType.Email, UserType.MicrosoftTeam ],
+                    [ UserType.Email, UserType.User, UserType.Document, UserType.Resource, UserType.Exchange ]
                 )
             },
             {
@@ -384,19 +384,19 @@ public static partial class MigrationItemPropertiesConfiguration
             },
             {
                 $"{SourcePlatform.Dropbox}_{DestinationPlatform.AzureStorage}", new(
-                    [ UserType.Email, UserType.Team ],
+                    [ UserType.Email, UserType.MicrosoftTeam ],
                     [ UserType.Email ]
                 )
             },
             {
                 $"{SourcePlatform.Dropbox}_{DestinationPlatform.AmazonStorage}", new(
-                    [ UserType.Email, UserType.Team ],
+                    [ UserType.Email, UserType.MicrosoftTeam ],
                     [ UserType.Email ]
                 )
             },
             {
                 $"{SourcePlatform.Dropbox}_{DestinationPlatform.GoogleCloudStorage}", new(
-                    [ UserType.Email, UserType.Team ],
+                    [ UserType.Email, UserType.MicrosoftTeam ],
                     [ UserType.Email ]
                 )
             },
@@ -415,7 +415,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.Box}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.User, UserType.Document, UserType.Room, UserType.Exchange ]
+                    [ UserType.Email, UserType.User, UserType.Document, UserType.Resource, UserType.Exchange ]
                 )
             },
             {
@@ -463,7 +463,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.Pst}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -511,7 +511,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.Office365OnlineArchive}_{DestinationPlatform.Office}", new(
                     [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -559,7 +559,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.MailArchive}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -799,7 +799,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.GoogleVault}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -841,7 +841,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.GoogleTakeout}_{DestinationPlatform.Office}", new(
                     [ UserType.Email ],
-                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.User, UserType.Exchange, UserType.Resource ]
                 )
             },
             {
@@ -895,7 +895,7 @@ public static partial class MigrationItemPropertiesConfiguration
             {
                 $"{SourcePlatform.DummyPlatform}_{DestinationPlatform.Office}", new(
                     [ UserType.Email, UserType.OAuthToken, UserType.Chat, UserType.News ],
-                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Room ]
+                    [ UserType.Email, UserType.OAuthToken, UserType.User, UserType.Document, UserType.Exchange, UserType.Resource ]
                 )
             },
             {

@@ -7,6 +7,8 @@ using PoweredBy.Localization.Properties;
 
 namespace PoweredBy.Domain.Utils;
 
+using Resources = PoweredBy.Localization.Properties.Resources;  // the namespace PoweredBy.Domain.Resources would hide the class
+
 /// <summary>
 /// The first three members do the same as MigrationSummaryHelper, so a change to one class must be
 /// copied to the other.

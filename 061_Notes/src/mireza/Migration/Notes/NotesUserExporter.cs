@@ -126,7 +126,7 @@ namespace mireza.Migration.Notes
             _logger.Info("*UserF" + $" Mail: {_user.ProcessMail}" +
                         $" Calendar: {_user.ProcessCalendar}" +
                         $" Contacts: {_user.ProcessContacts}");
-            statistics.UpdateStatus("+ Init Notes connection", MigrationState.Started);
+            statistics.UpdateStatus("+ Init Notes connection", MigrationState.InProgress);
             _logger.Info("Initializing Notes session...");
             _logger.Debug("Wait for Notes connection MUTEX lock........");
             // Session start-up is serialized across workers through a named mutex with a 60000 ms
@@ -143,7 +143,7 @@ namespace mireza.Migration.Notes
                 string[] mailFiles = null;
                 List<string> mailPath = new List<string>() {};
 
-                if (_user.ExportObjectType.Equals(UserType.PERSON))
+                if (_user.ExportObjectType.Equals(UserType.User))
                 {
                     if (_configuration.NotesArchiveMigration == ArchiveMigration.ARCHIVE_ONLY ||
                         _configuration.NotesArchiveMigration == ArchiveMigration.BOTH)
@@ -186,14 +186,14 @@ namespace mireza.Migration.Notes
 
                 if (_configuration.MigrationPlatformImport != MigrationPlatformImport.LOAD_API_ONLY)
                 {
-                    if (_user.ObjectType == UserType.PERSON)
+                    if (_user.ObjectType == UserType.User)
                     {
                         _monitor?.ProcessUserItems(statistics);
                     }
                 }
 
                 _logger.Info("Archiving configuration retrieval...");
-                statistics.UpdateStatus("+ Retrieve Configuration", MigrationState.Started);
+                statistics.UpdateStatus("+ Retrieve Configuration", MigrationState.InProgress);
 
                 try
                 {
@@ -210,7 +210,7 @@ namespace mireza.Migration.Notes
 
                 if (_user.ProcessMail)
                 {
-                    if ((_user.ObjectType == UserType.PERSON ||
+                    if ((_user.ObjectType == UserType.User ||
                         _user.ObjectType == UserType.MAILDATABASE) && mailFiles != null)
                     {
                         _logger.Info("Now processing user account mail...");
@@ -232,7 +232,7 @@ namespace mireza.Migration.Notes
                     return;
                 }
                 
-                if (_user.ProcessContacts && _user.ObjectType == UserType.PERSON)
+                if (_user.ProcessContacts && _user.ObjectType == UserType.User)
                 {
                     _logger.Info("Now processing user account contacts...");
                     ProcessContacts(session, statistics, mailFiles);
@@ -250,7 +250,7 @@ namespace mireza.Migration.Notes
                         _monitor.ProcessCalendar(statistics);
                 }
 
-                if (_user.ProcessTasks && _user.ObjectType == UserType.PERSON)
+                if (_user.ProcessTasks && _user.ObjectType == UserType.User)
                 {
                     _logger.Info("Now processing user account tasks...");
                     ProcessTasks(session, statistics, mailFiles);
@@ -421,7 +421,7 @@ namespace mireza.Migration.Notes
 
         private void ProcessMail(NotesSession session, UserStatistics statistics, string[] filesList)
         {
-            statistics.UpdateStatus("Now processing user account mail...", MigrationState.Started);
+            statistics.UpdateStatus("Now processing user account mail...", MigrationState.InProgress);
             try
             {
                 _logger.Debug("Retrieving mails from databases...");
@@ -440,7 +440,7 @@ namespace mireza.Migration.Notes
 
         private void ProcessContacts(NotesSession session, UserStatistics statistics, string[] mailFiles)
         {
-            statistics.UpdateStatus("Now processing user account contacts...", MigrationState.Started);
+            statistics.UpdateStatus("Now processing user account contacts...", MigrationState.InProgress);
 
             try
             {
@@ -459,7 +459,7 @@ namespace mireza.Migration.Notes
 
         private void ProcessCalendar(NotesSession session, UserStatistics statistics, string[] mailFiles)
         {
-            statistics.UpdateStatus("Now processing user account calendar...", MigrationState.Started);
+            statistics.UpdateStatus("Now processing user account calendar...", MigrationState.InProgress);
             try
             {
                 _logger.Debug("Retrieving calendar from databases...");
@@ -467,9 +467,9 @@ namespace mireza.Migration.Notes
 
                 // Persons export calendars from their mail files. Resources instead use the
                 // configured resource database on the main server.
-                if (_user.ObjectType == UserType.PERSON)
+                if (_user.ObjectType == UserType.User)
                     ncr.ExportUsers(mailFiles);
-                else if (_user.ExportObjectType == UserType.RESOURCE){
+                else if (_user.ExportObjectType == UserType.Resource){
                     ncr.ExportResources($"{_configuration.NotesServerAddress}!!{_configuration.NotesResourceDatabase}");
                 }
             }
@@ -483,7 +483,7 @@ namespace mireza.Migration.Notes
 
         private void ProcessTasks(NotesSession session, UserStatistics statistics, string[] mailFiles)
         {
-            statistics.UpdateStatus("Now processing user account tasks...", MigrationState.Started);
+            statistics.UpdateStatus("Now processing user account tasks...", MigrationState.InProgress);
             try
             {
                 _logger.Debug("Retrieving tasks from databases...");

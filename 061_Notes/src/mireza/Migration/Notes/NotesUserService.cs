@@ -441,8 +441,8 @@ namespace mireza.Migration.Notes
             {
                 GivenName = resourceName,
                 FamilyName = owner + " - " + comment,
-                ObjectType = UserType.RESOURCE,
-                ExportObjectType = UserType.RESOURCE,
+                ObjectType = UserType.Resource,
+                ExportObjectType = UserType.Resource,
                 ProcessUser = true,
                 ProcessMail = false,
                 ProcessCalendar = true,
@@ -533,8 +533,8 @@ namespace mireza.Migration.Notes
             {
                 GivenName = givenName,
                 FamilyName = familyName,
-                ObjectType = UserType.USER,
-                ExportObjectType = UserType.USER,
+                ObjectType = UserType.User,
+                ExportObjectType = UserType.User,
                 ProcessUser = true,
                 ProcessMail = true,
                 ProcessCalendar = true,

@@ -6,7 +6,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 	/// <summary>
 	/// Collects the e-mail statistics of the scanned users.
 	/// </summary>
-	public interface IEmailStatsAggregator
+	public interface IEmailStatsAggregator : IUserErrorTracker
 	{
 		void Append(ItemToScan user, IEnumerable<EmailScanItem> items);
 

@@ -24,7 +24,7 @@ namespace mireza.Migration.Box
                 // Names are lower-cased so they compare without regard to case; the import name is
                 // the part of the login before the @. Only users and documents are marked for
                 // processing, and each user gets a new 10-character password.
-                users.Add(new mireza.Migration.Core.UserConfiguration(configuration) {ExportName = user.Login.ToLowerInvariant(), ImportName = mireza.Common.StringUtil.GetEmailNamePart(user.Login).ToLowerInvariant(), GivenName = givenName, FamilyName = familyName, ObjectType = mireza.Migration.Core.UserType.Person, ExportObjectType = mireza.Migration.Core.UserType.Person, ProcessMail = false, ProcessCalendar = false, ProcessContacts = false, ProcessUser = true, ProcessDocuments = true, Password = mireza.Common.PasswordGenerator.Generate(10)});
+                users.Add(new mireza.Migration.Core.UserConfiguration(configuration) {ExportName = user.Login.ToLowerInvariant(), ImportName = mireza.Common.StringUtil.GetEmailNamePart(user.Login).ToLowerInvariant(), GivenName = givenName, FamilyName = familyName, ObjectType = mireza.Migration.Core.UserType.User, ExportObjectType = mireza.Migration.Core.UserType.User, ProcessMail = false, ProcessCalendar = false, ProcessContacts = false, ProcessUser = true, ProcessDocuments = true, Password = mireza.Common.PasswordGenerator.Generate(10)});
             }
             return users;
         }

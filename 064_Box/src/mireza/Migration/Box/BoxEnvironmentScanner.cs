@@ -149,7 +149,7 @@ namespace mireza.Migration.Box
                 }
                 catch (Exception exception)
                 {
-                    scanProcessContext.ScanStatus = ScanProcessStatus.FAILED;
+                    scanProcessContext.ScanStatus = ScanProcessStatus.Failed;
                     throw exception;
                 }
                 finally
@@ -157,8 +157,8 @@ namespace mireza.Migration.Box
                     // ScanFolder catches its own errors but marks the context FAILED, so the
                     // report row can show FAILED even when nothing is thrown here. Otherwise the
                     // status is ZEROITEMS or SUCCESSFUL.
-                    if (scanProcessContext.ScanStatus != ScanProcessStatus.FAILED)
-                        scanProcessContext.ScanStatus = scanProcessContext.IsZeroItems ? ScanProcessStatus.ZEROITEMS : ScanProcessStatus.SUCCESSFUL;
+                    if (scanProcessContext.ScanStatus != ScanProcessStatus.Failed)
+                        scanProcessContext.ScanStatus = scanProcessContext.IsZeroItems ? ScanProcessStatus.NoData : ScanProcessStatus.Completed;
                     // The user report row is written whether the scan succeeded or failed.
                     _htmlReportWriter.WriteSingleUserFileReportRow(scanProcessContext);
                 }
@@ -282,7 +282,7 @@ namespace mireza.Migration.Box
                 AddError(scanProcessUserContext.ExportName, Constants.Status.PROCESSING_ERROR_FILE_FOLDER + folderName + Constants.Status.ERROR_SUFFIX, false);
                 // Marking the context FAILED here makes the user report row show FAILED, even
                 // though the exception is not rethrown.
-                scanProcessUserContext.ScanStatus = ScanProcessStatus.FAILED;
+                scanProcessUserContext.ScanStatus = ScanProcessStatus.Failed;
             }
         }
         private void ScanFiles(IBoxServiceReader service, List<BoxItem> boxItems, ScanProcessUserContextBase scanProcessUserContext)

@@ -459,7 +459,7 @@ namespace mireza.Migration.Box
 
             if (string.IsNullOrEmpty(jsonFileContent) && SafeFileUtils.Exists(_configuration.JWTConfigurationFile))
             {
-                jsonFileContent = Pri.LongPath.File.ReadAllText(_configuration.JWTConfigurationFile);
+                jsonFileContent = File.ReadAllText(_configuration.JWTConfigurationFile);
             }
 
             if (string.IsNullOrEmpty(jsonFileContent))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;

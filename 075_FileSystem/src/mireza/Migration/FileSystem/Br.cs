@@ -51,7 +51,7 @@ using System; using System.Collections.Concurrent; using System.Collections.Gene
                 // becomes IsZeroItems or IsDone.
                 if (context.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.ScanActionNotAllowed)
                 {
-                    context.ScanStatus = context.IsZeroItems ? ScanProcessUserContextBase.ScanProcessStatus.IsZeroItems : ScanProcessUserContextBase.ScanProcessStatus.IsDone;
+                    context.ScanStatus = context.IsZeroItems ? ScanProcessUserContextBase.ScanProcessStatus.NoData : ScanProcessUserContextBase.ScanProcessStatus.Completed;
                 }
                 _htmlReportWriter.WriteSingleUserFileReportRow(context);
             }

@@ -11,6 +11,10 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
     {
         Exchange2007,
         Exchange2010OrLater,
+        /// <summary>Endpoint found by SOAP autodiscovery.</summary>
+        DiscoverySoap,
+        /// <summary>Endpoint built from the configured URL placeholders (Google Workspace imports).</summary>
+        Placeholders,
     }
 
     public interface IEndpointTester

@@ -139,7 +139,7 @@ namespace mireza.Migration.Google.DriveReadiness
             {
                 // The third argument to GetGroups is passed as false here. Its meaning is defined
                 // by GoogleAdminService.
-                Parallel.ForEach(service.GetGroups(token, handler, false).Select(e => e.Email), po, ge =>
+                Parallel.ForEach(service.GetGroups(null, token, handler, false).Select(e => e.Email), po, ge =>
                 {
                     try
                     {
@@ -195,7 +195,7 @@ namespace mireza.Migration.Google.DriveReadiness
             message = result
                 ? Localization.DriveReadinessTests.ExternalSharing_Success
                 : Localization.DriveReadinessTests.ExternalSharing_Warning;
-            status = result ? TestStatus.Completed : TestStatus.Warning;
+            status = result ? TestStatus.Success : TestStatus.Warning;
             if (!result)
             {
                 this.AddWarning(DriveReadinessWarning.DriveSharing);
@@ -226,7 +226,7 @@ namespace mireza.Migration.Google.DriveReadiness
         public bool CheckUserList(out string message, out TestStatus status)
         {
             var issues = new List<DriveReadinessEntry>();
-            var userIds = this.config.UserConfigurations.Select(e => e.GetEmail(this.config, Direction.ToV2));
+            var userIds = this.config.UserConfigurations.Select(e => e.GetEmail(this.config, Direction.Export));
             var missing = this.exportUsers.Except(userIds);
             foreach (var user in missing)
             {
@@ -244,7 +244,7 @@ namespace mireza.Migration.Google.DriveReadiness
                 ? Localization.DriveReadinessTests.UserListCheck_Success
                 : string.Format(Localization.DriveReadinessTests.UserListCheck_Warning, issues.Count,
                     this.SourceUserCount);
-            status = success ? TestStatus.Completed : TestStatus.Warning;
+            status = success ? TestStatus.Success : TestStatus.Warning;
             if (!success)
             {
                 this.AddWarning(DriveReadinessWarning.InvalidUsers);
@@ -262,8 +262,8 @@ namespace mireza.Migration.Google.DriveReadiness
             var issues = new List<DriveReadinessEntry>();
             foreach (var user in this.config.UserConfigurations)
             {
-                var sourceUser = user.GetEmail(this.config, Direction.ToV2);
-                var destinationUser = user.GetEmail(this.config, Direction.FromV2);
+                var sourceUser = user.GetEmail(this.config, Direction.Export);
+                var destinationUser = user.GetEmail(this.config, Direction.Import);
                 if (sourceUser.Equals(destinationUser, StringComparison.OrdinalIgnoreCase))
                 {
                     issues.Add(new DriveReadinessEntry
@@ -281,7 +281,7 @@ namespace mireza.Migration.Google.DriveReadiness
             message = success
                 ? Localization.DriveReadinessTests.UserCheckSameUser_Success
                 : Localization.DriveReadinessTests.UserCheckSameUser_Failed;
-            status = success ? TestStatus.Completed : TestStatus.Warning;
+            status = success ? TestStatus.Success : TestStatus.Warning;
             if (!success)
             {
                 this.AddWarning(DriveReadinessWarning.SameUserMigratedToSelf);
@@ -297,7 +297,7 @@ namespace mireza.Migration.Google.DriveReadiness
         public bool CheckExtraUserListEntries(out string message, out TestStatus status)
         {
             var issues = new List<DriveReadinessEntry>();
-            var missing = this.config.UserConfigurations.Select(e => e.GetEmail(this.config, Direction.FromV2))
+            var missing = this.config.UserConfigurations.Select(e => e.GetEmail(this.config, Direction.Import))
                 .Except(this.importUsers);
             foreach (var user in missing)
             {
@@ -314,7 +314,7 @@ namespace mireza.Migration.Google.DriveReadiness
             message = success
                 ? Localization.DriveReadinessTests.UserListExtraCheck_Success
                 : string.Format(Localization.DriveReadinessTests.UserListExtraCheck_Warning, issues.Count);
-            status = success ? TestStatus.Completed : TestStatus.Warning;
+            status = success ? TestStatus.Success : TestStatus.Warning;
             if (!success)
             {
                 this.AddWarning(DriveReadinessWarning.InvalidExtraUsers);
@@ -334,7 +334,7 @@ namespace mireza.Migration.Google.DriveReadiness
             foreach(var user in this.exportUsers)
             {
                 var destinationUser = user;
-                DomainReplacer.ReplaceDomainAddreses(ref destinationUser, DomainReplacementType.UserName, this.config);
+                DomainReplacer.ReplaceDomainAddreses(ref destinationUser, DomainReplacementType.User, this.config);
                 if (!this.importUsers.Contains(destinationUser))
                 {
                     issues.Add(new DriveReadinessEntry
@@ -354,7 +354,7 @@ namespace mireza.Migration.Google.DriveReadiness
                 ? Localization.DriveReadinessTests.UserCheck_Success
                 : string.Format(Localization.DriveReadinessTests.UserCheck_Warning, issues.Count,
                     this.SourceUserCount);
-            status = success ? TestStatus.Completed : TestStatus.Warning;
+            status = success ? TestStatus.Success : TestStatus.Warning;
             if (!success)
             {
                 this.AddWarning(DriveReadinessWarning.NoMatchingUsers);
@@ -375,7 +375,7 @@ namespace mireza.Migration.Google.DriveReadiness
             foreach(var group in this.exportGroups.Keys)
             {
                 var destinationGroup = group;
-                DomainReplacer.ReplaceDomainAddreses(ref destinationGroup, DomainReplacementType.UserName, this.config);
+                DomainReplacer.ReplaceDomainAddreses(ref destinationGroup, DomainReplacementType.User, this.config);
                 if (!this.importGroups.ContainsKey(destinationGroup))
                 {
                     issues.Add(new DriveReadinessEntry
@@ -395,7 +395,7 @@ namespace mireza.Migration.Google.DriveReadiness
                 ? Localization.DriveReadinessTests.GroupCheck_Success
                 : string.Format(Localization.DriveReadinessTests.GroupCheck_Warning, issues.Count,
                     this.SourceGroupCount);
-            status = success ? TestStatus.Completed : TestStatus.Warning;
+            status = success ? TestStatus.Success : TestStatus.Warning;
             if (!success)
             {
                 this.AddWarning(DriveReadinessWarning.NoMatchingGroups);
@@ -418,7 +418,7 @@ namespace mireza.Migration.Google.DriveReadiness
                 {
                     message = string.Format(Localization.DriveReadinessTests.AddressReplacementsCheck_FailedFile,
                         this.config.DomainReplacementsFile);
-                    status = TestStatus.Error;
+                    status = TestStatus.Failed;
                     this.AddWarning(DriveReadinessWarning.AddressReplacementsError);
                     return false;
                 }
@@ -490,7 +490,7 @@ namespace mireza.Migration.Google.DriveReadiness
 
         private static string CheckDomainReplacementsSuccess(out TestStatus r)
         {
-            r = TestStatus.Completed;
+            r = TestStatus.Success;
             return Localization.DriveReadinessTests.AddressReplacementsCheck_Success;
         }
 
@@ -504,13 +504,13 @@ namespace mireza.Migration.Google.DriveReadiness
         {
             if (this.config.DomainReplacementsFromCsvOnly)
             {
-                r = TestStatus.Error;
+                r = TestStatus.Failed;
                 this.AddWarning(DriveReadinessWarning.AddressReplacementsError);
                 return string.Format(Localization.DriveReadinessTests.AddressReplacementsCsvOnly_Failed,
                     invalidEntries);
             }
             if (this.config.NonMatchedAddressReplacementBehaviour ==
-                NonMatchedAddressReplacementBehaviour.CopyOldUserEmail)
+                NonMatchedAddressReplacementBehaviour.LeaveOriginal)
             {
                 r = TestStatus.Warning;
                 this.AddWarning(DriveReadinessWarning.AddressReplacementsError);
@@ -539,14 +539,14 @@ namespace mireza.Migration.Google.DriveReadiness
             foreach(var group in this.exportGroups.Keys)
             {
                 var destinationGroup = group;
-                DomainReplacer.ReplaceDomainAddreses(ref destinationGroup, DomainReplacementType.UserName, this.config);
+                DomainReplacer.ReplaceDomainAddreses(ref destinationGroup, DomainReplacementType.User, this.config);
                 if (this.importGroups.ContainsKey(destinationGroup))
                 {
                     bool match = true;
                     foreach (var member in this.exportGroups[group])
                     {
                         var destinationUser = member;
-                        DomainReplacer.ReplaceDomainAddreses(ref destinationUser, DomainReplacementType.UserName,
+                        DomainReplacer.ReplaceDomainAddreses(ref destinationUser, DomainReplacementType.User,
                             this.config);
                         if (!this.importGroups[destinationGroup].Contains(destinationUser))
                         {
@@ -577,7 +577,7 @@ namespace mireza.Migration.Google.DriveReadiness
                     count, this.SourceGroupCount)
                 : string.Format(Localization.DriveReadinessTests.GroupMemberCheck_Warning,
                     count, this.SourceGroupCount, wrongCount, issues.Count);
-            status = success ? TestStatus.Completed : TestStatus.Warning;
+            status = success ? TestStatus.Success : TestStatus.Warning;
             if (!success)
             {
                 this.AddWarning(DriveReadinessWarning.MissingGroupMembers);
@@ -611,13 +611,13 @@ namespace mireza.Migration.Google.DriveReadiness
             if (this.config.GoogleMigrateItemsFromListedUsers &&
                 this.config.GoogleMigrateNonOwnedFolderContents)
             {
-                status = TestStatus.Error;
+                status = TestStatus.Failed;
                 message = Localization.DriveReadinessTests.SettingConflictedItems_Error;
                 this.AddWarning(DriveReadinessWarning.BothConflictedDriveItemsMigrationSettings);
             }
             else
             {
-                status = TestStatus.Completed;
+                status = TestStatus.Success;
                 message = Localization.DriveReadinessTests.SettingConflictedItems_Info;
             }
         }

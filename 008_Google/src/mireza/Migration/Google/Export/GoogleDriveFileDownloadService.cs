@@ -41,7 +41,7 @@ namespace mireza.Migration.Google.Export
             this.driveService = drive;
             this.targetAdmin = targetAdmin;
 
-            this.oauthParameters = GetOAuth2Parameters(this._configuration, sourceUserName, useDelegateAdmin, DriveService.Scope.Drive);
+            this.oauthParameters = BuildAuthParameters(this._configuration, sourceUserName, useDelegateAdmin, DriveService.Scope.Drive);
             this.webRequestHelper = new WebRequestHelper(configuration);
         }
 
@@ -149,7 +149,7 @@ namespace mireza.Migration.Google.Export
             // shared by every download through this service.
             if (string.IsNullOrEmpty(this.oauthParameters.AccessToken) || DateTime.UtcNow >= this.oauthParameters.TokenExpiry)
             {
-                GoogleTokenHelper tokenHelper = new GoogleTokenHelper(this._configuration);
+                GoogleTokenHelper tokenHelper = new GoogleTokenHelper(this._configuration, Core.Enums.Direction.Export);
                 OAuthUtil.GetServiceAccountAccessToken(this.oauthParameters, tokenHelper.OAuth2TokenIssued);
             }
 

@@ -32,7 +32,7 @@ namespace mireza.Migration.ExchangeWS.DomainItems
 
             // The import domain is used for the destination side and the export domain for the
             // source side. The same value names the result and builds the PowerShell executer.
-            SetGoogleAdminEmail(platformType == PlatformType.Import ? _configuration.ImportDomain : _configuration.ExportDomain);
+            SetGoogleAdminEmail(platformType == PlatformType.Destination ? _configuration.ImportDomain : _configuration.ExportDomain);
 
             if (powerShellExecuterFactory == null)
             {
@@ -122,7 +122,7 @@ namespace mireza.Migration.ExchangeWS.DomainItems
                     // Team sites are only gathered for OneDrive for Business to Google Drive moves
                     // with team site listing turned on. A failure is logged and skipped, like the
                     // public folder step.
-                    if (_configuration.MigrationPlatform == MigrationPlatformExport.OneDriveForBusiness &&
+                    if (_configuration.MigrationPlatform == MigrationPlatformExport.Office365 &&
                             _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive && _configuration.SharePointIncludeTeamSitesUserListExport)
                     {
                         try
@@ -158,14 +158,14 @@ namespace mireza.Migration.ExchangeWS.DomainItems
                 }
 
                 return result;
-            }, Resources.ServiceExchangeActionRetrieveUsers);
+            }, Core.Resources.ServiceExchangeActionRetrieveUsers);
         }
 
         private ISharePointAdminService ObtainSharePointAdminService()
         {
             // The two branches differ only in the second ConfigurationResolver flag: true on the
             // source side, false on the destination side.
-            if (platformType == PlatformType.Export)
+            if (platformType == PlatformType.Source)
             {
                 var factory = new OneDriveSharePointObjectFactory(new ConfigurationResolver(_configuration, true, true));
 
@@ -227,7 +227,7 @@ namespace mireza.Migration.ExchangeWS.DomainItems
         protected override string FormatResultMessage(DomainItemsResult domainItems)
         {
             return string.Format(
-                platformType == PlatformType.Export
+                platformType == PlatformType.Source
                     ? MigrationReadinessTests.SourceData_Success
                     : MigrationReadinessTests.DestinationData_Success, domainItems.Domain, domainItems.Users.Count);
         }

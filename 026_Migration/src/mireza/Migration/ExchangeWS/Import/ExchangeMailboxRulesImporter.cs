@@ -75,7 +75,7 @@ namespace mireza.Migration.ExchangeWS.Import
                                                         typeof(InternalMailRule), this.importName);
                 var rows = db.GetEntries(ConstantStrings.PathField, this.importName);
 
-                this.statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.Import);
+                this.statistics.UpdateStatus(ProcedureInfo.GetCurrentName(), MigrationState.InProgress);
                 foreach (var internalDbEntry in rows)
                 {
                     var internalMailRule = new InternalMailRule(this.configuration, this.importName);
@@ -117,7 +117,7 @@ namespace mireza.Migration.ExchangeWS.Import
                                                          new BatchResult(internalMailboxRule.Id, 201, "Duplicate", "Rule Display Name: " + internalMailboxRule.DisplayName,
                                                                          null, null)
                                                      },
-                                                     MessageType.Other);
+                                                     MessageType.Other, null, this.importName);
                     return;
                 }
 
@@ -153,7 +153,7 @@ namespace mireza.Migration.ExchangeWS.Import
                                                           new BatchResult(internalMailboxRule.Id, 200, "Created successfully", "Rule Display Name: " + internalMailboxRule.DisplayName,
                                                             null, null)
                                                      },
-                                                     MessageType.Other);
+                                                     MessageType.Other, null, this.importName);
                 }
             }
             catch (Exception ex)
@@ -166,7 +166,7 @@ namespace mireza.Migration.ExchangeWS.Import
                                                         new BatchResult(internalMailboxRule.Id, 500, ex.Message, "Rule Display Name: " + internalMailboxRule.DisplayName,
                                                                                                                                                             null, null)
                                                     },
-                                                    MessageType.Other);
+                                                    MessageType.Other, null, this.importName);
             }
         }
 

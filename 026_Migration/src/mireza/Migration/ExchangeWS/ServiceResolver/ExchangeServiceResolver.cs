@@ -55,7 +55,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
             {
                 _mode = ExchangeServiceResolverMode.Exchange2007;
             }
-            else if (PlatformVersionHelper.IsExchangeWSExportVersionNewerThan2007(platformExport) || platformExport == MigrationPlatformExport.Google)
+            else if (PlatformVersionHelper.IsExchangeWSExportVersionNewerThan2007(platformExport) || platformExport == MigrationPlatformExport.GoogleAppsMigration)
             {
                 _mode = ExchangeServiceResolverMode.Exchange2010OrLater;
             }

@@ -23,7 +23,7 @@ using Team = Microsoft.Graph.Models.Team;
 
 namespace mireza.Migration.SharePoint.Common
 {
-    internal sealed class GraphServiceWriter : GraphClientBase, IGraphServiceWriter
+    internal sealed partial class GraphServiceWriter : GraphClientBase, IGraphServiceWriter
     {
         public GraphServiceWriter(IConfigurationResolver configurationResolver) : base(configurationResolver)
         {
@@ -341,7 +341,7 @@ namespace mireza.Migration.SharePoint.Common
                 Members = new List<ConversationMember>()
             };
             // A topic is set only for group chats; it is ignored for other chat types.
-            if (type == TeamsPrivateChatType.group && !string.IsNullOrEmpty(chatTopic))
+            if (type == TeamsPrivateChatType.Group && !string.IsNullOrEmpty(chatTopic))
                 chat.Topic = chatTopic;
             foreach (var member in members)
             {

@@ -267,7 +267,7 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
                 }
                 catch (Exception ex)
                 {
-                    context.ScanStatus = SharePointScanProcessUserContext.ScanProcessStatus.Unknown;
+                    context.ScanStatus = SharePointScanProcessUserContext.ScanProcessStatus.NotRun;
                     _logger.Error(ex, $"Error processing Items");
                 }
                 finally
@@ -276,9 +276,9 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
 
                     // An Unknown status set by a failure is kept. Otherwise the status is derived
                     // from whether any items were found.
-                    if (context.ScanStatus != SharePointScanProcessUserContext.ScanProcessStatus.Unknown)
+                    if (context.ScanStatus != SharePointScanProcessUserContext.ScanProcessStatus.NotRun)
                     {
-                        context.ScanStatus = context.IsZeroItems ? SharePointScanProcessUserContext.ScanProcessStatus.IgnoreZeroItems : SharePointScanProcessUserContext.ScanProcessStatus.OK;
+                        context.ScanStatus = context.IsZeroItems ? SharePointScanProcessUserContext.ScanProcessStatus.NoData : SharePointScanProcessUserContext.ScanProcessStatus.Completed;
                     }
 
                     // The report row is written in finally, so a site that failed still gets a

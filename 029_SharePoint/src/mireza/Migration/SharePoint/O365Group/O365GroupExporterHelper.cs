@@ -239,7 +239,7 @@ namespace mireza.Migration.SharePoint.O365Group
             // Per-channel results are written only for Slack team imports or Teams-to-Spaces
             // imports; on other paths failures are only logged.
             var addSpacesMemberships = (_configuration.MigrationPlatformImport == MigrationPlatformImport.Slack
-                && _userConfiguration.ObjectType == UserType.Team)
+                && _userConfiguration.ObjectType == UserType.MicrosoftTeam)
                 || _configuration.IsTeamsToSpacesImport();
 
             foreach (var channel in teamsChannels)
@@ -704,7 +704,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 group.SharePointUrl = GraphServiceReader.GetO365GroupSharePointUrl(group.GroupId);
                 this.SetUnifiedGroupMicrosoftTeamUrl(group.SharePointUrl);
 
-                if (userConfiguration.ExportObjectType == UserType.Team)
+                if (userConfiguration.ExportObjectType == UserType.MicrosoftTeam)
                 {
                     ProcessTeam(group, isTeam);
                 }

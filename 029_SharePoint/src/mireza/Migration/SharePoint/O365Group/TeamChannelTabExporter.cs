@@ -158,7 +158,7 @@ namespace mireza.Migration.SharePoint.O365Group
                                             {
                                                 // A null tab from the builder is neither saved nor
                                                 // reported to the monitor.
-                                                _importMonitor?.CheckImport(tabInternal.Id, 0, _myUserStatistics);
+                                                _importMonitor?.CheckImport(tabInternal.Id, 0, _myUserStatistics, MessageType.ChannelTab);
                                             }
                                         }
                                         else
@@ -179,7 +179,7 @@ namespace mireza.Migration.SharePoint.O365Group
 
                             // Stored ids are processed once per channel, after all its tabs, and
                             // only for channels that returned tabs.
-                            _importMonitor?.ProcessStoredIds(_myUserStatistics);
+                            _importMonitor?.ProcessStoredIds(_myUserStatistics, MessageType.ChannelTab);
                         }
                         else
                         {
@@ -212,7 +212,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 // details text and the counter differ.
                 if (data.Save())
                 {
-                    var itemResult = ItemExporterBase.GetItemResultExport(_configuration, data.Id, _statisticsUserConfiguration.ImportName, MessageType.TeamsChannelTabs);
+                    var itemResult = ItemExporterBase.GetItemResultExport(_configuration, data.Id, _statisticsUserConfiguration.ImportName, MessageType.ChannelTab);
                     itemResult.Details = $"Export of '{tab.DisplayName}' Tab in {_myExportName} successful";
                     itemResult.Save(true);
                     _myUserStatistics.OtherExportSuccess++;
@@ -220,7 +220,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 else
                 {
                     Log.Error("", data.Id);
-                    var itemResult = ItemExporterBase.GetItemResultExport(_configuration, data.Id, _statisticsUserConfiguration.ImportName, MessageType.TeamsChannelTabs);
+                    var itemResult = ItemExporterBase.GetItemResultExport(_configuration, data.Id, _statisticsUserConfiguration.ImportName, MessageType.ChannelTab);
                     // A failed save is always reported with code 500, whatever caused it.
                     itemResult.Details = $"Export of '{tab.DisplayName}' Tab in {_myExportName} failed - error code {(int)HttpStatusCode.InternalServerError}";
                     itemResult.Save(true);

@@ -433,7 +433,7 @@ namespace mireza.Migration.SharePoint.O365Group
             {
                 exportMessage.ChatCreationDate = chatDetails.ChatCreationDate;
                 exportMessage.ChatName = chatDetails.ChatName;
-                exportMessage.ChatType = chatDetails.ChatType;
+                exportMessage.ChatType = (mireza.Migration.Core.Enums.TeamsPrivateChatType)chatDetails.ChatType; // same order: OneOnOne, Group, Meeting, UnknownFutureValue -> Unknown
                 foreach (var participant in chatDetails.Participants)
                 {
                     if (participant is Microsoft.Graph.Models.AadUserConversationMember participantMember)

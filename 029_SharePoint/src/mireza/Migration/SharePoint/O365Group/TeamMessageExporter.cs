@@ -258,7 +258,7 @@ namespace mireza.Migration.SharePoint.O365Group
 
             // Stored IDs are handed to the import monitor once per batch, after every message in
             // it is processed.
-            _importMonitor?.ProcessStoredIds(_stats, MessageType.EmailMessage);
+            _importMonitor?.ProcessStoredIds(_stats, MessageType.Mail);
         }
 
         public bool ExportChannelMessageEmail(string subject, Common.Models.ChannelMessage.Message channelMessage, List<string> toEmail, string fromEmailAddress, ref List<string> references, string channelName, bool isPrivateChat, string chatId = null)
@@ -302,12 +302,12 @@ namespace mireza.Migration.SharePoint.O365Group
             {
                 _logger.Debug("Skip item {0}", channelMessage.Id);
 
-                ItemResultExport.SaveAlreadyMigratedResult(_config, _stats, channelMessage.Id, _userConfig.ImportName, MessageType.EmailMessage, isImportMessage: true, isExportMessage: true, details: string.Empty);
+                ItemResultExport.SaveAlreadyMigratedResult(_config, _stats, channelMessage.Id, _userConfig.ImportName, MessageType.Mail, isImportMessage: true, isExportMessage: true, details: string.Empty);
 
                 return false;
             }
 
-            MessageExporter internalMail = new MessageExporter(_config, _userConfig, channelMessage.Id, MessageType.EmailMessage);
+            MessageExporter internalMail = new MessageExporter(_config, _userConfig, channelMessage.Id, MessageType.Mail);
 
             // An item already exported keeps itemProcessedSuccessfully true. It is still saved as
             // a result, counted in EmailExportSuccess and passed to CheckImport, only with a
@@ -341,7 +341,7 @@ namespace mireza.Migration.SharePoint.O365Group
 
                 _stats.EmailExportSuccess++;
 
-                _importMonitor?.CheckImport(channelMessage.Id, internalMail.OriginalSize, _stats, MessageType.EmailMessage);
+                _importMonitor?.CheckImport(channelMessage.Id, internalMail.OriginalSize, _stats, MessageType.Mail);
             }
 
             // The ID of every processed message (exported, or already exported, or failed) is
@@ -805,7 +805,7 @@ namespace mireza.Migration.SharePoint.O365Group
 
             // Private channels never go to email. Public ones need a group-like object type,
             // ProcessChannels enabled, and a channel message type of PublicOnly or ExportAll.
-            return _userConfig.ObjectType is UserType.Group or UserType.ResourceAsFileSystem or UserType.SharePointSite or UserType.Unknown &&
+            return _userConfig.ObjectType is UserType.Group or UserType.ResourceAsFileSystem or UserType.TeamSite or UserType.Unknown &&
                    _userConfig.ProcessChannels && _config.ExportChannelMessageType is ExportChatMessage.PublicOnly or ExportChatMessage.ExportAll;
         }
 
@@ -824,7 +824,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 return false;
             }
 
-            return _userConfig.ObjectType is UserType.Group or UserType.SharePointSite or UserType.Unknown or UserType.Document or UserType.TeamsDocument &&
+            return _userConfig.ObjectType is UserType.Group or UserType.TeamSite or UserType.Unknown or UserType.Document or UserType.TeamsDocument &&
                    _userConfig.ProcessChannels && _config.ExportChannelMessageType is ExportChatMessage.PrivateOnly or ExportChatMessage.ExportAll;
         }
 
@@ -832,7 +832,7 @@ namespace mireza.Migration.SharePoint.O365Group
         {
             _stats.UpdateStatus(
                                 string.Format($"{(complete ? @"Complete" : @"Caching")}: {value}"),
-                                MigrationState.Running
+                                MigrationState.InProgress
                                );
         }
     }

@@ -203,7 +203,7 @@ namespace mireza.Migration.SharePoint.O365Group
                             iTeamPlan.Id,
                             0,
                             this._userStatistics,
-                            MessageType.TeamPlans);
+                            MessageType.TeamPlan);
                         }
                     }
                     catch (Exception e)
@@ -234,7 +234,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 }
 
                 // Update the user statistics
-                this._importMonitor?.ProcessStoredIds(this._userStatistics, MessageType.TeamPlans);
+                this._importMonitor?.ProcessStoredIds(this._userStatistics, MessageType.TeamPlan);
             }
             catch (Exception e)
             {

@@ -80,7 +80,7 @@ namespace PoweredBy.MigrationService.Common.Flamingo
             // caller's call.
             await Task.Yield();
             // Computed outside the try so the catch can name the activity in its log entry.
-            var activityType = status.Success ? ActivityType.ImportSourceCompleteSuccessfully : ActivityType.ImportSourceCompleteWithError;
+            var activityType = status.Success ? ActivityType.GetItemsSuccess : ActivityType.GetItemsFailure;
             
             try
             {
@@ -124,7 +124,7 @@ namespace PoweredBy.MigrationService.Common.Flamingo
             await Task.Yield();
             // An empty error dictionary counts as success; the null check only repeats the guard
             // in the public method.
-            var activityType = errors != null && errors.Count > 0 ? ActivityType.ConfigIssue : ActivityType.ConfigCompleteSuccessfully;
+            var activityType = errors != null && errors.Count > 0 ? ActivityType.ConnectionTestFailure : ActivityType.ConnectionTestSuccess;
             
             try
             {

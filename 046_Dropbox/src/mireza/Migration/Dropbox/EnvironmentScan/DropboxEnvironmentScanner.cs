@@ -138,15 +138,15 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
             // An Error status that is already set is kept. Otherwise the user is marked Complete,
             // or EmptyDrive when no items were found.
             CheckMigrationLimits(drpc);
-            if (drpc.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.Error)
+            if (drpc.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.Failed)
             {
                 if (!drpc.IsZeroItems)
                 {
-                    drpc.ScanStatus = ScanProcessUserContextBase.ScanProcessStatus.Complete;
+                    drpc.ScanStatus = ScanProcessUserContextBase.ScanProcessStatus.Completed;
                 }
                 else
                 {
-                    drpc.ScanStatus = ScanProcessUserContextBase.ScanProcessStatus.EmptyDrive;
+                    drpc.ScanStatus = ScanProcessUserContextBase.ScanProcessStatus.NoData;
                 }
             }
             // A report row is written even when the folder was skipped or failed.

@@ -78,7 +78,7 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
     // switched-off item types are never assigned in this call.
     lock (SyncRoot)
     {
-      var googleCloudStorageService = new GoogleCloudStorageService(_configuration);
+      var googleCloudStorageService = new GoogleCloudStorageService(_configuration, false);
       _userImporter = new CloudStorageUserImporter(_configuration, User, googleCloudStorageService);
       _userImporter.Init();
       _userImporter.ProcessUser();
@@ -87,42 +87,42 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
       // RawLabelingFiles, even if documents are not processed.
       if (User.ProcessDocuments || (User.ProcessMail && _configuration.DocumentsMigrationType == DocumentMigrationType.RawLabelingFiles))
       {
-        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Drive);
+        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Documents);
         _documentsImporter = new CloudStorageDocumentImporter(_configuration, User, userStatistics, imsService);
       }
 
       if (User.ProcessMail || User.ProcessGoogleChat)
       {
         // Mail and chat share one importer and one service that covers both object types.
-        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.EMail, StorageObjectType.Chat);
+        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Mail, StorageObjectType.GoogleChat);
         _mailImporter = new CloudStorageMailImporter(this._configuration, User, userStatistics, imsService);
         _mailImporter.Init();
       }
 
       if (User.ProcessCalendar)
       {
-        var googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Calendar);
+        var googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Calendars);
         _calendarImporter = new CloudStorageCalendarImporter(this._configuration, User, userStatistics, googleCloudStorage);
           
-        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Appointment);
+        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Appointments);
         _appointmentImporter =
           new CloudStorageAppointmentImporter(this._configuration, User, userStatistics, imsService);
       }
 
       if (User.ProcessContacts)
       {
-        var googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.AddressBook);
+        var googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.AddressBooks);
         _addressBookImporter =
           new CloudStorageAddressBookImporter(this._configuration, User, userStatistics, googleCloudStorage);
 
-        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Group);
+        var imsService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Groups);
         _groupImporter = new CloudStorageGroupImporter(this._configuration, User, userStatistics, imsService);
 
-        googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.GroupMember);
+        googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.GroupMembers);
         _groupMemberImporter =
           new CloudStorageGroupMemberImporter(this._configuration, User, userStatistics, googleCloudStorage);
         
-        googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Contact);
+        googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Contacts);
         _contactImporter = new CloudStorageContactImporter(this._configuration, User, userStatistics, googleCloudStorage);
       }
 
@@ -134,7 +134,7 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
       
       if (User.ProcessNotes)
       {
-        var googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Note);
+        var googleCloudStorage = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Notes);
         _notesImporter = new CloudStorageNotesImporter(this._configuration, User, userStatistics, googleCloudStorage);
       }
     }
@@ -174,7 +174,7 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
           ExportedDocumentIds.Add(id);
           break;
 
-        case MessageType.EMail:
+        case MessageType.Mail:
 
           _logger.Trace("mail bacht size: {0:n0} messageSize: {1:n0}", this._mailBatchSize, messageSize);
           // An empty batch is never flushed, so a single message bigger than 1 MiB still goes out
@@ -230,7 +230,7 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
           // document importer the ids stay in the list.
           this.ImportDocument(this.ExportedDocumentIds);
           break;
-        case MessageType.EMail:
+        case MessageType.Mail:
           if (_mailImporter != null)
           {
             _logger.Trace("ProcessStoredIds - EMail");
@@ -267,7 +267,7 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
 
     ThreadStart exportThreadStart = null;
 
-    if (type == MessageType.EMail)
+    if (type == MessageType.Mail)
     {
       if (_mailImporter != null)
         exportThreadStart = () =>
@@ -490,9 +490,9 @@ public class GCSImportMonitor : MonitorBase, IImportMonitor, IDisposable
   /// <returns>bool</returns>
   public bool HadDestinationItem(MessageType type, string id, DateTime? date, string sourceId = null)
   {
-    if (type == MessageType.EMail || type == MessageType.Chat)
+    if (type == MessageType.Mail || type == MessageType.ChatMessage)
     {
-      var storageObjectType = type == MessageType.EMail ? StorageObjectType.EMail : StorageObjectType.Chat;
+      var storageObjectType = type == MessageType.Mail ? StorageObjectType.Mail : StorageObjectType.GoogleChat;
       
       // Without a mail importer, nothing counts as already stored, so the item is always imported
       // again.

@@ -1,7 +1,6 @@
 using System;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
-using mireza.Migration.Core.Platforms.Microsoft365;
 using NLog;
 using MessageType = mireza.Migration.Core.MessageType;
 using mireza.Migration.Core.Storage;
@@ -68,7 +67,7 @@ public class GCSUserExporter : UserExporterBase
     {
       // The true argument is passed here and in every export method; the importer passes false.
       var googleCloudStorageService =
-          new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Drive);
+          new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Documents);
       _documentExporter =
           new CloudStorageDocumentExporter(_configuration, user, statistics, googleCloudStorageService, _monitor);
       _documentExporter.Init();
@@ -126,7 +125,7 @@ public class GCSUserExporter : UserExporterBase
   {
     try
     {
-      var cloudStorageService = new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Calendar);
+      var cloudStorageService = new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Calendars);
       var calendarExporter =
           new CloudStorageCalendarExporter(_configuration, user, statistics, cloudStorageService);
       calendarExporter.Init();
@@ -135,7 +134,7 @@ public class GCSUserExporter : UserExporterBase
       calendarExporter.ProcessCalendars();
       
       // Appointments are exported after calendars, each type with its own storage service.
-      cloudStorageService = new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Appointment);
+      cloudStorageService = new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Appointments);
       var appointmentExporter = new CloudStorageAppointmentExporter(_configuration, user, statistics, cloudStorageService);
       appointmentExporter.Init();
 
@@ -163,7 +162,7 @@ public class GCSUserExporter : UserExporterBase
     {
 
       var googleCloudStorageService =
-        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.AddressBook);
+        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.AddressBooks);
       var googleAddressBookExporter =
         new CloudStorageAddressBookExporter(_configuration, user, statistics, googleCloudStorageService);
       googleAddressBookExporter.Init();
@@ -173,7 +172,7 @@ public class GCSUserExporter : UserExporterBase
 
       //Process the users Groups
       googleCloudStorageService =
-        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Group);
+        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Groups);
       var googleGroupExporter =
         new CloudStorageGroupExporter(_configuration, user, statistics, googleCloudStorageService);
       googleGroupExporter.Init();
@@ -181,7 +180,7 @@ public class GCSUserExporter : UserExporterBase
 
       //Process the users Group Members
       googleCloudStorageService =
-        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.GroupMember);
+        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.GroupMembers);
       var googleGroupMemberExporter =
         new CloudStorageGroupMemberExporter(_configuration, user, statistics, googleCloudStorageService);
       googleGroupMemberExporter.Init();
@@ -189,7 +188,7 @@ public class GCSUserExporter : UserExporterBase
       
       //Process the users Contacts
       googleCloudStorageService =
-        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Contact);
+        new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Contacts);
       var googleContactExporter =
         new CloudStorageContactExporter(_configuration, user, statistics, googleCloudStorageService);
       googleContactExporter.Init();
@@ -243,7 +242,7 @@ public class GCSUserExporter : UserExporterBase
   {
     try
     {
-      var googleCloudStorageService = new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Note);
+      var googleCloudStorageService = new GoogleCloudStorageService(_configuration, true, user, StorageObjectType.Notes);
       var googleNoteExporter =
         new CloudStorageNoteExporter(_configuration, user, statistics, googleCloudStorageService);
       googleNoteExporter.Init();

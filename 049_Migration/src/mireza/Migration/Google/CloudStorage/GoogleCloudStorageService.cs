@@ -61,7 +61,7 @@ namespace mireza.Migration.Google.CloudStorage
         /// <summary>
         /// Prefix for metadata
         /// </summary>
-        public override string MetaDataPrefix => base.MetaDataPrefix;
+        public override string MetaDataPrefix => string.Empty; // Cloud Storage keeps custom metadata in the object's own map, so keys need no header prefix
 
         /// <summary>
         /// initializes the CloudStorageService
@@ -847,7 +847,7 @@ namespace mireza.Migration.Google.CloudStorage
                         var sourceUser = account;
                         // sourceUser gets the domain replacement, but the user is built from the
                         // original account, so the replaced value goes unused.
-                        DomainReplacer.ReplaceDomainAddreses(ref sourceUser);
+                        DomainReplacer.ReplaceDomainAddreses(ref sourceUser, DomainReplacementType.EmailAddress, Configuration);
                         UserConfiguration userConfiguration = new UserConfiguration(Configuration)
                         {
                             ExportName = account,

@@ -17,9 +17,9 @@ namespace mireza.Migration.Google.Export
             return new Dictionary<ImapSpecialFolderType, string>
             {
                 { ImapSpecialFolderType.Inbox, "inbox" },
-                { ImapSpecialFolderType.Trash, "trash" },
-                { ImapSpecialFolderType.Spam, "spam" },
-                { ImapSpecialFolderType.Starred, "flagged" }
+                { ImapSpecialFolderType.Deleted, "trash" },
+                { ImapSpecialFolderType.Junk, "spam" },
+                { ImapSpecialFolderType.Flagged, "flagged" }
             };
         }
     }

@@ -144,12 +144,12 @@ namespace mireza.Migration.Google.Export
                 user += "@" + configuration.GoogleExportDomain;
             }
 
-            var parameters = ServiceBase.CreateOAuth2Parameters(configuration, user, true, ServiceBase.GetMailScopes(configuration, true));
+            var parameters = ServiceBase.BuildAuthParameters(configuration, user, true, ServiceBase.GetMailScopes(configuration, true));
             // A new service-account token is fetched only when none is held or the held one has
             // expired in UTC.
             if (string.IsNullOrEmpty(parameters.AccessToken) || DateTime.UtcNow >= parameters.TokenExpiry)
             {
-                GoogleTokenHelper gth = new GoogleTokenHelper(configuration, Enums.Direction.export);
+                GoogleTokenHelper gth = new GoogleTokenHelper(configuration, Core.Enums.Direction.Export);
                 global::Google.GData.Client.OAuthUtil.GetServiceAccountAccessToken(parameters, gth.OAuth2TokenIssued);
             }
 

@@ -128,7 +128,7 @@ namespace mireza.Migration.Google.Export
         {
             _log.Debug($"ProcessSpaces");
 
-            statistics.UpdateStatus("ProcessSpaces", MigrationState.ProcessingItems);
+            statistics.UpdateStatus("ProcessSpaces", MigrationState.InProgress);
 
             try
             {
@@ -170,7 +170,7 @@ namespace mireza.Migration.Google.Export
 
                         // create an export report
                         monitor?.CheckImport(importMessageId, 0, internalUserStatistics,
-                            MessageType.Export);
+                            MessageType.GoogleSpace);
                     }
                     catch (Exception exc)
                     {
@@ -186,7 +186,7 @@ namespace mireza.Migration.Google.Export
 
                 // Runs once after every space has been tried, so stored ids are processed only
                 // when the whole listing succeeded.
-                monitor?.ProcessStoredIds(internalUserStatistics, MessageType.Export);
+                monitor?.ProcessStoredIds(internalUserStatistics, MessageType.GoogleSpace);
             }
             catch (Exception esa)
             {

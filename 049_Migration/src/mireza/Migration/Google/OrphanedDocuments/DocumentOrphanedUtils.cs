@@ -10,6 +10,8 @@ namespace mireza.Migration.Google.OrphanedDocuments
     {
         public const string ORPHANED_FOLDER_ID = "orphaned_folder_id";
         public const string ORPHANED_FOLDER_NAME = "Orphaned Documents";
+        /// <summary>Source location of the orphaned folder: the parent of orphaned items the user did not create.</summary>
+        public const string OrphanedRootId = ORPHANED_FOLDER_ID;
 
         /// <summary>
         /// A document counts as orphaned when none of its parents is a known tree folder and none

@@ -250,7 +250,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                 if (processedInFolderLevel)
                 {
                     //In Folder Level nested chained calls are not supported and DB insert complex queries are slower, so import monitor cache is bypassed
-                    _importMonitor.ProcessStoredIds(_statistics, MessageType.ExportDocuments);
+                    _importMonitor.ProcessStoredIds(_statistics, MessageType.Document);
                 }
                 // If Save returns false the flag stays false, so a later call tries to create the
                 // folder again.
@@ -262,7 +262,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                     {
                         Id = folder.Id,
                         UserId = _userId,
-                        DetailedType = MessageType.ExportDocuments.ToString(),
+                        DetailedType = MessageType.Document.ToString(),
                         Code = (int)ResultStatusCode.SUCCESS,
                         Operation = EntityOperation.Add,
                         Details = DocumentHandlerNativeApiResultDetail.OrphanedFolderHasBeenCreated + folder.Title,
@@ -282,13 +282,13 @@ namespace mireza.Migration.Google.OrphanedDocuments
                         _importMonitor.ProcessFolders = true;
                     }
 
-                    _importMonitor.CheckImport(folder.Id, statistics: _statistics, messageType: MessageType.ExportDocuments);
+                    _importMonitor.CheckImport(folder.Id, statistics: _statistics, messageType: MessageType.Document);
 
                     if (processedInFolderLevel)
                     {
                         // Flushes the ids CheckImport stored for the new folder before
                         // folder-level mode resumes.
-                        _importMonitor.ProcessStoredIds(_statistics, MessageType.ExportDocuments);
+                        _importMonitor.ProcessStoredIds(_statistics, MessageType.Document);
                         _importMonitor.ProcessFolders = false;
                     }
 

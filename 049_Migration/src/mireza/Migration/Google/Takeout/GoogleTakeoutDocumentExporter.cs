@@ -19,6 +19,19 @@ namespace mireza.Migration.Google.Takeout
     {
         private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
+        /// <summary>Separator of the folder paths inside a Takeout archive.</summary>
+        private const string TAKEOUT_PATH_SEPARATOR = "/";
+
+        /// <summary>Id given to the archive's root path ("/"): the user's Drive root.</summary>
+        private const string TOP_LEVEL_FOLDER = "root";
+
+        /// <summary>End of a bucket object's URL that is a folder placeholder rather than a file.</summary>
+        private const string GOOGLE_TAKEOUT_FOLDER_ID_SUFFIX = "/";
+
+        /// <summary>Roles of the Drive access list read from Takeout.</summary>
+        private const string TAKEOUT_ACL_OWNER = "owner";
+        private const string GTAKEOUT_ACCESS_ROLE_ORGANISER = "organizer";
+
         // folderId => parentId
         // store top level folder ids for onw which we don't have a folder in the archive
         private Dictionary<string, string> _processedFolderIds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { TAKEOUT_PATH_SEPARATOR, TOP_LEVEL_FOLDER } };
@@ -570,7 +583,7 @@ namespace mireza.Migration.Google.Takeout
         {
             // The history lookup yields a stored value that is compared with the hash and size to
             // decide on re-migration.
-            var migrationWorkerManager = DI.DIProvider.Resolve<IMigrationHistoryWorkerManager>();
+            var migrationWorkerManager = global::mireza.Common.DI.DIProvider.Resolve<IMigrationHistoryWorkerManager>();
             migrationWorkerManager.HadHistoryResult(this._configuration, this._user.ImportName, id, out var timeStamp);
 
             // A false result means the stored history matches. The item is recorded as already

@@ -438,7 +438,7 @@ namespace mireza.Migration.Google.Takeout
                     _allCompletedEvent.SourceStreamGetter = GetStream;
                 }
                 ProcessZipEntryUserDocument(manifestItem);
-                _allCompletedEvent?.ProcessStoredIds(_userStatistics, MessageType.DOCUMENTMIGRATION, null);
+                _allCompletedEvent?.ProcessStoredIds(_userStatistics, MessageType.Document, null);
             }
         }
 
@@ -603,7 +603,7 @@ namespace mireza.Migration.Google.Takeout
 
                 // Stored ids are flushed only after every parallel entry finishes, so a fatal
                 // exception from one entry skips the flush for the whole archive.
-                _allCompletedEvent?.ProcessStoredIds(_userStatistics, MessageType.DOCUMENTMIGRATION, null);
+                _allCompletedEvent?.ProcessStoredIds(_userStatistics, MessageType.Document, null);
             }
             catch (Exception x)
             {
@@ -634,7 +634,7 @@ namespace mireza.Migration.Google.Takeout
                 var itemResult = ItemExporterBase.GetItemResultExport(_configuration,
                     objFilePath,
                     _userConfiguration.ImportName,
-                    MessageType.DOCUMENTMIGRATION);
+                    MessageType.Document);
                 itemResult.Details = String.Format("Google Drive file: {{{0}}}, processing stage = DownloadEncryptedZipEntryStream", manifestItem.LocalFileName);
                 try
                 {
@@ -651,7 +651,7 @@ namespace mireza.Migration.Google.Takeout
                         _log.Debug("Finished processing file {0}", manifestItem.LocalFileName);
                     }
 
-                    _allCompletedEvent?.CheckImport(objFilePath, 0L, _userStatistics, MessageType.DOCUMENTMIGRATION);
+                    _allCompletedEvent?.CheckImport(objFilePath, 0L, _userStatistics, MessageType.Document);
                 }
                 catch (Exception ex)
                 {
@@ -659,7 +659,7 @@ namespace mireza.Migration.Google.Takeout
                     // only a thread-join timeout or a wrapped FailMigrationException propagates to
                     // abort the migration.
                     _userStatistics.DocumentExportFailure++;
-                    ItemExporterBase.SaveItemError(itemResult, objFilePath, MessageType.DOCUMENTMIGRATION, ex, null);
+                    ItemExporterBase.SaveItemError(itemResult, objFilePath, MessageType.Document, ex, null);
                     // Throw a fatal exception that will stop currently running threads
                     if (ex is ThreadJoinTimeoutIsOverException)
                     {
@@ -693,7 +693,7 @@ namespace mireza.Migration.Google.Takeout
             var itemResult = ItemExporterBase.GetItemResultExport(_configuration,
                 objFilePath,
                 _userConfiguration.ImportName,
-                MessageType.DOCUMENTMIGRATION);
+                MessageType.Document);
             itemResult.Details = String.Format("Google Drive file: {{{0}}}, processing stage = DownloadEncryptedZipEntryStream", entry.Name);
             try
             {
@@ -708,14 +708,14 @@ namespace mireza.Migration.Google.Takeout
                     _log.Debug("Finished processing file {0}", entry.Name);
                 }
 
-                _allCompletedEvent?.CheckImport(objFilePath, 0L, _userStatistics, MessageType.DOCUMENTMIGRATION);
+                _allCompletedEvent?.CheckImport(objFilePath, 0L, _userStatistics, MessageType.Document);
             }
             catch (Exception ex)
             {
                 // Same failure policy as the manifest-item overload: record the error and
                 // continue, rethrowing only the two fatal cases.
                 _userStatistics.DocumentExportFailure++;
-                ItemExporterBase.SaveItemError(itemResult, objFilePath, MessageType.DOCUMENTMIGRATION, ex, null);
+                ItemExporterBase.SaveItemError(itemResult, objFilePath, MessageType.Document, ex, null);
                 // Throw a fatal exception that will stop currently running threads
                 if (ex is ThreadJoinTimeoutIsOverException)
                 {

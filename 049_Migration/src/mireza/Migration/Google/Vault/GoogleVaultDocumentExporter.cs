@@ -215,7 +215,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         {
             case MigrationPlatformImport.SqlServer:
             case MigrationPlatformImport.FileSystem:
-            case MigrationPlatformImport.AmazonS3Bucket:
+            case MigrationPlatformImport.AmazonStorage:
             case MigrationPlatformImport.SamSung:
             case MigrationPlatformImport.NFS:
             {
@@ -232,7 +232,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         {
             case MigrationPlatformImport.SqlServer:
             case MigrationPlatformImport.FileSystem:
-            case MigrationPlatformImport.AmazonS3Bucket:
+            case MigrationPlatformImport.AmazonStorage:
             case MigrationPlatformImport.SamSung:
             case MigrationPlatformImport.NFS:
             {
@@ -273,7 +273,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
             case MigrationPlatformImport.SamSung:
             case MigrationPlatformImport.NFS:
                 return 365;
-            case MigrationPlatformImport.AmazonS3Bucket:
+            case MigrationPlatformImport.AmazonStorage:
                 return 1024;
             default:
                 return 248;

@@ -88,7 +88,7 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                 string fileNameMessage = $"GoogleVaultExportFileProcessor_ExportMessage {exportTypeName}: " + encryptedExportFile.Name;
 
                 logger.Info(fileNameMessage);
-                userStatistics.UpdateStatus(fileNameMessage, MigrationState.Migrating);
+                userStatistics.UpdateStatus(fileNameMessage, MigrationState.InProgress);
 
                 mailArchiveExporter.ProcessStream(
                     encryptedExportFile.Stream,
@@ -163,8 +163,8 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                     ThrowIf.Argument.IsNull(results, nameof(results));
                     exportInfo.MessageCSVResults?.AddRange(results);
                 },
-                bKeepOpen: true,
-                bKeepData: false);
+                hasHeader: true,
+                isError: false);
         }
         else if (file.ObjectName.EndsWith(GoogleConsts.MsgCsvLabelFile, StringComparison.OrdinalIgnoreCase))
         {
@@ -172,8 +172,8 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                 vaultEncryptedExportFile.Stream,
                 processedExportInfo,
                 SetMessageCsvMetaData,
-                bKeepOpen: true,
-                bKeepData: false);
+                hasHeader: true,
+                isError: false);
         }
         else if (file.ObjectName.EndsWith(GoogleConsts.DriveCsvSuffixResultsFile, StringComparison.OrdinalIgnoreCase))
         {
@@ -181,8 +181,8 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                 vaultEncryptedExportFile.Stream,
                 processedExportInfo,
                 AddDriveCsvResults,
-                bKeepOpen: true,
-                bKeepData: false);
+                hasHeader: true,
+                isError: false);
         }
         else if (file.ObjectName.EndsWith(GoogleConsts.DriveCsvSuffixErrorsFile, StringComparison.OrdinalIgnoreCase))
         {
@@ -190,8 +190,8 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                 vaultEncryptedExportFile.Stream,
                 processedExportInfo,
                 AddDriveCsvErrors,
-                bKeepOpen: true,
-                bKeepData: true);
+                hasHeader: true,
+                isError: true);
         }
 
         return vaultEncryptedExportFile;

@@ -273,7 +273,7 @@ namespace mireza.Migration.Google.Vault
                     var csv = new CsvReader(reader, config, true);
                     if (isError)
                     {
-                        csv.Context.RegisterClassMap<DriveErrorMap>();
+                        csv.Configuration.RegisterClassMap<DriveErrorMap>();
                     }
                     // Records are read lazily, so at most one batch is held in memory at a time.
                     ProcessInChunks(csv.GetRecords<T>(), exportInfo, action);
@@ -286,6 +286,16 @@ namespace mireza.Migration.Google.Vault
                 throw;
             }
 #pragma warning restore CC0004 // Catch block cannot be empty
+        }
+
+        /// <summary>
+        /// Reads the whole CSV into one list (the batches of the other overload collected).
+        /// </summary>
+        public List<T> CSVFileToObjects<T>(Stream stream, bool hasHeader = true, bool isError = false)
+        {
+            var all = new List<T>();
+            CSVFileToObjects<T>(stream, new ProcessedExportInfo(), (info, batch) => all.AddRange(batch), hasHeader, isError);
+            return all;
         }
 
         public bool IsDesiredFileExtension(string extension)

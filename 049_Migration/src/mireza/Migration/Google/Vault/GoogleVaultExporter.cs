@@ -435,7 +435,7 @@ namespace mireza.Migration.Google.Vault
         private void HandleEmbeddedDocumentFile(ZipEntry zipEntry)
         {
             s_log.Info($"HandleEmbeddedDocumentFile: {zipEntry.Name}");
-            m_userStatistics.UpdateStatus($"HandleEmbeddedDocumentFile: {zipEntry.Name}", MigrationState.ProcessingItem);
+            m_userStatistics.UpdateStatus($"HandleEmbeddedDocumentFile: {zipEntry.Name}", MigrationState.InProgress);
             string fullFileName = $"{zipEntry.Name}{Configuration.EMAIL_SEPARATOR}{m_userConfiguration.ImportName }";
             ItemResultExport storageItemResult = ItemExporterBase.GetItemResultExport(
                 this.m_configuration, fullFileName, m_userConfiguration.ImportName, MessageType.All);
@@ -536,12 +536,12 @@ namespace mireza.Migration.Google.Vault
                     DateTime startTime = DateTime.UtcNow;
                     string exportId = null;
 
-                    m_userStatistics.UpdateStatus($"Calling CreateMatter {searchTermMessageType}", MigrationState.ProcessingItem);
+                    m_userStatistics.UpdateStatus($"Calling CreateMatter {searchTermMessageType}", MigrationState.InProgress);
                     matter = m_requestManager.CreateMatter(exportName, exportQuery);
 
                     if (matter != null)
                     {
-                        m_userStatistics.UpdateStatus($"Called CreateMatter --> Now wait on Export {searchTermMessageType}...", MigrationState.ProcessingItem);
+                        m_userStatistics.UpdateStatus($"Called CreateMatter --> Now wait on Export {searchTermMessageType}...", MigrationState.InProgress);
                         exportId = matter.GetExportId();
 
                         s_log.Debug("CoreExportProvider - MatterId: {0} ExportId {1} for {2}", matter.MatterId, exportId, searchTermMessageType);
@@ -605,7 +605,7 @@ namespace mireza.Migration.Google.Vault
 
                                         SemaphoreLocker.LockAndExecute(lockName, m_configuration.GoogleVaultExportConcurrentDownloadLimit, () =>
                                         {
-                                            m_userStatistics.UpdateStatus($"GetExport {export.Name} ... {searchTermMessageType}", MigrationState.ProcessingItem);
+                                            m_userStatistics.UpdateStatus($"GetExport {export.Name} ... {searchTermMessageType}", MigrationState.InProgress);
 
                                             ProcessedExportInfo exportInfo = null;
                                             try
@@ -642,7 +642,7 @@ namespace mireza.Migration.Google.Vault
                                                 s_log.Info("Export {0} ... took {1}\ndownloadStartTime: {2} UTC\nendTime: {3} UTC",
                                                     export.Name, endTime - startTime, startTime, endTime);
 
-                                                m_userStatistics.UpdateStatus($"GetExport {export.Name} END {searchTermMessageType}", MigrationState.ProcessingItem);
+                                                m_userStatistics.UpdateStatus($"GetExport {export.Name} END {searchTermMessageType}", MigrationState.InProgress);
                                             }
                                             catch (Exception tex)
                                             {
@@ -661,7 +661,7 @@ namespace mireza.Migration.Google.Vault
                                 }
                                 else
                                 {
-                                    m_userStatistics.UpdateStatus($"GetExport Waiting {searchTermMessageType} ... sleeping. . . . . ..", MigrationState.ProcessingItem);
+                                    m_userStatistics.UpdateStatus($"GetExport Waiting {searchTermMessageType} ... sleeping. . . . . ..", MigrationState.InProgress);
                                     // The configured polling interval is in minutes. For example,
                                     // an interval of 5 sleeps 5 * 60 * 1000 = 300000 ms between
                                     // status checks.

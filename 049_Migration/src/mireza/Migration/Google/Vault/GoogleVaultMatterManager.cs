@@ -99,7 +99,7 @@ namespace mireza.Migration.Google.Vault
                     // A record is removed only when the delete call returns a matter whose state
                     // is the closed state. Matters that could not be closed or deleted keep their
                     // record for a later run.
-                    if (matterDetails != null && matterDetails.State == Culture.GetString(Resources.MatterCloseState))
+                    if (matterDetails != null && matterDetails.State == Resources.MatterCloseState)
                     {
                         Log.Trace($"Deleting matter: {matterDetails.Name}");
                         deleteMatter(matter.Id, _destUserId);
@@ -238,7 +238,7 @@ namespace mireza.Migration.Google.Vault
                     if (matter != null)
                     {
                         Log.Trace($"Matter Closed | {matterId} | {matter.Name} | {matter.State}");
-                        if (matter.State.Equals(Culture.GetString(Resources.MatterCloseState), StringComparison.OrdinalIgnoreCase))
+                        if (matter.State.Equals(Resources.MatterCloseState, StringComparison.OrdinalIgnoreCase))
                         {
                             Log.Trace($"Matter Deleting | {matterId} | {matter.Name} | {matter.State}");
                             currentMatter = _googleVaultService.DeleteMatter(matterId);

@@ -27,6 +27,7 @@ namespace mireza.Migration.Google.Vault
     /// Reads CSV rows as T and passes them to action; hasHeader skips the first row.
     /// </summary>
     void CSVFileToObjects<T>(Stream stream, ProcessedExportInfo exportInfo, Action<ProcessedExportInfo, List<T>> action, bool hasHeader = true, bool isError = false);
+    List<T> CSVFileToObjects<T>(Stream stream, bool hasHeader = true, bool isError = false);
 
     /// <summary>
     /// disposeStreamOnDownloadCompletion closes the stream once the download ends.

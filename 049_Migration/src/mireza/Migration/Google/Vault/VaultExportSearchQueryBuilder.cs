@@ -33,7 +33,7 @@ namespace mireza.Migration.Google.Vault
             ThrowIf.Argument.IsEmpty(email, nameof(email));
 
             return BuildSearchQuery(fromDate, toDate, configuration.GoogleVaultExportTimeZone,
-                configuration.GoogleVaultExportDataScope, corpus, searchTerm, SearchMethodValues.ACCOUNT, email);
+                configuration.GoogleVaultExportDataScope, corpus, searchTerm, GoogleVaultConstants.SEARCH_METHOD_ACCOUNT, email);
         }
 
 

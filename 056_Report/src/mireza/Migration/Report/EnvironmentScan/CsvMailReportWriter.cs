@@ -75,7 +75,7 @@ namespace mireza.Migration.Report.EnvironmentScan
             {
               // The map depends on showAdditionalInformation, so the same records can yield
               // different columns.
-              csv.Context.RegisterClassMap(new MailReportScanUnitCsvMapping(showAdditionalInformation));
+              csv.Configuration.RegisterClassMap(new MailReportScanUnitCsvMapping(showAdditionalInformation));
               csv.WriteRecords(preparedResult);
             }
 
@@ -101,7 +101,7 @@ namespace mireza.Migration.Report.EnvironmentScan
             using (var streamWriter = new StreamWriter(contentStream, Encoding.UTF8))
             using (var csv = new CsvWriter(streamWriter, CultureInfo.InvariantCulture, false))
             {
-              csv.Context.RegisterClassMap<ScanErrorCsvMapping>();
+              csv.Configuration.RegisterClassMap<ScanErrorCsvMapping>();
               csv.WriteRecords(errors);
             }
 

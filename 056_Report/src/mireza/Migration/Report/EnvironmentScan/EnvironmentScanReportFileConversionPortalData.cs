@@ -33,6 +33,10 @@ namespace mireza.Migration.Report.EnvironmentScan
     public long ErrorCount { get; set; }
     public long LimitationCount { get; set; }
     public long TotalExternalPermissionCount { get; set; }
+    public long NegativeAclFolderCount { get; set; }
+    public long NegativeAclFileCount { get; set; }
+    public long UserRemovedCount { get; set; }
+    public long UserDowngradedCount { get; set; }
     /// <summary>
     /// Maps each root folder to its owner; null when not set.
     /// </summary>

@@ -178,13 +178,13 @@ namespace mireza.Migration.Report.EnvironmentScan
             {
                 foreach (var itemValidator in _exchangeScanItemValidators)
                 {
-                    itemValidationResult.Limitations.AddRange(itemValidator.Validate(item));
+                    foreach (var limitation in itemValidator.Validate(item)) itemValidationResult.Limitations.Add(limitation);
                 }
             }
 
             foreach (var globalItemValidator in _globalScanItemValidators)
             {
-                itemValidationResult.Limitations.AddRange(globalItemValidator.Validate(item));
+                foreach (var limitation in globalItemValidator.Validate(item)) itemValidationResult.Limitations.Add(limitation);
             }
 
             return itemValidationResult;
@@ -198,12 +198,11 @@ namespace mireza.Migration.Report.EnvironmentScan
         /// </summary>
         protected void ItemScanCompletedFire(ItemToScan item)
         {
-            ItemScanCompletedEvent.Raise(new ItemScanCompletedEventArgs
+            ItemScanCompletedEvent?.Invoke(this, new ItemScanCompletedEventArgs
             {
                 ItemKey = item.ItemKey,
                 Name = item.ExportUserName,
-            }
-                , this);
+            });
         }
 
 
@@ -211,23 +210,23 @@ namespace mireza.Migration.Report.EnvironmentScan
         {
             // Each limit is checked only until it first trips; the flag then stays set, so the
             // warning is logged once per scan rather than once per item.
-            if (!_migrationLimit.HasFlag(MigrationLimitType.Office365UserMailboxLimit) &&
+            if (!_migrationLimit.HasFlag(MigrationLimitType.Office365OverLimit) &&
                 OverLimitChecker.CheckOffice365Limit(_configuration.MigrationPlatformImport, itemContext))
             {
                 // Limits accumulate as flags in one value, so the report can show both limits at
                 // once.
-                _migrationLimit |= MigrationLimitType.Office365UserMailboxLimit;
+                _migrationLimit |= MigrationLimitType.Office365OverLimit;
                 // Any single limit marks the whole scan as over limit in the stored statistics.
                 _statistics.Entity.IsOverLimit = true;
-                logger.Warn(string.Format(logLimitFormat, MigrationLimitType.Office365UserMailboxLimit));
+                logger.Warn(string.Format(logLimitFormat, MigrationLimitType.Office365OverLimit));
             }
 
-            if (!_migrationLimit.HasFlag(MigrationLimitType.SharedDriveLimit) &&
+            if (!_migrationLimit.HasFlag(MigrationLimitType.SharedDriveOverLimit) &&
                 OverLimitChecker.CheckSharedDriveLimit(_configuration.MigrationPlatformImport, itemContext))
             {
-                _migrationLimit |= MigrationLimitType.SharedDriveLimit;
+                _migrationLimit |= MigrationLimitType.SharedDriveOverLimit;
                 _statistics.Entity.IsOverLimit = true;
-                logger.Warn(string.Format(logLimitFormat, MigrationLimitType.SharedDriveLimit));
+                logger.Warn(string.Format(logLimitFormat, MigrationLimitType.SharedDriveOverLimit));
             }
         }
 

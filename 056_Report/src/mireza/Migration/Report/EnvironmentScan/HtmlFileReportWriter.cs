@@ -98,8 +98,8 @@ namespace mireza.Migration.Report.EnvironmentScan
                                 if (userContext.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.ScanInterruptedMigrationLimitReached)
                                 {
                                     userContext.ScanStatus = userContext.IsZeroItems
-                                                  ? ScanProcessUserContextBase.ScanProcessStatus.Interrupted_ZeroItemsOnScan
-                                                  : ScanProcessUserContextBase.ScanProcessStatus.Success;
+                                                  ? ScanProcessUserContextBase.ScanProcessStatus.NoData
+                                                  : ScanProcessUserContextBase.ScanProcessStatus.Completed;
                                 }
 
                                 // The async row write is waited on synchronously so the row is
@@ -243,9 +243,9 @@ namespace mireza.Migration.Report.EnvironmentScan
 
             switch (migrationPlatform)
             {
-                case MigrationPlatformExport.o365_group:
-                case MigrationPlatformExport.o365_personal:
-                case MigrationPlatformExport.dropbox:
+                case MigrationPlatformExport.Box:
+                case MigrationPlatformExport.FileSystem:
+                case MigrationPlatformExport.Dropbox:
                     data = string.Format(
                     reportTemplateRow,
                     exportName,
@@ -257,8 +257,8 @@ namespace mireza.Migration.Report.EnvironmentScan
                     userContext.TotalPermissionCount,
                     userContext.ScanStatusDescription);
                     break;
-                case MigrationPlatformExport.o365_team_site:
-                case MigrationPlatformExport.o365_one_drive:
+                case MigrationPlatformExport.SharePoint2013:
+                case MigrationPlatformExport.Office365:
                     // The cast assumes every context on these platforms is a SharePoint context.
                     // Any other type gives null and a NullReferenceException on the next access.
                     var sharepointTeamContext =  userContext as SharePointScanProcessUserContext;
@@ -276,7 +276,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                    sharepointTeamContext.TotalSiteCollectionAdministrators,
                      userContext.ScanStatusDescription);
                     break;
-                case MigrationPlatformExport.o365_group_to_team_drive:
+                case MigrationPlatformExport.SharePoint2016:
                     var teamContext =  userContext as SharePointScanProcessUserContext;
                     data = string.Format(
                    reportTemplateRow,
@@ -294,7 +294,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                      userContext.ScanStatusDescription);
                     break;
 
-                case MigrationPlatformExport.google_drive:
+                case MigrationPlatformExport.GoogleAppsMigration:
                     // Google Drive rows add two extra columns, the externally shared count and the
                     // externally owned count, in that order.
                     var googleDriveUserContext = userContext as GoogleDriveScanProcessUserContext;
@@ -370,10 +370,10 @@ namespace mireza.Migration.Report.EnvironmentScan
 
             // The external permission total is shown only for the platforms listed here. Team
             // sites, OneDrive and Office 365 groups leave it out.
-            if (migrationPlatform == MigrationPlatformExport.dropbox ||
-                migrationPlatform == MigrationPlatformExport.o365_personal ||
-                migrationPlatform == MigrationPlatformExport.google_drive ||
-                migrationPlatform == MigrationPlatformExport.o365_group_to_team_drive)
+            if (migrationPlatform == MigrationPlatformExport.Dropbox ||
+                migrationPlatform == MigrationPlatformExport.FileSystem ||
+                migrationPlatform == MigrationPlatformExport.GoogleAppsMigration ||
+                migrationPlatform == MigrationPlatformExport.SharePoint2016)
             {
                 sw.AddBasicOverviewRow(Resources.HtmlReportExternalPermissionCountLabel, analysisData.TotalExternalPermissionCount.ToString());
             }
@@ -382,7 +382,7 @@ namespace mireza.Migration.Report.EnvironmentScan
 
             switch (migrationPlatform)
             {
-                case MigrationPlatformExport.google_drive:
+                case MigrationPlatformExport.GoogleAppsMigration:
                     // An analysis object of a different type gives null here, and the dereferences
                     // that follow would throw. The calling method logs that and stops writing the
                     // page.
@@ -396,7 +396,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                     sw.AddBasicOverviewRow(Resources.HtmlReportFolderSharedToDomainCountLabel, gdReportData.FolderCountSharedExternally.ToString());
                     sw.CloseTable();
                     break;
-                case MigrationPlatformExport.dropbox:
+                case MigrationPlatformExport.Dropbox:
                     // Add DropBox only records.
                     var dbxReportData = analysisData as DropboxReportAnalysisData;
                     sw.AddBasicTitleRow(Resources.HtmlReportDropboxTeamFolderSectionTitle);
@@ -408,8 +408,8 @@ namespace mireza.Migration.Report.EnvironmentScan
                   
                     sw.CloseTable();
                     break;
-                case MigrationPlatformExport.o365_team_site:
-                case MigrationPlatformExport.o365_one_drive:
+                case MigrationPlatformExport.SharePoint2013:
+                case MigrationPlatformExport.Office365:
                     var spReportData = analysisData as SharePointReportAnalysisDatabase;
 
                     sw.AddBasicTitleRow(Resources.HtmlReportSiteCollectionAdminsTitle);
@@ -434,7 +434,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                     }
                     break;
 
-                case MigrationPlatformExport.o365_group_to_team_drive:
+                case MigrationPlatformExport.SharePoint2016:
                     var spgReportData = analysisData as SharePointReportAnalysisDatabase;
 
                     sw.AddBasicTitleRow(Resources.HtmlReportAadTenantDetailsTitle);
@@ -468,25 +468,25 @@ namespace mireza.Migration.Report.EnvironmentScan
         {
             switch (scanType)
             {
-                case MigrationPlatformExport.o365_group:
-                case MigrationPlatformExport.o365_personal:
-                case MigrationPlatformExport.dropbox:
+                case MigrationPlatformExport.Box:
+                case MigrationPlatformExport.FileSystem:
+                case MigrationPlatformExport.Dropbox:
                     reportTemplateRow = Resources.HtmlReportOffice365SingleUserDataFormat;
                     reportTemplateFooter = Resources.HtmlReportOffice365FooterFormat;
                     reportTemplateFooterSummary = Resources.HtmlReportOffice365SummaryNotesFormat;
                     break;
-                case MigrationPlatformExport.o365_team_site:
-                case MigrationPlatformExport.o365_one_drive:
+                case MigrationPlatformExport.SharePoint2013:
+                case MigrationPlatformExport.Office365:
                     reportTemplateRow = Resources.HtmlReportSharePointSingleUserDataRowFormat;
                     reportTemplateFooter = Resources.HtmlReportSharePointFooterFormat;
                     reportTemplateFooterSummary = Resources.HtmlReportSummaryAdditionalFieldsNotesFormat;
                     break;
-                case MigrationPlatformExport.o365_group_to_team_drive:
+                case MigrationPlatformExport.SharePoint2016:
                     reportTemplateRow = Resources.HtmlReportOfice365GroupToTeamDriveDataRowFormat;
                     reportTemplateFooter = Resources.HtmlReportOfice365GroupToTeamDriveFooterFormat;
                     reportTemplateFooterSummary = Resources.HtmlReportSummaryAdditionalFieldsNotesFormat;
                     break;
-                case MigrationPlatformExport.google_drive:
+                case MigrationPlatformExport.GoogleAppsMigration:
                     reportTemplateRow = Resources.HtmlReportGoogleSingleUserDataFormat;
                     reportTemplateFooter =Resources.HtmlReportGoogleFooterFormat;
                     reportTemplateFooterSummary = Resources.HtmlReportSummaryAdditionalFieldsNotesFormat;

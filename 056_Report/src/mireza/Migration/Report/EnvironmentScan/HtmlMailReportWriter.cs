@@ -47,7 +47,7 @@ namespace mireza.Migration.Report.EnvironmentScan
         var outputFileName = Path.Combine(options.OutputFolderPath, "environment scan.html");
 
         // Only an ExportFailedItems run adds the failed-item retry line to the header.
-        var generateFailedItemReport = configuration.MigrationType == MigrationType.ExportFailedItems;
+        var generateFailedItemReport = configuration.MigrationType == MigrationType.RunFailedItemsOnly;
 
 
         using (var sw = new StreamWriter(outputFileName))

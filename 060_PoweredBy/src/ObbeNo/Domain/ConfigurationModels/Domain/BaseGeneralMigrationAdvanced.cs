@@ -33,7 +33,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         /// <summary>
         /// Null here means no auto-cancel period has been configured.
         /// </summary>
-        private TimePeriod _autoCancelPeriod = null;
+        private TimePeriod _autoCancelPeriod = default;
 
         private DebugLevel _traceLevel;
 
@@ -93,7 +93,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
 
         private List<string> _excludeAttachmentsExtension = null;
 
-        private MigrationFolders _migrationFolders = null;
+        private MigrationFolders _migrationFolders = default;
 
         private bool _modifyInvalidMessages;
 

@@ -60,9 +60,9 @@ public class SharePointExportAdvancedValidator : AbstractValidator<SharePointExp
     {
         // IsInEnum rejects an integer that was cast to the enum type but has no defined member.
         // The When guard keeps a null value from failing.
-        RuleFor(x => x.SharePointOnPremiseDocumentSharingType).When(x => x.SharePointOnPremiseDocumentSharingType.HasValue).IsInEnum();
+        RuleFor(x => x.SharePointOnPremiseDocumentSharingType).IsInEnum().When(x => x.SharePointOnPremiseDocumentSharingType.HasValue);
         // The bounds come from the Range attribute on the property rather than being repeated
         // here.
-        RuleFor(x => x.SharePointOnPremiseBatchSize).When(x => x.SharePointOnPremiseBatchSize.HasValue).InclusiveBetweenRangeFromAttribute();
+        RuleFor(x => x.SharePointOnPremiseBatchSize).InclusiveBetweenRangeFromAttribute().When(x => x.SharePointOnPremiseBatchSize.HasValue);
     }
 }

@@ -79,6 +79,6 @@ public class ZimbraSettingsExportAdvancedValidator: AbstractValidator<ZimbraSett
     {
         // The When guard lets null through, so the Range attribute is enforced only when a value
         // is supplied.
-        RuleFor(x => x.UnavailableWait).When(x => x.UnavailableWait.HasValue).InclusiveBetweenRangeFromAttribute();
+        RuleFor(x => x.UnavailableWait).InclusiveBetweenRangeFromAttribute().When(x => x.UnavailableWait.HasValue);
     }
 }

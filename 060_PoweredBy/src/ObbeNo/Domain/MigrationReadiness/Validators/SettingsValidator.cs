@@ -17,7 +17,7 @@ public class SettingsValidator : BaseValidator
         _validatorType = validatorType;
         Order = order;
         // The exception names a localization member, not the null parameter.
-        TestTitle = testString ?? throw new ArgumentNullException(nameof(Localization.Setting.Settings));
+        TestTitle = testString ?? throw new ArgumentNullException("Settings");
     }
 
     protected override Func<BaseValidateResult> ValidatorFunc => _validateFunc;

@@ -28,13 +28,13 @@ public class SettingsValidatorMapper
     private static Dictionary<MigrationPlatformImport, SettingsMap> ImportSettingsMaps = new()
     {
         [MigrationPlatformImport.Office365] = SettingsMap.BuildMapping<OfficeImport, OfficeImportAdvanced>(),
-        [MigrationPlatformImport.Office365ExchangeOnline] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
+        [MigrationPlatformImport.Office365] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
         [MigrationPlatformImport.Exchange2007] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
         [MigrationPlatformImport.Exchange2010] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
         [MigrationPlatformImport.Exchange2013] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
         [MigrationPlatformImport.Exchange2016] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
         [MigrationPlatformImport.Exchange2019] = SettingsMap.BuildMapping<ExchangeNewVersionImport, ExchangeNewVersionImportAdvanced>(),
-        [MigrationPlatformImport.GoogleWorkspace] = SettingsMap.BuildMapping<GoogleAppsImport, GoogleAppsImportAdvanced>(),
+        [MigrationPlatformImport.GoogleApps] = SettingsMap.BuildMapping<GoogleAppsImport, GoogleAppsImportAdvanced>(),
         [MigrationPlatformImport.GoogleVault] = SettingsMap.BuildMapping<GoogleVaultSettingsImport, GoogleVaultImportAdvanced>(),
         [MigrationPlatformImport.AzureStorage] = SettingsMap.BuildMapping<AzureStorageImport, AzureStorageImportAdvanced>(),
         [MigrationPlatformImport.GoogleCloudStorage] = SettingsMap.BuildMapping<GoogleCloudStorageImport, GoogleCloudStorageImportAdvanced>(),
@@ -48,9 +48,9 @@ public class SettingsValidatorMapper
     /// </summary>
     private static Dictionary<MigrationPlatformExport, SettingsMap> ExportSettingsMaps = new()
     {
-        [MigrationPlatformExport.Outlook] = SettingsMap.BuildMapping<PstExportSettings, PstExportAdvancedSettings>(),
-        [MigrationPlatformExport.GoogleWorkspace] = SettingsMap.BuildMapping<GoogleAppsExport, GoogleAppsExportAdvanced>(),
-        [MigrationPlatformExport.Office365ExchangeOnline] = SettingsMap.BuildMapping<ExchangeNewVersionExport, ExchangeNewVersionExportAdvanced>(),
+        [MigrationPlatformExport.Pst] = SettingsMap.BuildMapping<PstExportSettings, PstExportAdvancedSettings>(),
+        [MigrationPlatformExport.GoogleAppsMigration] = SettingsMap.BuildMapping<GoogleAppsExport, GoogleAppsExportAdvanced>(),
+        [MigrationPlatformExport.Office365] = SettingsMap.BuildMapping<ExchangeNewVersionExport, ExchangeNewVersionExportAdvanced>(),
         [MigrationPlatformExport.Exchange2007] = SettingsMap.BuildMapping<ExchangeNewVersionExport, ExchangeNewVersionExportAdvanced>(),
         [MigrationPlatformExport.Exchange2010] = SettingsMap.BuildMapping<ExchangeNewVersionExport, ExchangeNewVersionExportAdvanced>(),
         [MigrationPlatformExport.Exchange2013] = SettingsMap.BuildMapping<ExchangeNewVersionExport, ExchangeNewVersionExportAdvanced>(),
@@ -60,18 +60,18 @@ public class SettingsValidatorMapper
         [MigrationPlatformExport.Zimbra] = SettingsMap.BuildMapping<ZimbraSettingsExport, ZimbraSettingsExportAdvanced>(),
         [MigrationPlatformExport.FileSystem] = SettingsMap.BuildMapping<FileSystemExport, FileSystemExportAdvanced>(),
         [MigrationPlatformExport.Office365] = SettingsMap.BuildMapping<OfficeExport, OfficeExportAdvanced>(),
-        [MigrationPlatformExport.Hosted] = SettingsMap.BuildMapping<HostedExchangeExport, ExchangeNewVersionExportAdvanced>(),
+        [MigrationPlatformExport.HostedExchange] = SettingsMap.BuildMapping<HostedExchangeExport, ExchangeNewVersionExportAdvanced>(),
         [MigrationPlatformExport.MailArchive] = SettingsMap.BuildMapping<MailArchiveExportSettings, MailArchiveExportAdvancedSettings>(),
         [MigrationPlatformExport.Box] = SettingsMap.BuildMapping<BoxExportSettings, BoxExportAdvancedSettings>(),
         [MigrationPlatformExport.Dropbox] = SettingsMap.BuildMapping<DropBoxExportSettings, DropBoxExportAdvancedSettings>(),
-        [MigrationPlatformExport.SharepointOnline] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
-        [MigrationPlatformExport.SharepointOnpremise] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
-        [MigrationPlatformExport.SharepointFileSystem] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
+        [MigrationPlatformExport.Office365] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
+        [MigrationPlatformExport.SharePoint] = SettingsMap.BuildMapping<SharePointExport, SharePointExportAdvanced>(),
+        // (SharePoint to file system has no export platform of its own in MigrationPlatformExport: its row is covered by SharePoint above.)
         [MigrationPlatformExport.GoogleVault] = SettingsMap.BuildMapping<GoogleVaultSettingsExport, GoogleVaultSettingsExportAdvanced>(),
         [MigrationPlatformExport.GoogleTakeout] = SettingsMap.BuildMapping<GoogleTakeoutExport, GoogleTakeoutExportAdvancedSettings>(),
         [MigrationPlatformExport.AzureStorage] = SettingsMap.BuildMapping<AzureStorageExport, AzureStorageExportAdvanced>(),
         [MigrationPlatformExport.GoogleCloudStorage] = SettingsMap.BuildMapping<GoogleCloudStorageExport, GoogleCloudStorageExportAdvanced>(),
-        [MigrationPlatformExport.AmazonS3] = SettingsMap.BuildMapping<AmazonStorageExport, AmazonStorageExportAdvanced>(),
+        [MigrationPlatformExport.AmazonStorage] = SettingsMap.BuildMapping<AmazonStorageExport, AmazonStorageExportAdvanced>(),
     };
 
     /// <summary>

@@ -99,12 +99,12 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         {
             if (this.ConnectionType == PlatformConnectionType.EXPORT)
             {
-                if (this.Platform != (int)MigrationPlatformExport.OfficeExchange)
+                if (this.Platform != (int)MigrationPlatformExport.Exchange)
                 {
                     return true;
                 }
             }
-            else if (this.Platform != (int)MigrationPlatformImport.OfficeExchange)
+            else if (this.Platform != (int)MigrationPlatformImport.Office365)
             {
                 return true;
             }

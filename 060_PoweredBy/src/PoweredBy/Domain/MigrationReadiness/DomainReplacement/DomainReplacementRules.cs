@@ -143,7 +143,7 @@ public class DomainReplacementRules : BaseReadinessRules
         }
             
         if (_configuration.NonMatchedAddressReplacementBehaviour ==
-            NonMatchedAddressReplacementBehaviour.LeaveOriginalAddresses)
+            NonMatchedAddressReplacementBehaviour.LeaveOriginal)
         {
             result.Status = TestStatus.Warning;
             result.Warnings = MigrationReadinessWarning.DomainReplacements;

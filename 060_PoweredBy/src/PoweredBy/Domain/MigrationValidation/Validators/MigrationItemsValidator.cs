@@ -29,7 +29,7 @@ public class MigrationItemsValidator<T> : IMigrationItemsValidator<T> where T : 
                                 _configurationProvider.GetConfiguration(configurationId)) 
                             ?? _configurationProvider.GetConfiguration(configurationId);
         // File platform migrations skip every item check and always pass here.
-        if (configuration.MigrationPlatform == MigrationPlatforms.File)
+        if (configuration.MigrationPlatform == MigrationPlatformExport.FileSystem)
         {
             return Task.FromResult(new MigrationValidationResult { IsSuccess = true });
         }

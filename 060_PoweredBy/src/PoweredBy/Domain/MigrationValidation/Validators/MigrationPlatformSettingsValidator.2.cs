@@ -107,11 +107,6 @@ public class MigrationPlatformSettingsValidator : IMigrationPlatformSettingsVali
                 return ValidatePlatformSettings<BoxExportAdvancedSettings>(configuration, out errors);
             case MigrationPlatformExport.Dropbox:
                 return ValidatePlatformSettings<DropBoxExportAdvancedSettings>(configuration, out errors);
-            case MigrationPlatformExport.ExchangeOnPremises:
-            case MigrationPlatformExport.ExchangeOnPremises2010:
-            case MigrationPlatformExport.ExchangeOnPremises2013:
-            case MigrationPlatformExport.ExchangeOnPremises2016:
-            case MigrationPlatformExport.Exchange2013Online:
             case MigrationPlatformExport.ExchangeOnline:
                 return ValidatePlatformSettings<ExchangeNewVersionExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.FileSystem:
@@ -138,8 +133,6 @@ public class MigrationPlatformSettingsValidator : IMigrationPlatformSettingsVali
                 return ValidatePlatformSettings<PstExportAdvancedSettings>(configuration, out errors);
             case MigrationPlatformExport.Scalix:
                 return ValidatePlatformSettings<ScalixSettingsExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.SharePointOnPremises:
-            case MigrationPlatformExport.SharePointOnPremises2013:
             case MigrationPlatformExport.SharePointOnlineGlobal:
                 return ValidatePlatformSettings<SharePointExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.Zimbra:
@@ -164,11 +157,6 @@ public class MigrationPlatformSettingsValidator : IMigrationPlatformSettingsVali
                 return ValidatePlatformSettings<ConfigurationModels.AmazonStorageImportAdvanced>(configuration, out errors);
             case MigrationPlatformImport.AzureStorage:
                 return ValidatePlatformSettings<ConfigurationModels.AzureStorageImportAdvanced>(configuration, out errors);
-            case MigrationPlatformImport.ExchangeOnPremises2010:
-            case MigrationPlatformImport.ExchangeOnPremises2013:
-            case MigrationPlatformImport.ExchangeOnPremises2016:
-            case MigrationPlatformImport.Exchange2013Online:
-            case MigrationPlatformImport.ExchangeOnline:
             case MigrationPlatformImport.Gmail:
                 // Gmail as a target is checked with the Exchange import model, just as the
                 // Exchange variants are.

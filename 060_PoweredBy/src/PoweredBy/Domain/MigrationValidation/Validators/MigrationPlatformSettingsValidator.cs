@@ -125,30 +125,23 @@ public class MigrationPlatformSettingsValidator<T> : IMigrationPlatformSettingsV
         // here, or the default case throws.
         switch (exportPlatform)
         {
-            case MigrationPlatformExport.GoogleAppsDomainData:
+            case MigrationPlatformExport.GoogleAppsMigration:
                 return ValidateSettings<GoogleAppsExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.Pst:
                 return ValidateSettings<PstExportAdvancedSettings>(configuration, out errors);
             case MigrationPlatformExport.LotusNotes:
-            case MigrationPlatformExport.LotusNotesStub:
-            case MigrationPlatformExport.Exchange:
-            case MigrationPlatformExport.ExchangeServer2010:
-            case MigrationPlatformExport.ExchangeServer2013:
-            case MigrationPlatformExport.ExchangeServer2016Def:
                 return ValidateSettings<ExchangeNewVersionExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.Office365:
                 return ValidateSettings<OfficeExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.Imap:
                 return ValidateSettings<ImapExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.SharePointOnline:
-            case MigrationPlatformExport.SharePointPublic:
-            case MigrationPlatformExport.SharePointMySite:
+            case MigrationPlatformExport.SharePoint:
                 return ValidateSettings<SharePointExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.Zimbra:
                 return ValidateSettings<ZimbraSettingsExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.FileSystem:
                 return ValidateSettings<FileSystemExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.MailArchivePostboxExportSetting:
+            case MigrationPlatformExport.MailArchive:
                 return ValidateSettings<MailArchiveExportAdvancedSettings>(configuration, out errors);
             case MigrationPlatformExport.Box:
                 return ValidateSettings<BoxExportAdvancedSettings>(configuration, out errors);
@@ -158,15 +151,15 @@ public class MigrationPlatformSettingsValidator<T> : IMigrationPlatformSettingsV
                 return ValidateSettings<HostedExchangeExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.GoogleCloudStorage:
                 return ValidateSettings<GoogleCloudStorageExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.AmazonS3Storage:
+            case MigrationPlatformExport.AmazonStorage:
                 return ValidateSettings<AmazonStorageExportAdvanced>(configuration, out errors);
             case MigrationPlatformExport.GoogleTakeout:
                 return ValidateSettings<GoogleTakeoutExportAdvancedSettings>(configuration, out errors);
             case MigrationPlatformExport.AzureStorage:
                 return ValidateSettings<AzureStorageExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.GoogleVaultExports:
+            case MigrationPlatformExport.GoogleVault:
                 return ValidateSettings<GoogleVaultSettingsExportAdvanced>(configuration, out errors);
-            case MigrationPlatformExport.Dummy:
+            case MigrationPlatformExport.DummyPlatform:
                 return ValidateSettings<DummyPlatformAdvanced>(configuration, out errors);
             default:
                 // Throws rather than failing validation, so callers see an exception for an
@@ -186,8 +179,6 @@ public class MigrationPlatformSettingsValidator<T> : IMigrationPlatformSettingsV
         {
             case MigrationPlatformImport.GoogleApps:
                 return ValidateSettings<GoogleAppsImportAdvanced>(configuration, out errors);
-            case MigrationPlatformImport.Exchange2000:
-            case MigrationPlatformImport.Exchange2003:
             case MigrationPlatformImport.Exchange2007:
             case MigrationPlatformImport.Exchange2010:
             case MigrationPlatformImport.Exchange2013:
@@ -201,7 +192,7 @@ public class MigrationPlatformSettingsValidator<T> : IMigrationPlatformSettingsV
                 return ValidateSettings<AzureStorageImportAdvanced>(configuration, out errors);
             case MigrationPlatformImport.GoogleCloudStorage:
                 return ValidateSettings<GoogleCloudStorageImportAdvanced>(configuration, out errors);
-            case MigrationPlatformImport.AmazonS3Storage:
+            case MigrationPlatformImport.AmazonStorage:
                 return ValidateSettings<AmazonStorageImportAdvanced>(configuration, out errors);
             default:
                 throw new NotSupportedException($"Unsupported platform: {importPlatform}.");

@@ -62,7 +62,7 @@ public class MigrationVolumeCapValidator<T> : IMigrationVolumeCapValidator<T> wh
         VolumeCapResponse response;
 
         // File exports are never capped here, even with drive items selected.
-        if (anyItemHasSelectedDriveOption && configuration.MigrationPlatform != MigrationPlatformExport.File)
+        if (anyItemHasSelectedDriveOption && configuration.MigrationPlatform != MigrationPlatformExport.FileSystem)
         {
             // Get Export and import destination from configuration
             var export = PlatformDataConstants.ExportPlatformMap.GetValueOrDefault(configuration.MigrationPlatform, string.Empty);

@@ -1,5 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models.Events;
 using mireza.Common.Mappers;
 using Microsoft.Extensions.Options;
 using NLog;

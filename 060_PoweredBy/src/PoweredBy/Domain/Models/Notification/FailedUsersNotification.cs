@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models.Events;
 using mireza.Common.Mappers;
 using NLog;
 using PoweredBy.Common.Notification;
@@ -26,7 +27,7 @@ namespace PoweredBy.Domain.Models.Notification
         /// id is remembered.
         /// </summary>
         internal FailedUsersNotification(INotificationRepository notificationRepository, INotifier notifier, IMappingService mapper, IConfigurationRepository configRepository, Context context, string itemId)
-            : base(notificationRepository, notifier, mapper, context, null, null, NotificationType.Error, NotificationLevel.Customer, MetaType.ImportowanieUzytkownikow)
+            : base(notificationRepository, notifier, mapper, context, null, null, NotificationType.Error, NotificationLevel.Customer, MetaType.FailedUsers)
         {
             #region Validate
             // Runs before the configuration lookup, so a missing configuration id throws here
@@ -59,7 +60,7 @@ namespace PoweredBy.Domain.Models.Notification
 
             Type = NotificationType.Error;
             Level = NotificationLevel.Customer;
-            MetaType = MetaType.ImportowanieUzytkownikow;
+            MetaType = MetaType.FailedUsers;
         }
         #endregion
 

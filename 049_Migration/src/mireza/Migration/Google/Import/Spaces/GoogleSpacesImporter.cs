@@ -83,7 +83,7 @@ namespace mireza.Migration.Google.Import.Spaces
             _googleAdminService = GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GMailDomain, _configuration.GMailAdminName, false);
 
             _accountEmailsToId =
-                _googleAdminService.LoadActiveCachedUsersEmailAndId(useEmailRunCache: false);
+                _googleAdminService.LoadActiveCachedUsersEmailAndId();
 
             _internalObjectLoader = new InternalObjectLoader();
             _spaceBuilder = new ImportSpaceMessageBuilder();
@@ -141,7 +141,7 @@ namespace mireza.Migration.Google.Import.Spaces
                     var addAsMemberEmail = string.Empty;
                     try
                     {
-                        var internalObject = _internalObjectLoader.Load<InternalSpace>(exportedId, _configuration, userEmail: _importEmail);
+                        var internalObject = _internalObjectLoader.Load<InternalSpace>(exportedId, _configuration, userId: _importEmail);
                         // A room that cannot be loaded is skipped with no result row.
                         if (internalObject == null)
                         {
@@ -201,7 +201,7 @@ namespace mireza.Migration.Google.Import.Spaces
                                             exportedId, (int)System.Net.HttpStatusCode.InternalServerError,
                                             BatchResultErrorMessage.BatchResultErrorMessageCodes.ItemCreationFailed,
                                             $"Could not create space for {exportedId}, with {numberMessages} message(s)", null, null)
-                                    }, MessageType.Space, _importEmail);
+                                    }, MessageType.GoogleSpace, _importEmail);
                             }
 
                             continue;
@@ -245,7 +245,7 @@ namespace mireza.Migration.Google.Import.Spaces
                                         exportedId, (int)System.Net.HttpStatusCode.OK,
                                         status,
                                         $"{status} {exportedId}, {addAsMemberEmail}, {numberMessages} message(s)", null, null)
-                                }, MessageType.Space, _importEmail);
+                                }, MessageType.GoogleSpace, _importEmail);
                         }
                     }
                     catch (System.Exception ex)
@@ -260,7 +260,7 @@ namespace mireza.Migration.Google.Import.Spaces
                                         exportedId, (int)System.Net.HttpStatusCode.InternalServerError,
                                         BatchResultErrorMessage.BatchResultErrorMessageCodes.ItemCreationFailed,
                                         $"Could not create space for {exportedId}, with {numberMessages} message(s)", null, null)
-                                }, MessageType.Space, _importEmail);
+                                }, MessageType.GoogleSpace, _importEmail);
                         }
                     }
                 }

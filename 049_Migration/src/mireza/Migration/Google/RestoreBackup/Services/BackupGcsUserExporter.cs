@@ -1,6 +1,5 @@
 using System;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Bindings;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Google.RestoreBackup.Interfaces;
 using NLog;

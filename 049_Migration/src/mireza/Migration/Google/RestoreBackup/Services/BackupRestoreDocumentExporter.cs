@@ -34,7 +34,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
         public BackupRestoreDocumentExporter(Configuration configuration, UserConfiguration userConfiguration,
             IUserStatistics userStatistics, ICloudStorageService storageService, IImportMonitor importMonitor, 
             IBackupItemsProvider backupItemsProvider, IBackupRestoreDocumentProcessor backupRestoreDocumentProcessor) : 
-            base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Drive)
+            base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Documents)
         {
             _importMonitor = importMonitor ?? throw new ArgumentNullException(nameof(importMonitor));
             _backupItemsProvider = backupItemsProvider ?? throw new ArgumentNullException(nameof(backupItemsProvider));
@@ -66,7 +66,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                 log.Debug("Waiting for drive item emails to be processed.");
                 // Blocks until the folder items are handled by the import monitor, so files
                 // imported next land in folders that already exist.
-                _importMonitor.ProcessStoredIds(_userStatistics, MessageType.DriveItem);
+                _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Document);
                 // Folder handling is switched off once folders are done; the second pass then
                 // restores only files.
                 _importMonitor.ProcessFolders = false;
@@ -166,7 +166,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             var request = new BackupItemsRequest
             {
                 Domain = _configuration.ImportDomain,
-                BucketName = _configuration.MigrationPlatform == MigrationPlatformExport.GoogleWorkspace
+                BucketName = _configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration
                     ? _configuration.GoogleCloudStorageBucketNameExport
                     : string.Empty,
                 UserId = _exportUser,
@@ -197,7 +197,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                     {
                         // Files are handed to the monitor after every page, which keeps the queue
                         // of stored ids bounded by roughly one page.
-                        _importMonitor?.ProcessStoredIds(_userStatistics, MessageType.DriveItem);
+                        _importMonitor?.ProcessStoredIds(_userStatistics, MessageType.Document);
                     }
                 }
 

@@ -131,13 +131,13 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             ThrowIf.Argument.IsNull(document, (nameof(InternalDocument)));
 
             log.Trace("Importing item '{0}'", document);
-            var itemResult = ItemExporterBase.GetItemResultExport(_configuration, document.Id, _userId, MessageType.DriveItem);
+            var itemResult = ItemExporterBase.GetItemResultExport(_configuration, document.Id, _userId, MessageType.Document);
             try
             {
                 itemResult.Details = "Title: " + document.Title;
                 // Any failure here is recorded as an item error and logged, not thrown, so one bad
                 // document does not stop the rest.
-                _importMonitor.CheckImport(document.Id, 0, _userStatistics, MessageType.DriveItem);
+                _importMonitor.CheckImport(document.Id, 0, _userStatistics, MessageType.Document);
 
                 // Container folders created for the restore are not counted as exported documents.
                 if (_configuration.BackupRestoreSettings?.FoldersToSkipCountingInStatistics?.Contains(document.Id) != true)

@@ -31,7 +31,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                                           IUserStatistics userStatistics,
                                           ICloudStorageService storageService,
                                           IImportMonitor importMonitor,
-                                          IBackupItemsProvider backupItemsProvider) : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.EMails)
+                                          IBackupItemsProvider backupItemsProvider) : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Mail)
         {
             _cloudStorageItemExporterFactory = cloudStorageItemExporterFactory ?? throw new ArgumentNullException(nameof(cloudStorageItemExporterFactory));
             _importMonitor = importMonitor ?? throw new ArgumentNullException(nameof(importMonitor));
@@ -45,7 +45,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
 
         public void Process()
         {
-            _userStatistics.UpdateStatus(nameof(BackupRestoreMailsExporter), MigrationState.Initializing);
+            _userStatistics.UpdateStatus(nameof(BackupRestoreMailsExporter), MigrationState.InProgress);
             // A fresh set per run, so ids from an earlier run never cause a mail to be skipped; it
             // is cleared in the finally block.
             _exportedIds = new HybridSet<string>(true);
@@ -111,7 +111,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             BackupItemsRequest request = new BackupItemsRequest
             {
                 Domain = _configuration.ImportDomain,
-                BucketName = _configuration.MigrationPlatform == MigrationPlatformExport.GCS ? _configuration.GoogleCloudStorageBucketNameExport : string.Empty,
+                BucketName = _configuration.MigrationPlatform == MigrationPlatformExport.GoogleCloudStorage ? _configuration.GoogleCloudStorageBucketNameExport : string.Empty,
                 UserId = _currentUserId,
                 RestoreId = _configuration.BackupRestoreSettings.MailsRestoreId
             };
@@ -135,7 +135,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
 
                     // Stored ids are handed to the import monitor after each page, not once at the
                     // end.
-                    _importMonitor.ProcessStoredIds(_userStatistics, MessageType.EMail, null);
+                    _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Mail, null);
                 }
 
                 nextPageToken = response?.Result?.NextPageToken;
@@ -179,7 +179,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                 if (metadata.InternalDate == DateTime.MinValue)
                     metadata.InternalDate = DateTimeUtility.EpochTime;
 
-                using (var exporter = _cloudStorageItemExporterFactory.BuildCloudStorageItemExporter(_configuration, _userConfiguration, _userStatistics,  metadata.Id, MessageType.EMail))
+                using (var exporter = _cloudStorageItemExporterFactory.BuildCloudStorageItemExporter(_configuration, _userConfiguration, _userStatistics,  metadata.Id, MessageType.Mail))
                 {
                     var mail = _mapper.Map(metadata, typeof(CloudStorageMailMetadata), MailMessageFactory.GetConcreteType()) as IInternalMailMessage;
                     // Must run after mapping and before SaveMail, because it sets the flags and

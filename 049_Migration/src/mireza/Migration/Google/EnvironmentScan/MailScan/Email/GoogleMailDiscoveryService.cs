@@ -115,7 +115,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
             messageListRequest.PrettyPrint = false;
             messageListRequest.IncludeSpamTrash = GmailQueryHelper.GetIncludeSpamTrashParameter(this.configuration.MigrationFolders);
             messageListRequest.MaxResults = 50;
-            messageListRequest.Q = Migration.Google.EnvironmentScan.MailScan.Email.GmailQueryHelper.GetQuery(this.configuration, MailProcessingMode.Backup);
+            messageListRequest.Q = GmailQueryHelper.GetQuery(this.configuration, MailProcessingMode.Backup);
 
             // start processing the found message ids
             Task.Run(() =>
@@ -143,7 +143,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
                 {
                     var message = $"Failed to find messages for user '{this.user}'.";
                     logger.Error(ex, message);
-                    this.userErrorTracker.TrackError(this.user, message, critical: true);
+                    this.userErrorTracker.TrackError(this.user, message, userLevelError: true);
                     // Completing here lets the page worker drain and finish. The early empty
                     // result discards anything already discovered, although both workers keep
                     // running until they finish.
@@ -237,7 +237,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
                     {
                         var message = $"Failed to find messages for user '{this.user}' : {ex.GetFlattenedMessage()}.";
                         logger.Error(ex, message);
-                        this.userErrorTracker.TrackError(this.user, message, critical: true);
+                        this.userErrorTracker.TrackError(this.user, message, userLevelError: true);
                     }
                     // A page that failed as a whole is not requeued; its ids are only reported.
                     continue;
@@ -246,7 +246,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
                 {
                     var message = $"Failed to find messages for user '{this.user}'.";
                     logger.Error(ex, message);
-                    this.userErrorTracker.TrackError(this.user, message, critical: true);
+                    this.userErrorTracker.TrackError(this.user, message, userLevelError: true);
                     continue;
                 }
                 finally
@@ -293,7 +293,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
                 }
 
                 logger.Error(logMessage);
-                this.userErrorTracker.TrackError(this.user, logMessage, critical: false);
+                this.userErrorTracker.TrackError(this.user, logMessage, userLevelError: false);
                 return;
             }
 
@@ -302,7 +302,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
             {
                 var mesage = $"Failed to get message '{this.user}/{messageId}' : 'no error or message returned'-";
                 logger.Error(mesage);
-                this.userErrorTracker.TrackError(this.user, mesage, critical: false);
+                this.userErrorTracker.TrackError(this.user, mesage, userLevelError: false);
                 this.missingMessages.Add(messageId);
 
                 return;
@@ -357,7 +357,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
                     {
                         var message = $"Failed to find message for user '{this.user}/{messageId}'.";
                         logger.Error(ex, message);
-                        this.userErrorTracker.TrackError(this.user, message, critical: true);
+                        this.userErrorTracker.TrackError(this.user, message, userLevelError: true);
                     }
                 }
             });

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using mireza.Common;
+using mireza.Common.UI;
+using mireza.Migration.Core;
+
+/// <summary>
+/// The main window of the desktop console that Program.Main runs: a MigrationForm holding the
+/// user list (UserConfigurationsControl), the platform settings (MigrationSettingsPanel) and the
+/// migration status (MigrationStatusView). Its menus load and save a configuration file, fetch
+/// the source users, run the pre-flight and Drive readiness tools, and open the licence, script
+/// runner, log export, user edit and about windows. The command line gives --file (a
+/// configuration file to load) and --start (fetch the source users once the window is shown).
+/// </summary>
+internal sealed class MigrationContext : MigrationForm
+{
+    private readonly CommandLineOptions options;
+
+    private MenuStrip menuStrip;
+    private SplitContainer splitMain;
+    private SplitContainer splitLeft;
+    private UserConfigurationsControl userConfigurationsControl;
+    private MigrationSettingsPanel migrationSettingsPanel;
+    private MigrationStatusView migrationStatusView;
+    private ImageList nodeImages;
+    private string configurationFile;
+    private bool configurationDirty;
+
+    public MigrationContext(CommandLineOptions options) : base(false)
+    {
+        this.options = options ?? new CommandLineOptions();
+        InitializeComponent();
+
+        BindSessionServices(userConfigurationsControl, migrationStatusView, migrationSettingsPanel);
+        BindTaskRunner(CanRun, RunVerbose);
+    }
+
+    private void InitializeComponent()
+    {
+        nodeImages = new ImageList();
+        // The settings tree assigns the "default" and "selected" keys to its nodes.
+        nodeImages.Images.Add("default", new Bitmap(16, 16));
+        nodeImages.Images.Add("selected", new Bitmap(16, 16));
+
+        userConfigurationsControl = new UserConfigurationsControl { Dock = DockStyle.Fill };
+        migrationSettingsPanel = new MigrationSettingsPanel { Dock = DockStyle.Fill };
+        migrationStatusView = new MigrationStatusView { Dock = DockStyle.Fill };
+
+        splitLeft = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+        splitLeft.Panel1.Controls.Add(migrationSettingsPanel);
+        splitLeft.Panel2.Controls.Add(userConfigurationsControl);
+
+        splitMain = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Vertical };
+        splitMain.Panel1.Controls.Add(splitLeft);
+        splitMain.Panel2.Controls.Add(migrationStatusView);
+
+        menuStrip = new MenuStrip { Dock = DockStyle.Top };
+        menuStrip.Items.Add(CreateMenu("&File",
+            CreateItem("&Open Configuration...", (s, e) => OpenConfiguration()),
+            CreateItem("&Save Configuration", (s, e) => SaveConfiguration(configurationFile)),
+            CreateItem("Save Configuration &As...", (s, e) => SaveConfiguration(null)),
+            CreateItem("Show Configuration File", (s, e) => OpenConfigurationFile()),
+            new ToolStripSeparator(),
+            CreateItem("E&xit", (s, e) => Close())));
+        menuStrip.Items.Add(CreateMenu("&Users",
+            CreateItem("&Fetch Source Users", (s, e) => StartMigration()),
+            CreateItem("&Add User...", (s, e) => AddUser()),
+            CreateItem("&Import Users from CSV...", (s, e) => ImportUsers()),
+            CreateItem("&Export Users to CSV...", (s, e) => ExportUsers())));
+        menuStrip.Items.Add(CreateMenu("&Tools",
+            CreateItem("&Test Connections...", (s, e) => ShowPlatformDialog()),
+            CreateItem("&Drive Readiness Scan...", (s, e) => ShowToolDialog()),
+            CreateItem("&Script Runner...", (s, e) => ShowForm(new ScriptRunnerForm())),
+            CreateItem("&Export Logs...", (s, e) => ShowForm(new LogExportForm(Environment.MachineName))),
+            new ToolStripSeparator(),
+            CreateItem("Clear Migration &History", (s, e) => ClearMigrationHistory()),
+            CreateItem("Open &Results Folder", (s, e) => OpenResultsFolder(true))));
+        menuStrip.Items.Add(CreateMenu("&Help",
+            CreateItem("&Licence...", (s, e) => ShowForm(new LicenseForm())),
+            CreateItem("&About", (s, e) => ShowForm(new AboutForm()))));
+
+        SuspendLayout();
+        Text = "ZenroVo";
+        ClientSize = new Size(1280, 800);
+        StartPosition = FormStartPosition.CenterScreen;
+        Controls.Add(splitMain);
+        Controls.Add(menuStrip);
+        MainMenuStrip = menuStrip;
+        ResumeLayout(false);
+        PerformLayout();
+    }
+
+    private static ToolStripMenuItem CreateMenu(string text, params ToolStripItem[] items)
+    {
+        var menu = new ToolStripMenuItem(text);
+        menu.DropDownItems.AddRange(items);
+        return menu;
+    }
+
+    private static ToolStripMenuItem CreateItem(string text, EventHandler onClick)
+    {
+        var item = new ToolStripMenuItem(text);
+        item.Click += onClick;
+        return item;
+    }
+
+    protected override void OnLoad(EventArgs e)
+    {
+        base.OnLoad(e);
+
+        // The panel looks up its ParentForm, so it is initialised once it sits on the form.
+        migrationSettingsPanel.Initialize(false, nodeImages, EnableSaveLoad, OnPlatformChanged,
+            ShowMessage, recoverableItems => userConfigurationsControl.ApplyColumnVisibility(recoverableItems));
+        userConfigurationsControl.Configure(nodeImages,
+            () => ConfigurationProvider.Data.MigrationPlatform,
+            () => ConfigurationProvider.Data.MigrationPlatformImport,
+            ShowMessage, () => configurationDirty = true, () => true, () => false);
+        migrationStatusView.Configure(userId => false, ShowMessage, nodeImages);
+
+        if (!string.IsNullOrEmpty(options.File))
+        {
+            LoadConfiguration(options.File);
+        }
+        else
+        {
+            migrationSettingsPanel.SyncAllSettings(false);
+        }
+
+        // A multi-server migration keeps its history in the platform database, whose repositories
+        // the Autofac section of App.config supplies.
+        if (ConfigurationProvider.Data.MultiServerMigration)
+        {
+            try
+            {
+                InitializeRepositories();
+            }
+            catch (Exception ex)
+            {
+                ShowMessage("The multi-server services could not be set up: " + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+    }
+
+    protected override void OnShown(EventArgs e)
+    {
+        base.OnShown(e);
+
+        if (options.Start)
+        {
+            StartMigration();
+        }
+    }
+
+    protected override void OnFormClosing(FormClosingEventArgs e)
+    {
+        HandleFormClosing(e);
+        base.OnFormClosing(e);
+    }
+
+    private DialogResult ShowMessage(string message, MessageBoxButtons buttons, MessageBoxIcon icon)
+    {
+        return ThreadSafeShowMessageBox(message, buttons, icon);
+    }
+
+    private bool CanRun()
+    {
+        return migrationSettingsPanel.IsSettingsGridEnabled();
+    }
+
+    /// <summary>
+    /// Runs the work on a background thread while the window shows the status text and keeps
+    /// pumping messages, so the window stays responsive; the settings grid is locked meanwhile.
+    /// </summary>
+    private void RunVerbose(ThreadStart work, string statusText)
+    {
+        Exception failure = null;
+        var thread = new Thread(() =>
+        {
+            try
+            {
+                work();
+            }
+            catch (Exception ex)
+            {
+                failure = ex;
+            }
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+
+        migrationSettingsPanel.SetSettingsGridEnabled(false);
+        migrationStatusView.SetStatusMessage(statusText);
+        UseWaitCursor = true;
+        try
+        {
+            thread.Start();
+            while (!thread.Join(50))
+            {
+                Application.DoEvents();
+            }
+        }
+        finally
+        {
+            UseWaitCursor = false;
+            migrationStatusView.SetStatusMessage(string.Empty);
+            migrationSettingsPanel.SetSettingsGridEnabled(true);
+        }
+
+        if (failure != null)
+        {
+            ShowMessage(failure.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+    }
+
+    private void EnableSaveLoad()
+    {
+        menuStrip.Enabled = true;
+    }
+
+    private void OnPlatformChanged()
+    {
+        configurationDirty = true;
+        migrationStatusView.ApplyPlatformImport(ConfigurationProvider.Data.MigrationPlatformImport);
+        userConfigurationsControl.RefreshColumnVisibility();
+    }
+
+    private void OpenConfiguration()
+    {
+        using (var dialog = new OpenFileDialog { Filter = "Configuration (*.xml)|*.xml|All files (*.*)|*.*" })
+        {
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+            {
+                LoadConfiguration(dialog.FileName);
+            }
+        }
+    }
+
+    private void LoadConfiguration(string path)
+    {
+        try
+        {
+            ConfigurationProvider.Data.Load(path);
+            configurationFile = path;
+            migrationSettingsPanel.SyncAllSettings(false);
+            migrationSettingsPanel.SelectPlatformNodes();
+            userConfigurationsControl.ReloadUsers();
+            migrationStatusView.ApplyPlatformImport(ConfigurationProvider.Data.MigrationPlatformImport);
+            configurationDirty = false;
+            Text = "ZenroVo - " + Path.GetFileName(path);
+        }
+        catch (Exception ex)
+        {
+            ShowMessage("The configuration file could not be loaded: " + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+    }
+
+    private void SaveConfiguration(string path)
+    {
+        if (string.IsNullOrEmpty(path))
+        {
+            using (var dialog = new SaveFileDialog { Filter = "Configuration (*.xml)|*.xml", FileName = configurationFile ?? string.Empty })
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+
+                path = dialog.FileName;
+            }
+        }
+
+        try
+        {
+            migrationSettingsPanel.SyncAllSettings(true);
+            ConfigurationProvider.Data.UserConfigurations = userConfigurationsControl.GetUserConfigurations();
+            ConfigurationProvider.Data.Save(path);
+            configurationFile = path;
+            configurationDirty = false;
+            Text = "ZenroVo - " + Path.GetFileName(path);
+        }
+        catch (Exception ex)
+        {
+            ShowMessage("The configuration file could not be saved: " + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+    }
+
+    private void AddUser()
+    {
+        var dialog = new UserEditDialog(ConfigurationProvider.Data.MigrationPlatform, ConfigurationProvider.Data.MigrationPlatformImport,
+            UserType.User, userConfigurationsControl.GetUserConfigurations(), false);
+        if (ShowForm(dialog) == DialogResult.OK && dialog.GetSelectedConfiguration() != null)
+        {
+            ConfigurationProvider.Data.UserConfigurations.Add(dialog.GetSelectedConfiguration());
+            userConfigurationsControl.ReloadUsers();
+            configurationDirty = true;
+        }
+    }
+
+    private void ImportUsers()
+    {
+        using (var dialog = new OpenFileDialog { Filter = "CSV (*.csv)|*.csv|All files (*.*)|*.*" })
+        {
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+            {
+                userConfigurationsControl.ImportUsersFromCsv(dialog.FileName);
+                configurationDirty = true;
+            }
+        }
+    }
+
+    private void ExportUsers()
+    {
+        using (var dialog = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv" })
+        {
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+            {
+                ExportUserConfigurations(dialog.FileName);
+            }
+        }
+    }
+
+    private DialogResult ShowForm(Form form)
+    {
+        using (form)
+        {
+            form.StartPosition = FormStartPosition.CenterParent;
+            return form.ShowDialog(this);
+        }
+    }
+}

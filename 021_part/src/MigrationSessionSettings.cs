@@ -1,0 +1,40 @@
+using System.ComponentModel;
+using mireza.Common;
+using mireza.Migration.Core;
+
+/// <summary>
+/// Settings page of the migration settings panel. Session settings: the chosen source and destination platforms (set through the platform tree, so hidden from the grid) and the configuration's name. The save/load enable action is kept for the form that hosts the page.
+/// MigrationSettingsPanel.CopyConfigurationProperties copies each public property to and from the
+/// Configuration property of the same name.
+/// </summary>
+internal sealed class MigrationSessionSettings
+{
+    private readonly bool _autoBackupToLog;
+    private readonly MigrationContext _migrationContext;
+    private readonly System.Windows.Forms.MethodInvoker _enableSaveLoad;
+    private MigrationPlatformExport _migrationPlatform;
+    private MigrationPlatformImport _migrationPlatformImport;
+    private string _configurationName;
+
+    public MigrationSessionSettings(bool autoBackupToLog, System.Windows.Forms.MethodInvoker enableSaveLoad, MigrationContext migrationContext)
+    {
+        _autoBackupToLog = autoBackupToLog;
+        _migrationContext = migrationContext;
+        _enableSaveLoad = enableSaveLoad;
+    }
+
+    [Browsable(false)]
+    [DisplayName("Source Migration Platform")]
+    [Description("The platform the items are exported from.")]
+    public MigrationPlatformExport MigrationPlatform { get => _migrationPlatform; set => _migrationPlatform = value; }
+
+    [Browsable(false)]
+    [DisplayName("Destination Migration Platform")]
+    [Description("The platform the items are imported into.")]
+    public MigrationPlatformImport MigrationPlatformImport { get => _migrationPlatformImport; set => _migrationPlatformImport = value; }
+
+    [Category("Session")]
+    [DisplayName("Configuration Name")]
+    [Description("The name of this migration configuration.")]
+    public string ConfigurationName { get => _configurationName; set => _configurationName = value; }
+}
