@@ -8,7 +8,8 @@ files = sorted(glob.glob(f'{root}/build/parts/*.props')) + sorted(glob.glob(f'{r
 for p in files:
     last = None
     pending = False
-    for line in open(p):
+    text = re.sub(r'<!--.*?-->', lambda m: re.sub(r'\s+', ' ', m.group(0)), open(p).read(), flags=re.S)
+    for line in text.splitlines(True):
         if 'does not compile yet' in line: pending = True
         m = re.search(r'<Compile Remove="([^"]+)"\s*/>\s*(<!--\s*(.*?)\s*-->)?', line)
         if not m:
