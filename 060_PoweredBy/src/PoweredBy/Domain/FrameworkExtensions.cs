@@ -1,8 +1,8 @@
-namespace PoweredBy.Domain;
+namespace PoweredBy;
 
 /// <summary>
-/// .NET Core dictionary helpers that net48 lacks (Dictionary.TryAdd, GetValueOrDefault), for the
-/// PoweredBy.Domain code written against them.
+/// .NET Core members that net48 lacks (Dictionary.TryAdd, GetValueOrDefault, KeyValuePair
+/// deconstruction, Path.GetRelativePath), for the PoweredBy code written against them.
 /// </summary>
 internal static class FrameworkExtensions
 {
@@ -18,6 +18,12 @@ internal static class FrameworkExtensions
 
         dictionary.Add(key, value);
         return true;
+    }
+
+    public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
+    {
+        key = pair.Key;
+        value = pair.Value;
     }
 
     /// <summary>
