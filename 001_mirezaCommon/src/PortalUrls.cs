@@ -2,7 +2,9 @@ namespace mireza.Common
 {
 	public static class PortalUrls
 	{
-		public const string TRACKER_BASE_URL = "https://portal.tracker.example/migratortracker";
+		// A setting (appSetting PortalTrackerBaseUrl or the environment variable of that name) points it elsewhere.
+		public static readonly string TRACKER_BASE_URL = Environment.GetEnvironmentVariable("PortalTrackerBaseUrl")
+			?? System.Configuration.ConfigurationManager.AppSettings["PortalTrackerBaseUrl"] ?? "https://portal.tracker.example/migratortracker";
 		/// <summary>
 		/// Static fields initialise in text order; each URL must stay below the one it is built
 		/// from.

@@ -25,6 +25,20 @@ namespace mireza.Common
 		}
 		
 		/// <summary>
+		/// Like CreateProcess, but each pair goes to the child as an environment variable instead of
+		/// the command line.
+		/// </summary>
+		public static Process CreateProcessWithEnvironmentVariables(string processName, Dictionary<string, string> environmentVariables) {
+			Process process = CreateProcess(processName, null);
+			process.StartInfo.UseShellExecute = false;
+			foreach (var variable in environmentVariables ?? new Dictionary<string, string>()) {
+				process.StartInfo.EnvironmentVariables[variable.Key] = variable.Value;
+			}
+
+			return process;
+		}
+
+		/// <summary>
 		/// Starts processName from installationFolder, which is also the child's working directory.
 		/// </summary>
 		public static Process CreateProcessWithPath(string installationFolder, string processName, Dictionary<string, string> argumentList) {

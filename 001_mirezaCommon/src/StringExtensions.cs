@@ -100,5 +100,13 @@ namespace mireza.Common
 		{
 			return !string.IsNullOrEmpty(value) && value[value.Length - 1] == character;
 		}
+
+		/// <summary>
+		/// Trimmed, with every run of white space made one space.
+		/// </summary>
+		public static string NormalizeSpaces(this string value)
+		{
+			return value == null ? null : System.Text.RegularExpressions.Regex.Replace(value.Trim(), @"\s+", " ");
+		}
 	}
 }

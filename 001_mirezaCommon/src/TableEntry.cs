@@ -8,6 +8,9 @@ namespace mireza.Common
 		/// <summary>The column that keys an entry to the user (mailbox) it belongs to.</summary>
 		public const string DEFAULT_TABLE_NAME = "UserId";
 
+		/// <summary>The key column, under that name.</summary>
+		public static readonly TableColumn ColumnID = new TableColumn(DEFAULT_TABLE_NAME);
+
 		private string id;
 		private int size;
 

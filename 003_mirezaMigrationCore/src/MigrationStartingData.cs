@@ -60,6 +60,8 @@ namespace mireza.Migration.Core
 
         public bool IsDesktop { get; set; }
 
+        public MigrationReadinessWarning ReadinessWarnings { get; set; }
+
         #endregion Properties
 
         #region Methods
@@ -104,6 +106,44 @@ namespace mireza.Migration.Core
             };
 
             return result;
+        }
+
+        /// <summary>
+        /// Creates a new MigrationStartingData from machine values the caller has read already and
+        /// the result of the migration readiness check (newer callers: 027 ThreadController).
+        /// </summary>
+        public static MigrationStartingData Create(Configuration configuration, bool readinessCompleted,
+            MigrationReadinessWarning readinessWarnings, string netFrameworkVersion, double cpuClockSpeed,
+            double cpuCores, double cpuSpeed, double freeDiskSpace, double totalDiskSpace, double memory,
+            string timeZone, bool adjustForDaylightSavings, bool isDesktop)
+        {
+            return new MigrationStartingData
+            {
+                PlatformArchitecture = PlatformHelper.ExecutingAs64Bit() ? "x64" : "x86",
+                Configuration = CoreConfigurationUtils.CopyConfigurationForStartDataAsString(configuration),
+                CpuClockSpeed = cpuClockSpeed,
+                CpuCores = cpuCores,
+                CpuSpeed = cpuSpeed,
+                Domain = configuration.ImportDomain,
+                DriveScanRan = readinessCompleted,
+                ReadinessWarnings = readinessWarnings,
+                SourcePlatform = configuration.MigrationPlatform.ToString(),
+                FreeDiskSpace = freeDiskSpace,
+                DestinationPlatform = configuration.MigrationPlatformImport.ToString(),
+                IsMultiserver = configuration.MultiServerMigration,
+                DomainId = configuration.LicenseKey,
+                Memory = memory,
+                OperatingSystem = Environment.OSVersion.VersionString,
+                NetFrameworkVersion = netFrameworkVersion,
+                TimeZone = timeZone,
+                TotalDiskSpace = totalDiskSpace,
+                TraceLevel = configuration.TraceLevel.ToString(),
+                Version = VersionHelper.GetInfoAppVersionString(),
+                TorletraId = configuration.TorletraMigrationUuId,
+                MachineName = Environment.MachineName,
+                AdjustForDaylightSavings = adjustForDaylightSavings,
+                IsDesktop = isDesktop
+            };
         }
 
         #endregion Methods

@@ -19,7 +19,7 @@ internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLia
     {
         try
         {
-            FileUtils.EnsureUncAvailability(Id);
+            mireza.Migration.Core.Windows.WindowsFileUtils.EnsureUncAvailability(Id);
             // ToArray forces the enumeration inside the try, so a read or access error on any
             // child lands in the catch below.
             return new DirectoryInfo(Id).GetDirectories().Select(CreateChildNode).ToArray();

@@ -150,7 +150,7 @@ internal sealed class DriveLockProvider : DriveLockManager
         // AllowMultiAccounts false. Every other case falls back to the local mutex alone.
         return this.config.MigrationPlatform == MigrationPlatformExport.None
             && this.config.MigrationPlatformImport == MigrationPlatformImport.None
-            && this.config.DocumentsAllowMultiServer == true
+            && this.config.MultiServerMigration == true
             && this.AllowMultiAccounts == false;
     }
 

@@ -5,6 +5,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using Domino;
 using NLog;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Implementation specific functions that are utilized by the appointment

@@ -6,6 +6,7 @@ using mireza.Common;
 using System.Text;
 using System.Collections.Generic;
 using NLog;
+namespace mireza.Migration.Notes;
 
 class AppointmentImporterBase
 {

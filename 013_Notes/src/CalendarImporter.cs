@@ -6,6 +6,7 @@ using Domino;
 using NLog;
 using mireza.Migration.Notes;
 using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
+namespace mireza.Migration.Notes;
 
 internal sealed class CalendarImporter : CalendarImporterBase
 {

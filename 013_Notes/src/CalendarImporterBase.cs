@@ -9,6 +9,7 @@ using mireza.Migration.Notes;
 using Domino;
 using NLog;
 using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Common base for the Notes item importers. Opens the source databases and iterates
@@ -93,7 +94,7 @@ class CalendarImporterBase : ItemExporterBase
         if (!databaseFilePath.Contains("://"))
         {
             // Add UNC requirement
-            FileUtils.EnsureUncAvailability(Path.GetDirectoryName(databaseFilePath));
+            mireza.Migration.Core.Windows.WindowsFileUtils.EnsureUncAvailability(Path.GetDirectoryName(databaseFilePath));
         }
 
         NotesDatabase oDb;

@@ -1,3 +1,4 @@
+namespace mireza.Migration.Notes;
 /// <summary>
 /// Fast implementation of FNV-1a hash algorithm.<see href="http://en.wikipedia.org/wiki/Fowler_Noll_Vo_hash">http://en.wikipedia.org/wiki/Fowler_Noll_Vo_hash</see>
 /// </summary>

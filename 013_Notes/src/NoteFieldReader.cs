@@ -5,6 +5,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+namespace mireza.Migration.Notes;
 
 internal sealed class NoteFieldReader
 {

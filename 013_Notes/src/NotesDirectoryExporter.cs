@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using mireza.Migration.Notes;
 using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Exports a user's contacts and groups into the migration store, resolving each group's members to

@@ -13,6 +13,7 @@ using mireza.Migration.Notes.EnvironmentScan;
 using mireza.Migration.Notes.EnvironmentScan.Email;
 using Domino;
 using NLog;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Lists the mails of one user's mail databases, each mail at most once, filtered by folder, form

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
+namespace mireza.Migration.Notes;
 
 internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
 {

@@ -9,6 +9,7 @@ using Domino;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Notes;
+namespace mireza.Migration.Notes;
 
 internal sealed class NotesMigrationHelper {
     private readonly Configuration configuration;
@@ -241,7 +242,7 @@ internal sealed class NotesMigrationHelper {
             Trace.Debug("..done.");
         }
 
-        if (!databasePath.GetLabel().Contains("ln://")) { FileUtils.EnsureUncAvailability(Path.GetDirectoryName(databasePath.GetLabel())); }
+        if (!databasePath.GetLabel().Contains("ln://")) { mireza.Migration.Core.Windows.WindowsFileUtils.EnsureUncAvailability(Path.GetDirectoryName(databasePath.GetLabel())); }
         NotesDatabase mailDatabase;
         // Support local and not full UNC path
         if (Path.IsPathRooted(databasePath.GetLabel()) || File.Exists(databasePath.GetLabel())) {

@@ -1,4 +1,5 @@
 using System;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Holds a checkpoint time and count with no checks; unset values are DateTime.MinValue and zero.

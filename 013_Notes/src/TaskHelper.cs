@@ -4,6 +4,7 @@ using mireza.Migration.Core;
 using Domino;
 using NLog;
 using TaskStatus = mireza.Migration.Core.TaskStatus;
+namespace mireza.Migration.Notes;
 
 sealed class TaskHelper : AppointmentImporterBase
 {

@@ -2,6 +2,7 @@ using mireza.Migration.Core.Enums;
 using Domino;
 using System;
 using System.Collections.Generic;
+namespace mireza.Migration.Notes;
 
 internal sealed class FolderLocationMap
 {
@@ -13,7 +14,7 @@ internal sealed class FolderLocationMap
         { $"($Inbox)", FolderLocation.Inbox},
         { $"($Sent)", FolderLocation.Sent},
         { $"($Drafts)", FolderLocation.Drafts},
-        { $"($Junk)", FolderLocation.JUNK }
+        { $"($Junk)", FolderLocation.Other }
     };
 }
 

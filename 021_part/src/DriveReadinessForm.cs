@@ -108,7 +108,7 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         string description = string.Format(DriveReadinessTests.ExternalSharing_Testing,
             (isSource ? "source" : "destination"));
 
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -123,18 +123,18 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         {
             // An exception shows as an Error row but does not set issueFound or stop the scan, so
             // later checks still run.
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
     private void ScannerGettingSourceTask()
     {
         string description = DriveReadinessTests.Text_GettingSourceData;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
-            SetTestResult(TestRow, description, TestStatus.Ready, DriveReadinessTests.Text_GettingSourceData_Start);
+            SetTestResult(TestRow, description, TestStatus.Info, DriveReadinessTests.Text_GettingSourceData_Start);
             string results;
             // The row keeps Ready status while progress text is replaced, and turns Pass only
             // after the fetch returns without throwing.
@@ -144,11 +144,11 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
             }), ctScan.Token, out results);
 
             //Set To Complete and print Results
-            SetTestResult(TestRow, description, TestStatus.Pass, results);
+            SetTestResult(TestRow, description, TestStatus.Success, results);
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
             // These fetch threads set the flag shared with StartScan; it is read only after both
             // threads have been added and run.
             this.errorCancel = true;
@@ -158,11 +158,11 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
     private void ScannerGettingDestinationTask()
     {
         string description = DriveReadinessTests.Text_GettingDestinationData;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
-            SetTestResult(TestRow, description, TestStatus.Ready, DriveReadinessTests.Text_GettingDestinationData_Start);
+            SetTestResult(TestRow, description, TestStatus.Info, DriveReadinessTests.Text_GettingDestinationData_Start);
             string results;
 
             scanner.GetImportDomainItems(new UsersObtainedHandler((status, users, groups, memberships) =>
@@ -171,11 +171,11 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
             }), ctScan.Token, out results);
 
             //Set To Complete and print Results
-            SetTestResult(TestRow, description, TestStatus.Pass, results);
+            SetTestResult(TestRow, description, TestStatus.Success, results);
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
             this.errorCancel = true;
         }
     }
@@ -188,22 +188,22 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
     {
         if (users != -1)
         {
-            SetTestResult(testRow, description, TestStatus.Ready, string.Format(DriveReadinessTests.DataUsers_Progress, users, server));
+            SetTestResult(testRow, description, TestStatus.Info, string.Format(DriveReadinessTests.DataUsers_Progress, users, server));
         }
         else if (groups != -1)
         {
-            SetTestResult(testRow, description, TestStatus.Ready, string.Format(DriveReadinessTests.DataGroups_Progress, groups, server));
+            SetTestResult(testRow, description, TestStatus.Info, string.Format(DriveReadinessTests.DataGroups_Progress, groups, server));
         }
         else if (memberShips != -1)
         {
-            SetTestResult(testRow, description, TestStatus.Ready, string.Format(DriveReadinessTests.DataGroupMembers_Progress, memberShips, server));
+            SetTestResult(testRow, description, TestStatus.Info, string.Format(DriveReadinessTests.DataGroupMembers_Progress, memberShips, server));
         }
     }
 
     private void ScannerCheckUserList()
     {
         string description = DriveReadinessTests.Text_CheckingUserList;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -214,14 +214,14 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
     private void ScannerCheckDoubleMigration()
     {
         string description = DriveReadinessTests.Text_CheckingSameUserMigration;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -232,14 +232,14 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
     private void ScannerCheckListedUsers()
     {
         string description = DriveReadinessTests.Text_CheckingUserListExtras;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -250,13 +250,13 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
     private void ScannerCheckAllMigrationUsers()
     {
         string description = DriveReadinessTests.Text_CheckingUsers;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -267,14 +267,14 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
     private void ScannerCheckAllMigrationGroups()
     {
         string description = DriveReadinessTests.Text_CheckingGroups;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -285,14 +285,14 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
     private void ScannerCheckMigrationGroupMembers()
     {
         string description = DriveReadinessTests.Text_CheckingGroupMembers;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -303,7 +303,7 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
@@ -313,7 +313,7 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         if (string.IsNullOrEmpty(ConfigurationProvider.Data.DomainReplacementsFile)) { return; }
 
         string description = DriveReadinessTests.Text_CheckingAddressReplacements;
-        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Ready);
+        int TestRow = AddTestRow(description, DriveReadinessTests.Text_Testing, TestStatus.Info);
 
         try
         {
@@ -333,7 +333,7 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         }
         catch (Exception errResponse)
         {
-            SetTestResult(TestRow, description, TestStatus.Error, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
+            SetTestResult(TestRow, description, TestStatus.Failed, string.Format(DriveReadinessTests.TestFailed, errResponse.Message));
         }
     }
 
@@ -353,7 +353,7 @@ internal sealed class DriveReadinessForm : ScannerBaseForm
         AddTestRow(DriveReadinessTests.Text_CheckingConflictedSettings, itemType, status);
 
         //If the Conflict Setting passed, check other settings
-        if (status == TestStatus.Pass)
+        if (status == TestStatus.Success)
         {
             //Check if other user's Drive Items should be migrated
             scanner.CheckGoogleMigrateItemsFromListedUsers(out itemType, out status);

@@ -6,6 +6,7 @@ using mireza.Migration.Core;
 using mireza.Migration.ExchangeWS;
 using System.ComponentModel;
 using System.Drawing.Design;
+using mireza.Migration.SharePoint.Common;
 
 sealed class ExchangeSettings2
 {

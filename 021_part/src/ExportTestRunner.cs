@@ -26,7 +26,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             RunTest(() =>
             {
                 var testProxyId = InitTest("Testing Redis connection to " + "\"machine:port\"",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     var redisConnection = mireza.Migration.Core.RedisConnectionHelper.GetConnection(
@@ -36,18 +36,18 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     if (redisConnection.IsConnected)
                     {
                         SetTest(testProxyId, "Testing Redis connection to " + "\"machine:port\"",
-                            mireza.Common.TestStatus.Pass, "Connected to Redis.");
+                            mireza.Common.TestStatus.Success, "Connected to Redis.");
                     }
                     else
                     {
                         SetTest(testProxyId, "Testing Redis connection to " + "\"machine:port\"",
-                            mireza.Common.TestStatus.Error, "Could not connect to Redis");
+                            mireza.Common.TestStatus.Failed, "Could not connect to Redis");
                     }
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, "Testing Redis connection to " + "\"machine:port\"",
-                        mireza.Common.TestStatus.Error, "Could not connect to Redis. Error: " + ex.Message);
+                        mireza.Common.TestStatus.Failed, "Could not connect to Redis. Error: " + ex.Message);
                 }
             });
         }
@@ -63,10 +63,10 @@ internal sealed class ExportTestRunner : ScannerBaseForm
 
         // All four GroupWise variants share the extended API check and the security tests. The
         // extended check is skipped when users come from the system address book.
-        if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGroupWiseWebAccess ||
-            exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGroupWiseRest ||
-            exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGroupWiseSoap ||
-            exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGroupWiseV14NovellClient)
+        if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GroupWise65 ||
+            exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GroupWise2014 ||
+            exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GroupWise80 ||
+            exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GroupWise70)
         {
             // Call the groupwise API
             if (!mireza.Common.UI.ConfigurationProvider.Data.GroupWiseUsersFromSystemAddressBook)
@@ -87,7 +87,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGroupWiseExtended)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GroupWise)
         {
             RunTest(RunCheckGroupWise);
             if (haveErrors)
@@ -101,7 +101,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eScalix)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.Scalix)
         {
             RunTest(RunCheckScalix);
             if (haveErrors)
@@ -109,20 +109,20 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eZimbraSingleAccount)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.Zimbra)
         {
             // The three Zimbra stages depend on each other. A failed admin or SOAP stage returns
             // out of the lambda, so the later stages never get a status row.
             RunTest(() =>
             {
                 var testProxyId = InitTest("Test Admin Authentication",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     mireza.Migration.Zimbra.ZimbraUserExporter.TestAdminConnection(
                         mireza.Common.UI.ConfigurationProvider.Data);
                     SetTest(testProxyId, "Test Admin Authentication",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
@@ -135,18 +135,18 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     }
 
                     SetTest(testProxyId, "Test Admin Authentication",
-                        mireza.Common.TestStatus.Error, $"Failed: {errorMsg}");
+                        mireza.Common.TestStatus.Failed, $"Failed: {errorMsg}");
                     return;
                 }
 
                 try
                 {
                     testProxyId = InitTest("Test SOAP API Authentication",
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                     mireza.Migration.Zimbra.ZimbraUserExporter.TestDelegatedSOAPConnection(
                         mireza.Common.UI.ConfigurationProvider.Data);
                     SetTest(testProxyId, "Test SOAP API Authentication",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
@@ -157,18 +157,18 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     }
 
                     SetTest(testProxyId, "Test SOAP API Authentication",
-                        mireza.Common.TestStatus.Error, $"Failed: {errorMsg}");
+                        mireza.Common.TestStatus.Failed, $"Failed: {errorMsg}");
                     return;
                 }
 
                 try
                 {
                     testProxyId = InitTest("Test REST API Authentication",
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                     mireza.Migration.Zimbra.ZimbraUserExporter.TestDelegatedRESTConnection(
                         mireza.Common.UI.ConfigurationProvider.Data);
                     SetTest(testProxyId, "Test REST API Authentication",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
@@ -179,7 +179,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     }
 
                     SetTest(testProxyId, "Test REST API Authentication",
-                        mireza.Common.TestStatus.Error, $"Failed: {errorMsg}");
+                        mireza.Common.TestStatus.Failed, $"Failed: {errorMsg}");
                 }
             });
 
@@ -188,7 +188,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGmailRest)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GoogleAppsMigration)
         {
             // Call the googles API
             RunTest(TestGoogleExportApiConnections);
@@ -202,7 +202,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             RunTest(() =>
             {
                 var testProxyId = InitTest($"Initialize connection to Exchange Web Services (EWS)",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 // Declared outside the try so the binding and document tests below can use the
                 // exporter. Those later tests run only after construction and Init have succeeded.
                 mireza.Migration.ExchangeWS.ExchangeWsUserExporter exporter = null;
@@ -230,19 +230,19 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     exporter.Init(serviceResolverArgs, false);
 
                     SetTest(testProxyId, "Initialize connection to Exchange Web Services (EWS)",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, "Initialize connection to Exchange Web Services (EWS)",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                     // Returning here stops the later steps from calling methods on an exporter
                     // that was never initialised.
                     return;
                 }
 
                 testProxyId = InitTest($"Test Binding to Exchange Web Services (EWS)",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 // A binding failure does not stop the document and Graph tests. Each later step
                 // reports its own outcome.
                 try
@@ -250,16 +250,16 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     exporter.TestConnection();
 
                     SetTest(testProxyId, "Test Binding to Exchange Web Services (EWS)",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, "Test Binding to Exchange Web Services (EWS)",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
 
                 testProxyId = InitTest($"Test Document Access with Exchange Web Services (EWS)",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
 
                 try
                 {
@@ -272,12 +272,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                         mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsTestUserNameExport, true);
 
                     SetTest(testProxyId, "Test Document Access with Exchange Web Services (EWS)",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, "Test Document Access with Exchange Web Services (EWS)",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
 
                 // The rehydrator availability test runs only when an archive URI is configured.
@@ -296,22 +296,22 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                         .MicrosoftGraphClientSecretExport))
                 {
                     testProxyId = InitTest($"Test Connection with Microsoft Graph",
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                     try
                     {
                         var exporterMicrosoftGraph =
-                            new mireza.Migration.ExchangeWS.O365Group.O365GroupExporterHelper(
+                            new mireza.Migration.SharePoint.O365Group.O365GroupExporterHelper(
                                 mireza.Common.UI.ConfigurationProvider.Data);
                         exporterMicrosoftGraph.TestConnectionGetGroupDetails(
                             mireza.Common.UI.ConfigurationProvider.Data.Office365GroupEmailExport);
 
                         SetTest(testProxyId, "Test Connection with Microsoft Graph",
-                            mireza.Common.TestStatus.Pass, Strings.Successful);
+                            mireza.Common.TestStatus.Success, Strings.Successful);
                     }
                     catch (Exception ex)
                     {
                         SetTest(testProxyId, "Test Connection with Microsoft Graph",
-                            mireza.Common.TestStatus.Error,
+                            mireza.Common.TestStatus.Failed,
                             Strings.FailedWithErrorPrefix + ex.Message + ".");
                     }
                 }
@@ -321,13 +321,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eNotes)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.LotusNotes)
         {
             RunTest(() =>
             {
                 var testProxyId = InitTest(
                     "Initializing connection to Notes server via Notes C API",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     mireza.Migration.Notes.NotesNativeHelper.InitNotesNative(
@@ -336,18 +336,18 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                         mireza.Common.UI.ConfigurationProvider.Data.NotesAdminPassword);
                     SetTest(testProxyId,
                         "Initializing connection to Notes server via Notes C API",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId,
                         "Initializing connection to Notes server via Notes C API",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
 
                 testProxyId =
                     InitTest("Verifying access to Notes mail database",
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     var testExporter =
@@ -356,13 +356,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     testExporter.TestConnection();
                     SetTest(testProxyId,
                         "Verifying access to Notes mail database",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId,
                         "Verifying access to Notes mail database",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
             });
 
@@ -371,13 +371,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eImap)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.Imap)
         {
             // Call the imap API
             RunTest(() =>
             {
                 var testProxyId = InitTest($"Testing IMAP Connection",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     var testExporter =
@@ -385,12 +385,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                             mireza.Common.UI.ConfigurationProvider.Data);
                     testExporter.TestConnection();
                     SetTest(testProxyId, $"Testing IMAP Connection",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, $"Testing IMAP Connection",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
             });
 
@@ -399,7 +399,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eDropbox)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.Dropbox)
         {
             RunTest(RunCheckDropboxExport);
             if (haveErrors)
@@ -407,7 +407,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eBox)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.Box)
         {
             RunTest(RunCheckBox);
             if (haveErrors)
@@ -415,7 +415,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.ePst)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.Pst)
         {
             RunTest(RunPstArchiveTests);
             if (haveErrors)
@@ -423,26 +423,26 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGmailConsumer)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.ConsumerGmail)
         {
             // Call the imap API
             RunTest(() =>
             {
                 var testProxyId = InitTest($"Testing Gmail IMAP Connection",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     var testExporter =
-                        new mireza.Migration.Google.GMailUserExporter(
+                        new mireza.Migration.Google.GoogleUserExporter(
                             mireza.Common.UI.ConfigurationProvider.Data);
                     testExporter.TestConsumerImapConnection();
                     SetTest(testProxyId, $"Testing Gmail IMAP Connection",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, $"Testing Gmail IMAP Connection",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
             });
 
@@ -451,13 +451,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eFileImap)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.FileSystem)
         {
             // Call the imap API
             RunTest(() =>
             {
                 var testProxyId = InitTest($"Testing PST Connection",
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     var testExporter =
@@ -465,12 +465,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                             mireza.Common.UI.ConfigurationProvider.Data);
                     testExporter.TestConnection();
                     SetTest(testProxyId, $"Testing PST Connection",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, $"Testing PST Connection",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
             });
 
@@ -479,7 +479,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eImapArchive)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.MailArchive)
         {
             RunTest(RunCheckImapArchive);
             if (haveErrors)
@@ -487,13 +487,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 return;
             }
         }
-        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.eGoogleVault)
+        else if (exportPlatform == mireza.Migration.Core.MigrationPlatformExport.GoogleVault)
         {
             RunTest(() =>
             {
                 var testProxyId =
                     InitTest("Test Vault API connection", Strings.ConfigureExport,
-                        mireza.Common.TestStatus.Testing);
+                        mireza.Common.TestStatus.Progress);
                 try
                 {
                     var exporter =
@@ -502,12 +502,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     exporter.TestConnection();
 
                     SetTest(testProxyId, "Test Vault API connection",
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testProxyId, "Test Vault API connection",
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
                 }
             });
             if (haveErrors)
@@ -520,7 +520,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             RunTest(() =>
             {
                 var exporter =
-                    new mireza.Migration.ExchangeWS.SharePointOnPremiseUserExporter(
+                    new mireza.Migration.SharePoint.SharePointOnPremiseUserExporter(
                         mireza.Common.UI.ConfigurationProvider.Data);
 
                 // Despite its name, this variable holds the admin account name. Any domain prefix
@@ -533,23 +533,10 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     spAdminPassword = spAdminPassword.Substring(index + 1);
                 }
 
-                var admin = new mireza.Migration.ExchangeWS.SharePointOnPremiseAdminService(
-                    mireza.Common.UI.ConfigurationProvider.Data,
-                    spAdminPassword,
-                    mireza.Common.UI.ConfigurationProvider.Data
-                        .SharePointOnPremiseAdminPasswordExport,
-                    mireza.Common.UI.ConfigurationProvider.Data
-                        .SharePointOnPremiseDomainNameExport,
-                    true,
-                    new mireza.Migration.ExchangeWS.SharePointOnPremiseConfig(
-                        mireza.Common.UI.ConfigurationProvider.Data
-                            .SharePointOnPremiseDomainNameExport,
-                        "sp_On_Prem",
-                        false,
-                        mireza.Common.UI.ConfigurationProvider.Data
-                            .SharePointOnPremiseMySiteUrlExport,
-                        mireza.Common.UI.ConfigurationProvider.Data
-                            .SharePointOnPremiseTeamSiteUrlExport));
+                // The on-premise admin service, built from the configuration (export side): its
+                // resolver reads the admin account from the configuration itself.
+                var admin = (mireza.Migration.SharePoint.SharePointOnPremiseAdminService)new mireza.Migration.SharePoint.OneDriveSharePointObjectFactory(
+                    new mireza.Migration.SharePoint.Common.ConfigurationResolver(mireza.Common.UI.ConfigurationProvider.Data, true, true)).CreateOneDriveAdminService();
 
                 // A format string. Each step's label is filled into {0}.
                 var spTestName = "SharePoint On-Premise: {0}";
@@ -557,14 +544,14 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 var spteamSiteTestFailed = false;
                 var testProxyId = InitTest(
                     string.Format(spTestName, "Get Test SharePoint server version from My Document Library"),
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 try
                 {
                     admin.GetSharePointVersion(mireza.Common.UI.ConfigurationProvider.Data
                         .SharePointOnPremiseMySiteUrlExport);
                     SetTest(testProxyId,
                         string.Format(spTestName, "Get Test SharePoint server version from My Document Library"),
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
@@ -574,30 +561,30 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     mySiteTestFailed = true;
                     SetTest(testProxyId,
                         string.Format(spTestName, "Get Test SharePoint server version from My Document Library"),
-                        mireza.Common.TestStatus.Error,
+                        mireza.Common.TestStatus.Failed,
                         Strings.FailedWithErrorPrefix + ex.Message);
                 }
 
                 try
                 {
                     testProxyId = InitTest(string.Format(spTestName, "Get Team Site SharePoint server version"),
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                     var teamSiteUrlTest = admin.GetTeamSiteUrlTest();
                     admin.GetSharePointVersion(teamSiteUrlTest);
                     SetTest(testProxyId, string.Format(spTestName, "Get Team Site SharePoint server version"),
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     spteamSiteTestFailed = true;
                     SetTest(testProxyId, string.Format(spTestName, "Get Team Site SharePoint server version"),
-                        mireza.Common.TestStatus.Error,
+                        mireza.Common.TestStatus.Failed,
                         Strings.FailedWithErrorPrefix + ex.Message);
                 }
 
                 // The admin service is disposed once both version checks are done. It is not used
                 // after this point.
-                admin.Dispose();
+                (admin as IDisposable)?.Dispose();
 
                 if (!mySiteTestFailed)
                 {
@@ -605,7 +592,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     {
                         testProxyId = InitTest(
                             string.Format(spTestName, "Test OneDrive Access with SharePoint Web Service"),
-                            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                         var userConfig = new mireza.Migration.Core.UserConfiguration
                         {
                             ExportName = mireza.Common.UI.ConfigurationProvider.Data
@@ -616,13 +603,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                         exporter.InitDocumentExporter(userConfig, false);
                         SetTest(testProxyId,
                             string.Format(spTestName, "Test OneDrive Access with SharePoint Web Service"),
-                            mireza.Common.TestStatus.Pass, Strings.Successful);
+                            mireza.Common.TestStatus.Success, Strings.Successful);
                     }
                     catch (Exception ex)
                     {
                         SetTest(testProxyId,
                             string.Format(spTestName, "Test OneDrive Access with SharePoint Web Service"),
-                            mireza.Common.TestStatus.Error,
+                            mireza.Common.TestStatus.Failed,
                             Strings.FailedWithErrorPrefix + ex.Message);
                     }
                 }
@@ -633,33 +620,33 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     {
                         testProxyId = InitTest(
                             string.Format(spTestName, "Test Document Access with SharePoint Web Service"),
-                            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                         // PrepareReadTestContent supplies the file name and export options. The
                         // read test below uses them, and it is nested so that it runs only after
                         // the document exporter has initialised.
                         exporter.PrepareReadTestContent(out var testFileName,
-                            out var spExportOptions);
+                            out var spExportOptions, out _);
                         exporter.InitDocumentExporter(spExportOptions, true);
                         SetTest(testProxyId,
                             string.Format(spTestName, "Test Document Access with SharePoint Web Service"),
-                            mireza.Common.TestStatus.Pass, Strings.Successful);
+                            mireza.Common.TestStatus.Success, Strings.Successful);
 
                         try
                         {
                             testProxyId = InitTest(
                                 string.Format(spTestName, "Test read content with SharePoint Web Service"),
-                                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
-                            // The read test is passed 10 and the prepared file name.
-                            exporter.TestReadContent(10, testFileName);
+                                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
+                            // The read test is passed the prepared library title.
+                            exporter.TestReadContent(testFileName);
                             SetTest(testProxyId,
                                 string.Format(spTestName, "Test read content with SharePoint Web Service"),
-                                mireza.Common.TestStatus.Pass, Strings.Successful);
+                                mireza.Common.TestStatus.Success, Strings.Successful);
                         }
                         catch (Exception ex)
                         {
                             SetTest(testProxyId,
                                 string.Format(spTestName, "Test read content with SharePoint Web Service"),
-                                mireza.Common.TestStatus.Error,
+                                mireza.Common.TestStatus.Failed,
                                 Strings.FailedWithErrorPrefix + ex.Message);
                         }
                     }
@@ -667,7 +654,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     {
                         SetTest(testProxyId,
                             string.Format(spTestName, "Test Document Access with SharePoint Web Service"),
-                            mireza.Common.TestStatus.Error,
+                            mireza.Common.TestStatus.Failed,
                             Strings.FailedWithErrorPrefix + ex.Message);
                     }
                 }
@@ -683,12 +670,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         // Targets not listed here get no target checks.
         switch (mireza.Common.UI.ConfigurationProvider.Data.MigrationPlatformImport)
         {
-            case mireza.Migration.Core.MigrationPlatformImport.eGmailRest:
-            case mireza.Migration.Core.MigrationPlatformImport.eGoogleWorkspace:
+            case mireza.Migration.Core.MigrationPlatformImport.GooglePlatform:
+            case mireza.Migration.Core.MigrationPlatformImport.GoogleApps:
                 // Call the googles API
                 RunTest(() => RunCheckGmail());
                 break;
-            case mireza.Migration.Core.MigrationPlatformImport.eDropbox:
+            case mireza.Migration.Core.MigrationPlatformImport.Dropbox:
                 // Call the dropbox API
                 RunTest(RunCheckDropbox);
                 break;
@@ -709,8 +696,8 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     /// </summary>
     private void RunLicenceCheck()
     {
-        var testId = InitTest("Licence", Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
-        var licenseChecker = new mireza.Migration.Core.ServerLicenseVerifier();
+        var testId = InitTest("Licence", Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
+        var licenseChecker = new mireza.Migration.Core.ServerLicenseVerifier(new mireza.Common.MemoryCacheProvider());
         var licenseKey = mireza.Migration.Core.RegistryHelper.GetLicenseKey();
         try
         {
@@ -721,34 +708,34 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             {
                 // A missing key is reported as Advice, not Error, so the product can still be
                 // tested in trial mode.
-                case mireza.Migration.Core.LicenseState.KeyIsEmpty:
-                    SetTest(testId, "Licence", mireza.Common.TestStatus.Advice,
+                case mireza.Migration.Core.LicenseState.Demo:
+                    SetTest(testId, "Licence", mireza.Common.TestStatus.Warning,
                         "No license key specified - product will be run in trial mode and will stop running after number of days configured in obtemex.config.");
                     break;
-                case mireza.Migration.Core.LicenseState.UnpaidLicense:
-                    SetTest(testId, "Licence", mireza.Common.TestStatus.Error,
+                case mireza.Migration.Core.LicenseState.Expired:
+                    SetTest(testId, "Licence", mireza.Common.TestStatus.Failed,
                         "License expired. Please obtain a new key from support.");
                     break;
-                case mireza.Migration.Core.LicenseState.DomainMisMatched:
-                    SetTest(testId, "Licence", mireza.Common.TestStatus.Error,
+                case mireza.Migration.Core.LicenseState.InvalidDomain:
+                    SetTest(testId, "Licence", mireza.Common.TestStatus.Failed,
                         "Product Domain is not valid for this license.");
                     break;
-                case mireza.Migration.Core.LicenseState.LicenseInvalid:
-                    SetTest(testId, "Licence", mireza.Common.TestStatus.Error,
+                case mireza.Migration.Core.LicenseState.InvalidVersion:
+                    SetTest(testId, "Licence", mireza.Common.TestStatus.Failed,
                         "License is not valid.");
                     break;
-                case mireza.Migration.Core.LicenseState.PlatformNotCovered:
-                    SetTest(testId, "Licence", mireza.Common.TestStatus.Error,
+                case mireza.Migration.Core.LicenseState.InvalidPlatform:
+                    SetTest(testId, "Licence", mireza.Common.TestStatus.Failed,
                         "License does not cover export platform.");
                     break;
-                case mireza.Migration.Core.LicenseState.LicenseValid:
-                    SetTest(testId, "Licence", mireza.Common.TestStatus.Pass, "License is valid.");
+                case mireza.Migration.Core.LicenseState.Valid:
+                    SetTest(testId, "Licence", mireza.Common.TestStatus.Success, "License is valid.");
                     break;
             }
         }
         catch (Exception ex)
         {
-            SetTest(testId, "Licence", mireza.Common.TestStatus.Error, "Error verifying product license. Error: " + ex.Message);
+            SetTest(testId, "Licence", mireza.Common.TestStatus.Failed, "Error verifying product license. Error: " + ex.Message);
         }
     }
 
@@ -759,22 +746,22 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void TestGoogleExportApiConnections()
     {
         var sourceExporter =
-            new mireza.Migration.Google.GMailUserExporter(mireza.Common.UI.ConfigurationProvider.Data);
+            new mireza.Migration.Google.GoogleUserExporter(mireza.Common.UI.ConfigurationProvider.Data);
         var testName = "Testing Gmail REST Connections - {0}";
         RunSubTests(testName);
 
         var testId = InitTest(string.Format(testName, "Create Application"),
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             sourceExporter.InitTests();
             SetTest(testId, string.Format(testName, "Create Application"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Create Application"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             // Every later service call needs the application set up by InitTests, so there is no
             // point continuing after it fails.
             return;
@@ -787,33 +774,33 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 try
                 {
                     testId = InitTest(string.Format(testName, "IMAP Connection"),
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                     sourceExporter.TestImapConnection();
                     SetTest(testId, string.Format(testName, "IMAP Connection"),
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testId, string.Format(testName, "IMAP Connection"),
-                        mireza.Common.TestStatus.Error,
+                        mireza.Common.TestStatus.Failed,
                         Strings.FailedWithErrorPrefix + ex.Message + " Please check your configuration and Gmail Imap settings. You can check your Imap settings on the Web (according this APP \"General Instructions about GOOGLE Sources\").");
                 }
 
                 break;
-            case mireza.Migration.Core.GoogleExportEmailApi.GmailEmailApi:
+            case mireza.Migration.Core.GoogleExportEmailApi.GMailAPI:
                 try
                 {
                     testId = InitTest(string.Format(testName, "Verify Role Assignment"),
-                        Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                        Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                     sourceExporter.TestEmailGMailApi(
                         mireza.Common.UI.ConfigurationProvider.Data.GoogleExportAdminName, true);
                     SetTest(testId, string.Format(testName, "Verify Role Assignment"),
-                        mireza.Common.TestStatus.Pass, Strings.Successful);
+                        mireza.Common.TestStatus.Success, Strings.Successful);
                 }
                 catch (Exception ex)
                 {
                     SetTest(testId, string.Format(testName, "Verify Role Assignment"),
-                        mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                        mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
                 }
 
                 break;
@@ -827,52 +814,52 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testId = InitTest(string.Format(testName, "User Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestUserService();
             SetTest(testId, string.Format(testName, "User Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "User Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testId = InitTest(string.Format(testName, "Group Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestGroupService();
             SetTest(testId, string.Format(testName, "Group Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Group Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testId = InitTest(string.Format(testName, "Calendar Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestCalendarService(true);
             SetTest(testId, string.Format(testName, "Calendar Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Calendar Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testId = InitTest(string.Format(testName, "Contacts Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestContactsService();
             SetTest(testId, string.Format(testName, "Contacts Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
@@ -880,7 +867,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             // message into a more readable description.
             var errMsg = mireza.Migration.Google.GDataErrorMessage.TryGetErrorDescription(ex.Message);
             SetTest(testId, string.Format(testName, "Contacts Read Access"),
-                mireza.Common.TestStatus.Error,
+                mireza.Common.TestStatus.Failed,
                 Strings.FailedWithErrorPrefix + errMsg +
                 " Please check your Contacts Imap settings in Gmail: https://contacts.google.com/syncsettings?hlor=en");
         }
@@ -888,24 +875,24 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testId = InitTest(string.Format(testName, "Drive Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestDriveService(true);
             SetTest(testId, string.Format(testName, "Drive Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Drive Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testId = InitTest(string.Format(testName, "Sites Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
-            sourceExporter.TestSitesService();
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
+            throw new NotSupportedException("The classic Google Sites API is no longer offered: sites cannot be read."); // was sourceExporter.TestSitesService()
             SetTest(testId, string.Format(testName, "Sites Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
@@ -914,13 +901,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             if ("InvalidSitesDomain".Equals(ex.Message, StringComparison.InvariantCultureIgnoreCase))
             {
                 SetTest(testId, string.Format(testName, "Sites Read Access"),
-                    mireza.Common.TestStatus.Advice, Strings.UserDoesNoteHaveAccessToSites);
+                    mireza.Common.TestStatus.Warning, Strings.UserDoesNoteHaveAccessToSites);
             }
             else
             {
                 var errMsg = mireza.Migration.Google.GDataErrorMessage.TryGetErrorDescription(ex.Message);
                 SetTest(testId, string.Format(testName, "Sites Read Access"),
-                    mireza.Common.TestStatus.Error,
+                    mireza.Common.TestStatus.Failed,
                     Strings.FailedWithErrorPrefix + errMsg +
                     " Please check your Contacts Imap settings in Gmail: https://contacts.google.com/syncsettings?hlor=en");
             }
@@ -929,45 +916,45 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testId = InitTest(string.Format(testName, "Tasks Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestTasksService(true);
             SetTest(testId, string.Format(testName, "Tasks Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Tasks Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testId = InitTest(string.Format(testName, "Account Settings Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestSettingsService();
             SetTest(testId, string.Format(testName, "Account Settings Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Account Settings Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message +
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message +
                                                          " Please check your account status, ensure you can access https://apps-apis.google.com/a/feeds/emailsettings/2.0/<yourdomain>/my_username");
         }
 
         try
         {
             testId = InitTest(string.Format(testName, "Resource Calendar Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             sourceExporter.TestResourceCalendarService(
                 mireza.Common.UI.ConfigurationProvider.Data.GoogleExportAdminName, true);
             SetTest(testId, string.Format(testName, "Resource Calendar Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testId, string.Format(testName, "Resource Calendar Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message +
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message +
                                                          " Please check your account status, ensure you can access https://apps-apis.google.com/a/feeds/emailsettings/2.0/<yourdomain>/my_username");
         }
     }
@@ -990,7 +977,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunExchangeWsImportTests()
     {
         var testProxyId = InitTest("Initialize connection to target Exchange Web Services (EWS)",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         mireza.Migration.ExchangeWS.ExchangeWsUserImporter importer = null;
         try
         {
@@ -1003,46 +990,45 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsTestUserName,
                     mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsDomainName,
                     false),
-                mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsAdminPassword,
-                true);
+                mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsAdminPassword);
             SetTest(testProxyId, "Initialize connection to target Exchange Web Services (EWS)",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, "Initialize connection to target Exchange Web Services (EWS)",
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
             // Returning keeps the later steps from using a null importer.
             return;
         }
 
         testProxyId = InitTest("Test Binding to target Exchange Web Services (EWS)",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             importer.TestConnection();
             SetTest(testProxyId, "Test Binding to target Exchange Web Services (EWS)",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, "Test Binding to target Exchange Web Services (EWS)",
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
         }
 
         testProxyId = InitTest("Test OneDrive Access on target",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
-            importer.TestGetOneDriveDetails(
+            importer.TestConnectionsSharePoint(
                 mireza.Common.UI.ConfigurationProvider.Data.ExchangeWsTestUserName);
             SetTest(testProxyId, "Test OneDrive Access on target",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, "Test OneDrive Access on target",
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
         }
 
         // The Graph test on the target is shown only when both the client id and the client secret
@@ -1051,17 +1037,17 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             !string.IsNullOrEmpty(mireza.Common.UI.ConfigurationProvider.Data.MicrosoftGraphClientSecret))
         {
             testProxyId = InitTest("Test Connection with Microsoft Graph on target",
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             try
             {
-                importer.TestO365Group(mireza.Common.UI.ConfigurationProvider.Data.Office365GroupEmail);
+                importer.TestO365Group(mireza.Common.UI.ConfigurationProvider.Data.Office365GroupEmail, true);
                 SetTest(testProxyId, "Test Connection with Microsoft Graph on target",
-                    mireza.Common.TestStatus.Pass, Strings.Successful);
+                    mireza.Common.TestStatus.Success, Strings.Successful);
             }
             catch (Exception ex)
             {
                 SetTest(testProxyId, "Test Connection with Microsoft Graph on target",
-                    mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                    mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
             }
         }
     }
@@ -1069,7 +1055,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunCheckImapArchive()
     {
         var testProxyId = InitTest("Testing IMAP Archive Connection",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             var testExporter =
@@ -1077,12 +1063,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                     mireza.Common.UI.ConfigurationProvider.Data);
             testExporter.TestConnection();
             SetTest(testProxyId, "Testing IMAP Archive Connection",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, "Testing IMAP Archive Connection",
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
         }
     }
 
@@ -1092,17 +1078,17 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunArchive2AnywhereTests(string archive2AnywhereStub)
     {
         var exportTestStatusId = InitTest($"Rehydrator availability",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             mireza.Migration.Core.StubRehyrator.GetEvStatus(archive2AnywhereStub);
             SetTest(exportTestStatusId, $"Rehydrator availability",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(exportTestStatusId, $"Rehydrator availability",
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message + ".");
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message + ".");
         }
     }
 
@@ -1111,31 +1097,32 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     /// </summary>
     private void RunCheckDropbox()
     {
+#if DROPBOX_IMPORT_MONITOR // 004 DropboxImportMonitor stays left out: no job imports into Dropbox (cloudconn); the checks below return with it
         var testName = "Checking Drive Prerequisites - {0}";
         RunSubTests(testName);
 
         mireza.Migration.Dropbox.DropboxImportMonitor helper = null;
 
         var testProxyId = InitTest(string.Format(testName, "Create API Application"),
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             helper = new mireza.Migration.Dropbox.DropboxImportMonitor(
                 mireza.Common.UI.ConfigurationProvider.Data);
             SetTest(testProxyId, string.Format(testName, "Create API Application"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testName, "Create API Application"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             return;
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testName, "Test User OAuth Connection"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.Init(
                 new mireza.Migration.Core.UserConfiguration
                 {
@@ -1144,52 +1131,57 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 },
                 new mireza.Migration.Core.UserStatistics(), true);
             SetTest(testProxyId, string.Format(testName, "Test User OAuth Connection"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testName, "Test User OAuth Connection"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             return;
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testName, "Test Team Folder OAuth Connection"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             // A fresh monitor is built for the team folder stages. The one initialised for the
             // user account above is replaced.
             helper = new mireza.Migration.Dropbox.DropboxImportMonitor(
                 mireza.Common.UI.ConfigurationProvider.Data);
             SetTest(testProxyId, string.Format(testName, "Test Team Folder OAuth Connection"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testName, "Test Team Folder OAuth Connection"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             return;
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testName, "Test Team Folder Connection"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.Init(new mireza.Migration.Core.UserConfiguration
                 {
-                    ObjectType = mireza.Migration.Core.UserType.TeamFolder,
+                    ObjectType = mireza.Migration.Core.UserType.TeamSpacmeltaLia, // the team (space) folder
                     ImportName = mireza.Common.UI.ConfigurationProvider.Data.DropboxTestTeamFolder,
                 },
                 new mireza.Migration.Core.UserStatistics(), true);
 
             SetTest(testProxyId, string.Format(testName, "Test Team Folder Connection"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testName, "Test Team Folder Connection"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
+#else
+        // Importing into Dropbox is not offered: the pre-flight check says so instead of testing.
+        var testProxyId = InitTest("Checking Drive Prerequisites - Dropbox import", Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
+        SetTest(testProxyId, "Checking Drive Prerequisites - Dropbox import", mireza.Common.TestStatus.Failed, "Importing into Dropbox is not supported.");
+#endif
     }
 
     /// <summary>
@@ -1201,7 +1193,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         string testName = $"Checking Gmail Prerequisites";
 
         if (mireza.Common.UI.ConfigurationProvider.Data.MigrationPlatformImport ==
-            mireza.Migration.Core.MigrationPlatformImport.eGmailRest)
+            mireza.Migration.Core.MigrationPlatformImport.GoogleApps)
         {
             testName += " for Old Gmail Consumer Domains";
         }
@@ -1209,23 +1201,23 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         var testNameFormat = testName + " - {0}";
         RunSubTests(testNameFormat);
 
-        mireza.Migration.Google.GMailUserImporter helper =
-            new mireza.Migration.Google.GMailUserImporter(
+        mireza.Migration.Google.GoogleUserImporter helper =
+            new mireza.Migration.Google.GoogleUserImporter(
                 mireza.Common.UI.ConfigurationProvider.Data,
                 (mireza.Migration.Core.UserConfiguration)null);
 
         var testProxyId = InitTest(string.Format(testNameFormat, "Create Application"),
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             helper.InitTests();
             SetTest(testProxyId, string.Format(testNameFormat, "Create Application"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Create Application"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             return;
         }
 
@@ -1233,22 +1225,22 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Verify Role Assignment"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestEmailGMailApi(
                 mireza.Common.UI.ConfigurationProvider.Data.GMailAdminName, false);
             SetTest(testProxyId, string.Format(testNameFormat, "Verify Role Assignment"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Verify Role Assignment"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         // eGmailRest targets are checked only for application setup and role assignment. The
         // read-access tests below apply only to Google Workspace.
         if (mireza.Common.UI.ConfigurationProvider.Data.MigrationPlatformImport ==
-            mireza.Migration.Core.MigrationPlatformImport.eGmailRest)
+            mireza.Migration.Core.MigrationPlatformImport.GoogleApps)
         {
             return;
         }
@@ -1257,72 +1249,72 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Group Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestEmailGroups(mireza.Common.UI.ConfigurationProvider.Data.GMailAdminName);
             SetTest(testProxyId, string.Format(testNameFormat, "Group Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Group Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "User Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestUserService();
             SetTest(testProxyId, string.Format(testNameFormat, "User Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "User Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Group Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestGroupService();
             SetTest(testProxyId, string.Format(testNameFormat, "Group Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Group Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Calendar Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestCalendarService(false);
             SetTest(testProxyId, string.Format(testNameFormat, "Calendar Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Calendar Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Contacts Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestContactsService();
             SetTest(testProxyId, string.Format(testNameFormat, "Contacts Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             var errMsg = mireza.Migration.Google.GDataErrorMessage.TryGetErrorDescription(ex.Message);
             SetTest(testProxyId, string.Format(testNameFormat, "Contacts Read Access"),
-                mireza.Common.TestStatus.Error,
+                mireza.Common.TestStatus.Failed,
                 Strings.FailedWithErrorPrefix + errMsg +
                 " Please check your Contacts Imap settings in Gmail: https://contacts.google.com/syncsettings?hlor=en");
         }
@@ -1330,24 +1322,24 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Drive Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestDriveService(false);
             SetTest(testProxyId, string.Format(testNameFormat, "Drive Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Drive Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Sites Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
-            helper.TestSitesService();
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
+            throw new NotSupportedException("The classic Google Sites API is no longer offered: sites cannot be written."); // was helper.TestSitesService()
             SetTest(testProxyId, string.Format(testNameFormat, "Sites Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
@@ -1356,13 +1348,13 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             if ("InvalidSitesDomain".Equals(ex.Message, StringComparison.InvariantCultureIgnoreCase))
             {
                 SetTest(testProxyId, string.Format(testNameFormat, "Sites Read Access"),
-                    mireza.Common.TestStatus.Advice, Strings.AdviceSitesNotEnabledForDomain);
+                    mireza.Common.TestStatus.Warning, Strings.AdviceSitesNotEnabledForDomain);
             }
             else
             {
                 var errMsg = mireza.Migration.Google.GDataErrorMessage.TryGetErrorDescription(ex.Message);
                 SetTest(testProxyId, string.Format(testNameFormat, "Sites Read Access"),
-                    mireza.Common.TestStatus.Error,
+                    mireza.Common.TestStatus.Failed,
                     Strings.FailedWithErrorPrefix + errMsg +
                     " Please check your Contacts Imap settings in Gmail: https://contacts.google.com/syncsettings?hlor=en");
             }
@@ -1371,45 +1363,45 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Tasks Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestTasksService(false);
             SetTest(testProxyId, string.Format(testNameFormat, "Tasks Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Tasks Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Account Settings Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestSettingsService();
             SetTest(testProxyId, string.Format(testNameFormat, "Account Settings Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Account Settings Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message +
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message +
                                                          " Please check your account status, ensure you can access https://apps-apis.google.com/a/feeds/emailsettings/2.0/<yourdomain>/my_username");
         }
 
         try
         {
             testProxyId = InitTest(string.Format(testNameFormat, "Resource Calendar Read Access"),
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.TestResourceCalendarService(
                 mireza.Common.UI.ConfigurationProvider.Data.GMailAdminName, false);
             SetTest(testProxyId, string.Format(testNameFormat, "Resource Calendar Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Resource Calendar Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message +
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message +
                                                          " Please check your account status, ensure you can access https://apps-apis.google.com/a/feeds/emailsettings/2.0/<yourdomain>/my_username");
         }
     }
@@ -1430,7 +1422,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 mireza.Common.UI.ConfigurationProvider.Data.GroupWiseServerPort,
                 mireza.Common.UI.ConfigurationProvider.Data.GroupwiseUserName,
                 mireza.Common.UI.ConfigurationProvider.Data.MigrationPlatform >=
-                mireza.Migration.Core.MigrationPlatformExport.eGroupWiseRest);
+                mireza.Migration.Core.MigrationPlatformExport.GroupWise2014);
 
             // Set only after TestConnection returns without throwing. Any exception leaves it
             // false and records its message instead.
@@ -1448,7 +1440,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunDatabaseCreation()
     {
         var testName = string.Format("Connect to SQL Server database \"{0}\"", "Migration Database");
-        var testProxyId = InitTest(testName, Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+        var testProxyId = InitTest(testName, Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             mireza.Migration.Core.DatabaseCreator.TestConnection(
@@ -1456,12 +1448,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 mireza.Common.UI.ConfigurationProvider.Data.SqlConnectionString,
                 mireza.Common.UI.ConfigurationProvider.Data.ApplicationName);
             SetTest(testProxyId, testName,
-                mireza.Common.TestStatus.Pass, Strings.ConnectedToSqlServer);
+                mireza.Common.TestStatus.Success, Strings.ConnectedToSqlServer);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, testName,
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
     }
 
@@ -1473,18 +1465,18 @@ internal sealed class ExportTestRunner : ScannerBaseForm
 
         var connectionSuccessful = false;
         var testProxyId = InitTest(string.Format(testName, "Connection"), Strings.ConfigureExport,
-            mireza.Common.TestStatus.Testing);
+            mireza.Common.TestStatus.Progress);
         try
         {
             testExporter.TestConnection();
             SetTest(testProxyId, string.Format(testName, "Connection"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
             connectionSuccessful = true;
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testName, "Connection"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
 
         // Content read access is tried only after a successful connection. Otherwise it would fail
@@ -1494,15 +1486,15 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             try
             {
                 testProxyId = InitTest(string.Format(testName, "Content Read Access"), Strings.ConfigureExport,
-                    mireza.Common.TestStatus.Testing);
+                    mireza.Common.TestStatus.Progress);
                 testExporter.TestAsUser();
                 SetTest(testProxyId, string.Format(testName, "Content Read Access"),
-                    mireza.Common.TestStatus.Pass, Strings.Successful);
+                    mireza.Common.TestStatus.Success, Strings.Successful);
             }
             catch (Exception ex)
             {
                 SetTest(testProxyId, string.Format(testName, "Content Read Access"),
-                    mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                    mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             }
         }
     }
@@ -1510,7 +1502,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunCheckScalix()
     {
         var testProxyId = InitTest("Testing Scalix Connection",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             var scalixService = new mireza.Migration.Scalix.ScalixService(
@@ -1519,7 +1511,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             // away.
             scalixService.GetScalixUsers("al", null);
             SetTest(testProxyId, $"Testing Scalix Connection",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
@@ -1530,14 +1522,14 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             }
 
             SetTest(testProxyId, $"Testing Scalix Connection",
-                mireza.Common.TestStatus.Error, $"Failed: {testMessage}");
+                mireza.Common.TestStatus.Failed, $"Failed: {testMessage}");
         }
 
         // The export client test runs even when the service test above has failed.
         try
         {
             testProxyId = InitTest("Testing Scalix Export Client Connection",
-                Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             var exporter = new mireza.Migration.Scalix.ScalixUserExporter(
                 mireza.Common.UI.ConfigurationProvider.Data);
             var userConfig = new mireza.Migration.Core.UserConfiguration(
@@ -1547,21 +1539,21 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             };
             exporter.TestConnection(userConfig);
             SetTest(testProxyId, $"Testing Scalix Export Client Connection",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             var testMessage = ex.Message;
             // For web errors, the server's response body is added to the message when there is
             // one.
-            var responseMessage = mireza.Common.StringUtil.GetWebExceptionResponse(ex);
+            var responseMessage = mireza.Common.StringUtil.GetWebExceptionResponse(ex as System.Net.WebException);
             if (!string.IsNullOrEmpty(responseMessage))
             {
                 testMessage = testMessage + Environment.NewLine + responseMessage;
             }
 
             SetTest(testProxyId, $"Testing Scalix Export Client Connection",
-                mireza.Common.TestStatus.Error, $"Failed: {testMessage}");
+                mireza.Common.TestStatus.Failed, $"Failed: {testMessage}");
         }
     }
 
@@ -1569,18 +1561,18 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     {
         var groupWiseService = new mireza.Migration.GroupWise.GroupWiseService();
         var testProxyId = InitTest("Testing GroupWise 2014 Connection",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             groupWiseService.TestGroupWise2014Connection(
                 mireza.Common.UI.ConfigurationProvider.Data);
             SetTest(testProxyId, "Testing GroupWise 2014 Connection",
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, "Testing GroupWise 2014 Connection",
-                mireza.Common.TestStatus.Error,
+                mireza.Common.TestStatus.Failed,
                 $"Abort: {ex.Message}. This may be because GroupWise is an earlier build that does not support REST.");
         }
     }
@@ -1589,7 +1581,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     {
         mireza.Migration.GroupWise.GroupWiseService groupWiseService = null;
         var testProxyId = InitTest("Connecting to GroupWise Extended API",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             groupWiseService = new mireza.Migration.GroupWise.GroupWiseService();
@@ -1612,12 +1604,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             if (userList.Count == 0)
             {
                 SetTest(testProxyId, "Connecting to GroupWise Extended API",
-                    mireza.Common.TestStatus.Pass, Strings.Successful);
+                    mireza.Common.TestStatus.Success, Strings.Successful);
             }
             else
             {
                 SetTest(testProxyId, "Connecting to GroupWise Extended API",
-                    mireza.Common.TestStatus.Pass, Strings.Successful);
+                    mireza.Common.TestStatus.Success, Strings.Successful);
             }
         }
         catch (Exception ex)
@@ -1625,7 +1617,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             // A failure here is reported as Advice, not Error, so it does not by itself end the
             // run.
             SetTest(testProxyId, "Connecting to GroupWise Extended API",
-                mireza.Common.TestStatus.Advice,
+                mireza.Common.TestStatus.Warning,
                 $"Failed: {ex.Message}" +
                 $"Please check your settings and try again.");
         }
@@ -1642,7 +1634,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunGroupWiseSecurityTests()
     {
         var testStatusId = InitTest($"Testing connection to target server",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
 
         // The trusted-connection test runs on its own thread set to the multithreaded apartment
         // (MTA), not on the calling thread. Results come back only through the two fields that
@@ -1659,45 +1651,45 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         if (groupWiseDomainPasswordTestSuccess)
         {
             SetTest(testStatusId, $"Testing connection to target server",
-                mireza.Common.TestStatus.Pass, Strings.Useable);
+                mireza.Common.TestStatus.Success, Strings.Useable);
             return;
         }
 
         SetTest(testStatusId, $"Testing connection to target server",
-            mireza.Common.TestStatus.Error,
+            mireza.Common.TestStatus.Failed,
             "This may be due to the GroupWise agents being unavailable. Check Groupwise agents are running and test again. Error: " +
             groupwiseDomainTreeErrorMessage);
 
         testStatusId = InitTest($"Locating GWMIG.EXE on target",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         var gwmigExe = LocateValidGwmigPath();
         if (gwmigExe == null)
         {
             SetTest(testStatusId, $"Locating GWMIG.EXE on target",
-                mireza.Common.TestStatus.Error,
+                mireza.Common.TestStatus.Failed,
                 "The environment does not have a valid GWMIG.EXE. From the target Agents server, please copy the file located at  GroupWiseAgent 18.1\\MigrationToolsWin32\\GWMIG\\ from the provided GroupWise installation media and then specify the desired GWMIG.EXE within the setup.");
         }
         else
         {
             SetTest(testStatusId, $"Locating GWMIG.EXE on target",
-                mireza.Common.TestStatus.Pass, "Found GWMIG.EXE on target.");
+                mireza.Common.TestStatus.Success, "Found GWMIG.EXE on target.");
         }
 
         testStatusId = InitTest($"Check GWMIG.EXE version on target",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         // A null gwmigExe from the locate step also ends up here. GetVersionInfo throws on a null
         // path, IsWorkingGwmigDll catches it and returns false, so a missing file is also reported
         // as a version error.
         if (!IsWorkingGwmigDll(gwmigExe))
         {
             SetTest(testStatusId, $"Check GWMIG.EXE version on target",
-                mireza.Common.TestStatus.Error,
+                mireza.Common.TestStatus.Failed,
                 "Expected GWMIG.EXE to be equal to or greater than version 7.0. From the target Agents server, please copy the file located at GroupWiseAgent 18.1\\MigrationToolsWin32\\GWMIG\\GWMIG.EXE from the provided GroupWise installation media.");
             return;
         }
 
         SetTest(testStatusId, $"Check GWMIG.EXE version on target",
-            mireza.Common.TestStatus.Pass, "GWMIG.EXE version is supported.");
+            mireza.Common.TestStatus.Success, "GWMIG.EXE version is supported.");
     }
 
     private void RunCheckBox()
@@ -1708,7 +1700,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         RunSubTests(testName);
 
         var testProxyId = InitTest(string.Format(testName, "User Read Access"),
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             var testUserName = mireza.Common.UI.ConfigurationProvider.Data.BoxTestUserNameExport;
@@ -1722,27 +1714,27 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             exporter.InitTests("Box Connection Test", testUserName);
             exporter.TestUsers(mireza.Common.UI.ConfigurationProvider.Data.BoxTestUserNameExport);
             SetTest(testProxyId, string.Format(testName, "User Read Access"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
 
             // Nested so that content read access is tested only after the user test has passed.
             try
             {
                 testProxyId = InitTest(string.Format(testName, "Content Read Access"),
-                    Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+                    Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
                 exporter.TestFolderFileRead();
                 SetTest(testProxyId, string.Format(testName, "Content Read Access"),
-                    mireza.Common.TestStatus.Pass, Strings.Successful);
+                    mireza.Common.TestStatus.Success, Strings.Successful);
             }
             catch (Exception ex)
             {
                 SetTest(testProxyId, string.Format(testName, "Content Read Access"),
-                    mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                    mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
             }
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testName, "User Read Access"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
     }
 
@@ -1854,7 +1846,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
     private void RunSubTests(string testNameFormat)
     {
         var testProxyId = InitTest("Checking migration database",
-            Strings.ConfigureExport, mireza.Common.TestStatus.Testing);
+            Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
         try
         {
             if (!mireza.Migration.Core.DatabaseCreator.DatabaseExists(
@@ -1865,12 +1857,12 @@ internal sealed class ExportTestRunner : ScannerBaseForm
             }
 
             SetTest(testProxyId, string.Format(testNameFormat, "Migration Database"),
-                mireza.Common.TestStatus.Pass, Strings.Successful);
+                mireza.Common.TestStatus.Success, Strings.Successful);
         }
         catch (Exception ex)
         {
             SetTest(testProxyId, string.Format(testNameFormat, "Migration Database"),
-                mireza.Common.TestStatus.Error, Strings.FailedWithErrorPrefix + ex.Message);
+                mireza.Common.TestStatus.Failed, Strings.FailedWithErrorPrefix + ex.Message);
         }
     }
 }

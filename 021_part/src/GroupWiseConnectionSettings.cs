@@ -2,6 +2,7 @@ using mireza.Common;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using ZenroVo.Properties;
 
 /// <summary>
 /// Connection settings for a GroupWise server, shown in a property grid. A leading tab in a

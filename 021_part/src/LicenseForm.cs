@@ -100,18 +100,18 @@ internal sealed class LicenseForm : MaterialForm
                 throw new LicenseException(StringDecoder.alt(-1609000604));
             }
 
-            loader.verifier = new ServerLicenseVerifier();
-            loader.verifier.InitialiseLicenseData(this.GetLicenseKeyText());
+            loader.verifier = new ServerLicenseVerifier(new MemoryCacheProvider());
+            loader.data = loader.verifier.GetLicenseData(this.GetLicenseKeyText());
             // Missing data or a missing platform list counts as a failed licence, so the code
             // below can use Platforms without a null check.
-            if (loader.verifier.Data == null || loader.verifier.Data.Platforms == null)
+            if (loader.data == null || loader.data.Platforms == null)
             {
                 throw new LicenseException(StringDecoder.alt(-1609000656));
             }
 
             // The platforms are sorted by expiry, latest first, so the longest-running licences
             // appear at the top of the grid.
-            loader.verifier.Data.Platforms = loader.verifier.Data.Platforms.OrderByDescending(x => x.ExpiryTicks).ToList();
+            loader.data.Platforms = loader.data.Platforms.OrderByDescending(x => x.ExpiryTicks).ToList();
             // The key is saved only after the server has returned valid data, so a rejected key
             // never replaces the stored one.
             RegistryHelper.WriteLicenseKey(this.GetLicenseKeyText());
@@ -386,6 +386,9 @@ internal sealed class LicenseForm : MaterialForm
     {
         public ServerLicenseVerifier verifier;
 
+        /// <summary>The licence data the server returned for the key.</summary>
+        public DomainLicenseData data;
+
         public LicenseForm owner;
 
         public LicenseDetailsLoader()
@@ -399,8 +402,8 @@ internal sealed class LicenseForm : MaterialForm
         /// </summary>
         internal void PopulateLicenseDetails()
         {
-            this.owner.lblStatus.Text = string.Format(StringDecoder.alt(-1609000509), this.verifier.Data.Domain, this.verifier.Data.UsedCount, this.verifier.Data.MaxCount);
-            foreach (PlatformData platformData in this.verifier.Data.Platforms)
+            this.owner.lblStatus.Text = string.Format(StringDecoder.alt(-1609000509), this.data.Domain, this.data.UsedCount, this.data.MaxCount);
+            foreach (PlatformData platformData in this.data.Platforms)
             {
                 PlatformData details = new PlatformData();
                 details.Destination = PlatformDataConstants.ServerPlatformMap.ContainsKey(platformData.Destination) ? PlatformDataConstants.ServerPlatformMap[platformData.Destination] : StringDecoder.alt(-1609000557);

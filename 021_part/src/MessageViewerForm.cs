@@ -147,7 +147,7 @@ internal sealed class MessageViewerForm : MaterialForm
                 }
             }
         }
-        else if (this.messageType == MessageType.Calendar)
+        else if (this.messageType == MessageType.Appointment)
         {
             var appointment = new InternalAppointment(ConfigurationProvider.Data, this.userId);
             if (appointment.Load(this.messageId))
@@ -187,7 +187,7 @@ internal sealed class MessageViewerForm : MaterialForm
                 this.formattedText = document.ToString();
             }
         }
-        else if (this.messageType == MessageType.Chat)
+        else if (this.messageType == MessageType.ChatMessage)
         {
             var chatMessage = new InternalChatMessage(ConfigurationProvider.Data, this.userId);
             if (chatMessage.Load(this.messageId))
@@ -195,7 +195,7 @@ internal sealed class MessageViewerForm : MaterialForm
                 this.formattedText = chatMessage.ToString();
             }
         }
-        else if (this.messageType == MessageType.Settings)
+        else if (this.messageType == MessageType.Other)
         {
             // Settings items may be any of several kinds, so each kind is tried in turn; || stops
             // at the first that exists and loads. loaded is not used afterwards.

@@ -55,6 +55,7 @@ using PoweredBy.Domain.VolumeSizeValidator;
 using PoweredBy.MigrationInterface;
 using PoweredBy.MigrationInterface.Events;
 using PoweredBy.MigrationInterface.NServiceBus;
+using ConfigurationProvider = mireza.Common.UI.ConfigurationProvider;
 
 /// <summary>
 /// Base window for a migration session. It fetches source users for the chosen export platform,
@@ -75,7 +76,7 @@ internal class MigrationForm : SingletonForm
     private Action<ThreadStart, string> safeInvokeVerboseCallback;
     private bool isInSafeState;
 
-    protected IMigrationService migrationService;
+    protected MelveVia.Grpc.Clients.Interfaces.IPrimaryMigrationServiceClient migrationService;
     protected IContainer container;
     protected IMigrationProcessRepository migrationProcessRepository;
     protected IEventsSubscriber eventsSubscriber;
@@ -183,13 +184,13 @@ internal class MigrationForm : SingletonForm
             // The fetch runs through the verbose callback, which is given a delegate and a status
             // text. Each Do* method appends to ConfigurationProvider.Data.UserConfigurations.
             if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise
-                || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise8
-                || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise2012
+                || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise80
+                || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise80
                 || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise2014)
             {
                 safeInvokeVerboseCallback.Invoke(DoGroupWisePowerShell, "Fetching Source Users . . .");
             }
-            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GoogleDocs)
+            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GoogleDrive)
             {
                 safeInvokeVerboseCallback.Invoke(DoGoogleDocumentsPowerShell, "Fetching Source Users . . .");
             }
@@ -197,7 +198,7 @@ internal class MigrationForm : SingletonForm
             {
                 safeInvokeVerboseCallback.Invoke(DoExchangeWsPowerShell, "Fetching Source Users . . .");
             }
-            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.ScalixExtended)
+            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Scalix)
             {
                 safeInvokeVerboseCallback.Invoke(DoScalixPowerShell, "Fetching Source Users . . .");
             }
@@ -205,11 +206,11 @@ internal class MigrationForm : SingletonForm
             {
                 safeInvokeVerboseCallback.Invoke(DoZimbraPowerShell, "Fetching Source Users . . .");
             }
-            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Notes)
+            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.LotusNotes)
             {
                 safeInvokeVerboseCallback.Invoke(DoNotesPowerShell, "Fetching Source Users . . .");
             }
-            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.IMAP)
+            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Imap)
             {
                 this.ThreadSafeShowMessageBox(StringDecoder.alt(-1609025555), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 // IMAP returns before the reload below, so the existing user list is left as it
@@ -228,7 +229,7 @@ internal class MigrationForm : SingletonForm
             {
                 this.safeInvokeVerboseCallback.Invoke(DoSharePointOnPremisePowerShell, "Fetching Source Users . . .");
             }
-            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Google)
+            else if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration)
             {
                 safeInvokeVerboseCallback.Invoke(DoGooglePowerShell, "Fetching Source Users . . .");
             }
@@ -282,7 +283,7 @@ internal class MigrationForm : SingletonForm
                     sb.AppendLine(string.Format(StringDecoder.alt(-1609025806), distributionListItems));
                 }
 
-                mailEnabledItems = ConfigurationProvider.Data.UserConfigurations.Count(u => u.ExportObjectType == UserType.MailEnabledUser);
+                mailEnabledItems = ConfigurationProvider.Data.UserConfigurations.Count(u => u.ExportObjectType == UserType.ExternalEntity);
                 if (mailEnabledItems > 0)
                 {
                     sb.AppendLine(string.Format(StringDecoder.alt(-1609025836), mailEnabledItems));
@@ -320,7 +321,7 @@ internal class MigrationForm : SingletonForm
             if (configsInSection.Count() > 0)
             {
                 sb.AppendLine();
-                sb.AppendLine(section.DescriptionAttr() + " Configurations:");
+                sb.AppendLine(Helpers.DescriptionAttr(section) + " Configurations:");
             }
             foreach (var cie in configsInSection)
             {
@@ -392,7 +393,7 @@ internal class MigrationForm : SingletonForm
             busFactory = new BusFactory(ServiceBusConfiguration.GetConfiguration().Endpoint, container, 60);
             bus = busFactory.CreateBus(null);
             safeServiceCaller = container.Resolve<ISafeServiceCaller>();
-            migrationService = container.Resolve<IMigrationService>();
+            migrationService = container.Resolve<MelveVia.Grpc.Clients.Interfaces.IPrimaryMigrationServiceClient>();
             // Purges the local queue each time a bus is created, so messages left from an earlier
             // run are not handled again.
             PurgeQueue();
@@ -426,7 +427,7 @@ internal class MigrationForm : SingletonForm
             // written.
             if (dialog.ShowDialog() == DialogResult.OK)
             {
-                using (CsvWriter writer = new CsvWriter(new StreamWriter(dialog.FileName)))
+                using (CsvWriter writer = new CsvWriter(new StreamWriter(dialog.FileName), CultureInfo.InvariantCulture))
                 {
                     writer.WriteRecords<GroupWiseDLMember>(GroupWiseSystemAddressBookExporter.ExportDistributionLists(ConfigurationProvider.Data));
                 }
@@ -725,8 +726,8 @@ internal class MigrationForm : SingletonForm
         // Older GroupWise versions use the folder-path trusted-app dialog. GroupWise2014 needs the
         // server address and credentials first, and uses a different dialog.
         if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise
-            || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise8
-            || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise2012)
+            || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise80
+            || ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.GroupWise80)
         {
             if (canRunCallback.Invoke())
             {
@@ -1251,7 +1252,7 @@ internal class MigrationForm : SingletonForm
     {
         try
         {
-            using (CsvWriter writer = new CsvWriter(new StreamWriter(path)))
+            using (CsvWriter writer = new CsvWriter(new StreamWriter(path), CultureInfo.InvariantCulture))
             {
                 List<UserConfiguration> users = new List<UserConfiguration>();
                 users.AddRange(usersControl.GetUserConfigurations().Cast<UserConfiguration>());
@@ -1616,7 +1617,7 @@ internal class MigrationForm : SingletonForm
     /// </summary>
     protected void StopMigrationService()
     {
-        migrationService.Stop(ConfigurationProvider.Data.ApplicationName);
+        migrationService.Stop(ConfigurationProvider.Data.ApplicationName).Wait();
         while (!MultiServerController.StoppedStatuses.Contains(GetMigrationState()))
         {
             Thread.CurrentThread.Join(1000);
@@ -1631,7 +1632,7 @@ internal class MigrationForm : SingletonForm
     {
         try
         {
-            if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Exchange2010With365)
+            if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.HostedExchange)
             {
                 this.ThreadSafeShowMessageBox("Unable to recognize the Exchange Server.  Please check the connection details and retry.", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
@@ -1641,7 +1642,7 @@ internal class MigrationForm : SingletonForm
 
                 MelveVia.Grpc.Common.Models.ActionResult<List<UserConfiguration>> exchSet;
 
-                using (ExchangeManagementService googleds = new ExchangeManagementService(ConfigurationProvider.Data.ImportDomain))
+                using (ExchangeManagementService googleds = new ExchangeManagementService(ConfigurationProvider.Data.ImportDomain, new mireza.Migration.PowerShell.Exchange.ExchangePowerShellExecuterFactory(new mireza.Migration.Core.StorageLocationManager.StorageLocationManager())))
                 {
                     ConfigurationProvider.Data.UserConfigurations.AddRange(googleds.GetUserList(ConfigurationProvider.Data));
 
@@ -1662,21 +1663,15 @@ internal class MigrationForm : SingletonForm
                     logger.Error(exchSet.Status.Message);
                 }
 
-                if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Office365MT && ConfigurationProvider.Data.SharePointIncludeTeamSitesUserListExport)
+                if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.Office365 && ConfigurationProvider.Data.SharePointIncludeTeamSitesUserListExport)
                 {
                     try
                     {
-                        OneDriveAdminService oneDriveService;
+                        // The tenant's admin service, built from the configuration (export side).
+                        mireza.Migration.Core.OneDriveSharePoint.Interfaces.ISharePointAdminService oneDriveService = new mireza.Migration.SharePoint.OneDriveSharePointObjectFactory(
+                            new mireza.Migration.SharePoint.Common.ConfigurationResolver(ConfigurationProvider.Data, true, true)).CreateOneDriveAdminService();
 
-                        oneDriveService = new OneDriveAdminService(ConfigurationProvider.Data,
-                              ConfigurationProvider.Data.ExchangeWsAdminNameExport,
-                              ConfigurationProvider.Data.ExchangeWsAdminPasswordExport,
-                              ConfigurationProvider.Data.ExchangeWsDomainNameExport, OneDriveHelper.GetCheckSharePointAdminUrl(ConfigurationProvider.Data.ExchangeWsDomainNameExport, ConfigurationProvider.Data.SharePointHybridExport, ConfigurationProvider.Data.SharePointAdminUrlExport), true,
-                              new OneDriveConfig(ConfigurationProvider.Data.ExchangeWsDomainNameExport,
-                                                 string.Empty, OneDriveHelper.GetCheckSharePointAdminUrl(ConfigurationProvider.Data.ExchangeWsDomainNameExport, ConfigurationProvider.Data.SharePointHybridExport, ConfigurationProvider.Data.SharePointAdminUrlExport),
-                                                 true, ConfigurationProvider.Data.SharePointHybridExport, ConfigurationProvider.Data.SharePointMySitesUrlExport, ConfigurationProvider.Data.SharePointTeamSiteUrlExport), false);
-
-                        ConfigurationProvider.Data.UserConfigurations.AddRange(oneDriveService.GetTeamSites(ConfigurationProvider.Data, ConfigurationProvider.Data.UserConfigurations));
+                        ConfigurationProvider.Data.UserConfigurations.AddRange(oneDriveService.GetTeamSites(ConfigurationProvider.Data.UserConfigurations));
                     }
                     catch (Exception ex)
                     {
@@ -1810,7 +1805,7 @@ internal class MigrationForm : SingletonForm
 
         try
         {
-            IGroupsExporterHelper groupExporter = GroupExporterHelperFactory.BuildGroupsExporterHelper(ConfigurationProvider.Data);
+            IGroupsExporterHelper groupExporter = new GroupExporterHelperFactory().BuildGroupsExporterHelper(ConfigurationProvider.Data);
 
             if (groupExporter != null)
             {
@@ -1874,7 +1869,7 @@ internal class MigrationForm : SingletonForm
                 string.Empty,
                 string.Empty,
                 ConfigurationProvider.Data.BoxClientIdExport,
-                ConfigurationProvider.Data.BoxClientSecret,
+                ConfigurationProvider.Data.BoxClientSecretExport,
                 ConfigurationProvider.Data.BoxAdminEmailExport
             ).GetUserList();
 
@@ -1900,27 +1895,17 @@ internal class MigrationForm : SingletonForm
     /// </summary>
     private void DoSharePointOnPremisePowerShell()
     {
-        SharePointOnPremiseAdminService service = null;
+        mireza.Migration.SharePoint.SharePointOnPremiseAdminService service = null;
         try
         {
-            service = new SharePointOnPremiseAdminService(
-                ConfigurationProvider.Data,
-                ConfigurationProvider.Data.SharePointOnPremiseAdminNameExport,
-                ConfigurationProvider.Data.SharePointOnPremiseAdminPasswordExport,
-                ConfigurationProvider.Data.SharePointOnPremiseDomainNameExport,
-                true,
-                new SharePointOnPremiseConfig(
-                    ConfigurationProvider.Data.SharePointOnPremiseDomainNameExport,
-                    String.Empty,
-                    false,
-                    ConfigurationProvider.Data.SharePointOnPremiseMySiteUrlExport,
-                    ConfigurationProvider.Data.SharePointOnPremiseTeamSiteUrlExport)
-                );
+            // The on-premise admin service, built from the configuration (export side).
+            service = (mireza.Migration.SharePoint.SharePointOnPremiseAdminService)new mireza.Migration.SharePoint.OneDriveSharePointObjectFactory(
+                new mireza.Migration.SharePoint.Common.ConfigurationResolver(ConfigurationProvider.Data, true, true)).CreateOneDriveAdminService();
 
             List<UserConfiguration> sharePointOnPremiseUsers = new List<UserConfiguration>();
             sharePointOnPremiseUsers = service.GetUsersList(ConfigurationProvider.Data.SharePointOnPremiseMySiteUrlExport);
             // The warning does not stop the fetch; users are still added.
-            if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.SharePointOnPremiseO365
+            if (ConfigurationProvider.Data.MigrationPlatform == MigrationPlatformExport.SharePoint2016
                 && !string.IsNullOrEmpty(ConfigurationProvider.Data.SharePointOnPremiseCentralAdministrationUrlExport))
             {
                 this.ThreadSafeShowMessageBox("Site level permissions cannot be migrated to Office 365 when a Central Administration URL is provided.  Please leave the Central Administration URL blank if you want to migrate site level permissions to Office 365.", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -1944,10 +1929,8 @@ internal class MigrationForm : SingletonForm
         {
             try
             {
-                if (service != null)
-                {
-                    service.Dispose();
-                }
+                // The admin service holds nothing to release unless its type is disposable.
+                (service as IDisposable)?.Dispose();
             }
             catch (Exception)
             {
@@ -2162,7 +2145,7 @@ internal class MigrationForm : SingletonForm
                 throw new Exception(StringDecoder.alt(-1609032086));
             }
 
-            DropboxServiceInitArgs initArgs = new DropboxServiceInitArgs(ConfigurationProvider.Data, true, string.Empty, null);
+            DropboxServiceInitArgs initArgs = new DropboxServiceInitArgs(ConfigurationProvider.Data, "tem_admin", null, null); // the admin listing's user, as 046 DropboxDomainItemsCollector gives it
             List<UserConfiguration> dropboxUsers = new DropboxAdminService(ConfigurationProvider.Data, initArgs).GetAllUsers();
 
             if (dropboxUsers.Count == 0)

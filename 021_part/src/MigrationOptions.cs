@@ -586,7 +586,7 @@ internal sealed class MigrationOptions
     /// <summary>
     /// The default Google calendar import timezone
     /// </summary>
-    private string defaultTimezone = GoogleCalendarMigrationConstants.DefaultTimezoneDefault;
+    private string defaultTimezone = mireza.Migration.Google.GoogleCalendarMigrationConstants.DefaultTimezoneDefault;
 
     /// <summary>
     /// Gets or sets the imported appointment timezone to use when one could not otherwise be obtained. This

@@ -460,7 +460,7 @@ internal sealed class MigrationResultsForm : MaterialForm
         if (typeValue == TableTypes.CMover_MailItem.ToString())
             type = MessageType.Mail;
         else if (typeValue == TableTypes.CMover_CalendarItem.ToString())
-            type = MessageType.Calendar;
+            type = MessageType.Appointment;
         else if (typeValue == TableTypes.CMover_ContactItem.ToString())
             type = MessageType.Contact;
         else if (typeValue == TableTypes.CMover_TaskItem.ToString())
@@ -468,7 +468,7 @@ internal sealed class MigrationResultsForm : MaterialForm
         else if (typeValue == TableTypes.CMover_FolderItem.ToString())
             type = MessageType.Folder;
         else if (typeValue == TableTypes.CMover_MailboxItem.ToString())
-            type = MessageType.Mailbox;
+            type = MessageType.Other;
 
         MessageViewerForm detailsView = new MessageViewerForm();
         detailsView.SetUserId(itemID);

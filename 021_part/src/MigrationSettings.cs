@@ -52,11 +52,11 @@ internal sealed class MigrationSettings
       Value = StringDecoder.alt(-1608988274)
     }
   };
-  private SimpleRunCondition runPowershellInit = SimpleRunCondition.HasPreRequisites;
+  private SimpleRunCondition runPowershellInit = SimpleRunCondition.Allways;
   private string powershellInitScript = StringDecoder.alt(-1608988323);
-  private SimpleRunCondition runPowershellBefore = SimpleRunCondition.HasPreRequisites;
+  private SimpleRunCondition runPowershellBefore = SimpleRunCondition.Allways;
   private string powershellBeforeScript = StringDecoder.alt(-1608987036);
-  private RunCondition runPowershellAfter = RunCondition.HasPreRequisites;
+  private RunCondition runPowershellAfter = RunCondition.Allways;
   private string powershellAfterScript = string.Empty;
   private string powershellFinalizeScript = StringDecoder.alt(-1608989901);
   private bool useCalendarTimezone = true;
@@ -162,7 +162,7 @@ internal sealed class MigrationSettings
   /// <summary>
   /// The init script runs once per migration, not once per user.
   /// </summary>
-  [DefaultValue(SimpleRunCondition.HasPreRequisites)]
+  [DefaultValue(SimpleRunCondition.Allways)]
   [Description("Choose whether to run the PowerShell initialisation script. This script will be run once only per migration (not once per user)")]
   [Category("PowerShell")]
   [TypeConverter(typeof (CommonEnumConverter))]
@@ -202,7 +202,7 @@ internal sealed class MigrationSettings
   /// tolerate being run again for every user.
   /// </summary>
   [Description("Choose whether to run the PowerShell before script. This script will be run at the start of every user migration.")]
-  [DefaultValue(SimpleRunCondition.HasPreRequisites)]
+  [DefaultValue(SimpleRunCondition.Allways)]
   [TypeConverter(typeof (CommonEnumConverter))]
   [DisplayName("Run PowerShell Before Script")]
   [Category("PowerShell")]
@@ -241,7 +241,7 @@ internal sealed class MigrationSettings
   /// SimpleRunCondition. The after stage therefore offers a different set of choices.
   /// </summary>
   [DisplayName("Run PowerShell After Script")]
-  [DefaultValue(RunCondition.HasPreRequisites)]
+  [DefaultValue(RunCondition.Allways)]
   [Category("PowerShell")]
   [TypeConverter(typeof (CommonEnumConverter))]
   [Description("Choose whether to run the PowerShell before script. This script will be run at the end of every user migration.")]

@@ -96,13 +96,13 @@ sealed class MigrationSettings4
 	[TypeConverter(typeof(CommonEnumConverter))]
 	[Category("Email Options")]
 	[DisplayName("Migration Folders")]
-	[DefaultValue(MigrationFolders.AllNonProtected)]
+	[DefaultValue(MigrationFolders.All)]
 	public MigrationFolders MigrationFolders
 	{
 		get { return migrationFolders; }
 		set { migrationFolders = value; }
 	}
-	private MigrationFolders migrationFolders = MigrationFolders.AllNonProtected;
+	private MigrationFolders migrationFolders = MigrationFolders.All;
 
 	[Description("Specify a list of folder names that will be included with the migration when Migration Folders is set to Specified Only.")]
 	[Editor(typeof(

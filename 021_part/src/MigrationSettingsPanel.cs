@@ -1134,7 +1134,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.GoogleExportNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.GoogleMigrationExportNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.GoogleExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.GoogleAppsMigration });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1143,7 +1143,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.ScalixNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.ScalixMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.ScalixExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Scalix });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1152,7 +1152,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.ScalixNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.ScalixMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.ScalixExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Scalix });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1187,7 +1187,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.GoogleVaultExportNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.GoogleVaultMigrationExportNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.GoogleVaultExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.GoogleVault });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1196,7 +1196,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.FileSystemNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.FileSystemMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.FileSystemExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.FileSystem });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1205,7 +1205,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.NotesNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.NotesMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.NotesExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.LotusNotes });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1217,11 +1217,11 @@ public sealed class MigrationSettingsPanel : UserControl
 		// All listed GroupWise versions share one pair of nodes.
 		exportNode.SetExportPlatforms(new List<MigrationPlatformExport>
 		{
-			MigrationPlatformExport.GroupWise6Export,
-			MigrationPlatformExport.GroupWise7Export,
-			MigrationPlatformExport.GroupWise8Export,
-			MigrationPlatformExport.GroupWise2012Export,
-			MigrationPlatformExport.GroupWise2014Export
+			MigrationPlatformExport.GroupWise65,
+			MigrationPlatformExport.GroupWise70,
+			MigrationPlatformExport.GroupWise80,
+			MigrationPlatformExport.GroupWise80,
+			MigrationPlatformExport.GroupWise2014
 		});
 		_exportPlatformNodes.Add(exportNode);
 
@@ -1232,7 +1232,7 @@ public sealed class MigrationSettingsPanel : UserControl
 		{
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.PstMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.PstExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Pst });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1240,7 +1240,7 @@ public sealed class MigrationSettingsPanel : UserControl
 		{
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.MailArchiveMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.MailArchiveExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.MailArchive });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1253,14 +1253,14 @@ public sealed class MigrationSettingsPanel : UserControl
 		// is set separately in SetMigrationPlatform.
 		exportNode.SetExportPlatforms(new List<MigrationPlatformExport>
 		{
-			MigrationPlatformExport.Exchange2007Export,
-			MigrationPlatformExport.Exchange2007SP1Export,
-			MigrationPlatformExport.Exchange2010Export,
-			MigrationPlatformExport.Exchange2010SP1Export,
-			MigrationPlatformExport.Exchange2010SP2Export,
-			MigrationPlatformExport.Exchange2013Export,
-			MigrationPlatformExport.Exchange2016Export,
-			MigrationPlatformExport.ExchangeWSExport
+			MigrationPlatformExport.Exchange2007,
+			MigrationPlatformExport.Exchange2007,
+			MigrationPlatformExport.Exchange2010,
+			MigrationPlatformExport.Exchange2010,
+			MigrationPlatformExport.Exchange2010,
+			MigrationPlatformExport.Exchange2013,
+			MigrationPlatformExport.Exchange2016,
+			MigrationPlatformExport.Exchange2019
 		});
 		_exportPlatformNodes.Add(exportNode);
 
@@ -1270,7 +1270,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.ImapExportNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.ImapMigrationExportNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.ImapExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Imap });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1279,7 +1279,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.ZimbraNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.ZimbraMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.ZimbraExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Zimbra });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1288,7 +1288,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.DropboxExportNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.DropboxExportMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.DropboxExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Dropbox });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1297,7 +1297,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.SourcePlatformServerNode, PlatformNodeType.BoxExportNode },
 			{ PlatformNodeKey.SourcePlatformMigrationNode, PlatformNodeType.BoxExportMigrationNode }
 		});
-		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.BoxExport });
+		exportNode.SetExportPlatforms(new List<MigrationPlatformExport> { MigrationPlatformExport.Box });
 		_exportPlatformNodes.Add(exportNode);
 
 		exportNode = new ExportNodeDefinition();
@@ -1308,10 +1308,10 @@ public sealed class MigrationSettingsPanel : UserControl
 		});
 		exportNode.SetExportPlatforms(new List<MigrationPlatformExport>
 		{
-			MigrationPlatformExport.SharePointOnPremiseExport,
-			MigrationPlatformExport.SharePointOnPremiseDocumentLibraryExport,
-			MigrationPlatformExport.SharePointOnPremiseWikiPagesExport,
-			MigrationPlatformExport.SharePointOnPremiseImageCatalogueExport
+			MigrationPlatformExport.SharePoint2013,
+			MigrationPlatformExport.SharePoint2016,
+			MigrationPlatformExport.SharePoint2016,
+			MigrationPlatformExport.SharePoint2016
 		});
 		_exportPlatformNodes.Add(exportNode);
 
@@ -1322,7 +1322,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.DestinationPlatformServerNode, PlatformNodeType.GoogleNode },
 			{ PlatformNodeKey.DestinationPlatformMigrationNode, PlatformNodeType.GoogleImportMigrationNode }
 		});
-		importNode.SetImportPlatforms(new List<MigrationPlatformImport> { MigrationPlatformImport.GoogleImport });
+		importNode.SetImportPlatforms(new List<MigrationPlatformImport> { MigrationPlatformImport.GoogleApps });
 		_importPlatformNodes.Add(importNode);
 
 		importNode = new ImportNodeDefinition();
@@ -1332,7 +1332,7 @@ public sealed class MigrationSettingsPanel : UserControl
 		{
 			{ PlatformNodeKey.DestinationPlatformServerNode, PlatformNodeType.GoogleVaultNode }
 		});
-		importNode.SetImportPlatforms(new List<MigrationPlatformImport> { MigrationPlatformImport.GoogleVaultImport });
+		importNode.SetImportPlatforms(new List<MigrationPlatformImport> { MigrationPlatformImport.GoogleVault });
 		_importPlatformNodes.Add(importNode);
 
 		importNode = new ImportNodeDefinition();
@@ -1343,13 +1343,13 @@ public sealed class MigrationSettingsPanel : UserControl
 		});
 		importNode.SetImportPlatforms(new List<MigrationPlatformImport>
 		{
-			MigrationPlatformImport.Exchange2007Import,
-			MigrationPlatformImport.Exchange2007SP1Import,
-			MigrationPlatformImport.Exchange2010Import,
-			MigrationPlatformImport.Exchange2010SP1Import,
-			MigrationPlatformImport.Exchange2010SP2Import,
-			MigrationPlatformImport.Exchange2013Import,
-			MigrationPlatformImport.ExchangeWSImport
+			MigrationPlatformImport.Exchange2007,
+			MigrationPlatformImport.Exchange2007,
+			MigrationPlatformImport.Exchange2010,
+			MigrationPlatformImport.Exchange2010,
+			MigrationPlatformImport.Exchange2010,
+			MigrationPlatformImport.Exchange2013,
+			MigrationPlatformImport.Exchange2019
 		});
 		_importPlatformNodes.Add(importNode);
 
@@ -1359,7 +1359,7 @@ public sealed class MigrationSettingsPanel : UserControl
 			{ PlatformNodeKey.DestinationPlatformServerNode, PlatformNodeType.DropboxNode },
 			{ PlatformNodeKey.DestinationPlatformMigrationNode, PlatformNodeType.DropboxImportMigrationNode }
 		});
-		importNode.SetImportPlatforms(new List<MigrationPlatformImport> { MigrationPlatformImport.DropboxImport });
+		importNode.SetImportPlatforms(new List<MigrationPlatformImport> { MigrationPlatformImport.Dropbox });
 		_importPlatformNodes.Add(importNode);
 	}
 

@@ -262,8 +262,8 @@ internal sealed partial class MigrationStatusView : UserControl
     {
         // Zimbra platforms are checked first and Exchange web services platforms second. If a
         // platform matched both, the later text would win.
-        if (platformImport == MigrationPlatformImport.ZimbraEnterprise ||
-            platformImport == MigrationPlatformImport.ZimbraOss)
+        if (platformImport == MigrationPlatformImport.Zimbra ||
+            platformImport == MigrationPlatformImport.Zimbra)
         {
             miMultiServer.Text = "Multi-server";
         }
@@ -458,8 +458,8 @@ internal sealed partial class MigrationStatusView : UserControl
             switch (statistics.State)
             {
                 case MigrationState.Stopped:
-                case MigrationState.Completed:
-                case MigrationState.CompletedWithErrors:
+                case MigrationState.Success:
+                case MigrationState.Warning:
                     if ((statistics.UserId != null) && (!GetDoneUserIds().Contains(statistics.UserId)))
                     {
                         GetDoneUserIds().Add(statistics.UserId);
@@ -686,7 +686,7 @@ internal sealed partial class MigrationStatusView : UserControl
     {
         // A user counts as busy if the in-progress check says so or if the grid row shows Running.
         // Either source alone is enough.
-        return isUserInProgress(userId) || GetMigrationState(row) == MigrationState.Running;
+        return isUserInProgress(userId) || GetMigrationState(row) == MigrationState.InProgress;
     }
 
     private void OnActionClick(object sender, EventArgs e)
@@ -722,10 +722,10 @@ internal sealed partial class MigrationStatusView : UserControl
         // status text is then used instead.
         if (!Enum.TryParse(row.Cells[colMigrationState.Name].Value.ToString(), true, out result))
         {
-            result = MigrationState.Unknown;
+            result = MigrationState.None;
         }
 
-        if (result == MigrationState.Unknown)
+        if (result == MigrationState.None)
         {
             // The keywords are tested in order and the first match wins, so an earlier, shorter
             // keyword takes precedence over a later one that also appears in the text.
@@ -733,7 +733,7 @@ internal sealed partial class MigrationStatusView : UserControl
 
             if (status.Contains("pause"))
             {
-                result = MigrationState.Completed;
+                result = MigrationState.Success;
             }
             else if (status.Contains("stopp"))
             {
@@ -745,15 +745,15 @@ internal sealed partial class MigrationStatusView : UserControl
             }
             else if (status.Contains("stop") || status.Contains("abort"))
             {
-                result = MigrationState.Running;
+                result = MigrationState.InProgress;
             }
             else if (status.Contains("complete"))
             {
-                result = MigrationState.CompletedWithErrors;
+                result = MigrationState.Warning;
             }
             else
             {
-                result = MigrationState.Queued;
+                result = MigrationState.Waiting;
             }
         }
 
@@ -807,7 +807,7 @@ internal sealed partial class MigrationStatusView : UserControl
 
                 string userId = ((dgvUsers.CurrentRow != null) && (dgvUsers.CurrentRow.Cells[colUserId.Name] != null)) ? dgvUsers.CurrentRow.Cells[colUserId.Name].Value.ToString().Trim() : string.Empty;
 
-                var state = dgvUsers.CurrentRow != null ? GetMigrationState(dgvUsers.CurrentRow.Index) : MigrationState.Unknown;
+                var state = dgvUsers.CurrentRow != null ? GetMigrationState(dgvUsers.CurrentRow.Index) : MigrationState.None;
 
                 // The running provider must have been set before the menu opens. A null provider
                 // throws here, and the catch below only logs it.
@@ -842,7 +842,7 @@ internal sealed partial class MigrationStatusView : UserControl
     {
         // The menu is restricted when no migration runs, when this user is still in progress, or
         // when the row shows Running.
-        return !isRunning || (!string.IsNullOrEmpty(userId) && isUserInProgress(userId)) || state == MigrationState.Running;
+        return !isRunning || (!string.IsNullOrEmpty(userId) && isUserInProgress(userId)) || state == MigrationState.InProgress;
     }
 
     private void ShowResultsForColumn(string userId, string propertyName, string slaveId, int count)
@@ -1078,14 +1078,14 @@ internal sealed partial class MigrationStatusView : UserControl
                     {
                         switch ((MigrationState)GetUserSummaries()[userId].GetStatisticsRow().State)
                         {
-                            case MigrationState.Completed:
+                            case MigrationState.Success:
                                 e.CellStyle.ForeColor = Color.DarkGreen;
                                 break;
                             case MigrationState.Stopped:
                                 e.CellStyle.ForeColor = Color.DarkGoldenrod;
                                 break;
                             case MigrationState.Failed:
-                            case MigrationState.CompletedWithErrors:
+                            case MigrationState.Warning:
                                 e.CellStyle.ForeColor = Color.DarkRed;
                                 break;
                             default:
@@ -1175,7 +1175,7 @@ internal sealed partial class MigrationStatusView : UserControl
                     Icon icon = iconQueued;
                     switch ((MigrationState)row.State)
                     {
-                        case MigrationState.Completed:
+                        case MigrationState.Success:
                             icon = iconCompleted;
                             break;
                         case MigrationState.Stopped:
@@ -1184,10 +1184,10 @@ internal sealed partial class MigrationStatusView : UserControl
                         case MigrationState.Failed:
                             icon = iconFailed;
                             break;
-                        case MigrationState.Running:
+                        case MigrationState.InProgress:
                             icon = iconRunning;
                             break;
-                        case MigrationState.CompletedWithErrors:
+                        case MigrationState.Warning:
                             icon = iconCompletedWithErrors;
                             break;
                     }

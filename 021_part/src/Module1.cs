@@ -16,6 +16,7 @@ using NLog.Targets;
 using NLog.Targets.Wrappers;
 using System.ServiceModel.Description;
 using System.ServiceModel;
+using AuthenticationMethod = System.Management.Automation.Runspaces.AuthenticationMechanism; // the Exchange PowerShell session's authentication
 
 /// <summary>
 /// Property-grid settings for the Exchange server and Active Directory. Each DefaultValue attribute

@@ -35,7 +35,7 @@ internal sealed class NotesMigrationOptions
     /// </summary>
     [Category("Message Settings")]
     [DisplayName("Name Resolution")]
-    [DefaultValue(NotesNameResolution.Server)]
+    [DefaultValue(NotesNameResolution.DestinationSystem)]
     [Description("Resolve canonical Notes Names to match addresses in the destination system, or to the original Internet Address within Notes.")]
     [TypeConverter(typeof(CommonEnumConverter))]
     public NotesNameResolution NotesNameResolutionEmail { get; set; }
@@ -46,8 +46,8 @@ internal sealed class NotesMigrationOptions
     [TypeConverter(typeof(CommonEnumConverter))]
     [Category("Message Settings")]
     [DisplayName("Sent Items Destination")]
-    [DefaultValue(NotesSentItemsDestination.SentFolder)]
-    public NotesSentItemsDestination NotesSentItemsDestination { get; set; } = NotesSentItemsDestination.SentFolder;
+    [DefaultValue(NotesSentItemsDestination.SentItemsOnly)]
+    public NotesSentItemsDestination NotesSentItemsDestination { get; set; } = NotesSentItemsDestination.SentItemsOnly;
     /// <summary>
     /// Gets or sets the domain used for name resolution in the destination system.
     /// </summary>
@@ -103,7 +103,7 @@ internal sealed class NotesMigrationOptions
     /// </summary>
     [TypeConverter(typeof(CommonEnumConverter))]
     [Description("Resolve canonical Notes Names to match addresses in the destination system, or to the original Internet Address within Notes.")]
-    [DefaultValue(NotesNameResolution.Server)]
+    [DefaultValue(NotesNameResolution.DestinationSystem)]
     [DisplayName("Name Resolution")]
     [Category("Appointment Settings")]
     public NotesNameResolution NotesNameResolutionAppointments { get; set; }
@@ -148,7 +148,7 @@ internal sealed class NotesMigrationOptions
     [Category("Contact Settings")]
 
     [Description("Resolve canonical Notes Names to match addresses in the destination system, or to the original Internet Address within Notes.")]
-    [DefaultValue(NotesNameResolution.Server)]
+    [DefaultValue(NotesNameResolution.DestinationSystem)]
     public NotesNameResolution NotesNameResolutionContacts { get; set; }
     /// <summary>
     /// Gets or sets a value indicating the NotesExportGroupMembers.

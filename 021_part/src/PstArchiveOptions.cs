@@ -23,7 +23,7 @@ internal sealed class PstArchiveOptions
     /// Archive", so the grid treats the starting value as changed and shows it in bold.
     /// </summary>
     private string _pstArchiveLabel = "Archived";
-    private PstArchiveNaming _pstArchiveNaming = PstArchiveNaming.FoldersAndLabels;
+    private PstArchiveNaming _pstArchiveNaming = PstArchiveNaming.OriginalLabelAndFolderStructure;
     /// <summary>
     /// Entries are upper case, so any comparison against folder display names has to ignore case or
     /// upper-case the name first for these to match.
@@ -66,7 +66,7 @@ internal sealed class PstArchiveOptions
         _exportOnly = exportOnly;
     }
 
-    [DefaultValue(PstArchiveNaming.FoldersAndLabels)]
+    [DefaultValue(PstArchiveNaming.OriginalLabelAndFolderStructure)]
     [Category("PST Archive Options")]
     [Description("The folder structure and/or label/catogories that will be applied to migrated archive messages.")]
     [DisplayName("Archive Label Method")]

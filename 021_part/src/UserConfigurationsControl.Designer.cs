@@ -434,25 +434,25 @@ partial class UserConfigurationsControl
         {
             var enabledImport = MigrationItemPropertiesConfiguration.GetAllowedImportTypes(exportMigration(), importMigration());
             var enabledExport = MigrationItemPropertiesConfiguration.GetAllowedExportTypes(exportMigration(), importMigration());
-            var hasSelected = UserObjectListView.SelectedObjects.Cast<UserConfiguration>().Any(us => us.ExportObjectType == UserType.Delegation);
+            var hasSelected = UserObjectListView.SelectedObjects.Cast<UserConfiguration>().Any(us => us.ExportObjectType == UserType.SharedMailbox);
 
             changeToArchiveToolStripMenuItem.Visible = enabledImport.Contains(UserType.Archive) && !hasSelected;
             changeToGroupToolStripMenuItem.Visible = enabledImport.Contains(UserType.Group) && !hasSelected;
             changeToResourceToolStripMenuItem.Visible = enabledImport.Contains(UserType.Resource) && !hasSelected;
             changeToUserToolStripMenuItem.Visible = enabledImport.Contains(UserType.User) && !hasSelected;
-            changeToDataStoreToolStripMenuItem.Visible = enabledImport.Contains(UserType.DataStore) && !hasSelected;
-            changeToWorkstationToolStripMenuItem.Visible = enabledImport.Contains(UserType.Workstation);
-            changeToApplicationUserToolStripMenuItem.Visible = enabledImport.Contains(UserType.ApplicationUser);
+            changeToDataStoreToolStripMenuItem.Visible = enabledImport.Contains(UserType.TeamDrive) && !hasSelected;
+            changeToWorkstationToolStripMenuItem.Visible = enabledImport.Contains(UserType.TeamSite);
+            changeToApplicationUserToolStripMenuItem.Visible = enabledImport.Contains(UserType.UnifiedGroup);
             changeToTeamToolStripMenuItem.Visible = enabledImport.Contains(UserType.MicrosoftTeam);
 
             imToolStripMenuItemImportGroup.Visible = enabledExport.Contains(UserType.Group);
-            addWorkstationToolStripMenuItem.Visible = enabledExport.Contains(UserType.Workstation);
+            addWorkstationToolStripMenuItem.Visible = enabledExport.Contains(UserType.TeamSite);
             imToolStripMenuItemImportUser.Visible = enabledExport.Contains(UserType.User);
             imToolStripMenuItemImportResource.Visible = enabledExport.Contains(UserType.Resource);
-            addDataStoreToolStripMenuItem.Visible = enabledExport.Contains(UserType.DataStore);
-            addApplicationUserToolStripMenuItem.Visible = enabledExport.Contains(UserType.ApplicationUser);
+            addDataStoreToolStripMenuItem.Visible = enabledExport.Contains(UserType.TeamDrive);
+            addApplicationUserToolStripMenuItem.Visible = enabledExport.Contains(UserType.UnifiedGroup);
             addArchiveToolStripMenuItem.Visible = enabledExport.Contains(UserType.Archive);
-            addDelegationToolStripMenuItem.Visible = enabledExport.Contains(UserType.Delegation);
+            addDelegationToolStripMenuItem.Visible = enabledExport.Contains(UserType.SharedMailbox);
             addTeamToolStripMenuItem.Visible = enabledExport.Contains(UserType.MicrosoftTeam);
         });
         // 
@@ -486,7 +486,7 @@ partial class UserConfigurationsControl
         this.addWorkstationToolStripMenuItem.Name = "addWorkstationToolStripMenuItem";
         this.addWorkstationToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.addWorkstationToolStripMenuItem.Text = StringDecoder.alt(-1609007626);
-        this.addWorkstationToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.Workstation); };
+        this.addWorkstationToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.TeamSite); };
         // 
         // addDataStoreToolStripMenuItem
         // 
@@ -494,7 +494,7 @@ partial class UserConfigurationsControl
         this.addDataStoreToolStripMenuItem.Name = "addDataStoreToolStripMenuItem";
         this.addDataStoreToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.addDataStoreToolStripMenuItem.Text = StringDecoder.alt(-1609007672);
-        this.addDataStoreToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.DataStore); };
+        this.addDataStoreToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.TeamDrive); };
         // 
         // addApplicationUserToolStripMenuItem
         // 
@@ -502,7 +502,7 @@ partial class UserConfigurationsControl
         this.addApplicationUserToolStripMenuItem.Name = "addApplicationUserToolStripMenuItem";
         this.addApplicationUserToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.addApplicationUserToolStripMenuItem.Text = StringDecoder.alt(-1609007738);
-        this.addApplicationUserToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.ApplicationUser); };
+        this.addApplicationUserToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.UnifiedGroup); };
         // 
         // addTeamToolStripMenuItem
         // 
@@ -526,7 +526,7 @@ partial class UserConfigurationsControl
         this.addDelegationToolStripMenuItem.Name = "addDelegationToolStripMenuItem";
         this.addDelegationToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.addDelegationToolStripMenuItem.Text = StringDecoder.alt(-1609007893);
-        this.addDelegationToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.Delegation); };
+        this.addDelegationToolStripMenuItem.Click += (sender, e) => { this.createAnotherUser(UserType.SharedMailbox); };
         // 
         // toolStripMenuItem3
         // 
@@ -669,7 +669,7 @@ partial class UserConfigurationsControl
         this.changeToWorkstationToolStripMenuItem.Name = "changeToWorkstationToolStripMenuItem";
         this.changeToWorkstationToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.changeToWorkstationToolStripMenuItem.Text = StringDecoder.alt(-1609010781);
-        this.changeToWorkstationToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.Workstation); };
+        this.changeToWorkstationToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.TeamSite); };
         // 
         // changeToDataStoreToolStripMenuItem
         // 
@@ -677,7 +677,7 @@ partial class UserConfigurationsControl
         this.changeToDataStoreToolStripMenuItem.Name = "changeToDataStoreToolStripMenuItem";
         this.changeToDataStoreToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.changeToDataStoreToolStripMenuItem.Text = StringDecoder.alt(-1609010856);
-        this.changeToDataStoreToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.DataStore); };
+        this.changeToDataStoreToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.TeamDrive); };
         // 
         // changeToApplicationUserToolStripMenuItem
         // 
@@ -685,7 +685,7 @@ partial class UserConfigurationsControl
         this.changeToApplicationUserToolStripMenuItem.Name = "changeToApplicationUserToolStripMenuItem";
         this.changeToApplicationUserToolStripMenuItem.Size = new System.Drawing.Size(290, 22);
         this.changeToApplicationUserToolStripMenuItem.Text = StringDecoder.alt(-1609010955);
-        this.changeToApplicationUserToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.ApplicationUser); };
+        this.changeToApplicationUserToolStripMenuItem.Click += (sender, e) => { this.changeSelectedUserType(UserType.UnifiedGroup); };
         // 
         // changeToTeamToolStripMenuItem
         // 

@@ -77,7 +77,7 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
         this.UserObjectListView.SmallImageList = iconList;
 
-        mireza.Common.UI.Extensions.DoubleBuffered(this.UserObjectListView, true);
+        mireza.Common.UI.WindowsFormsExtensions.DoubleBuffered(this.UserObjectListView, true);
 
         this.UserObjectListView.TreeColumnRenderer.IsShowLines = false;
 
@@ -112,14 +112,14 @@ internal sealed partial class UserConfigurationsControl : UserControl
         this.olvUserImportName.AspectToStringConverter = delegate (object x) { return string.Empty; };
 
         // setup column restrictions
-        this.olvUserExportNotes.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Group, UserType.ApplicationUser, UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.Archive, UserType.Group, UserType.ApplicationUser, UserType.MicrosoftTeam });
-        this.olvUserExportContacts.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Delegation }, new List<UserType>() { UserType.User, UserType.Delegation });
-        this.olvUserExportDocuments.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Resource, UserType.ApplicationUser, UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.Resource, UserType.ApplicationUser, UserType.MicrosoftTeam });
+        this.olvUserExportNotes.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Group, UserType.UnifiedGroup, UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.Archive, UserType.Group, UserType.UnifiedGroup, UserType.MicrosoftTeam });
+        this.olvUserExportContacts.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.SharedMailbox }, new List<UserType>() { UserType.User, UserType.SharedMailbox });
+        this.olvUserExportDocuments.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Resource, UserType.UnifiedGroup, UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.Resource, UserType.UnifiedGroup, UserType.MicrosoftTeam });
         this.olvUserInfoUrl.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User }, new List<UserType>() { UserType.User });
         this.olvUserExportWorkstationPath.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User }, new List<UserType>() { UserType.User });
-        this.olvUserExportSites.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Workstation }, new List<UserType>() { UserType.User, UserType.Workstation });
-        this.olvUserExportWorkstationUrl.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.Workstation, UserType.DataStore, UserType.MicrosoftTeam, UserType.ApplicationUser }, new List<UserType>() { UserType.User, UserType.Workstation, UserType.DataStore, UserType.MicrosoftTeam, UserType.ApplicationUser });
-        this.olvUserExportChannels.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.MicrosoftTeam, UserType.Archive, UserType.DataStore, UserType.Workstation, UserType.ApplicationUser });
+        this.olvUserExportSites.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.TeamSite }, new List<UserType>() { UserType.User, UserType.TeamSite });
+        this.olvUserExportWorkstationUrl.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.User, UserType.TeamSite, UserType.TeamDrive, UserType.MicrosoftTeam, UserType.UnifiedGroup }, new List<UserType>() { UserType.User, UserType.TeamSite, UserType.TeamDrive, UserType.MicrosoftTeam, UserType.UnifiedGroup });
+        this.olvUserExportChannels.Renderer = new UserCheckStateRenderer(new List<UserType>() { UserType.MicrosoftTeam }, new List<UserType>() { UserType.User, UserType.MicrosoftTeam, UserType.Archive, UserType.TeamDrive, UserType.TeamSite, UserType.UnifiedGroup });
 
         this.UserObjectListView.HeaderWordWrap = true;
 
@@ -138,18 +138,18 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
     public void ApplyColumnVisibility(RecoverableItemsMigration recoverableItems)
     {
-        var enabledExport = PoweredBy.Domain.Utils.MigrationItemPropertiesConfiguration.GetVisibleColumns(exportMigration(), importMigration(), recoverableItems);
+        var enabledExport = PoweredBy.Domain.Utils.MigrationItemPropertiesConfiguration.GetVisibleColumns(exportMigration(), importMigration(), recoverableItems, false);
 
-        this.olvUserExportDocuments.IsVisible = enabledExport[MigrationItemColumnName.Document];
-        this.olvUserExportContacts.IsVisible = enabledExport[MigrationItemColumnName.Contact];
-        this.olvUserExportNotes.IsVisible = enabledExport[MigrationItemColumnName.Note];
-        this.olvUserInfoUrl.IsVisible = enabledExport[MigrationItemColumnName.WebUser];
-        this.olvUserExportSites.IsVisible = enabledExport[MigrationItemColumnName.WebSite];
+        this.olvUserExportDocuments.IsVisible = enabledExport[MigrationItemColumnName.Drive];
+        this.olvUserExportContacts.IsVisible = enabledExport[MigrationItemColumnName.Contacts];
+        this.olvUserExportNotes.IsVisible = enabledExport[MigrationItemColumnName.Notes];
+        this.olvUserInfoUrl.IsVisible = false; // no platform table has this column (060): kept hidden
+        this.olvUserExportSites.IsVisible = enabledExport[MigrationItemColumnName.Sites];
         this.olvUserExportCalendar.IsVisible = enabledExport[MigrationItemColumnName.Calendar];
-        this.olvUserExportTasks.IsVisible = enabledExport[MigrationItemColumnName.Task];
-        this.olvUserExportWorkstationUrl.IsVisible = enabledExport[MigrationItemColumnName.Workstation];
-        this.olvUserExportWorkstationPath.IsVisible = enabledExport[MigrationItemColumnName.DataStore];
-        this.olvUserExportChannels.IsVisible = enabledExport[MigrationItemColumnName.Chat];
+        this.olvUserExportTasks.IsVisible = enabledExport[MigrationItemColumnName.Tasks];
+        this.olvUserExportWorkstationUrl.IsVisible = false; // no platform table has this column (060): kept hidden
+        this.olvUserExportWorkstationPath.IsVisible = false; // no platform table has this column (060): kept hidden
+        this.olvUserExportChannels.IsVisible = enabledExport[MigrationItemColumnName.Channels];
 
         // Changing IsVisible has no effect until the columns are rebuilt, and the data source is
         // detached during the rebuild so rows are not drawn against a half-built column set.
@@ -395,9 +395,9 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
                 // Workstation and DataStore entries move documents only, so every other kind of
                 // data is switched off and documents switched on, whatever the operator had set.
-                if (type == UserType.Workstation || type == UserType.DataStore)
+                if (type == UserType.TeamSite || type == UserType.TeamDrive)
                 {
-                    if (type == UserType.Workstation)
+                    if (type == UserType.TeamSite)
                     {
                         entry.GivenName = StringDecoder.alt(-1609008199);
                         entry.FamilyName = string.Empty;
@@ -413,7 +413,7 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
                 // This checks the export type, not the new import type, so Team and
                 // ApplicationUser sources lose these kinds of data on any retype.
-                if (entry.ExportObjectType == UserType.MicrosoftTeam || entry.ExportObjectType == UserType.ApplicationUser)
+                if (entry.ExportObjectType == UserType.MicrosoftTeam || entry.ExportObjectType == UserType.UnifiedGroup)
                 {
                     entry.ProcessContacts = false;
                     entry.ProcessNotes = false;

@@ -106,11 +106,13 @@ internal sealed class UserEditDialog : MaterialForm
     {
         // A starting password is generated only for these three types. The other types leave the
         // box as the designer set it.
-        switch (userType)
+        // ExchangeAutodiscover and ExchangeEws are the console's own type names (no UserType member
+        // of the engine has them), so the types are matched by name.
+        switch (userType.ToString())
         {
-            case UserType.User:
-            case UserType.ExchangeAutodiscover:
-            case UserType.ExchangeEws:
+            case nameof(UserType.User):
+            case "ExchangeAutodiscover":
+            case "ExchangeEws":
                 passwordTextBox.Text = PasswordGenerator.Generate(10);
                 break;
         }
@@ -119,10 +121,12 @@ internal sealed class UserEditDialog : MaterialForm
         UserType importType;
         // Only StagingExchangeEws has a different target type, EwsStaging. Every other type is
         // used as both source and target.
-        switch (userType)
+        // StagingExchangeEws/EwsStaging are the console's own type names (no UserType member of the
+        // engine has them): the staging target is taken by name when the engine defines it.
+        switch (userType.ToString())
         {
-            case UserType.StagingExchangeEws:
-                importType = UserType.EwsStaging;
+            case "StagingExchangeEws" when Enum.TryParse("EwsStaging", out UserType stagingType):
+                importType = stagingType;
                 break;
             default:
                 importType = userType;
@@ -169,17 +173,18 @@ internal sealed class UserEditDialog : MaterialForm
 
         SetControlState(passwordTextBox, fieldsState[MigrationItemColumnName.Password]);
         SetControlState(archivePathTextBox, fieldsState[MigrationItemColumnName.ArchivePath]);
-        SetControlState(documentsPathTextBox, fieldsState[MigrationItemColumnName.DocumentPath]);
-        SetControlState(givenNameTextBox, fieldsState[MigrationItemColumnName.GivenName]);
-        SetControlState(familyNameTextBox, fieldsState[MigrationItemColumnName.FamilyName]);
-        SetControlState(processMailCheckBox, fieldsState[MigrationItemColumnName.ProcessMail]);
-        SetControlState(processCalendarCheckBox, fieldsState[MigrationItemColumnName.ProcessCalendar]);
-        SetControlState(processDocumentsCheckBox, fieldsState[MigrationItemColumnName.ProcessDocuments]);
-        SetControlState(processContactsCheckBox, fieldsState[MigrationItemColumnName.ProcessContacts]);
-        SetControlState(processTasksCheckBox, fieldsState[MigrationItemColumnName.ProcessTasks]);
-        SetControlState(processNotesCheckBox, fieldsState[MigrationItemColumnName.ProcessNotes]);
-        SetControlState(processSitesCheckBox, fieldsState[MigrationItemColumnName.ProcessSites]);
-        SetControlState(processChannelsCheckBox, fieldsState[MigrationItemColumnName.ProcessChannels]);
+        SetControlState(documentsPathTextBox, fieldsState[MigrationItemColumnName.DocumentsPath]);
+        // The given and family names make up the name column of the platform tables.
+        SetControlState(givenNameTextBox, fieldsState[MigrationItemColumnName.Name]);
+        SetControlState(familyNameTextBox, fieldsState[MigrationItemColumnName.Name]);
+        SetControlState(processMailCheckBox, fieldsState[MigrationItemColumnName.Mail]);
+        SetControlState(processCalendarCheckBox, fieldsState[MigrationItemColumnName.Calendar]);
+        SetControlState(processDocumentsCheckBox, fieldsState[MigrationItemColumnName.Drive]);
+        SetControlState(processContactsCheckBox, fieldsState[MigrationItemColumnName.Contacts]);
+        SetControlState(processTasksCheckBox, fieldsState[MigrationItemColumnName.Tasks]);
+        SetControlState(processNotesCheckBox, fieldsState[MigrationItemColumnName.Notes]);
+        SetControlState(processSitesCheckBox, fieldsState[MigrationItemColumnName.Sites]);
+        SetControlState(processChannelsCheckBox, fieldsState[MigrationItemColumnName.Channels]);
     }
 
     /// <summary>
@@ -232,7 +237,7 @@ new UserConfiguration(ConfigurationProvider.Data)
                         ProcessDocuments = processDocumentsCheckBox.Checked
                     });
 
-            if (GetSelectedConfiguration().ExportObjectType == UserType.SharepointCrawl)
+            if (GetSelectedConfiguration().ExportObjectType.ToString() == "SharepointCrawl")
             {
                 // For SharepointCrawl, leading slashes are removed from the source name, so
                 // "//sites/a" becomes "sites/a".

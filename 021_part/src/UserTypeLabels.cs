@@ -9,34 +9,36 @@ public static class UserTypeLabels
     /// </summary>
     public static string GetImportLabel(UserType userType, MigrationPlatformExport exportPlatform, MigrationPlatformImport importPlatform)
     {
-        switch (userType)
+        // The console's own names of these account types: none is a UserType member of the engine,
+        // so they are matched by name.
+        switch (userType.ToString())
         {
-            case UserType.GroupWiseAccounts:
+            case "GroupWiseAccounts":
                 return "User";
-            case UserType.UserGroups:
+            case "UserGroups":
                 return "Page";
-            case UserType.GroupWisePostOffices:
-            case UserType.GroupWisePublicFolders:
+            case "GroupWisePostOffices":
+            case "GroupWisePublicFolders":
                 // Gmail is the only import platform that gets the longer "User Mailbox" text for
                 // these two types.
-                if (importPlatform.Equals(MigrationPlatformImport.Gmail)) return "User Mailbox";
+                if (importPlatform.Equals(MigrationPlatformImport.GoogleApps)) return "User Mailbox";
                 return "Mailbox";
-            case UserType.BoxUsers:
+            case "BoxUsers":
                 // Either an Exchange web services import target or an on-premise SharePoint export
                 // source makes box users show as mailboxes.
                 if (PlatformVersionHelper.IsExchangeWSImportPlatform(importPlatform) ||
                     Configuration.IsSharePointOnPremise(exportPlatform))
                     return "Mailbox";
                 return "User";
-            case UserType.ExchangeEwsPostOffice:
+            case "ExchangeEwsPostOffice":
                 return "User Mailbox";
-            case UserType.GoogleGroups:
+            case "GoogleGroups":
                 return "Group";
-            case UserType.GoogleOus:
+            case "GoogleOus":
                 return "Organisational Unit";
-            case UserType.ExchangePublicFolders:
+            case "ExchangePublicFolders":
                 return "Public Folder";
-            case UserType.ExchangeMailboxToPersonalArchive:
+            case "ExchangeMailboxToPersonalArchive":
                 return "User Mailbox/Personal Archive";
             default:
                 return "User";
@@ -49,30 +51,32 @@ public static class UserTypeLabels
     /// </summary>
     public static string GetExportLabel(UserType userType, MigrationPlatformExport exportPlatform)
     {
-        switch (userType)
+        // The console's own names of these account types: none is a UserType member of the engine,
+        // so they are matched by name.
+        switch (userType.ToString())
         {
-            case UserType.GroupWiseAccounts:
+            case "GroupWiseAccounts":
                 return "User";
-            case UserType.UserGroups:
+            case "UserGroups":
                 return "Page";
             // Google groups, GroupWise post offices and Exchange public folders all share one
             // label on the export side.
-            case UserType.GoogleGroups:
-            case UserType.GroupWisePostOffices:
-            case UserType.ExchangePublicFolders:
+            case "GoogleGroups":
+            case "GroupWisePostOffices":
+            case "ExchangePublicFolders":
                 return "Public Folder";
-            case UserType.GoogleOus:
+            case "GoogleOus":
                 return "Organisational Unit";
-            case UserType.GroupWisePublicFolders:
+            case "GroupWisePublicFolders":
                 return "Mailbox";
-            case UserType.ExchangeEwsPostOffice:
+            case "ExchangeEwsPostOffice":
                 return "User Mailbox";
-            case UserType.BoxUsers:
+            case "BoxUsers":
                 if (PlatformVersionHelper.IsExchangeWSExportPlatform(exportPlatform) ||
                     Configuration.IsSharePointOnPremise(exportPlatform))
                     return "Mailbox";
                 return "User";
-            case UserType.ExchangeMailboxToPersonalArchive:
+            case "ExchangeMailboxToPersonalArchive":
                 return "User Mailbox/Personal Archive";
             default:
                 return "User";

@@ -57,7 +57,7 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
 
   private async System.Threading.Tasks.Task DownloadLogsToFile(Stream file, LogType logType)
   {
-    ILogsService logsService = new LogsServiceClient(endpointConfigurationName: "NSBShortRes339504629ROr", remoteAddress: this.machineName);
+    ILogsService logsService = new LogsServiceClient(endpointConfigurationName: "NSBShortRes339504629ROr", machineName: this.machineName);
     // The remote stream is disposed after the copy even if the copy throws.
     using (Stream stream = await logsService.DownloadAsync(type: logType, applicationName: this.migrationName))
       await stream.CopyToAsync(destination: file);

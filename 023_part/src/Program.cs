@@ -35,7 +35,7 @@ internal sealed class ReportProgram
             parser.ParseArgs(args);
 
             configuration = new Configuration();
-            configuration.Load(parser.Configuration);
+            configuration.Load(parser.ConfigurationLocation);
             configuration.InitializeLogger();
 
             var generator = new ReportBuilder(configuration, parser);
@@ -45,7 +45,7 @@ internal sealed class ReportProgram
             if (configuration.LaunchReportViewer)
             {
                 // Now show the report
-                var reportFile = Path.Combine(parser.Directory, $"ExecutedMigrations {parser.DateTimeStr}", "*.html");
+                var reportFile = Path.Combine(parser.DirectoryName, $"ExecutedMigrations {parser.DateTimeString}", "*.html");
 
                 try
                 {

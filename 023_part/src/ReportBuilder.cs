@@ -50,7 +50,7 @@ internal sealed class ReportBuilder
 
     /// <summary>
     /// Writes the HTML reports of the executed migrations (the summary report and one report per
-    /// user, as the report type asks) into the folder "ExecutedMigrations {DateTimeStr}" under
+    /// user, as the report type asks) into the folder "ExecutedMigrations {DateTimeString}" under
     /// Directory, the folder that the program opens afterwards.
     /// </summary>
     /// <returns>
@@ -64,7 +64,7 @@ internal sealed class ReportBuilder
         var importResults = this.GetItemResults<ItemResultImport>(userStats);
         var totalStatistics = TotalStatisticsManager.GetAndLoadInstance(this.configuration);
 
-        var location = System.IO.Path.Combine(parser.Directory, $"ExecutedMigrations {parser.DateTimeStr}");
+        var location = System.IO.Path.Combine(parser.DirectoryName, $"ExecutedMigrations {parser.DateTimeString}");
 
         // The report writer creates the files, not their folders: the user reports go to "users".
         System.IO.Directory.CreateDirectory(System.IO.Path.Combine(location, "users"));
@@ -82,7 +82,7 @@ internal sealed class ReportBuilder
             parser.AverageItemExport,
             parser.AverageItemImport,
             parser.RunTime,
-            parser.DateTimeStr,
+            parser.DateTimeString,
             parser.ReportType);
 
         return ResultStatus.Success;
@@ -165,7 +165,7 @@ internal sealed class ReportBuilder
         {
             // multi server migration all user statistics are in one database
 
-            IDbAccess adminDao = DbAccessFactory.Create(this.configuration, typeof(T), ItemResult.ItemResultDirectory);
+            IDbAccess adminDao = DbAccessFactory.Create(this.configuration, typeof(T), DbContext.SHARED_USER_KEY);
 
             // get all item results
             itemResults = adminDao.GetObjects<T>(constraints, null, true);

@@ -11,14 +11,14 @@ internal sealed class ReportCommandLine : CommandLineParser
     /// </summary>
     /// <value>The configuration.</value>
     [Option("The path of the configuration file")]
-    public string Configuration { get; set; }
+    public string ConfigurationLocation { get; set; }
 
     /// <summary>
     /// Gets or sets the directory.
     /// </summary>
     /// <value>The directory.</value>
     [Option("The folder where the reports are written")]
-    public string Directory { get; set; }
+    public string DirectoryName { get; set; }
 
     /// <summary>
     /// Gets or sets the run time.
@@ -32,7 +32,7 @@ internal sealed class ReportCommandLine : CommandLineParser
     /// </summary>
     /// <value>The date time string.</value>
     [Option("The date and time string of the run, part of the report folder name")]
-    public string DateTimeStr { get; set; }
+    public string DateTimeString { get; set; }
 
     /// <summary>
     /// Gets or sets the average item import.

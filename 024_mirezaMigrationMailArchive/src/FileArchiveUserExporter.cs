@@ -37,6 +37,11 @@ namespace mireza.Migration.MailArchive
             return ExecutionReports.EnforceMigrationState(configuration: _configuration, userConfiguration: user, () => { return ProcessUserAsync(user).Result; });
         }
 
+        private System.Threading.Tasks.Task<ResultStatus> ProcessUserAsync(UserConfiguration user)
+        {
+            return System.Threading.Tasks.Task.Run(() => base.Process(user));
+        }
+
         protected override void ProcessAccountFailedItems(UserStatistics statistics)
         {
             ProcessFailedItemsNotSupported();

@@ -36,7 +36,7 @@ namespace mireza.Migration.SharePoint.Common
                 Log.Debug("Is Teams/Group Document Library: '{0}'", list.Title);
 
                 if (userConfiguration.ObjectType == UserType.User
-                    && configuration.MigrationPlatformImport == MigrationPlatformImport.v1)
+                    && configuration.MigrationPlatformImport.ToString() == "v1" /* the OneDrive v1 platform: no member of the engine's enum, so never set */)
                 {
                     Log.Debug("OneDrive user with migration platform v1: '{0}'", list.Title);
                     listDefaultOneDriveLibrayNames = ListWireFrameDefaultOneDriveLibraryNamesV1;
@@ -104,7 +104,7 @@ namespace mireza.Migration.SharePoint.Common
         private static bool UseManagedMetadataDefaultKeyForExport(InternalSharePointList list, Configuration configuration, UserConfiguration userConfiguration)
 
         {
-            return configuration.MigrationPlatformImport == MigrationPlatformImport.v1 &&
+            return configuration.MigrationPlatformImport.ToString() == "v1" /* the OneDrive v1 platform: no member of the engine's enum, so never set */ &&
                    userConfiguration.ObjectType == UserType.User &&
                    list.BaseTemplate == 700;
         }

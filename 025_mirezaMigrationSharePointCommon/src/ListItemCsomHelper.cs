@@ -379,7 +379,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 new DbConstraint()
                 {
-                    Name = InternalSharePointItem.UserIdField,
+                    Name = nameof(InternalSharePointItem.UserId),
                     Value = userId,
                 },
                 new DbConstraint()
@@ -398,7 +398,7 @@ namespace mireza.Migration.SharePoint.Common
                     paging.SortColumns.Add(new SortColumn()
                     {
                         ColumnName = col,
-                        SortDirection = SortDirection.ASC
+                        SortDirection = SortDirection.Asc
                     });
                 }
             }
@@ -409,9 +409,7 @@ namespace mireza.Migration.SharePoint.Common
             // continueOnError is false.
             return dbaccess.GetObjectsDeferred<InternalSharePointItem>(
                 constraints: constraints,
-                paging: paging,
-                continueOnError: false,
-                maxRecords: -1);
+                paging: paging);
         }
 
         /// <summary>
@@ -425,7 +423,7 @@ namespace mireza.Migration.SharePoint.Common
         {
             var constraints = new Dictionary<string, object>()
             {
-                { InternalSharePointItem.UserIdField, userId },
+                { nameof(InternalSharePointItem.UserId), userId },
                 { nameof(InternalSharePointItem.IsFolder), isFolder }
             };
 
@@ -437,7 +435,7 @@ namespace mireza.Migration.SharePoint.Common
                     sort.Add(new SortColumn()
                     {
                         ColumnName = col,
-                        SortDirection = SortDirection.ASC
+                        SortDirection = SortDirection.Asc
                     });
                 }
             }
@@ -447,7 +445,7 @@ namespace mireza.Migration.SharePoint.Common
             // Returns only ids in ascending order, so callers can load full items one at a time.
             return dbaccess.GetEntriesOrdered<InternalSharePointItem>(
                 constraints: constraints,
-                items: sort).Select(entry => entry.Id);
+                sortColumns: sort).Select(entry => entry.Id);
 
         }
 
@@ -470,7 +468,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 new DbConstraint()
                 {
-                    Name = InternalSharePointItem.UniqueDocumentIdFieldName,
+                    Name = nameof(InternalSharePointItem.UniqueId),
                     Value = uniqueId,
                 }
             };
@@ -483,9 +481,7 @@ namespace mireza.Migration.SharePoint.Common
             var dbaccess = DbAccessFactory.Create(configuration, typeof(InternalSharePointItem), userId, true, false, false);
             var items = dbaccess.GetObjectsDeferred<InternalSharePointItem>(
                     constraints: constraint,
-                    paging: null,
-                    continueOnError: false,
-                    maxRecords: -1);
+                    paging: null);
 
             if(items == null)
             {

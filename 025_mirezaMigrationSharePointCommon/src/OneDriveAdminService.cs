@@ -134,7 +134,7 @@ namespace mireza.Migration.SharePoint.Common
                 }
 
                 PersonPropertiesCsom onedrive = null;
-                MutexLocker.LockAndExecute(() => { onedrive = _oneDriveCsom.GetOneDrive(_config.MySharePointHostUrl, oneDriveConfig.SharePointUserId); }, "GetOneDrive" + _config.Domain);
+                MutexLocker.LockAndExecute(() => { onedrive = _oneDriveCsom.GetOneDrive(_config.SharePointMyUrl, oneDriveConfig.SharePointUserId); }, "GetOneDrive" + _config.Domain);
                 if (onedrive != null)
                 {
                     // A personal space property that is present but empty, or equal to the "no
@@ -169,7 +169,7 @@ namespace mireza.Migration.SharePoint.Common
             Log.Debug("CheckEmailIsUserId {0}", oneDriveConfig.UserEmail);
 
             //Correct AD user namespace
-            var owner = _oneDriveCsom.GetPersonPropertiesFromEmail(_config.MySharePointHostUrl, oneDriveConfig.UserEmail);
+            var owner = _oneDriveCsom.GetPersonPropertiesFromEmail(_config.SharePointMyUrl, oneDriveConfig.UserEmail);
             if (!string.IsNullOrEmpty(owner))
             {
                 Log.Debug("UserProfileValue Account {0}", owner);
@@ -321,7 +321,7 @@ namespace mireza.Migration.SharePoint.Common
                 var subItems = new Dictionary<string, ISharePointTeamSiteExport>();
 
                 Log.Debug("GetTeamSites");
-                _oneDriveCsom.GetSubSiteCollections(_config.SharePointHostUrl, subItems, true);
+                _oneDriveCsom.GetSubSiteCollections(_config.SharePointUrl, subItems, true);
 
                 // A null or empty key becomes an empty string. The lookup below skips it unless a
                 // "" key exists.

@@ -22,6 +22,10 @@ namespace mireza.Migration.SharePoint.Common
     {
         private static readonly ILogger logger = LogManager.GetLogger(nameof(OneDriveHelper));
 
+        /// <summary>The user-profile property that holds the OneDrive site, and the value it has before the site is made.</summary>
+        public const string PersonalSpace = "PersonalSpace";
+        public const string NoValue = "undefined";
+
         public static string SharePointOnlineUserId(string user)
         {
             return Constants.UserIdPrefix + user;
@@ -674,9 +678,9 @@ namespace mireza.Migration.SharePoint.Common
         }
         
         /// <summary>
-        /// Returns what follows "sharepoint.com" in the host, e.g. "tenant-admin.sharepoint.com.cn"
-        /// gives ".cn". A plain ".sharepoint.com" host leaves nothing and throws, as does a host
-        /// without it; a malformed URL throws from the Uri constructor.
+        /// Returns what follows "sharepoint." in the host, e.g. "tenant-admin.sharepoint.com" gives
+        /// "com" and "tenant-admin.sharepoint.us" gives "us" (the SharePoint and OneDrive hosts are
+        /// built from it). A host without it throws; a malformed URL throws from the Uri constructor.
         /// </summary>
         public static string GetTopLevelDomainFromSharePointAdminUrl(string sharePointAdminUrl)
         {
@@ -686,7 +690,7 @@ namespace mireza.Migration.SharePoint.Common
             Uri url = new Uri(sharePointAdminUrl);
             string host = url.GetComponents(UriComponents.Host, UriFormat.UriEscaped);
 
-            string domain = @"sharepoint.com";
+            string domain = @"sharepoint.";
             int hostIndex = host.LastIndexOf(domain, StringComparison.OrdinalIgnoreCase);
             string subdomainName = string.Empty;
             if (hostIndex != -1)

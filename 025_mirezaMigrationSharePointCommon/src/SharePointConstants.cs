@@ -5,6 +5,25 @@ namespace mireza.Migration.SharePoint.Common
 {
     public static class SharePointConstants { 
 
+        /// <summary>Teams: the channel every team has, and the role that makes a channel member an owner.</summary>
+        public const string GeneralChannelName = O365GroupConstants.DEFAULT_CHANNEL_GENERAL;
+        public const string ChannelMemberOwnerKey = O365GroupConstants.CHANNEL_OWNER;
+
+        /// <summary>Member types of a group as the source gives them (compared ignoring case).</summary>
+        public const string ExchangeGroupMemberOwner = "Owner";
+        public const string ExchangeGroupMemberMember = "Member";
+        public const string ExchangeGroupMemberSubscribedBy = "Subscriber";
+
+        /// <summary>Status texts shown while a team is imported.</summary>
+        public const string CheckPermissionNameCompleted = "Checking permissions completed";
+        public const string GroupProvisioningCheck = "Checking the group is provisioned";
+
+        public static class List
+        {
+            /// <summary>Part of the server's message for a list that is not on the site.</summary>
+            public const string SharePointListDoesNotExist = "does not exist at site with URL";
+        }
+
     
         /// <summary>
         /// Error code kept as a string so it can be compared with the text of a server error code

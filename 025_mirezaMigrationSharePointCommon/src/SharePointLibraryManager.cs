@@ -148,7 +148,7 @@ namespace mireza.Migration.SharePoint.Common
 
                     Logger.Debug("No existing default document found. Converting default library {0} into real {1} {2}", defaultLibrary.Title, libraryIdTitle.Name, libraryIdTitle.Id);
 
-                    defaultLibrary = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, defaultLibrary.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } });
+                    defaultLibrary = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, defaultLibrary.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } }, true, false);
 
                     SiteLists[defaultLibrary.Id] = defaultLibrary;
                 }
@@ -161,7 +161,7 @@ namespace mireza.Migration.SharePoint.Common
                     if (defaultLibrary == null)
                         throw new Exception("Document library not found");
 
-                    defaultLibrary = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, defaultLibrary.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } });
+                    defaultLibrary = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, defaultLibrary.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } }, true, false);
 
                     SiteLists[defaultLibrary.Id] = defaultLibrary;
                 }
@@ -174,7 +174,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 Logger.Debug("Existing library {0} found {1}, uploading into it {2} {3}", libraryIdTitle.Name, defaultLibrary.Title, libraryIdTitle.Id, defaultLibrary.Id);
 
-                defaultLibrary = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, defaultLibrary.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } });
+                defaultLibrary = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, defaultLibrary.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } }, true, false);
 
                 SiteLists[defaultLibrary.Id] = defaultLibrary;
             }
@@ -210,7 +210,7 @@ namespace mireza.Migration.SharePoint.Common
                 }
                 var fieldSchema = SharePointHelper.NoteFieldSchema(fieldPRelatvaFile);
 
-                _oneDriveCsom.CreateListFieldFromXml(_siteUrl, fieldPRelatvaFile, listUniqueId, fieldSchema);
+                _oneDriveCsom.CreateListFieldFromXml(_siteUrl, fieldPRelatvaFile, listUniqueId, fieldSchema, false);
 
                 // Keeps the cache in step, so a repeat call for the same field returns early
                 // instead of creating it again.
@@ -253,7 +253,7 @@ namespace mireza.Migration.SharePoint.Common
                 internalSharePointListField.Id = Guid.NewGuid().ToString();
                 var fieldSchema = SharePointHelper.FieldSchema(internalSharePointListField);
 
-                _oneDriveCsom.CreateListFieldFromXml(_siteUrl, internalSharePointListField.Name, documentListUniqueId, fieldSchema);
+                _oneDriveCsom.CreateListFieldFromXml(_siteUrl, internalSharePointListField.Name, documentListUniqueId, fieldSchema, false);
                 if (!FieldNameType.ContainsKey(internalSharePointListField.Name))
                 {
                     FieldNameType.Add(internalSharePointListField.Name, internalSharePointListField.Type);
@@ -282,7 +282,7 @@ namespace mireza.Migration.SharePoint.Common
             // temporary text stays.
             var existingMessage = _userStatistics.Status;
             _userStatistics.UpdateStatus("Creating document library " + libraryIdTitle.Name + " if not exists", MigrationState.InProgress);
-            var uniqueId = _oneDriveCsom.CreateDocumentLibrary(_siteUrl, libraryIdTitle.Name);
+            var uniqueId = _oneDriveCsom.CreateDocumentLibrary(_siteUrl, libraryIdTitle.Name, true, false);
             // A null result is treated as the library being held by another migration, and the
             // step aborts.
             if (uniqueId == null)
@@ -297,7 +297,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 libraryIdTitle = defaultLibraryIdTitle;
             }
-            var existingProperties = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, uniqueId.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } });
+            var existingProperties = _oneDriveCsom.UpdateListProperties(_siteUrl, libraryIdTitle, uniqueId.Id, 0, new Dictionary<string, string> { { "CloudmigrationLibraryUniqueId", libraryIdTitle.Id } }, true, false);
 
             if (existingProperties == null)
             {

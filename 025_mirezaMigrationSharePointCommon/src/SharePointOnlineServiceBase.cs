@@ -13,7 +13,7 @@ using mireza.Migration.SharePoint.Common.Interfaces;
 using Microsoft.Graph.Models.ODataErrors;
 using Newtonsoft.Json;
 using NLog;
-using ListItem = Microsoft.SharePoint.Client.ListItem;
+using ListItem = mireza.Migration.SharePoint.Common.ListItemsRootObject.ListItem;
 
 namespace mireza.Migration.SharePoint.Common;
 
@@ -123,7 +123,7 @@ public abstract class SharePointOnlineServiceBase
             ///
             /// Parse the Configuration SharePointTeamSite and validate
             /// 
-            if (sharePointTeamSiteImport.Type == TeamSiteType.Personal)
+            if (sharePointTeamSiteImport.Type == SharePointTeamSiteBase.TeamTypes.Tenant)
                 sharePointTeamSiteImport.ValidateTeamSite(ConfigurationResolver.SharePointUrl);
             else
                 sharePointTeamSiteImport.ValidateTeamSite(ConfigurationResolver.SharePointUrl);
@@ -267,7 +267,7 @@ public abstract class SharePointOnlineServiceBase
             if ("accessDenied".Equals(ex.Error.Code, StringComparison.OrdinalIgnoreCase))
             {
                 // Prevent sub-sequential attempts
-                throw new FailMigrationException(ex);
+                throw new FailMigrationException(ex.Message, ex);
             }
 
             Log.Error(ex, "Exception get site details... " + ex.Message);
@@ -605,7 +605,7 @@ public abstract class SharePointOnlineServiceBase
                 var list = OneDriveCsom.CreatmeltaLia(_oneDriveConfig.AuthenticateUrl, folderCsomPath);
                 // parentPath is filled with the path minus its last segment; at the top level no
                 // parent is found and the library root folder id is used instead.
-                PathHelper.GetParentPathTrimmed(path, ref parentPath);
+                PathHelper.GetParentPathTrimmed(path, out parentPath);
                 var parent = InternalSharePointItemImportHelper.GetByPath(ConfigurationResolver.Configuration,
                     UserConfiguration.ImportName, _documentListUniqueId, parentPath);
 

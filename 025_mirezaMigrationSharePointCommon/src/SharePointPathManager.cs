@@ -121,7 +121,7 @@ namespace mireza.Migration.SharePoint.Common
             outputPath = this.truncator.Truncate(outputPath, false);
 
             string outputFolderPath = null, outputFile = null;
-            PathHelper.GetPathParts(outputPath, ref outputFolderPath, ref outputFile);
+            PathHelper.GetPathParts(outputPath, out outputFolderPath, out outputFile);
 
             return new SharePointPathManagerEmailAttachmentOutput
             {
@@ -336,7 +336,7 @@ namespace mireza.Migration.SharePoint.Common
         {
             var folderPath = path.EnsureStartsWithSlash();
             string parent = null, fileName = null;
-            PathHelper.GetPathParts(folderPath, ref parent, ref fileName);
+            PathHelper.GetPathParts(folderPath, out parent, out fileName);
             var builder = new StringBuilder();
             _ = builder.Append(fileName.GetFileNameWithoutExtensionSafe());
             var extension = StringUtil.GetExtensionSafe(fileName);
@@ -455,7 +455,7 @@ namespace mireza.Migration.SharePoint.Common
                     // truncate path
                     this.truncator.MaxPath = UriMaxPathLength - this.oneDriveConfig.ServerRelativeUrl.Length - 1;
                     var truncatedPath = this.truncator.Truncate(parentFolderPath + "/" + fileName, false);
-                    PathHelper.GetPathParts(truncatedPath, ref truncatedFolderPath, ref fileName);
+                    PathHelper.GetPathParts(truncatedPath, out truncatedFolderPath, out fileName);
                     // The unique name is worked out from the truncated path, so the final name can
                     // differ from the one returned by PathHelper above; the length check below
                     // uses the unique name.

@@ -374,7 +374,7 @@ namespace mireza.Migration.SharePoint.Common
         // Items from a local list skip parent resolution and keep their full ACL list.
         if (document.StreamType != DocumentLocationType.LocalList)
         {
-          PathHelper.GetParentPathTrimmed(path, ref parentPath);
+          PathHelper.GetParentPathTrimmed(path, out parentPath);
           var isRootPath = string.IsNullOrEmpty(parentPath);
           // A path without a parent is at the library root. Its parent entry is the empty string,
           // seeded with the root ACLs, so top-level items are compared against the library
@@ -386,7 +386,7 @@ namespace mireza.Migration.SharePoint.Common
           if (m_documentAclParents.ContainsKey(parentPath))
           {
             // copy the parent aclItems
-            var success = m_documentAclParents.TryGetValue(parentPath, ref aclParents);
+            var success = m_documentAclParents.TryGetValue(parentPath, out aclParents);
             if (!success)
             {
               m_logger.Debug("DocumentId: {0} {1} Not Found {2} sharePointAclItems equal parentItems hence skipping", "AclItemResolve", parentPath);

@@ -84,11 +84,9 @@ namespace mireza.Migration.SharePoint.Common {
             // Both caches share the user id, so two managers with the same id read and write the
             // same stored data.
             UserGroupDetailed = new SqliteBackedDictionary<UserGroupDetailed>(ConfigurationResolver.Configuration, userId,
-                                                                              Constants.UserGroupsSqlFileName,
-                                                                              copyIfConfigurationChanged: true);
+                                                                              Constants.UserGroupsSqlFileName);
             _peoplePickers = new SqliteBackedDictionary<PeoplePicker>(ConfigurationResolver.Configuration, userId,
-                                                                      Constants.PeoplePickersSqlFileName,
-                                                                      copyIfConfigurationChanged: true);
+                                                                      Constants.PeoplePickersSqlFileName);
 
             FailedResolvedUsers = new HashSet<string>();
         }
@@ -458,14 +456,14 @@ namespace mireza.Migration.SharePoint.Common {
                     // appears as a group or earlier user is never recorded as admin.
                     if (!string.IsNullOrEmpty(loginProperty) && !UsersGroups.ContainsKey(loginProperty))
                     {
-                        UsersGroups.Add(loginProperty, user.Id);
+                        UsersGroups.Add(loginProperty, user.UserId);
 
                         if (user.FieldValues.ContainsKey(Constants.IsSiteAdmin))
                         {
                             var isSiteAdmin = user.FieldValues[Constants.IsSiteAdmin];
                             if (isSiteAdmin != null && Boolean.TryParse(isSiteAdmin.ToString(), out var bit) && bit)
                             {
-                                SiteCollectionAdmins.Add(Constants.LoginClaims + loginProperty, user.Id);
+                                SiteCollectionAdmins.Add(Constants.LoginClaims + loginProperty, user.UserId);
                             }
                         }
                     }

@@ -80,7 +80,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
             // The default calendar gets an id built from the import name and import domain so it
             // is the same across runs; other folders use their display name as both id and name,
             // so two folders with the same name share an id.
-            calendar.Id = this._user.ImportName + RepeatingCalendarItem.APPOINTMENT_ADD_STRING + this._configuration.ImportDomain;
+            calendar.Id = this._user.ImportName + "-" + this._configuration.ImportDomain; // joined by "-" as 006's CalendarMigrator builds it
             if (this._configuration.IsDeprovisioningMode
             && !string.IsNullOrEmpty(this._configuration.Deprovisioning.OfficeCalendarFolderName))
             {
@@ -416,7 +416,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
             {
                 // forceWrite makes sure the success record is written; the failure path uses the
                 // default save.
-                result.Save(forceWrite: true);
+                result.Save(saveResult: true);
                 statistics.AppointmentExportSuccess++;
             }
         }

@@ -81,7 +81,8 @@ internal sealed class ConfigurationCredentials : IEndpointResolver
             logger.Debug(ResourceTextLookup.LookupString(-1681617305), args.UserId, cookieUri);
 
             // Only non-basic modes go through DiscoverUserSettings, which can fill the ref values.
-            if (mode == ExchangeServiceResolverMode.BasicAuthentication)
+            // Exchange 2007 knows only the plain (POX) autodiscover, not GetUserSettings.
+            if (mode == ExchangeServiceResolverMode.Exchange2007)
             {
                 return AutodiscoverHelper.DiscoverEwsUrl(args.UserEmail, args.AdminEmail, args.AdminPassword, cookieUri);
             }

@@ -810,9 +810,6 @@ internal sealed class ExchangeAppointment : AttachmentImportMessage
 				case OfficeAppointmentBodyType.Text:
 					bodyType = BodyType.Text;
 					break;
-				case OfficeAppointmentBodyType.Rtf:
-					bodyType = BodyType.Rtf;
-					break;
 				default:
 					bodyType = BodyType.All;
 					break;

@@ -188,7 +188,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
             {
                 res.Id = itemID;
                 statistics.EmailExportFailure++;
-                ItemExporterBase.SaveItemError(res, itemID, MessageType.EmailMessage, 500, string.Format("Excluded {0} by type {1}", itemSubject, itemClass));
+                ItemExporterBase.SaveItemError(res, itemID, MessageType.Mail, 500, string.Format("Excluded {0} by type {1}", itemSubject, itemClass), null);
                 return;
             }
 
@@ -206,7 +206,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
 
         // The retry record is created before any remote work so a failure in any later step can be
         // retried.
-        res.FailedItem = _failedItemManager.CreateFailedItemRetry(_configuration, _user.ImportName, itemID, MessageType.EmailMessage, O365FailedItemHelper.CreateFailedMailItemDictionary(itemID, folder?.FolderId.Id), _user.ExportName);
+        res.FailedItem = _failedItemManager.CreateFailedItemRetry(_configuration, _user.ImportName, itemID, MessageType.Mail, O365FailedItemHelper.CreateFailedMailItemDictionary(itemID, folder?.FolderId.Id), _user.ExportName);
 
         try
         {
@@ -218,15 +218,15 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
             {
                 Logger.Debug("ExchangeWSImporter.OnItemExportReceived: Item has already been migrated (Configuration) {0}", itemID);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemID, _user.ImportName,
-                                                     MessageType.EmailMessage, true, true, "Item already present in configuration migration history");
+                                                     MessageType.Mail, true, true, "Item already present in configuration migration history");
                 return;
             }
 
-            if (_importMonitor.HadDestinationItem(MessageType.EmailMessage, itemID, currentDate))
+            if (_importMonitor.HadDestinationItem(MessageType.Mail, itemID, currentDate))
             {
                 Logger.Debug("ExchangeWSImporter.OnItemExportReceived: Item has already been migrated (Database) {0}", itemID);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemID, _user.ImportName,
-                                                     MessageType.EmailMessage, true, true, "Item already present in database migration history");
+                                                     MessageType.Mail, true, true, "Item already present in database migration history");
                 return;
             }
 
@@ -263,7 +263,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
 
             res.UserId = _user.ImportName;
             res.Details = currentSubject;
-            res.DetailedType = MessageType.EmailMessage.ToString();
+            res.DetailedType = MessageType.Mail.ToString();
 
             Logger.Debug("ExchangeWSImporter.OnItemExportReceived: Migrating item {0}", itemID);
             res.Id = itemID;
@@ -276,7 +276,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
             {
                 Logger.Debug("ExchangeWSImporter.OnItemExportReceived: Item has already been migrated (Configuration) {0}", itemID);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemID, _user.ImportName,
-                                                     MessageType.EmailMessage, true, true, "Item already present in configuration migration history");
+                                                     MessageType.Mail, true, true, "Item already present in configuration migration history");
                 return;
             }
 
@@ -331,7 +331,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
             // without a check.
             if (processed && _importMonitor != null)
             {
-                _importMonitor.CheckImport(itemID, originalSize, statistics, MessageType.EmailMessage, null);
+                _importMonitor.CheckImport(itemID, originalSize, statistics, MessageType.Mail, null);
             }
         }
         catch (ImportThreadException)
@@ -346,7 +346,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
         catch (Exception ex)
         {
             statistics.EmailExportFailure++;
-            ItemExporterBase.SaveItemError(res, itemID, MessageType.EmailMessage, ex);
+            ItemExporterBase.SaveItemError(res, itemID, MessageType.Mail, ex);
         }
     }
 
@@ -394,7 +394,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
                     tempMailStream = new MemoryStream();
                     break;
                 case IntermediateMailStorage.EncryptedFile:
-                    tempMailStream = new ResettableCryptoStream(tempFilePath, FileHashType.AES, FileHashType.AES, BackingFileOperation.Preserve);
+                    tempMailStream = new ResettableCryptoStream(tempFilePath, FileHashType.None, FileHashType.None, BackingFileOperation.Preserve); // this constructor encrypts with a fresh AES key; no hash is taken
                     break;
                 case IntermediateMailStorage.SystemFile:
                     tempMailStream = AutoDeleteFileStream.Create(tempFilePath);

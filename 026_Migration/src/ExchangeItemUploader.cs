@@ -55,7 +55,7 @@ sealed class ExchangeItemUploader
                 message.DataStream.Seek(0, SeekOrigin.Begin);
 
                 var request = CreateRequest(uploadAddress, service, message);
-                ExchangeService.ApiStats.IncrementApiLogCount(nameof(ApiStatsSection.CreateItemRequestStreamAsync));
+                ExchangeService.ApiStats.IncrementApiLogCount("CreateItemRequestStreamAsync");
                 using (var ms = request.GetRequestStream())
                 {
                     // The envelope start, the base64 body and the envelope end are written in this
@@ -72,9 +72,9 @@ sealed class ExchangeItemUploader
 
                 using (var webResponse = (HttpWebResponse)request.GetResponse())
                 {
-                string responseString = webResponse.GetResponseString();
-                ExchangeResponse response = responseString.ParseAndValidate();
-                return response.GetItemIdFromResponse();
+                string responseString = WebRequestHelper.GetResponseString(webResponse);
+                XDocument response = ExchangeResponseUtil.ParseAndValidate(responseString);
+                return ExchangeResponseUtil.GetItemIdFromResponse(response);
                 }
             }
             catch (WebException webException)
@@ -124,7 +124,7 @@ sealed class ExchangeItemUploader
                     }
                     if (uploadException.Message.Contains("MailboxInSoftDeletedState"))
                     {
-                        throw new FailMigrationException(uploadException); // mark user to retry migration.
+                        throw new FailMigrationException(uploadException.Message, uploadException); // mark user to retry migration.
                     }
                 }
 

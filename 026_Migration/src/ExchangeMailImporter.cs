@@ -172,7 +172,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
             logger.Debug("processing mail {0} with messageId {1}", importId, id);
             if (configuration.DocumentsMigrationType == DocumentMigrationType.Migrate)
             {
-                MailMessageUtils.EnsureRfc822Bytes(configuration, email, BackingFileOperation.Force);
+                MailMessageUtils.EnsureRfc822Bytes(configuration, email, BackingFileOperation.None);
                 email.SetFromMimeBytes(email.Rfc822Message);
 
                 var documentUrisForDocuments = ProcessDocuments(stats, email.GetUniqueRecipients(RecipientType.All).Select(v => new AclItem() {User = v}).ToList(), importId);

@@ -73,7 +73,7 @@ internal sealed class NoteMigrator : CategoryAssignerBase
       {
         new BatchResult(note.Id, 500, ex.Message, string.Format(ResourceTextLookup.LookupString(-1681631053), (object) note.Subject), (string) null, (FailedItemRetry) null)
       }, MessageType.Other, this.storeId);
-      if (!mireza.Migration.Core.Exception.IsRetryableError(ex))
+      if (ex is NonRetryableException) // retryable unless marked otherwise, as RetryExecuterBase decides
         return;
       throw;
     }

@@ -29,6 +29,9 @@ internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
 
     private static readonly Logger s_Logger = LogManager.GetLogger("ExchangeWS");
 
+    // The OWA user option that holds the HTML signature (a label of the exported signature).
+    private const string WellknownSignaturePropertyName = "signaturehtml";
+
     public void ExportSignatures(UserStatistics mStats)
     {
         if(_configuration.ExchangeWsSignatures)
@@ -42,7 +45,7 @@ internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
                 // The property string here is a fixed GUID joined by a slash to a well-known
                 // property name. It is used only as a label in logs and results; the lookup itself
                 // matches entry keys below.
-                ExportSignature(mStats, $"{UserIdPlaceholder}_signature_unifieduserconfigurationhelper", new Guid("62363061-3734-3035-2d37-353935640000").ToString() + "/" + mireza.Migration.ExchangeWS.Resources.Constants.WellknownSignaturePropertyName);
+                ExportSignature(mStats, $"{UserIdPlaceholder}_signature_unifieduserconfigurationhelper", new Guid("62363061-3734-3035-2d37-353935640000").ToString() + "/" + WellknownSignaturePropertyName);
             }
         }
     }
@@ -67,7 +70,7 @@ internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
         if(_metadataManager.HadHistoryResult(_configuration, _userId, id))
         {
             s_Logger.Debug("AlreadyMigrated: {0}", id);
-            ItemResult.SaveAlreadyMigratedResult(_configuration, mStats, id, _userId, MessageType.SignatureImport, true);
+            ItemResult.SaveAlreadyMigratedResult(_configuration, mStats, id, _userId, MessageType.Other, true);
 
             return;
         }
@@ -112,7 +115,7 @@ internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
         if(_metadataManager.HadHistoryResult(_configuration, _userId, id))
         {
             s_Logger.Debug("AlreadyMigrated: {0}", id);
-            ItemResult.SaveAlreadyMigratedResult(_configuration, mStats, id, _userId, MessageType.SignatureImport, true);
+            ItemResult.SaveAlreadyMigratedResult(_configuration, mStats, id, _userId, MessageType.Other, true);
             return;
         }
 

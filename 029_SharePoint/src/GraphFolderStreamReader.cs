@@ -137,10 +137,11 @@ internal sealed class GraphFolderStreamReader : GraphClientBase, IDocumentDownlo
 
         try
         {
+            // The chunks are written to a temporary file of the wrapper's own.
             hashedStreamWrapper = new HashedResettableCryptoStreamWrapper(
-                mimeType: mimeType,
-                hashType: FileHashUtils.GetType(configurationResolver.Configuration.MigrationPlatform),
-                type: FileHashUtils.GetImportType(configurationResolver.Configuration));
+                System.IO.Path.GetTempFileName(),
+                FileHashUtils.GetType(configurationResolver.Configuration.MigrationPlatform),
+                FileHashUtils.GetImportType(configurationResolver.Configuration));
 
             long chunkByteSizeMax = 10485760L; // 10 mB
             long chunkByteSizeMin = 0; // Start

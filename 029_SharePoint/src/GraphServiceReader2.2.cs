@@ -152,7 +152,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         List<Room> rooms = [];
 
         var results = (RoomCollectionResponse)TaskHelper.ExecuteSyncTask(
-            () => GetApplicationClient().Places.Microsoft__graph_room.GetAsync(
+            () => GetApplicationClient().Places.GraphRoom.GetAsync(
                 requestConfiguration: requestConfiguration =>
                 {
                     requestConfiguration.Options = [
@@ -256,7 +256,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             EmailPermission = groupEmailPermission,
             GroupId = O365GroupHelper.ValidateGroupId(@group.Id),
             Visibility = @group.Visibility,
-            CreatedDateTime = @group.CreatedDateTime,
+            // (the group's CreatedDateTime has no property in InternalO365Group and nothing reads it)
         };
 
         return msGraphO365GroupInternal;
@@ -427,7 +427,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             item =>
             {
                 logger.Debug(() => $"Item Name = {item.DisplayName}");
-                resultChannelCollectionPages.Add(item);
+                resultChannelCollectionPages.Add(FromGraph<Channel>(item));
                 return true;
             });
         TaskHelper.ExecuteSyncTask(() => pageIterator.IterateAsync());
@@ -462,15 +462,12 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
                 {
                     case AadUserConversationMember aadUser:
                         logger.Debug(() => $"UserName = {aadUser.UserId}");
-                        // A member counts as owner when its roles contain "owner"; the membership
-                        // check is case-sensitive, and a null roles list throws here.
-                        resultPages.Add(new ChannelMember(aadUser.Id, aadUser.DisplayName, aadUser.Email,
-                            aadUser.UserId, aadUser.Roles.Contains("owner")));
+                        resultPages.Add(ToChannelMember(aadUser));
                         break;
-                    case TeamworkUserConversationMember teamMember:
-                        logger.Debug(() => $"Guest UserName = {teamMember.Email}");
-                        resultPages.Add(new ChannelMember(teamMember.Id, teamMember.DisplayName, teamMember.Email,
-                            teamMember.UserId, teamMember.Roles.Contains("owner")));
+                    case MicrosoftAccountUserConversationMember accountMember:
+                        // Members signed in with a Microsoft account (guests) carry a user id but no mail.
+                        logger.Debug(() => $"Guest UserName = {accountMember.UserId}");
+                        resultPages.Add(ToChannelMember(accountMember));
                         break;
                 }
 
@@ -580,7 +577,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             itemChatMessage =>
             {
                 logger.Trace(() => $"ChatMessage Descr = {itemChatMessage.Subject}");
-                resultChatMessageCollectionPage.Add(itemChatMessage);
+                resultChatMessageCollectionPage.Add(FromGraph<Message>(itemChatMessage));
                 return true;
             });
         TaskHelper.ExecuteSyncTask(() => pageIterator.IterateAsync());
@@ -628,7 +625,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             itemChatMessage =>
             {
                 logger.Trace(() => $"ChatMessage Descr = {itemChatMessage.Subject}");
-                resultChatMessageCollectionPage.Add(itemChatMessage);
+                resultChatMessageCollectionPage.Add(FromGraph<Message>(itemChatMessage));
                 return true;
             });
         TaskHelper.ExecuteSyncTask(() => pageIterator.IterateAsync());

@@ -79,7 +79,6 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             {
                 AdditionalData = p.AdditionalData,
                 Id = p.Id,
-                MentionedText = p.MentionedText,
                 MentionText = p.MentionText,
                 Mentioned = new ChannelMessage.Identity()
                 {
@@ -299,7 +298,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         MutexLocker.LockAndExecute(() =>
         {
             dictionary = this.BuildUserGroups(update);
-        }, StringTable.GetString(-1728271139) + this.configurationResolver.Domain, -1);
+        }, StringTable.GetString(-1728271139) + this.configurationResolver.Domain, Timeout.InfiniteTimeSpan);
         return dictionary;
 
     }
@@ -496,15 +495,12 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
     /// </summary>
     public IEnumerable<IEnumerable<ChannelMessage.Message>> GetAllMessagesForAllChats(string userId, TeamsApiLicensingModelType teamsApiLicensingModelType, DateTime startTime, DateTime endTime, int pageSize = 0)
     {
-        TeamworkUserConfiguration.TeamworkUserConfigurationMode mode;
+        // Graph's getAllMessages bills by licensing model: "A" (security and compliance, E5) or "B"
+        // (pay as you go); the request names the model it is made under.
         switch (teamsApiLicensingModelType)
         {
-            case TeamsApiLicensingModelType.E5DiscoverySearch:
-            case TeamsApiLicensingModelType.E5DiscoverySearchCompliance:
-                mode = TeamworkUserConfiguration.TeamworkUserConfigurationMode.E5DiscoverySearch;
-                break;
-            case TeamsApiLicensingModelType.E3Compliance:
-                mode = TeamworkUserConfiguration.TeamworkUserConfigurationMode.Compliance;
+            case TeamsApiLicensingModelType.A:
+            case TeamsApiLicensingModelType.B:
                 break;
             default:
                 throw new ArgumentException("Invalid licensing model");
@@ -512,9 +508,13 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         GetAllMessagesGetResponse response = this.GetAllMessagesPage(userId, teamsApiLicensingModelType, startTime, endTime, pageSize);
         // This iterator's callback keeps no items; it only wraps the first page for
         // GetAllPrivateChatMessages to consume.
+        // The callback collects each message and pauses the iterator when a page of pageSize is full
+        // (pageSize 0: no pause); GetAllPrivateChatMessages hands the collected pages on.
+        var collected = new List<ChatMessage>();
         var pageIterator = PageIterator<ChatMessage, GetAllMessagesGetResponse>.CreatePageIterator(this.GetApplicationClient(), response, chatMessage =>
         {
-            return true;
+            collected.Add(chatMessage);
+            return pageSize <= 0 || collected.Count < pageSize;
         });
 
 
@@ -523,7 +523,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         // failures still propagate.
         try
         {
-            return this.GetAllPrivateChatMessages(userId, teamsApiLicensingModelType, pageIterator, pageSize);
+            return this.GetAllPrivateChatMessages(userId, teamsApiLicensingModelType, pageIterator, pageSize, collected);
         }
         catch (Exception exp)
         {
@@ -541,8 +541,9 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         return TaskHelper.ExecuteSyncTask(() =>
             this.GetApplicationClient().Users[userId].Chats.GetAllMessages.GetAsGetAllMessagesGetResponseAsync(requestConfiguration =>
             {
-                requestConfiguration.QueryParameters.StartDateTime = startDateRaw;
-                requestConfiguration.QueryParameters.EndDateTime = endDateRaw;
+                // The window is a filter on the messages' last change; the model is the licensing model.
+                requestConfiguration.QueryParameters.Filter = "lastModifiedDateTime gt " + startDateRaw + " and lastModifiedDateTime lt " + endDateRaw;
+                requestConfiguration.QueryParameters.Model = mode == TeamsApiLicensingModelType.A ? "A" : "B";
                 // With the default pageSize of 0, Top is sent as 0 rather than being left out.
                 requestConfiguration.QueryParameters.Top = pageSize;
             })

@@ -41,8 +41,12 @@ internal sealed class GraphVersionDownloader : GraphClientBase, IDocumentDownloa
     return _permissionsCache;
   }
 
-  public GraphVersionDownloader(IConfigurationResolver config) : base(config)
+  /// <summary>The drive (document library) being exported; its exporter knows it once the library is opened.</summary>
+  private readonly Func<string> _driveId;
+
+  public GraphVersionDownloader(IConfigurationResolver config, Func<string> driveId) : base(config)
   {
+    _driveId = driveId;
     _webRequestHelper = new WebRequestHelper(configurationResolver.Configuration);
 
     if (_httpClient is not null)
@@ -56,7 +60,7 @@ internal sealed class GraphVersionDownloader : GraphClientBase, IDocumentDownloa
 
   public async Task<Stream> DownloadDocumentStream(InternalDocument sharePointItem, string path)
   {
-    return await GetFileItemStream(sharePointItem, path, configurationResolver.Configuration.OneDriveSharePointId);
+    return await GetFileItemStream(sharePointItem, path, _driveId?.Invoke());
   }
 
   private async Task<Stream> GetFileItemStream(InternalDocument sharePointItem, string path, string driveId)

@@ -41,7 +41,7 @@ internal sealed class MessageExporter : ItemExporterBase
       }
 
       // Checks Only
-      if (!CheckRequiredFields(_emailMessage, _configuration.ImportDomain, parentIdOptional: false))
+      if (!CheckRequiredFields(_emailMessage, _configuration.ImportDomain, false))
       {
         return false;
       }

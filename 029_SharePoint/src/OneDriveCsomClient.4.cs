@@ -112,7 +112,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
                     // hash stream is only usable if the factory has already buffered or copied the
                     // content; a wrapper that reads lazily from fileStream would fail on first
                     // read.
-                    hashedStream = HashStreamFactory.GetEncryptedHashStream(item, fileStream, encryptionKey, false);
+                    hashedStream = webRequestHelper.GetEncryptedHashStream(item, fileStream, encryptionKey, false);
                 }
                 return hashedStream;
             }
@@ -355,9 +355,10 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
                         clientContext.ExecuteQuery();
                         resultList.Add(new mireza.Migration.Core.OneDriveSharePoint.UserCsom
                         {
-                            Groups = i["Roles"].ToString().Split(Constants.GroupSeparator),
+                            Groups = i["Roles"].ToString().Split(new[] { ',', ';' }, System.StringSplitOptions.RemoveEmptyEntries),
                             LoginName = user.LoginName,
                             UserId = user.Id,
+                            FieldValues = i.FieldValues,
                             Alias = (i["Account"] ?? "").ToString(),
                             Email = (i["EMail"] ?? "").ToString(),
                             JobTitle = (i["JobTitle"] ?? "").ToString(),

@@ -287,7 +287,7 @@ internal sealed partial class OneDriveCsomClient
                         configurationResolver.Configuration,
                         args.UserId,
                         args.SharePointDocumentLibrary,
-                        null,
+                        args.ListServerRelativeUrl,
                         args.GooglmeltaLia,
                         args.CustomFields)).ToList();
 

@@ -437,7 +437,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
 
 					var linkKind = OneDriveHelper.ResolveLinkKind(acl.Scope, acl.Role, acl.User);
 					// Direct and Unknown kinds are not created as sharing links here.
-					if (linkKind is SharingLinkKind.Unknown or SharingLinkKind.Direct)
+					if (linkKind is SharingLinkKind.Uninitialized or SharingLinkKind.Direct)
 					{
 						logger2.Debug("ApplySharingLinks:: Ignoring Acl | linkKind unknown or direct");
 						continue;

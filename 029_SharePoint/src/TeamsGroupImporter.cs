@@ -200,7 +200,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 try
                 {
                     this._genericItems = this._graphServiceReader
-                        .GetCachedUserOwnedObjects(this._graphServiceReader.AllUsers[this._configurationResolver.AdminUserName].UniqueId, Direction.Teams);
+                        .GetCachedUserOwnedObjects(this._graphServiceReader.AllUsers[this._configurationResolver.AdminUserName].UniqueId, Direction.Import);
                 }
                 catch (Exception e)
                 {
@@ -229,8 +229,8 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             // The finalized flag decides later whether channel messages are posted or only
             // reported as already completed.
             this._isDirectMigrationFinalized = checkExistCreateGroup.IsDirectMigrationFinalized;
-            o365Group.GroupExistsInDestination = checkExistCreateGroup.GroupExistsInDestination;
-            o365Group.GroupIdExistsInMigrationHistory = checkExistCreateGroup.GroupIdExistsInMigrationHistory;
+            this._groupExistsInDestination = checkExistCreateGroup.GroupExistsInDestination;
+            this._groupIdExistsInMigrationHistory = checkExistCreateGroup.GroupIdExistsInMigrationHistory;
             this._group = o365Group;
 
             // Built only once per importer, against the target group's site, and reused for every
@@ -586,7 +586,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             ThrowIf.Argument.IsEmpty(channelDisplayName, nameof(channelDisplayName));
             ThrowIf.Argument.IsEmpty(channelUserDisplayName, nameof(channelUserDisplayName));
 
-            args.SharePointOnlineService?.InitialiseLibrary(documentLibrary);
+            args.SharePointOnlineService?.InitialiseLibrary(documentLibrary, false);
             
             // Catch for any users that failed to create channels
             if (this._userConfiguration.ObjectType == UserType.MicrosoftTeam && !this._channelCacheBySource.ContainsKey(channelDisplayName))
@@ -876,7 +876,8 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 item.Id,
                 this._currentUser,
                 "File",
-                null);
+                null,
+                200);
 
             // Copied attachment file result
             ItemResult.SaveOtherImportResult(
@@ -897,7 +898,8 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             item.Id,
             this._currentUser,
             "File",
-            null);
+            null,
+            200);
         
         ItemResult.SaveOtherImportResult(
             this._configurationResolver.Configuration,
@@ -905,7 +907,8 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             item.Id,
             this._currentUser,
             "File",
-            null);
+            null,
+            200);
     }
 
     private static bool DidChannelMemberChangeRoleToOwner(
@@ -1359,7 +1362,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
         var groupCleanupMembers = new List<InternalSystemGroupMember>();
         bool hasMembers = group.Members != null && group.Members.Count > 0;
 
-        if (group.GroupExistsInDestination || group.GroupIdExistsInMigrationHistory)
+        if (this._groupExistsInDestination || this._groupIdExistsInMigrationHistory)
         {
             _logger.Debug(StringTable.GetString(-1728275714));
 

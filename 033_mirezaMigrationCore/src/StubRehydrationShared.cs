@@ -35,7 +35,7 @@ namespace mireza.Migration.Core
           }
           break;
         case StubArchiveType.EAS:
-          saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.EasSavesetId, ExtendedMapiPropertyDefinitions.GS1EXSTUBGUID, ExtendedMapiPropertyDefinitions.GS1EXSTUB86119GUID);
+          saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.EasSavesetId, ExtendedMapiPropertyDefinitions.PropertySetPublicStrings);
           // An EasA2 stub also needs a message class ending in MANAGEDBY_EAS.AR; archiveId stays
           // null for this type.
           if (string.IsNullOrEmpty(saveSetId) || messageClass == null || !messageClass.EndsWith("MANAGEDBY_EAS.AR"))
@@ -45,10 +45,10 @@ namespace mireza.Migration.Core
           }
           break;
         case StubArchiveType.S1:
-          // The shortcut and MD5 properties are taken as saveset and archive ids, under either of
-          // the two stub property sets.
-          saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.S1ExShortcut, ExtendedMapiPropertyDefinitions.GS1EXSTUBGUID, ExtendedMapiPropertyDefinitions.GS1EXSTUB86119GUID);
-          archiveId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.S1ExMD5, ExtendedMapiPropertyDefinitions.GS1EXSTUBGUID, ExtendedMapiPropertyDefinitions.GS1EXSTUB86119GUID);
+          // The shortcut and MD5 properties are taken as saveset and archive ids, in the public
+          // strings property set that GetDefaultExtendedMapiPropertyNames requests them from.
+          saveSetId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.S1ExShortcut, ExtendedMapiPropertyDefinitions.PropertySetPublicStrings);
+          archiveId = GetMapiPropertyStringValue(mapiProperties, ExtendedMapiPropertyDefinitions.S1ExMD5, ExtendedMapiPropertyDefinitions.PropertySetPublicStrings);
           if (string.IsNullOrEmpty(saveSetId) || string.IsNullOrEmpty(archiveId))
           {
             Log.Debug("Not S1Ex stub or S1ExShortcut/S1ExMD5 not provided");

@@ -12,7 +12,7 @@ using MelveVia.Grpc.Services;
 using MelveVia.Grpc.Services.Interfaces;
 using mireza.Common;
 using mireza.Common.DI;
-using mireza.Common.JsonUtil;
+using static mireza.Common.JsonUtil;
 using mireza.Common.Utils;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;
@@ -26,7 +26,7 @@ using PoweredBy.DataAccess.DbManager.Interfaces;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain;
 using PoweredBy.Domain.ConfigurationManagment;
-using PoweredBy.Domain.Extensions;
+using LoggerExtensions = PoweredBy.Common.Extensions.LoggerExtensions;
 using PoweredBy.Domain.Utils;
 using PoweredBy.MigrationInterface;
 using PoweredBy.MigrationInterface.Grpc;
@@ -319,7 +319,7 @@ public class MigrationService : ServiceBase
         var val = (int?)null;
         retryer.Execute(() =>
         {
-            val = RegistryHelper.GetGeneralizationState();
+            val = mireza.Migration.Core.Windows.RegistryHelper.GetGeneralizationState();
             // A missing registry value is accepted. Only a value that is present and differs from
             // ImageStateComplete counts as not ready.
             if (val.HasValue && val.Value != ImageStateComplete)
@@ -419,8 +419,9 @@ public class MigrationService : ServiceBase
         for (var attemptNumber = 0; !_serviceInitializationCompleted && attemptNumber < _serviceConfig.MaxStartAttempts; attemptNumber++)
         {
             // RequestAdditionalTime is only called when running under the service control manager,
-            // not when the process runs interactively.
-            if (!Environment.UserInteractive)
+            // not when the process runs interactively. Mono has no service control manager to ask
+            // (it reports every process non-interactive and does not implement the call).
+            if (!Environment.UserInteractive && Type.GetType("Mono.Runtime") == null)
             {
                 RequestAdditionalTime(additionalTime);
             }

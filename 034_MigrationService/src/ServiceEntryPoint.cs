@@ -40,8 +40,8 @@ public sealed class ServiceEntryPoint : MigrationService
             ServiceEntryPoint program = new ServiceEntryPoint();
 
             // Started by hand there is no service control manager, so start and stop are driven
-            // directly.
-            if (Environment.UserInteractive)
+            // directly. Mono reports no interactive session, so there "--console" asks for it.
+            if (Environment.UserInteractive || Array.Exists(args, a => string.Equals(a, "--console", StringComparison.OrdinalIgnoreCase)))
             {
                 program.OnStart(args);
                 Console.WriteLine(@"Press Enter to stop the services");

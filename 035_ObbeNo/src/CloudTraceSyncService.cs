@@ -118,7 +118,7 @@ internal sealed class CloudTraceSyncService
             Logger.Trace("Starting cloudstorage trace");
             // The task returned by StartWatch is discarded, so failures inside it are not seen by
             // the catch below; only synchronous errors return null.
-            _ = _cloudStorageTraceFilesWatcher.StartWatch(GetConfiguration().ApplicationName, GetProcessController().CustomerId, CloudStorageTraceType.Age, GetProcessController().MigrationStartDate);
+            _cloudStorageTraceFilesWatcher.StartWatch(GetConfiguration().ApplicationName, GetProcessController().CustomerId, CloudStorageTraceType.Migration, GetProcessController().MigrationStartDate);
 
             return _cloudStorageTraceFilesWatcher.Settings;
         }
@@ -196,7 +196,7 @@ internal sealed class CloudTraceSyncService
         // here.
         if(GetConfiguration().CentralisedLogging)
         {
-            _ = _cloudStorageTraceFilesWatcher.StopWatch();
+            _cloudStorageTraceFilesWatcher.StopWatch();
         }
 
         CleanLocationFolder();

@@ -21,17 +21,17 @@ internal sealed class MailMessageItem : ZimbraItemExporterBase, IItemExportTask
         _messageId = CurrentItem.Uid == null ? messageId : CurrentItem.Uid + ResourceStrings.GetString(-1585230811) + _user.ImportName;
         // This check uses the message type from before the assignment below, which sets it to
         // MailMessage.
-        if (_messageType is MessageType.MailMessage &&
+        if (_messageType is MessageType.Mail &&
             _configuration.ZimbraAllowDuplicateMessages &&
-            _configuration.MigrationPlatformImport ==
-            MigrationPlatformImport.ZenroVo)
+            _configuration.MigrationPlatformImport.ToString() ==
+            "ZenroVo")
         {
             // Adding the folder id keeps copies of one message in different folders from sharing
             // an id when duplicates are allowed.
             _messageId = _messageId + ResourceStrings.GetString(-1585230811) + CurrentFolder.FolderId;
         }
 
-        MessageType = MessageType.MailMessage;
+        MessageType = MessageType.Mail;
         EmailMessage = MailMessageFactory.Create(_configuration, _userId);
         EmailMessage.IsRead = CurrentItem.IsRead;
         // Outbox and Sent both count as sent, and Spam counts as trash along with RecycleBin.

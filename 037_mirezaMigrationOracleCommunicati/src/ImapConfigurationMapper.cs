@@ -16,22 +16,24 @@ namespace mireza.Migration.Oracle.Communications
         /// Each name here must have a matching "Imap" + name property on Configuration, or the
         /// mapping throws.
         /// </summary>
+        // Names, not nameof: Configuration has none of these properties (nor their "Imap" forms) yet,
+        // so the mapping fails with "Configuration property is missing" until they are added.
         private readonly static string[] _properties = new[]{
-             nameof(Configuration.SslException),
-             nameof(Configuration.AllowSelfSignedServerCertificate),
-             nameof(Configuration.TlsProtocolsExpression),
-             nameof(Configuration.ImapErrorLimit),
-             nameof(Configuration.ImapDelayCount),
-             nameof(Configuration.ImapRetryLoopCount),
-             nameof(Configuration.ImapRetryWaitSeconds),
-             nameof(Configuration.RetryLoopCount),
-             nameof(Configuration.RetryWaitSeconds),
-             nameof(Configuration.ExchangeEwsTimeOutSeconds),
-             nameof(Configuration.ExchangeEwsTimeOutSecondsClient),
-             nameof(Configuration.GmailRetryWaitSeconds),
-             nameof(Configuration.GmailRetryLoopCount),
-             nameof(Configuration.GmailSkipSmallerThan),
-             nameof(Configuration.EwsMaxConcurrency),
+             "SslException",
+             "AllowSelfSignedServerCertificate",
+             "TlsProtocolsExpression",
+             "ImapErrorLimit",
+             "ImapDelayCount",
+             "ImapRetryLoopCount",
+             "ImapRetryWaitSeconds",
+             "RetryLoopCount",
+             "RetryWaitSeconds",
+             "ExchangeEwsTimeOutSeconds",
+             "ExchangeEwsTimeOutSecondsClient",
+             "GmailRetryWaitSeconds",
+             "GmailRetryLoopCount",
+             "GmailSkipSmallerThan",
+             "EwsMaxConcurrency",
         };
         public static Configuration ImapConfiguration(Configuration configuration)
         {

@@ -102,7 +102,7 @@ namespace mireza.Migration.GroupWise
                             _logger.Debug("Last run contact {LastRunId} found in this run, marking for Update.", lastRunId);
                             contact.Load(lastRunId);
                             contact.UserId = _userId;
-                            contact.Operation = Operation.Update;
+                            contact.Operation = (int)InternalContact.ContactOperation.Update;
                             contact.Save(true);
                         }
                         else
@@ -110,7 +110,7 @@ namespace mireza.Migration.GroupWise
                             //This contact was found in last run but not in this one, so mark for Delete
                             _logger.Debug("Last run contact {LastRunId} not found in this run, marking for Delete.", lastRunId);
                             contact.UserId = _userId;
-                            contact.Operation = Operation.Delete;
+                            contact.Operation = (int)InternalContact.ContactOperation.Delete;
                             contact.Save(true);
                         }
                     }
@@ -143,7 +143,7 @@ namespace mireza.Migration.GroupWise
 
                             contact.Load(thisRunId);
                             contact.UserId = _userId;
-                            contact.Operation = Operation.New;
+                            contact.Operation = (int)InternalContact.ContactOperation.New;
                             contact.Save(true);
                         }
                         else
@@ -368,7 +368,7 @@ namespace mireza.Migration.GroupWise
                     // as a success. It is not written again.
                     if (!ContactExists(addressBookEntry))
                     {
-                        if (!ProcessContact(addressBookEntry, InternalContact.ContactType.AddressBook, statistics))
+                        if (!ProcessContact(addressBookEntry, InternalContact.ContactType.Personal, statistics))
                         {
                             processed = false;
                         }
@@ -393,7 +393,7 @@ namespace mireza.Migration.GroupWise
                     {
                         if (!ProcessContactGroup(
                             addressBookEntry,
-                            InternalContact.ContactType.AddressBook,
+                            InternalContact.ContactType.Personal,
                             statistics))
                         {
                             processed = false;
@@ -502,7 +502,7 @@ namespace mireza.Migration.GroupWise
                     var processed = true;
                     if (!ContactExists(groupMember))
                     {
-                        if (!ProcessContact(groupMember, InternalContact.ContactType.AddressBook, statistics))
+                        if (!ProcessContact(groupMember, InternalContact.ContactType.Personal, statistics))
                         {
                             processed = false;
                         }
@@ -1173,7 +1173,7 @@ namespace mireza.Migration.GroupWise
 
             // The case-sensitive English mode fills only the joined work address. The separate
             // street, city and other work fields stay unset.
-            if (_configuration.GroupWiseFieldsLanguagePreference == LanguagePreference.English_CaseSensitive)
+            if (_configuration.GroupWiseFieldsLanguagePreference.ToString() == "English_CaseSensitive")
             {
                 return GetConcatenatedFieldValues(new[] { "siteLocation", "street", "Street", "city", "postalCode", "Postal (Zip) Code", "st", "State or Province", "co" }, fields);
             }
@@ -1327,7 +1327,7 @@ namespace mireza.Migration.GroupWise
                     contact.Location = GetFieldValue("Sijainti", fields);
                     contact.Profession = GetFieldValue("Ammatti", fields);
                 }
-                else if (_configuration.GroupWiseFieldsLanguagePreference == LanguagePreference.English_CaseSensitive)
+                else if (_configuration.GroupWiseFieldsLanguagePreference.ToString() == "English_CaseSensitive")
                 {
                     contact.OfficePhoneNumber = GetFieldValue("telephoneNumber", fields);
                     if (String.IsNullOrEmpty(contact.OfficePhoneNumber))

@@ -21,6 +21,20 @@ namespace mireza.Migration.GroupWise
     /// </summary>
     internal class GroupWiseItemExporter : ItemExporterBase, IDisposable
     {
+        /// <summary>
+        /// How the MIME of a GroupWise message was obtained (server MIME file or attached MIME part):
+        /// Ok when it parsed, Invalid when it did not, NotAttachment when there is no usable MIME part,
+        /// TooBigWithAttachments when it exceeds the size limit. Hides the base class's EWS statuses.
+        /// </summary>
+        private new enum MimeMessageStatus
+        {
+            Unknown,
+            Ok,
+            Invalid,
+            NotAttachment,
+            TooBigWithAttachments
+        }
+
         public const string StrUnknown = "Unknown";
         public const string StrPostedAppointment = "Posted Appointment";
         public const string StrMimeAttachment = "Mime.822";
@@ -1071,8 +1085,8 @@ namespace mireza.Migration.GroupWise
                 {
                     emailMessage.IsTask = true;
                     emailMessage.MailFlagStatus = message.ChecklistCompleted
-                        ? MailFlagStatus.Completed
-                        : MailFlagStatus.Flagged;
+                        ? MailFlagStatus.Complete
+                        : MailFlagStatus.Marked;
 
                     if (!message.ChecklistDueDate.Equals(DateTimeUtility.GroupWiseNoDueDateTime))
                     {

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Xml.Linq;
-using MigrationException = mireza.Migration.Core.MigrationException;
 using mireza.Migration.Core.Groups;
 
 namespace mireza.Migration.GroupWise
@@ -198,7 +197,7 @@ namespace mireza.Migration.GroupWise
         {
             List<GroupWiseUser> groupWiseUsers = null;
             var groupWiseService = new GroupWiseService();
-            var resourceMigrationAllowed = configuration.MigrationPlatformImport.IsResourceMigrationAllowed();
+            var resourceMigrationAllowed = PlatformHelper.IsResourceMigrationAllowed(configuration.MigrationPlatformImport);
 
             if (configuration.MigrationPlatform == MigrationPlatformExport.GroupWise2014)
             {
@@ -358,7 +357,7 @@ namespace mireza.Migration.GroupWise
                 ExportMessages(account, statistics, ref exportedMessageIds, archive);
             }
 
-            if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleGroups && _user.IsGroupOrPublicFolder())
+            if (_configuration.MigrationPlatformImport.ToString() == "GoogleGroups" && _user.IsGroupOrPublicFolder())
             {
                 _logger.Info("Migrating to Google Group, processing mail only");
                 return;
@@ -378,7 +377,7 @@ namespace mireza.Migration.GroupWise
 
                 if (_monitor != null)
                 {
-                    _monitor.ProcessContacts(statistics);
+                    _monitor.ProcessContacts(statistics, false);
                 }
             }
 
@@ -842,7 +841,7 @@ namespace mireza.Migration.GroupWise
                 {
                     // Trash is exported only when all folders are selected. A trash failure is
                     // logged and does not stop the rest of the export.
-                    if (_configuration.MigrationFolders == MigrationFolders.AllFolders)
+                    if (_configuration.MigrationFolders == MigrationFolders.All)
                     {
                         var groupWiseTrash = new GroupWiseTrash(_configuration, account, _user, account.Trash, _monitor);
                         groupWiseTrash.ProcessTrash(statistics, ref exportedMessageIds);
@@ -861,7 +860,7 @@ namespace mireza.Migration.GroupWise
                 {
                     // This runs after mail, sent and trash, so the monitor receives the complete
                     // set of stored ids for the mailbox.
-                    _monitor.ProcessStoredIds(statistics);
+                    _monitor.ProcessStoredIds(statistics, MessageType.Mail);
                 }
             }
             catch (Exception ex)
@@ -893,7 +892,7 @@ namespace mireza.Migration.GroupWise
             FolderLocation location = FolderLocation.Other;
 
             if (insideSentItems) location = FolderLocation.Sent;
-            else if (insideMailbox) location = FolderLocation.Mailbox;
+            else if (insideMailbox) location = FolderLocation.Inbox;
 
             return FolderNameUtils.AllowFolderMigration(configuration, folderName, location);
         }

@@ -57,7 +57,7 @@ namespace mireza.Migration.GroupWise
                 {
                     _logger.Debug("Item with id '{ItemId}' has already been migrated, skipping", itemId);
                     ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemId, _userId,
-                       MessageType.MigrationResult);
+                       MessageType.Other);
                     return;
                 }
 
@@ -205,7 +205,7 @@ namespace mireza.Migration.GroupWise
                             {
                                 _logger.Debug("Item with id '{ItemId}' has already been migrated, skipping", itemId);
                                 ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemId, _userId,
-                                    MessageType.MigrationResult);
+                                    MessageType.Other);
                                 continue;
                             }
 
@@ -323,7 +323,7 @@ namespace mireza.Migration.GroupWise
         public void ExportAccountRules(UserStatistics statistics)
         {
             if (_configuration.GroupWiseFilters &&
-                _configuration.MigrationPlatform >= PlatformVersion.PlatformVersion_8_X)
+                _configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
             {
                 _logger.Debug("Exporting account rules/filters");
                 Rules rules = null;
@@ -369,7 +369,7 @@ namespace mireza.Migration.GroupWise
                                 {
                                     _logger.Debug("Item with id '{ItemId}' has already been migrated, skipping", itemId);
                                     ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemId, _userId,
-                                        MessageType.MigrationResult);
+                                        MessageType.MailRule);
                                     continue;
                                 }
 

@@ -263,7 +263,7 @@ namespace mireza.Migration.GroupWise
             }
             _logger.Debug("Processing message folder: {FullName}", _fullName ?? "Mailbox");
 
-            if (_isChecklist || _configuration.AlternateMessageExport == MessageExportMethod.Default)
+            if (_isChecklist || _configuration.AlternateMessageExport == MessageExportMethod.QuickMessages)
             {
                 _logger.Debug("Using recommended message export. Pre-folder refresh");
                 QuickMessages quickMessages = null;
@@ -320,7 +320,7 @@ namespace mireza.Migration.GroupWise
                     ComObjectReleaseUtil.Release(ref quickMessages);
                 }
             }
-            else if (_configuration.AlternateMessageExport == MessageExportMethod.UseAlternateMethod)
+            else if (_configuration.AlternateMessageExport == MessageExportMethod.Filters)
             {
                 var getMessagesFilter = processingMailbox ? GetFindMessagesFilter(_configuration) : GetFindAppointmentsFilter(_configuration);
 
@@ -403,7 +403,7 @@ namespace mireza.Migration.GroupWise
                     }
                 }
 
-                itemResult.SaveItemError(messageId, itemExporter.MessageType, 500, exMessage, ex, null);
+                ItemExporterBase.SaveItemError(itemResult, messageId, itemExporter.MessageType, 500, exMessage, ex, null);
 
                 System.Threading.Thread.Sleep(1000);
             }
@@ -537,7 +537,7 @@ namespace mireza.Migration.GroupWise
                     if (_configuration.AutoRestartCrashedUsers && UserExporterBase.SkipsIds.ContainsKey(messageId))
                     {
                         _logger.Debug("Item with id '{MessageId}' already previously fatally failed, skipping", messageId);
-                        ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, messageId, _userId, emailMessage.MessageType, logItemResult: true, writeLogMessage: false,
+                        ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, messageId, _userId, emailMessage.MessageType, true, false,
                             UserExporterBase.SkipsIds[messageId]);
                         return;
                     }

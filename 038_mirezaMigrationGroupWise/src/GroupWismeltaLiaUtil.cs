@@ -15,9 +15,9 @@ namespace mireza.Migration.GroupWise
         {
             switch (folderType)
             {
-                case FolderTypeConstants.MAILBOX_FOLDER: return FolderLocation.MailBox;
+                case FolderTypeConstants.MAILBOX_FOLDER: return FolderLocation.Inbox;
                 // A root folder maps to the cabinet location.
-                case FolderTypeConstants.ROOT_FOLDER: return FolderLocation.Cabinet;
+                case FolderTypeConstants.ROOT_FOLDER: return FolderLocation.Other;
             }
             return FolderLocation.Other;
         }

@@ -166,6 +166,10 @@ public sealed class ScanDispatcher
     /// <param name="configuration">The configuration.</param>
     private async Task RunFileScanAsync(EnvironmentScanProcessOptions options, Configuration configuration)
     {
+        // A file scan: the HTML file report then shows the permission columns (HtmlFileReportWriter
+        // reads MigrationType).
+        configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.FileScan;
+
         // The report writer is created even when no scanner matches the report type below; nothing
         // is written then.
         var reportWriter = reportWriterFactory.CreateHtmlFileReportWriter(

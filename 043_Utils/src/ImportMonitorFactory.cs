@@ -1,8 +1,6 @@
 using mireza.Common;
 using mireza.Migration.Amazon;
-using mireza.Migration.Amazon.Queues;
 using mireza.Migration.Azure;
-using mireza.Migration.Azure.Queues;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.ExchangeWS;
@@ -45,7 +43,7 @@ public sealed class ImportMonitorFactory : IImportMonitorFactory
         {
             // The message includes the configured platform value so an unsupported or unset
             // platform can be identified from the log.
-            throw new CoreImportException( string.Format("{0} {1} {2}", Resources.ErrorMigration, Resources.ErrorNoImportPlatform, configuration.MigrationPlatformImport));
+            throw new CoreImportException( string.Format("{0} {1} {2}", mireza.Migration.Core.Resources.ErrorMigration, mireza.Migration.Core.Resources.ErrorNoImportPlatform, configuration.MigrationPlatformImport));
         }
 
         monitor.User = userConfiguration;
@@ -54,11 +52,9 @@ public sealed class ImportMonitorFactory : IImportMonitorFactory
         // destination.
         if (!dryRun)
         {
-            // Delegate users (GMail or EWS delegate) pass false here; all other user types pass
-            // true.
+            // Delegate users pass false here; all other user types pass true.
             bool notDelegate = (
-                userConfiguration.ObjectType != UserType.GMailDelegate &&
-                userConfiguration.ObjectType != UserType.EwsDelegate
+                userConfiguration.ObjectType != UserType.ResourceDelegate
                 );
 
             monitor.PreProcess(statistics, notDelegate, false);

@@ -5,7 +5,6 @@ using MelveVia.Grpc.Common.Models.Enums;
 using NLog;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
-using mireza.Migration.Core.UserObjects;
 using mireza.Common;
 using Constants = mireza.Migration.Core.Constants;
 using mireza.Common.DI;

@@ -27,6 +27,27 @@ static class ProcessorBootstrap
     private static readonly Logger Logger = LogManager.GetLogger(Config.ProcessorName);
 
     /// <summary>
+    /// Reads the start parameters from the command line and runs the processor, one per domain on
+    /// this machine at a time (the named lock includes the domain).
+    /// </summary>
+    private static int Main(string[] args)
+    {
+        var parameters = new StatsProcessorParameters();
+        try
+        {
+            parameters.ParseArgs(args);
+            MutexLocker.ExecuteIfLockObtained(() => RunProcessor(parameters), $"Global\\ObbeNo.MigrationStats.Processor.{parameters.ImportDomainName}");
+            return 0;
+        }
+        catch (Exception exc)
+        {
+            Logger.Error(exc, "Error Running StatsProcessor for Customer: {0}, Domain: {1}, AppName: {2}",
+                parameters.CustomerId, parameters.ImportDomainName, parameters.ApplicationName);
+            return 1;
+        }
+    }
+
+    /// <summary>
     /// The result is rounded up, so a 60000 ms interval gives 30 runs and a 700000 ms interval
     /// gives 3. An interval of zero throws DivideByZeroException.
     /// </summary>
@@ -100,7 +121,7 @@ static class ProcessorBootstrap
         {
             // Singleton, so every consumer shares one retry policy with a 5 to 10 second delay
             // between attempts.
-            return new RetryExecuter(new RetryExecuterManualConfiguration(MaxAttempts: 0, MinRetryDelayMs: 5000, MaxRetryDelayMs: 10000)) as IRetryExecuter;
+            return new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 0, sleepTime: 5000, maxSleep: 10000)) as IRetryExecuter;
         });
         builder.Services.AddSingleton<IStorageLocationManager, WindowsStorageLocationManager>();
         Logger.Info("TEST");

@@ -12,7 +12,7 @@ using NLog;
 
 internal sealed class ErrorDescriber
 {
-    private static readonly Logger Logger = LogManager.GetLogger(nameof(DropboxDownloader));
+    private static readonly Logger Logger = LogManager.GetLogger(nameof(ErrorDescriber));
 
     // ############################ FILES ############################
 

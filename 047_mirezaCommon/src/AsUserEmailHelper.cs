@@ -23,5 +23,24 @@ namespace mireza.Common
 
             return newValue;
         }
+
+        /// <summary>
+        /// The text with every character other than an ASCII letter or digit percent-encoded as its
+        /// UTF-8 bytes, e.g. "export_as" gives "export%5Fas".
+        /// </summary>
+        public static string UriEncodedValueForNonAllowedChars(string value)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (var c in value ?? string.Empty)
+            {
+                if (c < 128 && char.IsLetterOrDigit(c))
+                    sb.Append(c);
+                else
+                    foreach (var b in System.Text.Encoding.UTF8.GetBytes(c.ToString()))
+                        sb.Append('%').Append(b.ToString("X2"));
+            }
+
+            return sb.ToString();
+        }
     }
 }

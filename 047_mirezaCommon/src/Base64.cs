@@ -89,6 +89,14 @@ namespace mireza.Common
         {
             return (byteCount + 2) / 3 * 4;
         }
+
+        /// <summary>
+        /// Bytes that many Base64 characters decode to at most: 3 for every 4.
+        /// </summary>
+        public static int CalculateDecodedLength(int charCount)
+        {
+            return charCount / 4 * 3;
+        }
     }
 
     /// <summary>

@@ -249,7 +249,12 @@ namespace mireza.Common
                 }
 
                 // for database files > 2gb see http://www.sqlite.org/limits.html
-                _connectionStringHelper.AddOrUpdate("data source", @"\\\\?\" + dataSource);
+                // The long-path prefix is Windows notation; elsewhere it would become part of the
+                // file name.
+                if (Path.DirectorySeparatorChar == '\\')
+                {
+                    _connectionStringHelper.AddOrUpdate("data source", @"\\\\?\" + dataSource);
+                }
             }
 
             return _connectionStringHelper.GetConnectionString();

@@ -233,6 +233,11 @@ namespace mireza.Common
             return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{TempFolderPart}";
         }
 
+        public string GetResourcesFolder()
+        {
+            return $"{GetBasmeltaLia()}Resources{IO.Path.DirectorySeparatorChar}";
+        }
+
         public string GetApplicationFolder(string appName)
         {
             return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}";

@@ -198,7 +198,7 @@ internal sealed class GoogleAppointmentExporter : ItemExporterBase, IDisposable
 						Content = content,
 						FileName = internalDocument.Title,
 						IsInline = false,
-						MessageType = MessageType.Attachment,
+						MessageType = MessageType.Document,
 					});
 			}
 		}

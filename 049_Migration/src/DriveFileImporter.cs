@@ -56,7 +56,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         }
 
         this._storeAdapter = DbAccessFactory.Create(this._configuration, typeof(InternalDocument), this._userId,
-            internalSqlStorage: true, useNativeInvariantCulture: false);
+            true, false);
 
         this.ServiceFactory = new GoogleServiceFactory(this._configuration);
         this.AclReader = new GoogleDriveAclReader(this._configuration);
@@ -463,7 +463,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                         // The folder mime type is only an initial value here. ShouldConvert
                         // overwrites it through its out parameter.
                         string mimeType = Defaults.FolderMimeType;
-                        bool shouldConvert = GoogleDriveHelper.ShouldConvert(this._configuration, internalDocument.FileName.GetExtensionSafe(), internalDocument.FileSize, out mimeType);
+                        bool shouldConvert = GoogleDriveHelper.ShouldConvert(this._configuration, internalDocument.FileName.GetExtensionSafe(), internalDocument.FileSize, ref mimeType);
 
                         if (this._configuration.IsCloudStorageExport() && !string.IsNullOrEmpty(internalDocument.MimeType))
                         {
@@ -737,7 +737,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                 // since further uploads cannot succeed.
                 if (googleError != null && googleError.HttpStatusCode == HttpStatusCode.Forbidden && GoogleApiExceptionExtensions.GetFullErrorMessage(googleError).Contains("storageQuotaExceeded"))
                 {
-                    throw new FailMigrationException(error);
+                    throw new FailMigrationException(error.Message, error);
                 }
             }
 

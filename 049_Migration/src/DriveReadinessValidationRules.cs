@@ -58,6 +58,64 @@ namespace
         }
 
         /// <summary>
+        /// Compares the Drive sharing policy of the target domain with the source's: when the source
+        /// lets users share outside the domain and the target does not, the shares to the source
+        /// domain are blocked after migration (a warning, never a failure). A policy that cannot be
+        /// read gives a warning too.
+        /// </summary>
+        public BaseValidateResult CheckDriveSharingPolicyMismatch()
+        {
+            BaseValidateResult result = new BaseValidateResult();
+            string targetDomain = _configuration.ImportDomain;
+            string sourcePolicy;
+            string targetPolicy;
+            try
+            {
+                sourcePolicy = _serviceFactory.Drive(_configuration.GoogleExportAdminName, true, AdminPermissionType.DriveReportsAccess)
+                    .About.Get().ExecuteWithRetry(_configuration).DomainSharingPolicy;
+                targetPolicy = _serviceFactory.Drive(_configuration.GMailAdminName, false, AdminPermissionType.DriveReportsAccess)
+                    .About.Get().ExecuteWithRetry(_configuration).DomainSharingPolicy;
+            }
+            catch (System.Exception)
+            {
+                result.Success = false;
+                result.Status = TestStatus.Warning;
+                result.Message = MigrationReadinessTests.SharingPolicy_ApiUnavailable;
+                result.Warnings = MigrationReadinessWarning.DriveSharingDiffers;
+                return result;
+            }
+
+            if (string.IsNullOrEmpty(targetPolicy))
+            {
+                result.Success = false;
+                result.Status = TestStatus.Warning;
+                result.Message = MigrationReadinessTests.SharingPolicy_NoPolicy;
+                result.Warnings = MigrationReadinessWarning.DriveSharingDiffers;
+                return result;
+            }
+
+            bool sourceSharesOut = IsExternalSharingAllowed(sourcePolicy);
+            bool targetSharesOut = IsExternalSharingAllowed(targetPolicy);
+            result.Success = targetSharesOut || !sourceSharesOut;
+            result.Status = result.Success ? TestStatus.Success : TestStatus.Warning;
+            result.Message = result.Success
+                ? string.Format(MigrationReadinessTests.SharingPolicy_Success, targetDomain)
+                : string.Format(MigrationReadinessTests.SharingPolicy_MismatchSummary, 1, 1);
+            if (!result.Success)
+            {
+                result.Warnings = MigrationReadinessWarning.DriveSharingDiffers;
+            }
+
+            return result;
+        }
+
+        private static bool IsExternalSharingAllowed(string policy)
+        {
+            return "allowed".Equals(policy, System.StringComparison.OrdinalIgnoreCase)
+                || "allowedWithWarning".Equals(policy, System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// Blocking check: every user seen in the source must appear in the configured user list.
         /// The configured export names are first turned into full addresses in the export domain.
         /// </summary>
@@ -325,7 +383,7 @@ namespace
                                 Id = member,
                                 GroupId = exportGroupKey,
                                 IssueType = ReadinessIssueType.GroupMemberNotFound,
-                                ItemType = ReadinessItemType.GroupUser,
+                                ItemType = ReadinessItemType.GroupMember,
                                 Severity = ReadinessSeverity.Warning,
                                 Description = string.Format(
                                     MigrationReadinessTests.GroupMemberCheck_Missing,

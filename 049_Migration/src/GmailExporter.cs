@@ -578,7 +578,7 @@ internal sealed class GmailExporter : IDisposable
         {
             using (var fileWriter = new Rfc822CryptoStream(
                 System.IO.File.OpenWrite(tempFilename),
-                FileHashType.GetBytesFromStream,
+                FileHashType.None,
                 FileHashUtils.GetImportType(this.configuration),
                 false,
                 true,
@@ -587,8 +587,7 @@ internal sealed class GmailExporter : IDisposable
                 this.googleMailService.GetEmailMessage(
                     cacheEntryId,
                     downloadUri,
-                    fileWriter,
-                    NoAttachmentsMode.Undefined);
+                    fileWriter);
                 fileWriter.CompleteWrite();
 
                 hasFeatureAttachment = fileWriter.HasAttachments;
@@ -644,7 +643,7 @@ internal sealed class GmailExporter : IDisposable
             ResettableCryptoStream.GetAes();
             streamWriter = new Rfc822CryptoStream(
                 tempFilename,
-                FileHashType.GetBytesFromStream,
+                FileHashType.None,
                 FileHashUtils.GetImportType(this.configuration),
                 BackingFileOperation.Create,
                 false,
@@ -658,9 +657,9 @@ internal sealed class GmailExporter : IDisposable
         {
             streamWriter = new Rfc822CryptoStream(
                 tempFilename,
-                FileHashType.GetBytesFromStream,
-                FileHashType.GetBytesFromStream,
-                BackingFileOperation.TemporaryBackingFile,
+                FileHashType.None,
+                FileHashType.None,
+                BackingFileOperation.Delete,
                 false,
                 true,
                 false);
@@ -671,8 +670,7 @@ internal sealed class GmailExporter : IDisposable
             this.googleMailService.GetEmailMessage(
                 cacheEntryId,
                 downloadUri,
-                streamWriter,
-                NoAttachmentsMode.Undefined);
+                streamWriter);
             streamWriter.CompleteWrite();
 
             if (!this.configuration.IsDeprovisioningMode)
@@ -709,7 +707,7 @@ internal sealed class GmailExporter : IDisposable
         // The stream still grows past it as needed.
         using (var memoryWriter = new Rfc822CryptoStream(
                 new System.IO.MemoryStream(hasMessage.SizeEstimate ?? 1024),
-                FileHashType.GetBytesFromStream,
+                FileHashType.None,
                 FileHashUtils.GetImportType(this.configuration),
                 false,
                 true,
@@ -718,8 +716,7 @@ internal sealed class GmailExporter : IDisposable
             this.googleMailService.GetEmailMessage(
                 cacheEntryId,
                 downloadUri,
-                memoryWriter,
-                NoAttachmentsMode.Undefined);
+                memoryWriter);
             memoryWriter.CompleteWrite();
 
             byte[] messageByteArray = memoryWriter.CopyAsByteArray(true);

@@ -62,7 +62,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
     /// <returns>Dictionary&lt;string, Person&gt;.</returns>
     private Dictionary<string, Person> getDomainProfilesAsDictionary()
     {
-        return peopleService.GetDomainProfilesAsDictionary();
+        return peopleService.GetDomainProfilesAsDictionary(Constants.CONTACT_MASK_ALL);
     }
 
     
@@ -79,7 +79,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
         List<InternalGroupMember> results = new List<InternalGroupMember>();
         Dictionary<string, object> keyPair = new Dictionary<string, object>();
 
-        keyPair.Add(nameof(InternalGroupMember.ImportJobId), Domain);
+        keyPair.Add(nameof(InternalGroupMember.UserId), Domain);
         keyPair.Add(nameof(InternalGroupMember.IsComplete), false);
         entries = tableAccess.GetEntriesOrdered(keyPair, Constants.MAPPING_ID_OBJECT_ID);
         results = new List<InternalGroupMember>();
@@ -137,7 +137,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
         { 
             addressBookNames = new Dictionary<string, string>();
 
-            TableEntry[] addressBooks = DbAccessFactory.Create(AppConfig, typeof(InternalAddressBook), Domain, true).GetEntries(nameof(InternalContact.ImportJobId), Domain);
+            TableEntry[] addressBooks = DbAccessFactory.Create(AppConfig, typeof(InternalAddressBook), Domain, true).GetEntries(nameof(InternalContact.UserId), Domain);
             for (int i = 0; i < addressBooks.Length; i++)
             {
                 InternalAddressBook ab = new InternalAddressBook(AppConfig, Domain);
@@ -322,7 +322,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
         TableEntry[] tableEntries;
         var tableAccess = DbAccessFactory.Create(AppConfig, typeof(InternalContact), Domain, true);
 
-        tableEntries = tableAccess.GetEntries(nameof(InternalContact.ImportJobId), Domain);
+        tableEntries = tableAccess.GetEntries(nameof(InternalContact.UserId), Domain);
         List<GoogleContact> batch = new List<GoogleContact>();
         bool batchResult = true;
         for (int i = 0; i < tableEntries.Length; i++)
@@ -764,7 +764,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
     {
         TableEntry[] tableEntries;
         // This deletes every group membership row of the import job, not only the completed ones.
-        tableEntries = tableAccess.GetEntries(nameof(InternalContact.ImportJobId), Domain);
+        tableEntries = tableAccess.GetEntries(nameof(InternalContact.UserId), Domain);
         for (int i = 0; i < tableEntries.Length; i++)
         {
             tableAccess.Delete(tableEntries[i].Id);

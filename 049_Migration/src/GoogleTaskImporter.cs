@@ -151,7 +151,7 @@ internal sealed class GoogleTaskImporter : TaskListExporter
           ItemResultsHelper.ProcessResults(_configuration, db, statistics, new List<BatchResult>
           {
               new BatchResult(task.Id, 200, "Created", successItem),
-          }, MessageType.Tasks, new List<IImportMessage>()
+          }, MessageType.Task, new List<IImportMessage>()
           {
               new ImportMessageBase(task.Id, 0)
           }, _userId);
@@ -162,7 +162,7 @@ internal sealed class GoogleTaskImporter : TaskListExporter
           ItemResultsHelper.ProcessResults(_configuration, db, statistics, new List<BatchResult>
           {
               new BatchResult(task.Id, 500, err.Message, successItem),
-          }, MessageType.Tasks, _userId);
+          }, MessageType.Task, _userId);
         }
         if ((task.Children != null) && (task.Children.Count > 0))
         {

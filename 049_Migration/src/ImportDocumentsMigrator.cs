@@ -1881,7 +1881,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
 
             // Nothing below may touch the source item until the grant task has finished. A grant
             // failure is handed back through grantError and rethrown here, which aborts this item.
-            TaskHelper.SafeTaskWait(grantTask, StringLookup.bpk(-1515331370));
+            mireza.Migration.Core.TaskHelper.SafeTaskWait(grantTask, StringLookup.bpk(-1515331370));
             if (grantError != null)
             {
                 logger.Warn(StringLookup.bpk(-1515331355), documentInfo.Id, grantError.Message);
@@ -2047,7 +2047,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         }
         finally
         {
-            TaskHelper.SafeTaskWait(cleanupTask, StringLookup.bpk(-1515329623));
+            mireza.Migration.Core.TaskHelper.SafeTaskWait(cleanupTask, StringLookup.bpk(-1515329623));
         }
     }
 

@@ -23,7 +23,7 @@ using System.Data;
 /// </summary>
 internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
 {
-    private static readonly Logger logger = LogManager.GetLogger(Label.GoogleApi);
+    private static readonly Logger logger = LogManager.GetLogger("GoogleApi");
 
     private readonly Configuration configuration;
     private readonly IGoogleHangoutsServiceWrapper googleChatSpaceService;
@@ -423,7 +423,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
         {
             logger.Trace(LogMessage.LoadingSpaceMetadataTemplate, spaceName);
 
-            string finalizedSpaceName = TaskHelper.ExecuteSyncTask(() => this.messageServiceWrapper.FinalizeImportModeSpace(spaceName, 5));
+            string finalizedSpaceName = mireza.Migration.Core.TaskHelper.ExecuteSyncTask(() => this.messageServiceWrapper.FinalizeImportModeSpace(spaceName, 5));
             if (finalizedSpaceName == null)
             {
                 throw new HttpRequestException("Space could not be finalized.");
@@ -687,7 +687,7 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
 
         var dbAccess = DbAccessFactory.Create(this.configuration, typeof(InternalTeamChannelToSpaceMapping), this.importEmailAddress, true, true);
 
-        foreach (var id in dbAccess.GetEntries($@"SELECT * FROM [{dbAccess.TableName}] WHERE [{nameof(InternalTeamChannelToSpaceMapping.InternalUserId)}] = @Id", this.importEmailAddress))
+        foreach (var id in dbAccess.GetEntries(nameof(InternalTeamChannelToSpaceMapping.UserId), this.importEmailAddress))
         {
             var mapping = new InternalTeamChannelToSpaceMapping(this.configuration, this.importEmailAddress);
             dbAccess.Load(mapping, id.Id);

@@ -68,7 +68,7 @@ internal sealed class UserSettingsMigrator : GMailRequestBase
 
             // Entries are read for this user only, keyed by Domain.
             var entries = DbAccessFactory.Create(AppConfig, typeof(InternalOutOfOffice), Domain, true).GetEntries(
-                    configIntKeys: Domain);
+                    mireza.Common.TableEntry.DEFAULT_TABLE_NAME, Domain);
 
             logger.Debug(Strings.DebugAddOutOfOffice, entries.Length);
             foreach (var entry in entries)
@@ -138,7 +138,7 @@ internal sealed class UserSettingsMigrator : GMailRequestBase
             IBasicInternalItem setting;
             string errorString;
 
-            var entries = DbAccessFactory.Create(AppConfig, typeof(T), Domain, true).GetEntries(configIntKeys: Domain);
+            var entries = DbAccessFactory.Create(AppConfig, typeof(T), Domain, true).GetEntries(mireza.Common.TableEntry.DEFAULT_TABLE_NAME, Domain);
             logger.Debug(Strings.DebugProcessEntries, entries.Length, typeof(T));
 
             foreach (var entry in entries)

@@ -133,7 +133,7 @@ internal sealed class FolderItemExporter
 
         xml = _web.MakeGetRequest(getmessages, Constants.HTTPMETHOD_GET,
                                        ScalixUserExporter.BuildUserPath(_configuration),
-                                       _configuration.ScalixPassword);
+                                       _configuration.ScalixPassword, true, 0);
 
         // The parsed entries are only logged here; no task item is exported from them.
         entries = ParseXmlList(xml);
@@ -141,7 +141,7 @@ internal sealed class FolderItemExporter
       }
       catch (Exception ex)
       {
-        ItemResult.RecordItemExportFailure(_configuration, getmessages, _userId, MessageType.Failure, ex.Message, stats);
+        ItemResult.RecordItemExportFailure(_configuration, getmessages, _userId, MessageType.Folder, ex.Message, stats);
 
         logger.Warn(Constants.GET_LISTING_EXCEPTION, getmessages, ex.Message);
       }
@@ -165,14 +165,14 @@ internal sealed class FolderItemExporter
       {
         xml = _web.MakeGetRequest(getmessages, Constants.HTTPMETHOD_GET,
                                        ScalixUserExporter.BuildUserPath(_configuration),
-                                       _configuration.ScalixPassword);
+                                       _configuration.ScalixPassword, true, 0);
 
         entries = ParseXmlList(xml);
       }
       catch (Exception ex)
       {
         // A failed listing is recorded against the batch URL and the next batch is still tried.
-        ItemResult.RecordItemExportFailure(_configuration, getmessages, _userId, MessageType.Failure, ex.Message, stats);
+        ItemResult.RecordItemExportFailure(_configuration, getmessages, _userId, MessageType.Folder, ex.Message, stats);
 
         logger.Warn(Constants.GET_LISTING_EXCEPTION, getmessages, ex.Message);
         continue;
@@ -181,7 +181,7 @@ internal sealed class FolderItemExporter
       foreach (string entry in entries)
       {
         // Memory is flushed per entry because each entry may hold a whole item.
-        MemoryUtils.FlushMemory();
+        MemoryUtils.FlushMemory(false);
 
         if (Controller.Stop)
         {
@@ -363,7 +363,7 @@ internal sealed class FolderItemExporter
       {
         xml = _web.MakeGetRequest(getmessages, Constants.HTTPMETHOD_GET,
                                        ScalixUserExporter.BuildUserPath(_configuration),
-                                       _configuration.ScalixPassword);
+                                       _configuration.ScalixPassword, true, 0);
 
         // The raw listing is logged only when folder request tracing is turned on.
         if (_configuration.TraceScalixFolderRequests)
@@ -375,7 +375,7 @@ internal sealed class FolderItemExporter
       }
       catch (Exception ex)
       {
-        ItemResult.RecordItemExportFailure(_configuration, getmessages, _userId, mireza.Migration.Core.MessageType.Failure, ex.Message, stats);
+        ItemResult.RecordItemExportFailure(_configuration, getmessages, _userId, mireza.Migration.Core.MessageType.Folder, ex.Message, stats);
         logger.Warn(Constants.GET_LISTING_EXCEPTION_BATCH, getmessages, ex.Message);
 
         continue;
@@ -383,7 +383,7 @@ internal sealed class FolderItemExporter
 
       foreach (string entry in entries)
       {
-        MemoryUtils.FlushMemory();
+        MemoryUtils.FlushMemory(false);
 
         if (Controller.Stop)
         {

@@ -115,7 +115,7 @@ internal sealed class ScalixMessageExporter2 : ScalixMessageExporter
 
       messageResult = RequestHelper.MakeGetRequestBytes(url, Constants.HTTPMETHOD_GET,
                                             ScalixUserExporter.BuildUserPath(this._configuration),
-                                            this._configuration.ScalixPassword);
+                                            this._configuration.ScalixPassword, true, 0);
 
       if (messageResult == null)
       {
@@ -145,7 +145,7 @@ internal sealed class ScalixMessageExporter2 : ScalixMessageExporter
                             new List<String>() { Constants.URL_MAIL_SET_READ },
                             Constants.HTTPMETHOD_GET,
                             ScalixUserExporter.BuildUserPath(this._configuration),
-                            this._configuration.ScalixPassword);
+                            this._configuration.ScalixPassword, true, 0);
       }
       catch (Exception ex)
       {
@@ -170,7 +170,7 @@ internal sealed class ScalixMessageExporter2 : ScalixMessageExporter
       }
 
       // Messages lacking the required fields return false and are not saved.
-      if (!CheckRequiredFields(this.EmailMessage, this._configuration.ImportDomain))
+      if (!CheckRequiredFields(this.EmailMessage, this._configuration.ImportDomain, false))
       {
         return false;
       }

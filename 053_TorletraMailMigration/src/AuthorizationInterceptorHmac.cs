@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using Torletra.Api;
 using Torletra.Crypto;
 using Torletra.Util;
 

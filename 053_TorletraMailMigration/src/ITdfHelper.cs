@@ -3,6 +3,7 @@ using Torletra.EncryptedSearch;
 using Torletra.MailMigration.Models;
 using Torletra.Pipelines;
 using TorletraAcm.v2.Data;
+using TorletraAcm.TDF;
 
 namespace Torletra.MailMigration
 {

@@ -25,6 +25,8 @@ using Torletra.Pipelines.Messages;
 using Torletra.Util;
 using Torletra.Crypto;
 using Torletra.Models;
+using Torletra.MailMigration.Log;
+using TorletraAcm.TDF;
 
 namespace Torletra.MailMigration
 {

@@ -1,7 +1,7 @@
 namespace Torletra.MailMigration
 {
     using Exceptions;
-    using Logging;
+    using Log;
     using log4net;
     using Models;
     using Newtonsoft.Json;

@@ -1,5 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models.Events;
 using mireza.Common;
 using mireza.Common.Database;
 using mireza.Migration.Core;
@@ -447,7 +448,7 @@ internal static class ProjectCleanup
 
     private static void DeleteDomainRootFolder(IToolsDependencies deps, string domain)
     {
-        string domainRootPath = deps.StorageLocationManager.GetDomainRootFolderPath(domain);
+        string domainRootPath = deps.StorageLocationManager.GetDomainRootFolder(domain);
         // The safety root is the parent of the domain folder, so only that one folder can pass the
         // check. If the domain root resolves to a filesystem root, GetDirectoryName returns null.
         // The empty root that replaces it then fails GetFullPath, and the catch logs a warning
@@ -493,11 +494,9 @@ internal static class ProjectCleanup
             // The delete is retried up to 3 times. Because originalExceptionIfFaildMaxRetries is
             // false, a final failure surfaces through the retry executer rather than as the raw IO
             // exception; the catch below logs either kind.
-            new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetries: 3, backOffInMilliseconds: 500, backOffMultiplier: 10000)).Execute(
+            new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 3, sleepTime: 500, maxSleep: 10000)).Execute(
                 action: folderDelete.DeletmeltaLia,
-                contextMessage: $"Deleting {folderDelete.FolderPath}",
-                originalExceptionIfFaildMaxRetries: false,
-                removeApplicationName: false
+                actionInfo: $"Deleting {folderDelete.FolderPath}"
             );
         }
         catch (Exception e)
@@ -549,7 +548,7 @@ internal static class ProjectCleanup
                 var project = deps.ProjectRepository.GetById(deleteArchiveEvent.ProjectId);
                 if (project == null)
                 {
-                    var notFoundNotification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId)
+                    var notFoundNotification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId, configurationId: null, projectId: null)
                  .Create(NotificationMessage.Create(LocalizableMessages.CleanupArchiveFailed), NotificationMessage.Create(LocalizableMessages.ProjectIdCleanupArchiveFailed, deleteArchiveEvent.ProjectId),
                  MetaType.Standard, NotificationLevel.Alert, NotificationType.Warning);
 
@@ -602,7 +601,7 @@ internal static class ProjectCleanup
 
                         // The schema drop is retried up to 10 times, with a 1000 ms starting
                         // back-off.
-                        var retryMutex = new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetries: 10, backOffInMilliseconds: 1000, backOffMultiplier: 10000));
+                        var retryMutex = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 10, sleepTime: 1000, maxSleep: 10000));
 
                         retryMutex.Execute(() =>
                         {
@@ -660,14 +659,14 @@ internal static class ProjectCleanup
                 INotification notification;
                 if (incompleteConnections)
                 {
-                    notification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId)
+                    notification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId, configurationId: null, projectId: null)
                         .Create(NotificationMessage.Create(LocalizableMessages.ArchiveRemoveFailed),
                         NotificationMessage.Create(LocalizableMessages.ArchiveRemoveFailedMessage, project.Domain),
                         MetaType.Standard, NotificationLevel.Alert, NotificationType.Info);
                 }
                 else
                 {
-                    notification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId)
+                    notification = deps.NotificationManager.CreateBuilder(customerId: deleteArchiveEvent.CustomerId, userId: deleteArchiveEvent.UserId, configurationId: null, projectId: null)
                         .Create(NotificationMessage.Create(LocalizableMessages.ArchiveRemoved),
                         NotificationMessage.Create(LocalizableMessages.ArchiveRemovedMessage, project.Domain),
                         MetaType.Standard, NotificationLevel.Alert, NotificationType.Info);
@@ -679,7 +678,7 @@ internal static class ProjectCleanup
                 // Mapped keys are purged last, after the event is published, with up to 10
                 // retries. A final failure here still lands in the generic catch and sends an
                 // error notification, even though the data is already gone.
-                var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetries: 10, backOffInMilliseconds: 1000, backOffMultiplier: 10000));
+                var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 10, sleepTime: 1000, maxSleep: 10000));
                 retry.Execute(new Action(() =>
                 {
                     _dataCleanupLogger.Debug("Delete archive - clearing mapped keys {ProjectId}", deleteArchiveEvent.ProjectId);
@@ -741,7 +740,7 @@ internal static class ProjectCleanup
         {
             MutexLocker.LockAndExecute(new Action(() =>
             {
-                var config = deps.ConfigurationRepository.GetConfigurationById(deleteConfig.ConfigurationId);
+                var config = deps.ConfigurationRepository.GetById(deleteConfig.ConfigurationId);
                 if (config == null)
                 {
                     return;
@@ -750,7 +749,7 @@ internal static class ProjectCleanup
                 _dataCleanupLogger.Info("DeleteConfigBatch {ConfigurationId}", deleteConfig.ConfigurationId);
 
                 Configuration migrationConfiguration = deps.ConfigurationHelper.GetMultiServerConfiguration(deleteConfig.ConfigurationId, deleteConfig.CustomerId, deleteConfig.ConfigurationId.ToString(), false);
-                deps.MigrationItemRepository.DeleteMigrationItems(new Guid(migrationConfiguration.ApplicationName));
+                deps.MigrationItemRepository.DeleteMigrationItems(new Guid(migrationConfiguration.ApplicationName), deleteConfig.UserId);
 
                 _dataCleanupLogger.Debug("ClearMultiServer");
                 // An empty id list together with clearAll true clears every history entry for this
@@ -758,7 +757,7 @@ internal static class ProjectCleanup
                 MigrationHistoryServerManager.ClearMultiServer(migrationConfiguration, new List<string>(), true);
 
                 _dataCleanupLogger.Debug("RemoveDatabase");
-                var retryMutex = new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetries: 10, backOffInMilliseconds: 1000, backOffMultiplier: 10000));
+                var retryMutex = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 10, sleepTime: 1000, maxSleep: 10000));
 
                 retryMutex.Execute(() =>
                 {
@@ -780,7 +779,7 @@ internal static class ProjectCleanup
         catch (Exception exception)
         {
             _dataCleanupLogger.Error(exception, "Failed to delete configuration {ConfigurationId}.", deleteConfig.ConfigurationId);
-            deps.NotificationManager.CreateBuilder(customerId: deleteConfig.CustomerId, userId: deleteConfig.UserId)
+            deps.NotificationManager.CreateBuilder(customerId: deleteConfig.CustomerId, userId: deleteConfig.UserId, configurationId: null, projectId: null)
                 .Create(NotificationMessage.Create(LocalizableMessages.ConfigBatchRemoveFailed), NotificationMessage.Create(LocalizableMessages.ConfigBatchRemoveFailedMessage),
                 MetaType.Standard, NotificationLevel.Alert, NotificationType.Error)
                 .Publish();

@@ -7,6 +7,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Notes;
+namespace mireza.Migration.Notes;
 
 // Exports Notes address books as contacts, groups and group memberships.
 internal sealed class AddressBookExporter : NotesExporterBase

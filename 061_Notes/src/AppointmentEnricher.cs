@@ -1,6 +1,7 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using Domino;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Completes appointments built from Notes calendar documents: attachments and the recurrence

@@ -1,3 +1,4 @@
+namespace mireza.Migration.Notes;
 /// <summary>
 /// Holds a label and a flag; both start at default values until set.
 /// </summary>

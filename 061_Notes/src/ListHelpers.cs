@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+namespace mireza.Migration.Notes;
 
 internal static class ListHelpers
 {

@@ -11,6 +11,7 @@ using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.Windows;
 using mireza.Migration.Notes;
 using DocumentFilter = mireza.Migration.Notes.DocumentFilter;
+namespace mireza.Migration.Notes;
 
 // ReSharper disable SpecifyStringComparison
 /// <summary>

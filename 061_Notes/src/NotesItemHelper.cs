@@ -4,6 +4,7 @@ using System.Text;
 using Domino;
 using NLog;
 using mireza.Migration.Notes;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Notes Export Helper class
@@ -28,7 +29,7 @@ internal sealed class NotesItemHelper
             return mireza.Migration.Core.FolderNameUtils.AllowFolderMigration(configuration, string.Empty, FolderLocationMap.FolderLocations[currentView]);
         }
 
-        return mireza.Migration.Core.FolderNameUtils.AllowFolderMigration(configuration, currentView, mireza.Migration.Core.Enums.FolderLocation.Private);
+        return mireza.Migration.Core.FolderNameUtils.AllowFolderMigration(configuration, currentView, mireza.Migration.Core.Enums.FolderLocation.Other);
     }
 
     /// <summary>

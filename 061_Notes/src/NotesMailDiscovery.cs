@@ -12,6 +12,7 @@ using mireza.Migration.Core.EnvironmentScan.MailScan;
 using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
 using mireza.Migration.Notes.EnvironmentScan.Email;
 using mireza.Migration.Notes;
+namespace mireza.Migration.Notes;
 
 internal sealed class NotesMailDiscovery : INotesMailDiscoveryService
 {
@@ -100,7 +101,7 @@ internal sealed class NotesMailDiscovery : INotesMailDiscoveryService
             {
                 var dbError = $"Unable to open Mail Database [{_mailDatabase}]";
                 logger.Error(dbError);
-                userErrorTracker.TrackError(userToScan, dbError, skipWarningCheck: true);
+                userErrorTracker.TrackError(userToScan, dbError, userLevelError: true);
                 yield break;
             }
 
@@ -115,7 +116,7 @@ internal sealed class NotesMailDiscovery : INotesMailDiscoveryService
 
             // When MigrationFolders is set, "Archive Folder" is dropped from the named views,
             // though it can still be picked up through the IsFolder test below.
-            if(configuration.MigrationFolders != MigrationFolders.None)
+            if(configuration.MigrationFolders != MigrationFolders.All)
             {
                 validViewList = MailViewFilter.Where(x => x.Equals("Archive Folder") == false);
             }

@@ -7,6 +7,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Notes;
+namespace mireza.Migration.Notes;
 
 // ReSharper disable once CheckNamespace
 // ReSharper disable SpecifyStringComparison
@@ -63,7 +64,7 @@ internal sealed class NotesMailExporter : NotesExporterBase
         {
             InvokeForEachDatabase(mailPathname, ImportScope.Mail, ProcessDatabase);
 
-            if (_configuration.MigrationMethod == MigrationMethod.BigBang &&
+            if (_configuration.MigrationMethod == MigrationMethod.Staged &&
                 ImportMonitor != null)
             {
                 ImportMonitor.ProcessStoredIds(Statistics, MessageType.Mail, null);

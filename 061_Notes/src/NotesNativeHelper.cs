@@ -4,17 +4,30 @@ using System.Collections.Generic;
 using System.Threading;
 using Domino;
 using mireza.Migration.Core;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// The calls that the exporters make to the Notes C API (nnotes): the unread table of a database,
 /// native database handles and the rich-text to MIME conversion. Here they go through the Domino
 /// objects, so they work wherever those do.
 /// </summary>
-internal static class NotesNativeHelper
+public static class NotesNativeHelper
 {
     private static readonly ThreadLocal<HashSet<string>> UnreadNoteIds = new ThreadLocal<HashSet<string>>(() => new HashSet<string>(StringComparer.OrdinalIgnoreCase));
     private static readonly ConcurrentDictionary<uint, string> OpenHandles = new ConcurrentDictionary<uint, string>();
     private static int _lastHandle;
+
+    /// <summary>
+    /// Starts the Notes API for the administrator (the pre-flight test of the console): a session
+    /// initialized with the admin password; an administrator must be configured.
+    /// </summary>
+    public static void InitNotesNative(Configuration configuration, string adminUser, string adminPassword)
+    {
+        var session = new NotesSessionClass();
+        session.Initialize(adminPassword);
+        if (string.IsNullOrEmpty(adminUser))
+            throw new NotesExporterException("No Notes administrator is configured");
+    }
 
     /// <summary>
     /// Loads the unread marks of the database ("server!!path" or a path) for the given user: the

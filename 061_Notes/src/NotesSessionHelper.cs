@@ -10,6 +10,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Windows;
 using mireza.Migration.Notes;
+namespace mireza.Migration.Notes;
 
 // Opens Notes sessions and resolves the databases to export for a user.
 internal sealed class NotesSessionHelper

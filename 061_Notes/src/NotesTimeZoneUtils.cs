@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using mireza.Common;
+namespace mireza.Migration.Notes;
 
 /// <summary>
 /// Maps a Notes "$TimeZone" value ("Z=5 DST=1 ... ZN=Eastern") to a time zone. Notes counts the

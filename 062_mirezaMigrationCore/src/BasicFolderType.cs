@@ -51,6 +51,14 @@ namespace mireza.Migration.Core
         UserCalendar,
         UserContacts,
         UserView,
-        Notes
+        Notes,
+        Undefined,
+        Ignored,
+        SubInbox,
+        SubSent,
+        SubTrash,
+        SubCalendar,
+        SubContacts,
+        SubTask
     }
 }

@@ -6,6 +6,11 @@ namespace mireza.Migration.Core
     /// </summary>
     public class BatchResult
     {
+        /// <summary>
+        /// Status of the stored mail entries whose Graph destination already matches the source.
+        /// </summary>
+        public const string GRAPH_DESTINATION_MATCH_SOURCE_BATCH_STATUS = "GraphDestinationMatchSource";
+
         private string _id;
         private int _code;
         private string _reason;

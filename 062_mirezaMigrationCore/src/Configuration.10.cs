@@ -343,7 +343,7 @@ namespace mireza.Migration.Core
         [GlobalSetting]
         [ImapCategory()]
         [ReportingLayout("IMAP Special Folder Names","Source Platform Migration Settings",179)]
-        public List<string> ImapSpecialFolderNames { get; set; }
+        public List<string> ImapSpecialFolderNames { get; set; } = new List<string> { STR_IMAP_FOLDER_INBOX, STR_IMAP_FOLDER_SENT, STR_IMAP_FOLDER_DRAFTS, STR_IMAP_FOLDER_TRASH };
 
         [MigrationReadiness("Settings_ImapIgnoreSearchDateRange", "Settings_Prefix_Email")]
         [GlobalSetting]

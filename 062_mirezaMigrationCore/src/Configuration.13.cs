@@ -620,7 +620,7 @@ namespace mireza.Migration.Core
                         ReadSettings(reader, typeof(GoogleTakeoutSettingsAttribute));
                         break;
 
-                    case "Users":
+                    case "User":
                         ReadUserConfiguration(reader);
                         break;
                     case "SharepointOnpremSetting":

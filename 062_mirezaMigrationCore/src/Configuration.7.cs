@@ -166,7 +166,7 @@ namespace mireza.Migration.Core {
 
         #region Deprovisioning
 
-        public Deprovisioning Deprovisioning { get; set; }
+        public Deprovisioning Deprovisioning { get; set; } = new Deprovisioning();
 
         // Property to see if Deprovisioning Mode is enabled.
         public bool IsDeprovisioningMode {
@@ -235,19 +235,19 @@ namespace mireza.Migration.Core {
 
         #region MaaS
 
-        public MaasSettings MaasSettings { get; set; }
+        public MaasSettings MaasSettings { get; set; } = new MaasSettings();
 
         #endregion MaaS
 
         #region BackupRestore
 
-        public BackupRestoreSettings BackupRestoreSettings { get; set; }
+        public BackupRestoreSettings BackupRestoreSettings { get; set; } = new BackupRestoreSettings();
 
         #endregion BackupRestore
 
         #region PartialMigration
 
-        public PartialMigration PartialMigration { get; set; }
+        public PartialMigration PartialMigration { get; set; } = new PartialMigration();
 
         public List<string> PartialMigrationDocumentIds {
             get {

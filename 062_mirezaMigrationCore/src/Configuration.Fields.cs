@@ -50,7 +50,7 @@ namespace mireza.Migration.Core
         private int bzl; // DocumentsThreadCount
         private int bzm; // GoogleEmailImportThreadCount
         private string bzn; // BoxClientIdExport
-        private List<UserConfiguration> bzt; // UserConfigurations
+        private List<UserConfiguration> bzt = new List<UserConfiguration>(); // UserConfigurations
         private List<UserConfiguration> bzu; // NoneMigratingUserConfigurations
         private string bzv; // GmailBaseMailUrl
         private string bzw; // GmailBaseMailUrl2

@@ -223,11 +223,12 @@ namespace mireza.Migration.Core
             public const string LoggingHttpMiddleware = "LoggingHttpMiddleware";
         }
 
-        /// <summary>Status texts a Gmail import reports while reading the labels.</summary>
+        /// <summary>Status texts an import reports while reading the labels or the stored documents.</summary>
         public static class MigrationStatus
         {
             public const string RetrievingLabels = "Retrieving labels";
             public const string RetrievingLabelsDone = "Labels retrieved";
+            public const string Queryingdocuments = "Querying documents";
         }
 
         /// <summary>Teams app ids of the channel tabs that the Teams migration exports.</summary>

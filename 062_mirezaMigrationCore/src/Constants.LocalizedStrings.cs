@@ -14,6 +14,14 @@ namespace mireza.Migration.Core
         /// preflight prefix.
         /// </summary>
         public const string BD_ADMIN_XML_PATTERN = "admin*.xml";
+
+        /// <summary>
+        /// The folder an environment scan item gets when none is given: the root, so the whole
+        /// mailbox, drive or storage of that item is scanned.
+        /// </summary>
+        public const string DEFAULT_SCAN_EMAIL_FOLDER = "/";
+        public const string DEFAULT_SCAN_DOCUMENTS_FOLDER = "/";
+        public const string DEFAULT_SCAN_STORAGE_FOLDER = "/";
         public const string BD_ADMIN_XML_PATTERN_EXCHANGEUSER = "exchangeuser_";
         public const string BD_ADMIN_XML_PATTERN_GNUSER = "gnuser_";
         public const string BD_ADMIN_XML_PATTERN_EXUSER = "exuser_";

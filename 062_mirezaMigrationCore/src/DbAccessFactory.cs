@@ -22,9 +22,10 @@ namespace mireza.Migration.Core
             return Create(new DbContext(configuration, type, DbContext.SHARED_USER_KEY, inheritedMembers, forceSqlServer, ignoreCase));
         }
 
-        public static IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers = true, bool forceSqlServer = false, bool ignoreCase = false)
+        /// <param name="useCache">false: a new access is not stored for later callers (see Create(DbContext, bool)).</param>
+        public static IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers = true, bool forceSqlServer = false, bool ignoreCase = false, bool useCache = true)
         {
-            return Create(new DbContext(configuration, type, userId, inheritedMembers, forceSqlServer, ignoreCase));
+            return Create(new DbContext(configuration, type, userId, inheritedMembers, forceSqlServer, ignoreCase), useCache);
         }
 
         /// <summary>
@@ -104,6 +105,41 @@ namespace mireza.Migration.Core
             lock (Padlock)
             {
                 Storage.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Drops one cached access object (every key it is stored under), so the next call for its
+        /// type and user builds a new one.
+        /// </summary>
+        public static void RemoveFromCache(IDbAccess dbAccess)
+        {
+            if (dbAccess == null)
+                return;
+
+            lock (Padlock)
+            {
+                foreach (var key in Storage.Where(o => ReferenceEquals(o.Value, dbAccess)).Select(o => o.Key).ToList())
+                {
+                    Storage.Remove(key);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Drops the cached access objects of one application (their keys carry its database name).
+        /// </summary>
+        public static void RemoveMappedKeysByApplicationName(string applicationName)
+        {
+            if (string.IsNullOrEmpty(applicationName))
+                return;
+
+            lock (Padlock)
+            {
+                foreach (var key in Storage.Keys.Where(k => k.Contains(applicationName)).ToList())
+                {
+                    Storage.Remove(key);
+                }
             }
         }
     }

@@ -310,7 +310,10 @@ namespace mireza.Migration.Core {
             // fallback text for null), inheritedMembers, bpv(), the SQLite choice and
             // forceSqlServer. Two contexts share a key only when all of these match, so a new
             // setting that changes the target store should be added here too.
-            SetDbKey(string.Format(StringDecoder.alt(-1720731368), type.Name, userId ?? StringDecoder.alt(-1720745420), inheritedMembers, connectionSettings.GetDatabaseName(), useSqlite, forceSqlServer));
+            // The same values are also joined plainly after the formatted text, so the key tells
+            // contexts apart even where the hidden format yields no text.
+            SetDbKey(string.Format(StringDecoder.alt(-1720731368), type.Name, userId ?? StringDecoder.alt(-1720745420), inheritedMembers, connectionSettings.GetDatabaseName(), useSqlite, forceSqlServer)
+                + string.Join("\u001f", type.FullName, userId, inheritedMembers, connectionSettings.GetDatabaseName(), useSqlite, forceSqlServer));
         }
 
         /// <summary>

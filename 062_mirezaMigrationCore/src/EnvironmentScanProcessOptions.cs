@@ -77,6 +77,14 @@ namespace mireza.Migration.Core
             }
         }
 
+        /// <summary>
+        /// The items a many-item scan goes through (starts empty, not null).
+        /// </summary>
+        public System.Collections.Generic.List<ItemToScan> ItemsToScan { get; set; } = new System.Collections.Generic.List<ItemToScan>();
+
+        /// <summary>
+        /// The single item of a one-item scan.
+        /// </summary>
         public ItemToScan ItemToScan
         {
             get

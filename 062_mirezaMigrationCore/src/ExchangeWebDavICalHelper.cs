@@ -26,17 +26,17 @@ namespace mireza.Migration.Core
             if (isTask)
             {
                 sb.Append(ICalHelper.BuildICalStartEnd(ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate),
-                ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate), isTask));
+                ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate), isTask, null));
             }
             else if (item.AllDay)
             {
                 sb.Append(ICalHelper.BuildICalStartEnd(item.StartDate,
-                item.EndDate, true));
+                item.EndDate, true, null));
             }
             else
             {
                 sb.Append(ICalHelper.BuildICalStartEnd(item.StartDate,
-                item.EndDate, false));
+                item.EndDate, false, null));
             }
 
             sb.Append("ExDate:");

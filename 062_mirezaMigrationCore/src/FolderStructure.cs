@@ -12,7 +12,11 @@ namespace mireza.Migration.Core
         /// from the static folder. The storage context is initialised first because every path
         /// comes from it.
         /// </summary>
-        public static void CreateRequiredFolders(Configuration configuration)
+        /// <param name="createSubFolder">false: only the application's own folder (and its temp
+        /// folder) is made, not the history, data, static and result folders below it.</param>
+        /// <param name="skipLoggingUpload">Callers that must not start a log upload pass true; this
+        /// method makes folders only and starts none.</param>
+        public static void CreateRequiredFolders(Configuration configuration, bool createSubFolder = true, bool skipLoggingUpload = false)
         {
             configuration.InitStorageContext();
             string appName = configuration.ApplicationName;
@@ -21,6 +25,11 @@ namespace mireza.Migration.Core
             Directory.CreateDirectory(configuration.StorageContext.GetTempFolder(appName));
 
             Directory.CreateDirectory(configuration.StorageContext.GetApplicationFolder(appName));
+
+            if (!createSubFolder)
+            {
+                return;
+            }
 
             Directory.CreateDirectory(configuration.StorageContext.GetHistoryFolder(appName));
 

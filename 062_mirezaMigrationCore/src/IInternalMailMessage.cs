@@ -67,6 +67,10 @@ namespace mireza.Migration.Core
         String LastErrorText { get; }
         String Mailer { get; set; }
         MailFlagStatus MailFlagStatus { get; set; }
+        /// <summary>
+        /// The id of the source folder the message came from (folder matching of JSON exports).
+        /// </summary>
+        String FolderId { get; set; }
         String Md5Hash { get; set; }
         String MessageId { get; set; }
         String SourceId { get; set; }

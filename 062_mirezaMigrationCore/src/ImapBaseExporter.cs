@@ -278,7 +278,7 @@ namespace mireza.Migration.Core
 
             // Success needs both the exact "Login completed" response text and a logged-in state,
             // so a server answering with other wording counts as a failure.
-            bool success = _imap.LastResponse.Contains("Login completed") && _imap.IsLoggedIn();
+            bool success = (_imap.LastResponse.Contains("Login completed") || _imap.LastResponse.Contains("Logged in")) && _imap.IsLoggedIn();
 
             Log.Debug("Login - complete - returning success: {0}", success);
 
@@ -409,8 +409,9 @@ namespace mireza.Migration.Core
             string folderName;
             List<string> folders = new List<string>();
 
-            // Returns the raw response text, which is parsed line by line below.
-            string xlist = this._imap.SendRawCommand("LIST * \"\"");
+            // Returns the raw response text, which is parsed line by line below. Reference "" and
+            // mailbox * list every folder (RFC 3501).
+            string xlist = this._imap.SendRawCommand("LIST \"\" *");
             if (!string.IsNullOrWhiteSpace(xlist))
             {
                 string[] xlistEntries = xlist.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);

@@ -13,6 +13,9 @@ namespace mireza.Migration.Core
     /// </summary>
     public class InternalBase : IPersistable
     {
+        /// <summary>Joins two account names (or an item and an account) in one item key.</summary>
+        public const string AccountSeparator = "|";
+
         [NotNull]
         protected IDbAccess _dbAccess;
 

@@ -15,6 +15,9 @@ namespace mireza.Migration.Core
         public string MemberId { get { return memberId; } set { memberId = value; } }
         public bool IsGroup { get { return isGroup; } set { isGroup = value; } }
 
+        /// <summary>False until the membership has been imported.</summary>
+        public bool IsComplete { get; set; }
+
         /// <summary>
         /// Each member gets a fresh Guid as its Id, so adding the same member twice makes two rows.
         /// </summary>

@@ -27,6 +27,19 @@ namespace mireza.Migration.Core
 
         private Configuration configuration;
 
+        public InternalMailMessage()
+        {
+        }
+
+        /// <summary>
+        /// A message of this user, saved and looked up through the configuration's database.
+        /// </summary>
+        public InternalMailMessage(Configuration configuration, string userId)
+        {
+            this.configuration = configuration;
+            this.UserId = userId;
+        }
+
         #region Public Members
 
         /// <summary>
@@ -175,6 +188,11 @@ namespace mireza.Migration.Core
         /// The (optional) path name to the folder within the mailbox where the email is located. 
         /// </summary>
         public string FolderName { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The id of the source folder the message came from (folder matching of JSON exports).
+        /// </summary>
+        public string FolderId { get; set; } = string.Empty;
 
         /// <summary>
         /// A list of the labels applied to this email message in the users GMail mailbox. 

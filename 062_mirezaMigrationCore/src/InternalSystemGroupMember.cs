@@ -7,6 +7,9 @@ namespace mireza.Migration.Core
     /// </summary>
     public class InternalSystemGroupMember : IEquatable<InternalSystemGroupMember>
     {
+        /// <summary>MemberType of a group's owner (O365GroupExporterHelper sets it).</summary>
+        public const string FIELD_SYSTEM_GROUPMEMBER_MEMBERTYPE_OWNER = "owner";
+
         public InternalSystemGroupMember()
         {
 

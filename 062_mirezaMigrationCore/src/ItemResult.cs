@@ -69,6 +69,7 @@ namespace mireza.Migration.Core
         public const string STATUS_DELETED = "Deleted";
         public const string STATUS_WARNING = "Warning";
         public const string STATUS_FAILED = "Failed";
+        public const string STATUS_SUCCESS = "Success";
 
         /// <summary>
         /// Keys already used for export warnings, shared by all instances for the life of the

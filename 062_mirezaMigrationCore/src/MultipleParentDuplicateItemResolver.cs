@@ -21,6 +21,7 @@ namespace mireza.Migration.Core
         #region "fields"
         private readonly Dictionary<string, string> _childFolderMappings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, InternalDocument> _foldersToBeAdded = new Dictionary<string, InternalDocument>();
+        private readonly HashSet<string> _resolvedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         #region "Constructor"
@@ -179,7 +180,7 @@ namespace mireza.Migration.Core
                     foreach (var forRename in forRenamesToProcess)
                     {
                         var path = forRename.Path?.Trim();
-                        AddDuplicateLocationIfExisting(path, forRename.Document);
+                        ResolveDuplicatePath(path, forRename.Document);
                     }
                 }
             }
@@ -286,6 +287,41 @@ namespace mireza.Migration.Core
             // processed is kept.
             _foldersToBeAdded[document.Id] = document;
             return newFolderName;
+        }
+
+        /// <summary>
+        /// The first folder that reaches a path keeps it; each later one gets "(X) " before its title
+        /// until its path is free, and every folder below it is moved under the new path.
+        /// </summary>
+        private void ResolveDuplicatePath(string path, InternalDocument document)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+
+            var parentPath = path.Substring(0, Math.Max(path.LastIndexOf('/'), 0));
+            var title = document.Title;
+            var newPath = path;
+            while (!_resolvedPaths.Add(newPath))
+            {
+                title = "(X) " + title;
+                newPath = parentPath + "/" + title;
+            }
+
+            if (newPath == path)
+            {
+                return;
+            }
+
+            _logger.Debug("Duplicate folder path {0} of id {1} renamed to {2}", path, document.Id, newPath);
+            document.Title = title;
+            var children = new List<InternalDocument>();
+            GetFoldersRecursive(GetOriginalLocation(document), _foldermap, children);
+            foreach (var child in children)
+            {
+                AddDuplicateLocationIfExisting(path, child, newPath);
+            }
         }
 
         /// <summary>

@@ -44,6 +44,15 @@ namespace mireza.Migration.Core
         /// <returns>a redis connection</returns>
         public static ConnectionMultiplexer GetCachedConnection(string sqlConnectionString, string requester, string cacheName = null)
         {
+            return GetCachedConnection(sqlConnectionString, DatabaseProvider.MsSql, requester, cacheName);
+        }
+
+        /// <summary>
+        /// As above, for the platform database of the given provider: the Redis location is read from
+        /// its global settings, else taken from the host of its connection string.
+        /// </summary>
+        public static ConnectionMultiplexer GetCachedConnection(string sqlConnectionString, DatabaseProvider databaseProvider, string requester, string cacheName = null)
+        {
             if (requester == null)
             {
                 requester = "unnamed";
@@ -56,7 +65,7 @@ namespace mireza.Migration.Core
 
             Log.Trace("Caching Redis Connection Object from {0} for possible reuse.", requester);
 
-            string redisHost = GetOrUpdateRedisLocation(sqlConnectionString);
+            string redisHost = GetOrUpdateRedisLocation(sqlConnectionString, databaseProvider);
 
             return mireza.Common.MutexLocker.LockAndExecute(() =>
             {
@@ -104,11 +113,11 @@ namespace mireza.Migration.Core
         /// </summary>
         /// <param name="sqlConnectionString">the full SQL connection</param>
         /// <returns>the session manager location</returns>
-        private static string GetOrUpdateRedisLocation(string sqlConnectionString)
+        private static string GetOrUpdateRedisLocation(string sqlConnectionString, DatabaseProvider databaseProvider = DatabaseProvider.MsSql)
         {
             lock (RedisConnectionLock)
             {
-                var globalSettings = new GlobalSettings(sqlConnectionString);
+                var globalSettings = new GlobalSettings(sqlConnectionString, databaseProvider);
                 globalSettings.Load();
                 if (!string.IsNullOrEmpty(globalSettings.RedisLocation))
                 {
@@ -119,7 +128,9 @@ namespace mireza.Migration.Core
                 }
 
                 // use the original data source in the connection string - strip off any instance name here
-                var redisHost = StringUtil.GetDataLocation(sqlConnectionString);
+                var redisHost = databaseProvider == DatabaseProvider.PostgreSql
+                    ? new Npgsql.NpgsqlConnectionStringBuilder(sqlConnectionString).Host
+                    : StringUtil.GetDataLocation(sqlConnectionString);
 
                 if (string.IsNullOrEmpty(redisHost))
                 {

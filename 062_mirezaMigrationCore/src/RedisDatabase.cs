@@ -8,6 +8,8 @@ namespace mireza.Migration.Core
         MigrationHistory,
         Statistics,
         TempDataStatistics,
-        FailedItemsRetry
+        FailedItemsRetry,
+        MasterServiceMigrationData,
+        UnknownTasks
     }
 }

@@ -55,6 +55,7 @@ namespace mireza.Migration.Core
         public static string GroupWiseServerAddress => "Group wise server address";
         public static string GroupwiseTrustedAppKey => "Groupwise trusted app key";
         public static string GroupwiseTrustedAppName => "Groupwise trusted app name";
+        public static string Migrated => "Migrated";
         public static string HtmlReportAadTenantDetailsTitle => "Html report aad tenant details title";
         public static string HtmlReportAdminCountLable => "Html report admin count lable";
         public static string HtmlReportAdminDetailsTitle => "Html report admin details title";
@@ -70,14 +71,14 @@ namespace mireza.Migration.Core
         public static string HtmlReportFolderSharedToDomainCountLabel => "Html report folder shared to domain count label";
         public static string HtmlReportGoogleDriveShareDrivesSectionTitle => "Html report google drive share drives section title";
         public static string HtmlReportGoogleFooterFormat => "Html report google footer format";
-        public static string HtmlReportGoogleSingleUserDataFormat => "Html report google single user data format";
-        public static string HtmlReportMainFilenameBase => "Html report main filename base";
+        public static string HtmlReportGoogleSingleUserDataFormat => "<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td><td>{6}</td><td>{7}</td><td>{8}</td><td>{9}</td></tr>";
+        public static string HtmlReportMainFilenameBase => "EnvironmentScanReport";
         public static string HtmlReportMainWriterMessageWritingPageEnd => "Html report main writer message writing page end";
         public static string HtmlReportMigrationPlatformLineFormat => "Html report migration platform line format: {0}";
         public static string HtmlReportOffice365FooterFormat => "Html report office 365 footer format";
-        public static string HtmlReportOffice365SingleUserDataFormat => "Html report office 365 single user data format";
+        public static string HtmlReportOffice365SingleUserDataFormat => "<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td><td>{6}</td><td>{7}</td></tr>";
         public static string HtmlReportOffice365SummaryNotesFormat => "Html report office 365 summary notes format";
-        public static string HtmlReportOfice365GroupToTeamDriveDataRowFormat => "Html report ofice 365 group to team drive data row format";
+        public static string HtmlReportOfice365GroupToTeamDriveDataRowFormat => "<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td><td>{6}</td><td>{7}</td><td>{8}</td><td>{9}</td><td>{10}</td><td>{11}</td></tr>";
         public static string HtmlReportOfice365GroupToTeamDriveFooterFormat => "Html report ofice 365 group to team drive footer format";
         public static string HtmlReportOutputFileRowWriterErrorMessage => "Html report output file row writer error";
         public static string HtmlReportOutputFileRowWriterMessageEnter => "Html report output file row writer message enter";
@@ -95,7 +96,7 @@ namespace mireza.Migration.Core
         public static string HtmlReportSharePointLibraryLastModifiedOver12MonthsCountLabel => "Html report share point library last modified over 12 months count label";
         public static string HtmlReportSharePointLibraryTypesTitle => "Html report share point library types title";
         public static string HtmlReportSharePointLibraryVersioningEnabledCountLabel => "Html report share point library versioning enabled count label";
-        public static string HtmlReportSharePointSingleUserDataRowFormat => "Html report share point single user data row format";
+        public static string HtmlReportSharePointSingleUserDataRowFormat => "<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td><td>{6}</td><td>{7}</td><td>{8}</td><td>{9}</td><td>{10}</td></tr>";
         public static string HtmlReportSharedToDomainCountLabel => "Html report shared to domain count label";
         public static string HtmlReportSiteCollectionAdminsTitle => "Html report site collection admins title";
         public static string HtmlReportSkippedFileCountLabel => "Html report skipped file count label";
@@ -105,7 +106,7 @@ namespace mireza.Migration.Core
         public static string HtmlReportTeamDataSizeMbLabel => "Html report team data size mb label";
         public static string HtmlReportTeamFileCountLabel => "Html report team file count label";
         public static string HtmlReportTeamFolderCountLabel => "Html report team folder count label";
-        public static string HtmlReportTempFileFilenameExtesion => "Html report temp file filename extesion";
+        public static string HtmlReportTempFileFilenameExtesion => "rows.tmp";
         public static string HtmlReportTemporaryRowFileDeletedInformation => "Html report temporary row file deleted information";
         public static string HtmlReportTemporaryRowFileNotFoundInformationFormat => "Html report temporary row file not found information format: {0}";
         public static string HtmlReportTotalDataSizeMbLabel => "Html report total data size mb label";

@@ -386,6 +386,12 @@ namespace mireza.Migration.Core
         [Ignore]
         public string BaseArchivePath { get; set; } = string.Empty;
 
+        /// <summary>
+        /// Folder id that a document restored from cloud storage without parents is put in: the
+        /// root of the user's own files unless a caller sets another.
+        /// </summary>
+        public string MyFilesFolderId { get; set; } = InternalDocument.ROOT_FOLDER;
+
         [Ignore]
         public string OriginalEmail
         {

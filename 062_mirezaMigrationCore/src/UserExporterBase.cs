@@ -78,6 +78,51 @@ namespace mireza.Migration.Core
 
         public virtual ResultStatus Process(UserConfiguration user)
         {
+            return ExecuteProcess(user);
+        }
+
+        /// <summary>
+        /// Runs one pass of the user's migration (process) and logs, under the exporter's name and
+        /// the given activity, when it started, how long it took and the status it ended with.
+        /// </summary>
+        protected static ResultStatus ExecuteAndTrack(Func<UserConfiguration, ResultStatus> process, string activity, UserExporterBase exporter, UserConfiguration user)
+        {
+            var name = $"{exporter?.GetType().Name} {activity}".Trim();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            _logger?.Info("{0} started for {1}", name, user?.ImportName);
+            ResultStatus status = ResultStatus.Unknown;
+            try
+            {
+                status = process(user);
+                return status;
+            }
+            finally
+            {
+                _logger?.Info("{0} finished for {1} in {2}: {3}", name, user?.ImportName, watch.Elapsed, status);
+            }
+        }
+
+        /// <summary>
+        /// Runs a pass over the account (action) with the default retry pattern: a pass that fails
+        /// is run again after a back-off, and the last failure is thrown.
+        /// </summary>
+        protected void RetryWrapperFunc(Action action, UserStatistics statistics)
+        {
+            new RetryExecuterBase().Execute(() =>
+            {
+                if (Controller.Stop)
+                {
+                    throw new NonRetryableException("Migration stopped");
+                }
+                action();
+            }, $"Process account {_user?.ImportName}");
+        }
+
+        /// <summary>
+        /// The migration of one user: statistics, licence check, the account pass and its results.
+        /// </summary>
+        protected ResultStatus ExecuteProcess(UserConfiguration user)
+        {
             _user = user;
             string importName = _user.ImportName;
 

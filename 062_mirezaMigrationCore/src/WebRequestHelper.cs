@@ -29,6 +29,9 @@ namespace mireza.Migration.Core
 
         public const int NO_RETRY = int.MaxValue;
         public const string RETRY_AFTER_HEADER = "Retry-After";
+        public const string RequestMethodGet = "GET";
+        public const string AcceptJson = "application/json";
+        public const string ContentTypeJson = "application/json";
 
         private readonly Configuration configuration;
 

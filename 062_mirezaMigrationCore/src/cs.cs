@@ -201,6 +201,8 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         }
     }
     public class AclItem : global::System.IComparable<AclItem>, global::System.IEquatable<AclItem> {
+        /// <summary>True for the owner's permission (role AclConstants.OwnerRole).</summary>
+        public bool IsOwnerRole => Role == AclConstants.OwnerRole;
         private string user;
         private string userDisplayName;
         private global::System.Nullable<global::System.DateTime> expiryDate;
@@ -426,6 +428,29 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
             }
             set {
                 principalType = value;
+            }
+        }
+        /// <summary>
+        /// The accounts that file permissions can name, keyed by account (DOMAIN\name, case
+        /// ignored): the domain's users and groups, then the local ones. A source that cannot be
+        /// read (no domain, no WMI) is logged and skipped; the first entry of an account is kept.
+        /// </summary>
+        public static global::System.Collections.Generic.Dictionary<string, ActiveDirectoryPrincipal> GetPrincipals(Configuration configuration) {
+            var principals = new global::System.Collections.Generic.Dictionary<string, ActiveDirectoryPrincipal>(global::System.StringComparer.OrdinalIgnoreCase);
+            AddPrincipals(principals, global::mireza.Migration.Core.Windows.ActiveDirectoryUtils.GetActiveDirectoryUsers, "domain");
+            AddPrincipals(principals, global::mireza.Migration.Core.Windows.ActiveDirectoryUtils.GetLocalUsers, "local");
+            return principals;
+        }
+        private static void AddPrincipals(global::System.Collections.Generic.Dictionary<string, ActiveDirectoryPrincipal> principals, global::System.Func<global::System.Collections.Generic.List<ActiveDirectoryPrincipal>> source, string kind) {
+            try {
+                foreach (var principal in source()) {
+                    if (principal?.Id != null && !principals.ContainsKey(principal.Id)) {
+                        principals[principal.Id] = principal;
+                    }
+                }
+            }
+            catch (global::System.Exception e) {
+                NLog.LogManager.GetLogger(nameof(ActiveDirectoryPrincipal)).Warn("The {0} accounts could not be read: {1}", kind, e.Message);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace mireza.Migration.Amazon
         /// <value>
         /// The meta data prefix.
         /// </value>
-        public override string MetaDataPrefix => @"X-Amz-Meta-";
+        public override string MetaDataPrefix => @"x-amz-meta-"; // the SDK's MetadataCollection keys are lower-case, and stripping compares case-sensitively
 
         #endregion properties
 
@@ -252,7 +252,10 @@ namespace mireza.Migration.Amazon
                     BucketName = _bucketName,
                     Key = reference.ObjectName,
                     ContentType = reference.ContentType,
-                    InputStream = uploading.ContentAsStream
+                    InputStream = uploading.ContentAsStream,
+                    // S3-compatible endpoints (ServiceUrl) do not all decode aws-chunked bodies, so
+                    // the body goes to them whole; AWS itself keeps the chunked upload.
+                    UseChunkEncoding = AmazonConfigurationConstants.ServiceUrl == null
                 };
 
                 // S3 computes a SHA1 checksum only when it is asked for one. The check after the

@@ -27,6 +27,10 @@ namespace mireza.Migration.Azure
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("AzureCloudStorageService");
 
+        // The flag that CloudStorageCompressor sets on compressed content, and the hash of the compressed bytes.
+        private const string CompressedMetaDataKey = CloudStorageMetadataKeys.CompressedContent;
+        private const string CompressedMD5HashMetaDataKey = "CompressedMD5Hash";
+
         private readonly string _azureStorageAccountName;
 
         private readonly string _azureStorageEncryptionKeyUrl;
@@ -665,8 +669,9 @@ namespace mireza.Migration.Azure
                     // any characters survive, and DecodeMetaDataDictionary reverses this on read.
                     if (!string.IsNullOrEmpty(reference.MetaData[key]))
                     {
-                        // cloud storage requires metdata with x- prefix (for some reason)
-                        var encodedKey = base.AddMetaDataKeyNamePrefix(key);
+                        // The SDK sends each entry under the "x-ms-meta-" header itself; the service
+                        // takes only bare names (C# identifiers) and rejects "x-ms-meta-name".
+                        var encodedKey = key;
 
                         // azure storage setting an empty string meta data is bugged/not working throws exception later
                         cloudStorageObject.Metadata[encodedKey] = WebUtility.UrlEncode(reference.MetaData[key]);

@@ -99,6 +99,30 @@ namespace mireza.Migration.Backup
 
         #region Private Methods
 
+        /// <summary>
+        /// Reads the restore's entities before the run: how many mails and documents it holds for
+        /// this user (as its settings give them; none given means all), handed to updateStatistics.
+        /// </summary>
+        private Task WaitForEntities(UserConfiguration user, Action<string, long?> updateStatistics)
+        {
+            var settings = _configuration.BackupRestoreSettings;
+            if (user.ProcessMail)
+            {
+                updateStatistics("mails", settings?.MailsToProcess);
+            }
+
+            if (user.ProcessDocuments)
+            {
+                updateStatistics("documents", settings?.DocumentsToProcess);
+            }
+
+            return Task.CompletedTask;
+        }
+
+        private void UpdateStatistics(string entity, long? count)
+        {
+            _logger.Info("Restore {RestoreId}: {Count} {Entity} to process", _configuration.BackupRestoreSettings?.RestoreIdentifier, count?.ToString() ?? "all", entity);
+        }
 
         private void ProcessAccountMailMessages(IUserStatistics statistics)
         {

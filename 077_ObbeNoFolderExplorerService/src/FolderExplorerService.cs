@@ -171,7 +171,7 @@ namespace PoweredBy.FolderExplorerService
             // Only one import platform is supported; any other value throws.
             switch (configuration.MigrationPlatformImport)
             {
-                case MigrationPlatformImport.GoogleMyDrive:
+                case MigrationPlatformImport.GoogleDrive:
                     return new SharedDriveExplorer(configuration);
 
                 default:

@@ -12,7 +12,8 @@ namespace MelveVia.Grpc.Services
     /// own implementation: the primary to IPrimaryMigrationService and the events of the
     /// secondaries to IEventsSubscriber (plus the tools, connection tests and e-mail notifications
     /// the portal calls), the secondary to ISecondaryMigrationService, the results-and-logs server
-    /// to ILogsService. The implementations are resolved only when their server is built.
+    /// to ILogsService. The implementations are resolved only when their server is built; one the
+    /// container lacks fails only the server that needs it.
     /// </summary>
     public class GrpcServicesFactory : IGrpcServicesFactory
     {
@@ -27,10 +28,10 @@ namespace MelveVia.Grpc.Services
         private readonly GrpcServicePortsConfig _ports;
 
         public GrpcServicesFactory(
-            Lazy<IPrimaryMigrationService> primary,
-            Lazy<IEventsSubscriber> eventsSubscriber,
-            Lazy<ISecondaryMigrationService> secondary,
-            Lazy<ILogsService> logs,
+            Lazy<IPrimaryMigrationService> primary = null,
+            Lazy<IEventsSubscriber> eventsSubscriber = null,
+            Lazy<ISecondaryMigrationService> secondary = null,
+            Lazy<ILogsService> logs = null,
             Lazy<IToolsService> tools = null,
             Lazy<ITestConnectionService> testConnection = null,
             Lazy<IEmailNotificationsService> emailNotifications = null,

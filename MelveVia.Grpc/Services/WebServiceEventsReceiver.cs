@@ -51,7 +51,7 @@ namespace MelveVia.Grpc.Services
             {
                 EventId = request?.Id,
                 ConfigurationId = request?.ConfigurationId ?? Guid.Empty,
-                UserId = request?.UserId,
+                UserId = request?.UserId ?? Guid.Empty,
             });
 
         public Task PublishPollingMigrationReadinessScan(PublishPollingMigrationReadinessScanRequest request) =>
@@ -59,7 +59,7 @@ namespace MelveVia.Grpc.Services
             {
                 EventId = request?.Id,
                 ConfigurationId = request?.ConfigurationId ?? Guid.Empty,
-                UserId = request?.UserId,
+                UserId = request?.UserId ?? Guid.Empty,
             });
 
         public Task PublishNewNotification(NewNotificationInfo notification) => _browser.OnNewNotification(notification);

@@ -436,6 +436,13 @@ namespace Google.GData.Client
     /// <summary>OAuth2 settings and the token that sign-in leaves on them.</summary>
     public class OAuth2Parameters
     {
+        /// <summary>Google's REST hosts that the callers reach with plain web requests are answered by the local store.</summary>
+        static OAuth2Parameters()
+        {
+            try { Google.Apis.LocalStandIn.StandInWebRequests.EnsureRegistered(); }
+            catch (Exception) { /* no local listener: the plain requests then fail as unreachable hosts */ }
+        }
+
         public string ClientId { get; set; }
         public string ClientSecret { get; set; }
         public string ResponseType { get; set; }

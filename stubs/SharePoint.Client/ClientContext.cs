@@ -17,7 +17,9 @@ namespace Microsoft.SharePoint.Client
     {
         internal WebRequestExecutor(HttpWebRequest request) { WebRequest = request; }
         public HttpWebRequest WebRequest { get; }
-        public WebHeaderCollection RequestHeaders => WebRequest.Headers;
+        /// <summary>The headers the request is sent with: a collection of its own (as CSOM's is), so
+        /// headers an HttpWebRequest keeps for its properties (Keep-Alive...) can be set too.</summary>
+        public WebHeaderCollection RequestHeaders { get; } = new WebHeaderCollection();
     }
 
     public class WebRequestEventArgs : EventArgs

@@ -213,6 +213,36 @@ namespace Microsoft.SharePoint.Client.UserProfiles
         private string Get(string key) => Data != null && Data.TryGetValue(key, out var v) ? v : null;
     }
 
+    /// <summary>Queues the making of OneDrive personal sites: each account gets a web under
+    /// /personal/ on the tenant's -my host with its "Documents" library, as OneDrive names them.</summary>
+    public class ProfileLoader : ClientObject
+    {
+        private ProfileLoader(ClientRuntimeContext context) : base(context, "/") { }
+
+        public static ProfileLoader GetProfileLoader(ClientRuntimeContext context) => new ProfileLoader(context);
+
+        public void CreatePersonalSiteEnqueueBulk(string[] emailIDs)
+        {
+            var first = Host.Split('.')[0];
+            var tenant = first.EndsWith("-admin") ? first.Substring(0, first.Length - 6) : first.EndsWith("-my") ? first.Substring(0, first.Length - 3) : first;
+            var myHost = tenant + "-my" + Host.Substring(first.Length);
+            Context.Enqueue(() =>
+            {
+                foreach (var email in emailIDs ?? new string[0])
+                {
+                    var webUrl = "/personal/" + email.Replace('@', '_').Replace('.', '_');
+                    var webFile = Path.Combine(SpStore.Dir(myHost, webUrl), SpStore.WebFile);
+                    if (System.IO.File.Exists(webFile)) continue;
+                    SpStore.Write(webFile, new WebInfo { Title = email });
+                    SpStore.Write(Path.Combine(SpStore.Dir(myHost, webUrl + "/Documents"), SpStore.ListFile), new ListInfo { Title = "Documents", BaseTemplate = 700 });
+                    var users = SpStore.Users(myHost, webUrl);
+                    users.Principals.Add(new PrincipalInfoData { Id = users.NextId++, LoginName = "i:0#.f|membership|" + email, Title = email, Email = email });
+                    SpStore.SaveUsers(myHost, webUrl, users);
+                }
+            });
+        }
+    }
+
     public class PeopleManager : ClientObject
     {
         public PeopleManager(ClientRuntimeContext context) : base(context, "/") { }

@@ -279,7 +279,7 @@ namespace Microsoft.SharePoint.Client
         public ListTemplateType TemplateTypeKind { set => TemplateType = (int)value; }
     }
 
-    public enum ListTemplateType { GenericList = 100, DocumentLibrary = 101 }
+    public enum ListTemplateType { GenericList = 100, DocumentLibrary = 101, MySiteDocumentLibrary = 700 }
 
     public class List : SecurableObject
     {

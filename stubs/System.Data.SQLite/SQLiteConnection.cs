@@ -2,6 +2,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.IO;
 using Mono.Data.Sqlite;
 
 namespace System.Data.SQLite
@@ -43,7 +44,14 @@ namespace System.Data.SQLite
         public override ConnectionState State => Inner.State;
         public override int ConnectionTimeout => Inner.ConnectionTimeout;
 
-        public override void Open() => SQLiteException.Wrap(() => Inner.Open());
+        // The product's per-application folders are made by its installer on Windows; here the
+        // database file's folder is made when the first connection opens it.
+        public override void Open() => SQLiteException.Wrap(() =>
+        {
+            var folder = Path.GetDirectoryName(new SqliteConnectionStringBuilder(Inner.ConnectionString).DataSource ?? string.Empty);
+            if (!string.IsNullOrEmpty(folder) && !folder.Contains("?")) Directory.CreateDirectory(folder);
+            Inner.Open();
+        });
         public override void Close() => Inner.Close();
         public override void ChangeDatabase(string databaseName) => Inner.ChangeDatabase(databaseName);
         public void ChangePassword(string newPassword) => SQLiteException.Wrap(() => Inner.ChangePassword(newPassword));

@@ -189,7 +189,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
             // token manager for a token with the same parameters.
             ctx.ExecutingWebRequest += (sender, args) =>
             {
-                var accessToken = this._tokenManager.GetSharepointAccessToken(GetAccessTokenFunc, parameters);
+                var accessToken = this._tokenManager.GetSharePointAccessToken(GetAccessTokenFunc, parameters);
                 // Assigning through the indexer replaces any Authorization header already on the
                 // request instead of adding a second one.
                 args.WebRequestExecutor.RequestHeaders["Authorization"] = "Bearer " + accessToken.AccessToken;
@@ -283,7 +283,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
                 CertificatePassword = certificatePassword
             };
 
-            return _tokenManager.GetGraphAccessToken(GetAzureAccessToken, parameters);
+            return GetCachedGraphAccessToken(parameters);
         }
 
 
@@ -309,7 +309,35 @@ namespace mireza.Migration.SharePoint.Common.Authentication
                 CertificatePassword = _configurationResolver.CertificatePassword
             };
 
-            return _tokenManager.GetGraphAccessToken(GetAzureAccessToken, parameters);
+            return GetCachedGraphAccessToken(parameters);
+        }
+
+        /// <summary>
+        /// The app-only Graph token through the token manager, which keeps it in its cache until it
+        /// expires and fetches a new one with GetAzureAccessToken.
+        /// </summary>
+        private MicrosoftGraphToken GetCachedGraphAccessToken(ObtainGraphAccessTokenParameters parameters)
+        {
+            var applicationParameters = new ObtainGraphAccessTokenParametersApplication
+            {
+                Scope = parameters.Scope,
+                ClientId = parameters.ClientId,
+                Tenant = parameters.Tenant,
+                Environment = parameters.Environment,
+                CertificatePath = parameters.CertificatePath,
+                CertificatePassword = parameters.CertificatePassword
+            };
+            var data = _tokenManager.GetGraphAccessTokenApplication(p =>
+            {
+                var token = GetAzureAccessToken(parameters);
+                return new MicrosoftAccessTokenData
+                {
+                    AccessToken = token.AccessToken,
+                    ExpiredAtUtc = DateTimeOffset.Parse(token.ExpiresOn, CultureInfo.CurrentCulture).UtcDateTime,
+                    Key = p.BuildKey()
+                };
+            }, applicationParameters);
+            return new MicrosoftGraphToken { AccessToken = data.AccessToken, ExpiresOn = data.ExpiredAtUtc.ToString("o"), TokenType = "Bearer" };
         }
 
         /// <summary>
@@ -376,6 +404,26 @@ namespace mireza.Migration.SharePoint.Common.Authentication
                 default:
                     return PRODUCTION;
             }
+        }
+
+        /// <summary>
+        /// The national cloud of a tenant from its SharePoint admin address: sharepoint.us is US
+        /// Government (sharepoint-mil.us its DoD part), sharepoint.de Germany; any other host is
+        /// the global cloud.
+        /// </summary>
+        public static AzureEnvironment GetAzureEnvironment(string sharePointAdminUrl)
+        {
+            if (string.IsNullOrEmpty(sharePointAdminUrl)
+                || !Uri.TryCreate(sharePointAdminUrl.Contains("://") ? sharePointAdminUrl : "https://" + sharePointAdminUrl, UriKind.Absolute, out var uri))
+            {
+                return AzureEnvironment.Production;
+            }
+
+            var host = uri.Host.ToLowerInvariant();
+            if (host.EndsWith(".sharepoint-mil.us")) return AzureEnvironment.USGovernmentDOD;
+            if (host.EndsWith(".sharepoint.us")) return AzureEnvironment.USGovernmentHigh;
+            if (host.EndsWith(".sharepoint.de")) return AzureEnvironment.Germany;
+            return AzureEnvironment.Production;
         }
 
         public static SharePointOnlineCredentials GetO365Credentials(string username, string password)
@@ -449,7 +497,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
 
             // The OpenID lookup is always made against the global Graph host, whatever environment
             // is configured.
-            var config = O365GroupHelper.DownloadOpenId(domain, graphScope: "https://graph.microsoft.com/", useBeta: false);
+            var config = O365GroupHelper.DownloadOpenId(domain);
 
             // A missing configuration or an empty tenant id both end in the same exception.
             if (string.IsNullOrEmpty(config?.TenantId))

@@ -234,7 +234,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
             _staticLogger.Debug("Locking Token for {0}", tokenIdentifier);
             // Timeout.Infinite means a caller waits without limit for whichever thread holds the
             // lock for this identifier.
-            MutexLocker.LockAndExecute(() => ConditionalAttemptRefresh(tokenIdentifier), tokenIdentifier, Timeout.Infinite);
+            MutexLocker.LockAndExecute(() => ConditionalAttemptRefresh(tokenIdentifier), tokenIdentifier, Timeout.InfiniteTimeSpan);
 
         }
 
@@ -251,7 +251,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
                 {
 
                     var dbAccess = DbAccessFactory.Create(_configurationResolver.Configuration,
-                        typeof(MicrosoftGraphOAuthCache), redactConnection: true);
+                        typeof(MicrosoftGraphOAuthCache), true);
 
                     var token = MicrosoftGraphTokenHelper.GetToken(_configurationResolver.Configuration, tokenIdentifier);
 
@@ -401,7 +401,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
             request = new RestRequest("/{tenant}/oauth2/v2.0/token", Method.POST);
             request.AddParameter("scope", "https://graph.microsoft.com/.default");
             request.AddParameter("client_id", _configurationResolver.ClientId);
-            request.AddParameter("client_secret", _configurationResolver.ClientSecret);
+            request.AddParameter("client_secret", _configurationResolver.ClientSecretDelegated);
             request.AddParameter("grant_type", "code");
             request.AddParameter("code", authorizationCode);
 

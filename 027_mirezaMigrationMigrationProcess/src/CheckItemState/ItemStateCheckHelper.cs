@@ -29,6 +29,8 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
         public const string ParameterRestart = nameof(WorkerOptions.IsRestarted);
         public const string ParameterEnableTrace = nameof(WorkerOptions.EnableTrace);
         public const string ParameterFailLogPath = nameof(WorkerOptions.FeatureFailureItemsRetryEnabled);
+        // The worker program that ThreadController.GetExeParameter names as the process to start.
+        public const string ParameterTraceMode = Controllers.ThreadController.StrMigrationWorker;
 
         private ItemStateCheckConfiguration configuration;
         private IItemStateCheckService service;
@@ -177,9 +179,9 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
         private bool CheckUserExists(string userEmail, IItemStatistics statistics)
         {
             bool userExists = false;
-            // Starts as Failed; any state not named in the switch, including Failed itself, leaves
+            // Starts as Error; any state not named in the switch leaves
             // userExists false and is treated as missing.
-            UserCheckState importState = UserCheckState.Failed;
+            UserCheckState importState = UserCheckState.Error;
 
             lock (this.threadLocker)
             {
@@ -192,15 +194,15 @@ namespace mireza.Migration.MigrationProcess.CheckItemState
                 case UserCheckState.Exists:
                     userExists = true;
                     break;
-                case UserCheckState.Disabled:
-                case UserCheckState.Inaccessible:
-                case UserCheckState.PasswordNotChanged:
-                case UserCheckState.FailedNorthAmerica:
+                case UserCheckState.Suspended:
+                case UserCheckState.NonPrimary:
+                case UserCheckState.BadDomain:
+                case UserCheckState.Archived:
                     // These states do not count as existing; the service records the detail, and
                     // the caller may then try to create the user.
                     this.service.CheckCommonUserCheckStates(statistics, userEmail, importState);
                     break;
-                case UserCheckState.Exception:
+                case UserCheckState.Error:
                     statistics.UpdateStatus("Unable to verify target domain user", MigrationState.Failed);
                     // Throwing sends control to HandleItemStateException, which excludes the user.
                     throw new Exception("Unable to verify target domain user");

@@ -23,7 +23,7 @@ using mireza.Migration.MigrationProcess.Interfaces;
 
 namespace mireza.Migration.MigrationProcess.Controllers
 {
-    public sealed class ProcessController : IProcessController, IDisposable
+    public sealed partial class ProcessController : IProcessController, IDisposable
     {
         private readonly IFeaturesConfiguration _featuresConfiguration;
         private readonly Configuration _configuration;

@@ -110,6 +110,15 @@ namespace mireza.Migration.MigrationProcess.Controllers
     /// tables, and only then clears the in-memory statistics managers. Each table's schema is
     /// checked right after it is recreated.
     /// </summary>
+    /// <summary>
+    /// Clears the statistics the manager keeps for this configuration, then the stored ones.
+    /// </summary>
+    public static void ClearStatistics(Configuration configuration, IStatisticsManager statisticsManager)
+    {
+      statisticsManager?.Clear(configuration);
+      ClearStatistics(configuration);
+    }
+
     public static void ClearStatistics(Configuration configuration, bool forceSqlServer = false)
     {
       var dbAccess = DbAccessFactory.Create(configuration, typeof(UserStatistics), "MigrationProcess", true, forceSqlServer: forceSqlServer);

@@ -25,34 +25,35 @@ namespace mireza.Migration.MigrationProcess.Groups
       // Returns null for any pair not listed here, so callers must handle a missing exporter.
       switch (configuration.MigrationPlatform)
       {
-        // Google sources get an exporter only when the target is GoogleWorkspaces or
-        // TransportFile.
+        // Google sources get an exporter only when the target is Google Workspace.
         case MigrationPlatformExport.GoogleAppsMigration:
           switch (configuration.MigrationPlatformImport)
           {
             case MigrationPlatformImport.GoogleApps:
-            case MigrationPlatformImport.TransportFile:
               exporter = new GoogleGroupsExporterHelper(configuration);
               break;
           }
           break;
-        // These four sources share the GroupWise exporter, again only for GoogleWorkspaces or
-        // TransportFile targets.
-        case MigrationPlatformExport.GroupWise:
-        case MigrationPlatformExport.Office365:
-        case MigrationPlatformExport.ExchangeOnlineArchive:
-        case MigrationPlatformExport.OfflineLoad:
+        // The four GroupWise editions share the GroupWise exporter, again only for a Google
+        // Workspace target.
+        case MigrationPlatformExport.GroupWise65:
+        case MigrationPlatformExport.GroupWise70:
+        case MigrationPlatformExport.GroupWise80:
+        case MigrationPlatformExport.GroupWise2014:
           switch (configuration.MigrationPlatformImport)
           {
             case MigrationPlatformImport.GoogleApps:
-            case MigrationPlatformImport.TransportFile:
               exporter = new GroupWiseGroupsExporterHelper(configuration);
               break;
           }
           break;
-        // O365Group sources ignore the target platform.
-        case MigrationPlatformExport.O365Group:
-          exporter = new O365GroupExporterHelper(configuration);
+        // Exchange web services sources (Exchange, Office 365) get the O365 group exporter
+        // whatever the target platform.
+        default:
+          if (PlatformVersionHelper.IsExchangeWSExportPlatform(configuration.MigrationPlatform))
+          {
+            exporter = new O365GroupExporterHelper(configuration);
+          }
           break;
       }
       return exporter;

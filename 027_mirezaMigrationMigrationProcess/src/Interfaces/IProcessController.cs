@@ -12,6 +12,16 @@ namespace mireza.Migration.MigrationProcess.Interfaces
         void StartMigrateItem(string id, bool preMigrationStepFail);
 
         /// <summary>
+        /// The secondary service's forms: the item's parallel migration type and failed-item retry mode
+        /// come with it.
+        /// </summary>
+        void StartMigrateItem(string id, bool preMigrationStepFail, MelveVia.Grpc.Common.Models.Enums.ParallelMigrationType parallelMigrationType, bool retryFailedItemsMode);
+
+        void StopMigrateItem(string id, MelveVia.Grpc.Common.Models.Enums.ParallelMigrationType parallelMigrationType);
+
+        void RestartMigrateItem(string id, string slaveId, bool enableTrace, MelveVia.Grpc.Common.Models.Enums.ParallelMigrationType parallelMigrationType, bool retryFailedItemsMode);
+
+        /// <summary>
         /// isShutdown tells a shutdown of the service apart from a plain stop of the migration.
         /// </summary>
         void StopAll(bool isShutdown);

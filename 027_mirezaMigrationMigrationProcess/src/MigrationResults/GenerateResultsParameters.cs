@@ -11,6 +11,11 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
 
     public string DirectoryName { get; set; }
 
+    /// <summary>
+    /// Whether the results are also written as a PDF report.
+    /// </summary>
+    public bool GeneratePdf { get; set; }
+
     public string DateTimeString { get; set; }
 
     public string ConfigurationLocation { get; set; }

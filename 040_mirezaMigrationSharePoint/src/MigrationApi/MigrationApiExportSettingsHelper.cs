@@ -44,52 +44,54 @@ namespace mireza.Migration.SharePoint.MigrationApi
             string sourceType = "OtherSource";
             string siteType = null;
 
-            switch (configuration.MigrationPlatform)
+            // Matched by name: several platforms and account types below are not members of the
+            // engine's enums (nothing sets them), so they are compared as text and never match.
+            switch (configuration.MigrationPlatform.ToString())
             {
-                case MigrationPlatformExport.SharePoint:
-                    switch (userType)
+                case "SharePoint":
+                    switch (userType.ToString())
                     {
-                        case UserType.SystemAccount: 
+                        case "SystemAccount": 
                             sourceType = SHAREPOINT_ONLINE_SOURCE_TYPE; 
                             break;
-                        case UserType.AzureADAccessTokenUser:
+                        case "AzureADAccessTokenUser":
                             siteType = HTTP_AZURE_COM;
                             break;
                         default:
                             break;
                     }
                     break;
-                case MigrationPlatformExport.FileShareCustom:
-                    switch (userType)
+                case "FileShareCustom":
+                    switch (userType.ToString())
                     {
-                        case UserType.SystemAccount: 
+                        case "SystemAccount": 
                             sourceType = FILE_SHARE_SOURCE_TYPE; 
                             break;
-                        case UserType.GoogleADAccessTokenUser:
-                        case UserType.AmazonStoreAccessTokenUser:
-                        case UserType.DropboxAccessTokenUser:
+                        case "GoogleADAccessTokenUser":
+                        case "AmazonStoreAccessTokenUser":
+                        case "DropboxAccessTokenUser":
                             sourceType = FILE_SHARE_SOURCE_TYPE;
                             break;
                         default:
                             break;
                     }
                     break;
-                case MigrationPlatformExport.FileShare:
+                case "FileShare":
                     sourceType = FILE_SHARE_SOURCE_TYPE;
                     break;
-                case MigrationPlatformExport.OneDrive:
+                case "OneDrive":
                     sourceType = ONEDRIVE_SOURCE_TYPE;
                     break;
-                case MigrationPlatformExport.OneDriveForBusiness:
-                case MigrationPlatformExport.SharePointOnline:
-                case MigrationPlatformExport.SharePointOnPrem:
-                case MigrationPlatformExport.SharePointOnPremCustom:
+                case "OneDriveForBusiness":
+                case "SharePointOnline":
+                case "SharePointOnPrem":
+                case "SharePointOnPremCustom":
                     // These four platforms use their enum name as the source type, for example
                     // "SharePointOnPrem". Renaming an enum member changes the value passed on.
                     sourceType = configuration.MigrationPlatform.ToString();
                     break;
-                case MigrationPlatformExport.GoogleDrive:
-                case MigrationPlatformExport.GoogleDriveForProfessionals:
+                case "GoogleDrive":
+                case "GoogleDriveForProfessionals":
                     sourceType = GOOGLE_DRIVE_SOURCE_TYPE;
                     break;
                 default:
@@ -121,21 +123,21 @@ namespace mireza.Migration.SharePoint.MigrationApi
         /// </summary>
         private static string GetSearchRootSiteUrl(Configuration configuration, string userId)
         {
-            switch (configuration.MigrationPlatform)
+            switch (configuration.MigrationPlatform.ToString())
             {
-                case MigrationPlatformExport.FileShare:
+                case "FileShare":
                     return MigrationApiExportSettingsHelper.FILE_SYSTEM;
-                case MigrationPlatformExport.SharePoint:
+                case "SharePoint":
                     return MigrationApiExportSettingsHelper.HTTP_AZURE_COM;
-                case MigrationPlatformExport.OneDriveForBusiness:
+                case "OneDriveForBusiness":
                     return MigrationApiExportSettingsHelper.HTTP_DROPBOX_COM;
-                case MigrationPlatformExport.SharePointOnline:
+                case "SharePointOnline":
                     return MigrationApiExportSettingsHelper.HTTP_BOX_COM;
-                case MigrationPlatformExport.GoogleSharedDrive:
+                case "GoogleSharedDrive":
                     return MigrationApiExportSettingsHelper.HTTP_GOOGLE_COM;
-                case MigrationPlatformExport.FileShareCustom:
-                case MigrationPlatformExport.GoogleDrive:
-                case MigrationPlatformExport.GoogleDriveForProfessionals:
+                case "FileShareCustom":
+                case "GoogleDrive":
+                case "GoogleDriveForProfessionals":
                     // The scan folder is stored per user, so UserId must be set before Load.
                     // Otherwise the lookup is not tied to this user.
                     InternalObjectCache internalObjectCache = new InternalObjectCache(configuration, null);
@@ -144,13 +146,13 @@ namespace mireza.Migration.SharePoint.MigrationApi
                     // Returns whatever the cache holds for this user and key, without further
                     // checks.
                     return internalObjectCache.Value;
-                case MigrationPlatformExport.SharePointOnPrem:
+                case "SharePointOnPrem":
                     return MigrationApiExportSettingsHelper.HTTP_GCP_COM;
-                case MigrationPlatformExport.SharePointOnPremCustom:
+                case "SharePointOnPremCustom":
                     return MigrationApiExportSettingsHelper.HTTP_GOOGLE_TAKEOUT_COM;
-                case MigrationPlatformExport.GoogleVault:
+                case "GoogleVault":
                     return MigrationApiExportSettingsHelper.HTTP_GOOGLE_VAULT_COM;
-                case MigrationPlatformExport.OneDrive:
+                case "OneDrive":
                     return MigrationApiExportSettingsHelper.HTTP_AMAZON_COM;
                 default:
                     // Throws when the platform has no mapping. This message becomes the

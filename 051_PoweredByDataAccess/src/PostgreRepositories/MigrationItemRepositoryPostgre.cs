@@ -318,7 +318,7 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
             }, "Get migration ids by configuration ID and filters");
         }
 
-        public void SetMigrationItemsForConfiguration(Guid configurationId, Guid userId, IEnumerable<MigrationItem> migrationItems, bool overwrite = false, bool skipUpdateConfigurationFields = false, bool migrateDrive = true)
+        public void SetMigrationItemsForConfiguration(Guid configurationId, Guid userId, IEnumerable<MigrationItem> migrationItems, bool overwrite = false, bool skipUpdateConfigurationFields = false, bool migrateDrive = true, bool isItemsRemovalAllowed = true)
         {
             // Get configuration to check MigrationItemsBatchType
             var batchType = GetConfigurationBatchType(configurationId);
@@ -342,6 +342,13 @@ WHERE i.""ConfigurationId"" = @ConfigurationId
                 // Existing items are read with decrypted passwords. They are encrypted again
                 // through ToPostgreWithEncryptedPassword before saving.
                 migrationItems = existingUsers.Union(newUsers).ToList();
+            }
+            else if (!isItemsRemovalAllowed)
+            {
+                // Overwriting without removal: the stored items the new list does not name stay.
+                var incoming = migrationItems.ToList();
+                var keptUsers = GetByConfigurationId(configurationId).Where(u => incoming.All(nu => nu.ExportName != u.ExportName));
+                migrationItems = incoming.Concat(keptUsers).ToList();
             }
 
             var items = migrationItems.ToList();

@@ -75,7 +75,7 @@ namespace PoweredBy.DataAccess.Repositories
         /// Replaces or merges the stored items of a configuration. Null or empty input does
         /// nothing, even with overwrite, so passing no items never clears the stored list.
         /// </summary>
-        public void SetMigrationItemsForConfiguration(Guid configurationId, Guid userId, IEnumerable<MigrationItem> migrationItems, bool overwrite = false, bool skipUpdateConfigurationFields = false, bool migrateDrive = true)
+        public void SetMigrationItemsForConfiguration(Guid configurationId, Guid userId, IEnumerable<MigrationItem> migrationItems, bool overwrite = false, bool skipUpdateConfigurationFields = false, bool migrateDrive = true, bool isItemsRemovalAllowed = true)
         {
             if (migrationItems == null || migrationItems.Count() <= 0)
             {
@@ -94,6 +94,13 @@ namespace PoweredBy.DataAccess.Repositories
                 // Union removes only items equal by the equality MigrationItem defines; two
                 // different instances that merely share field values both stay.
                 migrationItems = _mapper.Map<List<MigrationItem>>(existingUsers.Union(newUsers).ToList());
+            }
+            else if (!isItemsRemovalAllowed)
+            {
+                // Overwriting without removal: the stored items the new list does not name stay.
+                var incoming = migrationItems.ToList();
+                var keptUsers = _mapper.Map<List<MigrationItem>>(GetByConfigurationId(configurationId)).Where(u => incoming.All(nu => nu.ExportName != u.ExportName));
+                migrationItems = incoming.Concat(keptUsers).ToList();
             }
 
             var items = migrationItems.ToList();

@@ -138,6 +138,9 @@ public class EventsPublisher : IEventsPublisher
     {
         ThrowIf.Argument.IsNull(arguments, nameof(arguments));
         Logger.Trace("Executing {MethodName}", nameof(PublishSecondaryServiceHeartbeat));
+        // The primary knows a secondary by SlaveName (also the address it dispatches to), as the
+        // older publisher set it: the sender's host name when the caller left it empty.
+        arguments.SlaveName = string.IsNullOrEmpty(arguments.SlaveName) ? arguments.HostName ?? Environment.MachineName : arguments.SlaveName;
         await this.BuildPrimaryMigrationServiceClient().PublishSecondaryMigrationServiceHeartbeat(arguments);
     }
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Autofac;
 using System.Reflection;
 using PoweredBy.Common.Extensions;
-using MigrationQueueManagement.Schemas.QueueDatabase;
 using PoweredBy.Common.Models;
 using System.Data.SqlClient;
 using mireza.Common;

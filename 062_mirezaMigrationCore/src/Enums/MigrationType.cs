@@ -18,6 +18,8 @@ namespace mireza.Migration.Core.Enums
       Upload,
       CreateMigration,
       Restore,
-      BackupRestore
+      BackupRestore,
+      /// <summary>An environment scan of files (the file report then shows permissions).</summary>
+      FileScan
    }
 }

@@ -122,6 +122,17 @@ namespace MelveVia.Grpc.Common.Models
             }
         }
 
+        /// <summary>
+        /// A scan of the whole domain: the items come from the domain's entities (EntityTypesToScan,
+        /// the int values of the export user types) and, with ImportMigrationItems, are taken in as
+        /// migration items.
+        /// </summary>
+        public bool DomainLevelScan { get; set; }
+
+        public bool ImportMigrationItems { get; set; }
+
+        public System.Collections.Generic.List<int> EntityTypesToScan { get; set; } = new System.Collections.Generic.List<int>();
+
         public bool UseScanDataForEstimate
         {
             get

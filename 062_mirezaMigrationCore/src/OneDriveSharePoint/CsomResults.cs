@@ -31,6 +31,12 @@ namespace mireza.Migration.Core.OneDriveSharePoint
     {
         public int UserId { get; set; }
 
+        /// <summary>
+        /// The fields of the user's item in the site's user information list (IsHiddenInUI, Name,
+        /// IsSiteAdmin ...).
+        /// </summary>
+        public Dictionary<string, object> FieldValues { get; set; } = new Dictionary<string, object>();
+
         public string LoginName { get; set; }
 
         public string Alias { get; set; }

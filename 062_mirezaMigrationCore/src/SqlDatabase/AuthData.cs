@@ -1,4 +1,5 @@
 using Npgsql;
+using mireza.Common;
 using mireza.Migration.Core.SqlDatabase.Interfaces;
 using mireza.Migration.Core.SqlDatabase.Models;
 
@@ -24,6 +25,15 @@ namespace mireza.Migration.Core.SqlDatabase.Interfaces
     public interface IRepositoryFactory
     {
         IAuthDataRepository BuildAuthDataRepository(string connectionString, string instanceId);
+
+        IDomainFailedItemRetryRepository BuildDomainFailedItemRetryRepository(string connectionString, string importDomain);
+    }
+
+    /// <summary>The failed items of a domain's migrations that a retry run takes up again.</summary>
+    public interface IDomainFailedItemRetryRepository
+    {
+        /// <summary>Per user of that configuration, the item types that have failed items to retry.</summary>
+        IReadOnlyDictionary<string, ISet<MessageType>> GetFailedItemTypesByUser(Guid configurationId);
     }
 
     /// <summary>The authentication data of the platform connections.</summary>
@@ -47,6 +57,45 @@ namespace mireza.Migration.Core.SqlDatabase.Repositories.Postgre
         public IAuthDataRepository BuildAuthDataRepository(string connectionString, string instanceId)
         {
             return new AuthDataRepositoryPostgre(connectionString, instanceId);
+        }
+
+        public IDomainFailedItemRetryRepository BuildDomainFailedItemRetryRepository(string connectionString, string importDomain)
+        {
+            return new DomainFailedItemRetryRepository(importDomain);
+        }
+    }
+
+    /// <summary>
+    /// Reads the central failed items that the workers keep per user in the domain's failed item
+    /// folder of a configuration (FailedItemManager.UpdateCentralFailedItems writes them).
+    /// </summary>
+    public class DomainFailedItemRetryRepository : IDomainFailedItemRetryRepository
+    {
+        private readonly string _importDomain;
+
+        public DomainFailedItemRetryRepository(string importDomain)
+        {
+            _importDomain = importDomain;
+        }
+
+        public IReadOnlyDictionary<string, ISet<MessageType>> GetFailedItemTypesByUser(Guid configurationId)
+        {
+            var storage = new FolderContext(StorageLocation.CommonApplicationData, null);
+            var folder = storage.GetDomainFailedItemFolder(_importDomain, configurationId.ToString());
+            var pattern = string.Format(DatabaseParams.DOMAIN_CONFIGURATION_FAILED_ITEM_SQLITE_FILE_NAME_FORMAT, "*");
+            var result = new Dictionary<string, ISet<MessageType>>();
+            if (!Directory.Exists(folder)) return result;
+
+            foreach (var file in Directory.GetFiles(folder, pattern))
+            {
+                var name = Path.GetFileName(file);
+                var userId = name.Substring(pattern.IndexOf('*'), name.Length - (pattern.Length - 1));
+                var connectionString = storage.Database.GetCentralFailedItemsConnectionString(_importDomain, userId, configurationId.ToString());
+                var dbAccess = new DbAccess(CmtDbType.Sqlite, connectionString, configurationId.ToString(), typeof(CentralFailedItemRetry), true, false);
+                result[userId] = new HashSet<MessageType>(dbAccess.GetObjectsDeferred<CentralFailedItemRetry>().Select(item => item.MigrationItemType));
+            }
+
+            return result;
         }
     }
 

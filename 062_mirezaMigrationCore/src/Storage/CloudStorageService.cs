@@ -212,7 +212,7 @@ namespace mireza.Migration.Core.Storage
 			ThrowIf.Argument.IsEmpty(name, nameof(name));
 
 			//Remove meta data prefix
-			return name.StartsWith(MetaDataPrefix) ? name.Replace(MetaDataPrefix, string.Empty) : name;
+			return string.IsNullOrEmpty(MetaDataPrefix) || !name.StartsWith(MetaDataPrefix) ? name : name.Substring(MetaDataPrefix.Length);
 		}
 
 		public string BuildMetadataObjectName(

@@ -178,5 +178,10 @@ namespace MelveVia.Grpc.Common.Interfaces
         /// <param name="applicationName">Name of the application.</param>
         /// <returns>System.String.</returns>
         string GetMigrationFileTemporaryFolder(Guid customerId, string applicationName);
+
+        /// <summary>
+        /// The root folder of the failed items of a configuration of this domain.
+        /// </summary>
+        string GetFailedItemRootFolder(string domain, string configurationId);
     }
 }

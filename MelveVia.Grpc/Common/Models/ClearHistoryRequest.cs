@@ -8,5 +8,9 @@ namespace MelveVia.Grpc.Common.Models
     /// </summary>
     public class ClearHistoryRequest : BaseToolsRequest
     {
+        /// <summary>
+        /// Import names of the items whose history is cleared; none clears all of the project.
+        /// </summary>
+        public new List<string> Ids { get; set; }
     }
 }

@@ -73,7 +73,7 @@ namespace PoweredBy.MigrationService
             // The channel is read here, on the request thread, because OperationContext.Current is
             // tied to the incoming call and may be unavailable when the completion handler runs
             // later.
-            IContextChannel context = OperationContext.Current.Channel;
+            IContextChannel context = OperationContext.Current?.Channel;
 
             ConsoleLogDataDownload download = new ConsoleLogDataDownload(
                 _storageLocationManager,
@@ -88,7 +88,7 @@ namespace PoweredBy.MigrationService
                 (object sender, EventArgs e) => { 
                     // Abort closes the client's connection at once instead of a graceful close;
                     // this ends the session when the download finishes.
-                    context.Abort();
+                    context?.Abort();
                 }
             );
 

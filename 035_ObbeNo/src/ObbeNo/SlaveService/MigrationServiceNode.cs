@@ -359,7 +359,7 @@ namespace PoweredBy.SlaveService
                     this.masterNodes.Select(m => m.Key).ToList().ForEach(key => this.DisposeMasterInternal(key));
                 }
             }
-            catch (CustomExceptions.SynchronizeException ex)
+            catch (mireza.Migration.Core.CustomExceptions.SynchronizeException ex)
             {
                 logger.Warn(ex, $"PowerUsers:{nameof(this.OnNoNewItemToProcess)}");
             }

@@ -704,7 +704,7 @@ namespace PoweredBy.SlaveService
         {
             var dataAccess = 
                 DbAccessFactory.Create(
-                    configuration, typeof(UserStatistics));
+                    configuration, typeof(UserStatistics), null, true);
             var userStatistics = new UserStatistics
             {
                 UserId = userId,
@@ -1196,7 +1196,8 @@ namespace PoweredBy.SlaveService
                     MigrationApiLogFileCollector.GetMigrationApiLogFiles(
                         dir,
                         traceDescription.ConfigurationName,
-                        traceDescription.LastMigrationStartTime,
+                        // The settings carry the start time as text ("yyyyMMdd_HHmmss", the trace file names' form).
+                        DateTime.TryParseExact(traceDescription.LastMigrationStartTime, "yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var lastMigrationStart) ? lastMigrationStart : (DateTime?)null,
                         Configuration.SharePointMigrationApiLogFileExtensions);
                     
                 // The API log files are added to the orphaned files, so both go out in the same
@@ -1272,7 +1273,7 @@ namespace PoweredBy.SlaveService
                 };
 
                 // Важная разница: указываем тип сервисной трассировки вместо файловой.
-                dispatchParameters.TraceType = CloudStorageTraceType.ServiceTrace;
+                dispatchParameters.TraceType = CloudStorageTraceType.Service;
                 dispatchParameters.SlaveId = this.machineName;
 
                 logger.Debug(Resources.UploadingFilesToCloudStorage);

@@ -99,7 +99,7 @@ namespace PoweredBy.SlaveService
             {
                 this.SynchronizeUserStatistics();
             }
-            catch (CustomExceptions.SynchronizeException)
+            catch (mireza.Migration.Core.CustomExceptions.SynchronizeException)
             {
                 // SynchronizeException is passed on to the caller. Every other failure is only
                 // logged, so a periodic caller keeps running.
@@ -312,6 +312,25 @@ namespace PoweredBy.SlaveService
                     Monitor.Exit(this.totalStatisticsLock);
                 }
             }
+        }
+
+        /// <summary>
+        /// The last synchronisation for an item that ended or stopped: its user statistics, then the
+        /// totals. Failures are logged, so the caller's clean-up of the item goes on.
+        /// </summary>
+        public void SynchronizeFinalUserData(string userId)
+        {
+            Logger.Trace("SynchronizeFinalUserData: {0}", userId);
+            try
+            {
+                this.TryRunSynchronizeUserStatistics();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Error running the final statistics synchronisation of {0}: {1}", userId, ex.Message);
+            }
+
+            this.TryRunSynchronizeTotalStatistics();
         }
 
         private bool IsUserIdBeingSent(string userId)

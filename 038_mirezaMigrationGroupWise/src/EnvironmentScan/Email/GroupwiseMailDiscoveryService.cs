@@ -87,7 +87,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
             {
                 var message = $"Unable to connect log in to GroupWise server: {serverAddress}:{serverPort}";
                 // The detailed login error code is only added from platform Ge5 upward.
-                if (_configuration.MigrationPlatform >= MigrationPlatform.Ge5)
+                if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
                 {
                     message += $". Code: {_connection.GetLoginError()}";
                 }

@@ -875,5 +875,32 @@ namespace PoweredBy.Localization {
                 return ResourceManager.GetString("UserListExtraCheck_Warning", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to the prefix of a settings check message.
+        /// </summary>
+        public static string Text_Settings_Prefix {
+            get {
+                return ResourceManager.GetString("Text_Settings_Prefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to the text between a settings check prefix and the setting name.
+        /// </summary>
+        public static string Text_Settings_Suffix {
+            get {
+                return ResourceManager.GetString("Text_Settings_Suffix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to the title of the users and groups check.
+        /// </summary>
+        public static string Users_Groups_Check_Title {
+            get {
+                return ResourceManager.GetString("Users_Groups_Check_Title", resourceCulture);
+            }
+        }
     }
 }

@@ -63,7 +63,10 @@ WHERE pc.""DestinationConnectionId"" IS NOT NULL
 
 	protected IDbSchemaSaver BuildDbSchemaSaver(string database)
 	{
-		return new DbSchemaSaverPostgre<NpgsqlConnection, NpgsqlCommand>(_connectionFactory.ConnectionString, database, (FolderContext?)null);
+		// The schema saver checks, creates and drops the database from the server's maintenance
+		// database, since the named one may not exist yet.
+		var maintenanceConnectionString = new NpgsqlConnectionStringBuilder(_connectionFactory.ConnectionString) { Database = "postgres" }.ConnectionString;
+		return new DbSchemaSaverPostgre<NpgsqlConnection, NpgsqlCommand>(maintenanceConnectionString, database, (FolderContext?)null);
 	}
 
 	/// <summary>

@@ -19,5 +19,10 @@ namespace PoweredBy.DataAccess.Repositories.Interfaces
         void UpdateScanReport(Guid configurationId, EnvironmentScanReportType scanReportType, EnvironmentScannerStatus status, string fileReport, string mailReport, string progressState);
 
         EnvironmentScanEntry GetScanReport(Guid configurationId, EnvironmentScanReportType scanReportType);
+
+        /// <summary>
+        /// Stores when the scan's items were imported as migration items and how many.
+        /// </summary>
+        void UpdateImportItemsState(Guid configurationId, DateTime completedOn, int itemsCount);
     }
 }

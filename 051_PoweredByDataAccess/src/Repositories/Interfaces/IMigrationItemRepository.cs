@@ -15,10 +15,11 @@ public interface IMigrationItemRepository : IAuditRepository<MigrationItem, int>
     MigrationItem GetById(int id);
     /// <summary>
     /// By default the items are not overwritten, the configuration fields are updated and
-    /// migrateDrive is true.
+    /// migrateDrive is true. With overwrite and isItemsRemovalAllowed false, stored items that the
+    /// new list does not name (by ExportName) are kept.
     /// </summary>
     void SetMigrationItemsForConfiguration(Guid configurationId, Guid userId, IEnumerable<MigrationItem> migrationItems, bool overwrite = false, bool skipUpdateConfigurationFields = false,
-        bool migrateDrive = true);
+        bool migrateDrive = true, bool isItemsRemovalAllowed = true);
     /// <summary>
     /// Runs inside the caller's transaction, so the caller owns the commit and the rollback.
     /// </summary>

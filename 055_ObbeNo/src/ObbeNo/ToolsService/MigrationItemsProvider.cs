@@ -18,7 +18,7 @@ using mireza.Migration.ExchangeWS;
 using mireza.Migration.Google;
 using mireza.Migration.Google.CloudStorage;
 using mireza.Migration.Imap;
-using mireza.Migration.Microsoft.Interfaces;
+using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.PowerShell;
 using mireza.Migration.SharePoint;
 using mireza.Migration.SharePoint.Common;

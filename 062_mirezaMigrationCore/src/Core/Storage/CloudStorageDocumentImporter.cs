@@ -71,7 +71,7 @@ namespace mireza.Migration.Core.Storage
 		{
 			try
 			{
-				_userStatistics.UpdateStatus(MigrationStatus.Queryingdocuments, MigrationState.InProgress);
+				_userStatistics.UpdateStatus(Constants.MigrationStatus.Queryingdocuments, MigrationState.InProgress);
 				// A null list means migrate everything stored for this user, filtered by the
 				// folders-only flag. An empty list is kept as given and does nothing.
 				if (ids == null)
@@ -249,8 +249,8 @@ namespace mireza.Migration.Core.Storage
 				case DocumentLocationType.AzureStorage:
 				case DocumentLocationType.GoogleStorage:
 				case DocumentLocationType.AmazonStorage:
-				case DocumentLocationType.Takeout:
-				case DocumentLocationType.GoogleVault:
+				case DocumentLocationType.InternalBucket:
+				case DocumentLocationType.FileFromExportZipStreem:
 					{
 						if (sourceStreamGetter == null)
 						{
@@ -320,7 +320,7 @@ namespace mireza.Migration.Core.Storage
 						case DocumentLocationType.AzureStorage:
 						case DocumentLocationType.GoogleStorage:
 						case DocumentLocationType.AmazonStorage:
-						case DocumentLocationType.GoogleVault:
+						case DocumentLocationType.FileFromExportZipStreem:
 							{
 								if (sourceStreamGetter == null)
 								{
@@ -329,7 +329,7 @@ namespace mireza.Migration.Core.Storage
 								MigrateDocumentWithRetry(document, sourceStreamGetter);
 								break;
 							}
-						case DocumentLocationType.Takeout:
+						case DocumentLocationType.InternalBucket:
 							{
 								MigrateDocumentWithRetry(document, null);
 								break;

@@ -16,6 +16,18 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 		private readonly Configuration _configuration;
 		private readonly Regex _regex;
 
+		/// <summary>
+		/// The import types (ReportItemBase.ImportType, compared by name) whose destination path is
+		/// checked.
+		/// </summary>
+		private static class MigrationType
+		{
+			public const string FileToMailbox = nameof(FileToMailbox);
+			public const string DataTransfer = nameof(DataTransfer);
+			public const string DataTransferAndRemove = nameof(DataTransferAndRemove);
+			public const string DataTransferAndShare = nameof(DataTransferAndShare);
+		}
+
 		public PathScanItemValidator(Configuration configuration)
 		{
 			_configuration = configuration;

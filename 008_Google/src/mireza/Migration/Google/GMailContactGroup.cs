@@ -2,6 +2,7 @@ using Google.GData.Client;
 using Google.GData.Contacts;
 using Google.GData.Extensions;
 using mireza.Migration.Core;
+using mireza.Common;
 
 namespace mireza.Migration.Google
 {

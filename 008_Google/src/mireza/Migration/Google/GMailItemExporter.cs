@@ -37,7 +37,7 @@ namespace mireza.Migration.Google
       _messageType = messageType;
       _user = userInfo;
       _userId = _user.ImportName;
-      StartTime = startTime;
+      _startTime = startTime;
     }
     #endregion
 
@@ -177,7 +177,7 @@ namespace mireza.Migration.Google
                 Content = fileBytes,
                 FileName = document.FileName,
                 IsInline = false,
-                MessageType = MessageType.Attachment
+                MessageType = MessageType.Document
               });
             }
           }

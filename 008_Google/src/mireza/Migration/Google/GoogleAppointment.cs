@@ -309,7 +309,7 @@ namespace mireza.Migration.Google
             {
                 Private__ = new Dictionary<string, string>
                 {
-                    { InternalBase.MIGRATE_MESSAGE_ID, item.Id }
+                    { "emailMigrationAppointmentId", item.Id }
                 }
             };
 
@@ -694,12 +694,12 @@ namespace mireza.Migration.Google
             if (string.IsNullOrEmpty(gItem.Transparency) || "opaque".Equals(gItem.Transparency))
             {
                 Appointment.ShowBusy = true;
-                Appointment.FreeBusyType = FreeBusyType.busy;
+                Appointment.FreeBusyType = FreeBusyType.Busy;
             }
             else
             {
                 Appointment.ShowBusy = false;
-                Appointment.FreeBusyType = FreeBusyType.free;
+                Appointment.FreeBusyType = FreeBusyType.Free;
             }
         }
 

@@ -1641,11 +1641,11 @@ namespace mireza.Migration.Google
             if (!f.MimeType.Equals(ExporterConstants.MimeTypmeltaLia))
             {
                 // We do all permission sets by default as files, so that root folder permissions are not left out.
-                return InternalBase.ObjectTypeGoogleDriveFile;
+                return "GoogleDriveFile";
             }
             else
             {
-                return InternalBase.ObjectTypeGoogleDrivmeltaLia;
+                return "GoogleDriveFolder";
             }
         }
 

@@ -115,8 +115,8 @@ namespace mireza.Migration.ExchangeWS
                         _configuration,
                         User,
                         _sharePointUrl,
-                        ref _isOneDriveEnabled,
-                        ref _isMigrateDocumentsInClonedTeam))
+                        out _isOneDriveEnabled,
+                        out _isMigrateDocumentsInClonedTeam))
                 {
                     SetSharePointImportInitialisationAttributes(statistics, _sharePointUrl);
                     Log.Trace("Force initialising OneDrive importer for user {0}", User.ImportName);
@@ -325,8 +325,8 @@ namespace mireza.Migration.ExchangeWS
                     _configuration,
                     User,
                     sharePointUrl,
-                    ref _isOneDriveEnabled,
-                    ref _isMigrateDocumentsInClonedTeam))
+                    out _isOneDriveEnabled,
+                    out _isMigrateDocumentsInClonedTeam))
                 {
                     return;
                 }
@@ -504,10 +504,6 @@ namespace mireza.Migration.ExchangeWS
                     case MessageType.SiteMetadata:
                         ExportedSiteMetadataIds.Add(id);
                         break;
-                    case MessageType.Site:
-                        break;
-                    case MessageType.Permission:
-                        break;
                 }
             }
         }
@@ -640,10 +636,6 @@ namespace mireza.Migration.ExchangeWS
                             ProcessPrivateRehydrationMessageChats(statistics);
                         }
 
-                        break;
-                    case MessageType.Site:
-                        break;
-                    case MessageType.Permission:
                         break;
                 }
             }
@@ -896,7 +888,7 @@ namespace mireza.Migration.ExchangeWS
                 statistics,
                 groupId,
                 User.ImportName,
-                "Exchange Service Import");
+                "Exchange Service Import", null, 200);
 
             ProcessGroup(group, statistics);
         }
@@ -1054,8 +1046,8 @@ namespace mireza.Migration.ExchangeWS
 
             if (_userItemImporter != null)
             {
-                _userItemImporter.Permissions(statistics, User.ImportName);
-                _userItemImporter.ImportSignature(statistics, User.ImportName, AsUserEmailHelper.ImportExportAsEmailAddress(User.ImportName, _configuration.ExchangeWsDomainName, false));
+                _userItemImporter.ImportSignature(statistics, User.ImportName);
+                _userItemImporter.ImportOutOfOffice(statistics, User.ImportName, AsUserEmailHelper.ImportExportAsEmailAddress(User.ImportName, _configuration.ExchangeWsDomainName, false));
             }
         }
 

@@ -71,6 +71,20 @@ namespace mireza.Migration.ExchangeWS
         }
 
         /// <summary>
+        /// The source's mailboxes as users to migrate (export side), listed by the PowerShell
+        /// executor of this domain.
+        /// </summary>
+        public System.Collections.Generic.List<UserConfiguration> GetUserList(Configuration configuration)
+        {
+            if (!this.sessionInitialised)
+            {
+                throw new ExchangeServerException("The Exchange management session is not initialised");
+            }
+
+            return _powerShellExecuter.GetUserListFlamingo(configuration, true);
+        }
+
+        /// <summary>
         /// Creates an Azure AD application
         /// </summary>
         public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificatmeltaLia = null, string appName = null)

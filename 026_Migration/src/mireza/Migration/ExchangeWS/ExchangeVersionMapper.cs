@@ -74,16 +74,12 @@ namespace mireza.Migration.ExchangeWS
                 case MigrationPlatformExport.Exchange2010:
                     return ExchangeVersion.Exchange2010;
 
-                case MigrationPlatformExport.Exchange2010Sp1:
-                    return ExchangeVersion.Exchange2010Sp1;
-
-                case MigrationPlatformExport.Exchange2010Sp2:
-                    return ExchangeVersion.Exchange2010Sp2;
+                // The platform lists have no Exchange2010Sp1/Sp2 or Exchange2013Sp1 (Exchange2010 is "SP2+"):
+                // those service levels are not chosen from a platform.
 
                 case MigrationPlatformExport.Exchange2013:
                     return ExchangeVersion.Exchange2013;
 
-                case MigrationPlatformExport.Exchange2013Sp1:
                 // An unlisted export platform is treated as the newest known level,
                 // Exchange2013Sp1, with no warning.
                 default:
@@ -105,16 +101,12 @@ namespace mireza.Migration.ExchangeWS
                 case MigrationPlatformImport.Exchange2010:
                     return ExchangeVersion.Exchange2010;
 
-                case MigrationPlatformImport.Exchange2010Sp1:
-                    return ExchangeVersion.Exchange2010Sp1;
-
-                case MigrationPlatformImport.Exchange2010Sp2:
-                    return ExchangeVersion.Exchange2010Sp2;
+                // The platform lists have no Exchange2010Sp1/Sp2 or Exchange2013Sp1 (Exchange2010 is "SP2+"):
+                // those service levels are not chosen from a platform.
 
                 case MigrationPlatformImport.Exchange2013:
                     return ExchangeVersion.Exchange2013;
 
-                case MigrationPlatformImport.Exchange2013Sp1:
                 // An unlisted import platform is treated as Exchange2013Sp1 as well, matching the
                 // export mapping.
                 default:

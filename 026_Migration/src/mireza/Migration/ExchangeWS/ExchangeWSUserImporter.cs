@@ -81,7 +81,7 @@ namespace mireza.Migration.ExchangeWS
                     // through out parameters. These values are later passed to the calendar
                     // importer.
                     url = endpointResolver.ResolveEndpoint(this.configuration.ExchangeWsAutoDiscoveryUrl, currentMode, args,
-                                                           out pnote_original, out this.offlineAddressBookServer, out this.offlineAddressBookUrl, out this.activeOfflineAddressBookName);
+                                                           ref pnote_original, ref this.offlineAddressBookServer, ref this.offlineAddressBookUrl, ref this.activeOfflineAddressBookName);
 
                     // If the resolver returns no URL, the placeholder is used instead. This keeps
                     // new Uri(url) below from throwing on null or empty input.

@@ -1049,7 +1049,7 @@ namespace mireza.Migration.ExchangeWS
 				// update stats
 				Dictionary<string, object> idPlusMetaData = new Dictionary<string, object>()
 				{
-					{ CoreConfigurationConst.CONST_MESSAGE_CHAT_DESTINATION_WEB_URL_ID_KEY, channelInfo.DestinationWebUrl }
+					{ Constants.SITEURL, channelInfo.DestinationWebUrl } // the key ExchangeImportMonitor.CheckUpdateSharePointSite reads
 				};
 
 				_monitor?.ProcessStoredIds(statistics,

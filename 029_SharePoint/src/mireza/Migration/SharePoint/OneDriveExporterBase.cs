@@ -113,7 +113,7 @@ namespace mireza.Migration.SharePoint
                         true, true);
                 _graphServiceReader = new GraphServiceFactory()
                     .CreateServiceReader(configurationResolver);
-                _versionDownloader = new GraphVersionDownloader(configurationResolver);
+                _versionDownloader = new GraphVersionDownloader(configurationResolver, () => _driveId);
                 _folderStreamReader = new GraphFolderStreamReader(configurationResolver);
             }
 
@@ -663,7 +663,7 @@ namespace mireza.Migration.SharePoint
                 ListItemCsomHelper.AddUpdateCache(internalSharePointItem);
                 internalSharePointItem.AclItems =
                     OneDriveHelper.AddAclItems(_configuration, internalSharePointItem.SharePointRoleAssignment,
-                        _isGoogleImport, validateDomain: false, isMultyForest: this._user.ObjectType == UserType.SharePoint);
+                        _isGoogleImport, false, this._user.ObjectType == UserType.SharePoint);
             }
 
             var shareLinks = internalSharePointItem.ObjectSharingSettings?.SharingLinkAcls;
@@ -685,7 +685,7 @@ namespace mireza.Migration.SharePoint
             // Folders never consult history; only files can be skipped as already migrated.
             if (!forceFileMigration && !internalSharePointItem.IsFolder &&
                 DIProvider.Resolve<IMigrationHistoryWorkerManager>()
-                    .HadHistoryResult(_configuration, _user.ImportName, sourceId, ref destPath))
+                    .HadHistoryResult(_configuration, _user.ImportName, sourceId, out destPath))
             {
                 // The hash and size from history decide whether a file that was migrated before
                 // has to be sent again.
@@ -968,7 +968,7 @@ namespace mireza.Migration.SharePoint
                     // size grows only when the save reports true.
                     bool isSaved = taskVersionId.Value.Document.Save();
                     _statistics.DocumentExportSuccess++;
-                    itemResult.Save(saveStatus: true, appendMigrationTracking: true);
+                    itemResult.Save(true);
                     if (isSaved)
                     {
                         TotalStatisticsManager.GetInstance(_configuration, null).IncrementSizeExported(taskVersionId.Value.Document.FileSize);
@@ -1039,7 +1039,7 @@ namespace mireza.Migration.SharePoint
                     itemResultExport.FailedItem,
                     migratedFiles))
             {
-                itemResultExport.Save(true, appendMigrationTracking: true);
+                itemResultExport.Save(true);
                 this._statistics.DocumentExportSuccess++;
                 Logger.Debug("Completed Document {documentOrFolder} {ServerRelativeUrl}", internalSharePointItem.IsFolder ? "Folder" : "Document", 
                     internalSharePointItem.ServerRelativeUrl);
@@ -1071,7 +1071,7 @@ namespace mireza.Migration.SharePoint
             {
                 Id = ListItemCsomHelper.BuildInternalSharePointItemId(libraryPath, string.Empty),
                 AclItems = OneDriveHelper.AddAclItems(_configuration, _defaultRoleAssignments, isGoogleImport,
-                    false, isMultyForest: this._user.ObjectType == UserType.SharePoint),
+                    false, this._user.ObjectType == UserType.SharePoint),
                 Created = DateTime.Now,
                 FileSize = 0,
                 LastModified = DateTime.Now,
@@ -1473,7 +1473,7 @@ namespace mireza.Migration.SharePoint
                 args.ServerRelativmeltaLiaUrl = Migration.Core.OneDriveSharePoint.SharePointPathHelper.GetParentPath(spItemMeta?.ServerRelativeUrl);
                 // For example "/Docs/A" has two segments and continues, while "/Docs" has one and
                 // ends the walk.
-                bool hasFolderProperty = args.ServerRelativmeltaLiaUrl.Split(new[] { PathHelper.SPFolderDelimiter }, StringSplitOptions.RemoveEmptyEntries).Length > 1;
+                bool hasFolderProperty = args.ServerRelativmeltaLiaUrl.Split(new[] { SharePointConstants.FORWARD_SLASH_CHAR }, StringSplitOptions.RemoveEmptyEntries).Length > 1;
                 if (!hasFolderProperty)
                 {
                     break;

@@ -273,7 +273,7 @@ namespace mireza.Migration.SharePoint
                     // resourceUrl holds the next-page link.
                     resourceUrl ??= EndPoints.Group.Groups(_config.AuthenticateUrl);
                     ReaderLog.Debug("GetSiteGroups Endpoint : {resourceUrl}", resourceUrl);
-                    var responseResult = _request.GetRequest(resourceUrl);
+                    var responseResult = _request.GetRequest(resourceUrl, 0);
                     var result = Newtonsoft.Json.JsonConvert.DeserializeObject<OneDriveGroupCollection.Data>(responseResult);
                     ReaderLog.Debug("Next Link : {nextLink}", result?.D?.Next);
                     if (result?.D?.Results == null)
@@ -311,9 +311,9 @@ namespace mireza.Migration.SharePoint
                 // Same paging as for groups, except that an empty next link also ends the loop.
                 while (true)
                 {
-                    resourceUrl ??= EndPoints.User.Users(_config.AuthenticateUrl);
+                    resourceUrl ??= EndPoints.User.Users(_config.AuthenticateUrl, string.Empty);
                     ReaderLog.Debug("GetSiteUsers Endpoint :{resourceUrl}", resourceUrl);
-                    var responseResult = _request.GetRequest(resourceUrl);
+                    var responseResult = _request.GetRequest(resourceUrl, 0);
                     OneDriveUserCollection.Data result = Newtonsoft.Json.JsonConvert.DeserializeObject<OneDriveUserCollection.Data>(responseResult);
                     ReaderLog.Debug("Next Link : {nextLink}", result?.D?.Next);
                     if (result?.D?.Results == null)
@@ -388,7 +388,7 @@ namespace mireza.Migration.SharePoint
                 // A library is kept when its base template is in the fixed list or in the
                 // configured on-premises template strings, which are compared as decimal text.
                 // Results are appended, so calling this twice duplicates entries.
-                _libraryLists.AddRange(_csom.GetLists(_config.AuthenticateUrl)
+                _libraryLists.AddRange(_csom.GetLists(_config.AuthenticateUrl, false, false)
                                .Where(o => this._libraryTypesToProcess.Contains(o.BaseTemplate)
                                           || _configuration.SharePointOnPremiseDocumentLibraryBaseTemplateExport.Contains(o.BaseTemplate.ToString())));
                 ReaderLog.Debug("Site [{siteUrl}] has [{libraryLists}] document libraries of the following base types [{baseTemplates}].", this._config.AuthenticateUrl, this._libraryLists.Count, string.Join(", ", this._configuration.SharePointOnPremiseDocumentLibraryBaseTemplateExport));

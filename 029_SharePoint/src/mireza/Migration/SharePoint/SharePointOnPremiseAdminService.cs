@@ -13,7 +13,7 @@ using NLog;
 
 namespace mireza.Migration.SharePoint
 {
-    public class SharePointOnPremiseAdminService : ISharePointAdminService
+    public partial class SharePointOnPremiseAdminService : ISharePointAdminService
     {
         private static readonly Logger Logger = LogManager.GetLogger("SPM");
         private readonly string _sharePointOnPremiseAdminPasswordExport;
@@ -136,7 +136,7 @@ namespace mireza.Migration.SharePoint
                         ProcessNotes = false,
                         ProcessSites = false,
                         ProcessTasks = false,
-                        Password = PasswordGenerator.Generate()
+                        Password = PasswordGenerator.Generate(10)
                     });
                 }
                 catch (Exception exception)
@@ -175,7 +175,7 @@ namespace mireza.Migration.SharePoint
 
             var xmlResponse =
                 webRequestHelper.MakePostRequestXmlUTF8(siteUrl, postBody, _sharePointOnPremiseAdminNameExport,
-                    _sharePointOnPremiseAdminPasswordExport, _sharePointOnPremiseDomainNameExport);
+                    _sharePointOnPremiseAdminPasswordExport, _sharePointOnPremiseDomainNameExport, 0);
 
 
             var userConfigurations = new List<UserConfiguration>();
@@ -265,7 +265,7 @@ namespace mireza.Migration.SharePoint
                     userConfiguration.ProcessNotes = false;
                     userConfiguration.ProcessSites = false;
                     userConfiguration.ProcessTasks = false;
-                    userConfiguration.Password = PasswordGenerator.Generate();
+                    userConfiguration.Password = PasswordGenerator.Generate(10);
                     // Only users with both an account path and a personal space are kept. Everyone
                     // else is dropped from the result and gets no MySite association.
                     if (!string.IsNullOrEmpty(exportName) && !string.IsNullOrEmpty(userPersonalSite))
@@ -311,7 +311,7 @@ namespace mireza.Migration.SharePoint
 
                     xmlResponse =
                         webRequestHelper.MakePostRequestXmlUTF8(siteUrl, postBody, _sharePointOnPremiseAdminNameExport,
-                            _sharePointOnPremiseAdminPasswordExport, _sharePointOnPremiseDomainNameExport);
+                            _sharePointOnPremiseAdminPasswordExport, _sharePointOnPremiseDomainNameExport, 0);
 
                     document.LoadXml(xmlResponse);
                 }
@@ -711,7 +711,7 @@ namespace mireza.Migration.SharePoint
                 Logger.Debug("Retrieving all content databases in the sever farm");
                 var contentDatabase = _webRequestHelper.MakeGetRequest(_configuration.SharePointOnPremiseCentralAdministrationUrlExport +
                                                                        "/_admin/ManageContentDatabases.aspx", string.Empty,
-                    _sharePointOnPremiseAdminNameExport, _sharePointOnPremiseAdminPasswordExport, blockInput: false, 0,
+                    _sharePointOnPremiseAdminNameExport, _sharePointOnPremiseAdminPasswordExport, false, 0,
                     _sharePointOnPremiseDomainNameExport);
                 // The page is parsed only when it contains a link to a single database page.
                 // Otherwise it is treated as empty.
@@ -799,7 +799,7 @@ namespace mireza.Migration.SharePoint
                 var contentDatabase = webRequestHelper.MakeGetRequest(
                     _configuration.SharePointOnPremiseCentralAdministrationUrlExport + "/_admin/sitemanager.aspx?WebAppId=" +
                     ex + "&Scope=&apos;Webs&apos;", "_admin/sitemanager.aspx",
-                    _sharePointOnPremiseAdminNameExport, _sharePointOnPremiseAdminPasswordExport, blockInput: false, 0,
+                    _sharePointOnPremiseAdminNameExport, _sharePointOnPremiseAdminPasswordExport, false, 0,
                     _sharePointOnPremiseDomainNameExport);
                 // The list is parsed only when this marker is in the page. Other responses add
                 // nothing for that web application.
@@ -955,7 +955,7 @@ namespace mireza.Migration.SharePoint
                                                                    "/_admin/ManageContentDatabase.aspx?DatabaseId=" +
                                                                    farmId + "&showTree=1", string.Empty,
                 _sharePointOnPremiseAdminNameExport,
-                _sharePointOnPremiseAdminPasswordExport, blockInput: false, 0,
+                _sharePointOnPremiseAdminPasswordExport, false, 0,
                 _sharePointOnPremiseDomainNameExport);
             if (!string.IsNullOrEmpty(contentDatabase) &&
                 contentDatabase.Contains("ManageContentDatabaseSitesForm"))

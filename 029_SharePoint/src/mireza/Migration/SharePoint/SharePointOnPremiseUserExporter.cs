@@ -21,7 +21,7 @@ namespace mireza.Migration.SharePoint
             _logger = LogManager.GetLogger(typeof(SharePointOnPremiseUserExporter).Namespace);
         }
 
-        private OneDriveExportReader _exporter;
+        private OnPremiseSharePointReader _exporter;
 
         public SharePointOnPremiseUserExporter(Core.Configuration configuration)
             : base(configuration)
@@ -30,7 +30,27 @@ namespace mireza.Migration.SharePoint
 
         protected override void ProcessAccount(UserStatistics statistics)
         {
-            StartProcessing();
+            StartProcessing(statistics);
+        }
+
+        /// <summary>
+        /// Exports the user's (or site's) document libraries to the import monitor: the reader is
+        /// set up for the account, then every library is read and handed on. Only document
+        /// migrations of users, sites and shared mailboxes are exported.
+        /// </summary>
+        private void StartProcessing(UserStatistics statistics)
+        {
+            if (!DocumentMigrationBatchAllowed())
+            {
+                _logger.Info("Nothing to export for {0}: only documents of users, sites and shared mailboxes are migrated from SharePoint", _user.ExportName);
+                return;
+            }
+
+            // InitDocumentExporter keeps only the two names of the user, so the full user is put back.
+            var user = _user;
+            InitDocumentExporter(user.ImportName, user.ExportName, IsSharedDocumentsExport());
+            _user = user;
+            RunDocumentExport(user, statistics, Enumerable.Empty<FailedItemRetry>());
         }
 
         /// <summary>
@@ -252,11 +272,12 @@ namespace mireza.Migration.SharePoint
                             processSites,
                             null, sharepointTeamSiteUrl);
 
-            ISharePointAccess spAccess = new SharePointOnPremiseAccess(spConfig, config);
-            spAccess.AzureUserName = adminUserName;
-            spAccess.AzurePassword = adminPassword;
-
-            _exporter = new OneDriveExportReader(_configuration, spAccess, _user, processSites, _monitor, GetFailedItemManager());
+            // The on-premise reader works through the farm's admin service (CSOM with the admin's
+            // network credentials); it checks the server's version against the configured one.
+            var adminService = new OneDriveSharePointObjectFactory(new ConfigurationResolver(config, true, false)).CreateOneDriveAdminService();
+            _logger.Debug("Reading {0} as {1}", userIdExport, adminUserName);
+            _exporter = new OnPremiseSharePointReader(_configuration, userId, userIdExport, adminService);
+            _exporter.SetUp(processSites, spConfig);
         }
 
         protected override void CheckProceedPlatformMigration(UserConfiguration user, UserStatistics statistics)

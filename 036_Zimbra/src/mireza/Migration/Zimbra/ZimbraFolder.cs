@@ -164,7 +164,7 @@ namespace mireza.Migration.Zimbra {
                 return MessageType.Task;
             }
             if (messageType.Equals(ZimbraConstants.ELEMENT_MAIL_ITEM)) {
-                return MessageType.MailMessage;
+                return MessageType.Mail;
             }
 
             if (messageType.Equals(ZimbraConstants.ELEMENT_CONTACT)) {

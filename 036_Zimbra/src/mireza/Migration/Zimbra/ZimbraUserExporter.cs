@@ -200,7 +200,7 @@ namespace mireza.Migration.Zimbra
                         ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, folder.Name, ex2, failedItem, sourceId);
                         }
 
-                    MemoryUtils.FlushMemory(newCleanup: true);
+                    MemoryUtils.FlushMemory(true);
                     }
 
                 _monitor?.ProcessStoredIds(statistics, MessageType.Mail, null);
@@ -247,7 +247,7 @@ namespace mireza.Migration.Zimbra
 
                     zimbraMailBoxProcessor.ExportTasks(statistics);
 
-                    MemoryUtils.FlushMemory(newCleanup: true);
+                    MemoryUtils.FlushMemory(true);
                     }
                 }
             catch (Exception ex)
@@ -292,7 +292,7 @@ namespace mireza.Migration.Zimbra
 
                     zimbraMailBoxProcessor.ExportContacts(statistics, true);
 
-                    MemoryUtils.FlushMemory(newCleanup: true);
+                    MemoryUtils.FlushMemory(true);
                     }
 
                 foreach (ZimbraFolder folder in folders)
@@ -308,7 +308,7 @@ namespace mireza.Migration.Zimbra
 
                     zimbraMailBoxProcessor.ExportContacts(statistics, false);
 
-                    MemoryUtils.FlushMemory(newCleanup: true);
+                    MemoryUtils.FlushMemory(true);
                     }
                 }
             catch (Exception ex)
@@ -355,7 +355,7 @@ namespace mireza.Migration.Zimbra
 
                         zimbraMailBoxProcessor.ExportAppointments(statistics);
 
-                        MemoryUtils.FlushMemory(newCleanup: true);
+                        MemoryUtils.FlushMemory(true);
                         break;
                         }
                     }
@@ -378,7 +378,7 @@ namespace mireza.Migration.Zimbra
                             zimbraMailBoxProcessor.ExportAppointments(statistics);
                             }
 
-                        MemoryUtils.FlushMemory(newCleanup: true);
+                        MemoryUtils.FlushMemory(true);
                         }
                     }
 

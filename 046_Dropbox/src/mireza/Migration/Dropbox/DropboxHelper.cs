@@ -291,7 +291,7 @@ namespace mireza.Migration.Dropbox
       if (aclItem == null || String.IsNullOrEmpty(userEmail)) return false;
       // Relies on AclItem.Equals comparing role, scope and user, so only a user-scoped owner entry
       // for this email matches.
-      return new AclItem {Role = "owner", Scope = AclItem.ScopeUser, User = userEmail}.Equals(aclItem);
+      return new AclItem {Role = "owner", Scope = AclConstants.ScopeUser, User = userEmail}.Equals(aclItem);
     }
 
     public static string CheckCreateEmailAddress(string email, string domain)

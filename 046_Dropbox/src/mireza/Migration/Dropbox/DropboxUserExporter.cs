@@ -135,7 +135,7 @@ namespace mireza.Migration.Dropbox
             foreach (FailedItemRetry failedItem in failedItems)
             {
                 ItemResultExport onedriveResult =
-                    GetItemResultExport(_configuration, failedItem.Id, _user.ImportName,
+                    ItemExporterBase.GetItemResultExport(_configuration, failedItem.Id, _user.ImportName,
                         MessageType.Document);
 
                 onedriveResult.FailedItem = failedItem;
@@ -208,7 +208,7 @@ namespace mireza.Migration.Dropbox
                     onedriveResult.Details = (failedParents ? "Folder" : "Document") +
                                              " Failed to export: " + err.Message;
 
-                    SaveItemError(onedriveResult, failedItem.Id, MessageType.Document, err);
+                    ItemExporterBase.SaveItemError(onedriveResult, failedItem.Id, MessageType.Document, err);
 
                     if (failedParents)
                     {
@@ -577,9 +577,7 @@ namespace mireza.Migration.Dropbox
                         sourceId,
                         _user.ImportName,
                         MessageType.Document,
-                        skipped: true,
-                        rootFolder: true,
-                        customInformation: "Already migrated / skipped!");
+                        message: "Already migrated / skipped!");
 
                     return false;
                 }
@@ -589,7 +587,7 @@ namespace mireza.Migration.Dropbox
             }
 
             ItemResultExport dropboxResult =
-                GetItemResultExport(_configuration, sourceId, _user.ImportName, MessageType.Document);
+                ItemExporterBase.GetItemResultExport(_configuration, sourceId, _user.ImportName, MessageType.Document);
 
             dropboxResult.Details = (isFolder ? "Folder" : "Document") + " to be exported " + item.PathDisplay;
 
@@ -631,7 +629,7 @@ namespace mireza.Migration.Dropbox
             {
                 _statistics.DocumentExportFailure++;
 
-                SaveItemError(dropboxResult, sourceId, MessageType.Document, err);
+                ItemExporterBase.SaveItemError(dropboxResult, sourceId, MessageType.Document, err);
 
                 if (isFolder)
                 {

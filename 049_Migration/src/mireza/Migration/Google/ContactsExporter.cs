@@ -231,7 +231,7 @@ namespace mireza.Migration.Google
                 // as a success with code 201.
                 if (saveResult)
                 {
-                    itemResultExport.Save(forceFileOutput: true);
+                    itemResultExport.Save(saveResult: true);
                     requestStatistics.ContactExportSuccess++;
                 }
             }
@@ -240,7 +240,7 @@ namespace mireza.Migration.Google
                 requestStatistics.ContactExportFailure++;
                 itemResultExport.Code = 500;
                 itemResultExport.Reason = exception.Message;
-                itemResultExport.Save(forceFileOutput: true);
+                itemResultExport.Save(saveResult: true);
 
                 logger.Warn(exception, "Exception when storing contact");
             }
@@ -317,7 +317,7 @@ namespace mireza.Migration.Google
                 }
                 if (saveResult)
                 {
-                    itemResultExport.Save(forceFileOutput: true);
+                    itemResultExport.Save(saveResult: true);
                     requestStatistics.GroupExportSuccess++;
                 }
             }
@@ -326,7 +326,7 @@ namespace mireza.Migration.Google
                 requestStatistics.GroupExportFailure++;
                 itemResultExport.Code = 500;
                 itemResultExport.Reason = exception.Message;
-                itemResultExport.Save(forceFileOutput: true);
+                itemResultExport.Save(saveResult: true);
 
                 logger.Warn(exception, "Exception when storing group {0}", new object[] { internalContactGroupId });
             }

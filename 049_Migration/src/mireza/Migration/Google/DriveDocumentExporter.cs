@@ -240,7 +240,7 @@ namespace mireza.Migration.Google
             Statistics.UpdateStatus("Reading folders", MigrationState.InProgress);
             _logger.Debug("MigrateDocuments - beginning folder processing");
 
-            FolderUtils.ProcessTopLevelFolder(_configuration, _importMonitor, Statistics, _user);
+            FolderUtils.ProcessTopLevelFolder(_configuration, _importMonitor, Statistics, _user, DocumentLocationType.GoogleDrive);
             DefaultFolderName = _preserveUserFolderStructure ? _user.DocumentsPath :
                 UseDomainAdmin ? sharedDriveId : "root";
 
@@ -378,7 +378,7 @@ namespace mireza.Migration.Google
                 _importMonitor.ProcessStoredIds(
                     Statistics,
                     MessageType.Document,
-                    additionalAttributes: new Dictionary<string, object>
+                    keyValues: new Dictionary<string, object>
                     {
                         { MigrationAttributes.RemovedMemberExists, _configuration.RemoveTeamDriveDefaultOrganizers }
                     });
@@ -499,7 +499,7 @@ namespace mireza.Migration.Google
 
                 foreach (KeyValuePair<string, string> pair in resultsToSave)
                 {
-                    ItemResult.SaveOtherExportResult(_configuration, Statistics, pair.Key, _userId, MigrationPrefix.ApiProcessedMembership + pair.Value + MigrationSuffix.MembershipProcessed);
+                    ItemResult.SaveOtherExportResult(_configuration, Statistics, pair.Key, _userId, MigrationPrefix.ApiProcessedMembership + pair.Value + MigrationSuffix.MembershipProcessed, null, ItemResult.RESULT_SUCCESS);
                 }
             }
             catch (Exception ex)
@@ -1254,7 +1254,7 @@ namespace mireza.Migration.Google
                             new AclItem
                             {
                                 Role = "owner",
-                                Scope = MigrationAclScope.User,
+                                Scope = GoogleDriveAclReader.DriveAclScopeUser,
                                 User = AdminEmail
                             });
                     }
@@ -1279,7 +1279,7 @@ namespace mireza.Migration.Google
 
                             foreach (AclItem aclItem in internalDocument.AclList)
                             {
-                                if (aclItem.Scope == MigrationAclScope.User
+                                if (aclItem.Scope == GoogleDriveAclReader.DriveAclScopeUser
                                     && _configuration.LocateUserFromExportName(aclItem.User) == null)
                                 {
                                     aclItemList.Add(aclItem);
@@ -1300,7 +1300,7 @@ namespace mireza.Migration.Google
                         new AclItem
                         {
                             Role = "owner",
-                            Scope = MigrationAclScope.User,
+                            Scope = GoogleDriveAclReader.DriveAclScopeUser,
                             User = AdminEmail
                         });
                 }

@@ -244,6 +244,16 @@ namespace mireza.Migration.Google
             }
         }
 
+        /// <summary>
+        /// Signs in to the user's Gmail over IMAP (XOAUTH2, as the IMAP export does) and lists the
+        /// folders; a failed sign-in throws.
+        /// </summary>
+        public void TestImapConnection()
+        {
+            var imapExporter = new GMailImapExporter(this._configuration, this.GetUser(), new UserStatistics(), null);
+            imapExporter.TestConnection();
+        }
+
         public void TestSpacesService(bool export)
         {
             UserConfiguration user = this.GetUser();

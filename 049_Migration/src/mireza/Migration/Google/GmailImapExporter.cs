@@ -103,7 +103,7 @@ namespace mireza.Migration.Google
 
             if (this._folders.ContainsKey(LIST_FOLDER_ALLMAIL))
             {
-                _statistics.UpdateStatus(ExportStatus.Processing_Local_Folders, MigrationState.InProgress);
+                _statistics.UpdateStatus("Processing local folders", MigrationState.InProgress);
 
                 // Get Local Files to Import to target Google users
                 ProcessLocalAllMailFolder();
@@ -256,7 +256,7 @@ namespace mireza.Migration.Google
                 }
 
                 // Has to append the user to the end of Message-Id to identity the item from the user
-                messageIdLog = messageIdLog + MimeConstant.WORD_AT + this._userConfiguration.ImportName;
+                messageIdLog = messageIdLog + "@" + this._userConfiguration.ImportName;
                 _logger.Debug("The emailMessage.GetHeaderField('Message-Id') is: {0}", messageIdLog);
 
                 itemResult.Id = messageIdLog;
@@ -271,7 +271,7 @@ namespace mireza.Migration.Google
 
                 bool success = true;
                 // Any error on processing the the item message-id is stored
-                using (EmaiItemProcessor emailItemProcessor = new EmaiItemProcessor(_configuration, _userConfiguration, messageIdLog, MessageType.Mail, startTime))
+                using (GMailItemExporter emailItemProcessor = new GMailItemExporter(_configuration, _userConfiguration, messageIdLog, MessageType.Mail, startTime))
                 {
                     // An item processed in an earlier run is reported with code 201 and still
                     // counted as a success.
@@ -283,7 +283,7 @@ namespace mireza.Migration.Google
                     }
                     else
                     {
-                        if (emailItemProcessor.Add(emailMessage, labels, _statistics, GoogleExportEmailApi.Imap, MailProcessingMode.Mail))
+                        if (emailItemProcessor.ProcessMailMessage(emailMessage.GetMimeBinary(), labels, _statistics, GoogleExportEmailApi.Imap, false))
                         {
                             if (emailItemProcessor.Save(_statistics))
                             {
@@ -307,7 +307,7 @@ namespace mireza.Migration.Google
                         _statistics.EmailExportSuccess++;
                         if (_monitor != null)
                         {
-                            _monitor.CheckImport(messageIdLog, emailItemProcessor.OriginalSize, _statistics);
+                            _monitor.CheckImport(messageIdLog, emailItemProcessor.OriginalSize, _statistics, MessageType.Mail);
                         }
                     }
                 }
@@ -390,7 +390,7 @@ namespace mireza.Migration.Google
 
             _logger.Debug("Selected .\\All folder for processing.");
 
-            using (MessageSet messageSet = GetSearchMessageSet(localAllMailFolderName, ImapSpecialFolderType.None))
+            using (MessageSet messageSet = GetSearchMessageSet(localAllMailFolderName))
             {
                 _logger.Debug("Count of .\\All messages to be migrated {0}.", messageSet.Count);
 
@@ -416,7 +416,7 @@ namespace mireza.Migration.Google
 
             // An unlabelled message gets an empty label so the allowed-label check can still
             // accept it, for example when empty means no folder.
-            if (!CollectionUtil.HasItems(result))
+            if (!CollectionGuards.ListHasItems(result))
             {
                 result.Add(string.Empty);
             }

@@ -119,7 +119,7 @@ namespace mireza.Migration.Google
                 // get names of calendars to be migrated
                 IDbAccess dam = DbAccessFactory.Create(_appConfig, typeof(InternalCalendar), _domainMappedName);
 
-                foreach (TableEntry tableEntry in dam.GetEntries(DbTableContent.CalendarInfo, _domainMappedName))
+                foreach (TableEntry tableEntry in dam.GetEntries(TableEntry.DEFAULT_TABLE_NAME, _domainMappedName))
                 {
                     InternalCalendar currentCalendar = new InternalCalendar(_appConfig, _domainMappedName);
                     currentCalendar.Load(tableEntry.Id);
@@ -189,7 +189,7 @@ namespace mireza.Migration.Google
         {
 
             IDbAccess dam = DbAccessFactory.Create(_appConfig, typeof(InternalCalendar), _domainMappedName);
-            foreach (TableEntry tableEntry in dam.GetEntries(DbTableContent.CalendarInfo, _domainMappedName))
+            foreach (TableEntry tableEntry in dam.GetEntries(TableEntry.DEFAULT_TABLE_NAME, _domainMappedName))
             {
                 InternalCalendar currentCalendar = new InternalCalendar(_appConfig, _domainMappedName);
                 currentCalendar.Load(tableEntry.Id);
@@ -428,7 +428,7 @@ namespace mireza.Migration.Google
             TableEntry[] appointmentEntries;
             if (string.IsNullOrEmpty(calendarName))
             {
-                appointmentEntries = dam.GetEntries(DbTableContent.AppointmentInfo, _domainMappedName);
+                appointmentEntries = dam.GetEntries(TableEntry.DEFAULT_TABLE_NAME, _domainMappedName);
             }
             else
             {
@@ -861,7 +861,7 @@ namespace mireza.Migration.Google
 
             // The callbacks append to statuses, so a retried batch that had partly run before
             // failing can add duplicate results for the same label.
-            var results = retryExecuter.Execute(() => BatchMigration(batchRequest, statuses));
+            var results = retryExecuter.Execute(() => BatchMigration(batchRequest, statuses), nameof(BatchMigration));
             return results;
         }
 
@@ -1217,12 +1217,12 @@ namespace mireza.Migration.Google
             if (!string.IsNullOrEmpty(calendarSourceId))
             {
                 Logger.Trace("Get Calendar Entries with proper source Id -> {0}", calendarSourceId);
-                return dam.GetEntries(DbTableContent.AppointmentInfo, _domainMappedName, "CalendarSourceId",
+                return dam.GetEntries(TableEntry.DEFAULT_TABLE_NAME, _domainMappedName, "CalendarSourceId",
                     calendarSourceId);
             }
 
             Logger.Trace("Get Calendar Entries by matching Name '{0}'", calendarName);
-            return dam.GetEntries(DbTableContent.AppointmentInfo, _domainMappedName, "CalendarName",
+            return dam.GetEntries(TableEntry.DEFAULT_TABLE_NAME, _domainMappedName, "CalendarName",
                 calendarName);
         }
 

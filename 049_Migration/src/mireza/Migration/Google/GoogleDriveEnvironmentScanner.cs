@@ -76,7 +76,7 @@ namespace mireza.Migration.Google
                 this.InitStatisticsDb(itemToScan.ItemKey.ToString());
 
                 this.adminService.LoadCachedUsers("GoogleDriveEnvironmentScanner.Process", out this.usersQuotaDictionary,
-                  out this.usersTypeDictionary);
+                  out this.usersTypeDictionary, null);
 
                 try
                 {
@@ -123,7 +123,7 @@ namespace mireza.Migration.Google
                     // For a union, the drive is looked up by the export user name. The listing
                     // then runs as a user holding a role on that drive, and the folder id becomes
                     // the drive id.
-                    if (ItemScanJobPhase.Union.Equals(itemToScan.ExportType))
+                    if (nameof(UserType.TeamDrive).Equals(itemToScan.ExportType))
                     {
                         DriveService driveService = this.factory.Drive(this._configuration.GoogleExportAdminName);
                         global::Google.Apis.Drive.v2.Data.Drive unionDrive = DriveMigrationBase.FindDriveByName(this._configuration, driveService, itemToScan.ExportUserName);
@@ -254,7 +254,7 @@ namespace mireza.Migration.Google
                                 {
                                     continue;
                                 }
-                                bool isFolder = DrivmeltaLia.Equals(file.MimeType);
+                                bool isFolder = Defaults.FolderMimeType.Equals(file.MimeType);
 
                                 string mimeType = file.MimeType;
 
@@ -644,7 +644,7 @@ namespace mireza.Migration.Google
                     // scanned as personal-drive folders, with their title as the root path.
                     if (file.Parents.Count == 0)
                     {
-                        if (DrivmeltaLia.Equals(file.MimeType))
+                        if (Defaults.FolderMimeType.Equals(file.MimeType))
                         {
                             orphanFolders[file.Id] = file.Title;
                             _statistics.Entity.OrphanedFoldersCount++;
@@ -704,7 +704,7 @@ namespace mireza.Migration.Google
                 ItemName = file.Title,
                 Path = filePath,
                 RootFolder = exportUserDrivesMap[context.ExportName],
-                IsFolder = DrivmeltaLia.Equals(file.MimeType),
+                IsFolder = Defaults.FolderMimeType.Equals(file.MimeType),
                 ImportType = context.ImportType,
                 ParentIds = file.Parents?.Select(x => x.Id).ToList(),
                 IsGoogleDocument = MimeTypesHelper.GoogleMimeTypes.Contains(file.MimeType),

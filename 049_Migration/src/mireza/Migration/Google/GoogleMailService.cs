@@ -32,6 +32,7 @@ namespace mireza.Migration.Google
 
         private static readonly Logger _logger = LogManager.GetLogger(Assembly.GetExecutingAssembly().GetName().Name);
         private static readonly byte[] quoteBytes = Encoding.ASCII.GetBytes("\"");
+        private static readonly byte[] rawKeyBytes = Encoding.ASCII.GetBytes("\"raw\"");
 
         private readonly OAuth2Parameters _adminParameters;
         private readonly OAuth2Parameters _userParameters;
@@ -377,7 +378,7 @@ namespace mireza.Migration.Google
             // there up to the next quote into the target stream, and stops at that closing quote.
             // If the body runs out before the closing quote, the loop simply ends when a read
             // returns 0.
-            while (respStream.FillBufferFromStream(buffer) != 0)
+            while (respStream.FillBufferFromStream(buffer, 0) != 0)
             {
                 // periodically log during retries
                 if (logForRetry && !string.IsNullOrEmpty(messageId) && logMimeTextStart)
@@ -396,7 +397,10 @@ namespace mireza.Migration.Google
                 {
                     // Only the first buffer is searched for the opening quote. Later buffers go
                     // straight to the decoder.
-                    idx = buffer.IndexOf(quoteBytes); // 34
+                    // The encoded text is the value of the "raw" member: it opens at the first
+                    // quote after the key (the key's own quotes come first in the JSON).
+                    idx = buffer.IndexOf(rawKeyBytes);
+                    if (idx != -1) idx = Array.IndexOf(buffer, quoteBytes[0], idx + rawKeyBytes.Length);
                 }
 
                 if (idx != -1)

@@ -79,7 +79,7 @@ namespace mireza.Migration.Google
         {
             try
             {
-                statistics.UpdateStatus(BackupConstants.ExportToConfigurationCacheFile, MigrationState.InProgress);
+                statistics.UpdateStatus("Exporting the Google Takeout archives", MigrationState.InProgress);
 
                 GoogleTakeoutExporter fileExport = new GoogleTakeoutExporter(_configuration, _user, statistics, GoogleCloudStorageDomainNameExport, _monitor);
                 try

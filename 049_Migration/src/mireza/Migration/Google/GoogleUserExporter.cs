@@ -189,6 +189,20 @@ namespace mireza.Migration.Google
             SetupServices();
         }
 
+        /// <summary>
+        /// Consumer Gmail source: signs in to the configured test account's mailbox over IMAP (as
+        /// the IMAP export does) and lists its folders; a failed sign-in throws.
+        /// </summary>
+        public void TestConsumerImapConnection()
+        {
+            if (string.IsNullOrEmpty(UserEmail))
+            {
+                UserEmail = _configuration.GoogleExportTestName;
+            }
+
+            TestImapConnection();
+        }
+
         private void UpdateUserCountInfo(string messageFormat, long userObjectCount,
             long activeUserCount, long sharedMailBoxObjectCount)
         {

@@ -132,7 +132,7 @@ namespace mireza.Migration.Google
             statistics.UpdateStatus("Creating contact items.", MigrationState.InProgress);
             _logger.Info("Creating contact items.");
             var contactsSaver = new GoogleContactImporter(_configuration, _user, peopleService);
-            contactsSaver.ImportContacts(statistics, Core.InternalContact.ContactType.Origin, true);
+            contactsSaver.ImportContacts(statistics, Core.InternalContact.ContactType.Personal, true);
         }
 
         internal void ImportContacts(IUserStatistics statistics, bool appendMode)
@@ -158,7 +158,7 @@ namespace mireza.Migration.Google
                 statistics.UpdateStatus("Creating contact items.", MigrationState.InProgress);
                 _logger.Info("Creating Contacts...");
                 var contactsSaver = new GoogleContactImporter(_configuration, _user, peopleService);
-                contactsSaver.ImportContacts(statistics, Core.InternalContact.ContactType.Origin, false);
+                contactsSaver.ImportContacts(statistics, Core.InternalContact.ContactType.Personal, false);
             }
         }
 

@@ -59,7 +59,8 @@ namespace mireza.Migration.Scalix
 
         public override ResultStatus Process(UserConfiguration user)
         {
-            return (ResultStatus)ExecuteMode.Execute(this, user);
+            _username = user.ExportName;
+            return base.Process(user);
         }
 
         #endregion
@@ -102,7 +103,13 @@ namespace mireza.Migration.Scalix
 
         protected override void ProcessAccount(UserStatistics statistics)
         {
-            ExecuteMode.Execute(this, statistics);
+            // Lists the mailbox once, then exports each kind of folder the user is set up for.
+            var collector = new ScalixItemCollector(_configuration, BuildBaseURL(), _user);
+            collector.RequestItemList();
+            if (_user.ProcessMail) ProcessFolders(collector.GetMailItems(), statistics);
+            if (_user.ProcessContacts) ProcessContacts(collector.GetContactItems(), statistics);
+            if (_user.ProcessCalendar) ProcessCalendar(collector.GetCalendarItems(), statistics);
+            if (_user.ProcessTasks) ProcessTasks(collector.GetTaskItems(), statistics);
         }
 
         /// <summary>
@@ -134,7 +141,7 @@ namespace mireza.Migration.Scalix
 
                 if (_monitor != null)
                 {
-                    _monitor.ProcessStoredIds(statistics);
+                    _monitor.ProcessStoredIds(statistics, MessageType.Mail);
                 }
             }
             catch (Exception e)
@@ -318,26 +325,26 @@ namespace mireza.Migration.Scalix
             {
                 case MigrationFolders.All:
                     return true;
-                case MigrationFolders.IncludeList:
+                case MigrationFolders.SpecifiedOnly:
                     if (_configuration.IncludedFolders.Contains(folderName))
                     {
                         return true;
                     }
                     break;
-                case MigrationFolders.AllMailBoxNoSystemFolders:
+                case MigrationFolders.NoInbox:
                     if(folder.FolderType != MailFolderKind.InboxMail)
                     {
                         return true;
                     }
                     break;
-                case MigrationFolders.AllSentMailBoxWithoutSystemFolders:
+                case MigrationFolders.NoSent:
                     // Sent Mail
                     if (folder.FolderType != MailFolderKind.SentItems)
                     {
                         return true;
                     }
                     break;
-                case MigrationFolders.AllWithoutSystemFolders:
+                case MigrationFolders.NoInboxAndSent:
                     // Sent and Inbox mail
                     if (folder.FolderType != MailFolderKind.SentItems && folder.FolderType != MailFolderKind.InboxMail)
                     {
@@ -345,7 +352,7 @@ namespace mireza.Migration.Scalix
                     }
                     break;
 
-                case MigrationFolders.SystemFolders:
+                case MigrationFolders.InboxAndSent:
                     // Inbox and Sent mail
                     if (folder.FolderType == MailFolderKind.InboxMail
                         || folder.FolderType == MailFolderKind.SentItems)
@@ -354,14 +361,14 @@ namespace mireza.Migration.Scalix
                     }
                     break;
 
-                case MigrationFolders.InboxMail:
+                case MigrationFolders.InboxOnly:
                     // Only inbox mail 
                     if (folder.FolderType == MailFolderKind.InboxMail)
                     {
                         return true;
                     }
                     break;
-                case MigrationFolders.SentMail:
+                case MigrationFolders.SentOnly:
                     // Only send mail 
                     if (folder.FolderType == MailFolderKind.SentItems)
                     {
@@ -369,7 +376,7 @@ namespace mireza.Migration.Scalix
                     }
                     break;
 
-                case MigrationFolders.DoNotMigrateTrash:
+                case MigrationFolders.NoDeleted:
                     if (folder.FolderType != MailFolderKind.DeletedItems)
                     {
                         return true;

@@ -9,7 +9,6 @@ using NLog;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.UsersExport;
-using PoweredBy.FileHelper;
 using PoweredBy.MigrationInterface.Events;
 using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
 
@@ -68,8 +67,8 @@ namespace PoweredBy.MasterService.DriveReadiness
                 Domain = domain,
                 RequiredForConfig = DriveReadinessHelper.IsRequiredForConfig(configuration),
                 HasPreviouslyRun = RegistryHelper.GetDriveScanRan(domain),
-                HadWarnings = (DriveScanStatusCodeEnum)RegistryHelper.GetDriveScanWarnings(domain) != 0,
-                ResultsPath = DriveReadinessPathBuilder.BuildResultsArchivePath(domain),
+                HadWarnings = RegistryHelper.GetDriveScanWarnings(domain) != mireza.Common.DriveReadinessWarning.None,
+                ResultsPath = RegistryHelper.GetDriveScanResultsPath(domain),
                 LastRunDate = RegistryHelper.GetDriveScanCompleteDate(domain)
             };
             // Status, results and tests come from a live executor only. For an unknown id the
@@ -110,7 +109,7 @@ namespace PoweredBy.MasterService.DriveReadiness
                     // A running scan is only asked to cancel and stays in the map, so the cleanup
                     // loop removes it later once it reports Completed. A second Stop after it
                     // stops running removes and disposes it straight away.
-                    if (executor.GetStatus() == DriveReadinessScanExecutionStatus.Running)
+                    if (executor.GetStatus() == DriveReadinessScanExecutionStatus.InProgress)
                     {
                         executor.CancelScan();
                         _logger.Trace($"{nameof(Stop)} - Attempting to cancel: {options.ConfigurationId}");

@@ -9,7 +9,6 @@ namespace PoweredBy.MasterService.EnvironmentScan
     using mireza.Migration.Core.EnvironmentScan.MailScan.Email;
     using mireza.Migration.Core.EnvironmentScan.Statistics;
     using mireza.Migration.Core.Interfaces;
-    using mireza.Migration.PowerShell.EnvironmentScan;
     using Newtonsoft.Json;
     using NLog;
     using PoweredBy.Common.Extensions;
@@ -183,6 +182,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
             // from an earlier run.
             ClearEnvironmentScanDataFolder(configuration);
 
+            _onFetchScanItemsStartedEvent?.Invoke(this, EventArgs.Empty);
             var itemsToScan = FetchScanItems(out int totalCount);
 
             // On a retry only users in the failed lists are kept, and the maps then hold only
@@ -193,6 +193,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
             }
 
             this._modelsMap = itemsToScan;
+            _onFetchScanItemsCompletedEvent?.Invoke(this, new OnFetchScanItemsCompletedEventArgs(itemsToScan.Values, totalCount));
 
             this.StartStatisticsAggregatorTask();
 

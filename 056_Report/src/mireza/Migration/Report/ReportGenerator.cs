@@ -253,7 +253,7 @@ namespace mireza.Migration.Report
 				case MigrationPlatformExport.GroupWise70:
 				case MigrationPlatformExport.GroupWise80:
 				case MigrationPlatformExport.GroupWise2014:
-					return new List<Type> { typeof(GroupWiseSettingAttribute), typeof(GroupWise) };
+					return new List<Type> { typeof(GroupWiseSettingAttribute), typeof(Core.GroupWise) };
 			}
 
 			if (PlatformVersionHelper.IsExchangeWSExportPlatform(migrationPlatform))
@@ -266,9 +266,9 @@ namespace mireza.Migration.Report
 				case MigrationPlatformExport.GoogleAppsMigration:
 					return new List<Type> { typeof(GoogleExportSettingAttribute), typeof(GoogleApps), typeof(GMailSettingAttribute) };
 				case MigrationPlatformExport.Scalix:
-					return new List<Type> { typeof(ScalixSettingAttribute), typeof(Scalix) };
+					return new List<Type> { typeof(ScalixSettingAttribute), typeof(Core.Scalix) };
 				case MigrationPlatformExport.Zimbra:
-					return new List<Type> { typeof(ZimbraSettingAttribute), typeof(Zimbra) };
+					return new List<Type> { typeof(ZimbraSettingAttribute), typeof(Core.Zimbra) };
 				case MigrationPlatformExport.Imap:
 					return new List<Type> { typeof(ImapSettingAttribute), typeof(ImapCategory) };
 				case MigrationPlatformExport.OracleCommunications:

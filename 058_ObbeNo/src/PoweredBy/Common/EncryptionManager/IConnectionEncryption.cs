@@ -8,5 +8,7 @@ namespace PoweredBy.Common.EncryptionManager
         string Encrypt(string plainText);
 
         string Decrypt(string cipherText);
+
+        string Decrypt(string cipherText, string entropy);
     }
 }

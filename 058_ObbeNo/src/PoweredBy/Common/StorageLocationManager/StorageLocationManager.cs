@@ -165,6 +165,11 @@ namespace PoweredBy.Common.StorageLocationManager
         {
             return CreateDirectory(Path.Combine(GetDomainRootFolder(domain), @"History"));
         }
+
+        public string GetFailedItemRootFolder(string domain, string configurationId)
+        {
+            return CreateDirectory(Path.Combine(GetDomainRootFolder(domain), "FailedItems", configurationId));
+        }
         
 
         public void CleanUpTemporaryFiles(int hoursCreatedAgo = 120)

@@ -82,7 +82,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
             configuration.MultiServerMigration = true;
             configuration.ApplicationName = "CloudLogging";
             configuration.CustomerId = customerId;
-            configuration.MigrationHistoryLocation = DatabasePlatform.Disk;
+            configuration.MigrationHistoryLocation = DatabasePlatform.SQLite;
             configuration.UseHybridDb = true;
             configuration.SqlConnectionString = connectionFactory.ConnectionString;
             configuration.DatabaseProvider = ConfigurationDatabaseProvider.GetDatabaseProvider();

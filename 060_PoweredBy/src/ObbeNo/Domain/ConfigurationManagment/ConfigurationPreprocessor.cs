@@ -4,7 +4,6 @@ using MelveVia.Grpc.Common;
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.CeleryQueue;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.SqlDatabase.Interfaces;
 using Microsoft.AspNetCore.Identity;
@@ -201,6 +200,21 @@ public class ConfigurationPreprocessor : IConfigurationPreprocessor
         // Replaces the ApplicationName from the configuration model with the entry id. It must be
         // set before the insert, because it is both the row key and part of the encryption key.
         startMigrationData.ApplicationName = sqlConfigurationEntry.Id.ToString();
+        InsertMigrationProcessInternal(startMigrationData);
+    }
+
+    /// <summary>
+    /// Desktop start: the configuration comes from memory, not from a database entry, so the start
+    /// request keeps the desktop defaults of MapConfigurationModelToStartMigrationData (no
+    /// customer, project, user or parent) and is stored under the configuration's ApplicationName.
+    /// </summary>
+    public void PrepareMigrationProcessDesktopVersion(Configuration configuration, string licenseKey, bool checkUsersOnly)
+    {
+        ThrowIf.Argument.IsNull(configuration, nameof(configuration));
+        ThrowIf.Argument.IsEmpty(configuration.ApplicationName, nameof(configuration.ApplicationName));
+
+        configuration.LastMigrationStartTime = DateTime.UtcNow;
+        var startMigrationData = MapConfigurationModelToStartMigrationData(configuration, licenseKey, null, checkUsersOnly);
         InsertMigrationProcessInternal(startMigrationData);
     }
 

@@ -114,12 +114,6 @@ public class PlatformConnectionCreator : IPlatformConnectionCreator
             case MigrationPlatformExport.MailArchive:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsMailArchiveModel, MailArchiveSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _mailArchiveConnectionService);
 
-            // Both Office 365 tenant and online archive sources use ConnectionDetailsOfficeModel.
-            // They differ only in the settings type and service, Microsoft365 here and
-            // Microsoft365OnlineArchive in the next case.
-            case MigrationPlatformExport.Office_365_Tenant:
-                return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365SettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _microsoft365ConnectionService);
-
             case MigrationPlatformExport.ExchangeOnlineArchive:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365OnlineArchiveSettingsParams>(connectionName, PlatformConnectionType.Source, sourceConnectionDetails, _microsoft365OnlineArchiveConnectionService);
 
@@ -171,13 +165,9 @@ public class PlatformConnectionCreator : IPlatformConnectionCreator
                 return CreateConnectionFromLegacyModel<ConnectionDetailsGoogleVaultModel, GoogleVaultSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _googleVaultConnectionService);
 
             // This destination kind is named for the online archive but maps to
-            // Microsoft365SettingsParams and the plain Microsoft 365 service. Only the
-            // _Service_Account variant below uses the online archive settings.
+            // Microsoft365SettingsParams and the plain Microsoft 365 service.
             case MigrationPlatformImport.ExchangeOnlineArchive:
                 return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365SettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _microsoft365ConnectionService);
-
-            case MigrationPlatformImport.Microsoft_365_Online_Archive_Service_Account:
-                return CreateConnectionFromLegacyModel<ConnectionDetailsOfficeModel, Microsoft365OnlineArchiveSettingsParams>(connectionName, PlatformConnectionType.Destination, destinationConnectionDetails, _microsoft365OnlineArchiveConnectionService);
 
             default:
                 throw new ArgumentOutOfRangeException(nameof(destinationPlatformType), destinationPlatformType, $"Unable to create connection from legacy model. Platform connection type '{destinationPlatformType}' not supported.");

@@ -165,22 +165,11 @@ namespace PoweredBy.Domain.Jwt
 
         private string LoadFromDatabase()
         {
-            var dbAccess = _dbAccessCreator.Create(
-                DatabaseProvider.MsSql,
-                _connectionFactory.ConnectionString,
-                string.Empty,
-                typeof(GlobalSettings),
-                false,
-                false);
-
-            // The key is passed as the @key parameter; only the table and column names are built
-            // into the query text.
-            var query = $@"SELECT * FROM [{GlobalSettings.TableName}_0] WHERE [{GlobalSettings.ColumnKey()}] = @key";
-            
-            var result = dbAccess.ExecuteSingleCustomQuery<string>(query, new Dictionary<string, object>
-            {
-                { "key", "DB_PRIMARY_KEY" }
-            });
+            // The instance key kept in the platform database's global settings (the stored,
+            // encrypted Inst value), read from the database of the configured provider.
+            var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
+            globalSettings.Load();
+            var result = globalSettings.Inst;
 
             // An empty result or a failed decryption throws rather than leaving an empty crypto
             // source.

@@ -5,7 +5,6 @@ using mireza.Common.MigrationReadiness;
 using mireza.Migration.Core;
 using mireza.Migration.Core.DomainItems;
 using mireza.Migration.Google.DriveReadiness;
-using mireza.Migration.Microsoft.DomainReplacements;
 using NLog;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.MigrationReadiness.DomainItems;
@@ -82,13 +81,13 @@ namespace PoweredBy.Domain.MigrationReadiness
 
                     switch (setting.ValidateType)
                     {
-                        case ValidateType.Comparator:
+                        case ValidateType.DefaultSettings:
                             // The property and the default value are read inside the lambda, so
                             // the comparison uses the configuration as it is when the validator
                             // runs, not when it is built.
                             validators.Add(new SettingsValidator(() => CheckSettings(prop, prop.GetValue(maxMembersDefaultConfiguration), msg), setting.Order, messagePrefix, setting.ValidatorType));
                             break;
-                        case ValidateType.NotNullSetting:
+                        case ValidateType.Required:
                             validators.Add(new SettingsValidator(() => NotNullSettings(prop, msg), setting.Order, messagePrefix, setting.ValidatorType));
                             break;
                         default:
@@ -156,7 +155,7 @@ namespace PoweredBy.Domain.MigrationReadiness
         {
             var validators = new List<IMigrationReadinessValidator>();
             // Returns an empty list when the configuration needs no drive readiness checks.
-            if (MigrationReadinessHelper.IsDriveReadinessRequiredForConfig(Configuration))
+            if (PoweredBy.MasterService.DriveReadiness.DriveReadinessHelper.IsRequiredForConfig(Configuration))
             {
                 validators.AddRange(GetGoogleReadinessValidators(parameters));
             }

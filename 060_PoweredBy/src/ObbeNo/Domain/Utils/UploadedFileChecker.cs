@@ -8,6 +8,7 @@ using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using File = System.IO.File;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Google.Vault;
@@ -213,7 +214,7 @@ namespace PoweredBy.Domain.Utils
                     {
                         case UploadedFileType.p12Key:
                         {
-                            return BoolConditionAndOutputString(Acceptedp12KeyExtensions.Contains(realExt), CheckIfDecryptsAndIsP12(path),
+                            return BoolConditionAndOutputString(Acceptedp12KeyExtensions.Contains(realExt), CheckIfDecryptsAndIsValidCertificate(path),
                                 ref extensions);
                         }
                         case UploadedFileType.Pfx:
@@ -325,13 +326,13 @@ namespace PoweredBy.Domain.Utils
             {
                 var bytes = File.ReadAllBytes(path);
 
-                // This only checks that the bytes parse as PKCS#12 and does not decrypt them.
-                // bytesConsumed is not checked, so trailing bytes are allowed.
-                Pkcs12Info.Decode(bytes, out var bytesConsumed);
+                // This only checks that the bytes parse as PKCS#12 (the PFX structure) and does not
+                // decrypt them; trailing bytes are allowed.
+                Org.BouncyCastle.Asn1.Pkcs.Pfx.GetInstance(new Org.BouncyCastle.Asn1.Asn1InputStream(bytes).ReadObject());
 
                 return true;
             }
-            catch (CryptographicException)
+            catch (Exception e) when (e is CryptographicException || e is IOException || e is ArgumentException || e is InvalidCastException)
             {
                 return false;
             }
@@ -380,7 +381,7 @@ namespace PoweredBy.Domain.Utils
                 {
                     PropertyNameCaseInsensitive = true
                 };
-                ThrowIf.Argument.IsEmpty<string>(text, "Json key content");
+                ThrowIf.Argument.IsEmpty(text, "Json key content");
                 
                 var json = JsonSerializer.Deserialize<JsonElement>(text, jsonOptions);
 

@@ -53,7 +53,7 @@ namespace PoweredBy.Domain.Common
                 MultiServerMigration = true,
                 ApplicationName = MiddlewareUtils.DEFAULT_MIGRATION_PROJECT_NAME,
                 CustomerId = customerId,
-                MigrationHistoryLocation = DatabasePlatform.LocalSQLite,
+                MigrationHistoryLocation = DatabasePlatform.SQLite,
                 UseHybridDb = true,
                 SqlConnectionString = connection,
                 MigrationPlatformImport = MigrationPlatformImport.GoogleApps,
@@ -65,7 +65,7 @@ namespace PoweredBy.Domain.Common
             // callers never write the same key file at the same time.
             return MutexLocker.LockAndExecute(() =>
             {
-                ConfigurationUtils.ConfigureStorage(configuration, customerId, configurationStorageExist: false, storageLocationManager);
+                ConfigurationUtils.ConfigureStorage(configuration, customerId, isRequestForDesktop: false, storageLocationManager);
                 FolderStructure.CreateRequiredFolders(configuration, skipLoggingUpload: false);
 
                 var keyStoragmeltaLia = storageLocationManager.GetFilesFolder(customerId, MiddlewareUtils.DEFAULT_MIGRATION_PROJECT_NAME);

@@ -150,7 +150,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             configuration.MultiServerMigration = true;
             configuration.ApplicationName = applicationName;
             configuration.CustomerId = customerId;
-            configuration.MigrationHistoryLocation = DatabasePlatform.Sqlite;
+            configuration.MigrationHistoryLocation = DatabasePlatform.SQLite;
             configuration.UseHybridDb = true;
             configuration.SqlConnectionString = _connectionFactory.ConnectionString;
             configuration.DatabaseProvider = _connectionFactory.DatabaseProvider;

@@ -377,15 +377,17 @@ namespace PoweredBy.Domain.ConfigurationManagment
         private Dictionary<string, int> CreateConnectionDictionary(List<PlatformConnectionEntry> existingConnections, PlatformProjectConnectionType platformProjectConnectionType)
         {
             Dictionary<string, int> connectionDictionary = new Dictionary<string, int>();
+            // The stored connection type names the direction the same way (Source, Destination).
+            var connectionType = (PlatformConnectionType)Enum.Parse(typeof(PlatformConnectionType), platformProjectConnectionType.ToString());
 
             // Only entries of the requested direction are hashed, so a source and a destination
             // with identical settings never match each other.
-            var duplicatedConnections = existingConnections.Where(existingConnection => existingConnection.ConnectionType == (int)platformProjectConnectionType).ToList();
+            var duplicatedConnections = existingConnections.Where(existingConnection => existingConnection.ConnectionType == connectionType).ToList();
             foreach (PlatformConnectionEntry existingConnection in duplicatedConnections)
             {
                 ConnectionsDetailsBase viewModelFromJson = ConnectionConfigurationHelper.GetConnectionViewModelFromJson(
                     this.conectionEncryption.Decrypt(existingConnection.Settings),
-                    platformProjectConnectionType,
+                    connectionType,
                     existingConnection.Platform);
 
                 // Entries whose decrypted settings cannot be turned into a model are left out of
@@ -461,9 +463,8 @@ namespace PoweredBy.Domain.ConfigurationManagment
 
         private bool FileExists(string configurationXmlFilePath, out string fullPath)
         {
-            // makeDirIfMissing is false, so a missing temp folder simply makes the file check
-            // fail.
-            string uploadPath = this.storageLocationManager.GetTempFolder(makeDirIfMissing: false);
+            // The shared Temp root (no new per-call subfolder), where uploads are placed.
+            string uploadPath = this.storageLocationManager.GetTempFolder(generateSubDirectory: false);
             // The client-supplied path is resolved against the temp upload folder, and only that
             // resolved path is checked and later loaded and deleted.
             fullPath = FileHelper.GetSafeFullPath(uploadPath, configurationXmlFilePath);

@@ -280,7 +280,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.Dropbox:
                         return new ConnectionDetailsDropboxModel();
 
-                    case MigrationPlatformExport.ExchangePowerShell:
+                    case MigrationPlatformExport.Exchange:
                         return new ConnectionDetailsExchangeModel();
 
                     case MigrationPlatformExport.HostedExchange:
@@ -321,10 +321,10 @@ namespace PoweredBy.Domain.ConfigurationManagment
             {
                 switch ((MigrationPlatformImport)platformId)
                 {
-                    case MigrationPlatformImport.Mbox:
+                    case MigrationPlatformImport.ExchangeOnlineArchive:
                         return new ConnectionDetailsOfficeModel();
 
-                    case MigrationPlatformImport.GoogleContacts:
+                    case MigrationPlatformImport.GoogleApps:
                         return new ConnectionDetailsGoogleAppsModel();
 
                     case MigrationPlatformImport.GoogleVault:
@@ -382,7 +382,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     case MigrationPlatformExport.Dropbox:
                         return JsonConvert.DeserializeObject<ConnectionDetailsDropboxModel>(json);
 
-                    case MigrationPlatformExport.ExchangePowerShell:
+                    case MigrationPlatformExport.Exchange:
                         
                         return JsonConvert.DeserializeObject<ConnectionDetailsExchangeModel>(json);
 
@@ -424,10 +424,10 @@ namespace PoweredBy.Domain.ConfigurationManagment
             {
                 switch ((MigrationPlatformImport)platformId)
                 {
-                    case MigrationPlatformImport.Mbox:
+                    case MigrationPlatformImport.ExchangeOnlineArchive:
                         return JsonConvert.DeserializeObject<ConnectionDetailsOfficeModel>(json);
 
-                    case MigrationPlatformImport.GoogleContacts:
+                    case MigrationPlatformImport.GoogleApps:
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleAppsModel>(json);
 
                     case MigrationPlatformImport.GoogleVault:

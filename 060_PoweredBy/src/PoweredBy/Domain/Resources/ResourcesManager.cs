@@ -1,5 +1,8 @@
 using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Core.HiddenConfigSettings;
 using mireza.Migration.Core.Interfaces;
+using PoweredBy.Domain.ZenroVoApi.Attributes;
 using NLog;
 using System;
 using System.IO;
@@ -26,6 +29,27 @@ namespace PoweredBy.Domain.Resources
       // The file name carries the assembly version, so each new build extracts a fresh copy next
       // to older ones.
       mVersion = mCurrent.GetName().Version.ToString();
+    }
+
+    /// <summary>
+    /// The settings of the named configuration models (types of this assembly, by simple name)
+    /// that IgnoreForPlatform hides for the source or the destination platform.
+    /// </summary>
+    public IList<HiddenConfigSetting> GetHiddenConfigSettings(FolderContext folderContext, MigrationPlatformExport source, MigrationPlatformImport destination, IList<string> modelNames)
+    {
+      var result = new List<HiddenConfigSetting>();
+      if (modelNames == null) return result;
+      var types = mCurrent.GetTypes().Where(t => t.IsClass && modelNames.Contains(t.Name));
+      foreach (var type in types)
+      {
+        foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+        {
+          var ignore = property.GetCustomAttribute<IgnoreForPlatformAttribute>(true);
+          if (ignore != null && (ignore.Ignore(source) || ignore.Ignore(destination)))
+            result.Add(new HiddenConfigSetting { ModelName = type.Name, PropertyName = property.Name });
+        }
+      }
+      return result;
     }
 
     private bool IsResourceAlreadyExtracted(FolderContext folderContext)

@@ -12,7 +12,6 @@ public class RetryFailedItemsSupportService : IRetryFailedItemsSupportService
     private static readonly IReadOnlyDictionary<MigrationPlatformExport, ISet<MessageType>> SupportedMessageTypesByPlatform =
         new Dictionary<MigrationPlatformExport, ISet<MessageType>>
         {
-            [MigrationPlatformExport.GoogleImap] = new HashSet<MessageType> { MessageType.Mail, MessageType.Document, MessageType.LinksParser },
             [MigrationPlatformExport.GoogleAppsMigration] = new HashSet<MessageType> { MessageType.Mail, MessageType.Document },
         };
 

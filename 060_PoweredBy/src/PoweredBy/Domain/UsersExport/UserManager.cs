@@ -151,7 +151,7 @@ namespace PoweredBy.Domain.UsersExport
             // Passwords must be settled before saving, because the save overwrites existing items
             // and a blank password would replace a stored one.
             HandleUsersWithAlreadyImportedPasswords(configurationId, migrationItems);
-            _migrationItemRepository.SetMigrationItemsForConfiguration(configurationId, _userInfoProvider.CurrentUser.UserId, migrationItems, overwriteExisting: true, saveToHistory: false, isItemsRemovalAllowed: useMessageChecks);
+            _migrationItemRepository.SetMigrationItemsForConfiguration(configurationId, _userInfoProvider.CurrentUser.UserId, migrationItems, overwrite: true, isItemsRemovalAllowed: useMessageChecks);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace PoweredBy.Domain.UsersExport
             var migrationItems = allItems.Where(itm => itm.ExportType == userType).ToList();
             ThrowForInvalidImport(allItems.Count, migrationItems.Count, userType);
             HandleUsersWithAlreadyImportedPasswords(configurationId, migrationItems);
-            _migrationItemRepository.SetMigrationItemsForConfiguration(configurationId, _userInfoProvider.CurrentUser.UserId, migrationItems, overwriteExisting: true, saveToHistory: false, isItemsRemovalAllowed: true);
+            _migrationItemRepository.SetMigrationItemsForConfiguration(configurationId, _userInfoProvider.CurrentUser.UserId, migrationItems, overwrite: true, isItemsRemovalAllowed: true);
         }
 
         /// <summary>

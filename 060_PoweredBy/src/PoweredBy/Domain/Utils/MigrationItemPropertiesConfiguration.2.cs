@@ -85,7 +85,7 @@ public static partial class MigrationItemPropertiesConfiguration
             },
             // Exchange visible columns
             {
-                SourcePlatform.Office365, new Dictionary<MigrationItemColumnName, bool>
+                SourcePlatform.Exchange, new Dictionary<MigrationItemColumnName, bool>
                 {
                     { MigrationItemColumnName.ExportName, true },
                     { MigrationItemColumnName.ImportName, true },
@@ -255,28 +255,6 @@ public static partial class MigrationItemPropertiesConfiguration
                         { MigrationItemColumnName.LinksParser, false },
                     }
                 },
-                {
-                    DestinationPlatform.FileSystem, new Dictionary<MigrationItemColumnName, bool>
-                    {
-                        { MigrationItemColumnName.ExportName, false },
-                        { MigrationItemColumnName.ImportName, true },
-                        { MigrationItemColumnName.Name, true },
-                        { MigrationItemColumnName.Description, true },
-                        { MigrationItemColumnName.Password, false },
-                        { MigrationItemColumnName.DocumentsPath, false },
-                        { MigrationItemColumnName.ArchivePath, false },
-                        { MigrationItemColumnName.Mail, true },
-                        { MigrationItemColumnName.Contacts, true },
-                        { MigrationItemColumnName.Calendar, true },
-                        { MigrationItemColumnName.Tasks, false },
-                        { MigrationItemColumnName.Drive, true },
-                        { MigrationItemColumnName.Sites, false },
-                        { MigrationItemColumnName.Notes, false },
-                        { MigrationItemColumnName.Channels, false },
-                        { MigrationItemColumnName.DocumentsDestinationPath, false },
-                        { MigrationItemColumnName.LinksParser, false },
-                    }
-                },
             };
 
     /// <summary>
@@ -406,13 +384,6 @@ public static partial class MigrationItemPropertiesConfiguration
         var sourcePlatform = source.MapSourcePlatformByMigrationPlatformExport();
         var destinationPlatform = destination.MapDestinationPlatformByMigrationPlatformImport();
 
-        // A file system destination always shows the destination folder column, whatever the
-        // caller passed.
-        if (destinationPlatform == DestinationPlatform.FileSystem)
-        {
-            destinationFolderOption = true;
-        }
-
         // Both lookups throw if the mapped platform has no entry in its table.
         var migrationPlatformColumns = SourcePlatformColumns[sourcePlatform];
         var expectedColumnVisibility = DestinationPlatformColumns[destinationPlatform];
@@ -429,27 +400,6 @@ public static partial class MigrationItemPropertiesConfiguration
                 case var _ when destination.IsImportPlatformO365AndExchange2007Plus():
                     expectedColumnVisibility = CreateColumnVisibilityDictionary(
                         true, true, true, true, true, true, true, true, true, true, true, true, false, true, true,
-                        destinationFolderOption, false);
-                    break;
-                case MigrationPlatformImport.Exchange2010Archive:
-                    expectedColumnVisibility = CreateColumnVisibilityDictionary(
-                        true, true, true, true, true, true, true, true, true, true, true, true, false, true, true,
-                        destinationFolderOption, false);
-                    break;
-                case MigrationPlatformImport.Exchange2013Archive:
-                    expectedColumnVisibility = CreateColumnVisibilityDictionary(
-                        true, true, true, true, true, true, true, true, true, true, true, true, false, true, true,
-                        destinationFolderOption, false);
-                    break;
-                case MigrationPlatformImport.EmailLotusNotes:
-                    expectedColumnVisibility = CreateColumnVisibilityDictionary(
-                        true, true, true, true, true, true, true, true, true, true, true, true, false, true, true,
-                        destinationFolderOption, false);
-                    break;
-                // Same as the archive cases except Drive is false.
-                case MigrationPlatformImport.Exchange2003:
-                    expectedColumnVisibility = CreateColumnVisibilityDictionary(
-                        true, true, true, true, true, true, true, true, true, true, true, false, false, true, true,
                         destinationFolderOption, false);
                     break;
             }
@@ -586,7 +536,7 @@ public static partial class MigrationItemPropertiesConfiguration
         UserType exportType,
         UserType importType,
         RecoverableItemsMigration recoverableItemsMigration,
-        bool destinationFolderOption)
+        bool destinationFolderOption = false)
     {
         var visibleColumns =
             GetVisibleColumns(source, destination, recoverableItemsMigration, destinationFolderOption);
@@ -633,43 +583,12 @@ public static partial class MigrationItemPropertiesConfiguration
             fieldsStateConfiguration[MigrationItemColumnName.Password] = true;
         }
 
-        // The ArchivePath column is forced on only for a Lotus Notes to Lotus Notes run with
-        // import type All.
-        if (source is MigrationPlatformExport.LotusNotes or MigrationPlatformExport.LotusNotes)
-        {
-            if (destination is MigrationPlatformImport.EmailLotusNotes && importType == UserType.All)
-            {
-                fieldsStateConfiguration[MigrationItemColumnName.ArchivePath] = true;
-            }
-        }
 
         if (source.IsGoogleExport() && !destination.IsGoogleImport())
         {
             if (importType == UserType.Mailbox)
             {
                 fieldsStateConfiguration[MigrationItemColumnName.Channels] = false;
-            }
-        }
-
-        // For EmpireOne going to a Google import, the Permissions import type hides the content
-        // columns. Exporting Permissions into Mailbox hides every column.
-        if (source is MigrationPlatformExport.EmpireOne
-            && destination.IsGoogleImport())
-        {
-            if (importType is UserType.Permissions)
-            {
-                fieldsStateConfiguration[MigrationItemColumnName.Mail] = false;
-                fieldsStateConfiguration[MigrationItemColumnName.Drive] = false;
-                fieldsStateConfiguration[MigrationItemColumnName.Calendar] = false;
-            }
-
-            if (exportType is UserType.Permissions
-                && importType == UserType.Mailbox)
-            {
-                foreach (var key in fieldsStateConfiguration.Keys.ToList())
-                {
-                    fieldsStateConfiguration[key] = false;
-                }
             }
         }
 
@@ -691,18 +610,6 @@ public static partial class MigrationItemPropertiesConfiguration
             else
             {
                 fieldsStateConfiguration[MigrationItemColumnName.Channels] = false;
-            }
-        }
-
-        // This hides every column, including name fields.
-        if (source is MigrationPlatformExport.EmpireOne
-            && destination is MigrationPlatformImport.Office365CommunityDiscussions
-            && exportType is UserType.Permissions
-            && importType is UserType.Mailbox)
-        {
-            foreach (var key in fieldsStateConfiguration.Keys.ToList())
-            {
-                fieldsStateConfiguration[key] = false;
             }
         }
 

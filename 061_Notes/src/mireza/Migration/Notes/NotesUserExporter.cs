@@ -184,7 +184,7 @@ namespace mireza.Migration.Notes
                         throw new NotesExporterException("No mail file/server found");
                 }
 
-                if (_configuration.MigrationPlatformImport != MigrationPlatformImport.LOAD_API_ONLY)
+                if (_configuration.MigrationPlatformImport.ToString() != "LOAD_API_ONLY")
                 {
                     if (_user.ObjectType == UserType.User)
                     {
@@ -220,13 +220,13 @@ namespace mireza.Migration.Notes
 
                 // These early returns come after the mail export, so mail is still processed for
                 // groups and in LOAD_API_ONLY mode. Contacts, calendar and tasks are not.
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.EXPORT_TO_FILE && _user.IsGroupOrPublicFolder())
+                if (_configuration.MigrationPlatformImport.ToString() == "EXPORT_TO_FILE" && _user.IsGroupOrPublicFolder())
                 {
                     _logger.Info("Groups export is not supported");
                     return;
                 }
 
-                if (_configuration.MigrationPlatformImport == MigrationPlatformImport.LOAD_API_ONLY)
+                if (_configuration.MigrationPlatformImport.ToString() == "LOAD_API_ONLY")
                 {
                     _logger.Info("Database path missing, Nothing to process.");
                     return;

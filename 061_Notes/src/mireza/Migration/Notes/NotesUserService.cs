@@ -462,7 +462,7 @@ namespace mireza.Migration.Notes
             }
             result.ExportName = (notesName.Abbreviated);
 
-            result.ImportName = notesName.Common.ToLowerInvariant().Replace(configuration.NotesExportDomain, String.Empty);
+            result.ImportName = String.IsNullOrEmpty(configuration.NotesExportDomain) ? notesName.Common.ToLowerInvariant() : notesName.Common.ToLowerInvariant().Replace(configuration.NotesExportDomain, String.Empty);
             if (!String.IsNullOrEmpty(email))
             {
                 //add also the display name

@@ -322,7 +322,7 @@ namespace mireza.Migration.Box
 
                     // Web links and files with the notes extension are counted as skipped and get
                     // no report unit.
-                    if (boxItem.Type != Constants.Box.WebLinkType && !extension.Equals(Service.Env.NotesExtension))
+                    if (boxItem.Type != Constants.Box.WebLinkType && !extension.Equals(Env.NotesExtension))
                     {
                         ScanItemValidationResult validationResult = ValidateFile(service, boxItem, scanProcessUserContext);
                         SaveScanUnit(service, boxItem, false, scanProcessUserContext, validationResult);

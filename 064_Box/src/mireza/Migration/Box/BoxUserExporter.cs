@@ -283,6 +283,37 @@ namespace mireza.Migration.Box
         }
 
         /// <summary>
+        /// Exports again each document whose retry record this user holds: the Box file is read by
+        /// the id kept in the record and goes through ExportItem as in a full run.
+        /// </summary>
+        private void ProcessDocFailedItems(UserStatistics statistics)
+        {
+            var failedItems = GetFailedItemManager()
+                .GetFailedItems(_configuration, _user.ImportName, MessageType.Document, _user.ExportName)?.ToList();
+            if (failedItems == null || failedItems.Count == 0)
+            {
+                _logger.Debug("No failed items for retry to export {user}", _user.ImportName);
+                return;
+            }
+
+            statistics.UpdateStatus("Processing failed documents", MigrationState.InProgress);
+            _topLevelFolder = FolderUtils.ProcessTopLevelFolder(_configuration, _monitor, _statisticsCurrent, _user,
+                DocumentLocationType.Drive);
+            foreach (var failedItem in failedItems)
+            {
+                var fileId = BoxFailedItemHelper.GetFailedDocumentItem(failedItem.SourceIds);
+                var file = string.IsNullOrEmpty(fileId) ? null : _boxReader.GetFileInformation(fileId);
+                if (file == null)
+                {
+                    _logger.Warn("Failed item {id} has no Box file to export again", failedItem.Id);
+                    continue;
+                }
+
+                ExportItem(file, _boxReader.GetCollaborations(file, file.Name));
+            }
+        }
+
+        /// <summary>
         /// Collects the ancestors of an item up to root "0", root-first, because each fetched
         /// folder is inserted at the front. The walk stops at an ancestor already in either list or
         /// when a lookup returns null. The item must have a Parent.

@@ -59,7 +59,7 @@ namespace mireza.Migration.ExchangeWS.Credentials
             // The key joins resource, domain, app id, Exchange domain and token type, so a token
             // is keyed per tenant, app and resource. Changing the format or order changes every
             // key and breaks matching with keys made before.
-            return StringUtil.SHA1(string.Format("{0}:{1}:{2}:{3}:{4}", resource, configuration.Domain, configuration.AppId, configuration.ExchangeDomain, MicrosoftAccessTokenType.Application));
+            return StringUtil.SHA1(string.Format("{0}:{1}:{2}:{3}:{4}", resource, configuration.Domain, configuration.AppId, configuration.ExchangeDomain, "Application"));
         }
 
         public async Task<Uri> GetTokenEndpoint(string domain)

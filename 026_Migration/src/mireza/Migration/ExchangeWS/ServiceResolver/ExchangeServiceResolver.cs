@@ -68,6 +68,26 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         #region service creation
 
         /// <summary>
+        /// Resolves the exported user's service and wraps it for the export calls, with the retry
+        /// count, timeout and wait of the configuration. The mailbox service is resolved whether or
+        /// not sites are processed too.
+        /// </summary>
+        public ExchangeService Initialize(ExchangeServiceResolverArgs args, bool processSites)
+        {
+            _logger.Debug("Initialize export service for {0} (sites: {1})", args.UserId, processSites);
+            return new ExchangeService(new ExchangeServiceConfiguration
+            {
+                Service = ResolveService(args),
+                UserEmail = args.UserEmail,
+                UserId = args.UserId,
+                RetryCount = _configuration.ExchangeWsRetryCount,
+                Timeout = _configuration.ExchangeWsTimeout,
+                MaxWait = _configuration.ExchangeWsMaxWaitTime,
+                Export = true
+            });
+        }
+
+        /// <summary>
         /// Resolve an authenticated Exchange EWS service
         /// </summary>
         /// <param name="args">Resolver arguments</param>

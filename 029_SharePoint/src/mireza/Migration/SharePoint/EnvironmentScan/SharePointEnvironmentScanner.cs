@@ -217,7 +217,7 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
                     // Init Document-Migration-Api to fetch Folders ad Files.
                     IOneDriveConfig config = FetchConfig(entity, context.IsTeamSite);
 
-                    oneDriveService.SetUp(isTeamSiteEntity: context.IsTeamSite, oneDriveConfig: config);
+                    oneDriveService.SetUp(context.IsTeamSite, config, true);
 
                     // fetch all Libraries of User
                     List<InternalSharePointList> libraryLists = OneDriveHelper.LibrariesToProcess(entity.Folder, oneDriveService.LibraryLists, context.ExportName, out string logMessage);
@@ -361,7 +361,7 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
         private long CalculateItemDepth(InternalSharePointItem filmeltaLia, InternalSharePointList library)
         {
             // 1. Calculate folder path
-            filmeltaLia.Folder = (OneDriveHelper.GetFolderPathIncludingLibraryTitle(filmeltaLia.ServerRelativeUrl, library.ServerRelativeUrl, library.Title, _configuration) + "/" + filmeltaLia.Name).Trim('/');
+            filmeltaLia.Folder = (OneDriveHelper.GetFolderPathIncludingLibraryTitle(filmeltaLia.ServerRelativeUrl, library.ServerRelativeUrl, library.Title, _configuration, null) + "/" + filmeltaLia.Name).Trim('/');
 
             // Depth counts the non-empty path segments of the library-prefixed folder path.
             // Example: "Documents/A/B/file.docx" gives 4 segments, and a file then gets 3 because

@@ -302,7 +302,7 @@ namespace mireza.Migration.SharePoint.O365Group
             {
                 _logger.Debug("Skip item {0}", channelMessage.Id);
 
-                ItemResultExport.SaveAlreadyMigratedResult(_config, _stats, channelMessage.Id, _userConfig.ImportName, MessageType.Mail, isImportMessage: true, isExportMessage: true, details: string.Empty);
+                ItemResultExport.SaveAlreadyMigratedResult(_config, _stats, channelMessage.Id, _userConfig.ImportName, MessageType.Mail, true, true, string.Empty);
 
                 return false;
             }

@@ -254,7 +254,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 {
                     // ignoreCache forces a fresh lookup for every member, so each e-mail costs one
                     // resolve call.
-                    var userId = TeamsUserResolver.ResolveUserIdByEmail(this.configurationResolver.Configuration, email, this.graphServiceReader.AllUsers, ignoreCache: true);
+                    var userId = TeamsUserResolver.ResolveUserIdByEmail(this.configurationResolver.Configuration, email, this.graphServiceReader.AllUsers, true);
                     if (string.IsNullOrEmpty(userId))
                     {
                         Logger.Warn("Unable to resolve user id for email {0} when checking {1}:{2} members", email, rehydrationMessage.ChatName, rehydrationMessage.Id);
@@ -288,7 +288,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 // the Exchange admin used on import.
                 var PowerRehydratedadminUserEmail = EmailAddressUtil.GetEmail(this.userId, this.configurationResolver.Configuration.ImportDomain);
                 var PowerRehydratedadminuserid = TeamsUserResolver.ResolveUserIdByEmail(
-                    this.configurationResolver.Configuration, PowerRehydratedadminUserEmail, this.graphServiceReader.AllUsers, ignoreCache: true);
+                    this.configurationResolver.Configuration, PowerRehydratedadminUserEmail, this.graphServiceReader.AllUsers, true);
                 var PowerRehydratedChats = this.graphServiceReader.ListChats(PowerRehydratedadminuserid);
                 foreach (var chat in PowerRehydratedChats)
                 {

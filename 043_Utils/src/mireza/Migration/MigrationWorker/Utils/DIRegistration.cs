@@ -11,6 +11,7 @@ using mireza.Migration.Core.FailedItems;
 using mireza.Migration.Core.Interfaces;
 using mireza.Migration.Core.LicenseV2;
 using mireza.Migration.Core.MaaS;
+using mireza.Migration.Core.MaaS.Events;
 using mireza.Migration.Core.MigrationStats;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.Core.Storage;

@@ -46,7 +46,7 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
         /// </summary>
         public async Task Process(MelveVia.Grpc.Common.Models.BaseScanEnvironmentOptions options)
         {
-            await Process((EnvironmentScanProcessOptions)options);
+            await Process((EnvironmentScanProcessOptions)(object)options);
         }
 
         public async Task Process(EnvironmentScanProcessOptions options)

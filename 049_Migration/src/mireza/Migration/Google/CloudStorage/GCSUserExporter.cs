@@ -48,7 +48,21 @@ public class GCSUserExporter : UserExporterBase
 
     // The controller's stop flag is checked first so no export object is created after a stop
     // request.
-    var compliancePointExport = new CompliancePointExport(this._configuration);
+    // The import monitor reads document content through this exporter.
+    if (_monitor != null)
+    {
+      _monitor.SourceStreamGetter = GetStream;
+    }
+
+    // Each kind of item the user selected is exported in turn, as the Amazon and Azure storage
+    // exporters do; a stop request ends the run between kinds.
+    if (_user.ProcessDocuments && !Controller.Stop) ProcessDocuments(_user, statistics);
+    if (_user.ProcessMail && !Controller.Stop) ProcessMails(_user, statistics, StorageObjectType.Mail);
+    if (_user.ProcessGoogleChat && !Controller.Stop) ProcessMails(_user, statistics, StorageObjectType.GoogleChat);
+    if (_user.ProcessCalendar && !Controller.Stop) ProcessCalendars(_user, statistics);
+    if (_user.ProcessContacts && !Controller.Stop) ProcessContacts(_user, statistics);
+    if (_user.ProcessTasks && !Controller.Stop) ProcessTasks(_user, statistics);
+    if (_user.ProcessNotes && !Controller.Stop) ProcessNotes(_user, statistics);
   }
 
   protected override void ProcessAccountFailedItems(UserStatistics statistics)

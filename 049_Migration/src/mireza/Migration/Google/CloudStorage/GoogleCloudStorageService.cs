@@ -254,7 +254,7 @@ namespace mireza.Migration.Google.CloudStorage
             retryExecuter.Execute(() =>
             {
                 s_log.Trace("Uploading object : {0} ", reference.ObjectName);
-                var result = TaskHelper.ExecuteSyncTask(() => uploader.ResumeAsync());
+                var result = mireza.Migration.Core.TaskHelper.ExecuteSyncTask(() => uploader.ResumeAsync());
                 s_log.Trace($"UploadObjectResult object {reference.ObjectName}, status {result.Status}, transfered bytes: {result.BytesSent}");
 
                 if (result.Status == UploadStatus.Failed)
@@ -460,7 +460,7 @@ namespace mireza.Migration.Google.CloudStorage
                 {
                     // The loop checks for a stall every 10 minutes. A download is cancelled only
                     // if no progress has been reported for 3 hours.
-                    TaskHelper.ExecuteSyncTask(() => Task.Delay(TimeSpan.FromMinutes(10), waitCancelSource.Token));
+                    mireza.Migration.Core.TaskHelper.ExecuteSyncTask(() => Task.Delay(TimeSpan.FromMinutes(10), waitCancelSource.Token));
                     s_log.Debug("Last download progress at {0}", lastProgressTime);
                     if (lastProgressTime < DateTime.UtcNow.AddHours(-3))
                     {

@@ -11,6 +11,9 @@ namespace mireza.Migration.Google
     {
         public const string RESPONSE_TAG_STATUS_OK = "OK";
 
+        /// <summary>Unlock text handed to the IMAP client (the same placeholder ImapBaseExporter passes; no key).</summary>
+        public const string CHILKAT_LICENSE = "CHILKAT_UNLOCK_CODE";
+
         /// <summary>XOAUTH2 login; the base64 payload is appended.</summary>
         public const string COMMAND_TAG_AUTHENTICATE_XOAUTH2 = "2 AUTHENTICATE XOAUTH2 ";
 

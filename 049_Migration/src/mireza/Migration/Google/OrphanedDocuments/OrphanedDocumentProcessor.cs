@@ -145,7 +145,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                 fileNamesByFolderIds[TopLevelFolderId] = (path, fileNamesByFolderIds.Count);
             }
 
-            return string.Join(FileUtils.PathDelimiter, fileNamesByFolderIds.Values.OrderByDescending(x => x.Item2).Select(x => x.Item1));
+            return string.Join(Constants.FolderSeparator, fileNamesByFolderIds.Values.OrderByDescending(x => x.Item2).Select(x => x.Item1));
         }
 
         private string GetOrphanedFolderId()
@@ -158,7 +158,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                 }
                 else
                 {
-                    _orphanedFolderId = GetTopLevelFolderName() + FileUtils.PathDelimiter + OrphanedFolderName;
+                    _orphanedFolderId = GetTopLevelFolderName() + Constants.FolderSeparator + OrphanedFolderName;
                 }
             }
 
@@ -218,7 +218,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                     IsOwnDocument = true,
                     UserId = _userId,
                     Hash = string.Empty,
-                    MimeType = FileUtils.FolderMimeType,
+                    MimeType = Defaults.FolderMimeType,
                     FileSize = 0,
                     SourceContentHash = string.Empty,
                     TargetFileHash = string.Empty,
@@ -263,10 +263,10 @@ namespace mireza.Migration.Google.OrphanedDocuments
                         Id = folder.Id,
                         UserId = _userId,
                         DetailedType = MessageType.Document.ToString(),
-                        Code = (int)ResultStatusCode.SUCCESS,
-                        Operation = EntityOperation.Add,
-                        Details = DocumentHandlerNativeApiResultDetail.OrphanedFolderHasBeenCreated + folder.Title,
-                        Reason = DocumentHandlerNativeApiResultReason.Created
+                        Code = ItemResult.RESULT_SUCCESS,
+                        Operation = (int)ItemResult.OperationType.Export,
+                        Details = "Orphaned folder has been created: " + folder.Title,
+                        Reason = ItemResult.STATUS_CREATED
                     };
 
                     _dbAccessItemResultExport.Save(exportItemResult);
@@ -282,7 +282,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                         _importMonitor.ProcessFolders = true;
                     }
 
-                    _importMonitor.CheckImport(folder.Id, statistics: _statistics, messageType: MessageType.Document);
+                    _importMonitor.CheckImport(folder.Id, 0, _statistics, MessageType.Document);
 
                     if (processedInFolderLevel)
                     {

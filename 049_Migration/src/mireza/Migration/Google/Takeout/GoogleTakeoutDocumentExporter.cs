@@ -49,7 +49,7 @@ namespace mireza.Migration.Google.Takeout
             ThrowIf.Argument.IsNull(messageId, nameof(messageId));
 
             this._messageId = messageId;
-            this._messageType = MessageType.GoogleTepmorayDocument;
+            this._messageType = MessageType.Document;
 
             this._user = userConfiguration;
             this._userId = this._user.ImportName;
@@ -164,13 +164,13 @@ namespace mireza.Migration.Google.Takeout
             {
                 // Each newly saved folder is registered with the monitor before the stored ids are
                 // processed, so they are included in that pass.
-                importMonitor?.CheckImport(item, 0, statistics, MessageType.GoogleTepmorayDocument, null);
+                importMonitor?.CheckImport(item, 0, statistics, MessageType.Document, null);
             }
 
             if (importMonitor != null)
             {
                 importMonitor.ProcessFolders = true;
-                importMonitor.ProcessStoredIds(statistics, MessageType.GoogleTepmorayDocument, null);
+                importMonitor.ProcessStoredIds(statistics, MessageType.Document, null);
             }
 
             Logger.Warn("FOLDER IDS - {userId}", this._userId);
@@ -261,7 +261,7 @@ namespace mireza.Migration.Google.Takeout
             if (IsExportRequired(id, 0, thisHash, statistics, out forceRemigration))
             {
                 Logger.Debug("Folder skipped - {messageId}", this._messageId);
-                ItemResult.SaveAlreadyMigratedResult(this._configuration, statistics, this._messageId, this._user.ImportName, MessageType.GoogleTepmorayDocument,
+                ItemResult.SaveAlreadyMigratedResult(this._configuration, statistics, this._messageId, this._user.ImportName, MessageType.Document,
                     true, true, "successful import in previous execution");
                 return false;
             }
@@ -593,7 +593,7 @@ namespace mireza.Migration.Google.Takeout
             if (forceRemigration == false)
             {
                 Logger.Debug("Document previously exported - skipping item {filePath}", id);
-                ItemResult.SaveAlreadyMigratedResult(this._configuration, statistics, id, this._user.ImportName, MessageType.GoogleTepmorayDocument,
+                ItemResult.SaveAlreadyMigratedResult(this._configuration, statistics, id, this._user.ImportName, MessageType.Document,
                     true, true, "successful import in previous execution");
                 return true;
             }

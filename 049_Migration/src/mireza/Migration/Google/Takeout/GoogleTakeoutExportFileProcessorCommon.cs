@@ -144,9 +144,9 @@ namespace mireza.Migration.Google.Takeout
                     bucketItem.LocalFileName,
                     aes,
                     random,
-                    FileHashType.PeekHashOnDispose,
-                    FileHashType.SourceHash,
-                    BackingFileOperation.CreateBackingFileIfNotExists),
+                    FileHashType.Md5,
+                    FileHashType.Sha512,
+                    BackingFileOperation.NoDelete),
                 Name = bucketItem.LocalFileName
             };
 

@@ -383,7 +383,7 @@ namespace mireza.Migration.Google.Takeout
                 IEnumerable<string> rootFolders;
                 if (_foldersFile)
                 {
-                    using (TakeoutEncryptedExportFile previewStream = _googleTakeoutExportFileProcessorCommon.GetEncryptedExtractedZipStream(_currentZipFile, manifest))
+                    using (TakeoutEncryptedExportFile previewStream = _googleTakeoutExportFileProcessorCommon.GetEncryptedExtractedZipStream(_currentZipFile, manifest, BackingFileOperation.Delete))
                     {
                         rootFolders = GoogleTakeoutManifestHelper.GetAllFolders(GoogleTakeoutManifestHelper.ParseTakeoutManifest(previewStream.Stream));
                     }
@@ -535,7 +535,7 @@ namespace mireza.Migration.Google.Takeout
                         {
                             // doCleanup is false because the zip entry stream belongs to
                             // _currentZipFile and is disposed by the using block above.
-                            _ = _mailArchiveExporter.ProcessStream(zipStream, entry.Name, MigrationProcessStatus.Ready, doCleanup: false, isUploadedArchive: false);
+                            _mailArchiveExporter.ProcessStream(zipStream, entry.Name, string.Empty);
                         }
                     }
                 }
@@ -556,7 +556,7 @@ namespace mireza.Migration.Google.Takeout
                 {
                     throw new GoogleTakeoutExportException("Cloud stream returned null for processing, file id= " + exportFile.Name);
                 }
-                _ = _mailArchiveExporter.ProcessStream(exportFile.Stream, exportFile.Name, MigrationProcessStatus.Ready, doCleanup: false, isUploadedArchive: false);
+                _mailArchiveExporter.ProcessStream(exportFile.Stream, exportFile.Name, string.Empty);
             }
             catch (Exception x)
             {
@@ -844,7 +844,7 @@ namespace mireza.Migration.Google.Takeout
             }
 
             ZipEntry entry = _currentZipFile[index];
-            return _googleTakeoutExportFileProcessorCommon.GetEncryptedExtractedZipStream(_currentZipFile, entry).Stream;
+            return _googleTakeoutExportFileProcessorCommon.GetEncryptedExtractedZipStream(_currentZipFile, entry, BackingFileOperation.Delete).Stream;
         }
     }
 }

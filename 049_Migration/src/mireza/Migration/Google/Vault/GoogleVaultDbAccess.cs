@@ -141,14 +141,14 @@ namespace mireza.Migration.Google.Vault
             // records.
             return new List<DbConstraint>() {
                         new DbConstraint() {
-                            Name = InternalMatter.ID_PROPERTY,
+                            Name = nameof(InternalMatter.Id),
                             Value  = id,
-                            Operator =  DbFilterOperator.Equals
+                            Operator =  DbConstraint.OperatorEqual
                         },
                         new DbConstraint() {
-                            Name = InternalMatter.USER_ID_PROPERTY,
+                            Name = nameof(InternalMatter.UserId),
                             Value  = userId,
-                            Operator =  DbFilterOperator.Equals
+                            Operator =  DbConstraint.OperatorEqual
                         }
                     };
         }
@@ -158,9 +158,9 @@ namespace mireza.Migration.Google.Vault
         {
             return new List<DbConstraint>() {
                         new DbConstraint() {
-                            Name = InternalMatter.USER_ID_PROPERTY,
+                            Name = nameof(InternalMatter.UserId),
                             Value  = userId,
-                            Operator =  DbFilterOperator.Equals
+                            Operator =  DbConstraint.OperatorEqual
                         }
                     };
         }

@@ -40,7 +40,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         string messageId, IDbAccess dbAccess = null) : base(configuration)
     {
         _messageId = messageId;
-        _messageType = MessageType.GoogleTakeoutDocumentExport;
+        _messageType = MessageType.Document;
         this._user = userConfiguration;
         _userId = _user.ImportName;
 
@@ -87,7 +87,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
                 statistics,
                 _messageId,
                 _user.ImportName,
-                MessageType.GoogleTakeoutDocumentExport);
+                MessageType.Document);
 
             return false;
         }
@@ -213,11 +213,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
     {
         switch (_configuration.MigrationPlatformImport)
         {
-            case MigrationPlatformImport.SqlServer:
-            case MigrationPlatformImport.FileSystem:
             case MigrationPlatformImport.AmazonStorage:
-            case MigrationPlatformImport.SamSung:
-            case MigrationPlatformImport.NFS:
             {
                 return GetTruncateTitleWithDocId(entryName, driveMetaData);
             }
@@ -230,11 +226,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
     {
         switch (_configuration.MigrationPlatformImport)
         {
-            case MigrationPlatformImport.SqlServer:
-            case MigrationPlatformImport.FileSystem:
             case MigrationPlatformImport.AmazonStorage:
-            case MigrationPlatformImport.SamSung:
-            case MigrationPlatformImport.NFS:
             {
                 return GetTruncateTitleWithDocId(entryName, driveMetaData);
             }
@@ -268,11 +260,6 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
     {
         switch (_configuration.MigrationPlatformImport)
         {
-            case MigrationPlatformImport.SqlServer:
-            case MigrationPlatformImport.FileSystem:
-            case MigrationPlatformImport.SamSung:
-            case MigrationPlatformImport.NFS:
-                return 365;
             case MigrationPlatformImport.AmazonStorage:
                 return 1024;
             default:
@@ -338,7 +325,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
             };
 
         string fileMetaData = dbAccess
-            .LoadSingleValue(InternalObjectCache.SqlSelectDriveMetaData, docLabel)
+            .LoadSingleValue(nameof(InternalObjectCache.Value), docLabel)
             ?.ToString();
 
         return !String.IsNullOrEmpty(fileMetaData)

@@ -103,7 +103,7 @@ namespace mireza.Migration.Google.Vault
                     // The whole stream goes to the exporter under the file name rather than per
                     // entry. HasItemMetaData must already be set by ProcessFile, or labels cached
                     // for post-processing are not used.
-                    mailArchiveExporter.ProcessVaultStream(encryptedExportFile.Stream, encryptedExportFile.Name, "application/octet-stream", exportInfo.HasItemMetaData, isChat);
+                    mailArchiveExporter.ProcessStream(encryptedExportFile.Stream, encryptedExportFile.Name, "application/octet-stream", exportInfo.HasItemMetaData, isChat);
                 }
 
             }

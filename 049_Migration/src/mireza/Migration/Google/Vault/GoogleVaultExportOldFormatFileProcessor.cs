@@ -99,7 +99,7 @@ namespace mireza.Migration.Google.Vault
                         // Each entry stream is closed before the next one is opened.
                         using (Stream inputStream = zipFile.GetInputStream(entry))
                         {
-                            mailArchiveExporter.ProcessVaultStream(inputStream, entry.Name, "application/octet-stream", exportInfo.HasItemMetaData, isChat);
+                            mailArchiveExporter.ProcessStream(inputStream, entry.Name, "application/octet-stream", exportInfo.HasItemMetaData, isChat);
                         }
                     }
                 }

@@ -87,8 +87,8 @@ namespace mireza.Migration.Google.Vault
             m_matterName = $"{userConfiguration.ExportName}{Configuration.EMAIL_SEPARATOR}{userConfiguration.ImportName}";
 
             string exportAdminName = m_configuration.GoogleExportAdminName;
-            m_vaultService = new GoogleVaultService(m_configuration, exportAdminName);
-            GoogleStorageService googleStorageService = new GoogleStorageService(m_configuration, exportAdminName);
+            m_vaultService = new GoogleVaultService(m_configuration, exportAdminName, true);
+            GoogleStorageService googleStorageService = new GoogleStorageService(m_configuration, exportAdminName, true);
 
             m_vaultExportSearchQueryBuilder = new VaultExportSearchQueryBuilder();
             m_vaultDbAccess = new GoogleVaultDbAccess(m_configuration);
@@ -279,7 +279,7 @@ namespace mireza.Migration.Google.Vault
                                         {
                                             s_log.Debug("ProcessMailboxes Extracting {0}", zipEntry.Name);
 
-                                            var extractedVaultFile = googleVaultExportFileProcessor.ExtractMailContentZipStream(zipFile, zipEntry, BackingFileOperation.CreateNew);
+                                            var extractedVaultFile = googleVaultExportFileProcessor.ExtractMailContentZipStream(zipFile, zipEntry, BackingFileOperation.Delete);
 
                                             // A null result from extraction means the entry is
                                             // skipped and only logged.
@@ -566,7 +566,7 @@ namespace mireza.Migration.Google.Vault
                                     throw new GoogleExporterException(err);
                                 }
 
-                                Export export = m_requestManager.GetExport(matter.MatterId, exportId);
+                                global::Google.Apis.Vault.v1.Data.Export export = m_requestManager.GetExport(matter.MatterId, exportId);
                                 if (export == null)
                                 {
                                     string err = $"CoreExportProvider - No export returned for MatterId:{matter.MatterId} ExportId {exportId}";
@@ -867,7 +867,7 @@ namespace mireza.Migration.Google.Vault
             }
 
             // OpenExisting reuses the backing file that was already extracted for this entry.
-            return m_exportFileProcessorCommon.GetEncryptedExtractedZipStream(m_currentZipFile, m_currentZipFile[fileIndex], BackingFileOperation.OpenExisting).Stream;
+            return m_exportFileProcessorCommon.GetEncryptedExtractedZipStream(m_currentZipFile, m_currentZipFile[fileIndex], BackingFileOperation.Delete).Stream;
         }
     }
 }

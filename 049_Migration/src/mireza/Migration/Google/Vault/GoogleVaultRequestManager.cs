@@ -132,7 +132,7 @@ namespace mireza.Migration.Google.Vault
 
 				// A null list always fails. An empty list fails too, except with the Local
 				// datastore method, where the request may run with no locks held.
-				if( lockIds == null || ( this._configuration.GoogleVaultSemaphoreDatastoreMethod != GoogleVaultSemaphoreDatastoreMethod.Local && lockIds.Count == 0 ) )
+				if( lockIds == null || ( this._configuration.GoogleVaultSemaphoreDatastoreMethod != GoogleVaultSemaphoreDatastoreMethod.None && lockIds.Count == 0 ) )
 				{
 					logger.Error( "failed to get semaphore of type '{0}'!", requestType );
 					throw new GoogleVaultExportException( "get semaphore failed." );

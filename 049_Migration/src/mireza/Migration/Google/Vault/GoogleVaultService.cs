@@ -66,6 +66,21 @@ namespace mireza.Migration.Google.Vault
 			}
 		}
 
+		public VaultData.Matter GetMatter( string matterId )
+		{
+			ThrowIf.Argument.IsEmpty( matterId, "matterId" );
+
+			try
+			{
+				return this._vaultService.Matters.Get( matterId ).ExecuteWithRetry( this._configuration, null, ReturnBehaviour.Default, null );
+			}
+			catch( Exception ex )
+			{
+				logger.Warn( "failed to get matter '{0}': {1}", matterId, ex );
+				throw;
+			}
+		}
+
 		public VaultData.Matter CloseMatter( string matterId )
 		{
 			ThrowIf.Argument.IsEmpty( matterId, "matterId" );

@@ -12,6 +12,8 @@ namespace mireza.Migration.Google.Vault
 
     global::Google.Apis.Vault.v1.Data.Matter CreateMatter(string name, string description);
 
+    global::Google.Apis.Vault.v1.Data.Matter GetMatter(string matterId);
+
     global::Google.Apis.Vault.v1.Data.Matter CloseMatter(string matterId);
 
     global::Google.Apis.Vault.v1.Data.Matter DeleteMatter(string matterId);

@@ -49,7 +49,7 @@ namespace mireza.Migration.Google.Vault
             // Search and download requests draw from the export semaphore, whose size is
             // configurable; every other request type draws from the matter semaphore, capped at
             // 60.
-            if (requestType == VaultRequestType.ExportSearch || requestType == VaultRequestType.ExportDownload)
+            if (requestType == VaultRequestType.CreateExport || requestType == VaultRequestType.DeleteExport)
             {
                 if (_usingSplitSemaphore)
                 {

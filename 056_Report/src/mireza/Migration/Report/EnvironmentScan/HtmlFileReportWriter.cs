@@ -28,7 +28,7 @@ namespace mireza.Migration.Report.EnvironmentScan
     {
         #region Private Fields
 
-        private readonly Logger logger = LogManager.GetLogger(TraceConstants.WorkerTraceEventClass);
+        private readonly Logger logger = LogManager.GetLogger(nameof(HtmlFileReportWriter));
 
         private static readonly object SyncRoot = new object();
 
@@ -84,7 +84,7 @@ namespace mireza.Migration.Report.EnvironmentScan
             try
             {
                 // A named, cross-process lock is taken rather than the static SyncRoot, because
-                // rows may come from several processes sharing the temporary file. A timeout of -1
+                // rows may come from several processes sharing the temporary file. An infinite timeout
                 // waits with no limit, so a holder that never releases would block every writer.
                 MutexLocker.LockAndExecute(
                     () =>
@@ -111,7 +111,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                             logger.Debug(Resources.HtmlReportOutputFileRowWriterMessageExit);
                         },
                     $"Lock_{Configuration.ApplicationName}",
-                    timeout: -1);
+                    timeout: System.Threading.Timeout.InfiniteTimeSpan);
             }
             catch (Exception ex)
             {
@@ -169,11 +169,11 @@ namespace mireza.Migration.Report.EnvironmentScan
 
                         // Only one limitation note is shown. The group limit takes precedence, so
                         // when both flags are set the file-limit note is dropped.
-                        if (analysisData.MigrationLimit.HasFlag(MigrationLimitations.SharePointGroups))
+                        if (analysisData.MigrationLimit.HasFlag(MigrationLimitType.Office365OverLimit))
                         {
                             exportLimisationMessage = string.Format(Resources.HtmlReportProfileWarningGroupLimittionNoteFormat, 5000);
                         }
-                        else if (analysisData.MigrationLimit.HasFlag(MigrationLimitations.CloudStorageUsageLimit))
+                        else if (analysisData.MigrationLimit.HasFlag(MigrationLimitType.SharedDriveOverLimit))
                         {
                             exportLimisationMessage = string.Format(Resources.HtmlReportProfileWarningFileLimittionNoteFormat, 400000);
                         }
@@ -505,7 +505,7 @@ namespace mireza.Migration.Report.EnvironmentScan
         /// </summary>
         private bool IncludePermissions()
         {
-            return Configuration.MigrationType == Enums.MigrationType.FileScan;
+            return Configuration.MigrationType == mireza.Migration.Core.Enums.MigrationType.FileScan;
         }
 
         #endregion

@@ -117,7 +117,7 @@ namespace mireza.Migration.SharePoint.O365Group.TeamsMetadata
                     Logger.Trace("Creating metadata list {0}", metadataListTitle);
                     // The list is hidden, and every metadata field is created as a note field, so
                     // values are not cut to single-line length.
-                    InternalSharePointList sharePointList = this.csom.CreateSharePointList(this.siteUrl, metadataListTitle, hidden: true);
+                    InternalSharePointList sharePointList = this.csom.CreateSharePointList(this.siteUrl, metadataListTitle, true, (int)Microsoft.SharePoint.Client.ListTemplateType.GenericList, false, false);
                     metadataId = sharePointList.Id.ToString();
                     foreach (string field in fieldNames)
                     {
@@ -181,7 +181,7 @@ namespace mireza.Migration.SharePoint.O365Group.TeamsMetadata
 
                 // metadataListId must be in Guid format or the Guid constructor throws, which is
                 // logged and rethrown.
-                this.csom.BulkInsertListItems(this.siteUrl, new Guid(metadataListId), all, updateExistingItems: updateExistingItems);
+                this.csom.BulkInsertListItems(this.siteUrl, new Guid(metadataListId), all, updateExisting: updateExistingItems);
             }
             catch (Exception ex)
             {

@@ -49,7 +49,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             try
             {
                 _userStatistics.UpdateStatus(backupImportStatus, MigrationState.InProgress);
-                _exportedIds = new HybridSet<string>();
+                _exportedIds = new HybridSet<string>(true);
 
                 // The restore tree must exist before any item is processed, since folder paths and
                 // inherited permissions are resolved against topLevel; folders go first so every

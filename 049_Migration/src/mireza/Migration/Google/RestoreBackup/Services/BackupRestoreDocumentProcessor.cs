@@ -32,7 +32,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
 
             _userId = userId;
 
-            dbAccess = dbAccessCreator.Create(configuration, typeof(InternalDocument), userId);
+            dbAccess = dbAccessCreator.Create(configuration, typeof(InternalDocument), userId, true);
         }
 
         public void SetPermissionsAndFolderNames(IDictionary<string, BackupItemMapping> foldersMapping, InternalDocument rootFolder)
@@ -156,7 +156,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
 
         public void SaveItemError(string id, string details, Exception ex)
         {
-            ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, id, _userId, details, ex);
+            ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, id, _userId, details, ex, ItemResult.RESULT_FAILURE);
         }
 
         private void RemoveOwnerPermissions(BackupItemMapping item)

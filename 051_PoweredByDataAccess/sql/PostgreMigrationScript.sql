@@ -1,0 +1,171 @@
+-- Main platform database: the functions the Postgre repositories call (051 PostgreRepositories),
+-- in their plainest working form. Run on every start by MainSqlDbManagerPostgre.EnsureDbUpToDate
+-- after the baseline, so every statement may run again. The repositories call them positionally
+-- (SELECT "Name"(@p1, @p2, ...) in the order of the parameter object's properties).
+
+-- Projects (ProjectRepositoryPostgre)
+CREATE OR REPLACE FUNCTION "InsertProject"(p_Id uuid, p_CustomerId uuid, p_Domain text, p_CreatedOn timestamptz, p_CreatedBy uuid,
+    p_IsArchived boolean, p_HasFullDomainStats boolean, p_IncompleteConnections boolean, p_Data text)
+RETURNS void AS $$
+    INSERT INTO "Projects" ("Id", "CustomerId", "Domain", "CreatedOn", "CreatedBy", "IsArchived", "HasFullDomainStats", "IncompleteConnections", "Data")
+    VALUES (p_Id, p_CustomerId, p_Domain, COALESCE(p_CreatedOn, now()), p_CreatedBy, p_IsArchived, p_HasFullDomainStats, p_IncompleteConnections, p_Data);
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetProjects"(p_Id uuid)
+RETURNS SETOF "Projects" AS $$
+    SELECT * FROM "Projects" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- A null argument does not filter.
+CREATE OR REPLACE FUNCTION "GetProjects"(p_ProjectID uuid, p_CustomerID uuid)
+RETURNS SETOF "Projects" AS $$
+    SELECT * FROM "Projects"
+    WHERE (p_ProjectID IS NULL OR "Id" = p_ProjectID) AND (p_CustomerID IS NULL OR "CustomerId" = p_CustomerID)
+    ORDER BY "CreatedOn";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetProjects"()
+RETURNS SETOF "Projects" AS $$
+    SELECT * FROM "Projects" ORDER BY "CreatedOn";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateProject"(p_Id uuid, p_CustomerID uuid, p_Domain text, p_IsArchived boolean, p_MarkedForDeletion boolean,
+    p_IncompleteConnections boolean, p_StoreHistoryInSqlite boolean)
+RETURNS void AS $$
+    UPDATE "Projects" SET "CustomerId" = p_CustomerID, "Domain" = p_Domain, "IsArchived" = p_IsArchived, "MarkedForDeletion" = p_MarkedForDeletion,
+        "IncompleteConnections" = p_IncompleteConnections, "StoreHistoryInSqlite" = p_StoreHistoryInSqlite
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteProject"(p_Id uuid)
+RETURNS void AS $$
+    DELETE FROM "Projects" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- Platform and project connections (PlatformConnectionRepositoryPostgre, ProjectConnectionRepositoryPostgre)
+CREATE OR REPLACE FUNCTION "GetPlatformConnectionsByCustomerId"(p_CustomerId uuid)
+RETURNS SETOF "PlatformConnections" AS $$
+    SELECT * FROM "PlatformConnections" WHERE "CustomerId" = p_CustomerId ORDER BY "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetPlatformConnections"(p_Id integer)
+RETURNS SETOF "PlatformConnections" AS $$
+    SELECT * FROM "PlatformConnections" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetPlatformConnections"()
+RETURNS SETOF "PlatformConnections" AS $$
+    SELECT * FROM "PlatformConnections" ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- The domain of the project's destination connection (the first one when there are several).
+CREATE OR REPLACE FUNCTION "GetProjectDomainName"(p_ProjectId uuid)
+RETURNS text AS $$
+    SELECT pc."Domain" FROM "ProjectConnections" c
+    JOIN "PlatformConnections" pc ON pc."Id" = c."DestinationConnectionId"
+    WHERE c."ProjectId" = p_ProjectId
+    ORDER BY c."Id" LIMIT 1;
+$$ LANGUAGE sql;
+
+-- Configurations (ConfigurationRepositoryPostgre)
+CREATE OR REPLACE FUNCTION "InsertConfiguration"(p_Id uuid, p_ProjectId uuid, p_Name text, p_Description text, p_CreatedDate timestamptz, p_CreatedBy uuid,
+    p_Configuration text, p_UpdateDate timestamptz, p_UpdatedBy uuid, p_ParentId uuid, p_SourceConnectionId integer, p_DestinationConnectionId integer,
+    p_MigrationPhase smallint, p_MigrationItemsBatchType smallint, p_Status text, p_Tags text, p_IsDomainEnvScan boolean, p_UpgradeState integer DEFAULT 0)
+RETURNS uuid AS $$
+    INSERT INTO "Configurations" ("Id", "ProjectId", "Name", "Description", "CreatedOn", "CreatedBy", "Configuration", "ChangedOn", "ChangedBy",
+        "ParentId", "SourceConnectionId", "DestinationConnectionId", "MigrationPhase", "MigrationItemsBatchType", "Status", "Tags", "IsDomainEnvScan", "UpgradeState")
+    VALUES (p_Id, p_ProjectId, p_Name, p_Description, p_CreatedDate, p_CreatedBy, p_Configuration, p_UpdateDate, p_UpdatedBy,
+        p_ParentId, p_SourceConnectionId, p_DestinationConnectionId, p_MigrationPhase, p_MigrationItemsBatchType, p_Status, p_Tags, COALESCE(p_IsDomainEnvScan, false), COALESCE(p_UpgradeState, 0))
+    RETURNING "Id";
+$$ LANGUAGE sql;
+
+-- A null argument does not filter; deleted configurations are not returned.
+CREATE OR REPLACE FUNCTION "GetConfigurations"(p_id uuid, p_projectId uuid, p_customerId uuid, p_isDomainEnvScan boolean)
+RETURNS SETOF "Configurations" AS $$
+    SELECT c.* FROM "Configurations" c
+    JOIN "Projects" p ON p."Id" = c."ProjectId"
+    WHERE NOT c."IsDeleted"
+      AND (p_id IS NULL OR c."Id" = p_id)
+      AND (p_projectId IS NULL OR c."ProjectId" = p_projectId)
+      AND (p_customerId IS NULL OR p."CustomerId" = p_customerId)
+      AND (p_isDomainEnvScan IS NULL OR c."IsDomainEnvScan" = p_isDomainEnvScan)
+    ORDER BY c."CreatedOn";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateConfiguration"(p_Id uuid, p_ProjectId uuid, p_ParentId uuid, p_Name text, p_Description text, p_UpdateDate timestamptz,
+    p_UpdatedBy uuid, p_Configuration text, p_Status text, p_Tags text, p_MigrationPhase smallint)
+RETURNS void AS $$
+    UPDATE "Configurations" SET "ProjectId" = p_ProjectId, "ParentId" = p_ParentId, "Name" = p_Name, "Description" = p_Description,
+        "ChangedOn" = p_UpdateDate, "ChangedBy" = p_UpdatedBy, "Configuration" = p_Configuration, "Status" = p_Status, "Tags" = p_Tags,
+        "MigrationPhase" = p_MigrationPhase
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- The configuration, its child batches and their migration items (cascade).
+CREATE OR REPLACE FUNCTION "DeleteConfigurationWithAllRelatedData"(p_Id uuid)
+RETURNS void AS $$
+    DELETE FROM "Configurations" WHERE "Id" = p_Id OR "ParentId" = p_Id;
+$$ LANGUAGE sql;
+
+-- Migration items (MigrationItemRepositoryPostgre); the audit pair ChangedBy/ChangeTime comes last.
+CREATE OR REPLACE FUNCTION "InsertConfigurationMigrationItem"(p_IdField text, p_ConfigId uuid, p_ExportName text, p_ImportName text, p_Name text, p_Desc text,
+    p_Password text, p_DocumentsPath text, p_ArchivePath text, p_Mail boolean, p_Contacts boolean, p_Tasks boolean, p_Drive boolean, p_Calendar boolean,
+    p_Sites boolean, p_ExportType integer, p_ImportType integer, p_Migrate boolean, p_Priority boolean, p_Notes boolean, p_UserId uuid, p_UpdateTs timestamptz,
+    p_ObjectRef text, p_ImportObjectRef text, p_Channels boolean, p_DestinationPath text, p_LinksParser boolean, p_ChangedBy uuid, p_ChangeTime timestamptz)
+RETURNS integer AS $$
+    INSERT INTO "ConfigurationMigrationItems" ("IdField", "ConfigurationId", "ExportName", "ImportName", "Name", "Description", "Password", "DocumentsPath",
+        "ArchivePath", "Mail", "Contacts", "Tasks", "Drive", "Calendar", "Sites", "ExportType", "ImportType", "Migrate", "Priority", "Notes",
+        "ObjectRef", "ImportObjectRef", "Channels", "DocumentsDestinationPath", "LinksParser", "ChangedBy", "ChangeTime")
+    VALUES (p_IdField, p_ConfigId, p_ExportName, p_ImportName, p_Name, p_Desc, COALESCE(p_Password, ''), p_DocumentsPath,
+        p_ArchivePath, p_Mail, p_Contacts, p_Tasks, p_Drive, p_Calendar, p_Sites, p_ExportType, p_ImportType, p_Migrate, p_Priority, p_Notes,
+        p_ObjectRef, p_ImportObjectRef, p_Channels, p_DestinationPath, p_LinksParser, COALESCE(p_ChangedBy, p_UserId), COALESCE(p_ChangeTime, p_UpdateTs))
+    RETURNING "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateConfigurationMigrationItem"(p_IdFiled text, p_ConfigId uuid, p_ExportName text, p_ImportName text, p_Name text, p_Desc text,
+    p_Password text, p_DocumentsPath text, p_ArchivePath text, p_Mail boolean, p_Contacts boolean, p_Tasks boolean, p_Drive boolean, p_Calendar boolean,
+    p_Sites boolean, p_ExportType integer, p_ImportType integer, p_Migrate boolean, p_Priority boolean, p_Notes boolean, p_UserId uuid, p_UpdateTs timestamptz,
+    p_ObjectRef text, p_ImportObjectRef text, p_Channels boolean, p_DestinationPath text, p_LinksParser boolean, p_Id integer, p_ChangedBy uuid, p_ChangeTime timestamptz)
+RETURNS void AS $$
+    UPDATE "ConfigurationMigrationItems" SET "IdField" = p_IdFiled, "ConfigurationId" = p_ConfigId, "ExportName" = p_ExportName, "ImportName" = p_ImportName,
+        "Name" = p_Name, "Description" = p_Desc, "Password" = COALESCE(p_Password, ''), "DocumentsPath" = p_DocumentsPath, "ArchivePath" = p_ArchivePath,
+        "Mail" = p_Mail, "Contacts" = p_Contacts, "Tasks" = p_Tasks, "Drive" = p_Drive, "Calendar" = p_Calendar, "Sites" = p_Sites,
+        "ExportType" = p_ExportType, "ImportType" = p_ImportType, "Migrate" = p_Migrate, "Priority" = p_Priority, "Notes" = p_Notes,
+        "ObjectRef" = p_ObjectRef, "ImportObjectRef" = p_ImportObjectRef, "Channels" = p_Channels, "DocumentsDestinationPath" = p_DestinationPath,
+        "LinksParser" = p_LinksParser, "ChangedBy" = COALESCE(p_ChangedBy, p_UserId), "ChangeTime" = COALESCE(p_ChangeTime, p_UpdateTs)
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetConfigurationMigrationItemById"(p_Id integer)
+RETURNS SETOF "ConfigurationMigrationItems" AS $$
+    SELECT * FROM "ConfigurationMigrationItems" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteConfigurationMigrationItem"(p_Id integer)
+RETURNS void AS $$
+    DELETE FROM "ConfigurationMigrationItems" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteConfigurationMigrationItem"(p_Id integer, p_ChangedBy uuid, p_ChangeTime timestamptz)
+RETURNS void AS $$
+    DELETE FROM "ConfigurationMigrationItems" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- Master state (MasterStateRepositoryPostgre): the machine is the part of the id after the state
+-- name ("<state>_<machine>"); an update of a missing row inserts it.
+CREATE OR REPLACE FUNCTION "GetMasterStates"(p_MachineName text)
+RETURNS SETOF "MasterStates" AS $$
+    SELECT * FROM "MasterStates" WHERE "MachineName" = p_MachineName;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateMasterState"(p_Id text, p_Data text)
+RETURNS void AS $$
+    INSERT INTO "MasterStates" ("Id", "MachineName", "Data")
+    VALUES (p_Id, substr(p_Id, strpos(p_Id, '_') + 1), p_Data)
+    ON CONFLICT ("Id") DO UPDATE SET "Data" = excluded."Data";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteMasterStates"(p_MachineName text)
+RETURNS void AS $$
+    DELETE FROM "MasterStates" WHERE "MachineName" = p_MachineName;
+$$ LANGUAGE sql;

@@ -1,0 +1,98 @@
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
+using mireza.Common;
+using mireza.Migration.Core;
+using mireza.Migration.Google;
+using mireza.Migration.Google.Takeout;
+
+namespace Tests.Google
+{
+    /// <summary>
+    /// The Google connector (049) through its own classes: the Takeout source's archive extraction
+    /// (SharpZipLib) and the streaming decoder the Gmail source's raw download rests on.
+    /// </summary>
+    public class GoogleConnectorTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "google-" + Guid.NewGuid().ToString("N"));
+
+        public GoogleConnectorTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        /// <summary>Takeout's bucket is not read here: the extraction step gets no storage call.</summary>
+        private sealed class NoBucket : IGoogleStorageService
+        {
+            public bool CreateBucket(string projectId, string bucketName) => throw new InvalidOperationException();
+            public bool UploadFile(string bucketName, string bucketFileName, string contentType, Stream stream) => throw new InvalidOperationException();
+            public void DownloadFile(string bucketName, string objectName, Stream stream) => throw new InvalidOperationException();
+            public void DownloadFileAndLogProgress(string bucketName, string objectName, Stream stream) => throw new InvalidOperationException();
+        }
+
+        [Fact]
+        public void TakeoutArchive_EntriesAreExtractedEncryptedAndReadBack()
+        {
+            string mbox = "From 1234@xxx Mon Dec 07 10:00:00 +0000 2026\r\nX-Gmail-Labels: Inbox\r\nSubject: Takeout mail\r\n\r\nbody\r\n";
+            string document = "Drive file kept by Takeout";
+            string archive = Path.Combine(_folder, "takeout-20261207T100000Z-001.zip");
+            using (var zip = new ZipOutputStream(File.Create(archive)))
+            {
+                foreach (var (name, text) in new[] { ("Takeout/Mail/All mail Including Spam and Trash.mbox", mbox), ("Takeout/Drive/Plans/notes.txt", document) })
+                {
+                    zip.PutNextEntry(new ZipEntry(name));
+                    byte[] bytes = Encoding.UTF8.GetBytes(text);
+                    zip.Write(bytes, 0, bytes.Length);
+                    zip.CloseEntry();
+                }
+            }
+
+            var configuration = new Configuration { ConfigurationName = "google-takeout", MigrationPlatform = MigrationPlatformExport.GoogleTakeout };
+            FolderStructure.CreateRequiredFolders(configuration, false);
+            var user = new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann@target.test" };
+            var processor = new GoogleTakeoutExportFileProcessorCommon(configuration, user, new NoBucket());
+
+            var read = new Dictionary<string, string>();
+            using (var zipFile = new ZipFile(archive))
+            {
+                foreach (ZipEntry entry in zipFile)
+                {
+                    using (TakeoutEncryptedExportFile extracted = processor.GetEncryptedExtractedZipStream(zipFile, entry, BackingFileOperation.Delete))
+                    {
+                        Assert.True(File.Exists(extracted.BackingFilePath));
+                        using (var reader = new StreamReader(extracted.Stream, Encoding.UTF8))
+                        {
+                            read[extracted.Name] = reader.ReadToEnd();
+                        }
+                    }
+                }
+            }
+
+            Assert.Equal(mbox, read["Takeout/Mail/All mail Including Spam and Trash.mbox"]);
+            Assert.Equal(document, read["Takeout/Drive/Plans/notes.txt"]);
+        }
+
+        [Fact]
+        public void GmailRawDownload_StreamedBase64UrlBodyDecodesWhole()
+        {
+            // The Gmail source's download (GoogleMailService.GetEmailMessage) streams the "raw"
+            // member of the API's JSON answer through this decoder. The body is longer than the
+            // decoder's 3072-character read and uses the URL alphabet ('-' and '_').
+            var original = new byte[10000];
+            for (int i = 0; i < original.Length; i++) original[i] = (byte)(i * 7 + 251);
+            string raw = Convert.ToBase64String(original).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            Assert.True(raw.Contains("-") || raw.Contains("_"));
+            byte[] json = Encoding.ASCII.GetBytes("{\n  \"raw\": \"" + raw + "\"\n}");
+
+            using (var target = new MemoryStream())
+            {
+                GoogleMailService.ParseGmailResponseStream(new MemoryStream(json), target);
+                Assert.Equal(original, target.ToArray());
+            }
+        }
+    }
+}

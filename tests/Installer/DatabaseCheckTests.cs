@@ -1,0 +1,52 @@
+using Npgsql;
+using PoweredBy.BA.Helpers;
+
+namespace Tests.Installer
+{
+    /// <summary>
+    /// Job I1, the database details page: the checks PostgreConnectionDetailsViewModel runs before it
+    /// lets the install go on, against the PostgreSQL that .ci/run starts (DATA_PG_CONNECTION).
+    /// </summary>
+    public class DatabaseCheckTests
+    {
+        private static readonly string Pg = Environment.GetEnvironmentVariable("DATA_PG_CONNECTION")
+            ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres;Database=postgres";
+
+        [Fact]
+        public async Task ReachableServerPassesAndNewDatabaseNameIsFree()
+        {
+            var target = new NpgsqlConnectionStringBuilder(Pg) { Database = "ba_" + Guid.NewGuid().ToString("N") }.ToString();
+
+            Assert.True(await SqlHelper.ValidateConnection(null, target, useDefaultDatabase: true));
+            Assert.True(await SqlHelper.ValidateDatabase(target));
+        }
+
+        [Fact]
+        public async Task UnreachableServerFails()
+        {
+            var closed = new NpgsqlConnectionStringBuilder(Pg) { Port = 1, Timeout = 2 }.ToString();
+
+            Assert.False(await SqlHelper.ValidateConnection(null, closed));
+        }
+
+        [Fact]
+        public async Task ExistingDatabaseWithoutTheProductTablesIsRefused()
+        {
+            var name = "ba_" + Guid.NewGuid().ToString("N");
+            using (var connection = new NpgsqlConnection(Pg))
+            {
+                connection.Open();
+                new NpgsqlCommand($"CREATE DATABASE {name}", connection).ExecuteNonQuery();
+            }
+
+            var target = new NpgsqlConnectionStringBuilder(Pg) { Database = name }.ToString();
+            using (var connection = new NpgsqlConnection(target))
+            {
+                connection.Open();
+                new NpgsqlCommand("CREATE TABLE \"Users\" (\"Id\" int)", connection).ExecuteNonQuery();
+            }
+
+            Assert.False(await SqlHelper.ValidateDatabase(target));
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using MelveVia.Grpc.Common.Models.Enums;
+using mireza.Migration.Core;
+using Newtonsoft.Json;
+
+namespace Tests.Legacy
+{
+    /// <summary>
+    /// Job W2, GroupWise (038): the worker migrates a mailbox of the GroupWise object API stand-in
+    /// (an account file under STANDIN_DATA_FOLDER/GroupWise) into the Exchange target stand-in.
+    /// </summary>
+    public class GroupWiseWorkerTests
+    {
+        private static Configuration GroupWiseConfiguration()
+        {
+            var configuration = LegacyWorker.NewConfiguration("legacy-gw", MigrationPlatformExport.GroupWise80);
+            configuration.GroupWiseServerAddress = "127.0.0.1";
+            configuration.GroupWiseServerPort = 1677;
+            configuration.GroupWiseTrustedAppName = "legacy-test";
+            configuration.GroupWiseTrustedAppKey = "legacy-test-key";
+            return configuration;
+        }
+
+        private static object Mail(string subject, DateTime created) => new
+        {
+            ClassName = "GW.MESSAGE.MAIL",
+            MessageID = Guid.NewGuid().ToString("N"),
+            Subject = new { PlainText = subject },
+            BodyText = new { PlainText = "Body of " + subject },
+            Sender = new { DisplayName = "Sender", EmailAddress = "sender@source.test" },
+            Recipients = new[] { new { DisplayName = "John Doe", EmailAddress = "jdoe@source.test", TargetType = "GWMAIL_TO" } },
+            CreationDate = created,
+            BoxType = "MAILBOX_OUT",
+        };
+
+        private static void WriteAccount(string standIn, string userId, string[] subjects, string meeting)
+        {
+            var now = DateTime.UtcNow.Date.AddHours(9);
+            var account = new
+            {
+                Name = userId,
+                MailBox = new
+                {
+                    Name = "Mailbox",
+                    ObjType = "MAILBOX_FOLDER",
+                    Messages = subjects.Select((s, i) => Mail(s, now.AddDays(-i - 1))).ToArray(),
+                    SubFolders = new object[]
+                    {
+                        new
+                        {
+                            Name = "Calendar",
+                            ObjType = "CALENDAR_FOLDER",
+                            Messages = new object[]
+                            {
+                                new
+                                {
+                                    ClassName = "GW.MESSAGE.APPOINTMENT",
+                                    MessageID = Guid.NewGuid().ToString("N"),
+                                    Subject = new { PlainText = meeting },
+                                    BodyText = new { PlainText = "Agenda" },
+                                    Sender = new { DisplayName = "John Doe", EmailAddress = "jdoe@source.test" },
+                                    CreationDate = now.AddDays(-1),
+                                    StartDate = now.AddDays(2),
+                                    EndDate = now.AddDays(2).AddHours(1),
+                                    Place = "Room 1",
+                                },
+                            },
+                        },
+                    },
+                },
+            };
+            var folder = Path.Combine(standIn, "GroupWise");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, userId + ".json"), JsonConvert.SerializeObject(account));
+        }
+
+        [Fact]
+        public void Worker_MigratesAGroupWiseMailboxIntoTheExchangeStandIn()
+        {
+            using (var worker = new LegacyWorker("gw"))
+            {
+                var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+                var subjects = new[] { "GW one " + tag, "GW two " + tag, "GW three " + tag };
+                WriteAccount(worker.StandIn, "jdoe", subjects, "GW meeting " + tag);
+                var configuration = GroupWiseConfiguration();
+                LegacyWorker.AddUser(configuration, "jdoe", "jdoe-gw@target.test");
+
+                var status = worker.Run(configuration, "jdoe-gw@target.test");
+
+                Assert.Equal(ResultStatus.Success, status);
+                var stored = worker.TargetMailbox("jdoe-gw@target.test");
+                Assert.All(subjects, s => Assert.Contains(s, stored));
+                Assert.Contains("GW meeting " + tag, stored);
+            }
+        }
+
+        [Fact]
+        public void Worker_GroupWiseMailOlderThanTheEmailStartDate_IsNotMigrated()
+        {
+            using (var worker = new LegacyWorker("gw-dates"))
+            {
+                var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+                // Created 1, 2 and 3 days ago; the start date lies between the second and the third.
+                var subjects = new[] { "GW new " + tag, "GW recent " + tag, "GW old " + tag };
+                WriteAccount(worker.StandIn, "jdoe", subjects, "GW meeting " + tag);
+                var configuration = GroupWiseConfiguration();
+                configuration.EmailFromDate = DateTime.UtcNow.Date.AddDays(-2).AddHours(-12);
+                LegacyWorker.AddUser(configuration, "jdoe", "jdoe-dates@target.test");
+
+                var status = worker.Run(configuration, "jdoe-dates@target.test");
+
+                Assert.Equal(ResultStatus.Success, status);
+                var stored = worker.TargetMailbox("jdoe-dates@target.test");
+                Assert.Contains("GW new " + tag, stored);
+                Assert.Contains("GW recent " + tag, stored);
+                Assert.DoesNotContain("GW old " + tag, stored);
+            }
+        }
+
+        [Fact]
+        public void Worker_UnknownGroupWiseUser_FailsAsTheExporterReportsIt()
+        {
+            using (var worker = new LegacyWorker("gw-unknown"))
+            {
+                Directory.CreateDirectory(Path.Combine(worker.StandIn, "GroupWise"));
+                var configuration = GroupWiseConfiguration();
+                LegacyWorker.AddUser(configuration, "nobody", "nobody-gw@target.test");
+
+                var status = worker.Run(configuration, "nobody-gw@target.test");
+
+                Assert.NotEqual(ResultStatus.Success, status);
+            }
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System.Text;
+using mireza.Migration.Core;
+using mireza.Migration.Core.OneDriveSharePoint;
+using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
+using mireza.Migration.SharePoint;
+using mireza.Migration.SharePoint.Common;
+
+namespace Tests.SharePoint
+{
+    /// <summary>
+    /// Jobs W2 and W3 through the SharePoint connector's own client (OneDriveCsomClient, as
+    /// OneDriveSharePointObjectFactory builds it for the exporter and the importer) against the
+    /// SharePoint stand-in, which keeps sites, libraries, folders and files under
+    /// STANDIN_DATA_FOLDER. The resolver is the on-premise one (network credentials), the sign-in
+    /// the stand-in can serve here.
+    /// </summary>
+    public class SharePointCsomTests : IDisposable
+    {
+        private const string Host = "sp.corp.test";
+        private const string Site = "https://" + Host + "/sites/hr";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "sp-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousStandIn = Environment.GetEnvironmentVariable("STANDIN_DATA_FOLDER");
+        private readonly Configuration _configuration;
+
+        public SharePointCsomTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", Path.Combine(_folder, "standin"));
+            _configuration = new Configuration
+            {
+                ConfigurationName = "sp-tests",
+                MigrationPlatform = MigrationPlatformExport.SharePoint2016,
+                SharePointOnPremiseAdminNameExport = "spadmin",
+                SharePointOnPremiseAdminPasswordExport = "secret",
+                SharePointOnPremiseDomainNameExport = "CORP",
+                SharePointOnPremiseTeamSiteUrlExport = "https://" + Host,
+                SharePointOnPremiseRetryCountExport = 0,
+                SharePointOnPremiseTimeoutExport = 60000,
+                SharePointOnPremiseBatchSizeExport = 100,
+            };
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", _previousStandIn);
+        }
+
+        private IOneDriveCsom Csom() =>
+            new OneDriveSharePointObjectFactory(new ConfigurationResolver(_configuration, true, false)).CreateOneDriveCsom();
+
+        /// <summary>Uploads the files into a new library, each under its folder, as the importer does.</summary>
+        private InternalSharePointList Import(IOneDriveCsom csom, string library, IDictionary<string, string> files)
+        {
+            var list = csom.CreateDocumentLibrary(Site, library, true, false);
+            foreach (var folder in files.Keys.Select(k => k.Split('/')[0]).Distinct())
+            {
+                csom.CreatmeltaLia(Site, list.ServerRelativeUrl + "/" + folder);
+            }
+
+            foreach (var file in files)
+            {
+                var bytes = Encoding.UTF8.GetBytes(file.Value);
+                using (var stream = new MemoryStream(bytes))
+                {
+                    var name = file.Key.Split('/')[1];
+                    csom.UploadFileChunk(Site, new InternalDocument { Id = file.Key, FileName = name, FileSize = bytes.Length },
+                        stream, null, list.ServerRelativeUrl + "/" + file.Key, Guid.NewGuid(), null, null);
+                }
+            }
+
+            return list;
+        }
+
+        private static readonly Dictionary<string, string> Files = new Dictionary<string, string>
+        {
+            { "Reports/q1.txt", "first quarter" },
+            { "Reports/q2.txt", "second quarter" },
+            { "Minutes/board.txt", "board minutes" },
+        };
+
+        [Fact]
+        public void Import_FilesInTwoFoldersLandInTheSharePointStandIn()
+        {
+            var list = Import(Csom(), "Imported Documents", Files);
+
+            var libraryDir = Path.Combine(_folder, "standin", "SharePoint", Host, "sites", "hr", "Imported Documents");
+            Assert.Equal("/sites/hr/Imported Documents", list.ServerRelativeUrl);
+            foreach (var file in Files)
+            {
+                Assert.Equal(file.Value, File.ReadAllText(Path.Combine(libraryDir, file.Key.Replace('/', Path.DirectorySeparatorChar))));
+            }
+        }
+
+    }
+}
