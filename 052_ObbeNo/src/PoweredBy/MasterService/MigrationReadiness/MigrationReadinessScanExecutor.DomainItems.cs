@@ -37,33 +37,13 @@ namespace PoweredBy.MasterService.MigrationReadiness
             sourceProgressId = sourceValidator.Id;
             targetProgressId = targetValidator.Id;
 
-            var results = Task.WhenAll(ObtainItems(sourceValidator, cancellationToken), ObtainItems(targetValidator, cancellationToken)).Result;
+            var results = Task.WhenAll(RunValidator(sourceValidator, cancellationToken), RunValidator(targetValidator, cancellationToken)).Result;
             cancellationToken.ThrowIfCancellationRequested();
 
             sourceResult = (results[0] as ItemsObtainValidateResult)?.Items;
             targetResult = (results[1] as ItemsObtainValidateResult)?.Items;
             return sourceResult != null && targetResult != null
                 && results[0].Status == TestStatus.Success && results[1].Status == TestStatus.Success;
-        }
-
-        private Task<BaseValidateResult> ObtainItems(IMigrationReadinessValidator validator, CancellationToken cancellationToken)
-        {
-            return Task.Run(() =>
-            {
-                scanner.ReadinessRepository.InsertProgressEntry(new()
-                {
-                    Id = validator.Id,
-                    ConfigurationId = GetConfigurationId(),
-                    Status = TestStatus.Progress,
-                    Title = validator.TestTitle,
-                    Message = MigrationReadinessTests.Text_Testing,
-                    ValidatorType = (int)validator.ValidatorType
-                });
-
-                var result = validator.Validate();
-                scanner.ReadinessRepository.UpdateProgressEntry(validator.Id, result.Message, result.Status);
-                return result;
-            }, cancellationToken);
         }
     }
 }

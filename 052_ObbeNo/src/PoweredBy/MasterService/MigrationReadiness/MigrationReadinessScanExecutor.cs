@@ -367,7 +367,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
         /// </summary>
         /// <param name="validator">The instance to run the test</param>
         /// <param name="cancellationToken">The <see cref="CancellationToken"/> to cancel the operation.</param>
-        private Task RunValidator(IMigrationReadinessValidator validator, CancellationToken cancellationToken)
+        private Task<BaseValidateResult> RunValidator(IMigrationReadinessValidator validator, CancellationToken cancellationToken)
         {
             // The running entry is inserted first so the check appears as in progress, and
             // UpdateProgressEntry then overwrites it with the result. If Validate throws, the
@@ -387,6 +387,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
                 var result = validator.Validate();
 
                 scanner.ReadinessRepository.UpdateProgressEntry(validator.Id, result.Message, result.Status);
+                return result;
             }, cancellationToken);
         }
 
