@@ -1,7 +1,7 @@
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Report;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using System;
 using System.Collections.Generic;
 
@@ -33,19 +33,19 @@ internal sealed partial class ReportDocumentBuilder
         // The cover is its own section, so the header and footer are attached to the following
         // section only and the cover page stays without them.
         AddHeaderFooterSection(configuration, document, customerDomain);
-        ReportWriter.WriteMigrationReport(configuration, document, customerDomain, totalStats, startedByUser,
+        PdfReportWriter.WriteMigrationReport(configuration, document, customerDomain, totalStats, startedByUser,
             corporateLogoPath, customerLogoPath, userStats);
         // Memory is flushed after each large section is written, since the overall report and the
         // user statistics can hold many table rows.
         MemoryUtils.FlushMemory(true);
-        ReportWriter.WriteUserStatisticsSection(configuration, document, customerDomain, userStats);
+        PdfReportWriter.WriteUserStatisticsSection(configuration, document, customerDomain, userStats);
         MemoryUtils.FlushMemory(true);
 
         // Per-user details are appended here only when separate user reports are not being
         // produced; otherwise each user gets a document from BuildUserReport.
         if (!configuration.ProduceUserReports)
         {
-            ReportWriter.WriteUserDetails(configuration, document, customerDomain, userStats, exportResultsPerUser, importResultsPerUser);
+            PdfReportWriter.WriteUserDetails(configuration, document, customerDomain, userStats, exportResultsPerUser, importResultsPerUser);
         }
 
         return document;
@@ -69,7 +69,7 @@ internal sealed partial class ReportDocumentBuilder
         Cover.DefineCover(configuration, document, customerDomain, userStat.UserId);
 
         AddHeaderFooterSection(configuration, document, customerDomain);
-        ReportWriter.WriteSingleUserDetail(configuration, document, exportResultsPerUser, importResultsPerUser, userStat);
+        PdfReportWriter.WriteSingleUserDetail(configuration, document, exportResultsPerUser, importResultsPerUser, userStat);
 
         return document;
     }

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using mireza.Migration.Core;
 
 /// <summary>
 /// Writes the overview section of the Pdf report
 /// </summary>
-internal sealed class StatisticsReportWriter
+internal sealed partial class StatisticsReportWriter
 {
     #region [  Constructors  ]
 

@@ -198,7 +198,7 @@ sealed class ExchangeSettings2
                     MessageBoxIcon.Error);
                 return;
             }
-            _sharePointAdminUrl = value.TrimEnd('/');
+            _sharePointAdminUrl = value?.TrimEnd('/');
         }
     }
 

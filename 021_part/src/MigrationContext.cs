@@ -127,7 +127,9 @@ internal sealed class MigrationContext : MigrationForm
         }
         else
         {
-            migrationSettingsPanel.SyncAllSettings(false);
+            // A new configuration takes the settings objects' defaults (their setters refuse the
+            // zeros of an empty Configuration, e.g. Office365GroupTimeoutCheck).
+            migrationSettingsPanel.SyncAllSettings(true);
         }
 
         // A multi-server migration keeps its history in the platform database, whose repositories

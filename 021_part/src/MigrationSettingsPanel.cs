@@ -771,10 +771,10 @@ public sealed class MigrationSettingsPanel : UserControl
 		CopyConfigurationProperties(GetExchangeWsImportOptions(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetCredentialOptions(), multipleSourceAllowed);
 		// The source Exchange WS options and the import options share the type ExchangeSettings2.
-		// A "1" suffix sends the source object to its own set of Configuration properties. For
+		// An "Export" suffix sends the source object to its own set of Configuration properties. For
 		// example, a property Foo maps to Configuration.Foo for the import options and to
-		// Configuration.Foo1 for the source options.
-		CopyConfigurationProperties(GetExchangeWsSourceOptions(), multipleSourceAllowed, "1");
+		// Configuration.FooExport for the source options.
+		CopyConfigurationProperties(GetExchangeWsSourceOptions(), multipleSourceAllowed, "Export");
 		CopyConfigurationProperties(GetReportOptions(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetMappingOptions(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetContactOptions(), multipleSourceAllowed);
@@ -795,15 +795,15 @@ public sealed class MigrationSettingsPanel : UserControl
 		CopyConfigurationProperties(GetProgressOptions(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetErrorOptions(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetMigrationRunner(), multipleSourceAllowed);
-		// A "1" suffix is used, so every public property of this type must exist on Configuration
-		// under its name followed by "1".
-		CopyConfigurationProperties(GetConnectionOptions(), multipleSourceAllowed, "1");
+		// An "Export" suffix is used, so every public property of this type must exist on Configuration
+		// under its name followed by "Export".
+		CopyConfigurationProperties(GetConnectionOptions(), multipleSourceAllowed, "Export");
 		CopyConfigurationProperties(GetConsumerOptions(), multipleSourceAllowed);
-		// Suffix "1": every property here is looked up on Configuration as its name plus "1".
-		CopyConfigurationProperties(GetCacheOptions(), multipleSourceAllowed, "1");
+		// Suffix "Export": every property here is looked up on Configuration as its name plus "Export".
+		CopyConfigurationProperties(GetCacheOptions(), multipleSourceAllowed, "Export");
 		CopyConfigurationProperties(GetUserMapping(), multipleSourceAllowed);
-		// Suffix "1": every property here is looked up on Configuration as its name plus "1".
-		CopyConfigurationProperties(GetOutputOptions(), multipleSourceAllowed, "1");
+		// Suffix "Export": every property here is looked up on Configuration as its name plus "Export".
+		CopyConfigurationProperties(GetOutputOptions(), multipleSourceAllowed, "Export");
 		CopyConfigurationProperties(GetCommonOptions(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetImportSettings(), multipleSourceAllowed);
 		CopyConfigurationProperties(GetExportSettings(), multipleSourceAllowed);

@@ -125,7 +125,7 @@ internal sealed class ReportBuilder
             constraint.Add(
                 new DbConstraint
                 {
-                    Name = "state", Value = MigrationState.Success.ToString("d"), Operator = "=" });
+                    Name = "state", Value = MigrationState.Success.ToString(), Operator = "=" }); // DbBase stores an enum column as its name
 
             userStats = adminDao.GetObjects<UserStatistics>(constraint);
         }

@@ -1,5 +1,6 @@
 using mireza.Migration.Core;
 using MelveVia.Grpc.Common.Models.Enums;
+using MigrationState = MelveVia.Grpc.Protos.MigrationExecution.MigrationState;
 
 namespace mireza.Migration.MigrationProcess
 {

@@ -135,7 +135,8 @@ namespace mireza.Common
 
         private static bool IsOptionName(string arg)
         {
-            return !string.IsNullOrEmpty(arg) && (arg[0] == '-' || arg[0] == '/') && arg.Length > 1;
+            // An option name never holds a second '/', so a Unix path ("/tmp/x") is a value.
+            return !string.IsNullOrEmpty(arg) && arg.Length > 1 && (arg[0] == '-' || (arg[0] == '/' && arg.IndexOf('/', 1) < 0));
         }
 
         private bool Fail(string message, List<Option> options)

@@ -191,6 +191,11 @@ namespace mireza.Common
             return _folderContext.GetApplicationFolder(appName) + FolderContext.DataFolderPart + "failed-migration-results-cache-" + StringUtil.SanitiseUserId(userName) + ".db3";
         }
 
+        public string GetItemResultSuccessCacheLocation(string appName, string userName)
+        {
+            return _folderContext.GetApplicationFolder(appName) + FolderContext.DataFolderPart + "successful-migration-results-cache-" + StringUtil.SanitiseUserId(userName) + ".db3";
+        }
+
         public string GetFailedItemRetryCacheLocation(string appName, string userName)
         {
             return _folderContext.GetApplicationFolder(appName) + FolderContext.DataFolderPart + "failed-item-retry-cache-" + StringUtil.SanitiseUserId(userName) + ".db3";

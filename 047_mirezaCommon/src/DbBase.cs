@@ -388,10 +388,20 @@ namespace mireza.Common
                 }
 
                 var pi = _propertyInfoMap[columnName];
-                // A DBNull becomes null. The String, Guid, enum and JSON branches then call
-                // ToString on it and throw, so nullable columns only work for types that tolerate
-                // null, such as Int32 through Convert, which gives 0.
+                // A DBNull becomes null and is handled before the conversions below, which all
+                // expect a value.
                 databaseValue = reader.IsDBNull(i) ? null : reader[i];
+                if (databaseValue == null)
+                {
+                    // A NULL column leaves a value-type property at its default and sets any
+                    // other property (string, Guid?, enum?, object) to null.
+                    var propertyType = pi.PropertyInfo.PropertyType;
+                    if (!propertyType.IsValueType || Nullable.GetUnderlyingType(propertyType) != null)
+                    {
+                        SetReflectedPropertyValue(columnName, null, setObj);
+                    }
+                    continue;
+                }
                 try
                 {
                     switch (pi.PropertyInfo.PropertyType.Name)
@@ -557,7 +567,16 @@ namespace mireza.Common
                     if (dbParam != null) return dbParam;
                 }
 
-                return null;
+                if (cmtPropInfo == null)
+                {
+                    return null;
+                }
+
+                // The insert and update SQL names every column, so a null value is still passed,
+                // as a database NULL.
+                var nullParameter = GetBasicParameter(paramName.ToLowerInvariant(), cmtPropInfo);
+                nullParameter.Value = DBNull.Value;
+                return nullParameter;
             }
 
             return GetParameterWithValue(propertyName, paramName, value);

@@ -30,7 +30,7 @@ namespace mireza.Common
                 allowNull = allowNullAttribute.AllowNull;
             }
 
-            var primaryKey = prop.GetCustomAttribute<PrimaryKeyAttribute>(true);
+            var primaryKey = prop.GetCustomAttribute<PrimaryKeyAttribute>(false);
             isPrimaryKey = primaryKey?.PrimaryKey ?? false;
             ignoreDuplicates = primaryKey?.IgnoreDuplicates ?? false;
             ignoreCase = primaryKey?.CaseInsensitive ?? false;

@@ -14,7 +14,9 @@ namespace MelveVia.Grpc.Common.Models.Enums
         [Description("Warning")] NonFatalErrors,
         [Description("Failed")] Failed,
         Cancelled,
-        Completed,
+        // A finished run (the report programs' exit code): the same value as Success, which is
+        // what the service counts as a generated report.
+        Completed = Success,
         Error,
         Failure,
         FailureAndSendErrorEmail,

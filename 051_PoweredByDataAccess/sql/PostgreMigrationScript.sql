@@ -169,3 +169,232 @@ CREATE OR REPLACE FUNCTION "DeleteMasterStates"(p_MachineName text)
 RETURNS void AS $$
     DELETE FROM "MasterStates" WHERE "MachineName" = p_MachineName;
 $$ LANGUAGE sql;
+
+-- Migration service start (M1).
+-- The primary service registry: one row, the machine that holds the primary role and its last
+-- heartbeat (MasterRegistryRepositoryPostgre, PrimaryServiceGuard).
+CREATE TABLE IF NOT EXISTS "MasterRegistry" (
+    "Id" integer PRIMARY KEY DEFAULT 1 CHECK ("Id" = 1),
+    "MasterEndpoint" text NULL,
+    "Timestamp" timestamptz NOT NULL,
+    "HostName" text NULL,
+    "PrimaryServiceUrl" text NULL
+);
+
+CREATE OR REPLACE FUNCTION "GetMasterRegistry"()
+RETURNS TABLE ("MasterEndpoint" text, "Timestamp" timestamptz, "HostName" text, "PrimaryServiceUrl" text) AS $$
+    SELECT r."MasterEndpoint", r."Timestamp", r."HostName", r."PrimaryServiceUrl" FROM "MasterRegistry" r WHERE r."Id" = 1;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "InsertOrUpdateMasterRegistry"(p_MasterEndpoint text, p_TimeStamp timestamptz, p_HostName text, p_PrimaryServiceUrl text)
+RETURNS void AS $$
+    INSERT INTO "MasterRegistry" ("Id", "MasterEndpoint", "Timestamp", "HostName", "PrimaryServiceUrl")
+    VALUES (1, p_MasterEndpoint, p_TimeStamp, p_HostName, p_PrimaryServiceUrl)
+    ON CONFLICT ("Id") DO UPDATE SET "MasterEndpoint" = excluded."MasterEndpoint", "Timestamp" = excluded."Timestamp",
+        "HostName" = excluded."HostName", "PrimaryServiceUrl" = excluded."PrimaryServiceUrl";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateMasterRegistry"(p_MasterEndpoint text, p_TimeStamp timestamptz, p_HostName text, p_PrimaryServiceUrl text)
+RETURNS void AS $$
+    UPDATE "MasterRegistry" SET "MasterEndpoint" = p_MasterEndpoint, "Timestamp" = p_TimeStamp,
+        "HostName" = p_HostName, "PrimaryServiceUrl" = p_PrimaryServiceUrl WHERE "Id" = 1;
+$$ LANGUAGE sql;
+
+-- Settings of the primary and the secondaries (ServiceSettingsRepositoryPostgre): one row per type
+-- and machine; a null type or machine in the reads matches every row.
+CREATE TABLE IF NOT EXISTS "ServiceSettings" (
+    "Id" serial PRIMARY KEY,
+    "ServiceSettingType" smallint NOT NULL,
+    "MachineName" text NOT NULL DEFAULT '',
+    "Settings" text NULL,
+    "CreatedAt" timestamptz NOT NULL,
+    "UpdatedAt" timestamptz NOT NULL,
+    UNIQUE ("ServiceSettingType", "MachineName")
+);
+
+CREATE OR REPLACE FUNCTION "GetServiceSettings"(p_ServiceSettingsType smallint, p_MachineName text)
+RETURNS SETOF "ServiceSettings" AS $$
+    SELECT * FROM "ServiceSettings"
+    WHERE (p_ServiceSettingsType IS NULL OR "ServiceSettingType" = p_ServiceSettingsType)
+      AND (p_MachineName IS NULL OR "MachineName" = p_MachineName)
+    ORDER BY "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "InsertOrUpdateServiceSettings"(p_ServiceSettingsType smallint, p_MachineName text, p_Data text, p_UpdatedOn timestamptz)
+RETURNS void AS $$
+    INSERT INTO "ServiceSettings" ("ServiceSettingType", "MachineName", "Settings", "CreatedAt", "UpdatedAt")
+    VALUES (p_ServiceSettingsType, coalesce(p_MachineName, ''), p_Data, p_UpdatedOn, p_UpdatedOn)
+    ON CONFLICT ("ServiceSettingType", "MachineName") DO UPDATE SET "Settings" = excluded."Settings", "UpdatedAt" = excluded."UpdatedAt";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteServiceSettings"(p_ServiceSettingsType smallint, p_MachineName text)
+RETURNS void AS $$
+    DELETE FROM "ServiceSettings"
+    WHERE (p_ServiceSettingsType IS NULL OR "ServiceSettingType" = p_ServiceSettingsType) AND "MachineName" = coalesce(p_MachineName, '');
+$$ LANGUAGE sql;
+
+-- Running migration processes that the primary keeps between its steps
+-- (MigrationProcessInternalRepositoryPostgre); the primary's start clears what a stopped primary
+-- left behind.
+CREATE TABLE IF NOT EXISTS "MigrationProcessInternal" (
+    "Id" text PRIMARY KEY,
+    "MigrationData" text NULL,
+    "MigrationStartDate" timestamptz NULL
+);
+
+CREATE OR REPLACE FUNCTION "InsertMigrationProcessInternal"(p_Id text, p_MigrationData text)
+RETURNS void AS $$
+    INSERT INTO "MigrationProcessInternal" ("Id", "MigrationData") VALUES (p_Id, p_MigrationData)
+    ON CONFLICT ("Id") DO UPDATE SET "MigrationData" = excluded."MigrationData";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetMigrationProcessInternal"(p_Id text)
+RETURNS SETOF "MigrationProcessInternal" AS $$
+    SELECT * FROM "MigrationProcessInternal" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteMigrationProcessInternal"(p_Id text)
+RETURNS void AS $$
+    DELETE FROM "MigrationProcessInternal" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "CleanupMigrationProcessInternal"()
+RETURNS void AS $$
+    DELETE FROM "MigrationProcessInternal";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateMigrationProcessInternalMigrationStartDate"(p_Id text, p_MigrationStartDate timestamptz)
+RETURNS void AS $$
+    UPDATE "MigrationProcessInternal" SET "MigrationStartDate" = p_MigrationStartDate WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- Office co-existence runs (OfficeCoExistenceRepositoryPostgre): the primary's start marks the runs a
+-- stopped primary left queueing, preparing, in progress or cancelling (10-40) as failed (70).
+CREATE TABLE IF NOT EXISTS "OfficeCoExistence" (
+    "Id" text PRIMARY KEY,
+    "SourceDomain" text NULL,
+    "DestinationDomain" text NULL,
+    "Status" smallint NOT NULL DEFAULT 0,
+    "CompletedOn" timestamptz NULL
+);
+
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_ResetRunningStatuses"()
+RETURNS void AS $$
+    UPDATE "OfficeCoExistence" SET "Status" = 70 WHERE "Status" BETWEEN 10 AND 40;
+$$ LANGUAGE sql;
+
+-- Readiness scans (MigrationReadinessRepositoryPostgre): the primary's start marks the scans a
+-- stopped primary left cancelling, pending, in progress or collecting (30, 60, 70, 82) as failed (50).
+CREATE TABLE IF NOT EXISTS "MigrationReadiness" (
+    "ConfigurationId" uuid PRIMARY KEY,
+    "ImportDomain" text NULL,
+    "CompletedDate" timestamptz NULL,
+    "Warnings" integer NOT NULL DEFAULT 0,
+    "ResultsPath" text NULL,
+    "Status" smallint NOT NULL DEFAULT 0,
+    "ConfigurationChangedOn" timestamptz NULL
+);
+
+CREATE OR REPLACE FUNCTION "MigrationReadiness_ResetRunningStatuses"()
+RETURNS void AS $$
+    UPDATE "MigrationReadiness" SET "Status" = 50 WHERE "Status" IN (30, 60, 70, 82);
+$$ LANGUAGE sql;
+
+-- Scheduled migrations (MigrationSchedulingRepositoryPostgre): one schedule per configuration; the
+-- reads filter by customer, project or configuration, a null filter matching all.
+CREATE TABLE IF NOT EXISTS "MigrationScheduling" (
+    "ConfigurationId" uuid PRIMARY KEY REFERENCES "Configurations" ("Id") ON DELETE CASCADE,
+    "ScheduleType" smallint NOT NULL,
+    "Data" text NULL
+);
+
+CREATE OR REPLACE FUNCTION "MigrationScheduling_Get"(p_CustomerId uuid, p_ProjectId uuid, p_ConfigurationId uuid)
+RETURNS TABLE ("ConfigurationId" uuid, "ScheduleType" smallint, "Data" text) AS $$
+    SELECT s."ConfigurationId", s."ScheduleType", s."Data"
+    FROM "MigrationScheduling" s
+    JOIN "Configurations" c ON c."Id" = s."ConfigurationId"
+    JOIN "Projects" p ON p."Id" = c."ProjectId"
+    WHERE (p_CustomerId IS NULL OR p."CustomerId" = p_CustomerId)
+      AND (p_ProjectId IS NULL OR c."ProjectId" = p_ProjectId)
+      AND (p_ConfigurationId IS NULL OR s."ConfigurationId" = p_ConfigurationId);
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "MigrationScheduling_Insert"(p_ConfigurationId uuid, p_ScheduleType smallint, p_Data text)
+RETURNS void AS $$
+    INSERT INTO "MigrationScheduling" ("ConfigurationId", "ScheduleType", "Data") VALUES (p_ConfigurationId, p_ScheduleType, p_Data)
+    ON CONFLICT ("ConfigurationId") DO UPDATE SET "ScheduleType" = excluded."ScheduleType", "Data" = excluded."Data";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "MigrationScheduling_Delete"(p_ConfigurationId uuid)
+RETURNS void AS $$
+    DELETE FROM "MigrationScheduling" WHERE "ConfigurationId" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- Google Vault locks (VaultSemaphorePostgreSqlHelper): one row per held lock; the primary's start
+-- empties the table.
+CREATE TABLE IF NOT EXISTS vault_semaphore (
+    lock_name text PRIMARY KEY,
+    acquired_on timestamptz NOT NULL DEFAULT (now())
+);
+
+-- Notifications (NotificationRepositoryPostgre): the primary's start deletes the per-service kinds,
+-- passed as an "Array" of MetaType values.
+DO $$
+BEGIN
+    IF NOT EXISTS (SELECT 1 FROM pg_type WHERE typname = 'Array') THEN
+        CREATE TYPE "Array" AS ("Id" integer);
+    END IF;
+END $$;
+
+CREATE TABLE IF NOT EXISTS "Notifications" (
+    "Id" bigserial PRIMARY KEY,
+    "CustomerId" uuid NULL,
+    "UserId" uuid NULL,
+    "UserName" text NULL,
+    "Level" smallint NOT NULL DEFAULT 0,
+    "Type" smallint NOT NULL DEFAULT 0,
+    "MetaType" integer NOT NULL DEFAULT 0,
+    "Title" text NULL,
+    "Message" text NULL,
+    "Date" timestamptz NOT NULL DEFAULT (now()),
+    "ExpirationDate" timestamptz NULL,
+    "ConfigurationId" uuid NULL,
+    "ProjectId" uuid NULL,
+    "Count" bigint NOT NULL DEFAULT 1,
+    "Data" text NULL
+);
+
+CREATE OR REPLACE FUNCTION "DeleteNotificationByPredicate"(p_MetaTypes "Array"[])
+RETURNS void AS $$
+    DELETE FROM "Notifications" WHERE "MetaType" IN (SELECT m."Id" FROM unnest(p_MetaTypes) m);
+$$ LANGUAGE sql;
+
+-- How many projects use a platform connection, as source or destination
+-- (PlatformConnectionRepositoryPostgre.GetNumberOfConnectedProjectsByConnectionId).
+CREATE OR REPLACE FUNCTION "GetNumberOfConnectedProjectsByConnectionId"(p_ConnectionId integer)
+RETURNS integer AS $$
+    SELECT COUNT(DISTINCT "ProjectId")::integer FROM "ProjectConnections"
+    WHERE "SourceConnectionId" = p_ConnectionId OR "DestinationConnectionId" = p_ConnectionId;
+$$ LANGUAGE sql;
+
+-- The projects of a customer with their source and destination connections, one row per
+-- project connection (a project without any gives one row without connections); incomplete and
+-- archived filter when given (ProjectConnectionRepositoryPostgre.GetProjectConnectionSummaries).
+CREATE OR REPLACE FUNCTION "GetProjectConnectionSummaryList"(p_CustomerId uuid, p_IsIncomplete boolean, p_IsArchived boolean)
+RETURNS TABLE ("Id" integer, "ProjectId" uuid, "CustomerId" uuid, "ProjectName" text, "CreatedOn" timestamptz, "IsArchived" boolean,
+    "IncompleteConnections" boolean, "Data" text,
+    "SourceConnectionId" integer, "SourceConnectionName" text, "SourceConnectionDomain" text, "SourceConnectionPlatformId" integer, "SourceTestStatus" integer,
+    "DestinationConnectionId" integer, "DestinationConnectionName" text, "DestinationConnectionDomain" text, "DestinationConnectionPlatformId" integer, "DestinationTestStatus" integer) AS $$
+    SELECT c."Id", p."Id", p."CustomerId", COALESCE(p."Name", p."Domain", ''), p."CreatedOn", p."IsArchived",
+        p."IncompleteConnections", p."Data",
+        c."SourceConnectionId", s."Name", s."Domain", s."Platform", s."TestStatus",
+        c."DestinationConnectionId", d."Name", d."Domain", d."Platform", d."TestStatus"
+    FROM "Projects" p
+    LEFT JOIN "ProjectConnections" c ON c."ProjectId" = p."Id"
+    LEFT JOIN "PlatformConnections" s ON s."Id" = c."SourceConnectionId"
+    LEFT JOIN "PlatformConnections" d ON d."Id" = c."DestinationConnectionId"
+    WHERE p."CustomerId" = p_CustomerId AND NOT p."MarkedForDeletion"
+      AND (p_IsIncomplete IS NULL OR p."IncompleteConnections" = p_IsIncomplete)
+      AND (p_IsArchived IS NULL OR p."IsArchived" = p_IsArchived)
+    ORDER BY p."Id", c."Id";
+$$ LANGUAGE sql;

@@ -18,24 +18,24 @@ internal static class ApiControllerExtensions
         {
             { SourcePlatform.ExchangeNew, e => new ExchangeExportNewController(e.CommonDependencies) },
             { SourcePlatform.GoogleApps, e => new GoogleAppsExportController(e.CommonDependencies) },
-            { SourcePlatform.ExchangeOnPremOffice365, e => new OfficeExportController(e.CommonDependencies) },
+            { SourcePlatform.Exchange, e => new OfficeExportController(e.CommonDependencies) },
             { SourcePlatform.Scalix, e => new ScalixExportController(e.CommonDependencies) },
             { SourcePlatform.Zimbra, e => new ZimbraExportController(e.CommonDependencies) },
             { SourcePlatform.Imap, e => new ImapExportController(e.CommonDependencies) },
             { SourcePlatform.FileSystem, e => new FileSystemExportController(e.CommonDependencies) },
             { SourcePlatform.Dropbox, e => new DropBoxExportController(e.CommonDependencies) },
             { SourcePlatform.Box, e => new BoxExportController(e) },
-            { SourcePlatform.PST, e => new PstArchiveExportController(e.CommonDependencies) },
+            { SourcePlatform.Pst, e => new PstArchiveExportController(e.CommonDependencies) },
             { SourcePlatform.MailArchive, e => new MailArchiveExportController(e.CommonDependencies) },
             { SourcePlatform.Office, e => new OfficeExportController(e.CommonDependencies) },
             { SourcePlatform.SharePoint, e => new SharePointExportController(e.CommonDependencies) },
-            { SourcePlatform.ExchangeOnlineOffice365, e => new HostedExchangeExportController(e.CommonDependencies) },
+            { SourcePlatform.HostedExchange, e => new HostedExchangeExportController(e.CommonDependencies) },
             { SourcePlatform.OracleCommunications, e => new OracleCommunicationsExportController(e.CommonDependencies) },
             { SourcePlatform.GoogleVault, e => new GoogleVaultExportController(e.CommonDependencies) },
             { SourcePlatform.AzureStorage, e => new AzureStorageExportController(e.CommonDependencies) },
             { SourcePlatform.GoogleCloudStorage, e => new GoogleCloudStorageExportController(e.CommonDependencies) },
             { SourcePlatform.GoogleTakeout, e => new GoogleTakeoutExportController(e.CommonDependencies) },
-            { SourcePlatform.AmazonS3, e => new AmazonStorageExportController(e.CommonDependencies) }
+            { SourcePlatform.AmazonStorage, e => new AmazonStorageExportController(e.CommonDependencies) }
         };
 
     /// <summary>
@@ -45,14 +45,14 @@ internal static class ApiControllerExtensions
     private static readonly Dictionary<DestinationPlatform, System.Func<IConfigControllerDependencies, IConfiguration<object>>> DestinationConfigFactory =
         new Dictionary<DestinationPlatform, System.Func<IConfigControllerDependencies, IConfiguration<object>>>
         {
-            { DestinationPlatform.ExchangeNew, e => new ExchangeImportController(e.CommonDependencies) },
+            { DestinationPlatform.Exchange, e => new ExchangeImportController(e.CommonDependencies) },
             { DestinationPlatform.GoogleApps, e => new GoogleAppsImportController(e.CommonDependencies) },
-            { DestinationPlatform.ExchangeOnPremOffice365, e => new OfficeImportController(e) },
+            { DestinationPlatform.Office365OnlineArchive, e => new OfficeImportController(e) },
             { DestinationPlatform.Office, e => new OfficeImportController(e) },
             { DestinationPlatform.GoogleVault, e => new GoogleVaultImportController(e.CommonDependencies) },
-            { DestinationPlatform.AzureBlobStorage, e => new AzureStorageImportController(e.CommonDependencies) },
+            { DestinationPlatform.AzureStorage, e => new AzureStorageImportController(e.CommonDependencies) },
             { DestinationPlatform.GoogleCloudStorage, e => new GoogleCloudStorageImportController(e.CommonDependencies) },
-            { DestinationPlatform.AmazonS3, e => new AmazonStorageImportController(e.CommonDependencies) }
+            { DestinationPlatform.AmazonStorage, e => new AmazonStorageImportController(e.CommonDependencies) }
         };
 
     /// <summary>

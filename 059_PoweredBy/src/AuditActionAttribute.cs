@@ -23,7 +23,7 @@ internal sealed class AuditActionAttribute : ActionFilterAttribute
     /// <summary>
     /// Use this overload when the audit message has format parameters; the other leaves them null.
     /// </summary>
-    public AuditActionAttribute(string key, object[] messageParameters)
+    public AuditActionAttribute(string key, params object[] messageParameters)
     {
         _key = key;
         _messageParameters = messageParameters;

@@ -6,6 +6,7 @@ using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Web;
+using PoweredBy.Web.Common;
 
 using System;
 using System.Net;

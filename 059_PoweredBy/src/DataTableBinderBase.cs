@@ -13,6 +13,19 @@ internal abstract class DataTableBinderBase
     {
     }
 
+    /// <summary>
+    /// IModelBinder for the binders that derive from this class: a table parameters model of the
+    /// bound type is created and filled from the value providers; other types are not bound.
+    /// </summary>
+    public bool BindModel(System.Web.Http.Controllers.HttpActionContext actionContext, ModelBindingContext bindingContext)
+    {
+        if (!typeof(PoweredBy.Web.Models.Common.BaseDataTableParameters).IsAssignableFrom(bindingContext.ModelType) || bindingContext.ModelType.IsAbstract)
+            return false;
+        var parameters = (PoweredBy.Web.Models.Common.BaseDataTableParameters)Activator.CreateInstance(bindingContext.ModelType);
+        bindingContext.Model = BindDataTableParameters(bindingContext, parameters);
+        return true;
+    }
+
     protected T BindDataTableParameters<T>(System.Web.Http.ModelBinding.ModelBindingContext bindingContext, T parameters) where T : PoweredBy.Web.Models.Common.BaseDataTableParameters
     {
         // A missing or non-numeric paging value becomes 0, so a page length of 0 has to be handled

@@ -27,9 +27,9 @@ internal static class MigrationQueryMapper
 		{
 			if (mDTParams.Completed)
 			{
-				statuses.Add(MigrationState.Completed);
+				statuses.Add(MigrationState.Success); // completed
 				// Finalized migrations count as completed for filtering.
-				statuses.Add(MigrationState.Finalized);
+				statuses.Add(MigrationState.Warning); // finished with warnings
 			}
 
 			if (mDTParams.Failed)
@@ -71,8 +71,8 @@ internal static class MigrationQueryMapper
 		{
 			if (searchParams.Completed)
 			{
-				statuses.Add(MigrationState.Completed);
-				statuses.Add(MigrationState.Finalized);
+				statuses.Add(MigrationState.Success); // completed
+				statuses.Add(MigrationState.Warning); // finished with warnings
 			}
 
 			if (searchParams.Failed)

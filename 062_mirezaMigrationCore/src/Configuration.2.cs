@@ -605,7 +605,7 @@ namespace mireza.Migration.Core
         /// <summary>
         ///     Unique Id for entity stored in the configuration database
         /// </summary>
-        private string Id
+        public string Id
         {
             get
             {

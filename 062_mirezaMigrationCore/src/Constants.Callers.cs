@@ -22,6 +22,7 @@ namespace mireza.Migration.Core
         public const string CHANNEL_SHARED = "shared";
         public const string CHANNEL_STANDARD = "standard";
         public const string COHTSItem = "Item ";
+        public const string EXCHANGEONLINE = "ExchangeOnline";
         public const string COLON = ":";
         public const char COLON_CHAR = ':';
         public const string COMMENT_CARRIAGE_RET = "\r\n";

@@ -159,6 +159,13 @@ namespace mireza.Migration.Core
             }
         }
 
+        /// <summary>
+        /// The configuration the result was created with (null for the parameterless constructor).
+        /// </summary>
+        [NotPersistable]
+        [Newtonsoft.Json.JsonIgnore]
+        public Configuration Configuration => _config;
+
         [AllowNull(true)]
         public virtual FailedItemRetry FailedItem {
             get => _failedItem;

@@ -56,6 +56,32 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
+        /// Sends the users' export and import failure caches to the combined ItemResult store. Items
+        /// that could not be sent stay in memory and go with the next call; on the final call a
+        /// failure throws. After more than 10 failed passes in a row every call throws until one succeeds.
+        /// </summary>
+        public static void SendItemResultCache(Configuration configuration, IEnumerable<string> userIds, bool final = false)
+        {
+            if (itemResultCacheErrorCount > 10)
+            {
+                throw new CustomExceptions.SynchronizeException();
+            }
+
+            lock (itemResultCacheMonitor)
+            {
+                var userIdList = userIds.ToList();
+                // On failure the returned list holds the unsent items (the cache's own included), so
+                // the cache is replaced by it; on success it is empty.
+                var unsentExports = LoadItemResultsModeInternal<ItemResultExportFailure, ItemResultExport>(configuration, userIdList, itemResultExportCache, final);
+                itemResultExportCache.Clear();
+                itemResultExportCache.AddRange(unsentExports);
+                var unsentImports = LoadItemResultsModeInternal<ItemResultImportFailure, ItemResultImport>(configuration, userIdList, itemResultImportCache, final);
+                itemResultImportCache.Clear();
+                itemResultImportCache.AddRange(unsentImports);
+            }
+        }
+
+        /// <summary>
         /// Drains each user's failure cache into the combined ItemResult store, then appends any
         /// items left over from an earlier failed attempt. Returns an empty list on success. On
         /// error it either throws or returns every gathered item, so the caller can pass them back

@@ -31,6 +31,8 @@ namespace mireza.Migration.Core
         OfficeGroupConversation,
         SpaceMembership,
         TeamDriveAcl,
-        TeamDriveMember
+        TeamDriveMember,
+        // Document folders counted apart from mail folders in the statistics (059 domain statistics).
+        DocumentFolder
     }
 }

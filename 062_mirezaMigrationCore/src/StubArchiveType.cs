@@ -12,6 +12,11 @@ namespace mireza.Migration.Core
         [Description("Enterprise Archive Solution")]
         EAS,
 
-        [Description("EMC SourceOne")] S1
+        [Description("EMC SourceOne")] S1,
+
+        // Set by the console's archive settings (021 PstArchiveOptions, MigrationSettings2) as their defaults.
+        None,
+
+        ZL
     }
 }

@@ -1315,6 +1315,21 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
+        /// UTC time of the last status save (UpdateStatus); the secondary's statistics synchroniser
+        /// sends it on every pass, changed or not, as the worker's sign of life. Not a column of the
+        /// statistics table: a worker started on a table made before it would fail every save.
+        /// </summary>
+        [NotPersistable]
+        public DateTime LastPingUtc { get; set; }
+
+        /// <summary>
+        /// Whether the user's migration counter was already raised for this run; a fresh instance has
+        /// not, which the secondary writes with the item it starts.
+        /// </summary>
+        [NotPersistable]
+        public bool IsCounterUpdated { get; set; }
+
+        /// <summary>
         /// the id of the processor who did the work
         /// </summary>
         [AllowNull(true)]
@@ -1486,6 +1501,7 @@ namespace mireza.Migration.Core
                 // Status and State are saved together in one call so a reader never sees the new
                 // message with the old state. This write ignores the update flag and runs whenever
                 // a database accessor exists.
+                LastPingUtc = DateTime.UtcNow;
                 _dbAccess.SaveSingleObject(this, new Dictionary<string, object> { { nameof(Status), Status }, { nameof(State), State } });
             }
         }

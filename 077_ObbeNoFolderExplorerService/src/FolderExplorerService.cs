@@ -144,7 +144,7 @@ namespace PoweredBy.FolderExplorerService
             switch (configuration.MigrationPlatform)
             {
                 case MigrationPlatformExport.GoogleDrive:
-                    return new GoogleDrivmeltaLiaExplorer(configuration, userAddress, request.UserType == UserType.FilesOnlyUser, true);
+                    return new GoogleDrivmeltaLiaExplorer(configuration, userAddress, request.UserType == UserType.Drive, true);
 
                 case MigrationPlatformExport.FileSystem:
                     return new FileSystemFolderExplorer(userAddress);

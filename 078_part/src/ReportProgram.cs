@@ -335,7 +335,7 @@ internal sealed class ReportBuilder
             constr_user.Add(new DbConstraint()
             {
                 Name = "State",
-                Value = MigrationState.Success.ToString("d"),
+                Value = MigrationState.Success.ToString(),
                 Operator = "="
             });
             user_list = db.GetObjects<UserStatistics>(constr_user, null, false);

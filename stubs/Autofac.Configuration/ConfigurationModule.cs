@@ -44,6 +44,17 @@ namespace Autofac.Configuration
                     continue;
                 }
 
+                if (implementation.IsGenericTypeDefinition)
+                {
+                    // An open generic component (e.g. Logger`1 for ILogger`1) serves every closed form of its services.
+                    var generic = builder.RegisterGeneric(implementation);
+                    foreach (var service in services)
+                        generic.As(service.Type);
+                    if ((component["instanceScope"] ?? string.Empty).StartsWith("single", StringComparison.OrdinalIgnoreCase))
+                        generic.SingleInstance();
+                    continue;
+                }
+
                 var registration = builder.RegisterType(implementation);
 
                 foreach (var parameter in component.GetSection("parameters").GetChildren())

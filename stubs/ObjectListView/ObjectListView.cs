@@ -16,7 +16,7 @@ namespace BrightIdeasSoftware
     /// editable cells are edited in place (CellEditActivation). The cells are owner-drawn through
     /// the column's Renderer or DefaultRenderer.
     /// </summary>
-    public class ObjectListView : ListView
+    public class ObjectListView : ListView, ISupportInitialize
     {
         public enum CellEditActivateMode { None, SingleClick, DoubleClick, F2Only }
         public enum ColumnSelectBehaviour { None, InlineMenu, Submenu, ModelDialog }
@@ -25,6 +25,7 @@ namespace BrightIdeasSoftware
         private readonly List<IDecoration> decorations = new List<IDecoration>();
         private IList objects = new List<object>();
         private bool building;
+        private bool initializing;
         private TextBox editor;
         private ListViewItem editItem;
         private int editSubItem = -1;
@@ -132,10 +133,22 @@ namespace BrightIdeasSoftware
             base.Refresh();
         }
 
+        /// <summary>The designer sets the list up between these two: rows are built once at EndInit.</summary>
+        public void BeginInit()
+        {
+            initializing = true;
+        }
+
+        public void EndInit()
+        {
+            initializing = false;
+            BuildList();
+        }
+
         /// <summary>Makes one row per (filtered) model object.</summary>
         public void BuildList()
         {
-            if (building)
+            if (building || initializing)
                 return;
             building = true;
             try

@@ -70,6 +70,19 @@ namespace Tests.Core
             Assert.Null(loaded.LocateProcessingUser("room-two@target.test"));
         }
 
+        [Fact]
+        public void ImapSearch_DateRangeOfTheConfiguration_IsWidenedByADayAndWrittenAsImapDates()
+        {
+            // The IMAP exporter (062 ImapBaseExporter.GetSearchMessageSet) sends this as SEARCH criteria.
+            var configuration = new Configuration { EmailFromDate = new DateTime(2000, 1, 1), EmailToDate = new DateTime(2024, 9, 30) };
+            Assert.Equal("SINCE 31-Dec-1999 BEFORE 01-Oct-2024", configuration.ToImapFilterString());
+
+            // An unset range is sent as it is (no overflow at the ends), and the range can be switched off.
+            var unset = new Configuration { EmailFromDate = DateTime.MinValue, EmailToDate = DateTime.MaxValue };
+            Assert.Equal("SINCE 01-Jan-0001 BEFORE 31-Dec-9999", unset.ToImapFilterString());
+            Assert.Null(new Configuration { ImapIgnoreSearchDateRange = true }.ToImapFilterString());
+        }
+
         [Theory]
         [InlineData(UserType.User, UserType.User, true)]
         [InlineData(UserType.Group, UserType.Group, false)]

@@ -1,37 +1,42 @@
+using Amazon.Runtime;
+using Amazon.S3;
+using Amazon.S3.Model;
+using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Security;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core;
-using mireza.Migration.MigrationWorker.Utils;
 using MimeKit;
+using Tests.Programs;
 
 namespace Tests.Core
 {
     /// <summary>
-    /// Job W1: the worker's own path (WorkerOptions -> DIRegistration.Build -> Program.RunMigration ->
-    /// MigrationRunner -> Configuration.Load -> RunExport -> IUserExporter.Process -> import monitor)
-    /// for one user, from the IMAP source (the Dovecot that .ci/run starts: IMAP_TEST_PORT,
-    /// IMAP_TEST_USER, IMAP_TEST_PASSWORD) into the Exchange target's stand-in store
-    /// (STANDIN_DATA_FOLDER). The user is a mailbox (import type Mailbox), which the licence rule does not count.
+    /// Job W1: the worker program (mireza.MigrationWorker.exe: WorkerOptions -> DIRegistration.Build ->
+    /// Program.RunMigration -> MigrationRunner -> Configuration.Load -> RunExport -> IUserExporter.Process
+    /// -> the import monitor from IImportMonitorFactory; exit code = ResultStatus) for one user, from the
+    /// IMAP source (the Dovecot that .ci/run starts: IMAP_TEST_PORT, IMAP_TEST_USER, IMAP_TEST_PASSWORD)
+    /// into the Amazon S3 target (the s3rver that .ci/run starts: AMAZON_STORAGE_SERVICE_URL). The Exchange
+    /// target is not used: its importer names every mail folder through hidden strings (026
+    /// ResourceTextLookup), which return no text here. The user is a mailbox, which the licence rule does
+    /// not count.
     /// </summary>
-    public class WorkerTests : IDisposable
+    public class WorkerTests
     {
         private static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("IMAP_TEST_PORT") ?? "10143");
         private static readonly string User = Environment.GetEnvironmentVariable("IMAP_TEST_USER") ?? "conn-user";
         private static readonly string Password = Environment.GetEnvironmentVariable("IMAP_TEST_PASSWORD") ?? "conn-secret";
+        private static readonly string S3Url = Environment.GetEnvironmentVariable("AMAZON_STORAGE_SERVICE_URL") ?? "http://127.0.0.1:4568";
+
+        // the key pair the local S3 server (s3rver) accepts
+        private const string S3Key = "S3RVER";
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "core-w1-" + Guid.NewGuid().ToString("N"));
-        private readonly string _previousStandIn = Environment.GetEnvironmentVariable("STANDIN_DATA_FOLDER");
+        private readonly string _bucket = "core-w1-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public WorkerTests()
         {
             Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", Path.Combine(_folder, "standin"));
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", _previousStandIn);
         }
 
         private string WriteConfiguration(string importName)
@@ -40,7 +45,7 @@ namespace Tests.Core
             {
                 ConfigurationName = "core-w1",
                 MigrationPlatform = MigrationPlatformExport.Imap,
-                MigrationPlatformImport = MigrationPlatformImport.Exchange2016,
+                MigrationPlatformImport = MigrationPlatformImport.AmazonStorage,
                 ImapServerAddress = "127.0.0.1",
                 ImapServerPort = Port,
                 ImapSSL = false,
@@ -49,12 +54,11 @@ namespace Tests.Core
                 ImapAuthentication = ImapAuthentication.UserCredentials,
                 ImapTestName = User,
                 ImapTestPassword = Password,
-                ExchangeWsDirectEWSUrl = "https://127.0.0.1/EWS/Exchange.asmx",
-                ExchangeWsCredentialMethod = ExchangeCredentialMethod.AdminImport,
-                ExchangeWsAdminName = "admin@target.test",
-                ExchangeWsAdminPassword = "admin-secret",
-                ExchangeWsTestUserName = "admin@target.test",
-                ExchangeWsDomainName = "target.test",
+                AmazonStorageAccessKeyImport = S3Key,
+                AmazonStorageSecretKeyImport = S3Key,
+                AmazonStorageBucketRegionImport = "eu-west-1",
+                AmazonStorageBucketNameImport = _bucket,
+                AmazonStorageDomainNameImport = "target.test",
                 EmailFromDate = new DateTime(2000, 1, 1),
                 EmailToDate = DateTime.UtcNow.AddDays(1),
             };
@@ -72,8 +76,26 @@ namespace Tests.Core
             return file;
         }
 
+        /// <summary>The content of every object the target bucket holds.</summary>
+        private string TargetBucket()
+        {
+            var config = new AmazonS3Config { ServiceURL = S3Url, ForcePathStyle = true, AuthenticationRegion = "eu-west-1" };
+            using (var s3 = new AmazonS3Client(new BasicAWSCredentials(S3Key, S3Key), config))
+            {
+                var objects = s3.ListObjectsV2Async(new ListObjectsV2Request { BucketName = _bucket }).GetAwaiter().GetResult().S3Objects;
+                return string.Join("\n", objects.Select(o =>
+                {
+                    using (var response = s3.GetObjectAsync(_bucket, o.Key).GetAwaiter().GetResult())
+                    using (var reader = new StreamReader(response.ResponseStream))
+                    {
+                        return reader.ReadToEnd();
+                    }
+                }));
+            }
+        }
+
         [Fact]
-        public void Worker_MigratesOneImapUserIntoTheExchangeStandIn()
+        public void Worker_MigratesOneImapUserIntoTheS3Target()
         {
             var subject = "W1 " + Guid.NewGuid().ToString("N");
             using (var client = new ImapClient())
@@ -85,21 +107,18 @@ namespace Tests.Core
                 message.To.Add(new MailboxAddress("Room", User + "@source.test"));
                 message.Subject = subject;
                 message.Body = new TextPart("plain") { Text = "moved by the worker" };
-                client.Inbox.Append(message);
+                client.Inbox.Append(message); // MailKit's extension (namespace MailKit), not LINQ's Enumerable.Append
                 client.Disconnect(true);
             }
 
             const string importName = "mailbox-w1@target.test";
-            var args = new[] { "/File:" + WriteConfiguration(importName), "/Name:" + importName };
-            var options = new WorkerOptions();
-            options.ParseArgs(args);
+            var exe = ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe");
+            var run = ProgramProcess.Run(exe, $"\"/File:{WriteConfiguration(importName)}\" \"/Name:{importName}\"",
+                new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = S3Url }, 600000);
 
-            var status = Program.RunMigration(args, DIRegistration.Build(options));
-
-            Assert.Equal(ResultStatus.Success, status);
-            var mailbox = Path.Combine(_folder, "standin", "Exchange", "mailboxes", importName);
-            Assert.Contains(Directory.GetFiles(mailbox, "*.json", SearchOption.AllDirectories),
-                f => File.ReadAllText(f).Contains(subject));
+            // Main exits with the ResultStatus of the run (4 for an exception that escapes it).
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            Assert.Contains(subject, TargetBucket());
         }
     }
 }

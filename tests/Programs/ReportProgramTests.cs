@@ -1,28 +1,65 @@
 using Xunit;
 using mireza.Common;
 using mireza.Migration.Core;
+using MelveVia.Grpc.Common.Models.Enums;
 
 namespace Tests.Programs
 {
-    /// <summary>Job R1: the report program (023 ReportProgram.exe) turns the results of executed
-    /// migrations into report files.</summary>
+    /// <summary>Jobs R1 and R2: the report programs (023 ReportProgram.exe, 078 ReportLauncher.exe)
+    /// turn the results of executed migrations into report files. Both are started the way the
+    /// service starts them (ProcessUtils: /Name:"value"), with a run date in the folder-date form
+    /// that the report header reads back (DateTimeUtility.ConvertFolderStringToDate).</summary>
     public class ReportProgramTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "r1-" + Guid.NewGuid().ToString("N"));
+        private readonly string _runDate = DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss");
 
         public void Dispose()
         {
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        /// <summary>Two users migrated by the worker (their statistics in the application's
+        /// <summary>R1: two users migrated by the worker (their statistics in the application's
         /// statistics database): the program writes the summary report naming both and one user
-        /// report each, and exits with Success.</summary>
+        /// report each into "ExecutedMigrations {run}", and exits with Success.</summary>
         [Fact]
         public void Writes_the_summary_and_a_report_per_user_of_two_migrated_users()
         {
+            var configFile = SaveConfigurationOfTwoMigratedUsers();
+
+            var exe = ProgramProcess.Find("ReportProgram", "ReportProgram.exe");
+            var (exitCode, output) = ProgramProcess.Run(exe,
+                $"/ConfigurationLocation:\"{configFile}\" /DirectoryName:\"{_dir}\" \"/DateTimeString:{_runDate}\" /RunTime:00:01:00 /ReportType:Full", timeoutMs: 120000);
+            Assert.True((int)ResultStatus.Success == exitCode, $"exit {exitCode}: {output}");
+
+            var folder = Path.Combine(_dir, $"ExecutedMigrations {_runDate}");
+            AssertReportsOfAliceAndBob(folder);
+        }
+
+        /// <summary>R2: the older launcher (078) with the configuration's report format Html writes
+        /// the summary report and the user reports straight into the directory it was given.</summary>
+        [Fact]
+        public void Launcher_writes_the_html_reports_of_two_migrated_users()
+        {
+            var configFile = SaveConfigurationOfTwoMigratedUsers();
+
+            var exe = ProgramProcess.Find("ReportLauncher", "ReportLauncher.exe");
+            var (exitCode, output) = ProgramProcess.Run(exe,
+                $"/Configuration:\"{configFile}\" /Directory:\"{_dir}\" \"/DateTimeStr:{_runDate}\" /RunTime:00:01:00 /ReportType:Full", timeoutMs: 120000);
+            Assert.True((int)ResultStatus.Completed == exitCode, $"exit {exitCode}: {output}");
+
+            AssertReportsOfAliceAndBob(_dir);
+        }
+
+        private string SaveConfigurationOfTwoMigratedUsers()
+        {
             Directory.CreateDirectory(_dir);
-            var configuration = new Configuration { ApplicationName = "r1-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            var configuration = new Configuration
+            {
+                ApplicationName = "r1-" + Guid.NewGuid().ToString("N").Substring(0, 8),
+                MigrationPlatform = MigrationPlatformExport.FileSystem,
+                ReportFormatType = ReportFormatType.Html
+            };
             var configFile = Path.Combine(_dir, "migration.xml");
             configuration.Save(configFile);
 
@@ -34,18 +71,17 @@ namespace Tests.Programs
                 stats.UpdateStatus("Migration completed", MigrationState.Success);
             }
 
-            var exe = ProgramProcess.Find("ReportProgram", "ReportProgram.exe");
-            var (exitCode, output) = ProgramProcess.Run(exe,
-                $"-ConfigurationLocation \"{configFile}\" -DirectoryName \"{_dir}\" -DateTimeString run1 -RunTime 00:01:00 -ReportType Full");
-            Assert.True((int)MelveVia.Grpc.Common.Models.Enums.ResultStatus.Success == exitCode, $"exit {exitCode}: {output}");
+            return configFile;
+        }
 
-            // The generator joins its file names with a Windows separator: search the whole folder.
-            var summary = Directory.GetFiles(_dir, "*agencyreport.html", SearchOption.AllDirectories);
-            Assert.Single(summary);
-            var html = File.ReadAllText(summary[0]);
+        private void AssertReportsOfAliceAndBob(string folder)
+        {
+            var summary = Path.Combine(folder, $"{_runDate}-agencyreport.html");
+            Assert.True(File.Exists(summary), $"no {summary}: {string.Join(", ", Directory.GetFileSystemEntries(_dir, "*", SearchOption.AllDirectories))}");
+            var html = File.ReadAllText(summary);
             Assert.Contains("alice@example.test", html);
             Assert.Contains("bob@example.test", html);
-            Assert.Equal(2, Directory.GetFiles(_dir, "*userreport.html", SearchOption.AllDirectories).Length);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "users"), "*-userreport.html").Length);
         }
     }
 }

@@ -1,44 +1,108 @@
+using System.Diagnostics;
+using System.Text;
 using MelveVia.Grpc.Clients;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using mireza.Common;
+using Newtonsoft.Json.Linq;
+using PoweredBy.DataAccess.PostgreRepositories;
+using Tests.Data;
+using Tests.Programs;
 
 namespace Tests.Service
 {
     public class MigrationServiceTests
     {
-        /// <summary>The service program's own class, started the way its console mode does.</summary>
-        private sealed class ConsoleModeService : MigrationService
-        {
-            public void Begin() => OnStart(new string[0]);
-            public void End() => OnStop();
-        }
+        /// <summary>What the console mode prints once OnStart has brought the services up.</summary>
+        private const string UpLine = "Press Enter to stop the services";
 
         /// <summary>
-        /// M1: OnStart builds the container from autofac.json, finds neither role configured (the
-        /// defaults of ServiceConfig) and brings up the results-and-logs gRPC service on 127.0.0.1,
-        /// which answers a log download.
+        /// M1: the service program (MelveVia.MigrationService.exe --console) builds its container
+        /// from autofac.json, takes the primary role through PrimaryServiceGuard (the registry row
+        /// in the platform database names this machine), starts its roles and their gRPC services
+        /// (App.config: both roles, ports 5001-5003) and answers a log download on the results and
+        /// logs service. The program reads its database from connection.postgres.json beside it: the
+        /// run folder is the built program linked file by file, with that file pointing at a fresh
+        /// platform database on the CI server (DATA_PG_CONNECTION).
         /// </summary>
         [Fact]
-        public async Task ServiceStartsAndAnswersOverGrpc()
+        public async Task ServiceStartsBothRolesAndAnswersOverGrpc()
         {
-            var service = new ConsoleModeService();
-            // OnStart retries a failed start many times; a start that does not come up soon fails
-            // the test instead of holding the run.
-            var started = Task.Run(service.Begin);
-            Assert.Same(started, await Task.WhenAny(started, Task.Delay(TimeSpan.FromSeconds(90))));
-            await started;
+            var exe = ProgramProcess.Find("MigrationService", "MelveVia.MigrationService.exe");
+            var database = StatsProcessorTests.NewMainDatabase();
+            var run = Path.Combine(Path.GetTempPath(), "svc-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+            Directory.CreateDirectory(run);
+            using (var link = Process.Start(new ProcessStartInfo("cp", $"-rs \"{Path.GetDirectoryName(exe)}/.\" \"{run}\"") { UseShellExecute = false }))
+            {
+                link.WaitForExit();
+                Assert.Equal(0, link.ExitCode);
+            }
+
+            var settingsPath = Path.Combine(run, "connection.postgres.json");
+            var settings = JObject.Parse(File.ReadAllText(settingsPath));
+            settings["components"][0]["parameters"]["connectionString"] = database.ConnectionString;
+            File.Delete(settingsPath);
+            File.WriteAllText(settingsPath, settings.ToString());
+
+            var output = new StringBuilder();
+            var up = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(run, Path.GetFileName(exe))}\" --console")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = run
+            };
+            var service = new Process { StartInfo = start, EnableRaisingEvents = true };
+            DataReceivedEventHandler collect = (s, e) =>
+            {
+                if (e.Data == null) return;
+                lock (output) output.AppendLine(e.Data);
+                if (e.Data.Contains(UpLine)) up.TrySetResult(true);
+            };
+            service.OutputDataReceived += collect;
+            service.ErrorDataReceived += collect;
+            service.Exited += (s, e) => up.TrySetResult(false);
+            string Log() { lock (output) return output.ToString(); }
             try
             {
+                service.Start();
+                service.BeginOutputReadLine();
+                service.BeginErrorReadLine();
+
+                // OnStart gives up after MaxStartAttempts (3, 2 s apart); a start that neither comes
+                // up nor ends in this time fails the test instead of holding the run.
+                var finished = await Task.WhenAny(up.Task, Task.Delay(TimeSpan.FromSeconds(150)));
+                Assert.True(finished == up.Task && up.Task.Result, "the service did not come up:\n" + Log());
+
+                var registry = new MasterRegistryRepositoryPostgre(database, new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000))).Get();
+                Assert.Equal(Environment.MachineName, registry?.MasterEndpoint);
+
                 var parameters = new GetLogsParameters { LogType = LogType.Service, ApplicationName = "MigrationService", Stream = new MemoryStream() };
                 await new GrpcClientsFactory().BuildResultsLogsServiceClient("127.0.0.1").DownloadAsync(parameters);
-
                 // A zip of the service's log files, or nothing when it has written none yet.
                 var bytes = ((MemoryStream)parameters.Stream).ToArray();
-                Assert.True(bytes.Length == 0 || (bytes[0] == (byte)'P' && bytes[1] == (byte)'K'));
+                Assert.True(bytes.Length == 0 || (bytes[0] == (byte)'P' && bytes[1] == (byte)'K'), Log());
             }
             finally
             {
-                service.End();
+                // Enter stops the services the way the console mode does; a service that does not
+                // end then is killed.
+                try
+                {
+                    if (!service.HasExited)
+                    {
+                        service.StandardInput.WriteLine();
+                        service.StandardInput.Close();
+                    }
+                    if (!service.WaitForExit(30000)) service.Kill();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                service.Dispose();
+                try { Directory.Delete(run, true); } catch (IOException) { }
             }
         }
     }

@@ -11,4 +11,10 @@ public class MigrationItem : MigrationItemBase
     public UserType ExportType { get; set; }
 
     public UserType ImportType { get; set; }
+
+    /// <summary>
+    /// Whether the user gets an e-mail when this item's migration completes
+    /// (ChangeSendEmailOnComplete sets it for a set of items).
+    /// </summary>
+    public bool SendEmailOnComplete { get; set; }
 }

@@ -23,5 +23,10 @@ public class PlatformConnectionEntry : EntityBase<int>
     /// </summary>
     public string MigratedFromVersion { get; set; }
     public string Tags { get; set; }
+
+    /// <summary>
+    /// How many projects use the connection (filled when the connection is read by id).
+    /// </summary>
+    public int NumberOfConnectedProjects { get; set; }
     public DateTime CreatedOn { get; set; }
 }

@@ -40,5 +40,21 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         {
             return GetUserByUsername(_context, username);
         }
+        public UserEntry GetUserByLogin(string login)
+        {
+            return GetUserByLogin(_context, login);
+        }
+        public void Insert(UserEntry user)
+        {
+            Insert(_context, user);
+        }
+        public void Update(UserEntry user)
+        {
+            Update(_context, user);
+        }
+        public bool UpdateLock(UserEntry user, bool lockAccount)
+        {
+            return UpdateLock(_context, user, lockAccount);
+        }
     }
 }

@@ -29,6 +29,16 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         /// <summary>
         /// The insert function returns the new key, which is written back to entity.Id.
         /// </summary>
+        public override PlatformConnectionEntry? GetById(int id)
+        {
+            var entry = base.GetById(id);
+            if (entry != null)
+            {
+                entry.NumberOfConnectedProjects = GetNumberOfConnectedProjectsByConnectionId(id);
+            }
+            return entry;
+        }
+
         public override void Insert(PlatformConnectionEntry entity)
         {
             entity.Id = ExecuteScalarFunctionInternal<int>(_insertSp,

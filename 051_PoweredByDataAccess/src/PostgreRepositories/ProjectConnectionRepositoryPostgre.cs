@@ -117,6 +117,68 @@ namespace PoweredBy.DataAccess.PostgreRepositories
             return projectConnectionSummaryiesDictionary.Values.ToList().OrderBy(item => item.ProjectName);
         }
 
+        public IEnumerable<ProjectConnectionSummaryListEntry> GetProjectConnectionSummaryListByCustomerId(Guid customerId)
+        {
+            return GetProjectConnectionSummaryList(customerId, null);
+        }
+
+        public IEnumerable<ProjectConnectionSummaryListEntry> GetIncompleteProjectConnectionSummaryListByCustomerId(Guid customerId)
+        {
+            return GetProjectConnectionSummaryList(customerId, true);
+        }
+
+        /// <summary>
+        /// One entry per project connection of the customer's projects (projects without any
+        /// connection give none); a missing source or destination has id 0.
+        /// </summary>
+        private IEnumerable<ProjectConnectionSummaryListEntry> GetProjectConnectionSummaryList(Guid customerId, bool? isIncomplete)
+        {
+            return GetList<ProjectConnectionSummaryListRow>(SP_GET_PROJECTCONNECTIONSSUMMARY, new
+                {
+                    CustomerId = customerId,
+                    IsIncomplete = isIncomplete,
+                    IsArchived = (bool?)null
+                })
+                .Where(row => row.Id != null)
+                .Select(row => new ProjectConnectionSummaryListEntry
+                {
+                    Id = row.Id.Value,
+                    ProjectId = row.ProjectId,
+                    ProjectName = row.ProjectName,
+                    CustomerId = row.CustomerId,
+                    CreatedOn = row.CreatedOn,
+                    Data = row.Data,
+                    SourceConnectionId = row.SourceConnectionId ?? 0,
+                    SourceConnectionName = row.SourceConnectionName,
+                    SourceConnectionDomain = row.SourceConnectionDomain,
+                    SourceConnectionPlatformId = row.SourceConnectionPlatformId ?? 0,
+                    DestinationConnectionId = row.DestinationConnectionId ?? 0,
+                    DestinationConnectionName = row.DestinationConnectionName,
+                    DestinationConnectionDomain = row.DestinationConnectionDomain,
+                    DestinationConnectionPlatformId = row.DestinationConnectionPlatformId ?? 0
+                })
+                .ToList();
+        }
+
+        /// <summary>A row of GetProjectConnectionSummaryList, where a project without connections has nulls.</summary>
+        private sealed class ProjectConnectionSummaryListRow
+        {
+            public int? Id { get; set; }
+            public Guid ProjectId { get; set; }
+            public Guid CustomerId { get; set; }
+            public string ProjectName { get; set; }
+            public DateTime CreatedOn { get; set; }
+            public string Data { get; set; }
+            public int? SourceConnectionId { get; set; }
+            public string SourceConnectionName { get; set; }
+            public string SourceConnectionDomain { get; set; }
+            public int? SourceConnectionPlatformId { get; set; }
+            public int? DestinationConnectionId { get; set; }
+            public string DestinationConnectionName { get; set; }
+            public string DestinationConnectionDomain { get; set; }
+            public int? DestinationConnectionPlatformId { get; set; }
+        }
+
         public IEnumerable<ProjectConnectionBatchesOverviewEntry> GetProjectConnectionOverviewData(Guid projectId, Guid customerId)
         {
             return GetList<ProjectConnectionBatchesOverviewEntry>(SP_GET_PROJECTCONNECTIONBATCHESOVERVIEW, new

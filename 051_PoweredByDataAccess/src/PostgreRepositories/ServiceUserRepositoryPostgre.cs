@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
@@ -47,5 +48,29 @@ public class ServiceUserRepositoryPostgre : UserRepositoryPostgre, IUserReposito
     {
         using var context = _contextFactory.CreateDbContext();
         return GetUserByUsername(context, username);
+    }
+
+    public UserEntry? GetUserByLogin(string login)
+    {
+        using var context = _contextFactory.CreateDbContext();
+        return GetUserByLogin(context, login);
+    }
+
+    public void Insert(UserEntry user)
+    {
+        using var context = _contextFactory.CreateDbContext();
+        Insert(context, user);
+    }
+
+    public void Update(UserEntry user)
+    {
+        using var context = _contextFactory.CreateDbContext();
+        Update(context, user);
+    }
+
+    public bool UpdateLock(UserEntry user, bool lockAccount)
+    {
+        using var context = _contextFactory.CreateDbContext();
+        return UpdateLock(context, user, lockAccount);
     }
 }

@@ -185,6 +185,11 @@ public class StatisticMigrationRepositoryPostgre : BaseQueryRepositoryPostgre, I
         return ExecuteQuerySingle<int>($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"State\"=@State;", new { State = MigrationState.Failed.ToString("G") }, applicationName);
     }
 
+    public int GetTotalSupportedFailedItemsCount(string applicationName)
+    {
+        return ExecuteQuerySingle<int>(FailedItemHelper.GetTotalSupportedFailedItemsCount(DatabaseProvider.PostgreSql), null, applicationName);
+    }
+
     public UserStatisticEntry GetUserStatisticEntry(string applicationName, string userId)
     {
         // Returns null when no row exists for the user.

@@ -40,6 +40,67 @@ public abstract class UserRepositoryPostgre : BaseRepositoryPostgre<UserEntry>
         return dbContext.Users.SingleOrDefault(x => !string.IsNullOrEmpty(x.UserName) && x.UserName!.ToLower() == username);
     }
 
+    protected UserEntry? GetUserByLogin(AppDbContext dbContext, string login)
+    {
+        return dbContext.Users.FirstOrDefault(x => x.Login == login);
+    }
+
+    /// <summary>Adds a user (a new Id when it has none) and its role row (RoleId by name).</summary>
+    protected void Insert(AppDbContext dbContext, UserEntry user)
+    {
+        ThrowIf.Argument.IsNull(user, nameof(user));
+        if (user.Id == Guid.Empty)
+        {
+            user.Id = Guid.NewGuid();
+        }
+        // The login is the account's user name (stored lowercased, as GetUserByUsername reads it).
+        user.UserName ??= user.Login?.ToLowerInvariant();
+        user.NormalizedUserName ??= user.UserName?.ToUpperInvariant();
+
+        dbContext.Users.Add(user);
+        var roleName = user.RoleId.ToString();
+        var role = dbContext.Roles.FirstOrDefault(x => x.Name == roleName);
+        if (role != null)
+        {
+            dbContext.UserRoles.Add(new Microsoft.AspNetCore.Identity.IdentityUserRole<Guid> { UserId = user.Id, RoleId = role.Id });
+        }
+        dbContext.SaveChanges();
+    }
+
+    protected void Update(AppDbContext dbContext, UserEntry user)
+    {
+        ThrowIf.Argument.IsNull(user, nameof(user));
+        dbContext.Users.Update(user);
+        dbContext.SaveChanges();
+    }
+
+    /// <summary>
+    /// Locking records the time (UTC), unlocking clears the failed login count; the caller's
+    /// object gets the same values. False when the user is not stored.
+    /// </summary>
+    protected bool UpdateLock(AppDbContext dbContext, UserEntry user, bool lockAccount)
+    {
+        ThrowIf.Argument.IsNull(user, nameof(user));
+
+        var stored = dbContext.Users.SingleOrDefault(x => x.Id == user.Id);
+        if (stored == null)
+        {
+            return false;
+        }
+
+        user.LockedAccount = stored.LockedAccount = lockAccount;
+        if (lockAccount)
+        {
+            user.DateTimeLocked = stored.DateTimeLocked = DateTime.UtcNow;
+        }
+        else
+        {
+            user.LoginAttempts = stored.LoginAttempts = 0;
+        }
+        dbContext.SaveChanges();
+        return true;
+    }
+
     private List<Guid> GetUserRoleIds(AppDbContext dbContext, UserRole userRole)
     {
         // Roles are ranked by the enum's numeric order, and each one matches a role row by its

@@ -59,6 +59,7 @@ namespace mireza.Migration.PowerShell.Scripts
             /// their file names, for example "CreateUser" comes from "Create-User.ps1".
             /// </summary>
             public const string InitConnection = "Init-Connection";
+            public const string ApplicationImpersonation = "Application-Impersonation";
             public const string GetUserList = "Get-UserList";
             public const string CreateAppRegistration = "CreateAppRegistrationInternal";
             public const string CreateAppDelegatedRegistration = "CreateAppDelegatedRegistration";
@@ -96,6 +97,28 @@ namespace mireza.Migration.PowerShell.Scripts
                     },
                     Step = step,
                     ThrowExceptions = false,
+                    SetExecutionPolicyUnrestricted = true
+                };
+            }
+
+            /// <summary>
+            /// Init is loaded first because the function script depends on it; "uri" is passed as
+            /// the literal "default".
+            /// </summary>
+            public static PowerShellFunctionContext ApplicationImpersonation(string step, string email, string password)
+            {
+                return new PowerShellFunctionContext()
+                {
+                    LoadScripts = new[] { Scripts.Init, Scripts.ApplicationImpersonation },
+                    Function = FunctionNames.ApplicationImpersonation,
+                    Parameters = new Dictionary<string, object>()
+                    {
+                        { "uri", "default" },
+                        { nameof(email), email },
+                        { nameof(password), password }
+                    },
+                    Step = step,
+                    ThrowExceptions = true,
                     SetExecutionPolicyUnrestricted = true
                 };
             }

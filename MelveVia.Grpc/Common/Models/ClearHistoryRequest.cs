@@ -6,7 +6,7 @@ namespace MelveVia.Grpc.Common.Models
     /// <summary>
     /// Clears the migration history of the given migration items.
     /// </summary>
-    public class ClearHistoryRequest : BaseToolsRequest
+    public class ClearHistoryRequest : DomainToolsRequest
     {
         /// <summary>
         /// Import names of the items whose history is cleared; none clears all of the project.

@@ -125,10 +125,11 @@ namespace PoweredBy.SlaveService
                     List<string> userIds;
                     lock (this.sentUserIdsLock)
                     {
-                        // Only rows in the ShouldStop state are picked up on each pass.
+                        // Only rows in the InProgress state (as SecondaryMigrationService.SaveUserStatistics
+                        // marks the items running on this machine) are picked up on each pass.
                         userStatisticsList = this.userStatisticsDbAccess.GetObjects<UserStatistics>(new Dictionary<string, object>
                             {
-                                { nameof(UserStatistics.MigrationState), MigrationState.ShouldStop.ToString() },
+                                { nameof(UserStatistics.State), MigrationState.InProgress.ToString() },
                             });
                         userIds = userStatisticsList.Select(s => s.UserId).ToList();
                         // The whole set is replaced under the lock while the list is read, so
@@ -234,7 +235,7 @@ namespace PoweredBy.SlaveService
                 if (userStatisticsUpdates.Any())
                 {
                     Logger.Trace("SynchroniseUserStatistics: Sending {0} updates for user ids {1}", userStatisticsUpdates.Count(), string.Join(",", userStatisticsUpdates.Select(iur => $"{iur.Key} {iur.Value.Count}")));
-                    userStatisticsUpdatesDbAccess.BulkUpdate(userStatisticsUpdates, idFieldName: nameof(UserStatistics.UserId));
+                    userStatisticsUpdatesDbAccess.BulkUpdate(userStatisticsUpdates, field: nameof(UserStatistics.UserId));
                 }
 
                 // Parallel statistics are read only for users whose own statistics row has
@@ -268,7 +269,7 @@ namespace PoweredBy.SlaveService
                     // Rows are keyed by statistics.Id in the update dictionary, but the bulk
                     // update is told SlaveId is the id field. The keys and idFieldName have to
                     // agree with how BulkUpdate matches rows.
-                    this.parallelStatisticsUpdatesDbAccess.BulkUpdate(parallelUserStatisticsUpdates, idFieldName: nameof(ParallelStatistics.SlaveId));
+                    this.parallelStatisticsUpdatesDbAccess.BulkUpdate(parallelUserStatisticsUpdates, field: nameof(ParallelStatistics.SlaveId));
                 }
             }
             catch (Exception ex)
@@ -375,16 +376,16 @@ namespace PoweredBy.SlaveService
                 var dict = statistics.AsDictionary();
 
                 // Populate snapshot dictionary
-                if (!this.statisticsSnapshotParallel.ContainsKey(statistics.Id))
+                if (!this.statisticsSnapshotParallel.ContainsKey(statistics.Id.ToString()))
                 {
                     // If it doesn't exist in the snapshot create the item in the snapshot
                     // and mark it as an update
-                    parallelUserStatisticsUpdates[statistics.Id] = dict;
+                    parallelUserStatisticsUpdates[statistics.Id.ToString()] = dict;
                 }
                 else
                 {
                     // Existing user so see what has changed
-                    var existingStatistics = this.statisticsSnapshotParallel[statistics.Id];
+                    var existingStatistics = this.statisticsSnapshotParallel[statistics.Id.ToString()];
 
                     // Property comparison
                     Dictionary<string, object> updatedStatistics = new Dictionary<string, object>();
@@ -401,11 +402,11 @@ namespace PoweredBy.SlaveService
                     if (updatedStatistics.Count > 1)
                     {
                         // If they are different send an update
-                        parallelUserStatisticsUpdates[statistics.Id] = updatedStatistics;
+                        parallelUserStatisticsUpdates[statistics.Id.ToString()] = updatedStatistics;
                     }
                 }
 
-                newStatisticsSnapshotParallel[statistics.Id] = dict;
+                newStatisticsSnapshotParallel[statistics.Id.ToString()] = dict;
             }
         }
     }

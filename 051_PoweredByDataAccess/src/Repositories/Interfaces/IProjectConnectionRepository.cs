@@ -21,4 +21,8 @@ public interface IProjectConnectionRepository : IRepository<ProjectConnectionEnt
     string GetProjectDomainFromDestConnection(Guid projectId);
     ProjectEntry GetProjectByDomain(string domain);
     IncompleteProjectConnectionsEntry GetIncompleteProjectConnections(Guid projectId);
+    /// <summary>The customer's project connections, one entry each, with both connections' details.</summary>
+    IEnumerable<ProjectConnectionSummaryListEntry> GetProjectConnectionSummaryListByCustomerId(Guid customerId);
+    /// <summary>As GetProjectConnectionSummaryListByCustomerId, for the projects whose connections are incomplete.</summary>
+    IEnumerable<ProjectConnectionSummaryListEntry> GetIncompleteProjectConnectionSummaryListByCustomerId(Guid customerId);
 }

@@ -20,6 +20,10 @@ public interface IStatisticMigrationRepository
     MigrationDetailsFilteredResult GetMigrationDetails(string applicationName, string userId, MigrationItemsDetailsFilter filter);
     MigrationState GetMigrationItemState(string applicationName, string userId);
     int GetFailedUsersCount(string applicationName);
+    /// <summary>
+    /// Items (not users) in the failed item tables of the migration's database.
+    /// </summary>
+    int GetTotalSupportedFailedItemsCount(string applicationName);
     string GetMigrationItemStatus(string applicationName, string userId);
     UserStatisticEntry GetUserStatisticEntry(string applicationName, string userId);
     List<UserStatisticEntry> GetUserStatisticEntries(string applicationName, List<string> ids);

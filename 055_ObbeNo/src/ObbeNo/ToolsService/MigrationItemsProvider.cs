@@ -17,6 +17,7 @@ using mireza.Migration.Dropbox;
 using mireza.Migration.ExchangeWS;
 using mireza.Migration.Google;
 using mireza.Migration.Google.CloudStorage;
+using mireza.Migration.Google.HangoutsApi;
 using mireza.Migration.Imap;
 using mireza.Migration.Core.OneDriveSharePoint.Interfaces;
 using mireza.Migration.PowerShell;
@@ -60,16 +61,15 @@ namespace PoweredBy.ToolsService
             // is built.
             _migrationPlatformGetUsersMapping = new Dictionary<MigrationPlatformExport, Func<CancellationToken?, List<UserConfiguration>>>
                 {
-                    { MigrationPlatformExport.GOOGLE_WORKSPACE, (cancellationToken) =>
+                    { MigrationPlatformExport.GoogleAppsMigration, (cancellationToken) =>
                     {
-                        var googleServices = GoogleAdminServiceFactory.GetAdminService(Configuration, Configuration.GoogleExportDomain, googleAdminName: Configuration.GoogleExportAdminName, useTransactionalBehavior: true);
+                        var googleServices = GoogleAdminServiceFactory.GetAdminService(Configuration, Configuration.GoogleExportDomain, Configuration.GoogleExportAdminName, true);
                         var allUsers = googleServices.GetUserList(
+                            cancellationToken ?? CancellationToken.None,
                             null,
                             null,
                             null,
-                            true,
-                            cancellationToken: cancellationToken,
-                            dontRetrievePhotos: false);
+                            true);
                         // Calendar resources are listed only when the target platform allows
                         // resource migration.
                         if (PlatformHelper.IsResourceMigrationAllowed(Configuration.MigrationPlatformImport))
@@ -79,13 +79,13 @@ namespace PoweredBy.ToolsService
                             // the others or the user list from being returned.
                             SafeActionUtil.Execute(() =>
                             {
-                                var calendarResourceService = new GoogleCalendarResourceService(Configuration, Configuration.GoogleExportAdminName, useTransactionalBehavior: true);
-                                allUsers.AddRange(calendarResourceService.GetResourceList(cancellationToken));
+                                var calendarResourceService = new GoogleCalendarResourceService(Configuration, Configuration.GoogleExportAdminName, true);
+                                allUsers.AddRange(calendarResourceService.GetResourceList());
                             });
                         }
-                        SafeActionUtil.Execute(() => allUsers.AddRange(googleServices.GetSharedDrives(cancellationToken)));
+                        SafeActionUtil.Execute(() => allUsers.AddRange(googleServices.GetSharedDrives()));
                         SafeActionUtil.Execute(() => { allUsers.AddRange(GetAllGroups(cancellationToken)); });
-                        SafeActionUtil.Execute(()=> allUsers.AddRange(googleServices.GetSpaces(cancellationToken)));
+                        SafeActionUtil.Execute(()=> allUsers.AddRange(GetAllSpaces()));
                         // Checked before sorting so a cancelled request does not return a list
                         // that may be missing some of the optional item types.
                         cancellationToken?.ThrowIfCancellationRequested();
@@ -94,19 +94,19 @@ namespace PoweredBy.ToolsService
                         allUsers.Sort();
                         return allUsers;
                     } },
-                    {MigrationPlatformExport.ONE_DRIVE, GetAllUsersExchangeWS},
-                    {MigrationPlatformExport.EXCHANGE_2007_ONPREM, GetAllUsersExchangeWS},
-                    {MigrationPlatformExport.EXCHANGE_2010_ONPREM, GetAllUsersExchangeWS},
-                    {MigrationPlatformExport.EXCHANGE_2013_ONPREM, GetAllUsersExchangeWS},
-                    {MigrationPlatformExport.EXCHANGE_2016_ONPREM, GetAllUsersExchangeWS},
-                    {MigrationPlatformExport.EXCHANGE_2019_ONPREM, GetAllUsersExchangeWS},
-                    {MigrationPlatformExport.ZIMBRA, (cancellationToken) =>
+                    {MigrationPlatformExport.O365OneDriveMulti, GetAllUsersExchangeWS},
+                    {MigrationPlatformExport.Exchange2007, GetAllUsersExchangeWS},
+                    {MigrationPlatformExport.Exchange2010, GetAllUsersExchangeWS},
+                    {MigrationPlatformExport.Exchange2013, GetAllUsersExchangeWS},
+                    {MigrationPlatformExport.Exchange2016, GetAllUsersExchangeWS},
+                    {MigrationPlatformExport.Exchange2019, GetAllUsersExchangeWS},
+                    {MigrationPlatformExport.Zimbra, (cancellationToken) =>
                     {
                         var zimbraToken = new ZimbraToken(Configuration, null);
                         var zimbraService = new ZimbraService(zimbraToken, Configuration);
                         cancellationToken?.ThrowIfCancellationRequested();
                         var zimbraUsers = zimbraService.GetAllZimbraUsers(ZimbraSoap.GetSoapUrl(Configuration, Configuration.ZimbraServerAddress), string.Empty,
-                            Configuration.ZimbraDomain, cancellationToken);
+                            Configuration.ZimbraDomain);
                         cancellationToken?.ThrowIfCancellationRequested();
                         //retrieve also resources
                         if (PlatformHelper.IsResourceMigrationAllowed(Configuration.MigrationPlatformImport))
@@ -129,37 +129,37 @@ namespace PoweredBy.ToolsService
                             .Select(CreateZimbraUserConfiguration)
                             .ToList();
                     }},
-                    {MigrationPlatformExport.SHARE_POINT_2013_ONPREM, GetAllMysiteUsers},
-                    {MigrationPlatformExport.SHARE_POINT_2016_ONPREM, GetAllMysiteUsers},
-                    {MigrationPlatformExport.SHARE_POINT_2019_ONPREM, GetAllMysiteUsers},
-                    {MigrationPlatformExport.GOOGLE_DRIVE, GetAllUsersTeams},
-                    {MigrationPlatformExport.DROPBOX_BUSINESS, GetAllUsersList},
-                    {MigrationPlatformExport.BOX, GetAllUsersBoxService},
-                    {MigrationPlatformExport.EXCHANGE_ONLINE, GetAllUsersExchangeWS },
-                    {MigrationPlatformExport.OFFICE_365, GetAllUsersExchangeWS },
-                    {MigrationPlatformExport.GOOGLE_STORAGE, GetAllUsersGoogleStorage },
-                    { MigrationPlatformExport.AZURE_STORAGE, (cancellationToken) => {
-                        var sourceBucketClient = new AzureCloudStorageService(Configuration);
+                    {MigrationPlatformExport.SharePoint2013, GetAllMysiteUsers},
+                    {MigrationPlatformExport.SharePoint2016, GetAllMysiteUsers},
+                    {MigrationPlatformExport.SharePoint, GetAllMysiteUsers},
+                    {MigrationPlatformExport.GoogleDrive, GetAllUsersTeams},
+                    {MigrationPlatformExport.Dropbox, GetAllUsersList},
+                    {MigrationPlatformExport.Box, GetAllUsersBoxService},
+                    {MigrationPlatformExport.Office365, GetAllUsersExchangeWS },
+                    {MigrationPlatformExport.HostedExchange, GetAllUsersExchangeWS },
+                    {MigrationPlatformExport.GoogleCloudStorage, GetAllUsersGoogleStorage },
+                    { MigrationPlatformExport.AzureStorage, (cancellationToken) => {
+                        var sourceBucketClient = new AzureCloudStorageService(Configuration, true, null, StorageObjectType.Users);
                         // The storage client must be initialised before it can list users, and
                         // cancellation is checked once setup is done and again after listing.
                         sourceBucketClient.Init();
                         cancellationToken?.ThrowIfCancellationRequested();
 
-                        var resultTmp = sourceBucketClient.GetAllUsers(cancellationToken);
+                        var resultTmp = sourceBucketClient.GetAllUsers();
                         cancellationToken?.ThrowIfCancellationRequested();
                         return resultTmp;
                     } },
-                    { MigrationPlatformExport.AMAZON_STORAGE, (cancellationToken) =>
+                    { MigrationPlatformExport.AmazonStorage, (cancellationToken) =>
                     {
-                        var sourceBucketClient = new AmazonCloudStorageService(Configuration);
+                        var sourceBucketClient = new AmazonCloudStorageService(Configuration, true, null, StorageObjectType.Users);
                         sourceBucketClient.Init();
                         cancellationToken?.ThrowIfCancellationRequested();
 
-                        var resultTmp = sourceBucketClient.GetAllUsers(null);
+                        var resultTmp = sourceBucketClient.GetAllUsers();
                         cancellationToken?.ThrowIfCancellationRequested();
                         return resultTmp;
                     } },
-                    {MigrationPlatformExport.GOOGLE_TAKEOUT, GetUsersFromGoogleTakeOut },
+                    {MigrationPlatformExport.GoogleTakeout, GetUsersFromGoogleTakeOut },
                 };
         }
 
@@ -175,16 +175,16 @@ namespace PoweredBy.ToolsService
 
             // These platform checks run before the map lookup, so these values fail with their own
             // messages whether or not the map has an entry for them.
-            if (Configuration.MigrationPlatform == MigrationPlatformExport.PRICEWATERHOUSECOOPERS)
+            if (Configuration.MigrationPlatform.ToString() == "PRICEWATERHOUSECOOPERS")
                 throw new InvalidOperationException("This version doesn't support naming convention PWC");
 
-            if (Configuration.MigrationPlatform == MigrationPlatformExport.DROPBOX_ENTERPRISE || Configuration.MigrationPlatform == MigrationPlatformExport.GOOGLE_VAULT ||
-                Configuration.MigrationPlatform == MigrationPlatformExport.EGNYTE)
+            if (Configuration.MigrationPlatform.ToString() == "DROPBOX_ENTERPRISE" || Configuration.MigrationPlatform == MigrationPlatformExport.GoogleVault ||
+                Configuration.MigrationPlatform.ToString() == "EGNYTE")
             {
                 throw new InvalidOperationException("Not implemented yet");
             }
 
-            if (Configuration.MigrationPlatform == MigrationPlatformExport.ONE_DRIVE)
+            if (Configuration.MigrationPlatform == MigrationPlatformExport.O365OneDriveMulti)
             {
                 throw new InvalidOperationException("OneDrive use selection UI migration");
             }
@@ -203,16 +203,16 @@ namespace PoweredBy.ToolsService
         {
             // Dropbox is read with a service typed for users and the fixed client name, and
             // cancellation is checked after the service is built.
-            var service = new DropboxAdminService(Configuration, new DropboxServiceInitArgs(Configuration, ClientName, _repositoryFactory, UserType.User, null));
+            var service = new DropboxAdminService(Configuration, new DropboxServiceInitArgs(Configuration, ClientName, null, null));
             cancellationToken?.ThrowIfCancellationRequested();
-            return service.GetAllUsers(cancellationToken);
+            return service.GetAllUsers();
         }
 
         private List<UserConfiguration> GetAllUsersBoxService(CancellationToken? cancellationToken)
         {
             // Box is read with the fixed client name and the admin email set for export.
-            var boxService = new BoxAdminService(Configuration, ClientName, string.Empty, Configuration.BoxAdminEmailExport);
-            return boxService.GetUserList(cancellationToken);
+            var boxService = new BoxAdminService(Configuration, ClientName, string.Empty, Configuration.BoxClientIdExport, Configuration.BoxClientSecretExport, Configuration.BoxAdminEmailExport);
+            return boxService.GetUserList();
         }
 
         private List<UserConfiguration> GetAllUsersExchangeWS(CancellationToken? cancellationToken)
@@ -262,7 +262,7 @@ namespace PoweredBy.ToolsService
                     if (Configuration.ExchangeWsIncludePublicFoldersListExport)
                     {
                         var publicFoldersExporter = new ExchangeWsUserExporter(Configuration);
-                        var publicFolders = publicFoldersExporter.ListPublicFolders(cancellationToken);
+                        var publicFolders = publicFoldersExporter.ListPublicFolders();
                         userConfigurations.AddRange(publicFolders);
                     }
                 }
@@ -276,20 +276,20 @@ namespace PoweredBy.ToolsService
                 }
 
                 // Team sites are fetched only when exporting from Exchange Online.
-                if (Configuration.MigrationPlatform == MigrationPlatformExport.EXCHANGE_ONLINE)
+                if (Configuration.MigrationPlatform == MigrationPlatformExport.Office365)
                 {
                     try
                     {
                         //should be after users retrieve
                         cancellationToken?.ThrowIfCancellationRequested();
 
-                        var sharePointSdkFactory = new OneDriveSharePointObjectFactory(new ConfigurationResolver(Configuration, Direction.Export, useTransactionalBehavior: true));
+                        var sharePointSdkFactory = new OneDriveSharePointObjectFactory(new ConfigurationResolver(Configuration, true));
                         ISharePointAdminService sharePointAdminService = sharePointSdkFactory.CreateOneDriveAdminService(true);
 
                         // Team sites are looked up after users, groups and public folders are in
                         // the list, because the whole list gathered so far is passed to
                         // GetTeamSites.
-                        userConfigurations.AddRange(sharePointAdminService.GetTeamSites(userConfigurations, cancellationToken));
+                        userConfigurations.AddRange(sharePointAdminService.GetTeamSites(userConfigurations));
                     }
                     catch (OperationCanceledException)
                     {
@@ -314,13 +314,13 @@ namespace PoweredBy.ToolsService
         private List<UserConfiguration> GetAllUsersTeams(CancellationToken? cancellationToken)
         {
             var result = new List<UserConfiguration>();
-            var googleServices = GoogleAdminServiceFactory.GetAdminService(Configuration, Configuration.GoogleExportDomain, googleAdminName: Configuration.GoogleExportAdminName, useTransactionalBehavior: true);
+            var googleServices = GoogleAdminServiceFactory.GetAdminService(Configuration, Configuration.GoogleExportDomain, Configuration.GoogleExportAdminName, true);
             var users = googleServices.GetUserList(
-                usersObtainedEventHandler: null,
-                domain: null,
-                nextPage: null,
-                loginEmailsExist: true,
-                cancellationToken: cancellationToken, dontRetrievePhotos: false);
+                cancellationToken ?? CancellationToken.None,
+                usersObtainedHandler: null,
+                userId: null,
+                query: null,
+                allDomains: true);
             cancellationToken?.ThrowIfCancellationRequested();
 
             // An empty user list leaves the new empty result in place. Otherwise the service's
@@ -387,29 +387,23 @@ namespace PoweredBy.ToolsService
         private List<UserConfiguration> GetAllMysiteUsers(CancellationToken? cancellationToken)
         {
             // SharePoint on-premises users are listed from the MySite URL set for export.
-            var sharePoinSdkFactory = new OneDriveSharePointObjectFactory(new ConfigurationResolver(_configuration, Direction.Export, useTransactionalBehavior: true));
+            var sharePoinSdkFactory = new OneDriveSharePointObjectFactory(new ConfigurationResolver(_configuration, true));
             var sharePointAdminService = new SharePointOnPremiseAdminService(_configuration, sharePoinSdkFactory.CreateOneDriveCsom());
-            return sharePointAdminService.GetUsersList(Configuration.SharePointOnPremiseMySiteUrlExport, cancellationToken);
+            return sharePointAdminService.GetUsersList(Configuration.SharePointOnPremiseMySiteUrlExport);
         }
 
         private List<UserConfiguration> GetUsers(CancellationToken? cancellationToken)
         {
-            // Exchange 2013+ is checked before 2007+, because a 2013+ platform would also match
-            // the broader 2007+ test. Platforms that match neither are read through the Graph
-            // service, which is the only path here that receives the cancellation token.
+            // On-premises Exchange 2007+ is read through EWS (ExchangeWsUserExporter.GetUserConfigurations,
+            // one listing for every version); other platforms are read through the Graph service.
             var exchangeWsUserExporter = new ExchangeWsUserExporter(_configuration);
-
-            if (PlatformVersionHelper.IsExportPlatformExchange2013Plus(_configuration.MigrationPlatform))
-            {
-                return exchangeWsUserExporter.GetUserConfigurationsExchange2013Plus();
-            }
 
             if (PlatformVersionHelper.IsExportPlatformExchange2007Plus(_configuration.MigrationPlatform))
             {
-                return exchangeWsUserExporter.GetUserConfigurationsExchange2007Plus();
+                return exchangeWsUserExporter.GetUserConfigurations();
             }
 
-            return exchangeWsUserExporter.GetUserConfigurationsGraphService(cancellationToken);
+            return exchangeWsUserExporter.GetUserConfigurationsGraphService();
         }
 
         /// <summary>
@@ -428,7 +422,7 @@ namespace PoweredBy.ToolsService
                 {
                     // Each exported group is wrapped in a UserConfiguration bound to the current
                     // configuration, so groups can sit in the same list as users.
-                    userConfigurations = groupsExporterHelper.GetGroups(cancellationToken)
+                    userConfigurations = groupsExporterHelper.GetGroups()
                 .Select(x => new UserConfiguration(Configuration, x)).ToList();
 
                     _logger.Debug("{0} migrable groups found", userConfigurations.Count);
@@ -452,20 +446,40 @@ namespace PoweredBy.ToolsService
         {
             // The service is initialised before listing, and cancellation is checked both after
             // setup and after the listing returns.
-            var gcsService = new GoogleCloudStorageService(Configuration);
+            var gcsService = new GoogleCloudStorageService(Configuration, true);
             gcsService.Init();
             cancellationToken?.ThrowIfCancellationRequested();
 
-            var resultTmp = gcsService.GetAllUsers(null);
+            var resultTmp = gcsService.GetAllUsers();
             cancellationToken?.ThrowIfCancellationRequested();
             return resultTmp;
+        }
+
+        /// <summary>
+        /// The Chat spaces the export admin sees, each as an item of type GoogleSpace named by the
+        /// space's resource name (spaces/...), imported under its display name.
+        /// </summary>
+        private List<UserConfiguration> GetAllSpaces()
+        {
+            var spacesService = new GoogleHangoutsServiceWrapper(Configuration, Configuration.GoogleExportAdminName, true);
+            return spacesService.GetSpaces()
+                .Where(space => space != null && !string.IsNullOrEmpty(space.Name))
+                .Select(space =>
+                {
+                    var userConfiguration = new UserConfiguration(Configuration);
+                    userConfiguration.ObjectType = userConfiguration.ExportObjectType = UserType.GoogleSpace;
+                    userConfiguration.ExportName = space.Name;
+                    userConfiguration.ImportName = string.IsNullOrEmpty(space.DisplayName) ? space.Name : space.DisplayName;
+                    return userConfiguration;
+                })
+                .ToList();
         }
 
         private List<UserConfiguration> GetUsersFromGoogleTakeOut(CancellationToken? cancellationToken)
         {
             // Takeout users are read through the Google Cloud Storage service. It is initialised
             // first, and cancellation is checked before and after the listing.
-            var gcsService = new GoogleCloudStorageService(Configuration);
+            var gcsService = new GoogleCloudStorageService(Configuration, true);
             gcsService.Init();
             cancellationToken?.ThrowIfCancellationRequested();
 

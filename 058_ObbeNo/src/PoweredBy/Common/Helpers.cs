@@ -62,6 +62,15 @@ namespace PoweredBy.Common
         }
 
         /// <summary>
+        /// The first T on a property (inherited ones included), or null when the property is null
+        /// or has none.
+        /// </summary>
+        public static T GetAttribute<T>(PropertyInfo property) where T : Attribute
+        {
+            return property?.GetCustomAttributes(typeof(T), true).OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
         /// The [Description] text of an enum value (its name when it has none); other values give
         /// their text, null gives an empty string.
         /// </summary>

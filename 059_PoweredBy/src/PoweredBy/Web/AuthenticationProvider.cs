@@ -1,6 +1,6 @@
 using System;
 using MelveVia.Grpc.Common.Models;
-using mireza.Common.ThrowIf;
+using static mireza.Common.ThrowIf;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Localization;
@@ -33,7 +33,7 @@ namespace PoweredBy.Web
 		{
 			var result = new ActionResult<UserInfo>{Status = new Status()};
 
-			var userEntry = userRepository.GetUserByLogin(userName);
+			var userEntry = userRepository.GetUserByUsername(userName);
 			if (userEntry == null)
 			{
 				return result;
@@ -45,7 +45,7 @@ namespace PoweredBy.Web
 				return result;
 			}
 
-			var userDb = userRepository.GetUserByLogin(userEntry.Login);
+			var userDb = userRepository.GetUserByUsername(userEntry.Login);
 			if (userDb.LockedAccount)
 			{
 				int? minutes;

@@ -6,7 +6,7 @@ namespace PoweredBy.Web
     using Autofac.Integration.WebApi;
 
     using AutoMapper;
-    using Common.User;
+    using PoweredBy.Common.User;
     using MelveVia.Grpc.Common.Utils;
     using MelveVia.Grpc.Services.Interfaces;
     using PoweredBy.Common.Utils;

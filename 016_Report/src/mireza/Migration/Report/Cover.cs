@@ -1,6 +1,7 @@
 using mireza.Migration.Core;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 
 namespace mireza.Migration.Report
 {
@@ -22,8 +23,12 @@ namespace mireza.Migration.Report
                 imagePath = configuration.CustomImagePath;
             }
 
-            Image image = section.AddImage(imagePath);
-            image.Width = COVER_IMAGE_WIDTH;
+            // MigraDocCore loads the image at once (MigraDoc drew a placeholder for a missing file).
+            if (System.IO.File.Exists(imagePath))
+            {
+                Image image = section.AddImage(ImageSource.FromFile(imagePath));
+                image.Width = COVER_IMAGE_WIDTH;
+            }
 
             string title = DEFAULT_COVER_TITLE;
             if (!string.IsNullOrEmpty(configuration.CustomReportTitle))

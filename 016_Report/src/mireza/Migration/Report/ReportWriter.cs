@@ -1,5 +1,5 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
 using mireza.Common;
 using mireza.Migration.Core;
 using System;
@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace mireza.Migration.Report
 {
-    internal sealed class ReportWriter
+    internal sealed class PdfReportWriter  // the MigraDoc (PDF) writer; 056's ReportWriter writes the HTML reports
     {
         public static void WriteMigrationReport(Configuration configuration, Document document, string title, TotalStatistics summaryStatistics, string tasksCount, string tasksFailedCount, string runDuration, List<UserStatistics> userStatisticsCollections)
         {

@@ -20,10 +20,10 @@ namespace PoweredBy.Localization.Attributes
 		}
 
 
-		public LocalizationAttribute(string nameKey, string descriptionKey)
+		public LocalizationAttribute(string name, string description)
         {
-            this.SetNameKey(nameKey);
-            this.SetDescriptionKey(descriptionKey);
+            this.SetNameKey(name);
+            this.SetDescriptionKey(description);
 		}
 
 

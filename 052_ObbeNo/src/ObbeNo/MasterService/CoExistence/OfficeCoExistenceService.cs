@@ -149,9 +149,9 @@ namespace PoweredBy.MasterService.CoExistence
                         // Runs at most one job at a time: a new job is only picked while no job is
                         // Migrating or Running. Jobs are taken in the set's enumeration order,
                         // which may not be the order they were added.
-                        if (Processes.Count > 0 && !Processes.Any(e => e.Status == OfficeCoExistenceStatus.Migrating || e.Status == OfficeCoExistenceStatus.Running))
+                        if (Processes.Count > 0 && !Processes.Any(e => e.Status == OfficeCoExistenceStatus.PreparingData || e.Status == OfficeCoExistenceStatus.InProgress))
                         {
-                            var currentProcess = Processes.FirstOrDefault(e => e.Status == OfficeCoExistenceStatus.InQueue);
+                            var currentProcess = Processes.FirstOrDefault(e => e.Status == OfficeCoExistenceStatus.Queueing);
 
                             if (currentProcess is not null)
                             {
@@ -185,7 +185,7 @@ namespace PoweredBy.MasterService.CoExistence
         {
             // Migrating is set before the work moves to another thread, so the scheduler's next
             // tick already sees this job as busy.
-            SetStatus(process, OfficeCoExistenceStatus.Migrating);
+            SetStatus(process, OfficeCoExistenceStatus.PreparingData);
 
             await Task.Factory.StartNew(() =>
             {
@@ -196,12 +196,12 @@ namespace PoweredBy.MasterService.CoExistence
                     var config = GetConfiguration(process);
 
                     VerifyLicense(process, config);
-                    SynchronizeServers(process, config, SettingsType.Export);
-                    SynchronizeServers(process, config, SettingsType.Import);
-                    SetStatus(process, OfficeCoExistenceStatus.Running);
+                    SynchronizeServers(process, config, PoweredBy.Domain.CoExistence.SettingsType.Source);
+                    SynchronizeServers(process, config, PoweredBy.Domain.CoExistence.SettingsType.Destination);
+                    SetStatus(process, OfficeCoExistenceStatus.InProgress);
 
-                    VerifyLicense(process, config, SettingsType.Export);
-                    VerifyLicense(process, config, SettingsType.Import);
+                    VerifyLicense(process, config, PoweredBy.Domain.CoExistence.SettingsType.Source);
+                    VerifyLicense(process, config, PoweredBy.Domain.CoExistence.SettingsType.Destination);
 
                     // Reads the contacts currently on the export-side tenant and writes them to
                     // the other tenant.
@@ -210,8 +210,8 @@ namespace PoweredBy.MasterService.CoExistence
                     // Any step that is not exactly Finished turns the whole job into
                     // FinishedWithWarnings; a Failed step would have thrown before this point.
                     var status = _officeCoExistenceRepository.GetProgress(process.Id).All(e => e.Status == OfficeCoExistenceProgressStepStatus.Finished)
-                        ? OfficeCoExistenceStatus.Finished
-                        : OfficeCoExistenceStatus.FinishedWithWarnings;
+                        ? OfficeCoExistenceStatus.Completed
+                        : OfficeCoExistenceStatus.CompletedWithWarnings;
 
                     SetStatus(process, status, DateTime.UtcNow);
                     Log.Debug("Start|Migration thread finished for {ConfigurationId} with status {Status}", process.ConfigurationId, status.ToString("G"));
@@ -242,13 +242,13 @@ namespace PoweredBy.MasterService.CoExistence
         /// </summary>
         private async Task Clean(OfficeCoExistenceProcess process)
         {
-            SetStatus(process, OfficeCoExistenceStatus.Migrating);
+            SetStatus(process, OfficeCoExistenceStatus.PreparingData);
 
             await Task.Factory.StartNew(() =>
             {
                 try
                 {
-                    SetStatus(process, OfficeCoExistenceStatus.Running);
+                    SetStatus(process, OfficeCoExistenceStatus.InProgress);
 
                     var config = GetConfiguration(process, out List<MailContact> contacts, out int? step);
 
@@ -263,8 +263,8 @@ namespace PoweredBy.MasterService.CoExistence
                     var status = _officeCoExistenceRepository.GetProgress(process.Id)
                         .Where(e => e.Id >= step.Value)
                         .All(e => e.Status == OfficeCoExistenceProgressStepStatus.Finished)
-                        ? OfficeCoExistenceStatus.Finished
-                        : OfficeCoExistenceStatus.FinishedWithWarnings;
+                        ? OfficeCoExistenceStatus.Completed
+                        : OfficeCoExistenceStatus.CompletedWithWarnings;
 
                     SetStatus(process, status, DateTime.UtcNow);
 
@@ -331,7 +331,7 @@ namespace PoweredBy.MasterService.CoExistence
                 token.ThrowIfCancellationRequested();
 
                 var configurationEntry = _configurationRepository.GetById(e.ConfigurationId);
-                var configuration = ConfigurationUtils.DeserializeConfiguration(configurationEntry.Configuration, configurationEntry.Id, withClusterResolve: true);
+                var configuration = ConfigurationUtils.DeserializeConfiguration(configurationEntry.Configuration, configurationEntry.Id, slaveSide: true);
 
                 // Order matters: multi-server settings are applied before folders are created and
                 // project files synchronized for that configuration.
@@ -402,7 +402,7 @@ namespace PoweredBy.MasterService.CoExistence
                 }
 
                 var configurationEntry = _configurationRepository.GetById(e.ConfigurationId);
-                var configuration = ConfigurationUtils.DeserializeConfiguration(configurationEntry.Configuration, configurationEntry.Id, withClusterResolve: true);
+                var configuration = ConfigurationUtils.DeserializeConfiguration(configurationEntry.Configuration, configurationEntry.Id, slaveSide: true);
                 // The domain appended to names without one is taken from ExportDomain.
                 var importDomain = configuration.ExportDomain;
 
@@ -466,30 +466,20 @@ namespace PoweredBy.MasterService.CoExistence
                 // other state throws a LicenseException, which marks the step Failed.
                 switch (state)
                 {
-                    case LicenseState.Active:
+                    case LicenseState.Valid:
                         text = GetTranslation("VerifyLicenseActive");
                         break;
-                    case LicenseState.NoExport:
+                    case LicenseState.InvalidPlatform:
                         {
                             text = GetTranslation("VerifyLicenseExport");
                             throw new LicenseException(text);
                         }
-                    case LicenseState.NoImport:
-                        {
-                            text = GetTranslation("VerifyLicenseImport");
-                            throw new LicenseException(text);
-                        }
-                    case LicenseState.WrongConfiguredPlatform:
+                    case LicenseState.InvalidDomain:
                         {
                             text = GetTranslation("VerifyLicenseFailedClusterConfiguration");
                             throw new LicenseException(text);
                         }
-                    case LicenseState.WrongImportConfiguredPlatform:
-                        {
-                            text = GetTranslation("VerifyLicenseFailedClusterImportServerConfiguration");
-                            throw new LicenseException(text);
-                        }
-                    case LicenseState.TimeExpired:
+                    case LicenseState.Expired:
                         text = GetTranslation("VerifyLicenseEnded");
                         break;
                     default:
@@ -707,8 +697,7 @@ namespace PoweredBy.MasterService.CoExistence
                     var result = powerShell.PipelineInvokeWithCustomObjectScript(
                         script,
                         "contacts",
-                        contacts.Take(batchSize).ToList(),
-                        useStringFormat: false);
+                        contacts.Take(batchSize).ToList());
 
                     var mappedResult = _officeCoExistenceUtils.ExtractImportContactResultsFromPsObjects(result);
 
@@ -716,13 +705,13 @@ namespace PoweredBy.MasterService.CoExistence
                     {
                         Log.Debug("HandleContactsSync|PowerShells Sync User Result {ImportContactResult}", contactResult);
 
-                        switch (contactResult.Status)
+                        switch (Enum.TryParse(contactResult.Status, true, out ImportContactStatus importStatus) ? importStatus : ImportContactStatus.None)
                         {
-                            case ImportContactStatus.Success:
+                            case ImportContactStatus.Created:
                                 Interlocked.Increment(ref successCount);
                                 break;
 
-                            case ImportContactStatus.Warning:
+                            case ImportContactStatus.Exists:
                                 Interlocked.Increment(ref warningCount);
                                 break;
 
@@ -837,8 +826,7 @@ namespace PoweredBy.MasterService.CoExistence
                     var result = powerShell.PipelineInvokeWithCustomObjectScript(
                         script,
                         "contacts",
-                        contacts.Take(batchSize).ToList(),
-                        useStringFormat: false);
+                        contacts.Take(batchSize).ToList());
 
                     var mappedResult = _officeCoExistenceUtils.ExtractCleanupContactResultsFromPsObjects(result);
 
@@ -846,17 +834,17 @@ namespace PoweredBy.MasterService.CoExistence
                     {
                         Log.Debug("CleanContacts|PowerShells cleanup result {CleanupContactResult}", cleanupResult);
 
-                        switch (cleanupResult.Status)
+                        switch ((CleanupContactStatus)cleanupResult.Status)
                         {
-                            case CleanupContactStatus.Success:
+                            case CleanupContactStatus.Removed:
                                 Interlocked.Increment(ref successCount);
                                 break;
 
-                            case CleanupContactStatus.Warning:
+                            case CleanupContactStatus.NotFound:
                                 Interlocked.Increment(ref warningCount);
                                 break;
 
-                            case CleanupContactStatus.NotEnabled:
+                            case CleanupContactStatus.CoExistenceAttributeNotFound:
                                 Interlocked.Increment(ref notEnabledCount);
                                 break;
 
@@ -943,7 +931,7 @@ namespace PoweredBy.MasterService.CoExistence
                 {
                     switch (e.Status)
                     {
-                        case OfficeCoExistenceStatus.FinishedWithWarnings:
+                        case OfficeCoExistenceStatus.CompletedWithWarnings:
                             e.SetNotification("OfficeCoexistenceSuccess", "OfficeCoexistenceSuccessInfo", NotificationType.Warning);
                             break;
 
@@ -955,7 +943,7 @@ namespace PoweredBy.MasterService.CoExistence
                             e.SetNotification("OfficeCoexistenceCrashed", "OfficeCoexistenceCrashedInfo", NotificationType.Error);
                             break;
 
-                        case OfficeCoExistenceStatus.Finished:
+                        case OfficeCoExistenceStatus.Completed:
                             e.SetNotification("OfficeCoexistenceFailed", "OfficeCoexistenceFailedInfo", NotificationType.Success);
                             break;
 
@@ -1028,26 +1016,21 @@ namespace PoweredBy.MasterService.CoExistence
         }
 
         /// <summary>
-        /// Name priority: first and last name together, then display name, then the primary SMTP
-        /// address.
+        /// Name priority: the display name Exchange returns (CoExistenceMailContact.Name), then the
+        /// primary SMTP address (CoExistenceMailContact.Email).
         /// </summary>
         internal static MailContact CreateMailContactFromExchange(CoExistenceMailContact e)
         {
-            var email = e.PrimarySmtpAddress;
+            var email = e.Email;
 
             var name = string.Empty;
 
-            if (!string.IsNullOrEmpty(e.DisplayName))
+            if (!string.IsNullOrEmpty(e.Name))
             {
-                name = e.DisplayName;
+                name = e.Name;
             }
 
-            // Overrides DisplayName even when DisplayName is present.
-            if (!string.IsNullOrEmpty(e.FirstName) && !string.IsNullOrEmpty(e.LastName))
-            {
-                name = $"{e.FirstName} {e.LastName}";
-            }
-            else if (string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(name))
             {
                 name = email;
             }

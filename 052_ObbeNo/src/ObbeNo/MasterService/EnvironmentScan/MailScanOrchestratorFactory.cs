@@ -18,7 +18,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
     {
         public IMailScanOrchestrator GetOrchestrator(Configuration configuration)
         {
-            var emailStatsAggregator = new EmailStatsAggregator(configuration);
+            var emailStatsAggregator = new EmailStatsAggregator(configuration, new DbAccessCreator());
             // Checked before the switch, so any platform this helper accepts uses the Exchange
             // creator, whichever enum value it has.
             if (PlatformVersionHelper.IsExportPlatformHostedExchangeAndO365And2007Plus(configuration.MigrationPlatform))
@@ -31,37 +31,37 @@ namespace PoweredBy.MasterService.EnvironmentScan
                 case MigrationPlatformExport.Zimbra:
                     return new MailScanOrchestrator(configuration, emailStatsAggregator, new ZimbraMailDiscoveryServiceCreator());
                 
-                case MigrationPlatformExport.GoogleGSuite:
+                case MigrationPlatformExport.GoogleAppsMigration:
                     // For GSuite, the email API setting chooses between the Google API creator and
                     // the Gmail IMAP creator. Any other value breaks out of the switch and falls
                     // through to return null.
                     switch (configuration.GoogleExportEmailApi)
                     {
-                        case GoogleExportEmailApi.Api:
+                        case GoogleExportEmailApi.GMailAPI:
                             return new MailScanOrchestrator(configuration, emailStatsAggregator, new mireza.Migration.Google.EnvironmentScan.MailScan.GoogleMailDiscoveryServiceCreator());
                         case GoogleExportEmailApi.Imap:
                             return new MailScanOrchestrator(configuration, emailStatsAggregator, new GmailImapMailDiscoveryServiceCreator());
                     }
 
                     break;
-                case MigrationPlatformExport.GmailImap:
+                case MigrationPlatformExport.ConsumerGmail:
                     return new MailScanOrchestrator(configuration, emailStatsAggregator, new GmailImapMailDiscoveryServiceCreator());
 
                 case MigrationPlatformExport.Imap:
-                case MigrationPlatformExport.YahooImap:
-                case MigrationPlatformExport.OtherImap:
+                case MigrationPlatformExport.ConsumerYahoo:
+                case MigrationPlatformExport.ConsumerOutlook:
                     return new MailScanOrchestrator(configuration, emailStatsAggregator, new GenericImapMailDiscoveryServiceCreator());
                 
-                case MigrationPlatformExport.Notes:
+                case MigrationPlatformExport.LotusNotes:
                     return new MailScanOrchestrator(configuration, emailStatsAggregator, new NotesMailDiscoveryServiceCreator());
                 
-                case MigrationPlatformExport.GroupWise:
-                case MigrationPlatformExport.GroupWiseRest:
-                case MigrationPlatformExport.GroupWiseMapi:
-                case MigrationPlatformExport.GroupWiseIMAP:
+                case MigrationPlatformExport.GroupWise65:
+                case MigrationPlatformExport.GroupWise70:
+                case MigrationPlatformExport.GroupWise80:
+                case MigrationPlatformExport.GroupWise2014:
                     return new MailScanOrchestrator(configuration, emailStatsAggregator, new GroupwiseMailDiscoveryCreator());
                 
-                case MigrationPlatformExport.MBOX:
+                case MigrationPlatformExport.Pst:
                     return new MailScanOrchestrator(configuration, emailStatsAggregator, new PstMailDiscoveryServiceCreator());
 
 

@@ -115,11 +115,11 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var parameters = new Dictionary<string, string>
             {
-                { GetParameterName(EmailNotificationParameterType.StartTime), this.GetLocalTime(model.LocalTimeZone) },
-                { GetParameterName(EmailNotificationParameterType.Server), GetServerName() },
-                { GetParameterName(EmailNotificationParameterType.DomainName), migrationData.DomainName },
-                { GetParameterName(EmailNotificationParameterType.ConnectorInstance), migrationData.ConfigurationName },
-                { GetParameterName(EmailNotificationParameterType.ConnectorType), migrationData.ConfigurationName },
+                { GetParameterName(EmailNotificationParameterType.CurrentDateTime), this.GetLocalTime(model.LocalTimeZone) },
+                { GetParameterName(EmailNotificationParameterType.MachineName), GetServerName() },
+                { GetParameterName(EmailNotificationParameterType.ProjectName), migrationData.DomainName },
+                { GetParameterName(EmailNotificationParameterType.BatchName), migrationData.ConfigurationName },
+                { GetParameterName(EmailNotificationParameterType.ConfigurationName), migrationData.ConfigurationName },
             };
 
             notification.Subject = this.ReplaceParameters(model.Subject, parameters);
@@ -146,17 +146,17 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var parameters = new Dictionary<string, string>
             {
-                { GetParameterName(EmailNotificationParameterType.StartTime), this.GetLocalTime(model.LocalTimeZone) },
-                { GetParameterName(EmailNotificationParameterType.Server), GetServerName() },
-                { GetParameterName(EmailNotificationParameterType.DomainName), migrationData.DomainName },
-                { GetParameterName(EmailNotificationParameterType.ConnectorInstance),  migrationData.ConfigurationName},
-                { GetParameterName(EmailNotificationParameterType.ConnectorType), migrationData.ConfigurationName },
+                { GetParameterName(EmailNotificationParameterType.CurrentDateTime), this.GetLocalTime(model.LocalTimeZone) },
+                { GetParameterName(EmailNotificationParameterType.MachineName), GetServerName() },
+                { GetParameterName(EmailNotificationParameterType.ProjectName), migrationData.DomainName },
+                { GetParameterName(EmailNotificationParameterType.BatchName),  migrationData.ConfigurationName},
+                { GetParameterName(EmailNotificationParameterType.ConfigurationName), migrationData.ConfigurationName },
             };
 
             // The subject is filled before SummarizedErrors is added, so a %%SummarizedErrors%%
             // marker in the subject stays literal; only the body gets the error summary.
             notification.Subject = this.ReplaceParameters(model.Subject, parameters);
-            parameters.Add(GetParameterName(EmailNotificationParameterType.SummarizedErrors), BuildSummarizedErrors(migrationData.Configuration, migrationData.MigrationId, migrationData.ConfigurationName));
+            parameters.Add(GetParameterName(EmailNotificationParameterType.MigrationSummary), BuildSummarizedErrors(migrationData.Configuration, migrationData.MigrationId, migrationData.ConfigurationName));
 
             notification.Body = this.ReplaceParameters(model.Body, parameters);
 
@@ -213,18 +213,18 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var parameters = new Dictionary<string, string>
             {
-                { GetParameterName(EmailNotificationParameterType.StartTime), this.GetLocalTime(model.LocalTimeZone) },
-                { GetParameterName(EmailNotificationParameterType.Server), GetServerName() },
-                { GetParameterName(EmailNotificationParameterType.DomainName), migrationData.DomainName },
-                { GetParameterName(EmailNotificationParameterType.ErrorMessage), errorMessage },
-                { GetParameterName(EmailNotificationParameterType.ConnectorInstance),  migrationData.ConfigurationName},
-                { GetParameterName(EmailNotificationParameterType.ConnectorType), migrationData.ConfigurationName },
+                { GetParameterName(EmailNotificationParameterType.CurrentDateTime), this.GetLocalTime(model.LocalTimeZone) },
+                { GetParameterName(EmailNotificationParameterType.MachineName), GetServerName() },
+                { GetParameterName(EmailNotificationParameterType.ProjectName), migrationData.DomainName },
+                { GetParameterName(EmailNotificationParameterType.FailureReason), errorMessage },
+                { GetParameterName(EmailNotificationParameterType.BatchName),  migrationData.ConfigurationName},
+                { GetParameterName(EmailNotificationParameterType.ConfigurationName), migrationData.ConfigurationName },
             };
 
             // The subject is filled before SummarizedErrors is added, so that marker is
             // substituted only in the body.
             notification.Subject = this.ReplaceParameters(model.Subject, parameters);
-            parameters.Add(GetParameterName(EmailNotificationParameterType.SummarizedErrors), BuildSummarizedErrors(migrationData.Configuration, migrationData.MigrationId, migrationData.ConfigurationName));
+            parameters.Add(GetParameterName(EmailNotificationParameterType.MigrationSummary), BuildSummarizedErrors(migrationData.Configuration, migrationData.MigrationId, migrationData.ConfigurationName));
 
             notification.Body = this.ReplaceParameters(model.Body, parameters);
 
@@ -245,17 +245,17 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var parameters = new Dictionary<string, string>
             {
-                { GetParameterName(EmailNotificationParameterType.StartTime), this.GetLocalTime(model.LocalTimeZone) },
-                { GetParameterName(EmailNotificationParameterType.Server), GetServerName() },
-                { GetParameterName(EmailNotificationParameterType.DomainName), migrationData.DomainName },
-                { GetParameterName(EmailNotificationParameterType.ConnectorInstance),  migrationData.ConfigurationName},
-                { GetParameterName(EmailNotificationParameterType.ConnectorType), migrationData.ConfigurationName },
+                { GetParameterName(EmailNotificationParameterType.CurrentDateTime), this.GetLocalTime(model.LocalTimeZone) },
+                { GetParameterName(EmailNotificationParameterType.MachineName), GetServerName() },
+                { GetParameterName(EmailNotificationParameterType.ProjectName), migrationData.DomainName },
+                { GetParameterName(EmailNotificationParameterType.BatchName),  migrationData.ConfigurationName},
+                { GetParameterName(EmailNotificationParameterType.ConfigurationName), migrationData.ConfigurationName },
             };
 
             // The subject is filled before the completed-items statistics are added, so that
             // marker is substituted only in the body.
             notification.Subject = this.ReplaceParameters(model.Subject, parameters);
-            parameters.Add(GetParameterName(EmailNotificationParameterType.CompletedItemsStatisticData), (this.BuildMigrationStatistics(migrationData.MigrationId, items)));
+            parameters.Add(GetParameterName(EmailNotificationParameterType.UsersSummary), (this.BuildMigrationStatistics(migrationData.MigrationId, items)));
 
             notification.Body = this.ReplaceParameters(model.Body, parameters);
 
@@ -294,17 +294,17 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var parameters = new Dictionary<string, string>
             {
-                { GetParameterName(EmailNotificationParameterType.StartTime), this.GetLocalTime(model.LocalTimeZone) },
-                { GetParameterName(EmailNotificationParameterType.Server), GetServerName() },
-                { GetParameterName(EmailNotificationParameterType.DomainName), migrationData.DomainName },
-                { GetParameterName(EmailNotificationParameterType.ConnectorInstance),  migrationData.ConfigurationName},
-                { GetParameterName(EmailNotificationParameterType.ConnectorType), migrationData.ConfigurationName },
+                { GetParameterName(EmailNotificationParameterType.CurrentDateTime), this.GetLocalTime(model.LocalTimeZone) },
+                { GetParameterName(EmailNotificationParameterType.MachineName), GetServerName() },
+                { GetParameterName(EmailNotificationParameterType.ProjectName), migrationData.DomainName },
+                { GetParameterName(EmailNotificationParameterType.BatchName),  migrationData.ConfigurationName},
+                { GetParameterName(EmailNotificationParameterType.ConfigurationName), migrationData.ConfigurationName },
             };
 
             // The subject is filled before the failed-items statistics are added, so that marker
             // is substituted only in the body.
             notification.Subject = this.ReplaceParameters(model.Subject, parameters);
-            parameters.Add(GetParameterName(EmailNotificationParameterType.FailedItemsStatisticData), (this.BuildMigrationStatistics(migrationData.MigrationId, items)));
+            parameters.Add(GetParameterName(EmailNotificationParameterType.FailedUsersSummary), (this.BuildMigrationStatistics(migrationData.MigrationId, items)));
 
             notification.Body = this.ReplaceParameters(model.Body, parameters);
 
@@ -348,9 +348,9 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var parameters = new Dictionary<string, string>
             {
-                { GetParameterName(EmailNotificationParameterType.StartTime), this.GetLocalTime(model.LocalTimeZone) },
-                { GetParameterName(EmailNotificationParameterType.Server), GetServerName() },
-                { GetParameterName(EmailNotificationParameterType.DomainName), domainName },
+                { GetParameterName(EmailNotificationParameterType.CurrentDateTime), this.GetLocalTime(model.LocalTimeZone) },
+                { GetParameterName(EmailNotificationParameterType.MachineName), GetServerName() },
+                { GetParameterName(EmailNotificationParameterType.ProjectName), domainName },
             };
 
             // The subject sees only start time, server and domain; running-migration info and
@@ -359,8 +359,8 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             var bundle = this.BuildRunningMigrationsReport(projectId, model.Data.GenerateMigrationReport);
 
-            parameters.Add(GetParameterName(EmailNotificationParameterType.RunningMigrationInfo), bundle.GetText());
-            parameters.Add(GetParameterName(EmailNotificationParameterType.StatisticData), (this.BuildDomainStatistics(domainName, licenceKey)));
+            parameters.Add(GetParameterName(EmailNotificationParameterType.InProgressMigrationSummary), bundle.GetText());
+            parameters.Add(GetParameterName(EmailNotificationParameterType.ProjectSummary), (this.BuildDomainStatistics(domainName, licenceKey)));
 
             notification.Body = this.ReplaceParameters(model.Body, parameters);
             notification.Attachments = bundle.GetAttachments();
@@ -549,7 +549,7 @@ namespace PoweredBy.MasterService.EmailNotifications
 
             // A null item list asks for the complete report; any non-null list, even empty, asks
             // for an items report.
-            var reportType = items is null ? ReportType.Complete : ReportType.Items;
+            var reportType = items is null ? ReportType.Full : ReportType.MultiIndividual;
             // Blocks on the async call through .Result, so this thread waits and any exception
             // from the task arrives wrapped in an AggregateException.
             var result = this.reportManager.GenerateReportAsync(migrationId, items, reportType).Result;

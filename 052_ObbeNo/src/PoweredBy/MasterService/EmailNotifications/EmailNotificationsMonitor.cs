@@ -232,11 +232,11 @@ namespace PoweredBy.MasterService.EmailNotifications
                 // send from running at all.
                 var _ = Task.Delay(time, taskCancellationSource.Token).ContinueWith(async (task) =>
                 {
-                    var data = await _emailNotificationsManager.GetScheduleSummaryDataAsync(projectId);
+                    var data = await GetScheduleSummaryDataAsync(projectId);
                     // With no summary data nothing is sent and no next run is scheduled from here.
                     if (data != null)
                     {
-                        var message = _emailBuilder.BuildEmailNotificationMessage(data);
+                        var message = data.Message;
                         _emailSender.SendNotificationEmailAsync(data.Connection, message);
                         // schedule next
                         ScheduleEmailNotifications();
@@ -334,14 +334,14 @@ namespace PoweredBy.MasterService.EmailNotifications
                     }
                 }
 
-                var data = await _emailNotificationsManager.GetScheduleSummaryDataAsync(projectId);
+                var data = await GetScheduleSummaryDataAsync(projectId);
                 if (data == null)
                 {
                     zc.Warn("Email message wasn't prepared.");
                     return;
                 }
 
-                var message = _emailBuilder.BuildEmailNotificationMessage(data);
+                var message = data.Message;
                 await _emailSender.SendNotificationEmailAsync(data.Connection, message);
             }
             catch (Exception ex)
@@ -536,7 +536,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             configuration.StorageLocationFolder = _storageLocationManager.GetCommonApplicationFolder();
             configuration.MultiServerMigration = true;
             configuration.CustomerId = projectEntry.CustomerId;
-            configuration.MigrationHistoryLocation = mireza.Common.DatabasePlatform.Unknown;
+            configuration.MigrationHistoryLocation = mireza.Common.DatabasePlatform.SQLite; // not Redis: no history goes to the shared history server
             configuration.UseHybridDb = true;
             // The storage context is initialised only after all storage settings above are set,
             // and the folders are created after that.
@@ -603,9 +603,8 @@ namespace PoweredBy.MasterService.EmailNotifications
         /// </summary>
         private static bool IsMigrationImportSupported(mireza.Migration.Core.MigrationPlatformImport migrationPlatformImport)
         {
-            bool result = migrationPlatformImport != mireza.Migration.Core.MigrationPlatformImport.ExtractAndCompare &&
-                         migrationPlatformImport != mireza.Migration.Core.MigrationPlatformImport.CreateOnlyMigratorRecord &&
-                         migrationPlatformImport != mireza.Migration.Core.MigrationPlatformImport.PreMigrationChecks;
+            // By name: this generation's MigrationPlatformImport has none of these actions.
+            bool result = !new[] { "ExtractAndCompare", "CreateOnlyMigratorRecord", "PreMigrationChecks" }.Contains(migrationPlatformImport.ToString());
             if (!result)
             {
                 zc.Warn("Email notification ignored for actions: CreateOnlyMigratorRecord, ExtractAndCompare and PreMigrationChecks.");

@@ -317,7 +317,7 @@ namespace PoweredBy.MasterService.Report
                     // temp file that resultsGenerator reads through the "path" argument.
                     configuration.UseHybridDb = true;
                     configuration.MultiServerMigration = true;
-                    configuration.ReportFormatType = ReportFormatType.Original;
+                    configuration.ReportFormatType = ReportFormatType.Html;
                     configuration.Save(tempFileName);
 
                     _connectionFactory.BuildConnectionStringForDatabase(configurationId.ToString());
@@ -360,7 +360,7 @@ namespace PoweredBy.MasterService.Report
                             args.Add("SerializedItemIds",
                                 Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(migrationIDs))));
                             SafeActionUtil.Execute(() =>
-                                MigrationResultsGenerator.WriteUserStatistics(configuration, tempExportFolder, migrationIDs));
+                                migrationIDs.ForEach(id => MigrationResultsGenerator.WriteUserStatistics(configuration, tempExportFolder, id)));
                            break;
                     }
 
@@ -407,7 +407,7 @@ namespace PoweredBy.MasterService.Report
                             byte[] bytes = new byte[zipStream.Length];
                             // The whole zip is copied into memory as a byte array sized to the
                             // stream length. This is what gets stored and returned.
-                            zipStream.CopyStreamToFixedSizeByteArray(ref bytes);
+                            StreamUtils.CopyStreamToFixedSizeByteArray(zipStream, ref bytes);
 
                             result.State = GenerateReportState.Success;
                             result.Report = bytes;
@@ -508,13 +508,13 @@ namespace PoweredBy.MasterService.Report
                 // not stop the other.
                 SafeActionUtil.Execute(() =>
                 {
-                    MigrationResultsGenerator.WriteFailureItems(
+                    WriteFailureItems(
                         CreateDbAccess(configurationId, typeof(ItemResultExport)),
                         "Export", tempExportFolder, migrationIDs);
                 });
                 SafeActionUtil.Execute(() =>
                 {
-                    MigrationResultsGenerator.WriteFailureItems(
+                    WriteFailureItems(
                         CreateDbAccess(configurationId, typeof(ItemResultImport)),
                         "Import", tempExportFolder, migrationIDs);
                 });
@@ -553,7 +553,45 @@ namespace PoweredBy.MasterService.Report
         {
             // A separate database access is created per result model type, with the schema named
             // after the type, for example "ItemResultExportSchema".
-            return DbAccessFactory.Create(new DbContext(new DbContextInitializeParams(configurationId.ToString(), null, _connectionFactory.DatabaseProvider, _connectionFactory.ConnectionString, false, string.Empty, true), modelType, modelType.Name + "Schema", true, true, false), true);
+            return DbAccessFactory.Create(new DbContext(new DbContextInitializeParams(configurationId.ToString(), null, DatabasePlatform.SqlServer, _connectionFactory.ConnectionString, false, null, true), modelType, modelType.Name + "Schema", true, true, false), true);
+        }
+
+        /// <summary>
+        /// Writes the failed items (codes 400 and 500) of one side ("Export" or "Import") to
+        /// ItemResult{side}-{items}.csv in the folder; migrationIds, when given, limits them to those
+        /// comma-separated items.
+        /// </summary>
+        private static void WriteFailureItems(IDbAccess dbAccess, string side, string folder, string migrationIds)
+        {
+            var ids = (migrationIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(_ => _.Trim()).ToList();
+            if (side == "Export")
+            {
+                MigrationResultsGenerator.WriteDataSetToFile(ReadFailureItems<ItemResultExport>(dbAccess, ids), folder, migrationIds);
+            }
+            else
+            {
+                MigrationResultsGenerator.WriteDataSetToFile(ReadFailureItems<ItemResultImport>(dbAccess, ids), folder, migrationIds);
+            }
+        }
+
+        private static IEnumerable<T> ReadFailureItems<T>(IDbAccess dbAccess, List<string> ids) where T : ItemResult, new()
+        {
+            var codes = new[] { ItemResult.RESULT_FAILURE, ItemResult.RESULT_FAILURE_EXISTS };
+            foreach (var id in ids.Count > 0 ? ids : new List<string> { null })
+            {
+                foreach (var code in codes)
+                {
+                    var constraints = new List<mireza.Common.Database.DbConstraint> { new mireza.Common.Database.DbConstraint { Name = "Code", Value = code.ToString() } };
+                    if (id != null)
+                    {
+                        constraints.Add(new mireza.Common.Database.DbConstraint { Name = "UserId", Value = id });
+                    }
+                    foreach (var item in dbAccess.GetObjectsDeferred<T>(constraints))
+                    {
+                        yield return item;
+                    }
+                }
+            }
         }
 
         private GenerateReportResult CreateReport(Guid configurationId, Configuration configuration, string tempExportFolder, string migrationItemId, GenerateReportResult generateReportResult)
@@ -565,7 +603,7 @@ namespace PoweredBy.MasterService.Report
                 {
                     //Convert Stream to byte[]
                     byte[] bytes = new byte[zipStream.Length];
-                    zipStream.CopyStreamToFixedSizeByteArray(ref bytes);
+                    StreamUtils.CopyStreamToFixedSizeByteArray(zipStream, ref bytes);
 
                     generateReportResult.State = GenerateReportState.Success;
                     generateReportResult.Report = bytes;
@@ -622,7 +660,7 @@ namespace PoweredBy.MasterService.Report
             {
                 // Compression level 9 is requested. The zip is built in a temp file under the
                 // application name.
-                reportFileStream = ZipUtils.ZipFilesAndReturnStream(configuration.StorageContext.GetTempFileName(configuration.ApplicationName), files, compressionLevel: 9);
+                reportFileStream = ZipUtils.ZipFilesAndReturnStream(configuration.StorageContext.GetTempFileName(configuration.ApplicationName), files, false, level: 9);
                 // The stream is rewound so that readers start at the first byte of the zip.
                 reportFileStream.Seek(0, SeekOrigin.Begin);
             }

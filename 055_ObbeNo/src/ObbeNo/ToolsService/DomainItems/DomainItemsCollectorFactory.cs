@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using PoweredBy.Domain.MigrationReadiness.DomainItems;
 using Core = mireza.Migration.Core;
-using Google = mireza.Migration.Google;
+using MigGoogle = mireza.Migration.Google;
 using MigDropbox = mireza.Migration.Dropbox;
 using Box = mireza.Migration.Box;
 using ExchangeWS = mireza.Migration.ExchangeWS;
@@ -54,45 +54,39 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
         // The export side switches on MigrationPlatform, while the import side reads
         // MigrationPlatformImport, so the two enums are never mixed.
         switch (configuration.MigrationPlatform) {
-            case Core.MigrationPlatformExport.Google:
-                return new Google.DomainItems.GoogleDomainItemsCollector(configuration, Core.PlatformType.Source, token);
+            case Core.MigrationPlatformExport.GoogleAppsMigration:
+                return new MigGoogle.DomainItems.GoogleDomainItemsCollector(configuration, Core.PlatformType.Source, token);
             case Core.MigrationPlatformExport.Dropbox:
                 // Dropbox is the only collector given the repository factory, and it has no import
                 // case.
                 return new MigDropbox.DomainItems.DropboxDomainItemsCollector(configuration, Core.PlatformType.Source,
-                    _repositoryFactory, token);
+                    token);
             case Core.MigrationPlatformExport.Box:
                 // Box, Zimbra and SharePoint collectors take no platform type, so they exist only
                 // on the export side. Configuring them as a destination reaches the import default
                 // and throws.
                 return new Box.DomainItems.BoxDomainItemsCollector(configuration, token);
-            case Core.MigrationPlatformExport.ExchangeSE:
-            case Core.MigrationPlatformExport.ExchangeOnline2:
-            case Core.MigrationPlatformExport.ExchangeOnline2GCC:
-            case Core.MigrationPlatformExport.ExchangeOnline2Germany:
-            case Core.MigrationPlatformExport.ExchangeOnline2China:
-            case Core.MigrationPlatformExport.Exchange2007Server:
-            case Core.MigrationPlatformExport.ExchangeOnline2GCCHigh:
+            case var exchange when Core.PlatformVersionHelper.IsExportPlatformHostedExchangeAndO365And2007Plus(exchange):
                 // All listed Exchange export variants share one collector; only this one and its
                 // import counterpart receive the group exporter and PowerShell factories.
                 return new ExchangeWS.DomainItems.ExchangeDomainItemsCollector(configuration, Core.PlatformType.Source,
                     token, _groupExporterHelperFactory, _powerShellExecuterFactory);
             case Core.MigrationPlatformExport.Zimbra:
                 return new Zimbra.DomainItems.ZimbraDomainItemsCollector(configuration, token);
-            case Core.MigrationPlatformExport.SharePointOnline:
-            case Core.MigrationPlatformExport.SharePoint2007Server:
-            case Core.MigrationPlatformExport.SharePointONPremise:
+            case Core.MigrationPlatformExport.SharePoint2013:
+            case Core.MigrationPlatformExport.SharePoint2016:
+            case Core.MigrationPlatformExport.SharePoint:
                 // SharePoint variants are served by a collector from the ExchangeWS namespace.
                 return new ExchangeWS.DomainItems.SharePointDomainItemsCollector(configuration, token);
             case Core.MigrationPlatformExport.GoogleVault:
-                return new Google.DomainItems.GoogleVaultDomainItemsCollector(configuration, Core.PlatformType.Source,
+                return new MigGoogle.DomainItems.GoogleVaultDomainItemsCollector(configuration, Core.PlatformType.Source,
                     token);
             case Core.MigrationPlatformExport.GoogleCloudStorage:
-                return new Google.DomainItems.GoogleCloudStorageDomainItemsCollector(configuration,
+                return new MigGoogle.DomainItems.GoogleCloudStorageDomainItemsCollector(configuration,
                     Core.PlatformType.Source, token);
-            case Core.MigrationPlatformExport.Azure:
+            case Core.MigrationPlatformExport.AzureStorage:
                 return new MigAzure.AzureDomainItemsCollector(configuration, Core.PlatformType.Source, token);
-            case Core.MigrationPlatformExport.Amazon:
+            case Core.MigrationPlatformExport.AmazonStorage:
                 return new MigAmazon.AmazonDomainItemsCollector(configuration, Core.PlatformType.Source, token);
             default:
                 // Any export service without a case, including new enum values, is rejected here.
@@ -103,29 +97,23 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
     private Core.DomainItems.IDomainItemsCollector BuildImportDomainItemsCollector(Core.Configuration configuration,
         CancellationToken token) {
         switch (configuration.MigrationPlatformImport) {
-            case Core.MigrationPlatformImport.Google:
-                return new Google.DomainItems.GoogleDomainItemsCollector(configuration, Core.PlatformType.Destination,
+            case Core.MigrationPlatformImport.GoogleApps:
+                return new MigGoogle.DomainItems.GoogleDomainItemsCollector(configuration, Core.PlatformType.Destination,
                     token);
             case Core.MigrationPlatformImport.GoogleVault:
-                return new Google.DomainItems.GoogleVaultDomainItemsCollector(configuration,
+                return new MigGoogle.DomainItems.GoogleVaultDomainItemsCollector(configuration,
                     Core.PlatformType.Destination, token);
-            case Core.MigrationPlatformImport.ExchangeOnlinePremium2007:
-            case Core.MigrationPlatformImport.ExchangeOnline:
-            case Core.MigrationPlatformImport.ExchangeDOType2007:
-            case Core.MigrationPlatformImport.ExchangeOnline2016:
-            case Core.MigrationPlatformImport.ExchangeOnlineLicenses2016:
-            case Core.MigrationPlatformImport.ExchangeOnFlyUpload2016:
-            case Core.MigrationPlatformImport.ExchangeOnline365Business:
+            case var exchange when Core.PlatformVersionHelper.IsExchangeWSImportPlatform(exchange):
                 return new ExchangeWS.DomainItems.ExchangeDomainItemsCollector(configuration,
                     Core.PlatformType.Destination, token, _groupExporterHelperFactory, _powerShellExecuterFactory);
             case Core.MigrationPlatformImport.GoogleCloudStorage:
-                return new Google.DomainItems.GoogleCloudStorageDomainItemsCollector(configuration,
+                return new MigGoogle.DomainItems.GoogleCloudStorageDomainItemsCollector(configuration,
                     Core.PlatformType.Destination, token);
-            case Core.MigrationPlatformImport.Azure:
+            case Core.MigrationPlatformImport.AzureStorage:
                 return new MigAzure.AzureDomainItemsCollector(configuration, Core.PlatformType.Destination, token);
             // The import enum names Amazon storage S3, while the export enum calls it Amazon; both
             // map to the same collector.
-            case Core.MigrationPlatformImport.S3:
+            case Core.MigrationPlatformImport.AmazonStorage:
                 return new MigAmazon.AmazonDomainItemsCollector(configuration, Core.PlatformType.Destination, token);
             default:
                 // Import services not listed, such as Dropbox or Box, are rejected here.

@@ -300,7 +300,7 @@ namespace PoweredBy.ToolsService.NServiceBus
                 {
                     Logger.Error(ex, $"Failed to {nameof(IToolsService.RunPowerShellScript)}.");
 
-                    return new ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> { Status = new Status() };
+                    return new ActionResult<PowerShellReturnOutput> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.RunPowerShellScript), nameof(RunPowerShellScriptRequestWrapper.Request));
@@ -323,7 +323,7 @@ namespace PoweredBy.ToolsService.NServiceBus
                 {
                     Logger.Error(ex, $"Failed to {nameof(IToolsService.RunPowerShellFunction)}.");
 
-                    return new ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> { Status = new Status() };
+                    return new ActionResult<PowerShellReturnOutput> { Status = new Status() };
                 }
             }).Result
         }), nameof(IToolsService.RunPowerShellFunction), nameof(RunPowerShellFunctionRequestWrapper.Context));
@@ -341,7 +341,7 @@ namespace PoweredBy.ToolsService.NServiceBus
                 // The incoming message itself is passed to the service, and its identifying fields
                 // are copied onto the outgoing event so listeners can match the result to the
                 // request.
-                ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> output = this.toolsService.StartPowerShellFunction(message);
+                ActionResult<PowerShellReturnOutput> output = this.toolsService.StartPowerShellFunction(message);
                 eventsPublisher.PublishStopPowerShellFunction(new StopPowerShellFunction
                 {
                     Id = message.Id,
@@ -358,7 +358,7 @@ namespace PoweredBy.ToolsService.NServiceBus
                 // waiting on that Id always gets a closing event, with an empty Status in place of
                 // the output.
                 Logger.Error(e, $"Failed to {nameof(IToolsService.StartPowerShellFunction)}.");
-                ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> output = new ActionResult<PoweredBy.Common.Models.PowerShellReturnOutput> { Status = new Status() };
+                ActionResult<PowerShellReturnOutput> output = new ActionResult<PowerShellReturnOutput> { Status = new Status() };
                 eventsPublisher.PublishStopPowerShellFunction(new StopPowerShellFunction
                 {
                     Id = message.Id,
@@ -387,6 +387,6 @@ namespace PoweredBy.ToolsService.NServiceBus
                 // bus and the event is not retried.
                 Logger.Error(ex, $"Failed to {nameof(IToolsService.DeleteArchivedProject)}.");
             }
-        }), nameof(IToolsService.DeleteArchivedProject), nameof(DeleteArchivedProjectEvent.ConfigurationId));
+        }), nameof(IToolsService.DeleteArchivedProject), nameof(DeleteArchivedProjectEvent.ProjectId));
     }
 }

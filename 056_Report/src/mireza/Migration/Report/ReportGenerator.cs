@@ -19,7 +19,7 @@ namespace mireza.Migration.Report
         MultiIndividual,
 	}
 
-	public class ReportGenerator
+	public partial class ReportGenerator
 	{
 		/// <summary>
 		/// Resolves the resource folder once, next to the entry executable.
@@ -56,9 +56,8 @@ namespace mireza.Migration.Report
 			// reports.
 			if (reportType == ReportType.Full || reportType == ReportType.Total)
 			{
-				// The path is built with a literal backslash, so it assumes Windows separators
-				// whatever Path.DirectorySeparatorChar is.
-				using (ReportWriter agencyReport = new ReportWriter(string.Format(@"{0}\{1}-agencyreport.html", location, dateString)))
+				// Joined with the platform's separator (Mono writes a literal backslash into the name).
+				using (ReportWriter agencyReport = new ReportWriter(Path.Combine(location, string.Format("{0}-agencyreport.html", dateString))))
 				{
 					agencyReport.WriteFullReport(configuration, domain, totalStatistics, userStatisticsList, exportDictionary, importDictionary,
 						averageExport, averageImport, runTime, location, dateString, reportType);
@@ -75,13 +74,14 @@ namespace mireza.Migration.Report
 			// Runs after the summary report is written; for Total the list was emptied, so no user
 			// report is produced. At most 50 user files are written at once, and all of them share
 			// the same read-only dictionaries.
+			if (userStatisticsList.Count > 0) Directory.CreateDirectory(Path.Combine(location, "users")); // the user reports' folder
 			Parallel.ForEach(userStatisticsList, new ParallelOptions { MaxDegreeOfParallelism = 50 }, userStatistics =>
 			{
-				// The format has only two placeholders, so dateString is ignored and the file name
+				// The format leaves out {2}, so dateString is ignored and the file name
 				// is just the user id plus "-userreport.html". A '/' in the id would otherwise
 				// start a subdirectory, so it is turned into '-'.
-				using (ReportWriter userReport = new ReportWriter(string.Format(@"{0}\users\{1}-userreport.html",
-					location, userStatistics.UserId.Replace('/', '-'), dateString)))
+				using (ReportWriter userReport = new ReportWriter(string.Format("{0}{3}users{3}{1}-userreport.html",
+					location, userStatistics.UserId.Replace('/', '-'), dateString, Path.DirectorySeparatorChar)))
 				{
 					userReport.WriteUserReport(configuration, domain, totalStatistics, userStatistics, exportDictionary, importDictionary,
 						averageExport, averageImport, runTime, dateString);

@@ -11,9 +11,12 @@ namespace PoweredBy.Common.Notification
         MigrationStarted = 3,
         MigrationCompleted = 4,
         RoleRecoveryRequiredStandard = 5,
+        ProjectDeleted = 6,
 
         // Other names callers give the kinds above.
         Standard = None,
+        Default = None,
+        CategorizedMessage = None,
         FailedUsers = FailedUser,
         MigrationInProgress = InProgress
     }
@@ -29,6 +32,12 @@ namespace PoweredBy.Common.Notification
         User = 4,
         System = 5,
         Both = 6,
-        MigrationProgress = 7
+        MigrationProgress = 7,
+
+        // Other names callers give the kinds above.
+        Message = Info,
+        Information = Info,
+        International = Info,
+        ErrorMessage = Error
     }
 }

@@ -48,5 +48,20 @@ namespace PoweredBy.Common.User
 
         [JsonIgnore]
         public Guid CustomerId => UserContext?.CustomerId ?? Guid.Empty;
+
+        /// <summary>
+        /// Takes the caller's address and browser of the current request into UserContext (made
+        /// when there is none), where the audit records read them.
+        /// </summary>
+        public void SetRequestContext(MelveVia.Grpc.Common.Interfaces.IAuditRequestContext context)
+        {
+            if (context == null)
+            {
+                return;
+            }
+            UserContext ??= new UserContext();
+            UserContext.IpAddress = context.IpAddress;
+            UserContext.UserAgent = context.UserAgent;
+        }
     }
 }

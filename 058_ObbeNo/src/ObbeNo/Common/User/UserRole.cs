@@ -9,7 +9,8 @@ namespace PoweredBy.Common.User
     {
         MigrationGroups = 1,
         RemoteConnections = 2,
-        SelectProjectEvents = 3
+        SelectProjectEvents = 3,
+        SlavesPage = 4
     }
 
 

@@ -1,6 +1,5 @@
 using System;
 using PoweredBy.Common.Interfaces;
-using PoweredBy.DataAccess.Interfaces;
 
 namespace PoweredBy.Web.App
 {

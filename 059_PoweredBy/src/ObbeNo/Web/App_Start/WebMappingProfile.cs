@@ -38,7 +38,7 @@ namespace PoweredBy.Web.App_Start
         /// models; each method configures one destination member and is meant to be passed to
         /// ForMember for that model.
         /// </summary>
-        private sealed class ConnectionEntryMappings
+        private sealed partial class ConnectionEntryMappings
         {
             internal void MapBaseConnectionType(IMemberConfigurationExpression<PlatformConnectionEntry, ConnectionsBaseModel, PlatformConnectionType> opt)
             {

@@ -204,6 +204,22 @@ namespace PoweredBy.Web.Common
 			}
 		}
 
+		/// <summary>
+		/// The portal's look (logo, colours); Microsoft when the attribute is not set.
+		/// </summary>
+		[ConfigurationProperty("ThemeSite", DefaultValue = Theme.Microsoft)]
+		public Theme ThemeSite
+		{
+			get
+			{
+				return (Theme)this["ThemeSite"];
+			}
+			set
+			{
+				this["ThemeSite"] = value;
+			}
+		}
+
 		#endregion
 
 		/// <summary>

@@ -36,7 +36,7 @@ namespace PoweredBy.Web.Common
 					ep.AutoDiscoveryUrl = (hostedPlatform as HostedPlatform).AutodiscoveryUrl;
 					// Case-insensitive parse; a version text that names no ExchangeVersion member
 					// throws and the whole list fails.
-					ep.ExchangeVersion = (ExchangeVersion)Enum.Parse(typeof(ExchangeVersion), (hostedPlatform as HostedPlatform).ExchangeVersion, true);
+					ep.ExchangeVersion = (mireza.Common.ExchangeVersion)Enum.Parse(typeof(mireza.Common.ExchangeVersion), (hostedPlatform as HostedPlatform).ExchangeVersion, true);
 
 					p.Platforms.Add(ep);
 				}

@@ -13,7 +13,7 @@ namespace PoweredBy.Web.Common
         public string EWSUrl { get; set; }
         public string AutoDiscoveryUrl { get; set; }
 
-        public mireza.Migration.Core.ExchangeVersion ExchangeVersion { get; set; }
+        public mireza.Common.ExchangeVersion ExchangeVersion { get; set; }
     }
     public class HostedExchangeProvider
     {

@@ -34,6 +34,10 @@ namespace PoweredBy.Web.Controllers
         {
             get { return "Misc.Error_Notification_Content"; }
         }
+        protected string ServiceAuthenticationFileErrorMsg
+        {
+            get { return "The service authentication file could not be stored."; }
+        }
         protected string ServiceCommunicationErrorMessageKey
         {
             get { return "Configuration.ServiceCommunicationErrorMessageKey"; }

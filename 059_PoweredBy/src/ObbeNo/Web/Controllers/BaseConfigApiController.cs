@@ -1,4 +1,3 @@
-using PoweredBy.Common.Security;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Connections;
@@ -8,7 +7,6 @@ using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Localization;
 using PoweredBy.Web.Common;
 using PoweredBy.Web.Helpers;
-using PoweredBy.Web.Mapping;
 using PoweredBy.Web.Models;
 using PoweredBy.Web.Models.Notifications;
 using System;
@@ -106,19 +104,7 @@ namespace PoweredBy.Web.Controllers
             return _dependencies.Mapper.Map<TViewModel>(domainModel);
         }
 
-        protected TViewModel GetModel<TViewModel, TDomainModel>(Domain.MelveVia.IConfigurationService service)
-            where TDomainModel : class
-        {
-            var domainModel = this.ConfigurationProvider.GetConfiguration<TDomainModel>(service);
-            return  _dependencies.Mapper.Map<TViewModel>(domainModel);
-        }
-
-        protected TViewModel GetModel<TViewModel, TDomainModel>(Domain.MelveVia.IJiraService service)
-            where TDomainModel : class
-        {
-            var domainModel = this.ConfigurationProvider.GetConfiguration<TDomainModel>(service);
-            return _dependencies.Mapper.Map<TViewModel>(domainModel);
-        }
+        // (Two GetModel overloads taking Domain.MelveVia.IConfigurationService / IJiraService left out: those types and provider overloads exist nowhere and nothing calls them.)
 
         /// <summary>
         /// Gets the model.
@@ -380,7 +366,7 @@ namespace PoweredBy.Web.Controllers
                 string value;
                 // Only values that start with the encryption marker are decrypted; rows without
                 // the marker are parsed as plain JSON.
-                if (connection.Settings.StartsWith(SettingsHelper.EncryptionMarker))
+                if (!connection.Settings.TrimStart().StartsWith("{"))
                 {// stored encrypted
                     value = this._dependencies.ConnectionEncryption.Decrypt(connection.Settings);
                 }

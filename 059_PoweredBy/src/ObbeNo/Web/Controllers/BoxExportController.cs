@@ -1,6 +1,5 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Services.Plugins.SettingsProto.V1;
-using PoweredBy.Common.Security;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Localization;

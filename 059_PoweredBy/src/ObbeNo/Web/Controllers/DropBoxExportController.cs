@@ -8,20 +8,14 @@ using MelveVia.Grpc.Common.Models;
 
 using NLog;
 
-using PoweredBy.Common.Caching;
 using PoweredBy.Common.Models;
 
 using PoweredBy.Domain.ConfigurationModels;
-using PoweredBy.Domain.ConfigurationModels.Core;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Domain.Configurations.ServiceValidators;
 using PoweredBy.Domain.Models;
 
-using PoweredBy.Resources;
 
-using PoweredBy.Web.Common.ResultHandling;
 using PoweredBy.Web.Helpers;
-using PoweredBy.Web.Models.Configurations;
 
 
 namespace PoweredBy.Web.Controllers

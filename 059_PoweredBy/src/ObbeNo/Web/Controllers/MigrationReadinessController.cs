@@ -3,7 +3,6 @@ namespace PoweredBy.Web.Controllers
     using MelveVia.Grpc.Common.Models;
     using MelveVia.Grpc.Common.Models.Enums;
     using mireza.Common;
-    using Domain.Constants;
     using NLog;
     using Pri.LongPath;
     using System;
@@ -16,7 +15,7 @@ namespace PoweredBy.Web.Controllers
     using Domain.UsersExport;
     using Helpers;
     using MigrationInterface;
-    using Web.Extensions;
+    using PoweredBy.Web.Models.MigrationReadiness;
 
     [Authorize]
     public class MigrationReadinessController : BaseApiController
@@ -97,7 +96,7 @@ namespace PoweredBy.Web.Controllers
                     configuration.Configuration = Domain.ConfigurationManagment.ConfigurationUtils.SerializeConfiguration(mergedConfiguration, GetCurrentConfigurationId());
 
                     // Update configuration entry
-                    _configurationRepository.Update(configuration, _dependencies.UserInfoProvider.CurrentUser.UserId, false);
+                    _configurationRepository.Update(configuration, _dependencies.UserInfoProvider.CurrentUser.UserId);
                 }
                 
                 // The scan starts only after the configuration update has been saved. If an

@@ -4,13 +4,12 @@ namespace PoweredBy.Web.Controllers
     using System.Collections.Generic;
     using System.Linq;
     using System.Web.Http;
-    using Common.Notification;
     using Domain.Interfaces;
     using NLog;
-    using Web.Extensions;
     using Web.Models.Notifications;
     using PoweredBy.Web.Utils;
     using Web.Helpers;
+    using PoweredBy.Common.Notification;
 
     [Authorize]
     public class NotificationController : BaseApiController
@@ -35,7 +34,7 @@ namespace PoweredBy.Web.Controllers
             {
                 // The configured interval is multiplied by 1000, apparently converting seconds to
                 // milliseconds for the client. For example, 30 becomes 30000.
-                return CreateSuccessResponse(NotificationConfiguration.GetConfiguration().NotificationsIntervalPeriod*1000);
+                return CreateSuccessResponse(new NotificationConfiguration().NotificationsIntervalPeriod*1000 /* the interval NotificationConfiguration sets */);
             }
             catch (Exception e)
             {
@@ -81,12 +80,12 @@ namespace PoweredBy.Web.Controllers
 
                 // The failed-user total is summed from all fetched notifications, including those
                 // at or below notificationId.
-                result.TotalFailedUsersCount = notifications.Where(e => e.MetaType == MetaType.AdminSummary).Sum(e => e.Count);
+                result.TotalFailedUsersCount = notifications.Where(e => e.MetaType == MetaType.FailedUser).Sum(e => e.Count);
 
                 result.CurrentUserId = Dependencies.UserInfoProvider.CurrentUser.UserId;
 
                 // This value is only logged and does not affect the result.
-                var hasCumulativeErrors = notifications.Where(e => e.MetaType == MetaType.Error).Any();
+                var hasCumulativeErrors = notifications.Where(e => e.MetaType == MetaType.FailedUser).Any();
 
                 _logger.Debug($"Got notifications count: {notifications.Count}. Cumulative user errors: {hasCumulativeErrors}");
 

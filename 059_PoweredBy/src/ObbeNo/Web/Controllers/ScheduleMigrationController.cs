@@ -12,15 +12,6 @@ using mireza.Common;
 using mireza.Common.Configs;
 using mireza.Migration.Core;
 using mireza.Migration.Core.LicenseV2;
-using mireza.Processing;
-using mireza.Processing.Imap;
-using mireza.Processing.License;
-using mireza.Processing.Microsoft;
-using mireza.Processing.OracleCommunications;
-using mireza.Processing.SharePoint;
-using mireza.Processing.Zip;
-using mireza.UI.Console.Helpers;
-using mireza.UI.Console.Processing;
 using CsvHelper;
 using CsvHelper.Configuration;
 using Grpc.Core;
@@ -28,60 +19,33 @@ using Newtonsoft.Json;
 using NLog;
 using NLog.Fluent;
 using PoweredBy.Common;
-using PoweredBy.Common.HttpModule;
-using PoweredBy.Common.Logging;
 using PoweredBy.Common.Migration;
 using PoweredBy.Common.Models;
-using PoweredBy.Common.Models.DataImport;
 using PoweredBy.Common.Models.VolumeCap;
-using PoweredBy.DataAccess.DAL;
-using PoweredBy.DataAccess.DAL.Interfaces;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain;
-using PoweredBy.Domain.Category;
-using PoweredBy.Domain.Configs;
-using PoweredBy.Domain.ConfigurationManagement.Export;
 using PoweredBy.Domain.ConfigurationManagment;
-using PoweredBy.Domain.ConfigurationManagment.Export;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.CoExistence;
 using PoweredBy.Domain.Extensions;
-using PoweredBy.Domain.Help;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.License;
 using PoweredBy.Domain.Localization;
-using PoweredBy.Domain.Migration;
 using PoweredBy.Domain.Models.Scheduling;
-using PoweredBy.Domain.Monitoring;
 using PoweredBy.Domain.Notification;
-using PoweredBy.Domain.Platform;
 using PoweredBy.Domain.Platforms;
-using PoweredBy.Domain.ProcessingInformation;
-using PoweredBy.Domain.SDK.Models.VolumeSizeValidator;
-using PoweredBy.Domain.Security;
 using PoweredBy.Domain.Settings;
 using PoweredBy.Domain.UsersExport;
 using PoweredBy.Domain.VolumeSizeValidator;
 using PoweredBy.Localization;
-using PoweredBy.Migration.Domain;
 using PoweredBy.MigrationInterface;
 using PoweredBy.Web.Common;
-using PoweredBy.Web.Excels;
-using PoweredBy.Web.Extensions;
-using PoweredBy.Web.FileManagement;
-using PoweredBy.Web.FileManagement.Interfaces;
 using PoweredBy.Web.Helpers;
-using PoweredBy.Web.Hubs;
-using PoweredBy.Web.Models.DataLoad;
-using PoweredBy.Web.Models.Dto;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Models.SocketCommunication;
-using PoweredBy.Web.Security;
 using PoweredBy.Web.Utils;
-using PoweredBy.Web.ViewModels;
 using RestSharp;
 using MigrationConfiguration = mireza.Migration.Core.Configuration;
 
@@ -152,10 +116,10 @@ namespace PoweredBy.Web.Controllers
         {
             // Checks run in a fixed order: the IMAP v1 to Google error wins over the zero-users
             // message, and both are shown only when the license status is Ok.
-            var valid = model.LicenseStatus == LicenseStatus.Ok;
+            var valid = model.LicenseStatus == LicenseStatus.Valid;
             // Any IMAP v1 to Google migration that has users is refused, even when the license is
             // valid.
-            if (valid && model.ItemCount > 0 && model.PlatformExport == MigrationPlatformExport.ImapV1 && model.PlatformImport == MigrationPlatformImport.Google)
+            if (valid && model.ItemCount > 0 && model.PlatformExport.ToString() == "ImapV1" && model.PlatformImport.ToString() == "Google") // no members of these names in the engine enums
             {
                 return _dependencies.LocalizationProvider.Get("STR_ErrorMigrationImapToGoogle0");
             }
@@ -223,8 +187,8 @@ namespace PoweredBy.Web.Controllers
             model.PlatformExport = configuration.MigrationPlatform;
             model.ConfigurationId = configurationId;
 
-            model.Destination = configuration.MigrationPlatformImport.DescriptionAttr();
-            model.Source = configuration.MigrationPlatform.DescriptionAttr();
+            model.Destination = PoweredBy.Common.Helpers.DescriptionAttr(configuration.MigrationPlatformImport);
+            model.Source = PoweredBy.Common.Helpers.DescriptionAttr(configuration.MigrationPlatform);
             model.EmailDateFrom = configuration.EmailFromDate;
             model.EmailDateTo = configuration.EmailToDate;
             model.AppointmentsDateFrom = configuration.AppointmentsFromDate;
@@ -295,7 +259,7 @@ namespace PoweredBy.Web.Controllers
                 if (!string.IsNullOrEmpty(licenseKey))
                 {
                     var response = _volumeCapRequester.GetVolumeState(
-                        new VolumeCapRequestParameters(projectDomain, licenseKey, LicenseType.Unknown), false);
+                        new VolumeCapRequestParameters(projectDomain, licenseKey, LicenseType.None), false);
 
                     // A cap of zero or less is treated as no cap, which also avoids a meaningless
                     // comparison against zero.

@@ -5,19 +5,12 @@ using System.Web.Http;
 using MelveVia.Grpc.Clients.Interfaces;
 using mireza.Common;
 using mireza.Migration.Core;
-using PoweredBy.Communication;
 using PoweredBy.Domain;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.DataAccess.Repositories;
-using PoweredBy.Domain.Category;
 using PoweredBy.Domain.Localization;
-using PoweredBy.Domain.Model.Admin;
-using PoweredBy.Domain.Monitoring;
-using PoweredBy.Domain.ServerMonitoringSettings;
 using PoweredBy.Localization;
 using PoweredBy.Web.App;
-using PoweredBy.Web.Communication;
-using PoweredBy.Web.Extensions;
 
 namespace PoweredBy.Web.Controllers
 {

@@ -4,27 +4,17 @@ using System.Security.Cryptography;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
 using mireza.Common;
-using mireza.Migration.Core.Configuration;
-using mireza.Migration.Core.Configuration.SharePoint;
 using Newtonsoft.Json;
 using NLog;
-using PoweredBy.Domain.Configs;
-using PoweredBy.Web.FileManagement.Interfaces;
 using PoweredBy.Common;
-using PoweredBy.Common.Headers;
 using PoweredBy.Domain;
-using PoweredBy.Domain.Configs.File;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Domain.ConfigurationModels.RoleBased;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Configuration;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Security;
 using mireza.Common.Extensions;
-using mireza.Migration.Core.Configuration.Exchange;
-using mireza.Migration.Core.Validation.Configuration;
 using Newtonsoft.Json.Linq;
 
 namespace PoweredBy.Web.Controllers

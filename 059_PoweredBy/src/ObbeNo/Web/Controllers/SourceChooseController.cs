@@ -81,7 +81,7 @@ namespace PoweredBy.Web.Controllers
                     return new NotificationActionResult() { Status = new Status(false, unassignedConfigMessage) };
                 }
 
-                var platFormState = sourcePlatform.MapMigrationPlatformExportBySourcePlatform();
+                var platFormState = PoweredBy.Domain.Platforms.PlatformsConverter.MapMigrationPlatformExportBySourcePlatform(sourcePlatform);
 
                 // The platform is saved before the Exchange version, so if the second save fails
                 // the platform change has already been stored.

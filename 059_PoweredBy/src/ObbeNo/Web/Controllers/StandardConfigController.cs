@@ -5,45 +5,18 @@ using NLog;
 using PoweredBy.Common;
 using PoweredBy.Common.Models;
 using PoweredBy.Domain;
-using PoweredBy.Domain.Configs.Imap;
-using PoweredBy.Domain.Category;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.DataAccess.Repositories;
-using PoweredBy.Domain.Migration;
-using PoweredBy.Domain.Models.DataLoad;
-using PoweredBy.Domain.Security;
-using PoweredBy.Data.Import.Reader;
-using PoweredBy.Web.FileManagement;
-using PoweredBy.Web.FileManagement.Interfaces;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Processing.LiveMigration;
-using mireza.Processing.AdUserGroupCreation;
-using mireza.UI.Console.Helpers;
 using PoweredBy.Domain.ConfigurationManagment;
-using PoweredBy.Domain.Configs;
-using PoweredBy.Domain.Configs.File;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Web.Hubs;
-using PoweredBy.Web.Models.Dto;
-using PoweredBy.Web.Models.Operational;
-using PoweredBy.Web.Security;
 using System.Linq;
 using System.Security.Cryptography;
-using mireza.Migration.Core.Configuration.Export.Google;
-using mireza.Migration.Core.Configuration;
-using mireza.Migration.Core.Configuration.Export.Live;
-using mireza.Migration.Core.Configuration.GeneralMigration;
-using mireza.Migration.Core.Configuration.Imap;
-using mireza.Migration.Core.Configuration.OracleCommunications;
-using mireza.Migration.Core.Validation.Configuration;
-using mireza.Processing.SharePoint;
-using mireza.UI.Console.Processing;
 using Newtonsoft.Json;
 using mireza.Common.Extensions;
-using PoweredBy.Domain.ConfigurationModels.RoleBased;
 using MigrationConfiguration = mireza.Migration.Core.Configuration;
 
 
@@ -61,6 +34,15 @@ namespace PoweredBy.Web.Controllers
         /// it must not be retyped with a normal space.
         /// </summary>
         protected const string PasswordPlaceholder = "ad47\u00A0612a2a";
+
+        // The settings read in the ActionResult form the actions return: GetModel of the base with a
+        // success status.
+        private ActionResult<TVm> GetSettingsModel<TVm, TDom>() where TDom : class
+            => new ActionResult<TVm> { Value = GetModel<TVm, TDom>(), Status = new Status(true) };
+
+        private ActionResult<TVm> GetSettingsModel<TVm, TAdv, TDom, TAdvDom>(Configuration configuration)
+            where TVm : IConfigurationModel<TAdv> where TDom : class where TAdvDom : class
+            => new ActionResult<TVm> { Value = GetModel<TVm, TAdv, TDom, TAdvDom>(configuration), Status = new Status(true) };
         private static readonly Logger logger = LogManager.GetLogger(nameof(StandardConfigController<TViewModel, TDomain, TAdvancedViewModel, TAdvancedDomain>));
 
         protected string UpdateSuccessMessageResourceKey { get; set; }
@@ -154,8 +136,11 @@ namespace PoweredBy.Web.Controllers
         }
         protected ParsedJsonFileParams UpdateProjectFileJson(string relativePath, string configurationProperty)
         {
-            return Dependencies.ConfigurationFileManager.UpdateConfigurationFileJson(relativePath, configurationProperty,
-                false);
+            // As the connections' UpdatePlatformConnectionFileJson: read what the uploaded key file
+            // holds, then store it as the configuration's file.
+            var parsed = Dependencies.PlatformConnectionFilesManager.GetParsedJsonFileDataParams(relativePath);
+            Dependencies.ConfigurationFileManager.UpdateConfigurationFile(relativePath, configurationProperty, false);
+            return parsed;
         }
     }
 }

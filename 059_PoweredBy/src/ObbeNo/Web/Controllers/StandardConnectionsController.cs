@@ -4,49 +4,22 @@ using NLog;
 using PoweredBy.Common;
 using PoweredBy.Common.Models;
 using PoweredBy.Domain;
-using PoweredBy.Domain.Configs.Imap;
-using PoweredBy.Domain.Category;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.DataAccess.Repositories;
-using PoweredBy.Domain.Migration;
-using PoweredBy.Domain.Models.DataLoad;
-using PoweredBy.Domain.Security;
-using PoweredBy.Data.Import.Reader;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Domain.ConfigurationModels.Connections;
-using PoweredBy.Web.FileManagement;
-using PoweredBy.Web.FileManagement.Interfaces;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Processing.LiveMigration;
-using mireza.Processing.AdUserGroupCreation;
-using mireza.UI.Console.Helpers;
 using PoweredBy.Domain.ConfigurationManagment;
-using PoweredBy.Domain.Configs;
-using PoweredBy.Domain.Configs.File;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Web.Hubs;
-using PoweredBy.Web.Models.Dto;
-using PoweredBy.Web.Models.Operational;
-using PoweredBy.Web.Security;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
-using mireza.Migration.Core.Configuration.Export.Google;
-using mireza.Migration.Core.Configuration;
-using mireza.Migration.Core.Configuration.Export.Live;
-using mireza.Migration.Core.Configuration.GeneralMigration;
-using mireza.Migration.Core.Configuration.Imap;
-using mireza.Migration.Core.Configuration.OracleCommunications;
-using mireza.Migration.Core.Validation.Configuration;
-using mireza.Processing.SharePoint;
-using mireza.UI.Console.Processing;
 using Newtonsoft.Json;
 using mireza.Common.Extensions;
-using PoweredBy.Domain.ConfigurationModels.RoleBased;
 
 
 namespace PoweredBy.Web.Controllers
@@ -63,6 +36,14 @@ namespace PoweredBy.Web.Controllers
         /// non-breaking space.
         /// </summary>
         protected const string PasswordPlaceholder = "ad47\u00A0612a2a";
+
+        // The connection read in the ActionResult form the actions return: GetModel of the base with
+        // a success status.
+        private ActionResult<TVm> GetConnectionModel<TVm>(int id = default, PlatformConnectionType platformConnectionType = default) where TVm : ConnectionsDetailsBase
+            => new ActionResult<TVm> { Value = GetModel<TVm>(id, platformConnectionType), Status = new Status(true) };
+
+        private ActionResult<TVm> GetConnectionModel<TVm>(PlatformConnectionEntry connection)
+            => new ActionResult<TVm> { Value = GetModel<TVm>(connection), Status = new Status(true) };
         private static readonly Logger logger = LogManager.GetLogger(nameof(StandardConnectionsController<TViewModel>));
 
         protected string UpdateSuccessMessageResourceKey { get; set; }

@@ -1,4 +1,5 @@
 using PoweredBy.Common.Notification;
+using MelveVia.Grpc.Common.Models;
 using PoweredBy.Web.SignalR.MigrationReadiness;
 using PoweredBy.Web.SignalR.PowerShell;
 
@@ -28,5 +29,8 @@ namespace PoweredBy.Web.SignalR
         /// Called repeatedly while readiness checks run, before OnMigrationReadinessComplete.
         /// </summary>
         void OnMigrationReadinessPolling(MigrationReadinessEventResult eventResult);
+        void OnDriveReadinessTestStatusChanged(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessTestStatusChanged testStatus);
+        void OnDriveReadinessScanStarted(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStarted scanStarted);
+        void OnDriveReadinessScanStopped(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStopped scanStopped);
     }
 }

@@ -131,6 +131,28 @@ namespace PoweredBy.Web.SignalR
             // from this method.
             _options.Clients.Clients(connectionIds).updateMigrationReadinessPollingStatus(eventResult);
         }
+
+        /// <summary>
+        /// The drive readiness scan events go to the connections viewing the scanned configuration,
+        /// as the migration readiness events do.
+        /// </summary>
+        public void OnDriveReadinessTestStatusChanged(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessTestStatusChanged testStatus)
+        {
+            var connectionIds = WebEventsHub.Connections.FilterConnections(e => e.ConfigurationInfo.ConfigurationId == testStatus.ConfigurationId);
+            _options.Clients.Clients(connectionIds).driveReadinessTestStatusChanged(testStatus);
+        }
+
+        public void OnDriveReadinessScanStarted(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStarted scanStarted)
+        {
+            var connectionIds = WebEventsHub.Connections.FilterConnections(e => e.ConfigurationInfo.ConfigurationId == scanStarted.ConfigurationId);
+            _options.Clients.Clients(connectionIds).driveReadinessScanStarted(scanStarted);
+        }
+
+        public void OnDriveReadinessScanStopped(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStopped scanStopped)
+        {
+            var connectionIds = WebEventsHub.Connections.FilterConnections(e => e.ConfigurationInfo.ConfigurationId == scanStopped.ConfigurationId);
+            _options.Clients.Clients(connectionIds).driveReadinessScanStopped(scanStopped);
+        }
         #endregion
     }
 }

@@ -130,7 +130,7 @@ namespace PoweredBy.Web.App
             bool migrationsRunningOnResourceForest = overallMigrationsTask.Result.Any();
             // A null scan state or a missing status reads as not running, since a null Status
             // falls back to the enum default.
-            this.HasRunningEnvironmentScan = environmentScannerTask.Result != null && environmentScannerTask.Result.Status.GetValueOrDefault().IsInProgress();
+            this.HasRunningEnvironmentScan = environmentScannerTask.Result != null && environmentScannerTask.Result.Status.IsInProgress();
             this.HasRunningMigrations = migrationsRunningOnSecondaryServices || migrationsRunningOnResourceForest;
             this.HasScheduledMigrations = scheduleByTask.Result != null;
             // NextScheduledTime is set only here; without a schedule it keeps its prior value.

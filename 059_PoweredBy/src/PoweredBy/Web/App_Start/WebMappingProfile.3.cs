@@ -17,7 +17,7 @@ namespace PoweredBy.Web.App_Start
         /// directions. Helpers such as ToExportPlatform, GetProviderName and the folder-name lists
         /// live in other parts of this partial class.
         /// </summary>
-        public WebMappingProfile()
+        partial void MapConfigurationModels()
         {
             // map BoxExportModel
             CreateMap<BoxExportModel, BoxExport>().ForMember(dest => dest.Options, opt => opt.Ignore());

@@ -4,7 +4,7 @@ namespace PoweredBy.Web.App_Start
     {
         #region Constructor
         
-        public WebMappingProfile()
+        partial void MapAdminModels()
         {
             // Id is turned into its string form for the admin user list.
             CreateMap<PoweredBy.DataAccess.Models.UserEntry, PoweredBy.Web.Models.Admin.UserAdminModel>()

@@ -40,7 +40,7 @@ namespace PoweredBy.Web.App_Start
 {
     public partial class WebMappingProfile : Profile
     {
-        private sealed class ConnectionEntryMappings
+        private sealed partial class ConnectionEntryMappings
         {
             internal void MapTags(IMemberConfigurationExpression<PlatformConnectionEntry, ConnectionsDestinationModel, IEnumerable<string>> options)
             {

@@ -21,6 +21,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using PoweredBy.DataAccess;
+using ActionResult = System.Web.Mvc.ActionResult;
 
 namespace PoweredBy.Web.Controllers
 {
@@ -190,7 +191,7 @@ namespace PoweredBy.Web.Controllers
                     this.antiForgeryProvider.Validate();
 
                     // An unknown login returns here, so Value stays false.
-                    if (this.userRepository.GetUserByLogin(model.UserName) == null)
+                    if (this.userRepository.GetUserByUsername(model.UserName) == null)
                     {
                         result.Status = new Status { Success = false, Message = this.localizationProvider.Get("UserNotFound") };
                         return Content(JsonConvert.SerializeObject(result, Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), "application/json");

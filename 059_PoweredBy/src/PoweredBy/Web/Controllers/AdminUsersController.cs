@@ -8,26 +8,20 @@ using PoweredBy.DataAccess.Repositories;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Admin;
 using PoweredBy.Web.Models.Common;
-using PoweredBy.Web.Models.Properties;
 using System.Linq;
 using System.Web.Http;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Common;
-using PoweredBy.Domain.Administration;
-using PoweredBy.Web.Models.Administration;
 using NLog;
 using PoweredBy.Common.Extensions;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.DataAccess.Extensions;
 using UserRole = PoweredBy.Common.User.UserRole;
 using SelectListItem = System.Web.Mvc.SelectListItem;
 using PoweredBy.Domain.Flamingo;
 using System;
 using System.Threading.Tasks;
-using PoweredBy.Common.Language;
 using PoweredBy.Domain.Interfaces;
 using System.Collections.Generic;
-using PoweredBy.DataAccess.Migrations;
 using System.Security.Principal;
 
 namespace PoweredBy.Web.Controllers

@@ -1,6 +1,5 @@
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Web.Helpers;
-using PoweredBy.Web.Models.Tags;
 using NLog;
 using System.Web.Http;
 

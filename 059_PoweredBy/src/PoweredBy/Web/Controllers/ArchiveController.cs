@@ -15,9 +15,6 @@ using NLog;
 using PoweredBy.Common.Models;
 using PoweredBy.Common.Notification;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.Models.Common;
-using PoweredBy.DataAccess.Repositories.Extensions;
-using PoweredBy.Domain.Cloud.Interfaces;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Localization;
@@ -164,7 +161,7 @@ namespace PoweredBy.Web.Controllers
                     _dataAccessDependencies.ConfigurationRepository.GetById(parameters.ConfigurationId);
                     
                 var notificationMessage = NotificationMessage.Create(
-                            messageKey: "Notification_Delete_Archive_Message",
+                            "Notification_Delete_Archive_Message",
                             configurationEntry.Name);
                 return new NotificationActionResult<bool>(PublishCustomerInfoNotification(
                             NotificationMessage.Create("Notification_Delete_Archive_Title", null),
@@ -193,7 +190,7 @@ namespace PoweredBy.Web.Controllers
                 var oldArchiveLabel = _dataAccessDependencies.ArchiveStatisticMigrationRepository.GetArchiveById(parameters.ArchiveId).EditableLabel;
                 _dataAccessDependencies.ArchiveStatisticMigrationRepository.UpdateLabel(parameters.ArchiveId, parameters.LabelValue);
                 var notificationMessage = NotificationMessage.Create(
-                            messageKey: "Edit_Archive_Label_Notification_Message",
+                            "Edit_Archive_Label_Notification_Message",
                             configurationEntry.Name,
                             parameters.ArchiveId,
                             oldArchiveLabel,

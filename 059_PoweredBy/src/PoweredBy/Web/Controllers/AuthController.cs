@@ -104,7 +104,7 @@ namespace PoweredBy.Web.Controllers
         private UserInfo HandleUserInfoOnCloudAuth(UserAdminModel userDetails)
         {
             var customerId = userDetails.CustomerId;
-            var userEntry = _dataAccessDependencies.UserRepository.GetUserByLogin(userDetails.Login);
+            var userEntry = _dataAccessDependencies.UserRepository.GetUserByUsername(userDetails.Login);
             if (userEntry == null)
             {
                 userEntry = new UserEntry

@@ -20,11 +20,8 @@ using PoweredBy.Common.Models;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Common.User;
-using PoweredBy.MigrationInterface.ServiceBus.Commands;
-using PoweredBy.Web.Services;
 using PoweredBy.Web.Utils;
 using PoweredBy.Web.Models.Admin;
-using PoweredBy.DataAccess.Helpers;
 using System.Linq;
 using System.Collections.Generic;
 

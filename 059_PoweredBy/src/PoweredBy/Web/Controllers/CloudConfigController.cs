@@ -10,7 +10,6 @@ using PoweredBy.Web.Helpers;
 using PoweredBy.Domain.Localization;
 using DataAccessModel = PoweredBy.DataAccess.Models;
 using PoweredBy.Common;
-using PoweredBy.Common.Models.Api;
 using PoweredBy.Web.Models.Common;
 using AutoMapper;
 

@@ -29,7 +29,7 @@ namespace PoweredBy.Web.Controllers
             {
                 if (platformConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource)
                 {
-                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AzureStorage;
+                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage;
                     response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource;
                 }
                 else
@@ -57,7 +57,7 @@ namespace PoweredBy.Web.Controllers
                 // non-zero platform is left unchanged.
                 if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AzureStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AzureStorage;
                 }
                 else if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationExport && model.Platform == 0)
                 {

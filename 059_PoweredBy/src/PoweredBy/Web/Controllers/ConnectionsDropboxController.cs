@@ -40,7 +40,7 @@ namespace PoweredBy.Web.Controllers
                 // platform they were sent with.
                 if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.Dropbox;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.Dropbox;
                 }
             }
             catch (Exception e)

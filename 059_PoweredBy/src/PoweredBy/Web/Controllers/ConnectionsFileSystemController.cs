@@ -33,7 +33,7 @@ namespace PoweredBy.Web.Controllers
             // request asked for.
             if (requestResult.Value.Id == 0)
             {
-                requestResult.Value.Platform = ConnectionsDetailsBase.PlatformEnum.FileSystem;
+                requestResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.FileSystem;
                 requestResult.Value.ConnectionType = PlatformConnectionType.Source;
             }
 
@@ -52,9 +52,9 @@ namespace PoweredBy.Web.Controllers
 
                 // An explicit platform from the client is kept; only an undefined one on a source
                 // gets the default.
-                if (model.ConnectionType == PlatformConnectionType.Source && model.Platform == ConnectionsDetailsBase.PlatformEnum.Undefined)
+                if (model.ConnectionType == PlatformConnectionType.Source && model.Platform == 0)
                 {
-                    model.Platform = ConnectionsDetailsBase.PlatformEnum.FileSystem;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.FileSystem;
                 }
             }
             catch (Exception ex)

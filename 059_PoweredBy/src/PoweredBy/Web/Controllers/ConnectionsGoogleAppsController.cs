@@ -52,12 +52,12 @@ namespace PoweredBy.Web.Controllers
             {
                 if (platformConnectionType == PlatformConnectionType.Source)
                 {
-                    requestResult.Value.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleAppsSource;
+                    requestResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GoogleAppsMigration;
                     requestResult.Value.ConnectionType = PlatformConnectionType.Source;
                 }
                 else
                 {
-                    requestResult.Value.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleAppsDestination;
+                    requestResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformImport.GoogleApps;
                     requestResult.Value.ConnectionType = PlatformConnectionType.Destination;
                 }
             }
@@ -112,13 +112,13 @@ namespace PoweredBy.Web.Controllers
                 }
 
                 // Set platform for  source and destination connections
-                if (model.ConnectionType == PlatformConnectionType.Source && model.Platform == ConnectionsDetailsBase.PlatformEnum.Undefined)
+                if (model.ConnectionType == PlatformConnectionType.Source && model.Platform == 0)
                 {
-                    model.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleAppsSource;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GoogleAppsMigration;
                 }
-                else if (model.ConnectionType == PlatformConnectionType.Destination && model.Platform == ConnectionsDetailsBase.PlatformEnum.Undefined)
+                else if (model.ConnectionType == PlatformConnectionType.Destination && model.Platform == 0)
                 {
-                    model.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleAppsDestination;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformImport.GoogleApps;
                 }
 
                 // Call the base post method first to record new connections that were successfully created so we can fetch it's id

@@ -52,12 +52,12 @@ namespace PoweredBy.Web.Controllers
             {
                 if (platformConnectionType == PlatformConnectionType.Source)
                 {
-                    requestResult.Value.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleCloudStorage;
+                    requestResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GoogleCloudStorage;
                     requestResult.Value.ConnectionType = PlatformConnectionType.Source;
                 }
                 else
                 {
-                    requestResult.Value.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleCloudStorageDestination;
+                    requestResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformImport.GoogleCloudStorage;
                     requestResult.Value.ConnectionType = PlatformConnectionType.Destination;
                 }
             }
@@ -112,13 +112,13 @@ namespace PoweredBy.Web.Controllers
                 }
 
                 // Set platform for source and destination connections
-                if (model.ConnectionType == PlatformConnectionType.Source && model.Platform == ConnectionsDetailsBase.PlatformEnum.Undefined)
+                if (model.ConnectionType == PlatformConnectionType.Source && model.Platform == 0)
                 {
-                    model.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleCloudStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GoogleCloudStorage;
                 }
-                else if (model.ConnectionType == PlatformConnectionType.Destination && model.Platform == ConnectionsDetailsBase.PlatformEnum.Undefined)
+                else if (model.ConnectionType == PlatformConnectionType.Destination && model.Platform == 0)
                 {
-                    model.Platform = ConnectionsDetailsBase.PlatformEnum.GoogleCloudStorageDestination;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformImport.GoogleCloudStorage;
                 }
 
                 // Call the base post method first to record new connections that were successfully created so we can fetch its id

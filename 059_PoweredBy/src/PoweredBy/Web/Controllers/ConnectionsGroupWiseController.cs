@@ -1,6 +1,5 @@
 using NLog;
 using PoweredBy.Domain.ConfigurationModels.Connections;
-using PoweredBy.Domain.Loc;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using System.Web.Http;
@@ -16,7 +15,7 @@ namespace PoweredBy.Web.Controllers
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         [HttpGet]
         [AllowAnonymous]
-        [Audit("Audit_Get_Connection_Action", new object[] { "GroupWise" })]
+        [AuditAction("Audit_Get_Connection_Action", new object[] { "GroupWise" })]
         public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsGroupWiseModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.Import)
         {
             var result = base.Get(id, platformConnectionType);
@@ -29,7 +28,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [AllowAnonymous]
-        [Audit("Audit_Post_Connection_Action", new object[] { "GroupWise" })]
+        [AuditAction("Audit_Post_Connection_Action", new object[] { "GroupWise" })]
         public override NotificationActionResult<int> Post(ConnectionDetailsGroupWiseModel model)
         {
             try

@@ -1,6 +1,5 @@
 using NLog;
 using PoweredBy.Domain.ConfigurationModels.Connections;
-using PoweredBy.Domain.Loc;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using System.IO;
@@ -16,7 +15,7 @@ namespace PoweredBy.Web.Controllers
 
         [HttpGet]
         [AllowAnonymous]
-        [Audit("Audit_Get_Connection_Action", new object[] { "LotusNotes" })]
+        [AuditAction("Audit_Get_Connection_Action", new object[] { "LotusNotes" })]
         public override MelveVia.Grpc.Common.Models.ActionResult<ConnectionDetailsLotusNotesModel> Get(int id = 0, mireza.Migration.Core.PlatformConnectionType platformConnectionType = mireza.Migration.Core.PlatformConnectionType.Import)
         {
 
@@ -27,7 +26,7 @@ namespace PoweredBy.Web.Controllers
             }
             if (result.Value.Id == 0)
             {
-                result.Value.Platform = Platform.LotusNotes;
+                result.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.LotusNotes;
                 result.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.Import;
             }
 
@@ -36,7 +35,7 @@ namespace PoweredBy.Web.Controllers
 
    
         [AllowAnonymous]
-        [Audit("Audit_Post_Connection_Action", new object[] { "LotusNotes" })]
+        [AuditAction("Audit_Post_Connection_Action", new object[] { "LotusNotes" })]
         public override NotificationActionResult<int> Post(ConnectionDetailsLotusNotesModel model)
         {
             try
@@ -48,9 +47,9 @@ namespace PoweredBy.Web.Controllers
                 {
                     model.BaseDomainName = "customer.example";
                 }
-                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.Import && model.Platform == Platform.Undefined)
+                if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.Import && model.Platform == 0)
                 {
-                    model.Platform = Platform.LotusNotes;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.LotusNotes;
                 }
                 var response = base.Post(model);
                 if (response != null && response.Success)

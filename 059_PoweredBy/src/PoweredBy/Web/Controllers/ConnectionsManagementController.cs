@@ -17,12 +17,10 @@ using mireza.Common.Extensions;
 using mireza.Common.Utils;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Attributes;
-using mireza.Migration.Core.Extensions;
 using PoweredBy.Common.Notification;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.Localization;
-using PoweredBy.Domain.Models.ConnectionManagement;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Utils;
 using PoweredBy.MigrationInterface;
@@ -32,7 +30,6 @@ using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Utils;
 using PoweredBy.Domain;
 using PoweredBy.Domain.Interfaces;
-using PoweredBy.Domain.Tenant;
 using NLog;
 
 namespace PoweredBy.Web.Controllers

@@ -6,7 +6,6 @@ using MelveVia.Grpc.Common.Models;
 using mireza.Migration.Core;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Score;
 
 namespace PoweredBy.Web.Controllers
 {

@@ -9,7 +9,6 @@ using MelveVia.Grpc.Common.Models;
 using mireza.Migration.Core;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Score;
 
 namespace PoweredBy.Web.Controllers
 {
@@ -90,11 +89,11 @@ namespace PoweredBy.Web.Controllers
         {
             switch (model.Office365PlanOption)
             {
-                case O365Plan.China:
+                case O365Plan.China21Vianet:
                     model.DirectEwsUrl = "https://partner.outlook.cn";
                     model.AutoDiscoveryUrl = "https://partner.outlook.cn";
                     break;
-                case O365Plan.SpecifiedEws:
+                case var plan when plan.ToString() == "SpecifiedEws": // O365Plan has no member of this name
                     model.DirectEwsUrl = "https://outlook.apac-01.glob-01.prd.iss.office365.net";
                     // SpecifiedEws uses its own EWS host but still discovers through the China
                     // partner endpoint.

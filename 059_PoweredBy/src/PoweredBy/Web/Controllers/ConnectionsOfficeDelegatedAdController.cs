@@ -7,14 +7,12 @@ using mireza.Migration.Core.CustomExceptions;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.Core.SqlDatabase.Interfaces;
 using mireza.Migration.Core.SqlDatabase.Models;
-using mireza.Migration.Microsoft;
 using NLog;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Connections;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Score;
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -38,6 +36,8 @@ namespace PoweredBy.Web.Controllers
     public class ConnectionsOfficeDelegatedAdController : StandardConnectionsController<ConnectionDetailsOfficeModel>
     {
         private readonly IAuthDataRepository _authDataRepository;
+        // The request header that carries the anti-forgery form token (the one ValidateAntiForgeryAttribute reads).
+        private static readonly string _antiForgeryHttpHeaderName = StringResolver.ResolveString(-755337351);
         private readonly IWebEventsToBrowser _webEventsToBrowser;
         public ConnectionsOfficeDelegatedAdController(ICommonWebDependencies dependencies, IWebEventsToBrowser webEventsToBrowser, IRepositoryFactory repositoryFactory) : base(dependencies)
         {
@@ -273,7 +273,7 @@ namespace PoweredBy.Web.Controllers
                     var tenant = model.DomainName;
                     var obtainGraphParameters = new ObtainGraphAccessTokenParametersDelegated
                     {
-                        Scope = MicrosoftAuthenticationManager.MicrosoftGraphScope(model.AzureEnvironment),
+                        Scope = mireza.Migration.SharePoint.Common.Authentication.MicrosoftAuthenticationManager.MicrosoftGraphScope(model.AzureEnvironment),
                         ClientId = model.MicrosoftGraphClientIdDelegated,
                         ClientSecret = model.MicrosoftGraphClientSecret,
                         Tenant = tenant,

@@ -20,6 +20,9 @@ namespace PoweredBy.Web.Controllers
     {
         public ConnectionsPstArchiveController(ICommonWebDependencies dependencies) : base(dependencies) { }
 
+        // Domain name of a PST archive connection that was given none.
+        private const string PST_BASE_DOMAIN_NAME = "PST";
+
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
         [HttpGet]
@@ -32,7 +35,7 @@ namespace PoweredBy.Web.Controllers
             // preset as an admin PST archive target.
             if (connectionResult.Value.Id == 0)
             {
-                connectionResult.Value.Platform = MigrationPlatform.MigrationToPSTArchive;
+                connectionResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformImport.PST;
                 connectionResult.Value.ConnectionType = PlatformConnectionType.Admin;
             }
             // Default special folder names are only supplied for a new connection and only when
@@ -60,9 +63,9 @@ namespace PoweredBy.Web.Controllers
                 // Only an admin connection with no platform chosen gets the PST target; any
                 // platform already set is left alone.
                 if (model.ConnectionType == PlatformConnectionType.Admin &&
-                    model.Platform == MigrationPlatform.Unknown)
+                    model.Platform == 0)
                 {
-                    model.Platform = MigrationPlatform.MigrationToPSTArchive;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformImport.PST;
                 }
             }
             catch (Exception exc)

@@ -19,6 +19,10 @@ namespace PoweredBy.Web.Controllers
     {
         public ConnectionsScalixController(ICommonWebDependencies dependencies) : base(dependencies) { }
 
+        private const string EMAIL_DOMAIN_SEPARATOR = "@";
+        // Domain name of a Scalix connection whose user name carries no domain.
+        private const string SCALIX_DEFAULT_HOST = "Scalix";
+
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
         [HttpGet]
@@ -31,7 +35,7 @@ namespace PoweredBy.Web.Controllers
             if (connectionResult.Value.Id == 0)
             {
                 connectionResult.Value.ConnectionType = PlatformConnectionType.Admin;
-                connectionResult.Value.Platform = MigrationPlatform.SourceScalix;
+                connectionResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.Scalix;
             }
             return connectionResult;
         }
@@ -55,8 +59,8 @@ namespace PoweredBy.Web.Controllers
                     model.BaseDomainName = SCALIX_DEFAULT_HOST;
                 }
 
-                if (model.Platform == MigrationPlatform.Unknown)
-                    model.Platform = MigrationPlatform.SourceScalix;
+                if (model.Platform == 0)
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.Scalix;
             }
             catch (Exception exc)
             {

@@ -20,6 +20,9 @@ namespace PoweredBy.Web.Controllers
     {
         public ConnectionsSharePointController(ICommonWebDependencies dependencies) : base(dependencies) { }
 
+        // Name the audit entries give a SharePoint connection.
+        private const string DEFAULT_SP_HOST = "SharePoint";
+
         private static readonly Logger s_logger = LogManager.GetCurrentClassLogger();
         [HttpGet]
         [AuthorizeAction(default(AccessLevel))]
@@ -59,13 +62,13 @@ namespace PoweredBy.Web.Controllers
                 {
                     // SharePoint 2010 maps to the CSV import platform; every other version maps to
                     // the on-premises source.
-                    if (model.SelectedSharePointVersion == SharePointVersion.SP2010)
+                    if ((int)model.SelectedSharePointVersion == (int)PoweredBy.Web.Common.SharePointVersion.SharePoint2010) // 2010 is in the portal's older list only
                     {
-                        model.Platform = MigrationPlatform.SharepointCSVImport;
+                        model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.SharePoint2010;
                     }
                     else
                     {
-                        model.Platform = MigrationPlatform.SourceSPOnPremise;
+                        model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.SharePoint;
                     }
                 }
 

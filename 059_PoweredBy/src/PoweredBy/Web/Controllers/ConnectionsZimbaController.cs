@@ -31,7 +31,7 @@ namespace PoweredBy.Web.Controllers
             // asked for the admin connection type.
             if (connectionResult.Value.Id == 0 && platformConnectionType == PlatformConnectionType.Admin)
             {
-                connectionResult.Value.Platform = MigrationPlatform.SourceZimbra;
+                connectionResult.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.Zimbra;
                 connectionResult.Value.ConnectionType = PlatformConnectionType.Admin;
             }
             return connectionResult;
@@ -56,9 +56,9 @@ namespace PoweredBy.Web.Controllers
                 // An admin connection gets the Zimbra source platform only when no platform was
                 // chosen.
                 if (model.ConnectionType == PlatformConnectionType.Admin &&
-                    model.Platform == MigrationPlatform.Unknown)
+                    model.Platform == 0)
                 {
-                    model.Platform = MigrationPlatform.SourceZimbra;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.Zimbra;
                 }
                 #endregion
             }

@@ -1,16 +1,13 @@
 using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common;
-using PoweredBy.Web.Models.ConfigurationModel;
 using System;
 using PoweredBy.Domain;
 using PoweredBy.Domain.ConfigurationModels;
-using PoweredBy.Domain.Models.UsersExport;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.Web.Helpers;
 using mireza.Common;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.UsersExport;
-using Converter = PoweredBy.Web.Common.AutoMapper.ConfigurationModels.ConfigurationModelConverter;
 
 namespace PoweredBy.Web.Controllers
 {

@@ -1,5 +1,4 @@
 using NLog;
-using PoweredBy.Web.Models.ContentSecurityPolicy;
 using System.Net;
 using System.Net.Http;
 using System.Threading;

@@ -10,7 +10,6 @@ using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.MigrationInterface;
-using PoweredBy.Web.Domain.Constants;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Utils;
@@ -82,7 +81,7 @@ namespace PoweredBy.Web.Controllers
                 }
                 // The import platform is saved before the Exchange version, because the version is
                 // derived from it.
-                var migrationPlatformImport = destinationPlatform.MapMigrationPlatformImportByDestinationPlatform();
+                var migrationPlatformImport = PoweredBy.Domain.Platforms.PlatformsConverter.MapMigrationPlatformImportByDestinationPlatform(destinationPlatform);
                 ConfigurationProvider.SaveProperty(migrationPlatformImport, nameof(MigrationPlatformImport));
 
                 // Exchange web-service imports also need their matching Exchange version saved as

@@ -757,6 +757,16 @@ namespace PoweredBy.Web.Controllers
             return model;
         }
 
+        // The domain's item counts and sizes over time, summed per hour.
+        private List<DomainStatisticsOverTimeModel> GetAggregatedStatsOverTime(string domain)
+        {
+            return (dataAccess.DomainStatisticsRepository.GetStatsOverTime(domain) ?? new List<ProjectDomainStatisticsOverTime>())
+                .GroupBy(e => new DateTime(e.Date.Year, e.Date.Month, e.Date.Day, e.Date.Hour, 0, 0, e.Date.Kind))
+                .OrderBy(g => g.Key)
+                .Select(g => new DomainStatisticsOverTimeModel { Date = g.Key, Count = g.Sum(e => e.Count), Size = g.Sum(e => e.Size) })
+                .ToList();
+        }
+
         private DomainStatisticsModel GetDomainStatistics(ProjectDomainStatisticsEntry entry,
             ProjectDomainPerformanceStatistics performanceEntry,
             List<ProjectDomainAggregatedPerformanceStatistics> aggregatedEntries, string domain)
@@ -773,7 +783,7 @@ namespace PoweredBy.Web.Controllers
                 // below covers every MessageType value.
                 var types = new List<MessageType>
                 {
-                    MessageType.Email,
+                    MessageType.Mail,
                     MessageType.DocumentFolder,
                     MessageType.Appointment,
                     MessageType.Document

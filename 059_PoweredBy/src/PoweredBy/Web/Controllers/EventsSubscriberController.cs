@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Http;
 using NLog;
-using PoweredBy.Common.Attributes;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.Attributes;
 using PoweredBy.Localization;

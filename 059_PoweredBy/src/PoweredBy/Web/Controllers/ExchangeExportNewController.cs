@@ -1,5 +1,4 @@
 using System.Web.Http;
-using PoweredBy.Common.Models.Constants;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Web.Helpers;
@@ -22,7 +21,7 @@ namespace PoweredBy.Web.Controllers
             var data = base.Get();
             if (data.Value != null)
             {
-                data.Value.AdminPassword = PasswordModels.PasswordMask;
+                data.Value.AdminPassword = CommonConstants.MaskedPassword;
             }
 
             return data;
@@ -32,7 +31,7 @@ namespace PoweredBy.Web.Controllers
         {
             // A mask coming back means the user did not change the password, so the stored export
             // password is restored before saving.
-            if (model.AdminPassword == PasswordModels.PasswordMask)
+            if (model.AdminPassword == CommonConstants.MaskedPassword)
             {
                 model.AdminPassword = ConfigurationProvider.Configuration.ExchangeWsAdminPasswordExport;
             }

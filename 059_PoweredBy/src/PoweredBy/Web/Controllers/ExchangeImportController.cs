@@ -1,6 +1,5 @@
 using System.Web.Http;
 using mireza.Migration.Core;
-using PoweredBy.Common.Models.Constants;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Web.Helpers;
@@ -20,7 +19,7 @@ namespace PoweredBy.Web.Controllers
 
             if (data.Value != null)
             {
-                data.Value.AdminPassword = PasswordModels.PasswordMask;
+                data.Value.AdminPassword = CommonConstants.MaskedPassword;
             }
 
             return data;
@@ -29,7 +28,7 @@ namespace PoweredBy.Web.Controllers
         {
             // Same mask round trip as Get: an unchanged mask maps back to the stored import
             // password.
-            if (model.AdminPassword == PasswordModels.PasswordMask)
+            if (model.AdminPassword == CommonConstants.MaskedPassword)
             {
                 model.AdminPassword = ConfigurationProvider.Configuration.ExchangeWsAdminPassword;
             }

@@ -11,7 +11,6 @@ using PoweredBy.Localization;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Common;
 using Newtonsoft.Json.Serialization;
-using PoweredBy.Common.Attributes;
 using PoweredBy.Domain.Interfaces;
 
 namespace PoweredBy.Web.Controllers

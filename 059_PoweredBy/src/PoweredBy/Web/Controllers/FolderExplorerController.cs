@@ -19,7 +19,7 @@ namespace PoweredBy.Web.Controllers
     public class FolderExplorerController : BaseApiController
     {
         private readonly IFolderExplorerService folderExplorerService;
-        private readonly Common.User.IUserInfoProvider userManager;
+        private readonly PoweredBy.Common.User.IUserInfoProvider userManager;
         private readonly Domain.Interfaces.IAuditManager auditManager;
 
         private static readonly Logger logger = LogManager.GetLogger("FolderExplorer");

@@ -1,7 +1,6 @@
 using Pri.LongPath;
 using System.Linq;
 using MelveVia.Grpc.Common.Models;
-using PoweredBy.Common.Models.Constants;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
@@ -57,7 +56,7 @@ namespace PoweredBy.Web.Controllers
             if (actionResult.Value != null)
             {
                 // Proxy password is masked; Post restores it when the mask comes back.
-                actionResult.Value.AdvancedSettings.Password = PasswordModels.PasswordMask;
+                actionResult.Value.AdvancedSettings.Password = CommonConstants.MaskedPassword;
             }
 
             actionResult.Value.MigrateChats = Dependencies.ConfigurationProvider.Configuration.GoogleExportMigrateChats;
@@ -71,8 +70,8 @@ namespace PoweredBy.Web.Controllers
         public override Models.Notifications.NotificationActionResult Post(GeneralMigrationModel model)
         {
             // Turns the submitted names into project file paths under fixed names before saving.
-            model.AdvancedSettings.AddressReplacements = UpdateProjectFile(model.AdvancedSettings.AddressReplacements, ConfigurationFileNames.AddressReplacementsFileName);
-            model.AdvancedSettings.ImagePath = UpdateProjectFile(model.AdvancedSettings.ImagePath, ConfigurationFileNames.ProfilePictureFileName);
+            model.AdvancedSettings.AddressReplacements = UpdateProjectFile(model.AdvancedSettings.AddressReplacements, "DomainReplacementsFile");
+            model.AdvancedSettings.ImagePath = UpdateProjectFile(model.AdvancedSettings.ImagePath, "CustomImagePath");
 
             if (model.AdvancedSettings.AddressDomainReplacements != null && model.AdvancedSettings.AddressDomainReplacements.Count > 0)
             {
@@ -80,7 +79,7 @@ namespace PoweredBy.Web.Controllers
                 model.AdvancedSettings.AddressDomainReplacements = model.AdvancedSettings.AddressDomainReplacements.DistinctBy(a => a.Name).ToList();
             }
 
-            if(model.AdvancedSettings.Password == PasswordModels.PasswordMask)
+            if(model.AdvancedSettings.Password == CommonConstants.MaskedPassword)
             {
                 model.AdvancedSettings.Password = ConfigurationProvider.Configuration.ProxyPassword;
             }

@@ -5,7 +5,6 @@ using mireza.Common;
 using mireza.Common.Utils;
 using mireza.Migration.Core;
 using NLog;
-using PoweredBy.Common.Models.Constants;
 using PoweredBy.Common.User;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Localization;
@@ -15,7 +14,7 @@ using PoweredBy.Web.Helpers;
 namespace PoweredBy.Web.Controllers
 {
     [Authorize]
-    public class GlobalSettingsController : Controller
+    public class GlobalSettingsController : System.Web.Mvc.Controller
     {
         private readonly ICommonWebDependencies _dependencies;
         private static readonly ILogger _logger = LogManager.GetCurrentClassLogger();

@@ -5,7 +5,6 @@ using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using mireza.Migration.Core;
 using NLog;
-using PoweredBy.Common.Models.Constants;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Localization;
@@ -56,7 +55,7 @@ namespace PoweredBy.Web.Controllers
                         {
                             // Service account keys are copied to a fixed project file name and the
                             // stored path updated.
-                            model.PrivateKeyPath = UpdateProjectFile(model.PrivateKeyPath, ConfigurationFileNames.ServiceAccountPrivateKeyPath);
+                            model.PrivateKeyPath = UpdateProjectFile(model.PrivateKeyPath, "ExportGoogleCertificatePath");
 
                             break;
                         }
@@ -64,7 +63,7 @@ namespace PoweredBy.Web.Controllers
                         {
                             // The token file also yields the service account email; null fields
                             // leave the model's values as sent.
-                            var result = UpdateProjectFileJson(model.JsonKeyPath, ConfigurationFileNames.GoogleAuthTokenFileName);
+                            var result = UpdateProjectFileJson(model.JsonKeyPath, "ExportGoogleJsonPath");
 
                             if (result.ServiceAccountEmail != null)
                             {

@@ -5,7 +5,6 @@ using MelveVia.Grpc.Common.Models;
 using mireza.Common;
 using mireza.Migration.Core;
 using NLog;
-using PoweredBy.Common.Models.Constants;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Localization;
@@ -55,7 +54,7 @@ namespace PoweredBy.Web.Controllers
                     case GoogleAuthenticationMethod.ServiceAccount:
                         {
                             // Service account keys are copied to a fixed project file name.
-                            model.PrivateKeyPath = UpdateProjectFile(model.PrivateKeyPath, ConfigurationFileNames.ServiceAccountPrivateKeyPath);
+                            model.PrivateKeyPath = UpdateProjectFile(model.PrivateKeyPath, "ImportGoogleCertificatePath");
 
                             break;
                         }
@@ -63,7 +62,7 @@ namespace PoweredBy.Web.Controllers
                         {
                             // Null email or file name from the token file leaves the submitted
                             // values in place.
-                            var result = UpdateProjectFileJson(model.JsonKeyPath, ConfigurationFileNames.GoogleAuthTokenFileName);
+                            var result = UpdateProjectFileJson(model.JsonKeyPath, "ImportGoogleJsonPath");
 
                             if (result.ServiceAccountEmail != null)
                             {

@@ -2,7 +2,6 @@ using MelveVia.Grpc.Common.Models;
 using mireza.Common.Extensions;
 using mireza.Migration.Core;
 using NLog;
-using PoweredBy.Common.Domain;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Web.Helpers;
 using System;

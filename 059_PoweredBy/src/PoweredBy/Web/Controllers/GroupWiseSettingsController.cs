@@ -1,6 +1,5 @@
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Domain.Loc;
 using PoweredBy.Web.Helpers;
 using System.Web.Http;
 

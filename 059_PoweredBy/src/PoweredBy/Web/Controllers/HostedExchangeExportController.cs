@@ -1,12 +1,9 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Admin;
 using mireza.Migration.Core;
-using MelveVia.Shared.Common.Helpers;
 using NLog;
-using PoweredBy.Common.Domain;
 using PoweredBy.Domain.Common;
 using PoweredBy.Domain.ConfigurationModels;
-using PoweredBy.Domain.Migration;
 using PoweredBy.Web.Common;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;

@@ -1,12 +1,10 @@
 using MelveVia.Grpc.Common.Models;
 using mireza.Common.Extensions;
-using mireza.Common.Hepers;
 using mireza.Migration.Core;
 using mireza.Migration.Imap;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Domain.ConfigurationModels;
-using PoweredBy.Domain.Migration;
 using PoweredBy.Web.Common;
 using PoweredBy.Web.Helpers;
 using System;

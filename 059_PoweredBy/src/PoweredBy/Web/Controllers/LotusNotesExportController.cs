@@ -1,7 +1,6 @@
 using NLog;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Domain.Loc;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using System;
@@ -30,16 +29,16 @@ namespace PoweredBy.Web.Controllers
             }
             if (result.Value != null)
             {
-                result.Value.LotusAdminPassword = NotePassword;
+                result.Value.LotusAdminPassword = PasswordPlaceholder;
             }
             if (result.Value != null)
             {
-                result.Value.LotusWindowsPassword = NotePassword;
+                result.Value.LotusWindowsPassword = PasswordPlaceholder;
             }
             return result;
         }
 
-        [Audit("Audit_Saving_Configuration_Action")]
+        [AuditAction("Audit_Saving_Configuration_Action")]
         [AllowAnonymous]
         public override NotificationActionResult Post(LotusNotesSettingsExportModel model)
         {
@@ -54,8 +53,8 @@ namespace PoweredBy.Web.Controllers
                 return this.CreateErrorResponse(ServerErrorTitleKey, ServerErrorMessageKey);
             }
             //If the admin password is still the original mask string then reset with the old real password
-            if (model.LotusAdminPassword == NotePassword) { model.LotusAdminPassword = ConfigurationProvider.Configuration.NotesAdminPassword; }
-            if (model.LotusWindowsPassword == NotePassword) { model.LotusWindowsPassword = ConfigurationProvider.Configuration.NotesWindowsPassword; }
+            if (model.LotusAdminPassword == PasswordPlaceholder) { model.LotusAdminPassword = ConfigurationProvider.Configuration.NotesAdminPassword; }
+            if (model.LotusWindowsPassword == PasswordPlaceholder) { model.LotusWindowsPassword = ConfigurationProvider.Configuration.NotesWindowsPassword; }
             return base.Post(model);
         }
     }

@@ -1,4 +1,3 @@
-using PoweredBy.Common.MigrationMailbox;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Web.Helpers;

@@ -16,7 +16,6 @@ using PoweredBy.MigrationInterface;
 using PoweredBy.Common.Models.CoExistence;
 using PoweredBy.Common.Notification;
 using PoweredBy.Common.Utils;
-using PoweredBy.DataAccess.Repositories.Interfaces.Keys;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Models.OfficeCoExistence;
@@ -138,7 +137,7 @@ namespace PoweredBy.Web.Controllers
 
                 if (!string.IsNullOrEmpty(coExistenceId))
                 {
-                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Error, DateTime.UtcNow));
+                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Failed, DateTime.UtcNow));
                 }
 
                 var errorNotification = PublishUserErrorNotification(
@@ -152,7 +151,7 @@ namespace PoweredBy.Web.Controllers
 
                 if (!string.IsNullOrEmpty(coExistenceId))
                 {
-                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Error, DateTime.UtcNow));
+                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Failed, DateTime.UtcNow));
                 }
 
                 return CreateDefaultErrorResponse();
@@ -227,7 +226,7 @@ namespace PoweredBy.Web.Controllers
                 }
 
                 coExistenceId = _officeCoExistenceUtils.BuildCoExistenceId(configuration.ExportDomain, configuration.ImportDomain);
-                _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Processing, DateTime.UtcNow);
+                _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.InProgress, DateTime.UtcNow);
 
                 // 2. start the office co-existence process
                 var startMessage = new StartOfficeCoExistence
@@ -251,7 +250,7 @@ namespace PoweredBy.Web.Controllers
 
                 if (!string.IsNullOrEmpty(coExistenceId))
                 {
-                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Error, DateTime.UtcNow));
+                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Failed, DateTime.UtcNow));
                 }
 
                 var errorNotification = PublishUserErrorNotification(
@@ -265,7 +264,7 @@ namespace PoweredBy.Web.Controllers
 
                 if (!string.IsNullOrEmpty(coExistenceId))
                 {
-                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Error, DateTime.UtcNow));
+                    SafeActionUtil.Execute(() => _officeCoExistenceRepository.SetStatus(coExistenceId, OfficeCoExistenceStatus.Failed, DateTime.UtcNow));
                 }
 
                 return CreateDefaultErrorResponse();

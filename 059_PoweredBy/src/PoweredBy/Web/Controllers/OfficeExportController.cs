@@ -61,11 +61,11 @@ namespace PoweredBy.Web.Controllers
             {
                 switch (resultValue.Office365PlanOption)
                 {
-                    case O365Plan.Ö365DE:
+                    case O365Plan.Germany:
                         resultValue.AdvancedSettings.DirectEwsUrl = "https://EWShosting.ö365.de/ews/Exchange.asmx";
                         resultValue.AdvancedSettings.AutoDiscoveryUrl = "https://autodiscover.ö365.de/autodiscover/autodiscover.svc";
                         break;
-                    case O365Plan.O365:
+                    case O365Plan.Default:
                         resultValue.AdvancedSettings.DirectEwsUrl = "https://outlook.office365.com/ews/exchange.asmx";
                         resultValue.AdvancedSettings.AutoDiscoveryUrl = "https://autodiscover.ö365.de/autodiscover/autodiscover.svc";
                         break;

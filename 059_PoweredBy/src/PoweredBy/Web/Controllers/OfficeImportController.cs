@@ -6,7 +6,6 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.CustomExceptions;
 using mireza.Migration.Core.OAuth.Microsoft;
-using mireza.Migration.Microsoft;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.DataAccess.Repositories;
@@ -14,7 +13,6 @@ using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Web.Common;
 using PoweredBy.Web.Models;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Services;
 using PoweredBy.Web.Utils;
 using Pri.LongPath;
 using System;
@@ -281,7 +279,7 @@ namespace PoweredBy.Web.Controllers
                     var parameters = new ObtainGraphAccessTokenParametersDelegated
                     {
 
-                        Scope = MicrosoftAuthenticationManager.MicrosoftGraphScope(configuration.AzureEnvironment),
+                        Scope = mireza.Migration.SharePoint.Common.Authentication.MicrosoftAuthenticationManager.MicrosoftGraphScope(configuration.AzureEnvironment),
                         ClientId = configuration.MicrosoftGraphClientIdDelegated,
                         ClientSecret = configuration.MicrosoftGraphClientSecret,
                         Tenant = configuration.ExchangeWsDomainName,
@@ -333,12 +331,12 @@ namespace PoweredBy.Web.Controllers
         {
             if (ConfigurationProvider.Configuration.MigrationPlatformImport == MigrationPlatformImport.Office365)
             {
-                if (model.Office365PlanOption == O365Plan.O1GOV)
+                if (model.Office365PlanOption.ToString() == "O1GOV") // O365Plan has no members O1GOV, O5GCC
                 {
                     model.AdvancedSettings.DirectEwsUrl = WebConstants.Plan01GovDirectEwsUrl;
                     model.AdvancedSettings.AutoDiscoveryUrl = WebConstants.Plan01GovAutoDiscoveryUrl;
                 }
-                else if (model.Office365PlanOption == O365Plan.O5GCC)
+                else if (model.Office365PlanOption.ToString() == "O5GCC")
                 {
                     model.AdvancedSettings.DirectEwsUrl = WebConstants.O5GccDirectEwsUrl;
                     // O5GCC uses its own EWS URL but shares autodiscovery with O1GOV.

@@ -8,7 +8,6 @@ using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models;
 using PoweredBy.Web.Models.Notifications;
-using PoweredBy.Web.Services;
 using System;
 using System.Web.Http;
 
@@ -20,8 +19,8 @@ namespace PoweredBy.Web.Controllers
 	/// </summary>
 	[Authorize]
 	public class OracleCommunicationsExportController : StandardConfigController<OracleCommunicationsExportModel, 
-		Domain.OracleCommunicationsExport, OracleCommunicationsExportAdvancedModel, 
-		Domain.OracleCommunicationsExportAdvanced>
+		PoweredBy.Domain.ConfigurationModels.Domain.OracleCommunicationsExport, OracleCommunicationsExportAdvancedModel, 
+		PoweredBy.Domain.ConfigurationModels.Domain.OracleCommunicationsExportAdvanced>
 	{
 		public OracleCommunicationsExportController(ICommonWebDependencies dependencies) : base(dependencies) { }
 		private static readonly Logger logger = LogManager.GetLogger(nameof(OracleCommunicationsExportController));

@@ -47,7 +47,7 @@ namespace PoweredBy.Web.Controllers
 
         [HttpGet]
         [AuthorizeAction(AccessLevel.Default)]
-        [AuditAction(actionAuditKey: "Audit_Start_Test_Connection_Action")]
+        [AuditAction("Audit_Start_Test_Connection_Action")]
         public NotificationActionResult<TestStartModel> StartConnectionTestForSourcePlatform(int connectionId)
         {
             NotificationActionResult<TestStartModel> res;
@@ -81,7 +81,7 @@ namespace PoweredBy.Web.Controllers
 
         [HttpGet]
         [AuthorizeAction(AccessLevel.Default)]
-        [AuditAction(actionAuditKey: "Audit_Start_Test_Connection_Action")]
+        [AuditAction("Audit_Start_Test_Connection_Action")]
         public NotificationActionResult<TestStartModel> StartConnectionTestForDestinationPlatform(int connectionId)
         {
             NotificationActionResult<TestStartModel> res;
@@ -141,7 +141,7 @@ namespace PoweredBy.Web.Controllers
 
         [HttpGet]
         [AuthorizeAction(AccessLevel.Default)]
-        [AuditAction(actionAuditKey: "Audit_Stop_Test_Connection_Action")]
+        [AuditAction("Audit_Stop_Test_Connection_Action")]
         [ConfigurationExists(true)]
         public NotificationActionResult Stop(string taskId)
         {

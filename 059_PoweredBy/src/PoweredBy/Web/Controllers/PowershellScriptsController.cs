@@ -8,7 +8,6 @@ using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.Interfaces;
 using Newtonsoft.Json;
-using mireza.Migration.Core.Windows.PowerShell;
 
 namespace PoweredBy.Web.Controllers
 {

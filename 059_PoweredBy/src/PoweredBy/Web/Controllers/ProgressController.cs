@@ -46,7 +46,6 @@ using mireza.Migration.Core;
 using mireza.Migration.Core.LicenseV2;
 using SortDirection = PoweredBy.Common.Models.SortDirection;
 using mireza.Migration.Core.TotalStats;
-using PoweredBy.Domain.Models.Enums;
 using PoweredBy.Domain.CoExistence;
 
 namespace PoweredBy.Web.Controllers

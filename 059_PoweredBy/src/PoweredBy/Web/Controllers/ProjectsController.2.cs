@@ -32,7 +32,7 @@ namespace PoweredBy.Web.Controllers
                 throw new FileNotFoundException(string.Format("Can't find configuration file for the project {0}.", dou));
             // The Guid is passed alongside the serialized text so the deserialized configuration
             // can be tied to its project.
-            return dkq.Configuration.DeserializeConfiguration(dou, true);
+            return PoweredBy.Domain.ConfigurationManagment.ConfigurationUtils.DeserializeConfiguration(dkq.Configuration, dou, true);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace PoweredBy.Web.Controllers
         /// </summary>
         private string BuildExportFileName(Guid doy, mireza.Migration.Core.Configuration dlz)
         {
-            string doz = (string.IsNullOrEmpty(dlz.ConfigurationName) ? doy.ToString() : dlz.ConfigurationName).EnsureSafeFileName();
+            string doz = mireza.Common.SafeFileUtils.EnsureSafeFileName(string.IsNullOrEmpty(dlz.ConfigurationName) ? doy.ToString() : dlz.ConfigurationName);
             // An epoch LastMigrationStartTime acts as the "never started" marker. Only
             // configurations that have a real start time get the "{name}_{time}" form. For
             // example, a configuration named "Acme" that has run becomes "Acme_" followed by its
@@ -99,7 +99,7 @@ namespace PoweredBy.Web.Controllers
                 // The request carries the current user context together with the project id, so
                 // the tools service acts on behalf of the caller.
                 var clearHistoryRequest = MigrationRequestHelper.BuildDomainToolServiceRequest<ClearHistoryRequest>(configDependencies.CommonDependencies.UserContext, projectId);
-                var deleteResult = serviceCaller.SendMessage(() => toolsService.ClearMigrationHistory(clearHistoryRequest));
+                var deleteResult = serviceCaller.SendMessage(() => toolsService.ClearHistory(clearHistoryRequest));
                 INotification notification;
                 // The project is looked up only after the service call returns. Its Domain fills
                 // in the notification text. If no project exists for the id, the resulting

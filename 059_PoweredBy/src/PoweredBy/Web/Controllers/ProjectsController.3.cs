@@ -17,7 +17,6 @@ using PoweredBy.Domain.Localization;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Models.Projects;
-using PoweredBy.Web.Properties.Resources;
 
 namespace PoweredBy.Web.Controllers
 {
@@ -56,9 +55,9 @@ namespace PoweredBy.Web.Controllers
                 if (!projectsConfigurationModel.IsNullOrEmpty())
                 {
                     var scan = serviceCaller.SendMessage<EnvironmentMigrationScanStatusModel>( GetEnvironmentScanState, null, null );
-                    if (projectsConfigurationModel.Any(x => x.Id == scan?.EnvironmentConfigurationId) && IsScanInProgress(scan.Status.GetValueOrDefault()))
+                    if (projectsConfigurationModel.Any(x => x.Id == scan?.ConfigurationId) && IsScanInProgress(scan.Status))
                     {
-                        var arhivedProjectConfigurationModel = projectsConfigurationModel.FirstOrDefault(x => x.Id == scan?.EnvironmentConfigurationId);
+                        var arhivedProjectConfigurationModel = projectsConfigurationModel.FirstOrDefault(x => x.Id == scan?.ConfigurationId);
                         var configurationShortInfo = dataAccessDependencies.ConfigurationRepository.GetShortInfo(arhivedProjectConfigurationModel.Id);
                         var projectIdentifierArguments = new List<Object> { project.Domain };
                         var scanName = string.Empty;

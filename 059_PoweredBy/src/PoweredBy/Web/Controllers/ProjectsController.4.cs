@@ -17,13 +17,11 @@ using PoweredBy.Domain.Models.Scheduling;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.MigrationInterface;
 using PoweredBy.Web.Common;
-using PoweredBy.Web.Common.ActionAttributes;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Models.Projects;
 using PoweredBy.Web.Utils;
 using System.Reflection;
 using System.Threading.Tasks;
-using PoweredBy.Domain.Platforms.Models;
 using NLog;
 
 namespace PoweredBy.Web.Controllers
@@ -327,7 +325,7 @@ namespace PoweredBy.Web.Controllers
             // Zero or a negative value keeps the existing import platform.
             if (destinationPlatform > 0)
             {
-                configuration.MigrationPlatformImport = ((DestinationPlatform)destinationPlatform).MapMigrationPlatformImportByDestinationPlatform();
+                configuration.MigrationPlatformImport = PoweredBy.Domain.Platforms.PlatformsConverter.MapMigrationPlatformImportByDestinationPlatform((DestinationPlatform)destinationPlatform);
             }
         }
         /// <summary>

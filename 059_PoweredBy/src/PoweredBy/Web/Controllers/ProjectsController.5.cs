@@ -4,49 +4,30 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using mireza.Common;
-using mireza.Common.Interfaces.WebSocket;
-using mireza.Common.Models;
-using mireza.Common.Models.Scheduling;
-using mireza.Common.WebSocket.Models;
-using mireza.Common.WebSocket.Models.JsonMessage;
-using mireza.Communication.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.Core.OAuth.MicrosoftGraph;
-using mireza.Migration.Microsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PoweredBy.Button.Communication;
 using PoweredBy.Common;
-using PoweredBy.Common.Auditing;
-using PoweredBy.Common.Common;
-using PoweredBy.Common.ContextProviders;
-using PoweredBy.Common.Interfaces.Managers;
 using PoweredBy.Common.Models;
 using PoweredBy.Common.Notification;
 using PoweredBy.Common.Utils;
 using PoweredBy.DataAccess;
-using PoweredBy.DataAccess.Communication;
-using PoweredBy.DataAccess.Constants;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.Models.Search;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
-using PoweredBy.Domain.Managers;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Models.Scheduling;
 using PoweredBy.Domain.Utils;
 using PoweredBy.MigrationInterface;
 using PoweredBy.Web.Common;
-using PoweredBy.Web.Converters;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models;
-using PoweredBy.Web.Models.Connection;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Models.Projects;
-using PoweredBy.Web.Providers;
 using PoweredBy.Web.Utils;
 using RestSharp;
 using System;
@@ -692,7 +673,7 @@ namespace PoweredBy.Web.Controllers
 
             var authParameters = new ObtainGraphAccessTokenParametersDelegated()
             {
-                Scope = jsonConfiguration.AzureEnvironment.MicrosoftGraphScope(),
+                Scope = mireza.Migration.SharePoint.Common.Authentication.MicrosoftAuthenticationManager.MicrosoftGraphScope(jsonConfiguration.AzureEnvironment),
                 ClientId = "48837a79-ff85-4ac9-9afa-37c2f707331f",
                 ClientSecret = string.Empty,
                 Tenant = GetExchangeWsDomainName(isImport),
@@ -726,7 +707,7 @@ namespace PoweredBy.Web.Controllers
 
             var authParameters = new ObtainGraphAccessTokenParametersDelegated()
             {
-                Scope = connectionDetails.AzureEnvironment.MicrosoftGraphScope(),
+                Scope = mireza.Migration.SharePoint.Common.Authentication.MicrosoftAuthenticationManager.MicrosoftGraphScope(connectionDetails.AzureEnvironment),
                 ClientId = "48837a79-ff85-4ac9-9afa-37c2f707331f",
                 ClientSecret = string.Empty,
                 Tenant = azureDomain,

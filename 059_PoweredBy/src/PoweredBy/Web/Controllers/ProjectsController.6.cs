@@ -10,20 +10,12 @@ using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Microsoft;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Context;
-using mireza.Migration.Core.Logging;
-using mireza.Migration.Core.MailRecipients;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.Core.OAuth.MicrosoftGraph;
 using mireza.Migration.Core.PowerShell;
-using mireza.Migration.Core.Utils.StatusTracker;
 using mireza.Migration.ExchangeWS.PowerShell;
-using mireza.Migration.Microsoft;
 using mireza.Migration.PowerShell;
-using mireza.Migration.PowerShell.Core;
 using mireza.Migration.PowerShell.Scripts;
-using mireza.Migration.PowerShell.Scripts.Common.Mailbox;
-using mireza.Migration.PowerShell.Scripts.PublicFolderListing;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.DataAccess.Models;
@@ -34,21 +26,14 @@ using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models;
-using PoweredBy.Domain.Models.Enums;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Models.Scheduling;
-using PoweredBy.Migration;
 using PoweredBy.MigrationInterface;
 using PoweredBy.Web.Common;
-using PoweredBy.Web.Common.QueryParams.DataTable;
-using PoweredBy.Web.Controllers.HelpersAndUtils;
 using PoweredBy.Web.Models;
 using PoweredBy.Web.Models.Configuration;
-using PoweredBy.Web.Models.Configuration.Enums;
-using PoweredBy.Web.Models.Configuration.Providers;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Models.Projects;
-using PoweredBy.Web.Models.UserInfo;
 using PoweredBy.Web.Utils;
 using System;
 using System.Collections.Generic;
@@ -89,7 +74,7 @@ namespace PoweredBy.Web.Controllers
 
                 var obtainTokenParameters = new ObtainGraphAccessTokenParametersDelegated
                 {
-                    Scope = MicrosoftAuthenticationManager.MicrosoftGraphScope(connectionSettings.AzureEnvironment),
+                    Scope = mireza.Migration.SharePoint.Common.Authentication.MicrosoftAuthenticationManager.MicrosoftGraphScope(connectionSettings.AzureEnvironment),
                     ClientId = WebConstants.ExpressConsent_ClientId,
                     ClientSecret = string.Empty,
                     Tenant = tenant,
@@ -135,7 +120,7 @@ namespace PoweredBy.Web.Controllers
                 migration.MultiServerMigration = true;
                 var obtainTokenParameters = new ObtainGraphAccessTokenParametersDelegated
                 {
-                    Scope = MicrosoftAuthenticationManager.MicrosoftGraphScope(migration.AzureEnvironment),
+                    Scope = mireza.Migration.SharePoint.Common.Authentication.MicrosoftAuthenticationManager.MicrosoftGraphScope(migration.AzureEnvironment),
                     ClientId = WebConstants.ExpressConsent_ClientId,
                     ClientSecret = string.Empty,
                     Tenant = GetExchangeWsDomainName(isImporting),

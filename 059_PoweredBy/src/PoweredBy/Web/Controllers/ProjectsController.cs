@@ -22,16 +22,10 @@ using PoweredBy.Common.Models.VolumeCap;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.QueryAttributes;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.Domain.Constants;
-using PoweredBy.Domain.Enums;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.License;
 using PoweredBy.Domain.Models.EmailNotifications;
-using PoweredBy.Domain.Models.ProjectDependencies;
-using PoweredBy.Domain.Models.PropertyHealthCheck;
-using PoweredBy.Domain.Models.Source;
 using PoweredBy.Domain.UsersExport;
 using PoweredBy.Domain.VolumeSizeValidator;
 using PoweredBy.Localization;
@@ -43,7 +37,6 @@ using PoweredBy.Web.Models;
 using PoweredBy.Web.Models.Common;
 using PoweredBy.Web.Models.Notifications;
 using PoweredBy.Web.Models.Projects;
-using PoweredBy.Web.Models.Source;
 using PoweredBy.Web.Utils;
 using Exception = System.Exception;
 
@@ -459,7 +452,7 @@ namespace PoweredBy.Web.Controllers
                     .Count();
                 model.Role = (int)configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.Role;
                 model.UserId = configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId;
-                var entry = dataAccessDependencies.UserRepository.GetUserByLogin(model.Login);
+                var entry = dataAccessDependencies.UserRepository.GetUserByUsername(model.Login);
                 StringBuilder sb = new StringBuilder();
                 // Initials take the first non-space character of the first and last names. For
                 // example, "  ann" and "lee" give "AL".

@@ -43,7 +43,7 @@ namespace PoweredBy.Web.Controllers
                 resultModel.Status = new Status
                 {
                     Success = false,
-                    Message = _dependencies.LocalizationProvider.Get(AuditMessage.SERVER_ERROR_MESSAGE.Code)
+                    Message = _dependencies.LocalizationProvider.Get("Misc.Error_Notification_Content")
                 };
             }
 

@@ -45,7 +45,7 @@ namespace PoweredBy.Web.Controllers
 
             try
             {
-                var loggedInUser = _dataAccessDependencies.UserRepository.GetById(_commonDependencies.UserContext.UserId);
+                var loggedInUser = _dataAccessDependencies.UserRepository.GetUser(_commonDependencies.UserContext.UserId);
                 if (!string.IsNullOrEmpty(model.CurrentPassword)
                     && PasswordHash.ValidatePassword(model.CurrentPassword, loggedInUser.Password))
                 {

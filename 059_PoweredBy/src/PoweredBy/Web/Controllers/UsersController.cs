@@ -5,7 +5,6 @@ using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Services.Models;
 using mireza.Common;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Interface;
 using Microsoft.Ajax.Utilities;
 using Newtonsoft.Json;
 using NLog;

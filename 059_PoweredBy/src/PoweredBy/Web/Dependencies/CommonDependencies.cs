@@ -9,6 +9,7 @@ using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.License;
 using PoweredBy.Localization;
 using PoweredBy.Web.Helpers;
+using IConfigurationProvider = PoweredBy.Domain.Interfaces.IConfigurationProvider;
 
 namespace PoweredBy.Web.Dependencies
 {

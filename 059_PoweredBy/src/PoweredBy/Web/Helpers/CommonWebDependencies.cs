@@ -1,5 +1,5 @@
 using System;
-using AutoMapper;
+using IMapper = AutoMapper.IMapper;
 using MelveVia.Grpc.Common.Interfaces;
 using mireza.Common.Configs;
 using mireza.Migration.Core.TotalStats;

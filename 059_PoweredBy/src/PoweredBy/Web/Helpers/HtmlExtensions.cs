@@ -58,7 +58,7 @@ namespace PoweredBy.Web.Helpers
         {
             // The id is the property path of the expression plus an optional postfix. For example,
             // a path of "Source.Port" with postfix "2" gives "Source.Port2".
-            var controlId = Common.Helpers.GetExpressionsPropertyPath(expression);
+            var controlId = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 
             if (!string.IsNullOrEmpty(controlIdPostfix))
             {
@@ -80,10 +80,10 @@ namespace PoweredBy.Web.Helpers
 
         public static MvcHtmlString LabelForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, IDictionary<string, object> htmlAttributes, string controlIdPostfix = null)
         {
-            System.Reflection.PropertyInfo pi = Common.Helpers.GetExpressionsPropertyInfo(expression);
+            System.Reflection.PropertyInfo pi = PoweredBy.Common.Helpers.GetExpressionsPropertyInfo(expression);
             // Bool properties never count as required, because a checkbox always holds a value and
             // a marker would be misleading.
-            bool isRequired = Common.Helpers.GetAttribute<LocalizedRequiredAttribute>(pi) != null && pi.PropertyType != typeof(bool);
+            bool isRequired = PoweredBy.Common.Helpers.GetAttribute<LocalizedRequiredAttribute>(pi) != null && pi.PropertyType != typeof(bool);
 
             string label = LabelTextForField(helper, expression);
 
@@ -92,7 +92,7 @@ namespace PoweredBy.Web.Helpers
             string htmlAttrs = ToHtmlAttributesString(htmlAttributes);
 
             // Easier to put the whole element here rather than piece it together in the view
-            var id = Common.Helpers.GetExpressionsPropertyPath(expression);
+            var id = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
             // The "for" attribute keeps the bare path. Only the element id takes the postfix, so
             // duplicated labels still point at the same input.
             var controlId = id;
@@ -138,7 +138,7 @@ namespace PoweredBy.Web.Helpers
             string htmlAttrs = ToHtmlAttributesString(htmlAttributes);
 
             // Easier to put the whole element here rather than piece it together in the view
-            var id = Common.Helpers.GetExpressionsPropertyPath(expression);
+            var id = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 
             var controlId = id;
             if (!string.IsNullOrEmpty(controlIdPostfix))
@@ -160,7 +160,7 @@ namespace PoweredBy.Web.Helpers
             string className = "advanced-settings-field")
         {
             string controlId;
-            Common.Helpers.GetExpressionsPropertyPath(expression, out controlId);
+            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out controlId);
             var ngIf = string.IsNullOrEmpty(ngIfCondition) ? "ng-if=\"" : ("ng-if=\"" + ngIfCondition + "\" && ");
             // The element renders only while editData has this control's path set to true,
             // combined with any extra condition the caller passes in.
@@ -180,8 +180,8 @@ namespace PoweredBy.Web.Helpers
 
         public static string WarningLabelTextForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression)
         {
-            var pi = Common.Helpers.GetExpressionsPropertyInfo(expression);
-            var warningAttr = Common.Helpers.GetAttribute<LocalizationSettingWarningAttribute>(pi);
+            var pi = PoweredBy.Common.Helpers.GetExpressionsPropertyInfo(expression);
+            var warningAttr = PoweredBy.Common.Helpers.GetAttribute<LocalizationSettingWarningAttribute>(pi);
 
             // The property must carry LocalizationSettingWarningAttribute. If it does not,
             // warningAttr is null and this line throws.
@@ -214,7 +214,7 @@ namespace PoweredBy.Web.Helpers
 
         public static MvcHtmlString InfoIconForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, string clientIdPostfix)
         {
-            var id = Common.Helpers.GetExpressionsPropertyPath(expression);
+            var id = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
             if (!string.IsNullOrEmpty(clientIdPostfix))
             {
                 id += clientIdPostfix;
@@ -225,7 +225,7 @@ namespace PoweredBy.Web.Helpers
         public static MvcHtmlString InfoForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, string controlIdPostfix = null)
         {
             FieldInfo fieldInfo = _localizationProvider.Get(expression);
-            var controlId = Common.Helpers.GetExpressionsPropertyPath(expression);
+            var controlId = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 
             // The postfix is appended only when a path was found, which differs from the other
             // helpers that test the postfix instead.
@@ -364,7 +364,7 @@ namespace PoweredBy.Web.Helpers
             string innerAttr = string.Empty;
 
             string controlId2;
-            Common.Helpers.GetExpressionsPropertyPath(expression, out controlId2);
+            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out controlId2);
 
             if (!string.IsNullOrEmpty(controlId2))
             {
@@ -395,7 +395,7 @@ namespace PoweredBy.Web.Helpers
             string innerAttr = string.Empty;
 
             string controlId2;
-            Common.Helpers.GetExpressionsPropertyPath(expression, out controlId2);
+            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out controlId2);
 
             // Only the caller's condition controls whether the element renders. The property path
             // is fetched but not used in the markup.

@@ -8,5 +8,7 @@ namespace PoweredBy.Web.Helpers
     public interface ICommonWebDependencies : Domain.Interfaces.ICommonDependencies
     {
 	    IFlamingoWebActivityTracker FlamingoTracker { get; set; }
+
+	    AutoMapper.IMapper Mapper { get; }
     }
 }

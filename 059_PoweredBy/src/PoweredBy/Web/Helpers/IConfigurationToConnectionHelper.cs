@@ -7,7 +7,6 @@ using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.Web.Dependencies;
 using PoweredBy.Web.Models.ZenroVoApi.Projects;
-using PoweredBy.Web.Models.Enums;
 using PoweredBy.Web.Models.Projects;
 using PoweredBy.Domain.Models;
 

@@ -4,6 +4,7 @@ namespace PoweredBy.Web.Helpers
 	using MelveVia.Grpc.Common.Models;
 	using mireza.Migration.Core;
 	using Models;
+	using PoweredBy.Web.Models.MigrationReadiness;
 	using PoweredBy.Web.Dependencies;
 
 	/// <summary>

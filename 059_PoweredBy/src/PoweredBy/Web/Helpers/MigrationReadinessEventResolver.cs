@@ -8,6 +8,7 @@ using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Web.Models.Notifications;
+using PoweredBy.Web.Models.MigrationReadiness;
 using NLog;
 using Newtonsoft.Json;
 
@@ -67,7 +68,7 @@ namespace PoweredBy.Web.Helpers
                 // throws, the catch below turns a successful scan into an error result.
                 AuditActionQuietly(".MigrationReadiness", "Stop", request);
 
-                return new NotificationActionResult<MigrationReadinessScanState>(BuildNotification(".MigrationReadiness", ".Scan Complete", NotificationType.NOTIFICATION, NotificationLevel.INFO), _commonDependencies.LocalizationProvider)
+                return new NotificationActionResult<MigrationReadinessScanState>(BuildNotification(".MigrationReadiness", ".Scan Complete", NotificationType.Info, NotificationLevel.INFO), _commonDependencies.LocalizationProvider)
                 {
                     Status = new Status(true, null),
                     Value = scanState
@@ -77,7 +78,7 @@ namespace PoweredBy.Web.Helpers
             {
                 // If the build or audit fails, the browser gets an empty state with the exception
                 // message, plus an alert notification.
-                var notification = BuildNotification(".MigrationReadiness", ".Incomplete Scan", NotificationType.ALERT, NotificationLevel.INFO);
+                var notification = BuildNotification(".MigrationReadiness", ".Incomplete Scan", NotificationType.Warning, NotificationLevel.INFO);
                 return DisplayEmptyStateOnException(ex, notification);
             }
 
@@ -99,7 +100,7 @@ namespace PoweredBy.Web.Helpers
             }
             catch (Exception ex)
             {
-                var notification = BuildNotification(".MigrationReadiness", ".Incomplete Scan", NotificationType.ALERT, NotificationLevel.INFO);
+                var notification = BuildNotification(".MigrationReadiness", ".Incomplete Scan", NotificationType.Warning, NotificationLevel.INFO);
                 return DisplayEmptyStateOnException(ex, notification);
 
             }
@@ -129,7 +130,7 @@ namespace PoweredBy.Web.Helpers
         {
             var titleMessage = NotificationMessage.Create(title);
             var mainMessage = NotificationMessage.Create(message);
-            var result = _commonDependencies.NotificationManager.CreateBuilder(_commonDependencies.UserInfoProvider).Create(titleMessage, mainMessage, PoweredBy.Common.Notification.MetaType.NOTIFICATION, notificationLevel, notificationType);
+            var result = _commonDependencies.NotificationManager.CreateBuilder(_commonDependencies.UserInfoProvider).Create(titleMessage, mainMessage, PoweredBy.Common.Notification.MetaType.Standard, notificationLevel, notificationType);
 
             // The notification is published as soon as it is built, even when it is then attached
             // to an error result.

@@ -12,6 +12,7 @@ using PoweredBy.Domain.MigrationReadiness.Validators;
 using PoweredBy.Localization;
 using PoweredBy.Localization.Attributes;
 using PoweredBy.Web.Utils;
+using PoweredBy.Web.Models.MigrationReadiness;
 
 namespace PoweredBy.Web.Helpers
 {

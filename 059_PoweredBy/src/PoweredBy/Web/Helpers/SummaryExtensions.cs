@@ -153,7 +153,7 @@ namespace PoweredBy.Web.Helpers
             var field = new PlatformSettings();
             field.SetSourcePlatform(GetSourcePlatform<TModel>());
             field.SetDestinationPlatform(GetDestinationPlatform<TModel>());
-            field.SetSourceLocation(Common.Helpers.GetExpressionsPropertyPath<TModel, TValue>(expression));
+            field.SetSourceLocation(PoweredBy.Common.Helpers.GetExpressionsPropertyPath<TModel, TValue>(expression));
             
             // When neither platform matches, the model name falls back to the default model name
             // and the output name stays null.

@@ -30,7 +30,7 @@ namespace PoweredBy.Web.Helpers
 		/// <returns></returns>
 		public static MvcHtmlString ErrorClassExpressionForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, string form = null, string controlIdPostfix = null) {
 			var formName = form ?? HtmlExtensions.GetDefaultFormName();	// takes name from hidden field if not given, no form dirty - when the model given
-			var propertyPath = Common.Helpers.GetExpressionsPropertyPath(expression);
+			var propertyPath = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 			// The postfix is added to the property path and not to the form name, so two controls
 			// for one property on the same form keep separate Angular state. This must match the
 			// controlId built in TextBoxForField.
@@ -54,8 +54,8 @@ namespace PoweredBy.Web.Helpers
 		public static MvcHtmlString ErrorClassExpressionForDateField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, Expression<Func<TModel, TValue>> expressionForSecondField, string form = null)
 		{
 			var formName = form ?? HtmlExtensions.GetDefaultFormName();	// takes name from hidden field if not given, no form dirty - when the model given
-			var propertyPath = Common.Helpers.GetExpressionsPropertyPath(expression);
-			var propertyPathForSecondField = Common.Helpers.GetExpressionsPropertyPath(expressionForSecondField);
+			var propertyPath = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
+			var propertyPathForSecondField = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expressionForSecondField);
 			var controlId = string.Format("{0}.{1}", formName, propertyPath);	// ControlName.PropertyName
 			var controlIdForSecondField = string.Format("{0}.{1}", formName, propertyPathForSecondField);	// ControlName.PropertyName
 			// Either field of the pair being dirty and either being invalid marks the whole group.
@@ -347,14 +347,14 @@ namespace PoweredBy.Web.Helpers
 		/// <param name="form"></param>
 		/// <returns></returns>
 		public static MvcHtmlString TextBoxForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, string model, string form, IDictionary<string, object> inputAttributes, IDictionary<string, object> errorAttributes, string controlIdPostfix = null) {
-			var propertyPath = Common.Helpers.GetExpressionsPropertyPath(expression);
+			var propertyPath = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 			var modelId = string.Format("{0}.{1}", model, propertyPath);       // model id = underscoreDelimitedPath
 			// For example, form "settingsForm", path "Source.Host" and postfix "2" give
 			// "settingsForm.Source.Host2". ErrorClassExpressionForField and ValidatorsForField
 			// must produce the same string so the error class and messages find this control.
 			var controlId = string.Format("{0}.{1}", form, string.IsNullOrEmpty(controlIdPostfix) ? propertyPath : propertyPath + controlIdPostfix); // control id = defined or default form.underscoreDelimitedPath - making sure the control html id is a dotted notation (form.prop1.prop2). And the control id=name (control.js will take care of removal of dotted notation)
 
-			var metadata = Common.Helpers.GetExpressionsPropertyInfo(expression);
+			var metadata = PoweredBy.Common.Helpers.GetExpressionsPropertyInfo(expression);
 
 			// onto the passed attributes add the ng- validations and class CSS identifiers
 			AddNgAttributes(inputAttributes, errorAttributes, modelId, metadata);
@@ -368,7 +368,7 @@ namespace PoweredBy.Web.Helpers
 			//--- attributes for input = inputAttributes + ng- validators from localization attribute ---
 			var inpAttrs = HtmlExtensions.ToHtmlAttributes(inputAttributes).Union(validationAttributes.Select(x => x.Item1));
 
-			var readonlyAttribute = Common.Helpers.GetAttribute<ReadonlyAttribute>(metadata);
+			var readonlyAttribute = PoweredBy.Common.Helpers.GetAttribute<ReadonlyAttribute>(metadata);
 			StringBuilder ibuilder = new StringBuilder();
 
 			// number input: add the input format of the property and the input type
@@ -429,10 +429,10 @@ namespace PoweredBy.Web.Helpers
 		/// <param name="errorAttributes"></param>
 		/// <returns></returns>
 		public static MvcHtmlString ValidatorsForField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, IDictionary<string, object> errorAttributes, string form, string controlIdPostfix) {
-			var propertyPath = Common.Helpers.GetExpressionsPropertyPath(expression);
+			var propertyPath = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 			var controlId = string.Format("{0}.{1}", form, string.IsNullOrEmpty(controlIdPostfix) ? propertyPath : propertyPath + controlIdPostfix); // control id = defined or default form.underscoreDelimitedPath - making sure the control html id is a dotted notation (form.prop1.prop2). And the control id=name (control.js will take care of removal of dotted notation)
 
-			var validations = CreateValidatorAttributes(Common.Helpers.GetExpressionsPropertyInfo(expression), controlId, errorAttributes);
+			var validations = CreateValidatorAttributes(PoweredBy.Common.Helpers.GetExpressionsPropertyInfo(expression), controlId, errorAttributes);
 
 			var sb = new StringBuilder();
 			validations.ForEach((e) => sb.Append(e.Item2));
@@ -449,13 +449,13 @@ namespace PoweredBy.Web.Helpers
 		/// <param name="errorAttributes"></param>
 		/// <returns></returns>
 		public static MvcHtmlString ValidatorsForDateRangeField<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression, Expression<Func<TModel, TValue>> expressionForSecondField, IDictionary<string, object> errorAttributes, string form) {
-			var propertyPath = Common.Helpers.GetExpressionsPropertyPath(expression);
-			var propertyPathForSecondField = Common.Helpers.GetExpressionsPropertyPath(expressionForSecondField);
+			var propertyPath = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
+			var propertyPathForSecondField = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expressionForSecondField);
 
 			var controlId = string.Format("{0}.{1}", form, propertyPath);	// ControlName.PropertyName
 			var controlIdForSecondField = string.Format("{0}.{1}", form, propertyPathForSecondField);	// ControlName.PropertyName
 
-			var validations = CreateValidatorAttributes(Common.Helpers.GetExpressionsPropertyInfo(expression), controlId, errorAttributes, controlIdForSecondField);
+			var validations = CreateValidatorAttributes(PoweredBy.Common.Helpers.GetExpressionsPropertyInfo(expression), controlId, errorAttributes, controlIdForSecondField);
 
 			var sb = new StringBuilder();
 			validations.ForEach(e => sb.Append(e.Item2));
@@ -463,8 +463,8 @@ namespace PoweredBy.Web.Helpers
 		}
 
 		public static MvcHtmlString ClassForReadonlyInput<TModel, TValue>(this HtmlHelper<TModel> helper, Expression<Func<TModel, TValue>> expression) {
-			var metadata = Common.Helpers.GetExpressionsPropertyInfo(expression);
-			return new MvcHtmlString((Common.Helpers.GetAttribute<ReadonlyAttribute>(metadata) != null) ? "'readonly-input': true" : string.Empty);
+			var metadata = PoweredBy.Common.Helpers.GetExpressionsPropertyInfo(expression);
+			return new MvcHtmlString((PoweredBy.Common.Helpers.GetAttribute<ReadonlyAttribute>(metadata) != null) ? "'readonly-input': true" : string.Empty);
 		}
 
 		/// <summary>
@@ -530,7 +530,7 @@ namespace PoweredBy.Web.Helpers
 				attrs.Add("type", "checkbox");
 			}
 			var checkbox = TextBoxForField(helper, expression, m, null, attrs, new System.Collections.Generic.Dictionary<string, object>(), controlIdPostfix);
-			string propertyPath = Common.Helpers.GetExpressionsPropertyPath(expression);
+			string propertyPath = PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression);
 			if (!string.IsNullOrEmpty(controlIdPostfix)) {
 				propertyPath += controlIdPostfix;
 			}
@@ -603,7 +603,7 @@ namespace PoweredBy.Web.Helpers
 
 			// Every bound property must carry a LocalizationAttribute, because lAttr is
 			// dereferenced without a null check.
-			LocalizationAttribute lAttr = Common.Helpers.GetAttribute<LocalizationAttribute>(metadata);
+			LocalizationAttribute lAttr = PoweredBy.Common.Helpers.GetAttribute<LocalizationAttribute>(metadata);
 
 			string errClassAttrs = HtmlExtensions.ToHtmlAttributesString(errorAttributes);
 
@@ -622,7 +622,7 @@ namespace PoweredBy.Web.Helpers
 
 		private static void CreateRequiredAttribute(PropertyInfo metadata, List<Tuple<string, string>> validations, string name, string form, string errClassAttrs) {
 			// the required validator is not rendered for booleans
-			var requiredAttribute = Common.Helpers.GetAttribute<LocalizedRequiredAttribute>(metadata);
+			var requiredAttribute = PoweredBy.Common.Helpers.GetAttribute<LocalizedRequiredAttribute>(metadata);
 			// Booleans are skipped because an unchecked checkbox would always fail a required
 			// check.
 			if (requiredAttribute != null && metadata.PropertyType != typeof(bool)) {
@@ -635,7 +635,7 @@ namespace PoweredBy.Web.Helpers
 		}
 
 		private static void CreateDateRangeAttribute(PropertyInfo metadata, List<Tuple<string, string>> validations, string name, string form, string expressionForSecondField, string errClassAttrs) {
-			var attr = Common.Helpers.GetAttribute<LocalizedDateRangeAttribute>(metadata);
+			var attr = PoweredBy.Common.Helpers.GetAttribute<LocalizedDateRangeAttribute>(metadata);
 			if (attr != null) {
 
 				string daterange = string.Format(@"<span {2} ng-show=""
@@ -651,7 +651,7 @@ namespace PoweredBy.Web.Helpers
 
 
 		private static void CreateRegularExpressionAttribute(PropertyInfo metadata, List<Tuple<string, string>> validations, string name, string form, string errClassAttrs) {
-			var attr = Common.Helpers.GetAttribute<LocalizedRegularExpressionAttribute>(metadata);
+			var attr = PoweredBy.Common.Helpers.GetAttribute<LocalizedRegularExpressionAttribute>(metadata);
 			if (attr != null) {
 				string nepatternkey = string.Format(@"ng-pattern=""{0}""", attr.Pattern);
 				string nepattern = string.Format(@"<span {2} ng-show=""!f.{0}.$error.Required && f.{0}.$error.Pattern != null && f.{0}.$error.Pattern"" role=""alert"">{1}</span>", form, attr.FormatErrorMessage(name), errClassAttrs);
@@ -660,7 +660,7 @@ namespace PoweredBy.Web.Helpers
 		}
 
 		private static void CreateRangeAttribute(PropertyInfo metadata, List<Tuple<string, string>> validations, string name, string form, string errClassAttrs) {
-			var attr = Common.Helpers.GetAttribute<LocalizedRangeAttribute>(metadata);
+			var attr = PoweredBy.Common.Helpers.GetAttribute<LocalizedRangeAttribute>(metadata);
 			if (attr != null) {
 				// range cannot be higher or lesser
 				string hi = string.Format("hi-than={0}", attr.Minimum);
@@ -678,7 +678,7 @@ namespace PoweredBy.Web.Helpers
 		/// <returns></returns>
 		private static bool HasAttribute<T>(PropertyInfo metadata) where T : Attribute
 		{
-			return Common.Helpers.GetAttribute<T>(metadata) != null;
+			return PoweredBy.Common.Helpers.GetAttribute<T>(metadata) != null;
 		}
 
 		/// <summary>

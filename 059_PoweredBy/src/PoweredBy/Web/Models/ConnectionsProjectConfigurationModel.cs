@@ -12,7 +12,7 @@ namespace PoweredBy.Web.Models
         public string ProjectId { get; set; }
         public string BatchName { get; set; }
         public MigrationPhase? MigrationPhase { get; set; }
-        public MigrationItemsBatchType MigrationItemsBatchType { get; set; }
+        public MelveVia.Grpc.Common.Models.Enums.MigrationItemsBatchType MigrationItemsBatchType { get; set; }
         public int? SourceConnectionId { get; set; }
         public int? DestinationConnectionId { get; set; }
         public string Tags { get; set; }

@@ -1,4 +1,3 @@
-using PoweredBy.Web.Models.Configurations;
 using System;
 
 namespace PoweredBy.Web.Models

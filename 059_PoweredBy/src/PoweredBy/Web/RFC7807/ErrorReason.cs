@@ -1,7 +1,5 @@
 using mireza.Migration.Core;
 using Newtonsoft.Json;
-using PoweredBy.Common.Exceptions;
-using PoweredBy.Common.Models.ZenroVoApi;
 using PoweredBy.Localization;
 
 namespace PoweredBy.Web.RFC7807

@@ -9,6 +9,19 @@ namespace PoweredBy.Web.SignalR
     /// </summary>
     public class MigrationStateInfo
     {
+        public MigrationStateInfo()
+        {
+        }
+
+        /// <summary>
+        /// The browser payload of a bus event that reports a migration's overall state.
+        /// </summary>
+        public MigrationStateInfo(PoweredBy.MigrationInterface.NServiceBus.Events.OverallStateChangedEvent e)
+        {
+            MigrationId = e.MigrationId;
+            State = e.State;
+        }
+
         /// <summary>
         /// Migration Id
         /// </summary>

@@ -1,6 +1,5 @@
 using Microsoft.AspNet.SignalR;
 using NLog;
-using PoweredBy.Web.Providers;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

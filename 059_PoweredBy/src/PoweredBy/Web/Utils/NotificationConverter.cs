@@ -39,23 +39,16 @@ namespace PoweredBy.Web.Utils
         }
 
         /// <summary>
-        /// Front meta notifications are always "dark"; Error and Warning map to "warning", every
-        /// other type to "info".
+        /// Error and Warning map to "warning", every other type to "info" (MetaType has no
+        /// front-end or back-end meta kind, so no notification gets the "dark" style).
         /// </summary>
         private static string GetCss(NotificationType type, MetaType metaType)
         {
-            if (metaType == MetaType.Front)
-            {
-                return "dark"; //In the frontend, meta notifications will be on background "dark"
-            }
-
             switch (type)
             {
                 case NotificationType.Error:
                     return "warning";
                 case NotificationType.Message:
-                    return "info";
-                case NotificationType.Information:
                     return "info";
                 case NotificationType.Warning:
                     return "warning";
@@ -65,25 +58,19 @@ namespace PoweredBy.Web.Utils
         }
 
         /// <summary>
-        /// Front and Backend meta types get the warning triangle; all other meta types get the
-        /// arrow icon for every notification type.
+        /// Every notification gets the arrow icon (MetaType has no front-end or back-end meta kind,
+        /// which had the warning triangle).
         /// </summary>
         private static string GetIcon(NotificationType type, MetaType metaType)
         {
             switch (metaType)
             {
-                case MetaType.Front:
-                    return "fa fa-fw fa-exclamation-triangle";
-                case MetaType.Backend:
-                    return "fa fa-fw fa-exclamation-triangle";
                 default:
                     switch (type)
                     {
                         case NotificationType.Error:
                             return "fa fa-right-arrow-alt";
                         case NotificationType.Message:
-                            return "fa fa-right-arrow-alt";
-                        case NotificationType.Information:
                             return "fa fa-right-arrow-alt";
                         case NotificationType.Warning:
                             return "fa fa-right-arrow-alt";

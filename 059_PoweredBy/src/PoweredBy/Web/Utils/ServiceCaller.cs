@@ -66,7 +66,7 @@ namespace PoweredBy.Web.Utils
                 if (task.IsCompleted)
                 {
                     result = task.Result;
-                    _cacheProvider.Remove(Constants.CACHE_IGNORE_SERVICETIMEOUT);
+                    _cacheProvider.Remove(CacheKeys.CACHE_IGNORE_SERVICETIMEOUT);
                     isSuccessful = true;
                     lock (Locker)
                     {
@@ -83,7 +83,7 @@ namespace PoweredBy.Web.Utils
                         {
                             _currentCountOfTimeoutCall = 0;
                             Log.Error("Too many timeOut exceed calls on {0}.{1}, the service Call is ingored for {2} seconds", action.Target, action.Method, _configuration.IgnoreFailedServiceTimeout);
-                            _cacheProvider.Add(Constants.CACHE_IGNORE_SERVICETIMEOUT, true, DateTime.Now.AddMilliseconds(
+                            _cacheProvider.Add(CacheKeys.CACHE_IGNORE_SERVICETIMEOUT, true, DateTime.Now.AddMilliseconds(
                                         _configuration.IgnoreFailedServiceTimeout));
                         }
                     }
@@ -110,7 +110,7 @@ namespace PoweredBy.Web.Utils
 
         private void CheckIfIgnored()
         {
-            var ignoreServiceTimeout = _cacheProvider.GetOrNull<bool>(Constants.CACHE_IGNORE_SERVICETIMEOUT);
+            var ignoreServiceTimeout = _cacheProvider.GetOrNull<bool>(CacheKeys.CACHE_IGNORE_SERVICETIMEOUT);
 
             if (ignoreServiceTimeout.HasValue && ignoreServiceTimeout.Value)
             {
@@ -124,7 +124,7 @@ namespace PoweredBy.Web.Utils
             if (task.IsCompleted)
             {
                 result = task.Result;
-                _cacheProvider.Remove(Constants.CACHE_IGNORE_SERVICETIMEOUT);
+                _cacheProvider.Remove(CacheKeys.CACHE_IGNORE_SERVICETIMEOUT);
                 isSuccessful = true;
                 lock (Locker)
                 {
@@ -143,7 +143,7 @@ namespace PoweredBy.Web.Utils
                         _currentCountOfTimeoutCall = 0;
                         Log.Error("Too many timeOut exceed calls on {0}.{1}, the service Call is ingored for {2} seconds", target, run,
                             _configuration.IgnoreFailedServiceTimeout);
-                        _cacheProvider.Add(Constants.CACHE_IGNORE_SERVICETIMEOUT, true, DateTime.Now.AddMilliseconds(
+                        _cacheProvider.Add(CacheKeys.CACHE_IGNORE_SERVICETIMEOUT, true, DateTime.Now.AddMilliseconds(
                             _configuration.IgnoreFailedServiceTimeout));
                     }
                 }

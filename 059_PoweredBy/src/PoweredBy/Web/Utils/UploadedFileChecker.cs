@@ -434,7 +434,7 @@ namespace PoweredBy.Web.Utils
 
         private static void WriteFile(string targetFilePath, string filePath)
         {
-            Pri.LongPath.File.WriteAllText(targetFilePath, filePath);
+            File.WriteAllText(targetFilePath, filePath);
         }
     }
 

@@ -13,16 +13,12 @@ using mireza.Migration.Core.LicenseV2;
 using NLog;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Repositories.Interfaces;
-using PoweredBy.Domain.Customers;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.Domain.License;
-using PoweredBy.Domain.Migration;
 using PoweredBy.Localization;
 using PoweredBy.Web.Common;
-using PoweredBy.Web.Localization;
 using PoweredBy.Web.Utils;
-using PoweredBy.DataAccess.Repositories.DatabaseEntities;
 using PoweredBy.Domain.Models;
 
 namespace PoweredBy.Web.Utils
@@ -70,7 +66,7 @@ namespace PoweredBy.Web.Utils
 	        }
 			else
 			{
-				isValid = ConfigurationValidator.CheckRequiredConfigValues(configuration, false, ref errors);
+				isValid = ConfigurationValidater.CheckRequiredConfigValues(configuration, false, ref errors);
 			}
 
 			// Setting skipLicenseValidation lets a caller that has already checked the license
@@ -103,7 +99,7 @@ namespace PoweredBy.Web.Utils
 			ConfigurationError licenseError = null;
 
 			LicenseValidationResult licenseResult = CheckLicense(configuration.ImportDomain, configuration.MigrationPlatform, configuration.MigrationPlatformImport, licenseInfo);
-			if (licenseResult.Status != LicenseStatus.Ok)
+			if (licenseResult.Status != LicenseStatus.Valid)
 			{
 				licenseError = new ConfigurationError
 				{
@@ -127,17 +123,17 @@ namespace PoweredBy.Web.Utils
 			{
 				if (string.IsNullOrEmpty(licenseInfo.Key))
 				{
-					result.Status = LicenseStatus.NotFound;
+					result.Status = LicenseStatus.None;
 					result.Message = Texts.GetNoLicence();
 				}
 				else if (licenseInfo.DomainLicense == null || licenseInfo.DomainLicense.Platforms == null)
 				{
-					result.Status = LicenseStatus.NoLimitationsFound;
+					result.Status = LicenseStatus.NotValidForCurrentPlatform;
 					result.Message = Texts.GetLicenceEmpty();
 				}
 				else if (licenseInfo.DomainLicense != null && !destinationDomain.Equals(licenseInfo.DomainLicense.Domain, StringComparison.OrdinalIgnoreCase))
 				{
-					result.Status = LicenseStatus.WrongDomain;
+					result.Status = LicenseStatus.InvalidDomain;
 					result.Message = Texts.GetInvalidDomainLicence();
 				}
 				else
@@ -170,16 +166,16 @@ namespace PoweredBy.Web.Utils
 						// With the dummy-platform feature on and the Null export platform, a
 						// missing license entry still counts as valid. The reported expiry is one
 						// year from now and the counts are 0 of 0.
-						if (dependencies.CommonDependencies.FeaturesConfiguration.FeatureDummyPlatformEnabled && exportPlatform == MigrationPlatformExport.Null)
+						if (dependencies.CommonDependencies.FeaturesConfiguration.FeatureDummyPlatformEnabled && exportPlatform == MigrationPlatformExport.DummyPlatform)
 						{
-							result.Status = LicenseStatus.Ok;
+							result.Status = LicenseStatus.Valid;
 							result.Message =
 								string.Format(Texts.GetValidLicence(),
 									DateTime.UtcNow.AddYears(1).ToString("MM/dd/yyyy"), 0, 0);
 						}
 						else
 						{
-							result.Status = LicenseStatus.NoLimitationsFound;
+							result.Status = LicenseStatus.NotValidForCurrentPlatform;
 							result.Message = Texts.GetLicenceEmpty();
 						}
 					}
@@ -196,7 +192,7 @@ namespace PoweredBy.Web.Utils
 						}
 						else
 						{
-							result.Status = LicenseStatus.Ok;
+							result.Status = LicenseStatus.Valid;
 							result.Message = String.Format(Texts.GetValidLicence(), expiryDate.ToString("MM/dd/yyyy"), licenseInfo.DomainLicense.UsedCount, licenseInfo.DomainLicense.MaxCount);
 						}
 					}
@@ -204,7 +200,7 @@ namespace PoweredBy.Web.Utils
 			}
 			catch (Exception ex)
 			{
-				result.Status = LicenseStatus.NotFound;
+				result.Status = LicenseStatus.NotFoundOnServer;
 				result.Message = Texts.GetErrorCheckingLicence();
 				_logger.Error(ex, "Error while checking license ");
 			}
@@ -291,7 +287,7 @@ namespace PoweredBy.Web.Utils
 		/// </summary>
 		private void ValidateModelState(Configuration configuration, ApiController controller, List<ConfigurationError> errors, ref bool isValid)
 		{
-            if (configuration.MigrationPlatform != MigrationPlatformExport.Null)
+            if (configuration.MigrationPlatform != MigrationPlatformExport.DummyPlatform)
 			{
                 SourcePlatform sourcePlatform =  PlatformsConverter.MapSourcePlatformByMigrationPlatformExport(configuration.MigrationPlatform);
                 ValidateModelState(ApiControllerExtensions.CreateController(controller, sourcePlatform, dependencies), errors, ConfigurationErrorSection.SourcePlatform, ref isValid);

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using mireza.Common.Model.PlatformSettings;
-using mireza.Common.Model.Exchange;
 
 namespace PoweredBy.Web.ZenroVoApi
 {

@@ -12,11 +12,10 @@ namespace PoweredBy.Web.ZenroVoApi
     using global::PoweredBy.Common.Enums;
     using global::PoweredBy.DataAccess.Repositories.Interfaces;
     using global::PoweredBy.Domain.ZenroVoApi.Attributes;
-    using global::PoweredBy.Domain.ZenroVoApi.Settings;
-    using global::PoweredBy.Domain.ZenroVoApi.Settings.Advanced;
     using global::PoweredBy.Domain.Platforms;
     using global::PoweredBy.Localization;
     using NLog;
+    using ValidationContext = System.ComponentModel.DataAnnotations.ValidationContext;
     using global::PoweredBy.Web.RFC7807;
 
     /// <summary>
@@ -94,7 +93,7 @@ namespace PoweredBy.Web.ZenroVoApi
         {
             // The Advanced property of the main settings object is skipped here and added below as
             // its own nested section under the same name.
-            var excludeAdvancedProperty = nameof(Advanced);
+            var excludeAdvancedProperty = "AdvancedSettings"; // IConfigurationModel<T>.AdvancedSettings
             var mainPropertyInfos = mainSettings.GetType().GetProperties();
             // ExpandoObject lets setting names become members of the returned object, while the
             // dictionary view lets them be added by name.
@@ -291,10 +290,10 @@ namespace PoweredBy.Web.ZenroVoApi
                         if (fileAttribute != null)
                         {
                             // TotalId must parse as a Guid or Guid.Parse throws a FormatException.
-                            var value = this.GetBase64EncodedFileString(Guid.Parse(configuration.TotalId), fileAttribute.Key);
+                            var value = this.GetBase64EncodedFileString(Guid.Parse(configuration.Id), fileAttribute.Name);
                             // Add throws if two properties use the same file key; a missing file
                             // is stored as an empty string.
-                            filesBase64Encoded.Add(fileAttribute.Key, value);
+                            filesBase64Encoded.Add(fileAttribute.Name, value);
                         }
                     }
                 }

@@ -8,6 +8,12 @@ namespace PoweredBy.Web.ZenroVoApi
     /// </summary>
     public class PrincipalData : IPrincipal
     {
+        /// <summary>Claim carrying the customer id; AuthenticatorAccessToken reads it as ClaimTypes.Sid.</summary>
+        public const string CLAIM_TYPE_PROJECT = System.Security.Claims.ClaimTypes.Sid;
+
+        /// <summary>Claim carrying the user id; AuthenticatorAccessToken reads it as "SessionId".</summary>
+        public const string CLAIM_TYPE_USERID = "SessionId";
+
         /// <summary>
         /// Not checked for null, so Identity can return null.
         /// </summary>

@@ -233,7 +233,7 @@ namespace PoweredBy.Web.ZenroVoApi
 				// In Full mode every top-level property is validated, otherwise only those set
 				// from the request; advanced properties are always limited to the ones that were
 				// set.
-				if (this.resolveSettingsMode == ResolveSettingsMode.Full || selectedProperies.Contains(e))
+				if (this.resolveSettingsMode == ResolveSettingsMode.Create || selectedProperies.Contains(e))
 				{
 					ValidateRequired(e, viewModel);
 					ValidateRange(e, viewModel);

@@ -41,6 +41,25 @@ namespace PoweredBy.Domain.ConfigurationManagment
 
         #region Interface Implementation
 
+        // The current user's configuration: the one IUserInfoProvider.ConfigurationId names.
+        public Configuration Configuration => GetConfiguration(_userInfoProvider.ConfigurationId);
+
+        public Guid CurrentConfigurationId => GetConfigurationData(_userInfoProvider.ConfigurationId).ConfigurationId;
+
+        public string CurrentConfigurationName => GetConfigurationData(_userInfoProvider.ConfigurationId).Name;
+
+        public Guid CurrentProjectId => GetConfigurationData(_userInfoProvider.ConfigurationId).ProjectId;
+
+        public string CurrentProjectName => GetConfigurationData(_userInfoProvider.ConfigurationId).ProjectName!;
+
+        public TSettings GetConfiguration<TSettings>() where TSettings : class => GetConfiguration<TSettings>(_userInfoProvider.ConfigurationId);
+
+        public void SaveConfiguration<TSettings>(TSettings settings) where TSettings : class => SaveConfiguration(settings, _userInfoProvider.ConfigurationId);
+
+        public TValue GetConfigurationProperty<TValue>(string propertyName) => GetConfigurationProperty<TValue>(propertyName, _userInfoProvider.ConfigurationId);
+
+        public void SaveProperty<TValue>(TValue value, string propertyName) => SaveProperty(value, propertyName, _userInfoProvider.ConfigurationId);
+
         public Configuration GetConfiguration(Guid id, bool forceCacheRefresh = false)
         {
             // An empty ID yields a fresh default Configuration without touching the database or

@@ -292,9 +292,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                         configurationEntry.Id,
                         this.userInfoProvider.CurrentUser.UserId,
                         migrationItems,
-                        true,
-                        fromLegacyUpload: true,
-                        createDatabases: true
+                        overwrite: true // a legacy upload replaces the items: the repository's one overload has no fromLegacyUpload/createDatabases flags (the configuration's databases are made when it is migrated)
                     );
                 }
 

@@ -34,5 +34,19 @@ namespace PoweredBy.Domain.Interfaces
         /// Drops the cached entry so the next read loads the configuration fresh.
         /// </summary>
         void DeleteConfigurationCache(Guid id);
+
+        /// <summary>
+        /// The configuration the current user works on (IUserInfoProvider.ConfigurationId), with
+        /// its id, name and project; the overloads without an id below read and write it.
+        /// </summary>
+        Configuration Configuration { get; }
+        Guid CurrentConfigurationId { get; }
+        string CurrentConfigurationName { get; }
+        Guid CurrentProjectId { get; }
+        string CurrentProjectName { get; }
+        TSettings GetConfiguration<TSettings>() where TSettings : class;
+        void SaveConfiguration<TSettings>(TSettings settings) where TSettings : class;
+        TValue GetConfigurationProperty<TValue>(string propertyName);
+        void SaveProperty<TValue>(TValue value, string propertyName);
     }
 }

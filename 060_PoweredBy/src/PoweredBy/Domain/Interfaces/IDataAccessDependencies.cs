@@ -33,4 +33,8 @@ public interface IDataAccessDependencies
 	IDomainStatisticsRepository DomainStatisticsRepository { get; }
 	ICentralisedObjectCacheRepository CentralisedObjectCacheRepository { get; }
 	IAvailableHostedPlatformRepository AvailableHostedPlatformRepository { get; }
+	IUserRepository UserRepository { get; }
+	PoweredBy.DataAccess.Repositories.ICloudConfigAdministrationRepository CloudConfigAdministrationRepository { get; }
+	PoweredBy.DataAccess.Repositories.ICloudConfigSettingsRepository CloudConfigSettingsRepository { get; }
+	PoweredBy.DataAccess.Repositories.ICloudConfigLogsRepository CloudConfigLogsRepository { get; }
 }

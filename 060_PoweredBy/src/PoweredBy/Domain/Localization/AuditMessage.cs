@@ -16,6 +16,14 @@ namespace PoweredBy.Domain.Localization
         /// </summary>
         public const string auditConnectionErrorKey = "Audit.Connection_Error";
 
+        // Audit texts of the user profile (password change) and the platform choice.
+        public static readonly AuditMessage PROFILE_ERROR_USER_NOT_FOUND = Create("Audit.Profile_User_Not_Found");
+        public static readonly AuditMessage PROFILE_INVALID_PASSWORD_ERROR = Create("Audit.Profile_Invalid_Password");
+        public static readonly AuditMessage PROFILE_PASSWORD_CHANGE_ERROR = Create("Audit.Profile_Password_Change_Error");
+        public static readonly AuditMessage PROFILE_PASSWORD_UPDATED = Create("Audit.Profile_Password_Updated");
+        public static readonly AuditMessage SERVER_ERROR_MESSAGE = Create("Audit.Server_Error");
+        public static readonly AuditMessage CHANGE_PLATFORM_OPERATION_NO_DEFAULT_TYPE_MESSAGE = Create("Audit.Change_Platform_No_Default_Type");
+
         [JsonConstructor]
         protected AuditMessage(string key, object[] parameters)
         {
@@ -25,7 +33,17 @@ namespace PoweredBy.Domain.Localization
 
         public string Key { get; }
 
+        /// <summary>The localization key, as the portal names it.</summary>
+        [JsonIgnore]
+        public string Code => Key;
+
         public object[] Parameters { get; }
+
+        /// <summary>A portal action audits under the key "Audit_" and the action's name.</summary>
+        public static implicit operator AuditMessage(PoweredBy.Common.AuditAction action)
+        {
+            return Create("Audit_" + action);
+        }
 
         public static AuditMessage Create(string key, params object[] parameters)
         {
@@ -74,6 +92,15 @@ namespace PoweredBy.Domain.Localization
             }
 
             return Parameters.Any() ? string.Format(template, Parameters) : template;
+        }
+
+        /// <summary>
+        /// The audit text in the user's language: the localizer's text for Key with the
+        /// parameters put into it (the key itself when there is no localizer).
+        /// </summary>
+        public string Localize(PoweredBy.Localization.ILocalizationProvider localizer)
+        {
+            return Format(localizer?.Get(Key));
         }
 
         public override string ToString()

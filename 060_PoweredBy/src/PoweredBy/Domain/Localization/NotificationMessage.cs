@@ -70,6 +70,15 @@ namespace PoweredBy.Domain.Localization
             return Parameters.Any() ? string.Format(template, Parameters) : template;
         }
 
+        /// <summary>
+        /// The message in the user's language: the text the localizer has for Key, with the
+        /// parameters put into it (the key itself when there is no localizer).
+        /// </summary>
+        public string Localize(PoweredBy.Localization.ILocalizationProvider localizer)
+        {
+            return Format(localizer?.Get(Key));
+        }
+
         public override string ToString()
         {
             return JsonConvert.SerializeObject(this);

@@ -64,6 +64,26 @@ public static class NLogContextHelper
     /// <summary>
     /// The configuration name becomes empty, so the next Set call queries the repository again.
     /// </summary>
+    /// <summary>
+    /// As the form with repositories, for callers that have none at hand (the portal's requests):
+    /// the configuration name given is kept, and the cached name and start date are used.
+    /// </summary>
+    public static void Set(
+        Guid customerId,
+        string? applicationName,
+        string? configurationName = null,
+        bool forceRefresh = false,
+        string? exportUserName = null)
+    {
+        if (!string.IsNullOrEmpty(configurationName) || forceRefresh)
+        {
+            _configurationName = configurationName;
+        }
+
+        NLogContext.Set(customerId, applicationName, _configurationName, _migrationStartDateTime,
+            Uri.UriSchemeHttps, exportUserName);
+    }
+
     public static void Reset()
     {
         _configurationName = string.Empty;

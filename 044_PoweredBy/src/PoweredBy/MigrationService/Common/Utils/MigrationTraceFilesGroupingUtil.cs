@@ -63,14 +63,15 @@ namespace PoweredBy.MigrationService.Common.Utils
     }
 
     /// <summary>
-    /// Names shared by the migration services: parameters of the user statistics update and the
-    /// marker that trace file names carry.
+    /// Names shared by the migration services: the user statistics columns that the secondary sets
+    /// (IDbAccess.SaveSingleObject writes each key as a column name; the columns are UserStatistics'
+    /// property names) and the marker that trace file names carry.
     /// </summary>
     public static class Consts
     {
-        public const string FIELD_IS_COUNTER_UPDATED = "@IsCounterUpdated";
-        public const string FIELD_MIGRATION_STATE = "@MigrationState";
-        public const string FIELD_SLAVE_ID = "@MachineName";
+        public const string FIELD_IS_COUNTER_UPDATED = "IsCounterUpdated";
+        public const string FIELD_MIGRATION_STATE = "State";
+        public const string FIELD_SLAVE_ID = "SlaveId";
         public const string FILE_SPLITTER = MigrationTraceFilesGroupingUtil.TraceFileSuffix;
     }
 }

@@ -4,7 +4,6 @@ using PoweredBy.Domain;
 
 using PoweredBy.Domain.Extensions;
 
-using PoweredBy.Domain.Spec;
 
 using PoweredBy.Localization.Attributes;
 
@@ -29,7 +28,7 @@ namespace PoweredBy.Web.Models.Configuration
                "Configuration.Export_Exchange_Version_Desc"
             )
         ]
-        public mireza.Migration.Core.ExchangeVersion SelectedExchangeVersion
+        public mireza.Common.ExchangeVersion SelectedExchangeVersion
         {
             get;
             set;

@@ -36,7 +36,7 @@ namespace PoweredBy.Web.Models.Configuration
               "Configuration.Export_Exchange_Version_Name",
               "Configuration.Export_Exchange_Version_Desc"
            )]
-        public mireza.Migration.Core.ExchangeVersion SelectedExchangeVersion
+        public mireza.Common.ExchangeVersion SelectedExchangeVersion
         {
             get;
             set;

@@ -151,7 +151,7 @@ namespace PoweredBy.Web.Models.Configuration
     /// Connection settings come from GoogleSettingsModel; this class adds the domain and the
     /// advanced options.
     /// </summary>
-    public class GoogleAppsExportModel : GoogleSettingsModel, IConfigurationModel<GoogleAppsExportAdvancedModel>
+    public class GoogleAppsExportModel : PoweredBy.Domain.ConfigurationModels.GoogleSettingsModel, IConfigurationModel<GoogleAppsExportAdvancedModel>
     {
         public GoogleAppsExportModel()
         {

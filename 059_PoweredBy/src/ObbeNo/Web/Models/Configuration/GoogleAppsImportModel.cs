@@ -8,7 +8,7 @@ namespace PoweredBy.Web.Models.Configuration
     /// Import settings for the suite, with the advanced options exposed through
     /// IConfigurationModel.
     /// </summary>
-    public class GoogleAppsImportModel : GoogleSettingsModel, IConfigurationModel<GoogleAppsImportAdvancedModel>
+    public class GoogleAppsImportModel : PoweredBy.Domain.ConfigurationModels.GoogleSettingsModel, IConfigurationModel<GoogleAppsImportAdvancedModel>
     {
         /// <summary>
         /// The domain is required and marked read-only.

@@ -8,7 +8,7 @@ namespace PoweredBy.Web.Models.Configuration
     /// Settings for importing from the legal-archive service; the connection fields come from
     /// GoogleSettingsModel and the tuning options sit in AdvancedSettings.
     /// </summary>
-    public class GoogleVaultImportModel : GoogleSettingsModel, IConfigurationModel<GoogleVaultImportAdvancedModel>
+    public class GoogleVaultImportModel : PoweredBy.Domain.ConfigurationModels.GoogleSettingsModel, IConfigurationModel<GoogleVaultImportAdvancedModel>
     {
         private string domainName;
         private GoogleVaultImportAdvancedModel advanceSetting;

@@ -191,7 +191,7 @@ namespace PoweredBy.Web.Models.Configuration
     /// <summary>
     /// Export connection form; unlike the import model, the domain here is editable.
     /// </summary>
-    public class GoogleVaultSettingsExportModel : GoogleSettingsModel, IConfigurationModel<GoogleVaultSettingsExportAdvancedModel>
+    public class GoogleVaultSettingsExportModel : PoweredBy.Domain.ConfigurationModels.GoogleSettingsModel, IConfigurationModel<GoogleVaultSettingsExportAdvancedModel>
     {
         private string domainName;
         private GoogleVaultSettingsExportAdvancedModel advanceSetting;

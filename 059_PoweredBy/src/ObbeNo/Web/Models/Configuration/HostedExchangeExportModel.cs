@@ -41,7 +41,7 @@ namespace PoweredBy.Web.Models.Configuration
         private HostedExchangePlatform platform;
         private string exchangeUrl;
         private List<HostedExchangeProvider> hostedExchangeProviders;
-        private ExchangeVersion exchangeVersion;
+        private mireza.Common.ExchangeVersion exchangeVersion;
         private HostedExchangeExportAdvancedModel advanceSetting;
         private string domain;
 
@@ -113,7 +113,7 @@ namespace PoweredBy.Web.Models.Configuration
         }
 
         [Localization.Attributes.Localization("Configuration.Export_Exchange_Version_Name", "Configuration.Export_Exchange_Version_Desc")]
-        public ExchangeVersion SelectedExchangeVersion
+        public mireza.Common.ExchangeVersion SelectedExchangeVersion
         {
             set
             {

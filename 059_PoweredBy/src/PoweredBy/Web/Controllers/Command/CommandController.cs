@@ -7,6 +7,7 @@ using System.Web.Http;
 using mireza.Common;
 using NLog;
 using PoweredBy.Web.ZenroVoApi.Attributes;
+using PoweredBy.Web.Helpers;
 
 namespace PoweredBy.Web.Controllers.Command
 {

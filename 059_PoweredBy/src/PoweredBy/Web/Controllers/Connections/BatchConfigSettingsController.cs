@@ -1,7 +1,5 @@
 using mireza.Common;
 using mireza.Common.Configs;
-using mireza.Common.Models;
-using mireza.Common.Models.Rest;
 using mireza.Common.ThrowIf;
 using mireza.Migration.Core;
 using mireza.Migration.Core.HiddenConfigSettings;
@@ -12,7 +10,6 @@ using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Domain.ZenroVoApi.Attributes;
 using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Domain.Exceptions;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models.Notification;
 using PoweredBy.Domain.Resources;

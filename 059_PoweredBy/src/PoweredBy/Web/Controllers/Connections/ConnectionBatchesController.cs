@@ -31,19 +31,16 @@ namespace PoweredBy.Web.Controllers.Connections
     using Domain.Models.EmailNotifications;
     using Domain.Models.Notification;
     using Domain.Platforms;
-    using Domain.Users;
     using Domain.UsersExport;
     using Domain.Utils;
     using Microsoft.Ajax.Utilities;
     using NLog;
     using PoweredBy.Common;
-    using PoweredBy.Common.Logging;
     using PoweredBy.Common.Notification;
     using PoweredBy.Common.User;
     using PoweredBy.Localization;
     using PoweredBy.MigrationInterface;
     using PoweredBy.Web.Common;
-    using PoweredBy.Web.Common.Attributes;
     using PoweredBy.Web.Helpers;
     using PoweredBy.Web.Models;
     using PoweredBy.Web.Models.Connections.Batches;
@@ -2370,7 +2367,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 return null;
             }
 
-            bool? environmentScanRunning = scanStatus?.Status.GetValueOrDefault().IsInProgress();
+            bool? environmentScanRunning = scanStatus?.Status.IsInProgress();
             
             var batches = new List<ConnectionBatchModel>();
             foreach (ProjectConnectionBatchesOverviewEntry entry in boundedData.Where(e => IsValidEntry(e)).OrderBy(e => e.BatchName)) 

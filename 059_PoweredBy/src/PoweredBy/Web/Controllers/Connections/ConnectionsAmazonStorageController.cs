@@ -28,7 +28,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 // enum value is stored and the connection type is forced to MigrationExport.
                 if (platformConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource)
                 {
-                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AmazonStorage;
+                    response.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AmazonStorage;
                     response.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.MigrationSource;
                 }
                 else
@@ -57,7 +57,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 // source and export, and a platform the client already set is kept.
                 if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.AmazonStorage;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.AmazonStorage;
                 }
                 else if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationExport && model.Platform == 0)
                 {

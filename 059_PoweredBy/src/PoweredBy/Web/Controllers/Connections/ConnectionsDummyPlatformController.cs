@@ -53,7 +53,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 // whatever platform the client sent, including 0.
                 if (model.ConnectionType == mireza.Migration.Core.PlatformConnectionType.MigrationSource && model.Platform == 0)
                 {
-                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformSource.DummyPlatform;
+                    model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.DummyPlatform;
                 }
             }
             catch (Exception e)

@@ -56,9 +56,9 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                         }
                     };
                 }
-                else if (actionResult.Value.Role != UserRole.EntireAccess)
+                else if (actionResult.Value.Role != UserRole.SystemAdmin)
                 {
-                    _logger.Info("ERROR: User {0} is '{1}' and not '{2}' for use this feature.", model.Login, actionResult.Value.Role.ToString(), UserRole.EntireAccess.ToString());
+                    _logger.Info("ERROR: User {0} is '{1}' and not '{2}' for use this feature.", model.Login, actionResult.Value.Role.ToString(), UserRole.SystemAdmin.ToString());
                     throw new RFC7807Exception(System.Net.HttpStatusCode.Unauthorized);
                 }
 
@@ -68,11 +68,12 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 // token reads its name and role from these two claims.
                 string accessToken = AccessTokenUtil.GenerateToken(new ClaimsIdentity(new List<Claim> {
                     new Claim(ClaimTypes.Name, actionResult.Value.Login),
+                    new Claim(ClaimTypes.NameIdentifier, actionResult.Value.Login), // read as the subject by AuthenticatorAccessToken
                     new Claim(ClaimTypes.Role, actionResult.Value.Role.ToString()),
                     new Claim(PrincipalData.CLAIM_TYPE_PROJECT, actionResult.Value.CustomerId.ToString()),
                     new Claim(PrincipalData.CLAIM_TYPE_USERID, actionResult.Value.UserId.ToString())
                 },
-                Authentication.DefaultAuthenticationType, ClaimTypes.Name, ClaimTypes.Role));
+                "Bearer", ClaimTypes.Name, ClaimTypes.Role));
 
                 _logger.Debug("Generated token for user {0} ...", model.Login);
 

@@ -44,13 +44,13 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
 
                 if (!licenseActionResult.Success || licenseActionResult.Value == null || string.IsNullOrEmpty(licenseActionResult.Value.Key))
                 {
-                    throw new RFC7807Exception(new RFC7807.RFC7807ProblemDetails(System.Net.HttpStatusCode.BadRequest, detail: "Server error. Contact your administrator."));
+                    throw new RFC7807Exception(new RFC7807.RFC7807ProblemDetails(System.Net.HttpStatusCode.BadRequest) { Detail = "Server error. Contact your administrator." });
                 }
 
                 LicenseState licenseState = _dependencies.LicenseManager.GetLicenseState(licenseActionResult.Value.Key, domain, source, destination);
-                if (licenseState != LicenseState.UnLimited && licenseState != LicenseState.ok)
+                if (licenseState != LicenseState.Valid)
                 {
-                    throw new RFC7807Exception(new RFC7807.RFC7807ProblemDetails(System.Net.HttpStatusCode.BadRequest, detail: "License error. Contact your administrator."));
+                    throw new RFC7807Exception(new RFC7807.RFC7807ProblemDetails(System.Net.HttpStatusCode.BadRequest) { Detail = "License error. Contact your administrator." });
                 }
             }
             catch (RFC7807Exception)
@@ -62,7 +62,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 // Unexpected failures are logged with the exception but the caller only sees a
                 // generic message.
                 _logger.Error(ex, "License error. Contact your administrator.");
-                throw new RFC7807Exception(new RFC7807.RFC7807ProblemDetails(System.Net.HttpStatusCode.InternalServerError, detail: "License error. Contact your administrator."));
+                throw new RFC7807Exception(new RFC7807.RFC7807ProblemDetails(System.Net.HttpStatusCode.InternalServerError) { Detail = "License error. Contact your administrator." });
             }
 
         }

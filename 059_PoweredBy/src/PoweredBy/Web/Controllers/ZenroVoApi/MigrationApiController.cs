@@ -17,7 +17,6 @@ using mireza.Common;
 using mireza.Common.Extensions;
 using mireza.Migration;
 using mireza.Migration.Core;
-using mireza.Migration.Core.Exporters;
 using NLog;
 using PoweredBy.Common;
 using PoweredBy.DataAccess.Models.Paged;
@@ -25,7 +24,6 @@ using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.Web.ZenroVoApi;
 using PoweredBy.Web.ZenroVoApi.Attributes;
-using PoweredBy.Web.ZenroVoApi.MigrationResults;
 using PoweredBy.Web.Enums;
 using PoweredBy.Web.Models.ZenroVoApi.MigrationItems;
 using PoweredBy.Web.Models.ZenroVoApi.Migrations;
@@ -148,7 +146,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 var list = historyModels.Items?.Select(e => new MigrationHistoryModel
                 {
                     ArchiveId = e.Id,
-                    CompletedDate = e.CompletedDate,
+                    CompletedDate = e.CompletedDate.GetValueOrDefault(),
                     MigrationId = entity.Id,
                     StartDate = e.StartDate
                 }).ToList();
@@ -289,7 +287,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     Description = string.Empty,
                     Name = data.Name,
                     ProjectId = project.Id,
-                    MigrationItemsBatchType = mireza.Migration.Core.Enums.MigrationItemsBatchType.Custom,
+                    MigrationItemsBatchType = MelveVia.Grpc.Common.Models.Enums.MigrationItemsBatchType.Custom,
                     UpgradeState = 1,
                 };
 
@@ -527,7 +525,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 var environmentScannerStatus = await _dependencies.MigrationService.GetEnvironmentScanState();
 
                 if (environmentScannerStatus.ConfigurationId == id &&
-                    environmentScannerStatus.Status.GetValueOrDefault().IsInProgress())
+                    environmentScannerStatus.Status.IsInProgress())
                 {
                     throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, null, Resources.Inventory_InProgress));
                 }
@@ -567,13 +565,12 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     var configuration = ConfigurationUtils.DeserializeConfiguration(configEntry.Configuration, configEntry.Id,
                         true);
 
-                    if (configuration.MigrationPlatform == MigrationPlatformExport.HCLNoteExporter ||
-                        configuration.MigrationPlatform == MigrationPlatformExport.ManagedRestWebservices ||
-                        configuration.MigrationPlatform == MigrationPlatformExport.WMailAgileExporter)
+                    // These platforms have no member in MigrationPlatformExport: compared by name.
+                    if (new[] { "HCLNoteExporter", "ManagedRestWebservices", "WMailAgileExporter" }.Contains(configuration.MigrationPlatform.ToString()))
                     {
                         throw new RFC7807Exception(HttpStatusCode.Conflict,
                             null,
-                            Resources.Migrate_EnvScan_TestConnDisabled + Helpers.DescriptionAttr(configuration.MigrationPlatform) + Resources.Migrate_EnvScan_TestConnDisabled2);
+                            Resources.Migrate_EnvScan_TestConnDisabled + PoweredBy.Common.Helpers.DescriptionAttr(configuration.MigrationPlatform) + Resources.Migrate_EnvScan_TestConnDisabled2);
                     }
                 }
 
@@ -697,7 +694,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 // The scan blocks a start only when it belongs to this migration and is in
                 // progress. A null scan status counts as the enum's default value.
                 if (environmentScannerStatus.ConfigurationId == id &&
-                     environmentScannerStatus.Status.GetValueOrDefault().IsInProgress())
+                     environmentScannerStatus.Status.IsInProgress())
                 {
                     throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, null, Resources.Migrate_InventoryScanInProgress));
                 }
@@ -765,14 +762,14 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 {
                     // A retry of failed items runs as an incremental migration, so only this
                     // in-memory copy is changed. The stored configuration is not rewritten here.
-                    builtConfiguration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Incremental;
+                    builtConfiguration.MigrationType = mireza.Migration.Core.Enums.MigrationType.RunFailedItemsOnly;
                 }
                 else if (mode == StartMode.CheckUsersOnly)
                 {
                     // A users-only check cannot be combined with this import platform.
-                    if (builtConfiguration.MigrationPlatformImport == MigrationPlatformImport.MicrosoftPowershellImporter)
+                    if (builtConfiguration.MigrationPlatformImport.ToString() == "MicrosoftPowershellImporter") // no member of that name in MigrationPlatformImport
                     {
-                        throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, null, "Cannot use start mode '" + Helpers.DescriptionAttr(MigrationPlatformImport.MicrosoftPowershellImporter) + "' with start mode checkusersonly."));
+                        throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, null, "Cannot use start mode '" + builtConfiguration.MigrationPlatformImport + "' with start mode checkusersonly."));
                     }
                 }
 

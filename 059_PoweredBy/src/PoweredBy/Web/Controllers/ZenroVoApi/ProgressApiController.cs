@@ -11,9 +11,6 @@ using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Web.ZenroVoApi;
 using PoweredBy.Web.ZenroVoApi.Attributes;
-using PoweredBy.Web.ZenroVoApi.Models;
-using PoweredBy.Web.Constants;
-using PoweredBy.Web.Filter;
 using PoweredBy.Web.Models.ZenroVoApi.Statistics;
 using PoweredBy.Web.RFC7807;
 
@@ -30,7 +27,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi {
 		public ProgressApiController(IApiDependencies apiDependencies) : base(apiDependencies) {
 		}
 
-		private static readonly Logger _logger = LogManager.GetLogger(Logging.ActiveLogger);
+		private static readonly Logger _logger = LogManager.GetLogger(nameof(ProgressApiController));
 
 		[HttpPost()]
 		[Route("bulkrestartmigrationitemsbystates")]
@@ -38,21 +35,21 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi {
 			try {
 				// Built up front so that both the empty-filter case and the not-running case
 				// return the same 400 response.
-				var problemDetails = new RFC7807ProblemDetails(HttpStatusCode.BadRequest, instance: null, string.Format(_dependencies.LocalizationProvider.Get("BulkOperationCannotBeApplied")));
+				var problemDetails = new RFC7807ProblemDetails(HttpStatusCode.BadRequest, type: null, string.Format(_dependencies.LocalizationProvider.Get("BulkOperationCannotBeApplied")));
 				var configurationId = model.ConfigurationId;
 				if (_dependencies.ConfigurationRepository.GetById(configurationId) == null)
 					throw new RFC7807Exception(System.Net.HttpStatusCode.NotFound);
 
 				// If none of the requested states is restartable, the request is rejected with 400
 				// rather than treated as a no-op.
-				var filteredStates = model.States.Where(_ => _ == mireza.Migration.Core.MigrationState.CompletedWithWarnings || _ == mireza.Migration.Core.MigrationState.Error).ToList();
+				var filteredStates = model.States.Where(_ => _ == mireza.Migration.Core.MigrationState.Warning || _ == mireza.Migration.Core.MigrationState.Failed).ToList();
 				if (filteredStates == null || !filteredStates.Any())
 					throw new RFC7807Exception(problemDetails);
 
 				if (filteredStates != null && filteredStates.Any()) {
 					// Passing int.MaxValue with offset 0 fetches all matching items in one page,
 					// and counters are skipped because only user IDs are needed.
-					var usersInStatesResult = _dependencies.StatisticRepository.GetMigrationItemsStatistics(configurationId.ToString(), int.MaxValue, 0, string.Empty, SortDirection.None, statesFilter: filteredStates, calculateCounters: false);
+					var usersInStatesResult = _dependencies.StatisticRepository.GetMigrationItemsStatistics(configurationId.ToString(), int.MaxValue, 0, string.Empty, SortDirection.None, states: filteredStates);
 					var userInStates = usersInStatesResult.Items;
 					if (userInStates != null && userInStates.Any()) {
 						var migrationProcessState = await _dependencies.MigrationService.GetMigrationProcessState(configurationId.ToString());

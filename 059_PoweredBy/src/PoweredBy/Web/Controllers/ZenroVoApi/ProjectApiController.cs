@@ -22,7 +22,6 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
 
     using Newtonsoft.Json;
 
-    using PoweredBy.DataAccess.Extensions;
     using PoweredBy.Domain;
 
     [RoutePrefix("api/v1/automation/projects")]
@@ -74,7 +73,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     throw new RFC7807Exception(HttpStatusCode.NotFound);
 
                 var configurations = _dependencies.ConfigurationRepository
-                    .GetConfigurationsByProjectId(project.Id, includeChildData: false)
+                    .GetConfigurationsByProjectId(project.Id, includeDomainEnvScanConfigs: false)
                     .Select(e => new ProjectMigrationModel
                     {
                         Id = e.Id,
@@ -121,7 +120,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 var domain = createProjectModel.Domain.Trim();
                 var existingProject = _dependencies.ProjectRepository.GetByDomain(domain);
                 if (existingProject != null)
-                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, error: "ErrorConflict"));
+                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, title: "ErrorConflict"));
 
                 var project = new ProjectEntry
                 {
@@ -143,11 +142,11 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
 
                     var licenseResult = _dependencies.LicenseManager.CheckLicense(createProjectModel.LicenseKey);
                     if (!licenseResult.Success)
-                        throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, error: "ErrorLicenseBadRequest") { Detail = licenseResult.Status.Message });
+                        throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, title: "ErrorLicenseBadRequest") { Detail = licenseResult.Status.Message });
 
                     if (licenseResult.Value.DomainLicense != null && !project.Domain.Equals(licenseResult.Value.DomainLicense.Domain, StringComparison.OrdinalIgnoreCase))
                     {
-                        throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, error: "ErrorLicenseBadRequest"));
+                        throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, title: "ErrorLicenseBadRequest"));
                     }
 
                     var licenseDetails = new ProjectLicenseEntry
@@ -195,7 +194,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 var result = _dependencies.LicenseManager.UpdateLicense(id, key);
 
                 if (result.LicenseInfo == null)
-                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, error: "ErrorLicenseBadRequest") { Detail = result.Message });
+                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.BadRequest, title: "ErrorLicenseBadRequest") { Detail = result.Message });
 
                 return new ProjectDetailsModel
                 {
@@ -223,11 +222,11 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 if (project == null)
                     throw new RFC7807Exception(HttpStatusCode.NotFound);
 
-                var configurations = _dependencies.ConfigurationRepository.GetConfigurationsByProjectId(id, includeChildData: false);
+                var configurations = _dependencies.ConfigurationRepository.GetConfigurationsByProjectId(id, includeDomainEnvScanConfigs: false);
 
                 var result = await _dependencies.MigrationService.GetRunningOverallMigrations();
                 if (result != null && result.Count > 0 && configurations.Any(e => result.Keys.Contains(e.Id.ToString())))
-                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, error: "ErrorConflict"));                
+                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, title: "ErrorConflict"));                
 
                 configurations.ToList().ForEach(DeleteParentConfigurationAllRelatedData);
                 
@@ -254,18 +253,18 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 if (project.IsArchived)
                 {
                     throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict,
-                        error: "ErrorProjectIsAlreadyArchived"));
+                        title: "ErrorProjectIsAlreadyArchived"));
                 }
 
-                var configurations = _dependencies.ConfigurationRepository.GetConfigurationsByProjectId(id, includeChildData: false);
+                var configurations = _dependencies.ConfigurationRepository.GetConfigurationsByProjectId(id, includeDomainEnvScanConfigs: false);
 
                 var result = await _dependencies.MigrationService.GetRunningOverallMigrations();
                 if (result != null && result.Count > 0 && configurations.Any(e => result.Keys.Contains(e.Id.ToString())))
-                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, error: "ErrorOverallProjectIsInProgress"));
+                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, title: "ErrorOverallProjectIsInProgress"));
 
                 var scheduledTasks = _dependencies.SchedulingRepository.Get(projectId: id);
-                if (CollectionHelpers.HasAny(scheduledTasks))
-                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, error: "ErrorOverallProjectScheduledMigration"));
+                if (scheduledTasks != null && scheduledTasks.Any())
+                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, title: "ErrorOverallProjectScheduledMigration"));
 
                 project.IsArchived = true;
                 _dependencies.ProjectRepository.Update(project);
@@ -292,7 +291,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
 
                 if (!project.IsArchived)
                 {
-                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, error: "ErrorProjectIsAlreadyRestored"));
+                    throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict, title: "ErrorProjectIsAlreadyRestored"));
                 }
 
                 project.IsArchived = false;
@@ -355,7 +354,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 if (!project.IsArchived)
                 {
                     throw new RFC7807Exception(new RFC7807ProblemDetails(HttpStatusCode.Conflict,
-                        error: string.Format(_dependencies.LocalizationProvider.Get("ErrorProjectIsNotArchived"),
+                        title: string.Format(_dependencies.LocalizationProvider.Get("ErrorProjectIsNotArchived"),
                             project.Domain)));
                 }
 
@@ -386,7 +385,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
 
         private void DeleteParentConfigurationAllRelatedData(ConfigurationEntry e)
         {
-            _dependencies.ConfigurationRepository.DeleteParentConfigurationWithAllRelatedData(e.Id, userId: 1);
+            _dependencies.ConfigurationRepository.DeleteParentConfigurationWithAllRelatedData(e.Id, 1);
         }        
     }
 }

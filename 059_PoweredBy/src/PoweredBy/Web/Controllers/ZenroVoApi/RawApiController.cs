@@ -4,8 +4,6 @@ using PoweredBy.DataAccess.Models.Postgre;
 using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Web.ZenroVoApi;
 using PoweredBy.Web.ZenroVoApi.Attributes;
-using PoweredBy.Web.Models.ZenroVoApi.Common;
-using PoweredBy.Web.Models.ZenroVoApi.Raw;
 using PoweredBy.Web.RFC7807;
 using System;
 using System.Collections.Generic;

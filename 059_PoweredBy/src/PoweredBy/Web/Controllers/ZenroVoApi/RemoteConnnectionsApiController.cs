@@ -31,7 +31,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
 			_migrationService = apiDependencies.MigrationService;
 		}
 
-		private static readonly Logger _logger = LogManager.GetLogger(PFC.TraceCategory);
+		private static readonly Logger _logger = LogManager.GetLogger(nameof(RemoteConnnectionsApiController));
 
 
 		/// <summary>

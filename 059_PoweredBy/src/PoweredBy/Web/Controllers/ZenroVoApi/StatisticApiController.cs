@@ -3,11 +3,8 @@ using NLog;
 using PoweredBy.Common.Models;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.ConfigurationManagment;
-using PoweredBy.Domain.MigrationCoreHelper;
-using PoweredBy.DataAccess.Repositories.Implementations;
 using PoweredBy.Web.ZenroVoApi;
 using PoweredBy.Web.ZenroVoApi.Attributes;
-using PoweredBy.Web.Models.ZenroVoApi.Common;
 using PoweredBy.Web.Models.ZenroVoApi.Statistics;
 using PoweredBy.Web.RFC7807;
 using System;
@@ -143,7 +140,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                 // An empty state list means no state filter. A null state or NotSet returns every
                 // state.
                 var states = new List<MigrationState>();
-                if (state != null && state != MigrationState.NotSet)
+                if (state != null && state != MigrationState.None)
                 {
                     states.Add(state.Value);
                 }
@@ -156,11 +153,10 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     id.ToString(),
                     pageSize, 
                     searchPageNumber,
-                    BuildInOrderBy.Id.ToString(), 
+                    "Id", 
                     SortDirection.Asc, 
                     filter, 
-                    states,
-                    false);
+                    states);
 
                 // The total page count comes from the unpaged total, for example 45 items at 20
                 // per page give 3 pages.
@@ -221,11 +217,10 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     id.ToString(),
                     pageSize,
                     searchPageNumber,
-                    BuildInOrderBy.Id.ToString(),
+                    "Id",
                     SortDirection.Asc,
                     model.Filter,
-                    states,
-                    false);
+                    states);
 
                 var items = itemsStat.Items.Select(i => MapItemStat(model.ConfigurationId, i)).ToList();
 

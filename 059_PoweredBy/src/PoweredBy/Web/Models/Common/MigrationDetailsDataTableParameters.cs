@@ -34,13 +34,13 @@ namespace PoweredBy.Web.Models.Common
         /// <summary>
         ///     Results only for specified result type.
         /// </summary>
-        public PoweredBy.Common.Models.MigrationResultType MigrationResultType { get; set; }
+        public MigrationResultType MigrationResultType { get; set; }
 
 
         /// <summary>        
         ///     Migration details type
         /// </summary>
-        public PoweredBy.Common.Models.MigrationType MigrationType { get; set; }
+        public mireza.Migration.Core.Enums.MigrationType MigrationType { get; set; }
 
         /// <summary>        
         ///     Is parallel migration mode on

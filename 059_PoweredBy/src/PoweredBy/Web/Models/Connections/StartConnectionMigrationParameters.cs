@@ -18,6 +18,6 @@ namespace PoweredBy.Web.Models.Connections
         /// <summary>
         /// Get or set the start mode.
         /// </summary>
-        public StartMode Mode { get; set; }
+        public PoweredBy.Web.Enums.StartMode Mode { get; set; }
     }
 }

@@ -19,7 +19,7 @@ namespace PoweredBy.Web.Models.DomainStatistics {
         public long? LastMigration { get; set; }
 
         public long Updated { get; set; }
-        public List<Address> Addresses { get; set; }
+        public List<PoweredBy.Domain.PortalStatistics.Address> Addresses { get; set; }
         public int TotalCount { get; set; }
         public int Days { get; set; }
     }

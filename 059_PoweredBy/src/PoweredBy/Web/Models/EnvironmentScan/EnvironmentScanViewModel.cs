@@ -13,7 +13,7 @@ namespace PoweredBy.Web.Models.EnvironmentScan {
         /// <summary>
         /// Unlike the source platform, the destination may stay null.
         /// </summary>
-        public DestinationPlatform DestinationPlatform { get; set; } = null;
+        public DestinationPlatform? DestinationPlatform { get; set; } = null;
         public string ConfigurationName { get; set; } = string.Empty;
         public string ImportItemsSummary { get; set; } = string.Empty;
         public List<EntityTypeToScanModel> ItemTypes { get; set; } = new List<EntityTypeToScanModel>();

@@ -45,5 +45,10 @@ namespace PoweredBy.Web.Models.MigrationReadiness
         /// Directory to the results
         /// </summary>
         public string ResultsPath { get; set; }
+
+        /// <summary>
+        /// Whether the configuration's source and destination pair can be scanned at all.
+        /// </summary>
+        public bool IsScanSupported { get; set; }
     }
 }

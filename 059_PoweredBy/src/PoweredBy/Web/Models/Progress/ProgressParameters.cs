@@ -1,4 +1,3 @@
-using PoweredBy.Domain.Models.Configuration;
 using System;
 using System.Web;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using PoweredBy.Domain.Models.Statistics;
 using PoweredBy.Domain.VolumeSizeValidator;
+using PoweredBy.DataAccess.Models;
 using Newtonsoft.Json;
 using PoweredBy.Web.Models.Common;
 

@@ -2,7 +2,6 @@ namespace PoweredBy.Web.Models.Users
 {
     using mireza.Migration.Core;
 
-    using PoweredBy.Core.Common.Models.Users;
 
     using System.Collections.Generic;
 
@@ -25,7 +24,7 @@ namespace PoweredBy.Web.Models.Users
         /// </summary>
         public Dictionary<string, Dictionary<string, bool>> ColumnsConfiguration { get; set; }
 
-        public mireza.Migration.Core.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
+        public MelveVia.Grpc.Common.Models.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
 
         public MigrationPlatformExport SourcePlatform { get; set; }
 

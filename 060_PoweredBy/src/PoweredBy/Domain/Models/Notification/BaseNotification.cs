@@ -94,6 +94,7 @@ namespace PoweredBy.Domain.Models.Notification
         public NotificationMessage Title { get; protected set; }
         public NotificationMessage Message { get; protected set; }
         public long Count { get; protected set; }
+        public NotificationMetaData MetaData { get; protected set; }
         #endregion
         #endregion
 

@@ -49,6 +49,11 @@ public interface INotification
 	bool IsDismissible { get; }
 
 	/// <summary>
+	/// Extra data the browser shows with the notification; null when it has none.
+	/// </summary>
+	NotificationMetaData MetaData { get; }
+
+	/// <summary>
 	/// Publishes the notification.
 	/// </summary>
 	void Publish();

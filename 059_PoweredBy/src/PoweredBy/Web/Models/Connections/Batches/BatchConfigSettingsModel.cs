@@ -14,7 +14,7 @@ namespace PoweredBy.Web.Models.Connections.Batches
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         public mireza.Migration.Core.MigrationPlatformImport DestinationPlatform { get; set; }
 
-        public mireza.Migration.Core.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
+        public MelveVia.Grpc.Common.Models.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
         public PoweredBy.Domain.ConfigurationModels.BatchGeneralMigrationModel General { get; set; }
         public PoweredBy.Domain.ConfigurationModels.BatchGeneralMigrationModel GeneralDefault { get; set; }
         public PoweredBy.Domain.ConfigurationModels.BaseGeneralMigrationAdvancedModel GeneralAdvanced { get; set; }

@@ -44,7 +44,7 @@ namespace PoweredBy.Web.Models.Connections.Batches
 
         public int DestinationPlatformId { get; set; }
 
-        public MigrationItemsBatchType ItemsBatchType { get; set; }
+        public MelveVia.Grpc.Common.Models.Enums.MigrationItemsBatchType ItemsBatchType { get; set; }
 
         public bool MigrationIsInProgress { get; set; }
 

@@ -15,7 +15,14 @@ namespace PoweredBy.Web.Models.ZenroVoApi.TestConnection
         public TestResult(TestResultModel model)
         {
             this.Name = model.Name;
-            this.Status = model.Status;
+            // The service reports a step still running as InProgress; the API calls it Testing.
+            this.Status = model.Status switch
+            {
+                PoweredBy.MigrationInterface.Models.TestStatus.Success => TestConnectionStatus.Success,
+                PoweredBy.MigrationInterface.Models.TestStatus.Failed => TestConnectionStatus.Failed,
+                PoweredBy.MigrationInterface.Models.TestStatus.Warning => TestConnectionStatus.Warning,
+                _ => TestConnectionStatus.Testing
+            };
             this.Message = model.Message;
         }
 

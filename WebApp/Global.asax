@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="PoweredBy.Web.MvcApplication" Language="C#" %>
