@@ -12,11 +12,11 @@ namespace Tests.Connectors
     /// </summary>
     public class ImapConnectorTests
     {
-        private static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("IMAP_TEST_PORT") ?? "10143");
-        private static readonly string User = Environment.GetEnvironmentVariable("IMAP_TEST_USER") ?? "conn-user";
-        private static readonly string Password = Environment.GetEnvironmentVariable("IMAP_TEST_PASSWORD") ?? "conn-secret";
+        internal static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("IMAP_TEST_PORT") ?? "10143");
+        internal static readonly string User = Environment.GetEnvironmentVariable("IMAP_TEST_USER") ?? "conn-user";
+        internal static readonly string Password = Environment.GetEnvironmentVariable("IMAP_TEST_PASSWORD") ?? "conn-secret";
 
-        private static Configuration ImapConfiguration(string password) => new Configuration
+        internal static Configuration ImapConfiguration(string password) => new Configuration
         {
             ImapServerAddress = "127.0.0.1",
             ImapServerPort = Port,

@@ -15,6 +15,7 @@ using PoweredBy.Domain.License;
 using PoweredBy.Localization;
 using PoweredBy.TestConnectionService;
 using PoweredBy.TestConnectionService.TestConnection;
+using static Tests.Connectors.ImapConnectorTests;
 
 namespace Tests.Service
 {
@@ -25,10 +26,6 @@ namespace Tests.Service
     /// </summary>
     public class TestConnectionServiceTests
     {
-        private static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("IMAP_TEST_PORT") ?? "10143");
-        private static readonly string User = Environment.GetEnvironmentVariable("IMAP_TEST_USER") ?? "conn-user";
-        private static readonly string Password = Environment.GetEnvironmentVariable("IMAP_TEST_PASSWORD") ?? "conn-secret";
-
         /// <summary>Texts are keys here; the IMAP test reads nothing else from its dependencies.</summary>
         private sealed class KeyTexts : ILocalizationProvider
         {
@@ -55,20 +52,6 @@ namespace Tests.Service
             public IConnectionFactory ConnectionFactory => null;
             public IRepositoryFactory RepositoryFactory => null;
         }
-
-        private static Configuration ImapConfiguration(string password) => new Configuration
-        {
-            ImapServerAddress = "127.0.0.1",
-            ImapServerPort = Port,
-            ImapSSL = false,
-            ImapServerConnectTimeout = 10,
-            ImapServerReadTimeout = 30,
-            ImapAuthentication = ImapAuthentication.UserCredentials,
-            ImapTestName = User,
-            ImapTestPassword = password,
-            ImapSpecialFolderNames = new List<string> { "INBOX", "Sent", "Drafts", "Trash" },
-            ExcludedFolders = new List<string>()
-        };
 
         /// <summary>Starts the source test as the service does and polls its result until it completes.</summary>
         private static List<TestStateResult> RunImapSourceTest(string password)
