@@ -7,6 +7,13 @@ using System.Windows.Forms;
 using mireza.Common;
 using mireza.Common.UI;
 using mireza.Migration.Core;
+using mireza.Migration.Core.LicenseV2;
+using mireza.Migration.MigrationProcess.Controllers;
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using mireza.Common.Configs;
+using mireza.Common.DI;
+using PoweredBy.Domain.VolumeSizeValidator;
 
 /// <summary>
 /// The main window of the desktop console that Program.Main runs: a MigrationForm holding the
@@ -14,7 +21,9 @@ using mireza.Migration.Core;
 /// migration status (MigrationStatusView). Its menus load and save a configuration file, fetch
 /// the source users, run the pre-flight and Drive readiness tools, and open the licence, script
 /// runner, log export, user edit and about windows. The command line gives --file (a
-/// configuration file to load) and --start (fetch the source users once the window is shown).
+/// configuration file to load) and --start (start the migration once the window is shown).
+/// The Migration menu starts and stops the migration of the listed users: a ThreadController runs
+/// the worker (MigrationWorker) per user and the status view shows their progress.
 /// </summary>
 internal sealed class MigrationContext : MigrationForm
 {
@@ -29,6 +38,10 @@ internal sealed class MigrationContext : MigrationForm
     private ImageList nodeImages;
     private string configurationFile;
     private bool configurationDirty;
+    private System.Windows.Forms.Timer progressTimer;
+
+    /// <summary>The licence server that ServerLicenseVerifier asks; the volume cap comes from it too.</summary>
+    private const string LicenceServer = "http://licensing.example/api";
 
     public MigrationContext(CommandLineOptions options) : base(false)
     {
@@ -71,6 +84,9 @@ internal sealed class MigrationContext : MigrationForm
             CreateItem("&Add User...", (s, e) => AddUser()),
             CreateItem("&Import Users from CSV...", (s, e) => ImportUsers()),
             CreateItem("&Export Users to CSV...", (s, e) => ExportUsers())));
+        menuStrip.Items.Add(CreateMenu("&Migration",
+            CreateItem("&Start Migration", (s, e) => RunMigration()),
+            CreateItem("S&top Migration", (s, e) => threadController?.Stop())));
         menuStrip.Items.Add(CreateMenu("&Tools",
             CreateItem("&Test Connections...", (s, e) => ShowPlatformDialog()),
             CreateItem("&Drive Readiness Scan...", (s, e) => ShowToolDialog()),
@@ -153,7 +169,7 @@ internal sealed class MigrationContext : MigrationForm
 
         if (options.Start)
         {
-            StartMigration();
+            RunMigration();
         }
     }
 
@@ -321,6 +337,132 @@ internal sealed class MigrationContext : MigrationForm
             {
                 ExportUserConfigurations(dialog.FileName);
             }
+        }
+    }
+
+    /// <summary>
+    /// Starts the migration of the listed users: the configuration must hold its required values;
+    /// a copy of it is saved for the workers, and ThreadController.Process checks the licence key
+    /// (the one the licence form stored) before it starts a worker per user. A refused start is
+    /// shown and logged.
+    /// </summary>
+    private void RunMigration()
+    {
+        if (threadController != null && threadController.IsAlive)
+        {
+            return;
+        }
+
+        migrationSettingsPanel.SyncAllSettings(true);
+        ConfigurationProvider.Data.UserConfigurations = userConfigurationsControl.GetUserConfigurations();
+        if (!CanRun() || !ValidateConfiguration() || !CheckNoOtherInstance())
+        {
+            logger.Warn("The migration was not started");
+            return;
+        }
+
+        // The folders the run writes to; the controller clears (and so creates) the database.
+        EnsurmeltaLias();
+        InitializeMigrationServices();
+        originalFilePath = configurationFile ?? mireza.Common.StringUtil.GetTempFileNameInSystemTemp();
+        if (configurationFile == null)
+        {
+            ConfigurationProvider.Data.Save(originalFilePath);
+        }
+
+        tempFilePath = configurationFile == null ? originalFilePath : CopyToTemp(originalFilePath);
+        if (configurationFile != null)
+        {
+            ConfigurationProvider.Data.Save(tempFilePath);
+        }
+
+        var parameters = new ThreadControllerParameters(ConfigurationProvider.Data, OnUsersUpdated, new FeaturesConfiguration(false))
+        {
+            VolumeSizeValidator = volumeSizeValidator,
+            IsDesktop = true
+        };
+        threadController = new ThreadController(parameters) { ConfigLocation = tempFilePath, OriginalConfigLocation = originalFilePath };
+        startTime = DateTime.Now;
+        migrationStatusView.ClearUsers();
+        logger.Info("Starting the migration of {0} users", ConfigurationProvider.Data.UserConfigurations.Count);
+        Exception failure = null;
+        RunVerbose(() =>
+        {
+            try
+            {
+                threadController.Process(mireza.Migration.Core.RegistryHelper.GetLicenseKey());
+            }
+            catch (Exception ex)
+            {
+                failure = ex;
+                logger.Error(ex, "The migration did not start: {0}", ex.Message);
+                throw;
+            }
+        }, "Starting Migration . . .");
+        if (failure != null)
+        {
+            // Not started: a later start (e.g. after the licence form stored a key) begins anew.
+            threadController = null;
+            DeleteTempFile();
+            return;
+        }
+
+        progressTimer = progressTimer ?? new System.Windows.Forms.Timer { Interval = 2000 };
+        progressTimer.Tick -= OnProgressTick;
+        progressTimer.Tick += OnProgressTick;
+        progressTimer.Start();
+    }
+
+    /// <summary>
+    /// What the controller needs beside the configuration: the licence verifier it resolves
+    /// through DIProvider and the volume cap watcher (the multi-server container gives its own).
+    /// </summary>
+    private void InitializeMigrationServices()
+    {
+        if (DIProvider.ServiceProvider == null)
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterType<MemoryCacheProvider>().As<ICacheProvider>().SingleInstance();
+            builder.RegisterType<ServerLicenseVerifier>().As<IServerLicenseVerifier>().SingleInstance();
+            var services = builder.Build();
+            DIProvider.Init(services, new AutofacServiceProvider(services));
+        }
+
+        volumeSizeValidator = volumeSizeValidator ?? new VolumeSizeValidator(new VolumeCapRequester(new MemoryCacheProvider(), new RestSharp.RestClient(LicenceServer)), null);
+    }
+
+    /// <summary>The controller's report on users (all of them when ids is null): their statistics go to the status view.</summary>
+    private void OnUsersUpdated(List<string> ids, bool migrationComplete, bool all = false, int exitProcessCode = 0)
+    {
+        try
+        {
+            // The workers write their users' statistics to the database: each is read from there.
+            var users = ids ?? ConfigurationProvider.Data.UserConfigurations.Select(u => u.ImportName).ToList();
+            var statistics = users.Select(id => new UserStatistics(id, ConfigurationProvider.Data, false)).ToList();
+            migrationStatusView.AppendUserStatistics(statistics);
+            foreach (var user in statistics)
+            {
+                logger.Info("User {0}: {1} ({2})", user.UserId, user.Status, user.State);
+            }
+        }
+        catch (Exception ex)
+        {
+            logger.Warn(ex, "The users' progress could not be read: {0}", ex.Message);
+        }
+    }
+
+    /// <summary>While the migration runs: elapsed time and totals; at its end the final state and user statuses.</summary>
+    private void OnProgressTick(object sender, EventArgs e)
+    {
+        migrationStatusView.ShowElapsedTime(threadController.ElapsedTime);
+        migrationStatusView.ShowTotalStatistics(TotalStatisticsManager.GetAndLoadInstance(ConfigurationProvider.Data));
+        if (!threadController.IsAlive)
+        {
+            progressTimer.Stop();
+            OnUsersUpdated(null, true);
+            migrationStatusView.SetStatusMessage("Migration " + threadController.CachedState);
+            logger.Info("Migration ended: {0}", threadController.CachedState);
+            DeleteTempFile();
         }
     }
 

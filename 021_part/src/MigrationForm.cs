@@ -329,6 +329,7 @@ internal class MigrationForm : SingletonForm
             }
         }
 
+        logger.Warn(sb.ToString());
         this.ThreadSafeShowMessageBox(sb.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
     }
 

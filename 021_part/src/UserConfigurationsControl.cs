@@ -138,7 +138,17 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
     public void ApplyColumnVisibility(RecoverableItemsMigration recoverableItems)
     {
-        var enabledExport = PoweredBy.Domain.Utils.MigrationItemPropertiesConfiguration.GetVisibleColumns(exportMigration(), importMigration(), recoverableItems, false);
+        Dictionary<MigrationItemColumnName, bool> enabledExport;
+        try
+        {
+            enabledExport = PoweredBy.Domain.Utils.MigrationItemPropertiesConfiguration.GetVisibleColumns(exportMigration(), importMigration(), recoverableItems, false);
+        }
+        catch (KeyNotFoundException)
+        {
+            // 060's column tables list a few platforms only (e.g. no IMAP source, no Amazon S3 target):
+            // the columns of such a pair stay as they are instead of the configuration failing to load.
+            return;
+        }
 
         this.olvUserExportDocuments.IsVisible = enabledExport[MigrationItemColumnName.Drive];
         this.olvUserExportContacts.IsVisible = enabledExport[MigrationItemColumnName.Contacts];

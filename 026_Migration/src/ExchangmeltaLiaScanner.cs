@@ -1317,7 +1317,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// </summary>
 	private bool IsIncludeStandardFolders()
 	{
-		return config.ExchangeWsIncludeRecoverableMailItems != RecoverableItemsMigration.None;
+		return config.ExchangeWsIncludeRecoverableMailItems != RecoverableItemsMigration.RecoverableItemsOnly;
 	}
 
 	/// <summary>
@@ -1326,7 +1326,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// </summary>
 	private bool IsIncludeRecoverableItems()
 	{
-		return config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.IncludeRecoverableItems || config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.None || config.MigrateDeletedItemsToLitigationHold;
+		return config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.IncludeRecoverableItems || config.ExchangeWsIncludeRecoverableMailItems == RecoverableItemsMigration.RecoverableItemsOnly || config.MigrateDeletedItemsToLitigationHold;
 	}
 
 	/// <summary>

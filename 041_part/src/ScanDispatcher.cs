@@ -113,13 +113,13 @@ public sealed class ScanDispatcher
         {
             switch (scannerArguments.Options.ScanSourceOption)
             {
-                case ScanSourceOption.Mail:
+                case ScanSourceOption.Email:
                     await this.RunMailScanAsync(scannerArguments.Options, configuration).ConfigureAwait(false);
                     break;
-                case ScanSourceOption.Drive:
+                case ScanSourceOption.File:
                     await this.RunFileScanAsync(scannerArguments.Options, configuration).ConfigureAwait(false);
                     break;
-                // Any source other than Mail or Drive runs both scans concurrently.
+                // Any source other than Email or File runs both scans concurrently.
                 default:
                     await Task.WhenAll(
                         this.RunMailScanAsync(scannerArguments.Options, configuration),
@@ -170,6 +170,10 @@ public sealed class ScanDispatcher
         // reads MigrationType).
         configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.FileScan;
 
+        // The service starts one process per item and hands it on as ItemToScan; the file
+        // scanners go through ItemsToScan.
+        if (!options.ItemsToScan.Any() && options.ItemToScan != null) options.ItemsToScan.Add(options.ItemToScan);
+
         // The report writer is created even when no scanner matches the report type below; nothing
         // is written then.
         var reportWriter = reportWriterFactory.CreateHtmlFileReportWriter(
@@ -187,7 +191,7 @@ public sealed class ScanDispatcher
                                             this.dbAccessCreator);
                 break;
 
-            case EnvironmentScanReportType.File:
+            case EnvironmentScanReportType.FileSystem:
                 environmentScanner = new FileSystemEnvironmentScanner(
                     configuration,
                     reportWriter,

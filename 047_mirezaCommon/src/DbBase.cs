@@ -404,7 +404,7 @@ namespace mireza.Common
                 }
                 try
                 {
-                    switch (pi.PropertyInfo.PropertyType.Name)
+                    switch ((Nullable.GetUnderlyingType(pi.PropertyInfo.PropertyType) ?? pi.PropertyInfo.PropertyType).Name)
                     {
                         case "String":
                         {

@@ -62,23 +62,24 @@ internal abstract class DriveMigrationBase : DriveBase
 
     private readonly object NotificationLock = new object();
 
+    // Index initializers: the hidden role names are empty here, and a repeated key must not fail the type's initialization.
     public static readonly Dictionary<string, string> PrimaryRoleMap = new Dictionary<string, string>
     {
-        { StringLookup.bpk(-1515403528), StringLookup.bpk(-1515431583) },
-        { StringLookup.bpk(-1515403985), StringLookup.bpk(-1515431501) },
-        { StringLookup.bpk(-1515403947), StringLookup.bpk(-1515431473) },
-        { StringLookup.bpk(-1515403562), StringLookup.bpk(-1515431905) },
-        { StringLookup.bpk(-1515403900), StringLookup.bpk(-1515431833) },
-        { StringLookup.bpk(-1515431799), StringLookup.bpk(-1515431799) }
+        [StringLookup.bpk(-1515403528)] = StringLookup.bpk(-1515431583),
+        [StringLookup.bpk(-1515403985)] = StringLookup.bpk(-1515431501),
+        [StringLookup.bpk(-1515403947)] = StringLookup.bpk(-1515431473),
+        [StringLookup.bpk(-1515403562)] = StringLookup.bpk(-1515431905),
+        [StringLookup.bpk(-1515403900)] = StringLookup.bpk(-1515431833),
+        [StringLookup.bpk(-1515431799)] = StringLookup.bpk(-1515431799)
     };
 
     public static readonly Dictionary<string, string> SecondaryRoleMap = new Dictionary<string, string>
     {
-        { StringLookup.bpk(-1515403528), StringLookup.bpk(-1515431773) },
-        { StringLookup.bpk(-1515403985), StringLookup.bpk(-1515431753) },
-        { StringLookup.bpk(-1515403947), StringLookup.bpk(-1515431750) },
-        { StringLookup.bpk(-1515403562), StringLookup.bpk(-1515431730) },
-        { StringLookup.bpk(-1515404239), StringLookup.bpk(-1515431726) }
+        [StringLookup.bpk(-1515403528)] = StringLookup.bpk(-1515431773),
+        [StringLookup.bpk(-1515403985)] = StringLookup.bpk(-1515431753),
+        [StringLookup.bpk(-1515403947)] = StringLookup.bpk(-1515431750),
+        [StringLookup.bpk(-1515403562)] = StringLookup.bpk(-1515431730),
+        [StringLookup.bpk(-1515404239)] = StringLookup.bpk(-1515431726)
     };
 
     public static readonly HashSet<string> SkippedFileTypes = new HashSet<string>

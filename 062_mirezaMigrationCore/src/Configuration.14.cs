@@ -98,5 +98,17 @@ namespace mireza.Migration.Core
 		public ConfigurationError()
 		{
 		}
+
+		/// <summary>A MigrationErrorCode value; 0 when the error has no code.</summary>
+		public int ErrorCode { get; set; }
+
+		/// <summary>The one error that stands for an operation the instance may not run; compared by reference.</summary>
+		public static readonly ConfigurationError OperationRestricted = new ConfigurationError();
+	}
+
+	/// <summary>Codes of configuration errors (ConfigurationError.ErrorCode); 0 is an error without a code.</summary>
+	public enum MigrationErrorCode
+	{
+		Cancelled = 1
 	}
 }

@@ -426,13 +426,13 @@ namespace mireza.Migration.Core
         private PstArchiveNaming cqu; // PstArchiveNaming
         private bool cqv; // PstIncludmeltaLiaWithMissingContainerClass
         private List<string> cqw; // PstSpecialFolderNames
-        private List<ExtendedMapiPropertyName> cqx; // PstExtendedMapiProperties
+        private List<ExtendedMapiPropertyName> cqx = new List<ExtendedMapiPropertyName>(); // PstExtendedMapiProperties (read as JSON; a file without it leaves this list)
         private int cqy; // PstArchive2AnywhereTimeout
         private int cqz; // PstArchive2AnywhereRetry
         private string cra; // PstArchive2AnywhereUri
         private string crb; // PstArchive2AnywhereApiKey
         private StubArchiveType crc; // PstArchive2AnywhereType
-        private List<ExtendedMapiPropertyName> crd; // ExtendedMapiProperties
+        private List<ExtendedMapiPropertyName> crd = new List<ExtendedMapiPropertyName>(); // ExtendedMapiProperties
         private int cre; // ExchangeWsArchive2AnywhereTimeout
         private int crf; // ExchangeWsArchive2AnywhereRetry
         private string crg; // ExchangeWsArchive2AnywhereUri

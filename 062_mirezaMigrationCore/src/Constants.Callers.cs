@@ -9,6 +9,8 @@ namespace mireza.Migration.Core
     {
         public const string ACTIVITY_DISCOVER_MAIL_PF_NOT_EXPORTED = "Public folder mail discovery is skipped: public folders are not exported for this user.";
         public const string ASSISTANT_EMAIL = "AssistantEmail";
+        public const string AscendingSortDirection = "asc"; // the data-table sort directions (SortingDirection)
+        public const string DescendingSortDirection = "desc";
         public const string ATTACHMENTS_INTRO = "The attachments of this conversation were migrated to ";
         public const string ATTACHMENTS_PLACEHOLDER = "{ATTACHMENTS}";
         public const string Ampersand = "@";

@@ -253,6 +253,7 @@ namespace mireza.Migration.Core {
                 typeof(ItemResultExportFailure),
                 typeof(ItemResultImportFailure),
                 typeof(MicrosoftAccessTokenCache),
+                typeof(DbAccessFactory), // the context of DbAccessFactory.CreateSchemaSaver, which serves no one user
             };
             // MicrosoftGraphDeviceFlowOAuthCache has no entry in typeLocations. On the SQLite path
             // it therefore falls back to the SecureCacheData file.

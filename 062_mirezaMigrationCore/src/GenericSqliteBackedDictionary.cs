@@ -128,7 +128,7 @@ namespace mireza.Migration.Core
           // would have already been returned from the above foreach look, so we skip it here
           if (_limitCacheSize && _dictionary.ContainsKey(tDoc.Id))
             continue;
-          yield return (TValue)tDoc.Value;
+          yield return AsValue(tDoc.Value);
         }
       }
     }
@@ -304,7 +304,7 @@ namespace mireza.Migration.Core
       };
       if (this._dbAccess.Load(doc, key))
       {
-        value = (TValue)doc.Value;
+        value = AsValue(doc.Value);
         return true;
       }
       value = default(TValue);
@@ -344,7 +344,7 @@ namespace mireza.Migration.Core
         // would have already been returned from the above foreach look, so we skip it here
         if (_limitCacheSize && _dictionary.ContainsKey(doc.Id))
           continue;
-        yield return new KeyValuePair<string, TValue>(doc.Id, (TValue)doc.Value);
+        yield return new KeyValuePair<string, TValue>(doc.Id, AsValue(doc.Value));
       }
     }
 
@@ -373,6 +373,15 @@ namespace mireza.Migration.Core
     public void Dispose()
     {
       _dbAccess.DeleteBackingFile();
+    }
+
+    /// <summary>
+    /// The stored value as TValue: a JSON-serialized value is read back by DbBase as a JSON token
+    /// (or a primitive of another width), which is converted rather than cast.
+    /// </summary>
+    private static TValue AsValue(object value)
+    {
+      return value is TValue typed ? typed : value == null ? default(TValue) : Newtonsoft.Json.Linq.JToken.FromObject(value).ToObject<TValue>();
     }
   }
 }

@@ -61,7 +61,7 @@ namespace mireza.Migration.Core
       }
 
       using (var connection = new Npgsql.NpgsqlConnection(_sqlConnectionString))
-      using (var command = new Npgsql.NpgsqlCommand("SELECT redislocation, encryptionversion, installerurl, inst, featuredummyplatformenabled FROM globalsettings WHERE id = @id", connection))
+      using (var command = new Npgsql.NpgsqlCommand("SELECT redislocation, encryptionversion, installerurl, inst, featuredummyplatformenabled, to_jsonb(g) ->> 'hosteddomain' FROM globalsettings g WHERE id = @id", connection))
       {
         command.Parameters.AddWithValue("id", Id);
         connection.Open();
@@ -74,6 +74,7 @@ namespace mireza.Migration.Core
             InstallerUrl = reader.IsDBNull(2) ? string.Empty : reader.GetString(2);
             Inst = reader.IsDBNull(3) ? string.Empty : reader.GetString(3);
             FeatureDummyPlatformEnabled = !reader.IsDBNull(4) && reader.GetBoolean(4);
+            HostedDomain = reader.IsDBNull(5) ? string.Empty : reader.GetString(5); // a table without the column reads as empty
           }
         }
       }
@@ -113,7 +114,7 @@ namespace mireza.Migration.Core
 
       using (var connection = new Npgsql.NpgsqlConnection(_sqlConnectionString))
       using (var command = new Npgsql.NpgsqlCommand(
-        "CREATE TABLE IF NOT EXISTS globalsettings (id text PRIMARY KEY, redislocation text, encryptionversion text, installerurl text, inst text, featuredummyplatformenabled boolean NOT NULL DEFAULT false)", connection))
+        "CREATE TABLE IF NOT EXISTS globalsettings (id text PRIMARY KEY, redislocation text, encryptionversion text, installerurl text, inst text, featuredummyplatformenabled boolean NOT NULL DEFAULT false); ALTER TABLE globalsettings ADD COLUMN IF NOT EXISTS hosteddomain text", connection))
       {
         connection.Open();
         command.ExecuteNonQuery();
@@ -138,6 +139,9 @@ namespace mireza.Migration.Core
     public string EncryptionVersion { get; set; } = string.Empty;
 
     public string InstallerUrl { get; set; } = string.Empty;
+
+    /// <summary>The hosted domain that activity callbacks (Flamingo) are sent for.</summary>
+    public string HostedDomain { get; set; } = string.Empty;
 
     /// <summary>
     /// The setter ignores the value, so every instance reads and writes the one row keyed

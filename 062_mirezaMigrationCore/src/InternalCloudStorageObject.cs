@@ -69,19 +69,19 @@ namespace mireza.Migration.Core
         [NotNull]
         public string GetHash()
         {
-            return GetMetadata(nameof(GetHash));
+            return GetMetadata(nameof(InternalDocument.Hash)); // the keys the importers (CloudStorageImporter) write
         }
 
         [NotNull]
         public string GetTargetFileHash()
         {
-            return GetMetadata(nameof(GetTargetFileHash));
+            return GetMetadata(nameof(InternalDocument.TargetFileHash));
         }
 
         [NotNull]
         public string GetRefObjectName()
         {
-            return GetMetadata(nameof(GetRefObjectName));
+            return GetMetadata("Content");
         }
 
         /// <summary>

@@ -141,6 +141,8 @@ internal sealed class DbContextSettings {
     /// returned string is rebuilt in its normalized form.
     /// </summary>
     public static string WithInitialCatalog(string sqlConnectionString, string catalog) {
+        if (new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sqlConnectionString }.ContainsKey("Host")) // the PostgreSQL form (DatabaseProvider.PostgreSql)
+            return new Npgsql.NpgsqlConnectionStringBuilder(sqlConnectionString){Database = catalog}.ToString();
         return new System.Data.SqlClient.SqlConnectionStringBuilder(sqlConnectionString){InitialCatalog = catalog}.ToString();
     }
 }
@@ -218,7 +220,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         /// A higher number means a stronger role. A role string missing from this map makes the
         /// priority helpers below throw KeyNotFoundException.
         /// </summary>
-        public static readonly global::System.Collections.Generic.Dictionary<string, int> RolePriorityMap = new global::System.Collections.Generic.Dictionary<string, int>(){{ StringDecoder.alt(-1720744326), 0 }, { StringDecoder.alt(-1720744366), 1 }, { StringDecoder.alt(-1720744377), 2 }};
+        public static readonly global::System.Collections.Generic.Dictionary<string, int> RolePriorityMap = new global::System.Collections.Generic.Dictionary<string, int>(){[StringDecoder.alt(-1720744326)] = 0, [StringDecoder.alt(-1720744366)] = 1, [StringDecoder.alt(-1720744377)] = 2}; // indexer form: roles that resolve to one text (hidden strings here) do not fail the type
         public string User {
             get {
                 return user;

@@ -37,9 +37,9 @@ namespace mireza.Migration.Imap
         }
 
         /// <summary>
-        /// Returns true only if the last server response contains the literal authenticated text
-        /// and the session is logged in; an already logged-in session returns true early, without
-        /// that check.
+        /// Returns true only if the session is logged in (after LOGIN-AS the last server response
+        /// must also contain the literal authenticated text); an already logged-in session returns
+        /// true early, without that check.
         /// </summary>
         internal static bool EnsureLoggedIn(this Chilkat.Imap imap, Configuration config, string domain, string source, string sourcePassword, bool randomServer)
         {
@@ -105,7 +105,9 @@ namespace mireza.Migration.Imap
                 Logger.Debug("Job {0} has been logged in to IMAP server as a result IMAP LOGIN as. Logged in: {1} Response: {2}", source, imap.IsLoggedIn(), imap.LastResponse);
             }
 
-            return imap.LastResponse.Contains("has authenticated as user")
+            // Only the LOGIN-AS answer names the user it authenticated as; the other methods are
+            // decided by the login itself (a Dovecot LOGIN answers "OK ... Logged in").
+            return (config.ImapAuthentication != ImapAuthentication.AdminCredentials || imap.LastResponse.Contains("has authenticated as user"))
                    && imap.IsLoggedIn();
         }
 

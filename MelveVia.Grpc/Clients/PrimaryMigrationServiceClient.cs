@@ -58,6 +58,10 @@ namespace MelveVia.Grpc.Clients
         public Task<MigrationProcessState> GetMigrationProcessState(string applicationName) =>
             Call<MigrationProcessState>(nameof(IPrimaryMigrationService.GetMigrationProcessState), applicationName);
 
+        /// <summary>The primary keys a migration by its configuration id; the customer is not needed for it.</summary>
+        public MigrationProcessState GetOverallMigrationStatus(Guid customerId, Guid configurationId) =>
+            GetMigrationProcessState(configurationId.ToString()).GetAwaiter().GetResult();
+
         public Task<MigrationStateInfo> GetMigrationProcessStateInfo(string applicationName) =>
             Call<MigrationStateInfo>(nameof(IPrimaryMigrationService.GetMigrationProcessStateInfo), applicationName);
 

@@ -346,8 +346,6 @@ namespace Google.Apis.PeopleService.v1.Data
         public virtual string ETag { get; set; }
         [JsonProperty("resourceName")]
         public virtual string ResourceName { get; set; }
-        [JsonProperty("etag")]
-        public virtual string PersonETag { get; set; }
         [JsonProperty("metadata")]
         public virtual PersonMetadata Metadata { get; set; }
         [JsonProperty("names")]
@@ -406,8 +404,6 @@ namespace Google.Apis.PeopleService.v1.Data
         public virtual string Id { get; set; }
         [JsonProperty("type")]
         public virtual string Type { get; set; }
-        [JsonProperty("etag")]
-        public virtual string SourceETag { get; set; }
     }
     public class FieldMetadata : Google.Apis.Requests.IDirectResponseSchema
     {

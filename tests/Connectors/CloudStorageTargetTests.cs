@@ -82,6 +82,29 @@ namespace Tests.Connectors
             AssertListedBack(storage, prefix);
         }
 
+        /// <summary>
+        /// The connection check that the service's S3 connection tests run: Init creates a missing
+        /// bucket and swallows a refusal, so a bucket the server will not create (a name that passes
+        /// the code's own rule but has two dots in a row) is reported as not found.
+        /// </summary>
+        [Fact]
+        public void AmazonS3_MissingBucketThatCannotBeCreated_IsReportedAsNotFound()
+        {
+            var bucket = "conn-missing.." + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var configuration = new Configuration
+            {
+                AmazonStorageAccessKeyExport = "S3RVER",
+                AmazonStorageSecretKeyExport = "S3RVER",
+                AmazonStorageBucketRegionExport = "eu-west-1",
+                AmazonStorageBucketNameExport = bucket,
+                AmazonStorageExportPageSize = 100
+            };
+
+            var error = Assert.Throws<AmazonException>(() => new AmazonCloudStorageService(configuration, true).CheckStorageConnection());
+
+            Assert.Equal("Bucket " + bucket + " has not been found or does not have access, please check if the bucket exists and the permissions have been assigned.", error.Message);
+        }
+
         [Fact]
         public void AzureStorageTarget_ItemsUploadedByTheImporterAreListedBack()
         {

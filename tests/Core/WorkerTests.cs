@@ -19,32 +19,34 @@ namespace Tests.Core
     /// into the Amazon S3 target (the s3rver that .ci/run starts: AMAZON_STORAGE_SERVICE_URL). The Exchange
     /// target is not used: its importer names every mail folder through hidden strings (026
     /// ResourceTextLookup), which return no text here. The user is a mailbox, which the licence rule does
-    /// not count.
+    /// not count. The other sources of W2 here (file system 075, mail archive 024, PST 072, Oracle
+    /// Communications 037) go into the same target; each run keeps its data under its own ApplicationName.
     /// </summary>
     public class WorkerTests
     {
         private static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("IMAP_TEST_PORT") ?? "10143");
         private static readonly string User = Environment.GetEnvironmentVariable("IMAP_TEST_USER") ?? "conn-user";
         private static readonly string Password = Environment.GetEnvironmentVariable("IMAP_TEST_PASSWORD") ?? "conn-secret";
-        private static readonly string S3Url = Environment.GetEnvironmentVariable("AMAZON_STORAGE_SERVICE_URL") ?? "http://127.0.0.1:4568";
+        internal static readonly string S3Url = Environment.GetEnvironmentVariable("AMAZON_STORAGE_SERVICE_URL") ?? "http://127.0.0.1:4568";
 
         // the key pair the local S3 server (s3rver) accepts
-        private const string S3Key = "S3RVER";
+        internal const string S3Key = "S3RVER";
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "core-w1-" + Guid.NewGuid().ToString("N"));
-        private readonly string _bucket = "core-w1-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        internal readonly string _bucket = "core-w1-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public WorkerTests()
         {
             Directory.CreateDirectory(_folder);
         }
 
-        private string WriteConfiguration(string importName)
+        private Configuration NewConfiguration(MigrationPlatformExport source, string password)
         {
-            var configuration = new Configuration
+            return new Configuration
             {
                 ConfigurationName = "core-w1",
-                MigrationPlatform = MigrationPlatformExport.Imap,
+                ApplicationName = _bucket, // the run's own data folder (results, history, caches) beside other runs of the same user
+                MigrationPlatform = source,
                 MigrationPlatformImport = MigrationPlatformImport.AmazonStorage,
                 ImapServerAddress = "127.0.0.1",
                 ImapServerPort = Port,
@@ -53,7 +55,7 @@ namespace Tests.Core
                 ImapServerReadTimeout = 30,
                 ImapAuthentication = ImapAuthentication.UserCredentials,
                 ImapTestName = User,
-                ImapTestPassword = Password,
+                ImapTestPassword = password,
                 AmazonStorageAccessKeyImport = S3Key,
                 AmazonStorageSecretKeyImport = S3Key,
                 AmazonStorageBucketRegionImport = "eu-west-1",
@@ -62,30 +64,45 @@ namespace Tests.Core
                 EmailFromDate = new DateTime(2000, 1, 1),
                 EmailToDate = DateTime.UtcNow.AddDays(1),
             };
+        }
+
+        private string WriteConfiguration(string importName, string password = null)
+        {
+            var configuration = NewConfiguration(MigrationPlatformExport.Imap, password ?? Password);
+            configuration.ImapAutoMessageIds = true; // messages other tests leave without a Message-ID are keyed, not failed
             configuration.UserConfigurations.Add(new UserConfiguration(configuration)
             {
                 ObjectType = UserType.Mailbox,
                 ExportName = User,
                 ImportName = importName,
-                Password = Password,
+                Password = password ?? Password,
                 ProcessUser = true,
                 ProcessMail = true,
             });
+            return Save(configuration);
+        }
+
+        private string Save(Configuration configuration)
+        {
             var file = Path.Combine(_folder, "core-w1.xml");
             configuration.Save(file);
             return file;
         }
 
-        /// <summary>The content of every object the target bucket holds.</summary>
-        private string TargetBucket()
+        private (int ExitCode, string Output) RunWorker(string file, string importName) =>
+            ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"",
+                new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = S3Url }, 600000);
+
+        /// <summary>The content of every object the target bucket holds (also read by the legacy worker tests).</summary>
+        internal static string TargetBucket(string bucket)
         {
             var config = new AmazonS3Config { ServiceURL = S3Url, ForcePathStyle = true, AuthenticationRegion = "eu-west-1" };
             using (var s3 = new AmazonS3Client(new BasicAWSCredentials(S3Key, S3Key), config))
             {
-                var objects = s3.ListObjectsV2Async(new ListObjectsV2Request { BucketName = _bucket }).GetAwaiter().GetResult().S3Objects;
+                var objects = s3.ListObjectsV2Async(new ListObjectsV2Request { BucketName = bucket }).GetAwaiter().GetResult().S3Objects;
                 return string.Join("\n", objects.Select(o =>
                 {
-                    using (var response = s3.GetObjectAsync(_bucket, o.Key).GetAwaiter().GetResult())
+                    using (var response = s3.GetObjectAsync(bucket, o.Key).GetAwaiter().GetResult())
                     using (var reader = new StreamReader(response.ResponseStream))
                     {
                         return reader.ReadToEnd();
@@ -97,28 +114,286 @@ namespace Tests.Core
         [Fact]
         public void Worker_MigratesOneImapUserIntoTheS3Target()
         {
-            var subject = "W1 " + Guid.NewGuid().ToString("N");
+            // Several messages in two folders: the inbox and a folder made for this run.
+            var folderName = "W1-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var subjects = new List<string>();
             using (var client = new ImapClient())
             {
                 client.Connect("127.0.0.1", Port, SecureSocketOptions.None);
                 client.Authenticate(User, Password);
-                var message = new MimeMessage();
-                message.From.Add(new MailboxAddress("Sender", "sender@source.test"));
-                message.To.Add(new MailboxAddress("Room", User + "@source.test"));
-                message.Subject = subject;
-                message.Body = new TextPart("plain") { Text = "moved by the worker" };
-                client.Inbox.Append(message); // MailKit's extension (namespace MailKit), not LINQ's Enumerable.Append
+                var second = client.GetFolder(client.PersonalNamespaces[0]).Create(folderName, true);
+                foreach (var folder in new[] { client.Inbox, second })
+                {
+                    for (var i = 0; i < 2; i++)
+                    {
+                        var message = new MimeMessage();
+                        message.From.Add(new MailboxAddress("Sender", "sender@source.test"));
+                        message.To.Add(new MailboxAddress("Room", User + "@source.test"));
+                        message.Subject = "W1 " + Guid.NewGuid().ToString("N");
+                        message.Body = new TextPart("plain") { Text = "moved by the worker from " + folder.Name };
+                        folder.Append(message); // MailKit's extension (namespace MailKit), not LINQ's Enumerable.Append
+                        subjects.Add(message.Subject);
+                    }
+                }
                 client.Disconnect(true);
             }
 
-            const string importName = "mailbox-w1@target.test";
-            var exe = ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe");
-            var run = ProgramProcess.Run(exe, $"\"/File:{WriteConfiguration(importName)}\" \"/Name:{importName}\"",
-                new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = S3Url }, 600000);
+            try
+            {
+                const string importName = "mailbox-w1@target.test";
+                var run = RunWorker(WriteConfiguration(importName), importName);
 
-            // Main exits with the ResultStatus of the run (4 for an exception that escapes it).
+                // Main exits with the ResultStatus of the run (4 for an exception that escapes it).
+                Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+                var target = TargetBucket(_bucket);
+                Assert.All(subjects, subject => Assert.Contains(subject, target));
+            }
+            finally
+            {
+                using (var client = new ImapClient())
+                {
+                    client.Connect("127.0.0.1", Port, SecureSocketOptions.None);
+                    client.Authenticate(User, Password);
+                    client.GetFolder(client.PersonalNamespaces[0]).GetSubfolder(folderName).Delete();
+                    client.Disconnect(true);
+                }
+            }
+        }
+
+        [Fact]
+        public void Worker_EndsWithTheExporterFailureForAWrongImapPassword()
+        {
+            const string importName = "mailbox-w1-denied@target.test";
+            var run = RunWorker(WriteConfiguration(importName, "not-" + Password), importName);
+
+            // UserExporterBase.ExecuteProcess turns the exporter's failure into UnknownException.
+            Assert.True((int)ResultStatus.UnknownException == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            Assert.Contains("Unable to authenticate", run.Output);
+        }
+
+        [Fact]
+        public void Worker_MigratesAFolderTreeOfOneUserIntoTheS3Target()
+        {
+            var share = Path.Combine(_folder, "share");
+            var files = new Dictionary<string, string>
+            {
+                ["a.txt"] = "alpha " + Guid.NewGuid().ToString("N"),
+                ["sub/b.txt"] = "beta " + Guid.NewGuid().ToString("N"),
+                ["sub/deep/c.txt"] = "gamma " + Guid.NewGuid().ToString("N"),
+            };
+            foreach (var file in files)
+            {
+                var path = Path.Combine(share, file.Key);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, file.Value);
+            }
+
+            var configuration = NewConfiguration(MigrationPlatformExport.FileSystem, Password);
+            configuration.DocumentFileSystemSharingType = DocumentEmailSharingType.None; // file ACLs (GetAccessControl) are Windows-only
+            configuration.DocumentsFolderExtensions = new List<string> { "*.*", "text/plain" }; // the file pattern, then the MIME type the filter admits
+            configuration.DocumentsFromDate = new DateTime(2000, 1, 1);
+            configuration.DocumentsToDate = DateTime.UtcNow.AddDays(1);
+            configuration.DocumentsThreadCount = 2; // 0 would never start a document thread
+            configuration.AmazonStorageMaxFileSizeImport = 1 << 20;
+            var importName = $"files-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Mailbox,
+                ExportName = "share-owner",
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessMail = false,
+                ProcessDocuments = true,
+                DocumentsPath = share,
+            });
+
+            var run = RunWorker(Save(configuration), importName);
+
             Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
-            Assert.Contains(subject, TargetBucket());
+            var target = TargetBucket(_bucket);
+            Assert.All(files.Values, content => Assert.Contains(content, target));
+        }
+
+        /// <summary>W2 mail archive (024): mbox files in a folder tree of one group mailbox (not counted by the licence rule).</summary>
+        [Fact]
+        public void Worker_MigratesAMailArchiveFolderTreeIntoTheS3Target()
+        {
+            var archive = Path.Combine(_folder, "archive");
+            var subjects = new List<string>();
+            foreach (var file in new[] { "inbox.mbox", "Projects/projects.mbox" })
+            {
+                var path = Path.Combine(archive, file);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                var mbox = new System.Text.StringBuilder();
+                for (var i = 0; i < 2; i++)
+                {
+                    var subject = "ARCH " + Guid.NewGuid().ToString("N");
+                    subjects.Add(subject);
+                    mbox.Append($"From sender@source.test Sat Dec 12 09:00:0{i} 2026\nFrom: Sender <sender@source.test>\nTo: room@source.test\n")
+                        .Append($"Subject: {subject}\nDate: Sat, 12 Dec 2026 09:00:0{i} +0000\n\nfrom the archive\n\n");
+                }
+                File.WriteAllText(path, mbox.ToString());
+            }
+
+            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
+            configuration.FileSystemArchiveFormatType = FileSystemArchiveFormatType.MboxO;
+            configuration.FileSystemArchiveAutoMessageIds = true; // the messages carry no id header of their own
+            var importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Group,
+                ExportObjectType = UserType.Group,
+                ExportName = "archive-owner",
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessMail = true,
+                ArchivePath = archive,
+            });
+
+            var run = RunWorker(Save(configuration), importName);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            var target = TargetBucket(_bucket);
+            Assert.All(subjects, subject => Assert.Contains(subject, target));
+        }
+
+        /// <summary>W2 PST (072): a personal-folders file written by the Independentsoft.Pst stand-in is read back by the exporter.</summary>
+        [Fact]
+        public void Worker_MigratesAPstFileIntoTheS3Target()
+        {
+            var subjects = new List<string>();
+            var pst = new Independentsoft.Pst.PstFile();
+            long id = 10;
+            foreach (var name in new[] { "Inbox", "Projects" })
+            {
+                // No container class: the exporter's folder check compares it with message classes (see report).
+                var folder = new Independentsoft.Pst.Folder { Id = ++id, DisplayName = name };
+                for (var i = 0; i < 2; i++)
+                {
+                    var subject = "PST " + Guid.NewGuid().ToString("N");
+                    subjects.Add(subject);
+                    var at = new DateTime(2026, 12, 12, 9, 0, i, DateTimeKind.Utc);
+                    var message = new Independentsoft.Pst.Message
+                    {
+                        Id = ++id, MessageClass = "IPM.Note", Subject = subject, InternetMessageId = $"<{Guid.NewGuid():N}@source.test>",
+                        SenderName = "Sender", SenderEmailAddress = "sender@source.test", Body = "from the PST",
+                        ClientSubmitTime = at, MessageDeliveryTime = at, CreationTime = at, LastModificationTime = at,
+                    };
+                    message.Recipients.Add(new Independentsoft.Pst.Recipient { DisplayName = "Room", EmailAddress = "room@source.test" });
+                    folder.Items.Add(message);
+                }
+                pst.MailboxRoot.Folders.Add(folder);
+            }
+            var pstPath = Path.Combine(_folder, "user.pst");
+            pst.Save(pstPath);
+
+            var configuration = NewConfiguration(MigrationPlatformExport.Pst, Password);
+            configuration.PstEncoding = "utf-8";
+            configuration.PstIncludmeltaLiaWithMissingContainerClass = true;
+            var importName = $"pst-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Mailbox,
+                ExportName = "pst-owner",
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessMail = true,
+                ArchivePath = pstPath,
+            });
+
+            var run = RunWorker(Save(configuration), importName);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            var target = TargetBucket(_bucket);
+            Assert.All(subjects, subject => Assert.Contains(subject, target));
+        }
+
+        /// <summary>
+        /// W2 Oracle Communications (037): the calendars of one user over its CalDAV endpoint, served by a
+        /// local stand-in that the setting OracleCommunicationsCalendarEndpoint points at.
+        /// </summary>
+        [Fact]
+        public void Worker_MigratesOracleCommunicationsCalendarsIntoTheS3Target()
+        {
+            const string user = "oc-user@source.test";
+            var titles = new[] { "OC " + Guid.NewGuid().ToString("N"), "OC " + Guid.NewGuid().ToString("N") };
+            string Multistatus(string body) => $"<?xml version=\"1.0\"?><multistatus xmlns=\"DAV:\">{body}</multistatus>";
+            string Href(string href) => $"<response><href>{href}</href></response>";
+            var root = $"/dav/calendars/all/{user}/";
+            var pages = new Dictionary<string, string>
+            {
+                [root] = Multistatus(Href(root) + Href(root + "calendar/")),
+                [root + "calendar/"] = Multistatus("<response><href>" + root + "calendar/</href><propstat><prop><displayname>calendar</displayname></prop></propstat></response>"
+                                                   + Href(root + "calendar/0.ics") + Href(root + "calendar/1.ics")),
+            };
+            for (var i = 0; i < titles.Length; i++)
+            {
+                pages[root + $"calendar/{i}.ics"] = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//stand-in//EN\r\nBEGIN:VEVENT\r\n" +
+                    $"UID:{Guid.NewGuid():N}\r\nSUMMARY:{titles[i]}\r\nDTSTART:20200601T1{i}0000Z\r\nDTEND:20200601T1{i}3000Z\r\nDTSTAMP:20200501T100000Z\r\n" +
+                    "END:VEVENT\r\nEND:VCALENDAR\r\n";
+            }
+
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var standIn = new System.Net.HttpListener())
+            {
+                standIn.Prefixes.Add($"http://127.0.0.1:{port}/dav/");
+                standIn.Start();
+                Task.Run(() =>
+                {
+                    while (standIn.IsListening)
+                    {
+                        System.Net.HttpListenerContext context;
+                        try { context = standIn.GetContext(); } catch { return; }
+                        var found = pages.TryGetValue(Uri.UnescapeDataString(context.Request.Url.AbsolutePath), out var page);
+                        context.Response.StatusCode = found ? 200 : 404;
+                        if (found)
+                        {
+                            var bytes = System.Text.Encoding.UTF8.GetBytes(page);
+                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        }
+                        context.Response.Close();
+                    }
+                });
+
+                var configuration = NewConfiguration(MigrationPlatformExport.OracleCommunications, Password);
+                configuration.OracleCommunicationsCalendarEndpoint = $"http://127.0.0.1:{port}/dav/";
+                configuration.OracleCommunicationsCalendarUsername = "oc-admin";
+                configuration.OracleCommunicationsCalendarPassword = "oc-secret";
+                configuration.AppointmentsFromDate = new DateTime(2000, 1, 1);
+                configuration.AppointmentsToDate = DateTime.UtcNow.AddDays(1);
+                var importName = $"oc-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+                {
+                    ObjectType = UserType.Mail,
+                    ExportObjectType = UserType.Mail,
+                    ExportName = user,
+                    ImportName = importName,
+                    Password = "oc-user-secret",
+                    ProcessUser = true,
+                    ProcessMail = false,
+                    ProcessContacts = false,
+                    ProcessCalendar = true,
+                });
+
+                var run = RunWorker(Save(configuration), importName);
+
+                Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+                var target = TargetBucket(_bucket);
+                Assert.All(titles, title => Assert.Contains(title, target));
+            }
+        }
+
+        [Fact]
+        public void Worker_EndsWithCodeFourForAMissingConfigurationFile()
+        {
+            var run = RunWorker(Path.Combine(_folder, "missing.xml"), "nobody@target.test");
+
+            // Configuration.Load throws; Main logs it and exits with 4.
+            Assert.True(run.ExitCode == 4, $"exit code {run.ExitCode}: {run.Output}");
+            Assert.Contains("missing.xml", run.Output);
         }
     }
 }

@@ -77,6 +77,17 @@ namespace Tests.Google
         }
 
         [Fact]
+        public void DriveAclRoles_TheStrongerRoleRanksFirst()
+        {
+            // The Drive ACL merges (DriveMigrationBase.BuildAclItems, the Drive import) keep the role with the
+            // lower rank; every Drive role has its own entry, so the table itself loads.
+            var rank = GoogleDriveAclReader.RolePriorityMap;
+            Assert.True(rank[Role.FILE_ROLE_ORGANIZER] < rank[Role.FILE_ROLE_WRITER]);
+            Assert.True(rank[Role.FILE_ROLE_WRITER] < rank[Role.FILE_ROLE_READER]);
+            Assert.Equal(rank[Role.FILE_ROLE_READER], rank[Role.FILE_ROLE_COMMENTER]);
+        }
+
+        [Fact]
         public void GmailRawDownload_StreamedBase64UrlBodyDecodesWhole()
         {
             // The Gmail source's download (GoogleMailService.GetEmailMessage) streams the "raw"

@@ -6,17 +6,18 @@ namespace Tests.Legacy
 {
     /// <summary>
     /// Job W2, GroupWise (038): the worker migrates a mailbox of the GroupWise object API stand-in
-    /// (an account file under STANDIN_DATA_FOLDER/GroupWise) into the Exchange target stand-in.
+    /// (an account file under STANDIN_DATA_FOLDER/GroupWise) into the S3 target of job W1.
     /// </summary>
     public class GroupWiseWorkerTests
     {
-        private static Configuration GroupWiseConfiguration()
+        private static Configuration GroupWiseConfiguration(LegacyWorker worker)
         {
-            var configuration = LegacyWorker.NewConfiguration("legacy-gw", MigrationPlatformExport.GroupWise80);
+            var configuration = worker.NewConfiguration("legacy-gw", MigrationPlatformExport.GroupWise80);
             configuration.GroupWiseServerAddress = "127.0.0.1";
             configuration.GroupWiseServerPort = 1677;
             configuration.GroupWiseTrustedAppName = "legacy-test";
             configuration.GroupWiseTrustedAppKey = "legacy-test-key";
+            configuration.ArchiveMigration = ArchiveMigration.Disabled; // the mailbox, not its archive
             return configuration;
         }
 
@@ -45,6 +46,7 @@ namespace Tests.Legacy
                     Messages = subjects.Select((s, i) => Mail(s, now.AddDays(-i - 1))).ToArray(),
                     SubFolders = new object[]
                     {
+                        new { Name = "Sent Items", ObjType = "MESSAGE_FOLDER", Messages = new object[0] },
                         new
                         {
                             Name = "Calendar",
@@ -74,61 +76,57 @@ namespace Tests.Legacy
         }
 
         [Fact]
-        public void Worker_MigratesAGroupWiseMailboxIntoTheExchangeStandIn()
+        public void Worker_MigratesAGroupWiseMailboxIntoTheS3Target()
         {
-            using (var worker = new LegacyWorker("gw"))
-            {
-                var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-                var subjects = new[] { "GW one " + tag, "GW two " + tag, "GW three " + tag };
-                WriteAccount(worker.StandIn, "jdoe", subjects, "GW meeting " + tag);
-                var configuration = GroupWiseConfiguration();
-                LegacyWorker.AddUser(configuration, "jdoe", "jdoe-gw@target.test");
+            var worker = new LegacyWorker("gw");
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var subjects = new[] { "GW one " + tag, "GW two " + tag, "GW three " + tag };
+            WriteAccount(worker.StandIn, "jdoe", subjects, "GW meeting " + tag);
+            var configuration = GroupWiseConfiguration(worker);
+            LegacyWorker.AddUser(configuration, "jdoe", "jdoe-gw@target.test");
 
-                var status = worker.Run(configuration, "jdoe-gw@target.test");
+            var (status, output) = worker.Run(configuration, "jdoe-gw@target.test");
 
-                Assert.Equal(ResultStatus.Success, status);
-                var stored = worker.TargetMailbox("jdoe-gw@target.test");
-                Assert.All(subjects, s => Assert.Contains(s, stored));
-                Assert.Contains("GW meeting " + tag, stored);
-            }
+            Assert.True(ResultStatus.Success == status, output);
+            var stored = worker.TargetBucket();
+            Assert.All(subjects, s => Assert.Contains(s, stored));
+            Assert.Contains("GW meeting " + tag, stored);
         }
 
         [Fact]
         public void Worker_GroupWiseMailOlderThanTheEmailStartDate_IsNotMigrated()
         {
-            using (var worker = new LegacyWorker("gw-dates"))
-            {
-                var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-                // Created 1, 2 and 3 days ago; the start date lies between the second and the third.
-                var subjects = new[] { "GW new " + tag, "GW recent " + tag, "GW old " + tag };
-                WriteAccount(worker.StandIn, "jdoe", subjects, "GW meeting " + tag);
-                var configuration = GroupWiseConfiguration();
-                configuration.EmailFromDate = DateTime.UtcNow.Date.AddDays(-2).AddHours(-12);
-                LegacyWorker.AddUser(configuration, "jdoe", "jdoe-dates@target.test");
+            var worker = new LegacyWorker("gw-dates");
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            // Created 1, 2 and 3 days ago; the start date lies between the second and the third.
+            var subjects = new[] { "GW new " + tag, "GW recent " + tag, "GW old " + tag };
+            WriteAccount(worker.StandIn, "jdoe", subjects, "GW meeting " + tag);
+            var configuration = GroupWiseConfiguration(worker);
+            configuration.EmailFromDate = DateTime.UtcNow.Date.AddDays(-2).AddHours(-12);
+            LegacyWorker.AddUser(configuration, "jdoe", "jdoe-dates@target.test");
 
-                var status = worker.Run(configuration, "jdoe-dates@target.test");
+            var (status, output) = worker.Run(configuration, "jdoe-dates@target.test");
 
-                Assert.Equal(ResultStatus.Success, status);
-                var stored = worker.TargetMailbox("jdoe-dates@target.test");
-                Assert.Contains("GW new " + tag, stored);
-                Assert.Contains("GW recent " + tag, stored);
-                Assert.DoesNotContain("GW old " + tag, stored);
-            }
+            Assert.True(ResultStatus.Success == status, output);
+            var stored = worker.TargetBucket();
+            Assert.Contains("GW new " + tag, stored);
+            Assert.Contains("GW recent " + tag, stored);
+            Assert.DoesNotContain("GW old " + tag, stored);
         }
 
         [Fact]
         public void Worker_UnknownGroupWiseUser_FailsAsTheExporterReportsIt()
         {
-            using (var worker = new LegacyWorker("gw-unknown"))
-            {
-                Directory.CreateDirectory(Path.Combine(worker.StandIn, "GroupWise"));
-                var configuration = GroupWiseConfiguration();
-                LegacyWorker.AddUser(configuration, "nobody", "nobody-gw@target.test");
+            var worker = new LegacyWorker("gw-unknown");
+            Directory.CreateDirectory(Path.Combine(worker.StandIn, "GroupWise"));
+            var configuration = GroupWiseConfiguration(worker);
+            LegacyWorker.AddUser(configuration, "nobody", "nobody-gw@target.test");
 
-                var status = worker.Run(configuration, "nobody-gw@target.test");
+            var (status, output) = worker.Run(configuration, "nobody-gw@target.test");
 
-                Assert.NotEqual(ResultStatus.Success, status);
-            }
+            // UserExporterBase turns the exporter's exception into UnknownException and logs it.
+            Assert.True(ResultStatus.UnknownException == status, output);
+            Assert.Contains("User migration has failed", output);
         }
     }
 }

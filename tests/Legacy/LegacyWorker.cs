@@ -1,39 +1,47 @@
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core;
-using mireza.Migration.MigrationWorker.Utils;
+using Tests.Core;
+using Tests.Programs;
 
 namespace Tests.Legacy
 {
     /// <summary>
-    /// Runs the worker's own path (WorkerOptions -> DIRegistration.Build -> Program.RunMigration ->
-    /// MigrationRunner.RunExport -> the legacy exporter -> import monitor) for one user, with the
-    /// source stand-in's data and the Exchange target's stand-in store under one temporary
+    /// Runs the worker program (mireza.MigrationWorker.exe, as the README starts it) for one user from
+    /// a legacy source into the Amazon S3 target of job W1 (the s3rver that .ci/run starts), as
+    /// tests/Core/WorkerTests.cs does. The source stand-in's data lies under one temporary
     /// STANDIN_DATA_FOLDER. The user is a resource mailbox, which the licence rule does not count.
     /// </summary>
-    internal sealed class LegacyWorker : IDisposable
+    internal sealed class LegacyWorker
     {
-        private readonly string _previousStandIn = Environment.GetEnvironmentVariable("STANDIN_DATA_FOLDER");
-
         public LegacyWorker(string name)
         {
             Folder = Path.Combine(Path.GetTempPath(), "legacy-" + name + "-" + Guid.NewGuid().ToString("N"));
             StandIn = Path.Combine(Folder, "standin");
+            Bucket = "legacy-" + Guid.NewGuid().ToString("N").Substring(0, 12);
             Directory.CreateDirectory(StandIn);
-            Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", StandIn);
         }
 
         public string Folder { get; }
 
         public string StandIn { get; }
 
-        /// <summary>A configuration for the Exchange target stand-in, filled in by the caller for the source.</summary>
-        public static Configuration NewConfiguration(string name, MigrationPlatformExport source) => new Configuration
+        public string Bucket { get; }
+
+        /// <summary>A configuration for the S3 target, filled in by the caller for the source.</summary>
+        public Configuration NewConfiguration(string name, MigrationPlatformExport source) => new Configuration
         {
             ConfigurationName = name,
             MigrationPlatform = source,
-            MigrationPlatformImport = MigrationPlatformImport.Exchange2016,
-            ExchangeWsDirectEWSUrl = "https://127.0.0.1/EWS/Exchange.asmx",
-            ExchangeWsTestUserName = "admin@target.test",
+            MigrationPlatformImport = MigrationPlatformImport.AmazonStorage,
+            AmazonStorageAccessKeyImport = WorkerTests.S3Key,
+            AmazonStorageSecretKeyImport = WorkerTests.S3Key,
+            AmazonStorageBucketRegionImport = "eu-west-1",
+            AmazonStorageBucketNameImport = Bucket,
+            AmazonStorageDomainNameImport = "target.test",
+            EmailFromDate = new DateTime(2000, 1, 1),
+            EmailToDate = DateTime.UtcNow.AddDays(1),
+            AppointmentsFromDate = new DateTime(2000, 1, 1),
+            AppointmentsToDate = DateTime.UtcNow.AddYears(1),
         };
 
         public static UserConfiguration AddUser(Configuration configuration, string exportName, string importName)
@@ -48,35 +56,31 @@ namespace Tests.Legacy
                 ProcessMail = true,
                 ProcessCalendar = true,
             };
-            if (configuration.UserConfigurations == null)
-                configuration.UserConfigurations = new List<UserConfiguration>();
             configuration.UserConfigurations.Add(user);
             return user;
         }
 
-        /// <summary>Saves the configuration and runs the worker for the user, as its command line does.</summary>
-        public ResultStatus Run(Configuration configuration, string importName)
+        /// <summary>Saves the configuration and runs the worker program for the user; returns its exit code.</summary>
+        public (ResultStatus Status, string Output) Run(Configuration configuration, string importName)
         {
             var file = Path.Combine(Folder, configuration.ConfigurationName + ".xml");
             configuration.Save(file);
-            var args = new[] { "/File:" + file, "/Name:" + importName };
-            var options = new WorkerOptions();
-            options.ParseArgs(args);
-            return Program.RunMigration(args, DIRegistration.Build(options));
+            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"",
+                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = StandIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url }, 600000);
+            return ((ResultStatus)run.ExitCode, run.Output);
         }
 
-        /// <summary>Everything the Exchange stand-in stored for the mailbox, as text.</summary>
-        public string TargetMailbox(string importName)
+        /// <summary>Everything the S3 target holds, as text (empty when the worker made no bucket).</summary>
+        public string TargetBucket()
         {
-            var mailbox = Path.Combine(StandIn, "Exchange", "mailboxes", importName);
-            return Directory.Exists(mailbox)
-                ? string.Join("\n", Directory.GetFiles(mailbox, "*", SearchOption.AllDirectories).Select(File.ReadAllText))
-                : string.Empty;
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", _previousStandIn);
+            try
+            {
+                return WorkerTests.TargetBucket(Bucket);
+            }
+            catch (Amazon.S3.AmazonS3Exception e) when (e.ErrorCode == "NoSuchBucket")
+            {
+                return string.Empty;
+            }
         }
     }
 }

@@ -5,96 +5,53 @@ using Newtonsoft.Json;
 namespace Tests.Legacy
 {
     /// <summary>
-    /// Job W2, Lotus Notes (061 with 013): the worker migrates a mail database of the Domino
-    /// stand-in (a folder under STANDIN_DATA_FOLDER/Domino holding database.json and its documents)
-    /// into the Exchange target stand-in.
+    /// Job W2, Lotus Notes (061 with 013): the worker migrates a resource's bookings in the
+    /// resource database of the Domino stand-in (a folder under
+    /// STANDIN_DATA_FOLDER/Domino holding database.json and its documents) into the S3 target of job W1.
     /// </summary>
     public class NotesWorkerTests
     {
         private const string Server = "Mail01/Acme";
-        private const string DatabasePath = "mail/jdoe.nsf";
+        private const string ResourceDatabasePath = "resrc.nsf";
 
-        private static Configuration NotesConfiguration()
+        private static Configuration NotesConfiguration(LegacyWorker worker)
         {
-            var configuration = LegacyWorker.NewConfiguration("legacy-notes", MigrationPlatformExport.LotusNotes);
+            var configuration = worker.NewConfiguration("legacy-notes", MigrationPlatformExport.LotusNotes);
             configuration.NotesAdminUsername = "Admin/Acme";
             configuration.NotesAdminPassword = "secret";
+            configuration.NotesMailFormTypes = new List<string> { "Memo", "Reply" }; // the forms the settings list as mail
             return configuration;
         }
 
         private static object Item(string name, string type, params object[] values) => new { Name = name, Type = type, Values = values };
 
-        private static void WriteDatabase(string standIn, string[] subjects, string meeting)
+        /// <summary>A resource reservation database holding one booking of the resource.</summary>
+        private static void WriteResourceDatabase(string standIn, string resource, string meeting)
         {
-            var folder = Path.Combine(standIn, "Domino", Server.Replace('/', '_'), DatabasePath);
+            var folder = Path.Combine(standIn, "Domino", Server.Replace('/', '_'), ResourceDatabasePath);
             Directory.CreateDirectory(Path.Combine(folder, "documents"));
-            Directory.CreateDirectory(Path.Combine(folder, "mime"));
-            var now = DateTime.UtcNow.Date.AddHours(9);
-            var mailIds = new List<string>();
-            for (var i = 0; i < subjects.Length; i++)
+            var id = Guid.NewGuid().ToString("N").ToUpperInvariant();
+            var start = DateTime.UtcNow.Date.AddDays(2).AddHours(10);
+            File.WriteAllText(Path.Combine(folder, "documents", id + ".json"), JsonConvert.SerializeObject(new
             {
-                var id = Guid.NewGuid().ToString("N").ToUpperInvariant();
-                var date = now.AddDays(-i - 1);
-                var messageId = "<" + id + "@source.test>";
-                File.WriteAllText(Path.Combine(folder, "mime", id + ".eml"),
-                    "From: Sender <sender@source.test>\r\nTo: John Doe <jdoe@source.test>\r\nSubject: " + subjects[i] +
-                    "\r\nDate: " + date.ToString("r") + "\r\nMessage-ID: " + messageId +
-                    "\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nBody of " + subjects[i] + "\r\n");
-                var document = new
-                {
-                    UniversalID = id,
-                    Created = date,
-                    LastModified = date,
-                    Items = new[]
-                    {
-                        Item("Form", "TEXT", "Memo"),
-                        Item("Subject", "TEXT", subjects[i]),
-                        Item("From", "NAMES", "Sender <sender@source.test>"),
-                        Item("SendTo", "NAMES", "John Doe/Acme"),
-                        Item("PostedDate", "DATETIMES", date),
-                        Item("DeliveredDate", "DATETIMES", date),
-                        Item("$MessageID", "TEXT", messageId),
-                    },
-                    Mime = new Dictionary<string, string> { ["Body"] = "mime/" + id + ".eml" },
-                };
-                File.WriteAllText(Path.Combine(folder, "documents", id + ".json"), JsonConvert.SerializeObject(document));
-                mailIds.Add(id);
-            }
-
-            var appointmentId = Guid.NewGuid().ToString("N").ToUpperInvariant();
-            var start = now.AddDays(2);
-            File.WriteAllText(Path.Combine(folder, "documents", appointmentId + ".json"), JsonConvert.SerializeObject(new
-            {
-                UniversalID = appointmentId,
-                Created = now.AddDays(-1),
-                LastModified = now.AddDays(-1),
+                UniversalID = id,
+                Created = start.AddDays(-3),
+                LastModified = start.AddDays(-3),
                 Items = new[]
                 {
-                    Item("Form", "TEXT", "Appointment"),
-                    Item("AppointmentType", "TEXT", "3"),
+                    Item("Form", "TEXT", "Reservation"),
                     Item("Subject", "TEXT", meeting),
-                    Item("Chair", "NAMES", "John Doe/Acme"),
+                    Item("$Ref", "NAMES", resource),
                     Item("StartDateTime", "DATETIMES", start),
                     Item("EndDateTime", "DATETIMES", start.AddHours(1)),
-                    Item("StartDate", "DATETIMES", start),
-                    Item("EndDate", "DATETIMES", start.AddHours(1)),
-                    Item("CalendarDateTime", "DATETIMES", start),
                     Item("Location", "TEXT", "Room 1"),
-                    Item("$PublicAccess", "TEXT", "1"),
-                    Item("ApptUNID", "TEXT", appointmentId),
                 },
             }));
-
             File.WriteAllText(Path.Combine(folder, "database.json"), JsonConvert.SerializeObject(new
             {
-                Title = "John Doe",
-                ReplicaID = "85257F0000ABCDEF",
-                Views = new object[]
-                {
-                    new { Name = "($Inbox)", Aliases = "Inbox", IsFolder = true, Documents = mailIds },
-                    new { Name = "($Calendar)", Aliases = "Calendar", IsCalendar = true, Documents = new[] { appointmentId } },
-                    new { Name = "($All)", Documents = mailIds.Concat(new[] { appointmentId }).ToList() },
-                },
+                Title = "Resource Reservations",
+                ReplicaID = "85257F0000FEDCBA",
+                Views = new object[] { new { Name = "Reservations", Documents = new[] { id } } },
             }));
         }
 
@@ -106,37 +63,38 @@ namespace Tests.Legacy
         }
 
         [Fact]
-        public void Worker_MigratesANotesMailDatabaseIntoTheExchangeStandIn()
+        public void Worker_MigratesANotesResourceCalendarIntoTheS3Target()
         {
-            using (var worker = new LegacyWorker("notes"))
-            {
-                var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-                var subjects = new[] { "Notes one " + tag, "Notes two " + tag, "Notes three " + tag };
-                WriteDatabase(worker.StandIn, subjects, "Notes meeting " + tag);
-                var configuration = NotesConfiguration();
-                AddNotesUser(configuration, "John Doe/Acme", "jdoe-notes@target.test", Server + "!!" + DatabasePath);
+            var worker = new LegacyWorker("notes-resource");
+            var meeting = "Notes booking " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            WriteResourceDatabase(worker.StandIn, "Room 1/Acme", meeting);
+            var configuration = NotesConfiguration(worker);
+            configuration.NotesServerAddress = Server;
+            configuration.NotesResourceDatabase = ResourceDatabasePath;
+            configuration.NotesResourceCalendarView = "Reservations";
+            configuration.NotesResourceFormTypes = new List<string> { "Reservation" };
+            var user = LegacyWorker.AddUser(configuration, "Room 1/Acme", "room1-notes@target.test");
+            user.ExportObjectType = UserType.Resource;
+            user.ObjectRef = "Room 1/Acme"; // the $Ref of the bookings that belong to this resource
 
-                var status = worker.Run(configuration, "jdoe-notes@target.test");
+            var (status, output) = worker.Run(configuration, "room1-notes@target.test");
 
-                Assert.Equal(ResultStatus.Success, status);
-                var stored = worker.TargetMailbox("jdoe-notes@target.test");
-                Assert.All(subjects, s => Assert.Contains(s, stored));
-                Assert.Contains("Notes meeting " + tag, stored);
-            }
+            Assert.True(ResultStatus.Success == status, output);
+            Assert.Contains(meeting, worker.TargetBucket());
         }
 
         [Fact]
         public void Worker_UnknownNotesDatabase_FailsAsTheExporterReportsIt()
         {
-            using (var worker = new LegacyWorker("notes-unknown"))
-            {
-                var configuration = NotesConfiguration();
-                AddNotesUser(configuration, "Nobody/Acme", "nobody-notes@target.test", "nobody.nsf");
+            var worker = new LegacyWorker("notes-unknown");
+            var configuration = NotesConfiguration(worker);
+            AddNotesUser(configuration, "Nobody/Acme", "nobody-notes@target.test", "nobody.nsf");
 
-                var status = worker.Run(configuration, "nobody-notes@target.test");
+            var (status, output) = worker.Run(configuration, "nobody-notes@target.test");
 
-                Assert.NotEqual(ResultStatus.Success, status);
-            }
+            // UserExporterBase turns the exporter's exception into UnknownException and logs it.
+            Assert.True(ResultStatus.UnknownException == status, output);
+            Assert.Contains("User migration has failed", output);
         }
     }
 }

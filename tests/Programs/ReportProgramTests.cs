@@ -79,8 +79,10 @@ namespace Tests.Programs
             var summary = Path.Combine(folder, $"{_runDate}-agencyreport.html");
             Assert.True(File.Exists(summary), $"no {summary}: {string.Join(", ", Directory.GetFileSystemEntries(_dir, "*", SearchOption.AllDirectories))}");
             var html = File.ReadAllText(summary);
-            Assert.Contains("alice@example.test", html);
-            Assert.Contains("bob@example.test", html);
+            // the user overview: each user's row with its exported and imported item counts
+            var text = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(html, "<[^>]+>", " "), @"\s+", " ");
+            Assert.Contains("alice@example.test Migration completed 3 3 0 0", text);
+            Assert.Contains("bob@example.test Migration completed 5 5 0 0", text);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "users"), "*-userreport.html").Length);
         }
     }

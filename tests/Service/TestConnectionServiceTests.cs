@@ -27,7 +27,7 @@ namespace Tests.Service
     public class TestConnectionServiceTests
     {
         /// <summary>Texts are keys here; the IMAP test reads nothing else from its dependencies.</summary>
-        private sealed class KeyTexts : ILocalizationProvider
+        internal sealed class KeyTexts : ILocalizationProvider
         {
             public string Get(string key) => key;
             public string GetFormat(string key, params object[] args) => key;
@@ -36,7 +36,7 @@ namespace Tests.Service
             public string GetLocalizedEnumField(Enum enumValue) => enumValue.ToString();
         }
 
-        private sealed class Dependencies : ITestConnectionDependencies
+        internal sealed class Dependencies : ITestConnectionDependencies
         {
             public IPlatformConnectionRepository PlatformConnectionRepository => null;
             public IConfigurationRepository ConfigurationRepository => null;

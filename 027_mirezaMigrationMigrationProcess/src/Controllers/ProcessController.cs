@@ -441,7 +441,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
                         var arguments = GetProcessArguments(configuration.ImportName, restart, skipId, enableTrace);
 
                         var importArguments = GetMigrationWorkerArguments();
-                        Process process = ProcessUtils.CreateProcessWithPath(workerFolder, importArguments, arguments);
+                        Process process = ProcessUtils.CreateProcessWithPath(workerFolder, ThreadController.StrMigrationWorker, arguments); // the worker program, as ThreadController starts it
 
                         // Add the process to our list of processes and start it.
                         AddItemToDictionaryAndRun(configuration, process, ProcessPriorityClass.BelowNormal);

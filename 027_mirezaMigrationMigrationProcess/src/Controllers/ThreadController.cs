@@ -33,7 +33,7 @@ namespace mireza.Migration.MigrationProcess.Controllers
 {
     public class ThreadController : ThreadControllerBase, IThreadController
     {
-        public const string StrMigrationWorker = "MigrationWorker.exe";
+        public const string StrMigrationWorker = "mireza.MigrationWorker.exe"; // the built worker (Worker.csproj AssemblyName)
         private static readonly Logger Logger = LogManager.GetLogger("ThreadController");
         private static bool _exchangeWsInitScriptResult = true;
         private static readonly object ExchangeWsInitScriptLock = new object();

@@ -6,4 +6,7 @@ namespace PoweredBy.DataAccess.Models;
 public class ChildConfigurationEntry : ConfigurationEntry
 {
     public int Archive { get; set; }
+
+    /// <summary>The batch has a schedule of its own (set by GetHierarchyConfigurations).</summary>
+    public bool Scheduled { get; set; }
 }

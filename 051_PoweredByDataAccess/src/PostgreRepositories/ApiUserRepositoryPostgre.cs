@@ -56,5 +56,9 @@ namespace PoweredBy.DataAccess.PostgreRepositories
         {
             return UpdateLock(_context, user, lockAccount);
         }
+        public int UpdateLoginAttempts(UserEntry user)
+        {
+            return UpdateLoginAttempts(_context, user);
+        }
     }
 }

@@ -309,6 +309,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
                         // A parent with at least one child is reported as a Group. A parent with
                         // none keeps the type read from the database.
                         o.ChildConfigurations = childs.FindAll(c => c.ParentId == o.Id);
+                        o.ChildConfigurations.ForEach(c => c.Scheduled = scheduling.Exists(s => s.ConfigurationId == c.Id));
                         if (o.ChildConfigurations.Count > 0)
                             o.ConfigurationType = ConfigurationType.Group;
 

@@ -73,4 +73,10 @@ public class ServiceUserRepositoryPostgre : UserRepositoryPostgre, IUserReposito
         using var context = _contextFactory.CreateDbContext();
         return UpdateLock(context, user, lockAccount);
     }
+
+    public int UpdateLoginAttempts(UserEntry user)
+    {
+        using var context = _contextFactory.CreateDbContext();
+        return UpdateLoginAttempts(context, user);
+    }
 }

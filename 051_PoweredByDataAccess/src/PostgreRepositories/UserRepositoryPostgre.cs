@@ -78,6 +78,25 @@ public abstract class UserRepositoryPostgre : BaseRepositoryPostgre<UserEntry>
     /// Locking records the time (UTC), unlocking clears the failed login count; the caller's
     /// object gets the same values. False when the user is not stored.
     /// </summary>
+    /// <summary>
+    /// One more failed login: the stored count and the caller's object get the new value, which is
+    /// returned. A user that is not stored counts from the caller's object only.
+    /// </summary>
+    protected int UpdateLoginAttempts(AppDbContext dbContext, UserEntry user)
+    {
+        ThrowIf.Argument.IsNull(user, nameof(user));
+
+        var stored = dbContext.Users.SingleOrDefault(x => x.Id == user.Id);
+        if (stored == null)
+        {
+            return ++user.LoginAttempts;
+        }
+
+        user.LoginAttempts = ++stored.LoginAttempts;
+        dbContext.SaveChanges();
+        return user.LoginAttempts;
+    }
+
     protected bool UpdateLock(AppDbContext dbContext, UserEntry user, bool lockAccount)
     {
         ThrowIf.Argument.IsNull(user, nameof(user));

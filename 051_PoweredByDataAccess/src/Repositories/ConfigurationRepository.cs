@@ -185,6 +185,7 @@ namespace PoweredBy.DataAccess.Repositories
                           configs.ForEach(config =>
                           {
                               config.ChildConfigurations = childs.FindAll(c => c.ParentId == config.Id);
+                              config.ChildConfigurations.ForEach(c => c.Scheduled = scheduling.Exists(s => s.ConfigurationId == c.Id));
                               // A parent that has at least one child is reported as
                               // ApplicationBundles no matter what type was stored for it.
                               if (config.ChildConfigurations.Count > 0)

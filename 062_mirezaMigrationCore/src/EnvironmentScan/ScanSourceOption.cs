@@ -15,11 +15,8 @@ namespace MelveVia.Grpc.Common.Models.Enums
         File = 2,
         All,
         Archive,
-        Drive,
-        EmailOneDrive,
         FileScanningOnly,
         FullScan,
-        Mail,
         MailScanOnly,
         Mailbox,
         TopFolder

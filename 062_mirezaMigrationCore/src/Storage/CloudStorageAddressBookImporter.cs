@@ -28,7 +28,7 @@ namespace mireza.Migration.Core.Storage
         public List<InternalAddressBook> GetAddressBooks()
         {
             var list = new List<InternalAddressBook>();
-            foreach (var entry in _dbAccess.GetEntries(typeof(InternalAddressBook).FullName, _userId))
+            foreach (var entry in _dbAccess.GetEntries(nameof(InternalAddressBook.UserId), _userId))
             {
                 var addressBook = new InternalAddressBook(_configuration, _userId);
                 addressBook.Load(entry.Id);

@@ -13,7 +13,7 @@ namespace mireza.Migration.Core.Storage
         public const string MetadataKeyCreated = "created";
         public const string MetadataKeyUpdated = "updated";
         public const string MetadataKeyIsFolder = "isfolder";
-        public const string ORIGINAL_ITEM_ID_METADATA_MARKER = "originalitemid";
+        public const string ORIGINAL_ITEM_ID_METADATA_MARKER = nameof(InternalDocument.Id); // the key under which the importers (CloudStorageImporter) write the source item's id
     }
 }
 

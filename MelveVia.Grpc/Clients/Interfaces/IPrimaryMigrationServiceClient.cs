@@ -27,6 +27,7 @@ namespace MelveVia.Grpc.Clients.Interfaces
         Task<SecondaryServiceStateResult> GetSecondaryServiceState(string serviceId);
         Task<EnvironmentMigrationScanStatusModel> GetEnvironmentScanState();
         Task<MigrationProcessState> GetMigrationProcessState(string applicationName);
+        MigrationProcessState GetOverallMigrationStatus(Guid customerId, Guid configurationId);
         Task<MigrationStateInfo> GetMigrationProcessStateInfo(string applicationName);
         Task<MigrationStateInfoExtended> GetMigrationProcessStateInfoExtended(string applicationName);
         Task<Dictionary<string, MigrationProcessState>> GetRunningOverallMigrations();

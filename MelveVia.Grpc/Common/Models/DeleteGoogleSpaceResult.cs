@@ -10,5 +10,9 @@ namespace MelveVia.Grpc.Common.Models
     public class DeleteGoogleSpaceResult
     {
         public List<DeleteGoogleSpaceItemResult> DeletedSpaces { get; set; }
+
+        /// <summary>The requested ids whose deletion failed (read from DeletedSpaces).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public List<DeleteGoogleSpaceItemResult> FailedItems => (DeletedSpaces ?? new List<DeleteGoogleSpaceItemResult>()).FindAll(e => !e.Success);
     }
 }

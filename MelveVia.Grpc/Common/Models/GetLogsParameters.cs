@@ -16,6 +16,8 @@ namespace MelveVia.Grpc.Common.Models
         public string ConfigurationName { get; set; }
         public Guid CustomerId { get; set; }
         public string ExportUserName { get; set; }
+        public bool ParallelMigrationMode { get; set; }
+        public ParallelMigrationType ParallelMigrationType { get; set; }
 
         /// <summary>
         /// Where the downloaded logs are written; not sent over the channel.

@@ -63,6 +63,15 @@ namespace Google.Apis.LocalStandIn
             {"resources","items"},{"attachments","attachments"}
         };
 
+        private static readonly Dictionary<string, string> DefaultSettings = new Dictionary<string, string>(StringComparer.Ordinal)
+        {
+            {"pop", "{\"accessWindow\":\"disabled\",\"disposition\":\"leaveInInbox\"}"},
+            {"imap", "{\"enabled\":true,\"autoExpunge\":true,\"expungeBehavior\":\"archive\",\"maxFolderSize\":0}"},
+            {"vacation", "{\"enableAutoReply\":false}"},
+            {"autoForwarding", "{\"enabled\":false}"},
+            {"language", "{\"displayLanguage\":\"en\"}"},
+        };
+
         private readonly string actingUser;
 
         public LocalGoogleHandler(string actingUser)
@@ -77,9 +86,25 @@ namespace Google.Apis.LocalStandIn
             var headers = request.Headers.ToDictionary(h => h.Key, h => string.Join(",", h.Value), StringComparer.OrdinalIgnoreCase);
             if (request.Content != null)
                 foreach (var h in request.Content.Headers) headers[h.Key] = string.Join(",", h.Value);
-            var response = Dispatch(request.Method.Method, request.RequestUri, headers, body, contentType);
+            var response = KnownAccount(actingUser)
+                ? Dispatch(request.Method.Method, request.RequestUri, headers, body, contentType)
+                : Error(HttpStatusCode.Unauthorized, "Invalid email or User ID: " + actingUser);
             response.RequestMessage = request;
             return response;
+        }
+
+        /// <summary>
+        /// Sign-in for a user of a domain whose accounts the directory keeps (admin/users) needs that account,
+        /// as a delegated sign-in for an unknown address fails on Google; other callers (the service account
+        /// itself, domains with no accounts here) are let through.
+        /// </summary>
+        private static bool KnownAccount(string user)
+        {
+            int at = user.IndexOf('@');
+            string users = Path.Combine(LocalStandInSettings.Root, "admin", "users");
+            if (at < 0 || !Directory.Exists(users)) return true;
+            var domain = Directory.GetFiles(users, "*@" + Route.Safe(user.Substring(at + 1)) + ".json");
+            return domain.Length == 0 || File.Exists(Path.Combine(users, Route.Safe(user) + ".json"));
         }
 
         private HttpResponseMessage Dispatch(string method, Uri uri, IDictionary<string, string> headers, byte[] body, string contentType)
@@ -166,8 +191,9 @@ namespace Google.Apis.LocalStandIn
                 if (q.Contains("trashed = false") || q.Contains("trashed=false"))
                     items = items.Where(i => !(bool?)i.SelectToken("labels.trashed") ?? true).ToList();
                 var m = System.Text.RegularExpressions.Regex.Match(q, @"'([^']+)'\s+in\s+parents");
+                string parent = m.Groups[1].Value == "root" ? "root_" + route.User : m.Groups[1].Value;
                 if (m.Success)
-                    items = items.Where(i => i["parents"] is JArray p && p.Any(x => (string)x["id"] == m.Groups[1].Value)).ToList();
+                    items = items.Where(i => i["parents"] is JArray p && p.Any(x => (string)x["id"] == parent)).ToList();
                 var t = System.Text.RegularExpressions.Regex.Match(q, @"title\s*=\s*'((?:[^'\\]|\\.)*)'");
                 if (t.Success)
                     items = items.Where(i => (string)i["title"] == t.Groups[1].Value.Replace("\\'", "'")).ToList();
@@ -197,6 +223,14 @@ namespace Google.Apis.LocalStandIn
                 };
                 Directory.CreateDirectory(route.Folder);
                 File.WriteAllText(route.File, folder.ToString(Formatting.Indented));
+            }
+            // Settings a user has not changed read as Gmail's defaults; each user's default task list exists from the start.
+            if (!File.Exists(route.File) && route.Service == "gmail" && route.Collection == "settings" && DefaultSettings.TryGetValue(route.Id, out var setting))
+                return JObject.Parse(setting);
+            if (!File.Exists(route.File) && route.Service == "tasks" && route.Collection == "lists" && route.Id == "@default")
+            {
+                Directory.CreateDirectory(route.Folder);
+                File.WriteAllText(route.File, new JObject { ["id"] = route.Id, ["title"] = "My Tasks", ["kind"] = "tasks#taskList" }.ToString(Formatting.Indented));
             }
             if (!File.Exists(route.File)) throw new StandInError(HttpStatusCode.NotFound, "Not Found: " + route.Collection + "/" + route.Id);
             return JObject.Parse(File.ReadAllText(route.File));
@@ -280,7 +314,12 @@ namespace Google.Apis.LocalStandIn
                     item["createdDate"] = item["createdDate"] ?? now;
                     item["labels"] = item["labels"] ?? new JObject { ["trashed"] = false };
                     item["owners"] = item["owners"] ?? new JArray(new JObject { ["emailAddress"] = route.User });
+                    // A file inserted without parents goes into the user's My Drive, as on Drive.
+                    if (!(item["parents"] is JArray p) || p.Count == 0) item["parents"] = new JArray(new JObject { ["id"] = "root_" + route.User, ["isRoot"] = true });
                 }
+                // Every Workspace account belongs to its domain's customer.
+                if (route.Collection == "users" && route.Service == "admin" && item["primaryEmail"] != null)
+                    item["customerId"] = item["customerId"] ?? "C" + PermissionId(((string)item["primaryEmail"]).Split('@').Last()).Substring(0, 8);
                 if (route.Collection == "messages" && route.Service == "gmail")
                     item["internalDate"] = item["internalDate"] ?? DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString();
                 item["created"] = item["created"] ?? now;
@@ -630,7 +669,7 @@ namespace Google.Apis.LocalStandIn
 
         private static HttpResponseMessage Error(HttpStatusCode status, string message)
         {
-            string reason = status == HttpStatusCode.NotFound ? "notFound" : status == HttpStatusCode.BadRequest ? "badRequest" : "backendError";
+            string reason = status == HttpStatusCode.NotFound ? "notFound" : status == HttpStatusCode.BadRequest ? "badRequest" : status == HttpStatusCode.Unauthorized ? "authError" : "backendError";
             var error = new JObject
             {
                 ["error"] = new JObject
@@ -686,6 +725,9 @@ namespace Google.Apis.LocalStandIn
                 var rest = segments.Skip(start + 1).Select(s => s == "me" || s == "@me" || s == "primary" ? user : s)
                     .Select(s => route.Service == "drive" && (s == "root" || s == "appdata") ? s + "_" + user : s).ToList();
                 if (start < 0) rest = segments.Skip(1).ToList();
+                // Directory calendar resources: customer/{customer}/resources/calendars is one collection.
+                int resources = rest.IndexOf("resources");
+                if (route.Service == "admin" && resources >= 0 && resources + 1 < rest.Count && rest[resources + 1] == "calendars") rest.RemoveAt(resources);
                 string last = rest.Count > 0 ? rest[rest.Count - 1] : string.Empty;
                 int colon = last.IndexOf(':');
                 if (colon >= 0)

@@ -23,4 +23,6 @@ public interface IUserRepository
     /// login count. False when the user is not stored.
     /// </summary>
     bool UpdateLock(UserEntry user, bool lockAccount);
+    /// <summary>Counts one more failed login of the user and returns the new count (the older IUserRepository's member, called by the portal's login).</summary>
+    int UpdateLoginAttempts(UserEntry user);
 }

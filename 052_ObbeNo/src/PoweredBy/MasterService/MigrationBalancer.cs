@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Common.Models.Enums;
 using NLog;
 using PoweredBy.Common.Models;
 using PoweredBy.Domain.VolumeSizeValidator;
+using PoweredBy.MasterService.Utils;
 using PoweredBy.MigrationInterface.Grpc;
 
 namespace PoweredBy.MasterService
@@ -15,8 +18,10 @@ namespace PoweredBy.MasterService
     /// Places the items of running migrations on secondary services. A migration handed to
     /// StartMigration is registered with the slaves manager; a background loop then, every queue
     /// scan interval, gives each migration's queued items to the secondary service with room that
-    /// the slaves manager names, up to the migration's simultaneous limit. Item commands and state
-    /// queries go to the slaves manager; the volume cap state comes from the volume size validator.
+    /// the slaves manager names, up to the migration's simultaneous limit. An item whose state a
+    /// service reports (it publishes only finished items) leaves that service, and a migration with
+    /// no item queued or held any more is completed. Item commands and state queries go to the
+    /// slaves manager; the volume cap state comes from the volume size validator.
     /// </summary>
     public class MigrationBalancer : IMigrationBalancer, IDisposable
     {
@@ -24,14 +29,37 @@ namespace PoweredBy.MasterService
 
         private readonly IMigrationSlavesManager slavesManager;
         private readonly IVolumeSizeValidator volumeSizeValidator;
+        private readonly IOverallMigrationsState overallMigrationsState;
         private readonly object sync = new object();
         private CancellationTokenSource loopTokenSource;
         private int scanInterval = 5000;
 
-        public MigrationBalancer(IMigrationSlavesManager slavesManager, IVolumeSizeValidator volumeSizeValidator)
+        public MigrationBalancer(IMigrationSlavesManager slavesManager, IVolumeSizeValidator volumeSizeValidator, IEventsSubscriber eventsSubscriber = null, IOverallMigrationsState overallMigrationsState = null)
         {
+            this.overallMigrationsState = overallMigrationsState;
             this.slavesManager = slavesManager ?? throw new ArgumentNullException(nameof(slavesManager));
             this.volumeSizeValidator = volumeSizeValidator;
+            if (eventsSubscriber != null)
+            {
+                eventsSubscriber.StateChanged += this.OnItemStateChanged;
+            }
+        }
+
+        private void OnItemStateChanged(object sender, StateChangedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e?.MigrationId) || string.IsNullOrEmpty(e.ItemId))
+            {
+                return;
+            }
+
+            Logger.Info("Item {0} of migration {1} ended on {2}: {3}.", e.ItemId, e.MigrationId, e.MachineName, e.ResultStatus);
+            this.slavesManager.RemoveRequestedMigrationItem(e.MachineName, new ItemToMigrate { Id = e.ItemId, MigrationProcessId = e.MigrationId });
+            if (!this.slavesManager.HasItemsQueuedForMigration(e.MigrationId) && !this.slavesManager.IsMigrationStillRunning(e.MigrationId))
+            {
+                Logger.Info("Migration {0} completed.", e.MigrationId);
+                this.slavesManager.OverallMigrationCompleted(e.MigrationId);
+                this.overallMigrationsState?.SetAsCompleted(e.MigrationId);
+            }
         }
 
         public int RunningMigrations => this.slavesManager.RunningMigrationCount;
@@ -60,6 +88,9 @@ namespace PoweredBy.MasterService
         {
             Logger.Info("Adding migration {0} to the balancer.", migrationData.ApplicationName);
             this.slavesManager.AddNewMigration(migrationData);
+            var configuration = this.slavesManager.GetProcessingMigrationById(migrationData.ApplicationName)?.Configuration;
+            this.overallMigrationsState?.SetAsRunning(migrationData.ApplicationName, configuration?.MigrationPlatform.ToString(),
+                configuration?.MigrationPlatformImport.ToString(), DateTime.UtcNow);
         }
 
         public void StopMigration(string migrationId, StopReason stopReason = StopReason.StopReasonManuallyStopped)

@@ -6,6 +6,6 @@ namespace mireza.Migration.Core.EnvironmentScan.FileSystem {
     /// <summary>
     /// Fixes the report type for this source, so these options always mean a file system scan.
     /// </summary>
-    public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.FileSystemScan;
+    public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.FileSystem;
   }
 }

@@ -6,7 +6,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Imap {
     /// <summary>
     /// Fixes the report type to the IMAP scan for these options.
     /// </summary>
-    public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.ImapScan;
+    public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.Imap;
 
   }
 }

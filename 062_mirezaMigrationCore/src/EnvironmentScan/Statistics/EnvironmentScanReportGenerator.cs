@@ -123,7 +123,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                     filename = WriteCsvFile<GoogleDriveEnvironmentScanUnit, GoogleDriveEnvironmentScanUnitCsvMapping>(configuration, options, timestamp);
                     break;
 
-                case EnvironmentScanReportType.FileSystemReport:
+                case EnvironmentScanReportType.FileSystem:
                     filename = WriteCsvFile<FileSystemEnvironmentScanUnit, FileSystemEnvironmentScanUnitCsvMapping>(configuration, options, timestamp);
                     break;
 

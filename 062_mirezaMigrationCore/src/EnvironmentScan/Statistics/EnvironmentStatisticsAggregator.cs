@@ -45,7 +45,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
         private string _totalFileUserLevelErrors;
         /// <summary>
         /// Decides which half of the fields Init fills in. With File, the mail stores and queries
-        /// stay null. With EmailOneDrive, the file ones stay null.
+        /// stay null. With Email, the file ones stay null.
         /// </summary>
         private readonly ScanSourceOption _scanSourceOption;
         private readonly IDbAccessCreator _dbAccessCreator;
@@ -69,7 +69,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
             try
             {
                 // Only File and Both open the file stores. Calling GetSummaryFileReport when the
-                // source is EmailOneDrive dereferences a null store.
+                // source is Email dereferences a null store.
                 if (_scanSourceOption == ScanSourceOption.File || _scanSourceOption == ScanSourceOption.Both)
                 {
                     _uniqueFileFactory = _dbAccessCreator.Create(_configuration, typeof(UniqueFileEntity), _configuration.ApplicationName, true);
@@ -90,10 +90,10 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                     _isItemLimitMetQuery = FileStatisticsModel.IsItemLimitMetQuery();
                 }
 
-                // Only Both and EmailOneDrive open the mail stores. With File alone,
+                // Only Both and Email open the mail stores. With File alone,
                 // GetSummaryEmailReport and GetMailResultStats dereference null stores.
                 if (_scanSourceOption == ScanSourceOption.Both ||
-                    _scanSourceOption == ScanSourceOption.EmailOneDrive)
+                    _scanSourceOption == ScanSourceOption.Email)
                 {
                     _mailErrorFactory = _dbAccessCreator.Create(_configuration, typeof(EmailScanErrorEntity), _configuration.ApplicationName, true);
                     _scanMailFolderFactory = _dbAccessCreator.Create(_configuration, typeof(EmailScanFolderEntity), _configuration.ApplicationName, true);
@@ -318,11 +318,11 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
 
                 foreach (EmailScanStatisticsEntity userStats in _statisticsMailDataFactory.GetObjectsDeferred<EmailScanStatisticsEntity>())
                 {
-                    // The filter key is the name "UserId" but the value is the statistics row's
-                    // Id. This matches errors whose UserId equals that row Id.
+                    // Errors are stored under the export user name (EmailStatsAggregator.TrackError,
+                    // read so by RetryStatistics), the row's UserId.
                     List<EmailScanErrorEntity> errors = _mailErrorFactory.GetObjects<EmailScanErrorEntity>(new Dictionary<string, object>
                     {
-                        {nameof(userStats.UserId), userStats.Id}
+                        {nameof(userStats.UserId), userStats.UserId}
                     });
 
                     resultDataBase.UserEmails[userStats.Id] = new UserEmailStatistics(userStats)

@@ -31,6 +31,12 @@ namespace mireza.Migration.Dropbox
         /// The sleep time
         /// </summary>
         public const int SLEEP_TIME = 400;
+        /// <summary>The API host that the token requests go to (GetRefreshToken posts to its oauth2/token).</summary>
+        public const string HostBusiness = "https://api.dropbox.com/";
+        /// <summary>Dropbox's page where an admin authorises the app (PKCE code flow).</summary>
+        public const string OAuth2AuthorisePath = "https://www.dropbox.com/oauth2/authorize";
+        /// <summary>The app key of the Dropbox Business app, from the appSettings entry "DropboxClientIdBusiness" (empty when not set).</summary>
+        public static string ClientIdBusiness => System.Configuration.ConfigurationManager.AppSettings["DropboxClientIdBusiness"] ?? string.Empty;
         protected readonly Configuration Configuration;
         private readonly GlobalLockManager globalLockManager = new GlobalLockManager();
         private readonly string _clientId;

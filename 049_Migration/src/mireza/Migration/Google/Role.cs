@@ -9,7 +9,7 @@ namespace mireza.Migration.Google
         public const string FILE_ROLE_ORGANIZER = "organizer";
         public const string FILE_ROLE_FILEORGANIZER = "fileOrganizer";
         public const string FILE_ROLE_WRITER = "writer";
-        public const string FILE_ROLE_CONTRIBUTOR = "writer";
+        public const string FILE_ROLE_CONTRIBUTOR = "contributor";
         public const string FILE_ROLE_COMMENTER = "commenter";
         public const string FILE_ROLE_READER = "reader";
     }

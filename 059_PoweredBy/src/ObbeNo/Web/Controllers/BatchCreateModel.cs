@@ -12,6 +12,6 @@ namespace PoweredBy.Web.Controllers
         public List<int> Ids { get; set; }
         public string ConfigurationName { get; set; }
         public string Tags { get; set; }
-        public BatchConfigurationType BatchConfigurationType { get; set; }
+        public MelveVia.Grpc.Common.Models.Enums.MigrationItemsBatchType BatchConfigurationType { get; set; }  // the batch type stored with the configuration (ConfigurationEntry.MigrationItemsBatchType)
     }
 }

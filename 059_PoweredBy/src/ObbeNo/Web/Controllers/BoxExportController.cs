@@ -10,6 +10,8 @@ using System;
 using System.IO;
 using System.Web.Http;
 
+using BoxExportSettingsModel = PoweredBy.Web.Models.Configuration.BoxExportSettingsModel;  // the portal's view model (the domain has an advanced model of the same name)
+using BoxExportAdvancedSettingsModel = PoweredBy.Web.Models.Configuration.BoxExportAdvancedSettingsModel;  // the portal's view model (the domain has an advanced model of the same name)
 namespace PoweredBy.Web.Controllers
 {
     /// <summary>

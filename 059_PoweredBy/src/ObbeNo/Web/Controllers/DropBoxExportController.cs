@@ -18,6 +18,8 @@ using PoweredBy.Domain.Models;
 using PoweredBy.Web.Helpers;
 
 
+using DropBoxExportSettingsModel = PoweredBy.Web.Models.Configuration.DropBoxExportSettingsModel;  // the portal's view model (the domain has an advanced model of the same name)
+using DropBoxExportAdvancedSettingsModel = PoweredBy.Web.Models.Configuration.DropBoxExportAdvancedSettingsModel;  // the portal's view model (the domain has an advanced model of the same name)
 namespace PoweredBy.Web.Controllers
 {
     [Authorize]

@@ -15,7 +15,7 @@ namespace PoweredBy.Web.SignalR
     /// each method picks its recipients from WebEventsHub.Connections and calls the client method
     /// named after the event.
     /// </summary>
-    public class WebEventsToBrowser : IWebEventsToBrowser
+    public partial class WebEventsToBrowser : IWebEventsToBrowser
     {
         readonly IHubContext _options;
 

@@ -72,7 +72,7 @@ namespace PoweredBy.Web.Controllers
                 // latest link's verifier stays valid.
                 CreateDropboxPKCECache(model.Id, DropArgs);
 
-                url = $"{mireza.Migration.Core.Dropbox.DropboxService.OAuth2AuthorisePath}?response_type=code&token_access_type=offline&client_id={mireza.Migration.Core.Dropbox.DropboxService.ClientIdBusiness}&code_challenge_method=S256&code_challenge={ConvertedCodeChallange}";
+                url = $"{mireza.Migration.Dropbox.DropboxService.OAuth2AuthorisePath}?response_type=code&token_access_type=offline&client_id={mireza.Migration.Dropbox.DropboxService.ClientIdBusiness}&code_challenge_method=S256&code_challenge={ConvertedCodeChallange}";
             }
             catch (Exception e)
             {
@@ -142,14 +142,14 @@ namespace PoweredBy.Web.Controllers
                 throw new ArgumentNullException(nameof(codeVerifier));
             }
 
-            var client = RestClientFactory.CreateRestClient(new RestClientOptions(mireza.Migration.Core.Dropbox.DropboxService.HostBusiness) { UserAgent = mireza.Common.VersionHelper.GetUserAgent() });
+            var client = new RestClient(mireza.Migration.Dropbox.DropboxService.HostBusiness) { UserAgent = mireza.Common.VersionHelper.GetUserAgent() };
 
-            var request = new RestRequest("oauth2/token", Method.Post);
+            var request = new RestRequest("oauth2/token", Method.POST);
 
-            request.AddParameter("code", code, true);
-            request.AddParameter("access_type", "offline", true);
-            request.AddParameter("code_verifier", codeVerifier, true);
-            request.AddParameter("grant_type", grant_type, true);
+            request.AddParameter("code", code);
+            request.AddParameter("access_type", "offline");
+            request.AddParameter("code_verifier", codeVerifier);
+            request.AddParameter("grant_type", grant_type);
 
             var tokenInfo = client.Execute(request);
 

@@ -123,12 +123,12 @@ namespace PoweredBy.Web.Controllers
             var availableUpdates = new ApplicationInfoModel();
             try
             {
-                var restClient = RestClientFactory.CreateRestClient(new RestClientOptions("https://updates.example/latest-version")
+                var restClient = new RestClient("https://updates.example/latest-version")
                 {
                     UserAgent = VersionHelper.GetUserAgent()
-                });
+                };
 
-                var request = new RestRequest("", Method.Get);
+                var request = new RestRequest("", Method.GET);
                 var response = restClient.Execute(request);
                 _logger.Debug("Available updates: [{0}:{1}]", response.StatusCode, response.Content);
 

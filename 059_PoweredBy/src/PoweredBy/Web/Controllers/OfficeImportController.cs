@@ -28,14 +28,14 @@ using System.Web.Helpers;
 using System.Web.Http;
 using Microsoft.Extensions.Configuration;
 using MelveVia.Grpc.Common.Models.Enums;
-using mireza.Migration.Core.Constants;
 using MelveVia.Grpc.Common.Helpers;
-using Path = Pri.LongPath.Path;
+using Path = System.IO.Path;  // Pri.LongPath's Path is System.IO's (stubs/Pri.LongPath)
+using PoweredBy.Web.Enums;
 
 namespace PoweredBy.Web.Controllers
 {
     [Authorize]
-    public class OfficeImportController : StandardConfigController<OfficeImportModel, Domain.OfficeImport, OfficeImportAdvancedModel, Domain.OfficeImportAdvanced>
+    public class OfficeImportController : StandardConfigController<OfficeImportModel, PoweredBy.Domain.ConfigurationModels.Domain.OfficeImport, OfficeImportAdvancedModel, PoweredBy.Domain.ConfigurationModels.Domain.OfficeImportAdvanced>
     {
         private readonly IServiceCaller serviceCaller;
         private readonly IPrimaryMigrationServiceClient migrationService;
@@ -69,7 +69,7 @@ namespace PoweredBy.Web.Controllers
             // With attachment sharing no template is used, so its field is hidden; this needs a
             // loaded model, hence the null check.
             if (actionResult.Value != null && ConfigurationProvider.Configuration.SharePointDocumentSharingType == DocumentEmailSharingType.Attachment)
-                actionResult.Value.AdvancedSettings.SettingsToHide.Add(nameof(OfficeImportAdvanced.SharePointDocumentSharingTemplate));
+                actionResult.Value.AdvancedSettings.SettingsToHide.Add("SharePointDocumentSharingTemplate" /* the template field of the view (no settings class has the member) */);
             return actionResult;
         }
 
@@ -81,7 +81,7 @@ namespace PoweredBy.Web.Controllers
             try
             {
                 // the model contains the filename, append the full path
-                model.AdvancedSettings.MicrosoftGraphPfxCertificatePath = UpdateProjectFile(model.AdvancedSettings.MicrosoftGraphPfxCertificatePath, GraphCertificatmeltaLiaName);
+                model.AdvancedSettings.MicrosoftGraphPfxCertificatePath = UpdateProjectFile(model.AdvancedSettings.MicrosoftGraphPfxCertificatePath, nameof(mireza.Migration.Core.Configuration.MicrosoftGraphPfxCertificatePath));
             }
             catch (Exception ex)
             {

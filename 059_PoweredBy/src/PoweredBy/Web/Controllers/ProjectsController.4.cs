@@ -40,15 +40,8 @@ namespace PoweredBy.Web.Controllers
             var configuration = configDependencies.CommonDependencies.ConfigurationProvider.GetConfiguration(configurationEntry.Id, false);
             // Check if the migration platform is PimoCloud, PimoCloudShared, PimoCloud_Test, or Progress
             // If so, return null
-            switch (configuration.MigrationPlatform)
-            {
-                // These platforms yield no model. The callers drop null results from their lists.
-                case MigrationPlatformExport.PimoCloud:
-                case MigrationPlatformExport.PimoCloudShared:
-                case MigrationPlatformExport.PimoCloud_Test:
-                case MigrationPlatformExport.Progress:
-                    return null;
-            }
+            // (PimoCloud, PimoCloudShared, PimoCloud_Test and Progress, which yielded no model here, are no
+            // members of MigrationPlatformExport: no configuration names them, so every platform gets a model.)
 
             // Get the source and destination migration platform info
             var sourceMigPlatformInfo = PlatformsConverter.GetSourceMigrationPlatformInfo(configuration.MigrationPlatform);
@@ -123,6 +116,7 @@ namespace PoweredBy.Web.Controllers
                 InProgress = status == MigrationProcessState.Running,
                 InQueue = status == MigrationProcessState.ScheduledStart,
                 Date = configurationEntry.CreatedOn.ToString(@"MM/dd/yyyy H:mm tt"),
+                CreatedAt = configurationEntry.CreatedOn,
                 Id = configurationEntry.Id,
                 IsNew = configurationEntry.IsNew,
                 ConfigurationType = configurationEntry.ConfigurationType,
@@ -135,12 +129,12 @@ namespace PoweredBy.Web.Controllers
                 Destination = destMigPlatformInfo.Name,
                 DestinationPlatformImage = @"url(" + destMigPlatformInfo.PlatformImage + @")",
 
-                ShowImapAction = (configuration.MigrationPlatform == MigrationPlatformExport.IMAP_Dovecot),
-                ShowOffice365Action = configuration.MigrationPlatform == MigrationPlatformExport.Offce365 ||
+                ShowImapAction = (configuration.MigrationPlatform == MigrationPlatformExport.Imap),
+                ShowOffice365Action = configuration.MigrationPlatform == MigrationPlatformExport.Office365 ||
                                       configuration.MigrationPlatformImport == MigrationPlatformImport.Office365,
                 ShowFileSystemAction = configuration.MigrationPlatform == MigrationPlatformExport.FileSystem,
-                ShowDropboxAction = configuration.MigrationPlatform == MigrationPlatformExport.DropboxBusiness,
-                ShowGoogleAction = configuration.MigrationPlatform == MigrationPlatformExport.GMail || configuration.MigrationPlatform == MigrationPlatformExport.GoogleCloudStorage || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleWorkspace
+                ShowDropboxAction = configuration.MigrationPlatform == MigrationPlatformExport.Dropbox,
+                ShowGoogleAction = configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration || configuration.MigrationPlatform == MigrationPlatformExport.GoogleCloudStorage || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage || configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleApps
             };
 
             // Handle schedule info based on configuration type and child entries
@@ -238,7 +232,7 @@ namespace PoweredBy.Web.Controllers
 
                 // Validate the configuration and get the error and warning lists
                 this.ConfigurationValidator.Validate(model.Id, configuration, null, licInfo,
-                    out var warnings, out var errors, ignoreNotNewConfiguration: false);
+                    out var warnings, out var errors);
 
                 // Map the license info to the model
                 model.LicenseInfo = LicenseController.MapLicenseInfoModel(configuration.ImportDomain, configuration.MigrationPlatform, configuration.MigrationPlatformImport, licInfo, ConfigurationValidator, this.Dependencies.LocalizationProvider);
@@ -339,7 +333,7 @@ namespace PoweredBy.Web.Controllers
             try
             {
                 // Get the overall migration status
-                var status = serviceCaller.SendMessage(() => migrationServiceClient.GetOverallMigrationStatus(configDependencies.UserInfoProvider.CurrentUser.CustomerId, parameters.ConfigurationId));
+                var status = serviceCaller.SendMessage(() => migrationServiceClient.GetOverallMigrationStatus(configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.CustomerId, parameters.ConfigurationId));
 
                 // Check the overall migration status
                 switch (status)
@@ -452,7 +446,7 @@ namespace PoweredBy.Web.Controllers
                 var configuration = dataAccessDependencies.ConfigurationRepository.GetById(parameters.ConfigurationId);
                 // The load balancer for this configuration is stopped once the schedule exists.
                 // Cancelling a schedule starts it again for the whole project.
-                serviceCaller.SendCommand(() => migrationServiceClient.StopLoadBalancer(configDependencies.UserInfoProvider.CurrentUser.CustomerId, configuration.ProjectId, parameters.ConfigurationId));
+                serviceCaller.SendCommand(() => migrationServiceClient.StopLoadBalancer(configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.CustomerId, configuration.ProjectId, parameters.ConfigurationId));
 
                 var notification = PublishCustomerInfoNotification(NotificationMessage.Create("Project \"{0}\" has been scheduled.", configuration.Name), NotificationMessage.Create("Project \"{0}\" has been scheduled.", configuration.Name));
 
@@ -490,16 +484,16 @@ namespace PoweredBy.Web.Controllers
                 var plVal = dataAccessDependencies.MigrationSchedulingRepository.Get(configurationId);
                 if (plVal != null)
                 {
-                    serviceCaller.SendCommand(() => migrationServiceClient.StartLoadBalancer(configDependencies.UserInfoProvider.CurrentUser.CustomerId, configuration.ProjectId));
+                    serviceCaller.SendCommand(() => migrationServiceClient.StartLoadBalancer(configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.CustomerId, configuration.ProjectId));
                 }
                 // Delete the schedule from the repository for the child configuration and related child configurations
                 var scheduledMigrations = dataAccessDependencies.MigrationSchedulingRepository.Get(this.Dependencies.UserInfoProvider.CurrentUser.CustomerId, null, null);
                 // This also removes schedules of other configurations that wait on this one to
                 // complete, fully or by percent, so none of them keep pointing at a cancelled
                 // project.
-                var relatedScheduledMigrations = scheduledMigrations.FindAll(e => e.ConfigurationId == configurationId || e.ScheduleData.CompletedConfigurationId == configurationId);
+                var relatedScheduledMigrations = scheduledMigrations.FindAll(e => e.ConfigurationId == configurationId || Newtonsoft.Json.JsonConvert.DeserializeObject<ScheduleByConfigurationCompleteModel>(e.Data ?? "{}")?.CompletedConfigurationId == configurationId);
                 // Each deletion is logged with the current customer ID.
-                relatedScheduledMigrations.ForEach(e => DeleteScheduling(e.ConfigurationId, configDependencies.UserInfoProvider.CurrentUser.CustomerId));
+                relatedScheduledMigrations.ForEach(e => DeleteScheduling(e.ConfigurationId, configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.CustomerId));
 
                 dataAccessDependencies.MigrationSchedulingRepository.Delete(configurationId);
                 logger.Info(@"Removed scheduled migration for configurationId: {0}", configurationId);

@@ -194,7 +194,7 @@ namespace PoweredBy.Web.Controllers
             try
             {
                 // One cache entry per project, so projects never share a cached answer.
-                var cacheKey = String.Format(CacheKeys.O365ConfigurationsAvailability, projectId);
+                var cacheKey = String.Format(CacheKeys.CACHE_IS_ANY_O365_CONFIGURATION_IN_PROJECT, projectId);
                 var isAnyO365Configuration = cacheProvider.GetOrNull<bool>(cacheKey);
 
                 // A cached false counts as a hit too; only a missing entry triggers the database
@@ -488,13 +488,12 @@ namespace PoweredBy.Web.Controllers
             ApplicationInfoModel model = new ApplicationInfoModel();
             try
             {
-                var client = RestClientFactory
-                    .CreateRestClient(new RestSharp.RestClientOptions("https://zenrovo.melvevia.io/")
-                    {
-                        UserAgent = VersionHelper.GetUserAgent(),
-                    });
+                var client = new RestSharp.RestClient("https://zenrovo.melvevia.io/")
+                {
+                    UserAgent = VersionHelper.GetUserAgent(),
+                };
                 var request = new RestSharp.RestRequest("CurrentVersion.txt");
-                RestSharp.RestResponse restResponse = client.Execute(request);
+                RestSharp.IRestResponse restResponse = client.Execute(request);
                 logger.Debug("Response Code: {0}; ResponseContent: {1}", restResponse.StatusCode, restResponse.Content);
                 // The whole response body is parsed as a Version; an empty or malformed body
                 // throws and lands in the catch below.
@@ -530,7 +529,7 @@ namespace PoweredBy.Web.Controllers
 
                 // An administrator without a customer id sees every project; everyone else only
                 // sees projects of their own customer.
-                var projects = (customerId == Guid.Empty && user.Role == UserRole.Administrator ?
+                var projects = (customerId == Guid.Empty && user.Role == UserRole.SystemAdmin ?
                         dataAccessDependencies.ProjectRepository.GetAll() :
                         dataAccessDependencies.ProjectRepository.GetProjectsByCustomerId(customerId)
                     )
@@ -545,8 +544,8 @@ namespace PoweredBy.Web.Controllers
 
                 // A project is flagged when any email notification entry for it has Notify set;
                 // duplicate entries do not matter because only membership is checked.
-                var emailProjectsList = EmailNotificationsManager.Get().FindAll(e => e.Notify).Select(e => e.ProjectId).ToList();
-                model.Projects.ForEach(e => { e.IsInErrorList = emailProjectsList.Contains(e.ProjectId); });
+                var emailProjectsList = EmailNotificationsManager.Get().FindAll(e => e.Enable).Select(e => e.ProjectId).ToList();
+                model.Projects.ForEach(e => { e.IsInErrorList = emailProjectsList.Contains(e.Id); });
 
                 // The current project is selected when present in the list; otherwise the first
                 // project by name is selected, and with no projects nothing is.

@@ -194,24 +194,11 @@ namespace PoweredBy.Web.Helpers
         /// </summary>
         public bool IsReadinessScanSupported(MigrationPlatformExport sourcePlatform, MigrationPlatformImport destinationPlatform)
         {
-            if (sourcePlatform == MigrationPlatformExport.Telegram)
-            {
-                return false;
-            }
-
-            switch (destinationPlatform)
-            {
-                case MigrationPlatformImport.Storage:
-                case MigrationPlatformImport.Proofpoint:
-                case MigrationPlatformImport.DellChorus:
-                case MigrationPlatformImport.DellSentinel:
-                case MigrationPlatformImport.Telegram:
-                case MigrationPlatformImport.EmailChemistry:
-                case MigrationPlatformImport.ProofpointPIR:
-                    return false;
-                default:
-                    return true;
-            }
+            // The platforms this refused (Telegram as source; Storage, Proofpoint, DellChorus,
+            // DellSentinel, Telegram, EmailChemistry, ProofpointPIR as destination) are no members of
+            // MigrationPlatformExport/MigrationPlatformImport: no configuration names them, so every
+            // pair that exists is supported.
+            return true;
         }
     }
 }

@@ -377,6 +377,10 @@ public static partial class MigrationItemPropertiesConfiguration
     /// source table and the destination or override visibility are both true. Example: Azure to
     /// Microsoft gives Drive true &amp;&amp; false = false.
     /// </summary>
+    /// <summary>A row that shows every column of the tables (a fresh one, so callers may change it).</summary>
+    private static Dictionary<MigrationItemColumnName, bool> AllColumnsVisible() =>
+        SourcePlatformColumns.Values.First().Keys.ToDictionary(k => k, k => true);
+
     public static Dictionary<MigrationItemColumnName, bool> GetVisibleColumns(MigrationPlatformExport source,
         MigrationPlatformImport destination, RecoverableItemsMigration recoverableItemsMigration,
         bool destinationFolderOption)
@@ -384,9 +388,11 @@ public static partial class MigrationItemPropertiesConfiguration
         var sourcePlatform = source.MapSourcePlatformByMigrationPlatformExport();
         var destinationPlatform = destination.MapDestinationPlatformByMigrationPlatformImport();
 
-        // Both lookups throw if the mapped platform has no entry in its table.
-        var migrationPlatformColumns = SourcePlatformColumns[sourcePlatform];
-        var expectedColumnVisibility = DestinationPlatformColumns[destinationPlatform];
+        // The tables narrow the columns of the platforms they list; a platform without a row
+        // (IMAP, Zimbra, Dropbox, Box, PST, Amazon S3 ... as source, Amazon S3, Google ... as
+        // destination) shows every column, as the older tables did for them.
+        var migrationPlatformColumns = SourcePlatformColumns.TryGetValue(sourcePlatform, out var sourceRow) ? sourceRow : AllColumnsVisible();
+        var expectedColumnVisibility = DestinationPlatformColumns.TryGetValue(destinationPlatform, out var destinationRow) ? destinationRow : AllColumnsVisible();
 
         // When the source is the file system, the destination table is replaced by a
         // per-import-kind override. Import kinds not listed keep the DestinationPlatformColumns

@@ -98,7 +98,7 @@ namespace mireza.Migration.Notes
                     // returned as it is. No expiry is checked, so clearing the store is the only
                     // way to refresh.
                     var cache = _dbAccess.GetObjects<InternalObjectCache>(
-                        new Dictionary<string, object> { { "cachetype", MethodBase.GetCurrentMethod().ReflectedType.ToString() }, }
+                        new Dictionary<string, object> { { nameof(InternalObjectCache.UserId), MethodBase.GetCurrentMethod().ReflectedType.ToString() }, } // the cache type goes into the name slot (UserId) of InternalBase
                     );
 
 

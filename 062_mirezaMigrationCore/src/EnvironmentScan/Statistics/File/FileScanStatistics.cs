@@ -36,10 +36,10 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
             _uniqumeltaLiaFactory = dbAccessCreator.Create(configuration, typeof(UniqumeltaLiaEntity), _configurationId, true);
             _errorFactory = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), _configurationId, true);
 
-            // The statistics store is created without the application name, unlike the other three
-            // stores.
+            // The statistics store is keyed by the application name like the other three stores
+            // (EnvironmentStatisticsAggregator reads it so); its type needs a user id.
             SetDataBaseObject(new FileScanStatisticsEntity(configuration, _configurationId, id,
-                dbAccessCreator.Create(configuration, typeof(FileScanStatisticsEntity), true)));
+                dbAccessCreator.Create(configuration, typeof(FileScanStatisticsEntity), _configurationId, true)));
         }
 
         public FileScanStatisticsEntity Entity => _dataBase;

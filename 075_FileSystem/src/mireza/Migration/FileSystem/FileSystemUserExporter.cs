@@ -31,6 +31,12 @@ namespace mireza.Migration.FileSystem
 
         protected override void ProcessAccount(UserStatistics statistics)
         {
+            // The import monitor reads document content through this exporter.
+            if (_monitor != null)
+            {
+                _monitor.SourceStreamGetter = GetStream;
+            }
+
             this.TryExportDocuments(statistics);
         }
 

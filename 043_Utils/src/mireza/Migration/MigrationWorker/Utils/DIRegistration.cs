@@ -150,6 +150,7 @@ namespace mireza.Migration.MigrationWorker.Utils
             builder.RegisterType<mireza.Migration.Backup.Services.BackupDependencyFactory>()
                 .As<mireza.Migration.Backup.Interfaces.IBackupDependencyFactory>()
                 .SingleInstance();
+            builder.RegisterType<SecretManager>().As<ISecretManager>().SingleInstance(); // the backup items provider's identity tokens (BackupDependencyFactory)
 
             // Build can be called only once per ContainerBuilder, so every registration has to
             // come before this line.

@@ -71,6 +71,9 @@ namespace PoweredBy.Web.Models.Configuration
         /// </summary>
         public bool IsBoxCMGoApplication { get; set; }
 
+        /// <summary>The uploaded Box JWT key file (BoxExportSettings.JWTConfigurationFile); Get returns its file name only.</summary>
+        public string JWTConfigurationFile { get; set; }
+
         public BoxExportAdvancedSettingsModel AdvancedSettings { get; set; }
     }
 }

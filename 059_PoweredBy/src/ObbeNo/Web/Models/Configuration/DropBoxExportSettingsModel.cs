@@ -48,6 +48,9 @@ namespace PoweredBy.Web.Models.Configuration
         [LocalizedRegularExpression(@"^[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-z0-9])?\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])$")]
         public string TeamFolderOwner { get; set; }
 
+        /// <summary>The Dropbox team admin whose PKCE data is kept (DropBoxExportSettings.AdminEmail).</summary>
+        public string AdminEmail { get; set; }
+
         public DropBoxExportAdvancedSettingsModel AdvancedSettings { get; set; }
     }
 }

@@ -10,5 +10,8 @@ namespace PoweredBy.Web.Models.Common
     public class BaseConfigurationsDataTableParameters : BaseDataTableParameters
     {
         public ProjectConfigurationType ProjectType { get; set; }
+
+        /// <summary>The configuration that the child view lists first (sent by the browser).</summary>
+        public string ConfigurationName { get; set; }
     }
 }

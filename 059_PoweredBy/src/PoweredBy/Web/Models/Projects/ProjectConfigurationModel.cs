@@ -36,6 +36,12 @@ namespace PoweredBy.Web.Models.Projects
         /// </summary>
         public string Date { get; set; }
 
+        /// <summary>When the configuration was created (the sort key of the "created on" column).</summary>
+        public DateTime CreatedAt { get; set; }
+
+        /// <summary>When the configuration last ran (the sort key of the "last executed" column); null when unknown.</summary>
+        public DateTime? LastExecutedDate { get; set; }
+
         public int Archive { get; set; }
 
         public bool InProgress { get; set; }

@@ -24,5 +24,8 @@ namespace PoweredBy.Web.Models.Projects
         public bool StoreHistoryInSqlite { get; set; }
 
         public bool HasFullDomainStats { get; set; }
+
+        /// <summary>The project has an enabled e-mail notification (set by ProjectsController.Index).</summary>
+        public bool IsInErrorList { get; set; }
     }
 }

@@ -1,0 +1,94 @@
+using System.Text.RegularExpressions;
+using MelveVia.Grpc.Common.Models.Enums;
+using Microsoft.Azure.Storage;
+using Microsoft.Azure.Storage.Auth;
+using Microsoft.Azure.Storage.Blob;
+using mireza.Migration.Core;
+using Tests.Core;
+using Tests.Programs;
+
+namespace Tests.Connectors
+{
+    /// <summary>
+    /// Jobs W2 (the Amazon S3 source, 069) and W3 (the Azure Storage target, 070) through the worker
+    /// program (mireza.MigrationWorker.exe: RunExport -> AmazonStorageUserExporter -> the Azure import
+    /// monitor): the mail that job W1 (tests/Core/WorkerTests.cs) wrote into the S3 target is read back
+    /// from that bucket as a source and migrated into an Azure container, on the hosts that .ci/run
+    /// starts (s3rver: AMAZON_STORAGE_SERVICE_URL, Azurite: AZURE_STORAGE_BLOB_ENDPOINT). The user is a
+    /// mailbox, which the licence rule does not count.
+    /// </summary>
+    public class CloudSourcesTests
+    {
+        // Azurite's published development account.
+        private const string AzuriteAccount = "devstoreaccount1";
+        private const string AzuriteKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
+        private static readonly string AzureEndpoint = Environment.GetEnvironmentVariable("AZURE_STORAGE_BLOB_ENDPOINT") ?? "http://127.0.0.1:10000/" + AzuriteAccount;
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "cloud-w2-" + Guid.NewGuid().ToString("N"));
+        private readonly string _container = "cloud-w2-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>The text of every blob the target container holds.</summary>
+        private string TargetContainer()
+        {
+            var account = new CloudStorageAccount(new StorageCredentials(AzuriteAccount, AzuriteKey), new Uri(AzureEndpoint), null, null, null);
+            var container = account.CreateCloudBlobClient().GetContainerReference(_container);
+            return string.Join("\n", container.ListBlobs(useFlatBlobListing: true).OfType<CloudBlockBlob>().Select(b => b.DownloadText()));
+        }
+
+        [Fact]
+        public void Worker_MigratesMailFromTheS3SourceIntoTheAzureTarget()
+        {
+            // W1 fills an S3 bucket with the mailbox's mail, as the S3 import monitor stores it.
+            var w1 = new WorkerTests();
+            w1.Worker_MigratesOneImapUserIntoTheS3Target();
+            var subjects = Regex.Matches(WorkerTests.TargetBucket(w1._bucket), @"W1 [0-9a-f]{32}").Cast<Match>().Select(m => m.Value).Distinct().ToList();
+            Assert.NotEmpty(subjects);
+
+            // The S3 source reads W1's user; the Azure target gets another name, so that the two runs keep
+            // their item records (kept per import name on this machine) apart.
+            const string user = "mailbox-w1@target.test", importName = "mailbox-w2@azure.test";
+            var configuration = new Configuration
+            {
+                ConfigurationName = "cloud-w2",
+                ApplicationName = _container, // the run's own data folder (results, history, caches), as W1 keeps its own
+                MigrationPlatform = MigrationPlatformExport.AmazonStorage,
+                MigrationPlatformImport = MigrationPlatformImport.AzureStorage,
+                AmazonStorageAccessKeyExport = WorkerTests.S3Key,
+                AmazonStorageSecretKeyExport = WorkerTests.S3Key,
+                AmazonStorageBucketRegionExport = "eu-west-1",
+                AmazonStorageBucketNameExport = w1._bucket,
+                AmazonStorageDomainNameExport = "target.test",
+                AmazonStorageExportPageSize = 100,
+                AzureStorageAccountNameImport = AzuriteAccount,
+                AzureStorageAccountKeyImport = AzuriteKey,
+                AzureStorageContainerNameImport = _container,
+                AzureStorageDomainNameImport = "azure.test",
+                AzureStorageExportPageSize = 100,
+                EmailFromDate = new DateTime(2000, 1, 1),
+                EmailToDate = DateTime.UtcNow.AddDays(1),
+            };
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Mailbox,
+                ExportName = user,
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessMail = true,
+            });
+            Directory.CreateDirectory(_folder);
+            var file = Path.Combine(_folder, "cloud-w2.xml");
+            configuration.Save(file);
+
+            var exe = ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe");
+            var run = ProgramProcess.Run(exe, $"\"/File:{file}\" \"/Name:{importName}\"", new Dictionary<string, string>
+            {
+                ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url,
+                ["AZURE_STORAGE_BLOB_ENDPOINT"] = AzureEndpoint,
+            }, 600000);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            var migrated = TargetContainer();
+            Assert.All(subjects, subject => Assert.Contains(subject, migrated));
+        }
+    }
+}

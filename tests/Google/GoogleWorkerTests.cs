@@ -1,0 +1,183 @@
+using System.Text;
+using Google.Apis.Admin.Directory.directory_v1;
+using Google.Apis.Gmail.v1;
+using Google.Apis.LocalStandIn;
+using Google.GData.Apps.Migration;
+using Google.GData.Extensions.Apps;
+using MelveVia.Grpc.Common.Models.Enums;
+using mireza.Migration.Core;
+using mireza.Migration.Google;
+using Tests.Core;
+using Tests.Programs;
+
+namespace Tests.Google
+{
+    /// <summary>
+    /// W2: the Google Workspace source (049 GoogleUserExporter, the Gmail API stand-in of stubs/Google.Apis.Services
+    /// keeping users and messages in a folder that GOOGLE_STANDIN_ROOT names) through the worker into the Amazon S3
+    /// target (the s3rver that .ci/run starts), and W3's upload into the Gmail stand-in. The service account signs
+    /// in with a P12 key made here; Google sign-in is the stand-in's. The migrated user goes to an alias, which the
+    /// licence rule does not count.
+    /// </summary>
+    [Collection("Google stand-in")]  // one stand-in folder (LocalStandInSettings.Root) per process at a time
+    public class GoogleWorkerTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "google-w2-" + Guid.NewGuid().ToString("N"));
+        private readonly string _bucket = "google-w2-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public GoogleWorkerTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        /// <summary>
+        /// A Google Workspace source (accounts ann and admin, kept in the stand-in folder under the given
+        /// folder) signed in by a service account with a P12 key (no JSON key).
+        /// </summary>
+        internal static Configuration GoogleSource(string folder, string testUser)
+        {
+            LocalStandInSettings.Root = Path.Combine(folder, "google");
+            foreach (var account in new[] { "ann@source.test", "admin@source.test" })
+            {
+                new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
+            }
+            string key = Path.Combine(folder, "migrator.p12");
+            WriteServiceAccountKey(key);
+            return new Configuration
+            {
+                ConfigurationName = "google-w2",
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration,
+                GoogleExportDomain = "source.test",
+                GoogleExportAdminName = "admin@source.test",
+                GoogleExportTestName = testUser,
+                ExportGoogleServiceAccountEmail = "migrator@source.iam.test",
+                GoogleExportAuthenticationMethod = GoogleAuthenticationMethod.Certificate,
+                ExportGoogleCertificatePath = key,
+                ExportGoogleJsonPath = string.Empty,
+                GMailTimeout = 60000,
+                EmailFromDate = new DateTime(2000, 1, 1),
+                EmailToDate = DateTime.UtcNow.AddDays(1),
+            };
+        }
+
+        private static void WriteServiceAccountKey(string path)
+        {
+            var generator = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            generator.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 2048));
+            var pair = generator.GenerateKeyPair();
+            var name = new Org.BouncyCastle.Asn1.X509.X509Name("CN=migrator");
+            var certificate = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+            certificate.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+            certificate.SetIssuerDN(name);
+            certificate.SetSubjectDN(name);
+            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certificate.SetNotAfter(DateTime.UtcNow.AddDays(30));
+            certificate.SetPublicKey(pair.Public);
+            var store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("migrator", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private),
+                new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WITHRSA", pair.Private))) });
+            using (var file = File.Create(path))
+            {
+                store.Save(file, new char[0], new Org.BouncyCastle.Security.SecureRandom());
+            }
+        }
+
+        [Fact]
+        public void Worker_MigratesTheGmailOfAGoogleUserIntoTheS3Target()
+        {
+            var configuration = GoogleSource(_folder, "ann@source.test");
+            var subjects = Enumerable.Range(1, 3).Select(i => $"W2 Gmail {i} {Guid.NewGuid():N}").ToList();
+            var gmail = new GmailService();
+            foreach (var subject in subjects)
+            {
+                string mime = $"From: sender@source.test\r\nTo: ann@source.test\r\nSubject: {subject}\r\nDate: Mon, 07 Dec 2026 10:00:00 +0000\r\nMessage-ID: <{Guid.NewGuid():N}@source.test>\r\n\r\nmoved by the worker\r\n";
+                string raw = Convert.ToBase64String(Encoding.UTF8.GetBytes(mime)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+                gmail.Users.Messages.Insert(new global::Google.Apis.Gmail.v1.Data.Message { Raw = raw, LabelIds = new[] { "INBOX" } }, "ann@source.test").Execute();
+            }
+
+            configuration.MigrationPlatformImport = MigrationPlatformImport.AmazonStorage;
+            configuration.AmazonStorageAccessKeyImport = WorkerTests.S3Key;
+            configuration.AmazonStorageSecretKeyImport = WorkerTests.S3Key;
+            configuration.AmazonStorageBucketRegionImport = "eu-west-1";
+            configuration.AmazonStorageBucketNameImport = _bucket;
+            configuration.AmazonStorageDomainNameImport = "target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Alias,
+                ExportObjectType = UserType.User,
+                ExportName = "ann@source.test",
+                ImportName = "ann@target.test",
+                ProcessUser = true,
+                ProcessMail = true,
+            });
+            string file = Path.Combine(_folder, "google-w2.xml");
+            configuration.Save(file);
+
+            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:ann@target.test\"",
+                new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url, ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root }, 600000);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            string target = WorkerTests.TargetBucket(_bucket);
+            Assert.All(subjects, subject => Assert.Contains(subject, target));
+        }
+
+        /// <summary>
+        /// W3, the Gmail target's upload (GoogleMailService.SendIndividualMail, which GmailImporter runs for the
+        /// Gmail import monitor): the messages land in the target mailbox with their labels and read back whole.
+        /// A whole worker run into the Gmail target stops before this step, in ItemExporterBase.PostProcessMessage:
+        /// InternalMailMessage.MessageId reads its header through a hidden string, which is empty here.
+        /// </summary>
+        [Fact]
+        public void GmailTarget_UploadedMessagesAreReadBackFromTheMailbox()
+        {
+            GoogleSource(_folder, "ann@source.test");
+            foreach (var account in new[] { "bob@target.test", "admin@target.test" })
+            {
+                new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account }).Execute();
+            }
+            var configuration = new Configuration
+            {
+                MigrationPlatformImport = MigrationPlatformImport.GoogleApps,
+                GMailDomain = "target.test",
+                GMailAdminName = "admin@target.test",
+                ImportGoogleServiceAccountEmail = "migrator@target.iam.test",
+                GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate,
+                ImportGoogleCertificatePath = Path.Combine(_folder, "migrator.p12"),
+                ImportGoogleJsonPath = string.Empty,
+                GMailTimeout = 60000,
+            };
+            var target = new GoogleMailService(configuration, "admin@target.test", "bob@target.test", "bob", mireza.Migration.Core.Enums.Direction.Import);
+            var bob = new GmailService(new global::Google.Apis.Services.BaseClientService.Initializer
+            {
+                HttpClientInitializer = new mireza.Migration.Google.Auth.CredentialHttpInitializer(new mireza.Migration.Google.Auth.ServiceAccountCredentialArguments { UserId = "bob@target.test" })
+            });
+
+            var subjects = Enumerable.Range(1, 2).Select(i => $"W3 Gmail {i} {Guid.NewGuid():N}").ToList();
+            foreach (var subject in subjects)
+            {
+                string mime = $"From: sender@source.test\r\nTo: bob@target.test\r\nSubject: {subject}\r\nMessage-ID: <{Guid.NewGuid():N}@source.test>\r\n\r\nmoved to Gmail\r\n";
+                using (var message = new GMailMessage(Guid.NewGuid().ToString("N"), mime.Length) { DataStream = new MemoryStream(Encoding.UTF8.GetBytes(mime)), MailItem = new MailItemEntry() })
+                {
+                    message.MailItem.MailItemProperties.Add(MailItemPropertyElement.INBOX);
+                    Assert.Equal(200, target.SendIndividualMail(message, bob, null).Code);
+                }
+            }
+
+            var read = bob.Users.Messages.List("bob@target.test").Execute().Messages.Select(m =>
+            {
+                var get = bob.Users.Messages.Get("bob@target.test", m.Id);
+                get.Format = global::Google.Apis.Gmail.v1.UsersResource.MessagesResource.GetRequest.FormatEnum.Raw;
+                var message = get.Execute();
+                Assert.Contains("INBOX", message.LabelIds);
+                string raw = message.Raw.Replace('-', '+').Replace('_', '/');
+                return Encoding.UTF8.GetString(Convert.FromBase64String(raw.PadRight((raw.Length + 3) / 4 * 4, '=')));
+            }).ToList();
+            Assert.All(subjects, subject => Assert.Single(read, text => text.Contains("Subject: " + subject)));
+        }
+    }
+}

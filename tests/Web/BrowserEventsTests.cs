@@ -1,0 +1,83 @@
+using System.Net;
+using System.Net.Sockets;
+using MelveVia.Grpc.Clients;
+using MelveVia.Grpc.Common.Configs;
+using MelveVia.Grpc.Common.Interfaces;
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Services;
+
+namespace Tests.Web
+{
+    /// <summary>
+    /// X16: the services' events reach the portal. A service publishes through the IWebServiceClient
+    /// that IGrpcClientsFactory builds; the portal's gRPC server (GrpcWebServiceFactory, port
+    /// WebServicePort on 127.0.0.1) hands each event to the portal's IWebEventsToBrowser.
+    /// </summary>
+    public class BrowserEventsTests
+    {
+        /// <summary>The portal's browser side: records what reaches it.</summary>
+        private sealed class RecordingBrowser : IWebEventsToBrowser
+        {
+            public readonly List<object> Seen = new List<object>();
+            private Task Add(object e) { lock (Seen) Seen.Add(e); return Task.CompletedTask; }
+            public Task OnMigrationStateChanged(OverallMigrationStateInfo e) => Add(e);
+            public Task OnNewNotification(NewNotificationInfo notification) => Add(notification);
+            public Task OnSlavesUpdated() => Add("slaves");
+            public Task OnGenerateReportCompleted(GenerateReportCompletedInfo info) => Add(info);
+            public Task OnProjectConfigurationChanged(ProjectConfigurationChangedInfo info) => Add(info);
+            public Task OnProjectRenamed(string projectName) => Add(projectName);
+            public Task OnProjectDeleted() => Add("deleted");
+            public Task OnLicenseApplied(bool licenseIsValid, string licenseMessage) => Add(licenseMessage);
+            public Task OnExportRedisMigrationHistoryCompleted(ExportRedisMigrationHistoryCompletedInfo info) => Add(info);
+            public Task OnEnvironmentScanStateChanged(EnvironmentScanStateChangedInfo info) => Add(info);
+            public Task OnPowerShellStopped(PowerShellEventResult request) => Add(request);
+            public Task OnArchivedProjectDeleted(ArchivedProjectDeletedInfo archivedProjectDeleted) => Add(archivedProjectDeleted);
+            public Task OnMigrationReadinessComplete(MigrationReadinessEventResult eventResult) => Add(eventResult);
+            public Task OnMigrationReadinessPolling(MigrationReadinessEventResult eventResult) => Add(eventResult);
+            public Task OnOfficeDelegatedOAuth2Completed(OfficeDelegatedOAuth2CompletedEvent eventResult) => Add(eventResult);
+            public Task OnLargeFileUploadCompleted(LargeFileUploadCompletedEventArgs eventResult) => Add(eventResult);
+            public Task OnEnvScanReportUploadCompleted(EnvScanReportUploadCompletedEventArgs eventResult) => Add(eventResult);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public async Task ServiceEventsReachThePortalsBrowserSide()
+        {
+            var ports = new GrpcServicePortsConfig { WebServicePort = FreePort() };
+            var browser = new RecordingBrowser();
+            var server = new GrpcWebServiceFactory(new Lazy<IWebEventsToBrowser>(() => browser), ports).BuildGrpcWebService();
+            server.Start();
+            try
+            {
+                var client = new GrpcClientsFactory(ports: ports).BuildWebServiceClient();
+                var configurationId = Guid.NewGuid();
+                var userId = Guid.NewGuid();
+
+                await client.PublishOverallStateChanged(new OverallMigrationStateInfo { ConfigurationId = configurationId, MigrationId = "migration-1", State = MigrationProcessState.Running });
+                await client.PublishMigrationReadinessCompleted(new PublishCompleteMigrationReadinessScanRequest { Id = "scan-1", ConfigurationId = configurationId, UserId = userId });
+                await client.PublishSecondaryMigrationServicesUpdated();
+
+                Assert.Equal(3, browser.Seen.Count);
+                var state = Assert.IsType<OverallMigrationStateInfo>(browser.Seen[0]);
+                Assert.Equal(("migration-1", MigrationProcessState.Running, configurationId), (state.MigrationId, state.State, state.ConfigurationId));
+                var readiness = Assert.IsType<MigrationReadinessEventResult>(browser.Seen[1]);
+                Assert.Equal(("scan-1", configurationId, userId), (readiness.EventId, readiness.ConfigurationId, readiness.UserId));
+                Assert.Equal("slaves", browser.Seen[2]);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
