@@ -120,6 +120,19 @@ internal sealed class MailItemExporter : IDisposable
                 }).ToList();
             }
 
+            // The fields the import monitors read, filled as ItemExporterBase fills them before a
+            // save; the message id is the item's internet message id.
+            mail.InternalMessageId = message.InternetMessageId;
+            mail.InternalToAddresses = mail.GetUniqueRecipients(mireza.Common.RecipientType.To);
+            mail.InternalCcAddresses = mail.GetUniqueRecipients(mireza.Common.RecipientType.Cc);
+            mail.InternalBccAddresses = mail.GetUniqueRecipients(mireza.Common.RecipientType.Bcc);
+            mail.InternalFromAddress = mail.FromAddress;
+            mail.InternalHasAttachment = mail.InternalHasAttachment || mail.NumAttachments > 0;
+            if (mail.InternalDate == mireza.Common.DateTimeUtility.EpochTime)
+                mail.InternalDate = mail.EmailDate;
+            if (!string.IsNullOrEmpty(mail.Subject))
+                mail.InternalSubject = mail.Subject;
+
             if (failedItem != null)
                 mail.FailedItemRetry = failedItem;
 
@@ -162,7 +175,12 @@ internal sealed class MailItemExporter : IDisposable
     public bool Save(UserStatistics statistics, bool reprocess, object options)
     {
         if (EmailMessage != null)
+        {
+            // As every exporter does before saving: the MIME bytes go where the configured mail
+            // storage keeps them (database, file or encrypted file), for the import monitor to read.
+            MailMessageUtils.SaveRfc822BytesAndUpdateMessage(_configuration, EmailMessage);
             return EmailMessage.Save(reprocess);
+        }
         if (Appointment != null)
             return Appointment.Save(reprocess);
         return false;

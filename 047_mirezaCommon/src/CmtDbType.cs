@@ -1,12 +1,13 @@
 namespace mireza.Common
 {
     /// <summary>
-    /// Unknown comes last, so adding a member before it shifts its integer value.
+    /// Unknown keeps its integer value: members added after it (PostgreSql) come last.
     /// </summary>
     public enum CmtDbType
     {
         Sqlite,
         SqlServer,
-        Unknown
+        Unknown,
+        PostgreSql
     }  
 }

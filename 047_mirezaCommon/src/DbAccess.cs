@@ -205,7 +205,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
         if (paging?.PageSize != null && paging.PageNumber != null)
         {
-            if (_dbType != CmtDbType.Sqlite)
+            if (_dbType == CmtDbType.SqlServer)
                 throw new NotImplementedException("Paging only works for SQLITE DB.");
 
             query.Append(" LIMIT @pageSize OFFSET @skip");
@@ -902,7 +902,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
                 if (existingIndicesMultiColumn.Contains(pair.Key) && newIndiciesMultiColumn.Contains(pair.Key))
                 {
-                    columnsToAdd.Add(_dbType == CmtDbType.Sqlite
+                    columnsToAdd.Add(_dbType != CmtDbType.SqlServer
                         ? $"DROP INDEX {pair.Key}_{_tableName}_Index;"
                         : $"DROP INDEX {pair.Key}_{_tableName}_Index ON {_tableName};");
 
@@ -1090,7 +1090,9 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
         {
             query.Append($"UPDATE {_tableName} SET ");
             var separator = "";
-            foreach (var columnName in objects[pair.key].Keys)
+            // A value that is no column of the table (a NotPersistable property) has no parameter
+            // to set it from, so it is left out rather than breaking the statement.
+            foreach (var columnName in objects[pair.key].Keys.Where(_propertyInfoMap.ContainsKey))
             {
                 var value = objects[pair.key][columnName];
                 query.Append(separator);
@@ -1173,7 +1175,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
     /// <param name="objects"></param>
     public void BulkInsert(List<Dictionary<string, object>> objects)
     {
-        if ((int) _dbType == 0)
+        if ((int) _dbType == 0 || _dbType == CmtDbType.PostgreSql)
         {
             EnsureTable();
             var columnNames = new List<string>();
@@ -1191,7 +1193,9 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                         foreach (var item in o)
                             parameters.Add(GetParameterWithValue(item.Key, item.Key, item.Value));
 
-                        var commandText = string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
+                        var commandText = _dbType == CmtDbType.PostgreSql
+                            ? PostgreSqlUpsert(GetColumns(columnNames), GetColumns(columnNames, "@"), ExcludedSet(GetColumns(columnNames)))
+                            : string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
                             GetColumns(columnNames), GetColumns(columnNames, "@"));
 
                         ExecuteCommand(connection, transaction, commandText, parameters);
@@ -1256,7 +1260,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
     /// <param name="defaultValuesObject"></param>
     public void BulkInsert(List<string> ids, Dictionary<string, object> values, object defaultValuesObject)
     {
-        if ((int)_dbType == 0)
+        if ((int)_dbType == 0 || _dbType == CmtDbType.PostgreSql)
         {
             EnsureTable();
 
@@ -1287,7 +1291,9 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                     {
                         parameters[0] = GetParameterWithValue(_primaryKeyName, _primaryKeyName, o);
 
-                        var commandText = string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
+                        var commandText = _dbType == CmtDbType.PostgreSql
+                            ? PostgreSqlUpsert(GetColumns(columnNames), GetColumns(columnNames, "@"), ExcludedSet(GetColumns(columnNames)))
+                            : string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
                             GetColumns(columnNames), GetColumns(columnNames, "@"));
 
                         ExecuteCommand(connection, transaction, commandText, parameters);
@@ -1411,6 +1417,8 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                 parameterCollection.Add(GetParameter(_normalizedPrimaryKeyName, "constraint1", obj));
 
                 return ExecuteCommand(commandText, parameterCollection, connection) > 0;
+            case CmtDbType.PostgreSql:
+                return ExecuteCommand(PostgreSqlUpsert(GetColumns(""), GetColumns("@"), allowUpdate ? ExcludedSet(GetColumns("")) : null), parameterCollection, connection) > 0;
             default:
                 throw new ArgumentOutOfRangeException();
         }
@@ -1472,6 +1480,12 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
                 ExecuteCommand(builder.ToString(), parameterDbDataParameters);
 
+                break;
+            case CmtDbType.PostgreSql:
+                var setParameters = new List<IDbDataParameter>();
+                BuildParameterString(values, builder, setParameters);
+                setParameters.AddRange(GetParameterCollection(obj, "e"));
+                ExecuteCommand(PostgreSqlUpsert(GetColumns(""), GetColumns("@e"), builder.Length > 0 ? builder.ToString() : null), setParameters);
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -1561,9 +1575,30 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                 ExecuteCommand(builder.ToString(), parameterDbDataParameters);
 
                 break;
+            case CmtDbType.PostgreSql:
+                BuildIncrementString(values, builder);
+                ExecuteCommand(PostgreSqlUpsert(GetColumns(""), GetColumns("@e"), builder.Length > 0 ? builder.ToString().Replace(" = ", $" = {_tableName}.") : null), GetParameterCollection(obj, "e"));
+                break;
             default:
                 throw new ArgumentOutOfRangeException();
         }
+    }
+
+    /// <summary>
+    /// PostgreSQL form of the insert-or-update above: inserts the row, and on a primary key
+    /// conflict sets <paramref name="update"/> on the stored row (null: the stored row stays).
+    /// </summary>
+    private string PostgreSqlUpsert(string columns, string values, string update)
+    {
+        return $"INSERT INTO {_tableName} ({columns}) VALUES ({values}) ON CONFLICT ({_normalizedPrimaryKeyName}) DO " + (update == null ? "NOTHING" : "UPDATE SET " + update);
+    }
+
+    /// <summary>
+    /// The SET list that takes every given column from the row proposed for insertion.
+    /// </summary>
+    private static string ExcludedSet(string columns)
+    {
+        return string.Join(",", columns.Split(',').Select(c => $"{c}=EXCLUDED.{c}"));
     }
 
     public void Increment(object obj, string name)

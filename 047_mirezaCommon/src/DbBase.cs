@@ -109,6 +109,11 @@ namespace mireza.Common
             CollectProperties(_type, inheritedMembers ? BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty : BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty | BindingFlags.DeclaredOnly);
 
             _tableName = SetTableName();
+            if (_dbType == CmtDbType.PostgreSql)
+            {
+                // The table's statements name it and its columns in their declared case.
+                _typeHelper = new PostgreSqlTypeHelper(new[] { _tableName }.Concat(_propertyInfoMap.Keys));
+            }
 
             EnsureTable();
         }
@@ -473,8 +478,9 @@ namespace mireza.Common
                         case "Dictionary`2":
                         default:
                         {
-                            if (pi.PropertyInfo.PropertyType.IsEnum)
-                                databaseValue = Enum.Parse(pi.PropertyInfo.PropertyType, databaseValue.ToString());
+                            var valueType = Nullable.GetUnderlyingType(pi.PropertyInfo.PropertyType) ?? pi.PropertyInfo.PropertyType;
+                            if (valueType.IsEnum)
+                                databaseValue = Enum.Parse(valueType, databaseValue.ToString());
                             else
                                 databaseValue = DeserializeObject(pi, databaseValue);
                             break;
@@ -549,9 +555,28 @@ namespace mireza.Common
             }
             else if (pi.IsByteList) parameter.Value = ConfigurationHelper.SerializeAsBytes(value);
             else if (pi.IsObject) parameter.Value = SerializeObject(pi, value);
-            else parameter.Value = value;
+            else parameter.Value = _dbType == CmtDbType.PostgreSql ? ToPostgreSqlValue(value, pi.SqliteType) : value;
 
             return parameter;
+        }
+
+        /// <summary>
+        /// Npgsql writes a value only as the CLR type of its column: a number or flag given as text
+        /// or as another width ("True", a uint) is converted to it.
+        /// </summary>
+        private static object ToPostgreSqlValue(object value, DbType dbType)
+        {
+            if (value == null || value is DBNull || !(value is IConvertible)) return value;
+            switch (dbType)
+            {
+                case DbType.Int32: return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                case DbType.Int64: return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+                case DbType.Boolean: return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+                case DbType.Single: return Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                case DbType.Double: return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                case DbType.Decimal: return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                default: return value;
+            }
         }
 
         protected IDbDataParameter GetParameter(string propertyName, string paramName, object obj)
@@ -597,7 +622,7 @@ namespace mireza.Common
         protected IDbDataParameter GetBasicParameter(string paramName, CmtPropertyInfo pi)
         {
             var p = _typeHelper.GetParameter(paramName, ParameterDirection.Input);
-            // Only SQLite and SQL Server are supported. Any other database type throws.
+            // SQLite, SQL Server and PostgreSQL are supported. Any other database type throws.
             switch (_dbType)
             {
                 case CmtDbType.Sqlite:
@@ -605,6 +630,10 @@ namespace mireza.Common
                         break;
                 case CmtDbType.SqlServer:
                         ((SqlParameter)p).SqlDbType = pi.SqlType;
+                        break;
+                case CmtDbType.PostgreSql:
+                        // A DateTime keeps the type Npgsql takes from its Kind (timestamp or timestamptz).
+                        if (pi.SqliteType != DbType.DateTime) p.DbType = pi.SqliteType;
                         break;
                 default:
                         throw new ArgumentOutOfRangeException();
@@ -745,6 +774,10 @@ namespace mireza.Common
                     case CmtDbType.Sqlite:
                         if (!Exists()) commandBuilder.Append(CreateTableInternal());
                         break;
+                    case CmtDbType.PostgreSql:
+                        // Another process (the worker) may create the same table meanwhile.
+                        if (!Exists()) commandBuilder.Append(CreateTableInternal().Replace("CREATE TABLE ", "CREATE TABLE IF NOT EXISTS ").Replace("CREATE INDEX ", "CREATE INDEX IF NOT EXISTS "));
+                        break;
                     case CmtDbType.SqlServer:
                         commandBuilder.AppendLine("IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES where table_name = '" + _tableName.ToLowerInvariant() + "')");
                         commandBuilder.AppendLine("BEGIN " + CreateTableInternal() + " END");
@@ -875,7 +908,7 @@ namespace mireza.Common
                         }
                         default:
                         {
-                            var sqlTableExists = $"SELECT * FROM INFORMATION_SCHEMA.TABLES where table_name = '{_tableName.ToLowerInvariant()}'";
+                            var sqlTableExists = $"SELECT * FROM INFORMATION_SCHEMA.TABLES where table_name = '{(_dbType == CmtDbType.PostgreSql ? _tableName : _tableName.ToLowerInvariant())}'";
                             using var command = _typeHelper.GetCommand(cnn, sqlTableExists, null);
                             // Any returned row, meaning a non-null first column, counts as the
                             // table existing.

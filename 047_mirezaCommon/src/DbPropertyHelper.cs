@@ -9,7 +9,7 @@ namespace mireza.Common
     /// [LongText], [CreateIndex], [CreateMultiColumnIndex], [SerializeAs]), its column type on
     /// SQLite and SQL Server, and its column definition. Strings, Guids and enums are stored as
     /// text; lists of bool or byte[] as bytes; other lists and objects serialized (JSON text, or
-    /// binary with SerializeAs Binary).
+    /// binary with SerializeAs Binary). PostgreSQL takes the column types of the SQLite type.
     /// </summary>
     public static class DbPropertyHelper
     {
@@ -166,6 +166,17 @@ namespace mireza.Common
                     definition.Append(" UNIQUE");
                 }
             }
+            else if (dbType == CmtDbType.PostgreSql)
+            {
+                if (field.IsPrimaryKey)
+                {
+                    definition.Append(" PRIMARY KEY");
+                }
+                else if (field.IsSecondaryKey)
+                {
+                    definition.Append(" UNIQUE");
+                }
+            }
             else
             {
                 if (field.IsPrimaryKey)
@@ -200,6 +211,22 @@ namespace mireza.Common
                     case DbType.Decimal: return "NUMERIC";
                     case DbType.DateTime: return "DATETIME";
                     default: return "BLOB";
+                }
+            }
+
+            if (dbType == CmtDbType.PostgreSql)
+            {
+                switch (field.SqliteType)
+                {
+                    case DbType.String: return "TEXT";
+                    case DbType.Int32: return "INTEGER";
+                    case DbType.Int64: return "BIGINT";
+                    case DbType.Boolean: return "BOOLEAN";
+                    case DbType.Single: return "REAL";
+                    case DbType.Double: return "DOUBLE PRECISION";
+                    case DbType.Decimal: return "NUMERIC";
+                    case DbType.DateTime: return "TIMESTAMP";
+                    default: return "BYTEA";
                 }
             }
 

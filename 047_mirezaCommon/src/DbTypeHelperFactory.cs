@@ -31,6 +31,9 @@ namespace mireza.Common
                     case CmtDbType.SqlServer:
                         _dbTypes[type] = new SqlServerTypeHelper();
                         break;
+                    case CmtDbType.PostgreSql:
+                        _dbTypes[type] = new PostgreSqlTypeHelper();
+                        break;
                 }
                 // An unsupported type adds no entry, so this indexer throws KeyNotFoundException.
                 return _dbTypes[type];

@@ -58,5 +58,11 @@ namespace PoweredBy.MigrationInterface
         void StopMigrationReadinessScan(NServiceBus.MigrationReadiness.StopMigrationReadinessScan options);
         void StartOfficeCoExistenceProcess(StartOfficeCoExistence options);
         void StopOfficeCoExistenceProcess(StopOfficeCoExistence options);
+
+        GenerateCloudConfigMsiResult GenerateCloudConfigMsi(GenerateCloudConfigMsiParameters parameters);
+
+        void StartDriveReadinessScan(NServiceBus.DriveReadiness.StartDriveReadinessScan command);
+        void StopDriveReadinessScan(NServiceBus.DriveReadiness.StopDriveReadinessScan command);
+        Task<NServiceBus.DriveReadiness.DriveReadinessScanStatus> GetDriveReadinessScanStatus(NServiceBus.DriveReadiness.DriveReadinessScanStatusRequest request);
     }
 }

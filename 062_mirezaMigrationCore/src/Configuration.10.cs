@@ -117,19 +117,19 @@ namespace mireza.Migration.Core
                     // list, so changes to it never reach the stored list. HashSet enumeration
                     // order is not guaranteed, so callers should not rely on the order of the
                     // merged result.
-                    return (new HashSet<string>(bzj ?? new List<string>()){this.MigratingUserEmailAddresses}).ToList();
+                    return (new HashSet<string>(_notificationEmailAddresses ?? new List<string>()){this.MigratingUserEmailAddresses}).ToList();
                 }
 
                 // With no migrating-user address, the stored list itself is returned, which may be
                 // null, and edits to it change the stored setting. Code that adds to this property
                 // must handle both behaviours.
-                return bzj;
+                return _notificationEmailAddresses;
             }
 
             // The setter stores only the explicit list. The migrating-user address is always added
             // on read and never kept in the stored value, so a read followed by a write of the
             // same list copies that address into the stored list.
-            set { bzj = value; }
+            set { _notificationEmailAddresses = value; }
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace mireza.Migration.Core
         [ReportingLayout(name: "Documents Thread Count",
             category: "Other Options",
             order: 596f)]
-        public int DocumentsThreadCount { get => bzl; set => bzl = value; }
+        public int DocumentsThreadCount { get => _documentThreadCount; set => _documentThreadCount = value; }
 
         [MigrationReadiness(message: "Settings_TeamDriveFilePermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
@@ -244,8 +244,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public GoogleSharedDriveFilePermissionsModel TeamDriveFilePermissions
         {
-            get => cwq;
-            set => cwq = value;
+            get => _googleSharedDriveFilePermissionsModel;
+            set => _googleSharedDriveFilePermissionsModel = value;
         }
 
         [MigrationReadiness(message: "Settings_TeamDrivmeltaLiaPermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -551,8 +551,8 @@ namespace mireza.Migration.Core
         [GlobalSetting]
         public mireza.Common.ContentStreamType ContentStreamType
         {
-            get => cxo;
-            set => cxo = value;
+            get => _contentStreamType;
+            set => _contentStreamType = value;
         }
 
         [MigrationReadiness(message: "Settings_ExcludeEmailHeaderRegex", settingPrefix: "Settings_Prefix_Email")]
@@ -565,8 +565,8 @@ namespace mireza.Migration.Core
         [GlobalSetting]
         public DistributedLockType DistributedLockType
         {
-            get => cxq;
-            set => cxq = value;
+            get => _distributedLockType;
+            set => _distributedLockType = value;
         }
 
         [MigrationReadiness(message: "Settings_Cache_Users_Groups", settingPrefix: "Settings_Prefix_System")]

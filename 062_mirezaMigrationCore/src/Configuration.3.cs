@@ -128,8 +128,8 @@ namespace mireza.Migration.Core
         {
             // The lookup tables above are built from this list. Assigning a new list does not
             // rebuild them.
-            get { return bzt; }
-            set { bzt = value; }
+            get { return _userConfigurations; }
+            set { _userConfigurations = value; }
         }
 
         /// <summary>
@@ -174,8 +174,8 @@ namespace mireza.Migration.Core
         {
             // The step-through attributes make the debugger skip these accessors. This does not
             // change their behaviour at run time.
-            [DebuggerStepThrough] get { return bzx; }
-            [DebuggerStepThrough] set { bzx = value; }
+            [DebuggerStepThrough] get { return _gmailAdminUser; }
+            [DebuggerStepThrough] set { _gmailAdminUser = value; }
         }
 
         /// <summary>
@@ -196,8 +196,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Domain Name", "Destination Platform Server Settings", 75f)]
         public string GMailDomain
         {
-            [DebuggerStepThrough] get { return bzz; }
-            [DebuggerStepThrough] set { bzz = value; }
+            [DebuggerStepThrough] get { return _gmailDomain; }
+            [DebuggerStepThrough] set { _gmailDomain = value; }
         }
 
         /// <summary>
@@ -236,8 +236,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Google Service Account Email Address", "Destination Platform Server Settings", 76.5f)]
         public string ImportGoogleServiceAccountEmail
         {
-            get { return cac; }
-            set { cac = value; }
+            get { return _gmailServiceAccount; }
+            set { _gmailServiceAccount = value; }
         }
 
         /// <summary>
@@ -261,11 +261,11 @@ namespace mireza.Migration.Core
         [ReportingLayout("Timeout", "Destination Platform Server Settings", 77f)]
         public int GMailTimeout
         {
-            [DebuggerStepThrough] get { return bzi; }
+            [DebuggerStepThrough] get { return _googleTimeout; }
             // Any value below -1 is stored as Int32.MaxValue instead of being rejected, so -5
             // becomes 2147483647 (no effective timeout), while -1 and all non-negative values are
             // kept as given. The upper check can never be true for an int.
-            [DebuggerStepThrough] set { bzi = value > Int32.MaxValue || value < -1 ? Int32.MaxValue : value; }
+            [DebuggerStepThrough] set { _googleTimeout = value > Int32.MaxValue || value < -1 ? Int32.MaxValue : value; }
         }
 
         /// <summary>
@@ -339,8 +339,8 @@ namespace mireza.Migration.Core
         {
             // This shares order value 100.1 with the JSON key path and both authentication method
             // settings, so their relative order in the report is not fixed by this value.
-            get { return caj; }
-            set { caj = value; }
+            get { return _googleExportCertificatePath; }
+            set { _googleExportCertificatePath = value; }
         }
 
         /// <summary>
@@ -364,8 +364,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Service Account Email Address", "Source Platform Server Settings", 100.2f)]
         public string ExportGoogleServiceAccountEmail
         {
-            get { return cal; }
-            set { cal = value; }
+            get { return _googleExportServiceAccount; }
+            set { _googleExportServiceAccount = value; }
         }
 
         /// <summary>
@@ -426,8 +426,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Connection Protocol", "Source Platform Server Settings", 26f)]
         public ConnectionProtocol ConnectionProtocol
         {
-            get { return caq; }
-            set { caq = value; }
+            get { return _serverConnectionProtocol; }
+            set { _serverConnectionProtocol = value; }
         }
 
         /// <summary>
@@ -485,8 +485,8 @@ namespace mireza.Migration.Core
         public string ScalixServerNames
         {
             // This is held as one string. Splitting on ';' is left to the code that uses it.
-            get { return cav; }
-            set { cav = value; }
+            get { return _scalixServerNames; }
+            set { _scalixServerNames = value; }
         }
 
         /// <summary>
@@ -534,8 +534,8 @@ namespace mireza.Migration.Core
         {
             // There is no reporting layout here, so the trusted application name and key are not
             // listed in reports.
-            [DebuggerStepThrough] get { return cay; }
-            [DebuggerStepThrough] set { cay = value; }
+            [DebuggerStepThrough] get { return _groupWiseTrustedAppName; }
+            [DebuggerStepThrough] set { _groupWiseTrustedAppName = value; }
         }
 
         /// <summary>
@@ -544,8 +544,8 @@ namespace mireza.Migration.Core
         [GroupWiseSetting]
         public string GroupWiseTrustedAppKey
         {
-            [DebuggerStepThrough] get { return caz; }
-            [DebuggerStepThrough] set { caz = value; }
+            [DebuggerStepThrough] get { return _groupWiseTrustedAppKey; }
+            [DebuggerStepThrough] set { _groupWiseTrustedAppKey = value; }
         }
 
         /// <summary>
@@ -557,8 +557,8 @@ namespace mireza.Migration.Core
         public int GroupWiseServerPort
         {
             // This shares order value 11 with GroupWiseServerAddress in the same report category.
-            [DebuggerStepThrough] get { return cba; }
-            [DebuggerStepThrough] set { cba = value; }
+            [DebuggerStepThrough] get { return _groupWisePort; }
+            [DebuggerStepThrough] set { _groupWisePort = value; }
         }
 
         /// <summary>
@@ -569,8 +569,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Admin Port", "Source Platform Server Settings", 11.1f)]
         public int GroupWiseAdminPort
         {
-            [DebuggerStepThrough] get { return cbb; }
-            [DebuggerStepThrough] set { cbb = value; }
+            [DebuggerStepThrough] get { return _groupWiseAdminPort; }
+            [DebuggerStepThrough] set { _groupWiseAdminPort = value; }
         }
 
         /// <summary>
@@ -580,8 +580,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Server Address", "Source Platform Server Settings", 11f)]
         public string GroupWiseServerAddress
         {
-            [DebuggerStepThrough] get { return cbc; }
-            [DebuggerStepThrough] set { cbc = value; }
+            [DebuggerStepThrough] get { return _groupWiseServerAddress; }
+            [DebuggerStepThrough] set { _groupWiseServerAddress = value; }
         }
 
         /// <summary>
@@ -593,8 +593,8 @@ namespace mireza.Migration.Core
         public string GroupWiseDomain
         {
             // This is the only setting in this file that also carries a Category attribute.
-            [DebuggerStepThrough] get { return cbd; }
-            [DebuggerStepThrough] set { cbd = value; }
+            [DebuggerStepThrough] get { return _groupWiseDomain; }
+            [DebuggerStepThrough] set { _groupWiseDomain = value; }
         }
 
         /// <summary>
@@ -662,8 +662,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Server Address", "Source Platform Server Settings", 16f)]
         public string NotesServerAddress
         {
-            get { return cbj; }
-            set { cbj = value; }
+            get { return _notesServerAddress; }
+            set { _notesServerAddress = value; }
         }
 
         /// <summary>
@@ -673,8 +673,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Id File Path", "Source Platform Server Settings", 17f)]
         public string NotesIdPath
         {
-            get { return cbk; }
-            set { cbk = value; }
+            get { return _notesIdFile; }
+            set { _notesIdFile = value; }
         }
 
         /// <summary>
@@ -808,8 +808,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Admin Email", "Source Platform Server Settings", 75f)]
         public string GoogleExportAdminName
         {
-            get { return cbv; }
-            set { cbv = value; }
+            get { return _googleExportAdminUser; }
+            set { _googleExportAdminUser = value; }
         }
 
         /// <summary>
@@ -830,8 +830,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Domain Name", "Source Platform Server Settings", 74f)]
         public string GoogleExportDomain
         {
-            get { return cbx; }
-            set { cbx = value; }
+            get { return _googleExportDomain; }
+            set { _googleExportDomain = value; }
         }
 
         /// <summary>
@@ -893,8 +893,8 @@ namespace mireza.Migration.Core
         {
             // There is no reporting layout, so the requested web services version is not shown in
             // reports.
-            get { return ccc; }
-            set { ccc = value; }
+            get { return _exchangeWsVersion; }
+            set { _exchangeWsVersion = value; }
         }
 
         /// <summary>
@@ -905,8 +905,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Auto Discovery URL", "Destination Platform Server Settings", 90f)]
         public string ExchangeWsAutoDiscoveryUrl
         {
-            get { return ccd; }
-            set { ccd = value; }
+            get { return _exchangeWsAutodiscoverUrl; }
+            set { _exchangeWsAutodiscoverUrl = value; }
         }
 
         /// <summary>
@@ -941,8 +941,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Domain Name", "Destination Platform Server Settings", 86f)]
         public string ExchangeWsDomainName
         {
-            get { return ccg; }
-            set { ccg = value; }
+            get { return _exchangeWsDomainName; }
+            set { _exchangeWsDomainName = value; }
         }
  
         /// <summary>
@@ -1013,8 +1013,8 @@ namespace mireza.Migration.Core
         {
             // This is reported under "Destination Platform Migration Settings", not the server
             // settings category that the other settings here use.
-            get { return cck; }
-            set { cck = value; }
+            get { return _sharePointDocumentLibraryName; }
+            set { _sharePointDocumentLibraryName = value; }
         }
     }
 }

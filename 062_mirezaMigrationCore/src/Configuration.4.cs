@@ -56,7 +56,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_MicrosoftGraphTimeout", "Settings_Prefix_Office_Groups")]
         [ExchangeWsSetting]
         [ReportingLayout("Timeout", "Destination Platform Server Settings", 86f)]
-        public int MicrosoftGraphTimeout { get => ccq; set => ccq = value; }
+        public int MicrosoftGraphTimeout { get => _graphTimeout; set => _graphTimeout = value; }
 
         /// <summary>
         /// Microsoft Graph: The rate at which Microsoft Graph is retried.
@@ -80,7 +80,7 @@ namespace mireza.Migration.Core
         /// </summary>
         [ExchangeWsSetting]
         [ReportingLayout("Retry Count", "Destination Platform Server Settings", 95f)]
-        public int ExchangeWsRetryCount { get => cct; set => cct = value; }
+        public int ExchangeWsRetryCount { get => _exchangeWsMaximumRetries; set => _exchangeWsMaximumRetries = value; }
 
         /// <summary>
         /// This is a long, unlike the int timeout below, so it can hold larger wait values.
@@ -97,7 +97,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsTimeout", "Settings_Prefix_Transfer")]
         [ExchangeWsSetting]
         [ReportingLayout("Timeout", "Destination Platform Server Settings", 96f)]
-        public int ExchangeWsTimeout { get => ccv; set => ccv = value; }
+        public int ExchangeWsTimeout { get => _exchangeWsTimeout; set => _exchangeWsTimeout = value; }
 
         /// <summary>
         /// The readiness key and report entry describe the effective value returned by the getter,
@@ -202,7 +202,7 @@ namespace mireza.Migration.Core
         /// </summary>
         [ExchangeWsSetting]
         [ReportingLayout("Previous Document Versions", "Destination Platform Server Settings", 98f)]
-        public mireza.Common.DocumentVersions PreviousDocumentVersions { get => cdc; set => cdc = value; }
+        public mireza.Common.DocumentVersions PreviousDocumentVersions { get => _documentVersions; set => _documentVersions = value; }
 
         [ExchangeWsSetting]
         [ReportingLayout("Document Versions Enabled", "Destination Platform Server Settings", 98f)]
@@ -294,7 +294,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointRetryCount", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("SharePoint Retry Count", "Destination Platform Server Settings", 99f)]
-        public int SharePointRetryCount { get => cdr; set => cdr = value; }
+        public int SharePointRetryCount { get => _sharePointRetryCount; set => _sharePointRetryCount = value; }
 
         [MigrationReadiness("Settings_SharePointTimeout", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
@@ -402,14 +402,14 @@ namespace mireza.Migration.Core
         /// </summary>
         [MigrationReadiness("Settings_ExchangeWsRequestVersionExport", "Settings_Prefix_Authentication")]
         [ExchangeWsExportSetting]
-        public mireza.Common.ExchangeVersion ExchangeWsRequestVersionExport { get => ceg; set => ceg = value; }
+        public mireza.Common.ExchangeVersion ExchangeWsRequestVersionExport { get => _exchangeWsVersionExport; set => _exchangeWsVersionExport = value; }
 
         /// <summary>
         /// This source address is sanitized like the destination URLs.
         /// </summary>
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("Auto Discovery URL", "Source Platform Server Settings", 31f)]
-        public string ExchangeWsAutoDiscoveryUrlExport { get => ceh; set => ceh = value; }
+        public string ExchangeWsAutoDiscoveryUrlExport { get => _exchangeWsAutodiscoverUrlExport; set => _exchangeWsAutodiscoverUrlExport = value; }
 
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("Admin Name", "Source Platform Server Settings", 29f)]
@@ -480,7 +480,7 @@ namespace mireza.Migration.Core
         /// </summary>
         [ExchangeWsExportSetting]
         [ReportingLayout("Domain Name", "Source Platform Server Settings", 28f)]
-        public string ExchangeWsDomainNameExport { get => cet; set => cet = value; }
+        public string ExchangeWsDomainNameExport { get => _exchangeWsDomainNameExport; set => _exchangeWsDomainNameExport = value; }
         #endregion
     }
 }

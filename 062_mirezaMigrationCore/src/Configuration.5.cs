@@ -37,7 +37,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsRetryCountExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Retry Count", "Source Platform Server Settings", 36.0f)]
-        public int ExchangeWsRetryCountExport { get => cew; set => cew = value; }
+        public int ExchangeWsRetryCountExport { get => _exchangeWsMaximumRetriesExport; set => _exchangeWsMaximumRetriesExport = value; }
 
         /// <value>Gets or sets max wait time for the export EWS server back-off</value>
         /// <userdoc>
@@ -54,7 +54,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsTimeoutExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Timeout", "Source Platform Server Settings", 37.0f)]
-        public int ExchangeWsTimeoutExport { get => cey; set => cey = value; }
+        public int ExchangeWsTimeoutExport { get => _exchangeWsTimeoutExport; set => _exchangeWsTimeoutExport = value; }
 
         /// <value>What credential method to send through for Exchange Web Service Export</value>
         /// <userdoc>
@@ -268,24 +268,24 @@ namespace mireza.Migration.Core
         /// <userdoc>This is typical the http or https address of your IMAP server.  Do not enter a URL that your admin portal uses.</userdoc>
         [ImapSetting(Sanitize = true)]
         [ReportingLayout("Server Address", "Source Platform Server Settings", 54)]
-        public string ImapServerAddress { get => cfo; set => cfo = value; }
+        public string ImapServerAddress { get => _imapServerAddress; set => _imapServerAddress = value; }
 
         /// <value>Identify your IMAP export server port</value>
         /// <userdoc>This is typically port 993 for SSL or 143 otherwise.  Do not enter a URL that your admin portal uses.</userdoc>
         [ImapSetting]
         [ReportingLayout("Server Port", "Source Platform Server Settings", 55)]
-        public int ImapServerPort { get => cfp; set => cfp = value; }
+        public int ImapServerPort { get => _imapPort; set => _imapPort = value; }
 
         /// <value>The Administrator name that should be used to connect to the IMAP export server</value>
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
         [ImapSetting(Sanitize = true)]
         [ReportingLayout("Admin User Name", "Source Platform Server Settings", 57)]
-        public string ImapAdminName { get => cfq; set => cfq = value; }
+        public string ImapAdminName { get => _imapAdminUser; set => _imapAdminUser = value; }
 
         /// <value>The Administrator password used to login into the admin name specified for export</value>
         /// <userdoc>The Administrator password used to login into the admin name specified for export</userdoc>
         [ImapSetting(Encrypt = true, Sanitize = true)]
-        public string ImapAdminPassword { get => cfr; set => cfr = value; }
+        public string ImapAdminPassword { get => _imapAdminPassword; set => _imapAdminPassword = value; }
 
         /// <value>Gets or sets a flag indicating whether or not to use SSL connections</value>
         /// <userdoc>This indicates if you wish to connect to the IMAP server using SSL.</userdoc>
@@ -301,7 +301,7 @@ namespace mireza.Migration.Core
 		[MigrationReadiness("Settings_ImapAuthentication", "Settings_Prefix_Server")]
 		[ImapSetting]
 		[ReportingLayout("Authentication", "Source Platform Server Settings", 58)]
-        public ImapAuthentication ImapAuthentication { get => cft; set => cft = value; }
+        public ImapAuthentication ImapAuthentication { get => _imapAuthentication; set => _imapAuthentication = value; }
 
         /// <value>The Impersonation Email address identifying the email address to test the impersonation rights</value>
         /// <userdoc>The Impersonation Email address identifying the email address to test the impersonation rights</userdoc>
@@ -321,14 +321,14 @@ namespace mireza.Migration.Core
 		[MigrationReadiness("Settings_ImapServerConnectTimeout", "Settings_Prefix_Timeout")]
 		[ImapSetting]
 		[ReportingLayout("Connect Timeout", "Source Platform Server Settings", 60.1f)]
-        public int ImapServerConnectTimeout { get => cfw; set => cfw = value; }
+        public int ImapServerConnectTimeout { get => _imapConnectionTimeout; set => _imapConnectionTimeout = value; }
 
         /// <value>Gets or sets the Read timeout for IMAP server</value>
         /// <userdoc>This is the maximum number of seconds to read from an open connection to the IMAP server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_ImapServerReadTimeout", "Settings_Prefix_Timeout")]
 		[ImapSetting]
 		[ReportingLayout("Read Timeout", "Source Platform Server Settings", 60.2f)]
-        public int ImapServerReadTimeout { get => cfx; set => cfx = value; }
+        public int ImapServerReadTimeout { get => _imapCommandTimeout; set => _imapCommandTimeout = value; }
 
         #endregion
 
@@ -337,7 +337,7 @@ namespace mireza.Migration.Core
         /// <userdoc>This is typical the http or https address of your export server.  Do not enter a URL that your admin portal uses.</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
         [ReportingLayout("Server Address", "Source Platform Server Settings", 54)]
-        public string OracleCommunicationsServerAddress { get => cfy; set => cfy = value; }
+        public string OracleCommunicationsServerAddress { get => _oracleCommunicationsServerAddress; set => _oracleCommunicationsServerAddress = value; }
 
         /// <value>Identify the IMAP port used by your export server</value>
         /// <userdoc>This is typically port 143. Do not enter a URL that your admin portal uses.</userdoc>
@@ -349,7 +349,7 @@ namespace mireza.Migration.Core
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
         [ReportingLayout("Admin User Name", "Source Platform Server Settings", 57)]
-        public string OracleCommunicationsAdminName { get => cga; set => cga = value; }
+        public string OracleCommunicationsAdminName { get => _oracleCommunicationsAdminUser; set => _oracleCommunicationsAdminUser = value; }
 
         /// <value>The Administrator password used to login into the admin name specified for export</value>
         /// <userdoc>The Administrator password used to login into the admin name specified for export</userdoc>
@@ -446,42 +446,42 @@ namespace mireza.Migration.Core
         /// <userdoc>This is typical the http or https address of your export server.  Do not enter a URL that your admin portal uses.</userdoc>
         [ZimbraSetting(Sanitize = true)]
         [ReportingLayout("Server Address", "Source Platform Server Settings", 47)]
-        public string ZimbraServerAddress { get => cgq; set => cgq = value; }
+        public string ZimbraServerAddress { get => _zimbraServerAddress; set => _zimbraServerAddress = value; }
 
         /// <value>Identify the export protocol that should be used when connecting to your server</value>
         /// <userdoc>This is typical the same protocol you use to access your source admin portal</userdoc>
         [ZimbraSetting]
         [ReportingLayout("REST Connection Protocol", "Source Platform Server Settings", 48)]
-        public ConnectionProtocol ZimbraConnectionProtocol { get => cgr; set => cgr = value; }
+        public ConnectionProtocol ZimbraConnectionProtocol { get => _zimbraMailConnectionProtocol; set => _zimbraMailConnectionProtocol = value; }
 
         /// <value>Identify the export protocol that should be used when connecting to your server SOAP interface</value>
         /// <userdoc>This is typical the same protocol you use to access your source admin portal</userdoc>
         [ZimbraSetting]
         [ReportingLayout("SOAP Connection Protocol", "Source Platform Server Settings", 48)]
-        public ConnectionProtocol ZimbraSoapConnectionProtocol { get => cgs; set => cgs = value; }
+        public ConnectionProtocol ZimbraSoapConnectionProtocol { get => _zimbraAdminConnectionProtocol; set => _zimbraAdminConnectionProtocol = value; }
 
         /// <value>Identify the export port of your server</value>
         /// <userdoc>This is typical the same port you use to access your source admin portal</userdoc>
         [ZimbraSetting]
         [ReportingLayout("SOAP Port", "Source Platform Server Settings", 49)]
-        public int ZimbraSOAPPort { get => cgt; set => cgt = value; }
+        public int ZimbraSOAPPort { get => _zimbraAdminPort; set => _zimbraAdminPort = value; }
 
         /// <value>Identify the export port of your server</value>
         /// <userdoc>This is typical the same port you use to access your source admin portal</userdoc>
         [ZimbraSetting]
         [ReportingLayout("REST Port", "Source Platform Server Settings", 50)]
-        public int ZimbraRESTPort { get => cgu; set => cgu = value; }
+        public int ZimbraRESTPort { get => _zimbraMailPort; set => _zimbraMailPort = value; }
 
         /// <value>The Administrator name that should be used to connect to the server</value>
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
         [ZimbraSetting(Sanitize = true)]
         [ReportingLayout("Admin User Name", "Source Platform Server Settings", 51)]
-        public string ZimbraAdminName { get => cgv; set => cgv = value; }
+        public string ZimbraAdminName { get => _zimbraAdminUser; set => _zimbraAdminUser = value; }
 
         /// <value>The Administrator password used to login into the admin name specified for export</value>
         /// <userdoc>The Administrator password used to login into the admin name specified for export</userdoc>
         [ZimbraSetting(Encrypt = true, Sanitize = true)]
-        public string ZimbraAdminPassword { get => cgw; set => cgw = value; }
+        public string ZimbraAdminPassword { get => _zimbraAdminPassword; set => _zimbraAdminPassword = value; }
 
         /// <summary>
         /// Unlike the Zimbra address, admin name and test user, the domain is marked without
@@ -490,7 +490,7 @@ namespace mireza.Migration.Core
         /// </summary>
         [ZimbraSetting]
         [ReportingLayout("Domain", "Source Platform Server Settings", 53)]
-        public string ZimbraDomain { get => cgy; set => cgy = value; }
+        public string ZimbraDomain { get => _zimbraDomain; set => _zimbraDomain = value; }
 
         /// <value>The Impersonation Email address identifying the email address to test the impersonation rights</value>
         /// <userdoc>The Impersonation Email address identifying the email address to test the impersonation rights</userdoc>
@@ -579,12 +579,12 @@ namespace mireza.Migration.Core
         /// <userdoc>This is the Box issued client ID used to call the Box export API.</userdoc>
         [BoxExportSetting]
         [ReportingLayout("Client Id", "Source Platform Server Settings", 67)]
-        public string BoxClientIdExport { get => bzn; set => bzn = value; }
+        public string BoxClientIdExport { get => _boxClientId; set => _boxClientId = value; }
 
         /// <value>Gets or sets user developer client secret</value>
         /// <userdoc>This is the Box issued client secret used to call the Box export API.</userdoc>
         [BoxExportSetting(Encrypt = true, Sanitize = true)]
-        public string BoxClientSecretExport { get => chi; set => chi = value; }
+        public string BoxClientSecretExport { get => _boxClientSecret; set => _boxClientSecret = value; }
 
 
         /// <value>Gets or sets the admin email address</value>

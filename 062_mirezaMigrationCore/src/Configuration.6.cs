@@ -51,18 +51,18 @@ public partial class Configuration
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Admin Name", "Source Platform Server Settings", 1)]
-    public string SharePointOnPremiseAdminNameExport { get => chr; set => chr = value; }
+    public string SharePointOnPremiseAdminNameExport { get => _sharePointOnPremiseUserNameExport; set => _sharePointOnPremiseUserNameExport = value; }
 
     /// <summary>
     /// Carries Encrypt and Sanitize but no ReportingLayout, unlike the neighbouring Admin Name.
     /// Keep both flags on any credential property added beside it.
     /// </summary>
     [SharePointOnPremiseExportSetting(Encrypt = true, Sanitize = true)]
-    public string SharePointOnPremiseAdminPasswordExport { get => chs; set => chs = value; }
+    public string SharePointOnPremiseAdminPasswordExport { get => _sharePointOnPremisePasswordExport; set => _sharePointOnPremisePasswordExport = value; }
 
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Domain Name", "Source Platform Server Settings", 3)]
-    public string SharePointOnPremiseDomainNameExport { get => cht; set => cht = value; }
+    public string SharePointOnPremiseDomainNameExport { get => _sharePointOnPremiseDomainNameExport; set => _sharePointOnPremiseDomainNameExport = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Central Administration Url", "Source Platform Server Settings", 3)]
@@ -88,7 +88,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_SharePointOnPremiseTimeoutExport", "Settings_Prefix_Transfer")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Timeout", "Source Platform Server Settings", 8)]
-    public int SharePointOnPremiseTimeoutExport { get => chz; set => chz = value; }
+    public int SharePointOnPremiseTimeoutExport { get => _sharePointOnPremiseTimeoutExport; set => _sharePointOnPremiseTimeoutExport = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Team Sites Url", "Source Platform Server Settings", 10)]
@@ -128,13 +128,13 @@ public partial class Configuration
     /// Has no attributes, unlike the other Vault settings that follow, so it carries neither
     /// GoogleVaultSetting nor a report label.
     /// </summary>
-    public GoogleVaultExportPartitionSizes GoogleVaultExportPartitionSize { get => cif; set => cif = value; }
-    public GoogleVaultExportDataScopeTypes GoogleVaultExportDataScope { get => cig; set => cig = value; }
+    public GoogleVaultExportPartitionSizes GoogleVaultExportPartitionSize { get => _googleVaultPartitionSize; set => _googleVaultPartitionSize = value; }
+    public GoogleVaultExportDataScopeTypes GoogleVaultExportDataScope { get => _googleVaultDataScope; set => _googleVaultDataScope = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportPollingInterval", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Polling Interval", "Source Platform Migration Settings", 67)]
-    public int GoogleVaultExportPollingInterval { get => cih; set => cih = value; }
+    public int GoogleVaultExportPollingInterval { get => _googleVaultPollingInterval; set => _googleVaultPollingInterval = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportMailSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
@@ -158,13 +158,13 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportConcurrentExportLimit", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Concurrent Export Limit", "Source Platform Migration Settings", 68.5f)]
-    public int GoogleVaultExportConcurrentExportLimit { get => cil; set => cil = value; }
+    public int GoogleVaultExportConcurrentExportLimit { get => _googleVaultConcurrentExports; set => _googleVaultConcurrentExports = value; }
 
     /// <summary>
     /// Tagged GoogleVaultSetting but given no readiness key or report label.
     /// </summary>
     [GoogleVaultSetting]
-    public GoogleVaultSemaphoreDatastoreMethod GoogleVaultSemaphoreDatastoreMethod { get => cim; set => cim = value; }
+    public GoogleVaultSemaphoreDatastoreMethod GoogleVaultSemaphoreDatastoreMethod { get => _googleVaultSemaphoreDatastoreMethod; set => _googleVaultSemaphoreDatastoreMethod = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportConcurrentDownloadLimit", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
@@ -195,7 +195,7 @@ public partial class Configuration
     [GlobalSetting]
     [GoogleVaultArchive]
     [ReportingLayout("Archive Labelling", "Source Platform Migration Settings", 188)]
-    public GoogleVaultArchiveDestinationFolderType GoogleVaultArchiveDestinationFolderType { get => cir; set => cir = value; }
+    public GoogleVaultArchiveDestinationFolderType GoogleVaultArchiveDestinationFolderType { get => _googleVaultArchiveDestinationFolderType; set => _googleVaultArchiveDestinationFolderType = value; }
 
     [MigrationReadiness("Settings_GoogleVaultArchiveAutoMessageIds", "Settings_Prefix_Email")]
     [GlobalSetting]
@@ -230,7 +230,7 @@ public partial class Configuration
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Channel Message Type", "Source Platform Migration Settings", 190)]
-    public ExportChatMessage ExportChannelMessageType { get => civ; set => civ = value; }
+    public ExportChatMessage ExportChannelMessageType { get => _exportChatMessage; set => _exportChatMessage = value; }
 
     [MigrationReadiness("Settings_CreateOffice365Group", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
@@ -321,29 +321,29 @@ public partial class Configuration
     /// </summary>
     [ReportingLayout("Domain Name", "Destination Platform Server Settings", 86)]
     [AzureStorageSettings]
-    public string AzureStorageDomainNameImport { get => cjf; set => cjf = value; }
+    public string AzureStorageDomainNameImport { get => _azureStorageDomainNameImport; set => _azureStorageDomainNameImport = value; }
 
     [ReportingLayout("Account Name", "Destination Platform Server Settings", 87)]
     [AzureStorageSettings]
-    public string AzureStorageAccountNameImport { get => cjg; set => cjg = value; }
+    public string AzureStorageAccountNameImport { get => _azureStorageAccountNameImport; set => _azureStorageAccountNameImport = value; }
 
     /// <summary>
     /// An account key. It is marked Encrypt and Sanitize and has no report label, the same as the
     /// other secrets below.
     /// </summary>
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageAccountKeyImport { get => cjh; set => cjh = value; }
+    public string AzureStorageAccountKeyImport { get => _azureStorageAccountKeyImport; set => _azureStorageAccountKeyImport = value; }
 
     [ReportingLayout("Container Name", "Destination Platform Server Settings", 88)]
     [AzureStorageSettings]
-    public string AzureStorageContainerNameImport { get => cji; set => cji = value; }
+    public string AzureStorageContainerNameImport { get => _azureStorageContainerNameImport; set => _azureStorageContainerNameImport = value; }
 
     /// <summary>
     /// Declared as long rather than int, so sizes above int.MaxValue (2147483647) can be held.
     /// </summary>
     [ReportingLayout("Max File Size", "Destination Platform Migration Settings", 89)]
     [AzureStorageSettings]
-    public long AzureStorageMaxFileSizeImport { get => cjj; set => cjj = value; }
+    public long AzureStorageMaxFileSizeImport { get => _azureStorageMaximumSizeImport; set => _azureStorageMaximumSizeImport = value; }
 
     [AzureStorageSettings]
     public bool AzureStorageUseObjectCachingImport { get => cjk; set => cjk = value; }
@@ -379,25 +379,25 @@ public partial class Configuration
 
     [ReportingLayout("Domain Name", "Source Platform Server Settings", 86)]
     [AzureStorageSettings]
-    public string AzureStorageDomainNameExport { get => cjq; set => cjq = value; }
+    public string AzureStorageDomainNameExport { get => _azureStorageDomainNameExport; set => _azureStorageDomainNameExport = value; }
 
     [ReportingLayout("Account Name", "Source Platform Server Settings", 87)]
     [AzureStorageSettings]
-    public string AzureStorageAccountNameExport { get => cjr; set => cjr = value; }
+    public string AzureStorageAccountNameExport { get => _azureStorageAccountNameExport; set => _azureStorageAccountNameExport = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageAccountKeyExport { get => cjs; set => cjs = value; }
+    public string AzureStorageAccountKeyExport { get => _azureStorageAccountKeyExport; set => _azureStorageAccountKeyExport = value; }
 
     [ReportingLayout("Container Name", "Source Platform Server Settings", 88)]
     [AzureStorageSettings]
-    public string AzureStorageContainerNameExport { get => cjt; set => cjt = value; }
+    public string AzureStorageContainerNameExport { get => _azureStorageContainerNameExport; set => _azureStorageContainerNameExport = value; }
 
     /// <summary>
     /// Export-only setting. The import side has Max File Size at position 89 instead.
     /// </summary>
     [ReportingLayout("List Objects Page Size", "Source Platform Server Settings", 89)]
     [AzureStorageSettings]
-    public int AzureStorageExportPageSize { get => cju; set => cju = value; }
+    public int AzureStorageExportPageSize { get => _azureStoragePageSize; set => _azureStoragePageSize = value; }
 
     [AzureStorageSettings]
     public string AzureStorageEncryptionKeyUrlExport { get => cjv; set => cjv = value; }
@@ -422,11 +422,11 @@ public partial class Configuration
     /// </summary>
     [ReportingLayout("Domain Name", "Destination Platform Server Settings", 86)]
     [GoogleCloudStorageSettings]
-    public string GoogleCloudStorageDomainNameImport { get => cjz; set => cjz = value; }
+    public string GoogleCloudStorageDomainNameImport { get => _googleCloudStorageDomainNameImport; set => _googleCloudStorageDomainNameImport = value; }
 
     [ReportingLayout("Service Account Email Address", "Destination Platform Server Settings", 88)]
     [GoogleCloudStorageSettings]
-    public string GoogleCloudStorageServiceAccountEmailImport { get => cka; set => cka = value; }
+    public string GoogleCloudStorageServiceAccountEmailImport { get => _googleCloudStorageServiceAccountImport; set => _googleCloudStorageServiceAccountImport = value; }
 
     /// <summary>
     /// Private key path and JSON key path are separate persisted-file settings. Both report at

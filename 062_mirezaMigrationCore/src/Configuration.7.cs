@@ -23,11 +23,11 @@ namespace mireza.Migration.Core {
         /// </summary>
         [GoogleCloudStorageSettings]
         [ReportingLayout("Bucket Name", "Destination Platform Server Settings", 88)]
-        public string GoogleCloudStorageBucketNameImport { get; set; }
+        public string GoogleCloudStorageBucketNameImport { get => _googleCloudStorageBucketNameImport; set => _googleCloudStorageBucketNameImport = value; }
 
         [GoogleCloudStorageSettings]
         [ReportingLayout("Max File Size", "Destination Platform Migration Settings", 89)]
-        public long GoogleCloudStorageMaxFileSizeImport { get; set; }
+        public long GoogleCloudStorageMaxFileSizeImport { get => _googleCloudStorageMaximumSizeImport; set => _googleCloudStorageMaximumSizeImport = value; }
 
         [GoogleCloudStorageSettings()]
         public bool GoogleCloudStorageUseObjectCachingImport { get; set; } = false;
@@ -51,11 +51,11 @@ namespace mireza.Migration.Core {
 
         [GoogleCloudStorageSettings]
         [ReportingLayout("Domain Name", "Source Platform Server Settings", 86)]
-        public string GoogleCloudStorageDomainNameExport { get; set; }
+        public string GoogleCloudStorageDomainNameExport { get => _googleCloudStorageDomainNameExport; set => _googleCloudStorageDomainNameExport = value; }
 
         [GoogleCloudStorageSettings]
         [ReportingLayout("Service Account Email Address", "Source Platform Server Settings", 87)]
-        public string GoogleCloudStorageServiceAccountEmailExport { get; set; }
+        public string GoogleCloudStorageServiceAccountEmailExport { get => _googleCloudStorageServiceAccountExport; set => _googleCloudStorageServiceAccountExport = value; }
 
         [GoogleCloudStorageSettings(Sanitize = true)]
         [ReportingLayout("Private Key Path", "Source Platform Server Settings", 88)]
@@ -76,7 +76,7 @@ namespace mireza.Migration.Core {
         public GoogleAuthenticationMethod GoogleCloudStorageAuthenticationMethodExport { get; set; } = GoogleAuthenticationMethod.PrivateKey;
         [GoogleCloudStorageSettings]
         [ReportingLayout("Bucket Name", "Source Platform Server Settings", 89)]
-        public string GoogleCloudStorageBucketNameExport { get; set; }
+        public string GoogleCloudStorageBucketNameExport { get => _googleCloudStorageBucketNameExport; set => _googleCloudStorageBucketNameExport = value; }
 
         [GoogleCloudStorageSettings]
         [ReportingLayout("List Objects Page Size", "Source Platform Migration Settings", 90)]
@@ -100,7 +100,7 @@ namespace mireza.Migration.Core {
 
         [AmazonStorageSettings]
         [ReportingLayout("Domain Name", "Destination Platform Server Settings", 86)]
-        public string AmazonStorageDomainNameImport { get; set; }
+        public string AmazonStorageDomainNameImport { get => _amazonStorageDomainNameImport; set => _amazonStorageDomainNameImport = value; }
 
         /// <summary>
         /// Access and secret keys are marked Encrypt and Sanitize, and they have no
@@ -108,22 +108,22 @@ namespace mireza.Migration.Core {
         /// below.
         /// </summary>
         [AmazonStorageSettings(Encrypt = true, Sanitize = true)]
-        public string AmazonStorageAccessKeyImport { get; set; }
+        public string AmazonStorageAccessKeyImport { get => _amazonStorageAccessKeyImport; set => _amazonStorageAccessKeyImport = value; }
 
         [AmazonStorageSettings(Encrypt = true, Sanitize = true)]
-        public string AmazonStorageSecretKeyImport { get; set; }
+        public string AmazonStorageSecretKeyImport { get => _amazonStorageSecretKeyImport; set => _amazonStorageSecretKeyImport = value; }
 
         [AmazonStorageSettings]
         [ReportingLayout("Bucket Name", "Destination Platform Server Settings", 87)]
-        public string AmazonStorageBucketNameImport { get; set; }
+        public string AmazonStorageBucketNameImport { get => _amazonStorageBucketNameImport; set => _amazonStorageBucketNameImport = value; }
 
         [AmazonStorageSettings]
         [ReportingLayout("Bucket Region", "Destination Platform Server Settings", 88)]
-        public string AmazonStorageBucketRegionImport { get; set; }
+        public string AmazonStorageBucketRegionImport { get => _amazonStorageRegionImport; set => _amazonStorageRegionImport = value; }
 
         [AmazonStorageSettings]
         [ReportingLayout("Max File Size", "Destination Platform Migration Settings", 89)]
-        public long AmazonStorageMaxFileSizeImport { get; set; }
+        public long AmazonStorageMaxFileSizeImport { get => _amazonStorageMaximumSizeImport; set => _amazonStorageMaximumSizeImport = value; }
 
         [AmazonStorageSettings()]
         public bool AmazonStorageUseObjectCachingImport { get; set; } = false;
@@ -140,20 +140,20 @@ namespace mireza.Migration.Core {
 
         [AmazonStorageSettings]
         [ReportingLayout("Domain Name", "Source Platform Server Settings", 86)]
-        public string AmazonStorageDomainNameExport { get; set; }
+        public string AmazonStorageDomainNameExport { get => _amazonStorageDomainNameExport; set => _amazonStorageDomainNameExport = value; }
 
         [AmazonStorageSettings(Encrypt = true, Sanitize = true)]
-        public string AmazonStorageAccessKeyExport { get; set; }
+        public string AmazonStorageAccessKeyExport { get => _amazonStorageAccessKeyExport; set => _amazonStorageAccessKeyExport = value; }
 
         [AmazonStorageSettings(Encrypt = true, Sanitize = true)]
-        public string AmazonStorageSecretKeyExport { get; set; }
+        public string AmazonStorageSecretKeyExport { get => _amazonStorageSecretKeyExport; set => _amazonStorageSecretKeyExport = value; }
 
         [AmazonStorageSettings]
         [ReportingLayout("Bucket Name", "Source Platform Server Settings", 87)]
-        public string AmazonStorageBucketNameExport { get; set; }
+        public string AmazonStorageBucketNameExport { get => _amazonStorageBucketNameExport; set => _amazonStorageBucketNameExport = value; }
         [AmazonStorageSettings]
         [ReportingLayout("Bucket Region", "Source Platform Server Settings", 88)]
-        public string AmazonStorageBucketRegionExport { get; set; }
+        public string AmazonStorageBucketRegionExport { get => _amazonStorageRegionExport; set => _amazonStorageRegionExport = value; }
 
         [AmazonStorageSettings]
         [ReportingLayout("List Objects Page Size", "Source Platform Server Settings", 89)]
@@ -166,7 +166,7 @@ namespace mireza.Migration.Core {
 
         #region Deprovisioning
 
-        public Deprovisioning Deprovisioning { get; set; } = new Deprovisioning();
+        public Deprovisioning Deprovisioning { get => _deprovisioning; set => _deprovisioning = value; }
 
         // Property to see if Deprovisioning Mode is enabled.
         public bool IsDeprovisioningMode {
@@ -235,19 +235,19 @@ namespace mireza.Migration.Core {
 
         #region MaaS
 
-        public MaasSettings MaasSettings { get; set; } = new MaasSettings();
+        public MaasSettings MaasSettings { get => _maasSettings; set => _maasSettings = value; }
 
         #endregion MaaS
 
         #region BackupRestore
 
-        public BackupRestoreSettings BackupRestoreSettings { get; set; } = new BackupRestoreSettings();
+        public BackupRestoreSettings BackupRestoreSettings { get => _backupRestoreSettings; set => _backupRestoreSettings = value; }
 
         #endregion BackupRestore
 
         #region PartialMigration
 
-        public PartialMigration PartialMigration { get; set; } = new PartialMigration();
+        public PartialMigration PartialMigration { get => _partialMigration; set => _partialMigration = value; }
 
         public List<string> PartialMigrationDocumentIds {
             get {
@@ -391,7 +391,7 @@ namespace mireza.Migration.Core {
 
         [ReportingLayout("Source Migration Platform", "General Settings", 1)]
         [GlobalSetting()]
-        public MigrationPlatformExport MigrationPlatform { get; set; }
+        public MigrationPlatformExport MigrationPlatform { get => _migrationPlatform; set => _migrationPlatform = value; }
 
         /// <summary>
         /// Read and written through MigrationPlatformImportConvertor, not the default enum
@@ -465,7 +465,7 @@ namespace mireza.Migration.Core {
         [MigrationReadiness(nameof(TYPE.Settings_MigrateEmailsFrom), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Email From", "Date Ranges", 107)]
         [GlobalSetting]
-        public DateTime EmailFromDate { get; set; }
+        public DateTime EmailFromDate { get => _mailFromDate; set => _mailFromDate = value; }
 
         [MigrationReadiness(nameof(TYPE.Settings_MigrateChatsFrom), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Chat Messages From", "Date Ranges", 114)]
@@ -475,17 +475,17 @@ namespace mireza.Migration.Core {
         [MigrationReadiness(nameof(TYPE.Settings_MigrateAppointmentsFrom), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Appointments/Tasks From", "Date Ranges", 110)]
         [GlobalSetting]
-        public DateTime AppointmentsFromDate { get; set; }
+        public DateTime AppointmentsFromDate { get => _calendarFromDate; set => _calendarFromDate = value; }
 
         [MigrationReadiness(nameof(TYPE.Settings_MigrateFilesFrom), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Files From", "Date Ranges", 112)]
         [GlobalSetting]
-        public DateTime DocumentsFromDate { get; set; }
+        public DateTime DocumentsFromDate { get => _documentFromDate; set => _documentFromDate = value; }
 
         [MigrationReadiness(nameof(TYPE.Settings_MigrateEmailsTo), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Email To", "Date Ranges", 109)]
         [GlobalSetting]
-        public DateTime EmailToDate { get; set; }
+        public DateTime EmailToDate { get => _mailToDate; set => _mailToDate = value; }
 
         [MigrationReadiness(nameof(TYPE.Settings_MigrateChatsTo), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Chat Messages To", "Date Ranges", 115)]
@@ -495,12 +495,12 @@ namespace mireza.Migration.Core {
         [MigrationReadiness(nameof(TYPE.Settings_MigrateAppointmentsTo), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Appointments/Tasks To", "Date Ranges", 111)]
         [GlobalSetting]
-        public DateTime AppointmentsToDate { get; set; }
+        public DateTime AppointmentsToDate { get => _calendarToDate; set => _calendarToDate = value; }
 
         [MigrationReadiness(nameof(TYPE.Settings_MigrateFilesTo), nameof(TYPE.Settings_General_DateRange))]
         [ReportingLayout("Migrate Files To", "Date Ranges", 113)]
         [GlobalSetting]
-        public DateTime DocumentsToDate { get; set; }
+        public DateTime DocumentsToDate { get => _documentToDate; set => _documentToDate = value; }
         #endregion
 
         #region ReSyncAdditional

@@ -291,8 +291,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address Book Processing", "Source Platform Migration Settings", 139)]
         public AddressBookMigration AddressBookMigration
         {
-            get { return coc; }
-            set { coc = value; }
+            get { return _groupWiseAddressBookMigration; }
+            set { _groupWiseAddressBookMigration = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_RecordAllResults", "Settings_Prefix_Reporting"),
@@ -365,8 +365,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Proxy Username", "Proxy Settings", 10)]
         public string ProxyUserName
         {
-            get { return coj; }
-            set { coj = value; }
+            get { return _proxyUserName; }
+            set { _proxyUserName = value; }
         }
 
         /// <summary>
@@ -377,8 +377,8 @@ namespace mireza.Migration.Core
          GlobalSetting(Encrypt = true, Sanitize = true)]
         public string ProxyPassword
         {
-            get { return cok; }
-            set { cok = value; }
+            get { return _proxyPassword; }
+            set { _proxyPassword = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_MigrateSharedCalendars", "Settings_Prefix_Calendar"),
@@ -386,8 +386,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Incoming Shared Calendars", "Source Platform Migration Settings", 146)]
         public bool MigrateSharedCalendars
         {
-            get { return col; }
-            set { col = value; }
+            get { return _migrateSharedCalendars; }
+            set { _migrateSharedCalendars = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_MigrateSharedContacts", "Settings_Prefix_Contact"),
@@ -417,8 +417,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Archive Label/Folder Method", "Source Platform Migration Settings", 140)]
         public GroupWiseArchiveNaming GroupWiseArchiveNaming
         {
-            get { return coo; }
-            set { coo = value; }
+            get { return _groupWiseArchiveNaming; }
+            set { _groupWiseArchiveNaming = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseMigrateAppointmentAttachments", "Settings_Prefix_Calendar"),
@@ -471,8 +471,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Trace Level", "General Settings", 5), JsonConverter(typeof(JsonTraceLevelConverter))]
         public DebugLevel TraceLevel
         {
-            get { return cot; }
-            set { cot = value; }
+            get { return _debugLevel; }
+            set { _debugLevel = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_TraceGoogleWebRequests", "Settings_Prefix_System"),
@@ -502,8 +502,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Storage Location", "General Settings", 3.1f)]
         public StorageLocation StorageLocation
         {
-            get { return cow; }
-            set { cow = value; }
+            get { return _storageLocation; }
+            set { _storageLocation = value; }
         }
 
         /// <summary>
@@ -565,8 +565,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Maximum User Threads", "General Settings", 6)]
         public int MaxUserThreads
         {
-            get { return cpc; }
-            set { cpc = value; }
+            get { return _userThreadCount; }
+            set { _userThreadCount = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_MemoryUsageCheck", "Settings_Prefix_System"),

@@ -44,7 +44,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesSentItemsDestination", "Settings_Prefix_Email")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Sent Items Destination", "Source Platform Migration Settings", 163)]
-    public NotesSentItemsDestination NotesSentItemsDestination { get { return cpr; } set { cpr = value; } }
+    public NotesSentItemsDestination NotesSentItemsDestination { get { return _notesSentItemsDestination; } set { _notesSentItemsDestination = value; } }
 
     /// <summary>
     /// TRUE if RTF should be converted to Mime, otherwise FALSE
@@ -74,7 +74,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_AddressBookMigration", "Settings_Prefix_Contact")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Address Book Processing", "Source Platform Migration Settings", 164)]
-    public AddressBookMigration NotesAddressBookMigration { get { return cpv; } set { cpv = value; } }
+    public AddressBookMigration NotesAddressBookMigration { get { return _notesAddressBookMigration; } set { _notesAddressBookMigration = value; } }
     /// <summary>
     /// true if group contacts should include all group members, otherwise false
     /// </summary>
@@ -177,7 +177,7 @@ namespace mireza.Migration.Core
     /// <summary>
     /// Email folders to include in migration
     /// </summary>
-    public List<string> IncludedFolders { get { return cqj; } set { cqj = value; } }
+    public List<string> IncludedFolders { get { return _includedFolders; } set { _includedFolders = value; } }
     /// <summary>
     /// Sort key 130.1f places this directly after Included Folders (130) in the Email Options
     /// section; keep the two keys adjacent if either moves.
@@ -188,7 +188,7 @@ namespace mireza.Migration.Core
     /// <summary>
     /// Email folders to exclude in migration
     /// </summary>
-    public List<string> ExcludedFolders { get { return cqk; } set { cqk = value; } }
+    public List<string> ExcludedFolders { get { return _excludedFolders; } set { _excludedFolders = value; } }
     /// <summary>
     /// GroupWise-only list; entries are addresses skipped when the synchronised address book is
     /// processed.
@@ -218,7 +218,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_SystemAddressBookSyncType", "Settings_Prefix_Contact")]
     [GlobalSetting, GroupWise]
     [ReportingLayout("System Address Book Sync Type", "Source Platform Migration Settings", 152)]
-    public SystemAddressBookSyncType SystemAddressBookSyncType { get { return cqn; } set { cqn = value; } }
+    public SystemAddressBookSyncType SystemAddressBookSyncType { get { return _systemAddressBookSyncType; } set { _systemAddressBookSyncType = value; } }
 
  
     /// <summary>
@@ -275,7 +275,7 @@ namespace mireza.Migration.Core
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Archive Label Method", "Source Platform Migration Settings", 160)]
-    public PstArchiveNaming PstArchiveNaming { get { return cqu; } set { cqu = value; } }
+    public PstArchiveNaming PstArchiveNaming { get { return _pstArchiveNaming; } set { _pstArchiveNaming = value; } }
 
     [GlobalSetting, Pst]
     [ReportingLayout("Include Folders with missing Container Class", "Source Platform Migration Settings", 539)]

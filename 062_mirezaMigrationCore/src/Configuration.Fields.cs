@@ -9,6 +9,7 @@ namespace mireza.Migration.Core
     /// The backing fields of the configuration properties, which the other parts of the class
     /// read and write but which were missing from the tree. Each has the type of the property it
     /// backs; a setting that the configuration file does not give keeps the default of its type.
+    /// Properties that own one of the named default fields of Configuration.2.cs read that one.
     /// </summary>
     public partial class Configuration
     {
@@ -44,56 +45,36 @@ namespace mireza.Migration.Core
 
         private string _configurationName; // ConfigurationName
         private int _userProcessedCount; // UserProcessedCount
-        private int bzi; // GMailTimeout
-        private List<string> bzj; // NotificationEmailAddresses
         private string bzk; // LicenseKey
-        private int bzl; // DocumentsThreadCount
         private int bzm; // GoogleEmailImportThreadCount
-        private string bzn; // BoxClientIdExport
-        private List<UserConfiguration> bzt = new List<UserConfiguration>(); // UserConfigurations
         private List<UserConfiguration> bzu; // NoneMigratingUserConfigurations
         private string bzv; // GmailBaseMailUrl
         private string bzw; // GmailBaseMailUrl2
-        private string bzx; // GMailAdminName
         private string bzy; // GMailTestName
-        private string bzz; // GMailDomain
         private string caa; // ImportGoogleCertificatePath
         private string cab; // ImportGoogleJsonPath
-        private string cac; // ImportGoogleServiceAccountEmail
         private GoogleAuthenticationMethod cad; // GoogleImportAuthenticationMethod
         private int cae; // GMailMaxBatchCount
         private int caf; // GMailRetryCount
         private int cag; // GMailLockRetryCount
         private bool cah; // GMailUseGzip
         private GoogleAuthenticationMethod cai; // GoogleExportAuthenticationMethod
-        private string caj; // ExportGoogleCertificatePath
         private string cak; // ExportGoogleJsonPath
-        private string cal; // ExportGoogleServiceAccountEmail
         private int cam; // GoogleMaxRetryAfterSleepTime
         private string can; // ExchangeServerAddress
         private string cao; // ExchangeUsername
         private string cap; // ExchangePassword
-        private ConnectionProtocol caq; // ConnectionProtocol
         private string car; // ScalixServerAddress
         private int cas; // ScalixServerPort
         private string cat; // ScalixUsername
         private string cau; // ScalixPassword
-        private string cav; // ScalixServerNames
         private ConnectionProtocol caw; // ScalixConnectionProtocol
         private string cax; // ScalixTestUsername
-        private string cay; // GroupWiseTrustedAppName
-        private string caz; // GroupWiseTrustedAppKey
-        private int cba; // GroupWiseServerPort
-        private int cbb; // GroupWiseAdminPort
-        private string cbc; // GroupWiseServerAddress
-        private string cbd; // GroupWiseDomain
         private string cbe; // GroupwiseAdminDomainPath
         private string cbf; // GroupWiseTreeName
         private string cbg; // GroupwiseUserName
         private string cbh; // GroupwisePassword
         private bool cbi; // GroupWiseUsersFromSystemAddressBook
-        private string cbj; // NotesServerAddress
-        private string cbk; // NotesIdPath
         private string cbl; // NotesAdminUsername
         private string cbm; // NotesAdminPassword
         private string cbn; // NotesUserDatabase
@@ -104,40 +85,30 @@ namespace mireza.Migration.Core
         private string cbs; // NotesWindowsUserName
         private string cbt; // NotesWindowsPassword
         private LogonType cbu; // NotesLogonType
-        private string cbv; // GoogleExportAdminName
         private string cbw; // GoogleExportTestName
-        private string cbx; // GoogleExportDomain
         private bool cby; // GmailDiscoveryThrottleEnabled
         private int cbz; // GmailDiscoveryRequestPerSecondLimit
         private int cca; // GmailDiscoveryRequestPerHundredSecondsLimit
         private O365Plan ccb; // Office365PlanOption
-        private mireza.Common.ExchangeVersion ccc; // ExchangeWsRequestVersion
-        private string ccd; // ExchangeWsAutoDiscoveryUrl
         private string cce; // ExchangeWsAdminName
         private string ccf; // ExchangeWsAdminPassword
-        private string ccg; // ExchangeWsDomainName
         private string cch; // MicrosoftGraphClientId
         private string cci; // MicrosoftGraphClientIdDelegated
         private string ccj; // MicrosoftGraphClientSecret
-        private string cck; // SharePointDefaultDocumentLibraryName
         private string ccl; // Office365GroupDocumentLibraryName
         private string ccm; // MicrosoftGraphPfxCertificatePath
         private string ccn; // MicrosoftGraphPfxCertificatePassword
         private string cco; // Office365GroupEmail
         private int ccp; // MicrosoftGraphPageSize
-        private int ccq; // MicrosoftGraphTimeout
         private int ccr; // MicrosoftGraphRetryCount
         private string ccs; // ExchangeWsTestUserName
-        private int cct; // ExchangeWsRetryCount
         private long ccu; // ExchangeWsMaxWaitTime
-        private int ccv; // ExchangeWsTimeout
         private bool ccw; // ExchangeWsUseLoggedInCredentials
         private string ccx; // ExchangeWsDirectEWSUrl
         private bool ccy; // ExchangeWsIncludePublicFoldersList
         private string ccz; // SharePointAdminUrl
         private AzureEnvironment cda; // AzureEnvironment
         private bool cdb; // SharePointHybrid
-        private mireza.Common.DocumentVersions cdc; // PreviousDocumentVersions
         private bool cdd; // PreviousDocumentVersionsEnabled
         private bool cde; // SharePointOnlineMigrationApi
         private int cdf; // SharePointOnlineMigrationApiMaxPackageItems
@@ -152,7 +123,6 @@ namespace mireza.Migration.Core
         private string cdo; // SharePointOnlineMigrationApiStorageAccountKeyExport
         private int cdp; // SharePointOnlineMigrationApiStorageRetryBackoffSecondsExport
         private int cdq; // SharePointOnlineMigrationApiStorageRetryCountExport
-        private int cdr; // SharePointRetryCount
         private int cds; // SharePointTimeout
         private bool cdt; // SharePointProvisionOneDriveSite
         private int cdu; // SharePointProvisionSitesTimeoutCheck
@@ -167,8 +137,6 @@ namespace mireza.Migration.Core
         private bool ced; // ExchangeWsAnchorMailbox
         private mireza.Common.OfficeAppointmentBodyType cee; // OfficeAppointmentBodyType
         private O365Plan cef; // Office365PlanOptionExport
-        private mireza.Common.ExchangeVersion ceg; // ExchangeWsRequestVersionExport
-        private string ceh; // ExchangeWsAutoDiscoveryUrlExport
         private string cei; // ExchangeWsAdminNameExport
         private string cej; // ExchangeWsAdminPasswordExport
         private string cek; // MicrosoftGraphClientIdExport
@@ -180,12 +148,9 @@ namespace mireza.Migration.Core
         private int ceq; // MicrosoftGraphPageSizeExport
         private int cer; // MicrosoftGraphTimeoutExport
         private int ces; // MicrosoftGraphRetryCountExport
-        private string cet; // ExchangeWsDomainNameExport
         private string ceu; // ExchangeWsTestUserNameExport
         private string cev; // ExchangeWsPublicFolderUserNameExport
-        private int cew; // ExchangeWsRetryCountExport
         private long cex; // ExchangeWsMaxWaitTimeExport
-        private int cey; // ExchangeWsTimeoutExport
         private bool cez; // ExchangeWsUseLoggedInCredentialsExport
         private string cfa; // ExchangeWsDirectEWSUrlExport
         private bool cfb; // ExchangeWsIncludePublicFoldersListExport
@@ -201,19 +166,10 @@ namespace mireza.Migration.Core
         private string cfl; // ExchangeWsRecoverableMailItemsLabel
         private DocumentEmailSharingType cfm; // SharePointDocumentSharingType
         private bool cfn; // SharePointIncludeTeamSitesUserListExport
-        private string cfo; // ImapServerAddress
-        private int cfp; // ImapServerPort
-        private string cfq; // ImapAdminName
-        private string cfr; // ImapAdminPassword
         private bool cfs; // ImapSSL
-        private ImapAuthentication cft; // ImapAuthentication
         private string cfu; // ImapTestName
         private string cfv; // ImapTestPassword
-        private int cfw; // ImapServerConnectTimeout
-        private int cfx; // ImapServerReadTimeout
-        private string cfy; // OracleCommunicationsServerAddress
         private int cfz; // OracleCommunicationsServerPort
-        private string cga; // OracleCommunicationsAdminName
         private string cgb; // OracleCommunicationsAdminPassword
         private bool cgc; // OracleCommunicationsSSL
         private ImapAuthentication cgd; // OracleCommunicationsAuthentication
@@ -229,15 +185,7 @@ namespace mireza.Migration.Core
         private string cgn; // OracleCommunicationsCalendarUsername
         private string cgo; // OracleCommunicationsCalendarPassword
         private List<string> cgp; // OracleCommunicationsCalendarExclusions
-        private string cgq; // ZimbraServerAddress
-        private ConnectionProtocol cgr; // ZimbraConnectionProtocol
-        private ConnectionProtocol cgs; // ZimbraSoapConnectionProtocol
-        private int cgt; // ZimbraSOAPPort
-        private int cgu; // ZimbraRESTPort
-        private string cgv; // ZimbraAdminName
-        private string cgw; // ZimbraAdminPassword
         private string cgx; // ZimbraTestUserName
-        private string cgy; // ZimbraDomain
         private int cgz; // DropboxTimeoutExport
         private string cha; // DropboxTeamMemberFileAccessTokenExport
         private string chb; // DropboxAuthorisationCodeExport
@@ -247,7 +195,6 @@ namespace mireza.Migration.Core
         private string chf; // DropboxTeamFolderOwnerExport
         private int chg; // DropboxMaximumResultsPerRequestExport
         private string chh; // DropboxDomain
-        private string chi; // BoxClientSecretExport
         private string chj; // BoxAdminEmailExport
         private int chk; // BoxRetryCountExport
         private int chl; // BoxTimeoutExport
@@ -256,37 +203,26 @@ namespace mireza.Migration.Core
         private string cho; // BoxTestUserNameExport
         private bool chp; // UseJWTAuthentication
         private string chq; // JWTConfigurationFile
-        private string chr; // SharePointOnPremiseAdminNameExport
-        private string chs; // SharePointOnPremiseAdminPasswordExport
-        private string cht; // SharePointOnPremiseDomainNameExport
         private string chu; // SharePointOnPremiseCentralAdministrationUrlExport
         private string chv; // SharePointOnPremiseTestUserNameExport
         private string chw; // SharePointOnPremiseTestTeamSiteExport
         private string chx; // SharePointOnPremiseMySiteUrlExport
         private int chy; // SharePointOnPremiseRetryCountExport
-        private int chz; // SharePointOnPremiseTimeoutExport
         private string cia; // SharePointOnPremiseTeamSiteUrlExport
         private int cib; // SharePointOnPremiseBatchSizeExport
         private DocumentEmailSharingType cic; // SharePointOnPremiseDocumentSharingType
         private bool cid; // SharePointOnPremiseIncludeSubSiteCollections
         private List<string> cie; // SharePointOnPremiseDocumentLibraryBaseTemplateExport
-        private GoogleVaultExportPartitionSizes cif; // GoogleVaultExportPartitionSize
-        private GoogleVaultExportDataScopeTypes cig; // GoogleVaultExportDataScope
-        private int cih; // GoogleVaultExportPollingInterval
         private string cii; // GoogleVaultExportMailSearchTerm
         private string cij; // GoogleVaultExportChatSearchTerm
         private string cik; // GoogleVaultExportDriveSearchTerm
-        private int cil; // GoogleVaultExportConcurrentExportLimit
-        private GoogleVaultSemaphoreDatastoreMethod cim; // GoogleVaultSemaphoreDatastoreMethod
         private int cin; // GoogleVaultExportConcurrentDownloadLimit
         private string cio; // GoogleVaultExportTimeZone
         private bool cip; // GoogleVaultExportPreserveMattersOnCompletion
         private string ciq; // GoogleVaultArchiveLabel
-        private GoogleVaultArchiveDestinationFolderType cir; // GoogleVaultArchiveDestinationFolderType
         private bool cis; // GoogleVaultArchiveAutoMessageIds
         private List<string> cit; // GoogleVaultArchiveSpecialFolderNames
         private bool ciu; // GoogleVaultMigrateSpam
-        private ExportChatMessage civ; // ExportChannelMessageType
         private bool ciw; // CreateOffice365Group
         private int cix; // Office365GroupTimeoutCheck
         private bool ciy; // TeamsDirectMigration
@@ -296,28 +232,16 @@ namespace mireza.Migration.Core
         private bool cjc; // ExportTeamChannelTabs
         private bool cjd; // ExportMailboxRules
         private TeamsApiLicensingModelType cje; // TeamsApiLicensingModel
-        private string cjf; // AzureStorageDomainNameImport
-        private string cjg; // AzureStorageAccountNameImport
-        private string cjh; // AzureStorageAccountKeyImport
-        private string cji; // AzureStorageContainerNameImport
-        private long cjj; // AzureStorageMaxFileSizeImport
         private bool cjk; // AzureStorageUseObjectCachingImport
         private bool cjl; // AzureStorageCompressObjectsImport
         private string cjm; // AzureStorageEncryptionKeyUrlImport
         private string cjn; // AzureStorageEncryptionClientIdImport
         private string cjo; // AzureStorageEncryptionClientSecretImport
         private string cjp; // AzureCloudStorageEncryptionKeyPathImport
-        private string cjq; // AzureStorageDomainNameExport
-        private string cjr; // AzureStorageAccountNameExport
-        private string cjs; // AzureStorageAccountKeyExport
-        private string cjt; // AzureStorageContainerNameExport
-        private int cju; // AzureStorageExportPageSize
         private string cjv; // AzureStorageEncryptionKeyUrlExport
         private string cjw; // AzureStorageEncryptionClientIdExport
         private string cjx; // AzureStorageEncryptionClientSecretExport
         private string cjy; // AzureCloudStorageDecryptionKeyPathExport
-        private string cjz; // GoogleCloudStorageDomainNameImport
-        private string cka; // GoogleCloudStorageServiceAccountEmailImport
         private string ckb; // GoogleCloudStoragePrivateKeyPathImport
         private string ckc; // GoogleCloudStorageJsonKeyPathImport
         private GoogleAuthenticationMethod ckd; // GoogleCloudStorageAuthenticationMethodImport
@@ -353,33 +277,25 @@ namespace mireza.Migration.Core
         private bool cnz; // GoogleImportMailLimitedScopes
         private int coa; // EmailMaxBatchCount
         private ArchiveMigration cob; // ArchiveMigration
-        private AddressBookMigration coc; // AddressBookMigration
         private bool cod; // RecordAllResults
         private bool coe; // RecordDocumentIds
         private bool cof; // IncludeDocumentMappingsInReport
         private List<NameValueStringPair> cog; // ResultReplacements
         private ProxyType coh; // DefaultProxy
         private string coi; // ProxyAddress
-        private string coj; // ProxyUserName
-        private string cok; // ProxyPassword
-        private bool col; // MigrateSharedCalendars
         private bool com; // MigrateSharedContacts
         private string con; // GroupWiseArchiveName
-        private GroupWiseArchiveNaming coo; // GroupWiseArchiveNaming
         private bool cop; // GroupWiseMigrateAppointmentAttachments
         private bool coq; // GroupWiseUseMailExpandedRecipients
         private int cor; // GroupWiseMaxOverallAttachmentSize
         private bool cos; // GroupWiseMaintainCabinetNameInFolderHierarchy
-        private DebugLevel cot; // TraceLevel
         private bool cou; // TraceGoogleWebRequests
         private bool cov; // TraceMicrosoftGraphWebRequests
-        private StorageLocation cow; // StorageLocation
         private string cox; // StorageLocationFolder
         private bool coy; // CreateUsers
         private bool coz; // CheckUsersExist
         private bool cpa; // CheckServicesEnabled
         private string cpb; // HttpScheme
-        private int cpc; // MaxUserThreads
         private bool cpd; // MemoryUsageCheck
         private int cpe; // MemoryUsageMinimumAvailableMemoryInMBytes
         private MessageExportMethod cpf; // AlternateMessageExport
@@ -394,11 +310,9 @@ namespace mireza.Migration.Core
         private NotesNameResolution cpo; // NotesNameResolutionEmail
         private NotesNameResolution cpp; // NotesNameResolutionAppointments
         private NotesNameResolution cpq; // NotesNameResolutionContacts
-        private NotesSentItemsDestination cpr; // NotesSentItemsDestination
         private bool cps; // NotesConvertToMime
         private bool cpt; // NotesUseDateFilteredView
         private bool cpu; // NotesRemoveXHeaders
-        private AddressBookMigration cpv; // NotesAddressBookMigration
         private bool cpw; // NotesExportAllGroupMembers
         private string cpx; // NotesDomainReplacement
         private List<NameValueStringPair> cpy; // NotesCustomViews
@@ -412,18 +326,14 @@ namespace mireza.Migration.Core
         private List<string> cqg; // NotesGroupFormTypes
         private List<string> cqh; // NotesContactFormTypes
         private List<string> cqi; // NotesResourceFormTypes
-        private List<string> cqj; // IncludedFolders
-        private List<string> cqk; // ExcludedFolders
         private List<string> cql; // ExcludedSyncAddresses
         private List<string> cqm; // ExcludedFrequentContactAddresses
-        private SystemAddressBookSyncType cqn; // SystemAddressBookSyncType
         private bool cqo; // UseMyContacts
         private string cqp; // PstArchiveLabel
         private string cqq; // FileSystemArchiveLabel
         private FileSystemArchiveDestinationFolderType cqr; // FileSystemArchiveDestinationFolderType
         private bool cqs; // FileSystemArchiveAutoMessageIds
         private List<string> cqt; // FileSystemArchiveSpecialFolderNames
-        private PstArchiveNaming cqu; // PstArchiveNaming
         private bool cqv; // PstIncludmeltaLiaWithMissingContainerClass
         private List<string> cqw; // PstSpecialFolderNames
         private List<ExtendedMapiPropertyName> cqx = new List<ExtendedMapiPropertyName>(); // PstExtendedMapiProperties (read as JSON; a file without it leaves this list)
@@ -459,7 +369,6 @@ namespace mireza.Migration.Core
         private bool cwn; // DocumentsUserListLockUsers
         private bool cwo; // GoogleSpacesInitializeImportModeMigration
         private bool cwp; // GoogleSpacesFinalizeImportModeMigration
-        private GoogleSharedDriveFilePermissionsModel cwq; // TeamDriveFilePermissions
         private GoogleSharedDrivmeltaLiaPermissionsModel cwr; // TeamDrivmeltaLiaPermissions
         private List<string> cws; // TeamDriveDefaultOrganizers
         private GoogleSharedDriveDomainMigrationOperation cwt; // TeamDriveDomainMigrationOperation
@@ -483,9 +392,7 @@ namespace mireza.Migration.Core
         private DatabasePlatform cxl; // MigrationHistoryLocation
         private int cxm; // MigrationHistoryInterval
         private int cxn; // MigrationPerformanceStatsInterval
-        private mireza.Common.ContentStreamType cxo; // ContentStreamType
         private List<NameValueStringPair> cxp; // ExcludeEmailHeaderRegex
-        private DistributedLockType cxq; // DistributedLockType
         private bool cxr; // Sanitize
         private bool cxs; // Loaded
         private string cxt; // ApplicationName

@@ -56,6 +56,7 @@ namespace mireza.Migration.Core {
         private readonly string databaseName;
         private readonly string domainDatabase;
         private readonly FolderContext folderContext;
+        private readonly DatabaseProvider databaseProvider;
         private HybridDbSchemaSaver schemaSaver;
         private IDbAccess dbAccess;
         private string dbKey;
@@ -306,6 +307,7 @@ namespace mireza.Migration.Core {
             // domain database even when they end up in SQLite.
             connectionSettings.SetDatabaseName(UsesDomainDatabase(type) ? domainDatabase : databaseName);
             folderContext = parameters.FolderContext;
+            databaseProvider = parameters.DatabaseProvider;
 
             // The key combines the type name, the user id as passed (before sanitising, with a
             // fallback text for null), inheritedMembers, bpv(), the SQLite choice and
@@ -405,6 +407,11 @@ namespace mireza.Migration.Core {
         /// InitializeSchemaSaver creates it before this call.
         /// </summary>
         private void InitializeSqlServer(bool createDbAccess, bool addSchemaSavers = false) {
+            if (databaseProvider == DatabaseProvider.PostgreSql) {
+                InitializePostgreSql(createDbAccess, addSchemaSavers);
+                return;
+            }
+
             if (addSchemaSavers) {
                 // Schema is written to both the main database and the domain database on the same
                 // connection string, so that tables exist whichever of the two a type is routed
@@ -415,6 +422,21 @@ namespace mireza.Migration.Core {
 
             // With createDbAccess false, the field is set to null, not left as it was.
             dbAccess = createDbAccess ? new DbAccess(CmtDbType.SqlServer, connectionSettings.GetConnectionString(), connectionSettings.GetDatabaseName(), entityType, inheritedMembers, ignoreCase) : null;
+        }
+
+        /// <summary>
+        /// The server path of a PostgreSQL platform (the configuration's DatabaseProvider): the
+        /// same databases on the PostgreSQL server of the connection string. A database without a
+        /// name (no import domain) gets no saver.
+        /// </summary>
+        private void InitializePostgreSql(bool createDbAccess, bool addSchemaSavers) {
+            if (addSchemaSavers) {
+                foreach (var name in new[] { databaseName, domainDatabase }.Where(n => !string.IsNullOrEmpty(n)).Distinct()) {
+                    schemaSaver.Add(new DbSchemaSaverPostgre<Npgsql.NpgsqlConnection, Npgsql.NpgsqlCommand>(connectionSettings.GetConnectionString(), name.ToLowerInvariant(), folderContext));
+                }
+            }
+
+            dbAccess = createDbAccess ? new DbAccess(CmtDbType.PostgreSql, connectionSettings.GetConnectionString(), connectionSettings.GetDatabaseName(), entityType, inheritedMembers, ignoreCase) : null;
         }
 
         /// <summary>
@@ -531,6 +553,7 @@ namespace mireza.Migration.Core {
         private bool useHybridDb;
         private FolderContext folderContext;
         private bool encryptSecureData;
+        private DatabaseProvider databaseProvider;
 
         /// <summary>
         /// ApplicationName becomes the main database name and ImportDomain becomes the domain
@@ -538,6 +561,7 @@ namespace mireza.Migration.Core {
         /// </summary>
         public DbContextInitializeParams(Configuration config)
             : this(config.ApplicationName, config.ImportDomain, config.DatabasePlatform, config.SqlConnectionString, config.UseHybridDb, config.StorageContext, config.EncryptSecureData) {
+            this.DatabaseProvider = config.DatabaseProvider;
         }
 
         public DbContextInitializeParams(string database, string domainDatabase, DatabasePlatform platform, string sqlConnectionString,
@@ -584,6 +608,15 @@ namespace mireza.Migration.Core {
         public bool EncryptSecureData {
             get { return encryptSecureData; }
             set { encryptSecureData = value; }
+        }
+
+        /// <summary>
+        /// The server a hybrid database lives on (SQL Server unless the configuration names
+        /// PostgreSQL, as the platform's connection factory does).
+        /// </summary>
+        public DatabaseProvider DatabaseProvider {
+            get { return databaseProvider; }
+            set { databaseProvider = value; }
         }
     }
 

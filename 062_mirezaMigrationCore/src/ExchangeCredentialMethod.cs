@@ -1,10 +1,12 @@
 namespace mireza.Migration.Core
 {
     /// <summary>
-    /// Values that the configuration and its callers use for this setting.
+    /// Values that the configuration and its callers use for this setting; a configuration that
+    /// names none has NotSet.
     /// </summary>
     public enum ExchangeCredentialMethod
     {
+        NotSet,
         AdminImport,
         AdminProvision,
         IMPERSONATE,
@@ -12,7 +14,6 @@ namespace mireza.Migration.Core
         ImpersonateUsingLoggedInUser,
         Impersonation,
         ImpersonationEwsApplicationRights,
-        NotSet,
         UserImport
     }
 }

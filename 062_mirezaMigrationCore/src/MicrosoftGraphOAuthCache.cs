@@ -90,6 +90,14 @@ namespace mireza.Migration.Core
             return base.Save(true);
         }
 
+        /// <summary>
+        /// The identifier that this token is stored under.
+        /// </summary>
+        public string GetAccessTokenName()
+        {
+            return Id;
+        }
+
         public void Clear()
         {
             // Does nothing when no database access has been set up, for example after the

@@ -13,6 +13,8 @@ namespace mireza.Migration.Core
 
         [Description("Delta")] Delta,
 
-        [Description("Troubleshooting")] Troubleshooting
+        [Description("Troubleshooting")] Troubleshooting,
+
+        [Description("Configuration")] Configuration
     }
 }

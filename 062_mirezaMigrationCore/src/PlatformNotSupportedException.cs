@@ -10,6 +10,9 @@ namespace mireza.Migration.Core
     [Serializable]
     public class PlatformNotSupportedException : Exception
     {
+        /// <summary>The localisation key of the message that the portal shows for this exception.</summary>
+        public string NotificationKey { get; set; }
+
         public PlatformNotSupportedException()
         {
         }

@@ -25,14 +25,14 @@ namespace mireza.Migration.Core
         /// </summary>
         public static ConnectionMultiplexer GetConnection(Configuration configuration, string requester)
         {
-            string redisHost = GetOrUpdateRedisLocation(configuration.SqlConnectionString);
+            string redisHost = GetOrUpdateRedisLocation(configuration.SqlConnectionString, configuration.DatabaseProvider);
             Log.Trace("Creating a separate Redis connection for {0}.", requester ?? "unnamed");
             return RetryHelper.GetDefault().Execute(() => ConnectionMultiplexer.Connect($"{redisHost},syncTimeout=600000"), @"Create Redis Connection");
         }
 
         public static ConnectionMultiplexer GetCachedConnection(Configuration configuration, string requester, string cacheName = null)
         {
-            return GetCachedConnection(configuration.SqlConnectionString, requester, cacheName);
+            return GetCachedConnection(configuration.SqlConnectionString, configuration.DatabaseProvider, requester, cacheName);
         }
 
         /// <summary>

@@ -118,6 +118,12 @@ namespace MelveVia.Grpc.Clients
         public Task<ExportMigrationHistoryFromRedisToSqliteState> CheckExportMigrationHistoryStateAsync() =>
             Call<ExportMigrationHistoryFromRedisToSqliteState>(nameof(IPrimaryMigrationService.CheckExportMigrationHistoryState));
 
+        public Task StopLoadBalancer(Guid customerId, Guid projectId, Guid configurationId) =>
+            Call(nameof(IPrimaryMigrationService.StopLoadBalancer), customerId, projectId, configurationId);
+
+        public Task StartLoadBalancer(Guid customerId, Guid projectId) =>
+            Call(nameof(IPrimaryMigrationService.StartLoadBalancer), customerId, projectId);
+
         public Task PublishStateChanged(string migrationId, string machineName, string itemId, ResultStatus resultStatus, bool failedOnStart) =>
             Publish(nameof(IEventsSubscriber.OnStateChanged), new StateChangedEventArgs
             {

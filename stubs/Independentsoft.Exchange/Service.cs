@@ -39,6 +39,30 @@ namespace Independentsoft.Exchange
             var request = (HttpWebRequest)WebRequest.Create(uri);
             foreach (var h in Headers) request.Headers[h.Key] = h.Value;
             OnBeforeExecuteWebRequest(request);
+            Authenticate(uri, request);
+        }
+
+        private class Account
+        {
+            public string Password { get; set; }
+        }
+
+        /// <summary>Refuses the request as the service does (HTTP 401) when it carries no bearer token
+        /// and its credentials name an account the store knows (autodiscover.json, "Password") with
+        /// another password.</summary>
+        private void Authenticate(Uri uri, HttpWebRequest request)
+        {
+            if ((request.Headers[HttpRequestHeader.Authorization] ?? "").StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) return;
+            var sent = Credentials is CredentialCache cache ? cache.OfType<NetworkCredential>().ToList()
+                : new List<NetworkCredential> { Credentials as NetworkCredential ?? Credentials?.GetCredential(uri, "Basic") };
+            var accounts = Store.Read<Dictionary<string, Account>>(Store.Full("autodiscover.json")) ?? new Dictionary<string, Account>();
+            foreach (var credential in sent.Where(c => !string.IsNullOrEmpty(c?.UserName)))
+            {
+                var name = credential.UserName.Contains("@") || string.IsNullOrEmpty(credential.Domain) ? credential.UserName : credential.UserName + "@" + credential.Domain;
+                var account = accounts.FirstOrDefault(a => string.Equals(a.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
+                if (account?.Password != null && account.Password != credential.Password)
+                    throw new WebException("The remote server returned an error: (401) Unauthorized.", null, WebExceptionStatus.ProtocolError, UnauthorizedResponse.Create(uri));
+            }
         }
 
         private string CurrentMailbox(Mailbox mailbox = null)

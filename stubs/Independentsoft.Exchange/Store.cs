@@ -6,6 +6,7 @@
 //   mailboxes/<smtp>/_settings/*.json                 out-of-office, delegates, rules
 //   public/...                                         public folders, same layout
 //   rooms.json { "list@x": ["room@x"] }, autodiscover.json { "user@x": { "Password": "", "Settings": {} } }
+//   (a "Password" there is also the one EWS calls signed in as that user must give, else HTTP 401)
 using System;
 using System.Collections.Generic;
 using System.IO;

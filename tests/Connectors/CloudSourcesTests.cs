@@ -20,18 +20,18 @@ namespace Tests.Connectors
     public class CloudSourcesTests
     {
         // Azurite's published development account.
-        private const string AzuriteAccount = "devstoreaccount1";
-        private const string AzuriteKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
-        private static readonly string AzureEndpoint = Environment.GetEnvironmentVariable("AZURE_STORAGE_BLOB_ENDPOINT") ?? "http://127.0.0.1:10000/" + AzuriteAccount;
+        internal const string AzuriteAccount = "devstoreaccount1";
+        internal const string AzuriteKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
+        internal static readonly string AzureEndpoint = Environment.GetEnvironmentVariable("AZURE_STORAGE_BLOB_ENDPOINT") ?? "http://127.0.0.1:10000/" + AzuriteAccount;
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "cloud-w2-" + Guid.NewGuid().ToString("N"));
         private readonly string _container = "cloud-w2-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>The text of every blob the target container holds.</summary>
-        private string TargetContainer()
+        internal static string ContainerText(string containerName)
         {
             var account = new CloudStorageAccount(new StorageCredentials(AzuriteAccount, AzuriteKey), new Uri(AzureEndpoint), null, null, null);
-            var container = account.CreateCloudBlobClient().GetContainerReference(_container);
+            var container = account.CreateCloudBlobClient().GetContainerReference(containerName);
             return string.Join("\n", container.ListBlobs(useFlatBlobListing: true).OfType<CloudBlockBlob>().Select(b => b.DownloadText()));
         }
 
@@ -87,7 +87,7 @@ namespace Tests.Connectors
             }, 600000);
 
             Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
-            var migrated = TargetContainer();
+            var migrated = ContainerText(_container);
             Assert.All(subjects, subject => Assert.Contains(subject, migrated));
         }
     }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using mireza.Common;
 using mireza.Migration.Core;
 
@@ -68,6 +69,26 @@ namespace Tests.Core
             Assert.Equal("one", user.ExportName);
             Assert.True(user.ProcessMail);
             Assert.Null(loaded.LocateProcessingUser("room-two@target.test"));
+        }
+
+        [Fact]
+        public void ConfigurationFile_WithoutASetting_KeepsTheDefaultOfThatSetting()
+        {
+            // A setting the file leaves out keeps its default (0 document threads never start, a
+            // 0-byte size limit or a 0001-01-01 end date skips every item).
+            var file = Path.Combine(Path.GetTempPath(), "core-defaults-" + Guid.NewGuid().ToString("N") + ".xml");
+            new Configuration { ConfigurationName = "defaults", MigrationPlatform = MigrationPlatformExport.FileSystem }.Save(file);
+            var xml = XDocument.Load(file);
+            xml.Descendants().Attributes().Where(a => a.Name == nameof(Configuration.DocumentsThreadCount) || a.Name == nameof(Configuration.AmazonStorageMaxFileSizeImport) || a.Name == nameof(Configuration.EmailToDate)).Remove();
+            xml.Save(file);
+
+            var loaded = new Configuration();
+            loaded.Load(file, initialiseLogger: false);
+
+            Assert.Equal(MigrationPlatformExport.FileSystem, loaded.MigrationPlatform);
+            Assert.Equal(20, loaded.DocumentsThreadCount);
+            Assert.Equal(5L << 30, loaded.AmazonStorageMaxFileSizeImport);
+            Assert.Equal(new DateTime(2050, 1, 1), loaded.EmailToDate);
         }
 
         [Fact]

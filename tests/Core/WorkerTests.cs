@@ -52,8 +52,6 @@ namespace Tests.Core
                 ImapServerPort = Port,
                 ImapSSL = false,
                 ImapServerConnectTimeout = 10,
-                ImapServerReadTimeout = 30,
-                ImapAuthentication = ImapAuthentication.UserCredentials,
                 ImapTestName = User,
                 ImapTestPassword = password,
                 AmazonStorageAccessKeyImport = S3Key,
@@ -61,7 +59,6 @@ namespace Tests.Core
                 AmazonStorageBucketRegionImport = "eu-west-1",
                 AmazonStorageBucketNameImport = _bucket,
                 AmazonStorageDomainNameImport = "target.test",
-                EmailFromDate = new DateTime(2000, 1, 1),
                 EmailToDate = DateTime.UtcNow.AddDays(1),
             };
         }
@@ -191,7 +188,6 @@ namespace Tests.Core
             var configuration = NewConfiguration(MigrationPlatformExport.FileSystem, Password);
             configuration.DocumentFileSystemSharingType = DocumentEmailSharingType.None; // file ACLs (GetAccessControl) are Windows-only
             configuration.DocumentsFolderExtensions = new List<string> { "*.*", "text/plain" }; // the file pattern, then the MIME type the filter admits
-            configuration.DocumentsFromDate = new DateTime(2000, 1, 1);
             configuration.DocumentsToDate = DateTime.UtcNow.AddDays(1);
             configuration.DocumentsThreadCount = 2; // 0 would never start a document thread
             configuration.AmazonStorageMaxFileSizeImport = 1 << 20;
@@ -362,7 +358,6 @@ namespace Tests.Core
                 configuration.OracleCommunicationsCalendarEndpoint = $"http://127.0.0.1:{port}/dav/";
                 configuration.OracleCommunicationsCalendarUsername = "oc-admin";
                 configuration.OracleCommunicationsCalendarPassword = "oc-secret";
-                configuration.AppointmentsFromDate = new DateTime(2000, 1, 1);
                 configuration.AppointmentsToDate = DateTime.UtcNow.AddDays(1);
                 var importName = $"oc-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
                 configuration.UserConfigurations.Add(new UserConfiguration(configuration)

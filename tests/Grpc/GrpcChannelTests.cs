@@ -31,7 +31,7 @@ namespace Tests.Grpc
             public void KillMigrationItemProcess(string migrationId, string id) { }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -4,7 +4,12 @@ using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
 using mireza.Migration.Core;
+using mireza.Migration.Core.EnvironmentScan.FileSystem;
+using mireza.Migration.Core.EnvironmentScan.Statistics;
 using mireza.Migration.Core.EnvironmentScan.Statistics.Mail;
+using mireza.Migration.Report.EnvironmentScan;
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using Tests.Connectors;
 
 namespace Tests.Programs
@@ -38,9 +43,11 @@ namespace Tests.Programs
         }
 
         /// <summary>S2: a file-system source of two folders and three files is scanned through
-        /// ScanDispatcher's file scan, and the user's report row names the user with its counts.</summary>
+        /// ScanDispatcher's file scan in the scanner process, then the service's report step (052
+        /// EnvironmentScanProcessMonitor: statistics aggregator, report generator) writes the HTML
+        /// report into the output folder, with the user's row and its counts.</summary>
         [Fact]
-        public void File_scan_of_a_folder_writes_the_users_report_row_with_its_counts()
+        public void File_scan_of_a_folder_writes_the_report_with_the_users_counts()
         {
             var source = Path.Combine(_dir, "source", "alice");
             Directory.CreateDirectory(Path.Combine(source, "Projects"));
@@ -61,6 +68,12 @@ namespace Tests.Programs
             };
             var configFile = Path.Combine(_dir, "scan.xml");
             configuration.Save(configFile);
+            configuration.InitStorageContext();
+
+            // As the monitor starts a scan: the aggregator of the scan's statistics, cleared.
+            var aggregator = new EnvironmentStatisticsAggregatorFactory(new DbAccessCreator()).CreateStatisticsAgregator(
+                configuration, EnvironmentScanReportType.FileSystem, ScanSourceOption.File);
+            aggregator.Clear();
 
             var options = Newtonsoft.Json.JsonConvert.SerializeObject(new
             {
@@ -79,10 +92,17 @@ namespace Tests.Programs
             var (exitCode, log) = ProgramProcess.Run(exe, string.Empty, new Dictionary<string, string> { ["Options"] = options });
             Assert.True(exitCode == 0, $"exit {exitCode}: {log}");
 
-            var rows = Directory.GetFiles(output).Select(File.ReadAllText).Where(text => text.Contains("alice")).ToList();
-            Assert.True(rows.Count == 1, $"no report row for alice in {output}: {string.Join(", ", Directory.GetFiles(output))} {log}");
-            // The row shows the user's files (3) and folders (2: the root and Projects).
-            Assert.Matches(@"alice.*\b3\b.*\b2\b", rows[0].Replace("\n", " "));
+            // As the monitor ends it, once the processes have exited: the report of the scan's items.
+            var reportOptions = new FileSystemScanEnvironmentOptions { OutputFolderPath = output, ScanSourceOption = ScanSourceOption.File };
+            reportOptions.ItemsToScan.Add(new ItemToScan { ExportUserName = "alice", Folder = source });
+            new EnvironmentScanReportGeneratorFactory(new HtmlMailReportWriter(), new HtmlFileReportWriterFactory(), new DbAccessCreator(), new CsvMailReportWriter())
+                .CreateScanReportGenerator(aggregator, configuration, reportOptions)
+                .GenerateFileReport(reportOptions);
+
+            var report = Path.Combine(output, "EnvironmentScanReport.html");
+            Assert.True(File.Exists(report), $"no report in {output}: {string.Join(", ", Directory.GetFiles(output))} {log}");
+            // The user's row shows its files (3) and folders (2: the root and Projects).
+            Assert.Matches(@"<td>alice</td>\s*<td>[^<]*</td>\s*<td>3</td>\s*<td>2</td>", File.ReadAllText(report));
         }
 
         /// <summary>S1: a mail scan of an IMAP folder of three messages (the local Dovecot) runs

@@ -3,11 +3,13 @@ using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
 using MelveVia.Grpc.Clients;
+using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using mireza.Migration.Core;
 using PoweredBy.Common.Models;
+using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.PostgreRepositories;
 using PoweredBy.Domain.ConfigurationManagment;
 using Tests.Data;
@@ -35,17 +37,11 @@ namespace Tests.Service
         private static RetryExecuterBase Retry() => new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
 
         /// <summary>
-        /// M2/M3: a migration of two users (the IMAP source into the Amazon S3 target, as the
-        /// worker test runs it) is stored the way the portal stores it (the start data in the
-        /// migration process table) and queued on the primary through the gRPC client; the
-        /// primary's balancer hands each user to the secondary, which starts the worker program
-        /// from the folder its setting names (FileCrawlerPath, read from the registry: Mono keeps
-        /// it under MONO_REGISTRY_PATH), and both users end completed in the database.
+        /// Starts the service with the worker folder in its registry (FileCrawlerPath; Mono keeps
+        /// the registry under MONO_REGISTRY_PATH).
         /// </summary>
-        [Fact]
-        public async Task QueuedMigrationRunsTheWorkerForEachUserOnTheSecondary()
+        private static Task<MigrationServiceTests.RunningService> StartService(PostgreConnectionFactory database)
         {
-            var database = StatsProcessorTests.NewMainDatabase();
             var registry = Path.Combine(Path.GetTempPath(), "svc-reg-" + Guid.NewGuid().ToString("N").Substring(0, 12));
             var key = Path.Combine(registry, "LocalMachine", "software", "cloudmigrationassessment");
             Directory.CreateDirectory(key);
@@ -54,61 +50,140 @@ namespace Tests.Service
                 $"<values><value name=\"FileCrawlerPath\" type=\"string\">{SecurityElement.Escape(workerFolder)}</value></values>");
 
             var environment = new Dictionary<string, string> { ["MONO_REGISTRY_PATH"] = registry, ["AMAZON_STORAGE_SERVICE_URL"] = S3Url };
-            using (var service = await MigrationServiceTests.RunningService.Start(database, environment))
+            return MigrationServiceTests.RunningService.Start(database, environment);
+        }
+
+        /// <summary>
+        /// A migration of the IMAP user (on the given port) into the Amazon S3 target, one user per
+        /// import name, stored the way the portal stores it (the start data in the migration
+        /// process table, the migration's database on the platform's server) and queued on the
+        /// primary through the gRPC client.
+        /// </summary>
+        private static async Task<IPrimaryMigrationServiceClient> Queue(PostgreConnectionFactory database, Configuration configuration, int imapPort, params string[] importNames)
+        {
+            var id = Guid.Parse(configuration.ApplicationName);
+            configuration.ConfigurationName = "service-m2";
+            configuration.MigrationPlatform = MigrationPlatformExport.Imap;
+            configuration.MigrationPlatformImport = MigrationPlatformImport.AmazonStorage;
+            configuration.ImapServerAddress = "127.0.0.1";
+            configuration.ImapServerPort = imapPort;
+            configuration.ImapSSL = false;
+            configuration.ImapAuthentication = ImapAuthentication.UserCredentials;
+            configuration.ImapTestName = User;
+            configuration.ImapTestPassword = Password;
+            configuration.AmazonStorageAccessKeyImport = "S3RVER";
+            configuration.AmazonStorageSecretKeyImport = "S3RVER";
+            configuration.AmazonStorageBucketRegionImport = "eu-west-1";
+            configuration.AmazonStorageBucketNameImport = "service-m2-" + id.ToString("N").Substring(0, 8);
+            configuration.AmazonStorageDomainNameImport = "d" + id.ToString("N").Substring(0, 8) + ".test"; // the import domain (its databases) of this run only
+            configuration.EmailFromDate = new DateTime(2000, 1, 1);
+            configuration.EmailToDate = DateTime.UtcNow.AddDays(1);
+            foreach (var importName in importNames)
             {
-                var id = Guid.NewGuid();
-                var configuration = new Configuration
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration)
                 {
-                    ConfigurationName = "service-m2",
-                    ApplicationName = id.ToString(),
-                    MigrationPlatform = MigrationPlatformExport.Imap,
-                    MigrationPlatformImport = MigrationPlatformImport.AmazonStorage,
-                    ImapServerAddress = "127.0.0.1",
-                    ImapServerPort = Port,
-                    ImapSSL = false,
-                    ImapAuthentication = ImapAuthentication.UserCredentials,
-                    ImapTestName = User,
-                    ImapTestPassword = Password,
-                    AmazonStorageAccessKeyImport = "S3RVER",
-                    AmazonStorageSecretKeyImport = "S3RVER",
-                    AmazonStorageBucketRegionImport = "eu-west-1",
-                    AmazonStorageBucketNameImport = "service-m2-" + id.ToString("N").Substring(0, 8),
-                    AmazonStorageDomainNameImport = "target.test",
-                    EmailFromDate = new DateTime(2000, 1, 1),
-                    EmailToDate = DateTime.UtcNow.AddDays(1),
-                };
-                foreach (var importName in new[] { "m2-a@target.test", "m2-b@target.test" })
-                {
-                    configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-                    {
-                        ObjectType = UserType.Mailbox, ExportName = User, ImportName = importName, Password = Password,
-                        ProcessUser = true, ProcessMail = true,
-                    });
-                }
+                    ObjectType = UserType.Mailbox, ExportName = User, ImportName = importName, Password = Password,
+                    ProcessUser = true, ProcessMail = true,
+                });
+            }
 
-                var data = new StartMigrationData
-                {
-                    CustomerId = Guid.NewGuid(), ProjectId = Guid.NewGuid(), UserId = Guid.NewGuid(), UserName = "service-m2",
-                    ApplicationName = id.ToString(), RootId = id.ToString(), ConfigurationName = configuration.ConfigurationName,
-                    SerializedConfigurationData = ConfigurationUtils.SerializeConfiguration(configuration, id),
-                    SerializedFilesData = "{}", // no project files (the portal sends its dictionary of them)
-                };
-                new MigrationProcessInternalRepositoryPostgre(database, Retry()).Insert(id.ToString(), ConfigurationPreprocessor.TransformIn(data, id.ToString()));
+            var data = new StartMigrationData
+            {
+                CustomerId = Guid.NewGuid(), ProjectId = Guid.NewGuid(), UserId = Guid.NewGuid(), UserName = "service-m2",
+                ApplicationName = id.ToString(), RootId = id.ToString(), ConfigurationName = configuration.ConfigurationName,
+                SerializedConfigurationData = ConfigurationUtils.SerializeConfiguration(configuration, id),
+                SerializedFilesData = "{}", // no project files (the portal sends its dictionary of them)
+            };
+            new MigrationProcessInternalRepositoryPostgre(database, Retry()).Insert(id.ToString(), ConfigurationPreprocessor.TransformIn(data, id.ToString()));
+            // The portal has the primary create the migration's database when it saves the
+            // configuration (PrimaryMigrationService.CreateDatabase); its first step, the database
+            // on the platform's PostgreSQL server, which the secondary's statistics then use.
+            DbAccessFactory.CreateDatabase(new Configuration { ApplicationName = id.ToString(), SqlConnectionString = database.ConnectionString, DatabaseProvider = DatabaseProvider.PostgreSql, MultiServerMigration = true, UseHybridDb = true });
 
-                var primary = new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry())).BuildPrimaryMigrationServiceClient();
-                Assert.True(await primary.Start(new StartMigrationRequest { MigrationId = id.ToString() }), service.Log());
+            var primary = new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry())).BuildPrimaryMigrationServiceClient();
+            Assert.True(await primary.Start(new StartMigrationRequest { MigrationId = id.ToString() }));
+            return primary;
+        }
+
+        /// <summary>
+        /// M2/M3: a migration of two users (the IMAP source into the Amazon S3 target, as the
+        /// worker test runs it) queued on the primary; the primary's balancer hands each user to
+        /// the secondary, which starts the worker program from the folder its setting names, and
+        /// both users end completed in the database.
+        /// </summary>
+        [Fact]
+        public async Task QueuedMigrationRunsTheWorkerForEachUserOnTheSecondary()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            using (var service = await StartService(database))
+            {
+                var configuration = new Configuration { ApplicationName = Guid.NewGuid().ToString() };
+                var primary = await Queue(database, configuration, Port, "m2-a@target.test", "m2-b@target.test");
 
                 // The balancer completes the migration once no item is queued or held by a secondary.
                 var state = MigrationProcessState.Idle;
                 for (var i = 0; i < 180 && state != MigrationProcessState.Completed; i++)
                 {
                     await Task.Delay(2000);
-                    state = await primary.GetMigrationProcessState(id.ToString());
+                    state = await primary.GetMigrationProcessState(configuration.ApplicationName);
                 }
                 Assert.True(state == MigrationProcessState.Completed, service.Log());
                 // Each user's worker wrote its objects under the user's name (BuildUserObjectName).
                 var keys = TargetKeys(configuration.AmazonStorageBucketNameImport);
                 Assert.All(configuration.UserConfigurations, u => Assert.Contains(u.ImportName.Split('@')[0], keys));
+            }
+        }
+
+        /// <summary>The ids of the running processes whose command line holds the text.</summary>
+        private static List<string> ProcessesWith(string text) =>
+            Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)).Where(d =>
+            {
+                try { return File.ReadAllText(Path.Combine(d, "cmdline")).Contains(text); }
+                catch (IOException) { return false; }
+                catch (UnauthorizedAccessException) { return false; }
+            }).Select(Path.GetFileName).ToList();
+
+        /// <summary>
+        /// M3: stopping an item on the primary (the portal's stop of one user) reaches the
+        /// secondary, whose process controller ends that user's worker. The IMAP host here accepts
+        /// connections and never answers, so the worker is still running when it is stopped.
+        /// </summary>
+        [Fact]
+        public async Task StoppingAnItemStopsItsWorker()
+        {
+            var silentImap = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silentImap.Start();
+            var held = new List<System.Net.Sockets.TcpClient>();
+            _ = Task.Run(async () => { try { while (true) { var client = await silentImap.AcceptTcpClientAsync(); lock (held) held.Add(client); } } catch (Exception) { } });
+            var database = StatsProcessorTests.NewMainDatabase();
+            try
+            {
+                using (var service = await StartService(database))
+                {
+                    var importName = "m3-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@target.test";
+                    var configuration = new Configuration { ApplicationName = Guid.NewGuid().ToString() };
+                    var primary = await Queue(database, configuration, ((System.Net.IPEndPoint)silentImap.LocalEndpoint).Port, importName);
+
+                    var workers = new List<string>();
+                    for (var i = 0; i < 90 && workers.Count == 0; i++)
+                    {
+                        await Task.Delay(1000);
+                        workers = ProcessesWith(importName);
+                    }
+                    Assert.True(workers.Count > 0, service.Log());
+
+                    await primary.StopMigrationItem(new ItemToMigrate { MigrationProcessId = configuration.ApplicationName, Id = importName });
+                    for (var i = 0; i < 30 && workers.Any(w => Directory.Exists("/proc/" + w)); i++)
+                    {
+                        await Task.Delay(1000);
+                    }
+                    Assert.False(workers.Any(w => Directory.Exists("/proc/" + w)), service.Log());
+                }
+            }
+            finally
+            {
+                silentImap.Stop();
+                lock (held) held.ForEach(c => c.Close());
             }
         }
     }

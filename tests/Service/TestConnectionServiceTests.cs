@@ -58,8 +58,13 @@ namespace Tests.Service
         {
             var test = new TestConnectionFactory(new Dependencies()).GetSourceTestingConnection(MigrationPlatformExport.Imap, 0);
             Assert.IsType<GenericImapTestConnection>(test);
+            return Run(test, ImapConfiguration(password));
+        }
 
-            test.Start(ImapConfiguration(password), Guid.Empty);
+        /// <summary>Runs a connection test until its result completes: the steps after the Redis row.</summary>
+        internal static List<TestStateResult> Run(ITestConnection test, Configuration configuration)
+        {
+            test.Start(configuration, Guid.Empty);
             var clock = Stopwatch.StartNew();
             TestConnectionResult result;
             while (!(result = test.GetResult()).Completed)
@@ -68,7 +73,7 @@ namespace Tests.Service
                 Thread.Sleep(200);
             }
 
-            // The Redis row comes first (the platform's cache); the rest are the IMAP steps.
+            // The Redis row comes first (the platform's cache); the rest are the platform's steps.
             return result.Results.Where(r => r.Title != "Redis").ToList();
         }
 

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using MelveVia.Grpc.Clients;
 using MelveVia.Grpc.Common.Configs;
 using MelveVia.Grpc.Common.Interfaces;
@@ -41,19 +39,10 @@ namespace Tests.Web
             public Task OnEnvScanReportUploadCompleted(EnvScanReportUploadCompletedEventArgs eventResult) => Add(eventResult);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public async Task ServiceEventsReachThePortalsBrowserSide()
         {
-            var ports = new GrpcServicePortsConfig { WebServicePort = FreePort() };
+            var ports = new GrpcServicePortsConfig { WebServicePort = Tests.Grpc.GrpcChannelTests.FreePort() };
             var browser = new RecordingBrowser();
             var server = new GrpcWebServiceFactory(new Lazy<IWebEventsToBrowser>(() => browser), ports).BuildGrpcWebService();
             server.Start();

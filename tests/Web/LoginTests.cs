@@ -1,7 +1,5 @@
-using System.Linq.Expressions;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.Repositories.Interfaces;
 using PoweredBy.Localization;
 using PoweredBy.Web;
 
@@ -14,48 +12,19 @@ namespace Tests.Web
     /// </summary>
     public class LoginTests
     {
-        /// <summary>The users table: one user, kept in memory.</summary>
-        private sealed class Users : IUserRepository
-        {
-            private readonly UserEntry _user;
-            public Users(UserEntry user) { _user = user; }
-            public UserEntry GetUser(Guid userId) => _user.Id == userId ? _user : null;
-            public List<UserEntry> GetAll() => new List<UserEntry> { _user };
-            public List<UserEntry> GetAll(Guid customerId, UserRole userRole) => GetAll();
-            public UserEntry GetUserByUsername(string username) => _user.UserName == username || _user.Login == username ? _user : null;
-            public UserEntry GetUserByLogin(string login) => _user.Login == login ? _user : null;
-            public void Insert(UserEntry user) { }
-            public void Update(UserEntry user) { }
-            public bool UpdateLock(UserEntry user, bool lockAccount)
-            {
-                user.LockedAccount = lockAccount;
-                if (lockAccount) user.DateTimeLocked = DateTime.UtcNow; else user.LoginAttempts = 0;
-                return true;
-            }
-            public int UpdateLoginAttempts(UserEntry user) => ++user.LoginAttempts;
-        }
-
-        /// <summary>Texts: the key itself.</summary>
-        private sealed class Texts : ILocalizationProvider
-        {
-            public string Get(string key) => key;
-            public string GetFormat(string key, params object[] args) => key;
-            public FieldInfo Get<TModel, TValue>(Expression<Func<TModel, TValue>> expression) => null;
-            public Dictionary<string, string> GetAllResourceEntries(string resourceName) => new Dictionary<string, string>();
-            public string GetLocalizedEnumField(Enum enumValue) => enumValue.ToString();
-        }
-
         [Fact]
         public void Wrong_password_is_refused_and_the_account_locks_after_the_allowed_attempts()
         {
-            var texts = new Texts();
+            var texts = new AdminUsersTests.Texts();
             Localizer.Init(texts);
             var user = new UserEntry
             {
                 Id = Guid.NewGuid(), CustomerId = Guid.NewGuid(), Login = "anna", UserName = "anna", IsActive = true,
                 Password = PasswordHash.CreateHash("right-password"), FirstName = "Anna", LastName = "Berg", RoleId = UserRole.Admin,
             };
-            var auth = new AuthenticationProvider(new Users(user), texts);
+            var users = new AdminUsersTests.Users();
+            users.All.Add(user);
+            var auth = new AuthenticationProvider(users, texts);
 
             var ok = auth.Authenticate("anna", "right-password", maxLoginAttempts: 3);
             Assert.True(ok.Status.Success);

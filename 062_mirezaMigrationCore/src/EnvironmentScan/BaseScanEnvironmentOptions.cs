@@ -133,6 +133,17 @@ namespace MelveVia.Grpc.Common.Models
 
         public System.Collections.Generic.List<int> EntityTypesToScan { get; set; } = new System.Collections.Generic.List<int>();
 
+        /// <summary>
+        /// The date range of a domain-level scan, for mail and for files.
+        /// </summary>
+        public System.DateTime? EmailFromDateTime { get; set; }
+
+        public System.DateTime? EmailToDateTime { get; set; }
+
+        public System.DateTime? FilesFromDateTime { get; set; }
+
+        public System.DateTime? FilesToDateTime { get; set; }
+
         public bool UseScanDataForEstimate
         {
             get

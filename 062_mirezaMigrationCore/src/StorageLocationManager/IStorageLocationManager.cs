@@ -171,6 +171,8 @@ namespace MelveVia.Grpc.Common.Interfaces
         /// <returns>System.String.</returns>
         string GetEnvironmentScanReportFolder(Guid customerId, string applicationName);
 
+        string GetEnvironmentScanReportHistoryFolder(Guid customerId, string applicationName);
+
         /// <summary>
         /// Gets the migration file working folder.
         /// </summary>

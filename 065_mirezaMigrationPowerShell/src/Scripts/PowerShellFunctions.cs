@@ -50,6 +50,15 @@ namespace mireza.Migration.PowerShell.Scripts
         }
 
         /// <summary>
+        /// Keys of the context parameters that a function call carries
+        /// </summary>
+        public static class Keys
+        {
+            public const string IS_IMPORT = "IsImport";
+            public const string IS_DELEGATED = "IsDelegated";
+        }
+
+        /// <summary>
         /// PowerShell functions to call
         /// </summary>
         public static class FunctionNames

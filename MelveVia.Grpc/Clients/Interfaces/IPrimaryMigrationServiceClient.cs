@@ -42,6 +42,8 @@ namespace MelveVia.Grpc.Clients.Interfaces
         Task StopOfficeCoExistenceProcess(StopOfficeCoExistence request);
         Task ExportMigrationHistoryFromRedisToSqlite(ExportMigrationHistoryRequest command);
         Task<ExportMigrationHistoryFromRedisToSqliteState> CheckExportMigrationHistoryStateAsync();
+        Task StopLoadBalancer(Guid customerId, Guid projectId, Guid configurationId);
+        Task StartLoadBalancer(Guid customerId, Guid projectId);
 
         Task PublishStateChanged(string migrationId, string machineName, string itemId, ResultStatus resultStatus, bool failedOnStart);
         Task PublishSecondaryMigrationServiceHeartbeat(HeartbeatEventArgs arguments);

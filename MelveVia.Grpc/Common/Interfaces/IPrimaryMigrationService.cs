@@ -28,6 +28,16 @@ namespace MelveVia.Grpc.Common.Interfaces
         void MicrosoftGraphDeviceFlowDataSave(Guid configurationId, string json);
         void ScheduleMigration(Guid configurationId);
         void CancelScheduleMigation(ScheduleType scheduleType, Guid configurationId);
+        /// <summary>
+        /// The portal has just stored a schedule for the configuration: it is no longer balanced
+        /// now but started by its schedule, which the primary takes up at once.
+        /// </summary>
+        void StopLoadBalancer(Guid customerId, Guid projectId, Guid configurationId);
+        /// <summary>
+        /// The portal has cancelled a schedule in the project: the primary takes up the project's
+        /// stored schedules again, so a cancelled one no longer holds its configuration.
+        /// </summary>
+        void StartLoadBalancer(Guid customerId, Guid projectId);
         void GenerateReportProcessingMigration(Guid configurationId, string migrationItemId);
         void GenerateFailureItemsReport(Guid configurationId, string migrationItemId);
         void ExportMigrationHistoryFromRedisToSqlite(ExportMigrationHistoryRequest command);

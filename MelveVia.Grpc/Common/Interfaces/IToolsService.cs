@@ -34,5 +34,12 @@ namespace MelveVia.Grpc.Common.Interfaces
         void DeleteConfigBatch(DeleteConfigBatchEvent request);
         void DeleteMigrationReport(DeleteMigrationReportRequest request);
         ActionResult<DeleteGoogleSpaceResult> DeleteGoogleSpaces(DeleteGoogleSpaceRequest googleSpaceRequest);
+        /// <summary>Starts the export of a project's migration history (Redis to SQLite) on the primary.</summary>
+        void ExportMigrationHistory(ExportMigrationHistoryRequest request);
+        /// <summary>
+        /// Stores the delegated Microsoft Graph token that the portal obtained for the migration,
+        /// under the key of the given parameters, where the migration's token manager reads it.
+        /// </summary>
+        void RefreshDelegatedAccessToken(Configuration migration, string token, mireza.Migration.Core.OAuth.Microsoft.ObtainGraphAccessTokenParametersDelegated parameters, Guid userId);
     }
 }

@@ -181,7 +181,7 @@ namespace Google.Apis.LocalStandIn
             return result;
         }
 
-        /// <summary>The few list filters that callers send: labelIds, q with a title/name, showDeleted, trashed.</summary>
+        /// <summary>The few list filters that callers send: labelIds, q with a title/name, parents, owners, showDeleted, trashed.</summary>
         private static List<JObject> Filter(Route route, List<JObject> items, Dictionary<string, string> query)
         {
             if (query.TryGetValue("labelIds", out var labels))
@@ -194,13 +194,42 @@ namespace Google.Apis.LocalStandIn
                 string parent = m.Groups[1].Value == "root" ? "root_" + route.User : m.Groups[1].Value;
                 if (m.Success)
                     items = items.Where(i => i["parents"] is JArray p && p.Any(x => (string)x["id"] == parent)).ToList();
+                foreach (System.Text.RegularExpressions.Match o in System.Text.RegularExpressions.Regex.Matches(q, @"'([^']+)'\s+(not\s+)?in\s+owners"))
+                {
+                    bool owned(JObject i) => i["owners"] is JArray a && a.Any(x => string.Equals((string)x["emailAddress"], o.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
+                    items = items.Where(i => owned(i) != o.Groups[2].Success).ToList();
+                }
                 var t = System.Text.RegularExpressions.Regex.Match(q, @"title\s*=\s*'((?:[^'\\]|\\.)*)'");
                 if (t.Success)
                     items = items.Where(i => (string)i["title"] == t.Groups[1].Value.Replace("\\'", "'")).ToList();
             }
+            if (route.Service == "drive" && route.Collection == "files")
+            {
+                // A drive's root folder is not an item of files.list; a user sees the files of My Drive that are
+                // theirs or shared with them (shared drive items are listed by drive).
+                items = items.Where(i => !(((string)i["id"] ?? string.Empty).StartsWith("root_", StringComparison.Ordinal)
+                    || ((string)i["id"] ?? string.Empty).StartsWith("appdata_", StringComparison.Ordinal))).ToList();
+                if (route.User.Contains("@"))
+                    items = items.Where(i => i["driveId"] != null || i["teamDriveId"] != null || CanSee(route, i)).ToList();
+            }
             if (query.TryGetValue("showDeleted", out var sd) && sd == "false")
                 items = items.Where(i => (string)i["status"] != "cancelled").ToList();
             return items;
+        }
+
+        /// <summary>Whether the acting user owns a Drive file or holds a permission on it (for the user, the domain or anyone).</summary>
+        private static bool CanSee(Route route, JObject item)
+        {
+            string user = route.User;
+            if (item["owners"] is JArray owners && owners.Any(o => string.Equals((string)o["emailAddress"], user, StringComparison.OrdinalIgnoreCase)))
+                return true;
+            string permissions = Path.Combine(route.Folder, Route.Safe((string)item["id"] ?? string.Empty), "permissions");
+            if (!Directory.Exists(permissions)) return false;
+            string domain = user.Substring(user.IndexOf('@') + 1);
+            return Directory.GetFiles(permissions, "*.json").Select(f => JObject.Parse(File.ReadAllText(f))).Any(p =>
+                (string)p["type"] == "anyone"
+                || string.Equals((string)p["emailAddress"] ?? (string)p["value"], user, StringComparison.OrdinalIgnoreCase)
+                || (string)p["type"] == "domain" && string.Equals((string)p["domain"] ?? (string)p["value"], domain, StringComparison.OrdinalIgnoreCase));
         }
 
         private static string ListName(string collection)

@@ -35,7 +35,7 @@ namespace PoweredBy.ToolsService;
 /// a second request for the same configuration does not start a parallel import while the first is
 /// still running.
 /// </summary>
-public class ToolsService : IToolsService
+public partial class ToolsService : IToolsService
 {
     private static readonly Logger Logger = NLog.LogManager.GetLogger("TOOLS-SERVICE");
 

@@ -44,6 +44,11 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
         private string _totalEmailUserLevelErrors;
         private string _totalFileUserLevelErrors;
         /// <summary>
+        /// The values of the report queries' parameters: this scan's rows are those written under
+        /// the application name (FileScanStatistics and EmailStatsAggregator write them so).
+        /// </summary>
+        private Dictionary<string, object> _queryParameters;
+        /// <summary>
         /// Decides which half of the fields Init fills in. With File, the mail stores and queries
         /// stay null. With Email, the file ones stay null.
         /// </summary>
@@ -68,6 +73,12 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
         {
             try
             {
+                _queryParameters = new Dictionary<string, object>
+                {
+                    { "@" + nameof(ParameterValues.RequestId), _configuration.ApplicationName },
+                    { "@" + nameof(ParameterValues.Limit), OverLimitChecker.SHARED_DRIVE_OVER_LIMIT }
+                };
+
                 // Only File and Both open the file stores. Calling GetSummaryFileReport when the
                 // source is Email dereferences a null store.
                 if (_scanSourceOption == ScanSourceOption.File || _scanSourceOption == ScanSourceOption.Both)
@@ -88,6 +99,8 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                     _errorCountQuery = $@"SELECT Count(*) as Count FROM {nameof(ScanErrorEntity)} WHERE {nameof(ScanErrorEntity.UserLevelError)} = 0";
                     _totalFileUserLevelErrors = $@"SELECT Count(*) as Count FROM {nameof(ScanErrorEntity)} WHERE {nameof(ScanErrorEntity.UserLevelError)} = 1";
                     _isItemLimitMetQuery = FileStatisticsModel.IsItemLimitMetQuery();
+                    _statisticsDataFactory.ExecuteCustomQuery(FileStatisticsModel.CreateTableQuery);
+                    _uniqueFileFactory.ExecuteCustomQuery(UniqueFilesStatisticsModel.CreateTableQuery);
                 }
 
                 // Only Both and Email open the mail stores. With File alone,
@@ -99,6 +112,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                     _scanMailFolderFactory = _dbAccessCreator.Create(_configuration, typeof(EmailScanFolderEntity), _configuration.ApplicationName, true);
                     _statisticsMailDataFactory = _dbAccessCreator.Create(_configuration, typeof(EmailScanStatisticsEntity), _configuration.ApplicationName, true);
                     _totalEmailQuery = EmailStatisticsModel.BuildQuery();
+                    _statisticsMailDataFactory.ExecuteCustomQuery(EmailStatisticsModel.CreateTableQuery);
                     _totalFolderQuery = $@"SELECT 
 		                                    Count(*) as Count 
 	                                    FROM 
@@ -143,6 +157,9 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                 _mailErrorFactory?.Recreate();
                 _scanMailFolderFactory?.Recreate();
                 _statisticsMailDataFactory?.Recreate();
+                _statisticsDataFactory?.ExecuteCustomQuery(FileStatisticsModel.ClearQuery);
+                _uniqueFileFactory?.ExecuteCustomQuery(UniqueFilesStatisticsModel.ClearQuery);
+                _statisticsMailDataFactory?.ExecuteCustomQuery(EmailStatisticsModel.ClearQuery);
             }
             catch (Exception exc)
             {
@@ -276,9 +293,9 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
 
         private FileStatisticsModel GetFileStatistics()
         {
-            FileStatisticsModel result = FileStatisticsModel.BuildFromDictionary(_statisticsDataFactory.ExecuteCustomQuery(_totalFileQuery));
+            FileStatisticsModel result = FileStatisticsModel.BuildFromDictionary(_statisticsDataFactory.ExecuteCustomQuery(_totalFileQuery, _queryParameters));
 
-            Dictionary<string, object> customValues = _statisticsDataFactory.ExecuteCustomQuery(_isItemLimitMetQuery);
+            Dictionary<string, object> customValues = _statisticsDataFactory.ExecuteCustomQuery(_isItemLimitMetQuery, _queryParameters);
             // OverLimit must come back as a long. Any other boxed type makes the cast throw, and
             // the whole file report is aborted.
             if (customValues != null && customValues.TryGetValue("OverLimit", out object val))
@@ -395,7 +412,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
 
         private EmailStatisticsModel GetEmailStatistics()
         {
-            return EmailStatisticsModel.BuildFromDictionary(_statisticsMailDataFactory.ExecuteCustomQuery(_totalEmailQuery));
+            return EmailStatisticsModel.BuildFromDictionary(_statisticsMailDataFactory.ExecuteCustomQuery(_totalEmailQuery, _queryParameters));
         }
 
         private long GetEmailFolders()

@@ -1,13 +1,16 @@
+using mireza.Common;
 using mireza.Migration.Core;
+using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.ExchangeWS;
+using mireza.Migration.ExchangeWS.ServiceResolver;
 using System;
 using System.Collections.Generic;
 
 namespace PoweredBy.TestConnectionService.TestConnection;
 
 /// <summary>
-/// Connection test of an Exchange / Office 365 source: the Exchange Web Services exporter opens
-/// the inbox of the configured account.
+/// Connection test of an Exchange / Office 365 source: the Exchange Web Services exporter resolves
+/// the service for the test user, then opens that user's inbox.
 /// </summary>
 public class OfficeExportTestConnection : BaseTestConnection
 {
@@ -22,9 +25,22 @@ public class OfficeExportTestConnection : BaseTestConnection
     {
         var exporter = new ExchangeWsUserExporter(configuration);
 
+        // As the console's export test: the test user's mailbox, signed in as the administrator.
+        var resolverArgs = new ExchangeServiceResolverArgs
+        {
+            UserId = "testUser1",
+            AdminEmail = configuration.ExchangeWsAdminNameExport,
+            AdminPassword = configuration.ExchangeWsAdminPasswordExport,
+            UserEmail = AsUserEmailHelper.ImportExportAsEmailAddress(configuration.ExchangeWsTestUserNameExport, configuration.ExchangeWsDomainNameExport, false),
+            UserPassword = configuration.ExchangeWsAdminPasswordExport,
+            AuthenticationConfiguration = new AuthenticatedServiceConfiguration(configuration, true)
+        };
+
+        // The exporter has no service until Init resolves one, so Init is the first, critical step.
         return new List<TestAction>
         {
-            CreateAction("Exchange Web Services connection", exporter.TestConnection, true)
+            CreateAction("Initialize connection to Exchange Web Services (EWS)", () => exporter.Init(resolverArgs), true),
+            CreateAction("Test Binding to Exchange Web Services (EWS)", exporter.TestConnection, true)
         };
     }
 }

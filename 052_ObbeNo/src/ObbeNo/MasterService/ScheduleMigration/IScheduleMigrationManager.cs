@@ -15,6 +15,11 @@ namespace PoweredBy.MasterService.ScheduleMigration
         /// A cancel names both the kind of schedule and the configuration it belongs to.
         /// </summary>
         void Cancel(ScheduleType scheduleType, Guid configurationId);
+        /// <summary>
+        /// Drops what is held in memory for the configuration and takes up its stored schedule
+        /// again, if it still has one (the store is left as it is).
+        /// </summary>
+        void Reload(Guid configurationId);
 
         void Init();
     }

@@ -193,6 +193,9 @@ namespace PoweredBy.MasterService.EnvironmentScan
             }
 
             this._modelsMap = itemsToScan;
+            // The report's CSV lists the scan units of these users (EnvironmentScanReportGenerator
+            // reads the export user names from the options' items).
+            this._request.Options.ItemsToScan = itemsToScan.Values.ToList();
             _onFetchScanItemsCompletedEvent?.Invoke(this, new OnFetchScanItemsCompletedEventArgs(itemsToScan.Values, totalCount));
 
             this.StartStatisticsAggregatorTask();

@@ -28,7 +28,7 @@ namespace PoweredBy.MasterService.ScheduleMigration
 	/// progress reaches a percent. Pending trigger entries are keyed by the configuration being
 	/// watched, and each list holds at most one entry per ConfigurationId.
 	/// </summary>
-	public class ScheduleMigrationManager : IScheduleMigrationManager
+	public partial class ScheduleMigrationManager : IScheduleMigrationManager
 	{
 		private static readonly Logger Logger = LogManager.GetLogger(nameof(ScheduleMigrationManager));
 

@@ -23,13 +23,13 @@ namespace mireza.Migration.Report
 	{
 		/// <summary>
 		/// Resolves the resource folder once, next to the entry executable.
-		/// Assembly.GetEntryAssembly() is null when the code is hosted from unmanaged code, and the
-		/// type initializer would then throw.
+		/// Assembly.GetEntryAssembly() is null when the code is hosted (from unmanaged code, in a
+		/// second application domain); the application's base folder stands in for it then.
 		/// </summary>
 		static ReportGenerator()
 		{
 			ResourceFileLocation = string.Format("{0}{1}ResourceFiles{1}",
-				Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), Path.DirectorySeparatorChar);
+				Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location ?? AppDomain.CurrentDomain.BaseDirectory), Path.DirectorySeparatorChar);
 		}
 
 		public static string ResourceFileLocation { get; private set; }

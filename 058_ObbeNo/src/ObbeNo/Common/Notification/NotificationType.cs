@@ -17,6 +17,7 @@ namespace PoweredBy.Common.Notification
         Standard = None,
         Default = None,
         CategorizedMessage = None,
+        Automatic = None,
         FailedUsers = FailedUser,
         MigrationInProgress = InProgress
     }
@@ -38,6 +39,7 @@ namespace PoweredBy.Common.Notification
         Message = Info,
         Information = Info,
         International = Info,
+        TextWithTitle = Info,
         ErrorMessage = Error
     }
 }

@@ -226,6 +226,10 @@ namespace PoweredBy.Common.StorageLocationManager
         {
             return CreateDirectory(Path.Combine(GetProjectRootFolder(customerId, applicationName),@"EnvironmentScanReport"));
         }
+        public string GetEnvironmentScanReportHistoryFolder(Guid customerId, string applicationName)
+        {
+            return CreateDirectory(Path.Combine(GetProjectRootFolder(customerId, applicationName),@"EnvironmentScanReportsHistory"));
+        }
         public string GetMigrationFileTemporaryFolder(Guid customerId, string applicationName)
         {
             return CreateDirectory(Path.Combine(GetProjectRootFolder(customerId, applicationName),@"Temp"));

@@ -1,33 +1,13 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using mireza.Migration.Core;
-using PoweredBy.Common.Core;
-using PoweredBy.Common.Core.Search.Index;
-using PoweredBy.Common.Interfaces.Search;
-using PoweredBy.Common.PlatformSearch;
-using PoweredBy.Common.Users;
-using PoweredBy.DataAccess.DataProviders.Global;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.Models.Search;
 using PoweredBy.MigrationInterface;
-using PoweredBy.MigrationInterface.Attributes;
-using PoweredBy.MigrationInterface.Configuration;
-using PoweredBy.MigrationInterface.Generic;
-using PoweredBy.MigrationInterface.Trace;
 using PoweredBy.Web.Models;
-using PoweredBy.Web.Models.CloudBroker;
 using PoweredBy.Web.Models.Common;
-using PoweredBy.Web.Models.ConfirmationModels;
 using PoweredBy.Web.Models.Connections;
-using PoweredBy.Web.Models.Dashboard;
-using PoweredBy.Web.Models.Generic;
-using PoweredBy.Web.Models.Generic.DataGrid;
-using PoweredBy.Web.Models.Generic.Table;
-using PoweredBy.Web.Models.Generic.TokenInput.MultiselectController;
-using PoweredBy.Web.Models.Generic.TokenInput.MultiSelectController;
 using System;
 using System.Collections.Generic;
-using ConfigurationModel = PoweredBy.Web.Models.ConfigurationModel;
 
 namespace PoweredBy.Web.App_Start
 {

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
-using CloudConfig.Common.Models;
+using ActionType = CloudConfig.Common.Models.ActionType;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Web.Helpers;
@@ -56,7 +56,7 @@ namespace PoweredBy.Web.Controllers
             {
                 CloudConfigLogsFilterParams filters = new CloudConfigLogsFilterParams
                 {
-                    Action = parameters.FilterAction,
+                    Action = Enum.IsDefined(typeof(ActionType), parameters.FilterAction) ? ((ActionType)parameters.FilterAction).ToString() : null,
                     ClientVersion = parameters.FilterClientVersion,
                     Description = parameters.FilterDescription,
                     ImportName = parameters.FilterImportName,
@@ -149,21 +149,21 @@ namespace PoweredBy.Web.Controllers
         #region Mapping Functions
 
         /// <summary>
-        /// Maps a stored log entry to the table row model; Action becomes the enum member name, or
-        /// null when the value has no name in ActionType.
+        /// Maps a stored log entry to the table row model; Action is stored as the ActionType
+        /// member name already.
         /// </summary>
         private CloudConfigLogsModel CloudConfigLogsEntryMapperFunction(CloudConfigLogsEntry entry)
         {
             return new CloudConfigLogsModel
             {
-                Action = Enum.GetName(typeof(ActionType), entry.Action),
+                Action = entry.Action,
                 Date = entry.Date,
                 ActionTime = entry.Date.ToString("MM/dd/yyyy hh:mm:ss tt"),
                 Description = entry.Description,
                 IpAddress = entry.IpAddress,
                 ImportName = entry.ImportName,
                 ClientVersion = entry.ClientVersion,
-                CloudConfigItemType = !entry.CloudConfigAdministrationItemId.HasValue
+                CloudConfigItemType = entry.CloudConfigAdministrationItemId <= 0
             };
         }
 

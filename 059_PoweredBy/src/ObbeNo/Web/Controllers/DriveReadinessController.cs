@@ -54,8 +54,8 @@ namespace PoweredBy.Web.Controllers
                 // start a scan for their own configuration.
                 StartDriveReadinessScan command = new StartDriveReadinessScan
                 {
-                    ConfigurationId = WebDependencies.UserInfoProvider.CurrentUser.ConfigurationInfo.ConfigurationId,
-                    CustomerId = WebDependencies.UserInfoProvider.CurrentUser.CustomerId
+                    ConfigurationId = Dependencies.UserInfoProvider.CurrentUser.ConfigurationInfo.ConfigurationId,
+                    CustomerId = Dependencies.UserInfoProvider.CurrentUser.CustomerId
                 };
 
                 // SendCommand only dispatches the command; a 200 here means the command was sent,
@@ -84,8 +84,8 @@ namespace PoweredBy.Web.Controllers
             {
                 StopDriveReadinessScan command = new StopDriveReadinessScan
                 {
-                    ConfigurationId = WebDependencies.UserInfoProvider.CurrentUser.ConfigurationInfo.ConfigurationId,
-                    CustomerId = WebDependencies.UserInfoProvider.CurrentUser.CustomerId
+                    ConfigurationId = Dependencies.UserInfoProvider.CurrentUser.ConfigurationInfo.ConfigurationId,
+                    CustomerId = Dependencies.UserInfoProvider.CurrentUser.CustomerId
                 };
 
                 // Stop sends its command without first checking whether a scan is running.
@@ -140,8 +140,8 @@ namespace PoweredBy.Web.Controllers
         {
             DriveReadinessScanStatusRequest request = new DriveReadinessScanStatusRequest
             {
-                ConfigurationId = WebDependencies.UserInfoProvider.CurrentUser.ConfigurationInfo.ConfigurationId,
-                CustomerId = WebDependencies.UserInfoProvider.CurrentUser.CustomerId,
+                ConfigurationId = Dependencies.UserInfoProvider.CurrentUser.ConfigurationInfo.ConfigurationId,
+                CustomerId = Dependencies.UserInfoProvider.CurrentUser.CustomerId,
                 IncludeTests = includeTests
             };
 

@@ -4,6 +4,7 @@ using PoweredBy.Common.Models;
 using PoweredBy.Common.User;
 
 using PoweredBy.DataAccess.Models;
+using EmailNotificationType = PoweredBy.Common.Models.EmailNotificationType;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models.EmailNotifications;
@@ -29,7 +30,7 @@ using MelveVia.Grpc.Common.Interfaces;
 namespace PoweredBy.Web.Controllers
 {
     [Authorize]
-    public class EmailTemplatesController : BaseApiController
+    public partial class EmailTemplatesController : BaseApiController
     {
         private readonly ICommonWebDependencies _commonDependencies;
         private readonly IEmailNotificationsManager _emailNotificationsManager;
@@ -80,8 +81,8 @@ namespace PoweredBy.Web.Controllers
                 Subject = e.Subject,
                 Body = e.Body,
                 Enable = e.Enable,
-                Type = e.Type,
-                Name = GetEmailTypeName(e.Type),
+                Type = ToTemplateType(e.Type),
+                Name = GetEmailTypeName(ToTemplateType(e.Type)),
                 Data = GetDataByType(e)
             };
         }
@@ -89,7 +90,7 @@ namespace PoweredBy.Web.Controllers
         private object GetDataByType(EmailNotificationModel e)
         {
             object data = null;
-            switch (e.Type)
+            switch (ToTemplateType(e.Type))
             {
                 case EmailNotificationType.UserSummary:
                     if (e is MigrationSummaryEmailNotificationModel migrationSummaryEmailNotification)
@@ -191,7 +192,7 @@ namespace PoweredBy.Web.Controllers
             var emailTemplateModels = _emailNotificationsManager.Get(result.CurrentProject.Id).Select(MapEmailTemplateModel).ToList();
             result.EmailNotifications = emailTemplateModels.Cast<BaseEmailTemplateModel>().ToList();
             result.CurrentEmailNotification = emailTemplateModels.First(e => e.Type == type);
-            result.CurrentEmailNotification.Parameters = _emailNotificationsManager.GetParameters(_commonDependencies.LocalizationProvider, type);
+            result.CurrentEmailNotification.Parameters = _emailNotificationsManager.GetParameters(_commonDependencies.LocalizationProvider, ToParametersType(type));
 
             if (type == EmailNotificationType.ScheduledMigration)
             {

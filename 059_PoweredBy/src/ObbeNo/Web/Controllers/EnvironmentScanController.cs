@@ -127,13 +127,13 @@ namespace PoweredBy.Web.Controllers
                     case SourcePlatform.FileSystem:
                         requestOptions = new FileSystemScanEnvironmentOptions();
                         break;
-                    case SourcePlatform.GDrive:
+                    case SourcePlatform.GoogleApps:
                         requestOptions = new GoogleDriveScanEnvironmentOptions();
                         break;
                     case SourcePlatform.SharePoint:
                         requestOptions = new SharePointScanEnvironmentOptions();
                         break;
-                    case SourcePlatform.OneDrive:
+                    case SourcePlatform.Office:
                         requestOptions = new OneDriveScanEnvironmentOptions();
                         break;
                     case SourcePlatform.Exchange:
@@ -214,7 +214,7 @@ namespace PoweredBy.Web.Controllers
                         ProjectId = currentConfiguration.ProjectId,
                     };
 
-                    this.configurationRepository.Update(entry, this.Dependencies.UserInfoProvider.CurrentUser.UserId, false);
+                    this.configurationRepository.Update(entry, this.Dependencies.UserInfoProvider.CurrentUser.UserId);
                     this.connectionConfigurationHelper.MergeConnectionFiles(sourceConnectionId, destinationConnectionId, parameters.ConfigurationId);
                 }
                 return this.StartScanInternal(parameters.ConfigurationId, configuration, requestOptions);
@@ -533,8 +533,8 @@ namespace PoweredBy.Web.Controllers
                     return false;
                 }
 
-                isTrial = migrationLicense.LicenseType == LicenseType.ExportTrial
-                    || migrationLicense.LicenseType == LicenseType.ExportTrialDomain;
+                isTrial = migrationLicense.LicenseType == LicenseType.StandardTrial
+                    || migrationLicense.LicenseType == LicenseType.FlamingoTrial;
                 hasExportLicense = DateTime.UtcNow < new DateTime(migrationLicense.ExpiryTicks, DateTimeKind.Utc);
             }
             catch (Exception ex)
@@ -683,7 +683,7 @@ namespace PoweredBy.Web.Controllers
                         result.ScanSourceOptions = new List<ScanSourceOption> { ScanSourceOption.Archive, };
                         break;
                     }
-                case SourcePlatform.GDrive:
+                case SourcePlatform.GoogleApps:
                     {
                         result.ReportType = EnvironmentScanReportType.GDrive;
                         result.ScanSourceOptions = new List<ScanSourceOption> { ScanSourceOption.TopFolder, ScanSourceOption.Mailbox, ScanSourceOption.Archive, };
@@ -701,7 +701,7 @@ namespace PoweredBy.Web.Controllers
                         result.ScanSourceOptions = new List<ScanSourceOption> { ScanSourceOption.Archive, };
                         break;
                     }
-                case SourcePlatform.OneDrive:
+                case SourcePlatform.Office:
                     {
                         result.ReportType = EnvironmentScanReportType.OneDrive;
                         result.ScanSourceOptions = new List<ScanSourceOption> { ScanSourceOption.TopFolder, ScanSourceOption.Mailbox, ScanSourceOption.Archive, };
@@ -756,7 +756,7 @@ namespace PoweredBy.Web.Controllers
             result.State = EnvironmentScannerStatus.NoStatus;
             if (currentScan?.ConfigurationId == configurationId)
             {
-                result.State = currentScan.Status ?? EnvironmentScannerStatus.NoStatus;
+                result.State = currentScan.Status;
             }
 
             if (result.State == EnvironmentScannerStatus.NoStatus && databaseReport != null)

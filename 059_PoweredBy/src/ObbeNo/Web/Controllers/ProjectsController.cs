@@ -59,7 +59,7 @@ namespace PoweredBy.Web.Controllers
                 if (!string.IsNullOrEmpty(key))
                 {
                     projectState = volumeCapRequester.GetVolumeState(
-                        new VolumeCapRequestParameters(domainName, key, LicenseType.Main), true);
+                        new VolumeCapRequestParameters(domainName, key, LicenseType.Standard), true);
                     // Uncapped domains leave the model at its defaults, so callers treat a default
                     // model as no cap.
                     if (projectState.Capped)
@@ -229,7 +229,7 @@ namespace PoweredBy.Web.Controllers
 
                 // update the configuration instance for the configuration
                 var configurationInstance = ConfigurationUtils.DeserializeConfiguration(
-                    configEntry.Configuration, configEntry.Id, includeCredentialsAndPaths: true);
+                    configEntry.Configuration, configEntry.Id, true);
 
                 // you cannot rename a configuration that has the same name as another configuration under the same project.
                 if (ProjectHasConfigurationNamed(configEntry.ProjectId, newName) && newName != configEntry.Name)
@@ -433,7 +433,7 @@ namespace PoweredBy.Web.Controllers
 
                 // this is a deep copy operation
                 var configObj = ConfigurationUtils.DeserializeConfiguration(originalConfEntry.Configuration,
-                    data.ConfigurationId, includeCredentialsAndPaths: true);
+                    data.ConfigurationId, true);
 
                 // The copy points its Exchange web service domain at the Gmail domain and is bound
                 // to this installation's database, hybrid DB and multi-server mode, whatever the
@@ -584,68 +584,24 @@ namespace PoweredBy.Web.Controllers
             DeleteConfigurationParameters parameters)
         {
             var titleMessage = NotificationMessage.Create("Configuration deletion is finished.");
-            var successMessage = NotificationMessage.Create("Configuration '{0}' has been deleted.", parameters.ConfigurationName);
-            var failureMessage = NotificationMessage.Create("Unable to remove configuration '{0}'", parameters.ConfigurationName);
+            var successMessage = NotificationMessage.Create("Configuration '{0}' has been deleted.", dataAccessDependencies.ConfigurationRepository.GetById(parameters.ConfigurationId)?.Name);
+            var failureMessage = NotificationMessage.Create("Unable to remove configuration '{0}'", dataAccessDependencies.ConfigurationRepository.GetById(parameters.ConfigurationId)?.Name);
 
             // get all configs on project belonging to current userok.
             var configEntities = dataAccessDependencies.ConfigurationRepository.GetAll().ToList();
 
-            // get all migration information on installation
-            var migrationInfoItems = (await serviceCaller.GetMigrationHistoryItems()).ToList();
-
             var notifMessages = new List<NotificationMessage>();
+            var customerId = configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.CustomerId;
 
-            foreach (var config in configEntities.Where(config => parameters.Ids.Contains(config.Id)))
+            foreach (var config in configEntities.Where(config => config.Id == parameters.ConfigurationId))
             {
-                // if there is no job history, just delete and skip
-                if (migrationInfoItems.All(info => info.OriginalConfigurationId != config.Id))
-                {
-                    notifMessages.AddRange(DeleteConfigEntity(config, param: parameters));
-                    continue;
-                }
-
-                // verify no jobs are running using this config
-                var configIdsToRemove = new List<Guid> { config.Id };
-                var pendingJobs = migrationInfoItems.Where(info => info.OriginalConfigurationId == config.Id);
-                configIdsToRemove.AddRange(pendingJobs.Select(job => job.JobId));
-
-                var states = await serviceCaller.GetMigrationProcessStateList(configIdsToRemove);
-
-                // If any of the configuration is running, send a message to notify the user
-                if (states.Any(state => state.State == MigrationProcessState.Running))
+                // verify no migration is running on this config (the primary service's state of it);
+                // the repository delete then removes its histories, items and child configurations.
+                if (migrationServiceClient.GetOverallMigrationStatus(customerId, config.Id) == MigrationProcessState.Running)
                 {
                     notifMessages.Add(NotificationMessage.Create("Configuration '{0}' cannot be deleted, migration is currently in progress.", config.Name));
                     continue;
                 }
-
-                // The list is rebuilt from states so that only ids the state service actually
-                // reported are removed, not every job id from history.
-                configIdsToRemove = new List<Guid> { config.Id };
-
-                foreach (var state in states)
-                {
-                    var migrationInfo =
-                        migrationInfoItems.FirstOrDefault(item => item.JobId == state.Id && item.HubId != null);
-
-                    // Hub files are only cleaned up for jobs that ran through a hub and stored a
-                    // hub configuration; other jobs only have their records removed.
-                    if (migrationInfo != null && !string.IsNullOrEmpty(migrationInfo.HubConfiguration))
-                    {
-                        var hubConfig =
-                            JsonConvert.DeserializeObject<Configuration>(migrationInfo.HubConfiguration);
-
-                        serviceCaller.RemoveLocalFilesAndChildConfigurations((Guid)migrationInfo.HubId,
-                            hubConfig.GetMigrationFolderMainPart(),
-                            false,
-                            newSession: true);
-                    }
-
-                    configIdsToRemove.Add(state.Id);
-                }
-
-                // 4.7.4 we need to remove histories first due to the cascaded key between configs and histories
-                // we want history to be removed before configs and not throw an exception
-                serviceCaller.RemoveConfigurations(configIdsToRemove);
 
                 notifMessages.AddRange(DeleteConfigEntity(config, param: parameters));
             }
@@ -658,7 +614,7 @@ namespace PoweredBy.Web.Controllers
             {
                 var notificationResult = PublishUserWarningNotification(
                     failureMessage,
-                    notifMessages.ToArray());
+                    notifMessages[0]);
 
                 if (notificationResult != null)
                 {
@@ -679,7 +635,7 @@ namespace PoweredBy.Web.Controllers
 
             // The response is always success true; failures are reported only through the
             // notifications.
-            return CreateSuccessResponse(true, publishMessages.ToArray());
+            return CreateSuccessResponse(true, publishMessages.FirstOrDefault());
         }
 
         /// <summary>
@@ -711,7 +667,7 @@ namespace PoweredBy.Web.Controllers
                 {
                     // If caching, we need to refresh the next time we got the configurtion.
                     // We can clear the cached entry here.
-                    cacheProvider.Remove(CacheKeys.Projects(result.Value.ProjectId));
+                    cacheProvider.Remove(ConfigurationContextFilter.ProjectCacheKey(result.Value.ProjectId));
                 }
 
                 return result;

@@ -6,6 +6,7 @@ using PoweredBy.Domain.Interfaces;
 using System;
 using System.Threading.Tasks;
 using mireza.Migration.Core;
+using Resources = PoweredBy.Web.Helpers.FlamingoResources;
 
 namespace PoweredBy.Web.Helpers
 {
@@ -67,7 +68,7 @@ namespace PoweredBy.Web.Helpers
         {
             _flamingoCallbackManager.CheckIsFlamingoVersion();
 
-            await TrackLoginAction(userInfo, ActivityType.LOGOUT, "Logged off");
+            await TrackLoginAction(userInfo, ActivityType.UserLogout, "Logged off");
         }
 
 
@@ -75,7 +76,7 @@ namespace PoweredBy.Web.Helpers
         {
             _flamingoCallbackManager.CheckIsFlamingoVersion();
 
-            await TrackLoginAction(userInfo, ActivityType.LOGIN, "Logged In");
+            await TrackLoginAction(userInfo, ActivityType.UserLogin, "Logged In");
         }
 
 
@@ -101,15 +102,15 @@ namespace PoweredBy.Web.Helpers
 
                 switch (activityType)
                 {
-                    case ActivityType.MIGRATION_CONFIGURATION_COMPLETED:
+                    case ActivityType.ConfigurationStep1:
                         message = Resources.CommonMessages.flamingo_migration_setup_done_with_number;
                         message = string.Format(message, 1);
                         break;
-                    case ActivityType.MIGRATION_CONFIGURATION_UPDATED:
+                    case ActivityType.ConfigurationStep2:
                         message = Resources.CommonMessages.flamingo_migration_setup_done_with_number;
                         message = string.Format(message, 2);
                         break;
-                    case ActivityType.OBJECT_SELECTION_COMPLETED:
+                    case ActivityType.ConfigurationStep3:
                         message = Resources.CommonMessages.flamingo_migration_setup_done_with_number;
                         message = string.Format(message, 3);
                         break;
@@ -153,7 +154,7 @@ namespace PoweredBy.Web.Helpers
             {
                 // This always looks up the session's current user, even when the item was built
                 // from a UserInfo passed in by the caller.
-                var user = this._dataAccessDependencies.UserRepository.GetById(this._userInfoProvider.CurrentUser.UserId);
+                var user = this._dataAccessDependencies.UserRepository.GetUser(this._userInfoProvider.CurrentUser.UserId);
                 if (user != null)
                 {
                     activityItem.User = user.Login;
@@ -203,7 +204,7 @@ namespace PoweredBy.Web.Helpers
                 // exception is caught and logged below, so nothing is sent.
                 Configuration configuration = _flamingoCallbackManager.GetFirstConfigurationByCustomerId(user.CustomerId);
 
-                ActivityType activityType = status.Success ? ActivityType.COMPLETE_MIGRATION_SUCCESSFULLY : ActivityType.THE_MIGRATION_HAS_FAILED;
+                ActivityType activityType = status.Success ? ActivityType.MigrationCompleted : ActivityType.MigrationFailed;
                 // On failure, status.Message is formatted into the error text; on success, the
                 // fixed resource message is used as is.
                 string message = status.Success ? Resources.CommonMessages.flamingo_migration_done_successfully : string.Format(Resources.CommonMessages.flamingo_migration_done_with_error, status.Message);

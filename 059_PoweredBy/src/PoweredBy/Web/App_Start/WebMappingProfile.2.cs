@@ -192,7 +192,7 @@ namespace PoweredBy.Web.App_Start
                         // for example a moniker, the separator, then "mail.example.org:443";
                         // ParseScalixConnectionString reads the address back through a URI parse
                         // rather than splitting this text.
-                        value = string.Format("{0}" + Text.SpaceSeparator + "{1}:{2}", protocolMoniker, export.ServerAddress, export.ServerPort);
+                        value = string.Format("{0}" + Uri.SchemeDelimiter + "{1}:{2}", protocolMoniker, export.ServerAddress, export.ServerPort);
                     }
                 }
                 return value;

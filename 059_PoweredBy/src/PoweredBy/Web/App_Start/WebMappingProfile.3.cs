@@ -1,6 +1,5 @@
 using AutoMapper;
 using mireza.Common;
-using mireza.Common.Helpers;
 using mireza.Migration.Core;
 using PoweredBy.Common;
 using PoweredBy.Domain.ConfigurationModels;
@@ -19,11 +18,10 @@ namespace PoweredBy.Web.App_Start
         /// </summary>
         partial void MapConfigurationModels()
         {
-            // map BoxExportModel
-            CreateMap<BoxExportModel, BoxExport>().ForMember(dest => dest.Options, opt => opt.Ignore());
-            // The reverse map keeps Options. Only the form-to-configuration direction ignores it,
-            // so a form post never overwrites stored options.
-            CreateMap<BoxExport, BoxExportModel>();
+            // map BoxExportModel (the Box settings page's BoxExportSettingsModel and the stored
+            // BoxExportSettings, which have no Options member)
+            CreateMap<PoweredBy.Web.Models.Configuration.BoxExportSettingsModel, BoxExportSettings>();
+            CreateMap<BoxExportSettings, PoweredBy.Web.Models.Configuration.BoxExportSettingsModel>();
 
             // map ExchangeExportNewModel
             CreateMap<ExchangeExportNewModel, ExchangeNewVersionExport>()
@@ -36,9 +34,9 @@ namespace PoweredBy.Web.App_Start
             // map HostedExchangeExportModel
             CreateMap<HostedExchangeExportModel, HostedExchangeExport>()
                 .ForMember(dest => dest.MigrationPlatformExport, opt => opt.MapFrom(src => ToDefaultExportPlatform(src.SelectedExchangeVersion)))
-                .ForMember(dest => dest.SelectedPlatform, opt => opt.MapFrom(src => GetPlatformName(src.SelectedPlatform)))
+                .ForMember(dest => dest.SelectedPlatform, opt => opt.MapFrom(src => MapHostedExchangePlatform(src.SelectedPlatform)))
                 .ForMember(dest => dest.SelectedProvider, opt => opt.MapFrom(src => GetProviderName(src.SelectedProvider)))
-                .ForMember(dest => dest.ExchangeUrl, opt => opt.MapFrom(src => src.ExchangeUrl));
+                .ForMember(dest => dest.AutoDiscoveryUrl, opt => opt.MapFrom(src => src.ExchangeUrl));
 
             // Rebuilds the platform and provider objects from the names stored on the
             // configuration; the forward map keeps only their names.
@@ -47,13 +45,14 @@ namespace PoweredBy.Web.App_Start
                 .ForMember(dest => dest.SelectedProvider, opt => opt.MapFrom(src => CreateProvider(src.SelectedProvider)));
 
             // map ImapExportAdvancedModel
+            // (the special folder list of this profile is exchangmeltaLiaNames, read when the map runs)
             CreateMap<ImapExportAdvancedModel, ImapExportAdvanced>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, specialFolderNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, exchangmeltaLiaNames)));
 
             // Splits the stored folder names back into name/value pairs keyed by
             // specialFolderNames, the same list ExtractPairValues uses.
             CreateMap<ImapExportAdvanced, ImapExportAdvancedModel>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, specialFolderNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, exchangmeltaLiaNames)));
 
             // map GoogleVaultSettingsExportAdvancedModel
             CreateMap<GoogleVaultSettingsExportAdvancedModel, GoogleVaultSettingsExportAdvanced>()
@@ -66,10 +65,10 @@ namespace PoweredBy.Web.App_Start
 
             // map OracleCommunicationsExportAdvancedModel
             CreateMap<OracleCommunicationsExportAdvancedModel, OracleCommunicationsExportAdvanced>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, specialFolderNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, exchangmeltaLiaNames)));
 
             CreateMap<OracleCommunicationsExportAdvanced, OracleCommunicationsExportAdvancedModel>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, specialFolderNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, exchangmeltaLiaNames)));
 
             // map OracleCommunicationsExportModel
             CreateMap<OracleCommunicationsExportModel, OracleCommunicationsExport>()
@@ -80,7 +79,7 @@ namespace PoweredBy.Web.App_Start
                     dest.Port = src.Port;
                     // An IP address is kept whole and never split on ':', so an IPv6 address keeps
                     // its colons.
-                    if (Helpers.IsValueIpAddress(src.ServerAddress))
+                    if (PoweredBy.Common.Helpers.IsValueIpAddress(src.ServerAddress))
                     {
                         dest.ServerAddress = src.ServerAddress;
                         return;

@@ -2,11 +2,7 @@ using AutoMapper;
 using mireza.Migration.Core;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Domain.ConfigurationModels;
-using PoweredBy.Domain.ConfigurationModels.Converters;
 using PoweredBy.Domain.ConfigurationModels.Domain;
-using PoweredBy.Domain.Models.IconModels;
-using PoweredBy.Web.Models.Configurations;
-using PoweredBy.Web.Models.File;
 using PoweredBy.Web.Models.Users;
 using System;
 
@@ -47,7 +43,7 @@ namespace PoweredBy.Web.App_Start
             /// </summary>
             internal void MapSelectedExchangeVersionToPlatform(IMemberConfigurationExpression<ExchangeImportModel, ExchangeNewVersionImport, MigrationPlatformImport> e)
             {
-                e.MapFrom(source => ExchangeVersionToImport(source.SelectedExchangeVersion));
+                e.MapFrom(source => GetMigrationPlatformFromExchangeVersionImport(source.SelectedExchangeVersion));
             }
 
             internal void MapPlatformImportToExchangeVersion(IMemberConfigurationExpression<ExchangeNewVersionImport, ExchangeImportModel, mireza.Common.ExchangeVersion> e)

@@ -33,16 +33,16 @@ namespace PoweredBy.Web.App_Start
             // Id is ignored so mapping a configuration onto an existing item never overwrites its
             // key. The content switches and object types are copied one to one.
             CreateMap<mireza.Migration.Core.UserConfiguration, PoweredBy.DataAccess.Models.MigrationItem>()
-                .ForMember(d => d.ProcessMail, x => x.MapFrom(s => s.ProcessMail))
-                .ForMember(d => d.ProcessContacts, x => x.MapFrom(s => s.ProcessContacts))
-                .ForMember(d => d.ProcessTasks, x => x.MapFrom(s => s.ProcessTasks))
-                .ForMember(d => d.ProcessCalendar, x => x.MapFrom(s => s.ProcessCalendar))
-                .ForMember(d => d.ProcessSites, x => x.MapFrom(s => s.ProcessSites))
-                .ForMember(d => d.ProcessDocuments, x => x.MapFrom(s => s.ProcessDocuments))
-                .ForMember(d => d.ProcessNotes, x => x.MapFrom(s => s.ProcessNotes))
-                .ForMember(d => d.ProcessChannels, x => x.MapFrom(s => s.ProcessChannels))
-                .ForMember(d => d.ExportObjectType, x => x.MapFrom(s => s.ExportObjectType))
-                .ForMember(d => d.ObjectType, x => x.MapFrom(s => s.ObjectType))
+                .ForMember(d => d.Mail, x => x.MapFrom(s => s.ProcessMail))
+                .ForMember(d => d.Contacts, x => x.MapFrom(s => s.ProcessContacts))
+                .ForMember(d => d.Tasks, x => x.MapFrom(s => s.ProcessTasks))
+                .ForMember(d => d.Calendar, x => x.MapFrom(s => s.ProcessCalendar))
+                .ForMember(d => d.Sites, x => x.MapFrom(s => s.ProcessSites))
+                .ForMember(d => d.Drive, x => x.MapFrom(s => s.ProcessDocuments))
+                .ForMember(d => d.Notes, x => x.MapFrom(s => s.ProcessNotes))
+                .ForMember(d => d.Channels, x => x.MapFrom(s => s.ProcessChannels))
+                .ForMember(d => d.ExportType, x => x.MapFrom(s => s.ExportObjectType))
+                .ForMember(d => d.ImportType, x => x.MapFrom(s => s.ObjectType))
                 .ForMember(d => d.Id, x => x.Ignore())
                 ;
         }

@@ -10,10 +10,19 @@ namespace PoweredBy.Web.App_Start
         {
             MapConfigurationModels();
             MapAdminModels();
+            MapCloudConfigModels();
+            MapDomainModels();
+            MapSettingsModels();
         }
 
         partial void MapConfigurationModels();
 
         partial void MapAdminModels();
+
+        partial void MapCloudConfigModels();
+
+        partial void MapDomainModels();
+
+        partial void MapSettingsModels();
     }
 }

@@ -6,14 +6,9 @@ using mireza.Common;
 using mireza.Migration.Core;
 using PoweredBy.Domain.Common;
 using PoweredBy.Domain.Models.Statistics;
-using PoweredBy.Domain.Models.Users;
 using PoweredBy.Domain.Utils;
 using PoweredBy.Web.Models.Users;
 using DateTime = System.DateTime;
-using JobFolder = PoweredBy.Web.Models.Users.JobFolder;
-using StorageLocationType = mireza.Migration.Core.StorageLocationType;
-using TimeZoneInfo = PoweredBy.Domain.Common.TimeZoneInfo;
-using UserMigrationJob = PoweredBy.Domain.Models.Users.UserMigrationJob;
 using UserModel = PoweredBy.Web.Models.Users.UserModel;
 
 namespace PoweredBy.Web.App_Start
@@ -28,11 +23,13 @@ namespace PoweredBy.Web.App_Start
         {
             ImapSpecialFolderType.Inbox.ToString(),
             ImapSpecialFolderType.Junk.ToString(),
-            ImapSpecialFolderType.Sent.ToString(),
-            ImapSpecialFolderType.Trashcan.ToString()
+            ImapSpecialFolderType.SentItems.ToString(),
+            ImapSpecialFolderType.Deleted.ToString()
         };
 
-        private static readonly List<string> exchangmeltaLiaNames = new List<string>()
+        // The three folder-name lists below are read when a map uses them (not when the profile
+        // type loads), so a hidden string that cannot be read only fails that map.
+        private static List<string> exchangmeltaLiaNames => new List<string>()
         {
             StringResolver.ResolveString(-755316746),
             StringResolver.ResolveString(-755316790),
@@ -40,7 +37,7 @@ namespace PoweredBy.Web.App_Start
             StringResolver.ResolveString(-755316820)
         };
 
-        private static readonly List<string> alternatmeltaLiaNames = new List<string>()
+        private static List<string> alternatmeltaLiaNames => new List<string>()
         {
             StringResolver.ResolveString(-755316832),
             StringResolver.ResolveString(-755316812),
@@ -52,7 +49,7 @@ namespace PoweredBy.Web.App_Start
         /// Starts with the first three names of exchangmeltaLiaNames, then adds further names, so
         /// lookups against this list also match those three.
         /// </summary>
-        private static readonly List<string> extendedFolderNames = new List<string>()
+        private static List<string> extendedFolderNames => new List<string>()
         {
             StringResolver.ResolveString(-755316746),
             StringResolver.ResolveString(-755316790),
@@ -169,16 +166,16 @@ namespace PoweredBy.Web.App_Start
         {
             switch (value)
             {
-                case ExchangeVersion.Legacy_2007:
-                    return MigrationPlatformExport.Exchange2007Hosted;
-                case ExchangeVersion.Exchange_2010:
-                    return MigrationPlatformExport.Exchange2010Hosted;
-                case ExchangeVersion.Exchange_2013:
-                    return MigrationPlatformExport.Exchange2013Hosted;
-                case ExchangeVersion.Exchange_2016:
-                    return MigrationPlatformExport.Exchange2016Hosted;
-                case ExchangeVersion.Exchange_2019:
-                    return MigrationPlatformExport.Exchange2019Hosted;
+                case ExchangeVersion.MicrosoftExchange2007:
+                    return MigrationPlatformExport.Exchange2007;
+                case ExchangeVersion.MicrosoftExchange2010:
+                    return MigrationPlatformExport.Exchange2010;
+                case ExchangeVersion.MicrosoftExchange2013:
+                    return MigrationPlatformExport.Exchange2013;
+                case ExchangeVersion.MicrosoftExchange2016:
+                    return MigrationPlatformExport.Exchange2016;
+                case ExchangeVersion.MicrosoftExchange2019:
+                    return MigrationPlatformExport.Exchange2019;
                 default:
                     throw new NotSupportedException();
             }
@@ -186,7 +183,7 @@ namespace PoweredBy.Web.App_Start
 
         private static MigrationPlatformExport ToDefaultExportPlatform(ExchangeVersion value)
         {
-            return MigrationPlatformExport.PrivateExchange;
+            return MigrationPlatformExport.Exchange;
         }
 
         /// <summary>
@@ -198,18 +195,18 @@ namespace PoweredBy.Web.App_Start
         {
             switch (value)
             {
-                case MigrationPlatformExport.Exchange2007Hosted:
-                    return ExchangeVersion.Legacy_2007;
-                case MigrationPlatformExport.Exchange2010Hosted:
-                    return ExchangeVersion.Exchange_2010;
-                case MigrationPlatformExport.Exchange2013Hosted:
-                    return ExchangeVersion.Exchange_2013;
-                case MigrationPlatformExport.Exchange2016Hosted:
-                    return ExchangeVersion.Exchange_2016;
-                case MigrationPlatformExport.Exchange2019Hosted:
-                    return ExchangeVersion.Exchange_2019;
+                case MigrationPlatformExport.Exchange2007:
+                    return ExchangeVersion.MicrosoftExchange2007;
+                case MigrationPlatformExport.Exchange2010:
+                    return ExchangeVersion.MicrosoftExchange2010;
+                case MigrationPlatformExport.Exchange2013:
+                    return ExchangeVersion.MicrosoftExchange2013;
+                case MigrationPlatformExport.Exchange2016:
+                    return ExchangeVersion.MicrosoftExchange2016;
+                case MigrationPlatformExport.Exchange2019:
+                    return ExchangeVersion.MicrosoftExchange2019;
                 default:
-                    return ExchangeVersion.Exchange_2013;
+                    return ExchangeVersion.MicrosoftExchange2013;
             }
         }
 
@@ -235,18 +232,18 @@ namespace PoweredBy.Web.App_Start
         {
             switch (value)
             {
-                case MigrationPlatformImport.Exchange2007_Import:
-                    return ExchangeVersion.Legacy_2007;
-                case MigrationPlatformImport.Exchange2010_Import:
-                    return ExchangeVersion.Exchange_2010;
-                case MigrationPlatformImport.Exchange2013_Import:
-                    return ExchangeVersion.Exchange_2013;
-                case MigrationPlatformImport.Exchange2016_Import:
-                    return ExchangeVersion.Exchange_2016;
-                case MigrationPlatformImport.Exchange2019_Import:
-                    return ExchangeVersion.Exchange_2019;
+                case MigrationPlatformImport.Exchange2007:
+                    return ExchangeVersion.MicrosoftExchange2007;
+                case MigrationPlatformImport.Exchange2010:
+                    return ExchangeVersion.MicrosoftExchange2010;
+                case MigrationPlatformImport.Exchange2013:
+                    return ExchangeVersion.MicrosoftExchange2013;
+                case MigrationPlatformImport.Exchange2016:
+                    return ExchangeVersion.MicrosoftExchange2016;
+                case MigrationPlatformImport.Exchange2019:
+                    return ExchangeVersion.MicrosoftExchange2019;
                 default:
-                    return ExchangeVersion.Exchange_2010;
+                    return ExchangeVersion.MicrosoftExchange2010;
             }
         }
         
@@ -258,18 +255,18 @@ namespace PoweredBy.Web.App_Start
         {
             switch (value)
             {
-                case ExchangeVersion.Legacy_2007:
-                    return MigrationPlatformImport.Exchange2007_Import;
-                case ExchangeVersion.Exchange_2010:
-                    return MigrationPlatformImport.Exchange2010_Import;
-                case ExchangeVersion.Exchange_2013:
-                    return MigrationPlatformImport.Exchange2013_Import;
-                case ExchangeVersion.Exchange_2016:
-                    return MigrationPlatformImport.Exchange2016_Import;
-                case ExchangeVersion.Exchange_2019:
-                    return MigrationPlatformImport.Exchange2019_Import;
+                case ExchangeVersion.MicrosoftExchange2007:
+                    return MigrationPlatformImport.Exchange2007;
+                case ExchangeVersion.MicrosoftExchange2010:
+                    return MigrationPlatformImport.Exchange2010;
+                case ExchangeVersion.MicrosoftExchange2013:
+                    return MigrationPlatformImport.Exchange2013;
+                case ExchangeVersion.MicrosoftExchange2016:
+                    return MigrationPlatformImport.Exchange2016;
+                case ExchangeVersion.MicrosoftExchange2019:
+                    return MigrationPlatformImport.Exchange2019;
                 default:
-                    return MigrationPlatformImport.Exchange2013_Import;
+                    return MigrationPlatformImport.Exchange2013;
             }
         }
         
@@ -281,13 +278,13 @@ namespace PoweredBy.Web.App_Start
         {
             switch (value)
             {
-                case SharePointVersion.SharePointOnline2013:
+                case SharePointVersion.SharePoint2013:
                     return MigrationPlatformExport.SharePoint2013;
-                case SharePointVersion.SharePointOnline2016:
+                case SharePointVersion.SharePoint2016:
                     return MigrationPlatformExport.SharePoint2016;
-                case SharePointVersion.SharePointOnline2019:
+                case SharePointVersion.SharePoint2019:
                 default:
-                    return MigrationPlatformExport.SharePointOnline;
+                    return MigrationPlatformExport.SharePoint;
             }
         }
         
@@ -300,12 +297,12 @@ namespace PoweredBy.Web.App_Start
             switch (value)
             {
                 case MigrationPlatformExport.SharePoint2013:
-                    return SharePointVersion.SharePointOnline2013;
+                    return SharePointVersion.SharePoint2013;
                 case MigrationPlatformExport.SharePoint2016:
-                    return SharePointVersion.SharePointOnline2016;
+                    return SharePointVersion.SharePoint2016;
                 default:
-                case MigrationPlatformExport.SharePointOnline:
-                    return SharePointVersion.SharePointOnline2019;
+                case MigrationPlatformExport.SharePoint:
+                    return SharePointVersion.SharePoint2019;
             }
         }
 

@@ -3,7 +3,6 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Services;
 using AutoMapper;
 using Dto = PoweredBy.DataAccess.Models;
-using Adm = PoweredBy.Domain.Administration;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Admin;
@@ -74,7 +73,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="data">Dane użytkownika do aktualizacji</param>
         /// <returns></returns>
         [HttpPost]
-        [RoleAuthorize(UserRole.HelpDeskAdmin)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.UserManage)]
         public ActionResult<bool> UpdateUser([FromBody][ConfigBinding(ColumnRole.NotNull)]DetailsUserAdminModel data)
         {
@@ -89,7 +88,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="data">Dane użytkownika do dodania</param>
         /// <returns></returns>
         [HttpPost]
-        [RoleAuthorize(UserRole.HelpDeskAdmin)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.UserCreate)]
         public async Task<ActionResult<bool>> InsertFlamingoSharedUser([FromBody]DetailsUserAdminModel data)
         {
@@ -105,7 +104,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="data">Dane użytkownika do aktualizacji</param>
         /// <returns></returns>
         [HttpPost]
-        [RoleAuthorize(UserRole.HelpDeskAdmin)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.UserManage)]
         public ActionResult<bool> UpdateFlamingoSharedUser([FromBody][ConfigBinding(ColumnRole.NotNull)]DetailsUserAdminModel data)
         {
@@ -118,7 +117,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="data">Dane użytkownika do dodania</param>
         /// <returns></returns>
         [HttpPost]
-        [RoleAuthorize(UserRole.HelpDeskAdmin)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.UserCreate)]
         public ActionResult<bool> InsertUser([FromBody]DetailsUserAdminModel data)
         {
@@ -131,7 +130,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="id">Identyfikator użytkownika do odblokowania</param>
         /// <returns></returns>
         [HttpPost]
-        [RoleAuthorize(UserRole.HelpDeskAdmin)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.UserManage)]
         public async Task<ActionResult<bool>> UnlockUser([FromBody][ConfigBinding(ColumnRole.Trim)]string id)
         {
@@ -146,7 +145,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="id">Identyfikator użytkownika do zablokowania</param>
         /// <returns></returns>
         [HttpPost]
-        [RoleAuthorize(UserRole.HelpDeskAdmin)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.UserManage)]
         public async Task<ActionResult<bool>> LockUser([FromBody][ConfigBinding(ColumnRole.Trim)]string id)
         {

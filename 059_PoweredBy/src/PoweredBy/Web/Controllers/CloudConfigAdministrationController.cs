@@ -3,9 +3,11 @@ using System;
 using System.Security.Claims;
 using System.Transactions;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 using NLog;
 using CloudConfig.Common.Models;
 using mireza.Common.Database;
+using SortDirection = mireza.Common.Database.SortDirection;
 using System.IO;
 using System.Net.Http;
 using System.Net;
@@ -72,7 +74,7 @@ namespace PoweredBy.Web.Controllers
             _cloudConfigMsiSettingsRepository = cloudConfigMsiSettingsRepository;
         }
 
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [HttpGet]
         public ActionResult<CloudConfigAdministrationIndexModel> Index()
         {
@@ -86,7 +88,7 @@ namespace PoweredBy.Web.Controllers
             {
                 var currentUser = _commonDependencies.UserInfoProvider.CurrentUser;
                 var customerId = currentUser.CustomerId;
-                var projects = (customerId == Guid.Empty) && currentUser.Role == UserRole.Administrator ? _dataAccessDependencies.ProjectRepository.GetAll().OrderBy(e => e.Domain).ToList() : _dataAccessDependencies.ProjectRepository.GetProjectsByCustomerId(customerId).OrderBy(e => e.Domain).ToList();
+                var projects = (customerId == Guid.Empty) && currentUser.Role == UserRole.SystemAdmin ? _dataAccessDependencies.ProjectRepository.GetAll().OrderBy(e => e.Domain).ToList() : _dataAccessDependencies.ProjectRepository.GetProjectsByCustomerId(customerId).OrderBy(e => e.Domain).ToList();
                 var projectIds = new List<Guid>();
 
                 if (projects.Count != 0)
@@ -130,12 +132,12 @@ namespace PoweredBy.Web.Controllers
             catch (Exception ex)
             {
                 logger.Error(ex);
-                return this.CreateErrorResponse<CloudConfigAdministrationIndexModel>(_commonDependencies.LocalizationProvider.Get("poweredby.defaultErrorMessage"));
+                return this.CreateErrorResponse<CloudConfigAdministrationIndexModel>(ServerErrorTitleKey, _commonDependencies.LocalizationProvider.Get("poweredby.defaultErrorMessage"));
             }
         }
 
 
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [HttpGet]
         public ActionResult<CloudConfigAdministrationDataTableModel> GetUsers([ModelBinder(typeof(CloudConfigAdministrationDataTableParametersModelBinder))] [Filters.ValidateParameter(Filters.ParameterValidation.Required)] CloudConfigAdministrationDataTableParameters parameters)
         {
@@ -189,11 +191,11 @@ namespace PoweredBy.Web.Controllers
             {
                 logger.Error(ex);
                 _commonDependencies.AuditManager.AuditError("Failed to get cloud configadministartion list.", ex);
-                return this.CreateErrorResponse<CloudConfigAdministrationDataTableModel>(_commonDependencies.LocalizationProvider.Get("poweredby.defaultErrorMessage"));
+                return this.CreateErrorResponse<CloudConfigAdministrationDataTableModel>(ServerErrorTitleKey, _commonDependencies.LocalizationProvider.Get("poweredby.defaultErrorMessage"));
             }
         }
 
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [HttpPost]
         public NotificationActionResult<bool> CloudConfigChangeSettings([FromBody] CloudConfigSettingsEntry parameters)
         {
@@ -219,7 +221,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [HttpPost]
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         public NotificationActionResult<bool> MigratePropertyChange([FromBody] CloudConfigAdministrationItemMigrationChangeModel parameters)
         {
             try
@@ -235,7 +237,7 @@ namespace PoweredBy.Web.Controllers
             }
         }
 
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [HttpPost]
         public NotificationActionResult<Dictionary<string, int>> ChangeAllMigrationProperties([FromBody] CloudConfigAdministrationItemsMigrationChangeAllModel parameters)
         {
@@ -274,7 +276,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [HttpPost]
-        [Filters.Audit(AuditAction.View)]
+        [Filters.Audit(PoweredBy.Common.AuditAction.View)]
         public NotificationActionResult<Dictionary<string, int>> GetAllCloudConfigAdministrationItemsIds([FromBody] GetCloudConfigAdministrationItemsModel parameters)
         {
             try
@@ -290,7 +292,7 @@ namespace PoweredBy.Web.Controllers
             }
         }
 
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [HttpPost]
         public ActionResult<List<ConfigurationEntry>> GetConfigurations([Filters.ValidateParameter(Filters.ParameterValidation.NotEmpty)] [FromBody] Guid projectId)
         {
@@ -329,7 +331,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [HttpPost]
-        [PoweredBy.Web.Filters.Audit(AuditAction.Edit)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.Edit)]
         public ActionResult<string> GenerateMsi([Filters.ValidateParameter(Filters.ParameterValidation.Required)] BaseCloudConfigMsiParameters parameters)
         {
             try
@@ -353,20 +355,8 @@ namespace PoweredBy.Web.Controllers
 
                 switch (msiResult.Status)
                 {
-                    case GenerateCloudConfigMsiStatus.MsiSettingsSaved:
-                        return new ActionResult<string>
-                        {
-                            Value = GenerateCloudConfigMsiStatus.MsiSettingsSaved.ToString(),
-                            Status = new Status(false, _commonDependencies.LocalizationProvider.Get("poweredby.cloudconfig.generateMsi.settingsSaved"))
-                        };
-
-                    case GenerateCloudConfigMsiStatus.MsiExists:
-                        return
-                            new ActionResult<string>
-                            {
-                                Status = new Status(false, _commonDependencies.LocalizationProvider.Get("poweredby.cloudconfig.generateMsi.msiExists"))
-                            };
-
+                    // The service answers Ok, WixNotFound or Failed (CloudConfigBuildManager); no
+                    // answer says "settings saved" or "MSI exists", so those cases are not kept.
                     default:
                         if (!File.Exists(msiResult.InstallerPath))
                         {
@@ -432,7 +422,7 @@ namespace PoweredBy.Web.Controllers
         /// <param name="fileId">The file identifier.</param>
         /// <returns>Return the respective file</returns>
         [HttpGet]
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [PoweredBy.Web.Filters.Download]
         [AllowAnonymous]
         public Task<HttpResponseMessage> DownloadMsi([FromUri]Guid fileId)

@@ -42,7 +42,7 @@ namespace PoweredBy.Web.Controllers
         [AuthorizationManagerPermissions]
         [HttpPost]
         [AllowAnonymous]
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         [PoweredBy.Web.Filters.Download]
         public ActionResult<bool> SetCloudConfigLog([FromBody] CloudConfigLogsModel cloudConfigLogsModel)
         {
@@ -55,7 +55,7 @@ namespace PoweredBy.Web.Controllers
                     var dateTime = DateTime.Now;
                     var ipAddress = HttpContext.Current.Request.UserHostAddress;
 
-                    var cloudConfigLogsEntry = Mapper.Map<DataAccessModel.CloudConfigLogsEntry>(cloudConfigLogsModel);
+                    var cloudConfigLogsEntry = Dependencies.Mapper.Map<DataAccessModel.CloudConfigLogsEntry>(cloudConfigLogsModel);
                     cloudConfigLogsEntry.Date = dateTime;
                     cloudConfigLogsEntry.IpAddress = ipAddress;
                     cloudConfigLogsEntry.ProjectId = cloudConfigLogsModel.ProjectId;
@@ -87,7 +87,7 @@ namespace PoweredBy.Web.Controllers
         [AllowAnonymous]
         [AuthorizationManagerPermissions]
         [HttpGet]
-        [PoweredBy.Web.Filters.Audit(AuditAction.View)]
+        [PoweredBy.Web.Filters.Audit(PoweredBy.Common.AuditAction.View)]
         public ActionResult<CloudConfig.Common.Models.CloudConfigAdministartionItemModel> GetSettings(Guid projectId, string userId)
         {
             try
@@ -99,7 +99,7 @@ namespace PoweredBy.Web.Controllers
                     cloudConfigAdministartionEntry = new DataAccessModel.CloudConfigAdministrationItemEntry();
                 }
 
-                var cloudConfigAdministartionItemModel = Mapper.Map<CloudConfig.Common.Models.CloudConfigAdministartionItemModel>(cloudConfigAdministartionEntry);
+                var cloudConfigAdministartionItemModel = Dependencies.Mapper.Map<CloudConfig.Common.Models.CloudConfigAdministartionItemModel>(cloudConfigAdministartionEntry);
                 return this.CreateSuccessResponse(cloudConfigAdministartionItemModel);
             }
             catch (Exception ex)

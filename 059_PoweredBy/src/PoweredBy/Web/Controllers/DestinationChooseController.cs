@@ -68,17 +68,11 @@ namespace PoweredBy.Web.Controllers
                 var configuration = _configurationRepository.GetById(Dependencies.UserInfoProvider.ConfigurationId);
                 if (configuration.ConfigurationType != PoweredBy.Common.Models.ConfigurationType.Default)
                 {
-                    var localizedError = _dependencies.LocalizationProvider.Get(AuditMessage.CHANGE_PLATFORM_OPERATION_NO_DEFAULT_TYPE_MESSAGE);
+                    var localizedError = _dependencies.LocalizationProvider.Get(AuditMessage.CHANGE_PLATFORM_OPERATION_NO_DEFAULT_TYPE_MESSAGE.Key);
                     return new NotificationActionResult() { Status = new Status(false, localizedError) };
                 }
-                // The cached delta count for the project is dropped when the current import is
-                // DASTImport or the new destination is OpenDXP, so the count is not reused for the
-                // other platform.
-                if (ConfigurationProvider.Configuration.MigrationPlatformImport == MigrationPlatformImport.DASTImport ||
-                    destinationPlatform == DestinationPlatform.OpenDXP)
-                {
-                    _cacheProvider.Remove(string.Format(CacheConstants.DELTA_COUNT_CACHE_KEY, configuration.ProjectId));
-                }
+                // (The cached delta count of the DASTImport and OpenDXP platforms is not kept: this
+                // build has neither platform, so no count of theirs is cached.)
                 // The import platform is saved before the Exchange version, because the version is
                 // derived from it.
                 var migrationPlatformImport = PoweredBy.Domain.Platforms.PlatformsConverter.MapMigrationPlatformImportByDestinationPlatform(destinationPlatform);
@@ -86,11 +80,11 @@ namespace PoweredBy.Web.Controllers
 
                 // Exchange web-service imports also need their matching Exchange version saved as
                 // its own property.
-                if (migrationPlatformImport.IsExchangeWSImportPlatform())
+                if (PlatformVersionHelper.IsExchangeWSImportPlatform(migrationPlatformImport))
                 {
-                    var exchVersion = migrationPlatformImport.MapFromExchangeImportPlatform();
+                    var exchVersion = ExchangeVersionMapper.MapFromExchangeImportPlatform(migrationPlatformImport);
                     s_logger.Debug(nameof(migrationPlatformImport) + ":{0}, " + nameof(exchVersion) + ":{1}", migrationPlatformImport, exchVersion);
-                    ConfigurationProvider.SaveProperty(exchVersion);
+                    ConfigurationProvider.SaveProperty(exchVersion, nameof(mireza.Migration.Core.Configuration.ExchangeWsRequestVersion));
                 }
 
                 // Both the customer-facing and the iteration notifications are published, the
@@ -102,7 +96,7 @@ namespace PoweredBy.Web.Controllers
             {
                 s_logger.Error(csc);
                 this.Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.LOAD_PLATFORM_RESOURCES, csc);
-                return CreateErrorResponse(PoweredBy.Common.ApplicationConstants.SERVICE_COMMUNICATION_EXCEPTION, this.Dependencies.LocalizationProvider.Get(ErrorResources.UnExpectedExceptionMessageKey));
+                return CreateErrorResponse(ServerErrorTitleKey, ServiceCommunicationErrorMessageKey);
             }
             catch (Exception exc)
             {

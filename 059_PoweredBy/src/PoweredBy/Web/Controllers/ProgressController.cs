@@ -45,6 +45,7 @@ using PoweredBy.Web.Utils;
 using mireza.Migration.Core;
 using mireza.Migration.Core.LicenseV2;
 using SortDirection = PoweredBy.Common.Models.SortDirection;
+using StartMode = PoweredBy.Web.Enums.StartMode;
 using mireza.Migration.Core.TotalStats;
 using PoweredBy.Domain.CoExistence;
 
@@ -171,13 +172,13 @@ namespace PoweredBy.Web.Controllers
 				return CreateErrorResponse<MigrationDetailsModel>(NothingFoundTitleKey, NothingFoundMessageKey);
 			}
 
-			if (parameters.UserId == 0)
+			if (parameters.UserId == "0")
 			{
 				return CreateErrorResponse<MigrationDetailsModel>(NothingFoundTitleKey, NothingFoundMessageKey);
 			}
 
 			var result = await Task.Run(() => GetMigrationDetails(parameters));
-			if (result.Items == null || !result.Items.Any())
+			if (result.Details == null || !result.Details.Any())
 			{
 				return CreateErrorResponse<MigrationDetailsModel>(NothingFoundTitleKey, NothingFoundMessageKey);
 			}
@@ -186,7 +187,7 @@ namespace PoweredBy.Web.Controllers
 			// null Details or Reason on any item throws.
 			if (!string.IsNullOrEmpty(parameters.Search))
 			{
-				result.Items = result.Items.Where(x => x.UserId.Contains(parameters.Search) || x.Details.Contains(parameters.Search) || x.Reason.Contains(parameters.Search)).ToList();
+				result.Details = result.Details.Where(x => x.UserId.Contains(parameters.Search) || x.Details.Contains(parameters.Search) || x.Reason.Contains(parameters.Search)).ToList();
 			}
 
 			return CreateSuccessResponse(result);
@@ -196,19 +197,31 @@ namespace PoweredBy.Web.Controllers
 		{
 			return Task.Run(() =>
 			{
-				IList<MigrationResultEntry> entries = _dataAccessDependencies.StatisticMigrationRepository.GetRelatedMigrationItemsStatistics(parameters.UserId);
-				MigrationDetailsModel details = new MigrationDetailsModel(entries.Select(e =>
+				var filter = new MigrationItemsDetailsFilter
+				{
+					SortingColumn = parameters.SortingColumn,
+					PageStart = parameters.DisplayStart,
+					PageLength = parameters.DisplayLength,
+					MigrationItemStatus = parameters.MigrationResultType,
+					ParallelMigrationType = parameters.ParallelMigrationType
+				};
+				MigrationDetailsFilteredResult entries = _dataAccessDependencies.StatisticMigrationRepository.GetMigrationDetails(parameters.ConfigurationId.ToString(), parameters.UserId, filter);
+				MigrationDetailsModel details = new MigrationDetailsModel
+				{
+					Echo = parameters.Echo,
+					TotalRecords = entries.TotalCount,
+					TotalDisplayRecords = entries.TotalCount,
+					Details = entries.MigrationItemDetails.Select(e =>
 					new MigrationResultData
 					{
-						Id = e.StartTime,
+						Id = e.Id,
 						UserId = e.UserId,
-						Url = e.Url,
 						Details = e.Details,
 						Code = e.Code,
-						SizeMigrated = e.SizeMigratedFormatted,
 						DetailedType = e.DetailedType,
 						Reason = e.Reason
-					}).ToList());
+					}).ToList()
+				};
 
 				return details;
 			});
@@ -514,16 +527,16 @@ namespace PoweredBy.Web.Controllers
 				// Only the Error and Fail states are accepted. Other requested states are dropped,
 				// and if none remain, the call succeeds and nothing is restarted.
 				var migrationErrorStates = parameters?.States
-					?.Where(x => x == MigrationState.Error || x == MigrationState.Fail)
+					?.Where(x => x == MigrationState.Failed)
 					?.ToList();
 				if (migrationErrorStates != null && migrationErrorStates.Any())
 				{
 					// Int32.MaxValue as the page size loads every matching item in one page, so
 					// that all failed users go into a single restart command.
 					var itemsToRestart = _dataAccessDependencies.StatisticMigrationRepository
-						.GetMigrationItemsStatistics(parameters.ConfigurationId.ToString(), Int32.MaxValue, 0, string.Empty,
+						.GetMigrationItemsStatistics(parameters.ConfigurationId.ToString(), Int32.MaxValue, 1, string.Empty,
 							SortDirection.Asc, null,
-							migrationErrorStates, false).Items;
+							migrationErrorStates).Items;
 					if (itemsToRestart != null && itemsToRestart.Any())
 					{
 						var migrationState = GetMigrationState(parameters.ConfigurationId.ToString());
@@ -1110,7 +1123,7 @@ namespace PoweredBy.Web.Controllers
 			summaryStatistic.Summary = new SummaryStatistic
 			{
 				StartTime = migrationStateInfo.StartTime.ToLocalTime(),
-				EndTime = migrationStateInfo.CompletedTime.ToLocalTime(),
+				EndTime = migrationStateInfo.CompletedTime.GetValueOrDefault().ToLocalTime(),
 				CurrentUsers = latestHistoryEntry != null && IsStateForBeforeStartOrInProgress(migrationStateInfo.State) ? latestHistoryEntry.CurrentUsers.ToString() : "NA",
 				AverageExport = string.Format("{0} GB/hr", latestHistoryEntry != null ? latestHistoryEntry.AverageExport.ToString("#0,#.#0") : "NA"),
 				AverageImport = string.Format("{0} GB/hr", latestHistoryEntry != null ? latestHistoryEntry.AverageImport.ToString("#0,#.#0") : "NA"),
@@ -1321,12 +1334,12 @@ namespace PoweredBy.Web.Controllers
 				{
 					// "Completed" covers both fully and partially successful items.
 					states.Add(MigrationState.Success);
-					states.Add(MigrationState.Partial);
+					states.Add(MigrationState.Warning);
 				}
 
 				if (parameters.Failed)
 				{
-					states.Add(MigrationState.Error);
+					states.Add(MigrationState.Failed);
 				}
 
 				if (parameters.Waiting)

@@ -177,9 +177,9 @@ namespace PoweredBy.Web.Controllers
             return Dependencies.NotificationManager.CreateBuilder(Dependencies.UserInfoProvider)
                                  .Create(title: title,
                                          message: message,
-                                         meta: MetaType.Migration,
+                                         metaType: MetaType.None,
                                          level: NotificationLevel.Info,
-                                         type: NotificationType.Queue);
+                                         type: NotificationType.Info);
         }
 
         /// <summary>
@@ -221,12 +221,12 @@ namespace PoweredBy.Web.Controllers
 
                         // The extract is started on the computer of the currently active button
                         // broker.
-                        endPointInfo trigger = _dependencies.ServiceCaller.GetActiveButtonBroker();
+                        ActiveSecondaryServiceData trigger = migrationServiceClient.GetConnectedServers().GetAwaiter().GetResult().FirstOrDefault(server => server.IsPrimary);
 
-                        if (!extractHandler.StartNew(projectId.ToString(), result.FileToken, result.FileName, trigger.ComputerName))
+                        if (!extractHandler.StartNew(projectId.ToString(), result.FileToken, result.FileName, trigger?.MachineName))
                         {
                             logger.Error(new Exception("Center extract provider has failed with: " + extractHandler.LastError?.Exception?.Message, extractHandler.LastError?.Exception), $"Import wizard center extract provider has failed for {result.FileName}");
-                            _dependencies.AuditManager.AuditAction("System_Import_Wizard_Extract_Provider_Failed", result.FileName, extractHandler.LastError?.Exception?.Message);
+                            _dependencies.AuditManager.AuditAction(AuditMessage.Create("System_Import_Wizard_Extract_Provider_Failed", result.FileName, extractHandler.LastError?.Exception?.Message), nameof(ProjectsController), "UploadConfiguration");
                         }
                     }
 
@@ -261,7 +261,8 @@ namespace PoweredBy.Web.Controllers
         {
             // The helper returns the recipient address, which is shown in the success message.
             string recipient = await EmailReportsHelper.SendProjectScheduleSummaryEmail(projectId, _dependencies);
-            return CreateSuccessResponse(_dependencies.LocalizationProvider.GetFormatted(LocalizationResources.Notification.ProjectReport_SendEmailSuccess, recipient));
+            var sentMessage = NotificationMessage.Create(_dependencies.LocalizationProvider.GetFormat(LocalizationResources.Notification.ProjectReport_SendEmailSuccess, recipient));
+            return CreateSuccessResponse(CreateNotification(sentMessage, sentMessage));
         }
 
         /// <summary>
@@ -814,7 +815,7 @@ namespace PoweredBy.Web.Controllers
                                 // The raw token response, including the refresh token, is stored
                                 // under the configuration's third-party access token name with key
                                 // "0".
-                                var authCacheName = jsonConfiguration.GetAccessToken3rdPartyName();
+                                var authCacheName = DelegatedGraphTokenKey(jsonConfiguration, isImport);
 
                                 mireza.Common.Models.ConfigSubCacheModel subcache = new mireza.Common.Models.ConfigSubCacheModel
                                 {
@@ -1009,7 +1010,7 @@ namespace PoweredBy.Web.Controllers
                                 ConfigurationEntry configurationEntity = dataAccessDependencies.ConfigurationRepository.GetById(new Guid(configurationId));
                                 var jsonConfiguration = ConfigurationUtils.DeserializeConfiguration(configurationEntity.Configuration, configurationId, true);
 
-                                var authCacheName = jsonConfiguration.GetDeviceCodeResponseName();
+                                var authCacheName = DeviceCodeCacheName;
 
                                 mireza.Common.Models.ConfigSubCacheModel subcache = new mireza.Common.Models.ConfigSubCacheModel
                                 {

@@ -43,9 +43,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Web;
 using System.Web.Http;
-using Action = PoweredBy.Domain.Actions.Action;
-using GenericAuthentication = mireza.Migration.Core.Context.GenericAuthentication;
-using IConfigurationProvider = mireza.Migration.Core.Utils.IConfigurationProvider;
 
 namespace PoweredBy.Web.Controllers
 {
@@ -274,7 +271,7 @@ namespace PoweredBy.Web.Controllers
             logger.Error(ex, ServerLogMessage.ErrorStartingScript);
             // Script start failures are audited under the schedule-now audit type, the same type
             // the delegated helper below uses.
-            Dependencies.AuditManager.AuditError(AuditType.ScheduleNowButtonClick, ex);
+            Dependencies.AuditManager.AuditError("ScheduleNowButtonClick", ex);
 
             var result = new ActionResult<PowerShellReturnOutput>
             {
@@ -303,7 +300,7 @@ namespace PoweredBy.Web.Controllers
             configuration.ConfigurationName = projectConfiguration.Name;
             projectConfiguration.Configuration = ConfigurationUtils.SerializeConfiguration(configuration, projectConfiguration.Id);
             var userId = configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId;
-            dataAccessDependencies.ConfigurationRepository.Update(projectConfiguration, userId, isImport);
+            dataAccessDependencies.ConfigurationRepository.Update(projectConfiguration, userId);
             // Reloading with true right after the update makes the provider read the saved version
             // rather than keep an older copy of this configuration.
             configDependencies.CommonDependencies.ConfigurationProvider.GetConfiguration(projectConfiguration.Id, true);
@@ -461,7 +458,7 @@ namespace PoweredBy.Web.Controllers
             if (ex != null)
             {
                 logger.Error(ex, ServerLogMessage.ErrorStartingScript);
-                Dependencies.AuditManager.AuditError(AuditType.ScheduleNowButtonClick, ex);
+                Dependencies.AuditManager.AuditError("ScheduleNowButtonClick", ex);
             }
 
             var result = new ActionResult<DelegatedADPowerShellReturnOutput>

@@ -270,7 +270,7 @@ namespace PoweredBy.Web.Controllers
                 {
                     // Search is a case-insensitive substring match on Name, applied before the
                     // type filter and paging so counts reflect the search.
-                    filteredByMigrationPlatformImportProjects = filteredByMigrationPlatformImportProjects.FindAll(e => e.Name.Contains(tableParameters.Search, StringComparison.OrdinalIgnoreCase));
+                    filteredByMigrationPlatformImportProjects = filteredByMigrationPlatformImportProjects.FindAll(e => e.Name.IndexOf(tableParameters.Search, StringComparison.OrdinalIgnoreCase) >= 0);
                 }
                 var dataTableModel = BuildConfigurationsTable(tableParameters, filteredByMigrationPlatformImportProjects, false);
                 return CreateSuccessResponse(dataTableModel);

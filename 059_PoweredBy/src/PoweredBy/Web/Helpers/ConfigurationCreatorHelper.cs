@@ -10,7 +10,6 @@ using NLog;
 using PoweredBy.Common.Notification;
 using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
-using PoweredBy.DataAccess.Storage;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.License;
@@ -146,14 +145,14 @@ namespace PoweredBy.Web.Helpers
                                          .CreateBuilder( _dependencies.UserInfoProvider )
                                          .Create( message,
                                                   details,
-                                                  MetaType.Project,
+                                                  MetaType.None,
                                                   NotificationLevel.Error,
-                                                  PoweredBy.Common.Notification.NotificationType.Default );
+                                                  default( PoweredBy.Common.Notification.NotificationType ) );
         }
 
         private bool IsUploadedFileValid()
         {
-            _uploadedFilePath = PathUtility.CombineSafePath( _dependencies.LocationManager.GetTempFolder( isPathProtected: false ), _data.ConfigurationFilePath );
+            _uploadedFilePath = PathUtility.CombineSafePath( _dependencies.LocationManager.GetTempFolder( false ), _data.ConfigurationFilePath );
 
             if ( File.Exists( _uploadedFilePath ) ) return true;
 
@@ -165,7 +164,7 @@ namespace PoweredBy.Web.Helpers
 
         public Configuration GetUploadedConfigurationFile()
         {
-            string filePath = PathUtility.CombineSafePath( _dependencies.LocationManager.GetTempFolder( isPathProtected: false ), _data.ConfigurationFilePath );
+            string filePath = PathUtility.CombineSafePath( _dependencies.LocationManager.GetTempFolder( false ), _data.ConfigurationFilePath );
 
             if ( File.Exists( filePath ) )
             {

@@ -3,7 +3,6 @@ using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Windows;
-using mireza.Migration.Microsoft.Core;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Common;
@@ -19,9 +18,7 @@ using PoweredBy.Domain.Interfaces;
 using PoweredBy.Domain.License;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models;
-using PoweredBy.Domain.Models.ConfigurationManagment;
 using PoweredBy.Domain.Models.Notification;
-using PoweredBy.Domain.Models.Target;
 using PoweredBy.Web.ZenroVoApi;
 using PoweredBy.Web.Models.ZenroVoApi.Projects;
 using PoweredBy.Web.Models.Projects;
@@ -33,7 +30,6 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Migration.Core.Helpers;
 using PoweredBy.Domain.Constants;
-using PoweredBy.Domain.Models.MigrationQueueing;
 
 namespace PoweredBy.Web.Helpers
 {
@@ -205,11 +201,11 @@ namespace PoweredBy.Web.Helpers
                 var sourceConnection = ConnectionConfigurationHelper.GetEmptyConnectionModelByType(PlatformConnectionType.Source, configMigratedFrom);
                 // The parent platform is used for comparison as well as storage, so the hash of a
                 // customised platform matches connections saved under its parent.
-                sourceConnection.Platform = (int)_configuration.MigrationPlatform.GetHostedExportPlatformParentIfExists(); //keep same SourcePlatformType off customized platform
+                sourceConnection.Platform = (int)ConfigurationAvailableHostedPlatformHelper.GetHostedExportPlatformParentIfExists(_configuration.MigrationPlatform); //keep same SourcePlatformType off customized platform
                 sourceConnection.ConnectionType = PlatformConnectionType.Source;
 
                 var destinationConnection = ConnectionConfigurationHelper.GetEmptyConnectionModelByType(PlatformConnectionType.Destination, configMigratedOn);
-                destinationConnection.Platform = (int)_configuration.MigrationPlatformImport.GetHostedImportPlatformParentIfExists();
+                destinationConnection.Platform = (int)ConfigurationAvailableHostedPlatformHelper.GetHostedImportPlatformParentIfExists(_configuration.MigrationPlatformImport);
                 destinationConnection.ConnectionType = PlatformConnectionType.Destination;
 
                 ConnectionConfigurationHelper.MergeConfigurationToConnection(_configuration, sourceConnection);
@@ -376,7 +372,7 @@ namespace PoweredBy.Web.Helpers
                     _apiDependencies.MigrationService.CreateDatabase(
                         resultConfigurationEntry.Id.ToString(),
                         customerId.ToString(),
-                        forImportUserAndGroupsPurposesOnly: false);
+                        isRequestForDesktop: false);
                 });
 
                 model = new UploadConfigurationConnectionsResultModel
@@ -513,11 +509,11 @@ namespace PoweredBy.Web.Helpers
                     var configMigratedFrom = (int)configuration.MigrationPlatform;
 
                     var sourceConnection = ConnectionConfigurationHelper.GetEmptyConnectionModelByType(PlatformConnectionType.Source, configMigratedFrom);
-                    sourceConnection.Platform = (int)configuration.MigrationPlatform.GetHostedExportPlatformParentIfExists();
+                    sourceConnection.Platform = (int)ConfigurationAvailableHostedPlatformHelper.GetHostedExportPlatformParentIfExists(configuration.MigrationPlatform);
                     sourceConnection.ConnectionType = PlatformConnectionType.Source;
 
                     var destinationConnection = ConnectionConfigurationHelper.GetEmptyConnectionModelByType(PlatformConnectionType.Destination, configMigratedOn);
-                    destinationConnection.Platform = (int)configuration.MigrationPlatformImport.GetHostedImportPlatformParentIfExists();
+                    destinationConnection.Platform = (int)ConfigurationAvailableHostedPlatformHelper.GetHostedImportPlatformParentIfExists(configuration.MigrationPlatformImport);
                     destinationConnection.ConnectionType = PlatformConnectionType.Destination;
 
                     _logger.Trace("Upgrading configuration {0} from {1} to {2}", configurationEntry.Name, configuration.MigrationPlatform, configuration.MigrationPlatformImport);
@@ -598,7 +594,7 @@ namespace PoweredBy.Web.Helpers
                     if (targetProject.Id != configurationEntry.ProjectId)
                     {
                         configurationEntry.ProjectId = targetProject.Id;
-                        _apiDependencies.ConfigurationRepository.Update(configurationEntry, customerId, false);
+                        _apiDependencies.ConfigurationRepository.Update(configurationEntry, customerId);
                     }
 
                     _apiDependencies.ConfigurationRepository.MarkConfigurationAsUpgraded(configurationEntry.Id);
@@ -859,19 +855,19 @@ namespace PoweredBy.Web.Helpers
                 switch (configuration.MigrationPlatform)
                 {
                     case MigrationPlatformExport.AzureStorage: { model = (AzureStorageExportModel)boxingSetting.MainSettings; break; }
-                    case MigrationPlatformExport.Box: { model = (BoxExportSettingsModel)boxingSetting.MainSettings; break; }
-                    case MigrationPlatformExport.DropBox: { model = (DropBoxExportSettingsModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.Box: { model = (PoweredBy.Web.Models.Configuration.BoxExportSettingsModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.Dropbox: { model = (PoweredBy.Web.Models.Configuration.DropBoxExportSettingsModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformExport.GoogleApps: { model = (GoogleAppsExportModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.GoogleAppsMigration: { model = (GoogleAppsExportModel)boxingSetting.MainSettings; break; }
                     case MigrationPlatformExport.GoogleCloudStorage: { model = (GoogleCloudStorageExportModel)boxingSetting.MainSettings; break; }
                     case MigrationPlatformExport.GoogleTakeout: { model = (GoogleTakeoutExportModel)boxingSetting.MainSettings; break; }
                     case MigrationPlatformExport.GoogleVault: { model = (GoogleVaultSettingsExportModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformExport.GmailIMAP: { model = (ImapExportModel)boxingSetting.MainSettings; break; }
-                    case MigrationPlatformExport.MailArchiveX: { model = (MailArchiveExportSettingsModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.Imap: { model = (ImapExportModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.MailArchive: { model = (MailArchiveExportSettingsModel)boxingSetting.MainSettings; break; }
 
                     case MigrationPlatformExport.Office365:
-                    case MigrationPlatformExport.Office365Worldwide: { model = (OfficeExportModel)boxingSetting.MainSettings; break; }
+                    { model = (OfficeExportModel)boxingSetting.MainSettings; break; }
 
                     case MigrationPlatformExport.HostedExchange:
                         {
@@ -879,24 +875,21 @@ namespace PoweredBy.Web.Helpers
                             break;
                         }
 
-                    case MigrationPlatformExport.CSV:
-                    case MigrationPlatformExport.EML:
                     case MigrationPlatformExport.Exchange2003:
                     case MigrationPlatformExport.Exchange2007:
-                    case MigrationPlatformExport.Lotus:
-                    case MigrationPlatformExport.Lotus85: { model = (ExchangeExportNewModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.LotusNotes:
+                    { model = (ExchangeExportNewModel)boxingSetting.MainSettings; break; }
 
                     case MigrationPlatformExport.FileSystem: { model = (FileSystemExportModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformExport.OracleCommunication: { model = (OracleCommunicationsExportModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.OracleCommunications: { model = (OracleCommunicationsExportModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformExport.PST: { model = (PstExportSettingsModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformExport.Pst: { model = (PstExportSettingsModel)boxingSetting.MainSettings; break; }
 
                     case MigrationPlatformExport.Scalix: { model = (ScalixSettingsExportModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformExport.SharePointOnline:
-                    case MigrationPlatformExport.SharePointOnPremises:
-                    case MigrationPlatformExport.SharePointOnline2:
+                    case MigrationPlatformExport.SharePoint:
+                    case MigrationPlatformExport.SharePoint2010:
                         {
                             model = (SharePointExportModel)boxingSetting.MainSettings;
                             break;
@@ -911,18 +904,18 @@ namespace PoweredBy.Web.Helpers
                 {
                     case MigrationPlatformImport.AzureStorage: { model = (AzureStorageImportModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformImport.Google: { model = (GoogleAppsImportModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformImport.GoogleApps: { model = (GoogleAppsImportModel)boxingSetting.MainSettings; break; }
                     case MigrationPlatformImport.GoogleVault: { model = (GoogleVaultImportModel)boxingSetting.MainSettings; break; }
                     case MigrationPlatformImport.GoogleCloudStorage: { model = (GoogleCloudStorageImportModel)boxingSetting.MainSettings; break; }
 
                     case MigrationPlatformImport.Office365:
-                    case MigrationPlatformImport.Office365Worldwide: { model = (OfficeImportModel)boxingSetting.MainSettings; break; }
+                    { model = (OfficeImportModel)boxingSetting.MainSettings; break; }
 
-                    case MigrationPlatformImport.HostedExchange2010:
-                    case MigrationPlatformImport.HostedExchange2013_2016_2019:
-                    case MigrationPlatformImport.VendorExchange2007:
-                    case MigrationPlatformImport.VendorExchange2010:
-                    case MigrationPlatformImport.VendorExchange2013: { model = (ExchangeImportModel)boxingSetting.MainSettings; break; }
+                    case MigrationPlatformImport.Exchange2010:
+                    case MigrationPlatformImport.Exchange2013:
+                    case MigrationPlatformImport.Exchange2007:
+                    case MigrationPlatformImport.Exchange2016:
+                    case MigrationPlatformImport.Exchange2019: { model = (ExchangeImportModel)boxingSetting.MainSettings; break; }
                 }
             }
 
@@ -1033,7 +1026,7 @@ namespace PoweredBy.Web.Helpers
             try
             {
                 _configuration = new Configuration();
-                _configuration.Load(_fullConfigurationFilePath, forImportUserAndGroupsPurposesOnly: false, throwExceptions: false);
+                _configuration.Load(_fullConfigurationFilePath, initialiseLogger: false);
 
                 return true;
             }
@@ -1201,7 +1194,7 @@ namespace PoweredBy.Web.Helpers
 
         private ConfigurationEntry CreateConfiguration(Guid projectId)
         {
-            var existingConfigurationsInProject = _apiDependencies.ConfigurationRepository.GetConfigurationsByProjectId(projectId, includeItemNumberOfConfigurations: false);
+            var existingConfigurationsInProject = _apiDependencies.ConfigurationRepository.GetConfigurationsByProjectId(projectId);
 
             if (existingConfigurationsInProject.Any())
             {
@@ -1287,7 +1280,7 @@ namespace PoweredBy.Web.Helpers
                 configurationFile.ConfigurationId = configurationEntry.Id;
                 // Validation is disabled because the configuration was just inserted in this
                 // request.
-                _apiDependencies.ConfigurationFileRepository.Insert(configurationFile, customerId, disableGetConfigurationValidation: true);
+                _apiDependencies.ConfigurationFileRepository.Insert(configurationFile, customerId, skipUpdateConfigurationFields: false);
             }
         }
 
@@ -1298,7 +1291,7 @@ namespace PoweredBy.Web.Helpers
             {
                 try
                 {
-                    _apiDependencies.MigrationItemRepository.SetMigrationItemsForConfiguration(configurationId, customerId, migrationItems, shouldUpdateConfigTableWithMigrationItemsCount: true, setReportSummaryFlag: true, setMigrationItemsBatchTypeForConfiguration: true);
+                    _apiDependencies.MigrationItemRepository.SetMigrationItemsForConfiguration(configurationId, customerId, migrationItems);
                 }
                 catch (Exception ex)
                 {

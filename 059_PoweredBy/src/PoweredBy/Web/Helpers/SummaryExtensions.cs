@@ -7,7 +7,6 @@ using System.Web;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using PoweredBy.Common;
-using PoweredBy.DataAccess.Entities;
 using PoweredBy.Domain;
 using PoweredBy.Domain.Platforms;
 using PoweredBy.Domain.ConfigurationModels;

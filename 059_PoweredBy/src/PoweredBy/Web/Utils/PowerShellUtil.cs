@@ -4,6 +4,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Grpc.Services.Services;
 using mireza.Common;
+using mireza.Migration.PowerShell;
 using Newtonsoft.Json;
 using NLog;
 using PoweredBy.Common.EncryptionManager;
@@ -213,7 +214,7 @@ namespace PoweredBy.Web.Utils
             var messageMessage = NotificationMessage.Create(message);
             var notif = _notificationManager
                 .CreateBuilder(userId, configurationId, connectionId == Guid.Empty ? null : connectionId, tenantId == Guid.Empty ? null : tenantId)
-                .Create(titleMessage, messageMessage, MetaType.General, notificationLevel, type);
+                .Create(titleMessage, messageMessage, MetaType.None, notificationLevel, type);
             // Published before it is returned, so callers get a notification that has already been
             // sent.
             notif.Publish();

@@ -62,6 +62,21 @@ public static class MigrationSummaryUtil
     }
 
     /// <summary>
+    /// Time from start to completion (to now while the run has no completion time), as hh:mm:ss
+    /// with the hours counted past 24; a start that is not set gives 00:00:00.
+    /// </summary>
+    public static string BuildRunningTime(DateTime startTime, DateTime? completedTime)
+    {
+        if (startTime == default(DateTime))
+        {
+            return "00:00:00";
+        }
+        DateTime end = completedTime ?? (startTime.Kind == DateTimeKind.Utc ? DateTime.UtcNow : DateTime.Now);
+        TimeSpan running = end > startTime ? end - startTime : TimeSpan.Zero;
+        return $"{(int)running.TotalHours:00}:{running.Minutes:00}:{running.Seconds:00}";
+    }
+
+    /// <summary>
     /// Returns localized status text for a run state. Unlisted states return an empty string.
     /// </summary>
     public static string MapMigrationProcessState(

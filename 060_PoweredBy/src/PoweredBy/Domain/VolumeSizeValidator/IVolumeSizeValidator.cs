@@ -35,6 +35,7 @@ namespace PoweredBy.Domain.VolumeSizeValidator
     public enum VolumeCapRequestError
     {
         UnexpectedResponse,
-        CommunicationError
+        CommunicationError,
+        LicenseIssue  // the volume cap server refused the request for the licence (403)
     }
 }

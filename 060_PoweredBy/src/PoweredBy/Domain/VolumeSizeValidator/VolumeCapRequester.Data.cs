@@ -57,7 +57,7 @@ public partial class VolumeCapRequester
         if (!IsSuccessful(response.StatusCode))
         {
             _logger.Error($"Volume cap request for domain {parameters.Domain} returned {(int)response.StatusCode}: {response.Content}");
-            throw new VolumeCapRequestException(VolumeCapRequestError.UnexpectedResponse);
+            throw new VolumeCapRequestException(response.StatusCode == System.Net.HttpStatusCode.Forbidden ? VolumeCapRequestError.LicenseIssue : VolumeCapRequestError.UnexpectedResponse);
         }
 
         VolumeCapResponse volumeCap;

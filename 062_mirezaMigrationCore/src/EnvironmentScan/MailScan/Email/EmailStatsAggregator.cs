@@ -8,6 +8,7 @@ using mireza.Migration.Core.EnvironmentScan.Statistics.Mail;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.EnvironmentScan;
 using mireza.Migration.Core.Interfaces;
+using mireza.Migration.Core.EnvironmentScan.Statistics.Models;
 
 namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 {
@@ -20,6 +21,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 		readonly Configuration configuration;
 		private readonly IDbAccess errorDb;
 		private readonly IDbAccess folderDb;
+		private readonly IDbAccess statisticsDb;
 
 		public EmailStatsAggregator(Configuration configuration, IDbAccessCreator dbAccessCreator)
 		{
@@ -34,6 +36,10 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 			// and TrackError.
 			this.errorDb = dbAccessCreator.Create(configuration, typeof(EmailScanErrorEntity), appName, true, false);
 			this.folderDb = dbAccessCreator.Create(configuration, typeof(EmailScanFolderEntity), appName, true, false);
+			// The table the aggregator's mail totals query reads (emailscan_statistics), in the
+			// statistics rows' store.
+			this.statisticsDb = dbAccessCreator.Create(configuration, typeof(EmailScanStatisticsEntity), appName, true, false);
+			this.statisticsDb.ExecuteCustomQuery(EmailStatisticsModel.CreateTableQuery);
 		}
 
 		public void Append(ItemToScan user, IEnumerable<EmailScanItem> items)
@@ -47,7 +53,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 
 			// The lambdas in Count, Sum and Min/Max reach into items directly, so a null entry in
 			// items throws here even though the folder loop below skips nulls.
-			new EmailScanStatisticsEntity(this.configuration, user.ItemKey.ToString(),
+			var statistics = new EmailScanStatisticsEntity(this.configuration, user.ItemKey.ToString(),
 				user.ExportUserName)
 				{
 					TotalEmails = items.Count(),
@@ -60,7 +66,16 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 					MultipleLabelsOrFolders = items.Count(o => o.FoldersOrLabels?.Count > 1),
 					MailboxType = user.MailboxType,
 					HasArchiveMailbox = user.HasArchiveMailbox
-				}.Save();
+				};
+			statistics.Save();
+			// The mailbox's row of the report table, under the scan's (application's) id.
+			this.statisticsDb.ExecuteCustomQuery(EmailStatisticsModel.InsertQuery, new Dictionary<string, object>
+			{
+				{ "@id", statistics.Id },
+				{ "@" + nameof(ParameterValues.RequestId), this.configuration.ApplicationName },
+				{ "@totalemails", statistics.TotalEmails },
+				{ "@bytesize", statistics.TotalSize }
+			});
 
 
 			// Each message inserts its own folder batch, so a folder shared by several messages is

@@ -2,6 +2,7 @@ using System;
 using mireza.Common;
 using mireza.Migration.Core.Enums;
 using mireza.Migration.Core.Interfaces;
+using mireza.Migration.Core.EnvironmentScan.Statistics.Models;
 
 namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
 {
@@ -16,6 +17,8 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
         private readonly mireza.Common.IDbAccess _uniqueFileFactory = null;
         private readonly mireza.Common.IDbAccess _uniqumeltaLiaFactory = null;
         private readonly mireza.Common.IDbAccess _errorFactory;
+        private readonly mireza.Common.IDbAccess _statisticsFactory;
+        private long _errorCount;
 
         private FileScanStatisticsEntity _dataBase;
 
@@ -38,8 +41,12 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
 
             // The statistics store is keyed by the application name like the other three stores
             // (EnvironmentStatisticsAggregator reads it so); its type needs a user id.
-            SetDataBaseObject(new FileScanStatisticsEntity(configuration, _configurationId, id,
-                dbAccessCreator.Create(configuration, typeof(FileScanStatisticsEntity), _configurationId, true)));
+            _statisticsFactory = dbAccessCreator.Create(configuration, typeof(FileScanStatisticsEntity), _configurationId, true);
+            SetDataBaseObject(new FileScanStatisticsEntity(configuration, _configurationId, id, _statisticsFactory));
+
+            // The tables the aggregator's report queries read (filescan_statistics, uniquefiles).
+            _statisticsFactory.ExecuteCustomQuery(FileStatisticsModel.CreateTableQuery);
+            _uniqueFileFactory.ExecuteCustomQuery(UniqueFilesStatisticsModel.CreateTableQuery);
         }
 
         public FileScanStatisticsEntity Entity => _dataBase;
@@ -65,6 +72,10 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
             };
 
             _errorFactory.Save(errorEntity);
+            if (!isUserLevel)
+            {
+                _errorCount++;
+            }
         }
 
         /// <summary>
@@ -76,6 +87,27 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
             try
             {
                 Entity.Save(true);
+                // The item's row of the report table, under the scan's (application's) id.
+                _statisticsFactory.ExecuteCustomQuery(FileStatisticsModel.InsertQuery, new Dictionary<string, object>
+                {
+                    { "@id", Entity.Id },
+                    { "@" + nameof(ParameterValues.RequestId), _configurationId },
+                    { "@size", Entity.TotalFileSize },
+                    { "@foldercount", Entity.TotalFolderCount },
+                    { "@permissioncount", Entity.TotalPermissionCount },
+                    { "@ErroredCount", _errorCount },
+                    { "@containsLimitedItems", Entity.LimitationCount },
+                    { "@externallyShared", Entity.TotalExternalPermissionCount },
+                    { "@TotalFolderSharedExternally", Entity.FolderCountSharedExternally },
+                    { "@TotalFileSharedExternally", Entity.FileCountSharedExternally },
+                    { "@TotalFolderOwnedExternally", Entity.FolderCountOwnedExternally },
+                    { "@TotalFileOwnedExternally", Entity.FileCountOwnedExternally },
+                    { "@IssueCount", Entity.TotalSkippedFileCount },
+                    { "@teamfoldercount", Entity.TeamFoldersCount },
+                    { "@TeamFilesSize", Entity.TeamFilesSize },
+                    { "@TeamFilesCount", Entity.TeamFilesCount },
+                    { "@orphanedFolderCount", Entity.OrphanedFoldersCount }
+                });
             }
             catch (Exception exc)
             {
@@ -94,7 +126,9 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
                 Id = id,
                 Size = size
             };
-            return _uniqueFileFactory.Save(entity);
+            var saved = _uniqueFileFactory.Save(entity);
+            _uniqueFileFactory.ExecuteCustomQuery(UniqueFilesStatisticsModel.InsertQuery, new Dictionary<string, object> { { "@id", id }, { "@size", size } });
+            return saved;
         }
 
         public bool AddUniqumeltaLia(string id)

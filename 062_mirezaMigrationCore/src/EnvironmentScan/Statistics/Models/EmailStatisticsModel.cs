@@ -21,6 +21,18 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.Models
                    $"AS {nameof(TotalEmails)} FROM emailscan_statistics where migrationRequestSourceAppsId = @{nameof(ParameterValues.RequestId)}";
         }
 
+        /// <summary>
+        /// The table BuildQuery reads, in the mail statistics store: one row per scanned mailbox
+        /// (EmailStatsAggregator.Append writes it beside EmailScanStatisticsEntity).
+        /// </summary>
+        public const string CreateTableQuery = "CREATE TABLE IF NOT EXISTS emailscan_statistics (id TEXT NOT NULL PRIMARY KEY, " +
+            "migrationRequestSourceAppsId TEXT, totalemails INTEGER NOT NULL DEFAULT 0, bytesize INTEGER NOT NULL DEFAULT 0)";
+
+        public const string InsertQuery = "INSERT OR REPLACE INTO emailscan_statistics (id, migrationRequestSourceAppsId, totalemails, bytesize) " +
+            "VALUES (@id, @RequestId, @totalemails, @bytesize)";
+
+        public const string ClearQuery = "DELETE FROM emailscan_statistics";
+
         public static EmailStatisticsModel BuildFromDictionary(Dictionary<string, object> values)
         {
             return EnvironmentStatisticsHelper.BuildFromDictionary<EmailStatisticsModel>(values);

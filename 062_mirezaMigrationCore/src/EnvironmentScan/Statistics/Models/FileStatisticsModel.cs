@@ -118,6 +118,31 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.Models
             return sb.ToString();
         }
 
+        /// <summary>
+        /// The table BuildQuery reads, in the file statistics store: one row per scanned item with
+        /// its totals (FileScanStatistics.Save writes it), holding every column the report types'
+        /// queries name.
+        /// </summary>
+        public const string CreateTableQuery = "CREATE TABLE IF NOT EXISTS filescan_statistics (id TEXT NOT NULL PRIMARY KEY, " +
+            "migrationRequestSourceAppsId TEXT, size INTEGER NOT NULL DEFAULT 0, foldercount INTEGER NOT NULL DEFAULT 0, " +
+            "permissioncount INTEGER NOT NULL DEFAULT 0, ErroredCount INTEGER NOT NULL DEFAULT 0, containsLimitedItems INTEGER NOT NULL DEFAULT 0, " +
+            "sharedexternally INTEGER NOT NULL DEFAULT 0, externallyShared INTEGER NOT NULL DEFAULT 0, " +
+            "TotalFolderSharedExternally INTEGER NOT NULL DEFAULT 0, TotalFileSharedExternally INTEGER NOT NULL DEFAULT 0, " +
+            "TotalFolderOwnedExternally INTEGER NOT NULL DEFAULT 0, TotalFileOwnedExternally INTEGER NOT NULL DEFAULT 0, " +
+            "IssueCount INTEGER NOT NULL DEFAULT 0, teamfoldercount INTEGER NOT NULL DEFAULT 0, TeamFilesSize INTEGER NOT NULL DEFAULT 0, " +
+            "TeamFilesCount INTEGER NOT NULL DEFAULT 0, orphanedFolderCount INTEGER NOT NULL DEFAULT 0)";
+
+        /// <summary>Writes (or rewrites) one item's row; the values come as parameters.</summary>
+        public const string InsertQuery = "INSERT OR REPLACE INTO filescan_statistics (id, migrationRequestSourceAppsId, size, foldercount, " +
+            "permissioncount, ErroredCount, containsLimitedItems, sharedexternally, externallyShared, TotalFolderSharedExternally, " +
+            "TotalFileSharedExternally, TotalFolderOwnedExternally, TotalFileOwnedExternally, IssueCount, teamfoldercount, TeamFilesSize, " +
+            "TeamFilesCount, orphanedFolderCount) VALUES (@id, @RequestId, @size, @foldercount, @permissioncount, @ErroredCount, " +
+            "@containsLimitedItems, @externallyShared, @externallyShared, @TotalFolderSharedExternally, @TotalFileSharedExternally, " +
+            "@TotalFolderOwnedExternally, @TotalFileOwnedExternally, @IssueCount, @teamfoldercount, @TeamFilesSize, @TeamFilesCount, " +
+            "@orphanedFolderCount)";
+
+        public const string ClearQuery = "DELETE FROM filescan_statistics";
+
         public static string IsItemLimitMetQuery()
         {
             return $"SELECT count(*) FROM(SELECT id FROM filescan_statistics where migrationRequestSourceAppsId" +

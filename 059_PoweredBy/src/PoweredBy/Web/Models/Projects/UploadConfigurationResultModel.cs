@@ -12,5 +12,12 @@ namespace PoweredBy.Web.Models.Projects
         /// </summary>
         public Guid ProjectId { get; set; }
         public Guid ConfigurationId { get; set; }
+
+        /// <summary>
+        /// The uploaded file that still has to be extracted into the project, when the upload
+        /// brought one (empty when the configuration file was all).
+        /// </summary>
+        public string FileToken { get; set; }
+        public string FileName { get; set; }
     }
 }

@@ -1,0 +1,30 @@
+namespace PoweredBy.Web.App_Start
+{
+    public partial class WebMappingProfile
+    {
+        /// <summary>
+        /// Maps that the domain (060) and the portal's controllers ask the web's mapper for and that
+        /// only the old static configuration (AutoMapperConfigurationEx) had: a published
+        /// notification is stored as a NotificationEntry (as the service's DomainMappingProfile
+        /// does), a stored archive is listed as an ArchiveModel, and the total statistics go to their
+        /// stored entry and from it to the API's model.
+        /// </summary>
+        partial void MapDomainModels()
+        {
+            CreateMap<PoweredBy.Domain.Models.Notification.INotification, PoweredBy.DataAccess.Models.NotificationEntry>()
+                .ForSourceMember(s => s.IsDismissible, mo => mo.DoNotValidate())
+                .ForSourceMember(s => s.IsPinned, mo => mo.DoNotValidate());
+
+            // Start and completion each give the date and its text, from the same stored value.
+            CreateMap<PoweredBy.DataAccess.Models.ArchiveEntry, PoweredBy.Web.Models.Archive.ArchiveModel>()
+                .ForMember(dest => dest.StartTime, source => source.MapFrom(arg => arg.StartDate))
+                .ForMember(dest => dest.CompletedTime, source => source.MapFrom(arg => arg.CompletedDate))
+                .ForMember(dest => dest.Source, source => source.MapFrom(arg => arg.SourcePlatform))
+                .ForMember(dest => dest.Destination, source => source.MapFrom(arg => arg.DestinationPlatform));
+
+            CreateMap<mireza.Migration.Core.TotalStatistics, PoweredBy.DataAccess.Models.TotalStatisticEntry>();
+            CreateMap<PoweredBy.DataAccess.Models.TotalStatisticEntry, PoweredBy.Domain.Models.Statistics.TotalStatisticsModel>();
+            CreateMap<PoweredBy.DataAccess.Models.TotalStatisticEntry, PoweredBy.Domain.Models.Statistics.TotalStatisticsData>().ReverseMap();
+        }
+    }
+}
