@@ -122,16 +122,7 @@ internal sealed class MailItemExporter : IDisposable
 
             // The fields the import monitors read, filled as ItemExporterBase fills them before a
             // save; the message id is the item's internet message id.
-            mail.InternalMessageId = message.InternetMessageId;
-            mail.InternalToAddresses = mail.GetUniqueRecipients(mireza.Common.RecipientType.To);
-            mail.InternalCcAddresses = mail.GetUniqueRecipients(mireza.Common.RecipientType.Cc);
-            mail.InternalBccAddresses = mail.GetUniqueRecipients(mireza.Common.RecipientType.Bcc);
-            mail.InternalFromAddress = mail.FromAddress;
-            mail.InternalHasAttachment = mail.InternalHasAttachment || mail.NumAttachments > 0;
-            if (mail.InternalDate == mireza.Common.DateTimeUtility.EpochTime)
-                mail.InternalDate = mail.EmailDate;
-            if (!string.IsNullOrEmpty(mail.Subject))
-                mail.InternalSubject = mail.Subject;
+            MailMessageUtils.SetInternalFields(mail, message.InternetMessageId);
 
             if (failedItem != null)
                 mail.FailedItemRetry = failedItem;

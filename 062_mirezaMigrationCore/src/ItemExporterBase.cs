@@ -704,21 +704,7 @@ namespace mireza.Migration.Core
                 _emailMessage.AddHeaderField("X-MAPI-MIGRATION", VersionHelper.GetUserAgent());
                 _emailMessage.CharacterSet = _emailMessage.Charset;
             }
-            _emailMessage.InternalMessageId = _emailMessage.MessageId;
-            _emailMessage.InternalToAddresses = _emailMessage.GetUniqueRecipients(RecipientType.To);
-            _emailMessage.InternalCcAddresses = _emailMessage.GetUniqueRecipients(RecipientType.Cc);
-            _emailMessage.InternalBccAddresses = _emailMessage.GetUniqueRecipients(RecipientType.Bcc);
-            _emailMessage.InternalFromAddress = _emailMessage.FromAddress;
-            _emailMessage.InternalHasAttachment = _emailMessage.InternalHasAttachment || _emailMessage.NumAttachments > 0;
-            // EpochTime marks an unset internal date; the message date is used in its place.
-            if (_emailMessage.InternalDate == DateTimeUtility.EpochTime)
-            {
-                _emailMessage.InternalDate = _emailMessage.EmailDate;
-            }
-            if (!string.IsNullOrEmpty(_emailMessage.Subject))
-            {
-                _emailMessage.InternalSubject = _emailMessage.Subject;
-            }
+            MailMessageUtils.SetInternalFields(_emailMessage, _emailMessage.MessageId);
             // Runs after every header and recipient change, so the RFC 822 bytes saved here hold
             // the final form of the message.
             MailMessageUtils.SaveRfc822BytesAndUpdateMessage(_configuration, _emailMessage);

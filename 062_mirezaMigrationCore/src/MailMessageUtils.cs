@@ -137,6 +137,29 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
+        /// Fills the fields that the import monitors read from the message as it stands, with the
+        /// given message id.
+        /// </summary>
+        public static void SetInternalFields(IInternalMailMessage message, string messageId)
+        {
+            message.InternalMessageId = messageId;
+            message.InternalToAddresses = message.GetUniqueRecipients(RecipientType.To);
+            message.InternalCcAddresses = message.GetUniqueRecipients(RecipientType.Cc);
+            message.InternalBccAddresses = message.GetUniqueRecipients(RecipientType.Bcc);
+            message.InternalFromAddress = message.FromAddress;
+            message.InternalHasAttachment = message.InternalHasAttachment || message.NumAttachments > 0;
+            // EpochTime marks an unset internal date; the message date is used in its place.
+            if (message.InternalDate == DateTimeUtility.EpochTime)
+            {
+                message.InternalDate = message.EmailDate;
+            }
+            if (!string.IsNullOrEmpty(message.Subject))
+            {
+                message.InternalSubject = message.Subject;
+            }
+        }
+
+        /// <summary>
         /// Fills the message from parsed headers. Each recipient list is added before its
         /// unique-address snapshot is taken, so the order matters.
         /// </summary>
