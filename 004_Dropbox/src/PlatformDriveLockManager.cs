@@ -13,7 +13,7 @@ internal sealed class PlatformDriveLockManager : DriveLockManager
     /// <summary>
     /// Get application specific lock
     /// </summary>
-    public override DriveLock GetPlatformLock(InternalDocument document, string authUser, string impersonatedUser, Mutex mutex, DateTime impersonatedExpiryTime)
+    public override DriveLock GetPlatformLock(InternalDocument document, string authUser, string impersonatedUser, Mutex mutex, DateTime impersonatedExpiryTime, bool forceDistributedLock)
     {
         // Ignores the document, the auth user and the expiry time. The lock is exclusive, keyed on
         // the impersonated user, and uses the mutex passed in.

@@ -101,8 +101,8 @@ internal sealed class ExchangeItemPropertyBuilder
 		// empty lists.
 		if (memberIds.Count > 0)
 		{
-			properties.Add(new ExtendedProperty(MapiPropertyCatalog.PropertyId32853, memberIds));
-			properties.Add(new ExtendedProperty(MapiPropertyCatalog.PropertyId32852, oneOffIds));
+			properties.Add(new ExtendedProperty(MapiPropertyDefinitions.PropertyId32853, memberIds));
+			properties.Add(new ExtendedProperty(MapiPropertyDefinitions.PropertyId32852, oneOffIds));
 		}
 		return properties;
 	}
@@ -119,7 +119,7 @@ internal sealed class ExchangeItemPropertyBuilder
 		{
 			item = new DistributionList();
 		}
-		else if (platform == MigrationPlatformImport.Exchange2007_Sp2)
+		else if (platform == MigrationPlatformImport.Exchange2007)
 		{
 			Message message = new Message();
 			message.ItemClass = StringTable.xp(1968676425);
@@ -138,13 +138,13 @@ internal sealed class ExchangeItemPropertyBuilder
 
 		// The same derived name value is written to three properties, so all three stay consistent
 		// with one another.
-		item.ExtendedProperties.Add(new ExtendedProperty { PropertyPath = MapiPropertyCatalog.DisplayNameTag, Value = StringUtil.GetTagOrMd5(name) });
-		item.ExtendedProperties.Add(new ExtendedProperty { PropertyPath = MapiPropertyCatalog.PropertyId32851, Value = StringUtil.GetTagOrMd5(name) });
-		item.ExtendedProperties.Add(new ExtendedProperty { PropertyPath = MapiPropertyCatalog.PropertyId32773, Value = StringUtil.GetTagOrMd5(name) });
+		item.ExtendedProperties.Add(new ExtendedProperty { PropertyPath = MapiPropertyDefinitions.DisplayNameTag, Value = StringUtil.GetTagOrMd5(name) });
+		item.ExtendedProperties.Add(new ExtendedProperty { PropertyPath = MapiPropertyDefinitions.PropertyId32851, Value = StringUtil.GetTagOrMd5(name) });
+		item.ExtendedProperties.Add(new ExtendedProperty { PropertyPath = MapiPropertyDefinitions.PropertyId32773, Value = StringUtil.GetTagOrMd5(name) });
 		if (memberIds.Count > 0)
 		{
-			item.ExtendedProperties.Add(new ExtendedProperty(MapiPropertyCatalog.PropertyId32853, memberIds));
-			item.ExtendedProperties.Add(new ExtendedProperty(MapiPropertyCatalog.PropertyId32852, oneOffIds));
+			item.ExtendedProperties.Add(new ExtendedProperty(MapiPropertyDefinitions.PropertyId32853, memberIds));
+			item.ExtendedProperties.Add(new ExtendedProperty(MapiPropertyDefinitions.PropertyId32852, oneOffIds));
 		}
 		return item;
 	}

@@ -16,7 +16,7 @@ internal sealed class MutexDriveLockManager : DriveLockManager
 	/// <param name="mutex">multithreading locking</param>
 	/// <param name="dtStartProcessingUtc">Start time</param>
 	/// <returns>DriveLock</returns>
-	public override DriveLock GetPlatformLock(InternalDocument idoc, string name, string ownerUploadPath, System.Threading.Mutex mutex, System.DateTime dtStartProcessingUtc)
+	public override DriveLock GetPlatformLock(InternalDocument idoc, string name, string ownerUploadPath, System.Threading.Mutex mutex, System.DateTime dtStartProcessingUtc, bool forceDistributedLock)
 	{
 		// The returned handle wraps the caller's mutex and upload path; the document, name and
 		// start time are not used.

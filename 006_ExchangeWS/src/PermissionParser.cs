@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using mireza.Migration.ExchangeWS;
+using mireza.Migration.SharePoint;
 
 /// <summary>
 /// SharePoint Permission on a SharePoint File or Folder Object based on XML attributes

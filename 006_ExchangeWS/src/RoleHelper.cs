@@ -281,7 +281,7 @@ internal sealed class RoleHelper
             value = value.ToLower();
         }
 
-        switch (FnvHasher.ComputeFnvHash(value))
+        switch (mireza.Migration.Notes.FnvHasher.ComputeHash(value))
         {
             case 1618501362:
                 if (value == @"ad security group")
@@ -359,7 +359,7 @@ internal sealed class RoleHelper
             value = value.ToLower();
         }
 
-        switch (FnvHasher.ComputeFnvHash(value))
+        switch (mireza.Migration.Notes.FnvHasher.ComputeHash(value))
         {
             case 3232214746:
                 if (value == @"#ext#") return (int)RoleLevel.NotFound;

@@ -1220,7 +1220,9 @@ public sealed class MainForm : SingletonForm
             {
                 // The endpoint must end with '.' followed by this machine's name, ignoring case,
                 // so a different host whose name merely ends with the same letters is not matched.
-                _isMasterServer = master.MasterEndpoint.EndsWith('.' + Environment.MachineName, StringComparison.InvariantCultureIgnoreCase);
+                // The primary service's guard (060 PrimaryServiceGuard) registers the bare machine name.
+                _isMasterServer = string.Equals(master.MasterEndpoint, Environment.MachineName, StringComparison.InvariantCultureIgnoreCase)
+                    || master.MasterEndpoint.EndsWith('.' + Environment.MachineName, StringComparison.InvariantCultureIgnoreCase);
             }
 
             _logger.Trace(string.Format(ZenroVoMessages.Trace_RetrivevdMasterInformationFromRegistry, Environment.MachineName, master?.MasterEndpoint, _isMasterServer));

@@ -19,6 +19,12 @@ internal static class StringTable
     {
         return StringDecoder.GetString(id);
     }
+
+    /// <summary>The name the older ExchangeWS files (006) call it by; hands on the same way.</summary>
+    internal static string xp(int id)
+    {
+        return StringDecoder.GetString(id);
+    }
 }
 
 /// <summary>

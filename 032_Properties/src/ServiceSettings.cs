@@ -18,9 +18,9 @@ internal sealed class ServiceSettings
         // file that sits beside the given executable.
         _configuration =
             ConfigurationManager.OpenExeConfiguration(isMigrationService
-                ? "ObbeNo.MigrationService.exe"
+                ? "MelveVia.MigrationService.exe"
                 : string.Format("..{0}..{0}{1}{0}{2}", Path.DirectorySeparatorChar,
-                    Path.DirectorySeparatorChar, "ObbeNo.MigrationService.exe"));
+                    Path.DirectorySeparatorChar, "MelveVia.MigrationService.exe"));
 
         // "as" yields null if the section is missing or of another type. Every property below then
         // throws when the grid reads it, so both sections must exist in the service's config file.

@@ -136,13 +136,16 @@ RETURNS void AS $$
             "Size" = t."Size" + excluded."Size";
 $$ LANGUAGE sql;
 
-CREATE OR REPLACE FUNCTION "MergeUserLinkParserStatistics"(p_ConfigurationId uuid, p_Items "UserLinkParserStatisticsType"[])
+-- StatisticsAggregatorRepositoryPostgre names the arguments ("p_ConfigurationId" => ..., "p_Items" => ...),
+-- so the parameters keep that case (quoted); a database made with the unquoted names gets them anew.
+DROP FUNCTION IF EXISTS "MergeUserLinkParserStatistics"(uuid, "UserLinkParserStatisticsType"[]);
+CREATE OR REPLACE FUNCTION "MergeUserLinkParserStatistics"("p_ConfigurationId" uuid, "p_Items" "UserLinkParserStatisticsType"[])
 RETURNS void AS $$
     INSERT INTO "UserLinkParserStatistics" AS t ("UserId", "ConfigurationId", "Scanned", "Mapped", "Replaced", "AlreadyReplaced",
         "ReplacedDocs", "ReplacedSheets", "ReplacedSlides", "ReplacedFolders", "ReplacedOther", "NoLinks")
-    SELECT i."UserId", p_ConfigurationId, i."Scanned", i."Mapped", i."Replaced", i."AlreadyReplaced",
+    SELECT i."UserId", "p_ConfigurationId", i."Scanned", i."Mapped", i."Replaced", i."AlreadyReplaced",
         i."ReplacedDocs", i."ReplacedSheets", i."ReplacedSlides", i."ReplacedFolders", i."ReplacedOther", COALESCE(i."HadNoLinks", false)
-    FROM unnest(p_Items) AS i
+    FROM unnest("p_Items") AS i
     ON CONFLICT ("UserId", "ConfigurationId") DO UPDATE
         SET "Scanned" = excluded."Scanned", "Mapped" = excluded."Mapped", "Replaced" = excluded."Replaced",
             "AlreadyReplaced" = excluded."AlreadyReplaced", "ReplacedDocs" = excluded."ReplacedDocs",

@@ -101,6 +101,22 @@ RETURNS void AS $$
     WHERE "Id" = p_Id;
 $$ LANGUAGE sql;
 
+-- The stored configuration text alone (the primary's start writes it back encrypted).
+CREATE OR REPLACE FUNCTION "UpdateConfigurationData"(p_Id uuid, p_UpdateDate timestamptz, p_UpdatedBy uuid, p_Configuration text)
+RETURNS SETOF "Configurations" AS $$
+    UPDATE "Configurations" SET "Configuration" = p_Configuration, "ChangedOn" = p_UpdateDate, "ChangedBy" = p_UpdatedBy
+    WHERE "Id" = p_Id
+    RETURNING *;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetShortConfigurationInfo"(p_configurationId uuid)
+RETURNS TABLE ("Name" text, "CustomerId" uuid, "ProjectId" uuid, "ConfigurationId" uuid, "IsProjectArchived" boolean,
+    "SourceConnectionId" integer, "DestinationConnectionId" integer, "DomainScanEnvironment" boolean) AS $$
+    SELECT c."Name", p."CustomerId", c."ProjectId", c."Id", p."IsArchived", c."SourceConnectionId", c."DestinationConnectionId", c."IsDomainEnvScan"
+    FROM "Configurations" c JOIN "Projects" p ON p."Id" = c."ProjectId"
+    WHERE c."Id" = p_configurationId;
+$$ LANGUAGE sql;
+
 -- The configuration, its child batches and their migration items (cascade).
 CREATE OR REPLACE FUNCTION "DeleteConfigurationWithAllRelatedData"(p_Id uuid)
 RETURNS void AS $$
@@ -344,6 +360,13 @@ BEGIN
     IF NOT EXISTS (SELECT 1 FROM pg_type WHERE typname = 'Array') THEN
         CREATE TYPE "Array" AS ("Id" integer);
     END IF;
+    -- Migration items as one array (MigrationItemPostgre; Npgsql maps Id by its default name "id").
+    IF NOT EXISTS (SELECT 1 FROM pg_type WHERE typname = 'MigrationItems') THEN
+        CREATE TYPE "MigrationItems" AS ("id" integer, "IdField" text, "ConfigurationId" uuid, "Migrate" boolean, "ExportName" text, "Name" text,
+            "Description" text, "ImportName" text, "Priority" boolean, "Password" text, "DocumentsPath" text, "DocumentsDestinationPath" text,
+            "ArchivePath" text, "Mail" boolean, "Contacts" boolean, "Tasks" boolean, "Drive" boolean, "Channels" boolean, "Calendar" boolean,
+            "Sites" boolean, "Notes" boolean, "ObjectRef" text, "ImportObjectRef" text, "LinksParser" boolean, "ExportType" integer, "ImportType" integer);
+    END IF;
 END $$;
 
 CREATE TABLE IF NOT EXISTS "Notifications" (
@@ -367,6 +390,48 @@ CREATE TABLE IF NOT EXISTS "Notifications" (
 CREATE OR REPLACE FUNCTION "DeleteNotificationByPredicate"(p_MetaTypes "Array"[])
 RETURNS void AS $$
     DELETE FROM "Notifications" WHERE "MetaType" IN (SELECT m."Id" FROM unnest(p_MetaTypes) m);
+$$ LANGUAGE sql;
+
+-- Saving and deleting a platform connection (PlatformConnectionRepositoryPostgre Insert, Update,
+-- Delete; the portal's connection pages save through them). Insert returns the new id.
+CREATE OR REPLACE FUNCTION "InsertPlatformConnection"(p_CustomerId uuid, p_Platform integer, p_Domain text, p_Name text,
+    p_ConnectionType integer, p_Settings text, p_TestStatus integer, p_MigratedFromVersion text, p_Tags text, p_CreatedOn timestamptz)
+RETURNS integer AS $$
+    INSERT INTO "PlatformConnections" ("CustomerId", "Platform", "Domain", "Name", "ConnectionType", "Settings", "TestStatus", "MigratedFromVersion", "Tags", "CreatedOn")
+    VALUES (p_CustomerId, p_Platform, p_Domain, p_Name, p_ConnectionType, p_Settings, p_TestStatus, p_MigratedFromVersion, p_Tags, COALESCE(p_CreatedOn, now()))
+    RETURNING "Id";
+$$ LANGUAGE sql;
+
+-- The same with ForceUniqueName (InsertWithUniqueName): a name the customer already has gets " (2)", " (3)"...
+CREATE OR REPLACE FUNCTION "InsertPlatformConnection"(p_CustomerId uuid, p_Platform integer, p_Domain text, p_Name text,
+    p_ConnectionType integer, p_Settings text, p_TestStatus integer, p_MigratedFromVersion text, p_Tags text, p_CreatedOn timestamptz,
+    p_ForceUniqueName boolean)
+RETURNS integer AS $$
+DECLARE
+    v_Name text := p_Name;
+    v_Number integer := 1;
+BEGIN
+    WHILE p_ForceUniqueName AND EXISTS (SELECT 1 FROM "PlatformConnections" WHERE "CustomerId" = p_CustomerId AND "Name" = v_Name) LOOP
+        v_Number := v_Number + 1;
+        v_Name := p_Name || ' (' || v_Number || ')';
+    END LOOP;
+    RETURN "InsertPlatformConnection"(p_CustomerId, p_Platform, p_Domain, v_Name, p_ConnectionType, p_Settings, p_TestStatus,
+        p_MigratedFromVersion, p_Tags, p_CreatedOn);
+END;
+$$ LANGUAGE plpgsql;
+
+CREATE OR REPLACE FUNCTION "UpdatePlatformConnection"(p_Id integer, p_CustomerId uuid, p_Platform integer, p_Domain text, p_Name text,
+    p_ConnectionType integer, p_Settings text, p_TestStatus integer, p_MigratedFromVersion text, p_Tags text, p_CreatedOn timestamptz)
+RETURNS void AS $$
+    UPDATE "PlatformConnections" SET "CustomerId" = p_CustomerId, "Platform" = p_Platform, "Domain" = p_Domain, "Name" = p_Name,
+        "ConnectionType" = p_ConnectionType, "Settings" = p_Settings, "TestStatus" = p_TestStatus,
+        "MigratedFromVersion" = p_MigratedFromVersion, "Tags" = p_Tags, "CreatedOn" = COALESCE(p_CreatedOn, "CreatedOn")
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeletePlatformConnection"(p_Id integer)
+RETURNS void AS $$
+    DELETE FROM "PlatformConnections" WHERE "Id" = p_Id;
 $$ LANGUAGE sql;
 
 -- How many projects use a platform connection, as source or destination
@@ -397,4 +462,98 @@ RETURNS TABLE ("Id" integer, "ProjectId" uuid, "CustomerId" uuid, "ProjectName" 
       AND (p_IsIncomplete IS NULL OR p."IncompleteConnections" = p_IsIncomplete)
       AND (p_IsArchived IS NULL OR p."IsArchived" = p_IsArchived)
     ORDER BY p."Id", c."Id";
+$$ LANGUAGE sql;
+
+-- The kind of items a batch configuration holds (null: any kind).
+CREATE OR REPLACE FUNCTION "GetConfigurationBatchType"(p_ConfigurationId uuid)
+RETURNS integer AS $$
+    SELECT "MigrationItemsBatchType"::integer FROM "Configurations" WHERE "Id" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- The configuration's items become the given ones (MigrationItemRepositoryPostgre.SetMigrationItemsForConfiguration):
+-- stored items the array no longer names are removed, named ones (by Id) updated, the rest (Id 0) inserted.
+CREATE OR REPLACE FUNCTION "MigrationItem_Update"(p_ConfigurationId uuid, p_MigrationItems "MigrationItems"[], p_UpdateTs timestamptz,
+    p_UserId uuid, p_SkipUpdateConfigurationFields boolean)
+RETURNS void AS $$
+    DELETE FROM "ConfigurationMigrationItems" m WHERE m."ConfigurationId" = p_ConfigurationId
+        AND m."Id" NOT IN (SELECT COALESCE(i."id", 0) FROM unnest(p_MigrationItems) i);
+    UPDATE "ConfigurationMigrationItems" m SET "IdField" = i."IdField", "Migrate" = i."Migrate", "ExportName" = i."ExportName", "Name" = i."Name",
+        "Description" = i."Description", "ImportName" = i."ImportName", "Priority" = i."Priority", "Password" = COALESCE(i."Password", ''),
+        "DocumentsPath" = i."DocumentsPath", "DocumentsDestinationPath" = i."DocumentsDestinationPath", "ArchivePath" = i."ArchivePath",
+        "Mail" = i."Mail", "Contacts" = i."Contacts", "Tasks" = i."Tasks", "Drive" = i."Drive", "Channels" = i."Channels", "Calendar" = i."Calendar",
+        "Sites" = i."Sites", "Notes" = i."Notes", "ObjectRef" = i."ObjectRef", "ImportObjectRef" = i."ImportObjectRef", "LinksParser" = i."LinksParser",
+        "ExportType" = i."ExportType", "ImportType" = i."ImportType", "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
+    FROM unnest(p_MigrationItems) i
+    WHERE m."ConfigurationId" = p_ConfigurationId AND m."Id" = i."id";
+    INSERT INTO "ConfigurationMigrationItems" ("IdField", "ConfigurationId", "Migrate", "ExportName", "Name", "Description", "ImportName", "Priority",
+        "Password", "DocumentsPath", "DocumentsDestinationPath", "ArchivePath", "Mail", "Contacts", "Tasks", "Drive", "Channels", "Calendar", "Sites",
+        "Notes", "ObjectRef", "ImportObjectRef", "LinksParser", "ExportType", "ImportType", "ChangedBy", "ChangeTime")
+    SELECT i."IdField", p_ConfigurationId, i."Migrate", i."ExportName", i."Name", i."Description", i."ImportName", i."Priority",
+        COALESCE(i."Password", ''), i."DocumentsPath", i."DocumentsDestinationPath", i."ArchivePath", i."Mail", i."Contacts", i."Tasks", i."Drive",
+        i."Channels", i."Calendar", i."Sites", i."Notes", i."ObjectRef", i."ImportObjectRef", i."LinksParser", i."ExportType", i."ImportType", p_UserId, p_UpdateTs
+    FROM unnest(p_MigrationItems) i
+    WHERE COALESCE(i."id", 0) = 0;
+    UPDATE "Configurations" SET "ChangedOn" = p_UpdateTs, "ChangedBy" = p_UserId
+    WHERE "Id" = p_ConfigurationId AND NOT COALESCE(p_SkipUpdateConfigurationFields, false);
+$$ LANGUAGE sql;
+
+-- Files stored with a configuration (ConfigurationFileRepositoryPostgre; ConfigurationFilesManager.SynchronizeProjectFiles).
+CREATE TABLE IF NOT EXISTS "ConfigurationFiles" (
+    "Id" serial PRIMARY KEY,
+    "ConfigurationId" uuid NOT NULL REFERENCES "Configurations" ("Id") ON DELETE CASCADE,
+    "Name" text NOT NULL,
+    "Data" bytea NULL
+);
+
+-- A null argument does not filter.
+CREATE OR REPLACE FUNCTION "GetConfigurationFiles"(p_Id integer, p_ConfigurationId uuid)
+RETURNS SETOF "ConfigurationFiles" AS $$
+    SELECT * FROM "ConfigurationFiles"
+    WHERE (p_Id IS NULL OR "Id" = p_Id) AND (p_ConfigurationId IS NULL OR "ConfigurationId" = p_ConfigurationId)
+    ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- A new notification (NotificationRepositoryPostgre.InsertNotification), returned with its id.
+CREATE OR REPLACE FUNCTION "InsertNotification"(p_CustomerId uuid, p_UserId uuid, p_Level smallint, p_Type smallint, p_Title text, p_Message text,
+    p_Date timestamptz, p_ExpirationDate timestamptz, p_ConfigurationId uuid, p_ProjectId uuid, p_MetaType smallint, p_Count bigint, p_Data text)
+RETURNS SETOF "Notifications" AS $$
+    INSERT INTO "Notifications" ("CustomerId", "UserId", "Level", "Type", "Title", "Message", "Date", "ExpirationDate", "ConfigurationId", "ProjectId",
+        "MetaType", "Count", "Data")
+    VALUES (p_CustomerId, p_UserId, p_Level, p_Type, p_Title, p_Message, COALESCE(p_Date, now()), p_ExpirationDate, p_ConfigurationId, p_ProjectId,
+        p_MetaType, COALESCE(p_Count, 1), p_Data)
+    RETURNING *;
+$$ LANGUAGE sql;
+
+-- E-mail notification settings of a project (EmailNotificationsRepositoryPostgre).
+CREATE TABLE IF NOT EXISTS "EmailNotifications" (
+    "Id" serial PRIMARY KEY,
+    "ProjectId" uuid NOT NULL REFERENCES "Projects" ("Id") ON DELETE CASCADE,
+    "Enable" boolean NOT NULL DEFAULT false,
+    "Type" integer NOT NULL,
+    "Subject" text NULL,
+    "Address" text NULL,
+    "Body" text NULL,
+    "Data" text NULL,
+    "LocalTimeZone" integer NULL
+);
+
+-- A null argument does not filter.
+CREATE OR REPLACE FUNCTION "GetEmailNotifications"(p_ProjectId uuid, p_Id integer)
+RETURNS SETOF "EmailNotifications" AS $$
+    SELECT * FROM "EmailNotifications"
+    WHERE (p_ProjectId IS NULL OR "ProjectId" = p_ProjectId) AND (p_Id IS NULL OR "Id" = p_Id)
+    ORDER BY "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateEmailNotification"(p_Id integer, p_Enable boolean, p_Address text, p_Subject text, p_Body text, p_Data text, p_LocalTimeZone integer)
+RETURNS void AS $$
+    UPDATE "EmailNotifications" SET "Enable" = p_Enable, "Address" = p_Address, "Subject" = p_Subject, "Body" = p_Body, "Data" = p_Data,
+        "LocalTimeZone" = p_LocalTimeZone
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- Notifications past their expiration date (NotificationRepositoryPostgre.CleanupOutDateNotifications).
+CREATE OR REPLACE FUNCTION "CleanupOutDateNotifications"()
+RETURNS void AS $$
+    DELETE FROM "Notifications" WHERE "ExpirationDate" < now();
 $$ LANGUAGE sql;

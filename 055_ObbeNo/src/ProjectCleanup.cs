@@ -75,7 +75,7 @@ internal static class ProjectCleanup
             List<UserConfiguration> users = deps.MigrationItemsProvider.GetUsers(configuration, cancellationToken);
             cancellationToken.ThrowIfCancellationRequested();
 
-            List<MigrationItem> items = deps.Mapper.Map<List<UserConfiguration>, List<MigrationItem>>(users);
+            List<MigrationItem> items = users.Select(user => deps.Mapper.Map<UserConfiguration, MigrationItem>(user)).ToList();
             deps.MigrationItemRepository.SetMigrationItemsForConfiguration(request.ConfigurationId, request.UserId, items, request.Overwrite);
 
             result.Status = new Status() { Success = true };

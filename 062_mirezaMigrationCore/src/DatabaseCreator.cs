@@ -124,15 +124,16 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
-        /// Tables for the listed types are created only for a non-local database; the returned
-        /// value comes from database creation alone.
+        /// Tables for the listed types are created only for a non-local database, on that database
+        /// (the server's, as the name says: a type kept in SQLite has a file per user, and there is
+        /// no user here); the returned value comes from database creation alone.
         /// </summary>
         public static bool CreateDatabase(Configuration configuration)
         {
             var result = DbAccessFactory.CreateDatabase(configuration);
             if (configuration.UsesNonLocalDb)
                 foreach (var type in DB_ENTRIES.Keys)
-                    DbAccessFactory.Create(configuration, type, DbContext.SHARED_USER_KEY, DB_ENTRIES[type], DONT_CACHED_CONTEXT_TYPES.Contains(type))
+                    DbAccessFactory.Create(configuration, type, DbContext.SHARED_USER_KEY, DB_ENTRIES[type], forceSqlServer: true, useCache: !DONT_CACHED_CONTEXT_TYPES.Contains(type))
                         ;
             return result;
         }

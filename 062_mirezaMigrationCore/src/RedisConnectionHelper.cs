@@ -27,7 +27,18 @@ namespace mireza.Migration.Core
         {
             string redisHost = GetOrUpdateRedisLocation(configuration.SqlConnectionString, configuration.DatabaseProvider);
             Log.Trace("Creating a separate Redis connection for {0}.", requester ?? "unnamed");
-            return RetryHelper.GetDefault().Execute(() => ConnectionMultiplexer.Connect($"{redisHost},syncTimeout=600000"), @"Create Redis Connection");
+            return RetryHelper.GetDefault().Execute(() => Connect(redisHost), @"Create Redis Connection");
+        }
+
+        /// <summary>
+        /// Connects on the thread pool's sockets: under Mono a process whose connection used the
+        /// shared socket manager's own IO threads never ends in Environment.Exit.
+        /// </summary>
+        private static ConnectionMultiplexer Connect(string redisHost)
+        {
+            var options = ConfigurationOptions.Parse($"{redisHost},syncTimeout=600000");
+            options.SocketManager = SocketManager.ThreadPool;
+            return ConnectionMultiplexer.Connect(options);
         }
 
         public static ConnectionMultiplexer GetCachedConnection(Configuration configuration, string requester, string cacheName = null)
@@ -76,7 +87,7 @@ namespace mireza.Migration.Core
                     return RedisConnections[cacheName];
                 }
 
-                ConnectionMultiplexer newConnection = RetryHelper.GetDefault().Execute(() => ConnectionMultiplexer.Connect($"{redisHost},syncTimeout=600000"), @"Create Redis Connection");
+                ConnectionMultiplexer newConnection = RetryHelper.GetDefault().Execute(() => Connect(redisHost), @"Create Redis Connection");
 
                 Log.Trace("Created Redis connection for {0} at {1}", requester, CensorRedisConfigListing(redisHost));
 

@@ -4,16 +4,18 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Server;
 using MelveVia.Grpc.Services.Interfaces;
 using PoweredBy.MigrationInterface;
+using PoweredBy.ResultsProvider;
 
 namespace MelveVia.Grpc.Services
 {
     /// <summary>
     /// Builds the servers of the migration service process. Each hands its calls to the process's
     /// own implementation: the primary to IPrimaryMigrationService and the events of the
-    /// secondaries to IEventsSubscriber (plus the tools, connection tests and e-mail notifications
-    /// the portal calls), the secondary to ISecondaryMigrationService, the results-and-logs server
-    /// to ILogsService. The implementations are resolved only when their server is built; one the
-    /// container lacks fails only the server that needs it.
+    /// secondaries to IEventsSubscriber (plus the tools, connection tests, e-mail notifications and
+    /// folder explorer the portal calls), the secondary to ISecondaryMigrationService, the
+    /// results-and-logs server to ILogsService and the item results (IResultsService). The
+    /// implementations are resolved only when their server is built; one the container lacks
+    /// fails only the server that needs it.
     /// </summary>
     public class GrpcServicesFactory : IGrpcServicesFactory
     {
@@ -25,6 +27,8 @@ namespace MelveVia.Grpc.Services
         private readonly Lazy<ITestConnectionService> _testConnection;
         private readonly Lazy<IEmailNotificationsService> _emailNotifications;
         private readonly Lazy<IServiceController> _serviceController;
+        private readonly Lazy<IFolderExplorerService> _folderExplorer;
+        private readonly Lazy<IResultsService> _results;
         private readonly GrpcServicePortsConfig _ports;
 
         public GrpcServicesFactory(
@@ -36,7 +40,9 @@ namespace MelveVia.Grpc.Services
             Lazy<ITestConnectionService> testConnection = null,
             Lazy<IEmailNotificationsService> emailNotifications = null,
             Lazy<IServiceController> serviceController = null,
-            GrpcServicePortsConfig ports = null)
+            GrpcServicePortsConfig ports = null,
+            Lazy<IFolderExplorerService> folderExplorer = null,
+            Lazy<IResultsService> results = null)
         {
             _primary = primary;
             _eventsSubscriber = eventsSubscriber;
@@ -46,6 +52,8 @@ namespace MelveVia.Grpc.Services
             _testConnection = testConnection;
             _emailNotifications = emailNotifications;
             _serviceController = serviceController;
+            _folderExplorer = folderExplorer;
+            _results = results;
             _ports = ports ?? GrpcServicePortsConfig.Load();
         }
 
@@ -57,6 +65,7 @@ namespace MelveVia.Grpc.Services
             if (_tools != null) host.Bind(_tools.Value);
             if (_testConnection != null) host.Bind(_testConnection.Value);
             if (_emailNotifications != null) host.Bind(_emailNotifications.Value);
+            if (_folderExplorer != null) host.Bind(_folderExplorer.Value);
             return new GrpcHostedService(host);
         }
 
@@ -75,6 +84,7 @@ namespace MelveVia.Grpc.Services
         {
             var host = new GrpcServiceHost(_ports.ResultsLogsServicePort)
                 .Bind<IResultsLogsService>(new ResultsLogsService(Required(_logs, nameof(ILogsService))));
+            if (_results != null) host.Bind(_results.Value);
             return new GrpcHostedService(host);
         }
 

@@ -121,7 +121,7 @@ namespace Tests.Connectors
         /// its own address; lists a restore's mail from what the S3 target wrote under the backed-up
         /// user: each metadata object with the content object it names, five per page).
         /// </summary>
-        private sealed class BackupServicesStandIn : IDisposable
+        internal sealed class BackupServicesStandIn : IDisposable
         {
             private readonly HttpListener _listener = new HttpListener();
             private readonly string _bucket, _restoreId, _backedUpUser, _baseUrl;
@@ -263,7 +263,8 @@ namespace Tests.Connectors
                 return Convert.FromBase64String(s.PadRight(s.Length + (4 - s.Length % 4) % 4, '='));
             }
 
-            private static void Reply(HttpListenerContext context, int status, string json)
+            /// <summary>Writes one JSON answer (also used by DropboxSourceTests' token endpoint stand-in).</summary>
+            internal static void Reply(HttpListenerContext context, int status, string json)
             {
                 var bytes = Encoding.UTF8.GetBytes(json);
                 context.Response.StatusCode = status;

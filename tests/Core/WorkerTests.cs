@@ -113,27 +113,7 @@ namespace Tests.Core
         {
             // Several messages in two folders: the inbox and a folder made for this run.
             var folderName = "W1-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var subjects = new List<string>();
-            using (var client = new ImapClient())
-            {
-                client.Connect("127.0.0.1", Port, SecureSocketOptions.None);
-                client.Authenticate(User, Password);
-                var second = client.GetFolder(client.PersonalNamespaces[0]).Create(folderName, true);
-                foreach (var folder in new[] { client.Inbox, second })
-                {
-                    for (var i = 0; i < 2; i++)
-                    {
-                        var message = new MimeMessage();
-                        message.From.Add(new MailboxAddress("Sender", "sender@source.test"));
-                        message.To.Add(new MailboxAddress("Room", User + "@source.test"));
-                        message.Subject = "W1 " + Guid.NewGuid().ToString("N");
-                        message.Body = new TextPart("plain") { Text = "moved by the worker from " + folder.Name };
-                        folder.Append(message); // MailKit's extension (namespace MailKit), not LINQ's Enumerable.Append
-                        subjects.Add(message.Subject);
-                    }
-                }
-                client.Disconnect(true);
-            }
+            var subjects = CreateImapFolder(folderName, "W1", true);
 
             try
             {
@@ -147,13 +127,49 @@ namespace Tests.Core
             }
             finally
             {
-                using (var client = new ImapClient())
+                DeleteImapFolder(folderName);
+            }
+        }
+
+        /// <summary>
+        /// Creates a folder of the Dovecot user and appends two messages to it (and two to the inbox, if asked);
+        /// returns their subjects (prefix + a new id). Also used by the Google Cloud Storage worker tests.
+        /// </summary>
+        internal static List<string> CreateImapFolder(string folderName, string subjectPrefix, bool inboxToo)
+        {
+            var subjects = new List<string>();
+            using (var client = new ImapClient())
+            {
+                client.Connect("127.0.0.1", Port, SecureSocketOptions.None);
+                client.Authenticate(User, Password);
+                var second = client.GetFolder(client.PersonalNamespaces[0]).Create(folderName, true);
+                foreach (var folder in inboxToo ? new[] { client.Inbox, second } : new[] { second })
                 {
-                    client.Connect("127.0.0.1", Port, SecureSocketOptions.None);
-                    client.Authenticate(User, Password);
-                    client.GetFolder(client.PersonalNamespaces[0]).GetSubfolder(folderName).Delete();
-                    client.Disconnect(true);
+                    for (var i = 0; i < 2; i++)
+                    {
+                        var message = new MimeMessage();
+                        message.From.Add(new MailboxAddress("Sender", "sender@source.test"));
+                        message.To.Add(new MailboxAddress("Room", User + "@source.test"));
+                        message.Subject = subjectPrefix + " " + Guid.NewGuid().ToString("N");
+                        message.Body = new TextPart("plain") { Text = "moved by the worker from " + folder.Name };
+                        folder.Append(message); // MailKit's extension (namespace MailKit), not LINQ's Enumerable.Append
+                        subjects.Add(message.Subject);
+                    }
                 }
+                client.Disconnect(true);
+            }
+            return subjects;
+        }
+
+        /// <summary>Deletes a folder that <see cref="CreateImapFolder"/> made.</summary>
+        internal static void DeleteImapFolder(string folderName)
+        {
+            using (var client = new ImapClient())
+            {
+                client.Connect("127.0.0.1", Port, SecureSocketOptions.None);
+                client.Authenticate(User, Password);
+                client.GetFolder(client.PersonalNamespaces[0]).GetSubfolder(folderName).Delete();
+                client.Disconnect(true);
             }
         }
 

@@ -2,6 +2,7 @@ using Independentsoft.Exchange;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using mireza.Migration.Core;
+using Tests.Connectors;
 using Tests.Core;
 using Tests.Programs;
 using UserConfiguration = mireza.Migration.Core.UserConfiguration;
@@ -93,23 +94,9 @@ namespace Tests.Exchange
                 EmailToDate = DateTime.UtcNow.AddDays(1),
             };
             const string importName = "anna-w2@target.test";
-            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-            {
-                ObjectType = UserType.TeamDocument,
-                ExportObjectType = UserType.User,
-                ExportName = Mailbox,
-                ImportName = importName,
-                ProcessUser = true,
-                ProcessMail = true,
-            });
-            Directory.CreateDirectory(_folder);
-            var file = Path.Combine(_folder, "ews-w2.xml");
-            configuration.Save(file);
-
-            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"",
-                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url }, 600000);
-
-            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            CloudSourcesTests.RunWorker(configuration, Mailbox, importName, _folder, "ews-w2.xml",
+                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url },
+                user => { user.ObjectType = UserType.TeamDocument; user.ExportObjectType = UserType.User; });
             var target = WorkerTests.TargetBucket(_bucket);
             Assert.All(subjects, subject => Assert.Contains(subject, target));
         }

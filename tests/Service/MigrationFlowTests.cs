@@ -9,8 +9,11 @@ using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using mireza.Migration.Core;
 using PoweredBy.Common.Models;
+using mireza.Migration.Core.StorageLocationManager;
 using PoweredBy.DataAccess;
+using PoweredBy.DataAccess.DbManager.Postgre;
 using PoweredBy.DataAccess.PostgreRepositories;
+using PoweredBy.MasterService.Utils;
 using PoweredBy.Domain.ConfigurationManagment;
 using Tests.Data;
 using Tests.Programs;
@@ -95,10 +98,18 @@ namespace Tests.Service
                 SerializedFilesData = "{}", // no project files (the portal sends its dictionary of them)
             };
             new MigrationProcessInternalRepositoryPostgre(database, Retry()).Insert(id.ToString(), ConfigurationPreprocessor.TransformIn(data, id.ToString()));
-            // The portal has the primary create the migration's database when it saves the
-            // configuration (PrimaryMigrationService.CreateDatabase); its first step, the database
-            // on the platform's PostgreSQL server, which the secondary's statistics then use.
-            DbAccessFactory.CreateDatabase(new Configuration { ApplicationName = id.ToString(), SqlConnectionString = database.ConnectionString, DatabaseProvider = DatabaseProvider.PostgreSql, MultiServerMigration = true, UseHybridDb = true });
+            // The portal has the primary create the migration's databases when it saves the
+            // configuration: PrimaryMigrationService.CreateDatabase reads the saved configuration
+            // and runs MigrationDatabaseHelper.CreateDatabase (the migration's database and its
+            // tables, the import domain's databases) on the platform's PostgreSQL server.
+            var saved = ConfigurationUtils.DeserializeConfiguration(data.SerializedConfigurationData, id.ToString(), false);
+            saved.ApplicationName = id.ToString();
+            saved.SqlConnectionString = database.ConnectionString;
+            saved.DatabaseProvider = database.DatabaseProvider;
+            saved.MultiServerMigration = true;
+            saved.UseHybridDb = true;
+            MigrationDatabaseHelper.CreateDatabase(new StorageLocationManager(), new DomainStatisticsSqlDbManagerPostgre(database),
+                new DomainSqlDbManagerPostgre(database), new ConfigurationDbManagerPostgre(database), saved, data.CustomerId, false);
 
             var primary = new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry())).BuildPrimaryMigrationServiceClient();
             Assert.True(await primary.Start(new StartMigrationRequest { MigrationId = id.ToString() }));
@@ -131,6 +142,17 @@ namespace Tests.Service
                 // Each user's worker wrote its objects under the user's name (BuildUserObjectName).
                 var keys = TargetKeys(configuration.AmazonStorageBucketNameImport);
                 Assert.All(configuration.UserConfigurations, u => Assert.Contains(u.ImportName.Split('@')[0], keys));
+                // ... and ended its user completed; the secondary's last synchronisation of the user
+                // carried that into the migration's database, as the portal reads it.
+                var statistics = new StatisticMigrationRepositoryPostgre(database, Retry());
+                var users = statistics.GetBaseMigrationItemsStatistics(configuration.ApplicationName);
+                for (var i = 0; i < 15 && users.Completed < 2; i++)
+                {
+                    await Task.Delay(1000);
+                    users = statistics.GetBaseMigrationItemsStatistics(configuration.ApplicationName);
+                }
+                Assert.True(users.Total == 2 && users.Completed == 2, string.Join("\n", configuration.UserConfigurations.Select(u => u.ImportName + ": "
+                    + statistics.GetMigrationItemState(configuration.ApplicationName, u.ImportName) + ", " + statistics.GetMigrationItemStatus(configuration.ApplicationName, u.ImportName))) + "\n" + service.Log());
             }
         }
 

@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using MelveVia.Grpc.Common.Models;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;
@@ -21,20 +19,6 @@ namespace Tests.Web
     /// </summary>
     public class AdminUsersTests
     {
-        /// <summary>An interface whose properties answer from a table (others return null).</summary>
-        private sealed class Fake<T> : RealProxy where T : class
-        {
-            private readonly Dictionary<string, object> _values;
-            private Fake(Dictionary<string, object> values) : base(typeof(T)) { _values = values; }
-            public static T Create(Dictionary<string, object> values = null) => (T)new Fake<T>(values ?? new Dictionary<string, object>()).GetTransparentProxy();
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                _values.TryGetValue(call.MethodName.Replace("get_", ""), out var value);
-                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         /// <summary>The users table, kept in memory.</summary>
         internal sealed class Users : IUserRepository
         {

@@ -498,7 +498,8 @@ namespace mireza.Migration.MigrationProcess.Controllers
         {
             return state == MigrationState.Failed
                    || state == MigrationState.Stopped
-                   || state == MigrationState.Warning;
+                   || state == MigrationState.Warning
+                   || state == MigrationState.Success;
         }
 
         private void AddItemToDictionaryAndRun(UserConfiguration configuration, Process process, ProcessPriorityClass priority)

@@ -38,4 +38,17 @@ public class ProjectConnectionBatchesOverviewEntry
     /// Null when the connection batch has no migration process state.
     /// </summary>
     public MigrationProcessState? ConnectionBatchLatestMigrationProcessState { get; set; }
+    /// <summary>
+    /// The batch's item types as stored (the numbers of MigrationItemsBatchType, comma-separated);
+    /// null when the row does not carry them, and the batch page then reads the configuration's type.
+    /// </summary>
+    public string BatchTypes { get; set; }
+    /// <summary>
+    /// The configuration's status key (for example "Status_Created").
+    /// </summary>
+    public string Status { get; set; }
+    /// <summary>
+    /// Number of stored archives of the batch; null when the row has none.
+    /// </summary>
+    public int? Archive { get; set; }
 }

@@ -36,6 +36,12 @@ namespace mireza.Migration.Core.Attributes
         public string Description { get; }
 
         public string PlatformRoute { get; }
+
+        /// <summary>The platform ids the portal's list item stands for (named argument; null: only its own).</summary>
+        public int[] PlatformIds { get; set; }
+
+        /// <summary>The place of the platform in its product group's list (named argument).</summary>
+        public int SortOrder { get; set; }
     }
 
     /// <summary>

@@ -39,6 +39,14 @@ namespace mireza.Migration.Core.LicenseV2
         public const string ExtraPlatformTeamDrives = "TeamDrive";
 
         /// <summary>
+        /// The licence server's mark (DetailSource/DetailDestination) of a platform licensed for the
+        /// migration service, and the suffix shown after that platform's name; hidden strings, the
+        /// same ones the console's licence form (021 LicenseForm.PopulateLicenseDetails) compares and adds.
+        /// </summary>
+        public static string MigrationServiceDetail => StringDecoder.alt(-1609000575);
+        public static string MigrationServiceAddition => StringDecoder.alt(-1609000591);
+
+        /// <summary>
         /// Destination-type keys share a string space with source-type keys in ServerPlatformMap,
         /// so "DropBox", "GoogleApps" and "GoogleVault" match the source constants of the same
         /// value.

@@ -111,7 +111,9 @@ namespace PoweredBy.SlaveService
             }
         }
 
-        public void SynchronizeUserStatistics()
+        /// <param name="userId">null: the rows in progress (the periodic pass); a user id: that user's
+        /// row whatever its state (the final pass after its worker ended).</param>
+        public void SynchronizeUserStatistics(string userId = null)
         {
             // Passes do not overlap, because they all share the snapshots and the sent-id set.
             lock (this.syncEntitiesForStatisticsLock)
@@ -127,7 +129,9 @@ namespace PoweredBy.SlaveService
                     {
                         // Only rows in the InProgress state (as SecondaryMigrationService.SaveUserStatistics
                         // marks the items running on this machine) are picked up on each pass.
-                        userStatisticsList = this.userStatisticsDbAccess.GetObjects<UserStatistics>(new Dictionary<string, object>
+                        userStatisticsList = this.userStatisticsDbAccess.GetObjects<UserStatistics>(userId != null
+                            ? new Dictionary<string, object> { { nameof(UserStatistics.UserId), userId } }
+                            : new Dictionary<string, object>
                             {
                                 { nameof(UserStatistics.State), MigrationState.InProgress.ToString() },
                             });
@@ -324,7 +328,9 @@ namespace PoweredBy.SlaveService
             Logger.Trace("SynchronizeFinalUserData: {0}", userId);
             try
             {
-                this.TryRunSynchronizeUserStatistics();
+                // The worker has ended the row (completed, failed, stopped), which the periodic
+                // pass no longer reads: this user's row is sent whatever its state.
+                this.SynchronizeUserStatistics(userId);
             }
             catch (Exception ex)
             {

@@ -1127,24 +1127,25 @@ namespace PoweredBy.MasterService
         /// </summary>
         public List<ActiveSecondaryServiceData> GetActiveSlaves()
         {
-            Dictionary<string, Models.SlaveService> services = _slaveServiceController.GetActiveServices()
+            // Every service that sends heartbeats: _slaves knows a service only once an item has
+            // been allocated (UpdateServicesList).
+            return _slaveServiceController.GetActiveServices()
                 .GroupBy(e => e.SlaveId)
-                .ToDictionary(g => g.Key, g => g.First());
-
-            return _slaves.Values.Select(slave =>
+                .Select(g => g.First())
+                .Select(service =>
             {
-                services.TryGetValue(slave.SlaveId, out Models.SlaveService service);
+                _slaves.TryGetValue(service.SlaveId, out SlaveServiceInfo slave);
                 return new ActiveSecondaryServiceData
                 {
-                    MachineName = slave.SlaveId,
-                    HostName = slave.HostName,
-                    IsPrimary = slave.IsPrimary,
-                    StartTime = slave.StartTimeUtc,
-                    LastMigrationStartTimeUtc = slave.LastMigrationStartTimeUtc,
-                    RunningMigrationsCount = slave.State?.GetCopyRunningMigration()?.Count ?? 0,
+                    MachineName = service.SlaveId,
+                    HostName = slave?.HostName ?? service.HostName,
+                    IsPrimary = slave?.IsPrimary ?? service.IsPrimary,
+                    StartTime = slave?.StartTimeUtc ?? default,
+                    LastMigrationStartTimeUtc = slave?.LastMigrationStartTimeUtc ?? default,
+                    RunningMigrationsCount = slave?.State?.GetCopyRunningMigration()?.Count ?? service.State?.Count ?? 0,
                     Status = GetSecondaryServiceStatus(slave, service),
-                    Version = service?.Version ?? slave.Version,
-                    PendingOperation = slave.PendingOperation
+                    Version = service.Version ?? slave?.Version,
+                    PendingOperation = slave != null ? slave.PendingOperation : service.PendingOperation
                 };
             }).ToList();
         }
@@ -1342,7 +1343,7 @@ namespace PoweredBy.MasterService
         {
             if (slaveService != null)
             {
-                return slaveInfo.Errors > 0 || IsServiceNotRespondingTooLong(slaveService, 5);
+                return slaveInfo?.Errors > 0 || IsServiceNotRespondingTooLong(slaveService, 5);
             }
             return slaveInfo.Errors > 0;
         }

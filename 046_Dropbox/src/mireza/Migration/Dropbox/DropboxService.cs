@@ -31,8 +31,20 @@ namespace mireza.Migration.Dropbox
         /// The sleep time
         /// </summary>
         public const int SLEEP_TIME = 400;
-        /// <summary>The API host that the token requests go to (GetRefreshToken posts to its oauth2/token).</summary>
-        public const string HostBusiness = "https://api.dropbox.com/";
+        /// <summary>The API host that the token requests go to (GetRefreshToken posts to its oauth2/token): https://api.dropbox.com/,
+        /// or the sign-in service that the appSettings entry "DropboxApiHost" (or the environment variable DROPBOX_API_HOST) names.</summary>
+        public static string HostBusiness
+        {
+            get
+            {
+                var host = System.Configuration.ConfigurationManager.AppSettings["DropboxApiHost"];
+                if (string.IsNullOrWhiteSpace(host))
+                {
+                    host = Environment.GetEnvironmentVariable("DROPBOX_API_HOST");
+                }
+                return string.IsNullOrWhiteSpace(host) ? "https://api.dropbox.com/" : host.Trim().TrimEnd('/') + "/";
+            }
+        }
         /// <summary>Dropbox's page where an admin authorises the app (PKCE code flow).</summary>
         public const string OAuth2AuthorisePath = "https://www.dropbox.com/oauth2/authorize";
         /// <summary>The app key of the Dropbox Business app, from the appSettings entry "DropboxClientIdBusiness" (empty when not set).</summary>
@@ -418,7 +430,7 @@ namespace mireza.Migration.Dropbox
         /// </exception>
         private DropboxOAuthCache GetRefreshToken(bool useAuthorisationCode)
         {
-            RestSharp.RestClient restService = new RestSharp.RestClient("https://api.dropbox.com/oauth2/");
+            RestSharp.RestClient restService = new RestSharp.RestClient(HostBusiness + "oauth2/");
             restService.UserAgent = VersionHelper.GetUserAgent();
 
             RestSharp.RestRequest request = new RestSharp.RestRequest("token", Method.POST);

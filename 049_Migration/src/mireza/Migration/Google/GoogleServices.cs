@@ -212,9 +212,11 @@ namespace mireza.Migration.Google
         {
             string scope = accessStorageAsUser ? StorageService.Scope.DevstorageReadWrite : StorageService.Scope.CloudPlatform;
 
-            return new StorageService(GetInitializer(configuration,
+            var initializer = GetInitializer(configuration,
               serviceEmail, userEmail, certificatePath, scope,
-              isExport, accessStorageAsUser));
+              isExport, accessStorageAsUser);
+            // GOOGLE_STANDIN_ROOT (or the app setting GoogleStandInRoot) points Cloud Storage at the stand-in's folder on this machine.
+            return new StorageService(global::Google.Apis.LocalStandIn.StandInStorage.Configured ? global::Google.Apis.LocalStandIn.StandInStorage.Prepare(initializer) : initializer);
         }
 
         /// <summary>

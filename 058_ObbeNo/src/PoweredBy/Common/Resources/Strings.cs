@@ -34,5 +34,7 @@ namespace PoweredBy.Common.Resources
         public static string MissingCacheProvider => Get(nameof(MissingCacheProvider));
 
         public static string MissingPortalStatistics => Get(nameof(MissingPortalStatistics));
+
+        public static string GetConnectionModelContext => Get(nameof(GetConnectionModelContext));
     }
 }

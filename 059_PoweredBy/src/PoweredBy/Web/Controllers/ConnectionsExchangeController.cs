@@ -67,20 +67,17 @@ namespace PoweredBy.Web.Controllers
                     // version; a version not listed here leaves Platform as it came in.
                     switch (model.SelectedExchangeVersion)
                     {
-                        case ExchangeVersion.Exchange2003:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeSource2003;
+                        case ExchangeVersion.MicrosoftExchange2007:
+                            model.Platform = (int)MigrationPlatformExport.Exchange2007;
                             break;
-                        case ExchangeVersion.Exchange2007:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeSource2007;
+                        case ExchangeVersion.MicrosoftExchange2010:
+                            model.Platform = (int)MigrationPlatformExport.Exchange2010;
                             break;
-                        case ExchangeVersion.Exchange2010:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeSource2010;
+                        case ExchangeVersion.MicrosoftExchange2013:
+                            model.Platform = (int)MigrationPlatformExport.Exchange2013;
                             break;
-                        case ExchangeVersion.Exchange2013:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeSource2013;
-                            break;
-                        case ExchangeVersion.Exchange2016:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeSource2016;
+                        case ExchangeVersion.MicrosoftExchange2016:
+                            model.Platform = (int)MigrationPlatformExport.Exchange2016;
                             break;
                     }
                 }
@@ -91,20 +88,17 @@ namespace PoweredBy.Web.Controllers
                     // Platform unchanged.
                     switch (model.SelectedExchangeVersion)
                     {
-                        case ExchangeVersion.Exchange2003:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeDestination2003;
+                        case ExchangeVersion.MicrosoftExchange2007:
+                            model.Platform = (int)MigrationPlatformImport.Exchange2007;
                             break;
-                        case ExchangeVersion.Exchange2007:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeDestination2007;
+                        case ExchangeVersion.MicrosoftExchange2010:
+                            model.Platform = (int)MigrationPlatformImport.Exchange2010;
                             break;
-                        case ExchangeVersion.Exchange2010:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeDestination2010;
+                        case ExchangeVersion.MicrosoftExchange2013:
+                            model.Platform = (int)MigrationPlatformImport.Exchange2013;
                             break;
-                        case ExchangeVersion.Exchange2013:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeDestination2013;
-                            break;
-                        case ExchangeVersion.Exchange2016:
-                            model.Platform = ConnectionsDetailsBase.PlatformEnum.ExchangeDestination2016;
+                        case ExchangeVersion.MicrosoftExchange2016:
+                            model.Platform = (int)MigrationPlatformImport.Exchange2016;
                             break;
                     }
                 }

@@ -21,7 +21,7 @@ namespace PoweredBy.Web.Controllers
             var result = base.Get(id, platformConnectionType);
             if (result.Value.Id == 0)
             {
-                result.Value.Platform = Platform.GroupWise2018;
+                result.Value.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GroupWise2014;
                 result.Value.ConnectionType = mireza.Migration.Core.PlatformConnectionType.Import;
             }
             return result;
@@ -38,17 +38,20 @@ namespace PoweredBy.Web.Controllers
                 {
                     switch (model.GroupWiseVersion)
                     {
-                        case GroupWiseVersion.v2014:
-                            model.Platform = Platform.GroupWise2014;
+                        case GroupWiseVersion.GroupWise656:
+                            model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GroupWise65;
                             break;
-                        case GroupWiseVersion.v2018:
-                            model.Platform = Platform.GroupWise2018;
+                        case GroupWiseVersion.GroupWise70:
+                            model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GroupWise70;
                             break;
-                        case GroupWiseVersion.v2022:
-                            model.Platform = Platform.GroupWise2022;
+                        case GroupWiseVersion.GroupWise80:
+                            model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GroupWise80;
                             break;
-                        case GroupWiseVersion.Unknown:
-                            model.Platform = Platform.GroupWise;
+                        case GroupWiseVersion.GroupWise2014:
+                            model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GroupWise2014;
+                            break;
+                        default:
+                            model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.GroupWise;
                             break;
                     }
                 }

@@ -38,6 +38,13 @@ namespace PoweredBy.Web.Controllers
     public class ConnectionsManagementController : BaseApiController
     {
         private static readonly Logger _logger = LogManager.GetLogger( "TestElasticSearchClusterStatusController" );
+
+        /// <summary>The name of the method that reads it, for the trace lines.</summary>
+        private static string CurrentMethodName
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get => new System.Diagnostics.StackFrame(1).GetMethod()?.Name;
+        }
         private readonly IConfigurationProvider _configurationProvider;
         private readonly IConfigurationRepository _configRepository;
         private readonly IPlatformConnectionRepository _connectionRepository;
@@ -152,7 +159,7 @@ namespace PoweredBy.Web.Controllers
             {
                 _logger.Error( ex );
                 Dependencies.AuditManager.AuditError(
-                        Strings.GetConnectionModelContext,
+                        PoweredBy.Common.Resources.Strings.GetConnectionModelContext,
                         ex );
 
                 return CreateErrorResponse<ConnectionsBaseModel>(
@@ -285,28 +292,14 @@ namespace PoweredBy.Web.Controllers
             {
                 switch ((MigrationPlatformExport)platform)
                 {
-                    case MigrationPlatformExport.HCS:
-                    case MigrationPlatformExport.JiveGrouphare:
-                    case MigrationPlatformExport.JiveClassic:
-                    case MigrationPlatformExport.JiveCloud:
-                    case MigrationPlatformExport.SocialXDrupal:
-                    case MigrationPlatformExport.Lithium:
-                    case MigrationPlatformExport.CSVGenericForum:
+                    // the forum exports read from CSV files; of HCS, Jive (Grouphare/Classic/Cloud),
+                    // SocialXDrupal, Lithium and CSVGenericForum the engine has JiveForums only
+                    case MigrationPlatformExport.JiveForums:
                         return true;
                 }
             }
-            else
-            {
-                switch ((MigrationPlatformImport)platform)
-                {
-                    case MigrationPlatformImport.JiveClassic:
-                    case MigrationPlatformImport.JiveCloud:
-                    case MigrationPlatformImport.JiveGrouphare:
-                    case MigrationPlatformImport.JiveSE:
-                    case MigrationPlatformImport.Lithium:
-                        return true;
-                }
-            }
+            // the CSV-based imports (Jive Classic/Cloud/Grouphare/SE, Lithium) are no
+            // MigrationPlatformImport of the engine, so no import connection has a connection file
 
             return false;
         }
@@ -663,11 +656,7 @@ namespace PoweredBy.Web.Controllers
 
             //Дополнительный источник для компонента переноса разделов
             var platforms = connectionType == PlatformConnectionType.SiteStructureImport
-                ? new[]
-                {
-                    MigrationPlatformImport.JiveClassic,
-                    MigrationPlatformImport.JiveCloud
-                }
+                ? Array.Empty<MigrationPlatformImport>() // Jive Classic and Jive Cloud: no MigrationPlatformImport of the engine
                 : Enum.GetValues(typeof(MigrationPlatformImport));
 
             foreach( var item in platforms )

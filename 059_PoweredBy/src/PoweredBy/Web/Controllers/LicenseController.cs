@@ -62,7 +62,7 @@ namespace PoweredBy.Web.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex, "Controller has generated a error while trying to get license info. Error message: {0}");
-                Dependencies.AuditManager.AuditError(AuditAction.License_Get_Info_Action, ex);
+                Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.License_Get_Info_Action, ex);
 
                 result.Status = new Status { Success = false, Message = Dependencies.LocalizationProvider.Get(LocalizationConstants.ERROR_OCCURRED) };
             }
@@ -101,7 +101,7 @@ namespace PoweredBy.Web.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex, "Controller has generated a error while trying to get license info. Error message: {0}");
-                Dependencies.AuditManager.AuditError(AuditAction.License_Get_Info_Action, ex);
+                Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.License_Get_Info_Action, ex);
 
                 result.Status = new Status { Success = false, Message = Dependencies.LocalizationProvider.Get(LocalizationConstants.ERROR_OCCURRED) };
             }
@@ -110,7 +110,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [HttpPost]
-        [RoleAuthorize(UserRole.Supervisor)]
+        [RoleAuthorize(UserRole.Admin)]
         [AuthorizeAction(AccessLevel.None)]
         public ActionResult<LicenseInfoModel> CheckLicense(LicenseCheckParameters parameters)
         {
@@ -123,7 +123,7 @@ namespace PoweredBy.Web.Controllers
             {
                 tempMes = Dependencies.LocalizationProvider.Get(LocalizationConstants.LICENSE_KEY_IS_UNDEFINED);
                 result.Status = new Status { Success = false, Message = tempMes };
-                result.Value = new LicenseInfoModel { State = LicenseStatus.InvalidKey, LicenseMessage = tempMes };
+                result.Value = new LicenseInfoModel { State = LicenseStatus.None, LicenseMessage = tempMes };
                 return result;
             }
             
@@ -140,7 +140,7 @@ namespace PoweredBy.Web.Controllers
                 // When server validation fails, the domain counts and platform list are cleared so
                 // the caller sees only the state and message, not stale or unverified allowance
                 // data.
-                if (result.Value.State == LicenseStatus.ServerValidationFailed)
+                if (result.Value.State == LicenseStatus.NotFoundOnServer)
                 {
                     result.Value.Data = null;
                     result.Value.DomainInfo = null;
@@ -149,11 +149,11 @@ namespace PoweredBy.Web.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex, "Controller has generated a error while trying to get license info. Error message: {0}");
-                Dependencies.AuditManager.AuditError(AuditAction.License_Check_License_Action, ex);
+                Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.License_Check_License_Action, ex);
 
                 tempMes = Dependencies.LocalizationProvider.Get(LocalizationConstants.ERROR_OCCURRED);
                 result.Status = new Status { Success = false, Message = tempMes };
-                result.Value = new LicenseInfoModel { State = LicenseStatus.InvalidKey, LicenseMessage = tempMes };
+                result.Value = new LicenseInfoModel { State = LicenseStatus.None, LicenseMessage = tempMes };
             }
 
             return result;
@@ -182,7 +182,7 @@ namespace PoweredBy.Web.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex, "Controller has generated a error while trying to get license info. Error message: {0}");
-                Dependencies.AuditManager.AuditError(AuditAction.License_Apply_Action, ex);
+                Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.License_Apply_Action, ex);
 
                 result.Status = new Status { Success = false, Message = Dependencies.LocalizationProvider.Get(LocalizationConstants.ERROR_OCCURRED) };
             }
@@ -227,7 +227,7 @@ namespace PoweredBy.Web.Controllers
                     // Same clearing as in CheckLicense: a failed server validation must not expose
                     // domain data. This runs after the browser event, which has already reported
                     // failure for any state other than Valid.
-                    if (licenseInfo.State == LicenseStatus.ServerValidationFailed)
+                    if (licenseInfo.State == LicenseStatus.NotFoundOnServer)
                     {
                         result.Value.LicenseInfo.Data = null;
                         result.Value.LicenseInfo.DomainInfo = null;
@@ -246,7 +246,7 @@ namespace PoweredBy.Web.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex, "Controller has generated a error while trying to update license info. Error message: {0}");
-                Dependencies.AuditManager.AuditError(AuditAction.License_Apply_Action, ex);
+                Dependencies.AuditManager.AuditError(PoweredBy.Common.AuditAction.License_Apply_Action, ex);
 
                 result.Status = new Status { Success = false, Message = Dependencies.LocalizationProvider.Get(LocalizationConstants.ERROR_OCCURRED) };
             }
@@ -305,8 +305,8 @@ namespace PoweredBy.Web.Controllers
                 if (updateResult.Value.DomainLicense.MaxCount - updateResult.Value.DomainLicense.UsedCount < 20)
                 {
                     _dependencies.NotificationManager
-                        .CreateBuilder(_dependencies.UserContext.CustomerId)
-                        .Create(NotificationMessage.Create(LocalizationConstants.LICENCE_CLOSE_TO_EXCEEDING_TITLE), NotificationMessage.Create(LocalizationConstants.LICENCE_CLOSE_TO_EXCEEDING_DES), MetaType.None, NotificationLevel.Warning, NotificationType.LicenseTooltip)
+                        .CreateBuilder(_dependencies.UserInfoProvider)
+                        .Create(NotificationMessage.Create(LocalizationConstants.LICENCE_CLOSE_TO_EXCEEDING_TITLE), NotificationMessage.Create(LocalizationConstants.LICENCE_CLOSE_TO_EXCEEDING_DES), MetaType.None, NotificationLevel.Warning, NotificationType.User)
                         .Publish();
 
                     result.Status = new Status { Success = true };
@@ -338,14 +338,14 @@ namespace PoweredBy.Web.Controllers
             if (licenseInfo == null || string.IsNullOrEmpty(licenseInfo.Key))
             {
                 result.LicenseMessage = localizationProvider.Get(LocalizationConstants.UNDEFINED_LICENSE);
-                result.State = LicenseStatus.InvalidKey;
+                result.State = LicenseStatus.None;
             }
             else
             {
 
                 result.Key = licenseInfo.Key;
 
-                LicenseValidationResult licenseValidationResult = validateConfiguration.CheckLicense(
+                Utils.LicenseValidationResult licenseValidationResult = validateConfiguration.CheckLicense(
                                 destinationDomain,
                                 sourcePlatform,
                                 destinationPlatform,
@@ -356,7 +356,7 @@ namespace PoweredBy.Web.Controllers
 
                 // ExportService is treated like an unknown source: trial status is matched on
                 // destination only, because there is no source platform string to compare against.
-                if (sourcePlatform.HasValue && sourcePlatform != MigrationPlatformExport.ExportService)
+                if (sourcePlatform.HasValue && sourcePlatform != MigrationPlatformExport.DummyPlatform)
                 {
                     // Dictionary indexers throw KeyNotFoundException for an unmapped platform;
                     // callers catch this as a generic error.
@@ -369,7 +369,7 @@ namespace PoweredBy.Web.Controllers
 
                     // A licence type that is not found compares unequal to both trial kinds, so
                     // Trial is false when no platform entry matches.
-                    result.Trial = licenseType == LicenseType.Trial || licenseType == LicenseType.ExtendedTrial;
+                    result.Trial = licenseType == LicenseType.StandardTrial || licenseType == LicenseType.FlamingoTrial;
                 }
                 else
                 {
@@ -379,7 +379,7 @@ namespace PoweredBy.Web.Controllers
                         ?.Platforms
                         ?.FirstOrDefault(e => e.Destination == destinationPlatformString)?.LicenseType;
 
-                    result.Trial = licenseType == LicenseType.Trial || licenseType == LicenseType.ExtendedTrial;
+                    result.Trial = licenseType == LicenseType.StandardTrial || licenseType == LicenseType.FlamingoTrial;
                 }
 
                 if (licenseInfo.DomainLicense != null)

@@ -23,10 +23,10 @@ namespace PoweredBy.Web.Controllers
         private readonly PoweredBy.Domain.UsersExport.IUserManager _userManager;
         private readonly PoweredBy.Web.Common.IConfigControllerDependencies _dependencies;
         private readonly PoweredBy.DataAccess.Repositories.Interfaces.IMigrationSchedulingRepository _migrationSchedulingRepository;
-        private readonly PoweredBy.Common.Interfaces.IEnvironmentScanRepository _environmentScanRepository;
+        private readonly PoweredBy.DataAccess.Repositories.Interfaces.IEnvironmentScanRepository _environmentScanRepository;
 
         public SummaryController(PoweredBy.Web.Common.IConfigControllerDependencies dependencies, PoweredBy.Domain.UsersExport.IUserManager userManager,
-            PoweredBy.DataAccess.Repositories.Interfaces.IMigrationSchedulingRepository migrationSchedulingRepository, PoweredBy.Common.Interfaces.IEnvironmentScanRepository environmentScanRepository) : base(dependencies.CommonDependencies)
+            PoweredBy.DataAccess.Repositories.Interfaces.IMigrationSchedulingRepository migrationSchedulingRepository, PoweredBy.DataAccess.Repositories.Interfaces.IEnvironmentScanRepository environmentScanRepository) : base(dependencies.CommonDependencies)
         {
             this._userManager = userManager ?? throw new ArgumentNullException(nameof(userManager));
             this._dependencies = dependencies ?? throw new ArgumentNullException(nameof(dependencies));
@@ -38,17 +38,16 @@ namespace PoweredBy.Web.Controllers
 
         private static readonly List<PoweredBy.Domain.Platforms.SourcePlatform> _supportedPlatforms = new List<PoweredBy.Domain.Platforms.SourcePlatform>
         {
-            PoweredBy.Domain.Platforms.SourcePlatform.G_SUITE,
-            PoweredBy.Domain.Platforms.SourcePlatform.GROUP_WISE,
-            PoweredBy.Domain.Platforms.SourcePlatform.NOTES_DOMINO,
-            PoweredBy.Domain.Platforms.SourcePlatform.NOVELL_GROUP_WISE,
-            PoweredBy.Domain.Platforms.SourcePlatform.OFFICE_365_REST,
-            PoweredBy.Domain.Platforms.SourcePlatform.ON_PREMISES_EXCHANGE_2003,
-            PoweredBy.Domain.Platforms.SourcePlatform.ORACLE_COMMUNICATIONS_CLEANSE_ANALYSIS,
-            PoweredBy.Domain.Platforms.SourcePlatform.O_365_ADMIN,
-            PoweredBy.Domain.Platforms.SourcePlatform.TRUSTWAVE_EMAIL,
-            PoweredBy.Domain.Platforms.SourcePlatform.ZIMBRA,
-            PoweredBy.Domain.Platforms.SourcePlatform.DYNAMODB
+            // the scan platforms under the domain's names (G_SUITE, GROUP_WISE/NOVELL_GROUP_WISE,
+            // NOTES_DOMINO, OFFICE_365_REST/O_365_ADMIN, ON_PREMISES_EXCHANGE_2003, ORACLE_..., ZIMBRA);
+            // TRUSTWAVE_EMAIL and DYNAMODB are no source platform of the domain
+            PoweredBy.Domain.Platforms.SourcePlatform.GoogleApps,
+            PoweredBy.Domain.Platforms.SourcePlatform.GroupWise,
+            PoweredBy.Domain.Platforms.SourcePlatform.Lotus,
+            PoweredBy.Domain.Platforms.SourcePlatform.Office,
+            PoweredBy.Domain.Platforms.SourcePlatform.Exchange,
+            PoweredBy.Domain.Platforms.SourcePlatform.OracleCommunications,
+            PoweredBy.Domain.Platforms.SourcePlatform.Zimbra
         };
 
         public static bool
@@ -67,28 +66,20 @@ namespace PoweredBy.Web.Controllers
 
             var reportType = sourcePlatform switch
             {
-                PoweredBy.Domain.Platforms.SourcePlatform.OFFICE_365_REST
+                PoweredBy.Domain.Platforms.SourcePlatform.Office
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.Office_365,
-                PoweredBy.Domain.Platforms.SourcePlatform.G_SUITE
+                PoweredBy.Domain.Platforms.SourcePlatform.GoogleApps
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.G_SUITE,
-                PoweredBy.Domain.Platforms.SourcePlatform.ON_PREMISES_EXCHANGE_2003
+                PoweredBy.Domain.Platforms.SourcePlatform.Exchange
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ON_PREMISES_EXCHANGE_2003,
-                 PoweredBy.Domain.Platforms.SourcePlatform.NOVELL_GROUP_WISE
-                    => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.NOVELL_GROUP_WISE,
-                 PoweredBy.Domain.Platforms.SourcePlatform.TRUSTWAVE_EMAIL
-                    => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.TRUSTWAVE_EMAIL,
-                 PoweredBy.Domain.Platforms.SourcePlatform.GROUP_WISE
+                 PoweredBy.Domain.Platforms.SourcePlatform.GroupWise
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.GROUP_WISE,
-                 PoweredBy.Domain.Platforms.SourcePlatform.ZIMBRA
+                 PoweredBy.Domain.Platforms.SourcePlatform.Zimbra
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ZIMBRA,
-                 PoweredBy.Domain.Platforms.SourcePlatform.NOTES_DOMINO
+                 PoweredBy.Domain.Platforms.SourcePlatform.Lotus
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.NOTES,
-                 PoweredBy.Domain.Platforms.SourcePlatform.ORACLE_COMMUNICATIONS_CLEANSE_ANALYSIS
+                 PoweredBy.Domain.Platforms.SourcePlatform.OracleCommunications
                     => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ORACLE,
-                 PoweredBy.Domain.Platforms.SourcePlatform.O_365_ADMIN
-                    => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.O_365_ADMIN,
-                 PoweredBy.Domain.Platforms.SourcePlatform.DYNAMODB
-                    => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.DYNAMODB,
                 _ => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.G_SUITE,
             };
 

@@ -245,8 +245,8 @@ namespace PoweredBy.Web.Controllers
             {
                 // A null ExportName or ImportName on any item would make Contains throw here,
                 // which GetUsers reports as an error.
-                users = users.FindAll(e => e.ExportName.Contains(searchModel.SearchText, StringComparison.OrdinalIgnoreCase) ||
-                                           e.ImportName.Contains(searchModel.SearchText, StringComparison.OrdinalIgnoreCase));
+                users = users.FindAll(e => e.ExportName.IndexOf(searchModel.SearchText, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                                           e.ImportName.IndexOf(searchModel.SearchText, StringComparison.OrdinalIgnoreCase) >= 0);
             }
             users = SearchUsersExtended(users, searchModel);
 
@@ -322,7 +322,7 @@ namespace PoweredBy.Web.Controllers
         private UserModel GetNewMigrationModel(MigrationPlatformExport currentSource, MigrationPlatformImport currentDestination, UserType exportType, UserType importType)
         {
             var configuration = _configurationProvider.Configuration;
-            var duplicateAllowed = currentDestination == MigrationPlatformImport.ProofpointPatterns && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
+            var duplicateAllowed = currentDestination == MigrationPlatformImport.Office365 && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
             // This sets the recoverable items option on the shared configuration object, not on a
             // copy, before the default columns are read, so the defaults never include recoverable
             // items.
@@ -443,7 +443,7 @@ namespace PoweredBy.Web.Controllers
                     };
                 }
 
-                _userManager.Add(userConfig, user.SendEmailOnComplete.GetValueOrDefault());
+                _userManager.Add(userConfig); // user.SendEmailOnComplete: no column keeps it in this schema (051 sql)
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
 
                 var result = PublishCustomerInfoNotification(NotificationMessage.Create("Notification_Flashbar_CSV_Import_User"),
@@ -508,7 +508,7 @@ namespace PoweredBy.Web.Controllers
                         Status = new Status(false, warning.Localize(Dependencies.LocalizationProvider))
                     };
                 }
-                _userManager.Update(userConfig, user.SendEmailOnComplete.GetValueOrDefault());
+                _userManager.Update(userConfig); // user.SendEmailOnComplete: no column keeps it in this schema (051 sql)
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
                 INotification publishNotification = null;
                 if (config.SourceConnectionId != null)
@@ -583,7 +583,7 @@ namespace PoweredBy.Web.Controllers
                 // delete then throws.
                 var result = PublishCustomerInfoNotification(NotificationMessage.Create("Notification_Flashbar_Source_Item_Delete"),
                     NotificationMessage.Create("Notification_Flashbar_Info_Message_User_Deleted", Dependencies.ConfigurationProvider.CurrentConfigurationName));
-                _userManager.Delete(ids);
+                _userManager.Delete(Dependencies.UserInfoProvider.ConfigurationId, ids);
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
 
                 return CreateSuccessResponse(result);
@@ -629,7 +629,7 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
-                _userManager.MigrateItemPropertyChange(parameters.Ids, parameters.Migrate, parameters.Type);
+                _userManager.MigrateItemPropertyChange(Dependencies.UserInfoProvider.ConfigurationId, parameters.Ids, parameters.Migrate, parameters.Type);
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
 
                 int totalMigrateItemsCount = _userManager.GetSummaryInfo(Dependencies.UserInfoProvider.ConfigurationId).MigrateCount;
@@ -675,7 +675,7 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
-                _userManager.SetPriority(model.Id, model.IsPriority);
+                _userManager.SetPriority(Dependencies.UserInfoProvider.ConfigurationId, model.Id, model.IsPriority);
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
                 return CreateSuccessResponse();
             }
@@ -723,7 +723,7 @@ namespace PoweredBy.Web.Controllers
                 }
                 if (newModel.Drive)
                 {
-                    flags |= MigrationItemFlags.Documents;
+                    flags |= MigrationItemFlags.Drive;
                 }
                 if (newModel.Notes)
                 {
@@ -737,7 +737,7 @@ namespace PoweredBy.Web.Controllers
                 {
                     flags |= MigrationItemFlags.Tasks;
                 }
-                _userManager.MigrationTypeChange(exportTypeGroup.ToList(), model.ImportType, flags);
+                _userManager.MigrationTypeChange(_dependencies.ConfigurationProvider.CurrentConfigurationId, exportTypeGroup.ToList(), model.ImportType, flags);
             }
         }
 
@@ -759,7 +759,7 @@ namespace PoweredBy.Web.Controllers
                     INotification notification = _dependencies.NotificationManager.CreateBuilder(_dependencies.UserInfoProvider)
                                                               .Create(NotificationMessage.Create("Notification_Error_Import_Unavailable"),
                                                                       NotificationMessage.Create("Notification_Flashbar_Error_Message_Import_From_Source_Is_Unavailable"),
-                                                                      MetaType.MigrateItem, NotificationLevel.Warning, NotificationType.Information);
+                                                                      MetaType.None, NotificationLevel.Warning, NotificationType.Information);
                     result = CreateErrorResponse(notification);
                     return result;
                 }
@@ -832,13 +832,13 @@ namespace PoweredBy.Web.Controllers
                     result = CreateErrorResponse<Guid>(warningMessage);
                     return result;
                 }
-                newConfigId = _configurationRepository.CreateBatchConfiguration(
+                newConfigId = _configurationRepository.CopyMigrationItemsToNewBatchConfiguration(
                     Dependencies.UserInfoProvider.ConfigurationId,
                     model.Ids,
                     model.ConfigurationName,
-                    model.Tags,
                     (int)model.BatchConfigurationType,
-                    Dependencies.UserInfoProvider.CurrentUser.UserId);
+                    Dependencies.UserInfoProvider.CurrentUser.UserId,
+                    model.Tags);
 
                 // The copied configuration data is decrypted with the source configuration id and
                 // encrypted again with the new id, because the id is the key for that
@@ -881,11 +881,8 @@ namespace PoweredBy.Web.Controllers
         {
             return !new List<MigrationPlatformExport>
                 {
-                    MigrationPlatformExport.HtmlDocuments,
-                    MigrationPlatformExport.Map,
+                    // HtmlDocuments, Map, Sharefile, Nextcloud: sources of another platform generation, not in 062's MigrationPlatformExport
                     MigrationPlatformExport.FileSystem,
-                    MigrationPlatformExport.Sharefile,
-                    MigrationPlatformExport.Nextcloud,
                     (MigrationPlatformExport)35
                 }.Contains(sourcePlatform);
         }
@@ -902,7 +899,7 @@ namespace PoweredBy.Web.Controllers
                 // The file name from the request is combined with the temp folder through
                 // CombineSafePath, not a plain Path.Combine.
                 tempFilePath = PathUtility.CombineSafePath(Dependencies.LocationManager.GetTempFolder(), fileName);
-                _userManager.ImportFromFile(tempFilePath);
+                _userManager.ImportFromFile(Dependencies.UserInfoProvider.ConfigurationId, tempFilePath);
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
                 // The temp file is deleted only after a successful import. When the import throws,
                 // it stays in place.
@@ -1060,7 +1057,7 @@ namespace PoweredBy.Web.Controllers
                     UserId = Dependencies.UserContext.UserId,
                     IpAddress = Dependencies.UserContext.IpAddress,
                     UserAgent = Dependencies.UserContext.UserAgent,
-                    Ids = _userManager.GetConfigurationMigrationItems(_dependencies.ConfigurationProvider.CurrentConfigurationId, ids)
+                    Ids = _userManager.GetConfigurationMigrationItems(_dependencies.ConfigurationProvider.CurrentConfigurationId).Where(e => ids.Contains(e.Id))
                                                        .Select(e => e.ImportName)
                                                        .ToList()
                 };
@@ -1114,11 +1111,10 @@ namespace PoweredBy.Web.Controllers
             var jsonInfo = JsonConvert.SerializeObject(deleteMigrationHistoryResult.FailedItems.OrderBy(e => e.ItemId));
 
             _dependencies.AuditManager
-                         .AuditError(new AuditMessage
-                         {
-                             Key = "Audit_Error_Delete_Migration_History_From_Azure_Blob",
-                             Parameters = new object[] { deleteMigrationHistoryResult.AuditErrorMessage }
-                         },
+                         .AuditError(AuditMessage.Create(
+                             "Audit_Error_Delete_Migration_History_From_Azure_Blob",
+                             new object[] { deleteMigrationHistoryResult.AuditErrorMessage }
+                         ),
                          new Exception(Dependencies.LocalizationProvider.Get("Not all migration history deleted from azure blob. Check JSON for detailed information")),
                          jsonInfo);
         }
@@ -1129,9 +1125,9 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
-                var currentSource = _configurationProvider.GetConfigurationProperty<MigrationPlatformExport>(ConfigurationProperties.CurrentSource);
-                var currentDestination = _configurationProvider.GetConfigurationProperty<MigrationPlatformImport>(ConfigurationProperties.CurrentDestination);
-                var duplicateAllowed = currentDestination == MigrationPlatformImport.ProofpointPatterns && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
+                var currentSource = _configurationProvider.GetConfigurationProperty<MigrationPlatformExport>("MigrationPlatform");
+                var currentDestination = _configurationProvider.GetConfigurationProperty<MigrationPlatformImport>("MigrationPlatformImport");
+                var duplicateAllowed = currentDestination == MigrationPlatformImport.Office365 && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
                 var visibleColumnSet = MigrationItemPropertiesConfiguration.GetVisibleColumns(currentSource, currentDestination,
                                                                                                _configurationProvider.Configuration.ExchangeWsIncludeRecoverableMailItems, duplicateAllowed);
 
@@ -1141,7 +1137,7 @@ namespace PoweredBy.Web.Controllers
                 //Send Email Notification visibility setting
 
                 EmailNotificationModel uploadNotification = _emailNotificationsManager.Get(Dependencies.UserInfoProvider.ProjectId)
-                            .FirstOrDefault(e => e.Type == EmailNotificationType.MigrationInProgress);
+                            .FirstOrDefault(e => e.Type == PoweredBy.DataAccess.Models.EmailNotificationType.UserCompleted);
 
                 // The send email column is shown only when the migration in progress notification
                 // exists and is enabled for the project.
@@ -1185,7 +1181,7 @@ namespace PoweredBy.Web.Controllers
             {
                 var currentSource = _configurationProvider.Configuration.MigrationPlatform;
                 var currentDestination = _configurationProvider.Configuration.MigrationPlatformImport;
-                var duplicateAllowed = currentDestination == MigrationPlatformImport.ProofpointPatterns && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
+                var duplicateAllowed = currentDestination == MigrationPlatformImport.Office365 && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
                 var fieldsConfiguration = MigrationItemPropertiesConfiguration.GetPossibleFieldsConfiguration(currentSource,
                                                                                                                currentDestination,
                                                                                                                _configurationProvider.Configuration.ExchangeWsIncludeRecoverableMailItems,
@@ -1259,7 +1255,7 @@ namespace PoweredBy.Web.Controllers
             var exportTypes = MigrationItemPropertiesConfiguration.GetAllowedExportTypes(currentSource, currentDestination);
             AllowedActionsModel allowedActions = new AllowedActionsModel
             {
-                MigrateSelectedAsGoogleGroup = selector.Contains(UserType.GoogleGroup),
+                MigrateSelectedAsGoogleGroup = selector.Contains(UserType.Group),
                 MigrateSelectedAsUser = selector.Contains(UserType.User),
                 MigrateSelectedAsResource = selector.Contains(UserType.Resource),
                 MigrateSelectedAsPublicFolder = selector.Contains(UserType.PublicFolder),
@@ -1275,8 +1271,8 @@ namespace PoweredBy.Web.Controllers
                 AddMicrosoftTeam = exportTypes.Contains(UserType.MicrosoftTeam),
                 AddTeamSite = exportTypes.Contains(UserType.MicrosoftTeam),
                 AddSharedDrive = exportTypes.Contains(UserType.TeamDrive),
-                AddGroup = exportTypes.Contains(UserType.GoogleGroup),
-                AddDropboxTeamFolder = exportTypes.Contains(UserType.DropboxTeamFolder),
+                AddGroup = exportTypes.Contains(UserType.Group),
+                AddDropboxTeamFolder = exportTypes.Contains(UserType.TeamSpacmeltaLia),
                 AddGoogleSpace = exportTypes.Contains(UserType.GoogleSpace),
 
             };

@@ -19,5 +19,11 @@ namespace PoweredBy.Web.Common
             /// <summary>Microsoft Graph profile of the signed-in user (mail, userPrincipalName).</summary>
             public const string MicrosoftUrl = "https://graph.microsoft.com/v1.0/me";
         }
+
+        /// <summary>Log text of the batch pages when the tools service (import of migration items) cannot be reached.</summary>
+        public const string NotificationImportServiceCommunicationError = "Communication with the import service failed";
+
+        /// <summary>Cache key of a batch's user list on the batch pages; {0} is the configuration id.</summary>
+        public const string SelectedUserItemsCacheKeyId = "SelectedUserItems_{0}";
     }
 }

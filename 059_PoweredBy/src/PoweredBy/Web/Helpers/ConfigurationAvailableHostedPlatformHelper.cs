@@ -63,24 +63,25 @@ namespace PoweredBy.Web.Helpers
     {
       switch ( exportPlatform )
       {
-        case MigrationPlatformExport.IMAP:
-        case MigrationPlatformExport.IMAP_None:
-        case MigrationPlatformExport.IMAP_Exchange:
-        case MigrationPlatformExport.IMAP_Exchange_SecondPass:
-        case MigrationPlatformExport.IMAP_Office365ApiMail:
-        case MigrationPlatformExport.IMAP_Microsoft365Mail:
-        case MigrationPlatformExport.IMAP_Microsoft365MailGraph:
-          return MigrationPlatformExport.IMAP;
+        case MigrationPlatformExport.Imap:
+        // Hosted variants of another platform generation, which 062's MigrationPlatformExport/Import do not have:
+        // case MigrationPlatformExport.IMAP_None:
+        // case MigrationPlatformExport.IMAP_Exchange:
+        // case MigrationPlatformExport.IMAP_Exchange_SecondPass:
+        // case MigrationPlatformExport.IMAP_Office365ApiMail:
+        // case MigrationPlatformExport.IMAP_Microsoft365Mail:
+        // case MigrationPlatformExport.IMAP_Microsoft365MailGraph:
+          return MigrationPlatformExport.Imap;
 
-        case MigrationPlatformExport.GMail:
-        case MigrationPlatformExport.GMail_CalendarGmailDrive:
-        case MigrationPlatformExport.GMail_CalendarGmailDrive_SecondPass:
-        case MigrationPlatformExport.GMail_CalendarGmailDrive_Workspace:
-          return MigrationPlatformExport.GMail;
+        case MigrationPlatformExport.GoogleAppsMigration:
+        // case MigrationPlatformExport.GMail_CalendarGmailDrive:
+        // case MigrationPlatformExport.GMail_CalendarGmailDrive_SecondPass:
+        // case MigrationPlatformExport.GMail_CalendarGmailDrive_Workspace:
+          return MigrationPlatformExport.GoogleAppsMigration;
 
         case MigrationPlatformExport.Zimbra:
-        case MigrationPlatformExport.ZimbraNG:
-        case MigrationPlatformExport.ZimbraNG_SecondPass:
+        // case MigrationPlatformExport.ZimbraNG:
+        // case MigrationPlatformExport.ZimbraNG_SecondPass:
           return MigrationPlatformExport.Zimbra;
         default:
           return exportPlatform;
@@ -117,10 +118,10 @@ namespace PoweredBy.Web.Helpers
       switch ( importPlatform )
       {
         case MigrationPlatformImport.Exchange:
-        case MigrationPlatformImport.Exchange_None:
-        case MigrationPlatformImport.Exchange_SkipCalendar:
-        case MigrationPlatformImport.Exchange_MeetingRequests:
-        case MigrationPlatformImport.Exchange_SecondPass:
+        // case MigrationPlatformImport.Exchange_None:
+        // case MigrationPlatformImport.Exchange_SkipCalendar:
+        // case MigrationPlatformImport.Exchange_MeetingRequests:
+        // case MigrationPlatformImport.Exchange_SecondPass:
           return MigrationPlatformImport.Exchange;
 
         default:

@@ -21,6 +21,12 @@ namespace PoweredBy.Domain.Utils
         Notes,
         Channels,
         DocumentsDestinationPath,
-        LinksParser
+        LinksParser,
+        EmailSize,
+        FilesSize,
+        // the grid column of the items' send-email-on-complete choice (UsersController.GetColumnsConfiguration)
+        SendEmailOnComplete,
+        // the grid column of the items' confirm-import choice (ConnectionBatchesController, with the ConfirmImport e-mail notification)
+        CanMigrateImport
     }
 }

@@ -364,6 +364,20 @@ public static partial class MigrationItemPropertiesConfiguration
                         new List<UserType> { UserType.Group, UserType.All },
                         new List<UserType> { UserType.TeamDrive, UserType.All })
                 },
+                {
+                    // the environment scan's mail size: the types whose mail is read
+                    MigrationItemColumnName.EmailSize,
+                    new Tuple<List<UserType>, List<UserType>>(
+                        new List<UserType> { UserType.Mailbox, UserType.Archive, UserType.Mail, UserType.ExchangeArchive, UserType.AzureTenantAll, UserType.OneMail, UserType.KonsolMail },
+                        new List<UserType> { UserType.Mailbox, UserType.Archive, UserType.Mail, UserType.ExchangeArchive, UserType.AzureTenantAll, UserType.OneMail, UserType.KonsolMail })
+                },
+                {
+                    // the environment scan's files size: the types whose drive or sites are read
+                    MigrationItemColumnName.FilesSize,
+                    new Tuple<List<UserType>, List<UserType>>(
+                        new List<UserType> { UserType.Drive, UserType.AzureTenantAll, UserType.TeamSite },
+                        new List<UserType> { UserType.Drive, UserType.AzureTenantAll, UserType.TeamSite })
+                },
             };
 
     /// <summary>

@@ -366,7 +366,7 @@ namespace mireza.Migration.Google.CloudStorage
                             ((Rfc822CryptoStream)streamTuple.memoryStream.Stream).CompleteWrite();
                         }
 
-                        string contentCrc = string.IsNullOrEmpty(googleObject.Md5Hash) ? null : StringUtil.ByteArrayToString(Base64.Decode(googleObject.Md5Hash));
+                        string contentCrc = string.IsNullOrEmpty(googleObject.Crc32c) ? null : StringUtil.ByteArrayToString(Base64.Decode(googleObject.Crc32c)); // the streams hash Cloud Storage content as CRC32C (FileHashUtils)
 
                         if (!string.IsNullOrEmpty(contentCrc))
                         {

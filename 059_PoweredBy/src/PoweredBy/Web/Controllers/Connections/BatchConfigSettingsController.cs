@@ -1,6 +1,5 @@
 using mireza.Common;
 using mireza.Common.Configs;
-using mireza.Common.ThrowIf;
 using mireza.Migration.Core;
 using mireza.Migration.Core.HiddenConfigSettings;
 using PoweredBy.Common.Enums;
@@ -99,7 +98,7 @@ namespace PoweredBy.Web.Controllers.Connections
 
             return new NotificationActionResult(message, Dependencies.LocalizationProvider)
             {
-                Status = new MelveVia.Grpc.Common.Models.Status(false, ((LocalizedMessage)message.Title).Localize(Dependencies.LocalizationProvider))
+                Status = new MelveVia.Grpc.Common.Models.Status(false, ((NotificationMessage)message.Title).Localize(Dependencies.LocalizationProvider))
             };
         }
 
@@ -107,24 +106,21 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             switch(platform)
             {
-                case MigrationPlatformExport.Amazon:
+                case MigrationPlatformExport.AmazonStorage:
                     return GetModel<AmazonStorageExportAdvancedModel, AmazonStorageExportAdvanced>(domain);
-                case MigrationPlatformExport.Azure:
+                case MigrationPlatformExport.AzureStorage:
                     return GetModel<AzureStorageExportAdvancedModel, AzureStorageExportAdvanced>(domain);
                 case MigrationPlatformExport.Box:
                     return GetModel<BoxExportAdvancedSettingsModel, BoxExportAdvancedSettings>(domain);
-                case MigrationPlatformExport.DropBox:
+                case MigrationPlatformExport.Dropbox:
                     return GetModel<DropBoxExportAdvancedSettingsModel, DropBoxExportAdvancedSettings>(domain);
                 case MigrationPlatformExport.Exchange:
                 case MigrationPlatformExport.Exchange2007:
-                case MigrationPlatformExport.ExchangeFull:
                 case MigrationPlatformExport.Exchange2013:
-                case MigrationPlatformExport.ExchangePublicFolder:
-                case MigrationPlatformExport.ExchangeFull2013:
                     return GetModel<ExchangeExportAdvancedNewModel, ExchangeNewVersionExportAdvanced>(domain);
                 case MigrationPlatformExport.FileSystem:
                     return GetModel<FileSystemExportAdvancedModel, FileSystemExportAdvanced>(domain);
-                case MigrationPlatformExport.GoogleApps:
+                case MigrationPlatformExport.GoogleAppsMigration:
                     return GetModel<GoogleAppsExportAdvancedModel, GoogleAppsExportAdvanced>(domain);
                 case MigrationPlatformExport.GoogleCloudStorage:
                     return GetModel<GoogleCloudStorageExportAdvancedModel, GoogleCloudStorageExportAdvanced>(domain);
@@ -148,11 +144,10 @@ namespace PoweredBy.Web.Controllers.Connections
                     return GetModel<ScalixSettingsExportAdvancedModel, ScalixSettingsExportAdvanced>(domain);
                 case MigrationPlatformExport.SharePoint2010:
                 case MigrationPlatformExport.SharePoint:
-                case MigrationPlatformExport.SharePointOnline:
                     return GetModel<SharePointExportAdvancedModel, SharePointExportAdvanced>(domain);
                 case MigrationPlatformExport.Zimbra:
                     return GetModel<ZimbraSettingsExportAdvancedModel, ZimbraSettingsExportAdvanced>(domain);
-                case MigrationPlatformExport.LocalVault:
+                case MigrationPlatformExport.DummyPlatform:
                     return GetModel<DummyPlatformAdvancedModel, DummyPlatformAdvanced>(domain);
                 default:
                     throw new NotSupportedException(String.Format("Support for platform [{0}] is not implemented", platform));
@@ -163,16 +158,14 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             switch (platform)
             {
-                case MigrationPlatformImport.Amazon:
+                case MigrationPlatformImport.AmazonStorage:
                     return GetModel<AmazonStorageImportAdvancedModel, AmazonStorageImportAdvanced>(domain);
-                case MigrationPlatformImport.Azure:
+                case MigrationPlatformImport.AzureStorage:
                     return GetModel<AzureStorageImportAdvancedModel, AzureStorageImportAdvanced>(domain);
                 case MigrationPlatformImport.Exchange2007:
                 case MigrationPlatformImport.Exchange:
-                case MigrationPlatformImport.ExchangeFull:
-                case MigrationPlatformImport.ExchangeFull2013:
                 case MigrationPlatformImport.Exchange2013:
-                case MigrationPlatformImport.ExchangePublicFolder:
+                case MigrationPlatformImport.PublicFolder:
                     return GetModel<ExchangeImportAdvancedModel, ExchangeNewVersionImportAdvanced>(domain);
                 case MigrationPlatformImport.GoogleApps:
                     return GetModel<GoogleAppsImportAdvancedModel, GoogleAppsImportAdvanced>(domain);

@@ -50,6 +50,7 @@ namespace PoweredBy.Web.Controllers.Connections
     using PoweredBy.Web.Utils;
     using PoweredBy.Common.Models;
     using Newtonsoft.Json;
+    using Constants = PoweredBy.Web.Common.Constants;
 
     [Authorize]
     public class ConnectionBatchesController : BaseApiController
@@ -254,7 +255,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 
                 this._dataAccessDependencies.ConfigurationRepository.Insert(
                     configurationEntry,
-                    userInfo: this._configControllerDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId);
+                    userId: this._configControllerDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId);
 
                 this._serviceCaller.SendMessage<Task>(()=> _primaryMigrationServiceClient.CreateDatabase(configurationEntry.Id.ToString(), _configControllerDependencies.CommonDependencies.UserInfoProvider
                     .CurrentUser.CustomerId.ToString(),false));
@@ -302,7 +303,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 configurationEntry.MigrationPhase = data.Phase;
                 this._dataAccessDependencies.ConfigurationRepository.Update(
                     configurationEntry,
-                    userInfo: this._configControllerDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId);
+                    userId: this._configControllerDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId);
 
                 return this.CreateSuccessResponse();
             }
@@ -506,10 +507,8 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             switch (sourcePlatform)
             {
-                case MigrationPlatformExport.G_Suite:
-                case MigrationPlatformExport.GitHub:
+                // G_Suite, GitHub and CiscoWebex, also listed here, are no MigrationPlatformExport of the engine
                 case MigrationPlatformExport.Slack:
-                case MigrationPlatformExport.CiscoWebex:
                     return false;
             }
 
@@ -880,7 +879,7 @@ namespace PoweredBy.Web.Controllers.Connections
                     (MigrationPlatformExport)this._connectionRepository.GetById(configuration.SourceConnectionId.Value)
                         .Platform;
                 var destinationPlatformType = (MigrationPlatformImport)destinationConnection.Platform;
-                var isSharePointOnline = destinationPlatformType == MigrationPlatformImport.SharePointOnline &&
+                var isSharePointOnline = destinationPlatformType == MigrationPlatformImport.SharePoint &&
                                          configurationData.SharePointOnlineMigrationApi;
 
                 var visibleColumns = MigrationItemPropertiesConfiguration.GetVisibleColumns(
@@ -895,7 +894,7 @@ namespace PoweredBy.Web.Controllers.Connections
                     isSharePointOnline);
 
                 var emailNotificationModel = this._emailNotificationManager
-                    .Get(this.Dependencies.UserInfoProvider.ProjectId).FirstOrDefault(e => e.Type == EmailNotificationType.ConfirmImport);
+                    .Get(this.Dependencies.UserInfoProvider.ProjectId).FirstOrDefault(e => e.Type.ToString() == nameof(PoweredBy.Common.Models.EmailNotificationType.ConfirmImport)); // the stored types (DataAccess.Models.EmailNotificationType) have no ConfirmImport yet
 
                 if (emailNotificationModel != null && emailNotificationModel.Enable)
                 {
@@ -1035,7 +1034,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 var destinationConnection = this._connectionRepository.GetById(configurationEntry.DestinationConnectionId.Value);
                 var sourcePlatform = (MigrationPlatformExport)this._connectionRepository.GetById(configurationEntry.SourceConnectionId.Value).Platform;
                 var destinationPlatform = (MigrationPlatformImport)destinationConnection.Platform;
-                var isSharePointOnline = destinationPlatform == MigrationPlatformImport.SharePointOnline && configurationData.SharePointOnlineMigrationApi;
+                var isSharePointOnline = destinationPlatform == MigrationPlatformImport.SharePoint && configurationData.SharePointOnlineMigrationApi;
 
                 var defaultColumnConfiguration = MigrationItemPropertiesConfiguration.GetPossibleFieldsConfiguration(sourcePlatform, destinationPlatform, configurationData.ExchangeWsIncludeRecoverableMailItems, isSharePointOnline);
 
@@ -1190,7 +1189,7 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             try
             {
-                this._userManager.SetPriority(model.Id, model.IsPriority);
+                this._userManager.SetPriority(this.Dependencies.UserInfoProvider.ConfigurationId, model.Id, model.IsPriority);
                 this.CleanSelectedFiltersCache(this.Dependencies.UserInfoProvider.ConfigurationId);
                 return this.CreateSuccessResponse();
             }
@@ -1259,7 +1258,7 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             try
             {
-                this._userManager.MigrateItemPropertyChange(parameters.Ids, parameters.Migrate, parameters.Type);
+                this._userManager.MigrateItemPropertyChange(this.Dependencies.UserInfoProvider.ConfigurationId, parameters.Ids, parameters.Migrate, parameters.Type);
                 this.CleanSelectedFiltersCache(this.Dependencies.UserInfoProvider.ConfigurationId);
 
                 return this.CreateSuccessResponse(
@@ -1343,7 +1342,7 @@ namespace PoweredBy.Web.Controllers.Connections
                     UserAgent = this.Dependencies.UserContext.UserAgent,
                     Ids = this._userManager
                         .GetConfigurationMigrationItems(
-                            this.Dependencies.ConfigurationProvider.CurrentConfigurationId, ids).Select(e => e.ImportName)
+                            this.Dependencies.ConfigurationProvider.CurrentConfigurationId).Where(e => ids.Contains(e.Id)).Select(e => e.ImportName)
                         .ToList()
                 };
 
@@ -1409,7 +1408,7 @@ namespace PoweredBy.Web.Controllers.Connections
                     UserAgent = this.Dependencies.UserContext.UserAgent,
                     Ids = this._userManager
                         .GetConfigurationMigrationItems(
-                            this.Dependencies.ConfigurationProvider.CurrentConfigurationId, ids).Select(e => e.ImportName)
+                            this.Dependencies.ConfigurationProvider.CurrentConfigurationId).Where(e => ids.Contains(e.Id)).Select(e => e.ImportName)
                         .ToList()
                 };
 
@@ -1471,7 +1470,7 @@ namespace PoweredBy.Web.Controllers.Connections
                         "Notification_ProvisionManagement_Reset_Start_Detail",
                         this.Dependencies.ConfigurationProvider.CurrentConfigurationName));
 
-                this._userManager.Delete(ids);
+                this._userManager.Delete(this.Dependencies.UserInfoProvider.ConfigurationId, ids);
                 this.CleanSelectedFiltersCache(this.Dependencies.UserInfoProvider.ConfigurationId);
 
                 return this.CreateSuccessResponse(resetInformNotification);
@@ -1559,11 +1558,11 @@ namespace PoweredBy.Web.Controllers.Connections
                 if (configurationEntry.MigrationItemsBatchType != MigrationItemsBatchType.Dummy)
                 {
                     var exportBatchType = (UserType)configurationEntry.MigrationItemsBatchType.Value;
-                    this._userManager.ImportFromFile(file, exportBatchType);
+                    this._userManager.ImportFromFile(parameters.ConfigurationId, file, exportBatchType);
                 }
                 else
                 {
-                    this._userManager.ImportFromFile(file);
+                    this._userManager.ImportFromFile(parameters.ConfigurationId, file);
                 }
 
                 this.CleanSelectedFiltersCache(this.Dependencies.UserInfoProvider.ConfigurationId);
@@ -1894,22 +1893,22 @@ namespace PoweredBy.Web.Controllers.Connections
 
             return new AllowedActionsModel
             {
-                MigrateSelectedAsGoogleGroup = importTypes.Contains(UserType.GoogleGroup),
+                MigrateSelectedAsGoogleGroup = importTypes.Contains(UserType.Group),
                 MigrateSelectedAsUser = importTypes.Contains(UserType.User),
-                MigrateSelectedAsResource = importTypes.Contains(UserType.CalendarResource),
+                MigrateSelectedAsResource = importTypes.Contains(UserType.Resource),
                 MigrateSelectedAsPublicFolder = importTypes.Contains(UserType.PublicFolder),
                 MigrateSelectedAsUnifiedGroup = importTypes.Contains(UserType.UnifiedGroup),
                 MigrateSelectedAsMicrosoftTeam = importTypes.Contains(UserType.MicrosoftTeam),
                 MigrateSelectedAsTeamSite = importTypes.Contains(UserType.TeamSite),
                 MigrateSelectedToSharedDrive = importTypes.Contains(UserType.TeamDrive),
-                AddResource = exportTypes.Contains(UserType.CalendarResource),
+                AddResource = exportTypes.Contains(UserType.Resource),
                 AddPublicFolder = exportTypes.Contains(UserType.PublicFolder),
                 AddUnifiedGroup = exportTypes.Contains(UserType.UnifiedGroup),
                 AddMicrosoftTeam = exportTypes.Contains(UserType.MicrosoftTeam),
                 AddTeamSite = exportTypes.Contains(UserType.TeamSite),
                 AddSharedDrive = exportTypes.Contains(UserType.TeamDrive),
-                AddGroup = exportTypes.Contains(UserType.GoogleGroup),
-                AddDropboxTeamFolder = exportTypes.Contains(UserType.DropboxTeamFolders),
+                AddGroup = exportTypes.Contains(UserType.Group),
+                AddDropboxTeamFolder = exportTypes.Contains(UserType.TeamSpacmeltaLia),
                 AddGoogleSpace = exportTypes.Contains(UserType.GoogleSpace),
                 AllowAutoImportBatchItems = this.AllowAutoImportBatchItems(sourcePlatform)
             };
@@ -1919,9 +1918,7 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             switch (sourcePlatform)
             {
-                case SourcePlatform.Dropbox:
-                case SourcePlatform.SlackBusiness:
-                case SourcePlatform.OneDriveForBusiness:
+                case SourcePlatform.Dropbox: // SlackBusiness and OneDriveForBusiness, also listed here, are no SourcePlatform of the domain
                     
                     return false;
             }
@@ -2016,40 +2013,40 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 if (user.Mail)
                 {
-                    flags |= MigrationItemFlags.SupportsMail;
+                    flags |= MigrationItemFlags.Mail;
                 }
 
                 if (user.Calendar)
                 {
-                    flags |= MigrationItemFlags.SupportsCalendar;
+                    flags |= MigrationItemFlags.Calendar;
                 }
 
                 if (user.Contacts)
                 {
-                    flags |= MigrationItemFlags.SupportsContacts;
+                    flags |= MigrationItemFlags.Contacts;
                 }
 
                 if (user.Drive)
                 {
-                    flags |= MigrationItemFlags.SupportsDrive;
+                    flags |= MigrationItemFlags.Drive;
                 }
 
                 if (user.Notes)
                 {
-                    flags |= MigrationItemFlags.SupportsNotes;
+                    flags |= MigrationItemFlags.Notes;
                 }
 
                 if (user.Sites)
                 {
-                    flags |= MigrationItemFlags.SupportsSites;
+                    flags |= MigrationItemFlags.Sites;
                 }
 
                 if (user.Tasks)
                 {
-                    flags |= MigrationItemFlags.SupportsTasks;
+                    flags |= MigrationItemFlags.Tasks;
                 }
 
-                this._userManager.MigrationTypeChange(migrateTypeGrouping.ToList(), model.ImportType, flags);
+                this._userManager.MigrationTypeChange(userInfo.ConfigurationInfo.ConfigurationId, migrateTypeGrouping.ToList(), model.ImportType, flags);
             }
         }
 
@@ -2063,9 +2060,7 @@ namespace PoweredBy.Web.Controllers.Connections
 
             string failedItemsString = JsonConvert.SerializeObject(
                 deleteMigrationHistoryResult.FailedItems.OrderBy(e => e.ItemId));
-            var message = new AuditMessage();
-            message.Key = "Audit_ProvisionManagement_Delete_Migration_Failed_Items";
-            message.Parameters = new object[] { deleteMigrationHistoryResult.AuditErrorMessage };
+            var message = AuditMessage.Create("Audit_ProvisionManagement_Delete_Migration_Failed_Items", deleteMigrationHistoryResult.AuditErrorMessage);
             this._dependencies.AuditManager.AuditError(message, new Exception(this.Dependencies.LocalizationProvider.Get(message.Key + " Description")), failedItemsString);
         }
 
@@ -2176,7 +2171,7 @@ namespace PoweredBy.Web.Controllers.Connections
             configurationEntry.Configuration = ConfigurationUtils.SerializeConfiguration(configuration, configurationEntry.Id);
             this._dataAccessDependencies.ConfigurationRepository.Update(
                 configurationEntry,
-                userInfo: this._configControllerDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId);
+                userId: this._configControllerDependencies.CommonDependencies.UserInfoProvider.CurrentUser.UserId);
             this._configControllerDependencies.CommonDependencies.ConfigurationProvider.GetConfiguration(configurationEntry.Id, true);
         }
 
@@ -2314,18 +2309,18 @@ namespace PoweredBy.Web.Controllers.Connections
             UserType exportBatchType,
             UserType importBatchType)
         {
-            if ((importBatchType == UserType.MicrosoftOneDrive) && PlatformHelper.IsGoogleImport(migrationPlatformImport))
+            if ((importBatchType == UserType.OneDrive) && PlatformHelper.IsGoogleImport(migrationPlatformImport))
             {
-                importBatchType = UserType.GoogleDrive;
+                importBatchType = UserType.Drive;
             }
-            else if ((importBatchType == UserType.MicrosoftOneDrive) &&
-                     (migrationPlatformImport == MigrationPlatformImport.SharePointOnline))
+            else if ((importBatchType == UserType.OneDrive) &&
+                     (migrationPlatformImport == MigrationPlatformImport.SharePoint))
             {
                 importBatchType = UserType.TeamSite;
             }
 
             Configuration configuration = this.Dependencies.ConfigurationProvider.Configuration;
-            var isSharePointOnline = migrationPlatformImport == MigrationPlatformImport.SharePointOnline &&
+            var isSharePointOnline = migrationPlatformImport == MigrationPlatformImport.SharePoint &&
                                      this._commonDependencies.ConfigurationProvider.Configuration.SharePointOnlineMigrationApi;
             
             configuration.ExchangeWsIncludeRecoverableMailItems = RecoverableItemsMigration.None;
@@ -2340,14 +2335,14 @@ namespace PoweredBy.Web.Controllers.Connections
             {
                 Id = -1,
                 Migrate = true,
-                Calendar = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsCalendar).Value,
-                Contacts = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsContacts).Value,
-                Drive = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsDrive).Value,
-                Mail = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsMail).Value,
-                Sites = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsSites).Value,
-                Tasks = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsTasks).Value,
-                Notes = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsNotes).Value,
-                Channels = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.SupportsChannels).Value,
+                Calendar = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Calendar).Value,
+                Contacts = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Contacts).Value,
+                Drive = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Drive).Value,
+                Mail = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Mail).Value,
+                Sites = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Sites).Value,
+                Tasks = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Tasks).Value,
+                Notes = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Notes).Value,
+                Channels = columnsConfiguration.FirstOrDefault(e => e.Key == MigrationItemColumnName.Channels).Value,
                 ExportType = exportBatchType,
                 ImportType = importBatchType,
                 InternalId = Guid.NewGuid().ToString()
@@ -2452,7 +2447,7 @@ namespace PoweredBy.Web.Controllers.Connections
             if (environmentScanRunning.GetValueOrDefault() && scanStatus?.ConfigurationId != null)
             {
                 var selectedConfig = this._dataAccessDependencies.ConfigurationRepository.GetShortInfo(
-                    scanStatus.ConfigurationId.Value);
+                    scanStatus.ConfigurationId);
                 model.DomainScanRunning = selectedConfig.ProjectId == projectId &&
                                     model.SourceConnectionId == selectedConfig.SourceConnectionId;
             }

@@ -94,7 +94,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 { nameof(MigrationResultData.UserId), e => (object)e.UserId },
                 { nameof(MigrationResultData.Id), e => (object)e.Id },
                 { nameof(MigrationResultData.Details), e => (object)e.Details },
-                { nameof(MigrationResultData.Type), e => (object)e.Code },
+                { "Type", e => (object)e.Code },
                 { nameof(MigrationResultData.DetailedType), e => (object)e.DetailedType },
                 { nameof(MigrationResultData.Reason), e => (object)e.Reason },
                 { nameof(MigrationResultData.ShowDetails), e => (object)e.ShowDetails },
@@ -257,19 +257,18 @@ namespace PoweredBy.Web.Controllers.Connections
                 // Only Error and Complete states are eligible for bulk restart; all other
                 // requested states are dropped. A null or empty result makes the call a no-op that
                 // still returns success.
-                List<MigrationState> states = parameters?.States?.Where(e => e == MigrationState.Error || e == MigrationState.Complete).ToList();
+                List<MigrationState> states = parameters?.States?.Where(e => e == MigrationState.Failed || e == MigrationState.Success).ToList();
 
                 if (states != null && CollectionHelpers.HasElements(states))
                 {
                     // All matching items are fetched in one page using take = int.MaxValue.
                     var trackedItems = dataAccessDependencies.StatisticMigrationRepository.GetMigrationItemsStatistics(
-                        updatedOn: string.Empty,
-                        configurationId: parameters.ConfigurationId.ToString(),
-                        skip: 0,
-                        take: int.MaxValue,
-                        sortDirectionParam: SortDirection.Desc,
+                        applicationName: parameters.ConfigurationId.ToString(),
+                        pageSize: int.MaxValue,
+                        pageNumber: 0,
+                        sortColumn: null,
+                        sortDirection: SortDirection.Desc,
                         filter: null,
-                        withoutRecords: false,
                         states: states).Items;
 
                     if (trackedItems != null && trackedItems.Any())
@@ -731,7 +730,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 // settings the run actually uses.
                 if (migrationProcess != null)
                 {
-                    MigrationData migData = ConfigurationPreprocessor.TransformOut(migrationProcess.MigrationData, configurationId.ToString());
+                    StartMigrationData migData = ConfigurationPreprocessor.TransformOut(migrationProcess.MigrationData, configurationId.ToString());
                     configuration = ConfigurationUtils.DeserializeConfiguration(migData.SerializedConfigurationData, configurationId, true);
                 }
                 else
@@ -822,7 +821,7 @@ namespace PoweredBy.Web.Controllers.Connections
             totalStatisticsModel.Summary = new SummaryStatistic()
             {
                 StartTime = migrationStateInfo.StartTime.ToLocalTime(),
-                EndTime = migrationStateInfo.CompletedTime.ToLocalTime(),
+                EndTime = migrationStateInfo.CompletedTime.GetValueOrDefault().ToLocalTime(),
 
                 // Current
                 CurrentUsers = latestEntry != null && isStartMigrationInProcess(migrationStateInfo.State) ? latestEntry.CurrentUsers.ToString() : "0",
@@ -1071,7 +1070,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 string domain = GetDomainByProject(projectId);
                 string licenseKey = this.dataAccessDependencies.ProjectRepository.GetLicense(projectId)?.LicenseKey;
 
-                VolumeCapRequestParameters volumeCapRequestParameters = new VolumeCapRequestParameters(domain, licenseKey, LicenseType.Unknown);
+                VolumeCapRequestParameters volumeCapRequestParameters = new VolumeCapRequestParameters(domain, licenseKey, LicenseType.None);
                 return CreateSuccessResponse<VolumeCapExceededModel>(GetVolumeCapExceeded(volumeCapRequestParameters));
             }
             catch (Exception ex)
@@ -1088,7 +1087,7 @@ namespace PoweredBy.Web.Controllers.Connections
             if (projConnections != null && projConnections.Any())
             {
                 // Only the first project connection's destination domain is used.
-                int destConnetionId = projConnections.FirstOrDefault().DestinationConnectionId;
+                int destConnetionId = projConnections.FirstOrDefault().DestinationConnectionId ?? 0;
                 var connectionEntry = this.Dependencies.PlatformConnectionRepository.GetById(destConnetionId);
                 if (connectionEntry != null)
                 {
@@ -1125,7 +1124,7 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 string licenseKey = this.dataAccessDependencies.ProjectRepository.GetLicense(projectId)?.LicenseKey;
 
-                VolumeCapRequestParameters volumeCapRequestParameters = new VolumeCapRequestParameters(domain, licenseKey, LicenseType.Unknown);
+                VolumeCapRequestParameters volumeCapRequestParameters = new VolumeCapRequestParameters(domain, licenseKey, LicenseType.None);
                 return CreateSuccessResponse<VolumeCapExceededModel>(GetVolumeCapExceeded(volumeCapRequestParameters));
             }
             catch (Exception ex)
@@ -1304,7 +1303,7 @@ namespace PoweredBy.Web.Controllers.Connections
                     catch (VolumeCapRequestException ex)
                     {
                         Logger.Error(ex, StringResolver.ResolveString(-755341733), project.Domain);
-                        string message = ex.ErrorType == VolumeCapRequestError.ConnectionError
+                        string message = ex.ErrorType == VolumeCapRequestError.CommunicationError
                             ? StringResolver.ResolveString(-755341674)
                             : StringResolver.ResolveString(-755341574);
                         return CreateErrorResponse<StatisticsViewModel>(StringResolver.ResolveString(-755341518), message);
@@ -1397,9 +1396,9 @@ namespace PoweredBy.Web.Controllers.Connections
             configurationEntry.Configuration =
                 ConfigurationUtils.SerializeConfiguration(migrationConfig, configurationEntry.Id);
             this.dataAccessDependencies.ConfigurationRepository.Update(
-                configurationEntry, Dependencies.UserInfoProvider.CurrentUser.UserId, false);
+                configurationEntry, Dependencies.UserInfoProvider.CurrentUser.UserId);
             this.Dependencies.ConfigurationProvider.GetConfiguration(configurationEntry.Id,
-                refreshCache: true);
+                forceCacheRefresh: true);
         }
 
         internal static bool IsVolumeCapActive(MelveVia.Grpc.Common.Models.VolumeCapState volumeCapState)

@@ -10,7 +10,7 @@ using PoweredBy.Common.User;
 using PoweredBy.Domain.ConfigurationModels.Domain;
 using PoweredBy.Domain.Localization;
 using PoweredBy.Domain.Models.Notification;
-using PoweredBy.Web.Configuration.Notifications;
+using mireza.Migration.PowerShell;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.Notifications;
 using System;
@@ -203,7 +203,7 @@ namespace PoweredBy.Web.SignalR.PowerShell
             // metadata.
             var notification = this._dependencies.NotificationManager
                 .CreateBuilder(this._dependencies.UserInfoProvider)
-                .Create(primaryMessage, descriptionMessage, level: notificationLevel, type: notificationType, metaData: (string)null);
+                .Create(primaryMessage, descriptionMessage, level: notificationLevel, type: notificationType, metaType: PoweredBy.Common.Notification.MetaType.None);
             // Publishing happens before the notification is returned, so callers receive one that
             // has already been sent.
             notification.Publish();

@@ -1,0 +1,5 @@
+-- Database of one migration (configuration), named by its id: created and brought up to date by
+-- ConfigurationDbManagerPostgre.EnsureDbUpToDate, just before DatabaseCreator.CreateDatabase makes
+-- the tables of the record types (UserStatistics, TotalStatistics, ItemResultExport, ...) through
+-- DbAccess, which creates each table from its type. So this script holds no statement of its own
+-- yet; it runs in full on every call, so any statement added here must be safe to run again.

@@ -1,0 +1,5 @@
+-- Database of one import domain (the migrations' shared history and caches), created and brought
+-- up to date by DomainSqlDbManagerPostgre.EnsureDbUpToDate. Its tables (MigrationHistory,
+-- InternalDocumentRecord, the OAuth caches, ...) are made by DbAccess from the record types when
+-- first opened, so this script holds no statement of its own yet; it runs in full on every call,
+-- so any statement added here must be safe to run again.

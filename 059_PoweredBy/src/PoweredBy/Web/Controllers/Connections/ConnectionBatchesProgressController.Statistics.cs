@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MelveVia.Grpc.Common.Models.Enums;
+using PoweredBy.DataAccess.Models;
+using PoweredBy.Domain.Models.Statistics;
+using PoweredBy.Domain.Utils;
+using PoweredBy.Web.App_Start;
+using PoweredBy.Web.Models.Common;
+using PoweredBy.Web.Models.Statistics;
+
+namespace PoweredBy.Web.Controllers.Connections
+{
+    /// <summary>
+    /// The statistics page of a batch's live run and of one of its stored archives, read with a
+    /// MigrationListQuery. The query is read as MigrationQueryMapper fills it: its page-size field
+    /// holds the page number, its page-number field the page size, its sort-field field the search
+    /// text and its search-text field the sort column.
+    /// </summary>
+    public partial class ConnectionBatchesProgressController
+    {
+        /// <summary>
+        /// The live run: totals from the migration service and the statistics database of the
+        /// configuration, one page of users from the user statistics.
+        /// </summary>
+        private StatisticsViewModel GetStatisticsViewModelAsync(Guid configurationId, int archiveId, MigrationListQuery query)
+        {
+            var totalMigrationData = this.GetTotalMigrationDataModel(configurationId, this.getMigrationStateInfo(configurationId));
+            int? pageSize = query.GetPageNumber() > 0 ? query.GetPageNumber() : (int?)null;
+            var states = query.GetMigrationStates();
+            var page = this.statisticMigrationRepository.GetMigrationItemsStatistics(configurationId.ToString(),
+                pageSize, query.GetPageSize(), query.GetSearchText(), query.GetSortDirection(), query.GetSortField(),
+                states != null && states.Any() ? states : null);
+
+            return new StatisticsViewModel
+            {
+                TotalMigrationData = totalMigrationData,
+                Users = page.Items.Select(WebMappingProfile.MapUserStatisticsViewModel).ToList(),
+                TotalRecords = page.Total,
+                TotalDisplayRecords = page.TotalFiltered
+            };
+        }
+
+        /// <summary>
+        /// A stored archive: its totals and one page of its users. An archive is written once a run
+        /// has ended, so its state is Completed.
+        /// </summary>
+        private StatisticsViewModel GetArchiveStatisticsViewModelAsync(Guid configurationId, int archiveId, MigrationListQuery query)
+        {
+            var states = query.GetMigrationStates();
+            var archive = this.dataAccessDependencies.ArchiveStatisticMigrationRepository.GetArchiveMigration(archiveId,
+                query.GetPageNumber(), query.GetPageSize(), query.GetSearchText(), query.GetSortDirection(), query.GetSortField(),
+                states != null && states.Any() ? states : null);
+
+            TotalStatisticEntry total = archive.TotalStatistic ?? new TotalStatisticEntry();
+            var totalMigrationData = new TotalMigrationDataModel
+            {
+                ProcessState = MigrationSummaryUtil.MapMigrationProcessState(MigrationProcessState.Completed, StopReason.None),
+                MigrationProcessState = MigrationProcessState.Completed,
+                ArchiveId = archiveId,
+                TotalStatistics = Dependencies.Mapper.Map<TotalStatisticsData>(total)
+            };
+            this.prepareTotalStatisticEntry(totalMigrationData.TotalStatistics, total);
+            if (archive.Archive != null)
+            {
+                totalMigrationData.TotalStatistics.Summary = new SummaryStatistic
+                {
+                    StartTime = archive.Archive.StartDate.ToLocalTime(),
+                    EndTime = archive.Archive.CompletedDate.GetValueOrDefault().ToLocalTime(),
+                    RunningTime = MigrationSummaryUtil.BuildRunningTime(archive.Archive.StartDate, archive.Archive.CompletedDate)
+                };
+            }
+
+            return new StatisticsViewModel
+            {
+                TotalMigrationData = totalMigrationData,
+                Users = (archive.Items ?? new List<UserStatisticArchiveEntry>())
+                    .Select(WebMappingProfile.MapUserStatisticsViewModel).ToList(),
+                TotalRecords = archive.Total,
+                TotalDisplayRecords = archive.TotalFiltered
+            };
+        }
+    }
+}
