@@ -66,15 +66,24 @@ namespace PoweredBy.Web.Controllers
 				query.GetDisplayLength(), query.GetPageIndex() + 1, query.GetSortColumn(), query.GetSortDirection(), query.GetSearchText(),
 				query.GetMigrationStates().Any() ? query.GetMigrationStates() : null);
 
+			return ArchiveStatisticsViewModel(archive, parameters.ArchiveId, _dependencies.Mapper, CalculatePercentages);
+		}
+
+		/// <summary>
+		/// A stored archive's page: its totals (percentages filled by the given method) and users.
+		/// </summary>
+		internal static StatisticsViewModel ArchiveStatisticsViewModel(ArchiveMigrationEntry archive, int archiveId, AutoMapper.IMapper mapper,
+			Action<TotalStatisticsData, TotalStatisticEntry> calculatePercentages)
+		{
 			TotalStatisticEntry total = archive.TotalStatistic ?? new TotalStatisticEntry();
 			var totalMigrationData = new TotalMigrationDataModel
 			{
 				ProcessState = MigrationSummaryUtil.MapMigrationProcessState(MigrationProcessState.Completed, StopReason.None),
 				MigrationProcessState = MigrationProcessState.Completed,
-				ArchiveId = parameters.ArchiveId,
-				TotalStatistics = _dependencies.Mapper.Map<TotalStatisticsData>(total)
+				ArchiveId = archiveId,
+				TotalStatistics = mapper.Map<TotalStatisticsData>(total)
 			};
-			CalculatePercentages(totalMigrationData.TotalStatistics, total);
+			calculatePercentages(totalMigrationData.TotalStatistics, total);
 			if (archive.Archive != null)
 			{
 				totalMigrationData.TotalStatistics.Summary = new SummaryStatistic

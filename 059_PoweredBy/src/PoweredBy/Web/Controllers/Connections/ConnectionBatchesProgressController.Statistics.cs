@@ -52,33 +52,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 query.GetPageNumber(), query.GetPageSize(), query.GetSearchText(), query.GetSortDirection(), query.GetSortField(),
                 states != null && states.Any() ? states : null);
 
-            TotalStatisticEntry total = archive.TotalStatistic ?? new TotalStatisticEntry();
-            var totalMigrationData = new TotalMigrationDataModel
-            {
-                ProcessState = MigrationSummaryUtil.MapMigrationProcessState(MigrationProcessState.Completed, StopReason.None),
-                MigrationProcessState = MigrationProcessState.Completed,
-                ArchiveId = archiveId,
-                TotalStatistics = Dependencies.Mapper.Map<TotalStatisticsData>(total)
-            };
-            this.prepareTotalStatisticEntry(totalMigrationData.TotalStatistics, total);
-            if (archive.Archive != null)
-            {
-                totalMigrationData.TotalStatistics.Summary = new SummaryStatistic
-                {
-                    StartTime = archive.Archive.StartDate.ToLocalTime(),
-                    EndTime = archive.Archive.CompletedDate.GetValueOrDefault().ToLocalTime(),
-                    RunningTime = MigrationSummaryUtil.BuildRunningTime(archive.Archive.StartDate, archive.Archive.CompletedDate)
-                };
-            }
-
-            return new StatisticsViewModel
-            {
-                TotalMigrationData = totalMigrationData,
-                Users = (archive.Items ?? new List<UserStatisticArchiveEntry>())
-                    .Select(WebMappingProfile.MapUserStatisticsViewModel).ToList(),
-                TotalRecords = archive.Total,
-                TotalDisplayRecords = archive.TotalFiltered
-            };
+            return ProgressController.ArchiveStatisticsViewModel(archive, archiveId, Dependencies.Mapper, this.prepareTotalStatisticEntry);
         }
     }
 }
