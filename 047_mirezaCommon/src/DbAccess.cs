@@ -1182,6 +1182,8 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
             foreach (var p in _propertyInfoMap.Values)
                 columnNames.Add(p.PropertyInfo.Name);
 
+            var commandText = ReplaceRowCommand(columnNames); // one statement for every row
+
             using (var connection = GetConnection())
             {
                 using (var transaction = connection.BeginTransaction())
@@ -1192,11 +1194,6 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
                         foreach (var item in o)
                             parameters.Add(GetParameterWithValue(item.Key, item.Key, item.Value));
-
-                        var commandText = _dbType == CmtDbType.PostgreSql
-                            ? PostgreSqlUpsert(GetColumns(columnNames), GetColumns(columnNames, "@"), ExcludedSet(GetColumns(columnNames)))
-                            : string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
-                            GetColumns(columnNames), GetColumns(columnNames, "@"));
 
                         ExecuteCommand(connection, transaction, commandText, parameters);
                     }
@@ -1283,6 +1280,8 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
             parameters.Insert(0, GetParameterWithValue(_primaryKeyName, _primaryKeyName, string.Empty));
 
+            var commandText = ReplaceRowCommand(columnNames); // one statement for every row
+
             using (var connection = GetConnection())
             {
                 using (var transaction = connection.BeginTransaction())
@@ -1290,11 +1289,6 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                     foreach (var o in ids)
                     {
                         parameters[0] = GetParameterWithValue(_primaryKeyName, _primaryKeyName, o);
-
-                        var commandText = _dbType == CmtDbType.PostgreSql
-                            ? PostgreSqlUpsert(GetColumns(columnNames), GetColumns(columnNames, "@"), ExcludedSet(GetColumns(columnNames)))
-                            : string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
-                            GetColumns(columnNames), GetColumns(columnNames, "@"));
 
                         ExecuteCommand(connection, transaction, commandText, parameters);
                     }
@@ -1591,6 +1585,17 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
     private string PostgreSqlUpsert(string columns, string values, string update)
     {
         return $"INSERT INTO {_tableName} ({columns}) VALUES ({values}) ON CONFLICT ({_normalizedPrimaryKeyName}) DO " + (update == null ? "NOTHING" : "UPDATE SET " + update);
+    }
+
+    /// <summary>
+    /// Inserts a row of the given columns, replacing a stored row of the same key.
+    /// </summary>
+    private string ReplaceRowCommand(List<string> columnNames)
+    {
+        return _dbType == CmtDbType.PostgreSql
+            ? PostgreSqlUpsert(GetColumns(columnNames), GetColumns(columnNames, "@"), ExcludedSet(GetColumns(columnNames)))
+            : string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", _tableName,
+            GetColumns(columnNames), GetColumns(columnNames, "@"));
     }
 
     /// <summary>
