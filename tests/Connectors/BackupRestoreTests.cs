@@ -119,7 +119,8 @@ namespace Tests.Connectors
         /// writes: takes a JWT assertion signed with that key and returns an identity token for the
         /// assertion's target_audience) and for the backup-items service (takes only its own tokens for
         /// its own address; lists a restore's mail from what the S3 target wrote under the backed-up
-        /// user: each metadata object with the content object it names, five per page).
+        /// user: each metadata object with the content object it names, three per page: W1's four mails of a
+        /// fresh mailbox take two pages).
         /// </summary>
         internal sealed class BackupServicesStandIn : IDisposable
         {
@@ -206,7 +207,7 @@ namespace Tests.Connectors
                     {
                         BucketName = _bucket,
                         Prefix = $"metadata/{_backedUpUser}/Mail/",
-                        MaxKeys = 5,
+                        MaxKeys = 3,
                         Marker = (string)request["NextPageToken"],
                     }).GetAwaiter().GetResult();
                     var items = page.S3Objects.Select(o =>
