@@ -18,6 +18,7 @@ namespace MelveVia.Grpc
         {
             builder.Register(c => GrpcServicePortsConfig.Load()).AsSelf().SingleInstance();
             builder.RegisterType<GrpcClientsFactory>().As<IGrpcClientsFactory>().SingleInstance();
+            builder.Register(c => c.Resolve<IGrpcClientsFactory>().BuildMigrationServiceClient()).As<PoweredBy.MigrationInterface.IMigrationService>();
             builder.RegisterType<GrpcServicesFactory>().As<IGrpcServicesFactory>().SingleInstance();
             builder.RegisterType<GrpcWebServiceFactory>().As<IGrpcWebServiceFactory>().SingleInstance();
         }

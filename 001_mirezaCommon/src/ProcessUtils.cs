@@ -17,9 +17,9 @@ namespace mireza.Common
 			string currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 			Process process = getLauncherProcess(argumentList);
-			// Plain concatenation, so processName should be a bare file name or a path relative to
-			// that folder.
-			process.StartInfo.FileName = currentFolder + "\\" + processName;
+			// processName should be a bare file name or a path relative to that folder; joined with
+			// the platform's separator (a "\\" join makes Mono take the wrong folder as the child's base).
+			process.StartInfo.FileName = Path.Combine(currentFolder, processName);
 			
 			return process;
 		}

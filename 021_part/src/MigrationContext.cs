@@ -93,10 +93,22 @@ internal sealed class MigrationContext : MigrationForm
             CreateItem("&Script Runner...", (s, e) => ShowForm(new ScriptRunnerForm())),
             CreateItem("&Export Logs...", (s, e) => ShowForm(new LogExportForm(Environment.MachineName))),
             new ToolStripSeparator(),
+            CreateItem("Export Results to &CSV", (s, e) => RunResultsExport(true, false, true)),
+            CreateItem("Generate Summary Re&port", (s, e) => RunResultsExport(false, true, true)),
+            CreateItem("Open &Results Folder", (s, e) => OpenResultsFolder(true)),
+            new ToolStripSeparator(),
             CreateItem("Clear Migration &History", (s, e) => ClearMigrationHistory()),
-            CreateItem("Open &Results Folder", (s, e) => OpenResultsFolder(true))));
+            CreateItem("Clear &All History", (s, e) => ClearHistoryFolder()),
+            CreateItem("Clear Drive &Mappings", (s, e) => ClearDriveMappings2()),
+            CreateItem("Clear &Vault Mappings", (s, e) => ClearVaultMappings2()),
+            new ToolStripSeparator(),
+            CreateItem("GroupWise &Trusted Application...", (s, e) => EditGroupWiseSettings()),
+            CreateItem("Import GroupWise &Dictionaries", (s, e) => ImportGroupWiseDictionaries()),
+            CreateItem("Export GroupWise Distribution &Lists...", (s, e) => ExportDistributionLists()),
+            CreateItem("Verify &Exchange Impersonation", (s, e) => VerifyExchangeAdmin(true))));
         menuStrip.Items.Add(CreateMenu("&Help",
             CreateItem("&Licence...", (s, e) => ShowForm(new LicenseForm())),
+            CreateItem("Check for &Updates", (s, e) => CheckForUpdates()),
             CreateItem("&About", (s, e) => ShowForm(new AboutForm()))));
 
         SuspendLayout();
@@ -463,6 +475,36 @@ internal sealed class MigrationContext : MigrationForm
             migrationStatusView.SetStatusMessage("Migration " + threadController.CachedState);
             logger.Info("Migration ended: {0}", threadController.CachedState);
             DeleteTempFile();
+            // The summary e-mail goes to the configuration's notification addresses, naming the users that failed.
+            if (ConfigurationProvider.Data.NotificationEmailAddresses.Count > 0)
+            {
+                var users = ConfigurationProvider.Data.UserConfigurations.Where(u => u.ProcessUser).Select(u => u.ImportName).ToList();
+                var failed = users.Where(id => new UserStatistics(id, ConfigurationProvider.Data, false).State == MigrationState.Failed).ToList();
+                SendSummaryEmailAsync(users.Count, failed);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Help > Check for Updates: asks the address of the ZenroVoLatestVersionUrl setting (as the
+    /// administration console does) for the latest version and shows it beside this one.
+    /// </summary>
+    private void CheckForUpdates()
+    {
+        try
+        {
+            var url = System.Configuration.ConfigurationManager.AppSettings["ZenroVoLatestVersionUrl"] ?? string.Empty;
+            var latest = new WebRequestHelper(ConfigurationProvider.Data).MakeGetRequest(url, null, null, null, false, 0, null);
+            if (string.IsNullOrWhiteSpace(latest))
+            {
+                throw new Exception("no version was returned");
+            }
+
+            ShowUpdateDialog(VersionHelper.GetAppVersion(), new Version(latest.Trim()));
+        }
+        catch (Exception ex)
+        {
+            ShowMessage("The latest version could not be determined: " + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
 

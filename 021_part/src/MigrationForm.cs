@@ -1006,7 +1006,7 @@ internal class MigrationForm : SingletonForm
                 AverageItemImport = averageItemImport,
                 ConfigurationLocation = configurationLocation,
                 GenerateCsv = generateCsv,
-                GeneratePdf = generatePdf
+                GenerateReport = generatePdf
             };
 
             // In multi-server mode the averages and run time come from the service's migration

@@ -380,8 +380,8 @@ internal sealed class MigrationResultsForm : MaterialForm
         {
             case DetailLevel.Error:
                 entries = dbAccess.GetEntriesOr(TableEntry.ColumnID.ColumnName, itemID, ItemResultCols.Code.ColumnName,
-                    ItemResultCode.Failed.ToString(), ItemResultCols.Code.ColumnName,
-                    ItemResultCode.RetryFailed.ToString());
+                    ((int)ItemResultCode.Failed).ToString(), ItemResultCols.Code.ColumnName,
+                    ((int)ItemResultCode.RetryFailed).ToString());
                 break;
             case DetailLevel.Warning:
                 entries = dbAccess.GetEntriesNot(TableEntry.ColumnID.ColumnName, itemID,
@@ -390,23 +390,23 @@ internal sealed class MigrationResultsForm : MaterialForm
                         new NameValueStringPair
                         {
                             Name = ItemResultCols.Code.ColumnName,
-                            Value = ItemResultCode.Failed.ToString()
+                            Value = ((int)ItemResultCode.Failed).ToString()
                         },
                         new NameValueStringPair
                         {
                             Name = ItemResultCols.Code.ColumnName,
-                            Value = ItemResultCode.RetryFailed.ToString()
+                            Value = ((int)ItemResultCode.RetryFailed).ToString()
                         },
                         new NameValueStringPair
                         {
                             Name = ItemResultCols.Code.ColumnName,
-                            Value = ItemResultCode.Success.ToString()
+                            Value = ((int)ItemResultCode.Success).ToString()
                         }
                     });
                 break;
             case DetailLevel.Success:
                 entries = dbAccess.GetEntries(TableEntry.ColumnID.ColumnName, itemID, ItemResultCols.Code.ColumnName,
-                    ItemResultCode.Success.ToString());
+                    ((int)ItemResultCode.Success).ToString());
                 break;
         }
 

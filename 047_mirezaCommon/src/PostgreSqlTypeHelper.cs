@@ -97,13 +97,16 @@ namespace mireza.Common
         }
 
         /// <summary>
-        /// Enums are written as their names, as the text columns DbAccess creates for them hold.
+        /// Enums are written as their names, as the text columns DbAccess creates for them hold. A string
+        /// goes untyped, so the server reads it as the column's type (as SQL Server and SQLite compare
+        /// "200" with an integer column).
         /// </summary>
         public IDbDataParameter GetParameter(string parameterName, object value)
         {
             var parameter = new NpgsqlParameter();
             parameter.ParameterName = parameterName;
             parameter.Value = value is System.Enum ? value.ToString() : value;
+            if (parameter.Value is string) parameter.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
             return parameter;
         }
 

@@ -247,3 +247,37 @@ RETURNS void AS $$
     INSERT INTO "UserMigrationTime" ("UserId", "Duration") VALUES (p_UserId, p_Duration)
     ON CONFLICT ("UserId") DO UPDATE SET "Duration" = excluded."Duration";
 $$ LANGUAGE sql;
+
+-- DomainStatisticsRepositoryPostgre.Get (059 DomainStatisticsController.GetUsersDomainStatistics): one page (p_page_number from 0) of the
+-- users' totals over every item type, with their migration time and the count of all users the filter keeps ("TotalItems").
+CREATE OR REPLACE FUNCTION "GetUsersDomainStatistics"(p_filter text, p_sort_direction text, p_sort_column text, p_page_size integer, p_page_number integer)
+RETURNS TABLE ("UserId" text, "Count" bigint, "Size" bigint, "Duration" bigint, "TotalItems" bigint) AS $$
+    WITH u AS (
+        SELECT a."UserId", SUM(a."Count")::bigint AS "Count", SUM(a."Size")::bigint AS "Size", COALESCE(MAX(t."Duration"), 0)::bigint AS "Duration"
+        FROM "UserAggregateStatistics" a LEFT JOIN "UserMigrationTime" t ON t."UserId" = a."UserId"
+        WHERE COALESCE(p_filter, '') = '' OR a."UserId" ILIKE '%' || p_filter || '%'
+        GROUP BY a."UserId")
+    SELECT u."UserId", u."Count", u."Size", u."Duration", (COUNT(*) OVER ())::bigint FROM u
+    ORDER BY CASE WHEN lower(COALESCE(p_sort_direction, '')) = 'desc' THEN NULL ELSE CASE lower(COALESCE(p_sort_column, '')) WHEN 'count' THEN u."Count" WHEN 'size' THEN u."Size" WHEN 'duration' THEN u."Duration" END END ASC,
+             CASE WHEN lower(COALESCE(p_sort_direction, '')) = 'desc' THEN CASE lower(COALESCE(p_sort_column, '')) WHEN 'count' THEN u."Count" WHEN 'size' THEN u."Size" WHEN 'duration' THEN u."Duration" END END DESC,
+             CASE WHEN lower(COALESCE(p_sort_direction, '')) = 'desc' THEN NULL ELSE u."UserId" END ASC,
+             CASE WHEN lower(COALESCE(p_sort_direction, '')) = 'desc' THEN u."UserId" END DESC
+    LIMIT CASE WHEN p_page_size > 0 THEN p_page_size END OFFSET CASE WHEN p_page_size > 0 THEN p_page_size * GREATEST(p_page_number, 0) ELSE 0 END;
+$$ LANGUAGE sql;
+
+-- DomainStatisticsRepositoryPostgre.GetUsersDomainStatisticsFull (059 DomainStatisticsController reports): every user's totals and migration time.
+CREATE OR REPLACE FUNCTION "GetUsersDomainStatisticsFull"()
+RETURNS TABLE ("UserId" text, "Count" bigint, "Size" bigint, "Duration" bigint) AS $$
+    SELECT a."UserId", SUM(a."Count")::bigint, SUM(a."Size")::bigint, COALESCE(MAX(t."Duration"), 0)::bigint
+    FROM "UserAggregateStatistics" a LEFT JOIN "UserMigrationTime" t ON t."UserId" = a."UserId"
+    GROUP BY a."UserId" ORDER BY a."UserId";
+$$ LANGUAGE sql;
+
+-- DomainStatisticsRepositoryPostgre.GetDetails (059 DomainStatisticsController.GetUserDetailedDomainStatistics): a user's totals per item
+-- type (every user's when no user is given).
+CREATE OR REPLACE FUNCTION "GetUserDomainStatistics"(p_userid text)
+RETURNS TABLE ("UserId" text, "ItemType" integer, "Count" bigint, "Size" bigint) AS $$
+    SELECT "UserId", "ItemType", "Count", "Size" FROM "UserAggregateStatistics"
+    WHERE COALESCE(p_userid, '') = '' OR "UserId" = p_userid
+    ORDER BY "UserId", "ItemType";
+$$ LANGUAGE sql;

@@ -300,7 +300,7 @@ RETURNS void AS $$
 $$ LANGUAGE sql;
 
 -- Readiness scans (MigrationReadinessRepositoryPostgre): the primary's start marks the scans a
--- stopped primary left cancelling, pending, in progress or collecting (30, 60, 70, 82) as failed (50).
+-- stopped primary left cancelling, pending, in progress, collecting, gathering or running (30, 60, 70, 82, 85, 89) as failed (50).
 CREATE TABLE IF NOT EXISTS "MigrationReadiness" (
     "ConfigurationId" uuid PRIMARY KEY,
     "ImportDomain" text NULL,
@@ -313,7 +313,7 @@ CREATE TABLE IF NOT EXISTS "MigrationReadiness" (
 
 CREATE OR REPLACE FUNCTION "MigrationReadiness_ResetRunningStatuses"()
 RETURNS void AS $$
-    UPDATE "MigrationReadiness" SET "Status" = 50 WHERE "Status" IN (30, 60, 70, 82);
+    UPDATE "MigrationReadiness" SET "Status" = 50 WHERE "Status" IN (30, 60, 70, 82, 85, 89);
 $$ LANGUAGE sql;
 
 -- Scheduled migrations (MigrationSchedulingRepositoryPostgre): one schedule per configuration; the
@@ -359,6 +359,10 @@ DO $$
 BEGIN
     IF NOT EXISTS (SELECT 1 FROM pg_type WHERE typname = 'Array') THEN
         CREATE TYPE "Array" AS ("Id" integer);
+    END IF;
+    -- Notification ids as one array (NotificationRepositoryPostgre.SetNotificationsAsViewed, ArrayLongPostgre).
+    IF NOT EXISTS (SELECT 1 FROM pg_type WHERE typname = 'ArrayLong') THEN
+        CREATE TYPE "ArrayLong" AS ("Id" bigint);
     END IF;
     -- Migration items as one array (MigrationItemPostgre; Npgsql maps Id by its default name "id").
     IF NOT EXISTS (SELECT 1 FROM pg_type WHERE typname = 'MigrationItems') THEN
@@ -556,4 +560,650 @@ $$ LANGUAGE sql;
 CREATE OR REPLACE FUNCTION "CleanupOutDateNotifications"()
 RETURNS void AS $$
     DELETE FROM "Notifications" WHERE "ExpirationDate" < now();
+$$ LANGUAGE sql;
+
+-- One template of each e-mail notification kind (EmailNotificationType 0-3) for every project, disabled and empty until the
+-- portal fills it (EmailTemplatesController.GetEmailTemplates/SaveEmailTemplate, EmailNotificationsMonitor reads it).
+CREATE OR REPLACE FUNCTION "AddProjectEmailNotifications"()
+RETURNS trigger AS $$
+BEGIN
+    INSERT INTO "EmailNotifications" ("ProjectId", "Enable", "Type", "Subject", "Address", "Body")
+    SELECT NEW."Id", false, t, '', '', '' FROM generate_series(0, 3) AS t
+    WHERE NOT EXISTS (SELECT 1 FROM "EmailNotifications" WHERE "ProjectId" = NEW."Id" AND "Type" = t);
+    RETURN NEW;
+END;
+$$ LANGUAGE plpgsql;
+
+CREATE OR REPLACE TRIGGER "ProjectEmailNotifications" AFTER INSERT ON "Projects" FOR EACH ROW EXECUTE FUNCTION "AddProjectEmailNotifications"();
+
+-- Readiness scans, the checks of each scan (MigrationReadinessRepositoryPostgre InsertProgressEntry,
+-- UpdateProgressEntry, GetProgress): one row per check, read back in the order the checks were added.
+CREATE TABLE IF NOT EXISTS "MigrationReadinessProgress" (
+    "Id" uuid PRIMARY KEY,
+    "Seq" bigserial,
+    "ConfigurationId" uuid NOT NULL,
+    "Title" text NULL,
+    "Message" text NULL,
+    "Status" smallint NOT NULL DEFAULT 0,
+    "ValidatorType" smallint NOT NULL DEFAULT 0
+);
+CREATE INDEX IF NOT EXISTS "IX_MigrationReadinessProgress_ConfigurationId" ON "MigrationReadinessProgress" ("ConfigurationId");
+
+-- MigrationReadinessRepositoryPostgre.Get: the scan of a configuration, with the time the configuration last changed.
+CREATE OR REPLACE FUNCTION "MigrationReadiness_Get"(p_ConfigurationId uuid)
+RETURNS TABLE ("ConfigurationId" uuid, "ImportDomain" text, "CompletedDate" timestamptz, "Warnings" bigint, "ResultsPath" text,
+    "Status" integer, "ConfigurationChangedOn" timestamptz) AS $$
+    SELECT r."ConfigurationId", r."ImportDomain", r."CompletedDate", r."Warnings"::bigint, r."ResultsPath", r."Status"::integer,
+        COALESCE(c."ChangedOn", r."ConfigurationChangedOn")
+    FROM "MigrationReadiness" r LEFT JOIN "Configurations" c ON c."Id" = r."ConfigurationId"
+    WHERE r."ConfigurationId" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- MigrationReadinessRepositoryPostgre.Insert (the portal's start of a scan): a new scan of the configuration
+-- replaces the last one and its checks.
+CREATE OR REPLACE FUNCTION "MigrationReadiness_Insert"(p_ConfigurationId uuid, p_ImportDomain text, p_CompletedDate timestamptz,
+    p_Warnings bigint, p_ResultsPath text, p_Status smallint)
+RETURNS void AS $$
+    DELETE FROM "MigrationReadinessProgress" WHERE "ConfigurationId" = p_ConfigurationId;
+    INSERT INTO "MigrationReadiness" ("ConfigurationId", "ImportDomain", "CompletedDate", "Warnings", "ResultsPath", "Status")
+    VALUES (p_ConfigurationId, p_ImportDomain, p_CompletedDate, COALESCE(p_Warnings, 0), p_ResultsPath, p_Status)
+    ON CONFLICT ("ConfigurationId") DO UPDATE SET "ImportDomain" = excluded."ImportDomain", "CompletedDate" = excluded."CompletedDate",
+        "Warnings" = excluded."Warnings", "ResultsPath" = excluded."ResultsPath", "Status" = excluded."Status";
+$$ LANGUAGE sql;
+
+-- MigrationReadinessRepositoryPostgre.Update (the primary's scan and its stop): status, completion, warnings and
+-- results of the scan; a scan the portal did not insert gets its row here.
+CREATE OR REPLACE FUNCTION "MigrationReadiness_Update"(p_ConfigurationId uuid, p_CompletedDate timestamptz, p_Warnings bigint,
+    p_ResultsPath text, p_Status smallint)
+RETURNS void AS $$
+    INSERT INTO "MigrationReadiness" ("ConfigurationId", "CompletedDate", "Warnings", "ResultsPath", "Status")
+    VALUES (p_ConfigurationId, p_CompletedDate, COALESCE(p_Warnings, 0), p_ResultsPath, p_Status)
+    ON CONFLICT ("ConfigurationId") DO UPDATE SET "CompletedDate" = excluded."CompletedDate", "Warnings" = excluded."Warnings",
+        "ResultsPath" = excluded."ResultsPath", "Status" = excluded."Status";
+$$ LANGUAGE sql;
+
+-- MigrationReadinessRepositoryPostgre.InsertProgressEntry: one check of the scan (a check written again keeps its place).
+CREATE OR REPLACE FUNCTION "MigrationReadiness_InsertProgressEntry"(p_Id uuid, p_ConfigurationId uuid, p_Title text, p_Message text,
+    p_Status smallint, p_ValidatorType smallint)
+RETURNS void AS $$
+    INSERT INTO "MigrationReadinessProgress" ("Id", "ConfigurationId", "Title", "Message", "Status", "ValidatorType")
+    VALUES (p_Id, p_ConfigurationId, p_Title, p_Message, p_Status, p_ValidatorType)
+    ON CONFLICT ("Id") DO UPDATE SET "ConfigurationId" = excluded."ConfigurationId", "Title" = excluded."Title",
+        "Message" = excluded."Message", "Status" = excluded."Status", "ValidatorType" = excluded."ValidatorType";
+$$ LANGUAGE sql;
+
+-- MigrationReadinessRepositoryPostgre.UpdateProgressEntry: the message and status of one check, by its own id.
+CREATE OR REPLACE FUNCTION "MigrationReadiness_UpdateStatusProgressEntry"(p_Id uuid, p_Message text, p_Status smallint)
+RETURNS void AS $$
+    UPDATE "MigrationReadinessProgress" SET "Message" = p_Message, "Status" = p_Status WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- MigrationReadinessRepositoryPostgre.GetProgress: the checks of the configuration's scan in the order they were added.
+CREATE OR REPLACE FUNCTION "MigrationReadiness_GetProgress"(p_ConfigurationId uuid)
+RETURNS TABLE ("Id" uuid, "ConfigurationId" uuid, "Title" text, "Message" text, "Status" integer, "ValidatorType" integer) AS $$
+    SELECT p."Id", p."ConfigurationId", p."Title", p."Message", p."Status"::integer, p."ValidatorType"::integer
+    FROM "MigrationReadinessProgress" p WHERE p."ConfigurationId" = p_ConfigurationId
+    ORDER BY p."Seq";
+$$ LANGUAGE sql;
+
+-- MigrationReadinessRepositoryPostgre.IsOtherRunning: a scan of another configuration is cancelling, pending,
+-- in progress, collecting, gathering or running (30, 60, 70, 82, 85, 89).
+CREATE OR REPLACE FUNCTION "MigrationReadiness_IsOtherRunning"(p_ConfigurationId uuid)
+RETURNS boolean AS $$
+    SELECT EXISTS (SELECT 1 FROM "MigrationReadiness"
+        WHERE "ConfigurationId" <> p_ConfigurationId AND "Status" IN (30, 60, 70, 82, 85, 89));
+$$ LANGUAGE sql;
+
+-- Office co-existence runs, the steps of each run (OfficeCoExistenceRepositoryPostgre AddProgressStep,
+-- UpdateProgressStep, GetProgress); a step's id is its place in the run.
+CREATE TABLE IF NOT EXISTS "OfficeCoExistenceProgress" (
+    "Id" serial PRIMARY KEY,
+    "OfficeCoExistenceId" text NOT NULL,
+    "Step" smallint NOT NULL DEFAULT 0,
+    "Status" smallint NOT NULL DEFAULT 0,
+    "Message" text NULL
+);
+CREATE INDEX IF NOT EXISTS "IX_OfficeCoExistenceProgress_OfficeCoExistenceId" ON "OfficeCoExistenceProgress" ("OfficeCoExistenceId");
+
+-- OfficeCoExistenceRepositoryPostgre.Create (the portal's start of a run): one row per pair of domains; a new run
+-- replaces the last one of the pair and its steps.
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_Create"(p_Id text, p_SourceDomain text, p_DestinationDomain text, p_Status smallint)
+RETURNS void AS $$
+    DELETE FROM "OfficeCoExistenceProgress" WHERE "OfficeCoExistenceId" = p_Id;
+    INSERT INTO "OfficeCoExistence" ("Id", "SourceDomain", "DestinationDomain", "Status", "CompletedOn")
+    VALUES (p_Id, p_SourceDomain, p_DestinationDomain, p_Status, NULL)
+    ON CONFLICT ("Id") DO UPDATE SET "SourceDomain" = excluded."SourceDomain", "DestinationDomain" = excluded."DestinationDomain",
+        "Status" = excluded."Status", "CompletedOn" = NULL;
+$$ LANGUAGE sql;
+
+-- OfficeCoExistenceRepositoryPostgre.GetById
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_GetById"(p_Id text)
+RETURNS TABLE ("Id" text, "SourceDomain" text, "DestinationDomain" text, "Status" integer, "CompletedOn" timestamptz) AS $$
+    SELECT o."Id", o."SourceDomain", o."DestinationDomain", o."Status"::integer, o."CompletedOn"
+    FROM "OfficeCoExistence" o WHERE o."Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- OfficeCoExistenceRepositoryPostgre.SetStatus: the completion time is the one given (none for a run still going).
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_SetStatus"(p_Id text, p_Status smallint, p_CompletedOn timestamptz)
+RETURNS void AS $$
+    UPDATE "OfficeCoExistence" SET "Status" = p_Status, "CompletedOn" = p_CompletedOn WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- OfficeCoExistenceRepositoryPostgre.AddProgressStep: returns the new step's id.
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_AddProgressStep"(p_OfficeCoExistenceId text, p_Step smallint, p_Message text, p_Status smallint)
+RETURNS integer AS $$
+    INSERT INTO "OfficeCoExistenceProgress" ("OfficeCoExistenceId", "Step", "Message", "Status")
+    VALUES (p_OfficeCoExistenceId, p_Step, p_Message, p_Status)
+    RETURNING "Id";
+$$ LANGUAGE sql;
+
+-- OfficeCoExistenceRepositoryPostgre.UpdateProgressStep
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_UpdateProgressStep"(p_Id integer, p_Status smallint, p_Message text)
+RETURNS void AS $$
+    UPDATE "OfficeCoExistenceProgress" SET "Status" = p_Status, "Message" = p_Message WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- OfficeCoExistenceRepositoryPostgre.GetProgress: the steps of the run in the order they were added.
+CREATE OR REPLACE FUNCTION "OfficeCoExistence_GetProgress"(p_Id text)
+RETURNS TABLE ("Id" integer, "OfficeCoExistenceId" text, "Step" integer, "Status" integer, "Message" text) AS $$
+    SELECT s."Id", s."OfficeCoExistenceId", s."Step"::integer, s."Status"::integer, s."Message"
+    FROM "OfficeCoExistenceProgress" s WHERE s."OfficeCoExistenceId" = p_Id
+    ORDER BY s."Id";
+$$ LANGUAGE sql;
+
+-- Environment scans (EnvironmentScanRepositoryPostgre; the service's EnvironmentScanService and
+-- runner write, the portal's EnvironmentScanController reads): one row per configuration and
+-- report type; starting a scan again keeps the last reports until the new ones are written.
+CREATE TABLE IF NOT EXISTS "EnvironmentScans" (
+    "Id" serial PRIMARY KEY,
+    "ConfigurationId" uuid NOT NULL,
+    "ScanReportType" smallint NOT NULL,
+    "Status" smallint NOT NULL DEFAULT 0,
+    "Options" text NULL,
+    "FileReport" text NULL,
+    "MailReport" text NULL,
+    "ProgressState" text NULL,
+    "Start" timestamptz NULL,
+    "End" timestamptz NULL,
+    "ImportItemsCompletedOn" timestamptz NULL,
+    "ImportedItemsCount" integer NULL,
+    UNIQUE ("ConfigurationId", "ScanReportType")
+);
+
+-- EnvironmentScanRepositoryPostgre.StartScan
+CREATE OR REPLACE FUNCTION "StartScanEnvironment"(p_ConfigurationId uuid, p_ScanReportTypeId smallint, p_StatusId smallint, p_Options text,
+    p_StartDate timestamptz, p_State text)
+RETURNS void AS $$
+    INSERT INTO "EnvironmentScans" ("ConfigurationId", "ScanReportType", "Status", "Options", "ProgressState", "Start")
+    VALUES (p_ConfigurationId, p_ScanReportTypeId, p_StatusId, p_Options, p_State, p_StartDate)
+    ON CONFLICT ("ConfigurationId", "ScanReportType") DO UPDATE
+    SET "Status" = p_StatusId, "Options" = p_Options, "ProgressState" = p_State, "Start" = p_StartDate, "End" = NULL;
+$$ LANGUAGE sql;
+
+-- EnvironmentScanRepositoryPostgre.UpdateScanReport
+CREATE OR REPLACE FUNCTION "UpdateScanEnvironmentReport"(p_ConfigurationId uuid, p_ScanReportTypeId smallint, p_StatusId smallint, p_FileReport text,
+    p_MailReport text, p_EndDate timestamptz, p_State text)
+RETURNS void AS $$
+    INSERT INTO "EnvironmentScans" ("ConfigurationId", "ScanReportType", "Status", "FileReport", "MailReport", "ProgressState", "End")
+    VALUES (p_ConfigurationId, p_ScanReportTypeId, p_StatusId, p_FileReport, p_MailReport, p_State, p_EndDate)
+    ON CONFLICT ("ConfigurationId", "ScanReportType") DO UPDATE
+    SET "Status" = p_StatusId, "FileReport" = p_FileReport, "MailReport" = p_MailReport, "ProgressState" = p_State, "End" = p_EndDate;
+$$ LANGUAGE sql;
+
+-- EnvironmentScanRepositoryPostgre.GetScanReport
+CREATE OR REPLACE FUNCTION "GetScanEnvironmentReport"(p_ConfigurationId uuid, p_ScanReportTypeId smallint)
+RETURNS TABLE ("Id" integer, "ConfigurationId" uuid, "ScanReportType" integer, "Status" integer, "Options" text, "FileReport" text, "MailReport" text,
+    "ProgressState" text, "Start" timestamptz, "End" timestamptz, "ImportItemsCompletedOn" timestamptz, "ImportedItemsCount" integer) AS $$
+    SELECT s."Id", s."ConfigurationId", s."ScanReportType"::integer, s."Status"::integer, s."Options", s."FileReport", s."MailReport",
+        s."ProgressState", s."Start", s."End", s."ImportItemsCompletedOn", s."ImportedItemsCount"
+    FROM "EnvironmentScans" s WHERE s."ConfigurationId" = p_ConfigurationId AND s."ScanReportType" = p_ScanReportTypeId;
+$$ LANGUAGE sql;
+
+-- EnvironmentScanRepositoryPostgre.UpdateImportItemsState: every scan row of the configuration.
+CREATE OR REPLACE FUNCTION "UpdateScanEnvironmentImportItemsState"(p_configurationId uuid, p_completedOn timestamptz, p_itemsCount integer)
+RETURNS void AS $$
+    UPDATE "EnvironmentScans" SET "ImportItemsCompletedOn" = p_completedOn, "ImportedItemsCount" = p_itemsCount
+    WHERE "ConfigurationId" = p_configurationId;
+$$ LANGUAGE sql;
+
+-- Project licences (ProjectRepositoryPostgre.GetLicense/SetLicense; LicenseManager, automation API): the key kept with a project.
+CREATE TABLE IF NOT EXISTS "ProjectLicenses" (
+    "ProjectId" uuid PRIMARY KEY REFERENCES "Projects" ("Id") ON DELETE CASCADE,
+    "LicenseKey" text NULL,
+    "UpdatedOn" timestamptz NOT NULL DEFAULT (now()),
+    "Data" text NULL
+);
+
+-- ProjectRepositoryPostgre.GetLicense
+CREATE OR REPLACE FUNCTION "GetProjectLicense"(p_ProjectId uuid)
+RETURNS SETOF "ProjectLicenses" AS $$
+    SELECT * FROM "ProjectLicenses" WHERE "ProjectId" = p_ProjectId;
+$$ LANGUAGE sql;
+
+-- ProjectRepositoryPostgre.SetLicense (both forms)
+CREATE OR REPLACE FUNCTION "SetProjectLicense"(p_ProjectId uuid, p_LicenseKey text, p_UpdatedOn timestamptz, p_Data text)
+RETURNS void AS $$
+    INSERT INTO "ProjectLicenses" ("ProjectId", "LicenseKey", "UpdatedOn", "Data") VALUES (p_ProjectId, p_LicenseKey, COALESCE(p_UpdatedOn, now()), p_Data)
+    ON CONFLICT ("ProjectId") DO UPDATE SET "LicenseKey" = excluded."LicenseKey", "UpdatedOn" = excluded."UpdatedOn", "Data" = excluded."Data";
+$$ LANGUAGE sql;
+
+-- ProjectRepositoryPostgre.GetByDomain/GetProjectByDomainName: the project of a domain, whatever its case.
+CREATE OR REPLACE FUNCTION "GetProjectByDomain"(p_DomainName text)
+RETURNS SETOF "Projects" AS $$
+    SELECT * FROM "Projects" WHERE lower("Domain") = lower(p_DomainName) ORDER BY "CreatedOn" LIMIT 1;
+$$ LANGUAGE sql;
+
+-- ProjectRepositoryPostgre.GetPaged (automation API's project list): page p_PageNumber (from 1) in ref1, the count in ref2.
+-- (Npgsql names the arguments as the repository spells them, so the two names are quoted.)
+CREATE OR REPLACE PROCEDURE "GetPagedProjects"("p_PageNumber" integer, "p_PageSize" integer, INOUT ref1 refcursor, INOUT ref2 refcursor)
+AS $$
+BEGIN
+    ref1 := 'GetPagedProjects_ref1';
+    OPEN ref1 FOR
+        SELECT * FROM "Projects" ORDER BY "CreatedOn", "Id"
+        LIMIT GREATEST("p_PageSize", 0) OFFSET GREATEST("p_PageNumber" - 1, 0) * GREATEST("p_PageSize", 0);
+    ref2 := 'GetPagedProjects_ref2';
+    OPEN ref2 FOR SELECT COUNT(*)::integer FROM "Projects";
+END;
+$$ LANGUAGE plpgsql;
+
+-- The ids of a project's migration items (their import names, the id the migration knows them by) in all its configurations
+-- (MigrationItemRepositoryPostgre.GetIdItemsByProjectId; MigrationHistoryAllocator exports their history from Redis).
+CREATE OR REPLACE FUNCTION "MigrationItem_GetIdItemsByProjectId"(p_ProjectId uuid)
+RETURNS SETOF text AS $$
+    SELECT DISTINCT i."ImportName" FROM "ConfigurationMigrationItems" i JOIN "Configurations" c ON c."Id" = i."ConfigurationId"
+    WHERE c."ProjectId" = p_ProjectId AND COALESCE(i."ImportName", '') <> ''
+    ORDER BY 1;
+$$ LANGUAGE sql;
+
+-- Cloud Config (CloudConfig*RepositoryPostgre; the portal's Cloud Config administration, logs and the client's GetSettings/SetCloudConfigLog).
+CREATE TABLE IF NOT EXISTS "CloudConfigSettings" (
+    "Id" serial PRIMARY KEY,
+    "ProjectId" uuid NOT NULL UNIQUE REFERENCES "Projects" ("Id") ON DELETE CASCADE,
+    "EnabledCloudConfig" boolean NOT NULL DEFAULT false,
+    "EnabledForceMigration" boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE IF NOT EXISTS "CloudConfigAdministrationItems" (
+    "Id" serial PRIMARY KEY,
+    "ProjectId" uuid NOT NULL REFERENCES "Projects" ("Id") ON DELETE CASCADE,
+    "ImportName" text NOT NULL,
+    "UserId" text NULL,
+    "MigrateOutlookProfile" boolean NOT NULL DEFAULT false,
+    UNIQUE ("ProjectId", "ImportName")
+);
+
+CREATE TABLE IF NOT EXISTS "CloudConfigLogs" (
+    "Id" serial PRIMARY KEY,
+    "CloudConfigAdministrationItemId" integer NULL,
+    "ProjectId" uuid NOT NULL,
+    "ImportName" text NULL,
+    "Action" text NULL,
+    "Description" text NULL,
+    "IpAddress" text NULL,
+    "Date" timestamp NOT NULL DEFAULT (now()),
+    "ClientVersion" text NULL
+);
+CREATE INDEX IF NOT EXISTS "IX_CloudConfigLogs_ProjectId" ON "CloudConfigLogs" ("ProjectId");
+
+-- CloudConfigSettingsRepositoryPostgre.GetByProjectId: a project's switches (off where none were set); no row for an unknown project.
+CREATE OR REPLACE FUNCTION "GetCloudConfigSettingsItem"(p_ProjectId uuid)
+RETURNS TABLE ("Id" integer, "ProjectId" uuid, "Domain" text, "EnabledCloudConfig" boolean, "EnabledForceMigration" boolean) AS $$
+    SELECT COALESCE(s."Id", 0), p."Id", p."Domain", COALESCE(s."EnabledCloudConfig", false), COALESCE(s."EnabledForceMigration", false)
+    FROM "Projects" p LEFT JOIN "CloudConfigSettings" s ON s."ProjectId" = p."Id"
+    WHERE p."Id" = p_ProjectId;
+$$ LANGUAGE sql;
+
+-- CloudConfigSettingsRepositoryPostgre.GetAll(projectIds)
+CREATE OR REPLACE FUNCTION "GetCloudConfigSettingsItems"(p_ProjectIds uuid[])
+RETURNS TABLE ("Id" integer, "ProjectId" uuid, "Domain" text, "EnabledCloudConfig" boolean, "EnabledForceMigration" boolean) AS $$
+    SELECT COALESCE(s."Id", 0), p."Id", p."Domain", COALESCE(s."EnabledCloudConfig", false), COALESCE(s."EnabledForceMigration", false)
+    FROM "Projects" p LEFT JOIN "CloudConfigSettings" s ON s."ProjectId" = p."Id"
+    WHERE p."Id" = ANY(p_ProjectIds)
+    ORDER BY p."Domain";
+$$ LANGUAGE sql;
+
+-- CloudConfigSettingsRepositoryPostgre.Insert/Update: one row per project.
+CREATE OR REPLACE FUNCTION "UpdateCloudConfigSettingsItem"(p_ProjectId uuid, p_EnabledCloudConfig boolean, p_EnabledForceMigration boolean)
+RETURNS void AS $$
+    INSERT INTO "CloudConfigSettings" ("ProjectId", "EnabledCloudConfig", "EnabledForceMigration") VALUES (p_ProjectId, p_EnabledCloudConfig, p_EnabledForceMigration)
+    ON CONFLICT ("ProjectId") DO UPDATE SET "EnabledCloudConfig" = excluded."EnabledCloudConfig", "EnabledForceMigration" = excluded."EnabledForceMigration";
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre: the project's users (import names of its batches, or of one batch) with their item; "Id" -1 where none.
+CREATE OR REPLACE FUNCTION "GetCloudConfigAdministrationUsers"(p_ProjectId uuid, p_ConfigurationId uuid, p_Filter text)
+RETURNS TABLE ("Id" integer, "ProjectId" uuid, "UserId" text, "ImportName" text, "Migrate" boolean, "MigrateOutlookProfile" boolean,
+               "EnabledCloudConfig" boolean, "EnabledForceMigration" boolean) AS $$
+    WITH users AS (
+        SELECT DISTINCT m."ImportName" FROM "ConfigurationMigrationItems" m JOIN "Configurations" c ON c."Id" = m."ConfigurationId"
+        WHERE c."ProjectId" = p_ProjectId AND NOT c."IsDeleted" AND (p_ConfigurationId IS NULL OR c."Id" = p_ConfigurationId)
+              AND COALESCE(m."ImportName", '') <> ''
+        UNION
+        SELECT a."ImportName" FROM "CloudConfigAdministrationItems" a WHERE a."ProjectId" = p_ProjectId AND p_ConfigurationId IS NULL)
+    SELECT COALESCE(a."Id", -1), p_ProjectId, a."UserId", u."ImportName", COALESCE(a."MigrateOutlookProfile", false), COALESCE(a."MigrateOutlookProfile", false),
+           COALESCE(s."EnabledCloudConfig", false), COALESCE(s."EnabledForceMigration", false)
+    FROM users u
+    LEFT JOIN "CloudConfigAdministrationItems" a ON a."ProjectId" = p_ProjectId AND lower(a."ImportName") = lower(u."ImportName")
+    LEFT JOIN "CloudConfigSettings" s ON s."ProjectId" = p_ProjectId
+    WHERE COALESCE(p_Filter, '') = '' OR u."ImportName" ILIKE '%' || p_Filter || '%';
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre.GetAll: one page (p_PageNumber from 0; a size of 0 gives all), sorted by ImportName or Migrate.
+CREATE OR REPLACE FUNCTION "GetCloudConfigAdministrationItems"(p_ProjectId uuid, p_ConfigurationId uuid, p_PageSize integer, p_PageNumber integer,
+    p_SortColumn text, p_SortDirection text, p_Filter text)
+RETURNS TABLE ("Id" integer, "ProjectId" uuid, "UserId" text, "ImportName" text, "Migrate" boolean, "MigrateOutlookProfile" boolean,
+               "EnabledCloudConfig" boolean, "EnabledForceMigration" boolean) AS $$
+    SELECT u.* FROM "GetCloudConfigAdministrationUsers"(p_ProjectId, p_ConfigurationId, p_Filter) u
+    ORDER BY CASE WHEN p_SortColumn = 'Migrate' AND p_SortDirection = 'Asc' THEN u."Migrate" END ASC,
+             CASE WHEN p_SortColumn = 'Migrate' AND p_SortDirection <> 'Asc' THEN u."Migrate" END DESC,
+             CASE WHEN p_SortDirection = 'Asc' THEN lower(u."ImportName") END ASC,
+             CASE WHEN p_SortDirection <> 'Asc' THEN lower(u."ImportName") END DESC
+    LIMIT CASE WHEN p_PageSize > 0 THEN p_PageSize END OFFSET CASE WHEN p_PageSize > 0 THEN p_PageSize * GREATEST(p_PageNumber, 0) ELSE 0 END;
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre.GetAll: the count of all pages.
+CREATE OR REPLACE FUNCTION "GetCloudConfigAdministrationItemsCount"(p_ProjectId uuid, p_ConfigurationId uuid, p_Filter text)
+RETURNS integer AS $$
+    SELECT COUNT(*)::integer FROM "GetCloudConfigAdministrationUsers"(p_ProjectId, p_ConfigurationId, p_Filter);
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre.GetIds: import name and item id ("Id" -1 where none) of every listed user.
+CREATE OR REPLACE FUNCTION "GetCloudConfigItemIds"(p_ProjectId uuid, p_ConfigurationId uuid, p_Filter text)
+RETURNS TABLE ("ImportName" text, "Id" integer) AS $$
+    SELECT u."ImportName", u."Id" FROM "GetCloudConfigAdministrationUsers"(p_ProjectId, p_ConfigurationId, p_Filter) u;
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre.GetByProjectIdAndImportName: the client asks with the user's name before '@' (or the whole name).
+CREATE OR REPLACE FUNCTION "GetCloudConfigAdministrationItem"(p_ProjectId uuid, p_ImportName text)
+RETURNS TABLE ("Id" integer, "ProjectId" uuid, "UserId" text, "ImportName" text, "Migrate" boolean, "MigrateOutlookProfile" boolean,
+               "EnabledCloudConfig" boolean, "EnabledForceMigration" boolean) AS $$
+    SELECT a."Id", a."ProjectId", a."UserId", a."ImportName", a."MigrateOutlookProfile", a."MigrateOutlookProfile",
+           COALESCE(s."EnabledCloudConfig", false), COALESCE(s."EnabledForceMigration", false)
+    FROM "CloudConfigAdministrationItems" a LEFT JOIN "CloudConfigSettings" s ON s."ProjectId" = a."ProjectId"
+    WHERE a."ProjectId" = p_ProjectId AND lower(split_part(a."ImportName", '@', 1)) = lower(split_part(p_ImportName, '@', 1))
+    ORDER BY a."Id" LIMIT 1;
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre.Update: sets one user's switch, making the user's item where there is none.
+CREATE OR REPLACE FUNCTION "UpdateCloudConfigAdministrationItems"(p_ProjectId uuid, p_ImportName text, p_MigrateOutlookProfile boolean)
+RETURNS void AS $$
+    INSERT INTO "CloudConfigAdministrationItems" ("ProjectId", "ImportName", "MigrateOutlookProfile") VALUES (p_ProjectId, p_ImportName, p_MigrateOutlookProfile)
+    ON CONFLICT ("ProjectId", "ImportName") DO UPDATE SET "MigrateOutlookProfile" = excluded."MigrateOutlookProfile";
+$$ LANGUAGE sql;
+
+-- CloudConfigAdministrationRepositoryPostgre.UpdateAll: sets the switch of items by id and of users by name (making their items); returns name and id of each.
+CREATE OR REPLACE FUNCTION "UpdateAllCloudConfigAdministrationItems"(p_ProjectId uuid, p_ImportNames text[], p_Ids integer[], p_MigrateOutlookProfile boolean)
+RETURNS TABLE ("ImportName" text, "Id" integer) AS $$
+    WITH named AS (
+        INSERT INTO "CloudConfigAdministrationItems" ("ProjectId", "ImportName", "MigrateOutlookProfile")
+        SELECT p_ProjectId, n, p_MigrateOutlookProfile FROM unnest(COALESCE(p_ImportNames, '{}'::text[])) n
+        ON CONFLICT ("ProjectId", "ImportName") DO UPDATE SET "MigrateOutlookProfile" = excluded."MigrateOutlookProfile"
+        RETURNING "ImportName", "Id"),
+    byid AS (
+        UPDATE "CloudConfigAdministrationItems" SET "MigrateOutlookProfile" = p_MigrateOutlookProfile
+        WHERE "ProjectId" = p_ProjectId AND "Id" = ANY(COALESCE(p_Ids, '{}'::integer[]))
+        RETURNING "ImportName", "Id")
+    SELECT * FROM named UNION SELECT * FROM byid;
+$$ LANGUAGE sql;
+
+-- CloudConfigLogsRepositoryPostgre.Insert: returns the new id.
+CREATE OR REPLACE FUNCTION "InsertCloudConfigLog"(p_CloudConfigAdministrationItemId integer, p_ProjectId uuid, p_ImportName text, p_Action text,
+    p_Description text, p_IpAddress text, p_Date timestamp, p_ClientVersion text)
+RETURNS integer AS $$
+    INSERT INTO "CloudConfigLogs" ("CloudConfigAdministrationItemId", "ProjectId", "ImportName", "Action", "Description", "IpAddress", "Date", "ClientVersion")
+    VALUES (NULLIF(p_CloudConfigAdministrationItemId, 0), p_ProjectId, p_ImportName, p_Action, p_Description, p_IpAddress, COALESCE(p_Date, now()), p_ClientVersion)
+    RETURNING "Id";
+$$ LANGUAGE sql;
+
+-- CloudConfigLogsRepositoryPostgre.GetAll(itemId)
+CREATE OR REPLACE FUNCTION "GetCloudConfigLogs"(p_CloudConfigAdministrationItemId integer)
+RETURNS SETOF "CloudConfigLogs" AS $$
+    SELECT * FROM "CloudConfigLogs" WHERE "CloudConfigAdministrationItemId" = p_CloudConfigAdministrationItemId ORDER BY "Date", "Id";
+$$ LANGUAGE sql;
+
+-- CloudConfigLogsRepositoryPostgre.GetByProjectIdAndImportName: a project's log lines (of one user where a name is given) through the
+-- page's filters (text filters match a part; p_ItemType 1 = lines of users with an item, 2 = without).
+CREATE OR REPLACE FUNCTION "GetCloudConfigLogsFiltered"(p_ProjectId uuid, p_ImportName text, p_FilterImportName text, p_Action text,
+    p_Description text, p_ClientVersion text, p_ItemType integer)
+RETURNS SETOF "CloudConfigLogs" AS $$
+    SELECT * FROM "CloudConfigLogs" l
+    WHERE l."ProjectId" = p_ProjectId
+      AND (COALESCE(p_ImportName, '') = '' OR lower(l."ImportName") = lower(p_ImportName))
+      AND (COALESCE(p_FilterImportName, '') = '' OR l."ImportName" ILIKE '%' || p_FilterImportName || '%')
+      AND (COALESCE(p_Action, '') = '' OR l."Action" = p_Action)
+      AND (COALESCE(p_Description, '') = '' OR l."Description" ILIKE '%' || p_Description || '%')
+      AND (COALESCE(p_ClientVersion, '') = '' OR l."ClientVersion" ILIKE '%' || p_ClientVersion || '%')
+      AND (COALESCE(p_ItemType, 0) = 0 OR (p_ItemType = 1) = (l."CloudConfigAdministrationItemId" IS NOT NULL));
+$$ LANGUAGE sql;
+
+-- CloudConfigLogsRepositoryPostgre.GetByProjectIdAndImportName: one page (p_PageNumber from 0; a size of 0 gives all).
+CREATE OR REPLACE FUNCTION "GetCloudConfigLogsByProjectIdAndImportName"(p_ProjectId uuid, p_ImportName text, p_PageSize integer, p_PageNumber integer,
+    p_SortColumn text, p_SortDirection text, p_FilterImportName text, p_Action text, p_Description text, p_ClientVersion text, p_ItemType integer)
+RETURNS SETOF "CloudConfigLogs" AS $$
+    SELECT l.* FROM "GetCloudConfigLogsFiltered"(p_ProjectId, p_ImportName, p_FilterImportName, p_Action, p_Description, p_ClientVersion, p_ItemType) l
+    ORDER BY CASE WHEN COALESCE(p_SortColumn, 'Date') IN ('Date', 'ActionTime', '') AND p_SortDirection = 'Asc' THEN l."Date" END ASC,
+             CASE WHEN COALESCE(p_SortColumn, 'Date') IN ('Date', 'ActionTime', '') AND p_SortDirection <> 'Asc' THEN l."Date" END DESC,
+             CASE WHEN p_SortDirection = 'Asc' THEN CASE p_SortColumn WHEN 'Action' THEN l."Action" WHEN 'ImportName' THEN l."ImportName"
+                 WHEN 'Description' THEN l."Description" WHEN 'ClientVersion' THEN l."ClientVersion" WHEN 'IpAddress' THEN l."IpAddress" END END ASC,
+             CASE WHEN p_SortDirection <> 'Asc' THEN CASE p_SortColumn WHEN 'Action' THEN l."Action" WHEN 'ImportName' THEN l."ImportName"
+                 WHEN 'Description' THEN l."Description" WHEN 'ClientVersion' THEN l."ClientVersion" WHEN 'IpAddress' THEN l."IpAddress" END END DESC,
+             l."Id"
+    LIMIT CASE WHEN p_PageSize > 0 THEN p_PageSize END OFFSET CASE WHEN p_PageSize > 0 THEN p_PageSize * GREATEST(p_PageNumber, 0) ELSE 0 END;
+$$ LANGUAGE sql;
+
+-- CloudConfigLogsRepositoryPostgre.GetByProjectIdAndImportName: the count of all pages.
+CREATE OR REPLACE FUNCTION "GetCloudConfigLogsCount"(p_ProjectId uuid, p_ImportName text, p_FilterImportName text, p_Action text,
+    p_Description text, p_ClientVersion text, p_ItemType integer)
+RETURNS integer AS $$
+    SELECT COUNT(*)::integer FROM "GetCloudConfigLogsFiltered"(p_ProjectId, p_ImportName, p_FilterImportName, p_Action, p_Description, p_ClientVersion, p_ItemType);
+$$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre (052 ReportManager stores, 059 ProgressController/ConnectionBatchesProgressController read): the zipped
+-- report of a configuration, one per kind ("ReportType" = ConfigurationReportType: 0 total, 1 per item, 2 total failure items, 3 per item failure items).
+CREATE TABLE IF NOT EXISTS "ConfigurationReports" (
+    "Id" serial PRIMARY KEY,
+    "ConfigurationId" uuid NOT NULL,
+    "MigrationItemId" text NULL,
+    "ReportType" smallint NOT NULL,
+    "GeneratedOn" timestamptz NOT NULL DEFAULT (now()),
+    "ReportData" bytea NULL
+);
+
+-- ConfigurationReportRepositoryPostgre: a new report of a kind replaces the last one of that kind and item.
+CREATE OR REPLACE FUNCTION "ConfigurationReports_Replace"(p_ConfigurationId uuid, p_MigrationItemId text, p_ReportType smallint, p_GeneratedOn timestamptz, p_ReportData bytea)
+RETURNS void AS $$
+    DELETE FROM "ConfigurationReports" WHERE "ConfigurationId" = p_ConfigurationId AND "ReportType" = p_ReportType
+        AND COALESCE("MigrationItemId", '') = COALESCE(p_MigrationItemId, '');
+    INSERT INTO "ConfigurationReports" ("ConfigurationId", "MigrationItemId", "ReportType", "GeneratedOn", "ReportData")
+    VALUES (p_ConfigurationId, p_MigrationItemId, p_ReportType, COALESCE(p_GeneratedOn, now()), p_ReportData);
+$$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre: the report of a kind and item (none for a total kind).
+CREATE OR REPLACE FUNCTION "ConfigurationReports_Get"(p_ConfigurationId uuid, p_MigrationItemId text, p_ReportType smallint)
+RETURNS TABLE ("ConfigurationId" uuid, "MigrationItemId" text, "GeneratedOn" timestamptz, "ReportData" bytea) AS $$
+    SELECT r."ConfigurationId", r."MigrationItemId", r."GeneratedOn", r."ReportData" FROM "ConfigurationReports" r
+    WHERE r."ConfigurationId" = p_ConfigurationId AND r."ReportType" = p_ReportType AND COALESCE(r."MigrationItemId", '') = COALESCE(p_MigrationItemId, '')
+    ORDER BY r."Id" DESC LIMIT 1;
+$$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre.AddTotalReport / AddIndividualReport
+CREATE OR REPLACE FUNCTION "InsertTotalConfigurationReport"(p_ConfigurationId uuid, p_GeneratedOn timestamptz, p_ReportData bytea)
+RETURNS void AS $$ SELECT "ConfigurationReports_Replace"(p_ConfigurationId, NULL, 0::smallint, p_GeneratedOn, p_ReportData); $$ LANGUAGE sql;
+CREATE OR REPLACE FUNCTION "InsertIndividualConfigurationReport"(p_ConfigurationId uuid, p_MigrationItemId text, p_GeneratedOn timestamptz, p_ReportData bytea)
+RETURNS void AS $$ SELECT "ConfigurationReports_Replace"(p_ConfigurationId, p_MigrationItemId, 1::smallint, p_GeneratedOn, p_ReportData); $$ LANGUAGE sql;
+-- ConfigurationReportRepositoryPostgre.AddFailureItemsTotalReport / AddFailureItemsIndividualReport
+CREATE OR REPLACE FUNCTION "InsertTotalFailureItemsConfigurationReport"(p_ConfigurationId uuid, p_GeneratedOn timestamptz, p_ReportData bytea)
+RETURNS void AS $$ SELECT "ConfigurationReports_Replace"(p_ConfigurationId, NULL, 2::smallint, p_GeneratedOn, p_ReportData); $$ LANGUAGE sql;
+CREATE OR REPLACE FUNCTION "InsertIndividualFailureItemsConfigurationReport"(p_ConfigurationId uuid, p_MigrationItemId text, p_GeneratedOn timestamptz, p_ReportData bytea)
+RETURNS void AS $$ SELECT "ConfigurationReports_Replace"(p_ConfigurationId, p_MigrationItemId, 3::smallint, p_GeneratedOn, p_ReportData); $$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre.GetTotalReport / GetIndividualReport / GetFailureItemsTotalReport / GetFailureItemsIndividualReport
+CREATE OR REPLACE FUNCTION "GetTotalConfigurationReport"(p_ConfigurationId uuid)
+RETURNS TABLE ("ConfigurationId" uuid, "MigrationItemId" text, "GeneratedOn" timestamptz, "ReportData" bytea) AS $$
+    SELECT * FROM "ConfigurationReports_Get"(p_ConfigurationId, NULL, 0::smallint); $$ LANGUAGE sql;
+CREATE OR REPLACE FUNCTION "GetIndividualConfigurationReport"(p_ConfigurationId uuid, p_MigrationItemId text)
+RETURNS TABLE ("ConfigurationId" uuid, "MigrationItemId" text, "GeneratedOn" timestamptz, "ReportData" bytea) AS $$
+    SELECT * FROM "ConfigurationReports_Get"(p_ConfigurationId, p_MigrationItemId, 1::smallint); $$ LANGUAGE sql;
+CREATE OR REPLACE FUNCTION "GetTotalFailureItemsConfigurationReport"(p_ConfigurationId uuid)
+RETURNS TABLE ("ConfigurationId" uuid, "MigrationItemId" text, "GeneratedOn" timestamptz, "ReportData" bytea) AS $$
+    SELECT * FROM "ConfigurationReports_Get"(p_ConfigurationId, NULL, 2::smallint); $$ LANGUAGE sql;
+CREATE OR REPLACE FUNCTION "GetIndividualFailureItemsConfigurationReport"(p_ConfigurationId uuid, p_MigrationItemId text)
+RETURNS TABLE ("ConfigurationId" uuid, "MigrationItemId" text, "GeneratedOn" timestamptz, "ReportData" bytea) AS $$
+    SELECT * FROM "ConfigurationReports_Get"(p_ConfigurationId, p_MigrationItemId, 3::smallint); $$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre.GetTotalReportInfo: the total report's fields without its data.
+CREATE OR REPLACE FUNCTION "GetTotalConfigurationReportInfo"(p_ConfigurationId uuid)
+RETURNS TABLE ("ConfigurationId" uuid, "MigrationItemId" text, "GeneratedOn" timestamptz) AS $$
+    SELECT r."ConfigurationId", r."MigrationItemId", r."GeneratedOn" FROM "ConfigurationReports_Get"(p_ConfigurationId, NULL, 0::smallint) r; $$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre.GetReportSize: the size of the stored report of a kind (no row when there is none).
+CREATE OR REPLACE FUNCTION "GetConfigurationReportSize"(p_ConfigurationId uuid, p_ReportType smallint, p_MigrationItemId text)
+RETURNS TABLE ("ReportDataSizeBytes" bigint, "GeneratedOn" timestamptz) AS $$
+    SELECT COALESCE(length(r."ReportData"), 0)::bigint, r."GeneratedOn" FROM "ConfigurationReports_Get"(p_ConfigurationId, p_MigrationItemId, p_ReportType) r; $$ LANGUAGE sql;
+
+-- ConfigurationReportRepositoryPostgre.Delete: every report of the configuration.
+CREATE OR REPLACE FUNCTION "DeleteConfigurationReports"(p_ConfigurationId uuid)
+RETURNS void AS $$ DELETE FROM "ConfigurationReports" WHERE "ConfigurationId" = p_ConfigurationId; $$ LANGUAGE sql;
+
+-- A project's connection pairs, oldest first (ProjectConnectionRepositoryPostgre.GetProjectConnectionsByProjectId; EmailNotificationsMonitor.PrepareConfiguration sends through the first one's destination).
+CREATE OR REPLACE FUNCTION "GetProjectConnectionsByProjectId"(p_ProjectId uuid)
+RETURNS SETOF "ProjectConnections" AS $$
+    SELECT * FROM "ProjectConnections" WHERE "ProjectId" = p_ProjectId ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- A new connection pair of a project (ProjectConnectionRepositoryPostgre.Insert).
+CREATE OR REPLACE FUNCTION "InsertProjectConnection"(p_ProjectId uuid, p_SourceConnectionId integer, p_DestinationConnectionId integer,
+    p_CreatedBy uuid, p_CreatedOn timestamptz)
+RETURNS void AS $$
+    INSERT INTO "ProjectConnections" ("ProjectId", "SourceConnectionId", "DestinationConnectionId", "CreatedBy", "CreatedOn")
+    VALUES (p_ProjectId, p_SourceConnectionId, p_DestinationConnectionId, p_CreatedBy, COALESCE(p_CreatedOn, now()));
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetProjectLicenseKey (the co-existence run's licence step by its configuration id; the
+-- environment scan passes its project id): the licence key kept with the project.
+CREATE OR REPLACE FUNCTION "GetConfigurationLicenseKey"(p_Id uuid)
+RETURNS text AS $$
+    SELECT l."LicenseKey" FROM "ProjectLicenses" l
+    WHERE l."ProjectId" = p_Id OR l."ProjectId" = (SELECT c."ProjectId" FROM "Configurations" c WHERE c."Id" = p_Id)
+    LIMIT 1;
+$$ LANGUAGE sql;
+
+-- CloudConfigMsiSettingsRepositoryPostgre (M14 CloudConfigBuildManager.GenerateInstaller; the portal's DownloadMsi reads GetCloudConfigMsiFileSettings): the Cloud Config installers built per project.
+CREATE TABLE IF NOT EXISTS "CloudConfigMsiSettings" (
+    "FileId" uuid PRIMARY KEY,
+    "ProjectId" uuid NOT NULL,
+    "Version" text NOT NULL,
+    "Name" text NOT NULL,
+    "ServiceUrl" text NOT NULL,
+    "MsiFilePath" text NULL,
+    "CreatedOn" timestamptz NOT NULL DEFAULT now()
+);
+-- CloudConfigMsiSettingsRepositoryPostgre.Insert
+CREATE OR REPLACE FUNCTION "InsertCloudConfigMsiSettings"(p_ProjectId uuid, p_FileId uuid, p_Version text, p_Name text, p_ServiceUrl text, p_MsiFilePath text)
+RETURNS void AS $$
+    INSERT INTO "CloudConfigMsiSettings" ("FileId", "ProjectId", "Version", "Name", "ServiceUrl", "MsiFilePath")
+    VALUES (p_FileId, p_ProjectId, p_Version, p_Name, p_ServiceUrl, p_MsiFilePath);
+$$ LANGUAGE sql;
+-- CloudConfigMsiSettingsRepositoryPostgre.GetFileId: the newest installer built for the same project, version, name and service URL.
+CREATE OR REPLACE FUNCTION "GetCloudConfigMsiFileId"(p_ProjectId uuid, p_Version text, p_Name text, p_ServiceUrl text)
+RETURNS uuid AS $$
+    SELECT "FileId" FROM "CloudConfigMsiSettings"
+    WHERE "ProjectId" = p_ProjectId AND "Version" = p_Version AND "Name" = p_Name AND "ServiceUrl" = p_ServiceUrl
+    ORDER BY "CreatedOn" DESC LIMIT 1;
+$$ LANGUAGE sql;
+-- CloudConfigMsiSettingsRepositoryPostgre.GetFileMsiSettings
+CREATE OR REPLACE FUNCTION "GetCloudConfigMsiFileSettings"(p_FileId uuid)
+RETURNS TABLE ("ProjectId" uuid, "FileId" uuid, "Version" text, "Name" text, "ServiceUrl" text, "MsiFilePath" text) AS $$
+    SELECT "ProjectId", "FileId", "Version", "Name", "ServiceUrl", "MsiFilePath" FROM "CloudConfigMsiSettings" WHERE "FileId" = p_FileId;
+$$ LANGUAGE sql;
+
+-- Users page (UsersController.DeleteUsers -> MigrationItemRepositoryPostgre.DeleteMigrationItems): the given items of the configuration, all of them when no id is given.
+CREATE OR REPLACE FUNCTION "MigrationItem_Delete"(p_ConfigurationId uuid, p_ArrayItems "Array"[], p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    DELETE FROM "ConfigurationMigrationItems" m WHERE m."ConfigurationId" = p_ConfigurationId
+        AND (COALESCE(cardinality(p_ArrayItems), 0) = 0 OR m."Id" IN (SELECT a."Id" FROM unnest(p_ArrayItems) a));
+    UPDATE "Configurations" SET "ChangedOn" = p_UpdateTs, "ChangedBy" = p_UserId WHERE "Id" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- Users page (UsersController.MigratePropertyChange -> MigrationItemRepositoryPostgre.ChangeMigrateFlag): the Migrate flag of the given items.
+CREATE OR REPLACE FUNCTION "MigrationItem_ChangeMigrateFlag"(p_ConfigurationId uuid, p_ArrayItems "Array"[], p_Migrate boolean, p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    UPDATE "ConfigurationMigrationItems" SET "Migrate" = p_Migrate, "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
+    WHERE "ConfigurationId" = p_ConfigurationId AND "Id" IN (SELECT a."Id" FROM unnest(p_ArrayItems) a);
+$$ LANGUAGE sql;
+
+-- Users page and schedule model (UserManager.GetSummaryInfo -> MigrationItemRepositoryPostgre.GetSummaryInfo): all items and those to migrate.
+CREATE OR REPLACE FUNCTION "MigrationItem_GetSummaryInfo"(p_ConfigurationId uuid)
+RETURNS TABLE ("TotalCount" integer, "MigrateCount" integer) AS $$
+    SELECT count(*)::integer, (count(*) FILTER (WHERE "Migrate"))::integer FROM "ConfigurationMigrationItems" WHERE "ConfigurationId" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- Start of a migration (ProgressController.StartMigration -> MigrationItemRepositoryPostgre.AnyItemsHasSelectedDriveOption): an item to migrate with its drive.
+CREATE OR REPLACE FUNCTION "MigrationItem_AnyItemHasSelectedDriveOption"(p_ConfigurationId uuid)
+RETURNS boolean AS $$
+    SELECT EXISTS (SELECT 1 FROM "ConfigurationMigrationItems" WHERE "ConfigurationId" = p_ConfigurationId AND "Migrate" AND "Drive");
+$$ LANGUAGE sql;
+
+-- Files kept with a platform connection (PlatformConnectionFileRepositoryPostgre; PlatformConnectionFilesManager.SynchronizeConnectionFilesToTest,
+-- which EmailNotificationsMonitor.PrepareConfiguration calls for the destination connection).
+CREATE TABLE IF NOT EXISTS "PlatformConnectionFiles" (
+    "Id" serial PRIMARY KEY,
+    "ConnectionId" integer NOT NULL REFERENCES "PlatformConnections" ("Id") ON DELETE CASCADE,
+    "Name" text NULL,
+    "SettingPropertyName" text NULL,
+    "Data" bytea NULL
+);
+
+-- A null argument does not filter.
+CREATE OR REPLACE FUNCTION "GetPlatformConnectionFiles"(p_Id integer, p_ConnectionId integer)
+RETURNS SETOF "PlatformConnectionFiles" AS $$
+    SELECT * FROM "PlatformConnectionFiles"
+    WHERE (p_Id IS NULL OR "Id" = p_Id) AND (p_ConnectionId IS NULL OR "ConnectionId" = p_ConnectionId)
+    ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- The notifications a portal user has marked as viewed (NotificationRepositoryPostgre.SetNotificationsAsViewed); the user's list leaves them out.
+CREATE TABLE IF NOT EXISTS "NotificationViews" (
+    "NotificationId" bigint NOT NULL REFERENCES "Notifications" ("Id") ON DELETE CASCADE,
+    "UserId" uuid NOT NULL,
+    PRIMARY KEY ("NotificationId", "UserId")
+);
+
+-- A user's notifications not yet viewed and not expired, oldest first (NotificationRepositoryPostgre.GetNotifications; the portal's
+-- NotificationController.GetNotifications). An empty meta type list and null arguments do not filter.
+CREATE OR REPLACE FUNCTION "GetNotifications"(p_MetaTypes "Array"[], p_MinNotificationIdExclusive bigint, p_UserId uuid, p_ProjectId uuid,
+    p_ConfigurationId uuid, p_DateFrom timestamptz, p_DateTo timestamptz, p_StartIndex integer, p_MaxCount integer)
+RETURNS SETOF "Notifications" AS $$
+    SELECT n.* FROM "Notifications" n
+    WHERE n."UserId" = p_UserId
+      AND NOT EXISTS (SELECT 1 FROM "NotificationViews" v WHERE v."NotificationId" = n."Id" AND v."UserId" = p_UserId)
+      AND (COALESCE(cardinality(p_MetaTypes), 0) = 0 OR n."MetaType" IN (SELECT m."Id" FROM unnest(p_MetaTypes) m))
+      AND (p_MinNotificationIdExclusive IS NULL OR n."Id" > p_MinNotificationIdExclusive)
+      AND (p_ProjectId IS NULL OR n."ProjectId" = p_ProjectId)
+      AND (p_ConfigurationId IS NULL OR n."ConfigurationId" = p_ConfigurationId)
+      AND (p_DateFrom IS NULL OR n."Date" >= p_DateFrom) AND (p_DateTo IS NULL OR n."Date" <= p_DateTo)
+      AND (n."ExpirationDate" IS NULL OR n."ExpirationDate" >= now())
+    ORDER BY n."Id"
+    OFFSET GREATEST(COALESCE(p_StartIndex, 0), 0) LIMIT p_MaxCount;
+$$ LANGUAGE sql;
+
+-- Marks notifications as viewed by a user (NotificationRepositoryPostgre.SetNotificationsAsViewed; NotificationController.SetAsViewed).
+CREATE OR REPLACE FUNCTION "SetNotificationAsViewed"(p_UserId uuid, p_NotificationIds "ArrayLong"[])
+RETURNS void AS $$
+    INSERT INTO "NotificationViews" ("NotificationId", "UserId")
+    SELECT n."Id", p_UserId FROM "Notifications" n WHERE n."Id" IN (SELECT a."Id" FROM unnest(p_NotificationIds) a)
+    ON CONFLICT DO NOTHING;
+$$ LANGUAGE sql;
+
+-- The date of a user's oldest notification, null when there is none (NotificationRepositoryPostgre.GetNotificationMinDate).
+CREATE OR REPLACE FUNCTION "GetNotificationMinDate"(p_UserId uuid)
+RETURNS timestamptz AS $$
+    SELECT MIN("Date") FROM "Notifications" WHERE "UserId" = p_UserId;
+$$ LANGUAGE sql;
+
+-- How many notifications a user has not viewed yet (NotificationRepositoryPostgre.GetNotificationsTotalCount).
+CREATE OR REPLACE FUNCTION "GetNotificationsTotalCount"(p_UserId uuid)
+RETURNS bigint AS $$
+    SELECT COUNT(*) FROM "Notifications" n
+    WHERE n."UserId" = p_UserId AND NOT EXISTS (SELECT 1 FROM "NotificationViews" v WHERE v."NotificationId" = n."Id" AND v."UserId" = p_UserId);
 $$ LANGUAGE sql;

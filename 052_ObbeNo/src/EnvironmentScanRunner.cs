@@ -157,9 +157,9 @@ internal sealed partial class EnvironmentScanRunner
             // The output folder is zipped before the final status is stored, so the saved report
             // follows the archived output.
             Scan(options);
-            UpdateStatus(EnvironmentScannerStatus.Compete);
+            UpdateStatus(EnvironmentScannerStatus.Completed);
             UpdateProcessingItems();
-            PublishEnvironmentScanStateChangedEvent(EnvironmentScannerStatus.Compete);
+            PublishEnvironmentScanStateChangedEvent(EnvironmentScannerStatus.Completed);
             SendNotification(NotificationMessages.CompletedScanning, NotificationType.Success);
 
             // The result is discarded. SendReportToClient logs its own failures and returns false

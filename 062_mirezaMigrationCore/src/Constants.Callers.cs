@@ -38,7 +38,7 @@ namespace mireza.Migration.Core
         public const string CacheAppendId = "_Cache";
         public const string CloudStorageOwnerId = "OwnerId";
         public const string CommaSpace = ", ";
-        public const string CsvDelimiter = ",";
+        public const string CsvDelimiter = ";";
         public const string DRIVE_CORPORA_ALLDRIVES = "allDrives";
         public const string DataContainerName = "{0}-data";
         public const string DateFormat = "yyyy-MM-ddTHH:mm:ss.fffZ";

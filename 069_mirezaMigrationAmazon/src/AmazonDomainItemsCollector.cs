@@ -33,7 +33,9 @@ namespace mireza.Migration.Amazon
 			};
 			// A Source platform opens the bucket with the export flag set, anything else opens it
 			// as import.
-			var storedUsers = new AmazonCloudStorageService(_configuration, _platformType == PlatformType.Source, null, StorageObjectType.Users).GetAllUsers();
+			var storage = new AmazonCloudStorageService(_configuration, _platformType == PlatformType.Source, null, StorageObjectType.Users);
+			storage.Init(); // the S3 client is made by Init, as the Azure collector does before listing
+			var storedUsers = storage.GetAllUsers();
 			_token.ThrowIfCancellationRequested();
 			// Names compare case-insensitively, so export names differing only in case count as
 			// one user.

@@ -83,6 +83,12 @@ namespace MelveVia.Grpc.Clients
             return GrpcServiceProxy<IToolsService, IToolsService>.Create(PrimaryExecuter(false));
         }
 
+        /// <summary>The portal's older client interface of the primary (054), over the primary's gRPC contract.</summary>
+        public PoweredBy.MigrationInterface.IMigrationService BuildMigrationServiceClient()
+        {
+            return GrpcServiceProxy<PoweredBy.MigrationInterface.IMigrationService, IPrimaryMigrationService>.Create(PrimaryExecuter(false));
+        }
+
         public ITestConnectionService BuildTestConnectionClientService()
         {
             return GrpcServiceProxy<ITestConnectionService, ITestConnectionService>.Create(PrimaryExecuter(false));

@@ -25,5 +25,18 @@ namespace Independentsoft.Exchange
             sb.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(m.Body?.Text ?? ""), Base64FormattingOptions.InsertLineBreaks)).Append("\r\n");
             return Encoding.UTF8.GetBytes(sb.ToString());
         }
+
+        /// <summary>The addresses of the named header fields (To, Cc...) of a MIME message, as a
+        /// server reads the recipients of a message sent as MIME content only.</summary>
+        public static string[] Addresses(byte[] mime, params string[] fields)
+        {
+            var text = Encoding.UTF8.GetString(mime ?? new byte[0]);
+            var head = System.Text.RegularExpressions.Regex.Split(text, "\r?\n\r?\n")[0];
+            var header = System.Text.RegularExpressions.Regex.Replace(head, "\r?\n[ \t]+", " ");
+            return header.Split('\n').Select(l => l.TrimEnd('\r'))
+                .Where(l => fields.Any(f => l.StartsWith(f + ":", StringComparison.OrdinalIgnoreCase)))
+                .SelectMany(l => System.Text.RegularExpressions.Regex.Matches(l.Substring(l.IndexOf(':') + 1), "[^\\s<>,;\"]+@[^\\s<>,;\"]+").Cast<System.Text.RegularExpressions.Match>())
+                .Select(m => m.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
+        }
     }
 }

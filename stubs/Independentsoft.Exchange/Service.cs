@@ -346,7 +346,10 @@ namespace Independentsoft.Exchange
             if (messageDisposition != MessageDisposition.SendOnly)
                 response.ItemId = CreateItem(message, new StandardFolderId(messageDisposition == MessageDisposition.SaveOnly ? StandardFolder.Drafts : StandardFolder.SentItems, new Mailbox(sender)));
             if (messageDisposition == MessageDisposition.SaveOnly) return response;
-            foreach (var to in message.ToRecipients.Concat(message.CcRecipients).Concat(message.BccRecipients).Where(r => !string.IsNullOrEmpty(r?.EmailAddress)))
+            var recipients = message.ToRecipients.Concat(message.CcRecipients).Concat(message.BccRecipients).Where(r => !string.IsNullOrEmpty(r?.EmailAddress)).ToList();
+            if (recipients.Count == 0 && message.MimeContent?.Bytes != null)
+                recipients = Mime.Addresses(message.MimeContent.Bytes, "To", "Cc", "Bcc").Select(a => new Mailbox(a)).ToList();
+            foreach (var to in recipients)
             {
                 var copy = Store.Copy(message);
                 copy.ReceivedTime = DateTime.UtcNow;

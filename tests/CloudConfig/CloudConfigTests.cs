@@ -1,4 +1,3 @@
-using System.Xml.Linq;
 using CloudConfig;
 using CloudConfig.Common.Models;
 using CloudConfig.Migration;
@@ -33,18 +32,16 @@ namespace Tests.CloudConfig
             Directory.Delete(_data, true);
         }
 
-        /// <summary>The profile switcher reads OutlookConfig.exe.config beside its assembly: point
-        /// its web API at the stand-in before the configuration is first read.</summary>
+        /// <summary>The profile switcher reads OutlookConfig.exe.config beside its assembly once per
+        /// process (ApplicationConfiguration's static constructor, which any earlier test may have run):
+        /// point the section it read at the stand-in.</summary>
         private static CloudConfigApiStandIn StartApi()
         {
             var api = new CloudConfigApiStandIn(
                 "{\"Status\":{\"Success\":true},\"Value\":{\"ProjectId\":\"6f1c1f0e-2b7a-4a43-9d55-0a3c0d1d2e11\",\"UserId\":\"old\",\"Migrate\":true,\"EnabledCloudConfig\":true}}");
-            var file = typeof(AccountMigrator).Assembly.Location + ".config";
-            var config = XDocument.Load(file);
-            var section = config.Root.Element("applicationConfiguration");
-            section.SetAttributeValue("webApiServiceUrl", $"http://127.0.0.1:{api.Port}/api/CloudConfig");
-            section.SetAttributeValue("projectId", "6f1c1f0e-2b7a-4a43-9d55-0a3c0d1d2e11");
-            config.Save(file);
+            var settings = ApplicationConfiguration.GetConfiguration();
+            settings.WebApiServiceUrl = $"http://127.0.0.1:{api.Port}/api/CloudConfig";
+            settings.ProjectId = Guid.Parse("6f1c1f0e-2b7a-4a43-9d55-0a3c0d1d2e11");
             return api;
         }
 

@@ -161,6 +161,39 @@ namespace Tests.Core
             return subjects;
         }
 
+        /// <summary>
+        /// Writes a personal-folders file with the Independentsoft.Pst stand-in: two folders of two messages
+        /// each; returns their subjects. Also used by the scanner's PST mail scan test.
+        /// </summary>
+        internal static List<string> WritePst(string pstPath)
+        {
+            var subjects = new List<string>();
+            var pst = new Independentsoft.Pst.PstFile();
+            long id = 10;
+            foreach (var name in new[] { "Inbox", "Projects" })
+            {
+                // No container class: the exporter's folder check compares it with message classes (see report).
+                var folder = new Independentsoft.Pst.Folder { Id = ++id, DisplayName = name };
+                for (var i = 0; i < 2; i++)
+                {
+                    var subject = "PST " + Guid.NewGuid().ToString("N");
+                    subjects.Add(subject);
+                    var at = new DateTime(2026, 12, 12, 9, 0, i, DateTimeKind.Utc);
+                    var message = new Independentsoft.Pst.Message
+                    {
+                        Id = ++id, MessageClass = "IPM.Note", Subject = subject, InternetMessageId = $"<{Guid.NewGuid():N}@source.test>",
+                        SenderName = "Sender", SenderEmailAddress = "sender@source.test", Body = "from the PST",
+                        ClientSubmitTime = at, MessageDeliveryTime = at, CreationTime = at, LastModificationTime = at,
+                    };
+                    message.Recipients.Add(new Independentsoft.Pst.Recipient { DisplayName = "Room", EmailAddress = "room@source.test" });
+                    folder.Items.Add(message);
+                }
+                pst.MailboxRoot.Folders.Add(folder);
+            }
+            pst.Save(pstPath);
+            return subjects;
+        }
+
         /// <summary>Deletes a folder that <see cref="CreateImapFolder"/> made.</summary>
         internal static void DeleteImapFolder(string folderName)
         {
@@ -273,31 +306,8 @@ namespace Tests.Core
         [Fact]
         public void Worker_MigratesAPstFileIntoTheS3Target()
         {
-            var subjects = new List<string>();
-            var pst = new Independentsoft.Pst.PstFile();
-            long id = 10;
-            foreach (var name in new[] { "Inbox", "Projects" })
-            {
-                // No container class: the exporter's folder check compares it with message classes (see report).
-                var folder = new Independentsoft.Pst.Folder { Id = ++id, DisplayName = name };
-                for (var i = 0; i < 2; i++)
-                {
-                    var subject = "PST " + Guid.NewGuid().ToString("N");
-                    subjects.Add(subject);
-                    var at = new DateTime(2026, 12, 12, 9, 0, i, DateTimeKind.Utc);
-                    var message = new Independentsoft.Pst.Message
-                    {
-                        Id = ++id, MessageClass = "IPM.Note", Subject = subject, InternetMessageId = $"<{Guid.NewGuid():N}@source.test>",
-                        SenderName = "Sender", SenderEmailAddress = "sender@source.test", Body = "from the PST",
-                        ClientSubmitTime = at, MessageDeliveryTime = at, CreationTime = at, LastModificationTime = at,
-                    };
-                    message.Recipients.Add(new Independentsoft.Pst.Recipient { DisplayName = "Room", EmailAddress = "room@source.test" });
-                    folder.Items.Add(message);
-                }
-                pst.MailboxRoot.Folders.Add(folder);
-            }
             var pstPath = Path.Combine(_folder, "user.pst");
-            pst.Save(pstPath);
+            var subjects = WritePst(pstPath);
 
             var configuration = NewConfiguration(MigrationPlatformExport.Pst, Password);
             configuration.PstEncoding = "utf-8";

@@ -47,7 +47,7 @@ namespace Tests.Google
                 new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
             }
             string key = Path.Combine(folder, "migrator.p12");
-            WriteServiceAccountKey(key);
+            File.WriteAllBytes(key, SelfSignedPfx("migrator"));
             return new Configuration
             {
                 ConfigurationName = "google-w2",
@@ -65,12 +65,14 @@ namespace Tests.Google
             };
         }
 
-        private static void WriteServiceAccountKey(string path)
+        /// <summary>A new RSA key with a self-signed certificate for the given name, as PKCS#12 without a
+        /// password (also the desktop console test's HTTPS stand-in certificate).</summary>
+        internal static byte[] SelfSignedPfx(string commonName)
         {
             var generator = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
             generator.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 2048));
             var pair = generator.GenerateKeyPair();
-            var name = new Org.BouncyCastle.Asn1.X509.X509Name("CN=migrator");
+            var name = new Org.BouncyCastle.Asn1.X509.X509Name("CN=" + commonName);
             var certificate = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
             certificate.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
             certificate.SetIssuerDN(name);
@@ -79,19 +81,19 @@ namespace Tests.Google
             certificate.SetNotAfter(DateTime.UtcNow.AddDays(30));
             certificate.SetPublicKey(pair.Public);
             var store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
-            store.SetKeyEntry("migrator", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private),
+            store.SetKeyEntry(commonName, new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private),
                 new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WITHRSA", pair.Private))) });
-            using (var file = File.Create(path))
+            using (var pfx = new MemoryStream())
             {
-                store.Save(file, new char[0], new Org.BouncyCastle.Security.SecureRandom());
+                store.Save(pfx, new char[0], new Org.BouncyCastle.Security.SecureRandom());
+                return pfx.ToArray();
             }
         }
 
-        [Fact]
-        public void Worker_MigratesTheGmailOfAGoogleUserIntoTheS3Target()
+        /// <summary>Three messages in ann's inbox of the Gmail stand-in; returns their subjects.</summary>
+        private static List<string> InsertGmail(string prefix)
         {
-            var configuration = GoogleSource(_folder, "ann@source.test");
-            var subjects = Enumerable.Range(1, 3).Select(i => $"W2 Gmail {i} {Guid.NewGuid():N}").ToList();
+            var subjects = Enumerable.Range(1, 3).Select(i => $"{prefix} {i} {Guid.NewGuid():N}").ToList();
             var gmail = new GmailService();
             foreach (var subject in subjects)
             {
@@ -99,6 +101,27 @@ namespace Tests.Google
                 string raw = Convert.ToBase64String(Encoding.UTF8.GetBytes(mime)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
                 gmail.Users.Messages.Insert(new global::Google.Apis.Gmail.v1.Data.Message { Raw = raw, LabelIds = new[] { "INBOX" } }, "ann@source.test").Execute();
             }
+            return subjects;
+        }
+
+        /// <summary>S1 Google Workspace: the scanner's mail scan of a user (Gmail API discovery) counts its mail.</summary>
+        [Fact]
+        public void Mail_scan_of_a_google_user_counts_its_gmail()
+        {
+            var configuration = GoogleSource(_folder, "ann@source.test");
+            var subjects = InsertGmail("S1 Gmail");
+            configuration.ApplicationName = "scan-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            var row = ScannerTests.ScanMail(_folder, configuration, "GoogleApps", new { ItemKey = Guid.NewGuid(), ExportUserName = "ann@source.test", ExportType = "User", ImportUserName = "ann@target.test", ScanEmails = true },
+                new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root });
+            Assert.Equal((long)subjects.Count, Convert.ToInt64(row["TotalEmails"]));
+        }
+
+        [Fact]
+        public void Worker_MigratesTheGmailOfAGoogleUserIntoTheS3Target()
+        {
+            var configuration = GoogleSource(_folder, "ann@source.test");
+            var subjects = InsertGmail("W2 Gmail");
 
             configuration.MigrationPlatformImport = MigrationPlatformImport.AmazonStorage;
             configuration.AmazonStorageAccessKeyImport = WorkerTests.S3Key;

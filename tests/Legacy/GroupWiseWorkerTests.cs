@@ -10,7 +10,7 @@ namespace Tests.Legacy
     /// </summary>
     public class GroupWiseWorkerTests
     {
-        private static Configuration GroupWiseConfiguration(LegacyWorker worker)
+        internal static Configuration GroupWiseConfiguration(LegacyWorker worker)
         {
             var configuration = worker.NewConfiguration("legacy-gw", MigrationPlatformExport.GroupWise80);
             configuration.GroupWiseServerAddress = "127.0.0.1";
@@ -33,7 +33,7 @@ namespace Tests.Legacy
             BoxType = "MAILBOX_OUT",
         };
 
-        private static void WriteAccount(string standIn, string userId, string[] subjects, string meeting)
+        internal static void WriteAccount(string standIn, string userId, string[] subjects, string meeting)
         {
             var now = DateTime.UtcNow.Date.AddHours(9);
             var account = new

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Reflection;
 using Tests.Data;
 using Tests.Service;
+using static Tests.Programs.FormDriver;
 
 namespace Tests.Programs
 {
@@ -78,27 +79,11 @@ namespace Tests.Programs
         [Fact]
         public void Administration_console_update_check_reports_a_newer_version()
         {
-            var listener = new HttpListener();
-            var port = FreePort();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
             var asked = new List<string>();
-            Task.Run(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
-                    lock (asked) asked.Add(context.Request.Url.AbsolutePath);
-                    var body = System.Text.Encoding.ASCII.GetBytes("99.0.0.0");
-                    context.Response.ContentType = "text/plain";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
+            var listener = LatestVersionStandIn("99.0.0.0", asked, out var url);
             try
             {
-                InConsole(null, $"http://127.0.0.1:{port}/latest-version", nameof(CheckUpdates), out var dialogs);
+                InConsole(null, url, nameof(CheckUpdates), out var dialogs);
                 lock (asked) Assert.Contains("/latest-version", asked);
                 Assert.True(dialogs.Length == 1, string.Join("\n", dialogs));
                 var shown = dialogs[0];
@@ -112,15 +97,6 @@ namespace Tests.Programs
             }
         }
 
-        private static int FreePort()
-        {
-            var socket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Runs one of the drivers below in a new application domain whose configuration is the
         /// console's own .config with the platform database's connection string and the update-check
@@ -129,118 +105,14 @@ namespace Tests.Programs
         /// </summary>
         private static string[] InConsole(string connectionString, string latestVersionUrl, string driver, out string[] dialogs)
         {
-            Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "run the tests under xvfb-run");
-            var exe = ProgramProcess.Find("AdminConsole", "ZenroVoServiceManager.exe");
-            var config = System.Xml.Linq.XDocument.Load(exe + ".config");
-            if (connectionString != null)
-                config.Descendants("parameter").Single(p => (string)p.Attribute("name") == "connectionString").SetAttributeValue("value", connectionString);
-            if (latestVersionUrl != null)
-                config.Descendants("add").Single(a => (string)a.Attribute("key") == "ZenroVoLatestVersionUrl").SetAttributeValue("value", latestVersionUrl);
-            var configFile = Path.Combine(Path.GetTempPath(), $"admin-{Guid.NewGuid():N}.config");
-            config.Save(configFile);
-
-            // Both the tests' folder and the console's lie below the solution's root: the domain
-            // probes the tests' assemblies first, then the console's own (its stand-ins, the exe).
-            var tests = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            var console = Path.GetDirectoryName(exe);
-            var root = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(console)));
-            var setup = new AppDomainSetup
+            return FormDriver.Run(ProgramProcess.Find("AdminConsole", "ZenroVoServiceManager.exe"), config =>
             {
-                ApplicationBase = root,
-                PrivateBinPath = string.Join(";", Relative(root, tests), Relative(root, console)),
-                ConfigurationFile = configFile,
-            };
-            var domain = AppDomain.CreateDomain("admin-console-" + driver, null, setup);
-            try
-            {
-                domain.SetData("exe", exe);
-                domain.SetData("driver", driver);
-                domain.DoCallBack(RunDriver);
-                var error = (string)domain.GetData("error");
-                Assert.True(error == null, error);
-                dialogs = (string[])domain.GetData("dialogs");
-                return (string[])domain.GetData("result");
-            }
-            finally
-            {
-                File.Delete(configFile);
-            }
+                if (connectionString != null)
+                    config.Descendants("parameter").Single(p => (string)p.Attribute("name") == "connectionString").SetAttributeValue("value", connectionString);
+                if (latestVersionUrl != null)
+                    config.Descendants("add").Single(a => (string)a.Attribute("key") == "ZenroVoLatestVersionUrl").SetAttributeValue("value", latestVersionUrl);
+            }, typeof(AdminConsoleTests), driver, null, out dialogs);
         }
-
-        private static string Relative(string root, string folder) => folder.Substring(root.Length + 1);
-
-        /// <summary>In the console's domain: runs the driver on an STA thread, with a time limit. A
-        /// timer on that thread answers each modal window that the console opens (its update dialog,
-        /// a message box) and keeps what it showed in "dialogs".</summary>
-        private static void RunDriver()
-        {
-            var domain = AppDomain.CurrentDomain;
-            var console = Assembly.LoadFrom((string)domain.GetData("exe"));
-            var driver = typeof(AdminConsoleTests).GetMethod((string)domain.GetData("driver"), BindingFlags.NonPublic | BindingFlags.Static);
-            // What the console logs (its errors come with the exception) goes into the failure text.
-            var log = new NLog.Targets.MemoryTarget { Layout = "${level} ${logger} ${message} ${exception:format=tostring}" };
-            var logging = new NLog.Config.LoggingConfiguration();
-            logging.AddRule(NLog.LogLevel.Warn, NLog.LogLevel.Fatal, log);
-            NLog.LogManager.Configuration = logging;
-            var dialogs = new List<string>();
-            var answered = new HashSet<object>();
-            string[] result = null;
-            string error = null;
-            var thread = new Thread(() =>
-            {
-                var timer = (IDisposable)Activator.CreateInstance(WinForms(console, "Timer"));
-                try
-                {
-                    timer.GetType().GetProperty("Interval").SetValue(timer, 500);
-                    timer.GetType().GetEvent("Tick").AddEventHandler(timer, new EventHandler((s, e) =>
-                    {
-                        foreach (var dialog in OpenForms(console).Where(f => (bool)Property(f, "Modal") && (bool)Property(f, "Visible")))
-                        {
-                            if (answered.Contains(dialog)) continue;
-                            answered.Add(dialog);
-                            var type = dialog.GetType();
-                            var shown = type.FullName == "mireza.Common.UI.UpdateForm"
-                                ? $"{Property(Field(dialog, "_labelNewVersion"), "Text")}|{Property(Property(dialog, "LabelStatus"), "Text")}"
-                                : $"{Property(dialog, "Text")}|{type.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog)}";
-                            dialogs.Add(type.Name + ": " + shown);
-                            type.GetProperty("DialogResult").SetValue(dialog, Enum.Parse(WinForms(console, "DialogResult"), "OK"));
-                        }
-                    }));
-                    Call(timer, "Start");
-                    result = (string[])driver.Invoke(null, new object[] { console });
-                }
-                catch (Exception exception) { error = (exception.InnerException ?? exception).ToString(); }
-                finally { timer.Dispose(); }
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            if (!thread.Join(TimeSpan.FromMinutes(2)))
-                error = "the console's handler did not return";
-            // The console's gRPC channels (its container's GrpcServiceExecuter) end here, so that no
-            // gRPC thread of this domain outlives the test.
-            global::Grpc.Core.GrpcEnvironment.ShutdownChannelsAsync().Wait(TimeSpan.FromSeconds(30));
-            if (error != null)
-                error += "\n" + string.Join("\n", dialogs) + "\n" + string.Join("\n", log.Logs);
-            else
-                result = result.Concat(log.Logs.Select(line => "log: " + line)).ToArray();
-            domain.SetData("result", result);
-            domain.SetData("dialogs", dialogs.ToArray());
-            domain.SetData("error", error);
-        }
-
-        // The tests do not reference Windows Forms: its types are reached through the console's.
-        private static Type WinForms(Assembly console, string name)
-        {
-            var form = console.GetType("MainForm", true);
-            while (form.FullName != "System.Windows.Forms.Form")
-                form = form.BaseType;
-            return form.Assembly.GetType("System.Windows.Forms." + name, true);
-        }
-
-        private static IEnumerable<object> OpenForms(Assembly console) =>
-            ((System.Collections.IEnumerable)WinForms(console, "Application").GetProperty("OpenForms").GetValue(null)).Cast<object>().ToList();
-
-        private static string OpenWindows(Assembly console) => string.Join(" / ", OpenForms(console).Select(f => Property(f, "Text")));
 
         private static IDisposable NewMainForm(Assembly console)
         {
@@ -249,16 +121,6 @@ namespace Tests.Programs
             Property(form, "Handle");
             return (IDisposable)form;
         }
-
-        private static object Call(object target, string method, params object[] arguments) =>
-            target.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                  .Single(m => m.Name == method && m.GetParameters().Length == arguments.Length)
-                  .Invoke(target, arguments);
-
-        private static object Field(object target, string field) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-
-        private static object Property(object target, string property) => target.GetType().GetProperty(property).GetValue(target);
 
         /// <summary>A2 driver: the form's load, then the worker list refresh until the secondary shows.</summary>
         private static string[] ListWorkers(Assembly console)

@@ -1,12 +1,16 @@
 using Xunit;
 using System.Diagnostics;
+using System.Reflection;
+using mireza.Migration.Core;
+using static Tests.Programs.FormDriver;
 
 namespace Tests.Programs
 {
     /// <summary>Jobs A1/A5, D1 and D2: the administration console (022 Launcher.Main,
     /// ZenroVoServiceManager.exe) and the desktop migration console (021 Program.Main, ZenroVo.exe)
     /// start under the X server the tests run in and open their main windows; D3 and D5: the desktop console
-    /// imports a user list from CSV, loads it back from its configuration file and starts its migration.</summary>
+    /// imports a user list from CSV, loads it back from its configuration file and starts its migration; D4, D6, D7
+    /// and D8: the desktop console's own windows and handlers driven in its domain (FormDriver).</summary>
     public class ConsoleTests
     {
         [Fact]
@@ -79,10 +83,178 @@ namespace Tests.Programs
             Assert.DoesNotContain("Starting the migration", log);
         }
 
+        /// <summary>D4: Tools > Test Connections opens the pre-flight runner of the source (ExportTestRunner, as
+        /// MigrationForm.ShowPlatformDialog does) and its Start button runs the licence check first. With no
+        /// licence key stored the check fails, and the runner stops before it contacts the IMAP source.</summary>
+        [Fact]
+        public void Desktop_console_connection_test_stops_at_the_licence_check_before_the_imap_source()
+        {
+            var rows = InDesktopConsole(nameof(TestConnections), ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage));
+            Assert.Contains(rows, row => row.StartsWith("Licence|Failed|") && row.Contains(Constants.InvalidLicense));
+            Assert.DoesNotContain(rows, row => row.Contains("IMAP"));
+        }
+
+        /// <summary>D7: Help > Check for Updates asks the address of the console's ZenroVoLatestVersionUrl
+        /// setting (the administration console's stand-in of the latest-version page, answering a newer
+        /// version) and opens the update dialog with that version.</summary>
+        [Fact]
+        public void Desktop_console_update_check_shows_the_newer_version()
+        {
+            var asked = new List<string>();
+            var listener = LatestVersionStandIn("99.0.0.0", asked, out var url);
+            try
+            {
+                var result = InDesktopConsole(nameof(ClickMenu), ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage),
+                    out var dialogs, config => AppSetting(config, "ZenroVoLatestVersionUrl", url), "Check for &Updates");
+                lock (asked) Assert.Contains("/latest-version", asked);
+                Assert.True(dialogs.Length == 1 && dialogs[0].StartsWith("UpdateForm: 99.0.0.0|"), string.Join("\n", dialogs.Concat(result)));
+            }
+            finally
+            {
+                listener.Stop();
+                listener.Close();
+            }
+        }
+
+        /// <summary>D6 driver: the main window with the configuration file loaded (as --file does); the thread
+        /// controller's report of the users (MigrationContext.OnUsersUpdated) fills the status view from the
+        /// statistics that the worker stored; its rows as "user|export name|status|exported|state". Then the
+        /// user's exported items as the results window finds them in the worker's item results (by the code of
+        /// the console's ItemResultCode.Success; the window itself stays blocked, see ConsoleResultsTests):
+        /// "item: " and each item's id.</summary>
+        private static string[] Progress(Assembly console, string[] arguments)
+        {
+            using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
+            {
+                Call(window, "OnUsersUpdated", null, true, false, 0);
+                DoEvents(console, 200);
+                var table = Call(Field(Field(window, "migrationStatusView"), "userStatisticsDataSet"), "GetUserStatisticsTable");
+                var rows = ((System.Collections.IEnumerable)Property(table, "Rows")).Cast<System.Data.DataRow>()
+                    .Select(row => string.Join("|", row["UserId"], row["UserExportName"], row["Status"], row["TotalExportSuccess"], row["State"])).ToList();
+
+                // The results window's query of a user's exported items at the Success level (MigrationResultsForm.GetEntries).
+                var results = mireza.Migration.Core.DbAccessFactory.Create(mireza.Common.UI.ConfigurationProvider.Data, typeof(ItemResultExport), arguments[1], true, false);
+                var found = results.GetEntries(mireza.Common.TableEntry.ColumnID.ColumnName, arguments[1], mireza.Common.ItemResultCols.Code.ColumnName,
+                    Convert.ToInt32(Enum.Parse(console.GetType("ItemResultCode", true), "Success")).ToString()) ?? new mireza.Common.TableEntry[0];
+                return rows.Concat(found.Select(entry => "item: " + entry.Id)).ToArray();
+            }
+        }
+
+        /// <summary>The main window (MigrationContext) as Program.Main opens it with --file, shown. The drivers
+        /// dispose of it and never close it (its closing ends the process).</summary>
+        private static object NewMainWindow(Assembly console, string file)
+        {
+            var options = Activator.CreateInstance(console.GetType("CommandLineOptions", true), true);
+            options.GetType().GetProperty("File").SetValue(options, file);
+            var window = Activator.CreateInstance(console.GetType("MigrationContext", true), options);
+            Call(window, "Show");
+            DoEvents(console, 200);
+            return window;
+        }
+
+        /// <summary>D8 driver: the GroupWise 2014 trusted application window (as Tools > GroupWise Trusted Application
+        /// opens it for a GroupWise 2014 source) with the application name (second argument), its Create button
+        /// clicked; the object info that the window shows then. The admin service's certificate (third argument,
+        /// the stand-in's thumbprint) is the one trusted.</summary>
+        private static string[] CreateTrustedApplication(Assembly console, string[] arguments)
+        {
+            LoadConfiguration(arguments);
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                string.Equals(new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate).Thumbprint, arguments[2], StringComparison.OrdinalIgnoreCase);
+            using (var form = (IDisposable)Activator.CreateInstance(console.GetType("GroupWise2014TrustedAppForm", true), mireza.Common.UI.ConfigurationProvider.Data))
+            {
+                Call(form, "Show");
+                Call(form, "SetAppName", arguments[1]);
+                Call(Field(form, "createButton"), "PerformClick");
+                DoEvents(console, 100);
+                return new[] { (string)Call(form, "GetResult") };
+            }
+        }
+
+        /// <summary>Runs a driver below in the console's own domain (FormDriver) with the configuration
+        /// saved to a file that the driver loads first; returns what the driver returned. The configuration's
+        /// data folder is removed afterwards unless it was there before.</summary>
+        internal static string[] InDesktopConsole(string driver, Configuration configuration, params string[] arguments) =>
+            InDesktopConsole(driver, configuration, out _, null, arguments);
+
+        internal static string[] InDesktopConsole(string driver, Configuration configuration, out string[] dialogs, Action<System.Xml.Linq.XDocument> configure, params string[] arguments)
+        {
+            var file = Path.Combine(Path.GetTempPath(), configuration.ConfigurationName + ".xml");
+            configuration.Save(file);
+            configuration.InitStorageContext();
+            var folder = configuration.StorageContext.GetApplicationFolder(configuration.ApplicationName);
+            var existed = Directory.Exists(folder);
+            try
+            {
+                return FormDriver.Run(ProgramProcess.Find("MigrationConsole", "ZenroVo.exe"), configure, typeof(ConsoleTests), driver,
+                    new[] { file }.Concat(arguments).ToArray(), out dialogs, 5);
+            }
+            finally
+            {
+                File.Delete(file);
+                if (!existed)
+                    try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+
+        private static void AppSetting(System.Xml.Linq.XDocument config, string key, string value)
+        {
+            var settings = config.Root.Element("appSettings");
+            if (settings == null)
+                config.Root.Add(settings = new System.Xml.Linq.XElement("appSettings"));
+            settings.Add(new System.Xml.Linq.XElement("add", new System.Xml.Linq.XAttribute("key", key), new System.Xml.Linq.XAttribute("value", value)));
+        }
+
+        /// <summary>In the console's domain: the configuration file (first argument) becomes the console's configuration.</summary>
+        private static void LoadConfiguration(string[] arguments)
+        {
+            mireza.Common.UI.ConfigurationProvider.Data.Load(arguments[0]);
+            mireza.Common.UI.ConfigurationProvider.Data.InitStorageContext();
+        }
+
+        /// <summary>D4 driver: the source's pre-flight runner, started by its Start button.</summary>
+        private static string[] TestConnections(Assembly console, string[] arguments)
+        {
+            LoadConfiguration(arguments);
+            return RunScanner(console, Activator.CreateInstance(console.GetType("ExportTestRunner", true), mireza.Common.UI.ConfigurationProvider.Data.MigrationPlatform));
+        }
+
+        /// <summary>Shows a pre-flight window (ScannerBaseForm), clicks its Start button, lets the window handle the
+        /// tests' updates until they end, and returns its rows as "test|status|result".</summary>
+        internal static string[] RunScanner(Assembly console, object form)
+        {
+            using ((IDisposable)form)
+            {
+                Call(form, "Show");
+                Call(Field(form, "startButton"), "PerformClick");
+                var started = DateTime.UtcNow;
+                do DoEvents(console, 100);
+                while (((System.Threading.Thread)Field(form, "worker"))?.IsAlive == true && DateTime.UtcNow - started < TimeSpan.FromMinutes(4));
+                DoEvents(console, 0);
+                return ((System.Collections.IEnumerable)Property(Field(form, "grid"), "Rows")).Cast<object>()
+                    .Select(row => string.Join("|", ((System.Collections.IEnumerable)Property(row, "Cells")).Cast<object>().Select(cell => Property(cell, "Value"))))
+                    .ToArray();
+            }
+        }
+
+        /// <summary>Driver: the main window (MigrationContext) with the configuration file loaded, and a click on
+        /// its menu item of the given text (second argument); the menu items' texts as the result.</summary>
+        private static string[] ClickMenu(Assembly console, string[] arguments)
+        {
+            using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
+            {
+                var items = ((System.Collections.IEnumerable)Property(Field(window, "menuStrip"), "Items")).Cast<object>()
+                    .SelectMany(menu => ((System.Collections.IEnumerable)Property(menu, "DropDownItems")).Cast<object>()).ToList();
+                var item = items.Single(i => (string)Property(i, "Text") == arguments[1]);
+                Call(item, "PerformClick");
+                return items.Select(i => (string)Property(i, "Text")).ToArray();
+            }
+        }
+
         /// <summary>A configuration as the console saves it: its settings' defaults of the values that its
         /// settings refuse when empty (each setter shows a box) beside the two platforms; for the IMAP source
         /// and the Amazon S3 target the hosts that tests/Core/WorkerTests.cs uses.</summary>
-        private static mireza.Migration.Core.Configuration ConsoleConfiguration(mireza.Migration.Core.MigrationPlatformExport source, mireza.Migration.Core.MigrationPlatformImport target)
+        internal static mireza.Migration.Core.Configuration ConsoleConfiguration(mireza.Migration.Core.MigrationPlatformExport source, mireza.Migration.Core.MigrationPlatformImport target)
         {
             var name = "console-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var configuration = new mireza.Migration.Core.Configuration
@@ -216,6 +388,158 @@ namespace Tests.Programs
                 process.WaitForExit(10000);
                 return text.Split('\n').Where(line => line.Contains("\"")).Select(line => line.Substring(line.IndexOf('"'))).ToList();
             }
+        }
+    }
+
+    /// <summary>D6 on the results of one migrated user: the worker (W1) moves a folder of the Dovecot user
+    /// (IMAP source) into the Amazon S3 target under the console's configuration; the console then reads the
+    /// worker's item results from that configuration's data folder.</summary>
+    public class ConsoleResultsTests : IClassFixture<ConsoleResultsTests.MigratedUser>
+    {
+        private readonly MigratedUser user;
+
+        public ConsoleResultsTests(MigratedUser user)
+        {
+            this.user = user;
+        }
+
+        public sealed class MigratedUser : IDisposable
+        {
+            internal const string ImportName = "mailbox-d6@target.test";
+            internal readonly Configuration Configuration = ConsoleTests.ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage);
+            internal readonly List<string> Subjects;
+            private readonly string folderName = "D6-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            public MigratedUser()
+            {
+                Subjects = Tests.Core.WorkerTests.CreateImapFolder(folderName, "D6", false);
+                Configuration.ImapAutoMessageIds = true;
+                Configuration.UserConfigurations.Add(new UserConfiguration(Configuration)
+                {
+                    ObjectType = UserType.Mailbox, ExportName = Configuration.ImapTestName, Password = Configuration.ImapTestPassword,
+                    ImportName = ImportName, ProcessUser = true, ProcessMail = true,
+                });
+                var file = Path.Combine(Path.GetTempPath(), Configuration.ConfigurationName + "-worker.xml");
+                Configuration.Save(file);
+                var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{ImportName}\"",
+                    new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = Tests.Core.WorkerTests.S3Url }, 600000);
+                File.Delete(file);
+                Assert.True((int)MelveVia.Grpc.Common.Models.Enums.ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            }
+
+            public void Dispose()
+            {
+                Tests.Core.WorkerTests.DeleteImapFolder(folderName);
+                Configuration.InitStorageContext();
+                try { Directory.Delete(Configuration.StorageContext.GetApplicationFolder(Configuration.ApplicationName), true); } catch (IOException) { }
+            }
+        }
+
+        /// <summary>D6: the status view shows the user's progress as the worker stored it (completed, state
+        /// Success), and the results window's query finds the user's exported items (keyed by Message-ID) at its
+        /// Success level. The results window (MigrationResultsForm) itself is not opened: its InitializeComponent
+        /// names its data set with a hidden string (MigrationResultsForm.cs:835), which throws.</summary>
+        [Fact]
+        public void Desktop_console_status_view_and_results_query_show_what_the_worker_migrated()
+        {
+            var rows = ConsoleTests.InDesktopConsole("Progress", user.Configuration, MigratedUser.ImportName);
+            var text = string.Join("\n", rows);
+            Assert.True(rows.Any(row => row.StartsWith(MigratedUser.ImportName + "|" + user.Configuration.ImapTestName + "|") && row.EndsWith("|" + (int)MigrationState.Success)), text);
+            Assert.True(rows.Count(row => row.StartsWith("item: <")) >= user.Subjects.Count, text);
+        }
+    }
+
+    /// <summary>D8, GroupWise 2014's trusted application: the console asks the GroupWise admin service (REST over
+    /// HTTPS, gwadmin-service) to create it. The admin service is a stand-in on 127.0.0.1 with a certificate made
+    /// here, which answers the trusted application's object.</summary>
+    public class ConsoleGroupWiseTests
+    {
+        [Fact]
+        public void Desktop_console_creates_a_groupwise_2014_trusted_application_through_the_admin_service()
+        {
+            var requests = new List<string>();
+            using (var admin = new HttpsStandIn("{\"name\":\"console-d8\",\"key\":\"stand-in-key\"}", requests))
+            {
+                var configuration = ConsoleTests.ConsoleConfiguration(MigrationPlatformExport.GroupWise2014, MigrationPlatformImport.AmazonStorage);
+                configuration.GroupWiseServerAddress = "127.0.0.1";
+                configuration.GroupWiseAdminPort = admin.Port;
+                configuration.GroupwiseUserName = "gw-admin";
+                configuration.GroupwisePassword = "gw-secret";
+                var result = ConsoleTests.InDesktopConsole("CreateTrustedApplication", configuration, out var dialogs, null, "console-d8", admin.Thumbprint);
+                var text = string.Join("\n", result.Concat(dialogs).Concat(requests));
+                Assert.True(result[0].Contains("stand-in-key"), text);
+                lock (requests)
+                    Assert.True(requests.Any(r => r.StartsWith("POST /gwadmin-service/system/trustedapps ") && r.Contains("Basic " + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("gw-admin:gw-secret")))
+                        && r.Contains("\"name\":\"console-d8\"")), text);
+            }
+        }
+
+        /// <summary>A one-answer HTTPS server on 127.0.0.1 (a self-signed certificate made for it) that keeps each
+        /// request (request line, headers, body) and answers 201 with the body given.</summary>
+        private sealed class HttpsStandIn : IDisposable
+        {
+            private readonly System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 certificate = NewCertificate();
+
+            public HttpsStandIn(string answer, List<string> requests)
+            {
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        System.Net.Sockets.TcpClient client;
+                        try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                        Task.Run(() => Serve(client, answer, requests));
+                    }
+                });
+            }
+
+            public int Port => ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+
+            public string Thumbprint => certificate.Thumbprint;
+
+            private void Serve(System.Net.Sockets.TcpClient client, string answer, List<string> requests)
+            {
+                using (client)
+                using (var tls = new System.Net.Security.SslStream(client.GetStream()))
+                {
+                    try
+                    {
+                        tls.AuthenticateAsServer(certificate, false, System.Security.Authentication.SslProtocols.Tls12, false);
+                        var head = new System.Text.StringBuilder();
+                        while (!head.ToString().EndsWith("\r\n\r\n"))
+                        {
+                            var b = tls.ReadByte();
+                            if (b < 0) return;
+                            head.Append((char)b);
+                        }
+                        var headers = head.ToString();
+                        var length = headers.Split('\n').Where(h => h.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(h => int.Parse(h.Substring(15).Trim())).FirstOrDefault();
+                        if (headers.IndexOf("Expect: 100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                            Write(tls, "HTTP/1.1 100 Continue\r\n\r\n");
+                        var body = new byte[length];
+                        for (var read = 0; read < length;)
+                            read += tls.Read(body, read, length - read);
+                        lock (requests) requests.Add(headers + System.Text.Encoding.UTF8.GetString(body));
+                        Write(tls, $"HTTP/1.1 201 Created\r\nContent-Type: application/json\r\nContent-Length: {System.Text.Encoding.UTF8.GetByteCount(answer)}\r\nConnection: close\r\n\r\n{answer}");
+                    }
+                    catch (IOException) { }
+                }
+            }
+
+            private static void Write(Stream stream, string text)
+            {
+                var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+                stream.Write(bytes, 0, bytes.Length);
+                stream.Flush();
+            }
+
+            private static System.Security.Cryptography.X509Certificates.X509Certificate2 NewCertificate() =>
+                new System.Security.Cryptography.X509Certificates.X509Certificate2(Tests.Google.GoogleWorkerTests.SelfSignedPfx("127.0.0.1"), string.Empty,
+                    System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable);
+
+            public void Dispose() => listener.Stop();
         }
     }
 }

@@ -134,24 +134,71 @@ namespace Tests.Programs
             configuration.IncludedFolders = new List<string> { folderName };
             configuration.EmailFromDate = new DateTime(2000, 1, 1);
             configuration.EmailToDate = DateTime.Now.AddDays(1);
-            var configFile = Path.Combine(_dir, "mail-scan.xml");
-            configuration.Save(configFile);
-
             var itemKey = Guid.NewGuid();
+            var row = ScanMail(configuration, "Imap", new { ItemKey = itemKey, ExportUserName = ImapConnectorTests.User, Password = ImapConnectorTests.Password, ImportUserName = "bob@example.test", ScanEmails = true });
+            Assert.Equal(itemKey.ToString(), row["Id"]);
+            Assert.Equal(ImapConnectorTests.User, row["UserId"]);
+            Assert.Equal(3L, Convert.ToInt64(row["TotalEmails"]));
+        }
+
+        /// <summary>S1 PST: the mail scan of a user's personal-folders file (ArchivePath, as the PST
+        /// discovery reads it) counts the messages of all its folders.</summary>
+        [Fact]
+        public void Mail_scan_of_a_pst_file_counts_the_messages_of_its_folders()
+        {
+            var pstPath = Path.Combine(_dir, "user.pst");
+            var subjects = Tests.Core.WorkerTests.WritePst(pstPath);
+            var configuration = new Configuration
+            {
+                ApplicationName = "scan-" + Guid.NewGuid().ToString("N").Substring(0, 8),
+                MigrationPlatform = MigrationPlatformExport.Pst,
+                PstEncoding = "utf-8",
+                PstIncludmeltaLiaWithMissingContainerClass = true,
+                EmailFromDate = new DateTime(2000, 1, 1),
+                EmailToDate = DateTime.Now.AddDays(1),
+            };
+
+            var row = ScanMail(configuration, "Pst", new { ItemKey = Guid.NewGuid(), ExportUserName = "pst-owner", ImportUserName = "pst@example.test", ArchivePath = pstPath, ScanEmails = true });
+            Assert.Equal((long)subjects.Count, Convert.ToInt64(row["TotalEmails"]));
+        }
+
+        /// <summary>S1 GroupWise: the mail scan of a mailbox of the GroupWise object API stand-in counts
+        /// its mail (the calendar's appointment is not mail).</summary>
+        [Fact]
+        public void Mail_scan_of_a_groupwise_mailbox_counts_its_mail()
+        {
+            var worker = new Tests.Legacy.LegacyWorker("gw-scan");
+            var subjects = new[] { "GW scan one", "GW scan two", "GW scan three" };
+            Tests.Legacy.GroupWiseWorkerTests.WriteAccount(worker.StandIn, "jdoe", subjects, "GW scan meeting");
+            var configuration = Tests.Legacy.GroupWiseWorkerTests.GroupWiseConfiguration(worker);
+            configuration.ApplicationName = "scan-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            configuration.ArchiveMigration = ArchiveMigration.Ignore; // the scan reads the live mailbox with Ignore or Both
+
+            var row = ScanMail(configuration, "GroupWise", new { ItemKey = Guid.NewGuid(), ExportUserName = "jdoe", ImportUserName = "jdoe@example.test", ArchivePath = string.Empty, ScanEmails = true },
+                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = worker.StandIn });
+            Assert.Equal((long)subjects.Length, Convert.ToInt64(row["TotalEmails"]));
+        }
+
+        /// <summary>Runs one mail scan item in the scanner process, as 052 EnvironmentScanProcessMonitor
+        /// starts it, and returns the statistics row that the scan stored in the application's own store.</summary>
+        private Dictionary<string, object> ScanMail(Configuration configuration, string reportType, object item, Dictionary<string, string> environment = null) =>
+            ScanMail(_dir, configuration, reportType, item, environment);
+
+        /// <summary>The same in a given folder (also used by the Google mail scan test).</summary>
+        internal static Dictionary<string, object> ScanMail(string folder, Configuration configuration, string reportType, object item, Dictionary<string, string> environment)
+        {
+            var configFile = Path.Combine(folder, "mail-scan.xml");
+            configuration.Save(configFile);
             var options = Newtonsoft.Json.JsonConvert.SerializeObject(new
             {
                 ConfigurationPath = configFile,
-                Options = new
-                {
-                    ScanSourceOption = "Email",
-                    ReportType = "Imap",
-                    OutputFolderPath = _dir,
-                    ItemToScan = new { ItemKey = itemKey, ExportUserName = ImapConnectorTests.User, Password = ImapConnectorTests.Password, ImportUserName = "bob@example.test", ScanEmails = true }
-                }
+                Options = new { ScanSourceOption = "Email", ReportType = reportType, OutputFolderPath = folder, ItemToScan = item }
             });
 
             var exe = ProgramProcess.Find("Scanner", "EnvironmentScanProcess.exe");
-            var (exitCode, log) = ProgramProcess.Run(exe, string.Empty, new Dictionary<string, string> { ["Options"] = options });
+            environment = environment ?? new Dictionary<string, string>();
+            environment["Options"] = options;
+            var (exitCode, log) = ProgramProcess.Run(exe, string.Empty, environment);
             Assert.True(exitCode == 0, $"exit {exitCode}: {log}");
 
             configuration.InitStorageContext();
@@ -159,9 +206,7 @@ namespace Tests.Programs
             // the application's own store holds one row: the scanned user's
             var row = store.ExecuteCustomQuery($"SELECT Id, UserId, TotalEmails FROM {nameof(EmailScanStatisticsEntity)}");
             Assert.True(row != null && row.Count > 0, "no statistics row for the scanned user: " + log);
-            Assert.Equal(itemKey.ToString(), row["Id"]);
-            Assert.Equal(ImapConnectorTests.User, row["UserId"]);
-            Assert.Equal(3L, Convert.ToInt64(row["TotalEmails"]));
+            return row;
         }
     }
 }

@@ -173,10 +173,7 @@ namespace Tests.Service
         [Fact]
         public async Task StoppingAnItemStopsItsWorker()
         {
-            var silentImap = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            silentImap.Start();
-            var held = new List<System.Net.Sockets.TcpClient>();
-            _ = Task.Run(async () => { try { while (true) { var client = await silentImap.AcceptTcpClientAsync(); lock (held) held.Add(client); } } catch (Exception) { } });
+            var silentImap = new SilentImapHost();
             var database = StatsProcessorTests.NewMainDatabase();
             try
             {
@@ -184,7 +181,7 @@ namespace Tests.Service
                 {
                     var importName = "m3-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@target.test";
                     var configuration = new Configuration { ApplicationName = Guid.NewGuid().ToString() };
-                    var primary = await Queue(database, configuration, ((System.Net.IPEndPoint)silentImap.LocalEndpoint).Port, importName);
+                    var primary = await Queue(database, configuration, silentImap.Port, importName);
 
                     var workers = new List<string>();
                     for (var i = 0; i < 90 && workers.Count == 0; i++)
@@ -204,8 +201,29 @@ namespace Tests.Service
             }
             finally
             {
-                silentImap.Stop();
-                lock (held) held.ForEach(c => c.Close());
+                silentImap.Dispose();
+            }
+        }
+
+        /// <summary>An IMAP host on 127.0.0.1 that accepts connections and never answers, which keeps a
+        /// worker running until it is stopped (also used by the reports test).</summary>
+        internal sealed class SilentImapHost : IDisposable
+        {
+            private readonly System.Net.Sockets.TcpListener _listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            private readonly List<System.Net.Sockets.TcpClient> _held = new List<System.Net.Sockets.TcpClient>();
+
+            public SilentImapHost()
+            {
+                _listener.Start();
+                _ = Task.Run(async () => { try { while (true) { var client = await _listener.AcceptTcpClientAsync(); lock (_held) _held.Add(client); } } catch (Exception) { } });
+            }
+
+            public int Port => ((System.Net.IPEndPoint)_listener.LocalEndpoint).Port;
+
+            public void Dispose()
+            {
+                _listener.Stop();
+                lock (_held) _held.ForEach(c => c.Close());
             }
         }
     }

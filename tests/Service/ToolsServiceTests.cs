@@ -135,25 +135,7 @@ namespace Tests.Service
                     // An S3 target gives the configuration its import domain.
                     source.MigrationPlatformImport = MigrationPlatformImport.AmazonStorage;
                     source.AmazonStorageDomainNameImport = "target.test";
-                    var stored = StoreConfiguration(database, source);
-                    var request = new ImportMigrationItemsFromSourceRequest
-                    {
-                        ConfigurationId = stored.ConfigurationId, ProjectId = stored.ProjectId, CustomerId = stored.CustomerId, UserId = stored.UserId,
-                        ApplicationName = stored.ApplicationName, Overwrite = true
-                    };
-                    var tools = Tools(database);
-
-                    var started = tools.RunImportMigrationItems(request);
-                    Assert.True(started.Status?.Success == true, started.Status?.Message + "\n" + service.Log());
-                    var state = started.Value;
-                    for (var i = 0; i < 60 && state == ImportMigrationItemsState.RunningState; i++)
-                    {
-                        await Task.Delay(1000);
-                        state = tools.CheckImportMigrationState(request.ConfigurationId.ToString()).Value;
-                    }
-
-                    Assert.True(state == ImportMigrationItemsState.CompletedState, state + "\n" + service.Log());
-                    var items = new MigrationItemRepositoryPostgre(database, Retry()).GetByConfigurationId(request.ConfigurationId).Select(item => item.ExportName).ToList();
+                    var items = await ImportMigrationItems(database, source, service);
                     Assert.True(items.Contains("ann@source.test") && items.Contains("admin@source.test"), string.Join(", ", items) + "\n" + service.Log());
                 }
             }
@@ -161,6 +143,34 @@ namespace Tests.Service
             {
                 try { Directory.Delete(folder, true); } catch (IOException) { }
             }
+        }
+
+        /// <summary>
+        /// Stores the configuration as the portal does and runs the service's import of its migration
+        /// items, polling until it ends; returns the stored items' export names (also used by the S3
+        /// source test).
+        /// </summary>
+        internal static async Task<List<string>> ImportMigrationItems(PostgreConnectionFactory database, Configuration source, MigrationServiceTests.RunningService service)
+        {
+            var stored = StoreConfiguration(database, source);
+            var request = new ImportMigrationItemsFromSourceRequest
+            {
+                ConfigurationId = stored.ConfigurationId, ProjectId = stored.ProjectId, CustomerId = stored.CustomerId, UserId = stored.UserId,
+                ApplicationName = stored.ApplicationName, Overwrite = true
+            };
+            var tools = Tools(database);
+
+            var started = tools.RunImportMigrationItems(request);
+            Assert.True(started.Status?.Success == true, started.Status?.Message + "\n" + service.Log());
+            var state = started.Value;
+            for (var i = 0; i < 60 && state == ImportMigrationItemsState.RunningState; i++)
+            {
+                await Task.Delay(1000);
+                state = tools.CheckImportMigrationState(request.ConfigurationId.ToString()).Value;
+            }
+
+            Assert.True(state == ImportMigrationItemsState.CompletedState, state + "\n" + service.Log());
+            return new MigrationItemRepositoryPostgre(database, Retry()).GetByConfigurationId(request.ConfigurationId).Select(item => item.ExportName).ToList();
         }
     }
 }

@@ -14,6 +14,9 @@ namespace MelveVia.Grpc.Common.Models
         public string ExportDomainName { get; set; }
         public Guid CustomerId { get; set; }
         public Guid UserId { get; set; }
+        // The options are a subclass per source (ImapScanEnvironmentOptions...), whose type gives the
+        // report type: the JSON channel carries it as $type (only BaseScanEnvironmentOptions types bind).
+        [Newtonsoft.Json.JsonProperty(TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto)]
         public BaseScanEnvironmentOptions Options { get; set; }
     }
 }

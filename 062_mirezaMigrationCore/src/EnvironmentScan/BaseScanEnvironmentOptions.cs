@@ -193,9 +193,8 @@ namespace MelveVia.Grpc.Common.Models
         }
 
         /// <summary>
-        /// Not serialized, so a loaded copy always starts with IsTrial false.
+        /// Serialized, so the service's scan monitor sees the portal's trial flag.
         /// </summary>
-        [Newtonsoft.Json.JsonIgnore]
         public bool IsTrial
         {
             get

@@ -14,7 +14,6 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Stopped = 5,
         Stopping = 6,
         Canceled,
-        Compete,
         Completed,
         Failed,
         InProgress,

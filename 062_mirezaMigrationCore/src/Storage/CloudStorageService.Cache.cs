@@ -42,7 +42,7 @@ namespace mireza.Migration.Core.Storage
                 IHashedStream hashed = DownloadObject(objectName, StreamType.Memory, null);
                 using (Stream stream = hashed?.Stream)
                 {
-                    return stream == null ? null : CreateInternalObjectFromJsonMetaDataStream<UserConfiguration>(stream, userId);
+                    return stream == null ? null : GetObjectFromJsonMetaDataStream<UserConfiguration>(stream); // UserConfiguration has no (Configuration, userId) constructor
                 }
             }
             catch (Exception ex)

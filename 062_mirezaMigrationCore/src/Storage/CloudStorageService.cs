@@ -143,10 +143,10 @@ namespace mireza.Migration.Core.Storage
 			//Skip all non-metadata items if we don't export content
 			if (itemsWithMetaDataOnly)
 			{
-				// Keeps only objects carrying the original item id marker, so plain content
-				// objects never reach the action.
+				// Keeps only objects carrying the original item id marker or the user node id that
+				// CloudStorageUserImporter writes on user objects, so plain content objects never reach the action.
 				List<InternalCloudStorageObject> metadataCloudStorageObjects = cloudStorageObjects.Where(o => o.Metadata != null &&
-																											  o.Metadata.ContainsKey(CloudStorageConstants.ORIGINAL_ITEM_ID_METADATA_MARKER)).ToList();
+																											  (o.Metadata.ContainsKey(CloudStorageConstants.ORIGINAL_ITEM_ID_METADATA_MARKER) || o.Metadata.ContainsKey(MetaMigratedDataKeyUserNodeId))).ToList();
 
 				_logger.Debug("Adding objects: {0}/{1}", metadataCloudStorageObjects.Count, cloudStorageObjects.Count);
 				action(metadataCloudStorageObjects);

@@ -11,6 +11,7 @@ namespace MelveVia.Grpc.Clients.Interfaces
         ISecondaryMigrationServiceClient BuildSecondaryMigrationServiceClient(string address, bool recreate = false);
         IWebServiceClient BuildWebServiceClient();
         IToolsService BuildToolsClientService();
+        PoweredBy.MigrationInterface.IMigrationService BuildMigrationServiceClient();
         ITestConnectionService BuildTestConnectionClientService();
         IEmailNotificationsService BuildEmailNotificationsClientService();
         IResultsLogsServiceClient BuildResultsLogsServiceClient(string machineName);

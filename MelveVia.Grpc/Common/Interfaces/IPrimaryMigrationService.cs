@@ -54,5 +54,7 @@ namespace MelveVia.Grpc.Common.Interfaces
         void StopOfficeCoExistenceProcess(StopOfficeCoExistence request);
         PrimaryServiceSettingsDefaults GetPrimaryServiceSettingsDefaults();
         SecondaryServiceSettingsDefaults GetSecondaryServiceSettingsDefaults(string secondaryId);
+        /// <summary>M14: builds (or finds) the Cloud Config installer of a project (CloudConfigBuildManager).</summary>
+        PoweredBy.Common.Models.GenerateCloudConfigMsiResult GenerateCloudConfigMsi(PoweredBy.Common.Models.GenerateCloudConfigMsiParameters parameters);
     }
 }

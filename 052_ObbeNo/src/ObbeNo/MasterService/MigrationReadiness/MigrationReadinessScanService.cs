@@ -198,7 +198,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
                             // already running are skipped. When nothing is pending, FirstOrDefault
                             // yields a default pair whose key is Guid.Empty, and the check below
                             // treats that as nothing to do.
-                            key = _runningScans.OrderBy(s => s.Value.GetStartedDate()).FirstOrDefault(s => s.Value.GetStatus() == MigrationReadinessStatus.Pending).Key;
+                            key = _runningScans.OrderBy(s => s.Value.GetStartedDate()).FirstOrDefault(s => s.Value.GetStatus() == MigrationReadinessStatus.Gathering).Key;
                         }
                         if (key != Guid.Empty && _runningScans.TryGetValue(key, out var scanner))
                         {

@@ -29,6 +29,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         private readonly IProjectConnectionRepository _projectConnectionRepository;
         private readonly IPlatformConnectionFilesManager _platformConnectionFilesManager;
         private readonly IStorageLocationManager _storageLocationManager;
+        private readonly PoweredBy.DataAccess.IConnectionFactory _connectionFactory;
 
         /// <summary>
         /// This is keyed by notification id and holds one cancellation source per scheduled
@@ -56,7 +57,8 @@ namespace PoweredBy.MasterService.EmailNotifications
             IConnectionConfigurationHelper connectionConfigurationHelper,
             IProjectConnectionRepository projectConnectionRepository,
             IStorageLocationManager storageLocationManager,
-            IPlatformConnectionFilesManager platformConnectionFilesManager)
+            IPlatformConnectionFilesManager platformConnectionFilesManager,
+            PoweredBy.DataAccess.IConnectionFactory connectionFactory)
         {
             _emailNotificationsManager = manager ?? throw new ArgumentNullException(nameof(manager));
             _eventsManager = eventsManager ?? throw new ArgumentNullException(nameof(eventsManager));
@@ -69,6 +71,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             _projectConnectionRepository = projectConnectionRepository ?? throw new ArgumentNullException(nameof(projectConnectionRepository));
             _storageLocationManager = storageLocationManager ?? throw new ArgumentNullException(nameof(storageLocationManager));
             _platformConnectionFilesManager = platformConnectionFilesManager ?? throw new ArgumentNullException(nameof(platformConnectionFilesManager));
+            _connectionFactory = connectionFactory ?? throw new ArgumentNullException(nameof(connectionFactory));
         }
 
         private static readonly NLog.Logger zc = NLog.LogManager.GetCurrentClassLogger();
@@ -535,6 +538,9 @@ namespace PoweredBy.MasterService.EmailNotifications
             configuration.StorageLocation = mireza.Common.StorageLocation.Database;
             configuration.StorageLocationFolder = _storageLocationManager.GetCommonApplicationFolder();
             configuration.MultiServerMigration = true;
+            // The platform's database (and the Redis its settings name), as the primary's other configurations have it.
+            configuration.SqlConnectionString = _connectionFactory.ConnectionString;
+            configuration.DatabaseProvider = _connectionFactory.DatabaseProvider;
             configuration.CustomerId = projectEntry.CustomerId;
             configuration.MigrationHistoryLocation = mireza.Common.DatabasePlatform.SQLite; // not Redis: no history goes to the shared history server
             configuration.UseHybridDb = true;

@@ -528,7 +528,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
 
             var importState = importResult.Value;
 
-            while (importState == ImportMigrationItemsState.InProgress)
+            while (importState == ImportMigrationItemsState.RunningState)
             {
                 await Task.Delay(1000);
 

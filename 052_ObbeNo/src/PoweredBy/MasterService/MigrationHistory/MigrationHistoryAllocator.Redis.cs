@@ -107,14 +107,30 @@ public partial class MigrationHistoryAllocator
             configuration = _dicMigrationHistory.Values.Select(s => s.Configuration).FirstOrDefault(c => c.ImportDomain == domainName);
         }
 
-        if (configuration == null)
-        {
-            // The history database of a domain is found through a migration's configuration; with
-            // no migration of the domain tracked the entries stay in Redis for a later pass.
-            Logger.Warn("No tracked migration of {domainName}: history of {idItem} not written ({connection} set)", domainName, idItem, !string.IsNullOrEmpty(connectionString));
-            return;
-        }
+        // With no migration of the domain tracked (an export after the migrations ended), the
+        // domain's history database is reached the way the primary reaches its migrations'.
+        UpdateRedisMigrationItemIndex(configuration ?? DomainConfiguration(connectionString, domainName), idItem, index, saveToDatabase);
+    }
 
-        UpdateRedisMigrationItemIndex(configuration, idItem, index, saveToDatabase);
+    /// <summary>
+    /// A configuration naming only the domain's history database: the platform's database server
+    /// (hybrid, multi-server) and the storage of the customer whose project has the domain.
+    /// </summary>
+    private Configuration DomainConfiguration(string connectionString, string domainName)
+    {
+        var project = _projectRepository.GetProjectByDomainName(domainName);
+        var configuration = new Configuration
+        {
+            ApplicationName = project?.Id.ToString() ?? domainName,
+            // The import domain is read from the import platform's domain setting.
+            MigrationPlatformImport = MigrationPlatformImport.Office365,
+            ExchangeWsDomainName = domainName,
+            SqlConnectionString = connectionString,
+            DatabaseProvider = _connectionFactory.DatabaseProvider,
+            MultiServerMigration = true,
+            UseHybridDb = true,
+        };
+        PoweredBy.Domain.ConfigurationManagment.ConfigurationUtils.ConfigureStorage(configuration, project?.CustomerId ?? Guid.Empty, false, _storageLocationManager);
+        return configuration;
     }
 }

@@ -372,7 +372,7 @@ namespace PoweredBy.MasterService.Report
                     {
                         throw new Exception("ResultsGenerator InstallPath resgitry value was not found");
                     }
-                    Process p = ProcessUtils.CreateProcessWithPath(resultsGeneratorPath, "resultsGenerator", args);
+                    Process p = ProcessUtils.CreateProcessWithPath(resultsGeneratorPath, "ReportLauncher.exe", args); // the results generator: 078's Launcher (ReportLauncher.csproj AssemblyName), whose arguments these are
                     p.Start();
                     // The priority can only be set after Start, once the process exists.
                     p.PriorityClass = ProcessPriorityClass.BelowNormal;
@@ -553,7 +553,8 @@ namespace PoweredBy.MasterService.Report
         {
             // A separate database access is created per result model type, with the schema named
             // after the type, for example "ItemResultExportSchema".
-            return DbAccessFactory.Create(new DbContext(new DbContextInitializeParams(configurationId.ToString(), null, DatabasePlatform.SqlServer, _connectionFactory.ConnectionString, false, null, true), modelType, modelType.Name + "Schema", true, true, false), true);
+            // The results live on the platform's server (hybrid), of the provider the connection factory names (PostgreSQL here).
+            return DbAccessFactory.Create(new DbContext(new DbContextInitializeParams(configurationId.ToString(), null, DatabasePlatform.SqlServer, _connectionFactory.ConnectionString, true, null, true) { DatabaseProvider = _connectionFactory.DatabaseProvider }, modelType, modelType.Name + "Schema", true, true, false), true);
         }
 
         /// <summary>
@@ -576,12 +577,13 @@ namespace PoweredBy.MasterService.Report
 
         private static IEnumerable<T> ReadFailureItems<T>(IDbAccess dbAccess, List<string> ids) where T : ItemResult, new()
         {
+            // The codes are compared as numbers (the Code column is an integer; PostgreSQL does not compare it with text).
             var codes = new[] { ItemResult.RESULT_FAILURE, ItemResult.RESULT_FAILURE_EXISTS };
             foreach (var id in ids.Count > 0 ? ids : new List<string> { null })
             {
                 foreach (var code in codes)
                 {
-                    var constraints = new List<mireza.Common.Database.DbConstraint> { new mireza.Common.Database.DbConstraint { Name = "Code", Value = code.ToString() } };
+                    var constraints = new List<mireza.Common.Database.DbConstraint> { new mireza.Common.Database.DbConstraint { Name = "Code", Value = code } };
                     if (id != null)
                     {
                         constraints.Add(new mireza.Common.Database.DbConstraint { Name = "UserId", Value = id });

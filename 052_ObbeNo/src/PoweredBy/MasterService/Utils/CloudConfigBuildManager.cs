@@ -17,6 +17,7 @@ namespace PoweredBy.MasterService.Utils
     {
         public const string CLOUD_CONFIG_MSI_NAME_FORMAT = "{0}.msi";
         public const string CLOUD_CONFIG_MSI_WIXPDB_FILE_FORMAT = "{0}.wixpdb";
+        private const string CLOUD_CONFIG_ZIPPER = "CloudConfig.Zipper.exe";
 
         private static readonly Logger Logger = LogManager.GetLogger(nameof(CloudConfigBuildManager));
         private static readonly object FileLock = new object();
@@ -65,7 +66,7 @@ namespace PoweredBy.MasterService.Utils
         {
             try
             {
-                if (File.Exists(Path.Combine(CloudConfigBuildFolder(), "build.txt")))
+                if (File.Exists(Path.Combine(CloudConfigBuildFolder(), "Product.wxs"))) // a file of the bundle the 074 zipper packs (it packs no build.txt)
                 {
                     Logger.Debug("CloudConfigSource is present");
                     return true;
@@ -83,13 +84,13 @@ namespace PoweredBy.MasterService.Utils
 
                 var appFolder = GetApplicationFolder();
                 var zipFile = Path.Combine(appFolder, "CloudConfigBuild.zip");
-                var msiGeneratorPath = Path.Combine(appFolder, "PoweredBy.CloudConfigMsiGenerator.exe");
+                var msiGeneratorPath = Path.Combine(appFolder, CLOUD_CONFIG_ZIPPER); // the bundle's unzip is the 074 zipper's
 
                 var msiGeneratorPs = new ProcessStartInfo
                 {
                     UseShellExecute = false,
                     FileName = msiGeneratorPath,
-                    Arguments = $"{zipFile} {CloudConfigBuildFolder()}"
+                    Arguments = $"mode=unzip \"zipfile={zipFile}\" \"unzipdestination={CloudConfigBuildFolder()}\""
                 };
 
                 Logger.Debug("Starting process: {FileName} {Args}", msiGeneratorPs.FileName, msiGeneratorPs.Arguments);
@@ -192,7 +193,7 @@ namespace PoweredBy.MasterService.Utils
 
         private string CloudConfigVersionFolder()
         {
-            return AssemblyName.GetAssemblyName(Path.Combine(GetApplicationFolder(), "PoweredBy.CloudConfigMsiGenerator.exe")).Version.ToString();
+            return AssemblyName.GetAssemblyName(Path.Combine(GetApplicationFolder(), CLOUD_CONFIG_ZIPPER)).Version.ToString();
         }
 
         private GenerateCloudConfigMsiStatus GenerateCloudConfigInstaller(GenerateCloudConfigMsiParameters parameters, Guid fileId)
@@ -367,7 +368,8 @@ namespace PoweredBy.MasterService.Utils
 
         private string GetBuildToolRootFolder()
         {
-            var folderPath = Environment.GetEnvironmentVariable("MirezaHome", EnvironmentVariableTarget.Machine);
+            // Machine-level variables are read from the registry; Mono reads none, so the process's own is taken there.
+            var folderPath = Environment.GetEnvironmentVariable("MirezaHome", EnvironmentVariableTarget.Machine) ?? Environment.GetEnvironmentVariable("MirezaHome");
             if (!string.IsNullOrEmpty(folderPath))
             {
                 folderPath = Path.Combine(folderPath, "mireza");

@@ -9,7 +9,6 @@ namespace MelveVia.Grpc.Common.Models.Enums
         InProgress,
         Completed,
         CompletedState,
-        InProcess,
         RunningState,
         UndefinedState
     }

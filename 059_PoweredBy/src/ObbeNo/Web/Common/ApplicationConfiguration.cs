@@ -16,9 +16,9 @@ namespace PoweredBy.Web.Common
 
 		static ApplicationConfiguration()
 		{
-			// The cast gives null when the section is absent, and GetConfiguration then returns
-			// null.
-			configuration = ConfigurationManager.GetSection("applicationConfiguration") as ApplicationConfiguration;
+			// A config file without the section (the portal's Web.config names none) gives the
+			// section's defaults, which ServiceCaller reads on every call to the service.
+			configuration = ConfigurationManager.GetSection("applicationConfiguration") as ApplicationConfiguration ?? new ApplicationConfiguration();
 		}
 
 		public ApplicationConfiguration()

@@ -70,7 +70,7 @@ namespace PoweredBy.Web.Controllers
                 var state = PrepareResult(false);
                 // A scan that is in progress, paused or collecting counts as running. Starting
                 // again in any of these states is refused and nothing is merged or saved.
-                if (state.Status == MigrationReadinessStatus.InProgress || state.Status == MigrationReadinessStatus.Paused || state.Status == MigrationReadinessStatus.Collecting)
+                if (state.Status == MigrationReadinessStatus.Running || state.Status == MigrationReadinessStatus.Paused || state.Status == MigrationReadinessStatus.Collecting)
                 {
                     var message = string.Format(StringConstants.MigrationReadinessScanAlreadyRunningText, GetCurrentConfigurationId());
                     _logger.Warn(message);

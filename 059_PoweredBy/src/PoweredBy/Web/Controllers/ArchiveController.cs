@@ -225,7 +225,7 @@ namespace PoweredBy.Web.Controllers
                     () => _primaryMigrationServiceClient.GetMigrationProcessStateInfo(customerId.ToString())
                         .Result);
 
-                if (inProgressState != null && inProgressState.State == MigrationProcessState.InProgress)
+                if (inProgressState != null && inProgressState.State == MigrationProcessState.Running)
                 {
                     model.Add(new ArchiveModel
                     {

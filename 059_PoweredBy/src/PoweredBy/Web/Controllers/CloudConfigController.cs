@@ -128,7 +128,7 @@ namespace PoweredBy.Web.Controllers
 
             if(cloudConfigAdministrationEntry != null)
             {
-                cloudConfigAdministrationEntry.Office365UpdateForOffice2010Url = PoweredBy.Web.Common.ApplicationConfiguration.GetConfiguration().Office365UpdateForOffice2010Url;
+                cloudConfigAdministrationEntry.Office365UpdateForOffice2010Url = PoweredBy.Web.Common.ApplicationConfiguration.GetConfiguration()?.Office365UpdateForOffice2010Url;  // no section: no update URL
             }
 
             return cloudConfigAdministrationEntry;

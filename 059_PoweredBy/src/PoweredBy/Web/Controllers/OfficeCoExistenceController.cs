@@ -313,13 +313,13 @@ namespace PoweredBy.Web.Controllers
         {
             switch (status)
             {
-                case OfficeCoExistenceProgressStepStatus.Done:
+                case OfficeCoExistenceProgressStepStatus.Finished:
                     return "text-success";
                 case OfficeCoExistenceProgressStepStatus.Failed:
                 case OfficeCoExistenceProgressStepStatus.Paused:
                 case OfficeCoExistenceProgressStepStatus.Skipped:
                     return "text-danger";
-                case OfficeCoExistenceProgressStepStatus.Processing:
+                case OfficeCoExistenceProgressStepStatus.Running:
                     return "text-info";
                 default:
                     return string.Empty;
@@ -330,14 +330,14 @@ namespace PoweredBy.Web.Controllers
         {
             switch (status)
             {
-                case OfficeCoExistenceProgressStepStatus.Done:
+                case OfficeCoExistenceProgressStepStatus.Finished:
                     return "cmmi-check";
                 case OfficeCoExistenceProgressStepStatus.Paused:
                 case OfficeCoExistenceProgressStepStatus.Failed:
                     return "cmmi-error";
                 case OfficeCoExistenceProgressStepStatus.Skipped:
                     return "cmmi-slash";
-                case OfficeCoExistenceProgressStepStatus.Processing:
+                case OfficeCoExistenceProgressStepStatus.Running:
                     return "cmmi-sync-right";
                 default:
                     return string.Empty;

@@ -125,7 +125,7 @@ namespace PoweredBy.Web.Controllers
 		private VolumeCapModel GetVolumeCapFromMigrationState(MigrationStateInfoExtended migrationState, Guid configurationId)
 		{
 			var volumeCap = new VolumeCapModel();
-			if (migrationState.MigrationStateInfo.State == MigrationProcessState.InProgress &&
+			if (migrationState.MigrationStateInfo.State == MigrationProcessState.Running &&
 				IsVolumeCapApplicable(migrationState.VolumeCapState))
 			{
 				volumeCap.IsOver = migrationState.VolumeCapState.Status == VolumeCapStatus.ReachedCap ||
@@ -273,9 +273,9 @@ namespace PoweredBy.Web.Controllers
 				// FillMigrationDataModelStartCancelStates uses for the Start button.
 				switch (migrationState)
 				{
-					case MigrationProcessState.InProgress:
-					case MigrationProcessState.Cancelling:
-					case MigrationProcessState.PreparingMigration:
+					case MigrationProcessState.Running:
+					case MigrationProcessState.Stopping:
+					case MigrationProcessState.PreparingData:
 					case MigrationProcessState.CollectingMetrics:
 						return CreateErrorResponse<StatisticsViewModel>(
 							"CannotStartMigration", "Cannot_Start_Migration_Because_It_Not_Completed");
@@ -439,7 +439,7 @@ namespace PoweredBy.Web.Controllers
 			// only queued and the real state arrives on the next poll.
 			viewModel.TotalMigrationData = new TotalMigrationDataModel
 			{
-				MigrationProcessState = MigrationProcessState.PreparingMigration,
+				MigrationProcessState = MigrationProcessState.PreparingData,
 				CancelEnable = true,
 				StartEnable = false,
 				TotalStatistics = new TotalStatisticsData
@@ -474,7 +474,7 @@ namespace PoweredBy.Web.Controllers
 				var migrationState = GetMigrationState(configIdStr);
 				// A single item can only be restarted while the migration is running. In any other
 				// state, the call is logged and still reports success without doing anything.
-				if (migrationState == MigrationProcessState.InProgress)
+				if (migrationState == MigrationProcessState.Running)
 				{
 					_serviceCaller.SendCommand(() => _migrationService.RestartMigrateItem(new ItemToMigrate
 					{
@@ -540,7 +540,7 @@ namespace PoweredBy.Web.Controllers
 					if (itemsToRestart != null && itemsToRestart.Any())
 					{
 						var migrationState = GetMigrationState(parameters.ConfigurationId.ToString());
-						if (migrationState == MigrationProcessState.InProgress)
+						if (migrationState == MigrationProcessState.Running)
 						{
 							var address = new BulkRestartMigrationItems
 							{
@@ -599,7 +599,7 @@ namespace PoweredBy.Web.Controllers
 				var migrationState = GetMigrationState(configIdStr);
 				// Cancelling an item is only sent while the migration is running. In other states,
 				// success is returned without any effect.
-				if (migrationState == MigrationProcessState.InProgress)
+				if (migrationState == MigrationProcessState.Running)
 				{
 					_serviceCaller.SendCommand(() => _migrationService.StopMigrationItem(new ItemToMigrate
 					{
@@ -658,9 +658,9 @@ namespace PoweredBy.Web.Controllers
 
 				// Stop is sent for running, preparing and cancelling migrations. In other states,
 				// only a "trying to stop" notice is published.
-				if (migrationState == MigrationProcessState.InProgress ||
-				    migrationState == MigrationProcessState.PreparingMigration ||
-				    migrationState == MigrationProcessState.Cancelling)
+				if (migrationState == MigrationProcessState.Running ||
+				    migrationState == MigrationProcessState.PreparingData ||
+				    migrationState == MigrationProcessState.Stopping)
 				{
 					Log.Debug("Stop migration with configuration id {0}.", configurationId);
 
@@ -979,9 +979,9 @@ namespace PoweredBy.Web.Controllers
 						data.StartEnable = true;
 						data.CancelEnable = false;
 						break;
-					case MigrationProcessState.Cancelling:
-					case MigrationProcessState.InProgress:
-					case MigrationProcessState.PreparingMigration:
+					case MigrationProcessState.Stopping:
+					case MigrationProcessState.Running:
+					case MigrationProcessState.PreparingData:
 						data.StartEnable = false;
 						data.CancelEnable = true;
 						break;
@@ -1101,7 +1101,7 @@ namespace PoweredBy.Web.Controllers
 			};
 
 			// The report info is only attached while the migration is in progress.
-			if (migrationStateInfo.State == MigrationProcessState.InProgress)
+			if (migrationStateInfo.State == MigrationProcessState.Running)
 			{
 				elementModel.ReportInfo = GetGenerateReportCompletedInfo(configurationId);
 			}
@@ -1177,10 +1177,10 @@ namespace PoweredBy.Web.Controllers
 		/// </summary>
 		private bool IsStateForBeforeStartOrInProgress(MigrationProcessState migrationProcessState)
 		{
-			return migrationProcessState == MigrationProcessState.InProgress ||
+			return migrationProcessState == MigrationProcessState.Running ||
 			       migrationProcessState == MigrationProcessState.CollectingMetrics ||
-			       migrationProcessState == MigrationProcessState.PreparingMigration ||
-				   migrationProcessState == MigrationProcessState.Cancelling;
+			       migrationProcessState == MigrationProcessState.PreparingData ||
+				   migrationProcessState == MigrationProcessState.Stopping;
 		}
 
 		private void CalculatePercentages(TotalStatisticsData data, TotalStatisticEntry total)

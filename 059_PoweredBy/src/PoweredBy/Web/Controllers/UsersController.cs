@@ -125,7 +125,7 @@ namespace PoweredBy.Web.Controllers
                 ActionResult<ImportMigrationItemsState> grpcResult = _serviceCaller.SendMessage(() => CheckServerImportState());
                 if (grpcResult.Status.Success)
                 {
-                    inProgress = grpcResult.Value == ImportMigrationItemsState.InProgress;
+                    inProgress = grpcResult.Value == ImportMigrationItemsState.RunningState; // the state the tools service sets while an import runs (ToolsService.RunImportMigrationItems)
                 }
                 result = CreateSuccessResponse(inProgress);
             }
@@ -898,7 +898,8 @@ namespace PoweredBy.Web.Controllers
             {
                 // The file name from the request is combined with the temp folder through
                 // CombineSafePath, not a plain Path.Combine.
-                tempFilePath = PathUtility.CombineSafePath(Dependencies.LocationManager.GetTempFolder(), fileName);
+                // The name is the relative path FileUploadController returns: under the temp root, not a new subfolder.
+                tempFilePath = PathUtility.CombineSafePath(Dependencies.LocationManager.GetTempFolder(false), fileName);
                 _userManager.ImportFromFile(Dependencies.UserInfoProvider.ConfigurationId, tempFilePath);
                 DeleteConfigurationMigrationItemsFromCache(Dependencies.UserInfoProvider.ConfigurationId);
                 // The temp file is deleted only after a successful import. When the import throws,

@@ -13,7 +13,7 @@ namespace PoweredBy.Web.RFC7807
     {
         public RFC7807ProblemDetails()
         {
-            Type = new Uri("about-blank");
+            Type = new Uri("about:blank");  // RFC 7807 default type ("about-blank" is no URI and threw)
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace PoweredBy.Web.RFC7807
             //check if title is set
             if (string.IsNullOrEmpty(title))
             {
-                title = status.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                title = status.ToString();  // the status name (a date format is no enum format and threw)
             }
 
             //set title

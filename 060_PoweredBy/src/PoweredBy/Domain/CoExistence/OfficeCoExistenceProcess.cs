@@ -87,7 +87,7 @@ namespace PoweredBy.Domain.CoExistence
         public OfficeCoExistenceProcess(StartOfficeCoExistence startOptions)
         {
             _cancellationTokenSource = new CancellationTokenSource();
-            Status = OfficeCoExistenceStatus.Started;
+            Status = OfficeCoExistenceStatus.Queueing;
 
             InitializeCustomerId(startOptions.CustomerId);
             InitializeProjectId(startOptions.ProjectId);

@@ -31,6 +31,9 @@ namespace PoweredBy.Domain.CoExistence
         /// </summary>
         private readonly List<OfficeCoExistenceStatus> _runningProgressStatuses = new List<OfficeCoExistenceStatus>()
         {
+            // A run is queued (the status a started run gets), prepares its data, then runs.
+            OfficeCoExistenceStatus.Queueing,
+            OfficeCoExistenceStatus.PreparingData,
             OfficeCoExistenceStatus.Started,
             // (ImportContactsNextIteration and CleanupContactsNextIteration stood here: no status of
             // OfficeCoExistenceStatus has those names and nothing sets them.)
@@ -469,7 +472,7 @@ namespace PoweredBy.Domain.CoExistence
 
             return progressSteps.Any(step =>
                 step.Step == OfficeCoExistenceProgressStep.ImportMailContacts
-                && (step.Status == OfficeCoExistenceProgressStepStatus.Completed || step.Status == OfficeCoExistenceProgressStepStatus.CompletedWithErrors));
+                && (step.Status == OfficeCoExistenceProgressStepStatus.Finished || step.Status == OfficeCoExistenceProgressStepStatus.FinishedWithWarning));
         }
 
         /// <summary>

@@ -383,7 +383,11 @@ namespace PoweredBy.Domain.ConfigurationManagment
                         return JsonConvert.DeserializeObject<ConnectionDetailsDropboxModel>(json);
 
                     case MigrationPlatformExport.Exchange:
-                        
+                    // The Exchange connection page stores a source under its version's platform.
+                    case MigrationPlatformExport.Exchange2007:
+                    case MigrationPlatformExport.Exchange2010:
+                    case MigrationPlatformExport.Exchange2013:
+                    case MigrationPlatformExport.Exchange2016:
                         return JsonConvert.DeserializeObject<ConnectionDetailsExchangeModel>(json);
 
                     case MigrationPlatformExport.HostedExchange:
@@ -434,6 +438,11 @@ namespace PoweredBy.Domain.ConfigurationManagment
                         return JsonConvert.DeserializeObject<ConnectionDetailsGoogleVaultModel>(json);
 
                     case MigrationPlatformImport.Office365:
+                    // The Exchange connection page stores a destination under its version's platform.
+                    case MigrationPlatformImport.Exchange2007:
+                    case MigrationPlatformImport.Exchange2010:
+                    case MigrationPlatformImport.Exchange2013:
+                    case MigrationPlatformImport.Exchange2016:
                         return JsonConvert.DeserializeObject<ConnectionDetailsExchangeModel>(json);
 
                     case MigrationPlatformImport.AzureStorage:
@@ -562,8 +571,14 @@ namespace PoweredBy.Domain.ConfigurationManagment
         /// </summary>
         private static string GetConnectionConfigMapProperty(PropertyInfo propInfo, PlatformConnectionType connectionType)
         {
-            var attribute = propInfo.GetCustomAttributes(typeof(ConnectionConfigMapAttribute))
-                ?.FirstOrDefault(attribute => ((ConnectionConfigMapAttribute)attribute).PlatformConnectionType == connectionType) as ConnectionConfigMapAttribute;
+            var attributes = propInfo.GetCustomAttributes(typeof(ConnectionConfigMapAttribute)).Cast<ConnectionConfigMapAttribute>().ToList();
+            // Stored connections are a Source or a Destination; the models' maps name the same
+            // sides Export/EXPORT and Import/IMPORT, read when no map names the stored type.
+            var sameSide = connectionType == PlatformConnectionType.Source ? new[] { PlatformConnectionType.Export, PlatformConnectionType.EXPORT }
+                : connectionType == PlatformConnectionType.Destination ? new[] { PlatformConnectionType.Import, PlatformConnectionType.IMPORT }
+                : new PlatformConnectionType[0];
+            var attribute = attributes.FirstOrDefault(a => a.PlatformConnectionType == connectionType)
+                ?? attributes.FirstOrDefault(a => sameSide.Contains(a.PlatformConnectionType));
 
             return attribute != null && !string.IsNullOrEmpty(attribute.PropertyName)
                 ? attribute.PropertyName

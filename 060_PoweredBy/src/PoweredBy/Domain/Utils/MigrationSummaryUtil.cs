@@ -85,9 +85,9 @@ public static class MigrationSummaryUtil
     {
         switch (state)
         {
-            case MigrationProcessState.Preparing:
+            case MigrationProcessState.PreparingData:
                 return Resources.Preparing;
-            case MigrationProcessState.InProgress:
+            case MigrationProcessState.Running:
                 return Resources.InProgress;
             case MigrationProcessState.SourceMergeInProgress:
                 return Resources.SourceMergingData;

@@ -527,7 +527,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 var state = this._serviceCaller.SendMessage(()=>this._toolsService.CheckImportMigrationState(this.Dependencies.UserInfoProvider.ConfigurationId.ToString()));
                 if (state.Status.Success)
                 {
-                    isImporting = state.Value == ImportMigrationItemsState.InProgress;
+                    isImporting = state.Value == ImportMigrationItemsState.RunningState;
                 }
 
                 return this.CreateSuccessResponse(isImporting);

@@ -134,7 +134,7 @@ namespace PoweredBy.Web.Controllers.Connections
 
             // Cap information is returned only while the state is Runing and the cap is active.
             // Otherwise an empty model is returned, with IsOver false and no message.
-            if (migrationStateInfo.MigrationStateInfo.State == MigrationProcessState.Runing && IsVolumeCapActive(migrationStateInfo.VolumeCapState))
+            if (migrationStateInfo.MigrationStateInfo.State == MigrationProcessState.Running && IsVolumeCapActive(migrationStateInfo.VolumeCapState))
             {
                 volumeCapModel.IsOver = migrationStateInfo.VolumeCapState.Status == VolumeCapStatus.SoftLimitReached || migrationStateInfo.VolumeCapState.Status == VolumeCapStatus.HardLimitReached;
                 volumeCapModel.Capped = migrationStateInfo.VolumeCapState.Capped;
@@ -197,7 +197,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 // The restart is sent only while the process is Runing. In any other state nothing
                 // is sent, and the method still falls through to a success result carrying no
                 // notification.
-                if (this.ServiceCaller.SendMessageAsync(() => this.MigrationService.GetMigrationProcessState(parameters.ConfigurationId.ToString())) == MigrationProcessState.Runing)
+                if (this.ServiceCaller.SendMessageAsync(() => this.MigrationService.GetMigrationProcessState(parameters.ConfigurationId.ToString())) == MigrationProcessState.Running)
                 {
                     this.ServiceCaller.SendCommand(() => this.MigrationService.RestartMigrateItem(new ItemToMigrate
                     {
@@ -274,7 +274,7 @@ namespace PoweredBy.Web.Controllers.Connections
                     if (trackedItems != null && trackedItems.Any())
                     {
 
-                        if (ServiceCaller.SendMessageAsync(() => this.MigrationService.GetMigrationProcessState(parameters.ConfigurationId.ToString())) == MigrationProcessState.Runing)
+                        if (ServiceCaller.SendMessageAsync(() => this.MigrationService.GetMigrationProcessState(parameters.ConfigurationId.ToString())) == MigrationProcessState.Running)
                         {
                             var resetItemsRequest = new BulkRestartMigrationItems()
                             {
@@ -338,7 +338,7 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 // A stop is sent only while the process is Runing. Otherwise the request is just
                 // logged and success is returned.
-                if (this.ServiceCaller.SendMessageAsync(() => this.MigrationService.GetMigrationProcessState(parameters.ConfigurationId.ToString())) == MigrationProcessState.Runing)
+                if (this.ServiceCaller.SendMessageAsync(() => this.MigrationService.GetMigrationProcessState(parameters.ConfigurationId.ToString())) == MigrationProcessState.Running)
                 {
                     this.ServiceCaller.SendCommand(() => this.MigrationService.StopMigrationItem(new ItemToMigrate
                     {
@@ -409,7 +409,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 NotificationMessage addMessage;
                 // Runing, Pending and Paused all accept a stop. Stopping is not in this list, so a
                 // second stop request during shutdown only produces the other notification.
-                if (state == MigrationProcessState.Runing || state == MigrationProcessState.Pending ||
+                if (state == MigrationProcessState.Running || state == MigrationProcessState.Pending ||
                     state == MigrationProcessState.Paused)
                 {
                     Logger.Debug("Data comparison inprogress or pending. Stopping the worker {0}", configurationId);
@@ -682,7 +682,7 @@ namespace PoweredBy.Web.Controllers.Connections
                         totalMigrationData.StartEnable = true;
                         totalMigrationData.CancelEnable = false;
                         break;
-                    case MigrationProcessState.Runing:
+                    case MigrationProcessState.Running:
                     case MigrationProcessState.Pending:
                     case MigrationProcessState.Paused:
                         totalMigrationData.StartEnable = false;
@@ -801,7 +801,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 TotalStatistics = Dependencies.Mapper.Map<TotalStatisticsData>(t)
             };
 
-            if (migrationStateInfo.State == MigrationProcessState.Runing)
+            if (migrationStateInfo.State == MigrationProcessState.Running)
             {
                 model.ReportInfo = this.GetReportInfo(configurationId);
             }
@@ -872,7 +872,7 @@ namespace PoweredBy.Web.Controllers.Connections
         private bool isStartMigrationInProcess(MelveVia.Grpc.Common.Models.Enums.MigrationProcessState state)
         {
             return state == MelveVia.Grpc.Common.Models.Enums.MigrationProcessState.Pending
-                || state == MelveVia.Grpc.Common.Models.Enums.MigrationProcessState.Runing
+                || state == MelveVia.Grpc.Common.Models.Enums.MigrationProcessState.Running
                 || state == MelveVia.Grpc.Common.Models.Enums.MigrationProcessState.Paused
                 || state == MelveVia.Grpc.Common.Models.Enums.MigrationProcessState.Stopping;
         }
@@ -1244,7 +1244,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 // be started again.
                 switch (state)
                 {
-                    case MigrationProcessState.Runing:
+                    case MigrationProcessState.Running:
                     case MigrationProcessState.Paused:
                     case MigrationProcessState.Pending:
                     case MigrationProcessState.Stopping:

@@ -1003,7 +1003,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
                     throw new RFC7807Exception(HttpStatusCode.InternalServerError, null, resultImportState.Status.Message);
                 }
 
-                if (resultImportState.Value == ImportMigrationItemsState.InProcess)
+                if (resultImportState.Value == ImportMigrationItemsState.RunningState)
                 {
                     throw new RFC7807Exception(HttpStatusCode.Conflict, null, Resources.Migrate_ImportInProgress);
                 }

@@ -12,6 +12,8 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
     {
         [LocalizedRequired]
         [LocalizationAttribute("Configuration.Export_OfficeExchange_AdminName_Name", "Configuration.Export_OfficeExchange_AdminName_Desc")]
+        [PoweredBy.Domain.Attributes.ConnectionConfigMap("ExchangeWsAdminNameExport", mireza.Migration.Core.PlatformConnectionType.Export)]  // as AdminPassword beside it
+        [PoweredBy.Domain.Attributes.ConnectionConfigMap("ExchangeWsAdminName", mireza.Migration.Core.PlatformConnectionType.Import)]
         public string AdminName { get; set; }
 
         [LocalizedRequired]

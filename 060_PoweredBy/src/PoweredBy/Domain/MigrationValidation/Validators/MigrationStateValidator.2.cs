@@ -25,8 +25,8 @@ public class MigrationStateValidator : IMigrationStateValidator
         
         // Paused and pause-requested runs count as active because they can still resume; any other
         // state allows a new job.
-        if (migrationState == MigrationProcessState.InProgress || 
-            migrationState == MigrationProcessState.Cancelling ||
+        if (migrationState == MigrationProcessState.Running || 
+            migrationState == MigrationProcessState.Stopping ||
             migrationState == MigrationProcessState.PauseRequested || 
             migrationState == MigrationProcessState.Paused)
         {
