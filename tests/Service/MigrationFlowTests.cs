@@ -98,18 +98,7 @@ namespace Tests.Service
                 SerializedFilesData = "{}", // no project files (the portal sends its dictionary of them)
             };
             new MigrationProcessInternalRepositoryPostgre(database, Retry()).Insert(id.ToString(), ConfigurationPreprocessor.TransformIn(data, id.ToString()));
-            // The portal has the primary create the migration's databases when it saves the
-            // configuration: PrimaryMigrationService.CreateDatabase reads the saved configuration
-            // and runs MigrationDatabaseHelper.CreateDatabase (the migration's database and its
-            // tables, the import domain's databases) on the platform's PostgreSQL server.
-            var saved = ConfigurationUtils.DeserializeConfiguration(data.SerializedConfigurationData, id.ToString(), false);
-            saved.ApplicationName = id.ToString();
-            saved.SqlConnectionString = database.ConnectionString;
-            saved.DatabaseProvider = database.DatabaseProvider;
-            saved.MultiServerMigration = true;
-            saved.UseHybridDb = true;
-            MigrationDatabaseHelper.CreateDatabase(new StorageLocationManager(), new DomainStatisticsSqlDbManagerPostgre(database),
-                new DomainSqlDbManagerPostgre(database), new ConfigurationDbManagerPostgre(database), saved, data.CustomerId, false);
+            CreateMigrationDatabases(database, data, id);
 
             var primary = new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry())).BuildPrimaryMigrationServiceClient();
             Assert.True(await primary.Start(new StartMigrationRequest { MigrationId = id.ToString() }));
@@ -157,6 +146,26 @@ namespace Tests.Service
         }
 
         /// <summary>The ids of the running processes whose command line holds the text.</summary>
+        /// <summary>
+        /// The portal has the primary create the migration's databases when it saves the
+        /// configuration: PrimaryMigrationService.CreateDatabase reads the saved configuration
+        /// and runs MigrationDatabaseHelper.CreateDatabase (the migration's database and its
+        /// tables, the import domain's databases) on the platform's PostgreSQL server. Returns the
+        /// saved configuration (also used by the reports test).
+        /// </summary>
+        internal static Configuration CreateMigrationDatabases(PostgreConnectionFactory database, StartMigrationData data, Guid id)
+        {
+            var saved = ConfigurationUtils.DeserializeConfiguration(data.SerializedConfigurationData, id.ToString(), false);
+            saved.ApplicationName = id.ToString();
+            saved.SqlConnectionString = database.ConnectionString;
+            saved.DatabaseProvider = database.DatabaseProvider;
+            saved.MultiServerMigration = true;
+            saved.UseHybridDb = true;
+            MigrationDatabaseHelper.CreateDatabase(new StorageLocationManager(), new DomainStatisticsSqlDbManagerPostgre(database),
+                new DomainSqlDbManagerPostgre(database), new ConfigurationDbManagerPostgre(database), saved, data.CustomerId, false);
+            return saved;
+        }
+
         private static List<string> ProcessesWith(string text) =>
             Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)).Where(d =>
             {

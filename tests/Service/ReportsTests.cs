@@ -94,14 +94,7 @@ namespace Tests.Service
                     new ProjectRepositoryPostgre(database, Retry()).Insert(new ProjectEntry { Id = data.ProjectId, CustomerId = data.CustomerId, CreatedOn = DateTime.UtcNow, CreatedBy = data.UserId, Domain = configuration.AmazonStorageDomainNameImport });
                     new ConfigurationRepositoryPostgre(database, Retry()).Insert(new ConfigurationEntry { Id = id, ProjectId = data.ProjectId, Name = "service-m9", Configuration = data.SerializedConfigurationData }, data.UserId);
                     // The migration's databases on the platform's server, as the primary creates them.
-                    var saved = ConfigurationUtils.DeserializeConfiguration(data.SerializedConfigurationData, id.ToString(), false);
-                    saved.ApplicationName = id.ToString();
-                    saved.SqlConnectionString = database.ConnectionString;
-                    saved.DatabaseProvider = database.DatabaseProvider;
-                    saved.MultiServerMigration = true;
-                    saved.UseHybridDb = true;
-                    MigrationDatabaseHelper.CreateDatabase(new StorageLocationManager(), new DomainStatisticsSqlDbManagerPostgre(database),
-                        new DomainSqlDbManagerPostgre(database), new ConfigurationDbManagerPostgre(database), saved, data.CustomerId, false);
+                    var saved = MigrationFlowTests.CreateMigrationDatabases(database, data, id);
                     // Two users that an earlier run of this migration completed, in its statistics.
                     foreach (var (user, exported) in new[] { ("alice@m9.test", 3), ("bob@m9.test", 5) })
                     {
