@@ -101,8 +101,12 @@ namespace Tests.Programs
 
             var report = Path.Combine(output, "EnvironmentScanReport.html");
             Assert.True(File.Exists(report), $"no report in {output}: {string.Join(", ", Directory.GetFiles(output))} {log}");
-            // The user's row shows its files (3) and folders (2: the root and Projects).
-            Assert.Matches(@"<td>alice</td>\s*<td>[^<]*</td>\s*<td>3</td>\s*<td>2</td>", File.ReadAllText(report));
+            // The user's row shows its files (3) and folders (2: the root and Projects), and so does
+            // the summary that the aggregator reads from the scan's statistics.
+            var html = File.ReadAllText(report);
+            Assert.Matches(@"<td>alice</td>\s*<td>[^<]*</td>\s*<td>3</td>\s*<td>2</td>", html);
+            Assert.Contains($"<strong>{Resources.HtmlReportTotalFileCountLabel}</strong></td><td>3</td>", html);
+            Assert.Contains($"<strong>{Resources.HtmlReportFolderCountLabel}</strong></td><td>2</td>", html);
         }
 
         /// <summary>S1: a mail scan of an IMAP folder of three messages (the local Dovecot) runs

@@ -19,6 +19,8 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
         private readonly mireza.Common.IDbAccess _errorFactory;
         private readonly mireza.Common.IDbAccess _statisticsFactory;
         private long _errorCount;
+        /// <summary>The item's file rows written so far: its totals row counts as the first file.</summary>
+        private long _fileRows = 1;
 
         private FileScanStatisticsEntity _dataBase;
 
@@ -87,7 +89,8 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
             try
             {
                 Entity.Save(true);
-                // The item's row of the report table, under the scan's (application's) id.
+                // The item's first file's row of the report table, with the item's totals, under the
+                // scan's (application's) id.
                 _statisticsFactory.ExecuteCustomQuery(FileStatisticsModel.InsertQuery, new Dictionary<string, object>
                 {
                     { "@id", Entity.Id },
@@ -108,6 +111,15 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
                     { "@TeamFilesCount", Entity.TeamFilesCount },
                     { "@orphanedFolderCount", Entity.OrphanedFoldersCount }
                 });
+                // One row for each further file the item counted since the last save.
+                for (; _fileRows < Entity.TotalFileCount; _fileRows++)
+                {
+                    _statisticsFactory.ExecuteCustomQuery(FileStatisticsModel.InsertFileQuery, new Dictionary<string, object>
+                    {
+                        { "@id", Entity.Id + "/" + _fileRows },
+                        { "@" + nameof(ParameterValues.RequestId), _configurationId }
+                    });
+                }
             }
             catch (Exception exc)
             {

@@ -119,9 +119,11 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.Models
         }
 
         /// <summary>
-        /// The table BuildQuery reads, in the file statistics store: one row per scanned item with
-        /// its totals (FileScanStatistics.Save writes it), holding every column the report types'
-        /// queries name.
+        /// The table BuildQuery reads, in the file statistics store: one row per scanned file, as
+        /// uniquefiles holds one per unique file (BuildQuery's count(*) is the file count, and
+        /// IsItemLimitMetQuery counts the rows against the item limit). FileScanStatistics.Save
+        /// writes an item's totals in its first file's row and one row for each further file; the
+        /// table holds every column the report types' queries name.
         /// </summary>
         public const string CreateTableQuery = "CREATE TABLE IF NOT EXISTS filescan_statistics (id TEXT NOT NULL PRIMARY KEY, " +
             "migrationRequestSourceAppsId TEXT, size INTEGER NOT NULL DEFAULT 0, foldercount INTEGER NOT NULL DEFAULT 0, " +
@@ -140,6 +142,9 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.Models
             "@containsLimitedItems, @externallyShared, @externallyShared, @TotalFolderSharedExternally, @TotalFileSharedExternally, " +
             "@TotalFolderOwnedExternally, @TotalFileOwnedExternally, @IssueCount, @teamfoldercount, @TeamFilesSize, @TeamFilesCount, " +
             "@orphanedFolderCount)";
+
+        /// <summary>A further file's row of an item: its other columns stay 0.</summary>
+        public const string InsertFileQuery = "INSERT OR REPLACE INTO filescan_statistics (id, migrationRequestSourceAppsId) VALUES (@id, @RequestId)";
 
         public const string ClearQuery = "DELETE FROM filescan_statistics";
 
