@@ -23,7 +23,8 @@ namespace Tests.Service
     /// GenerateReportProcessingMigration); the primary's ReportManager starts the results generator
     /// (078 ReportLauncher.exe, from the folder its registry setting names) on the migration's
     /// statistics in the platform's PostgreSQL database and stores the zipped report, which the
-    /// portal downloads (ConfigurationReportRepositoryPostgre.GetTotalReport). The failure-items
+    /// portal downloads (ConfigurationReportRepositoryPostgre.GetTotalReport; one user's report:
+    /// GetIndividualReport). The failure-items
     /// report (GenerateFailureItemsReport) reads the migration's failed item results there as CSV.
     /// </summary>
     public class ReportsTests
@@ -137,6 +138,22 @@ namespace Tests.Service
                     Assert.Contains("alice@m9.test Migration completed 3 3 0 0", text);
                     Assert.Contains("bob@m9.test Migration completed 5 5 0 0", text);
                     Assert.DoesNotContain(running, text);
+
+                    // The one-user report (the portal's report of one item): the zip holds that user's report (from users/).
+                    await primary.GenerateReportProcessingMigration(id.ToString(), "alice@m9.test");
+                    var single = reports.GetIndividualReport(id, "alice@m9.test");
+                    for (var i = 0; i < 120 && single == null; i++)
+                    {
+                        await Task.Delay(1000);
+                        single = reports.GetIndividualReport(id, "alice@m9.test");
+                    }
+                    Assert.True(single != null, service.Log());
+                    using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(new MemoryStream(single.ReportData)))
+                    {
+                        var names = zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).ToList();
+                        Assert.True(names.Contains("alice@m9.test-userreport.html"), string.Join(", ", names));
+                        Assert.DoesNotContain(names, n => n.Contains("bob@m9.test"));
+                    }
 
                     // The failure-items report (the portal's GenerateFailureItemsReport): the failed items of every user as CSV.
                     await primary.GenerateFailureItemsReport(id.ToString(), null);

@@ -652,10 +652,11 @@ namespace PoweredBy.MasterService.Report
 
             List<FileInfo> files = new List<FileInfo>();
             // A missing folder yields no files, and so a null stream rather than an exception.
+            // The user reports lie under users/ (ReportGenerator), so subfolders are taken too.
             if (Directory.Exists(tempExportFolder))
             {
                 var tempDirectoryInfo = new DirectoryInfo(tempExportFolder);
-                files = tempDirectoryInfo.GetFiles().ToList();
+                files = tempDirectoryInfo.GetFiles("*", SearchOption.AllDirectories).ToList();
             }
 
             if (files.Count > 0)
