@@ -1,3 +1,8 @@
+using System.Diagnostics;
+using System.Net;
+using Autofac;
+using MelveVia.Grpc.Clients;
+using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
 using mireza.Migration.Core;
@@ -8,6 +13,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using PoweredBy.Common.User;
 using MelveVia.Grpc.Common.Models;
+using PoweredBy.DataAccess;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.DataAccess.PostgreRepositories;
 using PoweredBy.DataAccess.Repositories.Interfaces;
@@ -17,7 +23,9 @@ using PoweredBy.Domain.UsersExport;
 using PoweredBy.Web.Controllers;
 using PoweredBy.Web.Models.EnvironmentScan;
 using PoweredBy.Web.Utils;
+using Tests.Connectors;
 using Tests.Data;
+using Tests.Programs;
 using Tests.Service;
 
 namespace Tests.Web
@@ -30,6 +38,27 @@ namespace Tests.Web
     /// </summary>
     public class EnvironmentScanTests
     {
+        /// <summary>The page (EnvironmentScanController) of the stored configuration, its customer
+        /// admin signed in, on the platform database; the given objects where they fit.</summary>
+        private static EnvironmentScanController Page(PostgreConnectionFactory database, BaseToolsRequest stored, params object[] given)
+        {
+            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
+            var context = new UserContext { CustomerId = stored.CustomerId, UserId = stored.UserId };
+            var projects = new ProjectRepositoryPostgre(database, retry);
+            var configurations = new ConfigurationRepositoryPostgre(database, retry);
+            var items = new MigrationItemRepositoryPostgre(database, retry);
+            var users = Fake<IUserInfoProvider>.Create(new Dictionary<string, object> { ["CurrentUser"] = new UserInfo { Login = "owner", Role = UserRole.CustomerAdmin, UserContext = context } });
+            var provider = new SqlConfigurationProvider(configurations, projects, users, Fake<IConfigurationFileRepository>.Create());
+            var web = WebFakes.Web(database, context, new Dictionary<string, object>
+            {
+                ["ConfigurationProvider"] = provider,
+                ["UserInfoProvider"] = users,
+                ["LicenseManager"] = new LicenseManager(Fake<IServerLicenseVerifier>.Create(), projects),
+            });
+            return WebFakes.Controller<EnvironmentScanController>(given.Concat(new object[] { web, configurations, new EnvironmentScanRepositoryPostgre(database, retry), items,
+                new UserManager(items, users, provider, Fake<mireza.Common.Mappers.IMappingService>.Create()) }).ToArray());
+        }
+
         [Fact]
         public void Page_shows_the_stored_scan_and_a_project_without_licence_cannot_start_one()
         {
@@ -50,21 +79,9 @@ namespace Tests.Web
             scans.UpdateScanReport(stored.ConfigurationId, options.ReportType, EnvironmentScannerStatus.Completed, string.Empty,
                 JsonConvert.SerializeObject(new EmailStats { TotalEmails = 3, TotalFolders = 1, TotalSizeBytes = 1200 }, camelCase), "1 of 1 items processed.");
 
-            var context = new UserContext { CustomerId = stored.CustomerId, UserId = stored.UserId };
-            var projects = new ProjectRepositoryPostgre(database, retry);
-            var configurations = new ConfigurationRepositoryPostgre(database, retry);
-            var users = Fake<IUserInfoProvider>.Create(new Dictionary<string, object> { ["CurrentUser"] = new UserInfo { Login = "owner", Role = UserRole.CustomerAdmin, UserContext = context } });
-            var provider = new SqlConfigurationProvider(configurations, projects, users, Fake<IConfigurationFileRepository>.Create());
-            var web = WebFakes.Web(database, context, new Dictionary<string, object>
-            {
-                ["ConfigurationProvider"] = provider,
-                ["UserInfoProvider"] = users,
-                ["LicenseManager"] = new LicenseManager(Fake<IServerLicenseVerifier>.Create(), projects),
-            });
             var commands = 0;
             var service = Fake<IServiceCaller>.Create(new Dictionary<string, object> { ["SendCommand"] = (Func<object[], object>)(_ => { commands++; return null; }) });
-            var controller = WebFakes.Controller<EnvironmentScanController>(web, service, configurations, scans, items,
-                new UserManager(items, users, provider, Fake<mireza.Common.Mappers.IMappingService>.Create()));
+            var controller = Page(database, stored, service);
 
             var page = controller.GetData(stored.ConfigurationId);
             Assert.True(page.Status.Success, page.Status.Message);
@@ -76,6 +93,62 @@ namespace Tests.Web
             var start = controller.StartScan(new StartEnvironmentScanParameters { ConfigurationId = stored.ConfigurationId, ScanSourceOption = ScanSourceOption.Email, MaxThreads = 1 });
             Assert.False(start.Status.Success);
             Assert.Equal(0, commands);
+        }
+
+        /// <summary>
+        /// X10 report download: a scan that the service ran (the request that StartScan sends, over
+        /// the gRPC client) is found by the page's GetReportInfo and downloaded by DownloadReport:
+        /// the EnvironmentReportScan.zip the service left in the report folder of the storage
+        /// location manager that the portal's container registers, holding the user's mail report.
+        /// </summary>
+        [Fact]
+        public async Task Scan_run_by_the_service_is_found_and_downloaded_by_the_page()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
+            var configuration = ImapConnectorTests.ImapConfiguration(ImapConnectorTests.Password);
+            configuration.MigrationPlatform = MigrationPlatformExport.Imap;
+            configuration.MigrationFolders = MigrationFolders.SpecifiedOnly;
+            configuration.IncludedFolders = new List<string> { Service.EnvironmentScanTests.NewImapFolder(1) };
+            configuration.MigrationPlatformImport = MigrationPlatformImport.AmazonStorage;
+            configuration.AmazonStorageDomainNameImport = "x10-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".test";
+            var stored = ToolsServiceTests.StoreConfiguration(database, configuration);
+            var items = new MigrationItemRepositoryPostgre(database, retry);
+            items.Insert(new MigrationItem { ConfigurationId = stored.ConfigurationId, ExportName = ImapConnectorTests.User, Password = ImapConnectorTests.Password, ImportName = "x10@target.test", Mail = true, Migrate = true }, stored.UserId);
+            // The scanner program beside the service, as installed (existing files stay).
+            var serviceFolder = Path.GetDirectoryName(ProgramProcess.Find("MigrationService", "MelveVia.MigrationService.exe"));
+            using (var link = Process.Start(new ProcessStartInfo("cp", $"-rsn \"{Path.GetDirectoryName(ProgramProcess.Find("Scanner", "EnvironmentScanProcess.exe"))}/.\" \"{serviceFolder}\"") { UseShellExecute = false }))
+            {
+                link.WaitForExit();
+            }
+
+            var scans = new EnvironmentScanRepositoryPostgre(database, retry);
+            using (var service = await MigrationServiceTests.RunningService.Start(database))
+            {
+                var primary = new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, retry)).BuildPrimaryMigrationServiceClient();
+                await primary.StartEnvironmentScan(new EnvironmentScanRequest
+                {
+                    ConfigurationId = stored.ConfigurationId, CustomerId = stored.CustomerId, UserId = stored.UserId, ExportDomainName = "source.test",
+                    Options = new ImapScanEnvironmentOptions { ScanSourceOption = ScanSourceOption.Email, MaxThreads = 1 }
+                });
+                for (var i = 0; i < 90 && scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap)?.Status != EnvironmentScannerStatus.Completed; i++)
+                {
+                    await Task.Delay(2000);
+                }
+                Assert.True(scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap)?.Status == EnvironmentScannerStatus.Completed, service.Log());
+            }
+
+            var controller = Page(database, stored, WebFakes.Container(database).Resolve<IStorageLocationManager>());
+            var info = controller.GetReportInfo(stored.ConfigurationId);
+            Assert.True(info.Status.Success, info.Status.Message);
+            Assert.Equal("EnvironmentReportScan.zip", Newtonsoft.Json.Linq.JObject.FromObject(info.Value)["Name"].ToString());
+            var download = await controller.DownloadReport(stored.ConfigurationId);
+            Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(await download.Content.ReadAsStreamAsync()))
+            using (var reader = new StreamReader(zip.GetInputStream(zip.GetEntry("EnvironmentScan_MailReport.csv"))))
+            {
+                Assert.Contains(ImapConnectorTests.User + ",1,", reader.ReadToEnd());
+            }
         }
     }
 }

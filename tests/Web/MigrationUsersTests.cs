@@ -20,7 +20,7 @@ namespace Tests.Web
         private static string Upload(Guid configurationId, string content)
         {
             var relative = Path.Combine(configurationId.ToString(), Guid.NewGuid().ToString(), "users.csv");
-            var path = Path.Combine(new PoweredBy.Common.StorageLocationManager.StorageLocationManager().GetTempFolder(false), relative);
+            var path = Path.Combine(new mireza.Migration.Core.StorageLocationManager.StorageLocationManager().GetTempFolder(false), relative);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
             return relative;
@@ -46,7 +46,7 @@ namespace Tests.Web
             var stored = portal.Items.GetByConfigurationId(portal.ConfigurationId).OrderBy(i => i.ExportName).ToList();
             Assert.Equal(new[] { ("ann@source.test", "ann@target.test", true, true), ("bob@source.test", "bob@target.test", false, false) },
                 stored.Select(i => (i.ExportName, i.ImportName, i.Migrate, i.Mail)));
-            Assert.False(File.Exists(Path.Combine(new PoweredBy.Common.StorageLocationManager.StorageLocationManager().GetTempFolder(false), first)));
+            Assert.False(File.Exists(Path.Combine(new mireza.Migration.Core.StorageLocationManager.StorageLocationManager().GetTempFolder(false), first)));
 
             // The page's grid: bob is chosen for migration (the page answers the count to migrate), ann is deleted.
             var changed = page.MigratePropertyChange(new MigrationChangeModel { Ids = new List<int> { stored[1].Id }, Migrate = true });

@@ -162,7 +162,7 @@ namespace Tests.Web
             entries = entries ?? new Dictionary<string, object>();
             entries["UserInfoProvider"] = portal.User;
             entries["ConfigurationProvider"] = provider;
-            entries["LocationManager"] = new PoweredBy.Common.StorageLocationManager.StorageLocationManager();
+            entries["LocationManager"] = new mireza.Migration.Core.StorageLocationManager.StorageLocationManager();
             entries["LicenseManager"] = new PoweredBy.Domain.License.LicenseManager(Fake<mireza.Migration.Core.LicenseV2.IServerLicenseVerifier>.Create(), portal.Projects);
             portal.Web = WebFakes.Web(database, portal.Context, entries);
             return portal;

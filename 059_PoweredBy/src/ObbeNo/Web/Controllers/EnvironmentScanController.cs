@@ -590,7 +590,7 @@ namespace PoweredBy.Web.Controllers
                 return new List<FileInfo>();
             }
 
-            var files = folder.EnumerateFiles().OrderByDescending(id => id.CreationTime).Where(f => f.Extension == ".bin").Take(top).ToList();
+            var files = folder.EnumerateFiles().OrderByDescending(id => id.CreationTime).Where(f => f.Extension == ".zip").Take(top).ToList();
 
             return files;
         }
@@ -603,7 +603,7 @@ namespace PoweredBy.Web.Controllers
                 return string.Empty;
             }
 
-            var file = folder.EnumerateFiles().OrderByDescending(f => f.CreationTime).FirstOrDefault(f => f.Extension == ".bin");
+            var file = folder.EnumerateFiles().OrderByDescending(f => f.CreationTime).FirstOrDefault(f => f.Extension == ".zip");
             if (file == null)
             {
                 return string.Empty;
