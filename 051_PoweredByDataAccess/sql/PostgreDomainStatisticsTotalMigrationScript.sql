@@ -281,3 +281,29 @@ RETURNS TABLE ("UserId" text, "ItemType" integer, "Count" bigint, "Size" bigint)
     WHERE COALESCE(p_userid, '') = '' OR "UserId" = p_userid
     ORDER BY "UserId", "ItemType";
 $$ LANGUAGE sql;
+
+-- Audit, statistics, notifications, uploads, processes and logs (issue 25): the project statistics page's reads of the domain
+-- (059 DomainStatisticsController: GetProjectStatistics, CalculateEstimate), through DomainStatisticsRepositoryPostgre.
+
+-- GetStatsOverTime: the domain's items and bytes of each minute, over every item type.
+CREATE OR REPLACE FUNCTION "GetProjectStatisticsOverTime"()
+RETURNS TABLE ("Date" timestamptz, "Count" bigint, "Size" bigint) AS $$
+    SELECT make_timestamptz("Year", "Month", "Day", "Hour", "Minute", 0, 'UTC'), SUM("Count")::bigint, SUM("Size")::bigint
+    FROM "TimeAggregateStatistics"
+    GROUP BY "Year", "Month", "Day", "Hour", "Minute"
+    ORDER BY 1;
+$$ LANGUAGE sql;
+
+-- GetPerformanceStatsForDateRange: items and bytes a second over the last p_seconds of the migration (up to its newest minute).
+CREATE OR REPLACE FUNCTION "GetProjectPerformanceStatistics"(p_seconds integer)
+RETURNS TABLE ("AverageItemsSec" double precision, "AverageBytesSec" double precision) AS $$
+    SELECT COALESCE(SUM("Count"), 0)::double precision / GREATEST(p_seconds, 1), COALESCE(SUM("Size"), 0)::double precision / GREATEST(p_seconds, 1)
+    FROM "RollingPerformanceStatistics"
+    WHERE "StatDate" > (SELECT MAX("StatDate") FROM "RollingPerformanceStatistics") - make_interval(secs => p_seconds);
+$$ LANGUAGE sql;
+
+-- GetAggregatedPerformanceStats: the items and bytes of each minute, oldest first.
+CREATE OR REPLACE FUNCTION "GetProjectAggregatedPerformanceStatistics"()
+RETURNS TABLE ("StatDate" timestamptz, "Count" bigint, "Size" bigint) AS $$
+    SELECT "StatDate", "Count", "Size" FROM "RollingPerformanceStatistics" ORDER BY "StatDate";
+$$ LANGUAGE sql;

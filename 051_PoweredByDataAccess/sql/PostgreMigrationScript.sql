@@ -1207,3 +1207,278 @@ RETURNS bigint AS $$
     SELECT COUNT(*) FROM "Notifications" n
     WHERE n."UserId" = p_UserId AND NOT EXISTS (SELECT 1 FROM "NotificationViews" v WHERE v."NotificationId" = n."Id" AND v."UserId" = p_UserId);
 $$ LANGUAGE sql;
+
+-- Audit, statistics, notifications, uploads, processes and logs (issue 25)
+
+-- The audit log (AuditRepositoryPostgre.Insert; AuditManager writes one row for every [AuditAction] action and every
+-- audited error of the portal). InsertAudit returns the new row's id.
+CREATE TABLE IF NOT EXISTS "Audit" (
+    "Id" serial PRIMARY KEY,
+    "CustomerId" uuid NULL,
+    "UserId" uuid NULL,
+    "Date" timestamptz NOT NULL DEFAULT (now()),
+    "AuditType" integer NOT NULL,
+    "Message" text NULL,
+    "IpAddress" text NULL,
+    "UserAgent" text NULL,
+    "ErrorMessage" text NULL,
+    "ErrorCallstack" text NULL,
+    "Controller" text NULL,
+    "Action" text NULL,
+    "ActionParameters" text NULL,
+    "AdditionalInfo" text NULL
+);
+
+CREATE OR REPLACE FUNCTION "InsertAudit"(p_CustomerId uuid, p_UserId uuid, p_Date timestamptz, p_AuditType integer, p_Message text,
+    p_IpAddress text, p_UserAgent text, p_ErrorMessage text, p_ErrorCallstack text, p_Controller text, p_Action text,
+    p_ActionParameters text, p_AdditionalInfo text)
+RETURNS integer AS $$
+    INSERT INTO "Audit" ("CustomerId", "UserId", "Date", "AuditType", "Message", "IpAddress", "UserAgent", "ErrorMessage", "ErrorCallstack",
+        "Controller", "Action", "ActionParameters", "AdditionalInfo")
+    VALUES (p_CustomerId, p_UserId, COALESCE(p_Date, now()), p_AuditType, p_Message, p_IpAddress, p_UserAgent, p_ErrorMessage, p_ErrorCallstack,
+        p_Controller, p_Action, p_ActionParameters, p_AdditionalInfo)
+    RETURNING "Id";
+$$ LANGUAGE sql;
+
+-- The finished runs of a configuration and their statistics (ArchiveStatisticMigrationRepositoryPostgre; the portal's
+-- archive and history pages, its batch list and the automation API read them): one "Archive" row a run, its totals,
+-- its users (and their source accounts), its parallel parts and its zipped results (MigrationResultRepositoryPostgre).
+-- The statistics columns are those of the migration's own tables less the ones CreateArchive leaves out.
+CREATE TABLE IF NOT EXISTS "Archive" (
+    "Id" serial PRIMARY KEY,
+    "ConfigurationId" uuid NOT NULL,
+    "StartDate" timestamptz NOT NULL,
+    "CompletedDate" timestamptz NULL,
+    "SourcePlatform" text NULL,
+    "DestinationPlatform" text NULL,
+    "DestinationDomain" text NULL,
+    "SerializedArchiveSummaryData" text NULL,
+    "EditableLabel" text NULL,
+    "ItemResultsArchived" boolean NOT NULL DEFAULT false
+);
+CREATE INDEX IF NOT EXISTS "IX_Archive_ConfigurationId" ON "Archive" ("ConfigurationId");
+
+CREATE TABLE IF NOT EXISTS "TotalStatisticsArchive" (
+    "ArchiveId" integer PRIMARY KEY,
+    "AppointmentExportFailure" integer, "AppointmentExportSuccess" integer, "AppointmentImportFailure" integer,
+    "AppointmentImportSuccess" integer, "ChatMessageExportFailure" integer, "ChatMessageExportSuccess" integer,
+    "ChatMessageImportFailure" integer, "ChatMessageImportSuccess" integer, "ContactExportFailure" integer,
+    "ContactExportSuccess" integer, "ContactImportFailure" integer, "ContactImportSuccess" integer,
+    "DocumentExportFailure" integer, "DocumentExportSuccess" integer, "DocumentFolderExportFailure" integer,
+    "DocumentFolderExportSuccess" integer, "DocumentFolderImportFailure" integer, "DocumentFolderImportSuccess" integer,
+    "DocumentImportFailure" integer, "DocumentImportSuccess" integer, "EmailExportFailure" integer, "EmailExportSuccess" integer,
+    "EmailImportFailure" integer, "EmailImportSuccess" integer, "FolderExportSuccess" integer, "FolderImportSuccess" integer,
+    "GroupExportFailure" integer, "GroupExportSuccess" integer, "GroupImportFailure" integer, "GroupImportSuccess" integer,
+    "GroupMemberExportFailure" integer, "GroupMemberExportSuccess" integer, "GroupMemberImportFailure" integer,
+    "GroupMemberImportSuccess" integer, "LinkParserExportFailure" integer, "LinkParserExportSuccess" integer,
+    "LinkParserImportFailure" integer, "LinkParserImportSuccess" integer, "NoteExportFailure" integer,
+    "NoteExportSuccess" integer, "NoteImportFailure" integer, "NoteImportSuccess" integer, "OtherExportFailure" integer,
+    "OtherExportSuccess" integer, "OtherImportFailure" integer, "OtherImportSuccess" integer,
+    "SiteMetadataExportFailure" integer, "SiteMetadataExportSuccess" integer, "SiteMetadataImportFailure" integer,
+    "SiteMetadataImportSuccess" integer, "TaskExportFailure" integer, "TaskExportSuccess" integer, "TaskImportFailure" integer,
+    "TaskImportSuccess" integer, "SizeExported" bigint, "SizeImported" bigint, "UpdatedOn" timestamptz,
+    "LinkParserStats" jsonb
+);
+
+CREATE TABLE IF NOT EXISTS "UserStatisticsArchive" (
+    "ArchiveId" integer NOT NULL,
+    "UserId" text, "UniqueId" text, "UserExportName" text, "SlaveId" text, "State" text, "Status" text,
+    "MigrateItemsInParallel" boolean, "ContactSyncToken" text, "ExportStartTime" text, "ExportEndTime" text,
+    "ExportDuration" text, "ImportStartTime" text, "ImportEndTime" text, "ImportDuration" text, "ExportWarning" integer,
+    "ImportWarning" integer, "TotalImportWarnings" integer, "AppointmentExportFailure" integer,
+    "AppointmentExportSuccess" integer, "AppointmentImportFailure" integer, "AppointmentImportSuccess" integer,
+    "ChatMessageExportFailure" integer, "ChatMessageExportSuccess" integer, "ChatMessageImportFailure" integer,
+    "ChatMessageImportSuccess" integer, "ContactExportFailure" integer, "ContactExportSuccess" integer,
+    "ContactImportFailure" integer, "ContactImportSuccess" integer, "DocumentExportFailure" integer,
+    "DocumentExportSuccess" integer, "DocumentFolderExportFailure" integer, "DocumentFolderExportSuccess" integer,
+    "DocumentFolderImportFailure" integer, "DocumentFolderImportSuccess" integer, "DocumentImportFailure" integer,
+    "DocumentImportSuccess" integer, "EmailExportFailure" integer, "EmailExportSuccess" integer, "EmailImportFailure" integer,
+    "EmailImportSuccess" integer, "FolderExportFailure" integer, "FolderImportFailure" integer, "GroupExportFailure" integer,
+    "GroupExportSuccess" integer, "GroupImportFailure" integer, "GroupImportSuccess" integer, "GroupMemberExportFailure" integer,
+    "GroupMemberExportSuccess" integer, "GroupMemberImportFailure" integer, "GroupMemberImportSuccess" integer,
+    "NoteExportFailure" integer, "NoteExportSuccess" integer, "NoteImportFailure" integer, "NoteImportSuccess" integer,
+    "OtherExportFailure" integer, "OtherExportSuccess" integer, "OtherImportFailure" integer, "OtherImportSuccess" integer,
+    "TaskExportFailure" integer, "TaskExportSuccess" integer, "TaskImportFailure" integer, "TaskImportSuccess" integer,
+    "TotalExportFailure" integer, "TotalExportSuccess" integer, "TotalImportFailure" integer, "TotalImportSuccess" integer,
+    "SizeImported" bigint, "LinkParserStats" jsonb
+);
+CREATE INDEX IF NOT EXISTS "IX_UserStatisticsArchive_ArchiveId" ON "UserStatisticsArchive" ("ArchiveId");
+
+CREATE TABLE IF NOT EXISTS "MultipleSourceUserStatisticsArchive" (
+    "ArchiveId" integer NOT NULL,
+    "UserId" text, "UserExportName" text, "SlaveId" text, "State" text, "Status" text, "ExportStartTime" text,
+    "ExportEndTime" text, "ExportDuration" text, "ImportStartTime" text, "ImportEndTime" text, "ImportDuration" text,
+    "ExportWarning" integer, "ImportWarning" integer, "TotalImportWarnings" integer, "AppointmentExportFailure" integer,
+    "AppointmentExportSuccess" integer, "AppointmentImportFailure" integer, "AppointmentImportSuccess" integer,
+    "ChatMessageExportFailure" integer, "ChatMessageExportSuccess" integer, "ChatMessageImportFailure" integer,
+    "ChatMessageImportSuccess" integer, "ContactExportFailure" integer, "ContactExportSuccess" integer,
+    "ContactImportFailure" integer, "ContactImportSuccess" integer, "DocumentExportFailure" integer,
+    "DocumentExportSuccess" integer, "DocumentFolderExportFailure" integer, "DocumentFolderExportSuccess" integer,
+    "DocumentFolderImportFailure" integer, "DocumentFolderImportSuccess" integer, "DocumentImportFailure" integer,
+    "DocumentImportSuccess" integer, "EmailExportFailure" integer, "EmailExportSuccess" integer, "EmailImportFailure" integer,
+    "EmailImportSuccess" integer, "FolderExportFailure" integer, "FolderImportFailure" integer, "GroupExportFailure" integer,
+    "GroupExportSuccess" integer, "GroupImportFailure" integer, "GroupImportSuccess" integer, "GroupMemberExportFailure" integer,
+    "GroupMemberExportSuccess" integer, "GroupMemberImportFailure" integer, "GroupMemberImportSuccess" integer,
+    "NoteExportFailure" integer, "NoteExportSuccess" integer, "NoteImportFailure" integer, "NoteImportSuccess" integer,
+    "OtherExportFailure" integer, "OtherExportSuccess" integer, "OtherImportFailure" integer, "OtherImportSuccess" integer,
+    "TaskExportFailure" integer, "TaskExportSuccess" integer, "TaskImportFailure" integer, "TaskImportSuccess" integer,
+    "TotalExportFailure" integer, "TotalExportSuccess" integer, "TotalImportFailure" integer, "TotalImportSuccess" integer,
+    "SizeImported" bigint, "LinkParserStats" jsonb
+);
+
+CREATE TABLE IF NOT EXISTS "ParallelStatisticsArchive" (
+    "ArchiveId" integer NOT NULL,
+    "UserId" text, "SizeImported" bigint, "StartedOnUtc" text, "CompletedOnUtc" text, "ResultStatus" integer, "State" text, "Status" text,
+    "ParallelMigrationType" integer, "TypesToMigrate" text, "TotalImportSuccess" integer, "TotalImportFailure" integer,
+    "TotalExportSuccess" integer, "TotalExportFailure" integer
+);
+
+CREATE TABLE IF NOT EXISTS "MigrationResults" (
+    "Id" serial PRIMARY KEY,
+    "ArchiveId" integer NOT NULL,
+    "Date" timestamptz NOT NULL,
+    "Results" bytea NULL
+);
+
+-- ArchiveStatisticMigrationRepositoryPostgre.GetPaged (automation API's migration histories): page p_PageNumber (from 1) of the
+-- configuration's runs, newest first, in ref1; their count in ref2.
+CREATE OR REPLACE PROCEDURE "GetPagedArchives"("p_ConfigurationId" uuid, "p_PageNumber" integer, "p_PageSize" integer, INOUT ref1 refcursor, INOUT ref2 refcursor)
+AS $$
+BEGIN
+    ref1 := 'GetPagedArchives_ref1';
+    OPEN ref1 FOR
+        SELECT * FROM "Archive" WHERE "ConfigurationId" = "p_ConfigurationId" ORDER BY "Id" DESC
+        LIMIT GREATEST("p_PageSize", 0) OFFSET GREATEST("p_PageNumber" - 1, 0) * GREATEST("p_PageSize", 0);
+    ref2 := 'GetPagedArchives_ref2';
+    OPEN ref2 FOR SELECT COUNT(*)::integer FROM "Archive" WHERE "ConfigurationId" = "p_ConfigurationId";
+END;
+$$ LANGUAGE plpgsql;
+
+-- ArchiveStatisticMigrationRepositoryPostgre.DeleteArchivesForConfiguration (the service's clean-up of a deleted project or batch):
+-- every run of the configuration with its statistics and results.
+CREATE OR REPLACE FUNCTION "DeleteArchivesForConfiguration"(p_ConfigurationId uuid)
+RETURNS void AS $$
+    DELETE FROM "TotalStatisticsArchive" WHERE "ArchiveId" IN (SELECT "Id" FROM "Archive" WHERE "ConfigurationId" = p_ConfigurationId);
+    DELETE FROM "UserStatisticsArchive" WHERE "ArchiveId" IN (SELECT "Id" FROM "Archive" WHERE "ConfigurationId" = p_ConfigurationId);
+    DELETE FROM "MultipleSourceUserStatisticsArchive" WHERE "ArchiveId" IN (SELECT "Id" FROM "Archive" WHERE "ConfigurationId" = p_ConfigurationId);
+    DELETE FROM "ParallelStatisticsArchive" WHERE "ArchiveId" IN (SELECT "Id" FROM "Archive" WHERE "ConfigurationId" = p_ConfigurationId);
+    DELETE FROM "MigrationResults" WHERE "ArchiveId" IN (SELECT "Id" FROM "Archive" WHERE "ConfigurationId" = p_ConfigurationId);
+    DELETE FROM "Archive" WHERE "ConfigurationId" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- MigrationResultRepositoryPostgre.Get (automation API's history download): the newest results of a run.
+CREATE OR REPLACE FUNCTION "GetMigrationResult"(p_ArchiveId integer)
+RETURNS SETOF "MigrationResults" AS $$
+    SELECT * FROM "MigrationResults" WHERE "ArchiveId" = p_ArchiveId ORDER BY "Id" DESC LIMIT 1;
+$$ LANGUAGE sql;
+
+-- MigrationResultRepositoryPostgre.Delete (the tools service's DeleteMigrationReport, sent by the archive page's delete).
+CREATE OR REPLACE FUNCTION "DeleteMigrationResult"(p_ArchiveId integer)
+RETURNS void AS $$
+    DELETE FROM "MigrationResults" WHERE "ArchiveId" = p_ArchiveId;
+$$ LANGUAGE sql;
+
+-- DomainStatisticsRepositoryPostgre.GetProjectLevelReport (statistics page's project level report): every user of every run
+-- of the project's configurations with the run ("Batch") and its counts, oldest run first.
+CREATE OR REPLACE VIEW "ProjectLevelReport" AS
+    SELECT c."ProjectId", a."Id" AS "Batch", p."Name" AS "ProjectName", c."Name" AS "ConfigurationName", a."StartDate" AS "MigrationStartDate",
+        a."CompletedDate" AS "MigrationEndDate", a."SourcePlatform", a."DestinationPlatform",
+        s."UserId", s."Status", s."SizeImported", s."AppointmentExportFailure", s."AppointmentExportSuccess", s."AppointmentImportFailure",
+        s."AppointmentImportSuccess", s."ChatMessageImportFailure", s."ChatMessageImportSuccess", s."ContactExportFailure", s."ContactExportSuccess",
+        s."ContactImportFailure", s."ContactImportSuccess", s."DocumentExportFailure", s."DocumentExportSuccess", s."DocumentFolderExportFailure",
+        s."DocumentFolderExportSuccess", s."DocumentFolderImportFailure", s."DocumentFolderImportSuccess", s."DocumentImportFailure",
+        s."DocumentImportSuccess", s."EmailExportFailure", s."EmailExportSuccess", s."EmailImportFailure", s."EmailImportSuccess",
+        s."FolderExportFailure", s."FolderImportFailure", s."GroupExportFailure", s."GroupExportSuccess", s."GroupImportFailure",
+        s."GroupImportSuccess", s."GroupMemberExportFailure", s."GroupMemberExportSuccess", s."GroupMemberImportFailure",
+        s."GroupMemberImportSuccess", s."OtherExportFailure", s."OtherExportSuccess", s."OtherImportFailure", s."OtherImportSuccess",
+        s."TaskExportFailure", s."TaskExportSuccess", s."TaskImportFailure", s."TaskImportSuccess", s."TotalExportFailure", s."TotalExportSuccess",
+        s."TotalImportFailure", s."TotalImportSuccess"
+    FROM "Archive" a JOIN "Configurations" c ON c."Id" = a."ConfigurationId" JOIN "Projects" p ON p."Id" = c."ProjectId"
+    JOIN "UserStatisticsArchive" s ON s."ArchiveId" = a."Id";
+
+CREATE OR REPLACE FUNCTION "GetProjectLevelReport"(p_project_id uuid)
+RETURNS SETOF "ProjectLevelReport" AS $$
+    SELECT * FROM "ProjectLevelReport" WHERE "ProjectId" = p_project_id ORDER BY "Batch", "UserId";
+$$ LANGUAGE sql;
+
+-- ProjectRepositoryPostgre.SetEstimate (statistics page's CalculateEstimate): the size, in GB, the project's estimate is made for.
+CREATE OR REPLACE FUNCTION "SetProjectSizeToEstimate"(p_ResourceId uuid, p_SizeToEstimate double precision)
+RETURNS void AS $$
+    UPDATE "Projects" SET "SizeToEstimate" = p_SizeToEstimate WHERE "Id" = p_ResourceId;
+$$ LANGUAGE sql;
+
+-- The performance history of a running migration (MigrationProcessRepositoryPostgre; the progress page reads its history and
+-- latest entry).
+CREATE TABLE IF NOT EXISTS "MigrationProcessHistory" (
+    "Id" serial PRIMARY KEY,
+    "MigrationProcessId" text NOT NULL,
+    "Date" timestamptz NOT NULL DEFAULT (now()),
+    "CurrentUsers" bigint NOT NULL DEFAULT 0,
+    "CurrentExport" double precision NOT NULL DEFAULT 0,
+    "CurrentImport" double precision NOT NULL DEFAULT 0,
+    "CurrentThroughput" bigint NOT NULL DEFAULT 0,
+    "AverageExport" double precision NOT NULL DEFAULT 0,
+    "AverageImport" double precision NOT NULL DEFAULT 0,
+    "AverageThroughput" bigint NOT NULL DEFAULT 0,
+    "TotalSizeExported" bigint NOT NULL DEFAULT 0,
+    "TotalSizeImported" bigint NOT NULL DEFAULT 0
+);
+CREATE INDEX IF NOT EXISTS "IX_MigrationProcessHistory_MigrationProcessId" ON "MigrationProcessHistory" ("MigrationProcessId");
+
+CREATE OR REPLACE FUNCTION "GetMigrationProcessHistory"(p_MigrationProcessId text)
+RETURNS SETOF "MigrationProcessHistory" AS $$
+    SELECT * FROM "MigrationProcessHistory" WHERE "MigrationProcessId" = p_MigrationProcessId ORDER BY "Date", "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetLatestMigrationProcessHistory"(p_MigrationProcessId text)
+RETURNS SETOF "MigrationProcessHistory" AS $$
+    SELECT * FROM "MigrationProcessHistory" WHERE "MigrationProcessId" = p_MigrationProcessId ORDER BY "Date" DESC, "Id" DESC LIMIT 1;
+$$ LANGUAGE sql;
+
+-- The migration services known to the primary (MigrationServicesRepositoryPostgre.GetByServiceId: the primary's upgrade check
+-- of an older secondary that beats).
+CREATE TABLE IF NOT EXISTS "MigrationServices" (
+    "Id" serial PRIMARY KEY,
+    "ServiceId" text NOT NULL UNIQUE,
+    "Version" text NOT NULL DEFAULT '',
+    "State" integer NOT NULL DEFAULT 0,
+    "UpdatedOn" timestamptz NOT NULL DEFAULT (now())
+);
+
+CREATE OR REPLACE FUNCTION "GetMigrationServiceById"(p_ServiceId text)
+RETURNS SETOF "MigrationServices" AS $$
+    SELECT * FROM "MigrationServices" WHERE "ServiceId" = p_ServiceId;
+$$ LANGUAGE sql;
+
+-- Large files the primary uploads to cloud storage (LargeFileUploadRepository; LargeFileUploadManager.UploadFile, through the
+-- primary's UploadLargeFile, stores the upload, LargeFileUploadProcessor its end); a look-up key may name several uploads.
+CREATE TABLE IF NOT EXISTS "LargeFileUploads" (
+    "Id" uuid PRIMARY KEY,
+    "LookUpKey" text NOT NULL,
+    "FileName" text NULL,
+    "State" smallint NOT NULL,
+    "StartDate" timestamptz NOT NULL,
+    "ExpirationDate" timestamptz NULL,
+    "SignedUrl" text NULL,
+    "ObjectName" text NULL
+);
+CREATE INDEX IF NOT EXISTS "IX_LargeFileUploads_LookUpKey" ON "LargeFileUploads" ("LookUpKey");
+
+CREATE OR REPLACE FUNCTION "InsertLargeFileUpload"(p_Id uuid, p_LookUpKey text, p_FileName text, p_State smallint, p_StartDate timestamptz)
+RETURNS void AS $$
+    INSERT INTO "LargeFileUploads" ("Id", "LookUpKey", "FileName", "State", "StartDate") VALUES (p_Id, p_LookUpKey, p_FileName, p_State, p_StartDate);
+$$ LANGUAGE sql;
+
+-- The newest upload of the key.
+CREATE OR REPLACE FUNCTION "GetLargeFileUploadByLookUpKey"(p_LookUpKey text)
+RETURNS TABLE ("Id" uuid, "LookUpKey" text, "FileName" text, "State" integer, "StartDate" timestamptz, "ExpirationDate" timestamptz,
+    "SignedUrl" text, "ObjectName" text) AS $$
+    SELECT "Id", "LookUpKey", "FileName", "State", "StartDate", "ExpirationDate", "SignedUrl", "ObjectName"
+    FROM "LargeFileUploads" WHERE "LookUpKey" = p_LookUpKey ORDER BY "StartDate" DESC LIMIT 1;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateLargeFileUpload"(p_Id uuid, p_State smallint, p_SignedUrl text, p_ObjectName text, p_ExpirationDate timestamptz)
+RETURNS void AS $$
+    UPDATE "LargeFileUploads" SET "State" = p_State, "SignedUrl" = p_SignedUrl, "ObjectName" = p_ObjectName, "ExpirationDate" = p_ExpirationDate
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
