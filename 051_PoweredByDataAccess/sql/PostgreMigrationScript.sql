@@ -1372,16 +1372,17 @@ RETURNS SETOF "MigrationResults" AS $$
     SELECT * FROM "MigrationResults" WHERE "ArchiveId" = p_ArchiveId ORDER BY "Id" DESC LIMIT 1;
 $$ LANGUAGE sql;
 
--- MigrationResultRepositoryPostgre.Delete (the tools service's DeleteMigrationReport, sent by the archive page's delete).
+-- MigrationResultRepositoryPostgre.Delete (the tools service's DeleteMigrationReport, sent by the archive page's delete while
+-- the page's own transaction, which deletes the same rows, waits for it): rows another transaction is deleting are skipped.
 CREATE OR REPLACE FUNCTION "DeleteMigrationResult"(p_ArchiveId integer)
 RETURNS void AS $$
-    DELETE FROM "MigrationResults" WHERE "ArchiveId" = p_ArchiveId;
+    DELETE FROM "MigrationResults" WHERE "Id" IN (SELECT "Id" FROM "MigrationResults" WHERE "ArchiveId" = p_ArchiveId FOR UPDATE SKIP LOCKED);
 $$ LANGUAGE sql;
 
 -- DomainStatisticsRepositoryPostgre.GetProjectLevelReport (statistics page's project level report): every user of every run
 -- of the project's configurations with the run ("Batch") and its counts, oldest run first.
 CREATE OR REPLACE VIEW "ProjectLevelReport" AS
-    SELECT c."ProjectId", a."Id" AS "Batch", p."Name" AS "ProjectName", c."Name" AS "ConfigurationName", a."StartDate" AS "MigrationStartDate",
+    SELECT c."ProjectId", a."Id" AS "Batch", COALESCE(p."Name", p."Domain", '') AS "ProjectName", c."Name" AS "ConfigurationName", a."StartDate" AS "MigrationStartDate",
         a."CompletedDate" AS "MigrationEndDate", a."SourcePlatform", a."DestinationPlatform",
         s."UserId", s."Status", s."SizeImported", s."AppointmentExportFailure", s."AppointmentExportSuccess", s."AppointmentImportFailure",
         s."AppointmentImportSuccess", s."ChatMessageImportFailure", s."ChatMessageImportSuccess", s."ContactExportFailure", s."ContactExportSuccess",

@@ -60,5 +60,36 @@ namespace Tests.Web
             Assert.Equal((int)HttpStatusCode.Conflict, Assert.Throws<RFC7807Exception>(() => controller.CreateProject(new CreateProjectModel { Domain = "CONTOSO-x15.test", LicenseKey = "any" })).ProblemDetails.Status);
             Assert.Equal((int)HttpStatusCode.NotFound, Assert.Throws<RFC7807Exception>(() => controller.ProjectDetails(Guid.NewGuid())).ProblemDetails.Status);
         }
+            /// <summary>
+        /// X15 migration histories (api/v1/automation/migration/{id}/histories, MigrationApiController): the finished runs of
+        /// a migration page by page, newest first, and the zipped results of one run.
+        /// </summary>
+        [Fact]
+        public void Script_lists_the_finished_runs_of_a_migration_and_downloads_the_results_of_one()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
+            var stored = Tests.Service.ToolsServiceTests.StoreConfiguration(database, new Configuration());
+            var runs = Enumerable.Range(1, 3).Select(day => ReportsTests.StoreRun(database, stored.ConfigurationId, new DateTime(2026, 3, day, 9, 0, 0, DateTimeKind.Utc))).ToArray();
+            using (var connection = database.CreateConnection())
+            {
+                Dapper.SqlMapper.Execute(connection, "INSERT INTO \"MigrationResults\" (\"ArchiveId\", \"Date\", \"Results\") VALUES (@run, now(), @zip)", new { run = runs[1], zip = new byte[] { 80, 75, 5, 6 } });
+            }
+            var controller = new MigrationApiController(Fake<IApiDependencies>.Create(new Dictionary<string, object>
+            {
+                ["ConfigurationRepository"] = new ConfigurationRepositoryPostgre(database, retry),
+                ["ArchiveMigrationRepository"] = new ArchiveStatisticMigrationRepositoryPostgre(database, retry),
+                ["MigrationResultRepository"] = new MigrationResultRepositoryPostgre(database, retry),
+            }));
+
+            var page = controller.ListMigrationHistory(stored.ConfigurationId, pageNumber: 1, pageSize: 2);
+            Assert.Equal((3, 2), (page.TotalResults, page.TotalPages));
+            Assert.Equal(new[] { runs[2], runs[1] }, page.Items.Select(h => h.ArchiveId).ToArray());
+            Assert.Equal(runs[0], Assert.Single(controller.ListMigrationHistory(stored.ConfigurationId, 2, 2).Items).ArchiveId);
+
+            var download = controller.DownloadHistoryResult(runs[1]).Result;
+            Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+            Assert.Equal(new byte[] { 80, 75, 5, 6 }, download.Content.ReadAsByteArrayAsync().Result);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Web.Http.Results;
 using MelveVia.Grpc.Clients.Interfaces;
+using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using mireza.Common;
@@ -111,6 +112,38 @@ namespace Tests.Web
             Assert.NotNull(page.CompletedOn);
             Assert.Equal(new[] { ("text-success", "done"), ("text-success", "done") }, page.ProgressSteps.Select(s => (s.CellClass, s.Message)));
             Assert.True(page.CleanupContactsAvailable);
+        }
+            /// <summary>
+        /// X11 Drive readiness: the page's stop (DriveReadinessController.Stop, through the portal's client of the primary,
+        /// IGrpcClientsFactory.BuildMigrationServiceClient) reaches the primary's readiness scan stop over gRPC with the user's
+        /// configuration and customer (the primary here a recorder hosted on its own port).
+        /// </summary>
+        [Fact]
+        public void Drive_readiness_stop_reaches_the_primarys_readiness_scan_stop()
+        {
+            var stops = new List<MigrationReadinessScanRequest>();
+            var ports = new MelveVia.Grpc.Common.Configs.GrpcServicePortsConfig { PrimaryServicePort = Tests.Grpc.GrpcChannelTests.FreePort() };
+            var primary = new MelveVia.Grpc.Services.GrpcServicesFactory(new Lazy<IPrimaryMigrationService>(() => Fake<IPrimaryMigrationService>.Create(new Dictionary<string, object>
+            {
+                ["StopMigrationReadinessScan"] = (Func<object[], object>)(args => { lock (stops) stops.Add((MigrationReadinessScanRequest)args[0]); return null; }),
+            })), new Lazy<IEventsSubscriber>(() => Fake<IEventsSubscriber>.Create()), ports: ports).BuildGrpcPrimaryMigrationService();
+            primary.Start();
+            try
+            {
+                var configurationId = Guid.NewGuid();
+                var web = Web(null, new Configuration(), configurationId);
+                var clients = new MelveVia.Grpc.Clients.GrpcClientsFactory(ports: ports);
+                var page = new DriveReadinessController(web, new ServiceCaller(new MemoryCacheProvider()), clients.BuildMigrationServiceClient());
+
+                Assert.IsType<OkResult>(page.Stop());
+
+                var stop = Assert.Single(stops);
+                Assert.Equal((configurationId, web.UserInfoProvider.CurrentUser.CustomerId), (stop.ConfigurationId, stop.CustomerId));
+            }
+            finally
+            {
+                primary.Stop();
+            }
         }
     }
 }
