@@ -143,17 +143,14 @@ namespace Tests.Web
             Assert.All(lines.Skip(1), l => Assert.Contains("\"Batch x9\"", l));
         }
     }
-    /// <summary>
-    /// X9 archive page (ArchiveController, an audited page): its actions' audit rows are written (the [AuditAction] filter as
-    /// Web API runs it before the action, through AuditManager to the platform database); a finished run is relabelled, then
-    /// deleted with its statistics, and the deletion of its results is sent to the started service's tools service over gRPC.
-    /// </summary>
+
+    /// <summary>The portal's report pages whose work the started migration service does (over gRPC).</summary>
     [Collection("Portal and service")]
-    public class ArchivePageTests
+    public class ServiceReportsTests
     {
         private readonly PortalService _service;
 
-        public ArchivePageTests(PortalService service) { _service = service; }
+        public ServiceReportsTests(PortalService service) { _service = service; }
 
         /// <summary>The action as Web API describes it to the filter (its reflected descriptor reads every attribute of the action,
         /// and the page's AuthorizeActionAttribute names its logger by a hidden string, AuthorizeActionAttribute.cs:17).</summary>
@@ -165,6 +162,11 @@ namespace Tests.Web
             public override Task<object> ExecuteAsync(System.Web.Http.Controllers.HttpControllerContext context, IDictionary<string, object> arguments, System.Threading.CancellationToken token) => throw new NotSupportedException();
         }
 
+        /// <summary>
+        /// X9 archive page (ArchiveController, an audited page): its actions' audit rows are written (the [AuditAction] filter as
+        /// Web API runs it before the action, through AuditManager to the platform database); a finished run is relabelled, then
+        /// deleted with its statistics, and the deletion of its results is sent to the started service's tools service.
+        /// </summary>
         [Fact]
         public void Archive_page_audits_its_actions_relabels_and_deletes_a_finished_run_with_its_results()
         {
