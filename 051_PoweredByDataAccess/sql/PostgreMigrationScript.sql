@@ -1304,27 +1304,8 @@ CREATE TABLE IF NOT EXISTS "UserStatisticsArchive" (
 );
 CREATE INDEX IF NOT EXISTS "IX_UserStatisticsArchive_ArchiveId" ON "UserStatisticsArchive" ("ArchiveId");
 
-CREATE TABLE IF NOT EXISTS "MultipleSourceUserStatisticsArchive" (
-    "ArchiveId" integer NOT NULL,
-    "UserId" text, "UserExportName" text, "SlaveId" text, "State" text, "Status" text, "ExportStartTime" text,
-    "ExportEndTime" text, "ExportDuration" text, "ImportStartTime" text, "ImportEndTime" text, "ImportDuration" text,
-    "ExportWarning" integer, "ImportWarning" integer, "TotalImportWarnings" integer, "AppointmentExportFailure" integer,
-    "AppointmentExportSuccess" integer, "AppointmentImportFailure" integer, "AppointmentImportSuccess" integer,
-    "ChatMessageExportFailure" integer, "ChatMessageExportSuccess" integer, "ChatMessageImportFailure" integer,
-    "ChatMessageImportSuccess" integer, "ContactExportFailure" integer, "ContactExportSuccess" integer,
-    "ContactImportFailure" integer, "ContactImportSuccess" integer, "DocumentExportFailure" integer,
-    "DocumentExportSuccess" integer, "DocumentFolderExportFailure" integer, "DocumentFolderExportSuccess" integer,
-    "DocumentFolderImportFailure" integer, "DocumentFolderImportSuccess" integer, "DocumentImportFailure" integer,
-    "DocumentImportSuccess" integer, "EmailExportFailure" integer, "EmailExportSuccess" integer, "EmailImportFailure" integer,
-    "EmailImportSuccess" integer, "FolderExportFailure" integer, "FolderImportFailure" integer, "GroupExportFailure" integer,
-    "GroupExportSuccess" integer, "GroupImportFailure" integer, "GroupImportSuccess" integer, "GroupMemberExportFailure" integer,
-    "GroupMemberExportSuccess" integer, "GroupMemberImportFailure" integer, "GroupMemberImportSuccess" integer,
-    "NoteExportFailure" integer, "NoteExportSuccess" integer, "NoteImportFailure" integer, "NoteImportSuccess" integer,
-    "OtherExportFailure" integer, "OtherExportSuccess" integer, "OtherImportFailure" integer, "OtherImportSuccess" integer,
-    "TaskExportFailure" integer, "TaskExportSuccess" integer, "TaskImportFailure" integer, "TaskImportSuccess" integer,
-    "TotalExportFailure" integer, "TotalExportSuccess" integer, "TotalImportFailure" integer, "TotalImportSuccess" integer,
-    "SizeImported" bigint, "LinkParserStats" jsonb
-);
+-- The source accounts of a user: the user's columns (CreateArchive leaves UniqueId, MigrateItemsInParallel and ContactSyncToken empty).
+CREATE TABLE IF NOT EXISTS "MultipleSourceUserStatisticsArchive" (LIKE "UserStatisticsArchive");
 
 CREATE TABLE IF NOT EXISTS "ParallelStatisticsArchive" (
     "ArchiveId" integer NOT NULL,

@@ -23,16 +23,22 @@ namespace Tests.Web
     /// </summary>
     public class ReportsTests
     {
-        [Fact]
-        public void Users_page_lists_each_users_aggregated_items_of_the_projects_domain()
+        /// <summary>A project of a new domain (its statistics database made) on a new platform database, of a new customer.</summary>
+        private static (PostgreConnectionFactory, string, RetryExecuterBase, UserContext, ProjectRepositoryPostgre, Guid) NewProject()
         {
             var database = StatsProcessorTests.NewMainDatabase();
             var domain = StatsProcessorTests.NewDomain(database);
-            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
             var context = new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid() };
-            var projects = new ProjectRepositoryPostgre(database, retry);
+            var projects = new ProjectRepositoryPostgre(database, Portal.Retry());
             var projectId = Guid.NewGuid();
             projects.Insert(new ProjectEntry { Id = projectId, CustomerId = context.CustomerId, CreatedOn = DateTime.UtcNow, CreatedBy = context.UserId, Domain = domain });
+            return (database, domain, Portal.Retry(), context, projects, projectId);
+        }
+
+        [Fact]
+        public void Users_page_lists_each_users_aggregated_items_of_the_projects_domain()
+        {
+            var (database, domain, retry, context, projects, projectId) = NewProject();
 
             // What the statistics processor merges for two batches of migrated items (one entry an item):
             // three mails and four contacts of ann, one mail of bob.
@@ -98,14 +104,8 @@ namespace Tests.Web
         [Fact]
         public void Statistics_page_estimates_from_the_domains_rate_and_reports_each_user_of_the_finished_runs()
         {
-            var database = StatsProcessorTests.NewMainDatabase();
-            var domain = StatsProcessorTests.NewDomain(database);
-            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
-            var context = new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid() };
-            var projects = new ProjectRepositoryPostgre(database, retry);
+            var (database, domain, retry, context, projects, projectId) = NewProject();
             var configurations = new ConfigurationRepositoryPostgre(database, retry);
-            var projectId = Guid.NewGuid();
-            projects.Insert(new ProjectEntry { Id = projectId, CustomerId = context.CustomerId, CreatedOn = DateTime.UtcNow, CreatedBy = context.UserId, Domain = domain });
             var batch = new ConfigurationEntry { Id = Guid.NewGuid(), ProjectId = projectId, Name = "Batch x9", Configuration = "{}" };
             configurations.Insert(batch, context.UserId);
 
