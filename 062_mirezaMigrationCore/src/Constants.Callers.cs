@@ -114,7 +114,7 @@ namespace mireza.Migration.Core
         public const string LogOverridingPermissions = "Overriding permissions: {0}, {1}, {2}, {3}";
         public const string LoginClaims = "i:0#.f|membership|";
         public const string LoginName = "Name";
-        public const string MAPPING_ID_OBJECT_ID = "MappingObjectId";
+        public const string MAPPING_ID_OBJECT_ID = "GroupId";
         public const string MEMBERS_BIND = "members@odata.bind";
         public const string MIGRATION_TAG_PREFIX = "MigrationTag";
         public const string MembersProperty = "members";

@@ -8,10 +8,10 @@ namespace mireza.Migration.ExchangeWS
     {
         /// <summary>EWS URL used when autodiscover gives none (chosen: Office 365's endpoint).</summary>
         public const string EWsPlaceholder = "https://outlook.office365.com/EWS/Exchange.asmx";
-        /// <summary>Column the stored calendar rows of an import name are found by (chosen).</summary>
-        public const string PathField = "Path";
-        /// <summary>Column marking the latest stored row (chosen).</summary>
-        public const string LatestField = "Latest";
+        /// <summary>Column the stored rows of an import name are found by (InternalBase.UserId).</summary>
+        public const string PathField = "UserId";
+        /// <summary>Column marking the rows that AttachmentImportMessage stored for item attachments.</summary>
+        public const string LatestField = "IsAttachment";
         public const string ERROR_RECORDED_CALENDAR_MIGRATION_CLEANUP = "Cleaning up the recorded calendar migration failed: {0}";
         public const string MailDelegateExportError = "Exporting mailbox delegates failed: ";
         public const char CommaChar = ',';
