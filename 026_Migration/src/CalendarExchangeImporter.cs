@@ -1057,6 +1057,6 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
 
         logger.Trace("GetIDs {0}", internalCalendar.Name);
         return dbAccess.GetEntries(TableEntry.DEFAULT_TABLE_NAME, this.userEmail
-                              , "Name", internalCalendar.Name);
+                              , "CalendarName", internalCalendar.Name);
     }
 }

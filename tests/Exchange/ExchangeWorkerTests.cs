@@ -26,17 +26,29 @@ namespace Tests.Exchange
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "ews-w2-" + Guid.NewGuid().ToString("N"));
         private readonly string _bucket = "ews-w2-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        /// <summary>Puts two messages into each of two new folders of the mailbox, through the EWS client.</summary>
-        private List<string> FillMailbox(string standIn)
+        /// <summary>Runs the action on the mailbox of the EWS stand-in under the given folder, through the EWS client.</summary>
+        private static T InMailbox<T>(string standIn, Func<Independentsoft.Exchange.Service, T> action)
         {
             var previous = Environment.GetEnvironmentVariable("STANDIN_DATA_FOLDER");
             Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", standIn);
             try
             {
-                var service = new Independentsoft.Exchange.Service(Ews, new System.Net.NetworkCredential("admin@source.test", "ews-secret"))
+                return action(new Independentsoft.Exchange.Service(Ews, new System.Net.NetworkCredential("admin@source.test", "ews-secret"))
                 {
                     ExchangeImpersonation = new Identity(Mailbox)
-                };
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", previous);
+            }
+        }
+
+        /// <summary>Puts two messages into each of two new folders of the mailbox.</summary>
+        private List<string> FillMailbox(string standIn)
+        {
+            return InMailbox(standIn, service =>
+            {
                 var subjects = new List<string>();
                 foreach (var name in new[] { "Projects", "Travel" })
                 {
@@ -58,11 +70,7 @@ namespace Tests.Exchange
                 }
 
                 return subjects;
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("STANDIN_DATA_FOLDER", previous);
-            }
+            });
         }
 
         [Fact]
@@ -99,6 +107,66 @@ namespace Tests.Exchange
                 user => { user.ObjectType = UserType.TeamDocument; user.ExportObjectType = UserType.User; });
             var target = WorkerTests.TargetBucket(_bucket);
             Assert.All(subjects, subject => Assert.Contains(subject, target));
+        }
+
+        /// <summary>
+        /// W3, the Exchange/Office 365 target's calendar (026 ExchangeImportMonitor.ProcessCalendar ->
+        /// ExchangeWSUserImporter.ImportCalendars): a worker run from a PST file with one appointment (the
+        /// Independentsoft.Pst stand-in) into the mailbox of the EWS stand-in imports the calendar and then passes the
+        /// clean-up of the rows stored for item attachments (CleanOldCalendarMigrationData: UserId and IsAttachment).
+        /// </summary>
+        [Fact]
+        public void Worker_ImportsAPstCalendarIntoTheExchangeTargetAndCleansUp()
+        {
+            var standIn = Path.Combine(_folder, "standin");
+            var meeting = "W3 EWS " + Guid.NewGuid().ToString("N");
+            var calendar = new Independentsoft.Pst.Folder { Id = 11, DisplayName = "Calendar" };
+            var start = DateTime.UtcNow.Date.AddDays(3).AddHours(9);
+            calendar.Items.Add(new Independentsoft.Pst.Appointment { Id = 12, EntryId = Guid.NewGuid().ToByteArray(), Guid = Guid.NewGuid().ToByteArray(), MessageClass = "IPM.Appointment", Subject = meeting, StartTime = start, EndTime = start.AddHours(1), CreationTime = start.AddDays(-5), LastModificationTime = start.AddDays(-5) });
+            var pst = new Independentsoft.Pst.PstFile();
+            pst.MailboxRoot.Folders.Add(calendar);
+            Directory.CreateDirectory(_folder);
+            var pstPath = Path.Combine(_folder, "calendar.pst");
+            pst.Save(pstPath);
+
+            var configuration = new Configuration
+            {
+                ConfigurationName = "ews-w3",
+                ApplicationName = _bucket,
+                MigrationPlatform = MigrationPlatformExport.Pst,
+                MigrationPlatformImport = MigrationPlatformImport.Exchange2016,
+                PstEncoding = "utf-8",
+                ExchangeWsDirectEWSUrl = Ews,
+                ExchangeWsCredentialMethod = ExchangeCredentialMethod.ImpersonateUsingAdministrativeUser,
+                ExchangeWsAdminName = "admin@source.test",
+                ExchangeWsAdminPassword = "ews-secret",
+                ExchangeWsDomainName = "source.test",
+                ExchangeWsRetryCount = 1,
+                AppointmentsToDate = DateTime.UtcNow.AddDays(30),
+            };
+            var user = new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Mailbox,
+                ExportName = "pst-owner",
+                ImportName = Mailbox,
+                ProcessUser = true,
+                ProcessContacts = false,
+                ArchivePath = pstPath,
+            };
+            configuration.UserConfigurations.Add(user);
+            var file = Path.Combine(_folder, "ews-w3.xml");
+            configuration.Save(file);
+
+            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{Mailbox}\"",
+                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn }, 600000);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            Assert.DoesNotContain("no such column", run.Output);
+            Assert.DoesNotContain("Cleaning up the recorded calendar migration failed", run.Output);
+            // The importer files the main calendar's appointments in a calendar folder below the mailbox's Calendar.
+            var titles = InMailbox(standIn, service => service.FindFolder(new StandardFolderId(StandardFolder.Calendar), FolderQueryTraversal.Deep).Folders
+                .SelectMany(folder => service.FindItem(folder.FolderId).Items).Select(item => item.Subject).ToList());
+            Assert.Contains(meeting, titles);
         }
     }
 }

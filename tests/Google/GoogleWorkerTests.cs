@@ -2,6 +2,8 @@ using System.Text;
 using Google.Apis.Admin.Directory.directory_v1;
 using Google.Apis.Gmail.v1;
 using Google.Apis.LocalStandIn;
+using Google.Apis.PeopleService.v1;
+using Google.Apis.PeopleService.v1.Data;
 using Google.GData.Apps.Migration;
 using Google.GData.Extensions.Apps;
 using MelveVia.Grpc.Common.Models.Enums;
@@ -64,6 +66,31 @@ namespace Tests.Google
                 EmailToDate = DateTime.UtcNow.AddDays(1),
             };
         }
+
+        /// <summary>The Gmail target (accounts bob and admin of target.test in the stand-in) on the source's configuration,
+        /// signed in with the source's P12 key.</summary>
+        private Configuration GmailTarget(Configuration configuration)
+        {
+            foreach (var account in new[] { "bob@target.test", "admin@target.test" })
+            {
+                new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account }).Execute();
+            }
+            configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
+            configuration.GMailDomain = "target.test";
+            configuration.GMailAdminName = "admin@target.test";
+            configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
+            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
+            configuration.ImportGoogleCertificatePath = Path.Combine(_folder, "migrator.p12");
+            configuration.ImportGoogleJsonPath = string.Empty;
+            return configuration;
+        }
+
+        /// <summary>A Google client initializer that acts for the given account (as the product's service account sign-in does).</summary>
+        private static global::Google.Apis.Services.BaseClientService.Initializer SignedIn(string user)
+            => new global::Google.Apis.Services.BaseClientService.Initializer
+            {
+                HttpClientInitializer = new mireza.Migration.Google.Auth.CredentialHttpInitializer(new mireza.Migration.Google.Auth.ServiceAccountCredentialArguments { UserId = user })
+            };
 
         /// <summary>A new RSA key with a self-signed certificate for the given name, as PKCS#12 without a
         /// password (also the desktop console test's HTTPS stand-in certificate).</summary>
@@ -158,27 +185,9 @@ namespace Tests.Google
         [Fact]
         public void GmailTarget_UploadedMessagesAreReadBackFromTheMailbox()
         {
-            GoogleSource(_folder, "ann@source.test");
-            foreach (var account in new[] { "bob@target.test", "admin@target.test" })
-            {
-                new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account }).Execute();
-            }
-            var configuration = new Configuration
-            {
-                MigrationPlatformImport = MigrationPlatformImport.GoogleApps,
-                GMailDomain = "target.test",
-                GMailAdminName = "admin@target.test",
-                ImportGoogleServiceAccountEmail = "migrator@target.iam.test",
-                GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate,
-                ImportGoogleCertificatePath = Path.Combine(_folder, "migrator.p12"),
-                ImportGoogleJsonPath = string.Empty,
-                GMailTimeout = 60000,
-            };
+            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"));
             var target = new GoogleMailService(configuration, "admin@target.test", "bob@target.test", "bob", mireza.Migration.Core.Enums.Direction.Import);
-            var bob = new GmailService(new global::Google.Apis.Services.BaseClientService.Initializer
-            {
-                HttpClientInitializer = new mireza.Migration.Google.Auth.CredentialHttpInitializer(new mireza.Migration.Google.Auth.ServiceAccountCredentialArguments { UserId = "bob@target.test" })
-            });
+            var bob = new GmailService(SignedIn("bob@target.test"));
 
             var subjects = Enumerable.Range(1, 2).Select(i => $"W3 Gmail {i} {Guid.NewGuid():N}").ToList();
             foreach (var subject in subjects)
@@ -201,6 +210,54 @@ namespace Tests.Google
                 return Encoding.UTF8.GetString(Convert.FromBase64String(raw.PadRight((raw.Length + 3) / 4 * 4, '=')));
             }).ToList();
             Assert.All(subjects, subject => Assert.Single(read, text => text.Contains("Subject: " + subject)));
+        }
+
+        /// <summary>
+        /// W3, the Gmail import monitor's contacts (on by default) with address book groups: a worker run from a PST file
+        /// (072, the Independentsoft.Pst stand-in) with an address book folder of two contacts into bob's Gmail creates the
+        /// address book as a contact group of bob (ContactsBatchImporter, tagged with its mapping id) and the contacts in it
+        /// (GoogleContactImporter, which reads the group memberships ordered by GroupId). The PST holds no mail. The user is
+        /// a mailbox, which the licence rule does not count.
+        /// </summary>
+        [Fact]
+        public void Worker_ImportsTheContactsAndAddressBookGroupOfAPstIntoTheGmailTarget()
+        {
+            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"));
+            var names = new[] { "Carl", "Dora" }.Select(name => $"{name}{Guid.NewGuid():N}".Substring(0, 16)).ToList();
+            var pst = new Independentsoft.Pst.PstFile();
+            var friends = new Independentsoft.Pst.Folder { Id = 11, DisplayName = "Friends" };
+            foreach (var name in names)
+            {
+                friends.Items.Add(new Independentsoft.Pst.Contact { Id = 12 + friends.Items.Count, MessageClass = "IPM.Contact", GivenName = name, Surname = "Friend", Email1Address = name.ToLowerInvariant() + "@friends.test" });
+            }
+            pst.MailboxRoot.Folders.Add(friends);
+            string pstPath = Path.Combine(_folder, "contacts.pst");
+            pst.Save(pstPath);
+
+            configuration.MigrationPlatform = MigrationPlatformExport.Pst;
+            configuration.PstEncoding = "utf-8";
+            configuration.CreateAddressBookGroups = true;
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Mailbox,
+                ExportName = "pst-owner",
+                ImportName = "bob@target.test",
+                ProcessUser = true,
+                ProcessCalendar = false,
+                ArchivePath = pstPath,
+            });
+            string file = Path.Combine(_folder, "gmail-w3.xml");
+            configuration.Save(file);
+
+            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:bob@target.test\"",
+                new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root }, 600000);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            var bob = new PeopleServiceService(SignedIn("bob@target.test"));
+            var group = Assert.Single(bob.ContactGroups.List().Execute().ContactGroups, g => g.Name == "Friends");
+            var contacts = bob.People.Connections.List("people/me").Execute().Connections;
+            Assert.All(names, name => Assert.Single(contacts, c => c.Names.Any(n => n.GivenName == name)
+                && c.Memberships.Any(m => m.ContactGroupMembership?.ContactGroupResourceName == group.ResourceName)));
         }
     }
 }

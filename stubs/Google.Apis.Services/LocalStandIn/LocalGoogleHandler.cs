@@ -137,6 +137,8 @@ namespace Google.Apis.LocalStandIn
         private HttpResponseMessage Execute(string method, Route route, Dictionary<string, string> query, byte[] body)
         {
             JObject input = ParseBody(body);
+            // contactGroups.create/update send the group inside a request object.
+            if (route.Collection == "contactGroups" && input["contactGroup"] is JObject group) input = group;
             if (route.Verb != null)
                 return Verb(method, route, query, input, body);
             switch (method)
@@ -336,6 +338,11 @@ namespace Google.Apis.LocalStandIn
             if (route.ResourceNamed) item["name"] = item["name"] ?? (route.Collection + "/" + route.Id);
             if (route.Collection == "people" || route.Collection == "contactGroups" || route.Collection == "otherContacts")
                 item["resourceName"] = item["resourceName"] ?? (route.Collection + "/" + route.Id);
+            // A user's contact names its source (type CONTACT and its id); a group made by a user is a user group.
+            if (route.Collection == "people" && item["metadata"] == null)
+                item["metadata"] = new JObject { ["sources"] = new JArray(new JObject { ["type"] = "CONTACT", ["id"] = route.Id }) };
+            if (route.Collection == "contactGroups")
+                item["groupType"] = item["groupType"] ?? "USER_CONTACT_GROUP";
             if (created)
             {
                 if (route.Collection == "files")
@@ -791,6 +798,10 @@ namespace Google.Apis.LocalStandIn
                 }
                 route.ResourceNamed = route.Service == "chat" || route.Service == "vault";
                 route.Folder = folder;
+                // A user's contacts (created under people, listed as people/me/connections) and contact groups are the
+                // signed-in user's own; the directory's people stay the domain's.
+                if (route.Service == "people" && user.Contains("@") && route.Verb != "listDirectoryPeople" && (route.Collection == "people" || route.Collection == "connections" || route.Collection == "contactGroups"))
+                    route.Folder = Path.Combine(LocalStandInSettings.Root, "people", Safe(user), route.Collection == "contactGroups" ? "contactGroups" : "people");
                 return route;
             }
         }
