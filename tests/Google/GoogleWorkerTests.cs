@@ -237,22 +237,9 @@ namespace Tests.Google
             configuration.MigrationPlatform = MigrationPlatformExport.Pst;
             configuration.PstEncoding = "utf-8";
             configuration.CreateAddressBookGroups = true;
-            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-            {
-                ObjectType = UserType.Mailbox,
-                ExportName = "pst-owner",
-                ImportName = "bob@target.test",
-                ProcessUser = true,
-                ProcessCalendar = false,
-                ArchivePath = pstPath,
-            });
-            string file = Path.Combine(_folder, "gmail-w3.xml");
-            configuration.Save(file);
-
-            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:bob@target.test\"",
-                new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root }, 600000);
-
-            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            Connectors.CloudSourcesTests.RunWorker(configuration, "pst-owner", "bob@target.test", _folder, "gmail-w3.xml",
+                new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root },
+                user => { user.ProcessCalendar = false; user.ArchivePath = pstPath; });
             var bob = new PeopleServiceService(SignedIn("bob@target.test"));
             var group = Assert.Single(bob.ContactGroups.List().Execute().ContactGroups, g => g.Name == "Friends");
             var contacts = bob.People.Connections.List("people/me").Execute().Connections;
