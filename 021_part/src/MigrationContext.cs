@@ -272,11 +272,14 @@ internal sealed class MigrationContext : MigrationForm
     {
         try
         {
+            // Load adds the file's users to the list it holds, and ReloadUsers adds to the shown
+            // list: the file's users replace those of the window (ResetUsers clears first).
+            ConfigurationProvider.Data.UserConfigurations.Clear();
             ConfigurationProvider.Data.Load(path);
             configurationFile = path;
             migrationSettingsPanel.SyncAllSettings(false);
             migrationSettingsPanel.SelectPlatformNodes();
-            userConfigurationsControl.ReloadUsers();
+            userConfigurationsControl.ResetUsers();
             migrationStatusView.ApplyPlatformImport(ConfigurationProvider.Data.MigrationPlatformImport);
             configurationDirty = false;
             Text = "ZenroVo - " + Path.GetFileName(path);

@@ -11,11 +11,12 @@ using mireza.Common;
 /// one row per test (description, status, result). Start runs RunTests and then StartScan on a
 /// worker thread; the tests add rows (InitTest/AddTestRow) and later set their outcome
 /// (SetTest/SetTestResult), which is marshalled onto the UI thread. Stop asks the scan to end
-/// through scannerStarted, which the scans poll between tests.
+/// by setting scannerStarted, which the scans poll between tests (DriveReadinessForm.scanCancel).
 /// </summary>
 internal class ScannerBaseForm : MaterialForm
 {
     protected readonly Button _viewResultsButton;
+    /// <summary>True once Stop (or closing the window) has asked the running tests to end.</summary>
     protected volatile bool scannerStarted;
     /// <summary>True once a test of the current run has failed; the runners stop early on it.</summary>
     protected volatile bool haveErrors;
@@ -109,7 +110,7 @@ internal class ScannerBaseForm : MaterialForm
 
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
-        scannerStarted = false;
+        scannerStarted = true;
         base.OnFormClosing(e);
     }
 
@@ -118,7 +119,7 @@ internal class ScannerBaseForm : MaterialForm
         if (worker != null && worker.IsAlive)
         {
             // The scans poll this flag between tests and leave.
-            scannerStarted = false;
+            scannerStarted = true;
             startButton.Enabled = false;
             return;
         }
@@ -126,14 +127,14 @@ internal class ScannerBaseForm : MaterialForm
         grid.Rows.Clear();
         rows.Clear();
         haveErrors = false;
-        scannerStarted = true;
+        scannerStarted = false;
         startButton.Text = "Stop";
         worker = new Thread(() =>
         {
             try
             {
                 RunTests();
-                if (scannerStarted)
+                if (!scannerStarted)
                 {
                     StartScan();
                 }
@@ -145,7 +146,6 @@ internal class ScannerBaseForm : MaterialForm
             }
             finally
             {
-                scannerStarted = false;
                 OnUi(() =>
                 {
                     startButton.Text = "Start";
@@ -206,7 +206,7 @@ internal class ScannerBaseForm : MaterialForm
     /// <summary>Runs one test unless the scan was stopped; an exception it throws becomes a failed row.</summary>
     protected void RunTest(Action test)
     {
-        if (!scannerStarted)
+        if (scannerStarted)
         {
             return;
         }

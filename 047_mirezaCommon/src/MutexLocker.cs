@@ -4,8 +4,8 @@ namespace mireza.Common
 {
     /// <summary>
     /// Runs work under a named mutex, so only one thread (or process, where the platform shares
-    /// named mutexes) works on the same resource at a time. A mutex left abandoned by a thread
-    /// that ended while holding it counts as acquired.
+    /// named mutexes; ExecuteIfLockObtained on every platform) works on the same resource at a
+    /// time. A mutex left abandoned by a thread that ended while holding it counts as acquired.
     /// </summary>
     public static class MutexLocker
     {
@@ -78,7 +78,8 @@ namespace mireza.Common
         }
 
         /// <summary>
-        /// Runs the work only when the mutex is free right now; false means another holder has it
+        /// Runs the work only when the mutex is free right now, in this process and in any other
+        /// of this machine (e.g. one instance of a program); false means another holder has it
         /// and nothing ran.
         /// </summary>
         public static bool ExecuteIfLockObtained(Action action, string mutexName)
@@ -92,13 +93,49 @@ namespace mireza.Common
 
                 try
                 {
-                    action();
-                    return true;
+                    if (!LockAcrossProcesses(mutexName, out var file))
+                    {
+                        return false;
+                    }
+
+                    using (file)
+                    {
+                        action();
+                        return true;
+                    }
                 }
                 finally
                 {
                     mutex.ReleaseMutex();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Windows shares a named mutex between processes; Mono keeps it to its own process, so
+        /// elsewhere the lock also takes a lock on a file named after the mutex in the temp folder
+        /// (fcntl, which every process sees, and which ends with the file or the process). False
+        /// when another process holds it.
+        /// </summary>
+        private static bool LockAcrossProcesses(string mutexName, out FileStream file)
+        {
+            file = null;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return true;
+            }
+
+            var name = Path.GetInvalidFileNameChars().Aggregate(GetSafeName(mutexName), (n, c) => n.Replace(c, '_'));
+            file = new FileStream(Path.Combine(Path.GetTempPath(), name + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try
+            {
+                file.Lock(0, 1);
+                return true;
+            }
+            catch (IOException)
+            {
+                file.Dispose();
+                return false;
             }
         }
 

@@ -21,11 +21,17 @@ namespace Tests.Programs
 
         /// <summary>D1: MigrationContext's window is titled "ZenroVo" (the crash box of Program.RunApplication
         /// is too, so the users list's "Refresh" button must show as well), with no error box from loading
-        /// its settings.</summary>
+        /// its settings. The console runs once: started again meanwhile (Program.Main's single-instance lock),
+        /// it ends and opens no second window.</summary>
         [Fact]
-        public void Desktop_console_opens_its_main_window()
+        public void Desktop_console_opens_its_main_window_once()
         {
-            AssertOpensWindow(ProgramProcess.Find("MigrationConsole", "ZenroVo.exe"), "\"ZenroVo\"", child: "\"Refresh\"", notShown: "\"ZenroVo - Error\"");
+            var exe = ProgramProcess.Find("MigrationConsole", "ZenroVo.exe");
+            AssertOpensWindow(exe, "\"ZenroVo\"", child: "\"Refresh\"", notShown: "\"ZenroVo - Error\"", whileShown: () =>
+            {
+                var second = ProgramProcess.Run(exe, string.Empty, timeoutMs: 60000);
+                Assert.True(second.ExitCode == 0, second.Output);
+            });
         }
 
         /// <summary>D2: --file loads a configuration file (as the console saves it: its settings' defaults
@@ -42,6 +48,29 @@ namespace Tests.Programs
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        /// <summary>D2: File > Open Configuration (MigrationContext.LoadConfiguration with the file the dialog
+        /// gives) into the window that --file filled with two users shows just the opened file's two users, in
+        /// the list and in the configuration.</summary>
+        [Fact]
+        public void Desktop_console_opening_a_configuration_shows_just_its_users()
+        {
+            var configuration = ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage);
+            foreach (var name in new[] { "d2c@target.test", "d2d@target.test" })
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ObjectType = UserType.Mailbox, ExportName = name, ImportName = name, ProcessUser = true, ProcessMail = true });
+            var opened = Path.Combine(Path.GetTempPath(), configuration.ConfigurationName + "-opened.xml");
+            configuration.Save(opened);
+            configuration.UserConfigurations.ForEach(u => u.ImportName = u.ExportName = u.ImportName.Replace("d2c", "d2a").Replace("d2d", "d2b"));
+            try
+            {
+                Assert.Equal(new[] { "list: d2c@target.test", "list: d2d@target.test", "configuration: d2c@target.test", "configuration: d2d@target.test" },
+                    InDesktopConsole(nameof(OpenConfiguration), configuration, opened).Where(row => !row.StartsWith("log: ")));
+            }
+            finally
+            {
+                File.Delete(opened);
             }
         }
 
@@ -113,6 +142,45 @@ namespace Tests.Programs
             {
                 listener.Stop();
                 listener.Close();
+            }
+        }
+
+        /// <summary>D7: the licence window that Help > Licence shows (LicenseForm, its resource set embedded) opens
+        /// and checks the licence on its own thread: with no licence key stored the check fails, the status turns
+        /// dark red, no licensed platform is listed and no key is stored.</summary>
+        [Fact]
+        public void Desktop_console_licence_window_opens_and_its_check_finds_no_licence()
+        {
+            var rows = InDesktopConsole(nameof(LicenceCheck), ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage));
+            Assert.True(rows[0] == "DarkRed|0|", string.Join("\n", rows));
+        }
+
+        /// <summary>D2 driver: the main window with the first configuration file loaded (as --file does), then the
+        /// load of File > Open Configuration with the second file (the file dialog's choice); the users that the
+        /// list shows and that the configuration holds then: "list: " and "configuration: " with import names.</summary>
+        private static string[] OpenConfiguration(Assembly console, string[] arguments)
+        {
+            using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
+            {
+                Call(window, "LoadConfiguration", arguments[1]);
+                var shown = (List<UserConfiguration>)Call(Field(window, "userConfigurationsControl"), "GetUserConfigurations");
+                return shown.Select(u => "list: " + u.ImportName)
+                    .Concat(mireza.Common.UI.ConfigurationProvider.Data.UserConfigurations.Select(u => "configuration: " + u.ImportName)).ToArray();
+            }
+        }
+
+        /// <summary>Licence driver: the window that Help > Licence opens (ShowForm(new LicenseForm())), shown until its
+        /// check has ended (the status turns dark red on a failure, within 30 s); "status colour|licensed platforms|stored key".</summary>
+        private static string[] LicenceCheck(Assembly console, string[] arguments)
+        {
+            using (var form = (IDisposable)Activator.CreateInstance(console.GetType("LicenseForm", true)))
+            {
+                Call(form, "Show");
+                var started = DateTime.UtcNow;
+                do DoEvents(console, 100);
+                while (Property(Property(Field(form, "lblStatus"), "ForeColor"), "Name").ToString() != "DarkRed" && DateTime.UtcNow - started < TimeSpan.FromSeconds(30));
+                return new[] { string.Join("|", Property(Property(Field(form, "lblStatus"), "ForeColor"), "Name"), Property(Field(form, "bindingPlatforms"), "Count"),
+                    mireza.Migration.Core.Windows.RegistryHelper.GetLicenseKey()) };
             }
         }
 
@@ -197,7 +265,7 @@ namespace Tests.Programs
             }
         }
 
-        private static void AppSetting(System.Xml.Linq.XDocument config, string key, string value)
+        internal static void AppSetting(System.Xml.Linq.XDocument config, string key, string value)
         {
             var settings = config.Root.Element("appSettings");
             if (settings == null)
@@ -217,6 +285,13 @@ namespace Tests.Programs
         {
             LoadConfiguration(arguments);
             return RunScanner(console, Activator.CreateInstance(console.GetType("ExportTestRunner", true), mireza.Common.UI.ConfigurationProvider.Data.MigrationPlatform));
+        }
+
+        /// <summary>D4 driver: the Drive readiness window (Tools > Drive Readiness Scan), its scan started by its Start button.</summary>
+        private static string[] DriveReadiness(Assembly console, string[] arguments)
+        {
+            LoadConfiguration(arguments);
+            return RunScanner(console, Activator.CreateInstance(console.GetType("DriveReadinessForm", true)));
         }
 
         /// <summary>Shows a pre-flight window (ScannerBaseForm), clicks its Start button, lets the window handle the
@@ -340,7 +415,7 @@ namespace Tests.Programs
                 return reader.ReadToEnd();
         }
 
-        private static void AssertOpensWindow(string exe, string title, string arguments = "", string child = null, string notShown = null)
+        private static void AssertOpensWindow(string exe, string title, string arguments = "", string child = null, string notShown = null, Action whileShown = null)
         {
             Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "run the tests under xvfb-run");
             var start = new ProcessStartInfo("mono", $"\"{exe}\" {arguments}")
@@ -366,6 +441,7 @@ namespace Tests.Programs
                     if (console.HasExited)
                         Assert.Fail($"{Path.GetFileName(exe)} ended (exit {console.ExitCode}): {output.Result}{error.Result}");
                     Assert.True(shown, $"no window titled like {title} appeared");
+                    whileShown?.Invoke();
                 }
                 finally
                 {
@@ -446,6 +522,64 @@ namespace Tests.Programs
             var text = string.Join("\n", rows);
             Assert.True(rows.Any(row => row.StartsWith(MigratedUser.ImportName + "|" + user.Configuration.ImapTestName + "|") && row.EndsWith("|" + (int)MigrationState.Success)), text);
             Assert.True(rows.Count(row => row.StartsWith("item: <")) >= user.Subjects.Count, text);
+        }
+
+        /// <summary>D7: Tools > Export Results to CSV writes the user statistics and, for each user found in them, the
+        /// user's item results (ItemResultExport-user.csv): with RecordAllResults, each exported item.</summary>
+        [Fact]
+        public void Desktop_console_exports_each_users_item_results_to_csv()
+        {
+            user.Configuration.RecordAllResults = true;
+            var menu = ConsoleTests.InDesktopConsole("ClickMenu", user.Configuration, out var dialogs, null, "Export Results to &CSV");
+            var files = Directory.GetFiles(user.Configuration.StorageContext.GetBaseResultsFolder(user.Configuration.ApplicationName), "*.csv", SearchOption.AllDirectories);
+            var items = files.Where(f => Path.GetFileName(f) == "ItemResultExport-" + MigratedUser.ImportName + ".csv").ToList();
+            Assert.True(items.Count == 1, string.Join("\n", files.Concat(dialogs).Concat(menu.Where(row => row.StartsWith("log: ")))));
+            Assert.True(File.ReadAllLines(items[0]).Count(line => line.Contains("<")) >= user.Subjects.Count, File.ReadAllText(items[0]));
+        }
+    }
+
+    /// <summary>D4, Tools > Drive Readiness Scan of a Google Workspace to Google Workspace documents migration on the
+    /// Google stand-in (the service's M7 test's source and target): its Start button runs the scan's tests to the
+    /// last (group members). The target domain's Drive keeps files from being shared outside it (incomingOnly):
+    /// the sharing test passes for the source (outside sharing allowed with a warning) and warns for the target.</summary>
+    [Collection("Google stand-in")]
+    public class ConsoleDriveReadinessTests
+    {
+        [Fact]
+        public void Desktop_console_drive_readiness_scan_runs_each_test_and_warns_of_the_targets_sharing_policy()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "drive-d4-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var configuration = Tests.Google.GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
+                foreach (var account in new[] { "ann@target.test", "admin@target.test" })
+                    new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
+                var root = global::Google.Apis.LocalStandIn.LocalStandInSettings.Root;
+                Directory.CreateDirectory(Path.Combine(root, "drive", "about"));
+                File.WriteAllText(Path.Combine(root, "drive", "about", "target.test.json"), "{\"domainSharingPolicy\":\"incomingOnly\"}");
+                configuration.ConfigurationName = configuration.ApplicationName = "console-d4-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
+                configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents;
+                configuration.GMailDomain = "target.test";
+                configuration.GMailAdminName = "admin@target.test";
+                configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
+                configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
+                configuration.ImportGoogleCertificatePath = configuration.ExportGoogleCertificatePath;
+                configuration.ImportGoogleJsonPath = string.Empty;
+
+                var rows = ConsoleTests.InDesktopConsole("DriveReadiness", configuration, out _,
+                    config => ConsoleTests.AppSetting(config, "GoogleStandInRoot", root)).Where(row => !row.StartsWith("log: ")).ToList();
+                var text = string.Join("\n", rows);
+                Assert.True(rows.Count(row => row.StartsWith(string.Format(PoweredBy.Localization.DriveReadinessTests.ExternalSharing_Testing, "source") + "|Success|")) == 1, text);
+                Assert.True(rows.Count(row => row.StartsWith(string.Format(PoweredBy.Localization.DriveReadinessTests.ExternalSharing_Testing, "destination") + "|Warning|")) == 1, text);
+                Assert.DoesNotContain(rows, row => row.Contains("|Failed|"));
+                Assert.True(rows.Last().StartsWith(PoweredBy.Localization.DriveReadinessTests.Text_CheckingGroupMembers + "|Success|"), text);
+            }
+            finally
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
         }
     }
 

@@ -125,7 +125,9 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
             // entry.
             List<string> userIds = !string.IsNullOrEmpty(userId) ? new List<string>() { userId } : new List<string>();
             WriteUserStatisticsToFile(configuration, directoryName, userIds);
-            return userIds;
+            // The users found in the statistics, whose item results GenerateResults writes next:
+            // the one asked for, or else the migration's users.
+            return GetUserStatistics(userIds, DbAccessFactory.Create(configuration, typeof(UserStatistics), false, false, false), configuration).Select(s => s.UserId).ToList();
         }
 
         private static void WriteUserStatisticsToFile(Configuration configuration, string directoryName, List<string> userIds)

@@ -142,6 +142,7 @@ namespace Google.Apis.LocalStandIn
             switch (method)
             {
                 case "GET":
+                    if (route.Service == "drive" && route.Collection == "about") return Json(About(route));
                     if (route.Id == null) return Json(List(route, query));
                     if (query.TryGetValue("alt", out var alt) && alt.Split(',').Contains("media")) return Media(route);
                     return Json(Load(route));
@@ -230,6 +231,27 @@ namespace Google.Apis.LocalStandIn
                 (string)p["type"] == "anyone"
                 || string.Equals((string)p["emailAddress"] ?? (string)p["value"], user, StringComparison.OrdinalIgnoreCase)
                 || (string)p["type"] == "domain" && string.Equals((string)p["domain"] ?? (string)p["value"], domain, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Drive's about: the acting user's account (root folder, permission id) and their domain's sharing
+        /// policy, which the domain's admin sets in about/{domain}.json (as on Google Workspace, sharing
+        /// outside the domain is allowed with a warning until then).
+        /// </summary>
+        private static JObject About(Route route)
+        {
+            string setting = Path.Combine(route.Folder, Route.Safe(route.User.Substring(route.User.IndexOf('@') + 1)) + ".json");
+            var about = new JObject
+            {
+                ["kind"] = "drive#about",
+                ["name"] = route.User,
+                ["rootFolderId"] = "root_" + route.User,
+                ["permissionId"] = PermissionId(route.User),
+                ["user"] = new JObject { ["emailAddress"] = route.User, ["permissionId"] = PermissionId(route.User), ["isAuthenticatedUser"] = true },
+                ["domainSharingPolicy"] = "allowedWithWarning",
+            };
+            if (File.Exists(setting)) about.Merge(JObject.Parse(File.ReadAllText(setting)));
+            return about;
         }
 
         private static string ListName(string collection)
