@@ -539,9 +539,10 @@ namespace Tests.Programs
     }
 
     /// <summary>D4, Tools > Drive Readiness Scan of a Google Workspace to Google Workspace documents migration on the
-    /// Google stand-in (the service's M7 test's source and target): its Start button runs the scan's tests to the
-    /// last (group members). The target domain's Drive keeps files from being shared outside it (incomingOnly):
-    /// the sharing test passes for the source (outside sharing allowed with a warning) and warns for the target.</summary>
+    /// Google stand-in (the service's M7 test's, DriveReadinessTests.GoogleDocumentsMigration): its Start button
+    /// runs the scan's tests to the last (group members). The target domain's Drive keeps files from being shared
+    /// outside it (incomingOnly): the sharing test passes for the source (outside sharing allowed with a warning)
+    /// and warns for the target.</summary>
     [Collection("Google stand-in")]
     public class ConsoleDriveReadinessTests
     {
@@ -552,21 +553,11 @@ namespace Tests.Programs
             Directory.CreateDirectory(folder);
             try
             {
-                var configuration = Tests.Google.GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
-                foreach (var account in new[] { "ann@target.test", "admin@target.test" })
-                    new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
+                var configuration = Tests.Service.DriveReadinessTests.GoogleDocumentsMigration(folder);
                 var root = global::Google.Apis.LocalStandIn.LocalStandInSettings.Root;
                 Directory.CreateDirectory(Path.Combine(root, "drive", "about"));
                 File.WriteAllText(Path.Combine(root, "drive", "about", "target.test.json"), "{\"domainSharingPolicy\":\"incomingOnly\"}");
                 configuration.ConfigurationName = configuration.ApplicationName = "console-d4-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
-                configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents;
-                configuration.GMailDomain = "target.test";
-                configuration.GMailAdminName = "admin@target.test";
-                configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
-                configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
-                configuration.ImportGoogleCertificatePath = configuration.ExportGoogleCertificatePath;
-                configuration.ImportGoogleJsonPath = string.Empty;
 
                 var rows = ConsoleTests.InDesktopConsole("DriveReadiness", configuration, out _,
                     config => ConsoleTests.AppSetting(config, "GoogleStandInRoot", root)).Where(row => !row.StartsWith("log: ")).ToList();

@@ -127,6 +127,27 @@ namespace Tests.Service
     [Collection("Google stand-in")]
     public class DriveReadinessTests
     {
+        /// <summary>A Google Workspace to Google Workspace documents migration on the stand-in (in the folder): the
+        /// source of GoogleWorkerTests.GoogleSource, and the target domain target.test with the accounts ann and admin,
+        /// signed in by a service account with the same P12 key (also the desktop console's Drive readiness test's).</summary>
+        internal static Configuration GoogleDocumentsMigration(string folder)
+        {
+            var configuration = GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
+            foreach (var account in new[] { "ann@target.test", "admin@target.test" })
+            {
+                new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
+            }
+            configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
+            configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents;
+            configuration.GMailDomain = "target.test";
+            configuration.GMailAdminName = "admin@target.test";
+            configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
+            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
+            configuration.ImportGoogleCertificatePath = Path.Combine(folder, "migrator.p12");
+            configuration.ImportGoogleJsonPath = string.Empty;
+            return configuration;
+        }
+
         [Fact]
         public async Task Drive_readiness_checks_of_a_google_documents_migration_are_stored_with_the_scan()
         {
@@ -134,19 +155,7 @@ namespace Tests.Service
             Directory.CreateDirectory(folder);
             try
             {
-                var configuration = GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
-                foreach (var account in new[] { "ann@target.test", "admin@target.test" })
-                {
-                    new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
-                }
-                configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
-                configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents;
-                configuration.GMailDomain = "target.test";
-                configuration.GMailAdminName = "admin@target.test";
-                configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
-                configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
-                configuration.ImportGoogleCertificatePath = Path.Combine(folder, "migrator.p12");
-                configuration.ImportGoogleJsonPath = string.Empty;
+                var configuration = GoogleDocumentsMigration(folder);
                 var database = StatsProcessorTests.NewMainDatabase();
                 using (var service = await MigrationServiceTests.RunningService.Start(database, new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root }))
                 {
