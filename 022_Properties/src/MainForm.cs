@@ -415,7 +415,9 @@ public sealed class MainForm : SingletonForm
     {
         // The map has no entry for a status outside its four values, and the indexer then throws
         // KeyNotFoundException before the switch below runs.
-        e.Value = _statusIconMap[slaveData.Status];
+        // The image column paints images (Mono's cell takes no icon), so the status icon is handed
+        // on as one.
+        e.Value = _statusIconMap[slaveData.Status].ToBitmap();
         DataGridViewCell dataGridViewCell = dgvSlavesList.Rows[e.RowIndex].Cells[e.ColumnIndex];
         //Add status info
         if (dataGridViewCell != null)

@@ -616,7 +616,7 @@ public sealed class UpdateForm : SingletonForm
                 dataGridViewMachines.DataSource = Machines;
                 dataGridViewMachines.DoubleBuffered(true);
 
-                var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString);
+                var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
                 globalSettings.Load();
                 _installerUrl = globalSettings.InstallerUrl;
 

@@ -147,7 +147,7 @@ namespace PoweredBy.MigrationService.Manager.UI
         {
             try
             {
-                using (var controller = new ServiceController(_serviceName))
+                using (var controller = OpenService())
                 {
                     var status = controller.Status;
                     _labelStatus.Text = string.Format("Service '{0}': {1}", _serviceName, status);
@@ -164,9 +164,17 @@ namespace PoweredBy.MigrationService.Manager.UI
             }
         }
 
+        /// <summary>
+        /// The Windows service control manager's controller of the service; where Mono runs (which
+        /// has no such manager) its stand-in's (stubs/ServiceControlManager), which runs the
+        /// service's program in its console mode. Both have the members used here.
+        /// </summary>
+        private dynamic OpenService() =>
+            Type.GetType("Mono.Runtime") == null ? (dynamic)new ServiceController(_serviceName) : new ServiceControlManager.ServiceController(_serviceName);
+
         private void StartService()
         {
-            using (var controller = new ServiceController(_serviceName))
+            using (var controller = OpenService())
             {
                 if (controller.Status == ServiceControllerStatus.Running)
                     return;
@@ -177,7 +185,7 @@ namespace PoweredBy.MigrationService.Manager.UI
 
         private void StopService()
         {
-            using (var controller = new ServiceController(_serviceName))
+            using (var controller = OpenService())
             {
                 if (controller.Status == ServiceControllerStatus.Stopped)
                     return;

@@ -47,12 +47,59 @@ namespace Tests.Programs
         }
 
         /// <summary>
+        /// A1, start and stop: with the migration service installed (in the service control manager's
+        /// table, here its stand-in's: ZenroVo is the service program in a folder of its own, pointed
+        /// at a fresh platform database), the service page shows it stopped; its Start button
+        /// (ServiceControl.StartService) brings it up: the status line says Running, and the registry
+        /// row names this machine with a fresh heartbeat; Stop ends it (its primary's port closes) and
+        /// the status line says Stopped.
+        /// </summary>
+        [Fact]
+        public void Administration_console_starts_and_stops_the_migration_service()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            var run = Path.Combine(Path.GetTempPath(), $"admin-svc-{Guid.NewGuid():N}");
+            var exe = ProgramProcess.Find("MigrationService", "MelveVia.MigrationService.exe");
+            Directory.CreateDirectory(Path.Combine(run, "standin", "services"));
+            try
+            {
+                using (var copy = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("cp", $"-rs \"{Path.GetDirectoryName(exe)}\" \"{run}/service\"") { UseShellExecute = false }))
+                    copy.WaitForExit();
+                var settings = Path.Combine(run, "service", "connection.postgres.json");
+                var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(settings));
+                json["components"][0]["parameters"]["connectionString"] = database.ConnectionString;
+                File.Delete(settings); // a link to the built file
+                File.WriteAllText(settings, json.ToString());
+                File.WriteAllText(Path.Combine(run, "standin", "services", "services.json"),
+                    new Newtonsoft.Json.Linq.JObject { ["ZenroVo"] = Path.Combine(run, "service", Path.GetFileName(exe)) }.ToString());
+
+                var result = InConsole(database.ConnectionString, null, nameof(StartAndStopService), out var dialogs, Path.Combine(run, "standin"));
+                var log = Path.Combine(run, "standin", "services", "ZenroVo.log");
+                var text = string.Join("\n", result) + "\n" + string.Join("\n", dialogs) + "\n" + (File.Exists(log) ? File.ReadAllText(log) : "");
+                Assert.True(dialogs.Length == 0, text);
+                Assert.True(result.Take(5).SequenceEqual(new[]
+                {
+                    "Service 'ZenroVo': Stopped|start True|stop False",
+                    "Service 'ZenroVo': Running|start False|stop True",
+                    $"registry {Environment.MachineName}|heartbeat True",
+                    "Service 'ZenroVo': Stopped|start True|stop False",
+                    "primary port closed True",
+                }), text);
+            }
+            finally
+            {
+                try { Directory.Delete(run, true); } catch (IOException) { }
+            }
+        }
+
+        /// <summary>
         /// A2: on the machine that the platform database names as the primary, the console keeps its
-        /// "Monitor Slaves" tab (Form1_Load) and the worker list that the tab refreshes
-        /// (RefreshListOfSlaveNodes: ISafeServiceCaller.GetConnectedServers over the primary's gRPC
-        /// service) shows the started service's secondary: idle, primary, with its version. (The tab's
-        /// StartMonitoringSlaves first builds the console's bus, which stays blocked: BusFactory reads
-        /// an NServiceBus licence resource that the first commit does not ship.)
+        /// "Monitor Slaves" tab (Form1_Load); selecting it (StartMonitoringSlaves) builds the console's
+        /// bus (BusFactory: the engine's resource set holds no NServiceBus licence, so it runs
+        /// unlicensed) and polls the worker list (RefreshListOfSlaveNodes:
+        /// ISafeServiceCaller.GetConnectedServers over the primary's gRPC service), which shows the
+        /// started service's secondary: idle, primary, with its version, and its status icon painted
+        /// with the idle tooltip.
         /// </summary>
         [Fact]
         public async Task Administration_console_lists_the_workers_of_the_started_service()
@@ -65,9 +112,10 @@ namespace Tests.Programs
                 Assert.Equal("monitor tab kept", result[0]);
                 var rows = result.Skip(1).Where(line => !line.StartsWith("log: ")).ToList();
                 Assert.True(rows.Count == 1, string.Join("\n", result) + "\n" + service.Log());
-                var row = rows[0];
-                Assert.Equal($"{Environment.MachineName}|Idle|primary", string.Join("|", row.Split('|').Take(3)));
-                Assert.False(string.IsNullOrEmpty(row.Split('|')[3]), service.Log());
+                var row = rows[0].Split('|');
+                Assert.Equal($"{Environment.MachineName}|Idle|primary", string.Join("|", row.Take(3)));
+                Assert.False(string.IsNullOrEmpty(row[3]), service.Log());
+                Assert.Equal("Idle: the worker runs no migration.", row[4]);
             }
         }
 
@@ -103,7 +151,7 @@ namespace Tests.Programs
         /// address replaced where given; the driver runs on an STA thread of its own and must end
         /// within two minutes (a message box that the form shows on an error would hold it).
         /// </summary>
-        private static string[] InConsole(string connectionString, string latestVersionUrl, string driver, out string[] dialogs)
+        private static string[] InConsole(string connectionString, string latestVersionUrl, string driver, out string[] dialogs, string standInData = null)
         {
             return FormDriver.Run(ProgramProcess.Find("AdminConsole", "ZenroVoServiceManager.exe"), config =>
             {
@@ -111,7 +159,9 @@ namespace Tests.Programs
                     config.Descendants("parameter").Single(p => (string)p.Attribute("name") == "connectionString").SetAttributeValue("value", connectionString);
                 if (latestVersionUrl != null)
                     config.Descendants("add").Single(a => (string)a.Attribute("key") == "ZenroVoLatestVersionUrl").SetAttributeValue("value", latestVersionUrl);
-            }, typeof(AdminConsoleTests), driver, null, out dialogs);
+                if (standInData != null)
+                    config.Descendants("appSettings").Single().Add(new System.Xml.Linq.XElement("add", new System.Xml.Linq.XAttribute("key", "StandInDataFolder"), new System.Xml.Linq.XAttribute("value", standInData)));
+            }, typeof(AdminConsoleTests), driver, new[] { connectionString }, out dialogs);
         }
 
         private static IDisposable NewMainForm(Assembly console)
@@ -122,23 +172,74 @@ namespace Tests.Programs
             return (IDisposable)form;
         }
 
-        /// <summary>A2 driver: the form's load, then the worker list refresh until the secondary shows.</summary>
+        /// <summary>A2 driver: the form's load, shown, then its "Monitor Slaves" tab selected until the
+        /// secondary shows and its row is painted (the status cell's tooltip).</summary>
         private static string[] ListWorkers(Assembly console)
         {
             using (var form = NewMainForm(console))
             {
                 Call(form, "Form1_Load", form, EventArgs.Empty);
-                var kept = (bool)Call(Property(Field(form, "tabControl1"), "TabPages"), "Contains", Field(form, "tabPage2"));
+                var tabs = Field(form, "tabControl1");
+                var kept = (bool)Call(Property(tabs, "TabPages"), "Contains", Field(form, "tabPage2"));
+                Call(form, "Show");
+                tabs.GetType().GetProperty("SelectedTab").SetValue(tabs, Field(form, "tabPage2"));
                 var rows = (System.Collections.IList)Field(form, "_slavesData");
-                for (var attempt = 0; attempt < 30 && rows.Count == 0; attempt++)
-                {
-                    Call(form, "RefreshListOfSlaveNodes");
-                    if (rows.Count == 0) Thread.Sleep(2000);
-                }
+                for (var attempt = 0; attempt < 60 && rows.Count == 0; attempt++)
+                    DoEvents(console, 1000);
+                DoEvents(console, 1000);
+                var grid = Field(form, "dgvSlavesList");
+                Call(grid, "Refresh");
+                DoEvents(console, 500);
+                tabs.GetType().GetProperty("SelectedIndex").SetValue(tabs, 0);
                 return new[] { kept ? "monitor tab kept" : "monitor tab removed" }
-                    .Concat(rows.Cast<object>().Select(row => string.Join("|", Property(row, "MachineName"), Property(row, "Status"),
-                        (bool)Property(row, "IsPrimaryService") ? "primary" : "secondary", Property(row, "VersionString"))))
+                    .Concat(rows.Cast<object>().Select((row, index) => string.Join("|", Property(row, "MachineName"), Property(row, "Status"),
+                        (bool)Property(row, "IsPrimaryService") ? "primary" : "secondary", Property(row, "VersionString"),
+                        StatusTooltip(grid, index))))
                     .ToArray();
+            }
+        }
+
+        /// <summary>The tooltip of a row's status cell, which the grid sets when it paints the cell's icon.</summary>
+        private static object StatusTooltip(object grid, int row)
+        {
+            var cells = Property(Call(Property(grid, "Rows"), "get_Item", row), "Cells");
+            var cell = cells.GetType().GetProperty("Item", new[] { typeof(string) }).GetValue(cells, new object[] { "SlaveStatus" });
+            return Property(cell, "ToolTipText");
+        }
+
+        /// <summary>A1 driver: the form's load, then the service page's Start and Stop buttons; the status
+        /// line and buttons after each, the registry row and its heartbeat while the service runs, and
+        /// whether the primary's port is closed after Stop.</summary>
+        private static string[] StartAndStopService(Assembly console, string[] arguments)
+        {
+            using (var form = NewMainForm(console))
+            {
+                Call(form, "Form1_Load", form, EventArgs.Empty);
+                var page = Field(form, "serviceControl1");
+                string State() => $"{Property(Field(page, "_labelStatus"), "Text")}|start {Property(Field(page, "_buttonStart"), "Enabled")}|stop {Property(Field(page, "_buttonStop"), "Enabled")}";
+                var lines = new List<string> { State() };
+                try
+                {
+                    Call(Field(page, "_buttonStart"), "OnClick", EventArgs.Empty);
+                    lines.Add(State());
+                    var registry = new PoweredBy.DataAccess.PostgreRepositories.MasterRegistryRepositoryPostgre(new PoweredBy.DataAccess.PostgreConnectionFactory(arguments[0]),
+                        new mireza.Common.RetryExecuterBase(new mireza.Common.RetryExecuterManualConfiguration(0, 100, 1000))).Get();
+                    lines.Add($"registry {registry?.MasterEndpoint}|heartbeat {DateTime.UtcNow - registry?.Timestamp < TimeSpan.FromMinutes(1)}");
+                }
+                finally
+                {
+                    Call(Field(page, "_buttonStop"), "OnClick", EventArgs.Empty);
+                }
+                lines.Add(State());
+                try
+                {
+                    using (new System.Net.Sockets.TcpClient("127.0.0.1", 5001)) lines.Add("primary port closed False");
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    lines.Add("primary port closed True");
+                }
+                return lines.ToArray();
             }
         }
 
