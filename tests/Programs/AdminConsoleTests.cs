@@ -120,6 +120,30 @@ namespace Tests.Programs
         }
 
         /// <summary>
+        /// A4: a worker of an older version (the heartbeat that a secondary on this machine's other
+        /// name, localhost, sends to the started primary) makes the monitor tab's "Show All Slaves"
+        /// button open the "Configure WinRm" window (UpdateForm), whose load reads the installer
+        /// address from the platform database's global settings (GlobalSettings with the database
+        /// provider). The upgrade behind it runs PowerShell remoting, which is not here.
+        /// </summary>
+        [Fact]
+        public async Task Administration_console_opens_the_upgrade_window_for_an_outdated_worker()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            using (var service = await MigrationServiceTests.RunningService.Start(database))
+            {
+                await new PoweredBy.MigrationInterface.Grpc.EventsPublisher(new MelveVia.Grpc.Clients.GrpcClientsFactory()).PublishSecondaryServiceHeartbeat(new MelveVia.Grpc.Common.Models.Events.HeartbeatEventArgs
+                {
+                    HostName = "localhost", VmName = "localhost", MaxUsers = 1, SessionId = Guid.NewGuid(), Version = "0.9.0.0",
+                    State = new Dictionary<string, List<MelveVia.Grpc.Common.Models.SecondaryServiceProcessingItem>>()
+                });
+                var result = InConsole(database.ConnectionString, null, nameof(UpgradeWorkers), out var dialogs);
+                Assert.True(dialogs.SequenceEqual(new[] { "UpdateForm: Configure WinRm|" }), string.Join("\n", dialogs.Concat(result)) + "\n" + service.Log());
+                Assert.Equal(new[] { "localhost" }, result.Where(line => !line.StartsWith("log: ")));
+            }
+        }
+
+        /// <summary>
         /// A5: Help > Update Check (helpToolStripMenuItem2_Click) asks the address of the console's
         /// ZenroVoLatestVersionUrl setting (here a stand-in on 127.0.0.1 answering a newer version)
         /// and opens the update dialog saying that an update is available.
@@ -178,25 +202,48 @@ namespace Tests.Programs
         {
             using (var form = NewMainForm(console))
             {
-                Call(form, "Form1_Load", form, EventArgs.Empty);
-                var tabs = Field(form, "tabControl1");
-                var kept = (bool)Call(Property(tabs, "TabPages"), "Contains", Field(form, "tabPage2"));
-                Call(form, "Show");
-                tabs.GetType().GetProperty("SelectedTab").SetValue(tabs, Field(form, "tabPage2"));
-                var rows = (System.Collections.IList)Field(form, "_slavesData");
-                for (var attempt = 0; attempt < 60 && rows.Count == 0; attempt++)
-                    DoEvents(console, 1000);
-                DoEvents(console, 1000);
+                var kept = OpenMonitorTab(console, form, 1);
                 var grid = Field(form, "dgvSlavesList");
-                Call(grid, "Refresh");
-                DoEvents(console, 500);
-                tabs.GetType().GetProperty("SelectedIndex").SetValue(tabs, 0);
+                var rows = (System.Collections.IList)Field(form, "_slavesData");
                 return new[] { kept ? "monitor tab kept" : "monitor tab removed" }
                     .Concat(rows.Cast<object>().Select((row, index) => string.Join("|", Property(row, "MachineName"), Property(row, "Status"),
                         (bool)Property(row, "IsPrimaryService") ? "primary" : "secondary", Property(row, "VersionString"),
                         StatusTooltip(grid, index))))
                     .ToArray();
             }
+        }
+
+        /// <summary>A4 driver: the monitor tab until both workers show, then its "Show All Slaves" button
+        /// (the window it opens is answered by RunDriver's timer); the workers it found outdated.</summary>
+        private static string[] UpgradeWorkers(Assembly console)
+        {
+            using (var form = NewMainForm(console))
+            {
+                OpenMonitorTab(console, form, 2);
+                var button = Field(form, "btnShowAllSlaves");
+                if (!(bool)Property(button, "Enabled")) return new[] { "Show All Slaves disabled" };
+                Call(button, "OnClick", EventArgs.Empty);
+                return ((IEnumerable<object>)Call(form, "GetOutdatdSlaveItems")).Select(row => (string)Property(row, "MachineName")).ToArray();
+            }
+        }
+
+        /// <summary>The form's load, shown, then its "Monitor Slaves" tab selected (as a click on it does)
+        /// until the grid holds the given number of workers and is painted; the tab is left again (its
+        /// polling stops). Returns whether the load kept the tab.</summary>
+        private static bool OpenMonitorTab(Assembly console, object form, int workers)
+        {
+            Call(form, "Form1_Load", form, EventArgs.Empty);
+            var tabs = Field(form, "tabControl1");
+            var kept = (bool)Call(Property(tabs, "TabPages"), "Contains", Field(form, "tabPage2"));
+            Call(form, "Show");
+            tabs.GetType().GetProperty("SelectedTab").SetValue(tabs, Field(form, "tabPage2"));
+            var rows = (System.Collections.IList)Field(form, "_slavesData");
+            for (var attempt = 0; attempt < 60 && rows.Count < workers; attempt++)
+                DoEvents(console, 1000);
+            Call(Field(form, "dgvSlavesList"), "Refresh");
+            DoEvents(console, 1000);
+            tabs.GetType().GetProperty("SelectedIndex").SetValue(tabs, 0);
+            return kept;
         }
 
         /// <summary>The tooltip of a row's status cell, which the grid sets when it paints the cell's icon.</summary>
