@@ -1207,3 +1207,364 @@ RETURNS bigint AS $$
     SELECT COUNT(*) FROM "Notifications" n
     WHERE n."UserId" = p_UserId AND NOT EXISTS (SELECT 1 FROM "NotificationViews" v WHERE v."NotificationId" = n."Id" AND v."UserId" = p_UserId);
 $$ LANGUAGE sql;
+
+-- Configurations, projects and connections (issue 25)
+
+-- Customers (CustomerRepositoryPostgre; the portal's sign-in reads the customer of the user, GetById).
+CREATE TABLE IF NOT EXISTS "Customers" (
+    "Id" uuid PRIMARY KEY,
+    "Name" text NULL,
+    "Email" text NULL,
+    "Address" text NULL,
+    "Phone" text NULL,
+    "CloudLoggingUrl" text NULL
+);
+
+CREATE OR REPLACE FUNCTION "GetCustomers"(p_Id uuid)
+RETURNS SETOF "Customers" AS $$
+    SELECT * FROM "Customers" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetCustomers"()
+RETURNS SETOF "Customers" AS $$
+    SELECT * FROM "Customers" ORDER BY "Name";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "InsertCustomer"(p_Id uuid, p_Name text, p_Email text, p_Address text, p_Phone text, p_CloudLoggingUrl text)
+RETURNS void AS $$
+    INSERT INTO "Customers" ("Id", "Name", "Email", "Address", "Phone", "CloudLoggingUrl")
+    VALUES (p_Id, p_Name, p_Email, p_Address, p_Phone, p_CloudLoggingUrl);
+$$ LANGUAGE sql;
+
+-- CustomerRepositoryPostgre.DeleteCloudLoggingConnectionsByProjectId (RemoteConnectionsController): the customer without its cloud logging URL.
+CREATE OR REPLACE FUNCTION "DeleteCloudLoggingConnectionByCustomerId"(p_CustomerId uuid)
+RETURNS SETOF "Customers" AS $$
+    UPDATE "Customers" SET "CloudLoggingUrl" = NULL WHERE "Id" = p_CustomerId RETURNING *;
+$$ LANGUAGE sql;
+
+-- The archived runs of a configuration (ArchiveEntry; the archive pages write and read them): counted by the configuration lists below.
+CREATE TABLE IF NOT EXISTS "Archive" (
+    "Id" serial PRIMARY KEY,
+    "ConfigurationId" uuid NOT NULL,
+    "StartDate" timestamptz NOT NULL,
+    "CompletedDate" timestamptz NULL,
+    "SourcePlatform" text NULL,
+    "DestinationPlatform" text NULL,
+    "DestinationDomain" text NULL,
+    "SerializedArchiveSummaryData" text NULL,
+    "EditableLabel" text NULL,
+    "ItemResultsArchived" boolean NOT NULL DEFAULT false
+);
+
+-- The batch page's column choice of a configuration, a bit set (ConnectionBatchesController Update/GetBatchColumnPreferences).
+ALTER TABLE "Configurations" ADD COLUMN IF NOT EXISTS "BatchColumnPreferences" integer NOT NULL DEFAULT 0;
+
+-- ProjectsController's configuration lists (GetHierarchyConfigurations, GetParentConfigurationWithChilds): a configuration
+-- with the number of its archived runs ("IsNew" while it has none).
+CREATE OR REPLACE FUNCTION "ConfigurationsWithArchive"(p_Ids uuid[])
+RETURNS TABLE ("Id" uuid, "ProjectId" uuid, "Name" text, "Description" text, "Configuration" text, "ParentId" uuid, "SourceConnectionId" integer,
+    "DestinationConnectionId" integer, "MigrationPhase" smallint, "MigrationItemsBatchType" smallint, "ConfigurationType" integer, "Status" text,
+    "Tags" text, "UpgradeState" integer, "Domain" text, "CreatedBy" uuid, "CreatedOn" timestamptz, "ChangedBy" uuid, "ChangedOn" timestamptz,
+    "Archive" integer, "IsNew" boolean) AS $$
+    SELECT c."Id", c."ProjectId", c."Name", c."Description", c."Configuration", c."ParentId", c."SourceConnectionId", c."DestinationConnectionId",
+        c."MigrationPhase", c."MigrationItemsBatchType", c."ConfigurationType", c."Status", c."Tags", c."UpgradeState", c."Domain",
+        c."CreatedBy", c."CreatedOn", c."ChangedBy", c."ChangedOn", a.n, a.n = 0
+    FROM "Configurations" c
+    CROSS JOIN LATERAL (SELECT COUNT(*)::integer AS n FROM "Archive" r WHERE r."ConfigurationId" = c."Id") a
+    WHERE c."Id" = ANY (p_Ids)
+    ORDER BY c."CreatedOn";
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetHierarchyConfigurations: the project's top configurations (ref1), their batches (ref2) and
+-- the schedules of both (ref3); domain scan and deleted configurations are left out.
+CREATE OR REPLACE PROCEDURE "GetHierarchyConfigurations"("p_ProjectId" uuid, INOUT ref1 refcursor, INOUT ref2 refcursor, INOUT ref3 refcursor)
+AS $$
+DECLARE
+    ids uuid[] := ARRAY(SELECT "Id" FROM "Configurations" WHERE "ProjectId" = "p_ProjectId" AND NOT "IsDeleted" AND NOT "IsDomainEnvScan");
+BEGIN
+    ref1 := 'GetHierarchyConfigurations_ref1';
+    OPEN ref1 FOR SELECT * FROM "ConfigurationsWithArchive"(ARRAY(SELECT "Id" FROM "Configurations" WHERE "Id" = ANY (ids) AND "ParentId" IS NULL));
+    ref2 := 'GetHierarchyConfigurations_ref2';
+    OPEN ref2 FOR SELECT * FROM "ConfigurationsWithArchive"(ARRAY(SELECT "Id" FROM "Configurations" WHERE "Id" = ANY (ids) AND "ParentId" IS NOT NULL));
+    ref3 := 'GetHierarchyConfigurations_ref3';
+    OPEN ref3 FOR SELECT "ConfigurationId", "ScheduleType", "Data" FROM "MigrationScheduling" WHERE "ConfigurationId" = ANY (ids);
+END;
+$$ LANGUAGE plpgsql;
+
+-- ConfigurationRepositoryPostgre.GetParentConfigurationWithChilds: the configuration and its batches (ref1) with their schedules (ref2).
+CREATE OR REPLACE PROCEDURE "GetParentConfigurationWithChilds"("p_ConfigurationId" uuid, INOUT ref1 refcursor, INOUT ref2 refcursor)
+AS $$
+DECLARE
+    ids uuid[] := ARRAY(SELECT "Id" FROM "Configurations" WHERE ("Id" = "p_ConfigurationId" OR "ParentId" = "p_ConfigurationId") AND NOT "IsDeleted");
+BEGIN
+    ref1 := 'GetParentConfigurationWithChilds_ref1';
+    OPEN ref1 FOR SELECT * FROM "ConfigurationsWithArchive"(ids);
+    ref2 := 'GetParentConfigurationWithChilds_ref2';
+    OPEN ref2 FOR SELECT "ConfigurationId", "ScheduleType", "Data" FROM "MigrationScheduling" WHERE "ConfigurationId" = ANY (ids);
+END;
+$$ LANGUAGE plpgsql;
+
+-- ConfigurationRepositoryPostgre.GetPaged (automation API's migration list): page p_PageNumber (from 1) in ref1, the count in ref2.
+CREATE OR REPLACE PROCEDURE "GetPagedConfigurations"("p_PageNumber" integer, "p_PageSize" integer, INOUT ref1 refcursor, INOUT ref2 refcursor)
+AS $$
+BEGIN
+    ref1 := 'GetPagedConfigurations_ref1';
+    OPEN ref1 FOR
+        SELECT * FROM "Configurations" WHERE NOT "IsDeleted" ORDER BY "CreatedOn", "Id"
+        LIMIT GREATEST("p_PageSize", 0) OFFSET GREATEST("p_PageNumber" - 1, 0) * GREATEST("p_PageSize", 0);
+    ref2 := 'GetPagedConfigurations_ref2';
+    OPEN ref2 FOR SELECT COUNT(*)::integer FROM "Configurations" WHERE NOT "IsDeleted";
+END;
+$$ LANGUAGE plpgsql;
+
+-- ConfigurationRepositoryPostgre.DeleteParentConfigurationWithAllRelatedData (the projects page, the automation API): the
+-- configuration and its batches with what is kept for them (items, files and schedules go with the rows).
+CREATE OR REPLACE FUNCTION "DeleteParentConfigurationWithAllRelatedData"(p_id uuid, p_configurationType integer)
+RETURNS void AS $$
+    DELETE FROM "Archive" WHERE "ConfigurationId" IN (SELECT "Id" FROM "Configurations" WHERE "Id" = p_id OR "ParentId" = p_id);
+    DELETE FROM "ConfigurationReports" WHERE "ConfigurationId" IN (SELECT "Id" FROM "Configurations" WHERE "Id" = p_id OR "ParentId" = p_id);
+    DELETE FROM "EnvironmentScans" WHERE "ConfigurationId" IN (SELECT "Id" FROM "Configurations" WHERE "Id" = p_id OR "ParentId" = p_id);
+    DELETE FROM "MigrationReadinessProgress" WHERE "ConfigurationId" IN (SELECT "Id" FROM "Configurations" WHERE "Id" = p_id OR "ParentId" = p_id);
+    DELETE FROM "MigrationReadiness" WHERE "ConfigurationId" IN (SELECT "Id" FROM "Configurations" WHERE "Id" = p_id OR "ParentId" = p_id);
+    DELETE FROM "Configurations" WHERE "Id" = p_id OR "ParentId" = p_id;
+$$ LANGUAGE sql;
+
+-- The items of a configuration copied into another (the two batch copies below); p_Ids null copies them all.
+CREATE OR REPLACE FUNCTION "CopyConfigurationMigrationItems"(p_FromId uuid, p_ToId uuid, p_Ids integer[], p_UserId uuid, p_Ts timestamptz)
+RETURNS void AS $$
+    INSERT INTO "ConfigurationMigrationItems" ("IdField", "ConfigurationId", "Migrate", "ExportName", "Name", "Description", "ImportName", "Priority",
+        "Password", "DocumentsPath", "DocumentsDestinationPath", "ArchivePath", "Mail", "Contacts", "Tasks", "Drive", "Channels", "Calendar", "Sites",
+        "Notes", "ObjectRef", "ImportObjectRef", "LinksParser", "ExportType", "ImportType", "ChangedBy", "ChangeTime")
+    SELECT "IdField", p_ToId, "Migrate", "ExportName", "Name", "Description", "ImportName", "Priority",
+        "Password", "DocumentsPath", "DocumentsDestinationPath", "ArchivePath", "Mail", "Contacts", "Tasks", "Drive", "Channels", "Calendar", "Sites",
+        "Notes", "ObjectRef", "ImportObjectRef", "LinksParser", "ExportType", "ImportType", p_UserId, p_Ts
+    FROM "ConfigurationMigrationItems"
+    WHERE "ConfigurationId" = p_FromId AND (p_Ids IS NULL OR "Id" = ANY (p_Ids))
+    ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.CopyMigrationItemsToNewBatchConfiguration (UsersController.CreateBatchConfiguration): a new batch
+-- under the configuration, with its settings and the chosen items; returns the new id.
+CREATE OR REPLACE FUNCTION "CopyMigrationItemsToNewBatchConfiguration"(p_Id uuid, p_ConfigurationId uuid, p_Name text, p_Ids "Array"[],
+    p_BatchConfigurationType integer, p_CreatedDate timestamptz, p_CreatedBy uuid, p_UpdateDate timestamptz, p_UpdatedBy uuid, p_Tags text)
+RETURNS uuid AS $$
+    INSERT INTO "Configurations" ("Id", "ProjectId", "Name", "Description", "Configuration", "ParentId", "SourceConnectionId", "DestinationConnectionId",
+        "MigrationPhase", "MigrationItemsBatchType", "ConfigurationType", "Status", "Tags", "Domain", "CreatedBy", "CreatedOn", "ChangedBy", "ChangedOn")
+    SELECT p_Id, "ProjectId", p_Name, "Description", "Configuration", p_ConfigurationId, "SourceConnectionId", "DestinationConnectionId",
+        "MigrationPhase", p_BatchConfigurationType, "ConfigurationType", 'Created', p_Tags, "Domain", p_CreatedBy, p_CreatedDate, p_UpdatedBy, p_UpdateDate
+    FROM "Configurations" WHERE "Id" = p_ConfigurationId;
+    SELECT "CopyConfigurationMigrationItems"(p_ConfigurationId, p_Id, ARRAY(SELECT a."Id" FROM unnest(p_Ids) a), p_CreatedBy, p_CreatedDate);
+    SELECT "Id" FROM "Configurations" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.CopyBatchConfiguration (ConnectionBatchesController.CopyBatchConfiguration): a new batch beside the
+-- given one, with its settings and, when asked, its items; returns the new id.
+CREATE OR REPLACE FUNCTION "CopyBatchConfiguration"(p_Id uuid, p_ConfigurationId uuid, p_Name text, p_CopyImportItems boolean,
+    p_CreatedDate timestamptz, p_CreatedBy uuid, p_UpdateDate timestamptz, p_UpdatedBy uuid, p_Tags text)
+RETURNS uuid AS $$
+    INSERT INTO "Configurations" ("Id", "ProjectId", "Name", "Description", "Configuration", "ParentId", "SourceConnectionId", "DestinationConnectionId",
+        "MigrationPhase", "MigrationItemsBatchType", "ConfigurationType", "Status", "Tags", "Domain", "CreatedBy", "CreatedOn", "ChangedBy", "ChangedOn")
+    SELECT p_Id, "ProjectId", p_Name, "Description", "Configuration", "ParentId", "SourceConnectionId", "DestinationConnectionId",
+        "MigrationPhase", "MigrationItemsBatchType", "ConfigurationType", 'Created', p_Tags, "Domain", p_CreatedBy, p_CreatedDate, p_UpdatedBy, p_UpdateDate
+    FROM "Configurations" WHERE "Id" = p_ConfigurationId;
+    SELECT "CopyConfigurationMigrationItems"(p_ConfigurationId, p_Id, NULL, p_CreatedBy, p_CreatedDate) WHERE p_CopyImportItems;
+    SELECT "Id" FROM "Configurations" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetDomainScanConfigurationId (EnvironmentScanController.InitializeDomainScanLevel): the domain scan
+-- configuration of the project's source connection, null when there is none.
+CREATE OR REPLACE FUNCTION "GetDomainScanConfigurationId"(p_ProjectId uuid, p_SourceConnectionId integer)
+RETURNS uuid AS $$
+    SELECT "Id" FROM "Configurations"
+    WHERE "ProjectId" = p_ProjectId AND "SourceConnectionId" = p_SourceConnectionId AND "IsDomainEnvScan" AND NOT "IsDeleted"
+    ORDER BY "CreatedOn" LIMIT 1;
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetOrCreateDomainScanConfig: that configuration, made from the given one where there is none.
+CREATE OR REPLACE FUNCTION "GetOrCreateDomainScanConfiguration"(p_Id uuid, p_ProjectId uuid, p_Name text, p_Description text, p_CreatedDate timestamptz,
+    p_CreatedBy uuid, p_Configuration text, p_UpdateDate timestamptz, p_UpdatedBy uuid, p_ParentId uuid, p_SourceConnectionId integer,
+    p_DestinationConnectionId integer, p_MigrationPhase smallint, p_MigrationItemsBatchType smallint, p_Status text, p_Tags text,
+    p_IsDomainEnvScan boolean, p_UpgradeState integer)
+RETURNS uuid AS $$
+    SELECT COALESCE("GetDomainScanConfigurationId"(p_ProjectId, p_SourceConnectionId),
+        "InsertConfiguration"(p_Id, p_ProjectId, p_Name, p_Description, p_CreatedDate, p_CreatedBy, p_Configuration, p_UpdateDate, p_UpdatedBy,
+            p_ParentId, p_SourceConnectionId, p_DestinationConnectionId, p_MigrationPhase, p_MigrationItemsBatchType, p_Status, p_Tags, true, p_UpgradeState));
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetConfigsByConnectionId (ConnectionsManagementController.GetBatchConfigurationsForConnection): the
+-- batches that use the connection (a connection id is on one side only, so either side is matched).
+CREATE OR REPLACE FUNCTION "GetConfigsByConnectionId"(p_ConnectionId integer, p_ConnectionType smallint)
+RETURNS TABLE ("Id" uuid, "Name" text) AS $$
+    SELECT "Id", "Name" FROM "Configurations"
+    WHERE ("SourceConnectionId" = p_ConnectionId OR "DestinationConnectionId" = p_ConnectionId) AND NOT "IsDeleted" AND NOT "IsDomainEnvScan"
+    ORDER BY "Name";
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.UpdateConnectionsIds and MarkConfigurationAsUpgraded (ConfigurationToConnectionHelper: a configuration
+-- waiting for its connections, UpgradeState 1, gets them and is marked upgraded, 2).
+CREATE OR REPLACE FUNCTION "UpdateConfigurationConnectionsIds"(p_Id uuid, p_SourceConnectionId integer, p_DestinationConnectionId integer)
+RETURNS void AS $$
+    UPDATE "Configurations" SET "SourceConnectionId" = p_SourceConnectionId, "DestinationConnectionId" = p_DestinationConnectionId WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "MarkConfigurationAsUpgraded"(p_configurationId uuid)
+RETURNS void AS $$
+    UPDATE "Configurations" SET "UpgradeState" = 2 WHERE "Id" = p_configurationId;
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.UpdateBatchColumnPreferences / GetBatchColumnPreferences.
+CREATE OR REPLACE FUNCTION "UpdateBatchColumnPrefsConfiguration"(p_Id uuid, p_BatchColumnPreferences integer)
+RETURNS void AS $$
+    UPDATE "Configurations" SET "BatchColumnPreferences" = p_BatchColumnPreferences WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetBatchColumnPrefsConfiguration"(p_configurationId uuid)
+RETURNS integer AS $$
+    SELECT "BatchColumnPreferences" FROM "Configurations" WHERE "Id" = p_configurationId;
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.UpdateConfigurationTags and GetAllExistingProjectConfigurationTags (the batch page's tags, comma-separated).
+CREATE OR REPLACE FUNCTION "UpdateConfigurationTags"(p_Id uuid, p_Tags text)
+RETURNS void AS $$
+    UPDATE "Configurations" SET "Tags" = p_Tags WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetAllExistingProjectConfigurationTags"(p_ProjectId uuid, p_SourceConnectionId integer)
+RETURNS SETOF text AS $$
+    SELECT DISTINCT "Tags" FROM "Configurations"
+    WHERE "ProjectId" = p_ProjectId AND "SourceConnectionId" = p_SourceConnectionId AND NOT "IsDeleted" AND COALESCE("Tags", '') <> '';
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetProjectConnectionBatchWizardEntry (ConnectionBatchesController): the batch with its project and connections.
+CREATE OR REPLACE FUNCTION "GetProjectConnectionBatchForWizard"(p_configurationId uuid)
+RETURNS TABLE ("ProjectId" uuid, "SourceConnectionId" integer, "DestinationConnectionId" integer, "ProjectName" text, "SourceConnectionName" text,
+    "DestinationConnectionName" text, "BatchName" text, "MigrationItemsBatchType" integer, "SourcePlatform" integer, "DestinationPlatform" integer,
+    "SourceDomain" text, "DestinationDomain" text, "SourceTestStatus" integer, "DestinationTestStatus" integer) AS $$
+    SELECT c."ProjectId", c."SourceConnectionId", c."DestinationConnectionId", COALESCE(p."Name", p."Domain"), s."Name", d."Name", c."Name",
+        COALESCE(c."MigrationItemsBatchType", 0)::integer, s."Platform", d."Platform", s."Domain", d."Domain", s."TestStatus", d."TestStatus"
+    FROM "Configurations" c JOIN "Projects" p ON p."Id" = c."ProjectId"
+    LEFT JOIN "PlatformConnections" s ON s."Id" = c."SourceConnectionId"
+    LEFT JOIN "PlatformConnections" d ON d."Id" = c."DestinationConnectionId"
+    WHERE c."Id" = p_configurationId;
+$$ LANGUAGE sql;
+
+-- ConfigurationRepositoryPostgre.GetConfigurationChangedFrom and GetParentConfigurationName (the services' cloud storage watchers).
+CREATE OR REPLACE FUNCTION "GetConfigurationsChangedSinceDate"(p_changedSinceDate timestamptz)
+RETURNS TABLE ("Id" uuid, "CustomerId" uuid, "Domain" text, "Configuration" text, "Name" text, "ParentConfigurationName" text) AS $$
+    SELECT c."Id", p."CustomerId", p."Domain", c."Configuration", c."Name", pc."Name"
+    FROM "Configurations" c JOIN "Projects" p ON p."Id" = c."ProjectId"
+    LEFT JOIN "Configurations" pc ON pc."Id" = c."ParentId"
+    WHERE c."ChangedOn" >= p_changedSinceDate AND NOT c."IsDeleted";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetParentConfigurationName"(p_configurationId uuid)
+RETURNS text AS $$
+    SELECT pc."Name" FROM "Configurations" c JOIN "Configurations" pc ON pc."Id" = c."ParentId" WHERE c."Id" = p_configurationId;
+$$ LANGUAGE sql;
+
+-- Files of a configuration (ConfigurationFileRepositoryPostgre Insert, Update, Delete, GetConfigurationFile; the batch copies copy them).
+-- Insert returns the new id; the configuration's change time follows unless skipped.
+CREATE OR REPLACE FUNCTION "InsertConfigurationFile"(p_ConfigurationId uuid, p_Name text, p_Data bytea, p_UserId uuid, p_EntryDate timestamptz,
+    p_SkipUpdateConfigurationFields boolean DEFAULT false)
+RETURNS integer AS $$
+    UPDATE "Configurations" SET "ChangedOn" = p_EntryDate, "ChangedBy" = p_UserId WHERE "Id" = p_ConfigurationId AND NOT COALESCE(p_SkipUpdateConfigurationFields, false);
+    INSERT INTO "ConfigurationFiles" ("ConfigurationId", "Name", "Data") VALUES (p_ConfigurationId, p_Name, p_Data) RETURNING "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdateConfigurationFile"(p_Id integer, p_ConfigurationId uuid, p_Name text, p_Data bytea, p_UserId uuid, p_EntryDate timestamptz)
+RETURNS void AS $$
+    UPDATE "ConfigurationFiles" SET "ConfigurationId" = p_ConfigurationId, "Name" = p_Name, "Data" = p_Data WHERE "Id" = p_Id;
+    UPDATE "Configurations" SET "ChangedOn" = p_EntryDate, "ChangedBy" = p_UserId WHERE "Id" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeleteConfigurationFile"(p_UserId uuid, p_EntryDate timestamptz, p_Id integer)
+RETURNS void AS $$
+    UPDATE "Configurations" SET "ChangedOn" = p_EntryDate, "ChangedBy" = p_UserId
+    WHERE "Id" = (SELECT "ConfigurationId" FROM "ConfigurationFiles" WHERE "Id" = p_Id);
+    DELETE FROM "ConfigurationFiles" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetConfigurationFile"(p_ConfigurationId uuid, p_Name text)
+RETURNS SETOF "ConfigurationFiles" AS $$
+    SELECT * FROM "ConfigurationFiles" WHERE "ConfigurationId" = p_ConfigurationId AND "Name" = p_Name ORDER BY "Id" LIMIT 1;
+$$ LANGUAGE sql;
+
+-- ProjectRepositoryPostgre.UpdateIncompleteProjectData (ConnectionsProjectController) and SetEstimate (DomainStatisticsController,
+-- the environment scan service).
+CREATE OR REPLACE FUNCTION "UpdateIncompleteProjectData"(p_ProjectId uuid, p_JsonData text)
+RETURNS void AS $$
+    UPDATE "Projects" SET "Data" = p_JsonData WHERE "Id" = p_ProjectId;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "SetProjectSizeToEstimate"(p_ResourceId uuid, p_SizeToEstimate double precision)
+RETURNS void AS $$
+    UPDATE "Projects" SET "SizeToEstimate" = p_SizeToEstimate WHERE "Id" = p_ResourceId;
+$$ LANGUAGE sql;
+
+-- ProjectRepositoryPostgre.GetProjectsByCustomerIdWithConfigurations (RemoteConnectionsController): the customer's projects that hold a configuration.
+CREATE OR REPLACE FUNCTION "GetProjectsWithConfigurations"(p_CustomerID uuid)
+RETURNS SETOF "Projects" AS $$
+    SELECT * FROM "Projects" p
+    WHERE p."CustomerId" = p_CustomerID AND EXISTS (SELECT 1 FROM "Configurations" c WHERE c."ProjectId" = p."Id" AND NOT c."IsDeleted")
+    ORDER BY p."CreatedOn";
+$$ LANGUAGE sql;
+
+-- ProjectConnectionRepositoryPostgre.GetProjectConnectionOverviewData (the batches page, the licence page): one row per batch of
+-- each of the project's connection pairs (a pair without batches gives one row without a batch).
+CREATE OR REPLACE FUNCTION "GetProjectConnectionBatchesOverview"(p_ProjectId uuid, p_CustomerId uuid)
+RETURNS TABLE ("ProjectConnectionId" integer, "ProjectId" uuid, "ProjectName" text, "ConfigurationId" uuid, "MigrationPhase" integer,
+    "BatchName" text, "CreatedOn" timestamptz, "MainBatchType" integer, "SourceDomain" text, "SourceName" text, "SourceConnectionId" integer,
+    "SourcePlatformId" integer, "DestinationDomain" text, "DestinationName" text, "DestinationConnectionId" integer, "DestinationPlatformId" integer,
+    "LicenseKey" text, "Tags" text, "BatchTypes" text, "Status" text, "Archive" integer) AS $$
+    SELECT pc."Id", p."Id", COALESCE(p."Name", p."Domain"), c."Id", c."MigrationPhase"::integer,
+        c."Name", c."CreatedOn", c."MigrationItemsBatchType"::integer, s."Domain", s."Name", s."Id",
+        s."Platform", d."Domain", d."Name", d."Id", d."Platform",
+        COALESCE(l."LicenseKey", ''), c."Tags", c."MigrationItemsBatchType"::text, c."Status",
+        (SELECT COUNT(*)::integer FROM "Archive" a WHERE a."ConfigurationId" = c."Id")
+    FROM "ProjectConnections" pc
+    JOIN "Projects" p ON p."Id" = pc."ProjectId"
+    LEFT JOIN "PlatformConnections" s ON s."Id" = pc."SourceConnectionId"
+    LEFT JOIN "PlatformConnections" d ON d."Id" = pc."DestinationConnectionId"
+    LEFT JOIN "ProjectLicenses" l ON l."ProjectId" = p."Id"
+    LEFT JOIN "Configurations" c ON c."ProjectId" = p."Id" AND c."SourceConnectionId" = pc."SourceConnectionId"
+        AND c."DestinationConnectionId" = pc."DestinationConnectionId" AND NOT c."IsDeleted" AND NOT c."IsDomainEnvScan"
+    WHERE p."Id" = p_ProjectId AND p."CustomerId" = p_CustomerId
+    ORDER BY pc."Id", c."CreatedOn";
+$$ LANGUAGE sql;
+
+-- Hosted platforms a customer has used (AvailableHostedPlatformRepositoryPostgre; ConnectionsManagementController.GetPlatformList reads them,
+-- ConfigurationAvailableHostedPlatformHelper adds them). Insert returns the new id.
+CREATE TABLE IF NOT EXISTS "AvailableHostedPlatforms" (
+    "Id" serial PRIMARY KEY,
+    "CustomerId" uuid NOT NULL,
+    "PlatformId" integer NOT NULL,
+    "ConnectionType" integer NOT NULL,
+    "CreatedOn" timestamptz NOT NULL DEFAULT (now())
+);
+
+CREATE OR REPLACE FUNCTION "GetAvailableHostedPlatformsByCustomerId"(p_CustomerId uuid)
+RETURNS SETOF "AvailableHostedPlatforms" AS $$
+    SELECT * FROM "AvailableHostedPlatforms" WHERE "CustomerId" = p_CustomerId ORDER BY "Id";
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "InsertAvailableHostedPlatform"(p_CustomerId uuid, p_PlatformId integer, p_ConnectionType integer, p_CreatedOn timestamptz)
+RETURNS integer AS $$
+    INSERT INTO "AvailableHostedPlatforms" ("CustomerId", "PlatformId", "ConnectionType", "CreatedOn")
+    VALUES (p_CustomerId, p_PlatformId, p_ConnectionType, COALESCE(p_CreatedOn, now())) RETURNING "Id";
+$$ LANGUAGE sql;
+
+-- MigrationItemRepositoryPostgre.ValidateItems (the configuration check of the projects and batch pages): whether an item is to be
+-- migrated (ref1), the import names that several items to migrate share (ref2) and those of them whose items differ in type (ref3).
+CREATE OR REPLACE PROCEDURE "MigrationItems_Validate"("p_ConfigurationId" uuid, INOUT ref1 refcursor, INOUT ref2 refcursor, INOUT ref3 refcursor)
+AS $$
+BEGIN
+    ref1 := 'MigrationItems_Validate_ref1';
+    OPEN ref1 FOR SELECT EXISTS (SELECT 1 FROM "ConfigurationMigrationItems" WHERE "ConfigurationId" = "p_ConfigurationId" AND "Migrate");
+    ref2 := 'MigrationItems_Validate_ref2';
+    OPEN ref2 FOR SELECT "ImportName" FROM "ConfigurationMigrationItems" WHERE "ConfigurationId" = "p_ConfigurationId" AND "Migrate"
+        GROUP BY "ImportName" HAVING COUNT(*) > 1 ORDER BY 1;
+    ref3 := 'MigrationItems_Validate_ref3';
+    OPEN ref3 FOR SELECT "ImportName" FROM "ConfigurationMigrationItems" WHERE "ConfigurationId" = "p_ConfigurationId" AND "Migrate"
+        GROUP BY "ImportName" HAVING COUNT(DISTINCT ("ExportType", "ImportType")) > 1 ORDER BY 1;
+END;
+$$ LANGUAGE plpgsql;

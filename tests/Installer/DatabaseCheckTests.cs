@@ -48,5 +48,14 @@ namespace Tests.Installer
 
             Assert.False(await SqlHelper.ValidateDatabase(target));
         }
+
+        /// <summary>Maintenance and upgrade go on over the platform database that the product's own scripts made.</summary>
+        [Fact]
+        public async Task DatabaseMadeByTheProductsScriptsIsAccepted()
+        {
+            var database = Tests.Data.StatsProcessorTests.NewMainDatabase();
+
+            Assert.True(await SqlHelper.ValidateDatabase(database.ConnectionString));
+        }
     }
 }

@@ -136,7 +136,7 @@ namespace PoweredBy.DataAccess.DbManager.Postgre
             {
                 connection.Open();
 
-                if (connection.ExecuteScalar<int>(IS_USER_EXISTS_QUERY, new { User = user }) > 0)
+                if (connection.ExecuteScalar<int>(IS_USER_EXISTS_QUERY, new { UserName = user }) > 0)
                 {
                     connection.Execute(string.Format(ALTER_USER_QUERY, user, connectionStringValues.Password));
                 }

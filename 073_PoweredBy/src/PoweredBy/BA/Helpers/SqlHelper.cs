@@ -71,7 +71,8 @@ public static class SqlHelper
 
     /// <summary>
     /// Returns true when the target database does not exist yet, or when it exists and has the
-    /// public tables AppliedScripts, Configurations and Users. Returns false when it exists without
+    /// public tables Roles, Configurations and Projects (as MainSqlDbManagerPostgre.EnsureDbUpToDate
+    /// makes them from the product's scripts). Returns false when it exists without
     /// them or on any PostgreSQL error.
     /// </summary>
     public static async Task<bool> ValidateDatabase(string connectionString)
@@ -104,11 +105,11 @@ public static class SqlHelper
                     var existingTables = targetConnection.Query<string>(tableQuery)
                                             .ToDictionary(t => t, t => t);
 
-                    var hasAppliedScripts = existingTables.ContainsKey("AppliedScripts");
+                    var hasRoles = existingTables.ContainsKey("Roles");
                     var hasConfigurations = existingTables.ContainsKey("Configurations");
-                    var hasUsers = existingTables.ContainsKey("Users");
+                    var hasProjects = existingTables.ContainsKey("Projects");
 
-                    return hasAppliedScripts && hasConfigurations && hasUsers;
+                    return hasRoles && hasConfigurations && hasProjects;
                 }
                 else
                 {
