@@ -93,5 +93,42 @@ namespace Tests.Web
             Assert.True(controller.UnlockUser(ben.Id.ToString()).GetAwaiter().GetResult().Status.Success);
             Assert.True(login.Authenticate("ben", "Secret-pass-12").Status.Success);
         }
+
+        /// <summary>
+        /// X2: a user signed in by the cloud (AuthController.Authenticate) is let in only for a
+        /// customer the platform database (PostgreSQL) holds; past that check the sign-in reads
+        /// the request's context through a hidden string (AuditRequestContext.cs:17), so a known
+        /// customer ends there, with the general failure.
+        /// </summary>
+        [Fact]
+        public void Cloud_sign_in_is_refused_for_a_customer_the_platform_does_not_hold()
+        {
+            var texts = new Texts();
+            Localizer.Init(texts);
+            var database = Tests.Data.StatsProcessorTests.NewMainDatabase();
+            var customers = new PoweredBy.DataAccess.PostgreRepositories.CustomerRepositoryPostgre(database, Portal.Retry());
+            var customer = new CustomerEntry { Id = Guid.NewGuid(), Name = "Contoso", Email = "it@contoso-x2.test" };
+            customers.Insert(customer);
+            var data = Fake<IDataAccessDependencies>.Create(new Dictionary<string, object> { ["CustomerRepository"] = customers, ["UserRepository"] = new Users() });
+            // The request's user before the sign-in: no user id yet.
+            var user = new PoweredBy.Common.UserInfoProvider();
+            user.SetCurrentUser(new UserInfo());
+            var controller = new AuthController(data, user, Fake<IAuditManager>.Create()) { Request = new System.Net.Http.HttpRequestMessage() };
+            var before = System.Threading.Thread.CurrentPrincipal;
+            System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity("cloud-user"), null);
+            try
+            {
+                var unknown = controller.Authenticate(new UserAdminModel { Login = "ann", CustomerId = Guid.NewGuid() });
+                Assert.Equal((false, "Customer_Missing_Message"), (unknown.IsAuthenticated, unknown.Message));
+
+                var known = controller.Authenticate(new UserAdminModel { Login = "ann", CustomerId = customer.Id });
+                Assert.Equal((false, "Authentication_Failed_Message"), (known.IsAuthenticated, known.Message));
+                Assert.Equal(("Contoso", "it@contoso-x2.test"), (customers.GetById(customer.Id).Name, customers.GetById(customer.Id).Email));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentPrincipal = before;
+            }
+        }
     }
 }

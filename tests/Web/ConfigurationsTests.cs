@@ -71,8 +71,9 @@ namespace Tests.Web
         /// <summary>
         /// X5 and X3: the users page makes a batch of the chosen users under the configuration
         /// (CreateBatchConfiguration, with the configuration's files); the projects page lists the
-        /// configuration with its batch, asks the service for the states of both, and
-        /// deletes it with its batch, items and files.
+        /// configuration with its batch (and the batches under it), asks the service for the states
+        /// of both, archives the project, and deletes the configuration with its batch, items and
+        /// files.
         /// </summary>
         [Fact]
         public async Task Batch_of_chosen_users_is_listed_with_its_configuration_and_deleted_with_it()
@@ -100,8 +101,14 @@ namespace Tests.Web
             Assert.True(list.Status.Success, list.Status.Message);
             var listed = Assert.Single(list.Value.Items);
             Assert.Equal((portal.ConfigurationId, true), (listed.Id, listed.IsNew));
+            var children = projects.GetChildConfigurations(new ParentConfigurationWithChildsDataTableParameters { ConfigurationId = portal.ConfigurationId, ProjectType = ProjectConfigurationType.All, DisplayLength = 10 });
+            Assert.True(children.Status.Success, children.Status.Message);
+            Assert.Equal(new[] { batch.Id, portal.ConfigurationId }.OrderBy(id => id), children.Value.Items.Select(c => c.Id).OrderBy(id => id));
             // The state of the configuration and its batch comes from the service (which answers a never started one as Uninitialized).
             Assert.True(projects.CheckConfigurationState(portal.ConfigurationId).Status.Success);
+            var archived = projects.AddProjectToArchive(portal.ProjectId);
+            Assert.True(archived.Status.Success, archived.Status.Message);
+            Assert.True(portal.Projects.GetById(portal.ProjectId).IsArchived);
 
             var deleted = await projects.DeleteConfiguration(new DeleteConfigurationParameters { ConfigurationId = portal.ConfigurationId });
             Assert.True(deleted.Status.Success);

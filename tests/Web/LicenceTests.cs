@@ -19,7 +19,8 @@ namespace Tests.Web
     /// through LicenseManager) about a key. A key the server does not confirm (here: the server
     /// cannot be reached from this machine) is refused: CheckLicense reports it not valid and shows
     /// no licence data, and applying it to a project (UpdateProjectLicense) keeps the project's
-    /// old key in PostgreSQL and tells the browser that no licence was applied.
+    /// old key in PostgreSQL and tells the browser that no licence was applied. The project's
+    /// licence page (GetLicenseByProject) reads the destination of its first connection pair.
     /// </summary>
     public class LicenceTests
     {
@@ -42,11 +43,8 @@ namespace Tests.Web
             var web = WebFakes.Web(database, context, new Dictionary<string, object>
             {
                 ["LicenseManager"] = new LicenseManager(new ServerLicenseVerifier(new MemoryCacheProvider()), projects),
-                // The project has no connections yet.
-                ["ProjectConnectionRepository"] = Fake<IProjectConnectionRepository>.Create(new Dictionary<string, object>
-                {
-                    ["GetProjectConnectionOverviewData"] = (Func<object[], object>)(_ => new List<ProjectConnectionBatchesOverviewEntry>())
-                })
+                ["ProjectConnectionRepository"] = new ProjectConnectionRepositoryPostgre(database, retry),
+                ["PlatformConnectionRepository"] = new PlatformConnectionRepositoryPostgre(database, retry),
             });
             var controller = WebFakes.Controller<LicenseController>(
                 Fake<IConfigControllerDependencies>.Create(new Dictionary<string, object> { ["CommonDependencies"] = web }), browser);
@@ -57,10 +55,19 @@ namespace Tests.Web
             Assert.Null(checkedKey.Value.Data);
             Assert.False(controller.CheckLicense(new LicenseCheckParameters { Key = " ", Domain = project.Domain }).Success);
 
+            // Without a connection pair the project has no destination to check the key against.
+            Assert.False(controller.GetLicenseByProject(project.Id).Success);
+            Assert.False(controller.UpdateProjectLicense(new ProjectLicenseUpdateParameters { ProjectId = project.Id, Key = key }).Success);
+            ConfigurationsTests.Connect(database, context.CustomerId, project.Id, context.UserId, project.Domain);
+
+            var page = controller.GetLicenseByProject(project.Id);
+            Assert.True(page.Success, page.Status.Message);
+            Assert.NotEqual(LicenseStatus.Valid, page.Value.State);
             var update = controller.UpdateProjectLicense(new ProjectLicenseUpdateParameters { ProjectId = project.Id, Key = key });
-            Assert.False(update.Success);
+            Assert.True(update.Success, update.Status.Message);
+            Assert.NotEqual(LicenseStatus.Valid, update.Value.LicenseInfo.State);
             Assert.Equal("old-key", projects.GetLicense(project.Id).LicenseKey);
-            Assert.Equal(new[] { false }, applied);
+            Assert.Equal(new[] { false, false }, applied);
         }
     }
 }
