@@ -1568,3 +1568,81 @@ BEGIN
         GROUP BY "ImportName" HAVING COUNT(DISTINCT ("ExportType", "ImportType")) > 1 ORDER BY 1;
 END;
 $$ LANGUAGE plpgsql;
+
+-- MigrationItemRepositoryPostgre.SetPriority (users and batch pages): one item's priority.
+CREATE OR REPLACE FUNCTION "MigrationItem_ChangePriority"(p_ConfigurationId uuid, p_Id integer, p_IsPriority boolean, p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    UPDATE "ConfigurationMigrationItems" SET "Priority" = p_IsPriority, "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
+    WHERE "ConfigurationId" = p_ConfigurationId AND "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- MigrationItemRepositoryPostgre.ChangeImportItemType (UsersController.MigrateItemPropertyChange): one kind of data (the lowercased
+-- column name, e.g. "mail") chosen or not for the given items.
+CREATE OR REPLACE FUNCTION "MigrationItem_ChangeMigrateItemTypeFlag"(p_ConfigurationId uuid, p_ArrayItems "Array"[], p_Selected boolean,
+    p_UpdateTs timestamptz, p_UserId uuid, p_MigrationItemType text)
+RETURNS void AS $$
+    UPDATE "ConfigurationMigrationItems" SET
+        "Mail" = CASE WHEN p_MigrationItemType = 'mail' THEN p_Selected ELSE "Mail" END,
+        "Contacts" = CASE WHEN p_MigrationItemType = 'contacts' THEN p_Selected ELSE "Contacts" END,
+        "Tasks" = CASE WHEN p_MigrationItemType = 'tasks' THEN p_Selected ELSE "Tasks" END,
+        "Drive" = CASE WHEN p_MigrationItemType = 'drive' THEN p_Selected ELSE "Drive" END,
+        "Channels" = CASE WHEN p_MigrationItemType = 'channels' THEN p_Selected ELSE "Channels" END,
+        "Calendar" = CASE WHEN p_MigrationItemType = 'calendar' THEN p_Selected ELSE "Calendar" END,
+        "Sites" = CASE WHEN p_MigrationItemType = 'sites' THEN p_Selected ELSE "Sites" END,
+        "Notes" = CASE WHEN p_MigrationItemType = 'notes' THEN p_Selected ELSE "Notes" END,
+        "LinksParser" = CASE WHEN p_MigrationItemType = 'linksparser' THEN p_Selected ELSE "LinksParser" END,
+        "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
+    WHERE "ConfigurationId" = p_ConfigurationId AND "Id" IN (SELECT a."Id" FROM unnest(p_ArrayItems) a);
+$$ LANGUAGE sql;
+
+-- MigrationItemRepositoryPostgre.ChangeImportType (UserManager.MigrationTypeChange): the items' import type with the kinds of data that
+-- type migrates (p_Flags, MigrationItemFlags: 1 mail, 2 calendar, 4 contacts, 8 drive, 16 notes, 32 sites, 64 tasks).
+CREATE OR REPLACE FUNCTION "MigrationItem_ChangeImportType"(p_ConfigurationId uuid, p_ArrayItems "Array"[], p_ImportType integer, p_Flags integer,
+    p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    UPDATE "ConfigurationMigrationItems" SET "ImportType" = p_ImportType,
+        "Mail" = p_Flags & 1 <> 0, "Calendar" = p_Flags & 2 <> 0, "Contacts" = p_Flags & 4 <> 0, "Drive" = p_Flags & 8 <> 0,
+        "Notes" = p_Flags & 16 <> 0, "Sites" = p_Flags & 32 <> 0, "Tasks" = p_Flags & 64 <> 0,
+        "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
+    WHERE "ConfigurationId" = p_ConfigurationId AND "Id" IN (SELECT a."Id" FROM unnest(p_ArrayItems) a);
+$$ LANGUAGE sql;
+
+-- MigrationItemRepositoryPostgre.DeleteMigrationItemsNotType (ConnectionBatchesController): the items of other export types go.
+CREATE OR REPLACE FUNCTION "MigrationItem_DeleteWhereNotType"(p_ConfigurationId uuid, p_ExportType integer, p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    DELETE FROM "ConfigurationMigrationItems" WHERE "ConfigurationId" = p_ConfigurationId AND "ExportType" <> p_ExportType;
+    UPDATE "Configurations" SET "ChangedOn" = p_UpdateTs, "ChangedBy" = p_UserId WHERE "Id" = p_ConfigurationId;
+$$ LANGUAGE sql;
+
+-- MigrationItemRepositoryPostgre.GetByIds (the automation API's item changes): the given items of the configuration.
+CREATE OR REPLACE FUNCTION "GetConfigurationMigrationItemsByIds"(p_ConfigurationId uuid, p_ArrayItems "Array"[])
+RETURNS SETOF "ConfigurationMigrationItems" AS $$
+    SELECT * FROM "ConfigurationMigrationItems"
+    WHERE "ConfigurationId" = p_ConfigurationId AND "Id" IN (SELECT a."Id" FROM unnest(p_ArrayItems) a)
+    ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- MigrationItemRepositoryPostgre.InsertMigrationItems (ConfigurationCreatorHelper) and UpdateMigrationItems (MigrationApiController.UpdateItems):
+-- the given items added, or the stored ones (by id) changed, as MigrationItem_Update does with the whole list.
+CREATE OR REPLACE FUNCTION "MigrationItem_Insert"(p_ConfigurationId uuid, p_MigrationItems "MigrationItems"[], p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    INSERT INTO "ConfigurationMigrationItems" ("IdField", "ConfigurationId", "Migrate", "ExportName", "Name", "Description", "ImportName", "Priority",
+        "Password", "DocumentsPath", "DocumentsDestinationPath", "ArchivePath", "Mail", "Contacts", "Tasks", "Drive", "Channels", "Calendar", "Sites",
+        "Notes", "ObjectRef", "ImportObjectRef", "LinksParser", "ExportType", "ImportType", "ChangedBy", "ChangeTime")
+    SELECT i."IdField", p_ConfigurationId, i."Migrate", i."ExportName", i."Name", i."Description", i."ImportName", i."Priority",
+        COALESCE(i."Password", ''), i."DocumentsPath", i."DocumentsDestinationPath", i."ArchivePath", i."Mail", i."Contacts", i."Tasks", i."Drive",
+        i."Channels", i."Calendar", i."Sites", i."Notes", i."ObjectRef", i."ImportObjectRef", i."LinksParser", i."ExportType", i."ImportType", p_UserId, p_UpdateTs
+    FROM unnest(p_MigrationItems) i;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "MigrationItem_Change"(p_ConfigurationId uuid, p_MigrationItems "MigrationItems"[], p_UpdateTs timestamptz, p_UserId uuid)
+RETURNS void AS $$
+    UPDATE "ConfigurationMigrationItems" m SET "IdField" = i."IdField", "Migrate" = i."Migrate", "ExportName" = i."ExportName", "Name" = i."Name",
+        "Description" = i."Description", "ImportName" = i."ImportName", "Priority" = i."Priority", "Password" = COALESCE(i."Password", ''),
+        "DocumentsPath" = i."DocumentsPath", "DocumentsDestinationPath" = i."DocumentsDestinationPath", "ArchivePath" = i."ArchivePath",
+        "Mail" = i."Mail", "Contacts" = i."Contacts", "Tasks" = i."Tasks", "Drive" = i."Drive", "Channels" = i."Channels", "Calendar" = i."Calendar",
+        "Sites" = i."Sites", "Notes" = i."Notes", "ObjectRef" = i."ObjectRef", "ImportObjectRef" = i."ImportObjectRef", "LinksParser" = i."LinksParser",
+        "ExportType" = i."ExportType", "ImportType" = i."ImportType", "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
+    FROM unnest(p_MigrationItems) i
+    WHERE m."ConfigurationId" = p_ConfigurationId AND m."Id" = i."id";
+$$ LANGUAGE sql;

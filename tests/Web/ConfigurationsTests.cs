@@ -119,6 +119,31 @@ namespace Tests.Web
         }
 
         /// <summary>
+        /// X5 users page: the grid puts a user first (ItemPriorityChange), leaves out one kind of
+        /// data of a user (MigrateItemPropertyChange, which answers the count still to migrate) and
+        /// changes a user's type to a resource (MigrationTypeChange).
+        /// </summary>
+        [Fact]
+        public void Users_page_changes_priority_data_kinds_and_type_of_the_items()
+        {
+            Localizer.Init(new AdminUsersTests.Texts());
+            var portal = NewPortal();
+            var items = portal.Items.GetByConfigurationId(portal.ConfigurationId).ToDictionary(i => i.ExportName);
+            var page = WebFakes.Controller<UsersController>(portal.Users, portal.Web, portal.Cache, portal.Configurations);
+
+            Assert.True(page.ItemPriorityChange(new PoweredBy.Web.Models.Users.UserPriorityChangeModel { Id = items["bob"].Id, IsPriority = true }).Status.Success);
+            var changed = page.MigrateItemPropertyChange(new MigrationItemChangeModel { Ids = new List<int> { items["ann"].Id }, Migrate = false, Type = "Mail" });
+            Assert.True(changed.Status.Success, changed.Status.Message);
+            Assert.Equal(2, changed.Value);
+            var typed = page.MigrationTypeChange(new ImportTypeChangeModel { Ids = new List<int> { items["bob"].Id }, ImportType = UserType.Resource });
+            Assert.True(typed.Status.Success, typed.Status.Message);
+
+            var stored = portal.Items.GetByConfigurationId(portal.ConfigurationId).ToDictionary(i => i.ExportName);
+            Assert.Equal((false, false, UserType.User), (stored["ann"].Mail, stored["ann"].Priority, stored["ann"].ImportType));
+            Assert.Equal((true, UserType.Resource), (stored["bob"].Priority, stored["bob"].ImportType));
+        }
+
+        /// <summary>
         /// X4 connection pages: the batches page shows the project's connection pair with its
         /// batch, keeps the user's column choice, and copies the batch with its items (the copy
         /// beside the original, its database made by the service); the connections page lists the
