@@ -1230,6 +1230,14 @@ RETURNS SETOF "Customers" AS $$
     SELECT * FROM "Customers" ORDER BY "Name";
 $$ LANGUAGE sql;
 
+-- CustomerRepositoryPostgre.Update (the tools service's centralised logging switch).
+CREATE OR REPLACE FUNCTION "UpdateCustomer"(p_Id uuid, p_Name text, p_Email text, p_Address text, p_Phone text, p_CloudLoggingUrl text)
+RETURNS void AS $$
+    UPDATE "Customers" SET "Name" = p_Name, "Email" = p_Email, "Address" = p_Address, "Phone" = p_Phone, "CloudLoggingUrl" = p_CloudLoggingUrl
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+-- CustomerRepositoryPostgre.Insert (the installer's first customer, 073 WebUserCreator).
 CREATE OR REPLACE FUNCTION "InsertCustomer"(p_Id uuid, p_Name text, p_Email text, p_Address text, p_Phone text, p_CloudLoggingUrl text)
 RETURNS void AS $$
     INSERT INTO "Customers" ("Id", "Name", "Email", "Address", "Phone", "CloudLoggingUrl")
@@ -1531,6 +1539,31 @@ RETURNS TABLE ("ProjectConnectionId" integer, "ProjectId" uuid, "ProjectName" te
     WHERE p."Id" = p_ProjectId AND p."CustomerId" = p_CustomerId
     ORDER BY pc."Id", c."CreatedOn";
 $$ LANGUAGE sql;
+
+-- ProjectConnectionRepositoryPostgre.GetById/GetAll (ConnectionBatchesController.RemoveProjectConnection, ConfigurationToConnectionHelper).
+CREATE OR REPLACE FUNCTION "GetProjectConnections"(p_Id integer)
+RETURNS SETOF "ProjectConnections" AS $$
+    SELECT * FROM "ProjectConnections" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "GetProjectConnections"()
+RETURNS SETOF "ProjectConnections" AS $$
+    SELECT * FROM "ProjectConnections" ORDER BY "Id";
+$$ LANGUAGE sql;
+
+-- ProjectConnectionRepositoryPostgre.Delete (ConnectionBatchesController.RemoveProjectConnection; the service's clean-up of a project
+-- deleted from the archive, ProjectCleanup, after its configurations): a pair that batches still use is refused.
+CREATE OR REPLACE FUNCTION "DeleteProjectConnection"(p_Id integer)
+RETURNS void AS $$
+BEGIN
+    IF EXISTS (SELECT 1 FROM "ProjectConnections" pc JOIN "Configurations" c ON c."ProjectId" = pc."ProjectId"
+               AND c."SourceConnectionId" = pc."SourceConnectionId" AND c."DestinationConnectionId" = pc."DestinationConnectionId"
+               WHERE pc."Id" = p_Id) THEN
+        RAISE EXCEPTION 'The project connection % is used by batches', p_Id;
+    END IF;
+    DELETE FROM "ProjectConnections" WHERE "Id" = p_Id;
+END;
+$$ LANGUAGE plpgsql;
 
 -- Hosted platforms a customer has used (AvailableHostedPlatformRepositoryPostgre; ConnectionsManagementController.GetPlatformList reads them,
 -- ConfigurationAvailableHostedPlatformHelper adds them). Insert returns the new id.

@@ -147,7 +147,8 @@ namespace Tests.Web
         /// X4 connection pages: the batches page shows the project's connection pair with its
         /// batch, keeps the user's column choice, and copies the batch with its items (the copy
         /// beside the original, its database made by the service); the connections page lists the
-        /// batches of each connection; the project wizard keeps its unfinished data.
+        /// batches of each connection; the project wizard keeps its unfinished data; a connection
+        /// pair is removed from the project only while no batch uses it and another pair remains.
         /// </summary>
         [Fact]
         public void Connection_pages_show_copy_and_list_the_batches_of_the_project_connections()
@@ -188,6 +189,14 @@ namespace Tests.Web
             var wizard = WebFakes.Controller<ConnectionsProjectController>(clients, portal.Cache, connections, portal.Projects, portal.Config(clients), portal.Data(), pairs);
             Assert.True(wizard.UpdateIncompleteProjectData(new IncompleteProjectData { ProjectId = portal.ProjectId, SourceConnectionId = source }).Status.Success);
             Assert.Contains($"\"SourceConnectionId\":{source}", portal.Projects.GetById(portal.ProjectId).Data);
+
+            // A second pair without batches can be removed; the pair that batches use, and then the last pair, cannot.
+            Connect(_service.Database, portal.Context.CustomerId, portal.ProjectId, portal.Context.UserId, "fabrikam-x4.test");
+            var pairIds = pairs.GetProjectConnectionsByProjectId(portal.ProjectId).Select(p => p.Id).ToList();
+            Assert.False(batches.RemoveProjectConnection(pairIds[0]).Status.Success);
+            Assert.True(batches.RemoveProjectConnection(pairIds[1]).Status.Success);
+            Assert.Equal(new[] { pairIds[0] }, pairs.GetProjectConnectionsByProjectId(portal.ProjectId).Select(p => p.Id));
+            Assert.False(batches.RemoveProjectConnection(pairIds[0]).Status.Success);
         }
 
         /// <summary>
