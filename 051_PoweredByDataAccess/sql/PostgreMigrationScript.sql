@@ -479,27 +479,16 @@ $$ LANGUAGE sql;
 CREATE OR REPLACE FUNCTION "MigrationItem_Update"(p_ConfigurationId uuid, p_MigrationItems "MigrationItems"[], p_UpdateTs timestamptz,
     p_UserId uuid, p_SkipUpdateConfigurationFields boolean)
 RETURNS void AS $$
+BEGIN
     DELETE FROM "ConfigurationMigrationItems" m WHERE m."ConfigurationId" = p_ConfigurationId
         AND m."Id" NOT IN (SELECT COALESCE(i."id", 0) FROM unnest(p_MigrationItems) i);
-    UPDATE "ConfigurationMigrationItems" m SET "IdField" = i."IdField", "Migrate" = i."Migrate", "ExportName" = i."ExportName", "Name" = i."Name",
-        "Description" = i."Description", "ImportName" = i."ImportName", "Priority" = i."Priority", "Password" = COALESCE(i."Password", ''),
-        "DocumentsPath" = i."DocumentsPath", "DocumentsDestinationPath" = i."DocumentsDestinationPath", "ArchivePath" = i."ArchivePath",
-        "Mail" = i."Mail", "Contacts" = i."Contacts", "Tasks" = i."Tasks", "Drive" = i."Drive", "Channels" = i."Channels", "Calendar" = i."Calendar",
-        "Sites" = i."Sites", "Notes" = i."Notes", "ObjectRef" = i."ObjectRef", "ImportObjectRef" = i."ImportObjectRef", "LinksParser" = i."LinksParser",
-        "ExportType" = i."ExportType", "ImportType" = i."ImportType", "ChangedBy" = p_UserId, "ChangeTime" = p_UpdateTs
-    FROM unnest(p_MigrationItems) i
-    WHERE m."ConfigurationId" = p_ConfigurationId AND m."Id" = i."id";
-    INSERT INTO "ConfigurationMigrationItems" ("IdField", "ConfigurationId", "Migrate", "ExportName", "Name", "Description", "ImportName", "Priority",
-        "Password", "DocumentsPath", "DocumentsDestinationPath", "ArchivePath", "Mail", "Contacts", "Tasks", "Drive", "Channels", "Calendar", "Sites",
-        "Notes", "ObjectRef", "ImportObjectRef", "LinksParser", "ExportType", "ImportType", "ChangedBy", "ChangeTime")
-    SELECT i."IdField", p_ConfigurationId, i."Migrate", i."ExportName", i."Name", i."Description", i."ImportName", i."Priority",
-        COALESCE(i."Password", ''), i."DocumentsPath", i."DocumentsDestinationPath", i."ArchivePath", i."Mail", i."Contacts", i."Tasks", i."Drive",
-        i."Channels", i."Calendar", i."Sites", i."Notes", i."ObjectRef", i."ImportObjectRef", i."LinksParser", i."ExportType", i."ImportType", p_UserId, p_UpdateTs
-    FROM unnest(p_MigrationItems) i
-    WHERE COALESCE(i."id", 0) = 0;
+    -- MigrationItem_Change and MigrationItem_Insert (below, with the configuration functions of issue 25).
+    PERFORM "MigrationItem_Change"(p_ConfigurationId, p_MigrationItems, p_UpdateTs, p_UserId);
+    PERFORM "MigrationItem_Insert"(p_ConfigurationId, ARRAY(SELECT i FROM unnest(p_MigrationItems) i WHERE COALESCE(i."id", 0) = 0), p_UpdateTs, p_UserId);
     UPDATE "Configurations" SET "ChangedOn" = p_UpdateTs, "ChangedBy" = p_UserId
     WHERE "Id" = p_ConfigurationId AND NOT COALESCE(p_SkipUpdateConfigurationFields, false);
-$$ LANGUAGE sql;
+END;
+$$ LANGUAGE plpgsql;
 
 -- Files stored with a configuration (ConfigurationFileRepositoryPostgre; ConfigurationFilesManager.SynchronizeProjectFiles).
 CREATE TABLE IF NOT EXISTS "ConfigurationFiles" (
@@ -1656,7 +1645,7 @@ RETURNS SETOF "ConfigurationMigrationItems" AS $$
 $$ LANGUAGE sql;
 
 -- MigrationItemRepositoryPostgre.InsertMigrationItems (ConfigurationCreatorHelper) and UpdateMigrationItems (MigrationApiController.UpdateItems):
--- the given items added, or the stored ones (by id) changed, as MigrationItem_Update does with the whole list.
+-- the given items added, or the stored ones (by id) changed; MigrationItem_Update does both with the whole list.
 CREATE OR REPLACE FUNCTION "MigrationItem_Insert"(p_ConfigurationId uuid, p_MigrationItems "MigrationItems"[], p_UpdateTs timestamptz, p_UserId uuid)
 RETURNS void AS $$
     INSERT INTO "ConfigurationMigrationItems" ("IdField", "ConfigurationId", "Migrate", "ExportName", "Name", "Description", "ImportName", "Priority",
