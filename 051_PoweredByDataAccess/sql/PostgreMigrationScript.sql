@@ -1445,15 +1445,7 @@ RETURNS TABLE ("ProjectId" uuid, "SourceConnectionId" integer, "DestinationConne
     WHERE c."Id" = p_configurationId;
 $$ LANGUAGE sql;
 
--- ConfigurationRepositoryPostgre.GetConfigurationChangedFrom and GetParentConfigurationName (the services' cloud storage watchers).
-CREATE OR REPLACE FUNCTION "GetConfigurationsChangedSinceDate"(p_changedSinceDate timestamptz)
-RETURNS TABLE ("Id" uuid, "CustomerId" uuid, "Domain" text, "Configuration" text, "Name" text, "ParentConfigurationName" text) AS $$
-    SELECT c."Id", p."CustomerId", p."Domain", c."Configuration", c."Name", pc."Name"
-    FROM "Configurations" c JOIN "Projects" p ON p."Id" = c."ProjectId"
-    LEFT JOIN "Configurations" pc ON pc."Id" = c."ParentId"
-    WHERE c."ChangedOn" >= p_changedSinceDate AND NOT c."IsDeleted";
-$$ LANGUAGE sql;
-
+-- ConfigurationRepositoryPostgre.GetParentConfigurationName (the secondary's cloud trace, CloudStorageTraceFilesWatcher).
 CREATE OR REPLACE FUNCTION "GetParentConfigurationName"(p_configurationId uuid)
 RETURNS text AS $$
     SELECT pc."Name" FROM "Configurations" c JOIN "Configurations" pc ON pc."Id" = c."ParentId" WHERE c."Id" = p_configurationId;
@@ -1553,27 +1545,6 @@ BEGIN
     DELETE FROM "ProjectConnections" WHERE "Id" = p_Id;
 END;
 $$ LANGUAGE plpgsql;
-
--- Hosted platforms a customer has used (AvailableHostedPlatformRepositoryPostgre; ConnectionsManagementController.GetPlatformList reads them,
--- ConfigurationAvailableHostedPlatformHelper adds them). Insert returns the new id.
-CREATE TABLE IF NOT EXISTS "AvailableHostedPlatforms" (
-    "Id" serial PRIMARY KEY,
-    "CustomerId" uuid NOT NULL,
-    "PlatformId" integer NOT NULL,
-    "ConnectionType" integer NOT NULL,
-    "CreatedOn" timestamptz NOT NULL DEFAULT (now())
-);
-
-CREATE OR REPLACE FUNCTION "GetAvailableHostedPlatformsByCustomerId"(p_CustomerId uuid)
-RETURNS SETOF "AvailableHostedPlatforms" AS $$
-    SELECT * FROM "AvailableHostedPlatforms" WHERE "CustomerId" = p_CustomerId ORDER BY "Id";
-$$ LANGUAGE sql;
-
-CREATE OR REPLACE FUNCTION "InsertAvailableHostedPlatform"(p_CustomerId uuid, p_PlatformId integer, p_ConnectionType integer, p_CreatedOn timestamptz)
-RETURNS integer AS $$
-    INSERT INTO "AvailableHostedPlatforms" ("CustomerId", "PlatformId", "ConnectionType", "CreatedOn")
-    VALUES (p_CustomerId, p_PlatformId, p_ConnectionType, COALESCE(p_CreatedOn, now())) RETURNING "Id";
-$$ LANGUAGE sql;
 
 -- MigrationItemRepositoryPostgre.ValidateItems (the configuration check of the projects and batch pages): whether an item is to be
 -- migrated (ref1), the import names that several items to migrate share (ref2) and those of them whose items differ in type (ref3).
