@@ -1398,7 +1398,7 @@ RETURNS TABLE ("Id" uuid, "Name" text) AS $$
 $$ LANGUAGE sql;
 
 -- ConfigurationRepositoryPostgre.UpdateConnectionsIds and MarkConfigurationAsUpgraded (ConfigurationToConnectionHelper: a configuration
--- waiting for its connections, UpgradeState 1, gets them and is marked upgraded, 2).
+-- that waits for its connections has UpgradeState 1; it gets them and is then marked upgraded, 2).
 CREATE OR REPLACE FUNCTION "UpdateConfigurationConnectionsIds"(p_Id uuid, p_SourceConnectionId integer, p_DestinationConnectionId integer)
 RETURNS void AS $$
     UPDATE "Configurations" SET "SourceConnectionId" = p_SourceConnectionId, "DestinationConnectionId" = p_DestinationConnectionId WHERE "Id" = p_Id;
