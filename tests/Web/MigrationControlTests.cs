@@ -67,13 +67,21 @@ namespace Tests.Web
         /// X7: the start of a project with no licence key is refused by the licence check before
         /// anything reaches the service, which then holds no migration of it; a stop of the idle
         /// migration asks the service for its state and is answered with the "trying to stop"
-        /// notice.
+        /// notice. The progress page (GetTotalMigrationDataModel, with the portal's mapper and
+        /// statistics reader) then shows the migration's performance history (a row of
+        /// "MigrationProcessHistory", which the test writes: no code of this repository does) as
+        /// the last item of its chart, and its latest entry's rates in the summary.
         /// </summary>
         [Fact]
         public async Task Start_without_licence_is_refused_and_stop_of_an_idle_migration_is_noticed()
         {
             Localizer.Init(new AdminUsersTests.Texts());
-            var portal = Portal.Of(_service.Database, ImapToS3());
+            var container = WebFakes.Container(_service.Database);
+            var portal = Portal.Of(_service.Database, ImapToS3(), new Dictionary<string, object>
+            {
+                ["Mapper"] = Autofac.ResolutionExtensions.Resolve<AutoMapper.IMapper>(container),
+                ["TotalStatisticsFactory"] = Autofac.ResolutionExtensions.Resolve<mireza.Migration.Core.TotalStats.ITotalStatisticsFactory>(container),
+            });
             var clients = _service.Clients();
             var page = WebFakes.Controller<ProgressController>(portal.Users, portal.Config(clients), portal.Data(), portal.Cache, clients);
 
@@ -86,6 +94,28 @@ namespace Tests.Web
 
             var stop = page.StopMigration(portal.ConfigurationId);
             Assert.True(stop.Status.Success, stop.Status.Message + "\n" + _service.Service.Log());
+
+            // The migration's databases as the primary creates them for a saved configuration.
+            var id = portal.ConfigurationId.ToString();
+            Tests.Service.MigrationFlowTests.CreateMigrationDatabases(_service.Database,
+                new PoweredBy.Common.Models.StartMigrationData { CustomerId = portal.Context.CustomerId, SerializedConfigurationData = portal.Configurations.GetById(portal.ConfigurationId).Configuration }, portal.ConfigurationId);
+            using (var connection = _service.Database.CreateConnection())
+            {
+                Dapper.SqlMapper.Execute(connection, "INSERT INTO \"MigrationProcessHistory\" (\"MigrationProcessId\", \"Date\", \"CurrentUsers\", \"CurrentExport\", \"AverageExport\") VALUES (@id, @date, 2, 4.2, 1.5)",
+                    new { id, date = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc) });
+            }
+            var data = Fake<PoweredBy.Domain.Interfaces.IDataAccessDependencies>.Create(new Dictionary<string, object>
+                { ["MigrationProcessRepository"] = new PoweredBy.DataAccess.PostgreRepositories.MigrationProcessRepositoryPostgre(_service.Database, Portal.Retry()) });
+            var progress = WebFakes.Controller<ProgressController>(portal.Users, portal.Config(clients), data, portal.Cache, clients);
+
+            var total = progress.GetTotalMigrationDataModel(portal.ConfigurationId, await clients.BuildPrimaryMigrationServiceClient().GetMigrationProcessStateInfo(id));
+
+            var history = total.ProcessHistory.Items;
+            Assert.Equal(21, history.Count);
+            Assert.Equal((2L, 4.2, 1.5), (history.Last().CurrentUsers, history.Last().CurrentExport, history.Last().AverageExport));
+            Assert.Contains("2026", history.Last().DateTime);
+            Assert.Equal(Math.Round(4.2 * 1.3, 2), total.ProcessHistory.AverageExportMax);
+            Assert.Equal("01.50 GB/hr", total.TotalStatistics.Summary.AverageExport);
         }
     
         /// <summary>

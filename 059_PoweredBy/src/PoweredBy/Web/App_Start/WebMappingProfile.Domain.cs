@@ -7,7 +7,9 @@ namespace PoweredBy.Web.App_Start
         /// only the old static configuration (AutoMapperConfigurationEx) had: a published
         /// notification is stored as a NotificationEntry (as the service's DomainMappingProfile
         /// does), a stored archive is listed as an ArchiveModel, and the total statistics go to their
-        /// stored entry and from it to the API's model.
+        /// stored entry and from it to the API's model; the progress page's history entries become its
+        /// chart items (the item's DateTime from the entry's Date), and a stored migration item a
+        /// row of the users grid (CreateUserModel).
         /// </summary>
         partial void MapDomainModels()
         {
@@ -25,6 +27,11 @@ namespace PoweredBy.Web.App_Start
             CreateMap<mireza.Migration.Core.TotalStatistics, PoweredBy.DataAccess.Models.TotalStatisticEntry>();
             CreateMap<PoweredBy.DataAccess.Models.TotalStatisticEntry, PoweredBy.Domain.Models.Statistics.TotalStatisticsModel>();
             CreateMap<PoweredBy.DataAccess.Models.TotalStatisticEntry, PoweredBy.Domain.Models.Statistics.TotalStatisticsData>().ReverseMap();
+            CreateMap<PoweredBy.DataAccess.Models.MigrationProcessHistoryEntry, PoweredBy.Web.Models.Statistics.MigrationProcessHistoryItemModel>()
+                .ForMember(dest => dest.DateTime, source => source.MapFrom(arg => arg.Date));
+
+            CreateMap<PoweredBy.DataAccess.Models.MigrationItem, PoweredBy.Web.Models.Users.UserModel>().ConvertUsing(item => CreateUserModel<PoweredBy.Web.Models.Users.UserModel>(item));
+            CreateMap<PoweredBy.DataAccess.Models.MigrationItem, PoweredBy.Web.Models.Users.UserPreviewModel>().ConvertUsing(item => CreateUserModel<PoweredBy.Web.Models.Users.UserPreviewModel>(item));
         }
     }
 }
