@@ -73,7 +73,7 @@ namespace Tests.Web
         /// the last item of its chart, and its latest entry's rates in the summary.
         /// </summary>
         [Fact]
-        public async Task Start_without_licence_is_refused_and_stop_of_an_idle_migration_is_noticed()
+        public async Task Start_without_licence_is_refused_stop_is_noticed_and_the_progress_page_shows_its_history()
         {
             Localizer.Init(new AdminUsersTests.Texts());
             var container = WebFakes.Container(_service.Database);
