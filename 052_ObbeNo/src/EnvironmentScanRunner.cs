@@ -217,9 +217,9 @@ internal sealed partial class EnvironmentScanRunner
     private async Task RunScanTask(BaseScanEnvironmentOptions options)
     {
         var folderContext = new DbContextInitializeParams(_configuration).FolderContext;
-        DirectoryInfo historyFolder = Directory.CreateDirectory(folderContext.GetEnvironmentScanHistoryFolder(_configuration.ApplicationName));
+        DirectoryInfo historyFolder = Directory.CreateDirectory(new mireza.Migration.Core.StorageLocationManager.StorageLocationManager().GetEnvironmentScanReportHistoryFolder(_environmentScanRequest.CustomerId, _environmentScanRequest.ConfigurationId.ToString()));
         _scanReportHistoryDestinationFolder = historyFolder.FullName;
-        string reportZipPath = folderContext.GetEnvironmentScanRootFolder(_configuration.ApplicationName);
+        string reportZipPath = options.OutputFolderPath;
 
         (List<string> FailedEmailUsers, List<string> FailedFileUsers) failedUsers = (new List<string>(), new List<string>());
         if (options.RetryFailedUsers)

@@ -100,6 +100,7 @@ namespace Tests.Web
         /// the gRPC client) is found by the page's GetReportInfo and downloaded by DownloadReport:
         /// the EnvironmentReportScan.zip the service left in the report folder of the storage
         /// location manager that the portal's container registers, holding the user's mail report.
+        /// A second scan keeps the first one's zip in the history that GetDataHistory lists.
         /// </summary>
         [Fact]
         public async Task Scan_run_by_the_service_is_found_and_downloaded_by_the_page()
@@ -126,29 +127,45 @@ namespace Tests.Web
             using (var service = await MigrationServiceTests.RunningService.Start(database))
             {
                 var primary = new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, retry)).BuildPrimaryMigrationServiceClient();
-                await primary.StartEnvironmentScan(new EnvironmentScanRequest
+                // Two scans, each waited for until its own start is stored as completed.
+                DateTime? previousStart = null;
+                for (var scan = 0; scan < 2; scan++)
                 {
-                    ConfigurationId = stored.ConfigurationId, CustomerId = stored.CustomerId, UserId = stored.UserId, ExportDomainName = "source.test",
-                    Options = new ImapScanEnvironmentOptions { ScanSourceOption = ScanSourceOption.Email, MaxThreads = 1 }
-                });
-                for (var i = 0; i < 90 && scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap)?.Status != EnvironmentScannerStatus.Completed; i++)
-                {
-                    await Task.Delay(2000);
+                    await primary.StartEnvironmentScan(new EnvironmentScanRequest
+                    {
+                        ConfigurationId = stored.ConfigurationId, CustomerId = stored.CustomerId, UserId = stored.UserId, ExportDomainName = "source.test",
+                        Options = new ImapScanEnvironmentOptions { ScanSourceOption = ScanSourceOption.Email, MaxThreads = 1 }
+                    });
+                    Func<bool> completed = () => scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap) is { Status: EnvironmentScannerStatus.Completed } entry && entry.Start != previousStart;
+                    for (var i = 0; i < 90 && !completed(); i++)
+                    {
+                        await Task.Delay(2000);
+                    }
+                    Assert.True(completed(), service.Log());
+                    previousStart = scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap).Start;
                 }
-                Assert.True(scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap)?.Status == EnvironmentScannerStatus.Completed, service.Log());
             }
 
             var controller = Page(database, stored, WebFakes.Container(database).Resolve<IStorageLocationManager>());
+            Func<Stream, string> mailReport = stream =>
+            {
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(stream))
+                using (var reader = new StreamReader(zip.GetInputStream(zip.GetEntry("EnvironmentScan_MailReport.csv"))))
+                {
+                    return reader.ReadToEnd();
+                }
+            };
+            // The second scan moved the first one's zip to the history that the page lists.
+            var history = controller.GetDataHistory(stored.ConfigurationId);
+            Assert.True(history.Status.Success, history.Status.Message);
+            Assert.StartsWith("environmentScan.report_", Assert.Single(history.Value.PreviousItems).Name);
+            Assert.Contains(ImapConnectorTests.User + ",1,", mailReport(File.OpenRead(history.Value.PreviousItems[0].Location)));
             var info = controller.GetReportInfo(stored.ConfigurationId);
             Assert.True(info.Status.Success, info.Status.Message);
             Assert.Equal("EnvironmentReportScan.zip", Newtonsoft.Json.Linq.JObject.FromObject(info.Value)["Name"].ToString());
             var download = await controller.DownloadReport(stored.ConfigurationId);
             Assert.Equal(HttpStatusCode.OK, download.StatusCode);
-            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(await download.Content.ReadAsStreamAsync()))
-            using (var reader = new StreamReader(zip.GetInputStream(zip.GetEntry("EnvironmentScan_MailReport.csv"))))
-            {
-                Assert.Contains(ImapConnectorTests.User + ",1,", reader.ReadToEnd());
-            }
+            Assert.Contains(ImapConnectorTests.User + ",1,", mailReport(await download.Content.ReadAsStreamAsync()));
         }
     }
 }
