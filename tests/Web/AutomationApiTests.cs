@@ -62,7 +62,8 @@ namespace Tests.Web
         }
             /// <summary>
         /// X15 migration histories (api/v1/automation/migration/{id}/histories, MigrationApiController): the finished runs of
-        /// a migration page by page, newest first, and the zipped results of one run.
+        /// a migration page by page, newest first, and the zipped results of one run; and one item
+        /// of the migration (items/{itemId}, through the portal's mapper).
         /// </summary>
         [Fact]
         public void Script_lists_the_finished_runs_of_a_migration_and_downloads_the_results_of_one()
@@ -75,11 +76,15 @@ namespace Tests.Web
             {
                 Dapper.SqlMapper.Execute(connection, "INSERT INTO \"MigrationResults\" (\"ArchiveId\", \"Date\", \"Results\") VALUES (@run, now(), @zip)", new { run = runs[1], zip = new byte[] { 80, 75, 5, 6 } });
             }
+            var items = new MigrationItemRepositoryPostgre(database, retry);
+            items.Insert(new MigrationItem { ConfigurationId = stored.ConfigurationId, ExportName = "ann", ImportName = "ann@target.test", Password = "", Mail = true, Migrate = true }, stored.UserId);
             var controller = new MigrationApiController(Fake<IApiDependencies>.Create(new Dictionary<string, object>
             {
                 ["ConfigurationRepository"] = new ConfigurationRepositoryPostgre(database, retry),
                 ["ArchiveMigrationRepository"] = new ArchiveStatisticMigrationRepositoryPostgre(database, retry),
                 ["MigrationResultRepository"] = new MigrationResultRepositoryPostgre(database, retry),
+                ["MigrationItemRepository"] = items,
+                ["Mapper"] = Autofac.ResolutionExtensions.Resolve<AutoMapper.IMapper>(WebFakes.Container(database)),
             }));
 
             var page = controller.ListMigrationHistory(stored.ConfigurationId, pageNumber: 1, pageSize: 2);
@@ -90,6 +95,9 @@ namespace Tests.Web
             var download = controller.DownloadHistoryResult(runs[1]).Result;
             Assert.Equal(HttpStatusCode.OK, download.StatusCode);
             Assert.Equal(new byte[] { 80, 75, 5, 6 }, download.Content.ReadAsByteArrayAsync().Result);
+
+            var item = controller.MigrationItemDetails(stored.ConfigurationId, items.GetByConfigurationId(stored.ConfigurationId).Single().Id);
+            Assert.Equal((stored.ConfigurationId, "ann", "ann@target.test", true, true), (item.ConfigurationId, item.ExportName, item.ImportName, item.Mail, item.Migrate));
         }
     }
 }

@@ -3,6 +3,7 @@ using mireza.Migration.Core;
 using PoweredBy.Common.EncryptionManager;
 using PoweredBy.Common.User;
 using PoweredBy.DataAccess.PostgreRepositories;
+using PoweredBy.Domain.ConfigurationModels;
 using PoweredBy.Domain.ConfigurationModels.Connections;
 using PoweredBy.Domain.Interfaces;
 using MelveVia.Grpc.Common.Models;
@@ -16,7 +17,8 @@ namespace Tests.Web
     /// X4 connections: a customer saves an Exchange connection as a source and another as a
     /// destination (ConnectionsExchangeController.Post), stored encrypted in the platform database
     /// (PostgreSQL) with the platform that the Exchange version gives on each side; the page reads
-    /// it back (Get), and the connections page deletes it (ConnectionsManagementController).
+    /// it back (Get), and the connections page shows it (GetConnectionModel, through the portal's
+    /// mapper) and deletes it (ConnectionsManagementController).
     /// </summary>
     public class ConnectionsTests
     {
@@ -31,6 +33,7 @@ namespace Tests.Web
             {
                 ["ConnectionEncryption"] = new ConnectionEncryption(),
                 ["PlatformConnectionRepository"] = connections,
+                ["Mapper"] = Autofac.ResolutionExtensions.Resolve<AutoMapper.IMapper>(WebFakes.Container(database)),
             });
             var exchange = new ConnectionsExchangeController(web);
 
@@ -56,9 +59,56 @@ namespace Tests.Web
             Assert.Equal(("On-premises Exchange", "contoso-x4.test", ExchangeVersion.MicrosoftExchange2016), (read.Name, read.DomainName, read.SelectedExchangeVersion));
 
             var management = WebFakes.Controller<ConnectionsManagementController>(web, connections);
+            var shown = management.GetConnectionModel(source.Value);
+            Assert.True(shown.Status.Success);
+            Assert.Equal((source.Value, "On-premises Exchange", "contoso-x4.test", (int)MigrationPlatformExport.Exchange2016, PlatformConnectionType.Source),
+                (shown.Value.Id, shown.Value.Name, shown.Value.Domain, shown.Value.PlatformID, shown.Value.ConnectionType));
             Assert.True(management.DeleteConnections(destination.Value).Status.Success);
             Assert.Null(connections.GetById(destination.Value));
             Assert.NotNull(connections.GetById(source.Value));
         }
+
+        /// <summary>
+        /// X4 platform settings: the settings pages of a project (StandardConfigController, with the
+        /// portal's mapper) store what the customer saves in the project's configuration
+        /// (PostgreSQL) and show it again. Amazon S3 keeps its fields by name; GroupWise stores the
+        /// platform of the chosen version and does not show the version again; PST leaves the
+        /// special folder names as stored (their map is a hidden string's); Scalix shows its stored
+        /// server as one address. The pages are read through their summary (GetSummaryModel): Get
+        /// hands the provider a null configuration, which it refuses.
+        /// </summary>
+        [Fact]
+        public void Platform_settings_pages_store_and_show_the_settings()
+        {
+            var configuration = new Configuration { ScalixServerAddress = "scalix-x4.test", ScalixServerPort = 8443, ScalixConnectionProtocol = ConnectionProtocol.TLS, PstSpecialFolderNames = new List<string> { "Inbox" } };
+            var database = StatsProcessorTests.NewMainDatabase();
+            var portal = Portal.Of(database, configuration, new Dictionary<string, object>
+            {
+                ["Mapper"] = Autofac.ResolutionExtensions.Resolve<AutoMapper.IMapper>(WebFakes.Container(database)),
+            });
+
+            var s3 = new AmazonStorageExportController(portal.Web);
+            Assert.True(s3.Post(new AmazonStorageExportModel { DomainName = "s3-x4.test", BucketName = "x4-bucket", BucketRegion = "eu-west-1", AdvancedSettings = new AmazonStorageExportAdvancedModel { PageSize = 250 } }).Status.Success);
+            var s3Read = s3.GetSummaryModel();
+            Assert.Equal(("s3-x4.test", "x4-bucket", "eu-west-1", 250), (s3Read.DomainName, s3Read.BucketName, s3Read.BucketRegion, Stored(portal).AmazonStorageExportPageSize));
+
+            var groupWise = new GroupWiseSettingsController(portal.Web);
+            Assert.True(groupWise.Post(new GroupWiseSettingsModel { GroupWiseVersion = PoweredBy.Domain.Common.GroupWiseVersion.GroupWise2014, ServerAddress = "gw-x4.test", UserName = "admin", AdvancedSettings = new GroupWiseSettingsAdvancedModel { GroupWiseServerPort = 7191 } }).Status.Success);
+            Assert.Equal((MigrationPlatformExport.GroupWise2014, 7191), (Stored(portal).MigrationPlatform, Stored(portal).GroupWiseServerPort));
+            var groupWiseRead = groupWise.GetSummaryModel();
+            Assert.Equal(("gw-x4.test", "admin", PoweredBy.Domain.Common.GroupWiseVersion.GroupWise656), (groupWiseRead.ServerAddress, groupWiseRead.UserName, groupWiseRead.GroupWiseVersion));
+
+            var pst = new PstArchiveExportController(portal.Web);
+            Assert.True(pst.Post(new PstExportSettingsModel { PstArchiveLabel = "Archive x4", PstSpecialFolderNames = new List<NameValueStringPair> { new NameValueStringPair { Name = "Inbox", Value = "Posteingang" } }, AdvancedSettings = new PstExportAdvancedSettingsModel() }).Status.Success);
+            Assert.Equal(("Archive x4", "Inbox"), (Stored(portal).PstArchiveLabel, Assert.Single(Stored(portal).PstSpecialFolderNames)));
+            var pstRead = pst.GetSummaryModel();
+            Assert.Equal("Archive x4", pstRead.PstArchiveLabel);
+            Assert.Null(pstRead.PstSpecialFolderNames);
+
+            Assert.Equal("https://scalix-x4.test:8443", new ScalixExportController(portal.Web).GetSummaryModel().ServerAddress);
+        }
+
+        /// <summary>The configuration as stored in the platform database (read past the portal's cache).</summary>
+        private static Configuration Stored(Portal portal) => portal.Web.ConfigurationProvider.GetConfiguration(portal.ConfigurationId, true);
     }
 }

@@ -9,7 +9,9 @@ namespace PoweredBy.Web.App_Start
         /// does), a stored archive is listed as an ArchiveModel, and the total statistics go to their
         /// stored entry and from it to the API's model; the progress page's history entries become its
         /// chart items (the item's DateTime from the entry's Date), and a stored migration item a
-        /// row of the users grid (CreateUserModel).
+        /// row of the users grid (CreateUserModel) or the automation API's item. A stored connection
+        /// is read as the connections page's model, its platform and its comma-separated tags
+        /// (SplitCommaList) under the model's names; the old configurations had no map for these two.
         /// </summary>
         partial void MapDomainModels()
         {
@@ -32,6 +34,11 @@ namespace PoweredBy.Web.App_Start
 
             CreateMap<PoweredBy.DataAccess.Models.MigrationItem, PoweredBy.Web.Models.Users.UserModel>().ConvertUsing(item => CreateUserModel<PoweredBy.Web.Models.Users.UserModel>(item));
             CreateMap<PoweredBy.DataAccess.Models.MigrationItem, PoweredBy.Web.Models.Users.UserPreviewModel>().ConvertUsing(item => CreateUserModel<PoweredBy.Web.Models.Users.UserPreviewModel>(item));
+
+            CreateMap<PoweredBy.DataAccess.Models.PlatformConnectionEntry, PoweredBy.Web.Models.Connections.ConnectionsBaseModel>()
+                .ForMember(dest => dest.PlatformID, source => source.MapFrom(arg => arg.Platform))
+                .ForMember(dest => dest.Tags, source => source.MapFrom(arg => SplitCommaList(arg.Tags)));
+            CreateMap<PoweredBy.DataAccess.Models.MigrationItem, PoweredBy.Web.Models.ZenroVoApi.MigrationItems.MigrationItemModel>();
         }
     }
 }
