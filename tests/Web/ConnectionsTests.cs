@@ -89,8 +89,8 @@ namespace Tests.Web
 
             var s3 = new AmazonStorageExportController(portal.Web);
             Assert.True(s3.Post(new AmazonStorageExportModel { DomainName = "s3-x4.test", BucketName = "x4-bucket", BucketRegion = "eu-west-1", AdvancedSettings = new AmazonStorageExportAdvancedModel { PageSize = 250 } }).Status.Success);
-            var s3Read = s3.GetSummaryModel();
-            Assert.Equal(("s3-x4.test", "x4-bucket", "eu-west-1", 250), (s3Read.DomainName, s3Read.BucketName, s3Read.BucketRegion, Stored(portal).AmazonStorageExportPageSize));
+            var s3Read = s3.Get().Value;
+            Assert.Equal(("s3-x4.test", "x4-bucket", "eu-west-1", 250), (s3Read.DomainName, s3Read.BucketName, s3Read.BucketRegion, s3Read.AdvancedSettings.PageSize));
 
             var groupWise = new GroupWiseSettingsController(portal.Web);
             Assert.True(groupWise.Post(new GroupWiseSettingsModel { GroupWiseVersion = PoweredBy.Domain.Common.GroupWiseVersion.GroupWise2014, ServerAddress = "gw-x4.test", UserName = "admin", AdvancedSettings = new GroupWiseSettingsAdvancedModel { GroupWiseServerPort = 7191 } }).Status.Success);

@@ -36,13 +36,13 @@ namespace PoweredBy.Web.Controllers
         protected const string PasswordPlaceholder = "ad47\u00A0612a2a";
 
         // The settings read in the ActionResult form the actions return: GetModel of the base with a
-        // success status.
+        // success status; no configuration given reads the stored one.
         private ActionResult<TVm> GetSettingsModel<TVm, TDom>() where TDom : class
             => new ActionResult<TVm> { Value = GetModel<TVm, TDom>(), Status = new Status(true) };
 
         private ActionResult<TVm> GetSettingsModel<TVm, TAdv, TDom, TAdvDom>(Configuration configuration)
             where TVm : IConfigurationModel<TAdv> where TDom : class where TAdvDom : class
-            => new ActionResult<TVm> { Value = GetModel<TVm, TAdv, TDom, TAdvDom>(configuration), Status = new Status(true) };
+            => new ActionResult<TVm> { Value = GetModel<TVm, TAdv, TDom, TAdvDom>(configuration ?? ConfigurationProvider.Configuration), Status = new Status(true) };
         private static readonly Logger logger = LogManager.GetLogger(nameof(StandardConfigController<TViewModel, TDomain, TAdvancedViewModel, TAdvancedDomain>));
 
         protected string UpdateSuccessMessageResourceKey { get; set; }
