@@ -326,8 +326,11 @@ internal sealed class MigrationContext : MigrationForm
             UserType.User, userConfigurationsControl.GetUserConfigurations(), false);
         if (ShowForm(dialog) == DialogResult.OK && dialog.GetSelectedConfiguration() != null)
         {
+            // The shown list (it may hold users imported from CSV) gains the new user; ResetUsers
+            // shows it anew, where ReloadUsers would add every user to the shown list again.
+            ConfigurationProvider.Data.UserConfigurations = userConfigurationsControl.GetUserConfigurations();
             ConfigurationProvider.Data.UserConfigurations.Add(dialog.GetSelectedConfiguration());
-            userConfigurationsControl.ReloadUsers();
+            userConfigurationsControl.ResetUsers();
             configurationDirty = true;
         }
     }

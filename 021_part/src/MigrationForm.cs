@@ -1253,7 +1253,8 @@ internal class MigrationForm : SingletonForm
     {
         try
         {
-            using (CsvWriter writer = new CsvWriter(new StreamWriter(path), CultureInfo.InvariantCulture))
+            // The delimiter of the user lists that CsvUtils.ImportUsersFromFile (Import Users from CSV) reads.
+            using (CsvWriter writer = new CsvWriter(new StreamWriter(path), new CsvHelper.Configuration.CsvConfiguration(CultureInfo.InvariantCulture) { Delimiter = mireza.Migration.Core.Constants.CsvDelimiter }))
             {
                 List<UserConfiguration> users = new List<UserConfiguration>();
                 users.AddRange(usersControl.GetUserConfigurations().Cast<UserConfiguration>());

@@ -12,7 +12,8 @@ internal sealed class MigrationSessionSettings
     private readonly bool _autoBackupToLog;
     private readonly MigrationContext _migrationContext;
     private readonly System.Windows.Forms.MethodInvoker _enableSaveLoad;
-    private MigrationPlatformExport _migrationPlatform;
+    // A new configuration's platforms (Configuration's defaults), which a save writes when no file was loaded.
+    private MigrationPlatformExport _migrationPlatform = MigrationPlatformExport.GoogleAppsMigration;
     private MigrationPlatformImport _migrationPlatformImport;
     private string _configurationName;
 

@@ -51,11 +51,11 @@ namespace Tests.Programs
             }
         }
 
-        /// <summary>D2: File > Open Configuration (MigrationContext.LoadConfiguration with the file the dialog
-        /// gives) into the window that --file filled with two users shows just the opened file's two users, in
-        /// the list and in the configuration.</summary>
+        /// <summary>D2 and D3: File > Open Configuration (MigrationContext.LoadConfiguration with the file the dialog
+        /// gives) into the window that --file filled with two users shows just the opened file's two users; Users >
+        /// Add User then adds the user of its dialog (UserEditDialog) once, in the list and in the configuration.</summary>
         [Fact]
-        public void Desktop_console_opening_a_configuration_shows_just_its_users()
+        public void Desktop_console_opening_a_configuration_and_adding_a_user_shows_each_user_once()
         {
             var configuration = ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage);
             foreach (var name in new[] { "d2c@target.test", "d2d@target.test" })
@@ -65,12 +65,35 @@ namespace Tests.Programs
             configuration.UserConfigurations.ForEach(u => u.ImportName = u.ExportName = u.ImportName.Replace("d2c", "d2a").Replace("d2d", "d2b"));
             try
             {
-                Assert.Equal(new[] { "list: d2c@target.test", "list: d2d@target.test", "configuration: d2c@target.test", "configuration: d2d@target.test" },
+                Assert.Equal(new[] { "list: d2c@target.test", "list: d2d@target.test", "configuration: d2c@target.test", "configuration: d2d@target.test",
+                    "added list: d2e@target.test", "added list: d2c@target.test", "added list: d2d@target.test",
+                    "added configuration: d2c@target.test", "added configuration: d2d@target.test", "added configuration: d2e@target.test" },
                     InDesktopConsole(nameof(OpenConfiguration), configuration, opened).Where(row => !row.StartsWith("log: ")));
             }
             finally
             {
                 File.Delete(opened);
+            }
+        }
+
+        /// <summary>D2: a new configuration (the window opened with no file) saved after a click on a source platform's
+        /// node in the settings tree (File > Save Configuration As, SaveConfiguration with the dialog's file) holds the
+        /// platforms of a new configuration (Google Workspace to Google Workspace), and File > Open Configuration loads
+        /// it again with no box: its documents filter "*.*" (all files, the settings' default) is valid.</summary>
+        [Fact]
+        public void Desktop_console_saves_a_new_configuration_with_its_platforms_and_opens_it_again()
+        {
+            var file = Path.Combine(Path.GetTempPath(), $"console-new-{Guid.NewGuid():N}.xml");
+            try
+            {
+                var rows = FormDriver.Run(ProgramProcess.Find("MigrationConsole", "ZenroVo.exe"), null, typeof(ConsoleTests), nameof(SaveNewConfiguration), new[] { file }, out var dialogs);
+                var saved = System.Xml.Linq.XDocument.Load(file).Descendants().Select(e => e.Attribute("MigrationPlatform")).Single(a => a != null).Value;
+                Assert.True(saved == nameof(MigrationPlatformExport.GoogleAppsMigration) && dialogs.Length == 0, saved + "\n" + string.Join("\n", dialogs.Concat(rows)));
+                Assert.Equal("Platform 1|GoogleAppsMigration|GoogleApps", rows[0]);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
@@ -157,15 +180,64 @@ namespace Tests.Programs
 
         /// <summary>D2 driver: the main window with the first configuration file loaded (as --file does), then the
         /// load of File > Open Configuration with the second file (the file dialog's choice); the users that the
-        /// list shows and that the configuration holds then: "list: " and "configuration: " with import names.</summary>
+        /// list shows and that the configuration holds then: "list: " and "configuration: " with import names. Then
+        /// Users > Add User with the dialog's result d2e@target.test and OK; the users again, as "added ...".</summary>
         private static string[] OpenConfiguration(Assembly console, string[] arguments)
         {
             using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
             {
                 Call(window, "LoadConfiguration", arguments[1]);
-                var shown = (List<UserConfiguration>)Call(Field(window, "userConfigurationsControl"), "GetUserConfigurations");
-                return shown.Select(u => "list: " + u.ImportName)
-                    .Concat(mireza.Common.UI.ConfigurationProvider.Data.UserConfigurations.Select(u => "configuration: " + u.ImportName)).ToArray();
+                var opened = Users(window, string.Empty);
+                // The dialog's OK button stops at its error icon, whose resource name is a hidden string
+                // (UserEditDialog.cs:692): the dialog is answered with the user that the button would set.
+                AnswerDialog = dialog =>
+                {
+                    if (dialog.GetType().Name != "UserEditDialog") return false;
+                    Call(dialog, "SetSelectedConfiguration", new UserConfiguration(mireza.Common.UI.ConfigurationProvider.Data)
+                        { ObjectType = UserType.User, ExportObjectType = UserType.User, ExportName = "d2e@target.test", ImportName = "d2e@target.test", ProcessUser = true });
+                    dialog.GetType().GetProperty("DialogResult").SetValue(dialog, Enum.Parse(WinForms(console, "DialogResult"), "OK"));
+                    return true;
+                };
+                ClickMenuItem(window, "&Add User...");
+                return opened.Concat(Users(window, "added ")).ToArray();
+            }
+        }
+
+        /// <summary>The users that the main window's list shows and that the configuration holds: "list: " and "configuration: " with import names.</summary>
+        private static IEnumerable<string> Users(object window, string prefix) =>
+            ((List<UserConfiguration>)Call(Field(window, "userConfigurationsControl"), "GetUserConfigurations")).Select(u => prefix + "list: " + u.ImportName)
+                .Concat(mireza.Common.UI.ConfigurationProvider.Data.UserConfigurations.Select(u => prefix + "configuration: " + u.ImportName)).ToList();
+
+        /// <summary>D2 driver: the main window opened with no file, a click on the first source platform node of its settings
+        /// tree, then the configuration saved to the file (first argument) and opened again; "node|source|target".</summary>
+        private static string[] SaveNewConfiguration(Assembly console, string[] arguments)
+        {
+            using (var window = (IDisposable)NewMainWindow(console, null))
+            {
+                var tree = Field(Field(window, "migrationSettingsPanel"), "tv_MigrationPlatformSelect");
+                var node = ((System.Collections.IEnumerable)Property(((System.Collections.IEnumerable)Property(tree, "Nodes")).Cast<object>().First(), "Nodes")).Cast<object>().First();
+                tree.GetType().GetProperty("SelectedNode").SetValue(tree, node);
+                var clicked = Property(Property(tree, "SelectedNode"), "Text");
+                Call(window, "SaveConfiguration", arguments[0]);
+                Call(window, "LoadConfiguration", arguments[0]);
+                var data = mireza.Common.UI.ConfigurationProvider.Data;
+                return new[] { string.Join("|", clicked, data.MigrationPlatform, data.MigrationPlatformImport) };
+            }
+        }
+
+        /// <summary>D3 driver: the main window with the configuration file loaded, Users > Fetch Source Users clicked, then
+        /// the list exported to the CSV file (second argument) and that file imported by a new user list (Users > Import
+        /// Users from CSV); "list: " with the shown users' export names and "imported: " with the imported ones'.</summary>
+        private static string[] FetchAndExportUsers(Assembly console, string[] arguments)
+        {
+            using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
+            {
+                ClickMenuItem(window, "&Fetch Source Users");
+                Call(window, "ExportUserConfigurations", arguments[1]);
+                var imported = Activator.CreateInstance(console.GetType("UserConfigurationsControl", true), true);
+                Call(imported, "ImportUsersFromCsv", arguments[1]);
+                return ((List<UserConfiguration>)Call(Field(window, "userConfigurationsControl"), "GetUserConfigurations")).Select(u => "list: " + u.ExportName)
+                    .Concat(((List<UserConfiguration>)Call(imported, "GetUserConfigurations")).Select(u => "imported: " + u.ExportName)).ToArray();
             }
         }
 
@@ -317,13 +389,16 @@ namespace Tests.Programs
         private static string[] ClickMenu(Assembly console, string[] arguments)
         {
             using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
-            {
-                var items = ((System.Collections.IEnumerable)Property(Field(window, "menuStrip"), "Items")).Cast<object>()
-                    .SelectMany(menu => ((System.Collections.IEnumerable)Property(menu, "DropDownItems")).Cast<object>()).ToList();
-                var item = items.Single(i => (string)Property(i, "Text") == arguments[1]);
-                Call(item, "PerformClick");
-                return items.Select(i => (string)Property(i, "Text")).ToArray();
-            }
+                return ClickMenuItem(window, arguments[1]);
+        }
+
+        /// <summary>Clicks the main window's menu item of the given text; returns the menu items' texts.</summary>
+        private static string[] ClickMenuItem(object window, string text)
+        {
+            var items = ((System.Collections.IEnumerable)Property(Field(window, "menuStrip"), "Items")).Cast<object>()
+                .SelectMany(menu => ((System.Collections.IEnumerable)Property(menu, "DropDownItems")).Cast<object>()).ToList();
+            Call(items.Single(i => (string)Property(i, "Text") == text), "PerformClick");
+            return items.Select(i => (string)Property(i, "Text")).ToArray();
         }
 
         /// <summary>A configuration as the console saves it: its settings' defaults of the values that its
@@ -566,6 +641,41 @@ namespace Tests.Programs
                 Assert.True(rows.Count(row => row.StartsWith(string.Format(PoweredBy.Localization.DriveReadinessTests.ExternalSharing_Testing, "destination") + "|Warning|")) == 1, text);
                 Assert.DoesNotContain(rows, row => row.Contains("|Failed|"));
                 Assert.True(rows.Last().StartsWith(PoweredBy.Localization.DriveReadinessTests.Text_CheckingGroupMembers + "|Success|"), text);
+            }
+            finally
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+    }
+
+    /// <summary>D3 on a Google Workspace source on the Google stand-in (the accounts ann and admin of source.test, as
+    /// GoogleWorkerTests.GoogleSource makes them): Users > Fetch Source Users lists each account once, and Users >
+    /// Export Users to CSV (ExportUserConfigurations with the dialog's file) writes them in the form that Users >
+    /// Import Users from CSV reads back.</summary>
+    [Collection("Google stand-in")]
+    public class ConsoleGoogleUsersTests
+    {
+        [Fact]
+        public void Desktop_console_fetches_the_google_sources_users_and_exports_them_to_csv_that_imports_again()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "users-d3-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var csv = Path.Combine(folder, "users.csv");
+            try
+            {
+                var configuration = ConsoleTests.ConsoleConfiguration(MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.AmazonStorage);
+                var google = Tests.Google.GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
+                foreach (var property in new[] { "GoogleExportDomain", "GoogleExportAdminName", "GoogleExportTestName", "ExportGoogleServiceAccountEmail",
+                    "GoogleExportAuthenticationMethod", "ExportGoogleCertificatePath", "ExportGoogleJsonPath" })
+                    typeof(Configuration).GetProperty(property).SetValue(configuration, typeof(Configuration).GetProperty(property).GetValue(google));
+                var root = global::Google.Apis.LocalStandIn.LocalStandInSettings.Root;
+
+                var rows = ConsoleTests.InDesktopConsole("FetchAndExportUsers", configuration, out var dialogs,
+                    config => ConsoleTests.AppSetting(config, "GoogleStandInRoot", root), csv);
+                var text = string.Join("\n", rows.Concat(dialogs));
+                Assert.True(rows.Where(row => row.StartsWith("list: ")).OrderBy(row => row).SequenceEqual(new[] { "list: admin@source.test", "list: ann@source.test" }), text);
+                Assert.True(rows.Where(row => row.StartsWith("imported: ")).OrderBy(row => row).SequenceEqual(new[] { "imported: admin@source.test", "imported: ann@source.test" }), text + "\n" + File.ReadAllText(csv));
             }
             finally
             {

@@ -59,6 +59,10 @@ namespace Tests.Programs
             }
         }
 
+        /// <summary>Set by a driver (in the program's domain): fills and answers a modal window itself when it
+        /// returns true (e.g. types into a dialog and clicks its OK button); otherwise the window is answered with OK.</summary>
+        internal static Func<object, bool> AnswerDialog;
+
         private static string Relative(string root, string folder) => folder.Substring(root.Length + 1);
 
         private static void RunDriver()
@@ -93,6 +97,7 @@ namespace Tests.Programs
                                 ? $"{Property(Field(dialog, "_labelNewVersion"), "Text")}|{Property(Property(dialog, "LabelStatus"), "Text")}"
                                 : $"{Property(dialog, "Text")}|{type.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog)}";
                             dialogs.Add(type.Name + ": " + shown);
+                            if (AnswerDialog?.Invoke(dialog) == true) continue;
                             type.GetProperty("DialogResult").SetValue(dialog, Enum.Parse(WinForms(program, "DialogResult"), "OK"));
                         }
                     }));

@@ -14,9 +14,9 @@ namespace mireza.Common
         public const string ExtensionSeparator = ".";
 
         /// <summary>
-        /// One file filter entry: an extension, optionally written ".pdf" or "*.pdf".
+        /// One file filter entry: an extension, optionally written ".pdf" or "*.pdf", or "*.*" for all.
         /// </summary>
-        public static readonly Regex FileFilterMatch = new Regex(@"^\*?\.?[\w\-$~#@!+=()\[\]{}]+$", RegexOptions.Compiled);
+        public static readonly Regex FileFilterMatch = new Regex(@"^\*?\.?([\w\-$~#@!+=()\[\]{}]+|\*)$", RegexOptions.Compiled);
 
         private static readonly HashSet<string> WellKnownExtensions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
