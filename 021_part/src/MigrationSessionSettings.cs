@@ -3,7 +3,7 @@ using mireza.Common;
 using mireza.Migration.Core;
 
 /// <summary>
-/// Settings page of the migration settings panel. Session settings: the chosen source and destination platforms (set through the platform tree, so hidden from the grid) and the configuration's name. The save/load enable action is kept for the form that hosts the page.
+/// Settings page of the migration settings panel. Session settings: the source and destination platforms, which the user chooses here (a new choice goes through MigrationForm.SetExportPlatform/SetImportPlatform to the panel and the configuration), and the configuration's name. The save/load enable action is kept for the form that hosts the page.
 /// MigrationSettingsPanel.CopyConfigurationProperties copies each public property to and from the
 /// Configuration property of the same name.
 /// </summary>
@@ -24,15 +24,15 @@ internal sealed class MigrationSessionSettings
         _enableSaveLoad = enableSaveLoad;
     }
 
-    [Browsable(false)]
+    [Category("Session")]
     [DisplayName("Source Migration Platform")]
     [Description("The platform the items are exported from.")]
-    public MigrationPlatformExport MigrationPlatform { get => _migrationPlatform; set => _migrationPlatform = value; }
+    public MigrationPlatformExport MigrationPlatform { get => _migrationPlatform; set { if (_migrationPlatform != value) { _migrationPlatform = value; _migrationContext?.SetExportPlatform(value); } } }
 
-    [Browsable(false)]
+    [Category("Session")]
     [DisplayName("Destination Migration Platform")]
     [Description("The platform the items are imported into.")]
-    public MigrationPlatformImport MigrationPlatformImport { get => _migrationPlatformImport; set => _migrationPlatformImport = value; }
+    public MigrationPlatformImport MigrationPlatformImport { get => _migrationPlatformImport; set { if (_migrationPlatformImport != value) { _migrationPlatformImport = value; _migrationContext?.SetImportPlatform(value); } } }
 
     [Category("Session")]
     [DisplayName("Configuration Name")]

@@ -79,7 +79,9 @@ namespace Tests.Programs
         /// <summary>D2: a new configuration (the window opened with no file) saved after a click on a source platform's
         /// node in the settings tree (File > Save Configuration As, SaveConfiguration with the dialog's file) holds the
         /// platforms of a new configuration (Google Workspace to Google Workspace), and File > Open Configuration loads
-        /// it again with no box: its documents filter "*.*" (all files, the settings' default) is valid.</summary>
+        /// it again with no box: its documents filter "*.*" (all files, the settings' default) is valid. Then the source
+        /// and target chosen in the settings grid (Common settings > Setting 1, MigrationSessionSettings, whose setters go
+        /// through MigrationForm.SetExportPlatform/SetImportPlatform) are saved and opened again.</summary>
         [Fact]
         public void Desktop_console_saves_a_new_configuration_with_its_platforms_and_opens_it_again()
         {
@@ -88,8 +90,8 @@ namespace Tests.Programs
             {
                 var rows = FormDriver.Run(ProgramProcess.Find("MigrationConsole", "ZenroVo.exe"), null, typeof(ConsoleTests), nameof(SaveNewConfiguration), new[] { file }, out var dialogs);
                 var saved = System.Xml.Linq.XDocument.Load(file).Descendants().Select(e => e.Attribute("MigrationPlatform")).Single(a => a != null).Value;
-                Assert.True(saved == nameof(MigrationPlatformExport.GoogleAppsMigration) && dialogs.Length == 0, saved + "\n" + string.Join("\n", dialogs.Concat(rows)));
-                Assert.Equal("Platform 1|GoogleAppsMigration|GoogleApps", rows[0]);
+                Assert.True(saved == nameof(MigrationPlatformExport.Imap) && dialogs.Length == 0, saved + "\n" + string.Join("\n", dialogs.Concat(rows)));
+                Assert.Equal(new[] { "Platform 1|GoogleAppsMigration|GoogleApps", "chosen|Imap|AmazonStorage", "opened|Imap|AmazonStorage|Imap" }, rows.Take(3));
             }
             finally
             {
@@ -215,13 +217,26 @@ namespace Tests.Programs
             using (var window = (IDisposable)NewMainWindow(console, null))
             {
                 var tree = Field(Field(window, "migrationSettingsPanel"), "tv_MigrationPlatformSelect");
-                var node = ((System.Collections.IEnumerable)Property(((System.Collections.IEnumerable)Property(tree, "Nodes")).Cast<object>().First(), "Nodes")).Cast<object>().First();
-                tree.GetType().GetProperty("SelectedNode").SetValue(tree, node);
+                var branches = ((System.Collections.IEnumerable)Property(tree, "Nodes")).Cast<object>();
+                tree.GetType().GetProperty("SelectedNode").SetValue(tree, ((System.Collections.IEnumerable)Property(branches.First(), "Nodes")).Cast<object>().First());
                 var clicked = Property(Property(tree, "SelectedNode"), "Text");
                 Call(window, "SaveConfiguration", arguments[0]);
                 Call(window, "LoadConfiguration", arguments[0]);
                 var data = mireza.Common.UI.ConfigurationProvider.Data;
-                return new[] { string.Join("|", clicked, data.MigrationPlatform, data.MigrationPlatformImport) };
+                var rows = new List<string> { string.Join("|", clicked, data.MigrationPlatform, data.MigrationPlatformImport) };
+                // Common settings > Setting 1 shows the session settings; its grid (the browsable properties) sets the platforms.
+                tree.GetType().GetProperty("SelectedNode").SetValue(tree, ((System.Collections.IEnumerable)Property(branches.ElementAt(2), "Nodes")).Cast<object>().First());
+                var shown = Property(Field(Field(window, "migrationSettingsPanel"), "pgx_Settings"), "SelectedObject");
+                var grid = System.ComponentModel.TypeDescriptor.GetProperties(shown, new Attribute[] { System.ComponentModel.BrowsableAttribute.Yes });
+                grid["MigrationPlatform"].SetValue(shown, MigrationPlatformExport.Imap);
+                grid["MigrationPlatformImport"].SetValue(shown, MigrationPlatformImport.AmazonStorage);
+                rows.Add(string.Join("|", "chosen", data.MigrationPlatform, data.MigrationPlatformImport));
+                Call(window, "SaveConfiguration", arguments[0]);
+                data.MigrationPlatform = MigrationPlatformExport.Zimbra;
+                data.MigrationPlatformImport = MigrationPlatformImport.Dropbox;
+                Call(window, "LoadConfiguration", arguments[0]);
+                rows.Add(string.Join("|", "opened", data.MigrationPlatform, data.MigrationPlatformImport, Call(Field(window, "migrationSettingsPanel"), "GetMigrationPlatform")));
+                return rows.ToArray();
             }
         }
 
