@@ -99,7 +99,7 @@ namespace Tests.Web
         public static Autofac.IContainer Container(IConnectionFactory database)
         {
             var here = AppDomain.CurrentDomain.BaseDirectory;
-            var site = new[] { here }.Concat(Enumerable.Range(1, 5).Select(n => Path.Combine(here, string.Concat(Enumerable.Repeat("../", n)), "WebApp")))
+            var site = Enumerable.Range(1, 5).Select(n => Path.Combine(here, string.Concat(Enumerable.Repeat("../", n)), "WebApp")).Concat(new[] { here })
                 .First(d => File.Exists(Path.Combine(d, "settings.data.json")));
             foreach (var name in new[] { "settings.configurations.json", "settings.data.json" })
                 if (Path.GetFullPath(site) != Path.GetFullPath(here)) File.Copy(Path.Combine(site, name), Path.Combine(here, name), true);
