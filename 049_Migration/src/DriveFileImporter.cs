@@ -161,7 +161,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         var uploadedDocuments = new List<UploadedDocument>();
         TableEntry[] importItems = this._storeAdapter.GetEntries(new Dictionary<string, object>()
         {
-            { "user", this._userId }, { "map_id", importMapId }
+            { "UserId", this._userId }, { "Id", importMapId }
         }, false);
 
         foreach (var tableEntry in importItems)

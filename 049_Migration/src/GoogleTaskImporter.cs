@@ -14,7 +14,7 @@ using TaskList = Google.Apis.Tasks.v1.Data.TaskList;
 
 internal sealed class GoogleTaskImporter : TaskListExporter
 {
-    private static readonly Logger Log = LogManager.GetLogger(default(string));
+    private static readonly Logger Log = LogManager.GetLogger(nameof(GoogleTaskImporter));
 
     private Dictionary<string, TaskList> _taskLists;
 
@@ -88,7 +88,7 @@ internal sealed class GoogleTaskImporter : TaskListExporter
         _taskLists = GetTaskLists();
         List<InternalTask> internalTasks;
         var db = DbAccessFactory.Create(_configuration, typeof(InternalTask), _userId, true, false, false);
-        var  cachedItems = new List<string>(db.GetEntries("UnProcessed",_userId).Select(a => a.Id));
+        var  cachedItems = new List<string>(db.GetEntries("UserId",_userId).Select(a => a.Id));
         internalTasks = new List<InternalTask>();
         foreach (var task in cachedItems)
         {

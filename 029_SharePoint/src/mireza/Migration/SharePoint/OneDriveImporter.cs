@@ -73,7 +73,7 @@ namespace mireza.Migration.SharePoint
                 if (ids == null)
                 {
                     var documentDb = DbAccessFactory.Create(Configuration, typeof(InternalDocument), User.ImportName);
-                    ids = documentDb.GetEntries(new Dictionary<string, object> { { "siteName", User.ImportName }, { "IsFolder", foldersOnly } }, false).Select(as1 => as1.Id).ToList();
+                    ids = documentDb.GetEntries(new Dictionary<string, object> { { "UserId", User.ImportName }, { "IsFolder", foldersOnly } }, false).Select(as1 => as1.Id).ToList();
                 }
 
                 if (!(ids?.Count > 0)) return;
@@ -435,7 +435,7 @@ namespace mireza.Migration.SharePoint
         /// <param name="recipients">recipients list</param>
         public List<UploadedDocument> ProcessDocumentId(IUserStatistics statistics, string source, List<AclItem> recipients)
         {
-            var entries = _documentDb.GetEntries(new Dictionary<string, object> { { "siteName", User.ImportName }, { "id", source } }, false);
+            var entries = _documentDb.GetEntries(new Dictionary<string, object> { { "UserId", User.ImportName }, { "id", source } }, false);
             var uploadedDocuments = new List<UploadedDocument>();
             for (int i = 0; i < entries.Length; i++)
             {
@@ -478,7 +478,7 @@ namespace mireza.Migration.SharePoint
         /// <param name="source">source channel message id</param>
         public List<UploadedDocument> ProcessChannelMessages(IUserStatistics statistics, string source)
         {
-            var entries = _documentDb.GetEntries(new Dictionary<string, object> { { "siteName", User.ImportName }, { "id", source } }, false);
+            var entries = _documentDb.GetEntries(new Dictionary<string, object> { { "UserId", User.ImportName }, { "id", source } }, false);
             var uploadedDocuments = new List<UploadedDocument>();
 
             for (int i = 0; i < entries.Length; i++)
