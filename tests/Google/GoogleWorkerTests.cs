@@ -4,6 +4,7 @@ using Google.Apis.Gmail.v1;
 using Google.Apis.LocalStandIn;
 using Google.Apis.PeopleService.v1;
 using Google.Apis.PeopleService.v1.Data;
+using Google.Apis.Tasks.v1;
 using Google.GData.Apps.Migration;
 using Google.GData.Extensions.Apps;
 using MelveVia.Grpc.Common.Models.Enums;
@@ -245,6 +246,35 @@ namespace Tests.Google
             var contacts = bob.People.Connections.List("people/me").Execute().Connections;
             Assert.All(names, name => Assert.Single(contacts, c => c.Names.Any(n => n.GivenName == name)
                 && c.Memberships.Any(m => m.ContactGroupMembership?.ContactGroupResourceName == group.ResourceName)));
+        }
+    
+
+        /// <summary>
+        /// W3, the Gmail import monitor's tasks (GoogleUserImporter.ImportTasks, with ProcessTasks on): a worker run from the
+        /// GroupWise object API stand-in (038, an account file under STANDIN_DATA_FOLDER/GroupWise) whose checklist holds a task
+        /// puts the task into bob's default task list (GoogleTaskImporter, which reads the user's InternalTask rows by UserId).
+        /// GroupWise exports the tasks of a mail user (UserType.Mail), which the licence rule does not count. A PST's tasks stop
+        /// before this: 072 TaskExporter.BuildItemKey formats each task's id with a hidden string, empty here.
+        /// </summary>
+        [Fact]
+        public void Worker_ImportsTheChecklistTaskOfAGroupWiseUserIntoTheGmailTarget()
+        {
+            var worker = new Legacy.LegacyWorker("gw-gmail");
+            GoogleSource(_folder, "ann@source.test"); // the Google stand-in's folder and the key the target signs in with
+            var configuration = GmailTarget(Legacy.GroupWiseWorkerTests.GroupWiseConfiguration(worker));
+            string todo = "GW task " + Guid.NewGuid().ToString("N");
+            var task = new { ClassName = "GW.MESSAGE.TASK", Subject = new { PlainText = todo }, BodyText = new { PlainText = "from the checklist" },
+                CreationDate = DateTime.UtcNow.Date.AddDays(-1), ChecklistDueDate = DateTime.UtcNow.Date.AddDays(3) };
+            var checklist = new { Name = "Checklist", ObjType = "CHECKLIST_FOLDER", Messages = new[] { task } };
+            Directory.CreateDirectory(Path.Combine(worker.StandIn, "GroupWise"));
+            File.WriteAllText(Path.Combine(worker.StandIn, "GroupWise", "jdoe.json"), Newtonsoft.Json.JsonConvert.SerializeObject(
+                new { Name = "jdoe", MailBox = new { Name = "Mailbox", ObjType = "MAILBOX_FOLDER", SubFolders = new[] { checklist } } }));
+
+            Connectors.CloudSourcesTests.RunWorker(configuration, "jdoe", "bob@target.test", _folder, "gw-gmail.xml",
+                new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = LocalStandInSettings.Root, ["STANDIN_DATA_FOLDER"] = worker.StandIn },
+                user => { user.ObjectType = UserType.Mail; user.ProcessMail = false; user.ProcessCalendar = false; user.ProcessContacts = false; user.ProcessTasks = true; });
+            var imported = Assert.Single(new TasksService(SignedIn("bob@target.test")).Tasks.List("@default").Execute().Items, t => t.Title == todo);
+            Assert.Equal("from the checklist", imported.Notes);
         }
     }
 }
