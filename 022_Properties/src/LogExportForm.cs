@@ -57,10 +57,10 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
 
   private async System.Threading.Tasks.Task DownloadLogsToFile(Stream file, LogType logType)
   {
-    ILogsService logsService = new LogsServiceClient(endpointConfigurationName: "NSBShortRes339504629ROr", machineName: this.machineName);
-    // The remote stream is disposed after the copy even if the copy throws.
-    using (Stream stream = await logsService.DownloadAsync(type: logType, applicationName: this.migrationName))
-      await stream.CopyToAsync(destination: file);
+    // The worker's migration service serves its logs over gRPC (its results-and-logs service, the
+    // one that hands on to its ILogsService), which writes them into the file.
+    await new MelveVia.Grpc.Clients.GrpcClientsFactory().BuildResultsLogsServiceClient(machineName: this.machineName)
+      .DownloadAsync(parameters: new MelveVia.Grpc.Common.Models.GetLogsParameters { LogType = logType, ApplicationName = this.migrationName, Stream = file });
   }
 
   protected override void Dispose(bool disposing)
