@@ -99,23 +99,30 @@ namespace Tests.Programs
         /// unlicensed) and polls the worker list (RefreshListOfSlaveNodes:
         /// ISafeServiceCaller.GetConnectedServers over the primary's gRPC service), which shows the
         /// started service's secondary: idle, primary, with its version, and its status icon painted
-        /// with the idle tooltip.
+        /// with the idle tooltip. A3: the row's "Download logs" link (dgvSlavesList_CellContentClick)
+        /// opens the log window (LogExportForm), whose button, with its first entry (all logs) and a file
+        /// chosen in the save dialog, downloads the worker's logs from its service over gRPC (the
+        /// results-and-logs service): the file is a zip of the service's log, and the window reports
+        /// completion, not an error.
         /// </summary>
         [Fact]
-        public async Task Administration_console_lists_the_workers_of_the_started_service()
+        public async Task Administration_console_lists_the_workers_of_the_started_service_and_downloads_their_logs()
         {
             var database = StatsProcessorTests.NewMainDatabase();
             using (var service = await MigrationServiceTests.RunningService.Start(database))
             {
                 var result = InConsole(database.ConnectionString, null, nameof(ListWorkers), out var dialogs);
-                Assert.True(dialogs.Length == 0, string.Join("\n", dialogs));
+                var shown = string.Join("\n", dialogs.Concat(result)) + "\n" + service.Log();
                 Assert.Equal("monitor tab kept", result[0]);
-                var rows = result.Skip(1).Where(line => !line.StartsWith("log: ")).ToList();
+                var rows = result.Skip(1).Where(line => !line.StartsWith("log: ") && !line.StartsWith("logs: ")).ToList();
                 Assert.True(rows.Count == 1, string.Join("\n", result) + "\n" + service.Log());
                 var row = rows[0].Split('|');
                 Assert.Equal($"{Environment.MachineName}|Idle|primary", string.Join("|", row.Take(3)));
                 Assert.False(string.IsNullOrEmpty(row[3]), service.Log());
                 Assert.Equal("Idle: the worker runs no migration.", row[4]);
+                Assert.True(dialogs.Length == 3 && dialogs[0] == "LogExportForm: Value1Of0|" && dialogs[1].StartsWith("DialogForm: ")
+                    && dialogs[2].StartsWith("MessageBoxForm: ") && !dialogs[2].Contains("|Value8Of13"), shown);
+                Assert.True(result.Contains("logs: MigrationService_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log"), shown);
             }
         }
 
@@ -146,10 +153,11 @@ namespace Tests.Programs
         /// <summary>
         /// A5: Help > Update Check (helpToolStripMenuItem2_Click) asks the address of the console's
         /// ZenroVoLatestVersionUrl setting (here a stand-in on 127.0.0.1 answering a newer version)
-        /// and opens the update dialog saying that an update is available.
+        /// and opens the update dialog saying that an update is available; Help > About
+        /// (aboutZenroVoToolStripMenuItem_Click) then opens the about window.
         /// </summary>
         [Fact]
-        public void Administration_console_update_check_reports_a_newer_version()
+        public void Administration_console_update_check_reports_a_newer_version_and_about_opens()
         {
             var asked = new List<string>();
             var listener = LatestVersionStandIn("99.0.0.0", asked, out var url);
@@ -157,10 +165,11 @@ namespace Tests.Programs
             {
                 InConsole(null, url, nameof(CheckUpdates), out var dialogs);
                 lock (asked) Assert.Contains("/latest-version", asked);
-                Assert.True(dialogs.Length == 1, string.Join("\n", dialogs));
+                Assert.True(dialogs.Length == 2, string.Join("\n", dialogs));
                 var shown = dialogs[0];
                 Assert.StartsWith("UpdateForm: 99.0.0.0|", shown);
                 Assert.Contains("A newer version of", shown);
+                Assert.Equal("AboutBox: About|", dialogs[1]);
             }
             finally
             {
@@ -197,7 +206,8 @@ namespace Tests.Programs
         }
 
         /// <summary>A2 driver: the form's load, shown, then its "Monitor Slaves" tab selected until the
-        /// secondary shows and its row is painted (the status cell's tooltip).</summary>
+        /// secondary shows and its row is painted (the status cell's tooltip). A3: then the first row's
+        /// "Download logs" link; "logs: " with the entries of the zip that the log window wrote.</summary>
         private static string[] ListWorkers(Assembly console)
         {
             using (var form = NewMainForm(console))
@@ -205,13 +215,58 @@ namespace Tests.Programs
                 var kept = OpenMonitorTab(console, form, 1);
                 var grid = Field(form, "dgvSlavesList");
                 var rows = (System.Collections.IList)Field(form, "_slavesData");
-                return new[] { kept ? "monitor tab kept" : "monitor tab removed" }
+                var lines = new[] { kept ? "monitor tab kept" : "monitor tab removed" }
                     .Concat(rows.Cast<object>().Select((row, index) => string.Join("|", Property(row, "MachineName"), Property(row, "Status"),
                         (bool)Property(row, "IsPrimaryService") ? "primary" : "secondary", Property(row, "VersionString"),
                         StatusTooltip(grid, index))))
-                    .ToArray();
+                    .ToList();
+                var file = Path.Combine(Path.GetTempPath(), $"a3-logs-{Guid.NewGuid():N}.zip");
+                try
+                {
+                    AnswerDialog = dialog => DownloadLogs(console, dialog, file);
+                    var columns = Property(grid, "Columns");
+                    var column = Property(columns.GetType().GetProperty("Item", new[] { typeof(string) }).GetValue(columns, new object[] { "Column_ZenroVoLog" }), "Index");
+                    Call(form, "dgvSlavesList_CellContentClick", grid, Activator.CreateInstance(WinForms(console, "DataGridViewCellEventArgs"), column, 0));
+                    if (File.Exists(file) && new FileInfo(file).Length > 0)
+                        using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(file))
+                            lines.AddRange(zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(entry => "logs: " + entry.Name));
+                }
+                finally
+                {
+                    AnswerDialog = null;
+                    File.Delete(file);
+                }
+                return lines.ToArray();
             }
         }
+
+        /// <summary>A3: answers the log window by clicking its download button (with the first log entry
+        /// selected) and closes it once its progress picture is hidden again (the download ended); answers the
+        /// save dialog with the file, typed into its file name box and saved.</summary>
+        private static bool DownloadLogs(Assembly console, object dialog, string file)
+        {
+            if (dialog.GetType().Name == "LogExportForm")
+            {
+                var progress = Field(dialog, "progress");
+                progress.GetType().GetEvent("VisibleChanged").AddEventHandler(progress, new EventHandler((s, e) =>
+                {
+                    if (!(bool)Property(progress, "Visible"))
+                        dialog.GetType().GetProperty("DialogResult").SetValue(dialog, Enum.Parse(WinForms(console, "DialogResult"), "OK"));
+                }));
+                Call(dialog, "BeginInvoke", new Action(() => Call(Field(dialog, "btnDownload"), "OnClick", EventArgs.Empty)));
+                return true;
+            }
+            if (dialog.GetType().Name != "DialogForm") return false;
+            var controls = Controls(dialog).ToList();
+            var name = controls.Single(c => c.GetType() == WinForms(console, "ComboBox") && Property(c, "DropDownStyle").ToString() == "DropDown");
+            name.GetType().GetProperty("Text").SetValue(name, file);
+            Call(controls.Single(c => c.GetType() == WinForms(console, "Button") && (string)Property(c, "Text") == "Save"), "PerformClick");
+            return true;
+        }
+
+        /// <summary>A window's controls and theirs.</summary>
+        private static IEnumerable<object> Controls(object parent) =>
+            ((System.Collections.IEnumerable)Property(parent, "Controls")).Cast<object>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 
         /// <summary>A4 driver: the monitor tab until both workers show, then its "Show All Slaves" button
         /// (the window it opens is answered by RunDriver's timer); the workers it found outdated.</summary>
@@ -305,13 +360,14 @@ namespace Tests.Programs
             }
         }
 
-        /// <summary>A5 driver: the Update Check menu item's handler (the dialog it opens is answered by
-        /// RunDriver's timer).</summary>
+        /// <summary>A5 driver: the Update Check menu item's handler, then the About item's (the dialogs they
+        /// open are answered by RunDriver's timer).</summary>
         private static string[] CheckUpdates(Assembly console)
         {
             using (var form = NewMainForm(console))
             {
                 Call(form, "helpToolStripMenuItem2_Click", form, EventArgs.Empty);
+                Call(form, "aboutZenroVoToolStripMenuItem_Click", form, EventArgs.Empty);
                 return new string[0];
             }
         }
