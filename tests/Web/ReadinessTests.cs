@@ -13,6 +13,7 @@ using PoweredBy.DataAccess.Models.OfficeCoExistence;
 using PoweredBy.DataAccess.PostgreRepositories;
 using PoweredBy.Domain.CoExistence;
 using PoweredBy.Domain.Interfaces;
+using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
 using PoweredBy.Web.Controllers;
 using PoweredBy.Web.Helpers;
 using PoweredBy.Web.Models.OfficeCoExistence;
@@ -113,36 +114,49 @@ namespace Tests.Web
             Assert.Equal(new[] { ("text-success", "done"), ("text-success", "done") }, page.ProgressSteps.Select(s => (s.CellClass, s.Message)));
             Assert.True(page.CleanupContactsAvailable);
         }
-            /// <summary>
-        /// X11 Drive readiness: the page's stop (DriveReadinessController.Stop, through the portal's client of the primary,
-        /// IGrpcClientsFactory.BuildMigrationServiceClient) reaches the primary's readiness scan stop over gRPC with the user's
-        /// configuration and customer (the primary here a recorder hosted on its own port).
+        /// <summary>
+        /// X11 Drive readiness page (DriveReadinessController over the portal's client of the primary,
+        /// IGrpcClientsFactory.BuildMigrationServiceClient, to the running service as the portal reaches it): Status
+        /// answers the user's Google to Google documents configuration from the primary's Drive readiness service (its
+        /// target domain, the scan required); Start asks that status, then starts the primary's readiness scan of the
+        /// configuration, whose checks the service stores; Stop is taken too. A configuration that needs no Drive
+        /// scan is refused its Start.
         /// </summary>
         [Fact]
-        public void Drive_readiness_stop_reaches_the_primarys_readiness_scan_stop()
+        public async Task Drive_readiness_page_status_and_start_reach_the_running_service()
         {
-            var stops = new List<MigrationReadinessScanRequest>();
-            var ports = new MelveVia.Grpc.Common.Configs.GrpcServicePortsConfig { PrimaryServicePort = Tests.Grpc.GrpcChannelTests.FreePort() };
-            var primary = new MelveVia.Grpc.Services.GrpcServicesFactory(new Lazy<IPrimaryMigrationService>(() => Fake<IPrimaryMigrationService>.Create(new Dictionary<string, object>
+            var database = StatsProcessorTests.NewMainDatabase();
+            var drive = Tests.Service.ToolsServiceTests.StoreConfiguration(database, new Configuration
             {
-                ["StopMigrationReadinessScan"] = (Func<object[], object>)(args => { lock (stops) stops.Add((MigrationReadinessScanRequest)args[0]); return null; }),
-            })), new Lazy<IEventsSubscriber>(() => Fake<IEventsSubscriber>.Create()), ports: ports).BuildGrpcPrimaryMigrationService();
-            primary.Start();
-            try
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport = MigrationPlatformImport.GoogleApps,
+                MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents, GMailDomain = "target-x11.test"
+            });
+            var mail = Tests.Service.ToolsServiceTests.StoreConfiguration(database, new Configuration
             {
-                var configurationId = Guid.NewGuid();
-                var web = Web(null, new Configuration(), configurationId);
-                var clients = new MelveVia.Grpc.Clients.GrpcClientsFactory(ports: ports);
-                var page = new DriveReadinessController(web, new ServiceCaller(new MemoryCacheProvider()), clients.BuildMigrationServiceClient());
+                MigrationPlatform = MigrationPlatformExport.Imap, MigrationPlatformImport = MigrationPlatformImport.AmazonStorage, AmazonStorageDomainNameImport = "fabrikam-x11.test"
+            });
+            using (var service = await Tests.Service.MigrationServiceTests.RunningService.Start(database))
+            {
+                var clients = new MelveVia.Grpc.Clients.GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry));
+                Func<MelveVia.Grpc.Common.Models.BaseToolsRequest, DriveReadinessController> page = stored =>
+                {
+                    var user = new UserContext { CustomerId = stored.CustomerId, UserId = stored.UserId };
+                    var web = WebFakes.Web(database, user, new Dictionary<string, object> { ["UserInfoProvider"] = WebFakes.User(user, stored.ConfigurationId) });
+                    return new DriveReadinessController(web, new ServiceCaller(new MemoryCacheProvider()), clients.BuildMigrationServiceClient());
+                };
 
-                Assert.IsType<OkResult>(page.Stop());
+                var status = Assert.IsType<OkNegotiatedContentResult<DriveReadinessScanStatus>>(await page(drive).Status()).Content;
+                Assert.Equal((drive.ConfigurationId, "target-x11.test", true), (status.ConfigurationId, status.Domain, status.RequiredForConfig));
+                Assert.IsType<OkResult>(await page(drive).Start());
 
-                var stop = Assert.Single(stops);
-                Assert.Equal((configurationId, web.UserInfoProvider.CurrentUser.CustomerId), (stop.ConfigurationId, stop.CustomerId));
-            }
-            finally
-            {
-                primary.Stop();
+                var readiness = new MigrationReadinessRepositoryPostgre(database, Retry);
+                for (var i = 0; i < 60 && !readiness.GetProgress(drive.ConfigurationId).Any(); i++)
+                {
+                    await Task.Delay(1000);
+                }
+                Assert.True(readiness.GetProgress(drive.ConfigurationId).Any(), service.Log());
+                Assert.IsType<OkResult>(page(drive).Stop());
+                Assert.IsType<BadRequestErrorMessageResult>(await page(mail).Start());
             }
         }
     }

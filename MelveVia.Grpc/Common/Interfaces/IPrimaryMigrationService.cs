@@ -50,6 +50,8 @@ namespace MelveVia.Grpc.Common.Interfaces
         EnvironmentMigrationScanStatusModel GetEnvironmentScanStatus();
         void StartMigrationReadinessScan(MigrationReadinessScanRequest request);
         void StopMigrationReadinessScan(MigrationReadinessScanRequest request);
+        /// <summary>X11: the Drive readiness page's status of a configuration (052's IDriveReadinessScanService).</summary>
+        PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStatus GetDriveReadinessScanStatus(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStatusRequest request);
         void StartOfficeCoExistenceProcess(StartOfficeCoExistence request);
         void StopOfficeCoExistenceProcess(StopOfficeCoExistence request);
         PrimaryServiceSettingsDefaults GetPrimaryServiceSettingsDefaults();

@@ -9,6 +9,7 @@ namespace PoweredBy.MasterService
     using MelveVia.Grpc.Common.OutgoingMessages;
     using MelveVia.Grpc.MessageQueue;
     using mireza.Common;
+    using mireza.Common.DI;
     using mireza.Migration.Core;
     using mireza.Migration.Core.OAuth.MicrosoftGraph;
     using mireza.Migration.Report;
@@ -29,6 +30,7 @@ namespace PoweredBy.MasterService
     using PoweredBy.MasterService.Events;
     using PoweredBy.MasterService.Utils;
     using PoweredBy.MigrationInterface.Grpc;
+    using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
     using PoweredBy.MigrationService.Common;
     using System;
     using System.Collections.Generic;
@@ -868,6 +870,16 @@ namespace PoweredBy.MasterService
         {
             Logger.Trace($"{nameof(this.StopMigrationReadinessScan)}");
             this.migrationReadinessScanService.Stop(request);
+        }
+
+        /// <summary>
+        /// The Drive readiness status of the given configuration, as 052's DriveReadinessHandler answered it.
+        /// </summary>
+        /// <param name="request">Request data.</param>
+        public DriveReadinessScanStatus GetDriveReadinessScanStatus(DriveReadinessScanStatusRequest request)
+        {
+            Logger.Trace($"{nameof(this.GetDriveReadinessScanStatus)}");
+            return DIProvider.Resolve<IDriveReadinessScanService>().GetStatus(request);
         }
 
         /// <inheritdoc />

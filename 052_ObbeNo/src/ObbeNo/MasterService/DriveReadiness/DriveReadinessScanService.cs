@@ -9,7 +9,7 @@ using NLog;
 using PoweredBy.DataAccess.Repositories;
 using PoweredBy.Domain.ConfigurationManagment;
 using PoweredBy.Domain.UsersExport;
-using PoweredBy.MigrationInterface.Events;
+using MelveVia.Grpc.Common.Interfaces;
 using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
 
 namespace PoweredBy.MasterService.DriveReadiness

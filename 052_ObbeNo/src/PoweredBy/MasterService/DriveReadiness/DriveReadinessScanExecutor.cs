@@ -8,7 +8,7 @@ using mireza.Migration.Core;
 using mireza.Migration.Google;
 using mireza.Migration.Google.DriveReadiness;
 using NLog;
-using PoweredBy.MigrationInterface.Events;
+using MelveVia.Grpc.Common.Interfaces;
 using PoweredBy.MigrationInterface.NServiceBus.DriveReadiness;
 
 namespace PoweredBy.MasterService.DriveReadiness
