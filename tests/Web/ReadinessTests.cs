@@ -118,9 +118,9 @@ namespace Tests.Web
         /// X11 Drive readiness page (DriveReadinessController over the portal's client of the primary,
         /// IGrpcClientsFactory.BuildMigrationServiceClient, to the running service as the portal reaches it): Status
         /// answers the user's Google to Google documents configuration from the primary's Drive readiness service (its
-        /// target domain, the scan required); Start asks that status, then starts the primary's readiness scan of the
-        /// configuration, whose checks the service stores; Stop is taken too. A configuration that needs no Drive
-        /// scan is refused its Start.
+        /// target domain, the scan required) and Results, with no results stored, answers 404; Start asks that status,
+        /// then starts the primary's readiness scan of the configuration, whose checks the service stores; Stop is
+        /// taken too. A configuration that needs no Drive scan is refused its Start.
         /// </summary>
         [Fact]
         public async Task Drive_readiness_page_status_and_start_reach_the_running_service()
@@ -147,6 +147,8 @@ namespace Tests.Web
 
                 var status = Assert.IsType<OkNegotiatedContentResult<DriveReadinessScanStatus>>(await page(drive).Status()).Content;
                 Assert.Equal((drive.ConfigurationId, "target-x11.test", true), (status.ConfigurationId, status.Domain, status.RequiredForConfig));
+                // No scan of the configuration has stored results: the download answers 404, not a failed open.
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, (await Assert.ThrowsAsync<System.Web.Http.HttpResponseException>(() => page(drive).Results())).Response.StatusCode);
                 Assert.IsType<OkResult>(await page(drive).Start());
 
                 var readiness = new MigrationReadinessRepositoryPostgre(database, Retry);
