@@ -66,11 +66,11 @@ namespace mireza.Common
             SetLogical(ConfigurationNameKey, configurationName);
 
         /// <summary>
-        /// Null when the current call flow has no such value.
+        /// Empty when the current call flow has no such value (as NLog's own context answers).
         /// </summary>
         public static string GetParameterValueFromDiagnosticsLogicalContect(string name)
         {
-            return MappedDiagnosticsLogicalContext.Contains(name) ? MappedDiagnosticsLogicalContext.Get(name) : null;
+            return MappedDiagnosticsLogicalContext.Get(name);
         }
 
         /// <summary>
