@@ -68,20 +68,20 @@ namespace Tests.Google
             };
         }
 
-        /// <summary>The Gmail target (accounts bob and admin of target.test in the stand-in) on the source's configuration,
-        /// signed in with the source's P12 key.</summary>
-        private Configuration GmailTarget(Configuration configuration)
+        /// <summary>The Gmail target (accounts user and admin of target.test in the stand-in) on the source's configuration,
+        /// signed in with the source's P12 key in the folder.</summary>
+        internal static Configuration GmailTarget(Configuration configuration, string folder, string user)
         {
-            foreach (var account in new[] { "bob@target.test", "admin@target.test" })
+            foreach (var account in new[] { user, "admin@target.test" })
             {
-                new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account }).Execute();
+                new DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
             }
             configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
             configuration.GMailDomain = "target.test";
             configuration.GMailAdminName = "admin@target.test";
             configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
             configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
-            configuration.ImportGoogleCertificatePath = Path.Combine(_folder, "migrator.p12");
+            configuration.ImportGoogleCertificatePath = Path.Combine(folder, "migrator.p12");
             configuration.ImportGoogleJsonPath = string.Empty;
             return configuration;
         }
@@ -186,7 +186,7 @@ namespace Tests.Google
         [Fact]
         public void GmailTarget_UploadedMessagesAreReadBackFromTheMailbox()
         {
-            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"));
+            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"), _folder, "bob@target.test");
             var target = new GoogleMailService(configuration, "admin@target.test", "bob@target.test", "bob", mireza.Migration.Core.Enums.Direction.Import);
             var bob = new GmailService(SignedIn("bob@target.test"));
 
@@ -223,7 +223,7 @@ namespace Tests.Google
         [Fact]
         public void Worker_ImportsTheContactsAndAddressBookGroupOfAPstIntoTheGmailTarget()
         {
-            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"));
+            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"), _folder, "bob@target.test");
             var names = new[] { "Carl", "Dora" }.Select(name => $"{name}{Guid.NewGuid():N}".Substring(0, 16)).ToList();
             var pst = new Independentsoft.Pst.PstFile();
             var friends = new Independentsoft.Pst.Folder { Id = 11, DisplayName = "Friends" };
@@ -261,7 +261,7 @@ namespace Tests.Google
         {
             var worker = new Legacy.LegacyWorker("gw-gmail");
             GoogleSource(_folder, "ann@source.test"); // the Google stand-in's folder and the key the target signs in with
-            var configuration = GmailTarget(Legacy.GroupWiseWorkerTests.GroupWiseConfiguration(worker));
+            var configuration = GmailTarget(Legacy.GroupWiseWorkerTests.GroupWiseConfiguration(worker), _folder, "bob@target.test");
             string todo = "GW task " + Guid.NewGuid().ToString("N");
             var task = new { ClassName = "GW.MESSAGE.TASK", Subject = new { PlainText = todo }, BodyText = new { PlainText = "from the checklist" },
                 CreationDate = DateTime.UtcNow.Date.AddDays(-1), ChecklistDueDate = DateTime.UtcNow.Date.AddDays(3) };

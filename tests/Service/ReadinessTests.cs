@@ -132,19 +132,8 @@ namespace Tests.Service
         /// signed in by a service account with the same P12 key (also the desktop console's Drive readiness test's).</summary>
         internal static Configuration GoogleDocumentsMigration(string folder)
         {
-            var configuration = GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
-            foreach (var account in new[] { "ann@target.test", "admin@target.test" })
-            {
-                new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService().Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User { PrimaryEmail = account, IsAdmin = account.StartsWith("admin") }).Execute();
-            }
-            configuration.MigrationPlatformImport = MigrationPlatformImport.GoogleApps;
+            var configuration = GoogleWorkerTests.GmailTarget(GoogleWorkerTests.GoogleSource(folder, "ann@source.test"), folder, "ann@target.test");
             configuration.MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents;
-            configuration.GMailDomain = "target.test";
-            configuration.GMailAdminName = "admin@target.test";
-            configuration.ImportGoogleServiceAccountEmail = "migrator@target.iam.test";
-            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.Certificate;
-            configuration.ImportGoogleCertificatePath = Path.Combine(folder, "migrator.p12");
-            configuration.ImportGoogleJsonPath = string.Empty;
             return configuration;
         }
 
