@@ -21,17 +21,6 @@ namespace MelveVia.Grpc.Clients
         private readonly GrpcServiceExecuter _executer;
         private readonly System.Collections.Generic.IList<MethodInfo> _contractMethods;
 
-        /// <summary>
-        /// Members of the portal's older client of the primary (054 IMigrationService) that the
-        /// primary's contract serves under another name, with an argument that carries the same
-        /// fields (the Drive readiness checks run in the primary's readiness scan).
-        /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<string, string> ContractNames = new System.Collections.Generic.Dictionary<string, string>
-        {
-            ["StartDriveReadinessScan"] = "StartMigrationReadinessScan",
-            ["StopDriveReadinessScan"] = "StopMigrationReadinessScan",
-        };
-
         private GrpcServiceProxy(GrpcServiceExecuter executer) : base(typeof(TClient))
         {
             _executer = executer;
@@ -62,7 +51,6 @@ namespace MelveVia.Grpc.Clients
 
                 var contractMethod = _contractMethods.FirstOrDefault(m => m.Name == method.Name
                     && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(method.GetParameters().Select(p => p.ParameterType)))
-                    ?? (ContractNames.TryGetValue(method.Name, out var name) ? _contractMethods.FirstOrDefault(m => m.Name == name) : null)
                     ?? throw new NotSupportedException($"{method.Name} is no operation of {typeof(TContract).Name}");
                 string operation = GrpcServiceHost.OperationName(contractMethod, _contractMethods);
                 object result = Send(operation, call.Args, method.ReturnType);

@@ -26,6 +26,7 @@ namespace Tests.Web
     /// X11 readiness and co-existence pages, on the platform database (PostgreSQL): what the page
     /// stores and sends to the primary, and what it reads back of the run the primary writes.
     /// </summary>
+    [Collection("Google stand-in")]  // the Drive readiness page's scan reads the Google stand-in folder (LocalStandInSettings.Root)
     public class ReadinessTests
     {
         private static readonly RetryExecuterBase Retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
@@ -117,48 +118,60 @@ namespace Tests.Web
         /// <summary>
         /// X11 Drive readiness page (DriveReadinessController over the portal's client of the primary,
         /// IGrpcClientsFactory.BuildMigrationServiceClient, to the running service as the portal reaches it): Status
-        /// answers the user's Google to Google documents configuration from the primary's Drive readiness service (its
-        /// target domain, the scan required) and Results, with no results stored, answers 404; Start asks that status,
-        /// then starts the primary's readiness scan of the configuration, whose checks the service stores; Stop is
-        /// taken too. A configuration that needs no Drive scan is refused its Start.
+        /// answers the user's Google to Google documents configuration (M7's, on the Google stand-in) from the primary's
+        /// Drive readiness service (its target domain, the scan required) and Results, with no results file, answers 404;
+        /// Start asks that status, then starts the primary's Drive readiness scan of the configuration, which the
+        /// page's Status shows running or finished with results, until the scan's run is stored for the target domain;
+        /// Stop is taken too. A configuration that needs no Drive scan is refused its Start.
         /// </summary>
         [Fact]
         public async Task Drive_readiness_page_status_and_start_reach_the_running_service()
         {
-            var database = StatsProcessorTests.NewMainDatabase();
-            var drive = Tests.Service.ToolsServiceTests.StoreConfiguration(database, new Configuration
+            var folder = Path.Combine(Path.GetTempPath(), "drive-x11-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
             {
-                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport = MigrationPlatformImport.GoogleApps,
-                MigrationType = mireza.Migration.Core.Enums.MigrationType.Documents, GMailDomain = "target-x11.test"
-            });
-            var mail = Tests.Service.ToolsServiceTests.StoreConfiguration(database, new Configuration
-            {
-                MigrationPlatform = MigrationPlatformExport.Imap, MigrationPlatformImport = MigrationPlatformImport.AmazonStorage, AmazonStorageDomainNameImport = "fabrikam-x11.test"
-            });
-            using (var service = await Tests.Service.MigrationServiceTests.RunningService.Start(database))
-            {
-                var clients = new MelveVia.Grpc.Clients.GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry));
-                Func<MelveVia.Grpc.Common.Models.BaseToolsRequest, DriveReadinessController> page = stored =>
+                var database = StatsProcessorTests.NewMainDatabase();
+                var drive = Tests.Service.ToolsServiceTests.StoreConfiguration(database, Tests.Service.DriveReadinessTests.GoogleDocumentsMigration(folder));
+                var mail = Tests.Service.ToolsServiceTests.StoreConfiguration(database, new Configuration
                 {
-                    var user = new UserContext { CustomerId = stored.CustomerId, UserId = stored.UserId };
-                    var web = WebFakes.Web(database, user, new Dictionary<string, object> { ["UserInfoProvider"] = WebFakes.User(user, stored.ConfigurationId) });
-                    return new DriveReadinessController(web, new ServiceCaller(new MemoryCacheProvider()), clients.BuildMigrationServiceClient());
-                };
-
-                var status = Assert.IsType<OkNegotiatedContentResult<DriveReadinessScanStatus>>(await page(drive).Status()).Content;
-                Assert.Equal((drive.ConfigurationId, "target-x11.test", true), (status.ConfigurationId, status.Domain, status.RequiredForConfig));
-                // No scan of the configuration has stored results: the download answers 404, not a failed open.
-                Assert.Equal(System.Net.HttpStatusCode.NotFound, (await Assert.ThrowsAsync<System.Web.Http.HttpResponseException>(() => page(drive).Results())).Response.StatusCode);
-                Assert.IsType<OkResult>(await page(drive).Start());
-
-                var readiness = new MigrationReadinessRepositoryPostgre(database, Retry);
-                for (var i = 0; i < 60 && !readiness.GetProgress(drive.ConfigurationId).Any(); i++)
+                    MigrationPlatform = MigrationPlatformExport.Imap, MigrationPlatformImport = MigrationPlatformImport.AmazonStorage, AmazonStorageDomainNameImport = "fabrikam-x11.test"
+                });
+                using (var service = await Tests.Service.MigrationServiceTests.RunningService.Start(database, new Dictionary<string, string> { ["GOOGLE_STANDIN_ROOT"] = global::Google.Apis.LocalStandIn.LocalStandInSettings.Root }))
                 {
-                    await Task.Delay(1000);
+                    var clients = new MelveVia.Grpc.Clients.GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, Retry));
+                    Func<MelveVia.Grpc.Common.Models.BaseToolsRequest, DriveReadinessController> page = stored =>
+                    {
+                        var user = new UserContext { CustomerId = stored.CustomerId, UserId = stored.UserId };
+                        var web = WebFakes.Web(database, user, new Dictionary<string, object> { ["UserInfoProvider"] = WebFakes.User(user, stored.ConfigurationId) });
+                        return new DriveReadinessController(web, new ServiceCaller(new MemoryCacheProvider()), clients.BuildMigrationServiceClient());
+                    };
+                    Func<Task<DriveReadinessScanStatus>> status = async () => Assert.IsType<OkNegotiatedContentResult<DriveReadinessScanStatus>>(await page(drive).Status(true)).Content;
+
+                    var before = await status();
+                    Assert.Equal((drive.ConfigurationId, "target.test", true), (before.ConfigurationId, before.Domain, before.RequiredForConfig));
+                    // No results file of the domain: the download answers 404, not a failed open.
+                    Assert.Equal(System.Net.HttpStatusCode.NotFound, (await Assert.ThrowsAsync<System.Web.Http.HttpResponseException>(() => page(drive).Results())).Response.StatusCode);
+                    var started = DateTime.UtcNow.AddSeconds(-1);
+                    Assert.IsType<OkResult>(await page(drive).Start());
+
+                    // The service drops a finished scan within 5 s; its run stays stored for the target domain.
+                    var seen = new List<DriveReadinessScanStatus> { await status() };
+                    for (var i = 0; i < 600 && !(seen.Last().LastRunDate >= started) && seen.Last().Status != DriveReadinessScanExecutionStatus.Failed; i++)
+                    {
+                        await Task.Delay(100);
+                        seen.Add(await status());
+                    }
+                    var log = string.Join("\n", seen.Select(s => $"{s.Status} {s.HasResults} {s.LastRunDate}: " + string.Join("; ", s.Tests.Select(t => $"{t.TestKey} {t.Status} {t.Message}")))) + "\n" + service.Log();
+                    Assert.True(seen.Any(s => s.Status == DriveReadinessScanExecutionStatus.InProgress || s.HasResults), log);
+                    Assert.True(seen.Last().HasPreviouslyRun && seen.Last().LastRunDate >= started, log);
+                    Assert.IsType<OkResult>(page(drive).Stop());
+                    Assert.IsType<BadRequestErrorMessageResult>(await page(mail).Start());
                 }
-                Assert.True(readiness.GetProgress(drive.ConfigurationId).Any(), service.Log());
-                Assert.IsType<OkResult>(page(drive).Stop());
-                Assert.IsType<BadRequestErrorMessageResult>(await page(mail).Start());
+            }
+            finally
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
     }

@@ -50,8 +50,10 @@ namespace MelveVia.Grpc.Common.Interfaces
         EnvironmentMigrationScanStatusModel GetEnvironmentScanStatus();
         void StartMigrationReadinessScan(MigrationReadinessScanRequest request);
         void StopMigrationReadinessScan(MigrationReadinessScanRequest request);
-        /// <summary>X11: the Drive readiness page's status of a configuration (052's IDriveReadinessScanService).</summary>
+        /// <summary>X11: the Drive readiness page's status, start and stop of a configuration's scan (052's IDriveReadinessScanService).</summary>
         PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStatus GetDriveReadinessScanStatus(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStatusRequest request);
+        void StartDriveReadinessScan(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.StartDriveReadinessScan command);
+        void StopDriveReadinessScan(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.StopDriveReadinessScan command);
         void StartOfficeCoExistenceProcess(StartOfficeCoExistence request);
         void StopOfficeCoExistenceProcess(StopOfficeCoExistence request);
         PrimaryServiceSettingsDefaults GetPrimaryServiceSettingsDefaults();

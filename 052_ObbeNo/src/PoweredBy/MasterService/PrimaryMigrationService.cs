@@ -882,6 +882,26 @@ namespace PoweredBy.MasterService
             return DIProvider.Resolve<IDriveReadinessScanService>().GetStatus(request);
         }
 
+        /// <summary>
+        /// Starts the Drive readiness scan of the given configuration, as 052's DriveReadinessHandler handed it on.
+        /// </summary>
+        /// <param name="command">Command data.</param>
+        public void StartDriveReadinessScan(StartDriveReadinessScan command)
+        {
+            Logger.Trace($"{nameof(this.StartDriveReadinessScan)}");
+            DIProvider.Resolve<IDriveReadinessScanService>().Start(command);
+        }
+
+        /// <summary>
+        /// Stops the Drive readiness scan of the given configuration, as 052's DriveReadinessHandler handed it on.
+        /// </summary>
+        /// <param name="command">Command data.</param>
+        public void StopDriveReadinessScan(StopDriveReadinessScan command)
+        {
+            Logger.Trace($"{nameof(this.StopDriveReadinessScan)}");
+            DIProvider.Resolve<IDriveReadinessScanService>().Stop(command);
+        }
+
         /// <inheritdoc />
         public void StartOfficeCoExistenceProcess(StartOfficeCoExistence request)
         {
