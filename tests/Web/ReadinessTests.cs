@@ -155,9 +155,10 @@ namespace Tests.Web
                     var started = DateTime.UtcNow.AddSeconds(-1);
                     Assert.IsType<OkResult>(await page(drive).Start());
 
-                    // The service drops a finished scan within 5 s; its run stays stored for the target domain.
+                    // The service drops a finished scan within 5 s (Status Pending again); its run stays stored for the target domain.
+                    Func<DriveReadinessScanStatus, bool> ended = s => s.HasResults || s.Status == DriveReadinessScanExecutionStatus.Failed || (s.Status == DriveReadinessScanExecutionStatus.Pending && s.LastRunDate >= started);
                     var seen = new List<DriveReadinessScanStatus> { await status() };
-                    for (var i = 0; i < 600 && !(seen.Last().LastRunDate >= started) && seen.Last().Status != DriveReadinessScanExecutionStatus.Failed; i++)
+                    for (var i = 0; i < 600 && !ended(seen.Last()); i++)
                     {
                         await Task.Delay(100);
                         seen.Add(await status());
