@@ -400,11 +400,11 @@ namespace Tests.Programs
         }
 
         /// <summary>Driver: the main window (MigrationContext) with the configuration file loaded, and a click on
-        /// its menu item of the given text (second argument); the menu items' texts as the result.</summary>
+        /// each of its menu items of the given texts (the arguments after the first) in turn; the menu items' texts as the result.</summary>
         private static string[] ClickMenu(Assembly console, string[] arguments)
         {
             using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
-                return ClickMenuItem(window, arguments[1]);
+                return arguments.Skip(1).Select(text => ClickMenuItem(window, text)).ToList().Last();
         }
 
         /// <summary>Clicks the main window's menu item of the given text; returns the menu items' texts.</summary>
@@ -557,9 +557,9 @@ namespace Tests.Programs
         }
     }
 
-    /// <summary>D6 on the results of one migrated user: the worker (W1) moves a folder of the Dovecot user
-    /// (IMAP source) into the Amazon S3 target under the console's configuration; the console then reads the
-    /// worker's item results from that configuration's data folder.</summary>
+    /// <summary>D6 and D7 on the results of two migrated users: the worker (W1) moves a folder of the Dovecot user
+    /// (IMAP source) into the Amazon S3 target for each of two target users under the console's configuration; the
+    /// console then reads the worker's item results from that configuration's data folder.</summary>
     public class ConsoleResultsTests : IClassFixture<ConsoleResultsTests.MigratedUser>
     {
         private readonly MigratedUser user;
@@ -571,7 +571,7 @@ namespace Tests.Programs
 
         public sealed class MigratedUser : IDisposable
         {
-            internal const string ImportName = "mailbox-d6@target.test";
+            internal const string ImportName = "mailbox-d6@target.test", SecondImportName = "mailbox-d6b@target.test";
             internal readonly Configuration Configuration = ConsoleTests.ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage);
             internal readonly List<string> Subjects;
             private readonly string folderName = "D6-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -580,17 +580,21 @@ namespace Tests.Programs
             {
                 Subjects = Tests.Core.WorkerTests.CreateImapFolder(folderName, "D6", false);
                 Configuration.ImapAutoMessageIds = true;
-                Configuration.UserConfigurations.Add(new UserConfiguration(Configuration)
-                {
-                    ObjectType = UserType.Mailbox, ExportName = Configuration.ImapTestName, Password = Configuration.ImapTestPassword,
-                    ImportName = ImportName, ProcessUser = true, ProcessMail = true,
-                });
+                foreach (var importName in new[] { ImportName, SecondImportName })
+                    Configuration.UserConfigurations.Add(new UserConfiguration(Configuration)
+                    {
+                        ObjectType = UserType.Mailbox, ExportName = Configuration.ImapTestName, Password = Configuration.ImapTestPassword,
+                        ImportName = importName, ProcessUser = true, ProcessMail = true,
+                    });
                 var file = Path.Combine(Path.GetTempPath(), Configuration.ConfigurationName + "-worker.xml");
                 Configuration.Save(file);
-                var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{ImportName}\"",
-                    new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = Tests.Core.WorkerTests.S3Url }, 600000);
+                foreach (var importName in new[] { ImportName, SecondImportName })
+                {
+                    var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"",
+                        new Dictionary<string, string> { ["AMAZON_STORAGE_SERVICE_URL"] = Tests.Core.WorkerTests.S3Url }, 600000);
+                    Assert.True((int)MelveVia.Grpc.Common.Models.Enums.ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+                }
                 File.Delete(file);
-                Assert.True((int)MelveVia.Grpc.Common.Models.Enums.ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
             }
 
             public void Dispose()
@@ -615,16 +619,40 @@ namespace Tests.Programs
         }
 
         /// <summary>D7: Tools > Export Results to CSV writes the user statistics and, for each user found in them, the
-        /// user's item results (ItemResultExport-user.csv): with RecordAllResults, each exported item.</summary>
+        /// user's item results (ItemResultExport-user.csv): with RecordAllResults, each exported item. Then Tools >
+        /// Generate Summary Report starts the summary report program (023 ReportProgram.exe) from the folder of the
+        /// setting ResultsGeneratorPath (under Mono in the registry folder that MONO_REGISTRY_PATH names), the folder
+        /// that the service's reports take ReportLauncher.exe from: it reads the users' results and makes the report's
+        /// folder "ExecutedMigrations {time}" in the results folder. It stops at the report's file, whose name holds
+        /// the results time formatted by a hidden string (MigrationForm.cs:1003, StringDecoder.alt(-1609031053)), so
+        /// the console then shows its error box.</summary>
         [Fact]
-        public void Desktop_console_exports_each_users_item_results_to_csv()
+        public void Desktop_console_exports_each_users_item_results_to_csv_and_starts_the_summary_report_program()
         {
             user.Configuration.RecordAllResults = true;
-            var menu = ConsoleTests.InDesktopConsole("ClickMenu", user.Configuration, out var dialogs, null, "Export Results to &CSV");
-            var files = Directory.GetFiles(user.Configuration.StorageContext.GetBaseResultsFolder(user.Configuration.ApplicationName), "*.csv", SearchOption.AllDirectories);
+            var registry = Path.Combine(Path.GetTempPath(), "console-reg-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+            var key = Directory.CreateDirectory(Path.Combine(registry, "LocalMachine", "software", "cloudmigrationassessment"));
+            File.WriteAllText(Path.Combine(key.FullName, "values.xml"), "<values><value name=\"ResultsGeneratorPath\" type=\"string\">"
+                + System.Security.SecurityElement.Escape(Path.GetDirectoryName(ProgramProcess.Find("ReportLauncher", "ReportLauncher.exe"))) + "</value></values>");
+            var previous = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            string[] menu, dialogs;
+            try
+            {
+                menu = ConsoleTests.InDesktopConsole("ClickMenu", user.Configuration, out dialogs, null, "Export Results to &CSV", "Generate Summary Re&port");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", previous);
+                Directory.Delete(registry, true);
+            }
+            var results = user.Configuration.StorageContext.GetBaseResultsFolder(user.Configuration.ApplicationName);
+            var files = Directory.GetFiles(results, "*", SearchOption.AllDirectories);
+            var shown = string.Join("\n", files.Concat(dialogs).Concat(menu.Where(row => row.StartsWith("log: "))));
             var items = files.Where(f => Path.GetFileName(f) == "ItemResultExport-" + MigratedUser.ImportName + ".csv").ToList();
-            Assert.True(items.Count == 1, string.Join("\n", files.Concat(dialogs).Concat(menu.Where(row => row.StartsWith("log: ")))));
+            Assert.True(items.Count == 1, shown);
             Assert.True(File.ReadAllLines(items[0]).Count(line => line.Contains("<")) >= user.Subjects.Count, File.ReadAllText(items[0]));
+            Assert.True(Directory.GetDirectories(results, "users", SearchOption.AllDirectories).Any(d => d.Contains("/ExecutedMigrations ")), shown);
         }
     }
 

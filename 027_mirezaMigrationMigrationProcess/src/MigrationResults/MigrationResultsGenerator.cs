@@ -91,7 +91,7 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
                     }
                     // The process is kept in the static Process property so other code can reach
                     // it while it runs, for example to stop it.
-                    Process = ProcessUtils.CreateProcessWithPath(installationPath, "SummaryReportGenerator", values);
+                    Process = ProcessUtils.CreateProcessWithPath(installationPath, "ReportProgram.exe", values); // the summary report generator: 023's ReportProgram (ReportProgram.csproj AssemblyName), whose arguments these are
                     Process.Start();
                     // The priority is set after Start because a process has no priority class to
                     // set until it is running.
