@@ -122,7 +122,7 @@ namespace Tests.Web
         /// Drive readiness service (its target domain, the scan required) and Results, with no results file, answers 404;
         /// Start asks that status, then starts the primary's Drive readiness scan of the configuration, which the
         /// page's Status shows running or finished with results, until the scan's run is stored for the target domain;
-        /// Stop is taken too. A configuration that needs no Drive scan is refused its Start.
+        /// Results then downloads the scan's result files as one zip. Stop is taken too. A configuration that needs no Drive scan is refused its Start.
         /// </summary>
         [Fact]
         public async Task Drive_readiness_page_status_and_start_reach_the_running_service()
@@ -150,8 +150,8 @@ namespace Tests.Web
 
                     var before = await status();
                     Assert.Equal((drive.ConfigurationId, "target.test", true), (before.ConfigurationId, before.Domain, before.RequiredForConfig));
-                    // No results file of the domain: the download answers 404, not a failed open.
-                    Assert.Equal(System.Net.HttpStatusCode.NotFound, (await Assert.ThrowsAsync<System.Web.Http.HttpResponseException>(() => page(drive).Results())).Response.StatusCode);
+                    // No results file of the domain (the mail configuration's is never scanned): the download answers 404, not a failed open.
+                    Assert.Equal(System.Net.HttpStatusCode.NotFound, (await Assert.ThrowsAsync<System.Web.Http.HttpResponseException>(() => page(mail).Results())).Response.StatusCode);
                     var started = DateTime.UtcNow.AddSeconds(-1);
                     Assert.IsType<OkResult>(await page(drive).Start());
 
@@ -166,6 +166,15 @@ namespace Tests.Web
                     var log = string.Join("\n", seen.Select(s => $"{s.Status} {s.HasResults} {s.LastRunDate}: " + string.Join("; ", s.Tests.Select(t => $"{t.TestKey} {t.Status} {t.Message}")))) + "\n" + service.Log();
                     Assert.True(seen.Any(s => s.Status == DriveReadinessScanExecutionStatus.InProgress || s.HasResults), log);
                     Assert.True(seen.Last().HasPreviouslyRun && seen.Last().LastRunDate >= started, log);
+                    // Results downloads the scan's result files (SaveItems' lists of the warnings, in the scan's folder) as one zip; the page's own JSON keeps the server path out.
+                    var download = await page(drive).Results();
+                    using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(new MemoryStream(await download.Content.ReadAsByteArrayAsync())))
+                    {
+                        var names = zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).OrderBy(n => n).ToList();
+                        Assert.NotEmpty(names);
+                        Assert.Equal(Directory.GetFiles(Path.GetDirectoryName(seen.Last().ResultsPath), "*.txt").Select(Path.GetFileName).OrderBy(n => n), names);
+                    }
+                    Assert.DoesNotContain(seen.Last().ResultsPath, Newtonsoft.Json.JsonConvert.SerializeObject(seen.Last()));
                     Assert.IsType<OkResult>(page(drive).Stop());
                     Assert.IsType<BadRequestErrorMessageResult>(await page(mail).Start());
                 }

@@ -1,8 +1,10 @@
 using System;
+using System.Reflection;
 using System.Text;
 using Grpc.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace MelveVia.Grpc.Common.Utils
 {
@@ -17,7 +19,22 @@ namespace MelveVia.Grpc.Common.Utils
             NullValueHandling = NullValueHandling.Include,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind,
+            ContractResolver = new WireContractResolver(),
         };
+
+        /// <summary>
+        /// The wire carries the Drive readiness status whole: its ResultsPath is [JsonIgnore] only
+        /// so that the browser does not see the server's path, and the portal needs it for Results.
+        /// </summary>
+        private sealed class WireContractResolver : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                property.Ignored &= member.DeclaringType != typeof(PoweredBy.MigrationInterface.NServiceBus.DriveReadiness.DriveReadinessScanStatus);
+                return property;
+            }
+        }
 
         public static readonly Marshaller<string> StringMarshaller = Marshallers.Create(
             value => Encoding.UTF8.GetBytes(value ?? string.Empty),

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using mireza.Common;
@@ -21,6 +22,7 @@ namespace PoweredBy.MasterService.DriveReadiness
     {
         private static readonly Logger Log = LogManager.GetLogger(nameof(DriveReadinessScanExecutor));
         private readonly Guid _configurationId;
+        private readonly string _importDomain;
         private readonly DriveReadinessScanner _scanner;
         private readonly IEventsPublisher _publisher;
         private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
@@ -34,6 +36,7 @@ namespace PoweredBy.MasterService.DriveReadiness
         public DriveReadinessScanExecutor(Guid configurationId, Configuration configuration, DriveReadinessScanner scanner, IEventsPublisher publisher)
         {
             _configurationId = configurationId;
+            _importDomain = configuration.ImportDomain;
             _scanner = scanner ?? throw new ArgumentNullException(nameof(scanner));
             _publisher = publisher;
             Task.Factory.StartNew(Run, TaskCreationOptions.LongRunning);
@@ -116,6 +119,16 @@ namespace PoweredBy.MasterService.DriveReadiness
                 }
 
                 _scanner.PostScan();
+                // The portal's Results downloads one file: the results folder is zipped as the
+                // migration readiness scan's is (ZipFilesOnResultsPath) and the zip is stored instead.
+                var resultsDirectory = new DirectoryInfo(_scanner.ResultsPath);
+                if (resultsDirectory.Exists)
+                {
+                    var zippedFileName = ConfigPaths.CombineConfigPath(resultsDirectory.FullName);
+                    ZipUtils.ZipFiles(zippedFileName, resultsDirectory.GetFiles());
+                    RegistryHelper.SetDriveScanResultsPath(zippedFileName, _importDomain);
+                }
+
                 _status = _issueFound ? DriveReadinessScanExecutionStatus.CompletedWithWarnings : DriveReadinessScanExecutionStatus.Completed;
             }
             catch (Exception ex)
