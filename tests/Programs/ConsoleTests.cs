@@ -630,10 +630,7 @@ namespace Tests.Programs
         public void Desktop_console_exports_each_users_item_results_to_csv_and_starts_the_summary_report_program()
         {
             user.Configuration.RecordAllResults = true;
-            var registry = Path.Combine(Path.GetTempPath(), "console-reg-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-            var key = Directory.CreateDirectory(Path.Combine(registry, "LocalMachine", "software", "cloudmigrationassessment"));
-            File.WriteAllText(Path.Combine(key.FullName, "values.xml"), "<values><value name=\"ResultsGeneratorPath\" type=\"string\">"
-                + System.Security.SecurityElement.Escape(Path.GetDirectoryName(ProgramProcess.Find("ReportLauncher", "ReportLauncher.exe"))) + "</value></values>");
+            var registry = Tests.Service.MigrationFlowTests.RegistryOfProgramFolders(("ResultsGeneratorPath", "ReportLauncher", "ReportLauncher.exe"));
             var previous = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
             string[] menu, dialogs;

@@ -45,15 +45,23 @@ namespace Tests.Service
         /// </summary>
         private static Task<MigrationServiceTests.RunningService> StartService(PostgreConnectionFactory database)
         {
+            var registry = RegistryOfProgramFolders(("FileCrawlerPath", "Worker", "mireza.MigrationWorker.exe"));
+            var environment = new Dictionary<string, string> { ["MONO_REGISTRY_PATH"] = registry, ["AMAZON_STORAGE_SERVICE_URL"] = S3Url };
+            return MigrationServiceTests.RunningService.Start(database, environment);
+        }
+
+        /// <summary>
+        /// A new Mono registry folder (for MONO_REGISTRY_PATH) whose HKLM\SOFTWARE\CloudMigrationAssessment
+        /// holds each setting as the folder of the given project's program.
+        /// </summary>
+        internal static string RegistryOfProgramFolders(params (string Setting, string Project, string Exe)[] settings)
+        {
             var registry = Path.Combine(Path.GetTempPath(), "svc-reg-" + Guid.NewGuid().ToString("N").Substring(0, 12));
             var key = Path.Combine(registry, "LocalMachine", "software", "cloudmigrationassessment");
             Directory.CreateDirectory(key);
-            var workerFolder = Path.GetDirectoryName(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"));
-            File.WriteAllText(Path.Combine(key, "values.xml"),
-                $"<values><value name=\"FileCrawlerPath\" type=\"string\">{SecurityElement.Escape(workerFolder)}</value></values>");
-
-            var environment = new Dictionary<string, string> { ["MONO_REGISTRY_PATH"] = registry, ["AMAZON_STORAGE_SERVICE_URL"] = S3Url };
-            return MigrationServiceTests.RunningService.Start(database, environment);
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>" + string.Concat(settings.Select(s =>
+                $"<value name=\"{s.Setting}\" type=\"string\">{SecurityElement.Escape(Path.GetDirectoryName(ProgramProcess.Find(s.Project, s.Exe)))}</value>")) + "</values>");
+            return registry;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System.Security;
 using System.Text.RegularExpressions;
 using MelveVia.Grpc.Clients;
 using MelveVia.Grpc.Common.Models;
@@ -59,13 +58,8 @@ namespace Tests.Service
             var running = "m9-" + id.ToString("N").Substring(0, 8) + "@target.test";
             try
             {
-                var registry = Path.Combine(Path.GetTempPath(), "svc-reg-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-                var key = Path.Combine(registry, "LocalMachine", "software", "cloudmigrationassessment");
-                Directory.CreateDirectory(key);
-                string Folder(string project, string exe) => SecurityElement.Escape(Path.GetDirectoryName(ProgramProcess.Find(project, exe)));
-                File.WriteAllText(Path.Combine(key, "values.xml"), "<values>"
-                    + $"<value name=\"FileCrawlerPath\" type=\"string\">{Folder("Worker", "mireza.MigrationWorker.exe")}</value>"
-                    + $"<value name=\"ResultsGeneratorPath\" type=\"string\">{Folder("ReportLauncher", "ReportLauncher.exe")}</value></values>");
+                var registry = MigrationFlowTests.RegistryOfProgramFolders(("FileCrawlerPath", "Worker", "mireza.MigrationWorker.exe"),
+                    ("ResultsGeneratorPath", "ReportLauncher", "ReportLauncher.exe"));
                 var environment = new Dictionary<string, string> { ["MONO_REGISTRY_PATH"] = registry };
 
                 using (var service = await MigrationServiceTests.RunningService.Start(database, environment))
