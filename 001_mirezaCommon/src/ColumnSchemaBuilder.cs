@@ -236,7 +236,7 @@ internal sealed class ColumnSchemaBuilder
                     case "Single":
                     case "Double":
                         sqlType = System.Data.SqlDbType.Float;
-                        resolvedType = typeof(Single);
+                        resolvedType = typeof(Double);
                         break;
                     case "DateTime":
                         sqlType = System.Data.SqlDbType.DateTime;
@@ -395,15 +395,16 @@ internal sealed class ColumnSchemaBuilder
                 // for plain columns. A PRIMARY KEY column is already non-nullable in SQL Server.
                 if (wrapper.IsPrimaryKey)
                 {
-                    // Collation is set only on key columns: CI_AI compares case- and
+                    // Collation is set only on character key columns: CI_AI compares case- and
                     // accent-insensitively, CS_AS compares both sensitively.
+                    bool isTextKey = sb.ToString().Substring(wrapper.PropertyInfo.Name.Length + 1).StartsWith("nvarchar");
                     if (wrapper.IgnoreCase)
                     {
-                        sb.Append(string.Format(" COLLATE Latin1_General_CI_AI CONSTRAINT {0}PKeyID PRIMARY KEY ", databaseName));
+                        sb.Append(string.Format("{1} CONSTRAINT {0}PKeyID PRIMARY KEY ", databaseName, isTextKey ? " COLLATE Latin1_General_CI_AI" : ""));
                     }
                     else
                     {
-                        sb.Append(string.Format(" COLLATE Latin1_General_CS_AS CONSTRAINT {0}PKeyID PRIMARY KEY ", databaseName));
+                        sb.Append(string.Format("{1} CONSTRAINT {0}PKeyID PRIMARY KEY ", databaseName, isTextKey ? " COLLATE Latin1_General_CS_AS" : ""));
                     }
 
                     // IGNORE_DUP_KEY makes SQL Server skip duplicate key rows with a warning
