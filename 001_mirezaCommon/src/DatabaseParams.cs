@@ -19,8 +19,8 @@ namespace mireza.Common
         }
 
         /// <summary>
-        /// The {0} slot takes the user name as passed, without sanitising, unlike the per-user file
-        /// names built with StringUtil.SanitiseUserId.
+        /// The {0} slot takes the user name sanitised with StringUtil.SanitiseUserId, like the
+        /// other per-user file names.
         /// </summary>
         public const string DOMAIN_MIGRATION_HISTORY_SQLITE_FILE_NAME_FORMAT = "domain-migration-history-{0}.db3";
 
@@ -156,7 +156,7 @@ namespace mireza.Common
             // No separator is added here, so GetDomainHistoryFolder is relied on to end with one.
             return
                 this.folderContext.GetDomainHistoryFolder(domainName)
-                + string.Format(DOMAIN_MIGRATION_HISTORY_SQLITE_FILE_NAME_FORMAT, userName);
+                + string.Format(DOMAIN_MIGRATION_HISTORY_SQLITE_FILE_NAME_FORMAT, StringUtil.SanitiseUserId(userName));
         }
 
         /// <summary>
