@@ -1031,6 +1031,12 @@ namespace mireza.Common
                 {
                     obj = objects[value.key][key];
                     cmd.Append(first);
+                    if (obj == null)
+                    {
+                        cmd.Append(String.Format("{0} = NULL", key));
+                        first = ",";
+                        continue;
+                    }
                     type = obj.GetType().Name;
                     // Type names are compared as strings. "List`1" matches any generic List<T>.
                     if (type == "String" || type == "Exception" || type == "List`1")
@@ -1127,11 +1133,6 @@ namespace mireza.Common
             if (_dbType == CmtDbType.Sqlite)
             {
                 EnsureTable();
-                var cols = new List<string>();
-                foreach (var info in _propertyInfoMap.Values)
-                {
-                    cols.Add(info.PropertyInfo.Name);
-                }
                 using (var connection = GetConnection())
                 {
                     using (var transaction = connection.BeginTransaction())
@@ -1143,9 +1144,10 @@ namespace mireza.Common
                             {
                                 parameters.Add(GetParameterWithValue(key.Key, key.Key, key.Value));
                             }
-                            // The INSERT lists every mapped column, but only the keys present in
-                            // the row get a parameter.
-                            var insert = $"INSERT OR REPLACE INTO {_tableName} ({GetColumns(cols, "")}) VALUES ({GetColumns(cols, "@")})";
+                            // The INSERT lists only the mapped columns whose keys are present in the
+                            // row, and each of them gets a parameter.
+                            var rowCols = obj.Keys.Where(_propertyInfoMap.ContainsKey).ToList();
+                            var insert = $"INSERT OR REPLACE INTO {_tableName} ({GetColumns(rowCols, "")}) VALUES ({GetColumns(rowCols, "@")})";
                             ExecuteCommand(connection, transaction, insert, parameters);
                         }
                         // Nothing is stored until every row has been inserted. An exception before
@@ -1182,7 +1184,11 @@ namespace mireza.Common
                     RetryExecuter.Execute(
                         () =>
                         {
-                            using (var bulkCopy = new SqlBulkCopy(_connectionString))
+                            using (var sqlConnection = new SqlConnection(_connectionString))
+                            {
+                            sqlConnection.Open();
+                            using (var sqlTransaction = sqlConnection.BeginTransaction())
+                            using (var bulkCopy = new SqlBulkCopy(sqlConnection, SqlBulkCopyOptions.Default, sqlTransaction))
                             {
                                 // 60-second timeout, with rows sent in batches of 500.
                                 bulkCopy.BulkCopyTimeout = 60;
@@ -1197,6 +1203,8 @@ namespace mireza.Common
 
                                 bulkCopy.DestinationTableName = _tableName;
                                 bulkCopy.WriteToServer(table);
+                                sqlTransaction.Commit();
+                            }
                             }
                         }, "Bulk SQL insert");
                 }
@@ -1725,6 +1733,8 @@ namespace mireza.Common
             {
                 case CmtDbType.Sqlite:
                     var tables = RetryExecuter.Execute(() => ExecuteValuesQuery<string>("SELECT name FROM sqlite_master WHERE type='table'", null), "Get Table Names");
+                    if (tables.Count == 0)
+                        return false;
                     var cmd = new StringBuilder("SELECT SUM(RowCnt) AS TotalRows FROM ( ");
                     for (int i = 0; i < tables.Count; i++)
                     {
@@ -1743,7 +1753,7 @@ namespace mireza.Common
 
                 case CmtDbType.SqlServer:
                     existingDataCmd =
-                        "SELECT SUM(x.RowCnt) AS TotalRows\r\n" +
+                        "SELECT ISNULL(SUM(x.RowCnt), 0) AS TotalRows\r\n" +
                         "FROM\r\n" +
                         "(\r\n" +
                         "    SELECT sc.name +'.'+ ta.name TableName\r\n" +
