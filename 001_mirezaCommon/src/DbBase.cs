@@ -283,7 +283,7 @@ namespace mireza.Common
                 switch (typeName)
                 {
                     case "String":      // String                    
-                        value = value.ToString();
+                        value = value?.ToString();
                         break;
 
                     case "Exception":
