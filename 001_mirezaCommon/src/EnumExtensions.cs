@@ -18,8 +18,9 @@ namespace mireza.Common
         public static string GetDescription(this Enum value)
         {
             // The member name is looked up as a field, so a value with no matching member returns
-            // null here and the field lookup does not fall back to the name.
-            return GetFieldDescription(value.GetType().GetField(value.ToString()), value.ToString());
+            // null here and the name itself is returned.
+            var field = value.GetType().GetField(value.ToString());
+            return field != null ? GetFieldDescription(field, value.ToString()) : value.ToString();
         }
 
         public static string GetFieldDescription(this FieldInfo field, string defaultValue)
