@@ -17,9 +17,11 @@ namespace mireza.Common
             if (value == null)
                 return string.Empty;
 
-            // The name is resolved from the value first, so a value matching no member leaves the
-            // field lookup with no name.
+            // The name is resolved from the value first, so a value matching no member falls back
+            // to its plain string form.
             var name = Enum.GetName(type, value);
+            if (name == null)
+                return value.ToString();
             var field = type.GetField(name);
 
             return field.GetFieldDescription(value.ToString());
