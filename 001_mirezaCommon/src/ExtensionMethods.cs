@@ -17,7 +17,7 @@ namespace mireza.Common
         
         public static void AppendQuotedComma(this StringBuilder sb, string text)
         {
-            sb.Append($"\"{text}\",");
+            sb.Append($"\"{text?.Replace("\"", "\"\"")}\",");
         }
 
         /// <summary>
