@@ -63,9 +63,9 @@ namespace mireza.Common
 			// existing semaphore is opened, so all users of one name share a single count.
 			using (Semaphore semaphore = new Semaphore(maxCount, maxCount, name, out flag, SemaphoreLocker.SemaphoreSecurity))
 			{
+				SemaphoreLocker.Process(name, traceUser, waitTime, semaphore);
 				try
 				{
-					SemaphoreLocker.Process(name, traceUser, waitTime, semaphore);
 					return func();
 				}
 				finally
@@ -84,8 +84,13 @@ namespace mireza.Common
 			int num = 0;
 			// Polls without blocking; MathUtilities.GetNextCounterValue decides, from waitTime and
 			// the running counter, when to stop polling.
-			while (!semaphore.WaitOne(0, false) && !MathUtilities.GetNextCounterValue(waitTime, ref num))
+			bool acquired;
+			while (!(acquired = semaphore.WaitOne(0, false)) && !MathUtilities.GetNextCounterValue(waitTime, ref num))
 			{
+			}
+			if (!acquired)
+			{
+				throw new TimeoutException(string.Concat("Timed out waiting on Semaphore: ", name));
 			}
 			if (!string.IsNullOrEmpty(traceUser))
 			{
