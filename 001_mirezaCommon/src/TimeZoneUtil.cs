@@ -150,7 +150,7 @@ namespace mireza.Common
             WindowsMap.Add("US Mountain Standard Time", "America/Phoenix");
             WindowsMap.Add("UTC", "Etc/GMT");
             WindowsMap.Add("UTC+12", "Etc/GMT-12");
-            WindowsMap.Add("UTC-02", "Etc/GMT-2");
+            WindowsMap.Add("UTC-02", "Etc/GMT+2");
             WindowsMap.Add("UTC-11", "Etc/GMT+11");
             WindowsMap.Add("Venezuela Standard Time", "America/Caracas");
             WindowsMap.Add("Vladivostok Standard Time", "Asia/Vladivostok");
@@ -429,14 +429,15 @@ namespace mireza.Common
                         var time = new iCalDateTime(localTime, tzid) { AssociatedObject = cal };
                         if (time.TimeZoneObservance != null)
                         {
-                            // Only whole hours feed the lookup, so a +05:30 observance gives 5 and
-                            // maps to Asia/Karachi; detail then describes that zone, while the
-                            // conversion below still uses the full offset.
+                            // Hours and minutes feed the lookup, so a +05:30 observance gives 5.5
+                            // and maps to Asia/Calcutta.
                             var offset = time.TimeZoneObservance.Value.TimeZoneInfo.OffsetTo;
-                            var hour = offset.Hours * (offset.Positive ? 1 : -1);
-                            // If the resolved IANA id is absent from OlsonMap, this throws and is
-                            // caught below, which also discards the converted time.
-                            detail = OlsonMap[OffsetMap[hour]];
+                            var hour = (offset.Hours + offset.Minutes / 60.0) * (offset.Positive ? 1 : -1);
+                            // If the offset or the resolved IANA id is not mapped, detail is null
+                            // and the converted time is still returned.
+                            string olsonId;
+                            TimeZoneDetail found;
+                            detail = OffsetMap.TryGetValue(hour, out olsonId) && OlsonMap.TryGetValue(olsonId, out found) ? found : null;
                         }
 
                         return DateTimeUtility.ConvertTime(time.UTC, TimeZoneInfo.Utc.Id, TimeZoneInfo.Local.Id);
@@ -455,8 +456,8 @@ namespace mireza.Common
         }
 
         /// <summary>
-        /// Shifts localTime by the zone's UTC offset at that moment. Only the Hours component is
-        /// added, so minutes are dropped: +05:30 adds 5 hours, and -03:30 adds -3. An unknown zone
+        /// Shifts localTime by the zone's full UTC offset at that moment, minutes included:
+        /// +05:30 adds 5.5 hours, and -03:30 adds -3.5. An unknown zone
         /// id returns the time unchanged.
         /// </summary>
         public static DateTime OffsetDateTime(DateTime localTime, string windowsTzId)
@@ -465,7 +466,7 @@ namespace mireza.Common
             try
             {
                 var localTimeOffset = TimeZoneInfo.FindSystemTimeZoneById(windowsTzId).GetUtcOffset(localTime);
-                return localTime.AddHours(localTimeOffset.Hours);
+                return localTime.Add(localTimeOffset);
             }
             catch (TimeZoneNotFoundException)
             {
