@@ -66,6 +66,8 @@ sealed class DocumentMigrator
                               Error = migrationError
                               };
                          }
+                    if (batch.Error != null)
+                         throw batch.Error;
                     }
                else
                     {
