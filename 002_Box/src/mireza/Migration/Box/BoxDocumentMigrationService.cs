@@ -89,8 +89,8 @@ namespace mireza.Migration.Box
                         var parameters = new FileUpdateBody()
                         {
                             Name = filmeltaLiaName,
-                            ContentCreatedAt = CollaborationFormatter.ConvertStringToRFC3999(item.LastModified),
-                            ContentModifiedAt = CollaborationFormatter.ConvertStringToRFC3999(item.Created),
+                            ContentCreatedAt = CollaborationFormatter.ConvertStringToRFC3999(item.Created),
+                            ContentModifiedAt = CollaborationFormatter.ConvertStringToRFC3999(item.LastModified),
                             Parent = new OwnerInfo()
                             {
                                 Id = parentFolderId,
@@ -306,7 +306,7 @@ namespace mireza.Migration.Box
             {
                 // A file's path is only its sorted first non-null folder name. The file name is
                 // not part of it, so the path names the parent folder.
-                documentPathFixed = document.FolderNames.OrderBy(elem => elem).FirstOrDefault(y => y != null);
+                documentPathFixed = document.FolderNames.OrderBy(elem => elem).FirstOrDefault(y => y != null) ?? string.Empty;
             }
 
             documentPathFixed = documentPathFixed.StartsWith(Configuration.Ds) ? documentPathFixed : $"{Configuration.Ds}{documentPathFixed}";
