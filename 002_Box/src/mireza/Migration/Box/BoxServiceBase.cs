@@ -81,6 +81,10 @@ namespace mireza.Migration.Box
                         _retryExecuter.Execute(() => _request.Request(req, null, RequestMethod.Get, _userBoxId), "BOX-GetGroups"));
 
                     allGroups.AddRange(groups.Entries);
+                    if (groups.Entries.Count == 0)
+                    {
+                        break;
+                    }
 
 					offset += limit;
                     foundItems += groups.Entries.Count;
@@ -125,6 +129,10 @@ namespace mireza.Migration.Box
                         _retryExecuter.Execute(() => _request.Request(request, null, RequestMethod.Get, _userBoxId), "BOX-GetUsers"));
 
                     allUsers.AddRange(users.Entries);
+                    if (users.Entries.Count == 0)
+                    {
+                        break;
+                    }
 					offset += limit;
                     foundItems += users.Entries.Count;
                 }
@@ -291,6 +299,7 @@ namespace mireza.Migration.Box
 		{
             if (string.IsNullOrEmpty(item.Type)) {
                 log.Warn("Getting collaboration but item type is not filled: {0} Name: {1}", item.Id, itemName);
+                return null;
             }
 			string type = item.Type.ToLower();
 
