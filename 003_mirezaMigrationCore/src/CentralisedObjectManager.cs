@@ -75,6 +75,7 @@ namespace mireza.Migration.Core
             lock (_threadLock)
             {
                 var exportObjects = new List<T>();
+                var retryAppended = false;
                 try
                 {
                     var localDatabaseIds = new List<LocalDatabaseEntry>();
@@ -124,6 +125,7 @@ namespace mireza.Migration.Core
                         _logger.Debug(string.Format("Export lastExceptionMatters <{0}>", _lastExceptionObjects.Count));
                         exportObjects.AddRange(_lastExceptionObjects);
                     }
+                    retryAppended = true;
 
                     if (exportObjects.Count > 0)
                     {
@@ -161,8 +163,12 @@ namespace mireza.Migration.Core
                 catch (Exception ex)
                 {
                     Interlocked.Increment(ref _exceptionCounter);
-                    // Replaces rather than adds: exportObjects already held the previous retry
-                    // list, so the retry set never holds duplicates.
+                    // Replaces rather than adds: exportObjects holds the previous retry list
+                    // (appended here if not yet done), so the retry set never holds duplicates.
+                    if (!retryAppended)
+                    {
+                        exportObjects.AddRange(_lastExceptionObjects);
+                    }
                     _lastExceptionObjects.Clear();
                     _lastExceptionObjects.AddRange(exportObjects);
 
