@@ -49,7 +49,7 @@ namespace mireza.Migration.Core
                         {
                             {
                                 var name = fileInfo.FullName;
-                                if (fileInfo.Name.StartsWith($"{ApplicationName}" + ".log" + i) &&
+                                if (fileInfo.Name.StartsWith($"{ApplicationName}" + "." + i + ".log") &&
                                     File.Exists(name))
                                 {
                                     var newName = Path.Combine(folderPath,
