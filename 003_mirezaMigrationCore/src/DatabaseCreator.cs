@@ -199,10 +199,10 @@ namespace mireza.Migration.Core
                 }
 
                 DbAccessFactory.Create(configuration, typeof(InternalSystemAddressBookContact),
-                    ConfigurationServices.PREFIX_MIGRATION_STATISTICS, true, false);
+                    ConfigurationServices.PREFIX_MIGRATION_STATISTICS, true, false).Clear();
 
                 DbAccessFactory.Create(configuration, typeof(InternalDriveFileMapping),
-                    ConfigurationServices.PREFIX_MIGRATION_STATISTICS, true, false);
+                    ConfigurationServices.PREFIX_MIGRATION_STATISTICS, true, false).Clear();
             }
 
             // Always returns true, whatever the create and clear calls produce.
