@@ -69,6 +69,7 @@ namespace mireza.Migration.Core
             lock (_lock)
             {
                 List<InternalDocumentRecord> records = new List<InternalDocumentRecord>();
+                bool retryMerged = false;
 
                 try
                 {
@@ -108,6 +109,7 @@ namespace mireza.Migration.Core
                     {
                         _logger.Debug($"Document-Id-Store. Retry {list.Count} items.");
                         records.AddRange(list);
+                        retryMerged = true;
                     }
 
                     if (records.Count > 0)
@@ -151,9 +153,12 @@ namespace mireza.Migration.Core
                     List<InternalDocumentRecord> failedRecords = records;
                     _logger.Warn("Document-Id-Store. Write failed for {0} items because {1}", failedRecords.Count, ex.Message);
                     Interlocked.Increment(ref syncErrorCounter);
-                    // The retry list becomes the whole failed batch, which already holds the
-                    // earlier retry items, so nothing is counted twice.
-                    list.Clear();
+                    // The retry list becomes the whole failed batch; when that batch already holds
+                    // the earlier retry items they are replaced, so nothing is counted twice.
+                    if (retryMerged)
+                    {
+                        list.Clear();
+                    }
                     list.AddRange(failedRecords);
                     // On the final send the failure is rethrown; otherwise the records wait for
                     // the next call.
