@@ -180,10 +180,11 @@ namespace mireza.Migration.Core.EmailArchive
             var count = 1;
             byte[] eml;
             var keepFetching = true;
-            // The loop ends only when the parser returns null or an empty array. An exception that
-            // leaves the parser unable to move forward would repeat without end.
+            // The loop ends when the parser returns null or an empty array, or when reading the
+            // next message fails.
             while (keepFetching)
             {
+                eml = null;
                 try
                 {
                     // validate we have memory available
@@ -207,10 +208,19 @@ namespace mireza.Migration.Core.EmailArchive
                         keepFetching = false;
                     }
                 }
+                catch (ImportThreadException)
+                {
+                    throw;
+                }
                 catch (Exception exception)
                 {
-                    // A failure is logged and recorded against the current count, and the loop
-                    // continues with the next message rather than aborting the whole file.
+                    // A failure before a message was read means the parser cannot move forward.
+                    if (eml == null)
+                    {
+                        keepFetching = false;
+                    }
+                    // A failure is logged and recorded against the current count; a failure while
+                    // processing a read message lets the loop continue with the next one.
                     Logger.Warn(exception, "Error exporting email: " + filePath + ". Problems: " + exception.Message);
                     ItemResult.SaveMessageError(_configuration, _statistics, _userConfiguration.ImportName,
                         string.Format("MessageId => {0}. Problems: {1}", count, exception.Message), exception);
