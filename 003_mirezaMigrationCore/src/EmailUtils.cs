@@ -62,7 +62,7 @@ namespace mireza.Migration.Core
                     {
                         documentUris.Append(prefix);
                         documentUris.Append(string.Format("<li><a href=\"{0}\">{1}</a></li>\r\n", uploadedDocument.DocumentUri,
-                            uploadedDocument.FileName));
+                            System.Net.WebUtility.HtmlEncode(uploadedDocument.FileName)));
                         // Items after the first are indented by four spaces; the first has no
                         // prefix.
                         prefix = "    ";
