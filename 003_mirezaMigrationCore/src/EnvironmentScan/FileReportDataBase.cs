@@ -56,6 +56,7 @@ namespace mireza.Migration.Core.EnvironmentScan
             TotalFileCount = baseData.TotalFileCount;
             TotalFolderCount = baseData.TotalFolderCount;
             TotalPermissionCount = baseData.TotalPermissionCount;
+            UniquePermissionCount = baseData.UniquePermissionCount;
 
             UniqueFileSize = baseData.UniqueFileSize;
             TotalFileSize = baseData.TotalFileSize;
