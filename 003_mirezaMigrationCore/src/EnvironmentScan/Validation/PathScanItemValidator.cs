@@ -55,11 +55,11 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
                 libraryName = spItem.Library;
             }
 
-            // Returns before Init, so for other import types _result is null or the list of the
-            // previous item.
+            // Other import types get an initialised, empty result.
             if (!(isExchange || isSharePoint))
             {
                 //not needed, not relvant, pass the limitation
+                Init(item);
                 return _result;
             }
 
