@@ -15,6 +15,6 @@ namespace mireza.Migration.Core
         public static long BYTES_128MB = BYTES_1GB / 8;
         public static long BYTES_64MB = BYTES_1GB / 16;
         public static long BYTES_32MB = BYTES_1GB / 32;
-        public static long BYTES_350MB = 350 * BYTES_1GB;
+        public static long BYTES_350MB = 350 * 1024 * 1024;
     }
 }
