@@ -539,9 +539,9 @@ namespace mireza.Migration.Core
             var cls = GetStringValueFor(icsLines, ApplicationConstants.VctClassIcal);
             if (!string.IsNullOrEmpty(cls))
             {
-                // Both PUBLIC and CONFIDENTIAL mark the item private; any other class, or none,
+                // Both PRIVATE and CONFIDENTIAL mark the item private; any other class, or none,
                 // clears the flag.
-                if (cls.Contains("PUBLIC") || cls.Contains("CONFIDENTIAL"))
+                if (cls.Contains("PRIVATE") || cls.Contains("CONFIDENTIAL"))
                 {
                     _item.Private = true;
                     return;
@@ -572,7 +572,7 @@ namespace mireza.Migration.Core
                     _item.ShowBusy = true;
                     _item.FreeBusyType = FreeBusyType.Tentative;
                 }
-                else if (show.Contains("BUSY"))
+                else if (show.Contains("BUSY") || show.Contains("OPAQUE"))
                 {
                     _item.ShowBusy = true;
                     _item.FreeBusyType = FreeBusyType.Busy;
