@@ -90,10 +90,9 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
-        /// This field has no initializer, so it starts at Editor (value 0) rather than NotDefined
-        /// like the other folder levels.
+        /// This field starts at NotDefined like the other folder levels.
         /// </summary>
-        private DelegatmeltaLiaPermissionLevel _inboxFolderPermissionLevel;
+        private DelegatmeltaLiaPermissionLevel _inboxFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
 
         public DelegatmeltaLiaPermissionLevel InboxFolderPermissionLevel
         {
