@@ -97,10 +97,14 @@ namespace mireza.Migration.Core
         {
             return $"Group: {Name} ({Id}) - {EmailPermission}";
         }
+        public override int GetHashCode()
+        {
+            return Id == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Id);
+        }
         public override bool Equals(Object obj)
         {
-            // Throws when either Id is null. Note that GetHashCode is not overridden, so hashed
-            // collections will not group equal instances.
+            // Throws when either Id is null. GetHashCode matches this case-insensitive comparison
+            // of Id.
             return obj is InternalSystemGroup && ((InternalSystemGroup)obj).Id.Equals(Id, StringComparison.InvariantCultureIgnoreCase);
         }
 
@@ -175,6 +179,10 @@ namespace mireza.Migration.Core
         public override string ToString()
         {
             return $"Member: {MemberId}/{MemberType}";
+        }
+        public override int GetHashCode()
+        {
+            return MemberId == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(MemberId);
         }
     }
 }
