@@ -67,12 +67,14 @@ namespace mireza.Migration.Core
             // order.
             lock (_syncer)
             {
-                // Clearing here also empties the list that is passed as an argument on the next
-                // line. Failures still held from the last attempt are not added to that send.
+                // Each cache is cleared only after its send has read it, so failures still held
+                // from the last attempt are added to that send.
+                List<ItemResultExportFailure> unsentExportFailures = SendItemResultCacheToDatabase<ItemResultExportFailure, ItemResultExport>(configuration, userIds, itemResultExportFailureCache, final);
                 itemResultExportFailureCache.Clear();
-                itemResultExportFailureCache.AddRange(SendItemResultCacheToDatabase<ItemResultExportFailure, ItemResultExport>(configuration, userIds, itemResultExportFailureCache, final));
+                itemResultExportFailureCache.AddRange(unsentExportFailures);
+                List<ItemResultImportFailure> unsentImportFailures = SendItemResultCacheToDatabase<ItemResultImportFailure, ItemResultImport>(configuration, userIds, itemResultImportFailureCache, final);
                 itemResultImportFailureCache.Clear();
-                itemResultImportFailureCache.AddRange(SendItemResultCacheToDatabase<ItemResultImportFailure, ItemResultImport>(configuration, userIds, itemResultImportFailureCache, final));
+                itemResultImportFailureCache.AddRange(unsentImportFailures);
             }
         }
 
@@ -101,8 +103,8 @@ namespace mireza.Migration.Core
                             IDbAccess localDbAccess = DbAccessFactory.Create(configuration, itemResultType, userIdLocal, true, false);
                             savedItemResults.AddRange(localDbAccess.GetObjects<T>());
                             // The local file is cleared as soon as it is read, before the bulk
-                            // insert runs. If the insert then fails, these records survive only in
-                            // the returned list.
+                            // insert runs. If the insert then fails, these records are returned, or
+                            // written back to the user's file on the final send.
                             localDbAccess.Clear();
                         }
                     }, GetItemResultLockId(configuration, userId), Timeout.Infinite);
@@ -134,6 +136,12 @@ namespace mireza.Migration.Core
                 logger.Warn("Unable to write itemresult failures: {0}, message: {1}", savedItemResults.Count, ex.Message);
                 if (throwOnError)
                 {
+                    foreach (T savedItemResult in savedItemResults)
+                    {
+                        T unsentItemResult = savedItemResult;
+                        MutexLocker.LockAndExecute(() => DbAccessFactory.Create(configuration, itemResultType, unsentItemResult.UserId, true, false).Save(unsentItemResult), GetItemResultLockId(configuration, unsentItemResult.UserId), Timeout.Infinite);
+                    }
+                    itemResultFailureCache.Clear();
                     throw;
                 }
                 else
