@@ -32,11 +32,11 @@ namespace mireza.Migration.Core
         {
             // The layout is 20 bytes of Id, then 20 bytes of Hash when Hash is not empty, giving
             // 20 or 40 bytes in total.
-            var ba = new byte[20+(Hash.Length > 0 ? 20 : 0)];
+            var ba = new byte[20+(!string.IsNullOrEmpty(Hash) ? 20 : 0)];
             // CopyTo throws if the converted Id is longer than 20 bytes. A shorter Id leaves the
             // rest of the 20 bytes as zero.
             StringUtil.StringToByteArray(this.Id).CopyTo(ba, 0);
-            if (Hash.Length > 0)
+            if (!string.IsNullOrEmpty(Hash))
             {
                 StringUtil.StringToByteArray(this.Hash).CopyTo(ba, 20);
             }
