@@ -497,7 +497,10 @@ namespace mireza.Migration.Core
                                     var mh = ConvertToMigrationHistory(val, userId);
                                     // Later list entries with the same id overwrite earlier ones,
                                     // so the last value pushed wins.
-                                    _migrationHistory[mh.Id] = mh;
+                                    lock (MutualLock)
+                                    {
+                                        _migrationHistory[mh.Id] = mh;
+                                    }
                                 }
                             }
 
