@@ -363,6 +363,7 @@ namespace mireza.Migration.Core
             {
                 HtmlDocument htmlDoc = new HtmlDocument();
                 htmlDoc.LoadHtml(text);
+                RemoveScriptContent(htmlDoc);
 
                 var imageNodes = htmlDoc.DocumentNode.Descendants("img");
                 if (imageNodes != null && imageNodes.Count() > 0)
@@ -371,7 +372,7 @@ namespace mireza.Migration.Core
                     {
                         if (imageNode.Attributes.Contains("src"))
                         {
-                            var newNode = HtmlNode.CreateNode($@"<a href=""{imageNode.GetAttributeValue("src", string.Empty)}""></a>");
+                            var newNode = HtmlNode.CreateNode($@"<a href=""{WebUtility.HtmlEncode(HtmlEntity.DeEntitize(imageNode.GetAttributeValue("src", string.Empty)))}""></a>");
                             imageNode.ParentNode.ReplaceChild(newNode, imageNode);
                         }
                     }
@@ -386,6 +387,27 @@ namespace mireza.Migration.Core
             }
 
             return text;
+        }
+
+        private static void RemoveScriptContent(HtmlDocument htmlDoc)
+        {
+            foreach (var node in htmlDoc.DocumentNode.Descendants().ToList())
+            {
+                if ("script".Equals(node.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    node.Remove();
+                    continue;
+                }
+
+                foreach (var attribute in node.Attributes.ToList())
+                {
+                    var value = new string(HtmlEntity.DeEntitize(attribute.Value ?? string.Empty).Where(c => !char.IsWhiteSpace(c) && !char.IsControl(c)).ToArray());
+                    if (attribute.Name.StartsWith("on", StringComparison.OrdinalIgnoreCase) || value.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
+                    {
+                        attribute.Remove();
+                    }
+                }
+            }
         }
 
         private static string GenerateConversationFileName(string channelName, string domain, string extension)
