@@ -328,8 +328,12 @@ namespace mireza.Migration.Core
         {
             ThrowIf.Argument.IsNull(key, nameof(key));
 
-            if (this.cacheEnabled && this.cache.TryGetValue(key, out value))
-                return true;
+            if (this.cacheEnabled)
+                lock (this.locker)
+                {
+                    if (this.cache.TryGetValue(key, out value))
+                        return true;
+                }
 
             InternalBinaryValue i;
             if (!this.CaseInsensitive)
