@@ -145,9 +145,9 @@ namespace mireza.Migration.Core
                             {
                                 using (var zipArchive = new ZipArchive(s))
                                 {
-                                    // Requires more than one entry, with the first named *.eml.
+                                    // Requires at least one entry, with the first named *.eml.
                                     // Only that first entry's bytes are returned.
-                                    if (zipArchive.Entries != null && zipArchive.Entries.Count > 1 &&
+                                    if (zipArchive.Entries != null && zipArchive.Entries.Count > 0 &&
                                         zipArchive.Entries[0].Name.EndsWith(".eml", StringComparison.OrdinalIgnoreCase)
                                     )
                                     {
