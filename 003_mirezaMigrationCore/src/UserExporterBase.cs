@@ -101,8 +101,7 @@ namespace mireza.Migration.Core
 						.UserConfigurations
 						.Where(i => string.Equals(i.ImportName, user.ImportName, StringComparison.OrdinalIgnoreCase) && i.ProcessUser && i.ExportObjectType == i.ObjectType);
 
-					// When no row matches, no account is processed at all, yet the user still ends
-					// as successful.
+					// When no row matches, no account is processed and the user ends as failed.
 					if (similarExportObjects.Any())
 					{
 						_logger.Trace(string.Format("Multiple Source is TRUE: There {0} {1} export object(s) that related to import user.", similarExportObjects.Count(), user.ImportName));
@@ -122,6 +121,10 @@ namespace mireza.Migration.Core
 							_logger.Trace("Multiple Source is TRUE: Processing export object " + similarExportObject.ExportName + " for import " + similarExportObject.ImportName + " has finished.");
 						}
 						_logger.Trace("Multiple Source is Completed " + user.ImportName);
+					}
+					else
+					{
+						throw new Exception("No export object with matching object type to migrate for import user " + user.ImportName);
 					}
 				}
 				else
@@ -261,9 +264,9 @@ namespace mireza.Migration.Core
 			foreach (var entry in skipItems)
 			{
 				entry.Load();
-				// SkipsIds is static and shared; Add throws on an id that is already present, for
-				// example when a second user in the same process loads the same id.
-				SkipsIds.Add(entry.Id, entry.Value);
+				// SkipsIds is static and shared; an id that is already present, for example when a
+				// second user in the same process loads the same id, takes the latest value.
+				SkipsIds[entry.Id] = entry.Value;
 				_logger.Info(string.Format("    SkipId '{0}' loaded.", entry.Id));
 			}
 		}
