@@ -275,8 +275,8 @@ namespace mireza.Migration.Core {
         }
 
         /// <summary>
-        /// Folder import failures feed TotalImportFailure but are left out of HasImportErrors, so
-        /// on their own they never downgrade a PassThrough result to warnings.
+        /// Folder import failures feed TotalImportFailure and are part of HasImportErrors, so
+        /// on their own they downgrade a PassThrough result to warnings.
         /// </summary>
         public int FolderImportFailure {
             get => _folderImportFailure;
@@ -997,17 +997,16 @@ namespace mireza.Migration.Core {
         }
 
         public bool HasImportErrors() {
-            // Chat message, note and folder import failures are not part of this sum.
-            if ((_appointmentImportFailure + _contactImportFailure + _emailImportFailure + _groupImportFailure + _documentImportFailure + _otherImportFailure + _taskImportFailure + _groupMemberImportFailure) > 0) {
+            // Chat message, note and folder import failures are part of this sum.
+            if ((_appointmentImportFailure + _contactImportFailure + _emailImportFailure + _groupImportFailure + _documentImportFailure + _otherImportFailure + _taskImportFailure + _groupMemberImportFailure + _chatMessageImportFailure + _noteImportFailure + _folderImportFailure) > 0) {
                 return true;
             }
             return false;
         }
 
         public bool HasExportErrors() {
-            // Chat message and note export failures are not part of this sum; folder export
-            // failures are.
-            if ((_appointmentExportFailure + _contactExportFailure + _emailExportFailure + _groupExportFailure + _folderExportFailure + _documentExportFailure + _otherExportFailure + _taskExportFailure + _groupMemberExportFailure) > 0) {
+            // Chat message, note and folder export failures are part of this sum.
+            if ((_appointmentExportFailure + _contactExportFailure + _emailExportFailure + _groupExportFailure + _folderExportFailure + _documentExportFailure + _otherExportFailure + _taskExportFailure + _groupMemberExportFailure + _chatMessageExportFailure + _noteExportFailure) > 0) {
                 return true;
             }
             return false;
