@@ -31,6 +31,16 @@ namespace mireza.Migration.Core
         private static CookieCollection webCookies;
 
         /// <summary>
+        /// The lock guarding the session cookies.
+        /// </summary>
+        private static readonly object CookieLock = new object();
+
+        /// <summary>
+        /// The session cookies, kept per host and credentials.
+        /// </summary>
+        private static readonly Dictionary<string, CookieCollection> SessionCookies = new Dictionary<string, CookieCollection>();
+
+        /// <summary>
         /// The configuration.
         /// </summary>
         private Configuration configuration;
@@ -207,10 +217,7 @@ namespace mireza.Migration.Core
 
                 // enableCookie code
                 CookieContainer cookies = new CookieContainer();
-                if (webCookies != null)
-                {
-                    cookies.Add(webCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(uri, userName, password, domain));
 
                 HttpWebRequest requestFactory = (HttpWebRequest)WebRequest.Create(url);
 
@@ -231,7 +238,7 @@ namespace mireza.Migration.Core
                 {
                     if (response.Cookies.Count > 0)
                     {
-                        webCookies = response.Cookies;
+                        StoreSessionCookies(GetCookieKey(uri, userName, password, domain), response.Cookies);
                     }
 
                     using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
@@ -297,10 +304,7 @@ namespace mireza.Migration.Core
 
                 // enableCookie code
                 CookieContainer cookies = new CookieContainer();
-                if (webCookies != null)
-                {
-                    cookies.Add(webCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(uri, userName, password, null));
 
                 HttpWebRequest requestFactory = (HttpWebRequest)WebRequest.Create(url);
 
@@ -320,7 +324,7 @@ namespace mireza.Migration.Core
                 {
                     if (response.Cookies.Count > 0)
                     {
-                        webCookies = response.Cookies;
+                        StoreSessionCookies(GetCookieKey(uri, userName, password, null), response.Cookies);
                     }
 
                     using (var stream = response.GetResponseStream())
@@ -387,10 +391,7 @@ namespace mireza.Migration.Core
 
                 // enableCookie code
                 CookieContainer cookies = new CookieContainer();
-                if (webCookies != null)
-                {
-                    cookies.Add(webCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(uri, userName, password, null));
 
                 HttpWebRequest requestFactory = (HttpWebRequest)WebRequest.Create(url);
 
@@ -497,7 +498,7 @@ namespace mireza.Migration.Core
                 // Add Migration User Agent
                 httpRequestFactory.UserAgent = "GWMMT:" + VersionHelper.GetAppVersionString();
                 httpRequestFactory.ContentType = contentType;
-                httpRequestFactory.ContentLength = request.Length;
+                httpRequestFactory.ContentLength = Encoding.UTF8.GetByteCount(request);
                 httpRequestFactory.Method = "POST";
                 httpRequestFactory.KeepAlive = keepAlive;
                 httpRequestFactory.AllowAutoRedirect = autoRedirect;
@@ -639,10 +640,7 @@ namespace mireza.Migration.Core
 
                 // enableCookie code
                 CookieContainer cookies = new CookieContainer();
-                if (webCookies != null)
-                {
-                    cookies.Add(webCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(new Uri(url), userName, password, domain));
 
                 requestFactory.CookieContainer = cookies;
                 using (Stream payloadStream = requestFactory.GetRequestStream())
@@ -654,7 +652,7 @@ namespace mireza.Migration.Core
                 {
                     if (webResponse.Cookies.Count > 0)
                     {
-                        webCookies = webResponse.Cookies;
+                        StoreSessionCookies(GetCookieKey(new Uri(url), userName, password, domain), webResponse.Cookies);
                     }
 
                     StreamReader reader = new StreamReader(webResponse.GetResponseStream());
@@ -942,6 +940,47 @@ namespace mireza.Migration.Core
             {
                 byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(userName + password));
                 return BitConverter.ToString(hash).Replace("-", string.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Builds the session cookie key for the given host and credentials.
+        /// </summary>
+        private static string GetCookieKey(Uri uri, string userName, string password, string domain)
+        {
+            return uri.Host + ":" + GetConnectionGroupName(domain + "\\" + userName, password);
+        }
+
+        /// <summary>
+        /// Adds the stored session cookies for the key to the container.
+        /// </summary>
+        private static void AddSessionCookies(CookieContainer cookies, string key)
+        {
+            lock (CookieLock)
+            {
+                CookieCollection stored;
+                if (SessionCookies.TryGetValue(key, out stored))
+                {
+                    cookies.Add(stored);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Merges received cookies into the stored session cookies for the key.
+        /// </summary>
+        private static void StoreSessionCookies(string key, CookieCollection received)
+        {
+            lock (CookieLock)
+            {
+                CookieCollection stored;
+                if (!SessionCookies.TryGetValue(key, out stored))
+                {
+                    stored = new CookieCollection();
+                    SessionCookies[key] = stored;
+                }
+
+                stored.Add(received);
             }
         }
     }
