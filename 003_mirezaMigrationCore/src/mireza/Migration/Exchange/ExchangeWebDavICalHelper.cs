@@ -134,7 +134,7 @@ namespace mireza.Migration.Exchange
             StringBuilder b = new StringBuilder();
             b.Append(string.Format("FREQ=MONTHLY;INTERVAL={0};", i.Period));                 // monthnth
             BuildWeekRecurrencePattern(i.PatternTypeSpecific.MonthNthRecurrencePatternDayOfWeek, b);                         // specify days
-            b.Append(string.Format("BYSETPOS={0};", BuildMonthNthPatternN(i.PatternTypeSpecific.MonthNthRecurrencePatternN)));
+            b.Append(string.Format(";BYSETPOS={0};", BuildMonthNthPatternN(i.PatternTypeSpecific.MonthNthRecurrencePatternN)));
             return b.ToString();
         }
 
@@ -148,7 +148,7 @@ namespace mireza.Migration.Exchange
             StringBuilder b = new StringBuilder();
             b.Append(string.Format("FREQ=YEARLY;BYMONTH={0};", this.ToDateTime(i.StartDate).Month));          // yearnth
             BuildWeekRecurrencePattern(i.PatternTypeSpecific.MonthNthRecurrencePatternDayOfWeek, b);                                  // specify days
-            b.Append(string.Format("BYSETPOS={0};", this.BuildMonthNthPatternN(i.PatternTypeSpecific.MonthNthRecurrencePatternN)));
+            b.Append(string.Format(";BYSETPOS={0};", this.BuildMonthNthPatternN(i.PatternTypeSpecific.MonthNthRecurrencePatternN)));
             return b.ToString();
         }
 
