@@ -18,7 +18,7 @@ namespace mireza.Migration.Dropbox
 
         public static string BuildFileLink(string path, string fileName)
         {
-            return $"{"https://www.dropbox.com"}/{GetParent(path)}&prev_focus_name={fileName}";
+            return $"{"https://www.dropbox.com"}{GetParent(path)}?prev_focus_name={Uri.EscapeDataString(fileName ?? string.Empty)}";
         }
 
         /// <summary>
@@ -350,10 +350,9 @@ namespace mireza.Migration.Dropbox
             var roleChangeList = destination.Except(source).ToList();
             foreach (var aclItemInDestinationWithDifferences in roleChangeList)
             {
-                // This lookup compares users case-sensitively, unlike remove and add, so a
-                // destination entry differing only in user case finds no source match and is left
-                // out of update. The source entry is taken because it holds the wanted state.
-                var rsp = source.FirstOrDefault(x => !string.IsNullOrEmpty(x.User) && x.User.Equals(aclItemInDestinationWithDifferences.User));
+                // This lookup compares users case-insensitively, like remove and add.
+                // The source entry is taken because it holds the wanted state.
+                var rsp = source.FirstOrDefault(x => !string.IsNullOrEmpty(x.User) && x.User.Equals(aclItemInDestinationWithDifferences.User, StringComparison.OrdinalIgnoreCase));
 
                 if (rsp != null)
                 {
