@@ -290,7 +290,7 @@ namespace mireza.Migration.Dropbox
           chatIds, User.ImportName);
 
         // A null file is only logged; the next line then throws, and that exception is logged by
-        // the catch below, so the chat batch is skipped without reaching the caller.
+        // the catch below and passed to the thread exception callback.
         if (file == null)
         {
           _logger.Debug($"ProcessChatMessages : Message file not produced for {queue} , {channelGroup} , {chatIds.Count}");
@@ -313,6 +313,10 @@ namespace mireza.Migration.Dropbox
       catch (Exception e)
       {
         _logger.Error(e, "ProcessChatMessages : Unable to process chat messages to Dropbox with exception : " + e.Message);
+        if (threadExceptionCallback != null)
+        {
+          threadExceptionCallback(e);
+        }
       }
       finally
       {
