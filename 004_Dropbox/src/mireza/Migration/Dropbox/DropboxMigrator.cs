@@ -494,7 +494,7 @@ namespace mireza.Migration.Dropbox
                     pathTruncator.MaxPathPart = MAX_LENGTH_PATH_PART;
 
                     // gets the parent information from the database
-                    InternalDropboxItem parentFolder = DropboxDatabaseHelper.GetDropboxItem(this.AccessDropboxItem, "InternalDocumentParentFolderId", folder.ParentFolders.FirstOrDefault())?.FirstOrDefault();
+                    InternalDropboxItem parentFolder = DropboxDatabaseHelper.GetDropboxItem(this.AccessDropboxItem, "InternalDocumentId", folder.ParentFolders.FirstOrDefault())?.FirstOrDefault();
 
                     // Top-level folders have no parent prefix. Any deeper folder must find a
                     // cached parent with a path, otherwise the order or registration is broken and
@@ -538,13 +538,13 @@ namespace mireza.Migration.Dropbox
 
                     // When FolderNames is present, ownership comes from the cached parent. If
                     // there is no cached parent, the existing item's flag is used. With neither,
-                    // isOwner.Value throws on a null. Folders without names are treated as owned.
+                    // isOwner stays null. Folders without names are treated as owned.
                     if (!folder.FolderNames.IsNullOrEmpty() && !string.IsNullOrEmpty(folder.FolderNames[0]))
                     {
                         // gets the isOwner from the parent folder
-                        InternalDropboxItem dropboxItem = DropboxDatabaseHelper.GetDropboxItem(this.AccessDropboxItem, "InternalDocumentParentFolderId", folder.ParentFolders.FirstOrDefault())?.FirstOrDefault();
+                        InternalDropboxItem dropboxItem = DropboxDatabaseHelper.GetDropboxItem(this.AccessDropboxItem, "InternalDocumentId", folder.ParentFolders.FirstOrDefault())?.FirstOrDefault();
 
-                        isOwner = dropboxItem?.IsOwner ?? isOwner.Value;
+                        isOwner = dropboxItem?.IsOwner ?? isOwner;
                     }
                     else
                     {
@@ -867,10 +867,10 @@ namespace mireza.Migration.Dropbox
                         // and later).
                         new Thread(() =>
                         {
-                            var document = new InternalDocument(this.Configuration, this.objUser.ImportName);
-                            document.Load(documentId);
                             try
                             {
+                                var document = new InternalDocument(this.Configuration, this.objUser.ImportName);
+                                document.Load(documentId);
                                 switch (document.StreamType)
                                 {
                                     case DocumentLocationType.FileSystem:
@@ -2382,9 +2382,8 @@ namespace mireza.Migration.Dropbox
         }
 
         /// <summary>
-        /// Updates each member's access level. The request always uses the ACL user as an email,
-        /// even for groups. A missing level or selector is only logged and the update is still
-        /// sent.
+        /// Updates each member's access level. The request uses the member selector built from the
+        /// ACL. A member with a missing level or selector is logged and skipped.
         /// </summary>
         private void UpdatmeltaLiaMembers(string dropboxSharedFolderId, List<AclItem> aclItems)
         {
@@ -2394,14 +2393,15 @@ namespace mireza.Migration.Dropbox
                 {
                     AccessLevel level = DropboxHelper.GetAccessLevel(acl.Role);
                     MemberSelector member = this.GenerateDropboxMemberSelector(acl);
-                    if (level == null && member == null)
+                    if (level == null || member == null)
                     {
                         Logger.Debug($"Cant update member [{acl}]");
+                        continue;
                     }
 
                     Logger.Debug("Updating folder [" + dropboxSharedFolderId + "] member " + acl.ToString());
 
-                    MemberAccessLevelResult result = this.processorDocuments.UpdatmeltaLiaMember(this.dropboxClient, new UpdatmeltaLiaMemberArg(dropboxSharedFolderId, new MemberSelector.Email(acl.User), level));
+                    MemberAccessLevelResult result = this.processorDocuments.UpdatmeltaLiaMember(this.dropboxClient, new UpdatmeltaLiaMemberArg(dropboxSharedFolderId, member, level));
 
                     Logger.Debug($"Updated folder [{dropboxSharedFolderId}] member [{acl.ToString()}] access [{result.AccessLevel}]");
                 }
