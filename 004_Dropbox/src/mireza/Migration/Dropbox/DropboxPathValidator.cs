@@ -85,8 +85,8 @@ namespace mireza.Migration.Dropbox
     {
       string extension = StringUtil.GetExtensionSafe(fileName);
 
-      // The stored extensions carry a leading dot, so a dot is added before the lookup.
-      if (_prePopulatedExcludedExtensions.Contains("." + extension))
+      // The extension already carries a leading dot, as the stored extensions do.
+      if (_prePopulatedExcludedExtensions.Contains(extension))
       {
         return false;
       }
