@@ -293,7 +293,7 @@ namespace mireza.Migration.Dropbox
                     // The Uid is a fresh GUID and should match no row, so the update in practice
                     // targets the row holding this Locker value. Its boolean result decides which
                     // server proceeds.
-                    string whereConditions = "WHERE [Uid] = @AcquireLockId OR [Locker] = @DbLocker";
+                    string whereConditions = "WHERE ([Uid] = @AcquireLockId OR [Locker] = @DbLocker) AND ([AcquireLock] IS NULL OR [AcquireLock] = '')";
                     var parameters = new Dictionary<string, object>
                             {
                                 { "AcquireLockId", Guid.NewGuid().ToString() },
@@ -340,7 +340,7 @@ namespace mireza.Migration.Dropbox
         /// </summary>
         private DropboxOAuthCache RetrieveNewToken(bool isAuthCode)
         {
-            var restClient = new RestClient("https://www.dropbox.com/oauth2/token");
+            var restClient = new RestClient("https://www.dropbox.com/");
 
             IRestRequest restRequest = new RestRequest("oauth2/token", Method.POST);
 
