@@ -42,6 +42,11 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
         private readonly object _uniqueDirectoriesLock = new object();
 
         /// <summary>
+        /// The unique files entry lock
+        /// </summary>
+        private readonly object _uniqueFilesEntryLock = new object();
+
+        /// <summary>
         /// The team folder file size lock
         /// </summary>
         private readonly object _teamFolderFileSizeLock = new object();
@@ -898,16 +903,23 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
             {
                 Interlocked.Increment(ref scanProcessUserContext.UserFilesCount);
 
-                // The contains-check and the add are two separate steps on a shared collection
-                // that other users' threads also touch. Only the first sighting of an id gets a
+                // The contains-check and the add are done together under a lock, since other
+                // users' threads also touch the shared collection. Only the first sighting of an id gets a
                 // report row and adds to the unique counts; later sightings still add to the
                 // per-user count and size below.
-                bool uniqueEntryAdd = !_totalUniqueFiles.Contains(listFolderEntry.Id);
+                bool uniqueEntryAdd;
+                lock (_uniqueFilesEntryLock)
+                {
+                    uniqueEntryAdd = !_totalUniqueFiles.Contains(listFolderEntry.Id);
+                    if (uniqueEntryAdd)
+                    {
+                        _totalUniqueFiles.Add(listFolderEntry.Id);
+                    }
+                }
                 var sharedExternally = this.GetExternallySharedListIndicator(listFolderEntry);
 
                 if (uniqueEntryAdd)
                 {
-                    _totalUniqueFiles.Add(listFolderEntry.Id);
                     Interlocked.Increment(ref _uniqueFileCount);
                     lock (_uniqueFileSizeLock)
                     {
