@@ -844,7 +844,7 @@ internal sealed class AppointmentConverter : AttachmentImportMessage
                 }
             }
 
-            if (!string.IsNullOrEmpty(pString))
+            if (!string.IsNullOrEmpty(email))
             {
                 pList.Add(new Attendee(email, responseType));
             }
