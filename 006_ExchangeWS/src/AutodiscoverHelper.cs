@@ -23,7 +23,7 @@ internal sealed class AutodiscoverHelper
 	public static string GetEwsUrlFromAutodiscover(string emailAddress, string username, string password, string autodiscoverUrl)
 	{
 		_logger.Debug("GetServiceUrl AutoDiscover");
-		var cred = new System.Net.NetworkCredential(username, password);
+		var cred = BuildCredential(username, password);
 		var service = new Independentsoft.Exchange.Autodiscover.AutodiscoverService(autodiscoverUrl, cred);
 		// The Outlook provider request is sent with the Exchange 2007 schema version.
 		service.RequestServerVersion = Independentsoft.Exchange.RequestServerVersion.Exchange2007;
