@@ -602,16 +602,16 @@ internal sealed class CalendarImporter : MigrationItemBase
             return Ews.CalendarPermissionReadAccess.FullDetails;
         }
         if ((user.SecurityMask &
-             InternalCalendar.RIGHTS_FREE_BUSY)
-            == InternalCalendar.RIGHTS_FREE_BUSY)
-        {
-            return Ews.CalendarPermissionReadAccess.TimeOnly;
-        }
-        if ((user.SecurityMask &
              InternalCalendar.RIGHTS_FREE_BUSY_DETAIL)
             == InternalCalendar.RIGHTS_FREE_BUSY_DETAIL)
         {
             return Ews.CalendarPermissionReadAccess.TimeAndSubjectAndLocation;
+        }
+        if ((user.SecurityMask &
+             InternalCalendar.RIGHTS_FREE_BUSY)
+            == InternalCalendar.RIGHTS_FREE_BUSY)
+        {
+            return Ews.CalendarPermissionReadAccess.TimeOnly;
         }
 
         return Ews.CalendarPermissionReadAccess.None;
@@ -1155,9 +1155,16 @@ internal sealed class CalendarImporter : MigrationItemBase
                                 excludedDates.RemoveAt(0);
                             }
 
-                            // Appended even when deleted or moved, to keep occurrences aligned
+                            // Stored even when deleted or moved, to keep occurrences aligned
                             // with index for the index-1 and index-2 lookups.
-                            occurrences.Add(current);
+                            if (nextAlreadyLoaded)
+                            {
+                                occurrences[index - 1] = current;
+                            }
+                            else
+                            {
+                                occurrences.Add(current);
+                            }
                             if (next != null)
                             {
                                 nextAlreadyLoaded = true;
