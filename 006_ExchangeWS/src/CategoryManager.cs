@@ -70,9 +70,9 @@ sealed class CategoryManager
                         _service.Service.CreateUserConfiguration(userConfiguration);
 
                         logger.Debug("Created new CategoryList. Let's try to get again to validate");
-                        // This read-back does not ask for XmlData; the load below depends on the
-                        // response still carrying it.
-                        response = _service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", categoryStormeltaLia.FolderId));
+                        // This read-back asks for XmlData; the load below depends on the
+                        // response carrying it.
+                        response = _service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", categoryStormeltaLia.FolderId), UserConfigurationProperty.XmlData);
                         if (response.ResponseCode == ResponseCode.ErrorItemNotFound)
                         {
                             logger.Warn($"Could not get CategoryList again and error code was {response.ResponseCode}. ");
