@@ -370,9 +370,9 @@ internal sealed class ContactExporter : ExchangeItemExporter
 								{
 									logger.Warn("Unable to resolve the contact using id, will move on to using email address " + mailbox.EmailAddress + " - " + mailbox.Name);
 
-									// Jumps to the next member, not to the address fallback,
-									// because exportMailbox is already true.
-									continue;
+									// Clearing exportMailbox sends this member to the address
+									// fallback below.
+									exportMailbox = false;
 								}
 								logger.Debug("Credit for " + mailbox.EmailAddress + " referencing " + memberId);
 							}
