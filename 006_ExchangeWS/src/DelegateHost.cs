@@ -339,7 +339,7 @@ internal sealed partial class DelegateHost
         VariantValue firstValue = left;
         SingleValue converted = new SingleValue();
         converted.SetInt32(Convert.ToInt32(right.GetBoxedValue()));
-        return DelegateHost.RemainderInt64(firstValue, (VariantValue) converted, unsigned);
+        return this.Remainder(firstValue, (VariantValue) converted, unsigned);
       }
     }
     // Floating-point remainder follows IEEE rules, so a zero divisor yields NaN instead of
