@@ -126,8 +126,8 @@ internal sealed class EmailExporter : ExchangeItemExporter
 
                 return;
             }
-            var item = GetItem(receivedItem);
             bool isCalendar = isCalendarFolder && IsAttachedToCalendar(itemClass);
+            var item = isCalendar ? GetItem(receivedItem) : GetMessageItem(receivedItem);
 
             // Calendar items are keyed by entry id and all others by internet message id. The cast
             // to Message assumes every non-calendar item fetched is a message.
@@ -231,13 +231,18 @@ internal sealed class EmailExporter : ExchangeItemExporter
         {
             return exchangeService.GetAppointment(receivedItem.ItemId, FlagProperty.IncludeAll);
         }
+        return GetMessageItem(receivedItem);
+    }
+
+    private Independentsoft.Exchange.Item GetMessageItem(Independentsoft.Exchange.Item receivedItem)
+    {
         // With headers only, the message is fetched with summary paths, not the paths built from
         // the configuration.
         if (_configuration.MessageHeadersOnly)
         {
             return exchangeService.GetMessage(receivedItem.ItemId, PropertyPathCatalog.GetMessageSummaryPaths(), FlagProperty.IncludeAll);
         }
-        return exchangeService.GetMessage(receivedItem.ItemId, PropertyPathCatalog.BuildMessagePaths(_configuration),FlagProperty.IncludeAll);
+        return exchangeService.GetMessage(receivedItem.ItemId, PropertyPathCatalog.BuildMessagePaths(_configuration), FlagProperty.IncludeAll);
     }
 
     private bool IsSupportedItemClass(Independentsoft.Exchange.Item receivedItem, string itemClass, bool isCalendarFolder)
