@@ -68,8 +68,11 @@ internal sealed class EmailMessageBuilder : AttachmentImportMessage
             message.MessageId = item.InternetMessageId;
             message.AddHeaderField(InternalMailMessage.HEADER_IN_REPLY_TO, item.InReplyTo);
 
-            message.FromAddress = item.From.EmailAddress;
-            message.FromName = item.From.Name;
+            if (item.From != null)
+                {
+                message.FromAddress = item.From.EmailAddress;
+                message.FromName = item.From.Name;
+                }
             message.Subject = item.Subject;
             message.EmailDate = item.ReceivedTime;
 
