@@ -67,7 +67,7 @@ internal sealed class ExchangeMessageUploader
 				{
 					throw;
 				}
-				HttpWebResponse errorResponse = (HttpWebResponse)ex.Response;
+				using (HttpWebResponse errorResponse = (HttpWebResponse)ex.Response)
 				if (errorResponse != null)
 				{
 					logger.Warn(string.Format(StringTable.xp(1968687783), errorResponse.StatusCode, ex.Message));
