@@ -126,6 +126,7 @@ internal sealed class ExchangeWsItemMigrator : ExchangeItemExporter
 					// and the loop carries on with the rest.
 					try
 					{
+						delegateUser.Id = itemId;
 						delegateUser.Save();
 						_logger.Debug(StringTable.xp(1968585590) + itemName);
 						ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, itemName, null, 200);
