@@ -1403,15 +1403,14 @@ internal sealed class FolderMapper
                 if (!string.IsNullOrEmpty(folder.FolderId.Id))
                 {
                     // Each well-known root gets an alias name and an empty record name. With
-                    // collectContent it is cached under the alias and under its display name. Add
-                    // throws if the alias is already cached, so a content pass needs cleared
-                    // caches.
+                    // collectContent it is cached under the lower-cased alias and under its display
+                    // name. An alias that is already cached is overwritten.
                     if (IsStandardFolder(folder, GetInboxId()?.Id, GetInboxName()))
                     {
                         logger.Debug("FOUND MSGFOLDER ROOT: {0} -> {1}", "mailFolderRoot", folder.FolderId.Id);
                         if (collectContent)
                         {
-                            GetFolderPaths().Add("mailFolderRoot", folder.FolderId);
+                            GetFolderPaths()["mailfolderroot"] = folder.FolderId;
                             GetFolderPaths()[GetInboxName().ToLowerInvariant()] = folder.FolderId;
                         }
 
@@ -1430,7 +1429,7 @@ internal sealed class FolderMapper
                         logger.Debug("RSSF FOUND MSGFOLDER ROOT: {0} -> {1}", "rootRSSFeeds", folder.FolderId.Id);
                         if (collectContent)
                         {
-                            GetFolderPaths().Add("rootRSSFeeds", folder.FolderId);
+                            GetFolderPaths()["rootrssfeeds"] = folder.FolderId;
                             GetFolderPaths()[GetSentItemsName().ToLowerInvariant()] = folder.FolderId;
                         }
 
@@ -1447,7 +1446,7 @@ internal sealed class FolderMapper
                         logger.Debug("FOUND Recoverableitemsroot ROOT: {0} -> {1}", "Recoverableitemsroot", folder.FolderId.Id);
                         if (collectContent)
                         {
-                            GetFolderPaths().Add("Recoverableitemsroot", folder.FolderId);
+                            GetFolderPaths()["recoverableitemsroot"] = folder.FolderId;
                             GetFolderPaths()[GetDraftsName().ToLowerInvariant()] = folder.FolderId;
                         }
 
@@ -1463,7 +1462,7 @@ internal sealed class FolderMapper
                         logger.Debug("FOUND Root: {0} -> {1}", "Root", folder.FolderId.Id);
                         if (collectContent)
                         {
-                            GetFolderPaths().Add("Root", folder.FolderId);
+                            GetFolderPaths()["root"] = folder.FolderId;
                             GetFolderPaths()[GetDeletedItemsName().ToLowerInvariant()] = folder.FolderId;
                         }
 
@@ -1480,7 +1479,7 @@ internal sealed class FolderMapper
                         logger.Debug("FOUND RecoverableItemsRoot: {0} -> {1}", "RecoverableItemsRoot", folder.FolderId.Id);
                         if (collectContent)
                         {
-                            GetFolderPaths().Add("RecoverableItemsRoot", folder.FolderId);
+                            GetFolderPaths()["recoverableitemsroot"] = folder.FolderId;
                             GetFolderPaths()[GetRecoverableItemsName().ToLowerInvariant()] = folder.FolderId;
                         }
 
@@ -1986,24 +1985,24 @@ internal sealed class FolderMapper
                 if (collectContent && !GetFolderPaths().ContainsKey(pathKey))
                 {
                     GetFolderPaths().Add(pathKey, folder.FolderId);
-                    if (pathKey.StartsWith("mailFolderRoot"))
+                    if (pathKey.StartsWith("mailfolderroot\\"))
                     {
-                        pathKey = GetInboxName().ToLowerInvariant() + pathKey.Substring(36);
+                        pathKey = GetInboxName().ToLowerInvariant() + pathKey.Substring("mailfolderroot".Length);
                         GetFolderPaths().Add(pathKey, folder.FolderId);
                     }
-                    else if (pathKey.StartsWith("rootRSSFeeds"))
+                    else if (pathKey.StartsWith("rootrssfeeds\\"))
                     {
-                        pathKey = GetSentItemsName().ToLowerInvariant() + pathKey.Substring(36);
+                        pathKey = GetSentItemsName().ToLowerInvariant() + pathKey.Substring("rootrssfeeds".Length);
                         GetFolderPaths().Add(pathKey, folder.FolderId);
                     }
-                    else if (pathKey.StartsWith("Recoverableitemsroot"))
+                    else if (pathKey.StartsWith("recoverableitemsroot\\"))
                     {
-                        pathKey = GetDraftsName().ToLowerInvariant() + pathKey.Substring(36);
+                        pathKey = GetDraftsName().ToLowerInvariant() + pathKey.Substring("recoverableitemsroot".Length);
                         GetFolderPaths().Add(pathKey, folder.FolderId);
                     }
-                    else if (pathKey.StartsWith("Root"))
+                    else if (pathKey.StartsWith("root\\"))
                     {
-                        pathKey = GetDeletedItemsName().ToLowerInvariant() + pathKey.Substring(36);
+                        pathKey = GetDeletedItemsName().ToLowerInvariant() + pathKey.Substring("root".Length);
                         GetFolderPaths().Add(pathKey, folder.FolderId);
                     }
                 }
