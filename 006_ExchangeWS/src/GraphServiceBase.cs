@@ -421,6 +421,9 @@ internal abstract class GraphServiceBase : IGraphService
         {
             IntegraphServiceClient_ServiceException(ae.Flatten(), integraphServiceClient.GetTokenIdentifier(),
                 integraphServiceClient.SafeStatusCodes, integraphServiceClient.RetryStatusCodes);
+
+            // Reached when the handler above did not throw.
+            throw new Exception("Graph request failed");
         }
         catch (Exception e)
         {
