@@ -350,16 +350,18 @@ internal sealed class GraphServiceReader : GraphServiceBase, global::mireza.Migr
     {
         var unifiedgroups = new System.Collections.Generic.List<Microsoft.Graph.Group>();
 
-        var tempquery = "/groups?$filter=";
+        var tempquery = "";
         if (!string.IsNullOrEmpty(filter))
-            tempquery = tempquery + "displayName eq '" + filter.Replace("'", "''") + "' and ";
+            tempquery = "displayName eq '" + filter.Replace("'", "''") + "'";
         else
             logger.Debug("Get all Groups, it may take 15 minutes");
 
         Microsoft.Graph.IGraphServiceGroupsCollectionPage groups = ExecuteWithRetry<Microsoft.Graph.IGraphServiceGroupsCollectionPage>(
             () => new GraphServiceClient<Microsoft.Graph.IGraphServiceGroupsCollectionPage>(AppTokenKey)
             {
-                Execute = new GraphServiceClientBase.BuildClient().GetServiceClient().Groups.Request().Filter(tempquery).GetAsync()
+                Execute = string.IsNullOrEmpty(tempquery)
+                    ? new GraphServiceClientBase.BuildClient().GetServiceClient().Groups.Request().GetAsync()
+                    : new GraphServiceClientBase.BuildClient().GetServiceClient().Groups.Request().Filter(tempquery).GetAsync()
             }, "[GetOffice365Groups]" + tempquery);
 
         if (groups != null)
