@@ -189,7 +189,7 @@ internal sealed class MapiPropertyCatalog
     {
         Set = StandardPropertySet.Appointment,
         Id = 0x8202,
-        Type = MapiPropertyType.Integer
+        Type = MapiPropertyType.SystemTime
     };
 
     // Property ID: 0x8203 Property Set: PSETID_Appointment
@@ -410,18 +410,18 @@ internal sealed class MapiPropertyCatalog
     };
 
     /// <summary>
-    /// The set here is written as a GUID string rather than as a StandardPropertySet member. Unlike
-    /// the other custom names, this one is typed Long.
+    /// The set here is written as a GUID string rather than as a StandardPropertySet member. Like
+    /// the other custom names, this one is typed String.
     /// </summary>
     public static readonly CustomPropertyName CustomPropertyName3 = new CustomPropertyName()
     {
         Name = "X-MS-Exchange-Organization-AuthAuthority",
         Set = "00020386-0000-0000-C000-000000000046",
-        Type = MapiPropertyType.Long
+        Type = MapiPropertyType.String
     };
 
     /// <summary>
-    /// Shares the GUID set with CustomPropertyName3 but is typed String. Two properties in one set
+    /// Shares the GUID set with CustomPropertyName3 and is also typed String. Two properties in one set
     /// can still have different types.
     /// </summary>
     public static readonly CustomPropertyName CustomPropertyName4 = new CustomPropertyName()
