@@ -17,6 +17,8 @@ internal sealed class MessageExporter : ItemExporterBase
 
     private static readonly Logger Logger = LogManager.GetLogger(@"ExchangeWSItemExporter");
 
+    private bool _isRetryingEmail;
+
     public bool ExportEmail(InternalMailMessage emailMessage, UserStatistics statistics)
     {
         try
@@ -60,8 +62,21 @@ internal sealed class MessageExporter : ItemExporterBase
 
             Logger.Warn(@"Error exporting mailMessage: " + _messageId + @" Error: " + e.Message + @" Dropping attachments to try again.");
             // The retry runs the same configuration again, so attachments are dropped only if
-            // MigrateAttachments is off. An error that keeps recurring recurses with no limit.
-            return ExportEmail(emailMessage, statistics);
+            // MigrateAttachments is off. An error that recurs on the retry is rethrown.
+            if (_isRetryingEmail)
+            {
+                throw;
+            }
+
+            _isRetryingEmail = true;
+            try
+            {
+                return ExportEmail(emailMessage, statistics);
+            }
+            finally
+            {
+                _isRetryingEmail = false;
+            }
         }
     }
 
