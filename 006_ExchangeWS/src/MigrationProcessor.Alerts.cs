@@ -119,9 +119,9 @@ internal sealed class ExchangeSettingsImporter : MigrationItemBase
                         logger.Debug("OOiO Saved");
 
                         // The result label uses the internal reply language cut to 64 characters
-                        // plus "...". A null language would throw here and be recorded as a 500 by
-                        // the catch.
-                        ItemResult.SaveOtherImportResult(MigrationConfig, currentUserStatistics, item.Id, sourceEmailAddress, string.Format("{0}: {1}", callerType, entry.InternalReplyLanguage.Length > 64 ? entry.InternalReplyLanguage.Substring(0, 64) + "..." : entry.InternalReplyLanguage), null, 200);
+                        // plus "...". A null language leaves the label text after the caller type
+                        // empty.
+                        ItemResult.SaveOtherImportResult(MigrationConfig, currentUserStatistics, item.Id, sourceEmailAddress, string.Format("{0}: {1}", callerType, entry.InternalReplyLanguage?.Length > 64 ? entry.InternalReplyLanguage.Substring(0, 64) + "..." : entry.InternalReplyLanguage), null, 200);
                         MigrationHistoryManager.SaveHistoryResult(MigrationConfig, sourceEmailAddress, item.Id, string.Empty, MessageType.Email);
                     }
                     catch (Exception ex)
@@ -133,7 +133,7 @@ internal sealed class ExchangeSettingsImporter : MigrationItemBase
                             exmessage = exmessage + Environment.NewLine + ex.InnerException.Message;
 
                         logger.Warn(ex, "->" + exmessage);
-                        ItemResult.SaveOtherImportResult(MigrationConfig, currentUserStatistics, item.Id, sourceEmailAddress, string.Format("{0}: {1}", callerType, entry.InternalReplyLanguage.Length > 64 ? entry.InternalReplyLanguage.Substring(0, 64) + "..." : entry.InternalReplyLanguage), new Exception(exmessage), 500);
+                        ItemResult.SaveOtherImportResult(MigrationConfig, currentUserStatistics, item.Id, sourceEmailAddress, string.Format("{0}: {1}", callerType, entry.InternalReplyLanguage?.Length > 64 ? entry.InternalReplyLanguage.Substring(0, 64) + "..." : entry.InternalReplyLanguage), new Exception(exmessage), 500);
                     }
                 }
             }
