@@ -59,6 +59,8 @@ internal sealed class OneDriveMigrator
 
     private readonly HashSet<string> errorEnsureUsers = new HashSet<string>();
 
+    private readonly object userCacheLock = new object();
+
     private readonly HashSet<string> customFields = new HashSet<string>();
 
     private readonly HashSet<string> internalFields = new HashSet<string>();
@@ -532,6 +534,7 @@ internal sealed class OneDriveMigrator
         if (!isSiteAdmin && IsGlobalAdmin())
         {
             this.oneDriveApi.SetSiteCollectionAdmin(this.credential.SharePointHost, this.AppId, true, this.AccessToken, 0);
+            isSiteAdmin = true;
         }
 
         if (site.SubSite)
@@ -723,6 +726,7 @@ internal sealed class OneDriveMigrator
         // ensure it twice or add it twice to the dictionary.
         using (this.locker.AquireLock(new InternalDocument(this.configuration, this.driveName), null,
                                       this.configuration.MigrationPlatform, users))
+        lock (this.userCacheLock)
         {
             // Group ids take priority over user ids when the same name is in both dictionaries.
             if (this.UserProfileDictionary.ContainsKey(users) || this.GroupProfileDictionary.ContainsKey(users))
@@ -3235,7 +3239,7 @@ internal sealed class OneDriveMigrator
                         }
                     }
 
-                    if ("Author".Equals(item.FieldStaticName) || "Editor".Equals(item.FieldStaticName) && item.UserGroupValues.Count == 0)
+                    if (("Author".Equals(item.FieldStaticName) || "Editor".Equals(item.FieldStaticName)) && item.UserGroupValues.Count == 0)
                     {
                         // With no user values, the current user becomes the author or editor, so
                         // the field is never left empty.
