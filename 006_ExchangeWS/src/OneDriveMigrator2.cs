@@ -300,7 +300,7 @@ internal class OneDriveMigrator2
                     {
                         // The library's own folder entry is migrated right away only on the
                         // unthrottled path; on the throttled path it is only stored.
-                        CreatmeltaLiaEntry(library.Title, library.Id.ToString(), library, true, useFormatting);
+                        CreatmeltaLiaEntry(library.Title, library.Id.ToString(), library, _isGoogle, useFormatting);
                     }
                     if (useFormatting)
                     {
