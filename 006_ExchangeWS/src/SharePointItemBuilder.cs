@@ -50,11 +50,11 @@ internal sealed class SharePointItemBuilder
                 ? spItem.File.Length
                 : 0;
 
-            // ParentId is filled only for OneDrive exports. It is taken from the item's own
-            // UniqueId text with braces removed and lower-cased.
+            // ParentId is filled only for OneDrive exports. It is taken from the item's
+            // ParentUniqueId text with braces removed and lower-cased.
             if (configuration.MigrationPlatform != MigrationPlatformExport.SharePointSites)
             {
-                spInternalItem.ParentId = spItem.FieldValuesAsText["UniqueId"] != null ? spItem.FieldValuesAsText["UniqueId"].ToLower().Trim('{', '}') : string.Empty;
+                spInternalItem.ParentId = spItem.FieldValuesAsText["ParentUniqueId"] != null ? spItem.FieldValuesAsText["ParentUniqueId"].ToLower().Trim('{', '}') : string.Empty;
             }
         }
         else
