@@ -32,6 +32,6 @@ internal sealed class SharePointOneDriveReader : OneDriveServiceReader, ISharePo
 
     public SharePointSiteDetail GetSiteDetails(string url, int version = 0)
     {
-        return GetSiteDetail(url, 0);
+        return GetSiteDetail(url, version);
     }
 }
