@@ -635,7 +635,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
             {
                 foreach (InternalSharePointItem info in fileListItemInfos)
                 {
-                    url = string.Format("{0}/_api/web/lists('{1}')/items({2})/GetSharingInformation?$expand=permissionsInformation", OneDriveConfig.AuthenticateUrl, info.ItemId, shareId);
+                    url = string.Format("{0}/_api/web/lists('{1}')/items({2})/GetSharingInformation?$expand=permissionsInformation", OneDriveConfig.AuthenticateUrl, shareId, info.ItemId);
 
                     string jsonResponse = requestHelper.MakeGetRequest(url,
                         OneDriveConfig.AuthenticateUrl,
@@ -737,8 +737,8 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
                 {
                     url = string.Format("{0}/_api/web/lists('{1}')/items({2})/GetSharingInformation?$expand=permissionsInformation",
                         OneDriveConfig.AuthenticateUrl,
-                        file.ItemId,
-                        stringId);
+                        stringId,
+                        file.ItemId);
 
                     Log.Debug("Getting Metadata for Item::" + file.Title + " Url::" + url);
 
