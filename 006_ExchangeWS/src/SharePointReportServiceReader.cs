@@ -33,10 +33,10 @@ internal sealed class SharePointReportServiceReader : SharePointOneDriveSource ,
     /// </summary>
     public override void SetUp(bool skipClientSetup, IOneDriveConfig config, bool allowConfigOverride = false, bool getoAuthToken = false)
     {
-        // Falls back to the MySharePoint host when no SharePoint host is configured, but the
-        // header read below still uses SharePointHost.
+        // Falls back to the MySharePoint host when no SharePoint host is configured, and the
+        // header read below uses the same host.
         var helper  = new WebTransport(MigrationConfiguration, config.SharePointHost ?? config.MySharePointHost, AdminUser, AdminPassword, true, true, TenantName);
-        var versionText = helper.GetHeaderValue(config.SharePointHost, 0);
+        var versionText = helper.GetHeaderValue(config.SharePointHost ?? config.MySharePointHost, 0);
 
         /* Determine what server version comes back from the service.
          */
@@ -196,7 +196,7 @@ internal sealed class SharePointReportServiceReader : SharePointOneDriveSource ,
 
                         // Invoke the caller's callback method
                         if (processItemDelegate(list, spoItemInternal, siteContext))
-                            break;
+                            return;
                     }
                 }
             }
@@ -243,8 +243,8 @@ internal sealed class SharePointReportServiceReader : SharePointOneDriveSource ,
             htmlDoc.LoadHtml(result);
 
             var table = htmlDoc?.DocumentNode?.SelectSingleNode("//table[@class='ms-rteTable-GridLinesLight']");
-            // If the grid table is missing, table is null and this line throws.
-            var rows = table.Descendants("tr");
+            // If the grid table is missing, there are no rows and the item has no permissions.
+            var rows = table?.Descendants("tr") ?? Enumerable.Empty<HtmlNode>();
             var permRows = rows.Skip(1);  // skip the header row
 
             var matrix = (from row in permRows select row.Elements("td").Select(p=>p.InnerText.Trim()).ToList()).ToList();
