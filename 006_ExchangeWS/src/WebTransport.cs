@@ -142,7 +142,7 @@ public string ReadText(string uri, int retry, bool writeDebug)
                 httpRequest.Headers.Add("X-FORMS_BASED_AUTH_ACCEPTED", formDigest);
         } else
         {
-                httpRequest.Headers.Add("Authorization", "f");
+                httpRequest.Headers.Add("X-FORMS_BASED_AUTH_ACCEPTED", "f");
         }
         httpRequest.Method = "GET";
         httpRequest.Accept = "application/json; odata=verbose";
