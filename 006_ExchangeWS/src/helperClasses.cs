@@ -120,6 +120,7 @@ sealed class DocumentImporter
                 catch (Exception ex)
                 {
                     thrownException = ex;
+                    throw;
                 }
             }
             else
