@@ -174,20 +174,20 @@ namespace mireza.Migration.ExchangeWS
                 {
                     if (day == Independentsoft.Exchange.DayOfWeek.Day)
                     {
-                        builder.Append(separator);
+                        builder.Append("BYMONTHDAY=");
                         builder.Append(GetDayIndex(yearly.DayIndex));
                         break;
                     }
                     if (day == Independentsoft.Exchange.DayOfWeek.Weekday)
                     {
                         builder.Append(prefix);
-                        builder.Append(String.Format("{0}{1}", "MO,TU,WE,TH,FR", GetDayIndex(yearly.DayIndex)));
+                        builder.Append(String.Format("{0};BYSETPOS={1}", "MO,TU,WE,TH,FR", GetDayIndex(yearly.DayIndex)));
                         break;
                     }
                     else if (day == Independentsoft.Exchange.DayOfWeek.WeekendDay)
                     {
                         builder.Append(prefix);
-                        builder.Append(String.Format("{0}{1}", "SA,SU", GetDayIndex(yearly.DayIndex)));
+                        builder.Append(String.Format("{0};BYSETPOS={1}", "SA,SU", GetDayIndex(yearly.DayIndex)));
                         break;
                     }
 
@@ -241,20 +241,20 @@ namespace mireza.Migration.ExchangeWS
                 {
                     if (day == Independentsoft.Exchange.DayOfWeek.Day)
                     {
-                        builder.Append(separator);
+                        builder.Append("BYMONTHDAY=");
                         builder.Append(GetDayIndex(monthly.DayIndex));
                         break;
                     }
                     else if (day == Independentsoft.Exchange.DayOfWeek.Weekday)
                     {
                         builder.Append(prefix);
-                        builder.Append(String.Format("{0}{1}", "MO,TU,WE,TH,FR", GetDayIndex(monthly.DayIndex)));
+                        builder.Append(String.Format("{0};BYSETPOS={1}", "MO,TU,WE,TH,FR", GetDayIndex(monthly.DayIndex)));
                         break;
                     }
                     else if (day == Independentsoft.Exchange.DayOfWeek.WeekendDay)
                     {
                         builder.Append(prefix);
-                        builder.Append(String.Format("{0}{1}", "SA,SU", GetDayIndex(monthly.DayIndex)));
+                        builder.Append(String.Format("{0};BYSETPOS={1}", "SA,SU", GetDayIndex(monthly.DayIndex)));
                         break;
                     }
 
@@ -380,11 +380,11 @@ namespace mireza.Migration.ExchangeWS
             if (!parts.ContainsKey("FREQ"))
             { return null; }
             // The null checks further down rely on an absent key in the SafeDictionary coming back
-            // as null rather than throwing. WKST is read into dayPosition and handed to the
-            // monthly and yearly builders as the week position.
+            // as null rather than throwing. BYSETPOS is read into dayPosition and handed to the
+            // monthly and yearly builders as the position.
             String frequency = parts["FREQ"], byDay = parts["BYDAY"], byMonthDay = parts["BYMONTHDAY"],
                 byMonth = parts["BYMONTH"], interval = parts["INTERVAL"], count = parts["COUNT"], until = parts["UNTIL"],
-                dayPosition = parts["WKST"];
+                dayPosition = parts["BYSETPOS"];
             System.Collections.Generic.List<RecurrencePattern> patterns = new System.Collections.Generic.List<RecurrencePattern>();
             // An unrecognised FREQ leaves patterns empty, so the method returns an empty list
             // rather than null.
@@ -869,7 +869,7 @@ namespace mireza.Migration.ExchangeWS
                     monthly.Interval = 1;
                 }
                 // The same exact-string match as the yearly case applies here. A single day code
-                // with a position is expected when WKST is set.
+                // is expected when BYSETPOS is set.
                 if (byDay.Equals("MO,TU,WE,TH,FR"))
                 {
                     monthly.Days.Add(Independentsoft.Exchange.DayOfWeek.Weekday);
@@ -927,9 +927,8 @@ namespace mireza.Migration.ExchangeWS
         }
 
         /// <summary>
-        /// Only the exact keys below match, and anything else, including negative positions such as
-        /// "-1", stays First. "5" maps to Last, which matches GetDayIndex, so Last survives a round
-        /// trip.
+        /// Only the exact keys below match, and anything else stays First. "-1" and "5" map to
+        /// Last; "5" matches GetDayIndex, so Last survives a round trip.
         /// </summary>
         private static Independentsoft.Exchange.DayOfWeekIndex ParseDayIndex(String d)
         {
@@ -949,6 +948,9 @@ namespace mireza.Migration.ExchangeWS
                     index = Independentsoft.Exchange.DayOfWeekIndex.Fourth;
                     break;
                 case "5":
+                    index = Independentsoft.Exchange.DayOfWeekIndex.Last;
+                    break;
+                case "-1":
                     index = Independentsoft.Exchange.DayOfWeekIndex.Last;
                     break;
                 case "2MO":
@@ -1001,7 +1003,7 @@ namespace mireza.Migration.ExchangeWS
                     int dayOfMonth = int.Parse(dayPart);
                     if (dayOfMonth < 0)
                     {
-                        dayOfMonth = 31 + dayOfMonth;
+                        dayOfMonth = 32 + dayOfMonth;
                     }
                     monthly.DayOfMonth = dayOfMonth;
                 }
