@@ -534,7 +534,7 @@ namespace mireza.Migration.ExchangeWS
                 {
                     try
                     {
-                        IOneDriveConfig userOneDriveDetails = new OneDriveConfig(_configuration.ExchangeWsDomainNameExport, User.ImportName,
+                        IOneDriveConfig userOneDriveDetails = new OneDriveConfig(_configuration.ExchangeWsDomainNameExport, User.ExportName,
 
                         OneDriveHelper.GetCheckSharePointAdminUrl(_configuration.ExchangeWsDomainNameExport, _configuration.SharePointHybridExport, _configuration.SharePointAdminUrlExport), true,
                         _configuration.SharePointHybridExport, _configuration.SharePointMySitesUrlExport, _configuration.SharePointTeamSiteUrlExport);
