@@ -949,6 +949,7 @@ namespace mireza.Migration.ExchangeWS
                 case "ErrorADUnavailable":
                 case "ErrorMailboxStoreUnavailable":
                 case "ErrorServerBusy":
+                case ExchangeService.ErrorNoRespondingCASInDestinationSite:
                     ExchangeService.Sleep(retryCount, ex.ResponseCode, ex.Message, this._maxWaitTime, -1);
                     break;
 
@@ -961,8 +962,8 @@ namespace mireza.Migration.ExchangeWS
 
                     break;
 
-                // Destination Host Unreachable
-                case ExchangeService.ErrorNoRespondingCASInDestinationSite:
+                // Non-primary SMTP address - switch identity
+                case ExchangeService.ErrorNonPrimarySmtpAddress:
                     // Only when the error names a valid primary SMTP address is the impersonated
                     // identity switched and the call retried; otherwise it is thrown.
                     if (this.HandlePrimarySmtpAddress(ex))
