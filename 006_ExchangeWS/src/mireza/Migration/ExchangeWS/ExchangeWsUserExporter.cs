@@ -588,7 +588,7 @@ namespace mireza.Migration.ExchangeWS
                         // if that type defines value equality.
                         var m = string.Join("", email.Distinct().Select(d =>
                         {
-                            return "<div style='margin-left:20px'><span>" + WebUtility.HtmlEncode(d.FileTitle) + "</span> <a href='" + WebUtility.HtmlEncode(d.FileUrl) + "<br>";
+                            return "<div style='margin-left:20px'><span>" + WebUtility.HtmlEncode(d.FileTitle) + "</span> <a href='" + WebUtility.HtmlEncode(d.FileUrl) + "'>" + WebUtility.HtmlEncode(d.FileUrl) + "</a></div><br>";
                         }));
 
                         var body = string.Format(message, m);
