@@ -101,7 +101,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
                         if (messages == null)
                         {
                             _logger.Debug("Messages object was null!");
-                            return;
+                            continue;
                         }
 
                         if (!_configuration.RecordDocumentIds)
@@ -398,7 +398,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
                     // The owner list is a subset of the member list
                     // A given member may be an owner, and the below line
                     // will eliminate doubles and keep only the owner
-                    groupsMembers = groupsMembers.Where(m => !groupsOwners.Any(o => o.MemberId == m.MemberId)).ToList();
+                    groupsMembers = groupsMembers.Where(m => groupsOwners == null || !groupsOwners.Any(o => o.MemberId == m.MemberId)).ToList();
                     // Members without owner rights are added first and owners after them, so each
                     // person appears once.
                     allOwners.AddRange(groupsMembers);
@@ -759,7 +759,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
                 MessagingSettings = new MessagingSettings
                 {
                     AllowChannelMentions = graphTeam.MessagingSettings.AllowChannelMentions,
-                    AllowOwnerDeleteMessages = graphTeam.MessagingSettings.AllowUserDeleteMessages,
+                    AllowOwnerDeleteMessages = graphTeam.MessagingSettings.AllowOwnerDeleteMessages,
                     AllowTeamMentions = graphTeam.MessagingSettings.AllowTeamMentions,
                     AllowUserDeleteMessages = graphTeam.MessagingSettings.AllowUserDeleteMessages,
                     AllowUserEditMessages = graphTeam.MessagingSettings.AllowUserEditMessages   
