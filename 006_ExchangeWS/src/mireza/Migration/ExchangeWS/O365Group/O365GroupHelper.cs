@@ -56,8 +56,8 @@ namespace mireza.Migration.ExchangeWS.O365Group
 
         /// <summary>
         /// Makes the admin account a member of the group if it is not one, and an owner unless
-        /// IsOwnedObject is set. A cleanup record goes into PermissionsToRemove only after the
-        /// owner call succeeds, so a member grant made alone is not recorded. An admin email
+        /// IsOwnedObject is set. A cleanup record goes into PermissionsToRemove after the first
+        /// grant that succeeds, and a later owner grant joins its list. An admin email
         /// missing from the reader's Users map only produces a debug entry.
         /// </summary>
         public static void CheckAddAdminOwnerMemberGroup(CheckAddAdminOwnerMemberGroupArgs checkAddAdminOwnerMemberGroupArgs)
@@ -88,6 +88,14 @@ namespace mireza.Migration.ExchangeWS.O365Group
                         // Recorded only after the writer call returns without throwing, so cleanup
                         // never lists a grant that failed.
                         permissionsAdded.Add(InternalSystemGroupMember.MemberTypes.Member.ToString());
+                        PermissionsToRemove.Add(new GroupCleanup
+                        {
+                            GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
+                            ActiveDirectoryUserId = activeDirectoryUserId,
+                            IsExport = checkAddAdminOwnerMemberGroupArgs.IsExport,
+                            PermissionsAdded = permissionsAdded,
+                            Email = checkAddAdminOwnerMemberGroupArgs.AdminEmail
+                        });
                     }
                     catch (Exception ex)
                     {
@@ -104,7 +112,9 @@ namespace mireza.Migration.ExchangeWS.O365Group
                         permissionsAdded.Add(InternalSystemGroupMember.MemberTypes.Owner.ToString());
 
                         // The record holds the same permissionsAdded list instance, so
-                        // CheckRemoveAdmin later edits it in place.
+                        // CheckRemoveAdmin later edits it in place. A record made by the member
+                        // step already sees the owner grant.
+                        if (!permissionsAdded.Contains(InternalSystemGroupMember.MemberTypes.Member.ToString()))
                         PermissionsToRemove.Add(new GroupCleanup
                         {
                             GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
@@ -226,7 +236,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
                 sb.AppendLine(message.Body.Content);
             }
 
-            if (message.From != null && message.From.Application != null)
+            if (message.From != null && message.From.Application != null && message.Attachments != null)
             {
                 // deal with cards from 3rd party sources
                 foreach (var item in message.Attachments.Where(d => "application/vnd.microsoft.card.codesnippet".Equals(d.ContentType)))
@@ -340,8 +350,8 @@ namespace mireza.Migration.ExchangeWS.O365Group
 
         /// <summary>
         /// Strips from each cleanup record with the same IsExport every permission type the admin
-        /// still holds in existingMembers, matched by email, this groupId and type. Records are not
-        /// filtered by their own GroupId, and they are never removed from PermissionsToRemove. A
+        /// still holds in existingMembers, matched by email, this groupId and type. Only records
+        /// whose own GroupId is this groupId are used, and they are never removed from PermissionsToRemove. A
         /// null list changes nothing.
         /// </summary>
         public static void CheckRemoveAdmin(bool isExport, Guid groupId, List<InternalSystemGroupMember> existingMembers)
@@ -353,7 +363,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
             }
             // This is a deferred query, so each Count() and ElementAt re-runs the filter over
             // PermissionsToRemove.
-            var toRemove = PermissionsToRemove.Where(d => d.IsExport == isExport);
+            var toRemove = PermissionsToRemove.Where(d => d.IsExport == isExport && string.Equals(d.GroupId.ToString(), groupId.ToString(), StringComparison.OrdinalIgnoreCase));
             for (int i = 0; i < toRemove.Count(); i++)
             {
                 GroupCleanup removeGroupPersmission = toRemove.ElementAt(i);
