@@ -108,7 +108,7 @@ namespace mireza.Migration.ExchangeWS.Powershell
                         var paramaterName = FixParameterName(replaceRule.Name);
                         if (!string.IsNullOrEmpty(paramaterName))
                         {
-                            scriptVariablesDeclaration.AppendFormat(@"param(${0})" + Environment.NewLine, paramaterName);
+                            scriptVariablesDeclaration.AppendFormat(@"${0},", paramaterName);
 
                             var pshParameter = new CommandParameter(
                             paramaterName,
@@ -139,7 +139,7 @@ namespace mireza.Migration.ExchangeWS.Powershell
                 script,
                 (scriptHeader, scriptTrace, commandParameterCollection) =>
                 {
-                    scriptHeader.AppendLine(@"param(" + "$" + parameterName);
+                    scriptHeader.Append("$" + parameterName + ",");
                     CommandParameter pshParameter = new CommandParameter(
                     parameterName,
                     parameterValue);
@@ -156,11 +156,9 @@ namespace mireza.Migration.ExchangeWS.Powershell
             CreateRunspaceIfNull();
             Pipeline pipeline = _runspace.CreatePipeline();
 
-            pipeline.Commands.Add("ConvertTo-Json");
-
             CommandParameterCollection parameterCollection = new CommandParameterCollection();
 
-            StringBuilder scriptVariablesDeclaration = new StringBuilder(@"param()");
+            StringBuilder scriptVariablesDeclaration = new StringBuilder(@"param($Uuid,");
             parameterCollection.Add("Uuid", _uuid);
 
             StringBuilder scriptTrace = new StringBuilder();
@@ -179,7 +177,7 @@ namespace mireza.Migration.ExchangeWS.Powershell
             }
 
             script = string.Format(@"Function ScriptBlockWrapper {{{0}{1}}};ScriptBlockWrapper",
-                scriptVariablesDeclaration.ToString().TrimEnd(','),
+                scriptVariablesDeclaration.ToString().TrimEnd(',') + ")" + Environment.NewLine,
                 script);
 
             Command pshCommand = new Command(
@@ -193,6 +191,8 @@ namespace mireza.Migration.ExchangeWS.Powershell
             }
 
             pipeline.Commands.Add(pshCommand);
+
+            pipeline.Commands.Add("ConvertTo-Json");
 
             try
             {
@@ -292,7 +292,7 @@ namespace mireza.Migration.ExchangeWS.Powershell
             pipeline.Commands.AddScript(script);
 
             Command outString = new Command("ConvertTo-Json");
-            outString.Parameters.Add(new CommandParameter("Width", 120));
+
 
             outString.Parameters.Add(new CommandParameter("Compress"));
             pipeline.Commands.Add(outString);
