@@ -13,7 +13,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
     /// <summary>
     /// Picks an EWS endpoint in this order: the configured direct URL, then a cached autodiscovery
     /// result, then a sequence of autodiscovery and well-known path probes. Each probed URL is
-    /// tested at most once per instance.
+    /// tested at most once per resolution.
     /// </summary>
     public class ExchangeServiceResolver
     {
@@ -25,9 +25,8 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         private readonly IEndpointTester _endpointTester;
         private readonly ExchangeServiceResolverMode _mode;
         /// <summary>
-        /// This set lives as long as the resolver. A URL tried in one ResolveService call is
-        /// skipped in every later call on the same instance, even for another user. Comparison
-        /// ignores case.
+        /// This set is cleared at the start of each uncached resolution, so a URL is skipped only
+        /// when it was already tried within the same resolution. Comparison ignores case.
         /// </summary>
         private readonly HashSet<string> _processedUrls;
         /// <summary>
@@ -118,6 +117,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         private Service ResolveServiceUncached(string autoDiscoveryUrl,
             ExchangeServiceResolverArgs args)
         {
+            _processedUrls.Clear();
             var serviceUrl = new Uri(autoDiscoveryUrl);
             // The configured URL is first tried as-is only when its path is exactly
             // /ews/exchange.asmx. A URL on /api/ews/exchange.asmx goes straight to the endpoint
@@ -152,7 +152,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
             foreach (var ws in _wellKnownServiceUrlPaths)
             {
                 var url = new Uri(serviceUrl,
-                    ws.Substring(1)); // remove initial "/" from path to properly combine with the base Uri
+                    ws); // keep initial "/" so the path is combined with the host root of the base Uri
                 Logger.Debug($"User '{args.UserId}' - trying root + well-known Url: {url.AbsoluteUri}");
 
                 if (EnsureEndpointViaAutodiscovery(url, args, out service))
