@@ -90,12 +90,12 @@ namespace mireza.Migration.ExchangeWS.Utils
         }
 
         /// <summary>
-        /// Reads the first ItemId in the messages namespace; a missing Id or ChangeKey attribute
+        /// Reads the first ItemId in the types namespace; a missing Id or ChangeKey attribute
         /// throws a null reference exception.
         /// </summary>
         public static Independentsoft.Exchange.ItemId GetItemIdFromResponse(XDocument documentResponse)
         {
-            XElement item = documentResponse.Descendants(XName.Get(ITEM_ID_ELEMENT_NAME, MESSAGES_NAMESPACE)).FirstOrDefault();
+            XElement item = documentResponse.Descendants(XName.Get(ITEM_ID_ELEMENT_NAME, TYPES_NAMESPACE)).FirstOrDefault();
             if (item == null)
             {
                 throw new AutodiscoverException("Response is not containing an item!");
