@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -38,9 +39,9 @@ namespace mireza.Migration.ExchangeWS
                     type = nc.UnderlyingType;
                 }
 
-                // Conversion uses the current culture; text that does not parse throws
+                // Conversion uses the invariant culture; text that does not parse throws
                 // FormatException.
-                value = (T)Convert.ChangeType(attrib.Value.Trim(), type);
+                value = (T)Convert.ChangeType(attrib.Value.Trim(), type, CultureInfo.InvariantCulture);
             }
             return value;
         }
@@ -51,6 +52,7 @@ namespace mireza.Migration.ExchangeWS
         public static T GetValueWithId<T>(System.Collections.Generic.IEnumerable<XAttribute> attributes, string name, string id)
         {
             T value = default(T);
+            var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             var attrValue = GetValue<string>(attributes, name);
             if (!string.IsNullOrEmpty(attrValue))
             {
@@ -59,11 +61,11 @@ namespace mireza.Migration.ExchangeWS
                 // after the first marker is taken.
                 if (1 == split.Length)
                 {
-                    value = (T)Convert.ChangeType(split[0].Trim(), typeof(T));
+                    value = (T)Convert.ChangeType(split[0].Trim(), type);
                 }
                 else if (1 < split.Length)
                 {
-                    value = (T)Convert.ChangeType(split[1].Trim(), typeof(T));
+                    value = (T)Convert.ChangeType(split[1].Trim(), type);
                 }
             }
             return value;
