@@ -118,7 +118,8 @@ internal sealed class FileSystemDocumentExporter : ItemExporterBase, IDisposable
 
         foreach (FileSystemAccessRule rule in acl.GetAccessRules(true, true, typeof(NTAccount)))
         {
-            if (!rule.IdentityReference.Value.Equals(identityReferenceOwner, StringComparison.OrdinalIgnoreCase) &&
+            if (rule.AccessControlType == AccessControlType.Allow &&
+                !rule.IdentityReference.Value.Equals(identityReferenceOwner, StringComparison.OrdinalIgnoreCase) &&
                 !_configuration.DocumentsExcludedActiveDirectoryAccounts.Contains(rule.IdentityReference.Value, StringComparer.OrdinalIgnoreCase))
             {
                 var aclItem = GetAclItem(rule.IdentityReference, rule, false);
