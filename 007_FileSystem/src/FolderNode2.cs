@@ -40,16 +40,15 @@ internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLia
     private FileSystemFolderExplorer.BasmeltaLiaNode CreateNode(string parentPath, DirectoryInfo directory)
     {
         string path = Path.Combine(parentPath, directory.Name);
-        // An error reading the security descriptor is not caught here; it reaches the caller's
-        // catch and empties the whole listing.
-        DirectorySecurity security = directory.GetAccessControl();
+        // An error reading the security descriptor, or an owner SID with no matching account, leaves
+        // the owner null for this folder only.
         string owner;
         try
         {
-            // An owner SID with no matching account leaves the owner null.
+            DirectorySecurity security = directory.GetAccessControl();
             owner = security.GetOwner(typeof(NTAccount)).Value;
         }
-        catch (IdentityNotMappedException)
+        catch (Exception)
         {
             owner = null;
         }
