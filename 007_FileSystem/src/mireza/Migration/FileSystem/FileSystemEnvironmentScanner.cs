@@ -190,13 +190,15 @@ namespace mireza.Migration.FileSystem
 		{
 			try
 			{
+				var permissionCountBefore = userContext.TotalPermissionCount;
+
 				ScanFolder(folderPath, 0, userContext, true);
 
-				// The per-user permission total is added only after the whole tree under this root
-				// has been walked.
+				// The permissions counted under this root are added only after the whole tree under
+				// this root has been walked.
 				lock (_permissionCountLock)
 				{
-					_totalPermissionCount += userContext.TotalPermissionCount;
+					_totalPermissionCount += userContext.TotalPermissionCount - permissionCountBefore;
 				}
 
 				InitOffice365LimitFlag(userContext.IsOffice365LimitMet);
