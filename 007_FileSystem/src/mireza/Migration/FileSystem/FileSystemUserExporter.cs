@@ -445,10 +445,13 @@ namespace mireza.Migration.FileSystem
         private string NormalizeFilePath(string path)
         {
             // Trimming all trailing backslashes keeps FullName keys consistent between roots given
-            // with and without one; a drive root such as C:\ becomes C:.
+            // with and without one; a drive root such as C:\ keeps its backslash.
             if (path.EndsWith(@"\"))
             {
                 path = path.TrimEnd('\\');
+
+                if (path.EndsWith(":"))
+                    path += @"\";
             }
 
             // Runs for every root in both passes, so an unreachable share is checked before
