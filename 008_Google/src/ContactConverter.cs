@@ -302,10 +302,10 @@ internal sealed class ContactConverter : IEntryHolder
 
                 // The raw link is kept as the name, unhashed and with its case unchanged.
                 internalMembership.GroupName = membership.HRef;
-                // MemberId hashes the lowercased entry id URI. ConvertToInternal hashes the same
-                // URI without lowercasing for the contact Id.
+                // MemberId hashes the entry id URI as given, the same way ConvertToInternal
+                // hashes it for the contact Id.
                 internalMembership.MemberId = StringUtil.MD5(
-                    contact.Id.AbsoluteUri.ToLowerInvariant(), false);
+                    contact.Id.AbsoluteUri, false);
 
                 // if we have the Id,MemberId -> Save
                 if (internalMembership.MemberId != null)
@@ -564,9 +564,9 @@ internal sealed class ContactConverter : IEntryHolder
                                 GetInternalContact().CarPhoneNumber = phone.Value;
                                 break;
 
-                            // This rel fills Assistant, not AssistantPhoneNumber.
+                            // This rel fills AssistantPhoneNumber, not Assistant.
                             case ContactsRelationships.IsAssistant:
-                                GetInternalContact().Assistant = phone.Value;
+                                GetInternalContact().AssistantPhoneNumber = phone.Value;
                                 break;
 
                             // The callback rel fills VoipNumber.
