@@ -411,8 +411,11 @@ internal sealed class ContactsExporter : GMailServiceBase
                     string.Format("Contact Name={0}", Contact.DisplayName);
 
                 SaveResult = Contact.Save();
-                // Counted when Save is called, whatever Save returns.
-                _totalItemsMigrated++;
+                // Counted only when Save succeeds.
+                if (SaveResult)
+                {
+                    _totalItemsMigrated++;
+                }
             }
             else
             {
@@ -420,11 +423,18 @@ internal sealed class ContactsExporter : GMailServiceBase
                 ItemResultExport.Reason = "Duplicate contact";
             }
 
-            // When Save returns false nothing is recorded and neither counter changes.
+            // When Save returns false the item is recorded as a failure.
             if (SaveResult)
             {
                 ItemResultExport.Save(true);
                 userStatistics.ContactExportSuccess++;
+            }
+            else
+            {
+                userStatistics.ContactExportFailure++;
+                ItemResultExport.Code = 500;
+                ItemResultExport.Reason = "Contact could not be saved";
+                ItemResultExport.Save(true);
             }
         }
         catch (Exception ex)
