@@ -295,7 +295,7 @@ internal sealed class DriveLockProvider : DriveLockManager
 
     private bool IsOlderDriveMutex(File myLockFile, File remotLockFile, string sharepointAccount)
     {
-        if (remotLockFile.Id != myLockFile.Id && !remotLockFile.Description.Equals(sharepointAccount))
+        if (remotLockFile.Id != myLockFile.Id || !remotLockFile.Description.Equals(sharepointAccount))
         {
             return ((DateTime)remotLockFile.ModifiedDate).AddMilliseconds(180000) < DateTime.Now;
         }
@@ -315,12 +315,23 @@ internal sealed class DriveLockProvider : DriveLockManager
     {
         FileList result = null;
         int count = 0;
+        int tries = 0;
 
         // Sometimes we receveice an empty list => do more ...
         do
         {
             result = DoFindFileMutex(service, pMutexName);
             count = result.Items.Count;
+
+            if (count == 0)
+            {
+                if (tries++ >= this.config.GMailRetryCount)
+                {
+                    break;
+                }
+
+                Thread.CurrentThread.Join(500 + (random.Next(1, 21) * 100));
+            }
 
         } while (count == 0);
 
