@@ -183,7 +183,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
                 return _configuration.DocumentsThreadCount;
             }
 
-            return _configuration.DocumentsThreadCount * _teamDriveIdQueue.Count;
+            return _configuration.DocumentsThreadCount * Math.Max(1, _teamDriveIdQueue.Count);
         }
 
         // Drive-to-Drive folder passes are always serial, whatever the depth.
@@ -331,7 +331,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
                 string destinationAccount = _importSourceEmail;
                 // Round-robin: each item takes the next organizer and puts it back at the end,
                 // spreading the API load over the organizers' quotas.
-                if (_isServiceAccountRun)
+                if (_isServiceAccountRun && _teamDriveIdQueue.Count > 0)
                 {
                     destinationAccount = _teamDriveIdQueue.Dequeue();
                     _teamDriveIdQueue.Enqueue(destinationAccount);
@@ -613,9 +613,8 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
                 _logger.Trace(StringResolver.GetString(1459970542) + memberEmail + StringResolver.GetString(1459970462));
             }
 
-            // Validity is checked on the source address, while the mapped address is the one
-            // inserted.
-            if (IsValidMember(member.User, member.Scope))
+            // Validity is checked on the mapped address, which is also the one inserted.
+            if (IsValidMember(memberEmail, member.Scope))
             {
                 if (string.Equals(member.Role, StringResolver.GetString(1459983829)))
                 {
