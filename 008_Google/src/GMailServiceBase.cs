@@ -319,7 +319,7 @@ internal class GMailServiceBase
         String rootUri = aclFeed.GetLeftPart(UriPartial.Path);
 
         // delete query
-        String deleteQuery = aclFeed.Query;
+        String deleteQuery = aclFeed.Query.TrimStart('?');
         deleteQuery += "&alt=atom&v=2";
 
         // create edit url for delete
