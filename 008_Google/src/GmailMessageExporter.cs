@@ -313,6 +313,8 @@ internal sealed class GmailMessageExporter {
                 to = FetchHeaderValueFromMessage(headerMessage, "To");
 
                 _log.Debug(string.Format("FetchSenderAndReceiverAddress:SrcHeader found src:'{0}',to:'{1}',size:{2}", sender, to, headerMessage.SizeEstimate));
+            } catch (GoogleScopeException) {
+                throw;
             } catch (Exception ex) {
                 ItemResult.RecordItemExportFailure(_settings, null, _userAlias, Core.MessageType.Unknown, string.Format("Export Failure:{0} - {1}", message.Id, ex.Message), _userStatistics);
                 return false;
