@@ -518,7 +518,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 		{
 			return;
 		}
-		int i = address.LastIndexOf(':');
+		int i = address.LastIndexOfAny(new[] {',', ':'});
 		if (i > -1)
 		{
 			if (i < (address.Length - 1))
