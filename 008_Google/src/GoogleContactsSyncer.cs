@@ -269,9 +269,9 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                     // whole remainder for the final flush.
                     if (list.Count == Config.GMailMaxBatchCount || list.Count == 100)
                     {
-                        // Only the result of the most recent batch is kept, so an earlier batch
-                        // with a non-200/201 code is forgotten once a later batch succeeds.
-                        flag = ImportBatch(list.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
+                        // The results of all batches are combined, so an earlier batch with a
+                        // non-200/201 code is still remembered after a later batch succeeds.
+                        flag &= ImportBatch(list.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
                         list = new List<ContactConverter>();
                     }
                 }
@@ -280,10 +280,10 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
 
         if (list.Count > 0)
         {
-            flag = ImportBatch(list.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
+            flag &= ImportBatch(list.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
         }
 
-        // Local group memberships are cleared only when the last batch reported all items as 200
+        // Local group memberships are cleared only when every batch reported all items as 200
         // or 201 and local data is not to be retained.
         if (flag && !Config.RetainLocalData)
         {
