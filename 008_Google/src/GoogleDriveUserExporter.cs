@@ -405,15 +405,15 @@ internal sealed class GoogleDriveUserExporter : DocumentMigrationBase
     internal void ListDriveItems(string folderId, string folderPath, string ownerEmail,
         bool includeAllDriveItems, bool ignoreOwner, string teamDriveId)
     {
-        // Lists only non-trashed items owned by the drive user, optionally narrowed by parent,
+        // Lists only non-trashed items, optionally narrowed by parent,
         // owner or writer and by sharedWithMe. Pages continue until the page token is empty.
         var request = _userDriveService.Files.List();
 
         request.MaxResults = _configuration.ExportGoogleDriveMaxItems;
 
-        request.Fields = "nextPageToken,items(capabilities(canEdit),id,mimeType,title,parents)";
+        request.Fields = "nextPageToken,items(capabilities(canEdit),id,mimeType,title,parents,labels,owners,createdDate,modifiedDate,fileSize,md5Checksum,description,writersCanShare,originalFilename)";
 
-        request.Q = "(trashed = false) and ('me' in owners) ";
+        request.Q = "(trashed = false) ";
 
         request.SupportsTeamDrives = IsTeamDriveExport;
         request.IncludeTeamDriveItems = IsTeamDriveExport;
