@@ -319,12 +319,12 @@ internal sealed class GoogleItemExporter : ItemExporterBase, IDisposable
             {
                 case GoogleExportEmailApi.Pop3:
                 {
-                    // An X-GMAIL-THREAD value of "unread" sets IsRead to true; when the header is
+                    // An X-GMAIL-THREAD value of "unread" sets IsRead to false; when the header is
                     // absent IsRead keeps its default.
                     string mailRead = _emailMessage.GetHeaderField("X-GMAIL-THREAD");
                     if (mailRead != null)
                     {
-                        _emailMessage.IsRead = mailRead.Equals("unread", StringComparison.InvariantCultureIgnoreCase);
+                        _emailMessage.IsRead = !mailRead.Equals("unread", StringComparison.InvariantCultureIgnoreCase);
                     }
                     _emailMessage.IsDraft = folderNames.Contains("DRAFT");
                     _emailMessage.IsFlagged = folderNames.Contains("STARRED");
