@@ -211,7 +211,7 @@ internal sealed class GroupImporter
 				}
 				if (aliasResults.Count > 0)
 				{
-					ItemResultsHelper.ProcessResults(this.config, null, this.statistics, aliasResults.ToArray(), MessageType.Site, null, this.importName, false, false);
+					ItemResultsHelper.ProcessResults(this.config, null, this.statistics, aliasResults.ToArray(), MessageType.Group, null, this.importName, false, false);
 				}
 			}
 
