@@ -65,9 +65,9 @@ internal sealed class SitesService : Service
             throw new ArgumentNullException("args");
         }
 
-        // Any URI containing "acl" anywhere, including in a site name or path, gets an ACL feed;
+        // Any URI whose path has a whole "acl" segment gets an ACL feed;
         // all other responses are parsed as sites feeds.
-        if (args.Uri.AbsoluteUri.IndexOf("acl") != -1)
+        if (Array.Exists(args.Uri.Segments, s => s.TrimEnd('/') == "acl"))
         {
             args.Feed = new AclFeed(args.Uri, args.Service);
         }
