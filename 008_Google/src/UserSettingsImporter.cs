@@ -107,9 +107,9 @@ internal sealed class UserSettingsImporter : GMailServiceBase {
 
                 if (iItem is InternalDelegateUser) {
                     InternalDelegateUser user = (iItem as InternalDelegateUser);
-                    // Only delegates whose inbox permission level is None reach workerDelegate;
-                    // every other level is skipped, whatever the log text says.
-                    if (user.InboxFolderPermissionLevel != InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None) {
+                    // Delegates whose inbox permission level is None are skipped;
+                    // every other level reaches workerDelegate.
+                    if (user.InboxFolderPermissionLevel == InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None) {
                         _log.Debug($"{MethodBase.GetCurrentMethod().Name} skipping delegate since no permission set: {user.Value} level:{user.InboxFolderPermissionLevel}");
                         continue;
                     }
