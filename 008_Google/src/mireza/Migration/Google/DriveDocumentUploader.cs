@@ -1056,7 +1056,7 @@ namespace mireza.Migration.Google
                     _configuration.DocumentsCollectionType == DocumentCollectionType.Label)
                 {
                     //Check folder mapping cache
-                    string parentFolder = ArrayUtil.FirstOrDefault(document.ParentFolders);
+                    string parentFolder = folderNames == document.FolderNames ? ArrayUtil.FirstOrDefault(document.ParentFolders) : null;
 
                     if (parentFolder != null)
                     {
