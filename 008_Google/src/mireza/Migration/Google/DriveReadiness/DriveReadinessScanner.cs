@@ -227,7 +227,7 @@ namespace mireza.Migration.Google.DriveReadiness
         {
             var issues = new List<DriveReadinessEntry>();
             var userIds = this.config.UserConfigurations.Select(e => e.GetEmail(this.config, Direction.Export));
-            var missing = this.exportUsers.Except(userIds);
+            var missing = this.exportUsers.Except(userIds, StringComparer.OrdinalIgnoreCase);
             foreach (var user in missing)
             {
                 issues.Add(new DriveReadinessEntry
@@ -298,7 +298,7 @@ namespace mireza.Migration.Google.DriveReadiness
         {
             var issues = new List<DriveReadinessEntry>();
             var missing = this.config.UserConfigurations.Select(e => e.GetEmail(this.config, Direction.Import))
-                .Except(this.importUsers);
+                .Except(this.importUsers, StringComparer.OrdinalIgnoreCase);
             foreach (var user in missing)
             {
                 issues.Add(new DriveReadinessEntry
