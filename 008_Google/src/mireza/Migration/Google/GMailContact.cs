@@ -304,7 +304,7 @@ namespace mireza.Migration.Google {
       string emailAddress;
       foreach (string imaddress1 in internalContact.ImAddresses) {
         if (!string.IsNullOrEmpty(imaddress1)) {
-          tempArry = imaddress1.Split(':');
+          tempArry = imaddress1.Split(new[] { ':' }, 2);
           if (tempArry.Length == 2 && !string.IsNullOrEmpty(tempArry[0])) {
             im1 = new IMAddress();
             emailAddress = tempArry[0].ToLowerInvariant().Trim();
