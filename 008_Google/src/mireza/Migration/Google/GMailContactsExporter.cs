@@ -134,7 +134,7 @@ namespace mireza.Migration.Google
             if (nextLink != null)
             {
                 // Work around for Google's partner api's bug return HTTPS
-                string nextLinkUrl = nextLink.HRef.ToString().Replace("https://", _configuration.HttpScheme);
+                string nextLinkUrl = nextLink.HRef.ToString().Replace("https://", _configuration.HttpScheme + "://");
 
                 FeedQuery query = new FeedQuery();
                 // The expected start of the next page is this page's start plus the entries just
@@ -204,7 +204,7 @@ namespace mireza.Migration.Google
             {
                 string nextLinkUrl = nextLink.HRef.ToString();
                 // Work around for Google's partner api's bug return HTTPS
-                nextLinkUrl = nextLinkUrl.Replace("https://", _configuration.HttpScheme);
+                nextLinkUrl = nextLinkUrl.Replace("https://", _configuration.HttpScheme + "://");
 
                 FeedQuery query = new FeedQuery { Uri = new Uri(nextLinkUrl) };
                 GroupsFeed nextFeed = (GroupsFeed)MakeQuery(query);
