@@ -114,14 +114,14 @@ namespace mireza.Migration.Google
       catch (Exception ex)
       {
         // The method tries up to 6 times in total (retryCount 0 through 5), then rethrows. The
-        // recursive call does not pass fileDownloadService, so retries carry no attachments.
+        // recursive call passes fileDownloadService on, so retries keep the attachments.
         if (retryCount > 4)
         {
           Log.Warn("Failed to process calendar message " + _messageId + Resources.ExceptionMessage + ex.Message);
           throw;
         }
         Log.Warn("Failed to process calendar message " + _messageId + Resources.ExceptionMessage + ex.Message + Resources.RetryMessage);
-        result = ProcessAppointmentMessageV3(appointment, allMailMessages, userEmail, retainHistory, calendarDeviceId, retryCount + 1);
+        result = ProcessAppointmentMessageV3(appointment, allMailMessages, userEmail, retainHistory, calendarDeviceId, retryCount + 1, fileDownloadService);
         return result;
       }
 
