@@ -274,11 +274,9 @@ namespace mireza.Migration.Google
 
             var oooEnabled = vacation.State == InternalOutOfOffice.OutOfOfficeState.Enabled ||
                              vacation.State == InternalOutOfOffice.OutOfOfficeState.Scheduled;
-            // The mapping is Known to contacts only, and All to both contacts and domain
-            // restricted. This is the reverse of how GetOutOfOffice reads these two flags.
-            var restrictContacts = vacation.Audience == InternalOutOfOffice.ExternalAudience.Known ||
-                                   vacation.Audience == InternalOutOfOffice.ExternalAudience.All;
-            var restrictDomain = vacation.Audience == InternalOutOfOffice.ExternalAudience.All;
+            // The mapping is Known to contacts only, and any other audience to no restriction.
+            var restrictContacts = vacation.Audience == InternalOutOfOffice.ExternalAudience.Known;
+            var restrictDomain = false;
 
             legacyApi.UpdateVacation(userId.IndexOf('@') != -1 ? userId.Substring(0, userId.IndexOf('@')) : userId,
                 oooEnabled,
