@@ -177,7 +177,7 @@ namespace mireza.Migration.Google
                             // A failed item is recorded with status 500 but no history entry,
                             // while success writes both the import result and a history entry with
                             // status 200.
-                            ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.Value.Length > 64 ? loader.Value.Substring(0, 64) + "..." : loader.Value)}", new GoogleImporterException(text), 500);
+                            ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.Value?.Length > 64 ? loader.Value.Substring(0, 64) + "..." : loader.Value)}", new GoogleImporterException(text), 500);
                             continue;
                         }
                     }
