@@ -247,7 +247,7 @@ namespace mireza.Migration.Google
         {
             Uri aclBaseUri = new Uri(itemUriSelfFileLink);
             String requestUri = aclBaseUri.GetLeftPart(UriPartial.Path);
-            String query = aclBaseUri.Query;
+            String query = aclBaseUri.Query.TrimStart('?');
             // The user scope is appended so the delete targets the user-scoped ACL entry for
             // userId.
             query += "&scope=user";
@@ -683,8 +683,8 @@ namespace mireza.Migration.Google
 
         /// <summary>
         /// Reads a status code and reason from the text after the first ':' of the inner message,
-        /// with the internalReason tags removed. The code is the text up to and including the first
-        /// ')'. Null is returned when there is no ':', no ')' or no integer, so callers must handle
+        /// with the internalReason tags removed. The code is the text before the first ')', without
+        /// a leading '('. Null is returned when there is no ':', no ')' or no integer, so callers must handle
         /// null.
         /// </summary>
         public static BatchResult ProcessExceptionMessage(string innerMessage, string responseString)
@@ -722,7 +722,7 @@ namespace mireza.Migration.Google
 
             int code;
 
-            if (!Int32.TryParse(test.Substring(0, parenthesisPos + 1), out code))
+            if (!Int32.TryParse(test.Substring(0, parenthesisPos).TrimStart('('), out code))
             {
                 return null;
             }
