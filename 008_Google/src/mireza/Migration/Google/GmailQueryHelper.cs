@@ -32,7 +32,7 @@ namespace mireza.Migration.Google
             }
 
             var includedLabels = new List<string>();
-            var excludedLabels = new List<string>() { "-label:chats" };
+            var excludedLabels = new List<string>();
 
             if (chatsOnly)
             {
