@@ -1352,7 +1352,8 @@ namespace mireza.Migration.Google
                 if (matchingDriveFiles.Count > 0)
                 {
                     // If only one perform no processing
-                    var orderedList = matchingDriveFiles.Where(IsValidExistingFile).OrderBy(c => c.CreatedDate).ToList();
+                    var orderedList = matchingDriveFiles.Where(IsValidExistingFile).GroupBy(c => c.Id).Select(g => g.First())
+                                                        .OrderBy(c => c.CreatedDate).ToList();
                     _logger.Debug($"Existing mached migrated found: {orderedList.Count}");
 
                     bool selected = false;
@@ -1651,6 +1652,7 @@ namespace mireza.Migration.Google
 
         protected void PatchOwnershipOrWriterPermission(string path, string destinationOwner, string userToRoleMapping, bool isTransferOwnership, bool isTeamDriveItem)
         {
+            string permissionId;
             lock (_permissionIdMapSyncRoot)
             {
                 // Permission ids are cached per email under a lock, so each address is looked up
@@ -1662,16 +1664,17 @@ namespace mireza.Migration.Google
                     PermissionId id = getPermissionIdReq.ExecuteWithRetry(_configuration);
                     _permissionIdMap.Add(userToRoleMapping, id.Id);
                 }
+                permissionId = _permissionIdMap[userToRoleMapping];
             }
 
-            _logger.Debug("Permission id to update with access: " + _permissionIdMap[userToRoleMapping]);
+            _logger.Debug("Permission id to update with access: " + permissionId);
             var patchPermissionsReq = _serviceFactory.Drive(destinationOwner, isTeamDriveItem).Permissions.Patch(
                                       new Permission()
                                       {
                                           Value = userToRoleMapping,
                                           Role = isTransferOwnership ? DrivePermissionRoles.Owner : DrivePermissionRoles.Writer,
                                           Type = ExporterConstants.PermissionTypeUser,
-                                      }, path, _permissionIdMap[userToRoleMapping]);
+                                      }, path, permissionId);
             // TransferOwnership is always set, including when only the writer role is granted.
             patchPermissionsReq.TransferOwnership = true;
             patchPermissionsReq.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, path);
