@@ -66,17 +66,17 @@ namespace mireza.Migration.Google
                     // A 404 comes back as null rather than an exception, so a lock file deleted by
                     // someone else ends refreshing quietly.
                     touch.ExecuteWithRetry(_cfg, new List<HttpStatusCode> { HttpStatusCode.NotFound }, ReturnBehaviour.Null, _fileId, 2);
-
-                    // Re-checked under the lock because Dispose may have nulled the timer while
-                    // the touch ran; without it Change would run on a disposed timer.
-                    lock (_refreshLocker)
-                        if (_refreshTimer != null)
-                            _refreshTimer.Change(RefreshMilliseconds, Timeout.Infinite);
                 }
                 catch (Exception ex) // all errors are naced to be suppressed
                 {
                     log.Warn("Error refreshing lock for " + _fileId + ", " + ex.Message);
                 }
+
+                // Re-checked under the lock because Dispose may have nulled the timer while
+                // the touch ran; without it Change would run on a disposed timer.
+                lock (_refreshLocker)
+                    if (_refreshTimer != null)
+                        _refreshTimer.Change(RefreshMilliseconds, Timeout.Infinite);
             }
         }
 
