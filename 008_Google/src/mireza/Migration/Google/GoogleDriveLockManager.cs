@@ -283,15 +283,20 @@ namespace mireza.Migration.Google
         {
             FileList filelist = null;
             int counter = 0;
+            int attempts = 0;
             do
             {
+                if (attempts++ > 0)
+                {
+                    Thread.CurrentThread.Join(500 + _random.Next(1, 21) * 100);
+                }
                 // the search may not show the new file yet, repeat until it does
                 filelist = GetSearchResult(service, originId);
-                // Never ends while the search keeps returning no files; our own insert must show
-                // up for the loop to stop.
+                // Stops once our own insert shows up, or after GMailRetryCount + 1 searches with
+                // no files.
                 counter = filelist.Items.Count;
 
-            } while (counter == 0);
+            } while (counter == 0 && attempts <= _cfg.GMailRetryCount);
 
             return filelist;
         }
