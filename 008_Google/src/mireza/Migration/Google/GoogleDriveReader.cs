@@ -311,8 +311,7 @@ namespace mireza.Migration.Google
                 Dictionary<string, string> teamDriveAclList = new Dictionary<string, string>();
 
                 // The index is passed along to GetPermissionResult. Two permissions with the same
-                // email part make Add throw. The catch below logs it, and from that point neither
-                // the members nor the results are saved.
+                // email part share one key, and the later role is kept.
                 for (int i = 0; i < allTeamDriveAclList.Items.Count(); i++)
                 {
                     var googlePermission = allTeamDriveAclList.Items[i];
@@ -336,7 +335,7 @@ namespace mireza.Migration.Google
 
                     Logger.Trace($"Team Drive Member User:{teamDriveAcl.User}  Role:{teamDriveAcl.Role}  Type: {teamDriveAcl.Scope}");
 
-                    teamDriveAclList.Add(dbExport, googlePermission.Role);
+                    teamDriveAclList[dbExport] = googlePermission.Role;
                 }
 
                 // Per-member results are written only after the member list is saved, so a failed
@@ -375,8 +374,8 @@ namespace mireza.Migration.Google
                                        ? _serviceFactory.Drive(_configuration.GoogleExportAdminName, true).About.Get()
                                        : _defaultService.About.Get()).ExecuteWithRetry(_configuration);
 
-                if (dataFromAbout.DomainSharingPolicy.Equals("allowed")
-                    || dataFromAbout.DomainSharingPolicy.Equals("allowedWithWarning"))
+                if (!(dataFromAbout.DomainSharingPolicy.Equals("allowed")
+                    || dataFromAbout.DomainSharingPolicy.Equals("allowedWithWarning")))
                 {
                     throw new DocumentExporterException(
                         "Domain Policy does not allow this migration. Cancelling. To disable this check, set the property `GoogleCheckDomainSharing` to false in `Migration.config.json`");
@@ -427,10 +426,10 @@ namespace mireza.Migration.Google
 
             foreach (var childFolder in childFolders)
             {
-                folderPath.Add(childFolder);
+                var childPath = new List<global::Google.Apis.Drive.v2.Data.File>(folderPath) { childFolder };
                 // Each branch gets its own copy of the path, so recursion into one child does not
                 // change the list another branch walks.
-                PruneNonOwnedFolders(childFolder.Id, new List<global::Google.Apis.Drive.v2.Data.File>(folderPath));
+                PruneNonOwnedFolders(childFolder.Id, childPath);
             }
         }
 
@@ -510,7 +509,7 @@ namespace mireza.Migration.Google
             // Only the fields listed here come back. Any property read later from a list item must
             // appear in this string.
             request.Fields =
-                "items(id,title,parents/id,parents/isRoot,ownerNames,kind,fileSize,originalFilename,fileExtension,md5Checksum,mimeType,createdDate,modifiedDate,description,labels(hidden,restricted,starred,trashed),userPermission(role),owners(displayName,emailAddress),writersCanShare),nextLink,nextPageToken";
+                "items(id,title,parents/id,parents/isRoot,ownerNames,kind,fileSize,originalFilename,fileExtension,md5Checksum,mimeType,createdDate,modifiedDate,description,labels(hidden,restricted,starred,trashed),userPermission(role),owners(displayName,emailAddress,isAuthenticatedUser),writersCanShare),nextLink,nextPageToken";
             request.Q = "trashed = false";
 
             request.SupportsTeamDrives = _supportsTeamDrives;
