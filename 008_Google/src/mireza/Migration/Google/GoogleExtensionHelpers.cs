@@ -83,12 +83,6 @@ namespace mireza.Migration.Google
                     throw new NonRetryableException(errorId, apiException);
 
                 case HttpStatusCode.InternalServerError:
-                    // A 500 whose message contains "backendError" is treated as permanent; any
-                    // other 500 is retried.
-                    if (exception.Message != null && exception.Message.Contains("backendError"))
-                    {
-                        throw new NonRetryableException(errorId, apiException);
-                    }
                     // Retry in case of 500 error.
                     return true;
 
