@@ -50,7 +50,7 @@ namespace mireza.Migration.Google.Sites
             }
 
             // if it is an acl feed, create an AclFeed
-            if (args.Uri.AbsoluteUri.IndexOf("acl") != -1)
+            if (Array.IndexOf(args.Uri.Segments, "acl/") != -1)
             {
                 args.Feed = new AclFeed(args.Uri, args.Service);
             }
