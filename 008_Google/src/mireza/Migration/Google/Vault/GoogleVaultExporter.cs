@@ -293,6 +293,7 @@ namespace mireza.Migration.Google.Vault
         {
             // contains all the mbox files.
             List<Stream> uploadedArchives = new List<Stream>();
+            List<string> uploadedArchiveNames = new List<string>();
 
             try
             {
@@ -312,16 +313,18 @@ namespace mireza.Migration.Google.Vault
                             {
                                 // unzip to a stream.
                                 uploadedArchives.Add(this.UnzipMessageCollections2(exportInfo, archive, entry));
+                                uploadedArchiveNames.Add(entry.Name);
                             }
                         }
                     }
 
                     // process each archive stream.
-                    foreach (Stream uploadedArchiveStream in uploadedArchives)
+                    for (int i = 0; i < uploadedArchives.Count; i++)
                     {
+                        Stream uploadedArchiveStream = uploadedArchives[i];
                         try
                         {
-                            this.ProcessUploadedArchive(exportInfo, uploadedArchiveStream);
+                            this.ProcessUploadedArchive(exportInfo, uploadedArchiveStream, uploadedArchiveNames[i]);
                         }
                         finally
                         {
@@ -393,42 +396,29 @@ namespace mireza.Migration.Google.Vault
         }
 
         /// <summary>
-        /// Process the uploaded archive.
+        /// Process the uploaded mbox stream.
         /// </summary>
         /// <param name="exportInfo">
         /// The export info.
         /// </param>
         /// <param name="uploadedArchiveStream">
-        /// The uploaded archive stream.
+        /// The uploaded mbox stream.
         /// </param>
-        private void ProcessUploadedArchive(ProcessedExportInfo exportInfo, Stream uploadedArchiveStream)
+        /// <param name="archiveName">
+        /// The mbox entry name.
+        /// </param>
+        private void ProcessUploadedArchive(ProcessedExportInfo exportInfo, Stream uploadedArchiveStream, string archiveName)
         {
-            // Each mbox file is itself opened as a zip, and every entry inside it is handed to the
-            // importer in archive order.
-            ZipFile messageArchives = new ZipFile(uploadedArchiveStream);
-            try
-            {
-                foreach (ZipEntry entry in messageArchives)
-                {
-                    logger.Info("ProcessUploadedArchive: " + entry.Name);
+            // Each mbox stream is handed to the importer as it is.
+            logger.Info("ProcessUploadedArchive: " + archiveName);
 
-                    this.userStatistics.UpdateStatus("Importing mbox " + entry.Name, MigrationState.RunningStep);
+            this.userStatistics.UpdateStatus("Importing mbox " + archiveName, MigrationState.RunningStep);
 
-                    // open uploaded archive.
-                    using (Stream unzippedEntryStream = messageArchives.GetInputStream(entry))
-                    {
-                        this.mailArchiveExporter.ProcessVaultStream(
-                            unzippedEntryStream,
-                            entry.Name,
-                            string.Empty,
-                            exportInfo.HasItemMetaData);
-                    }
-                }
-            }
-            finally
-            {
-                messageArchives.Dispose();
-            }
+            this.mailArchiveExporter.ProcessVaultStream(
+                uploadedArchiveStream,
+                archiveName,
+                string.Empty,
+                exportInfo.HasItemMetaData);
         }
 
         /// <summary>
