@@ -21,7 +21,7 @@ namespace mireza.Migration.GroupWise
         }
         /// <summary>
         /// Builds "userId/parent/.../name" from the folder and only those ancestors whose type is
-        /// MAIL_CABINET. For user "jdoe", folder "Work" and one cabinet ancestor "Cabinet", the
+        /// MAIL_CABINET or the folder's own type. For user "jdoe", folder "Work" and one cabinet ancestor "Cabinet", the
         /// result is "jdoe/Cabinet/Work".
         /// </summary>
         private string GetFullName(Interop.GroupwareTypeLibrary.Folder6 folder)
@@ -32,7 +32,7 @@ namespace mireza.Migration.GroupWise
             folderNames.Add(folder.Name);
             GroupWismeltaLiaUtil.CollectParentFolderNames(folder, delegate (Interop.GroupwareTypeLibrary.Folder6 parentFolder)
             {
-                if (parentFolder.ObjType == Interop.GroupwareTypeLibrary.FolderTypeConstants.MAIL_CABINET)
+                if (parentFolder.ObjType == Interop.GroupwareTypeLibrary.FolderTypeConstants.MAIL_CABINET || parentFolder.ObjType == folder.ObjType)
                 {
                     folderNames.Add(parentFolder.Name);
                 }
