@@ -158,8 +158,13 @@ namespace mireza.Migration.GroupWise
                         }
                         else
                         {
-                            // User or User external
-                            var user = (User)member.Member;
+                            // User or User external; nested lists and GroupWise resources are skipped
+                            var user = member.Member as User;
+                            if (user == null)
+                            {
+                                continue;
+                            }
+
                             if (user.External)
                             {
                                 try
