@@ -128,9 +128,8 @@ namespace mireza.Migration.GroupWise
                                 {
                                     if (!string.IsNullOrEmpty(postOffice))
                                     {
-                                        // For a resource only the post office name is kept as its
-                                        // reference, not the full dotted form used for users.
-                                        u.ObjectRef = postOffice;
+                                        // A resource uses the same full dotted form as users.
+                                        u.ObjectRef = userId + "." + postOffice + "." + domain;
                                     }
                                     else
                                         u.ObjectRef = string.Empty;
