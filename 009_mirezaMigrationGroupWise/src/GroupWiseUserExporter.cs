@@ -774,7 +774,7 @@ namespace mireza.Migration.GroupWise
                 {
                     try
                     {
-                        if ((sentItemsFolder).ObjType == FolderTypeConstants.DIGWFolderTypeGWPersRecover && AllowFolderMigration(folderName, sentItems_inMailBox, true))
+                        if ((sentItemsFolder).ObjType != FolderTypeConstants.DIGWFolderTypeGWPersRecover && AllowFolderMigration(folderName, sentItems_inMailBox, true))
                         {
                             _logger.Debug("Processing folder name: " + folderName);
 
