@@ -91,9 +91,9 @@ namespace mireza.Migration.GroupWise
                                 throw new GroupWiseExporterException("Signatures longer than 2000 characters cannot be migrated");
                             }
 
-                            // Only an HTML signature is saved; a plain text signature leaves
-                            // htmlSignature empty, so it is dropped without a result.
-                            if (!string.IsNullOrEmpty(htmlSignature))
+                            // An HTML or plain text signature is saved; an empty signature is
+                            // dropped without a result.
+                            if (!string.IsNullOrEmpty(htmlSignature) || !string.IsNullOrEmpty(plaintextSignature))
                             {
                                 InternalSignature sig = new InternalSignature(_configuration)
                                 {
@@ -473,14 +473,14 @@ namespace mireza.Migration.GroupWise
             }
         }
         /// <summary>
-        /// A forward action is mapped to the archive filter type.
+        /// A forward action has no mapping and is treated as other.
         /// </summary>
         private static Core.FilterType GetFilterType(RuleAction action)
         {
             switch ((RuleActionConstants)action.Type)
             {
                 case RuleActionConstants.egwForward:
-                    return Core.FilterType.Archive;
+                    return Core.FilterType.Other;
                 case RuleActionConstants.egwMove:
                 case RuleActionConstants.egMoveToShared:
                     return Core.FilterType.Move;
@@ -495,6 +495,7 @@ namespace mireza.Migration.GroupWise
         private static bool BuildRule(ref StringBuilder sb, string previousOperator, List<string> ruleWords)
         {
             int count = 0;
+            int groupStart = sb.Length;
             for (int i = 0; i < ruleWords.Count; i += 4)
             {
                 StringBuilder sbReconstructed = new StringBuilder();
@@ -554,6 +555,8 @@ namespace mireza.Migration.GroupWise
                     }
                     // The joining operator is the one from the previous group, so the first term
                     // of the first group has no prefix.
+                    if (count == 0)
+                        groupStart = sb.Length + (previousOperator != null ? string.Format(" {0} ", previousOperator).Length : 0);
                     if (previousOperator != null)
                         sbReconstructed.Insert(0, string.Format(" {0} ", previousOperator));
                     if (i + 3 < ruleWords.Count)
@@ -575,7 +578,7 @@ namespace mireza.Migration.GroupWise
             // a unit against the operator before it.
             if (count > 1)
             {
-                sb.Insert(0, "(");
+                sb.Insert(groupStart, "(");
                 sb.Append(")");
             }
             return count > 0;
