@@ -468,11 +468,11 @@ namespace mireza.Migration.GroupWise
 
                         parentFolders = groupwiseMessage.EnclosingFolders;
                         // An appointment that also sits in another calendar or shared appointment
-                        // folder is skipped here, so that it is exported only from that other
-                        // folder.
+                        // folder whose id sorts first is skipped here, so that it is exported only
+                        // from that other folder.
                         foreach (Folder parentFolder in parentFolders)
                         {
-                            if (_folder.FolderID != parentFolder.FolderID &&
+                            if (string.CompareOrdinal(parentFolder.FolderID, _folder.FolderID) < 0 &&
                                 (parentFolder.ObjType == FolderTypeConstants.gwFolderTypePredefinedCalendar ||
                                  parentFolder.ObjType == FolderTypeConstants.gwFolderTypeSharedApptFolder))
                             {
@@ -539,7 +539,7 @@ namespace mireza.Migration.GroupWise
                     }
 
                     var itemResult = ItemExporterBase.GetItemResultExport(_configuration, messageId, _userId, itemExporter.MessageType);
-                    itemResult.Details = $"Date: {groupwiseMessage.CreationDate}, Subject: {groupwiseMessage.Subject.PlainText}";
+                    itemResult.Details = $"Date: {groupwiseMessage.CreationDate}, Subject: {groupwiseMessage.Subject?.PlainText}";
 
                     try
                     {
@@ -614,9 +614,12 @@ namespace mireza.Migration.GroupWise
                             {
                                 if (itemExporter.ProcessAppointmentMessage(calendarType))
                                 {
-                                    // Here the result of Save is not checked, so an appointment
-                                    // counts as a success once it has been processed.
-                                    itemExporter.Save(statistics, true);
+                                    // The result of Save decides whether the appointment
+                                    // counts as a success.
+                                    if (!itemExporter.Save(statistics, true))
+                                    {
+                                        success = false;
+                                    }
                                 }
                                 else
                                 {
