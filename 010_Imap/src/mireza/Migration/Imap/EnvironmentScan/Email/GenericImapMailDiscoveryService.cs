@@ -244,7 +244,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
             return Regex.IsMatch(
                 folderName,
                 StringConstants.Imap4InboxSubFolderRegexStart
-                + _specialFolderMappings[specialFolder]
+                + Regex.Escape(_specialFolderMappings[specialFolder])
                 + StringConstants.Imap4InboxSubFolderRegexEnd,
                 RegexOptions.IgnoreCase);
         }
