@@ -236,6 +236,14 @@ class CalendarImporterBase : ItemExporterBase
 
                 return;
             }
+            catch (ExportStopException)
+            {
+                throw;
+            }
+            catch (ImportThreadException)
+            {
+                throw;
+            }
             catch (Exception exception)
             {
 
