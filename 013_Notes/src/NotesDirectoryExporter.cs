@@ -208,6 +208,9 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
             }
         }
         catch (Exception ex) {
+            if ((ex is ImportThreadException) || (ex is ExportStopException)) {
+                throw;
+            }
             _logger.Warn(ex, "Could not process group: " + group.Name + " - Error: " + ex.Message);
         }
         finally {
@@ -323,6 +326,9 @@ internal sealed class NotesDirectoryExporter : CalendarImporterBase {
             }
         }
         catch (Exception ex2) {
+            if ((ex2 is ImportThreadException) || (ex2 is ExportStopException)) {
+                throw;
+            }
             _logger.Warn("Error while verifying " + groupMemberName.Abbreviated + " Error: " + ex2.Message);
         }
 
