@@ -257,7 +257,7 @@ internal sealed class NotesMailDiscoveryService : INotesMailDiscoveryService
                     }
                 }
 
-                yield return ToMailItem(emailViewEntry.Document, notesViewName, notesView.UniversalID, mailFile.GetEnabled());
+                yield return ToMailItem(emailViewEntry.Document, notesViewName, notesView.UniversalID, string.Equals(notesViewName, NotesMailSchema.Special_Views_Archive));
 
             } while ((emailViewEntry = viewEntryCollection.GetNextEntry(emailViewEntry)) != null);
         }
