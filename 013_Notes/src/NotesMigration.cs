@@ -407,7 +407,7 @@ internal sealed class NotesMailImporter : ItemExporterBase, IDisposable
 
         if (!string.IsNullOrEmpty(NoteFieldReader.GetDocumentItemValue(document, @"$MessageID")))
         {
-            _emailMessage.AddHeaderField("Message-ID", messageId);
+            _emailMessage.AddHeaderField("Message-ID", NoteFieldReader.GetDocumentItemValue(document, @"$MessageID"));
         }
     }
 
