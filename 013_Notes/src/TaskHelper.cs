@@ -102,7 +102,7 @@ sealed class TaskHelper : AppointmentImporterBase
             taskRecord.Reminder = true;
             // int.MinValue means no offset was stored. The offset is minutes from the start, so
             // -30 on a 10:00 start reminds at 09:30.
-            if (reminderTime != int.MinValue)
+            if (reminderTime != int.MinValue && !taskRecord.StartDate.Equals(DateTime.MinValue))
             {
                 taskRecord.ReminderDate = taskRecord.StartDate.Add(new TimeSpan(0, reminderTime, 0));
             }
