@@ -126,7 +126,8 @@ namespace mireza.Migration.PowerShell
 
                     // Load output and load errors are not returned; only what the function call
                     // writes to the error stream is read afterwards.
-                    ps.Invoke();
+                    if (ps.Commands.Commands.Count > 0)
+                        ps.Invoke();
                     // Clears the loaded scripts from the pipeline so the next Invoke runs only the
                     // function, while their definitions stay in the session.
                     ps.Commands.Clear();
