@@ -68,7 +68,7 @@ internal sealed class TaskExporter : ExporterBase<Task>
         bool saved = true;
         try
         {
-            if (!TaskAlreadyExists(id, _userId))
+            if (!TaskAlreadyExists(BuildItemKey(task.Id.ToString(), _userId), _userId))
             {
                 DateTime itemDateToCheckInRange;
                 // A task with no due date is range-checked against the epoch time instead, so
@@ -89,10 +89,11 @@ internal sealed class TaskExporter : ExporterBase<Task>
                 InternalTask internalTask = BuildInternalTask(task, userName);
                 logger.Debug("Saving Task " + id);
                 itemResult.Details = string.Format("Task successfully converted to ICal, related subject, '{0}'", internalTask.Title); ;
-                // When Save returns false, createdCount is still incremented but no result is
-                // saved and success is not counted.
+                // When Save returns false, createdCount is not incremented and the item is
+                // recorded as a failure.
                 saved = internalTask.Save();
-                createdCount++;
+                if (saved)
+                    createdCount++;
             }
             else
             {
@@ -105,6 +106,14 @@ internal sealed class TaskExporter : ExporterBase<Task>
             {
                 itemResult.Save(true);
                 userStats.TaskExportSuccess++;
+            }
+            else
+            {
+                userStats.TaskExportFailure++;
+                itemResult.Code = 500;
+                itemResult.Reason = "Task could not be saved";
+                itemResult.Save(true);
+                logger.Warn("Failed saving internal task " + id + ", continuing...");
             }
         }
         catch (Exception exc)
