@@ -215,10 +215,9 @@ namespace mireza.Migration.Pst
 				{
 					if (config.PstAutoGenMissingMessageIds || (isDraft && config.PstAllowDrafts))
 					{
-						// The synthetic id comes from the in-memory hash of the message object. It
-						// is not derived from the content, so the same message read again can get
-						// a different id.
-						eml = $"<{StringUtil.MD5(Convert.ToString(messageFile.GetHashCode()), true)}.pst>";
+						// The synthetic id is derived from the parent folder id, creation time and
+						// subject, so the same message read again gets the same id.
+						eml = $"<{StringUtil.MD5(msgItem.ParentId + "|" + messageFile.CreationTime.Ticks + "|" + convertToMime.Subject, true)}.pst>";
 						logger.Debug("No message id found, generated synthetic value: " + eml);
 						convertToMime.MessageID = eml;
 						text = eml + "-" + user.ImportName;
@@ -343,9 +342,8 @@ namespace mireza.Migration.Pst
 
 		/// <summary>
 		/// Repairs only non-blank addresses that fail validation and contain ':'. Everything after
-		/// the last ':' plus 3 characters is kept, then spaces, &lt;&gt;'"@/ are stripped and the
-		/// import domain is added. For example, "EX:/o=x/cn=jdoe" becomes "=jdoe@domain". If the
-		/// ':' is among the last two characters, Substring throws.
+		/// the last ':' is kept, then spaces, &lt;&gt;'"@/ are stripped and the
+		/// import domain is added. For example, "EX:/o=x/cn=jdoe" becomes "o=xcn=jdoe@domain".
 		/// </summary>
 		private static bool UpdateAddressIfNeeded(Configuration configuration, ref Mailbox mailbox)
 		{
@@ -359,7 +357,7 @@ namespace mireza.Migration.Pst
 				int num = value.LastIndexOf(":", StringComparison.OrdinalIgnoreCase);
 				if (num != -1)
 				{
-					string text = value.Substring(num + 3);
+					string text = value.Substring(num + 1);
 					text = StringExtensions.ReplaceAll(text, new char[7] { ' ', '<', '>', '\'', '"', '@', '/' }, string.Empty);
 					mailbox.EmailAddress = text + "@" + configuration.ImportDomain;
 					return true;
