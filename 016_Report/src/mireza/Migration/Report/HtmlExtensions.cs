@@ -130,7 +130,7 @@ td{ padding: 0.5em; }
             string imageTag = $"<a href='https://www.searchtechnologies.com/google-migration-guide' target='searchwindow'><img alt='Google Migration Guide' src=\"data:image/Png;base64,{Convert.ToBase64String(ImageToByteArray(bitmap))}\"></a>";
             if (!string.IsNullOrEmpty(customImagePath) && File.Exists(customImagePath))
             {
-                var mimeType = "data:image/Png;base64";
+                var mimeType = "data:image/Png";
                 var imageExt = Path.GetExtension(customImagePath);
                 if ("jpg".Equals(imageExt, StringComparison.OrdinalIgnoreCase) || "jpeg".Equals(imageExt, StringComparison.OrdinalIgnoreCase))
                 {
@@ -203,6 +203,7 @@ td{ padding: 0.5em; }
                 }
             }
 
+            sw.WriteLine("</ul></div></td></tr></table>");
             sw.CloseContentBlock();
         }
 
@@ -437,7 +438,7 @@ td{ padding: 0.5em; }
                 id = id.Substring(0, id.Length - ("-" + stats.UserId).Length);
             }
 
-            var text = $"<tr style=\"width:100%;\" bgcolor=\"{(success ? "#E8F0FF" : "#ffdddd")}\"><td>{WebUtility.HtmlEncode(stats.DetailedType?.ToString())}</td>" +
+            var text = $"<tr style=\"width:100%;\" bgcolor=\"{(success ? "#E8F0FF" : "#ffdddd")}\"><td>{(success ? "Success" : "Failed")}</td><td>{WebUtility.HtmlEncode(stats.DetailedType?.ToString())}</td>" +
                        $"<td>{(id.IndexOfAny(hl) != -1 ? mireza.Common.StringUtil.StripHtmlAgility(id) : id)}</td>" +
                        $"<td>{(stats.Details.IndexOfAny(hl) != -1 ? mireza.Common.StringUtil.StripHtmlAgility(stats.Details) : stats.Details)}</td>" +
                        $"<td>{(stats.Reason.IndexOfAny(hl) != -1 ? mireza.Common.StringUtil.StripHtmlAgility(stats.Reason) : stats.Reason)}</td></tr>";
