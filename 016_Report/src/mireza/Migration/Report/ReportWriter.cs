@@ -40,7 +40,7 @@ namespace mireza.Migration.Report
             document.LastSection.Add(userOverviewTable);
 
             // The table above is written whether or not this notice is added.
-            if (configuration.ProduceUserReports)
+            if (!configuration.ProduceUserReports)
             {
                 Paragraph userReportInfo = document.LastSection.AddParagraph();
                 userReportInfo.Format.Alignment = ParagraphAlignment.Left;
