@@ -308,7 +308,7 @@ sealed class ContactItemExporter : ScalixItemExporter
         String userType = xmlMember.GetElementValue("soap:User");
         if (userType != null && userType.Equals("external"))
         {
-            String externalName = xmlMember.GetElementValue("soap:User");
+            String externalName = _getMailDescriptor(xmlMember);
             if (!String.IsNullOrEmpty(externalName))
             {
                 return ListingId.Substring(0, ListingId.LastIndexOf('/') + 1) + externalName;
