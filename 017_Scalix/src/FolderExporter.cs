@@ -97,7 +97,7 @@ sealed class FolderExporter
         {
             if (xReader.NodeType == XmlNodeType.Element)
             {
-                if (xReader.Name.Equals("PidTagEntryId"))
+                while (xReader.NodeType == XmlNodeType.Element && xReader.Name.Equals("PidTagEntryId"))
                 {
                     items.Add(xReader.ReadOuterXml());
                 }
