@@ -32,7 +32,7 @@ internal static class PartialTrustCheck
                 else
                 {
                     var attributeType = attribute.GetType();
-                    if (attributeType.Assembly == typeof(SecurityCriticalAttribute).Assembly && "System.Security.SecurityTransparentAttribute".Equals(attributeType.FullName, StringComparison.Ordinal) && (SecurityRuleSet)attributeType.GetProperty("Rules").GetValue(attribute, null) != SecurityRuleSet.Level2)
+                    if (attributeType.Assembly == typeof(SecurityCriticalAttribute).Assembly && "System.Security.SecurityRulesAttribute".Equals(attributeType.FullName, StringComparison.Ordinal) && (SecurityRuleSet)attributeType.GetProperty("Rules").GetValue(attribute, null) != SecurityRuleSet.Level2)
                     {
                         return false;
                     }
