@@ -355,8 +355,8 @@ namespace mireza.Migration.Scalix
             {
                 // The parent is matched on display name rather than on path, so two folders with
                 // the same display name resolve to the first one added. A folder without a display
-                // name makes this comparison throw.
-                if (folder.GetDisplayName().Equals(itemId))
+                // name never matches.
+                if (itemId.Equals(folder.GetDisplayName()))
                 {
                     return folder;
                 }
