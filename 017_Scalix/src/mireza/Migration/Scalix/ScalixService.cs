@@ -31,7 +31,7 @@ namespace mireza.Migration.Scalix
                 "<SOAP-ENV:Envelope ",
                 "   xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"",
                 "   xmlns:insoap=\"http://schemas.scalix.com/schema/insoap\"",
-                "   xmlns:soap={0}>",
+                "   xmlns:soap=\"{0}\">",
                 "   <SOAP-ENV:Header>",
                 "      <soap:Session>",
                 "         <insoap:login>{1}</insoap:login>",
@@ -78,7 +78,7 @@ namespace mireza.Migration.Scalix
                 "<SOAP-ENV:Envelope ",
                 "   xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"",
                 "   xmlns:insoap=\"http://schemas.scalix.com/schema/insoap\"",
-                "   xmlns:soap={0}>",
+                "   xmlns:soap=\"{0}\">",
                 "   <SOAP-ENV:Header>",
                 "      <soap:Session>",
                 "         <insoap:login>{1}</insoap:login>",
@@ -396,7 +396,7 @@ namespace mireza.Migration.Scalix
                 {
                     if (reader.Name.Equals("soap:Body"))
                     {
-                        return;
+                        continue;
                     }
                     else if (reader.Name.Equals("soap:Fault"))
                     {
