@@ -148,7 +148,7 @@ sealed class ZimbraContactExporter : ExporterItemBase, IMessageMigrator
                 Contact.ImAddresses.Add(im);
                 continue;
             }
-            Contact.ImAddresses.Add(string.Format(Constants.AutodiscoverSmtpFormat, im.Substring(separator+3), im.Substring(0,separator)));
+            Contact.ImAddresses.Add(string.Format(Constants.AutodiscoverSmtpFormat, im.Substring(separator+4), im.Substring(0,separator)));
         }
         Contact.OfficePhoneNumber = GetElementInnerContent(xcontactResponse, ZimbraFields.Workphone);
         Contact.HomePhoneNumber = GetElementInnerContent(xcontactResponse, ZimbraFields.Homephone);
