@@ -71,7 +71,7 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
         {
             // The search widens the lower bound by one day, so mail dated on the EmailFromDate day
             // is included.
-            string query = "in: " + _folder.FolderId + " after:" + _configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + " before:" + _configuration.EmailToDate.ToZimbraDateString();
+            string query = "in: " + _folder.FolderId + " after:" + _configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + " before:" + _configuration.EmailToDate.AddDays(1).ToZimbraDateString();
             foreach (var item in _folder.GetItems(_service, zimbraOffset, 0, 0, query, ref more))
             {
                 IMessageMigrator message = new ZimbraMailExporter(_configuration, item, _configUser, _folder, _serviceMessageExporter);
