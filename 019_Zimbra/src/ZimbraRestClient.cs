@@ -56,7 +56,7 @@ internal sealed class ZimbraRestClient
 
     public static string BuildRequestUrl(bool isHttps, string mailServer, int restPort, string itemId)
     {
-        return String.Format("{0}://{1}/home/{2}", (isHttps ? "https" : "http"), mailServer, restPort.ToString(), itemId);
+        return String.Format("{0}://{1}:{2}/home/{3}", (isHttps ? "https" : "http"), mailServer, restPort.ToString(), itemId);
     }
 
     /// <summary>
