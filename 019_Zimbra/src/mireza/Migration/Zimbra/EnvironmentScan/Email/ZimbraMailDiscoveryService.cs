@@ -85,7 +85,7 @@ namespace mireza.Migration.Zimbra.EnvironmentScan.Email
 
                     if (soItems is null)
                     {
-                        continue;
+                        break;
                     }
 
                     foreach (var so in soItems)
