@@ -49,10 +49,10 @@ namespace CloudConfig.Common
         }
 
         [DllImport("Advapi32.dll")]
-        private static extern uint RegOpenKeyEx(UIntPtr hKey, string lpSubKey, uint ulOptions, int samDesired, out int phkResult);
+        private static extern uint RegOpenKeyEx(UIntPtr hKey, string lpSubKey, uint ulOptions, int samDesired, out IntPtr phkResult);
 
         [DllImport("Advapi32.dll")]
-        private static extern uint RegCloseKey(int hKey);
+        private static extern uint RegCloseKey(IntPtr hKey);
 
         [DllImport("advapi32.dll")]
         public static extern int RegQueryValueEx(int hKey, string lpValueName, int lpReserved, ref uint lpType, StringBuilder lpData, ref uint lpcbData);
@@ -160,7 +160,7 @@ namespace CloudConfig.Common
 
         public static bool CheckRegKey64(UIntPtr inHive, string inKeyName, RegSAM in32or64key)
         {
-            int iRegKey = 0;
+            IntPtr iRegKey = IntPtr.Zero;
             bool bRetValue;
             try
             {
@@ -172,7 +172,7 @@ namespace CloudConfig.Common
             finally
             {
                 // Only a handle that was actually opened is closed.
-                if (iRegKey != 0)
+                if (iRegKey != IntPtr.Zero)
                     RegCloseKey(iRegKey);
             }
             return bRetValue;
