@@ -55,7 +55,17 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
 			this.downloadButton.Enabled = false;
 			// FileMode.Create truncates an existing file; the stream is owned by the context and
 			// disposed when the download finishes, whether it failed or not.
-			context.OutputStream = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None, 2097152, FileOptions.SequentialScan | FileOptions.Asynchronous);
+			try
+			{
+				context.OutputStream = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None, 2097152, FileOptions.SequentialScan | FileOptions.Asynchronous);
+			}
+			catch (Exception ex)
+			{
+				LogExportForm.Logger.Error<Exception>(ex);
+				this.ResetControls();
+				MessageBoxEx.Show(this, string.Format(ImageResources.GetString02(), ex.Message), StringDecoder.alt(-1609027528), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return;
+			}
 			LogTypeItem item = (LogTypeItem)this.logTypeComboBox.SelectedItem;
 			// The continuation runs off the UI thread, so everything it does to the form goes
 			// through Invoke.
