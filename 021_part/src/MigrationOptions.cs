@@ -531,7 +531,7 @@ internal sealed class MigrationOptions
     /// <value>
     /// The appointment privacy.
     /// </value>
-    [DefaultValue(AppointmentPrivacy.Default)]
+    [DefaultValue(AppointmentPrivacy.Private)]
     [DisplayName("Appointment Privacy")]
     [Description("Set the privacy of migrated appointments to the following setting.")]
     [Category("Calendar Options")]
