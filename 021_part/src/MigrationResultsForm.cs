@@ -312,7 +312,7 @@ internal sealed class MigrationResultsForm : MaterialForm
             {
                 foreach(var entry in entries)
                 {
-                    var ir = new ItemResultExport(ConfigurationProvider.Data, itemID);
+                    var ir = new ItemResultImport(ConfigurationProvider.Data, itemID);
                     dbAccess.Load(ir, entry.Id);
                     results.Add(ir);
                 }
