@@ -436,7 +436,7 @@ internal sealed class MigrationSettings2
     /// </summary>
     private readonly Action<RecoverableItemsMigration> EnableRecoverableOption;
     private RecoverableItemsMigration m_ExchangeWs_IncludeRecoverableMailItems;
-    private string m_ExchangeWs_RecoverableMailItemsLabel;
+    private string m_ExchangeWs_RecoverableMailItemsLabel = "Recoverable Items";
     private bool m_ExchangeWs_LogExcludedItems = false;
     private bool m_sharepoint_include_groups_usergrab_export = false;
     private bool m_sharepoint_include_site_collection_admins_usergrab_export = false;
@@ -461,8 +461,8 @@ internal sealed class MigrationSettings2
         new NameValueStringPair { Name = "", Value = "" },
         new NameValueStringPair { Name = "", Value = "" }
     };
-    private string m_powershell_get_user_init_script = "";
-    private string m_exchange2007_export_timezone = "";
+    private string m_powershell_get_user_init_script = "# Set this so that errors are thrown from Cmdlets\r\n$ErrorActionPreference = 'Stop'\r\n# Open the connection\r\ntry\r\n{\r\n$sesh = New-PSSession -ConfigurationName Microsoft.Exchange -ConnectionUri [!ps-url] -credential (New-object -TypeName System.Management.Automation.PSCredential -argumentlist '[!admin-email]',(ConvertTo-SecureString '[!admin-password]' -AsPlainText -Force)) -Authentication Basic -AllowRedirection\r\n# Import the session\r\n$imp = Import-PSSession -Session $sesh -AllowClobber\r\nreturn 'exchange powershell session established'\r\n}\r\ncatch\r\n{\r\nreturn $_.Exception.Message\r\n}";
+    private string m_exchange2007_export_timezone = "GMT Standard Time";
     private List<string> m_ExchangeWs_IncludedItemTypes = new List<string> { "", "" };
     private List<string> m_ExchangeWs_ExcludedItemTypes = new List<string>();
     private bool m_ExchangeWs_MigrateSmimeUnmodified = true;
