@@ -228,7 +228,7 @@ sealed class DocumentSettings {
 
 	private bool documentsTopLevelFolder = true;
 
-	private bool documentsSetMigratingUserAsOwner;
+	private bool documentsSetMigratingUserAsOwner = true;
 
 	[DefaultValue(true), Category("Active Directory Options"), DisplayName("Resolve Email Addresses"), Description("Select whether to resolve email addresses from Active Directory for file system permissions")]
 	public bool DocumentsResolveAdEmailAddresses {
