@@ -23,7 +23,7 @@ static class Program
 
         // FIX: An issue with Google Drive (and OneDrive) uploads not working.
         // See: https://github.com/dotnet/wcf/issues/2864
-        System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls |
+        System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls |
                                                           System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
         if (!MutexLocker.ExecuteIfLockObtained(
