@@ -125,13 +125,15 @@ internal sealed class ScriptRunnerForm : MaterialForm
     }
 
     /// <summary>
-    /// Errors also re-enable Execute, so a second run can start while the first is still producing
-    /// output.
+    /// Errors re-enable Execute only once the pipeline is no longer running, so a second run cannot
+    /// start while the first is still producing output.
     /// </summary>
     private void _executor_OnErrorReady(PipelineExecutor executor, ICollection<object> errors)
     {
         foreach (object err in errors)
             SetStatus(CMStrings.PrefixError + err.ToString());
+        if (executor.Pipeline.PipelineStateInfo.State == PipelineState.Running)
+            return;
         _cmdExecute.Enabled = true;
         _pictureBox1.Enabled = false;
         _pictureBox1.Visible = false;
