@@ -357,14 +357,17 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
     private void loadConfiguredUsers()
     {
-        // loadConfiguredUsers adds to the existing list without clearing it, so ReloadUsers
-        // duplicates entries already shown; ResetUsers clears first.
+        // loadConfiguredUsers adds to the existing list without clearing it and skips entries
+        // already shown, so ReloadUsers keeps one row per entry; ResetUsers clears first.
         this.UserObjectListView.DataSource = null;
 
         // Entries are listed by import type, then by export name.
         foreach (var user in ConfigurationProvider.Data.UserConfigurations.OrderBy(u => u.ObjectType).ThenBy(u => u.ExportName))
         {
-            this.bsUserConfigurations.Add(user);
+            if (!this.bsUserConfigurations.Contains(user))
+            {
+                this.bsUserConfigurations.Add(user);
+            }
         }
 
         this.UserObjectListView.DataSource = this.bsUserConfigurations;
