@@ -110,7 +110,7 @@ internal sealed class ReportSettings
             new NameValueStringPair()
             {
                 Name = "Warning: no access to tag * on server",
-                Value = "Not enough storage space at destination."
+                Value = "No access to a tag on the server."
             },
             new NameValueStringPair()
             {
