@@ -498,8 +498,9 @@ public sealed class MainForm : SingletonForm
         {
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
-                FileName = "net.exe",
-                Arguments = "stop MigrationServiceAgent & net.exe start MigrationServiceAgent" + slaveHost
+                // Restart-Service waits for the stop before it starts the service again.
+                FileName = "powershell.exe",
+                Arguments = "-NoProfile -Command \"Get-Service -ComputerName " + slaveHost + " -Name MigrationServiceAgent | Restart-Service\""
             };
 
             Process.Start(startInfo);
