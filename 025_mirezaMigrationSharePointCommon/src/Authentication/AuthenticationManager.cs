@@ -396,7 +396,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
 
                 case AzureEnvironment.USGovernmentHigh:
                 case AzureEnvironment.USGovernmentDOD:
-                    return PPE;
+                    return US_GOVERNMENT;
 
                 case AzureEnvironment.Germany:
                     return GERMANY;
