@@ -261,7 +261,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
 
                     var p = new Dictionary<string, object>
                     {
-                        { "TokenIdentifier", Guid.NewGuid().ToString() }, //make sure token identifier doesnt match so its skipped
+                        { "TokenIdentifier", tokenIdentifier },
                         { "Locker", token.Locker }
                     };
 
@@ -402,8 +402,9 @@ namespace mireza.Migration.SharePoint.Common.Authentication
             request.AddParameter("scope", "https://graph.microsoft.com/.default");
             request.AddParameter("client_id", _configurationResolver.ClientId);
             request.AddParameter("client_secret", _configurationResolver.ClientSecretDelegated);
-            request.AddParameter("grant_type", "code");
-            request.AddParameter("code", authorizationCode);
+            request.AddParameter("grant_type", "refresh_token");
+            request.AddParameter("refresh_token", authorizationCode);
+            request.AddUrlSegment("tenant", "common");
 
             return client.Execute(request);
         }
