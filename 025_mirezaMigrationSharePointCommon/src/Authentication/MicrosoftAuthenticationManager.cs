@@ -84,7 +84,7 @@ namespace mireza.Migration.SharePoint.Common.Authentication
                 MicrosoftTokenManagerResolver.ResolveMicrosoftTokenManager(_configurationResolver.Configuration);
             // The delegated refresh requests post a relative path to this client, so every
             // delegated token call goes to this fixed base address under the sign-in authority.
-            _restClient = new RestClient(AzureEnvironmentEndpoint + "/organizations/delegateadmin/me/contracts")
+            _restClient = new RestClient(AzureEnvironmentEndpoint + "/organizations")
             {
                 UserAgent = VersionHelper.GetUserAgent()
             };
