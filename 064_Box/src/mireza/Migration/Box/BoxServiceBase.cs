@@ -79,8 +79,8 @@ namespace mireza.Migration.Box
                 int totalLoaded = 0;
                 var result = new List<BoxGroup>();
                 BoxCollection<BoxGroup> response;
-                // Pages are requested by offset until the running count equals the reported total.
-                // A page that comes back short but never reaches the total keeps the loop going.
+                // Pages are requested by offset until the running count equals the reported total,
+                // or an empty page arrives.
                 do
                 {
                     string requestUrl = BoxUrlBuilder.BuildRootUrl(new NameValueCollection(), new BoxPaging
@@ -94,6 +94,10 @@ namespace mireza.Migration.Box
 
                     response = JsonConvert.DeserializeObject<BoxCollection<BoxGroup>>(responseStr);
                     result.AddRange(response.Entries);
+                    if (response.Entries.Count == 0)
+                    {
+                        break;
+                    }
                     offset += limit;
                     totalLoaded += response.Entries.Count;
                 } while (response.TotalCount != totalLoaded);
@@ -124,8 +128,8 @@ namespace mireza.Migration.Box
                 }
 
                 BoxCollection<BoxUser> response;
-                // Same paging rule as GetGroups: stop only when the loaded count matches
-                // TotalCount.
+                // Same paging rule as GetGroups: stop when the loaded count matches TotalCount
+                // or a page is empty.
                 do
                 {
                     string requestUrl = BoxUrlBuilder.BuildCollectionUrl(parameters,
@@ -140,6 +144,10 @@ namespace mireza.Migration.Box
                         JsonConvert.DeserializeObject<BoxCollection<BoxUser>>(responseStr);
 
                     result.AddRange(response.Entries);
+                    if (response.Entries.Count == 0)
+                    {
+                        break;
+                    }
 
                     offset += limit;
                     totalLoaded += response.Entries.Count;
@@ -339,11 +347,11 @@ namespace mireza.Migration.Box
         /// </summary>
         public BoxCollection<BoxCollaboration> GetCollaborations(BoxItem item, string itemName)
         {
-            // An empty Type is only logged; the ToLower call below then throws on null. That
-            // exception is outside the try block, so it reaches the caller.
+            // An empty Type is logged and gives null.
             if (string.IsNullOrEmpty(item.Type))
             {
                 Logger.Warn(Messages.LogBoxItemsTypeEmpty, item.Id, itemName);
+                return null;
             }
 
             var itemType = item.Type.ToLower();
