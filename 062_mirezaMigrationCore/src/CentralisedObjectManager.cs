@@ -60,6 +60,7 @@ public class CentralisedObjectManager<T> where T : InternalBase, new()
         lock (_syncLock)
         {
             var exportableCloudObjects = new List<T>();
+            var retryAppended = false;
             try
             {
                 var cleanupList = new List<(string userId, string fileName)>();
@@ -95,6 +96,7 @@ public class CentralisedObjectManager<T> where T : InternalBase, new()
                     _logger.Debug("Adding {Count} cached objects to export", _cachedCloudObjects.Count);
                     exportableCloudObjects.AddRange(_cachedCloudObjects);
                 }
+                retryAppended = true;
 
                 if (exportableCloudObjects.Count > 0)
                 {
@@ -133,6 +135,10 @@ public class CentralisedObjectManager<T> where T : InternalBase, new()
                 // Local caches were already cleared above, so the collected objects are kept in
                 // memory for the next call; losing the process here loses them.
                 Interlocked.Increment(ref _failedSendCount);
+                if (!retryAppended)
+                {
+                    exportableCloudObjects.AddRange(_cachedCloudObjects);
+                }
                 _cachedCloudObjects.Clear();
                 _cachedCloudObjects.AddRange(exportableCloudObjects);
                 _logger.Warn("A failure has occured writing {Count} cached objects", exportableCloudObjects.Count, ex.Message);
