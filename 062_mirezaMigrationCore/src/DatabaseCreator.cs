@@ -174,8 +174,8 @@ namespace mireza.Migration.Core
                 foreach (var type in DB_ENTRIES.Keys)
                     DbAccessFactory.Create(configuration, type, DbContext.SHARED_USER_KEY, DB_ENTRIES[type], DONT_CACHED_CONTEXT_TYPES.Contains(type))
                         .Clear();
-                DbAccessFactory.Create(configuration, typeof(InternalSystemAddressBookContact), DbContext.SHARED_USER_KEY, true);
-                DbAccessFactory.Create(configuration, typeof(InternalDriveFileMapping), DbContext.SHARED_USER_KEY, true);
+                DbAccessFactory.Create(configuration, typeof(InternalSystemAddressBookContact), DbContext.SHARED_USER_KEY, true).Clear();
+                DbAccessFactory.Create(configuration, typeof(InternalDriveFileMapping), DbContext.SHARED_USER_KEY, true).Clear();
             }
             return true;
         }
