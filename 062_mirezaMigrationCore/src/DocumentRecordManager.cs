@@ -67,6 +67,7 @@ namespace mireza.Migration.Core
             lock (syncRoot)
             {
                 List<InternalDocumentRecord> list = new List<InternalDocumentRecord>();
+                bool pendingMerged = false;
                 try
                 {
                     List<string> list2 = new List<string>();
@@ -94,6 +95,7 @@ namespace mireza.Migration.Core
                     {
                         logger.Debug(StringDecoder.alt(-1720738150), pendingRecords.Count);
                         list.AddRange(pendingRecords);
+                        pendingMerged = true;
                     }
 
                     if (list.Count > 0)
@@ -134,9 +136,13 @@ namespace mireza.Migration.Core
                 catch (Exception ex3)
                 {
                     Interlocked.Increment(ref consecutiveFailures);
-                    pendingRecords.Clear();
-                    // The whole batch, including earlier pending records, is kept for the next
-                    // call. Only the final call rethrows; earlier calls swallow the error.
+                    // The whole batch is kept for the next call; earlier pending records are
+                    // replaced only when the batch already holds them. Only the final call
+                    // rethrows; earlier calls swallow the error.
+                    if (pendingMerged)
+                    {
+                        pendingRecords.Clear();
+                    }
                     pendingRecords.AddRange(list);
                     logger.Warn(StringDecoder.alt(-1720732196), list.Count, ex3.Message);
                     if (final)
