@@ -146,6 +146,7 @@ namespace mireza.Migration.Core.EmailArchive
                 internalMessage = MailMessageFactory.Create(_configuration, _userConfiguration.ImportName);
 
                 bool isDeprovisioningDeletedRecord = false;
+                bool emailRead = false;
                 try
                 {
                     MemoryUtils.CheckMemoryAvailableToPerformOperation(_configuration, _logger, "ReadAllMessages");
@@ -157,6 +158,7 @@ namespace mireza.Migration.Core.EmailArchive
                     try
                     {
                         mboxParser.GetNextEmail(tempStream, out folderName);
+                        emailRead = true;
 
                         // get the MD5 hash from the Rfc822 stream
                         if (tempStream is Rfc822CryptoStream)
@@ -233,8 +235,14 @@ namespace mireza.Migration.Core.EmailArchive
                     ItemResult.SaveMessageError(_configuration, _statistics, _userConfiguration.ImportName, $"Export failed on message #{lc}: {ex.Message}", ex);
                     throw;
                 }
+                catch (ImportThreadException)
+                {
+                    throw;
+                }
                 catch (Exception ex)
                 {
+                    // A failure before a message was read means the parser cannot move forward.
+                    eol = eol && emailRead;
                     var messageType = MessageIdHelper.GetMessageTypeName(isChat);
                     _logger.Warn(ex, "Error processing {fileName}, {messageType}: {exception}", fromName, messageType, ex.Message);
 
