@@ -51,10 +51,10 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 				library = sharepointLibrary.Library;
 			}
 
-			// Returns before Init, so for other import types _result is whatever the previous call
-			// left, or null on first use.
+			// Other import types get an initialised, empty result.
 			if (!(isFileToMailbox || isDataTransfer))
 			{
+				Init(item);
 				return _result;
 			}
 
