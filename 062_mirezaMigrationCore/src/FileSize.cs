@@ -31,9 +31,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public static long BYTES_32MB = BYTES_1GB / 32;
         /// <summary>
-        /// Despite the name, this equals 350 times 1024 * 1024 * 1024 + 1024 bytes. It is not 350
-        /// MB.
+        /// (350 * 1024 * 1024) bytes
         /// </summary>
-        public static long BYTES_350MB = 375809638400;
+        public static long BYTES_350MB = 350 * 1024 * 1024;
     }
 }
