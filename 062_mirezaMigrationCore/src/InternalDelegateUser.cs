@@ -60,11 +60,7 @@ namespace mireza.Migration.Core
         private DelegatmeltaLiaPermissionLevel _contactsFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
         public DelegatmeltaLiaPermissionLevel ContactsFolderPermissionLevel { get => _contactsFolderPermissionLevel; set => _contactsFolderPermissionLevel = value; }
 
-        /// <summary>
-        /// With no initializer this field starts at the enum's zero value, Editor, unlike the other
-        /// folder levels.
-        /// </summary>
-        private DelegatmeltaLiaPermissionLevel _inboxFolderPermissionLevel;
+        private DelegatmeltaLiaPermissionLevel _inboxFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
         public DelegatmeltaLiaPermissionLevel InboxFolderPermissionLevel { get => _inboxFolderPermissionLevel; set => _inboxFolderPermissionLevel = value; }
 
         private DelegatmeltaLiaPermissionLevel _journalFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
