@@ -105,12 +105,11 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
-        /// Returns the reference-based hash. Groups equal by Id can therefore hash differently, and
-        /// hash-based collections such as HashSet or Dictionary keys will not treat them as equal.
+        /// Hashes the Id ignoring case, so groups equal by Id hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Id == null ? 0 : System.StringComparer.InvariantCultureIgnoreCase.GetHashCode(Id);
         }
     }
 }

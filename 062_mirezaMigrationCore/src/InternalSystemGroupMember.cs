@@ -98,12 +98,11 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
-        /// The reference-based hash does not follow the MemberId equality, so Distinct and hash-set
-        /// lookups see equal members as distinct.
+        /// Hashes the MemberId ignoring case, so members equal by MemberId hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return MemberId == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(MemberId);
         }
 
         public override string ToString()
