@@ -19,12 +19,11 @@ namespace mireza.Migration.Core
 
         public byte[] GetBytes()
         {
-            // Hash must not be null here. Id and Hash are each expected to convert to at most 20
-            // bytes, or CopyTo will throw.
-            byte[] ba = new byte[20 + (Hash.Length > 0 ? 20 : 0)];
+            // Id and Hash are each expected to convert to at most 20 bytes, or CopyTo will throw.
+            byte[] ba = new byte[20 + (!string.IsNullOrEmpty(Hash) ? 20 : 0)];
 
             StringUtil.StringToByteArray(Id).CopyTo(ba, 0);
-            if (Hash.Length > 0)
+            if (!string.IsNullOrEmpty(Hash))
             {
                 StringUtil.StringToByteArray(Hash).CopyTo(ba, 20);
             }
