@@ -318,6 +318,7 @@ namespace mireza.Migration.Core
             {
                 var doc = new HtmlDocument();
                 doc.LoadHtml(html);
+                RemoveScripts(doc);
 
                 var listImages = doc.DocumentNode.Descendants("img");
                 if (listImages != null && listImages.Count() > 0)
@@ -341,6 +342,24 @@ namespace mireza.Migration.Core
             }
 
             return html;
+        }
+
+        private static void RemoveScripts(HtmlDocument doc)
+        {
+            foreach (var node in doc.DocumentNode.Descendants().ToList())
+            {
+                if (node.Name.Equals("script", StringComparison.OrdinalIgnoreCase))
+                {
+                    node.Remove();
+                    continue;
+                }
+
+                foreach (var attribute in node.Attributes.Where(a => a.Name.StartsWith("on", StringComparison.OrdinalIgnoreCase)
+                    || new string(HtmlEntity.DeEntitize(a.Value ?? "").Where(c => !char.IsWhiteSpace(c) && !char.IsControl(c)).ToArray()).StartsWith("javascript:", StringComparison.OrdinalIgnoreCase)).ToList())
+                {
+                    attribute.Remove();
+                }
+            }
         }
 
         private static string CreateConversationPageName(string name, string id, string extension)
