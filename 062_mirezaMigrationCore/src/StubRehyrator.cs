@@ -117,10 +117,10 @@ namespace mireza.Migration.Core
                         {
                             using (var zipArchive = new ZipArchive(memoryStream))
                             {
-                                // The archive must hold more than one entry and the first one must
-                                // end in .eml; an archive with only the .eml entry is rejected.
+                                // The archive must hold at least one entry and the first one must
+                                // end in .eml.
                                 if (zipArchive.Entries != null 
-                                    && zipArchive.Entries.Count > 1 
+                                    && zipArchive.Entries.Count > 0 
                                     && zipArchive.Entries[0].Name.EndsWith(".eml", StringComparison.OrdinalIgnoreCase))
                                 {
                                     var zipArchiveEntry = zipArchive.Entries[0];
