@@ -445,10 +445,9 @@ namespace mireza.Migration.Core
             {
                 skip1.Load();
 
-                // Dictionary.Add throws on a duplicate key. SkipsIds is static and shared by all
-                // exporters in the process, so loading the same id twice, for example for a second
-                // user with the same skip, throws inside Process before the try block.
-                SkipsIds.Add(skip1.Id, skip1.Value);
+                // SkipsIds is static and shared by all exporters in the process; an id loaded twice,
+                // for example for a second user with the same skip, takes the latest value.
+                SkipsIds[skip1.Id] = skip1.Value;
 
                 _logger.Info("User migration skip found: {0}", skip1.Id);
             }
