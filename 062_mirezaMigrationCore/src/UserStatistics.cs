@@ -1539,10 +1539,10 @@ namespace mireza.Migration.Core
         }
         public bool HasImportErrors()
         {
-            // Sums only the per-type import failure fields, so folder import, note, chat message
-            // and site metadata import failures never make this true, even though they do feed the
-            // total import failure count.
-            if (_appointmentImportFailure + _contactImportFailure + _emailImportFailure + _groupImportFailure + _documentImportFailure + _otherImportFailure + _taskImportFailure + _groupMemberImportFailure > 0)
+            // Sums the per-type import failure fields, folder import, note and chat message
+            // failures included; site metadata import failures never make this true, even though
+            // they do feed the total import failure count.
+            if (_appointmentImportFailure + _contactImportFailure + _emailImportFailure + _groupImportFailure + _documentImportFailure + _otherImportFailure + _taskImportFailure + _groupMemberImportFailure + _chatMessageImportFailure + _noteImportFailure + _folderImportFailure > 0)
             {
                 return true;
             }
@@ -1551,10 +1551,9 @@ namespace mireza.Migration.Core
 
         public bool HasExportErrors()
         {
-            // Sums only the per-type export failure fields listed here; note, chat message and
-            // site metadata export failures do not make this true. Folder export failures do
-            // count.
-            if (_appointmentExportFailure + _contactExportFailure + _emailExportFailure + _groupExportFailure + _folderExportFailure + _documentExportFailure + _otherExportFailure + _taskExportFailure + _groupMemberExportFailure > 0)
+            // Sums the per-type export failure fields listed here, note and chat message failures
+            // included; site metadata export failures do not make this true.
+            if (_appointmentExportFailure + _contactExportFailure + _emailExportFailure + _groupExportFailure + _folderExportFailure + _documentExportFailure + _otherExportFailure + _taskExportFailure + _groupMemberExportFailure + _chatMessageExportFailure + _noteExportFailure > 0)
             {
                 return true;
             }
