@@ -22,7 +22,12 @@ namespace mireza.Migration.Core
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
-        private static CookieCollection savedCookies;
+        private static readonly object CookieLock = new object();
+
+        /// <summary>
+        /// The session cookies, kept per host and credentials.
+        /// </summary>
+        private static readonly Dictionary<string, CookieCollection> SessionCookies = new Dictionary<string, CookieCollection>();
 
         public const int HTTP_STATUS_TOO_MANY_REQUESTS = 429;
         public const int HTTP_STATUS_CLIENT_CLOSED_REQUEST = 499;
@@ -153,6 +158,44 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
+        /// Builds the session cookie key for the given host and credentials.
+        /// </summary>
+        private static string GetCookieKey(Uri uri, string userName, string password)
+        {
+            return uri.Host + ":" + GetConnectionGroupName(userName, password);
+        }
+
+        /// <summary>
+        /// Adds the stored session cookies for the key to the container.
+        /// </summary>
+        private static void AddSessionCookies(CookieContainer cookies, string key)
+        {
+            lock (CookieLock)
+            {
+                if (SessionCookies.TryGetValue(key, out var stored))
+                {
+                    cookies.Add(stored);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Merges received cookies into the stored session cookies for the key.
+        /// </summary>
+        private static void StoreSessionCookies(string key, CookieCollection received)
+        {
+            lock (CookieLock)
+            {
+                if (!SessionCookies.TryGetValue(key, out var stored))
+                {
+                    SessionCookies[key] = stored = new CookieCollection();
+                }
+
+                stored.Add(received);
+            }
+        }
+
+        /// <summary>
         /// Performs a GET request using valid SharePoint OnPremise credentials
         /// </summary>
         /// <param name="url">Url to GET from e.g. http://[sharepoint server]:portnumber/</param>
@@ -185,10 +228,7 @@ namespace mireza.Migration.Core
                 }
 
                 var cookies = new CookieContainer();
-                if (savedCookies != null)
-                {
-                    cookies.Add(savedCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(uriAddress, userName, password));
 
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(url);
                 webReq.UserAgent = VersionHelper.GetUserAgent();
@@ -208,7 +248,7 @@ namespace mireza.Migration.Core
                 {
                     if (response.Cookies.Count > 0)
                     {
-                        savedCookies = response.Cookies;
+                        StoreSessionCookies(GetCookieKey(uriAddress, userName, password), response.Cookies);
                     }
 
                     string result;
@@ -261,10 +301,7 @@ namespace mireza.Migration.Core
                 }
 
                 var cookies = new CookieContainer();
-                if (savedCookies != null)
-                {
-                    cookies.Add(savedCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(uriAddress, userName, password));
 
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(url);
                 webReq.UserAgent = VersionHelper.GetUserAgent();
@@ -284,7 +321,7 @@ namespace mireza.Migration.Core
                 {
                     if (response.Cookies.Count > 0)
                     {
-                        savedCookies = response.Cookies;
+                        StoreSessionCookies(GetCookieKey(uriAddress, userName, password), response.Cookies);
                     }
 
                     using (Stream stream = response.GetResponseStream())
@@ -348,10 +385,7 @@ namespace mireza.Migration.Core
                 }
 
                 var cookies = new CookieContainer();
-                if (savedCookies != null)
-                {
-                    cookies.Add(savedCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(uriAddress, userName, password));
 
                 var httpRequest = (HttpWebRequest)WebRequest.Create(url);
                 httpRequest.UserAgent = VersionHelper.GetUserAgent();
@@ -423,7 +457,7 @@ namespace mireza.Migration.Core
                 HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
                 httpRequest.UserAgent = VersionHelper.GetUserAgent();
                 httpRequest.ContentType = contentType;
-                httpRequest.ContentLength = request.Length;
+                httpRequest.ContentLength = Encoding.UTF8.GetByteCount(request);
                 httpRequest.Method = "POST";
                 httpRequest.KeepAlive = keepAlive;
                 httpRequest.AllowAutoRedirect = autoRedirect;
@@ -562,10 +596,7 @@ namespace mireza.Migration.Core
                 httpRequest.ContentLength = bytes.Length;
 
                 var cookies = new CookieContainer();
-                if (savedCookies != null)
-                {
-                    cookies.Add(savedCookies);
-                }
+                AddSessionCookies(cookies, GetCookieKey(new Uri(url), userName, password));
 
                 httpRequest.CookieContainer = cookies;
 
@@ -578,7 +609,7 @@ namespace mireza.Migration.Core
                 {
                     if (resp.Cookies.Count > 0)
                     {
-                        savedCookies = resp.Cookies;
+                        StoreSessionCookies(GetCookieKey(new Uri(url), userName, password), resp.Cookies);
                     }
 
                     StreamReader rs = new StreamReader(resp.GetResponseStream());
