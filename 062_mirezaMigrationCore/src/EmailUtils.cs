@@ -86,7 +86,7 @@ namespace mireza.Migration.Core
                 foreach (var x in uploadedDocuments)
                 {
                     builder.Append(seperator);
-                    builder.Append($"<li><a href=\"{x.DocumentUri}\">{x.FileName}</a></li>");
+                    builder.Append($"<li><a href=\"{x.DocumentUri}\">{System.Net.WebUtility.HtmlEncode(x.FileName)}</a></li>");
 
                     seperator = "<br/>";
                 }
