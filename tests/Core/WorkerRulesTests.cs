@@ -104,6 +104,19 @@ namespace Tests.Core
             Assert.Null(new Configuration { ImapIgnoreSearchDateRange = true }.ToImapFilterString());
         }
 
+        [Fact]
+        public void RunResult_ChatMessageNoteAndFolderFailures_CountAsErrors()
+        {
+            // UserStatistics.SetMigrationStatusSuccess ends the run with warnings, not success, when
+            // one of these is true.
+            Assert.True(new UserStatistics { ChatMessageImportFailure = 1 }.HasImportErrors());
+            Assert.True(new UserStatistics { NoteImportFailure = 1 }.HasImportErrors());
+            Assert.True(new UserStatistics { FolderImportFailure = 1 }.HasImportErrors());
+            Assert.True(new UserStatistics { ChatMessageExportFailure = 1 }.HasExportErrors());
+            Assert.True(new UserStatistics { NoteExportFailure = 1 }.HasExportErrors());
+            Assert.False(new UserStatistics { ChatMessageImportSuccess = 1 }.HasImportErrors());
+        }
+
         [Theory]
         [InlineData(UserType.User, UserType.User, true)]
         [InlineData(UserType.Group, UserType.Group, false)]

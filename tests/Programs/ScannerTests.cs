@@ -4,9 +4,11 @@ using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
 using mireza.Migration.Core;
+using mireza.Migration.Core.EnvironmentScan;
 using mireza.Migration.Core.EnvironmentScan.FileSystem;
 using mireza.Migration.Core.EnvironmentScan.Statistics;
 using mireza.Migration.Core.EnvironmentScan.Statistics.Mail;
+using mireza.Migration.Core.EnvironmentScan.Validation;
 using mireza.Migration.Report.EnvironmentScan;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
@@ -107,6 +109,17 @@ namespace Tests.Programs
             Assert.Matches(@"<td>alice</td>\s*<td>[^<]*</td>\s*<td>3</td>\s*<td>2</td>", html);
             Assert.Contains($"<strong>{Resources.HtmlReportTotalFileCountLabel}</strong></td><td>3</td>", html);
             Assert.Contains($"<strong>{Resources.HtmlReportFolderCountLabel}</strong></td><td>2</td>", html);
+        }
+
+        /// <summary>An Exchange-destination scan runs the path validator on every item; an item of
+        /// another import type (here "Migrate") has no path limitations, and the scanner's loop over
+        /// them must get an empty list, not null.</summary>
+        [Fact]
+        public void Path_validator_gives_an_item_of_another_import_type_no_limitations()
+        {
+            var item = new ReportItemBase(EnvironmentScanReportType.FileSystem) { ImportType = "Migrate", ItemName = "a.txt" };
+
+            Assert.Empty(new PathScanItemValidator(new Configuration()).Validate(item));
         }
 
         /// <summary>S1: a mail scan of an IMAP folder of three messages (the local Dovecot) runs

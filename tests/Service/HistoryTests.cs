@@ -24,6 +24,19 @@ namespace Tests.Service
         private static readonly string Redis = Environment.GetEnvironmentVariable("DATA_REDIS") ?? "127.0.0.1:6379";
 
         [Fact]
+        public void HistoryEntryWithoutHash_IsWrittenAsItsIdAlone()
+        {
+            // An entry loaded from a database row without hash has none; MigrationHistoryServerManager
+            // pushes such entries to Redis, in the 20-byte form that ConvertToMigrationHistory reads.
+            var entry = new MigrationHistoryCache { Id = Guid.NewGuid().ToString("N") + "0a0b0c0d" };
+
+            var bytes = entry.GetBytes();
+
+            Assert.Equal(20, bytes.Length);
+            Assert.Equal(entry.Id.ToLowerInvariant(), MigrationHistoryHelper.ConvertToMigrationHistory(bytes, "anna").Id.ToLowerInvariant());
+        }
+
+        [Fact]
         public async Task ExportedHistoryOfTheProjectsItemsLandsInTheDomainsHistoryDatabase()
         {
             var database = StatsProcessorTests.NewMainDatabase();
