@@ -249,8 +249,8 @@ namespace mireza.Migration.Dropbox
       foreach (var aiItemRemove in destination.Except(source).ToList())
       {
         // The source entry for that user is the one queued for update. This match is
-        // case-sensitive, unlike the steps above.
-        var update1 = source.FirstOrDefault(item => !string.IsNullOrEmpty(item.User) && item.User.Equals(aiItemRemove.User));
+        // case-insensitive, like the steps above.
+        var update1 = source.FirstOrDefault(item => !string.IsNullOrEmpty(item.User) && item.User.Equals(aiItemRemove.User, StringComparison.OrdinalIgnoreCase));
         if (update1 != null)
           update.Add(update1);
       }
