@@ -264,7 +264,7 @@ namespace mireza.Migration.Dropbox
             // Only the first parent is used. A document with several parents is placed under the
             // folder registered for ParentFolders[0]. When ParentFolders is empty, FirstOrDefault
             // passes null to the lookup.
-            InternalDropboxItem parentFolder = DropboxDatabaseHelper.GetDropboxItem(this.AccessDropboxItem, "InternalDocumentParentFolderId", objDocument.ParentFolders.FirstOrDefault())?.FirstOrDefault();
+            InternalDropboxItem parentFolder = DropboxDatabaseHelper.GetDropboxItem(this.AccessDropboxItem, "InternalDocumentId", objDocument.ParentFolders.FirstOrDefault())?.FirstOrDefault();
 
             // For non-business targets, a file may not go into a folder owned by someone else.
             // Folders must have been registered with ownership first.
