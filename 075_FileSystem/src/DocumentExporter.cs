@@ -225,16 +225,16 @@ internal sealed class DocumentExporter : ItemExporterBase, IDisposable
     }
 
 
-    // Inherited rules are included. Deny rules are not filtered, so a deny rule also yields a
-    // reader or writer entry.
+    // Inherited rules are included. Deny rules are skipped, so a denied principal gets no entry.
     foreach (
       FileSystemAccessRule storageAccess in
       fileSecurity.GetAccessRules(true, true, typeof(NTAccount)))
     {
       // skip sharing information for file owner
-      // skip excluded users
+      // skip excluded users and deny rules
       if (
-        storageAccess.IdentityReference.Value.Equals(fileOwnerName, StringComparison.OrdinalIgnoreCase)
+        storageAccess.AccessControlType == AccessControlType.Deny
+        || storageAccess.IdentityReference.Value.Equals(fileOwnerName, StringComparison.OrdinalIgnoreCase)
         || this._configuration.DocumentsExcludedActiveDirectoryAccounts.Contains(storageAccess.IdentityReference.Value, StringComparer.OrdinalIgnoreCase))
         continue;
 
