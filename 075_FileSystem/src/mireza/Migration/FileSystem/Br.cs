@@ -69,10 +69,11 @@ using System; using System.Collections.Concurrent; using System.Collections.Gene
         {
             try
             {
+                var permissionCountBefore = context.TotalPermissionCount;
                 ScanFolder(folder, 0L, context, true);
-                // The permission total is added to the statistics once per root from the shared
-                // context. With more than one root, the totals from earlier roots are added again.
-                _statistics.Entity.TotalPermissionCount += context.TotalPermissionCount;
+                // Only the permissions counted under this root are added to the statistics, so
+                // earlier roots of the shared context are not added again.
+                _statistics.Entity.TotalPermissionCount += context.TotalPermissionCount - permissionCountBefore;
                 CheckMigrationLimits(context);
             }
             catch (Exception ex)
