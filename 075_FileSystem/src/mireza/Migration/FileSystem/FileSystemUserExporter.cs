@@ -416,8 +416,9 @@ namespace mireza.Migration.FileSystem
 
         private string EnsureValidDirectoryPath(string dirPath)
         {
-            // Only one kind of separator is trimmed, and every trailing one is removed.
-            if (dirPath.EndsWith(Path.DirectorySeparatorChar))
+            // Only one kind of separator is trimmed, and every trailing one is removed; a drive
+            // root such as C:\ keeps its separator.
+            if (dirPath.EndsWith(Path.DirectorySeparatorChar) && dirPath != Path.GetPathRoot(dirPath))
             {
                 dirPath = dirPath.TrimEnd(Path.DirectorySeparatorChar);
             }
