@@ -118,9 +118,8 @@ namespace mireza.Migration.GroupWise {
                 } else if (adbEntry.ObjType == Interop.GroupwareTypeLibrary.AddressTypeConstants.agiResource) {
 
                   if (!string.IsNullOrEmpty(gwPostOffice)) {
-                    // For a resource, the reference is only the post office name and not a dotted
-                    // path.
-                    user.ObjectRef = gwPostOffice;
+                    // A resource uses the same reference as a user: resource.postoffice.domain.
+                    user.ObjectRef = gwUserId + "." + gwPostOffice + "." + gwDomain;
                   } else {
                     user.ObjectRef = string.Empty;
                   }
