@@ -125,7 +125,9 @@ namespace mireza.Migration.GroupWise
                         }
                         else
                         {
-                            AIPCore.User user = (AIPCore.User)dlMember.Member;
+                            // A member that is no user, e.g. a GroupWise resource, is skipped.
+                            if (!(dlMember.Member is AIPCore.User user))
+                                continue;
                             if (user.External == true)
                             {
                                 try
