@@ -38,9 +38,9 @@ namespace mireza.Migration.GroupWise
             folderNames.Add(folder.Name);
             GroupWismeltaLiaUtil.CollectParentFolderNames(folder, (parentFolder) =>
             {
-                // Only parents of the plain folder type become part of the path; other parent
-                // kinds are left out of the id.
-                if (parentFolder.ObjType == FolderTypeConstants.olFolder)
+                // Only parents of the plain folder type or of the folder's own type become part of
+                // the path; other parent kinds are left out of the id.
+                if (parentFolder.ObjType == FolderTypeConstants.olFolder || parentFolder.ObjType == folder.ObjType)
                 {
                     folderNames.Add(parentFolder.Name);
                 }
