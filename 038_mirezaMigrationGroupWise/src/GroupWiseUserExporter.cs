@@ -814,9 +814,9 @@ namespace mireza.Migration.GroupWise
                 {
                     try
                     {
-                        // Sent items are processed only when the folder reports the checklist type
-                        // and passes the folder filter. The sent flag is passed as true to both.
-                        if (sentFolder.ObjType == FolderTypeConstants.gwChecklist && AllowFolderMigration(fullName, sentIsBasmeltaLia, true))
+                        // Sent items are processed unless the folder reports the checklist type, as in
+                        // the main pass, and when it passes the folder filter. The sent flag is passed as true to both.
+                        if (sentFolder.ObjType != FolderTypeConstants.gwChecklist && AllowFolderMigration(fullName, sentIsBasmeltaLia, true))
                         {
                             _logger.Debug("Processing folder name: {FolderName}", fullName);
 
