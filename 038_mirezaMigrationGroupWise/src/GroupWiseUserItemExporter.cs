@@ -130,7 +130,7 @@ namespace mireza.Migration.GroupWise
                                 "Signatures longer than 2000 characters cannot be migrated");
 
                         //Save signature resource item
-                        if (!string.IsNullOrEmpty(htmlSig))
+                        if (!string.IsNullOrEmpty(htmlSig) || !string.IsNullOrEmpty(textSig))
                         {
                             var signature = new InternalSignature(_configuration);
                             signature.Id = itemId;
