@@ -561,6 +561,8 @@ namespace mireza.Migration.GroupWise
         private static bool BuildRule(ref StringBuilder sb, String previousOperator, List<string> ruleWords)
         {
             var count = 0;
+            // The group starts after the operator that joins it to the earlier groups.
+            var groupStart = sb.Length + (previousOperator != null ? $" {previousOperator} ".Length : 0);
 
             // A piece whose word count does not fit these groups of four can index past the end;
             // the exception is caught by the caller and recorded as a failed filter.
@@ -640,11 +642,10 @@ namespace mireza.Migration.GroupWise
                 }
             }
 
-            // Multiple conditions are grouped in parentheses; note that this wraps everything
-            // already in sb, including conditions from earlier pieces.
+            // Multiple conditions of this piece are grouped in parentheses.
             if (count > 1)
             {
-                sb.Insert(0, "(");
+                sb.Insert(groupStart, "(");
                 sb.Append(")");
             }
 
