@@ -648,9 +648,11 @@ namespace mireza.Migration.GroupWise
                             {
                                 if (emailMessage.ProcessAppointmentMessage(calendarType))
                                 {
-                                    // Unlike mail and tasks, the appointment Save result is not
-                                    // checked.
-                                    emailMessage.Save(statistics, true);
+                                    // As for mail and tasks, the Save result decides success.
+                                    if (!emailMessage.Save(statistics, true))
+                                    {
+                                        exportSuccess = false;
+                                    }
                                 }
                                 else
                                 {
