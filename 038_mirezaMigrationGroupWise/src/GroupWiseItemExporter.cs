@@ -90,7 +90,7 @@ namespace mireza.Migration.GroupWise
             _insideCabinet = insideCabinet;
 
             _logger.Debug(@"Creating exporter from Message with Id: {0}, Raw Id: {1}, Class: {2}, Box: {3}, Subject: {4}",
-                _messageId, message.MessageID, message.ClassName, message.BoxType, message.Subject.PlainText);
+                _messageId, message.MessageID, message.ClassName, message.BoxType, message.Subject?.PlainText);
 
             // The order of these tests matters. The task folder type is checked before the class
             // name, so any item in a task folder becomes a Task, even a mail item. Only items

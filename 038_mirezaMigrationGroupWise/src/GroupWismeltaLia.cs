@@ -570,7 +570,7 @@ namespace mireza.Migration.GroupWise
 
                     ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, messageId, _userId,
                         emailMessage.MessageType);
-                    itemResult.Details = $"Date: {groupwiseMessage.CreationDate}, Subject: {groupwiseMessage.Subject.PlainText}";
+                    itemResult.Details = $"Date: {groupwiseMessage.CreationDate}, Subject: {groupwiseMessage.Subject?.PlainText}";
 
                     try
                     {
