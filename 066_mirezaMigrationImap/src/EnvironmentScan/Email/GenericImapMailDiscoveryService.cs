@@ -150,7 +150,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
                 return false;
             }
 
-            return Regex.IsMatch(folder, $@"^{_specialFolderMappings[ImapSpecialFolderType.Inbox]}\/", RegexOptions.IgnoreCase);
+            return Regex.IsMatch(folder, $@"^{Regex.Escape(_specialFolderMappings[ImapSpecialFolderType.Inbox])}\/", RegexOptions.IgnoreCase);
         }
 
         private bool IsArchived(string folder)
@@ -180,7 +180,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
                 return true;
             }
 
-            return includeSubfolders && Regex.IsMatch(folder, $@"^{_specialFolderMappings[folderType]}\/", RegexOptions.IgnoreCase);
+            return includeSubfolders && Regex.IsMatch(folder, $@"^{Regex.Escape(_specialFolderMappings[folderType])}\/", RegexOptions.IgnoreCase);
         }
 
         #region IMailDiscoveryService implementation
