@@ -195,7 +195,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
             return Regex.IsMatch(
                 folderName,
                 StringConstants.Imap4InboxSubFolderRegexStart
-                + _specialFolderMappings[ImapSpecialFolderType.Inbox]
+                + Regex.Escape(_specialFolderMappings[ImapSpecialFolderType.Inbox])
                 + StringConstants.Imap4InboxSubFolderRegexEnd,
                 RegexOptions.IgnoreCase);
         }
