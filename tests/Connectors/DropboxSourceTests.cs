@@ -80,6 +80,24 @@ namespace Tests.Connectors
             }
         }
 
+        /// <summary>
+        /// A source user whose role changed and who is spelled with other letter case at the target
+        /// (046 DropboxHelper.GetFinalAcls): the source entry is queued for update.
+        /// </summary>
+        [Fact]
+        public void FinalAcls_RoleChangeOfAUserSpelledInOtherCase_IsUpdated()
+        {
+            var wanted = new AclItem { User = "bob@dropbox.test", Role = "writer", Scope = "user" };
+            var source = new List<AclItem> { wanted };
+            var destination = new List<AclItem> { new AclItem { User = "Bob@Dropbox.test", Role = "reader", Scope = "user" } };
+
+            mireza.Migration.Dropbox.DropboxHelper.GetFinalAcls(new Configuration(), source, destination, out var remove, out var update, out var add, "item");
+
+            Assert.Empty(remove);
+            Assert.Empty(add);
+            Assert.Equal(new[] { wanted }, update);
+        }
+
         /// <summary>A token endpoint on 127.0.0.1: takes an authorisation code with its verifier, or a
         /// refresh token it issued, and answers with a new access token.</summary>
         private sealed class TokenEndpointStandIn : IDisposable

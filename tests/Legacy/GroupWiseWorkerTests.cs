@@ -25,7 +25,7 @@ namespace Tests.Legacy
         {
             ClassName = "GW.MESSAGE.MAIL",
             MessageID = Guid.NewGuid().ToString("N"),
-            Subject = new { PlainText = subject },
+            Subject = subject == null ? null : new { PlainText = subject },
             BodyText = new { PlainText = "Body of " + subject },
             Sender = new { DisplayName = "Sender", EmailAddress = "sender@source.test" },
             Recipients = new[] { new { DisplayName = "John Doe", EmailAddress = "jdoe@source.test", TargetType = "GWMAIL_TO" } },
@@ -112,6 +112,25 @@ namespace Tests.Legacy
             Assert.Contains("GW new " + tag, stored);
             Assert.Contains("GW recent " + tag, stored);
             Assert.DoesNotContain("GW old " + tag, stored);
+        }
+
+        /// <summary>
+        /// A mail without a subject (038 GroupWismeltaLia.ProcessMessage) does not stop its folder:
+        /// the older mails after it are still migrated.
+        /// </summary>
+        [Fact]
+        public void Worker_GroupWiseMailWithoutSubject_TheRestOfItsFolderIsMigrated()
+        {
+            var worker = new LegacyWorker("gw-nosubject");
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            WriteAccount(worker.StandIn, "jdoe", new[] { null, "GW after " + tag, "GW last " + tag }, "GW meeting " + tag);
+            var configuration = GroupWiseConfiguration(worker);
+            LegacyWorker.AddUser(configuration, "jdoe", "jdoe-nosubject@target.test");
+
+            var (_, output) = worker.Run(configuration, "jdoe-nosubject@target.test");
+
+            var stored = worker.TargetBucket();
+            Assert.True(stored.Contains("GW after " + tag) && stored.Contains("GW last " + tag), output);
         }
 
         [Fact]

@@ -65,5 +65,30 @@ namespace Tests.Service
                 try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
+
+        /// <summary>
+        /// A file system source (007 FileSystemFolderExplorer, as the service builds it): the
+        /// subfolders of a folder are listed even where a folder's security descriptor cannot be
+        /// read (FolderNode2.CreateNode; Mono reads none).
+        /// </summary>
+        [Fact]
+        public async Task ListFolders_FileSystemSource_ListsTheSubfoldersOfAFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "explorer-fs-" + Guid.NewGuid().ToString("N"));
+            foreach (var name in new[] { "Plans", "Reports" })
+            {
+                Directory.CreateDirectory(Path.Combine(folder, name));
+            }
+            try
+            {
+                var result = await new mireza.Migration.FileSystem.FileSystemFolderExplorer("ann@source.test").ListFoldersAsync(folder, null, 1, 50);
+
+                Assert.Equal(new[] { "Plans", "Reports" }, result.Items.Select(f => f.Name).OrderBy(n => n));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
