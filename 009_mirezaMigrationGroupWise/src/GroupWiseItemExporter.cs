@@ -72,7 +72,7 @@ namespace mireza.Migration.GroupWise
             _insideMailbox = insideMailbox;
             _insideCabinet = insideCabinet;
 
-            _logger.Debug(@"Creating exporter from Message with Id: {0}, Raw Id: {1}, Class: {2}, Box: {3}, Subject: {4}", _messageId, _message.MessageID, _message.ClassName, _message.BoxType, _message.Subject.PlainText);
+            _logger.Debug(@"Creating exporter from Message with Id: {0}, Raw Id: {1}, Class: {2}, Box: {3}, Subject: {4}", _messageId, _message.MessageID, _message.ClassName, _message.BoxType, _message.Subject?.PlainText);
 
             // A task folder forces the Task type even for mail classes. Notes are treated as
             // appointments, and a posted appointment is recognised by its view name.
