@@ -176,30 +176,28 @@ namespace mireza.Migration.ExchangeWS
             if (pattern.Days.Count > 0)
             {
                 string first = ";BYDAY=";
-                string belongsTo = ",";
 
                 foreach (DayOfWeek day in pattern.Days)
                 {
-                    // DayOfWeek.Day writes a comma followed by the index. No BYDAY= key comes
-                    // before it, so the output is not a well-formed part.
+                    // DayOfWeek.Day writes the index as BYMONTHDAY, so Last gives "BYMONTHDAY=-1".
                     if (day == DayOfWeek.Day)
                     {
-                        sb.Append(belongsTo);
+                        sb.Append(";BYMONTHDAY=");
                         sb.Append(GetDayIndex(pattern.DayIndex));
                         break;
                     }
                     else if (day == DayOfWeek.Weekday)
                     {
                         sb.Append(first);
-                        // The index is put after the whole list without a separator. For example,
-                        // Weekday with Last gives "MO,TU,WE,TH,FR-1", and the -1 sticks to FR.
-                        sb.Append(String.Format("{0}{1}", WEEKDAY_PATTERN, GetDayIndex(pattern.DayIndex)));
+                        // The index goes into BYSETPOS. For example, Weekday with Last gives
+                        // "BYDAY=MO,TU,WE,TH,FR;BYSETPOS=-1".
+                        sb.Append(String.Format("{0};BYSETPOS={1}", WEEKDAY_PATTERN, GetDayIndex(pattern.DayIndex)));
                         break;
                     }
                     else if (day == DayOfWeek.WeekendDay)
                     {
                         sb.Append(first);
-                        sb.Append(String.Format("{0}{1}", WEEKEND_PATTERN, GetDayIndex(pattern.DayIndex)));
+                        sb.Append(String.Format("{0};BYSETPOS={1}", WEEKEND_PATTERN, GetDayIndex(pattern.DayIndex)));
                         break;
                     }
                     else
@@ -235,7 +233,6 @@ namespace mireza.Migration.ExchangeWS
             sb.Append(String.Format(";INTERVAL={0};FREQ=MONTHLY", pattern.Interval));
 
             string first = ";BYDAY=";
-            string belongsTo = ",";
 
             if (pattern.Days.Count > 0)
             {
@@ -243,20 +240,20 @@ namespace mireza.Migration.ExchangeWS
                 {
                     if (day == DayOfWeek.Day)
                     {
-                        sb.Append(belongsTo);
+                        sb.Append(";BYMONTHDAY=");
                         sb.Append(GetDayIndex(pattern.DayIndex));
                         break;
                     }
                     else if (day == DayOfWeek.Weekday)
                     {
                         sb.Append(first);
-                        sb.Append(String.Format("{0}{1}", WEEKDAY_PATTERN, GetDayIndex(pattern.DayIndex)));
+                        sb.Append(String.Format("{0};BYSETPOS={1}", WEEKDAY_PATTERN, GetDayIndex(pattern.DayIndex)));
                         break;
                     }
                     else if (day == DayOfWeek.WeekendDay)
                     {
                         sb.Append(first);
-                        sb.Append(String.Format("{0}{1}", WEEKEND_PATTERN, GetDayIndex(pattern.DayIndex)));
+                        sb.Append(String.Format("{0};BYSETPOS={1}", WEEKEND_PATTERN, GetDayIndex(pattern.DayIndex)));
                         break;
                     }
                     else
