@@ -123,10 +123,9 @@ namespace mireza.Migration.SharePoint.O365Group
                 if (groupMembers != null)
                 {
                     // Owners are removed from the member list by MemberId so that a user who is
-                    // both owner and member appears once; the owners are then appended below. If
-                    // GetGroupsOwners returned null, this lambda would throw before the null check
-                    // on groupOwners is reached.
-                    groupMembers = groupMembers.Where(m => !groupOwners.Any(o => o.MemberId == m.MemberId)).ToList();
+                    // both owner and member appears once; the owners are then appended below. A
+                    // null owner list keeps every member.
+                    groupMembers = groupMembers.Where(m => groupOwners == null || !groupOwners.Any(o => o.MemberId == m.MemberId)).ToList();
                     members.AddRange(groupMembers);
                 }
                 else
@@ -570,7 +569,7 @@ namespace mireza.Migration.SharePoint.O365Group
                 MessagingSettings = new MessagingSettings
                 {
                     AllowChannelMentions = teamConfiguration.MessagingSettings.AllowChannelMentions,
-                    AllowOwnerDeleteMessages = teamConfiguration.MessagingSettings.AllowUserDeleteMessages,
+                    AllowOwnerDeleteMessages = teamConfiguration.MessagingSettings.AllowOwnerDeleteMessages,
                     AllowTeamMentions = teamConfiguration.MessagingSettings.AllowTeamMentions,
                     AllowUserDeleteMessages = teamConfiguration.MessagingSettings.AllowUserDeleteMessages,
                     AllowUserEditMessages = teamConfiguration.MessagingSettings.AllowUserEditMessages
