@@ -28,8 +28,8 @@ namespace mireza.Migration.SharePoint.Common
     {
         private static readonly Logger Logger = LogManager.GetLogger("mireza.Migration.SharePoint.Common.O365GroupHelper");
         /// <summary>
-        /// Shared across every call in the process and never cleared here. Entries are added only
-        /// when the admin was made an owner, and CheckRemoveAdmin later reads and trims them.
+        /// Shared across every call in the process and never cleared here. Entries are added when
+        /// the admin was made a member or an owner, and CheckRemoveAdmin later reads and trims them.
         /// </summary>
         public static List<GroupCleanup> PermissionsToRemove = new List<GroupCleanup>();
         public static bool IsMicrosoftTeam(IDictionary<string, object> additionalData)
@@ -92,30 +92,31 @@ namespace mireza.Migration.SharePoint.Common
                 }
 
                 // The admin is made an owner only for objects it does not already own. A failure
-                // is logged, and the group is then left without a cleanup record.
+                // is logged.
                 if (checkAddAdminOwnerMemberGroupArgs.IsOwnedObject == false)
                 {
                     try
                     {
                         checkAddAdminOwnerMemberGroupArgs.GraphServiceWriter.AddGroupOwner(checkAddAdminOwnerMemberGroupArgs.GroupId, user.UniqueId, [HttpStatusCode.NotFound]);
                         permissionsAdded.Add(O365Constants.OWNER);
-
-                        // PermissionsAdded is the same list instance that collected the member
-                        // entry above. A record therefore holds both roles when both were added,
-                        // and it is only created when the owner add succeeds.
-                        PermissionsToRemove.Add(new GroupCleanup()
-                        {
-                            GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
-                            ActiveDirectoryUserId = user.UniqueId,
-                            IsExport = checkAddAdminOwnerMemberGroupArgs.IsExport,
-                            PermissionsAdded = permissionsAdded,
-                            Email = checkAddAdminOwnerMemberGroupArgs.AdminEmail
-                        });
                     }
                     catch (Exception exc)
                     {
                         Logger.Error(exc, "Exception adding admin {0} to owners list, please add the admin manually to the private team site. Details: {1}", checkAddAdminOwnerMemberGroupArgs.AdminEmail, user);
                     }
+                }
+
+                // One record holds every role added here, so a member grant is cleaned up too.
+                if (permissionsAdded.Count > 0)
+                {
+                    PermissionsToRemove.Add(new GroupCleanup()
+                    {
+                        GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
+                        ActiveDirectoryUserId = user.UniqueId,
+                        IsExport = checkAddAdminOwnerMemberGroupArgs.IsExport,
+                        PermissionsAdded = permissionsAdded,
+                        Email = checkAddAdminOwnerMemberGroupArgs.AdminEmail
+                    });
                 }
             }
             else
@@ -477,12 +478,9 @@ namespace mireza.Migration.SharePoint.Common
                 return;
             }
 
-            // The loop bound counts only the entries whose IsExport matches, but the index
-            // addresses the whole list in its stored order.
-            for (int i = 0; i < PermissionsToRemove.Where(@as => @as.IsExport == isExport).Count(); i++)
+            // Only this group's entries for this side are trimmed.
+            foreach (var setting in PermissionsToRemove.Where(@as => @as.IsExport == isExport && @as.GroupId == groupId))
             {
-                var setting = PermissionsToRemove[i];
-
                 for (int j = 0; j < setting.PermissionsAdded.Count; j++)
                 {
                     var permission = setting.PermissionsAdded[j];
