@@ -184,7 +184,7 @@ namespace mireza.Migration.PowerShell
         /// <returns></returns>
         public ICollection<PSObject> PipelineInvokeParameterizedScript(string script, List<NameValueStringPair> replacementVariables, bool traceScript = false)
         {
-            // Each recognised name adds a "param(name=>'name'," fragment to the prefix and a bound
+            // Each recognised name adds a "name," declaration to the param block and a bound
             // parameter; unrecognised names are dropped silently after the warning.
             return RunScript(script,
                 (scriptPrefix, debugText, paramList) =>
@@ -194,7 +194,7 @@ namespace mireza.Migration.PowerShell
                         string sCommandParameter = GetCommandParameterName(replacementVariable.Name);
                         if (!string.IsNullOrEmpty(sCommandParameter))
                         {
-                            scriptPrefix.AppendFormat("param({0}=>'{0}',", sCommandParameter);
+                            scriptPrefix.AppendFormat("{0},", sCommandParameter);
                             CommandParameter cmdParam = new CommandParameter(sCommandParameter, replacementVariable.Value);
                             paramList.Add(cmdParam);
 
@@ -226,7 +226,7 @@ namespace mireza.Migration.PowerShell
                 {
                     // Only one parameter is bound; the prefix text is built from parameterName as
                     // given.
-                    scriptPrefix.AppendLine(@"param($CommandName)" + parameterName);
+                    scriptPrefix.Append("$" + parameterName + ",");
                     CommandParameter cmdParam = new CommandParameter(parameterName, parameterValue);
                     paramList.Add(cmdParam);
                 },
@@ -243,11 +243,10 @@ namespace mireza.Migration.PowerShell
             OpenRunspaceIfClosed();
 
             Pipeline pipeline = _runspace.CreatePipeline();
-            pipeline.Commands.Add("Out-String");
 
             List<CommandParameter> paramList = new List<CommandParameter>();
 
-            StringBuilder scriptText = new StringBuilder(@"param(");
+            StringBuilder scriptText = new StringBuilder(@"param($CommandId,");
             // The command id is always bound, whatever parameters the caller adds.
             paramList.Add(new CommandParameter("$CommandId", CommandIdText));
 
@@ -265,9 +264,9 @@ namespace mireza.Migration.PowerShell
                 logger.Trace("#################################################");
             }
 
-            // The trailing comma of the last param fragment is trimmed before wrapping; "{{" and
-            // "}}}}" in the format give literal braces around the caller's script.
-            script = string.Format("{0}{{\r\n{1}}}}};\r\n", scriptText.ToString().TrimEnd(','), script);
+            // The trailing comma of the last declaration is trimmed and the param block closed
+            // before the caller's script.
+            script = string.Format("{0})\r\n{1}\r\n", scriptText.ToString().TrimEnd(','), script);
             // true marks the text as a script rather than a command name; false runs it in a new
             // scope instead of the runspace's global scope.
             Command cmd = new Command(script, true, false);
@@ -277,6 +276,7 @@ namespace mireza.Migration.PowerShell
             }
 
             pipeline.Commands.Add(cmd);
+            pipeline.Commands.Add("Out-String");
 
             try
             {
