@@ -11,8 +11,8 @@ using System.Net;
 namespace mireza.Migration.ExchangeWS.ServiceResolver
 {
     /// <summary>
-    /// Picks an EWS endpoint, tests it once per URL for the life of this instance, and builds
-    /// credentials for it. A URL that failed is never tried again by the same resolver.
+    /// Picks an EWS endpoint, tests it once per URL within one resolution, and builds
+    /// credentials for it. A URL that failed is not tried again in the same resolution.
     /// </summary>
     public class ExchangeServiceResolver
     {
@@ -158,6 +158,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         /// </summary>
         private IAuthenticatedService MakeService(string autoDiscoveryUri, ExchangeServiceResolverArgs args)
         {
+            _probedUrls.Clear();
             var discoveryUri = new Uri(autoDiscoveryUri);
             _logger.Debug("MakeService: [{0}] discovery uri={1}", args.UserId, discoveryUri);
 
@@ -193,7 +194,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
             // Probe well-known paths directly on same host
             foreach (var p in _knownPaths)
             {
-                var candidate = new Uri(host, p.Substring(1)); // host + "/ews/exchange.asmx"
+                var candidate = new Uri(host, p); // host + "/ews/exchange.asmx"
                 _logger.Debug("MakeService: [{0}] testing well known services paths for discovery uri {1}", args.UserId, candidate.AbsoluteUri);
                 known = _endpointResolver.ResolveEndpoint(candidate.AbsoluteUri, _mode, args);
                 if (!string.IsNullOrEmpty(known) && TryCreateAndTestEndpoint(known, args, out service))
@@ -239,7 +240,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
 
         /// <summary>
         /// The URL is marked as probed before the test runs, so a URL that throws is also excluded
-        /// from later attempts. Returns false with a null service on any failure.
+        /// from later attempts of this resolution. Returns false with a null service on any failure.
         /// </summary>
         private bool TryCreateAndTestEndpoint(string url, ExchangeServiceResolverArgs args, out IAuthenticatedService service)
         {
