@@ -61,11 +61,11 @@ namespace mireza.Migration.ExchangeWS
                 // after the first marker is taken.
                 if (1 == split.Length)
                 {
-                    value = (T)Convert.ChangeType(split[0].Trim(), type);
+                    value = (T)Convert.ChangeType(split[0].Trim(), type, CultureInfo.InvariantCulture);
                 }
                 else if (1 < split.Length)
                 {
-                    value = (T)Convert.ChangeType(split[1].Trim(), type);
+                    value = (T)Convert.ChangeType(split[1].Trim(), type, CultureInfo.InvariantCulture);
                 }
             }
             return value;
