@@ -23,7 +23,7 @@ internal sealed class XmlAttributeReader
                 targetType = nullableConverter.UnderlyingType;
             }
 
-            value = (T)Convert.ChangeType(attribute.Value.Trim(), targetType);
+            value = (T)Convert.ChangeType(attribute.Value.Trim(), targetType, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         return value;
