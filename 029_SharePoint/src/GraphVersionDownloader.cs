@@ -305,10 +305,10 @@ internal static class SharePointItemMapper
     // Folders and any type other than File get size 0.
     item.FileSize = s.FileSystemObjectType == FileSystemObjectType.File ? s.File.Length : 0;
 
-    // Skipped for DOCLIB_OD. Otherwise the GUID field is lowercased with its braces removed, and
-    // an empty string is used when the field is missing.
+    // Skipped for DOCLIB_OD. Otherwise the ParentUniqueId field is lowercased with its braces
+    // removed, and an empty string is used when the field is missing.
     if (configuration.MigrationPlatform != MigrationPlatformExport.DOCLIB_OD)
-      item.ParentId = s.FieldValuesAsText["GUID"] != null ? s.FieldValuesAsText["GUID"].ToLower().Trim('{', '}') : string.Empty;
+      item.ParentId = s.FieldValuesAsText["ParentUniqueId"] != null ? s.FieldValuesAsText["ParentUniqueId"].ToLower().Trim('{', '}') : string.Empty;
 
     item.FolderDepth = PathHelper.GetFolderDepth(item.ServerRelativeUrl);
 
