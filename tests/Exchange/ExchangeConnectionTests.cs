@@ -4,6 +4,7 @@ using mireza.Common.DI;
 using mireza.Migration.Core;
 using mireza.Migration.Core.OAuth.Microsoft;
 using mireza.Migration.ExchangeWS.Credentials;
+using mireza.Migration.ExchangeWS.ServiceResolver;
 using PoweredBy.TestConnectionService;
 using PoweredBy.TestConnectionService.TestConnection;
 using Tests.Service;
@@ -86,6 +87,50 @@ namespace Tests.Exchange
             Assert.Equal(2, steps.Count);
             Assert.Equal(TestConnectionStatus.Success, steps[0].Status);
             Assert.Equal(TestConnectionStatus.Error, steps[1].Status);
+        }
+
+        /// <summary>Answers every autodiscover request with the URL asked for.</summary>
+        private sealed class EchoResolver : IEndpointResolver
+        {
+            public string ResolveEndpoint(string url, ExchangeServiceResolverMode mode, ExchangeServiceResolverArgs args) => url;
+
+            public string ResolveEndpoint(string url, ExchangeServiceResolverMode mode, ExchangeServiceResolverArgs args,
+                ref string authMethods, ref string userLegacyDn, ref string userDisplayName, ref string internalMailboxServer) => url;
+        }
+
+        /// <summary>Accepts only the given EWS URL.</summary>
+        private sealed class OnlyUrlTester(string url) : IEndpointTester
+        {
+            public bool TestConnection(IAuthenticatedService service, ExchangeServiceResolverArgs args) => string.Equals(service.Url, url, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// With an autodiscover URL below a folder (026 ExchangeServiceResolver), the well-known EWS
+        /// path is probed at the host root, and the same resolver finds it again for the next user
+        /// (without the stored URL cache).
+        /// </summary>
+        [Fact]
+        public void ExchangeSource_AutodiscoverFindsTheRootEwsUrlForEveryUser()
+        {
+            const string ews = "https://mail.corp.test/ews/exchange.asmx";
+            var configuration = new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.Exchange2016,
+                ExchangeWsAutoDiscoveryUrlExport = "https://mail.corp.test/autodiscover/autodiscover.xml",
+                ExchangeWsCredentialMethodExport = ExchangeCredentialMethod.ImpersonateUsingAdministrativeUser,
+                ExchangeWsAdminNameExport = Admin,
+                ExchangeWsAdminPasswordExport = AdminPassword,
+                ExchangeWsDomainNameExport = "corp.test",
+            };
+            var resolver = new ExchangeServiceResolver(configuration, new EchoResolver(), new OnlyUrlTester(ews));
+
+            foreach (var user in new[] { "anna", "bert" })
+            {
+                var args = ExchangeServiceResolverArgs.FromConfigurationForUserExport(configuration,
+                    new UserConfiguration(configuration) { ExportName = user, ImportName = user, ExportObjectType = UserType.User });
+                args.UseServiceUrlCache = false;
+                Assert.Equal(ews, resolver.ResolveService(args).Url, ignoreCase: true);
+            }
         }
     }
 }
