@@ -168,5 +168,40 @@ namespace Tests.Exchange
                 .SelectMany(folder => service.FindItem(folder.FolderId).Items).Select(item => item.Subject).ToList());
             Assert.Contains(meeting, titles);
         }
+
+        /// <summary>
+        /// The RRULE of an exported monthly appointment on the nth weekday, weekend day or day of the
+        /// month (026 ExchangeICalHelper, as ExchangeAppointment writes it) keeps the position as
+        /// BYSETPOS or BYMONTHDAY.
+        /// </summary>
+        [Theory]
+        [InlineData(Independentsoft.Exchange.DayOfWeek.Weekday, DayOfWeekIndex.Second, ";INTERVAL=1;FREQ=MONTHLY;BYDAY=MO,TU,WE,TH,FR;BYSETPOS=2;")]
+        [InlineData(Independentsoft.Exchange.DayOfWeek.WeekendDay, DayOfWeekIndex.Last, ";INTERVAL=1;FREQ=MONTHLY;BYDAY=SA,SU;BYSETPOS=-1;")]
+        [InlineData(Independentsoft.Exchange.DayOfWeek.Day, DayOfWeekIndex.Third, ";INTERVAL=1;FREQ=MONTHLY;BYMONTHDAY=3;")]
+        public void ICal_RelativeMonthlyRuleKeepsThePosition(Independentsoft.Exchange.DayOfWeek day, DayOfWeekIndex index, string expected)
+        {
+            Assert.Equal(expected, mireza.Migration.ExchangeWS.ExchangeICalHelper.BuildICalFromRecurrece(new RelativeMonthlyRecurrencePattern(1, day, index)));
+        }
+
+        /// <summary>
+        /// Attribute values (006 XmlParsing) are XML text: "1.5" reads as 1.5 on a machine whose culture
+        /// writes decimals with a comma, and an "id:value" attribute reads into a nullable number.
+        /// </summary>
+        [Fact]
+        public void XmlAttributes_ReadInvariantNumbersIntoPlainAndNullableTypes()
+        {
+            var previous = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var attributes = new[] { new System.Xml.Linq.XAttribute("size", "1.5"), new System.Xml.Linq.XAttribute("count", "x:42") };
+                Assert.Equal(1.5m, mireza.Migration.ExchangeWS.XmlParsing.GetValue<decimal>(attributes, "size"));
+                Assert.Equal(42, mireza.Migration.ExchangeWS.XmlParsing.GetValueWithId<int?>(attributes, "count", "x"));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = previous;
+            }
+        }
     }
 }
