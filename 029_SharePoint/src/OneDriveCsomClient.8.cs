@@ -258,7 +258,8 @@ internal sealed partial class OneDriveCsomClient
     /// <summary>
     /// Reads a library page by page (BatchSizeExport items, from PagingInfo on), maps each item
     /// and hands the page to PreProcess, then each item to ProcessItem, or to ProcessReportItem
-    /// in an environment scan. A handler returning false stops the read.
+    /// in an environment scan. A report handler returning true, or an item handler returning
+    /// false, stops the read.
     /// </summary>
     public void GetAllFilesFolders(GetAllLibraryItemsArgs args, bool includeDescriptionColumn = true)
     {
@@ -295,7 +296,7 @@ internal sealed partial class OneDriveCsomClient
                     foreach (var item in mapped)
                     {
                         var goOn = args.IsEnvironmentScan && args.ProcessReportItem != null
-                            ? args.ProcessReportItem(args.Library, item, args.UserContext)
+                            ? !args.ProcessReportItem(args.Library, item, args.UserContext)
                             : args.ProcessItem?.Invoke(item) ?? true;
                         if (!goOn)
                             return;
