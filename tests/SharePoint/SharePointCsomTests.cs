@@ -92,5 +92,29 @@ namespace Tests.SharePoint
             }
         }
 
+        /// <summary>
+        /// The environment scan (029 SharePointReportServiceReader through GetAllFilesFolders) hands
+        /// every folder and file of a library to the report handler, which returns true only to stop.
+        /// </summary>
+        [Fact]
+        public void Scan_ReportHandlerSeesEveryItemOfTheLibrary()
+        {
+            var csom = Csom();
+            var list = Import(csom, "Scanned Documents", Files);
+            var seen = new List<string>();
+
+            csom.GetAllFilesFolders(new GetAllLibraryItemsArgs(_configuration, list.Id.ToString(), Site)
+            {
+                Library = list,
+                SharePointDocumentLibrary = new SharePointDocumentLibrary { Id = list.Id.ToString(), Name = "Scanned Documents" },
+                ListServerRelativeUrl = list.ServerRelativeUrl,
+                UserId = "scan",
+                IsEnvironmentScan = true,
+                UserContext = new mireza.Migration.Core.EnvironmentScan.SharePoint.SharePointScanProcessUserContext(),
+                ProcessReportItem = (library, item, context) => { seen.Add(item.Name); return false; },
+            });
+
+            Assert.Equal(new[] { "Minutes", "Reports", "board.txt", "q1.txt", "q2.txt" }, seen.OrderBy(name => name, StringComparer.Ordinal));
+        }
     }
 }
