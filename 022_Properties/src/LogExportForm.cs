@@ -44,7 +44,17 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
       this.btnDownload.Enabled = false;
       // Create truncates an existing file, and FileShare.None locks it until the completion
       // handler disposes the stream.
-      context.OutputStream = new System.IO.FileStream(path: saveFileDialog1.FileName, mode: FileMode.Create, access: FileAccess.Write, share: FileShare.None, bufferSize: 2097152, options: System.IO.FileOptions.Asynchronous | System.IO.FileOptions.SequentialScan);
+      try
+      {
+        context.OutputStream = new System.IO.FileStream(path: saveFileDialog1.FileName, mode: FileMode.Create, access: FileAccess.Write, share: FileShare.None, bufferSize: 2097152, options: System.IO.FileOptions.Asynchronous | System.IO.FileOptions.SequentialScan);
+      }
+      catch (Exception ex)
+      {
+        LogExportForm._logger.Error<Exception>(ex);
+        this.ResetControls();
+        MessageBoxEx.Show(owner: (IWin32Window) this, text: "Value8Of13" + ex.Message, caption: "Value22Of2", buttons: MessageBoxButtons.OK, icon: MessageBoxIcon.Hand);
+        return;
+      }
       LogExportForm.LogTypeItem myComboItem = (LogExportForm.LogTypeItem) this.logLevelsList.SelectedItem;
       // The cast assumes an item is selected; the constructor selects index 0 and the list is
       // DropDownList, so one always is.
