@@ -247,6 +247,13 @@ namespace Tests.Programs
         {
             using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
             {
+                // A third argument answers the box that asks whether the fetch resets the listed users ("No" keeps them).
+                if (arguments.Length > 2)
+                    AnswerDialog = dialog =>
+                    {
+                        dialog.GetType().GetProperty("DialogResult").SetValue(dialog, Enum.Parse(WinForms(console, "DialogResult"), arguments[2]));
+                        return true;
+                    };
                 ClickMenuItem(window, "&Fetch Source Users");
                 Call(window, "ExportUserConfigurations", arguments[1]);
                 var imported = Activator.CreateInstance(console.GetType("UserConfigurationsControl", true), true);
@@ -704,15 +711,7 @@ namespace Tests.Programs
             var csv = Path.Combine(folder, "users.csv");
             try
             {
-                var configuration = ConsoleTests.ConsoleConfiguration(MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.AmazonStorage);
-                var google = Tests.Google.GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
-                foreach (var property in new[] { "GoogleExportDomain", "GoogleExportAdminName", "GoogleExportTestName", "ExportGoogleServiceAccountEmail",
-                    "GoogleExportAuthenticationMethod", "ExportGoogleCertificatePath", "ExportGoogleJsonPath" })
-                    typeof(Configuration).GetProperty(property).SetValue(configuration, typeof(Configuration).GetProperty(property).GetValue(google));
-                var root = global::Google.Apis.LocalStandIn.LocalStandInSettings.Root;
-
-                var rows = ConsoleTests.InDesktopConsole("FetchAndExportUsers", configuration, out var dialogs,
-                    config => ConsoleTests.AppSetting(config, "GoogleStandInRoot", root), csv);
+                var rows = FetchAndExportUsers(folder, csv, out var dialogs);
                 var text = string.Join("\n", rows.Concat(dialogs));
                 Assert.True(rows.Where(row => row.StartsWith("list: ")).OrderBy(row => row).SequenceEqual(new[] { "list: admin@source.test", "list: ann@source.test" }), text);
                 Assert.True(rows.Where(row => row.StartsWith("imported: ")).OrderBy(row => row).SequenceEqual(new[] { "imported: admin@source.test", "imported: ann@source.test" }), text + "\n" + File.ReadAllText(csv));
@@ -721,6 +720,43 @@ namespace Tests.Programs
             {
                 try { Directory.Delete(folder, true); } catch (IOException) { }
             }
+        }
+
+        /// <summary>D3 on a list that already holds a user (carl, whom the source does not have): Users > Fetch
+        /// Source Users, answered No to resetting the listed users, adds the source's accounts and keeps carl's one
+        /// row (ReloadUsers).</summary>
+        [Fact]
+        public void Desktop_console_fetching_the_source_users_keeps_one_row_of_the_user_already_listed()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "users-d3-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var rows = FetchAndExportUsers(folder, Path.Combine(folder, "users.csv"), out var dialogs, "carl@source.test");
+                Assert.True(rows.Where(row => row.StartsWith("list: ")).OrderBy(row => row).SequenceEqual(new[] { "list: admin@source.test", "list: ann@source.test", "list: carl@source.test" }),
+                    string.Join("\n", rows.Concat(dialogs)));
+            }
+            finally
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+
+        /// <summary>The console's FetchAndExportUsers driver on a Google Workspace source of the stand-in, whose
+        /// configuration holds the given users (export names) before the fetch; they are kept.</summary>
+        private static string[] FetchAndExportUsers(string folder, string csv, out string[] dialogs, params string[] users)
+        {
+            var configuration = ConsoleTests.ConsoleConfiguration(MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.AmazonStorage);
+            var google = Tests.Google.GoogleWorkerTests.GoogleSource(folder, "ann@source.test");
+            foreach (var property in new[] { "GoogleExportDomain", "GoogleExportAdminName", "GoogleExportTestName", "ExportGoogleServiceAccountEmail",
+                "GoogleExportAuthenticationMethod", "ExportGoogleCertificatePath", "ExportGoogleJsonPath" })
+                typeof(Configuration).GetProperty(property).SetValue(configuration, typeof(Configuration).GetProperty(property).GetValue(google));
+            foreach (var name in users)
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ObjectType = UserType.User, ExportName = name, ImportName = name, ProcessUser = true });
+            var root = global::Google.Apis.LocalStandIn.LocalStandInSettings.Root;
+
+            return ConsoleTests.InDesktopConsole("FetchAndExportUsers", configuration, out dialogs,
+                config => ConsoleTests.AppSetting(config, "GoogleStandInRoot", root), users.Length > 0 ? new[] { csv, "No" } : new[] { csv });
         }
     }
 
