@@ -1010,7 +1010,7 @@ internal sealed class ExchangeAppointment : AttachmentImportMessage
 				}
 			}
 
-			if (!string.IsNullOrEmpty(entry))
+			if (!string.IsNullOrEmpty(address))
 			{
 				attendees.Add(new Attendee(address, responseType));
 			}
