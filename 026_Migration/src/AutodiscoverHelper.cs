@@ -28,7 +28,7 @@ internal sealed class AutodiscoverHelper
         AutodiscoverService ADservice;
         OutlookProvider outlookProvider;
         ExchangeProtocol _exchangeProtocol;
-        NetworkCredential credentials = new NetworkCredential(user, password);
+        NetworkCredential credentials = BuildCredential(user, password);
         ADservice = new AutodiscoverService(autoDiscoverUrl, credentials);
         // The first lookup asks for the 2007 SP1 schema; the user-settings lookup later asks for
         // 2010 SP1.
