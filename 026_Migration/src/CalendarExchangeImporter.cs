@@ -392,14 +392,14 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
     {
         CalendarPermissionReadAccess ret;
 
-        // Full read is checked first, so it wins when several read bits are set. Free/busy time
-        // only is checked before the detailed free/busy bit.
+        // Full read is checked first, so it wins when several read bits are set. The detailed
+        // free/busy bit is checked before free/busy time only.
         if ((sharedUser.SecurityMask & InternalCalendar.RIGHTS_READ) == InternalCalendar.RIGHTS_READ)
             ret = CalendarPermissionReadAccess.FullDetails;
-        else if ((sharedUser.SecurityMask & InternalCalendar.RIGHTS_FREE_BUSY) == InternalCalendar.RIGHTS_FREE_BUSY)
-            ret = CalendarPermissionReadAccess.TimeOnly;
         else if ((sharedUser.SecurityMask & InternalCalendar.RIGHTS_FREE_BUSY_DETAIL) == InternalCalendar.RIGHTS_FREE_BUSY_DETAIL)
             ret = CalendarPermissionReadAccess.TimeAndSubjectAndLocation;
+        else if ((sharedUser.SecurityMask & InternalCalendar.RIGHTS_FREE_BUSY) == InternalCalendar.RIGHTS_FREE_BUSY)
+            ret = CalendarPermissionReadAccess.TimeOnly;
         else
             ret = CalendarPermissionReadAccess.None;
 
