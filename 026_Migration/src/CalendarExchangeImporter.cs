@@ -838,9 +838,12 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
                                 exceptionDates.RemoveAt(0);
                             }
 
-                            // This is added even when the occurrence was deleted, so list
+                            // This is stored even when the occurrence was deleted, so list
                             // positions keep matching occurrence indexes.
-                            appointmentList.Add(appointmentDeleted);
+                            if (needsRecalc)
+                                appointmentList[indexEvents - 1] = appointmentDeleted;
+                            else
+                                appointmentList.Add(appointmentDeleted);
 
                             // Tells the next pass to take its occurrence from the list rather than
                             // the server.
