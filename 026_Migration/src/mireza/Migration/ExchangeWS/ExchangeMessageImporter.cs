@@ -71,8 +71,11 @@ namespace mireza.Migration.ExchangeWS
                 // so no body or attachments are transferred.
                 Message.MessageId = Item.InternetMessageId;
                 Message.AddHeaderField("In-Reply-To", Item.InReplyTo);
-                Message.FromAddress = Item.From.EmailAddress;
-                Message.FromName = Item.From.Name;
+                if (Item.From != null)
+                {
+                    Message.FromAddress = Item.From.EmailAddress;
+                    Message.FromName = Item.From.Name;
+                }
                 Message.Subject = Item.Subject;
                 Message.EmailDate = Item.ReceivedTime;
 
