@@ -88,8 +88,7 @@ sealed class ExchangeItemUploader
 
                 // Response is null when the connection dropped before any reply arrived. In that
                 // case the loop simply tries again, without sleeping.
-                HttpWebResponse responseFailure = (HttpWebResponse)webException.Response;
-
+                using (HttpWebResponse responseFailure = (HttpWebResponse)webException.Response)
                 if (responseFailure != null)
                 {
                     Log.Warn("Retrieved HttpStatusCode {0} - handling... {1}", responseFailure.StatusCode, webException.Message);
