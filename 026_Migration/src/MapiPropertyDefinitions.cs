@@ -179,7 +179,7 @@ internal sealed class MapiPropertyDefinitions
 	{
 		Set = StandardPropertySet.Appointment,
 		Id = 33282,
-		Type = MapiPropertyType.Integer
+		Type = MapiPropertyType.SystemTime
 	};
 
 	public static readonly PropertyId PropertyId33283 = new PropertyId
