@@ -17,6 +17,8 @@ internal sealed class MessageExporter : ItemExporterBase
 
   private static readonly Logger Logger = LogManager.GetLogger(nameof(MessageExporter));
 
+  private bool _isRetrying;
+
   /// <summary>
   /// Marks the message read and in the inbox. When attachments are not migrated, drops them and can
   /// label the message. Returns false when required fields are missing.
@@ -60,8 +62,21 @@ internal sealed class MessageExporter : ItemExporterBase
       }
 
       Logger.Warn("Issue when Migrating Message {0}. Retrying without Attachments. Message: {1}", _messageId, ex.Message);
-      // Retries the whole export on the same message with no limit on the number of attempts.
-      return ExportMailMessage(message, stats);
+      // Retries the whole export on the same message once; an error that recurs is rethrown.
+      if (_isRetrying)
+      {
+        throw;
+      }
+
+      _isRetrying = true;
+      try
+      {
+        return ExportMailMessage(message, stats);
+      }
+      finally
+      {
+        _isRetrying = false;
+      }
     }
 
     return true;
