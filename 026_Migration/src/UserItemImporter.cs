@@ -135,7 +135,7 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                         // The summary is cut at 64 characters plus a suffix, e.g. a 100-character
                         // value keeps its first 64. Success is saved as 200, both as an import
                         // result and in the history.
-                        ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), oofColumn, (internalOutOfOffice.InternalReplyLanguage.Length > 64 ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalOutOfOffice.InternalReplyLanguage)), null, 200);
+                        ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), oofColumn, (internalOutOfOffice.InternalReplyLanguage?.Length > 64 ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalOutOfOffice.InternalReplyLanguage)), null, 200);
                         historyManager.SaveHistoryResult(configuration, userEmail, tableEntry.Id, string.Empty, MessageType.None, 0L, 200);
                     }
                     catch (Exception ex) { 
@@ -150,7 +150,7 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                         logger.Warn(ex, ResourceTextLookup.LookupString(-1681613922), text);
 
                         // A failed row is recorded as 500, and the loop moves on to the next row.
-                        ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), oofColumn, (internalOutOfOffice.InternalReplyLanguage.Length > 64 ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalOutOfOffice.InternalReplyLanguage)), new ExchangeWSImporterException(text), 500);
+                        ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), oofColumn, (internalOutOfOffice.InternalReplyLanguage?.Length > 64 ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalOutOfOffice.InternalReplyLanguage)), new ExchangeWSImporterException(text), 500);
                     }
                 }
             }
