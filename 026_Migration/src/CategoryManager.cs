@@ -78,7 +78,7 @@ internal sealed class CategoryManager
                         this.service.Service.CreateUserConfiguration(userConfiguration);
                         logger.Debug("CreateUserConfiguration end");
 
-                        response = this.service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", this.categoryFolder.FolderId));
+                        response = this.service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", this.categoryFolder.FolderId), UserConfigurationProperty.All);
                         // Anything other than ItemNotFound falls through to the NoError check
                         // below, so a create that leaves another error code is only logged there.
                         if (response.ResponseCode == ResponseCode.ItemNotFound)
