@@ -175,7 +175,7 @@ internal sealed class PropertyMetadata
                     case "Double":
                     case "Single":
                         sqlDbType = SqlDbType.Float;
-                        valueType = typeof(float);
+                        valueType = typeof(double);
                         return;
                     case "DateTime":
                         sqlDbType = SqlDbType.DateTime;
@@ -242,10 +242,8 @@ internal sealed class PropertyMetadata
             // key columns.
             if (property.IsPrimaryKey)
             {
-                if (property.IgnoreCase)
-                    builder.Append(string.Format(" COLLATE Latin1_General_CI_AI CONSTRAINT {0}PKeyID PRIMARY KEY ", tableName));
-                else
-                    builder.Append(string.Format(" COLLATE Latin1_General_CS_AS CONSTRAINT {0}PKeyID PRIMARY KEY ", tableName));
+                string collate = !GetSqlServerColumnType(property).StartsWith("nvarchar") ? "" : property.IgnoreCase ? " COLLATE Latin1_General_CI_AI" : " COLLATE Latin1_General_CS_AS";
+                builder.Append(string.Format("{1} CONSTRAINT {0}PKeyID PRIMARY KEY ", tableName, collate));
 
                 // Only this case ends the definition with a newline, because AppendLine is used.
                 if (property.IgnoreDuplicates)
