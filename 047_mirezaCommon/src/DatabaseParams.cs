@@ -126,9 +126,7 @@ namespace mireza.Common
 
         public string GetCentralHistoryLocation(string domainName, string userName)
         {
-            // Here the user name goes into the file name unsanitised, unlike the
-            // application-folder paths.
-            return _folderContext.GetDomainHistoryFolder(domainName) + string.Format(DOMAIN_MIGRATION_HISTORY_SQLITE_FILE_NAME_FORMAT, userName);
+            return _folderContext.GetDomainHistoryFolder(domainName) + string.Format(DOMAIN_MIGRATION_HISTORY_SQLITE_FILE_NAME_FORMAT, StringUtil.SanitiseUserId(userName));
         }
 
         public string GetCentralFailedItemLocation(string domainName, string userName, string configurationId)
