@@ -1096,6 +1096,12 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
             {
                 var value = objects[pair.key][columnName];
                 query.Append(separator);
+                if (value == null)
+                {
+                    query.Append($"{columnName} = NULL");
+                    separator = ",";
+                    continue;
+                }
                 var type = value.GetType().Name;
                 if (type == "String" || type == "List`1")
                 {
