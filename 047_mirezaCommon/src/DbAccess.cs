@@ -1184,11 +1184,6 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
         if ((int) _dbType == 0 || _dbType == CmtDbType.PostgreSql)
         {
             EnsureTable();
-            var columnNames = new List<string>();
-            foreach (var p in _propertyInfoMap.Values)
-                columnNames.Add(p.PropertyInfo.Name);
-
-            var commandText = ReplaceRowCommand(columnNames); // one statement for every row
 
             using (var connection = GetConnection())
             {
@@ -1196,6 +1191,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
                 {
                     foreach (var o in objects)
                     {
+                        var commandText = ReplaceRowCommand(o.Keys.Where(_propertyInfoMap.ContainsKey).ToList()); // the row's own columns
                         var parameters = new List<IDbDataParameter>();
 
                         foreach (var item in o)
