@@ -1231,7 +1231,11 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
                     RetryExecuter.Execute(() =>
                     {
-                        using (var sqlBulk = new System.Data.SqlClient.SqlBulkCopy(_connectionString))
+                        using (var sqlConnection = new System.Data.SqlClient.SqlConnection(_connectionString))
+                        {
+                        sqlConnection.Open();
+                        using (var sqlTransaction = sqlConnection.BeginTransaction())
+                        using (var sqlBulk = new System.Data.SqlClient.SqlBulkCopy(sqlConnection, System.Data.SqlClient.SqlBulkCopyOptions.Default, sqlTransaction))
                         {
                             sqlBulk.BulkCopyTimeout = 60;
                             sqlBulk.BatchSize = 500;
@@ -1240,6 +1244,8 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
 
                             sqlBulk.DestinationTableName = _tableName;
                             sqlBulk.WriteToServer(table);
+                            sqlTransaction.Commit();
+                        }
                         }
                     }, "Bulk SQL insert", false);
                 }
