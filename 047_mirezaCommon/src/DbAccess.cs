@@ -1837,6 +1837,8 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
             case CmtDbType.Sqlite:
             {
                 var tableNames = RetryExecuter.Execute(GetTableNames, "Get Table Names");
+                if (tableNames.Count == 0)
+                    return false;
                 var sqlBuilder = new StringBuilder("SELECT SUM(RowCnt) AS TotalRows FROM ( ");
                 for (var i = 0; i < tableNames.Count; i++)
                 {
