@@ -57,15 +57,13 @@ namespace mireza.Common
 
             try
             {
+                LoopSemaphore(name, traceUser, waitTime, semaphore);
                 try
                 {
-                    LoopSemaphore(name, traceUser, waitTime, semaphore);
                     return action();
                 }
                 finally
                 {
-                    // Release runs even when the wait loop gave up after waitTime without
-                    // acquiring a slot. The action also runs in that case.
                     semaphore.Release();
                 }
             }
@@ -89,7 +87,7 @@ namespace mireza.Common
             {
                 if (ThreadingUtil.ThreadWaited(waitTime, ref waitedMillisonseconds))
                 {
-                    break;
+                    throw new TimeoutException("Timed out waiting on Semaphore: " + name);
                 }
             }
 
