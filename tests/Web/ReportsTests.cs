@@ -142,6 +142,26 @@ namespace Tests.Web
                 lines.Skip(1).Select(l => l.Split(',')).Select(c => (int.Parse(c[0].Trim('"')), c[7].Trim('"'))).ToArray());
             Assert.All(lines.Skip(1), l => Assert.Contains("\"Batch x9\"", l));
         }
+
+        /// <summary>The project level report keeps a configuration name that holds double quotes in one CSV field, its quotes doubled.</summary>
+        [Fact]
+        public void Project_level_report_doubles_the_quotes_of_a_configuration_name()
+        {
+            var (database, _, retry, context, projects, projectId) = NewProject();
+            var configurations = new ConfigurationRepositoryPostgre(database, retry);
+            var batch = new ConfigurationEntry { Id = Guid.NewGuid(), ProjectId = projectId, Name = "Batch \"pilot\"", Configuration = "{}" };
+            configurations.Insert(batch, context.UserId);
+            StoreRun(database, batch.Id, new DateTime(2026, 3, 1, 9, 0, 0, DateTimeKind.Utc), ("ann@x9.test", 3));
+            var data = Fake<IDataAccessDependencies>.Create(new Dictionary<string, object>
+            {
+                ["ProjectRepository"] = projects, ["ConfigurationRepository"] = configurations,
+                ["DomainStatisticsRepository"] = new DomainStatisticsRepositoryPostgre(database, retry),
+            });
+            var controller = WebFakes.Controller<DomainStatisticsController>(WebFakes.Web(database, context, new Dictionary<string, object>()), data);
+
+            var report = controller.DownloadProjectLevelReport(projectId).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains(",\"Batch \"\"pilot\"\"\",", report);
+        }
     }
 
     /// <summary>The portal's report pages whose work the started migration service does (over gRPC).</summary>
