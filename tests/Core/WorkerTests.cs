@@ -337,8 +337,34 @@ namespace Tests.Core
         [Fact]
         public void Worker_MigratesOracleCommunicationsCalendarsIntoTheS3Target()
         {
-            const string user = "oc-user@source.test";
             var titles = new[] { "OC " + Guid.NewGuid().ToString("N"), "OC " + Guid.NewGuid().ToString("N") };
+            var target = MigrateOracleCommunicationsCalendars(titles.Select((title, i) => "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//stand-in//EN\r\nBEGIN:VEVENT\r\n" +
+                $"UID:{Guid.NewGuid():N}\r\nSUMMARY:{title}\r\nDTSTART:20200601T1{i}0000Z\r\nDTEND:20200601T1{i}3000Z\r\nDTSTAMP:20200501T100000Z\r\n" +
+                "END:VEVENT\r\nEND:VCALENDAR\r\n").ToArray());
+            Assert.All(titles, title => Assert.Contains(title, target));
+        }
+
+        /// <summary>
+        /// W2 Oracle Communications: an event in a zone that only the calendar's VTIMEZONE defines (UTC-12, an offset
+        /// with no zone of its own in TimeZoneUtil.OffsetMap) is moved to UTC by that offset: 10:00 there is 22:00 UTC.
+        /// </summary>
+        [Fact]
+        public void Worker_ConvertsAnOracleCommunicationsEventByTheOffsetOfItsCalendarsTimeZone()
+        {
+            var title = "OC " + Guid.NewGuid().ToString("N");
+            var target = MigrateOracleCommunicationsCalendars("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//stand-in//EN\r\nBEGIN:VTIMEZONE\r\n" +
+                "TZID:Dateline Standard Time\r\nBEGIN:STANDARD\r\nDTSTART:16010101T000000\r\nTZOFFSETFROM:-1200\r\nTZOFFSETTO:-1200\r\nEND:STANDARD\r\nEND:VTIMEZONE\r\n" +
+                $"BEGIN:VEVENT\r\nUID:{Guid.NewGuid():N}\r\nSUMMARY:{title}\r\nDTSTART;TZID=Dateline Standard Time:20200601T100000\r\n" +
+                "DTEND;TZID=Dateline Standard Time:20200601T103000\r\nDTSTAMP:20200501T100000Z\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            var start = TimeZoneInfo.ConvertTimeFromUtc(new DateTime(2020, 6, 1, 22, 0, 0), TimeZoneInfo.Local);
+            Assert.Contains(title, target);
+            Assert.Contains("DTSTART:" + start.ToString("yyyyMMdd'T'HHmmss"), target);
+        }
+
+        /// <summary>Runs the worker on the given calendar files of one user and returns what the target bucket holds.</summary>
+        private string MigrateOracleCommunicationsCalendars(params string[] calendars)
+        {
+            const string user = "oc-user@source.test";
             string Multistatus(string body) => $"<?xml version=\"1.0\"?><multistatus xmlns=\"DAV:\">{body}</multistatus>";
             string Href(string href) => $"<response><href>{href}</href></response>";
             var root = $"/dav/calendars/all/{user}/";
@@ -346,13 +372,11 @@ namespace Tests.Core
             {
                 [root] = Multistatus(Href(root) + Href(root + "calendar/")),
                 [root + "calendar/"] = Multistatus("<response><href>" + root + "calendar/</href><propstat><prop><displayname>calendar</displayname></prop></propstat></response>"
-                                                   + Href(root + "calendar/0.ics") + Href(root + "calendar/1.ics")),
+                                                   + string.Concat(calendars.Select((_, i) => Href(root + $"calendar/{i}.ics")))),
             };
-            for (var i = 0; i < titles.Length; i++)
+            for (var i = 0; i < calendars.Length; i++)
             {
-                pages[root + $"calendar/{i}.ics"] = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//stand-in//EN\r\nBEGIN:VEVENT\r\n" +
-                    $"UID:{Guid.NewGuid():N}\r\nSUMMARY:{titles[i]}\r\nDTSTART:20200601T1{i}0000Z\r\nDTEND:20200601T1{i}3000Z\r\nDTSTAMP:20200501T100000Z\r\n" +
-                    "END:VEVENT\r\nEND:VCALENDAR\r\n";
+                pages[root + $"calendar/{i}.ics"] = calendars[i];
             }
 
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -402,8 +426,7 @@ namespace Tests.Core
                 var run = RunWorker(Save(configuration), importName);
 
                 Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
-                var target = TargetBucket(_bucket);
-                Assert.All(titles, title => Assert.Contains(title, target));
+                return TargetBucket(_bucket);
             }
         }
 
