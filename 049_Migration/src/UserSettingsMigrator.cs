@@ -150,9 +150,9 @@ internal sealed class UserSettingsMigrator : GMailRequestBase
                 // Entries that fail to load are skipped silently and get no report entry.
                 if (!setting.Load(entry.Id)) continue;
 
-                // Delegates whose inbox folder permission is anything but None are skipped and
-                // never sent or reported; only delegates with permission None are added.
-                if ((setting as InternalDelegateUser) is { InboxFolderPermissionLevel: not InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None })
+                // Delegates whose inbox folder permission is None are skipped and never sent or
+                // reported; delegates with any other permission are added.
+                if ((setting as InternalDelegateUser) is { InboxFolderPermissionLevel: InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None })
                 {
                     logger.Debug(Strings.DebugDelegateReadFullAccessSkip,
                         (setting as InternalDelegateUser).Value,
