@@ -124,13 +124,12 @@ namespace
             BaseValidateResult result = new BaseValidateResult();
             var issues = new List<ReadinessEntry>();
 
-            // Enumerable.Except compares strings by default equality, which is case-sensitive. It
-            // also yields each missing address only once.
+            // Addresses are compared ignoring case, and each missing address is yielded only once.
             foreach (var missingUser
                 in exportUsers.Except(
                     _configuration.UserConfigurations
-                        .Select(t => t.ExportName.ImportExportAsEmailAddress(_configuration.ExportDomain))
-                    ))
+                        .Select(t => t.ExportName.ImportExportAsEmailAddress(_configuration.ExportDomain)),
+                    System.StringComparer.OrdinalIgnoreCase))
             {
                 issues.Add(new ReadinessEntry()
                 {
@@ -220,7 +219,7 @@ namespace
                         // can be compared with importUsers.
                         return t.ImportName.ImportExportAsEmailAddress(_configuration.ImportDomain);
                     })
-                    .Except(importUsers))
+                    .Except(importUsers, System.StringComparer.OrdinalIgnoreCase))
             {
                 issues.Add(new ReadinessEntry()
                 {
