@@ -42,7 +42,7 @@ internal sealed class GoogleAppointmentExporter : ItemExporterBase, IDisposable
 
 	/// <summary>
 	/// Returns false for out-of-range or start-less events. Other failures retry recursively up to
-	/// retryCount 5, and the retries pass a null exporter, so they carry no attachments.
+	/// retryCount 5, and the retries pass the exporter on, so they keep the attachments.
 	/// </summary>
 	public bool ExportAppointment(Event eventItem, List<Event> modifiedEvents, string timezoneId, string timezoneRegion, bool federatedAccount, string calendarId, int retryCount, DriveFileExporter fileExporter)
 	{
@@ -102,7 +102,7 @@ internal sealed class GoogleAppointmentExporter : ItemExporterBase, IDisposable
 
 			logger_.Warn("Event not prepared - retry in 5s || {0} || {1}", this._messageId, ex.Message);
 
-			result = ExportAppointment(eventItem, modifiedEvents, timezoneId, timezoneRegion, federatedAccount, calendarId, retryCount + 1, null);
+			result = ExportAppointment(eventItem, modifiedEvents, timezoneId, timezoneRegion, federatedAccount, calendarId, retryCount + 1, fileExporter);
 		}
 
 		return result;
