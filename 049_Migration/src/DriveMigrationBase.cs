@@ -1750,9 +1750,9 @@ internal abstract class DriveMigrationBase : DriveBase
     /// </summary>
     protected void TransferOwnership(string fileId, string currentOwner, string newOwner, bool makeOwner, bool forceOAuth)
     {
-        // The permission ID lookup per email is cached and filled under PermissionLock, because
-        // several imports may ask for the same user. Reads after the lock rely on the entry having
-        // been added at least once.
+        // The permission ID lookup per email is cached, filled and read under PermissionLock,
+        // because several imports may ask for the same user.
+        string newOwnerPermissionId;
         lock (PermissionLock)
         {
             if (!PermissionIdsByEmail.ContainsKey(newOwner))
@@ -1762,16 +1762,17 @@ internal abstract class DriveMigrationBase : DriveBase
                     .Permissions.GetIdForEmail(newOwner).ExecuteWithRetry(_configuration);
                 PermissionIdsByEmail.Add(newOwner, permissionId.Id);
             }
+            newOwnerPermissionId = PermissionIdsByEmail[newOwner];
         }
 
-        Logger.Trace(StringLookup.bpk(-1515439660), PermissionIdsByEmail[newOwner]);
+        Logger.Trace(StringLookup.bpk(-1515439660), newOwnerPermissionId);
         var patchRequest = ServiceFactory.Drive(currentOwner, forceOAuth, mireza.Migration.Core.MaaS.AdminPermissionType.Discovery).Permissions.Patch(
             new Permission
             {
                 Value = newOwner,
                 Role = makeOwner ? StringLookup.bpk(-1515423176) : StringLookup.bpk(-1515423177),
                 Type = StringLookup.bpk(-1515396641)
-            }, fileId, PermissionIdsByEmail[newOwner]);
+            }, fileId, newOwnerPermissionId);
         patchRequest.TransferOwnership = true;
         patchRequest.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, fileId);
     }

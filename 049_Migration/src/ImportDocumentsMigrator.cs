@@ -2125,8 +2125,9 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         {
             try
             {
-                // The permission id for an address is looked up once and cached under
+                // The permission id for an address is looked up once, cached and read under
                 // PermissionLock, because many items run concurrently for the same target user.
+                string emailPermissionId;
                 lock (PermissionLock)
                 {
                     if (!PermissionIdsByEmail.ContainsKey(email))
@@ -2137,11 +2138,12 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                                 ScopeMessageType.Unknown, null, StringLookup.bpk(-1515447628));
                         PermissionIdsByEmail.Add(email, permissionId.Id);
                     }
+                    emailPermissionId = PermissionIdsByEmail[email];
                 }
 
                 logger.Debug(StringLookup.bpk(-1515447593), documentInfo.OriginalLocation, email);
                 var deleteRequest = ServiceFactory.Drive(documentInfo.OwnerEmail, true).Permissions
-                    .Delete(documentInfo.OriginalLocation, PermissionIdsByEmail[email]);
+                    .Delete(documentInfo.OriginalLocation, emailPermissionId);
                 deleteRequest.SupportsAllDrives = documentInfo.IsTeamDriveItem;
                 // A 404 on delete counts as already removed. Any other failure is only logged, so
                 // a leftover grant never fails the item.
