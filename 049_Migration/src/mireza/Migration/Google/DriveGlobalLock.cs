@@ -45,15 +45,15 @@ namespace mireza.Migration.Google
                 touch.Fields = string.Empty;
                 // A lock file deleted by someone else (404) ends the refreshing quietly.
                 touch.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.NotFound }, ReturnBehaviour.Null, _fileId, 2);
-
-                lock (_refreshLocker)
-                {
-                    _refreshTimer?.Change(GoogleDriveLock.RefreshMilliseconds, Timeout.Infinite);
-                }
             }
             catch (Exception ex)
             {
                 Log.Warn("Error refreshing lock for " + _fileId + ", " + ex.Message);
+            }
+
+            lock (_refreshLocker)
+            {
+                _refreshTimer?.Change(GoogleDriveLock.RefreshMilliseconds, Timeout.Infinite);
             }
         }
 
