@@ -117,12 +117,7 @@ internal sealed class GoogleErrorHandler
 
                 throw new NonRetryableException(errorString, googleApiException);
             case HttpStatusCode.InternalServerError:
-                // A backend error on a 500 is treated as final; every other 500 is retried.
-                if (errorString != null && errorString.Contains(Text.BackendError))
-                {
-                    throw new NonRetryableException(errorString, googleApiException);
-                }
-
+                // Every 500, a backend error included, is transient and retried.
                 return true;
             case HttpStatusCode.ServiceUnavailable:
                 // Possibly the most common error. Just retry. No need to check.
