@@ -322,19 +322,25 @@ namespace mireza.Migration.Google
 
         /// <summary>
         /// Repeats until the search returns at least one item, since a file just inserted may not
-        /// show up in search yet. The loop has no upper bound.
+        /// show up in search yet; after GMailRetryCount + 1 empty searches it gives up.
         /// </summary>
         private FileList GetExistingFilesWithNameAndLockid(DriveService service, string title)
         {
             FileList file = null;
             int count = 0;
+            int attempts = 0;
             do
             {
+                if (attempts++ > 0)
+                {
+                    Thread.CurrentThread.Join(500 + SafeRandom.Next(1, 21) * 100);
+                }
+
                 file = ListFilesWithTitle(service, title);
 
                 count = file.Items.Count;
 
-            } while (count == 0);
+            } while (count == 0 && attempts <= configuration.GMailRetryCount);
 
             return file;
         }
