@@ -298,12 +298,12 @@ namespace mireza.Migration.Google
         }
 
         /// <summary>
-        /// Returns true for our own file and for files with the same description; a foreign file
-        /// counts as stale only when it was last modified more than 180000 ms (3 minutes) ago.
+        /// Returns true for our own file; any other file, with the same description too, counts as
+        /// stale only when it was last modified more than 180000 ms (3 minutes) ago.
         /// </summary>
         private bool ValidateDeleteOldLocks(File currentFile, File candidateFile, string userEmail)
         {
-            if ((candidateFile.Id == currentFile.Id) == false && candidateFile.Description.Equals(userEmail) == false)
+            if ((candidateFile.Id == currentFile.Id) == false || candidateFile.Description.Equals(userEmail) == false)
             {
                 // A missing modified date makes the lifted comparison false, so such a file is
                 // kept as blocking.
