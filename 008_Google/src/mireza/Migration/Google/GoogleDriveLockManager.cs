@@ -257,13 +257,12 @@ namespace mireza.Migration.Google
         }
 
         /// <summary>
-        /// A file counts as removable when it is ours, has the same requester name, or was last
-        /// touched more than ExpiryMilliseconds ago.
+        /// A file counts as removable when it is ours or was last touched more than
+        /// ExpiryMilliseconds ago.
         /// </summary>
         private bool IsOwnFile(File ourFile, File file, string name)
         {
             return file.Id == ourFile.Id
-                || file.Description.Equals(name)
                 || file.ModifiedDate.Value.AddMilliseconds(GoogleDriveLock.ExpiryMilliseconds) < DateTime.Now;
         }
 
