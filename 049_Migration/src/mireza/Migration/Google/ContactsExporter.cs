@@ -215,9 +215,12 @@ namespace mireza.Migration.Google
                     itemResultExport.Details = $"Migrated user contact :{internalContact.DisplayName}";
 
                     saveResult = internalContact.Save();
+                    if (!saveResult)
+                    {
+                        throw new InvalidOperationException("Contact could not be saved");
+                    }
 
-                    // This counts only newly created contacts, and it is incremented even if Save
-                    // returned false.
+                    // This counts only newly created and saved contacts.
                     this.totalContactsExported++;
                 }
                 else
@@ -226,9 +229,8 @@ namespace mireza.Migration.Google
                     itemResultExport.Reason = "SKIPPED";
                 }
 
-                // When Save returns false, neither the success nor the failure count changes and
-                // no item result is written. A skipped contact keeps saveResult true, so it counts
-                // as a success with code 201.
+                // When Save returns false, the catch below records the failure. A skipped contact
+                // keeps saveResult true, so it counts as a success with code 201.
                 if (saveResult)
                 {
                     itemResultExport.Save(saveResult: true);
