@@ -226,7 +226,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                 return _configuration.DocumentsThreadCount;
             }
 
-            return _configuration.DocumentsThreadCount * administratorEmails.Count;
+            return _configuration.DocumentsThreadCount * Math.Max(1, administratorEmails.Count);
         }
 
         if (depth > previousDepth)
