@@ -854,6 +854,10 @@ internal sealed class GmailExporter : IDisposable
                     fillHeaderCollection(hasMessage, headerCollections, header);
                 }
             }
+            catch (GoogleScopeException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 FailedItemRetry failedItem = this.failedItemManager.CreateFailedItemRetry(
