@@ -368,7 +368,7 @@ internal sealed class GoogleContactImporter : GMailRequestBase
                 // first; a configured size above 100 still flushes at 100.
                 if ((batch.Count == AppConfig.GMailMaxBatchCount) || ( batch.Count == 100))
                 {
-                    batchResult = processBatch(batch.ToArray(), tableAccess, contactResults, directory ? AppConfig.GMailDomain : userEmail, directory);
+                    batchResult &= processBatch(batch.ToArray(), tableAccess, contactResults, directory ? AppConfig.GMailDomain : userEmail, directory);
                     batch = new List<GoogleContact>();
                 }
 
@@ -378,11 +378,11 @@ internal sealed class GoogleContactImporter : GMailRequestBase
         if (batch.Count > 0)
         {
             // process remaining contacts
-            batchResult = processBatch(batch.ToArray(), tableAccess, contactResults, directory ? AppConfig.GMailDomain : userEmail, directory);
+            batchResult &= processBatch(batch.ToArray(), tableAccess, contactResults, directory ? AppConfig.GMailDomain : userEmail, directory);
         }
 
-        // Only the result of the last processed batch decides cleanup; an earlier failed batch
-        // that later ones succeed after does not block removal.
+        // The results of all batches decide cleanup; an earlier failed batch blocks removal even
+        // when later ones succeed.
         if (batchResult)
         {
             if (!AppConfig.RetainLocalData)
