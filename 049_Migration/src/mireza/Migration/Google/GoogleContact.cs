@@ -482,7 +482,7 @@ namespace mireza.Migration.Google
 			{
 				if (!string.IsNullOrEmpty(imAddress))
 				{
-					string[] googleImAddress = imAddress.Split(Constants.COLON_CHAR);
+					string[] googleImAddress = imAddress.Split(new[] { Constants.COLON_CHAR }, 2);
 					// Only "name:protocol" entries with exactly two parts and a name are kept; an
 					// empty protocol becomes the GTalk default.
 					if ((googleImAddress.Length == 2)
