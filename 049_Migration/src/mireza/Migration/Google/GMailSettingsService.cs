@@ -376,10 +376,10 @@ namespace mireza.Migration.Google
 
             bool enableAutoReply = ooo.State == InternalOutOfOffice.OutOfOfficeState.Enabled || ooo.State == InternalOutOfOffice.OutOfOfficeState.Scheduled;
 
-            // The audience enum maps onto two flags: Contacts and BlockedSenders set the first,
-            // only BlockedSenders sets the second, and OnlyDomain sets neither.
-            bool autoReplyAllDomains = ooo.Audience == InternalOutOfOffice.ExternalAudience.Known || ooo.Audience == InternalOutOfOffice.ExternalAudience.All;
-            bool autoReplyDomainAndDirectoryContactOnly = ooo.Audience == InternalOutOfOffice.ExternalAudience.All;
+            // The audience enum maps onto two flags: Known sets the first (contacts only), and any
+            // other audience sets neither.
+            bool autoReplyAllDomains = ooo.Audience == InternalOutOfOffice.ExternalAudience.Known;
+            bool autoReplyDomainAndDirectoryContactOnly = false;
 
             dto.UpdateVacation(
                 userName.IndexOf('@') != -1 ? userName.Substring(0, userName.IndexOf('@')) : userName,
