@@ -278,9 +278,8 @@ namespace mireza.Migration.Google {
           }
 
           groupMember.GroupName = membership.HRef;
-          // The member id is built from the contact's lowercased URI and is independent of
-          // contact.Id.
-          groupMember.MemberId = StringUtil.MD5(contactEntry.Id.AbsoluteUri.ToLowerInvariant(), false);
+          // The member id hashes the contact's URI as given, the same way contact.Id does.
+          groupMember.MemberId = StringUtil.MD5(contactEntry.Id.AbsoluteUri, false);
           // A group member is saved only when a member id was produced.
           if (groupMember.MemberId != null) {
             groupMember.Save();
@@ -963,8 +962,8 @@ namespace mireza.Migration.Google {
 
       var contact = new InternalContact(profile, userId);
       contact.UserId = userId;
-      // The id is the MD5 of the entry URI as given, with no lowercasing. The member id in
-      // AddGroupMembership hashes the lowercased URI.
+      // The id is the MD5 of the entry URI as given, with no lowercasing, as is the member id
+      // in AddGroupMembership.
       contact.Id = StringUtil.MD5(entry.Id.AbsoluteUri, false);
       contact.AddressBook = "GMail";
 
