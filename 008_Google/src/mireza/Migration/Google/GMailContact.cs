@@ -503,9 +503,8 @@ namespace mireza.Migration.Google {
                 case ContactsRelationships.IsOther: Contact.OtherPhoneNumber = phone.Value; break;
                 case ContactsRelationships.IsCallback: Contact.CallbackPhoneNumber = phone.Value; break;
                 case ContactsRelationships.IsCar: Contact.CarPhoneNumber = phone.Value; break;
-                // The assistant relation fills Contact.Assistant, the field AddExtensions writes
-                // as the "assistant" custom field, not AssistantPhoneNumber.
-                case ContactsRelationships.IsAssistant: Contact.Assistant = phone.Value; break;
+                // The assistant relation fills AssistantPhoneNumber, not Contact.Assistant.
+                case ContactsRelationships.IsAssistant: Contact.AssistantPhoneNumber = phone.Value; break;
                 case RelVoip: Contact.VoipNumber = phone.Value; break;
               }
             }
