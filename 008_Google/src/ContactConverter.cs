@@ -341,7 +341,7 @@ internal sealed class ContactConverter : IEntryHolder
         {
             if (!string.IsNullOrEmpty(imValue))
             {
-                string[] imSec = imValue.Split(':');
+                string[] imSec = imValue.Split(new[] { ':' }, 2);
                 if (imSec.Length == 2 && !string.IsNullOrEmpty(imSec[0]))
                 {
                     IMAddress imAddress = new IMAddress();
