@@ -143,7 +143,7 @@ internal sealed class UserSettingsImporter : GMailServiceBase {
 
                     _log.Warn(ex, "" + MethodBase.GetCurrentMethod().Name + " calling Error: " + reason);
                     ItemResult.SaveOtherImportResult(Config, aliasStatistics, tableEntry.Id, ContextName, string.Format("Migrated {0}: {1}", pretty,
-                        ((iItem.Value.Length > 64) ? iItem.Value.Substring(0, 64) + "..." : iItem.Value)), new BatchException(reason), 500);
+                        ((iItem.Value?.Length > 64) ? iItem.Value.Substring(0, 64) + "..." : iItem.Value)), new BatchException(reason), 500);
                 }
             }
         } catch (Exception ex2) {
