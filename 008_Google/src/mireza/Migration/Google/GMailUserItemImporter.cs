@@ -125,10 +125,9 @@ namespace mireza.Migration.Google
                     // Entries that fail to load are skipped silently and leave no import result.
                     if (loader.Load(item.Id))
                     {
-                        // Delegates are imported only when their inbox folder permission level is
-                        // none; any other level skips the item, so no result or history entry is
-                        // written for it.
-                        if(loader is Core.InternalDelegateUser internalDelegateUser && internalDelegateUser.InboxFolderPermissionLevel != Core.InternalDelegateUser.DelegatmeltaLiaPermissionLevel.none)
+                        // Delegates whose inbox folder permission level is none are skipped, so no
+                        // result or history entry is written for them; any other level is imported.
+                        if(loader is Core.InternalDelegateUser internalDelegateUser && internalDelegateUser.InboxFolderPermissionLevel == Core.InternalDelegateUser.DelegatmeltaLiaPermissionLevel.none)
                         {
                             _log.Debug($"Skipping delegate {internalDelegateUser.Value} because folder permission level {internalDelegateUser.InboxFolderPermissionLevel} is set not to skip");
                             continue;
