@@ -2204,6 +2204,7 @@ namespace mireza.Migration.Google
         {
             try
             {
+                string targetPermissionId;
                 lock (_permissionIdMapSyncRoot)
                 {
                     if (!_permissionIdMap.ContainsKey(targetUserEmailAddress))
@@ -2216,6 +2217,7 @@ namespace mireza.Migration.Google
 
                         _permissionIdMap.Add(targetUserEmailAddress, permissionId.Id);
                     }
+                    targetPermissionId = _permissionIdMap[targetUserEmailAddress];
                 }
 
                 logger.Debug(
@@ -2224,7 +2226,7 @@ namespace mireza.Migration.Google
                 PermissionsResource.DeleteRequest request = _serviceFactory
                     .Drive(document.OwnerEmail, true).Permissions.Delete(
                     document.OriginalLocation,
-                    _permissionIdMap[targetUserEmailAddress]);
+                    targetPermissionId);
                 request.SupportsTeamDrives = document.IsTeamDriveItem;
                 request.ExecuteWithRetry(
                     _configuration,
