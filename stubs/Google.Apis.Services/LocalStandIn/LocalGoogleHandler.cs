@@ -312,10 +312,11 @@ namespace Google.Apis.LocalStandIn
             }
             else
             {
-                if (!File.Exists(route.File)) throw new StandInError(HttpStatusCode.NotFound, "Not Found: " + route.Id);
+                Load(route); // not found unless it exists or is a Gmail setting read as its default
                 item = (JObject)input.DeepClone();
             }
             Stamp(route, item, false);
+            Directory.CreateDirectory(route.Folder);
             File.WriteAllText(route.File, item.ToString(Formatting.Indented));
             return item;
         }
