@@ -214,6 +214,25 @@ namespace Tests.Google
         }
 
         /// <summary>
+        /// W3, the Gmail target's out-of-office (GMailSettingsService.UpdateOutOfOffice, which the user settings
+        /// import runs): a reply to all senders is stored without restriction, a reply to known senders for contacts only.
+        /// </summary>
+        [Fact]
+        public void GmailTarget_OutOfOfficeAudienceSetsTheVacationRestrictions()
+        {
+            var configuration = GmailTarget(GoogleSource(_folder, "ann@source.test"), _folder, "bob@target.test");
+            var settings = new GMailSettingsService(configuration, false);
+            var bob = new GmailService(SignedIn("bob@target.test"));
+            foreach (var (audience, contactsOnly) in new[] { (InternalOutOfOffice.ExternalAudience.All, false), (InternalOutOfOffice.ExternalAudience.Known, true) })
+            {
+                settings.UpdateOutOfOffice("bob@target.test", new InternalOutOfOffice(configuration)
+                    { State = InternalOutOfOffice.OutOfOfficeState.Enabled, Audience = audience, Subject = "Away", InternalReply = "back soon" });
+                var vacation = bob.Users.Settings.GetVacation("bob@target.test").Execute();
+                Assert.Equal((true, contactsOnly, false), (vacation.EnableAutoReply, vacation.RestrictToContacts, vacation.RestrictToDomain));
+            }
+        }
+
+        /// <summary>
         /// W3, the Gmail import monitor's contacts (on by default) with address book groups: a worker run from a PST file
         /// (072, the Independentsoft.Pst stand-in) with an address book folder of two contacts into bob's Gmail creates the
         /// address book as a contact group of bob (ContactsBatchImporter, tagged with its mapping id) and the contacts in it
