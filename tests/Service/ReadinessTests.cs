@@ -137,6 +137,23 @@ namespace Tests.Service
             return configuration;
         }
 
+        /// <summary>The scan's user list checks (DriveReadinessValidationRules) match the configured users to the users the
+        /// domains list ignoring letter case: a user the directory lists with a capital is neither missing nor extra.</summary>
+        [Fact]
+        public void Drive_readiness_user_list_checks_ignore_letter_case()
+        {
+            var configuration = new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration, GoogleExportDomain = "source.test",
+                MigrationPlatformImport = MigrationPlatformImport.GoogleApps, GMailDomain = "target.test"
+            };
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann" });
+            var rules = new mireza.Migration.Google.DriveReadiness.DriveReadinessValidationRules(configuration, null);
+
+            Assert.True(rules.CheckUserList(new HashSet<string> { "Ann@source.test" }).Success);
+            Assert.True(rules.CheckExtraUserListEntries(new HashSet<string> { "Ann@target.test" }).Success);
+        }
+
         [Fact]
         public async Task Drive_readiness_checks_of_a_google_documents_migration_are_stored_with_the_scan()
         {
