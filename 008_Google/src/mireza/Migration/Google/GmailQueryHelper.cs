@@ -71,7 +71,7 @@ namespace mireza.Migration.Google
                         includedLabels.Add("inbox");
                         break;
                     case Core.MigrationFolders.OnlyIgnoreChatsFolders:
-                        excludedLabels.Add("-label:chats");
+                        excludedLabels.Add("chats");
                         break;
                     case Core.MigrationFolders.AllFolders:
 
