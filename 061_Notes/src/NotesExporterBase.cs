@@ -255,6 +255,10 @@ internal class NotesExporterBase : ItemExporterBase
 
                 break;
             }
+            catch (ImportThreadException)
+            {
+                throw;
+            }
             catch (Exception fnoEx)
             {
                 // After the 10th failure the folder error is saved and the loop ends. Entries
