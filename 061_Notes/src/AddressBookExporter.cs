@@ -232,6 +232,10 @@ internal sealed class AddressBookExporter : NotesExporterBase
                 }
             }
         }
+        catch (ImportThreadException)
+        {
+            throw;
+        }
         catch (Exception e)
         {
             // Any failure stops the rest of this group's members, but the group itself stays
@@ -347,6 +351,10 @@ internal sealed class AddressBookExporter : NotesExporterBase
                     }
                 }
             }
+        }
+        catch (ImportThreadException)
+        {
+            throw;
         }
         catch (Exception e)
         {
