@@ -121,7 +121,8 @@ namespace mireza.Migration.PowerShell
                     // This first Invoke only defines the script functions in the runspace. Its
                     // output is discarded, and Clear then removes the script commands so the
                     // function call below does not run them again.
-                    powerShell.Invoke();
+                    if (powerShell.Commands.Commands.Count > 0)
+                        powerShell.Invoke();
 
 					// Create the command for calling the method
 					powerShell.Commands.Clear();
