@@ -66,7 +66,7 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
         bool doExport = true;
         try
         {
-            if (!this.TaskExists(itemKey, _userId))
+            if (!this.TaskExists(BuildItemKey(item.Id.ToString(), _userId), _userId))
             {
                 // Do not export this item when it is out of configured export range
                 DateTime useDate = item.DueDate.Equals(DateTime.MinValue) ? DateTimeUtility.EpochTime : item.DueDate;
@@ -80,9 +80,9 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
                 logger.Debug(StringDecoder.Resolve(-315394719), itemKey);
 
                 taskResult.Details = string.Format(StringDecoder.Resolve(-315401233), task.Title);
-                // A false return from Save skips both the success result and the failure counter.
                 doExport = task.Save();
-                contactsCreated++;
+                if (doExport)
+                    contactsCreated++;
             }
             else
             {
@@ -94,6 +94,13 @@ internal sealed class TaskExporter : PstItemExporterBase<Task>
             {
                 taskResult.Save(true, true);
                 statistics.TaskExportSuccess++;
+            }
+            else
+            {
+                statistics.TaskExportFailure++;
+                taskResult.Code = 500;
+                taskResult.Reason = "Task could not be saved";
+                taskResult.Save(true, true);
             }
         }
         catch (Exception e)
