@@ -346,15 +346,15 @@ namespace mireza.Migration.Pst
 				var createUnspecifiedDrafts =
 					folders[item.ParentId].Type.Equals(PstFolderType.Draft) || message.Date.Equals(DateTime.MinValue);
 
-				// When the message has no id, one is built from an MD5 of the message object's
-				// hash code. This happens only if auto-generation is on, or if the item counts as
+				// When the message has no id, one is built from an MD5 of its folder id, creation
+				// time and subject. This happens only if auto-generation is on, or if the item counts as
 				// a draft and drafts are allowed. Otherwise the item is recorded as an error.
 				if (originalMessageId == null)
 				{
 					if (configuration.PstAutoGenMissingMessageIds || createUnspecifiedDrafts && configuration.PstAllowDrafts)
 					{
 						var synthsizedMessageId = string.Format(G._(27244464),
-							StringUtil.MD5(m.GetHashCode().ToString(), true));
+							StringUtil.MD5(item.ParentId + "|" + m.CreationTime.Ticks + "|" + message.Subject, true));
 
 						logger.Debug(G._(27244386), synthsizedMessageId);
 						message.MessageID = synthsizedMessageId;
