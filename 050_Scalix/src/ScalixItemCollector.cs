@@ -270,7 +270,7 @@ sealed class ScalixItemCollector
         foreach (ExportFolder entry in folders)
         {
             // Matches the first folder whose URL equals the given value.
-            if (entry.bhr().Equals(category))
+            if (category.Equals(entry.bhr()))
                 return entry;
         }
         return null;
