@@ -87,7 +87,7 @@ sealed class FolderItemExporter : ItemExporterBase
             // has no closing quote, parenthesis or brace after the end date, unlike the other
             // queries.
             string query = "{search(folder:\"" + _folder.FolderId + "\" date:\""
-                + _configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + "\" until:\"" + _configuration.EmailToDate.ToZimbraDateString();
+                + _configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + "\" until:\"" + _configuration.EmailToDate.AddDays(1).ToZimbraDateString();
             // GetItems sets moreItems to false on the last page; that is the only way the loop
             // ends.
             var items = _folder.GetItems(_zService, offset, 0L, 0L, query, ref moreItems);

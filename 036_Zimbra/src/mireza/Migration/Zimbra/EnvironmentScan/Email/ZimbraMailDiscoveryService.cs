@@ -74,7 +74,7 @@ namespace mireza.Migration.Zimbra.EnvironmentScan.Email
                     // The start date is moved back one day so messages on the from date itself
                     // fall inside the range; for example, a from date of 10 Mar 2024 yields
                     // "after:09 Mar 2024".
-                    zimbraQuery = @"in:" + zimbraFolder.FolderId + @" after:" + configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + @" before:" + configuration.EmailToDate.ToZimbraDateString();
+                    zimbraQuery = @"in:" + zimbraFolder.FolderId + @" after:" + configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + @" before:" + configuration.EmailToDate.AddDays(1).ToZimbraDateString();
 
                     IEnumerable<ZimbraItem> items = null;
 
