@@ -64,13 +64,12 @@ sealed class ZimbraRestClient
     /// </summary>
     /// <param name="sslMode">Is SSL required?</param>
     /// <param name="sUri">Server address</param>
-    /// <param name="folderId">Folder name</param>
-    /// <param name="idAndSubject">Id of and subject of item number</param>
+    /// <param name="folderId">REST port</param>
+    /// <param name="idAndSubject">Mailbox name</param>
     /// <returns>The URI to be used for file retrieval</returns>
     public static string BuildRequestUrl(bool sslMode, string sUri, int folderId, string idAndSubject)
     {
-        // The id argument is inserted as given, so the caller must escape any subject text in it.
-        return string.Format("{0}://{1}/service/home/~/{2}?id={3}"
+        return string.Format("{0}://{1}:{2}/service/home/{3}"
                     , sslMode ? "https" : "http", sUri, folderId.ToString(), idAndSubject);
     }
 
