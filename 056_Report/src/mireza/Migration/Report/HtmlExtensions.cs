@@ -137,6 +137,7 @@ namespace mireza.Migration.Report
           sw.WriteLine(string.Format("<div><a href=\"{0}\">{1}</a></div>", WebUtility.HtmlEncode(folder), WebUtility.HtmlEncode(sUser)));
         }
       }
+      sw.WriteLine("</li></ul>");
       sw.CloseContentBlock();
     }
 
@@ -208,7 +209,7 @@ namespace mireza.Migration.Report
 
     public static void AddItemResultHeaders(this StreamWriter sw)
     {
-      sw.WriteLine("<tr><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Type</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Item Path</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Import path</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\"> Result</th></tr>");
+      sw.WriteLine("<tr><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Type</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Item Path</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Import path</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\">Reason</th><th style=\"border-bottom: 1px solid #d7dcdf!important; padding:2px 10px;\"> Result</th></tr>");
     }
 
     /// <summary>
