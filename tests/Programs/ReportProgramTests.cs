@@ -51,6 +51,23 @@ namespace Tests.Programs
             AssertReportsOfAliceAndBob(_dir);
         }
 
+        /// <summary>R2, PDF form: the user summary of the PDF report (016's PdfReportWriter) says the
+        /// detailed user reports are disabled only when the configuration asks for none.</summary>
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void Pdf_user_summary_says_user_reports_are_disabled_only_when_they_are(bool produceUserReports, bool disabledNotice)
+        {
+            var document = new MigraDocCore.DocumentObjectModel.Document();
+            document.AddSection();
+            typeof(mireza.Migration.Report.ReportGenerator).Assembly.GetType("mireza.Migration.Report.PdfReportWriter", true).GetMethod("WriteUserStatisticsSection")
+                .Invoke(null, new object[] { new Configuration { ProduceUserReports = produceUserReports }, document, "r2", new List<UserStatistics>() });
+
+            var texts = document.LastSection.Elements.OfType<MigraDocCore.DocumentObjectModel.Paragraph>()
+                .SelectMany(p => p.Elements.OfType<MigraDocCore.DocumentObjectModel.Text>()).Select(t => t.Content);
+            Assert.Equal(disabledNotice, texts.Contains("Detailed user reports are disabled."));
+        }
+
         private string SaveConfigurationOfTwoMigratedUsers()
         {
             Directory.CreateDirectory(_dir);
