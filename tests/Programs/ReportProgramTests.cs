@@ -36,6 +36,25 @@ namespace Tests.Programs
             AssertReportsOfAliceAndBob(folder);
         }
 
+        /// <summary>R1: an item result of a user (a warning) is listed in that user's report with one
+        /// cell under each header of the item results table (056 HtmlExtensions).</summary>
+        [Fact]
+        public void User_report_lists_an_item_result_with_a_cell_under_each_header()
+        {
+            var configFile = SaveConfigurationOfTwoMigratedUsers(itemResultOfAlice: true);
+
+            var exe = ProgramProcess.Find("ReportProgram", "ReportProgram.exe");
+            var (exitCode, output) = ProgramProcess.Run(exe,
+                $"/ConfigurationLocation:\"{configFile}\" /DirectoryName:\"{_dir}\" \"/DateTimeString:{_runDate}\" /RunTime:00:01:00 /ReportType:Full", timeoutMs: 120000);
+            Assert.True((int)ResultStatus.Success == exitCode, $"exit {exitCode}: {output}");
+
+            var report = File.ReadAllText(Directory.GetFiles(Path.Combine(_dir, $"ExecutedMigrations {_runDate}", "users"), "*alice*-userreport.html").Single());
+            var rows = System.Text.RegularExpressions.Regex.Split(report, "<tr");
+            var header = rows.First(r => r.Contains("Item Path"));
+            var item = rows.First(r => r.Contains("r1-mail-1"));
+            Assert.Equal(System.Text.RegularExpressions.Regex.Matches(header, "<th").Count, System.Text.RegularExpressions.Regex.Matches(item, "<td").Count);
+        }
+
         /// <summary>R2: the older launcher (078) with the configuration's report format Html writes
         /// the summary report and the user reports straight into the directory it was given.</summary>
         [Fact]
@@ -68,7 +87,7 @@ namespace Tests.Programs
             Assert.Equal(disabledNotice, texts.Contains("Detailed user reports are disabled."));
         }
 
-        private string SaveConfigurationOfTwoMigratedUsers()
+        private string SaveConfigurationOfTwoMigratedUsers(bool itemResultOfAlice = false)
         {
             Directory.CreateDirectory(_dir);
             var configuration = new Configuration
@@ -86,6 +105,12 @@ namespace Tests.Programs
                 stats.TotalExportSuccess = exported;
                 stats.TotalImportSuccess = exported;
                 stats.UpdateStatus("Migration completed", MigrationState.Success);
+            }
+            if (itemResultOfAlice)
+            {
+                // a warning: the report program reads the results coded success, exists or warning
+                DbAccessFactory.Create(configuration, typeof(ItemResultExport), "alice@example.test").Save(new ItemResultExport
+                    { UserId = "alice@example.test", Id = "r1-mail-1", Code = ItemResult.RESULT_WARNING, Reason = "r1 item warned", Details = "r1 details" });
             }
 
             return configFile;
