@@ -65,7 +65,7 @@ namespace mireza.Migration.Zimbra.EnvironmentScan.Email
                     // The start date is moved back one day, so items on the configured start date
                     // itself are included. For example, a start date of 2020/03/10 gives
                     // after:"2020/03/09".
-                    var query = $"in:{folder.FolderId} after:\"{_configuration.EmailFromDate.AddDays(-1).ToZimbraDateString()}\" before:\"{_configuration.EmailToDate.ToZimbraDateString()}\"";
+                    var query = $"in:{folder.FolderId} after:\"{_configuration.EmailFromDate.AddDays(-1).ToZimbraDateString()}\" before:\"{_configuration.EmailToDate.AddDays(1).ToZimbraDateString()}\"";
                     IEnumerable<ZimbraItem> soItems = null;
                     try
                     {
