@@ -56,8 +56,8 @@ namespace mireza.Migration.ExchangeWS.O365Group
 
         /// <summary>
         /// Makes the admin account a member of the group if it is not one, and an owner unless
-        /// IsOwnedObject is set. A cleanup record goes into PermissionsToRemove after the first
-        /// grant that succeeds, and a later owner grant joins its list. An admin email
+        /// IsOwnedObject is set. One cleanup record in PermissionsToRemove holds every grant that
+        /// succeeded. An admin email
         /// missing from the reader's Users map only produces a debug entry.
         /// </summary>
         public static void CheckAddAdminOwnerMemberGroup(CheckAddAdminOwnerMemberGroupArgs checkAddAdminOwnerMemberGroupArgs)
@@ -88,14 +88,6 @@ namespace mireza.Migration.ExchangeWS.O365Group
                         // Recorded only after the writer call returns without throwing, so cleanup
                         // never lists a grant that failed.
                         permissionsAdded.Add(InternalSystemGroupMember.MemberTypes.Member.ToString());
-                        PermissionsToRemove.Add(new GroupCleanup
-                        {
-                            GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
-                            ActiveDirectoryUserId = activeDirectoryUserId,
-                            IsExport = checkAddAdminOwnerMemberGroupArgs.IsExport,
-                            PermissionsAdded = permissionsAdded,
-                            Email = checkAddAdminOwnerMemberGroupArgs.AdminEmail
-                        });
                     }
                     catch (Exception ex)
                     {
@@ -110,24 +102,24 @@ namespace mireza.Migration.ExchangeWS.O365Group
                         // adding also owner
                         checkAddAdminOwnerMemberGroupArgs.GraphServiceWriter.AddGroupOwner(activeDirectoryUserId, checkAddAdminOwnerMemberGroupArgs.GroupId, new List<HttpStatusCode> { HttpStatusCode.NotFound });
                         permissionsAdded.Add(InternalSystemGroupMember.MemberTypes.Owner.ToString());
-
-                        // The record holds the same permissionsAdded list instance, so
-                        // CheckRemoveAdmin later edits it in place. A record made by the member
-                        // step already sees the owner grant.
-                        if (!permissionsAdded.Contains(InternalSystemGroupMember.MemberTypes.Member.ToString()))
-                        PermissionsToRemove.Add(new GroupCleanup
-                        {
-                            GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
-                            ActiveDirectoryUserId = activeDirectoryUserId,
-                            IsExport = checkAddAdminOwnerMemberGroupArgs.IsExport,
-                            PermissionsAdded = permissionsAdded,
-                            Email = checkAddAdminOwnerMemberGroupArgs.AdminEmail
-                        });
                     }
                     catch (Exception errorAddingAdmin)
                     {
                         logger.Error(errorAddingAdmin, $"CheckAddAdminOwnerMemberGroup: error adding admin {checkAddAdminOwnerMemberGroupArgs.AdminEmail} as member owner {activeDirectoryUserId}");
                     }
+                }
+
+                // One record holds every role added here; CheckRemoveAdmin later edits its list in place.
+                if (permissionsAdded.Count > 0)
+                {
+                    PermissionsToRemove.Add(new GroupCleanup
+                    {
+                        GroupId = checkAddAdminOwnerMemberGroupArgs.GroupId,
+                        ActiveDirectoryUserId = activeDirectoryUserId,
+                        IsExport = checkAddAdminOwnerMemberGroupArgs.IsExport,
+                        PermissionsAdded = permissionsAdded,
+                        Email = checkAddAdminOwnerMemberGroupArgs.AdminEmail
+                    });
                 }
             }
             else
