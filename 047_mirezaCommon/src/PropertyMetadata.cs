@@ -236,13 +236,14 @@ internal sealed class PropertyMetadata
 
         if (databaseType == CmtDbType.SqlServer)
         {
-            builder.Append(GetSqlServerColumnType(property));
+            string columnType = GetSqlServerColumnType(property);
+            builder.Append(columnType);
 
             // The branches are exclusive, so AllowNull is never applied to primary or secondary
             // key columns.
             if (property.IsPrimaryKey)
             {
-                string collate = !GetSqlServerColumnType(property).StartsWith("nvarchar") ? "" : property.IgnoreCase ? " COLLATE Latin1_General_CI_AI" : " COLLATE Latin1_General_CS_AS";
+                string collate = !columnType.StartsWith("nvarchar") ? "" : property.IgnoreCase ? " COLLATE Latin1_General_CI_AI" : " COLLATE Latin1_General_CS_AS";
                 builder.Append(string.Format("{1} CONSTRAINT {0}PKeyID PRIMARY KEY ", tableName, collate));
 
                 // Only this case ends the definition with a newline, because AppendLine is used.
