@@ -59,6 +59,8 @@ namespace mireza.Migration.SharePoint.Common
                 return _dbChannelsFileSystemInfo.Save(currentInternalChannelFileSystemInfo, true);
             }
 
+            internalChannelFileSystemInfo.DestinationWebUrl =
+                O365GroupHelper.GetSafePrivateSiteUrl(internalChannelFileSystemInfo.DestinationWebUrl);
             return _dbChannelsFileSystemInfo.Save(internalChannelFileSystemInfo, true);
         }
 
