@@ -73,8 +73,9 @@ namespace mireza.Migration.SharePoint.Common
                 return false;
             }
 
-            // The configured export library name is appended to the shared static list itself, so
-            // it stays in that list for every later call.
+            // The configured export library name is appended to a copy of the shared static list, so
+            // it applies to this call only.
+            listDefaultOneDriveLibrayNames = new List<string>(listDefaultOneDriveLibrayNames);
             if (!listDefaultOneDriveLibrayNames.Contains(configuration.SharePointDefaultDocumentLibraryNameExport))
             {
                 listDefaultOneDriveLibrayNames.Add(configuration.SharePointDefaultDocumentLibraryNameExport);
