@@ -17,12 +17,11 @@ namespace mireza.Migration.SharePoint.Common
         public static class List
         {
             /// <summary>
-            /// The list Guid goes into GetByTitle, so the library has to be found by a title equal
-            /// to that Guid text.
+            /// The list Guid goes into GetById, so the library is found by its unique id.
             /// </summary>
             public static string GetDocumentLibraryItems(string targetSiteUrl, System.Guid listUniqueId)
             {
-                return string.Format("{0}/_api/lists/GetByTitle('{1}')/RenderListDataAsStream?@listUrl='{2}'&$expand={3}&{4}",
+                return string.Format("{0}/_api/lists/GetById('{1}')/RenderListDataAsStream?@listUrl='{2}'&$expand={3}&{4}",
                     targetSiteUrl, listUniqueId, SharePointObjectConstants.ListUrl, SharePointObjectConstants.ExpandString, SharePointObjectConstants.ViewFieldsString);
             }
         }
@@ -30,17 +29,16 @@ namespace mireza.Migration.SharePoint.Common
         public static class SharingLink
         {
             /// <summary>
-            /// The item Guid is written straight into items(...), the place a numeric item id
-            /// usually goes.
+            /// The item Guid is passed to GetItemByUniqueId, which looks the item up by its unique id.
             /// </summary>
             public static string ShareLink(string targetSiteUrl, System.Guid listUniqueId, System.Guid itemId)
             {
-                return string.Format("{0}/_api/web/lists/GetById('{1}')/items({2})/sharepointcompactpersonalitem.ShareLink",
+                return string.Format("{0}/_api/web/lists/GetById('{1}')/GetItemByUniqueId('{2}')/sharepointcompactpersonalitem.ShareLink",
                     targetSiteUrl, listUniqueId, itemId);
             }
             public static string UnshareLink(string targetSiteUrl, System.Guid listUniqueId, System.Guid itemId)
             {
-                return string.Format("{0}/_api/web/lists/GetById('{1}')/items({2})/sharepointcompactpersonalitem.UnshareLink",
+                return string.Format("{0}/_api/web/lists/GetById('{1}')/GetItemByUniqueId('{2}')/sharepointcompactpersonalitem.UnshareLink",
                     targetSiteUrl, listUniqueId, itemId);
             }
         }
