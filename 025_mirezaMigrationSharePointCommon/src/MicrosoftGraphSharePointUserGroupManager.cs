@@ -138,9 +138,9 @@ namespace mireza.Migration.SharePoint.Common
         /// <returns></returns>
         private bool ResolveUser(UserGroupDetailed mapping)
         {
-            // The email lookup result is ignored; only the login lookup decides the return value.
-            TryResolvePeoplePickerValueForEmail(mapping.Email);
-            return TryGetPeoplePickerByLogin(mapping.Login);
+            // The email lookup is tried first; the login lookup runs only when it does not resolve.
+            return TryResolvePeoplePickerValueForEmail(mapping.Email)
+                || TryGetPeoplePickerByLogin(mapping.Login);
         }
 
         private void onUserCacheUpdate(int count, bool userCache)
