@@ -219,8 +219,8 @@ namespace mireza.Migration.SharePoint.Common
         }
 
         /// <summary>
-        /// Roles come as a comma-separated list such as "Read, Contribute"; the loop returns on its
-        /// first pass, so only the first entry is mapped.
+        /// Roles come as a comma-separated list such as "Read, Contribute"; every entry is mapped
+        /// and the highest resulting role is returned.
         /// </summary>
         public static string GetHighestRoleSharePoint2007(string roles, bool isGoogle, bool isGoogleSharedDrive)
         {
@@ -230,15 +230,28 @@ namespace mireza.Migration.SharePoint.Common
             }
 
             var assignedRoles = roles.Split(',');
+            var highest = string.Empty;
 
             for (int i = 0; i < assignedRoles.Length; i++)
             {
                 // A mask of 0 means an unrecognised name falls to the mask mapping, which normally
                 // yields an empty string.
-                return OneDriveAclHelper.GetRoleSharePoint2007(assignedRoles[i].Trim().ToLower(), 0, isGoogle, isGoogleSharedDrive);
+                var role = OneDriveAclHelper.GetRoleSharePoint2007(assignedRoles[i].Trim().ToLower(), 0, isGoogle, isGoogleSharedDrive);
+                if (RoleRank(role) > RoleRank(highest))
+                {
+                    highest = role;
+                }
             }
 
-            return string.Empty;
+            return highest;
+        }
+
+        private static int RoleRank(string role)
+        {
+            if (role == OneDriveRoleDef.Owner) return 3;
+            if (role == OneDriveRoleDef.FoContribute) return 2;
+            if (role == OneDriveRoleDef.FoRead) return 1;
+            return 0;
         }
     }
 }
