@@ -297,10 +297,9 @@ namespace mireza.Migration.SharePoint.Common
                 {
                     _oneDriveCsom.GetSubSiteCollections(site.Url, subItems);
 
-                    // This filter tests the parent site's URL, not each subsite's. The parent was
-                    // just added above, so whether any subsite passes depends on what
-                    // AddUserConfiguration stores in ExportName.
-                    foreach (var subTeam in subItems.Where(u => !sitesWithAccessDenied.Any(uu => uu.ExportName.Equals(site.Url, StringComparison.OrdinalIgnoreCase))))
+                    // This filter tests each subsite's URL, so subsites that are already listed
+                    // are skipped.
+                    foreach (var subTeam in subItems.Where(u => !sitesWithAccessDenied.Any(uu => uu.ExportName.Equals(u.Key, StringComparison.OrdinalIgnoreCase))))
                     {
                         SharePointTeamSiteHelper.AddUserConfiguration(_config.Configuration, sitesWithAccessDenied, subTeam.Value);
                     }
