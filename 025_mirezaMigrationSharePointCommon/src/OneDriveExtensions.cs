@@ -202,8 +202,7 @@ namespace mireza.Migration.SharePoint.Common {
                 stringBuilder.Append(item.HasUniqueRoleAssignments);
 
                 if (item["File_x0020_Size"] != null) {
-                    DateTime listItemLastModified = Convert.ToDateTime(item["File_x0020_Size"]);
-                    stringBuilder.Append(listItemLastModified.Ticks);
+                    stringBuilder.Append(item["File_x0020_Size"]);
                 }
 
                 stringBuilder.Append(Acls(sharePointItem.SharePointRoleAssignment));
