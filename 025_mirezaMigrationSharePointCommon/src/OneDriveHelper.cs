@@ -82,8 +82,8 @@ namespace mireza.Migration.SharePoint.Common
                 return sharePointAdminUrl;
             }
 
-            // Uses the private pattern check, not StringUtil.IsValidUrl, so a configured admin URL
-            // is taken as-is only when it matches that pattern and contains "sharepoint.com".
+            // Uses the private URL check, not StringUtil.IsValidUrl, so a configured admin URL
+            // is taken as-is only when it passes that check and contains "sharepoint.com".
             bool isGoodUrl = !string.IsNullOrEmpty(sharePointAdminUrl) &&
                              IsValidUrl(sharePointAdminUrl.ToLower()) &&
                              sharePointAdminUrl.ToLower().Contains(@"sharepoint.com");
@@ -171,8 +171,8 @@ namespace mireza.Migration.SharePoint.Common
                             }
 
                             adminUrl = @"https://" + adminDomain + @"-admin." + onmicrosoftDomain;
-                            // The URL is accepted only when it matches the private IsValidUrl
-                            // pattern, not when it is a well-formed URL; on a mismatch the next
+                            // The URL is accepted only when it passes the private IsValidUrl
+                            // check as an absolute http or https URL; otherwise the next
                             // candidate domain is tried.
                             if (IsValidUrl(adminUrl))
                             {
@@ -185,7 +185,7 @@ namespace mireza.Migration.SharePoint.Common
                 }
             }
 
-            // Empty when no candidate produced a URL that passed the pattern check.
+            // Empty when no candidate produced a URL that passed the URL check.
             return adminUrl;
         }
 
@@ -463,10 +463,9 @@ namespace mireza.Migration.SharePoint.Common
 
         static private bool IsValidUrl(string url)
         {
-            // This is a pattern match on "_", any character, "admin@" and optional digits; it does
-            // not check URL syntax, so well-formed https addresses normally fail it.
-            Regex r = new Regex("_.admin@([0-9]*)");
-            return r.Match(url).Success;
+            // Accepts an absolute, well-formed http or https URL.
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) &&
+                   (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
         }
 
         /// <summary>
