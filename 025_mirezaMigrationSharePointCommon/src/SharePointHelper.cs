@@ -203,9 +203,9 @@ namespace mireza.Migration.SharePoint.Common
                 foreach (var field in fields)
                 {
                     var attrIsFacetField = field.Attribute("IsFacetField");
-                    // Only fields that carry an IsFacetField attribute set to something other than
-                    // "True" go on; a field without the attribute is always skipped.
-                    if (attrIsFacetField == null || attrIsFacetField.Value == bool.TrueString)
+                    // Fields whose IsFacetField attribute is "True" are skipped; a field without the
+                    // attribute goes on.
+                    if (attrIsFacetField != null && attrIsFacetField.Value == bool.TrueString)
                     {
                         continue;
                     }
@@ -229,7 +229,7 @@ namespace mireza.Migration.SharePoint.Common
                     var readOnly = field.Attribute("ReadOnly")?.Value;
                     var sealed1 = field.Attribute("Sealed")?.Value;
 
-                    if (bool.TryParse(readOnly, out bool readOnlyBool) && !readOnlyBool)
+                    if (bool.TryParse(readOnly, out bool readOnlyBool) && readOnlyBool)
                     {
                         continue;
                     }
