@@ -618,7 +618,7 @@ public abstract class SharePointOnlineServiceBase
                     ListItemId = list.Id,
                     Size = 0,
                     ListUniqueId = _documentListUniqueId,
-                    ParentId = parent?.ParentId ?? _migrationApiConfiguration.RootFolderId.ToString(),
+                    ParentId = parent?.Id ?? _migrationApiConfiguration.RootFolderId.ToString(),
                     DocumentOriginalLocation = String.Empty,
                     Hash = String.Empty,
                     IsOriginalLocation = true
