@@ -314,7 +314,7 @@ namespace mireza.Migration.SharePoint.Common
           if (peoplePickerList.Count == 0)
           {
             m_logger.Trace("Skipped since permissions empty");
-            return;
+            continue;
           }
 
           var peoplePickerListJson = Newtonsoft.Json.JsonConvert.SerializeObject(peoplePickerList);
