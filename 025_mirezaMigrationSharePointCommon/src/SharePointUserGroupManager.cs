@@ -441,7 +441,7 @@ namespace mireza.Migration.SharePoint.Common {
                         var isHidden = user.FieldValues[Constants.IsHiddenInUi];
                         // A user is skipped when the hidden flag is present and is not a parsable
                         // false; only an explicit false or a null value lets the user through.
-                        if (isHidden != null && (!Boolean.TryParse(isHidden.ToString(), out var parse) || !parse))
+                        if (isHidden != null && (!Boolean.TryParse(isHidden.ToString(), out var parse) || parse))
                         {
                             continue;
                         }
