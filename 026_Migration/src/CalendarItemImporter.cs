@@ -38,9 +38,22 @@ internal sealed class CalendarItemImporter : CategoryAssignerBase
         foreach( TableEntry entry in entries )
         {
             item = new InternalTask( configuration, userDbName );
-            item.Load( entry.Id );
-            //handle this item
-            FolderId calendarId = FolderResolver.GetTasksFolder( item.CalendarName );
+            FolderId calendarId;
+            try
+            {
+                item.Load( entry.Id );
+                //handle this item
+                calendarId = FolderResolver.GetTasksFolder( item.CalendarName );
+            }
+            catch( Exception ex )
+            {
+                ItemResultsHelper.ProcessResults( configuration, localRepository, status,
+                    new BatchResult[ ]{new BatchResult( entry.Id, 500
+                    , ex.Message, string.Format(ResourceTextLookup.LookupString( -1681631053 ), item.Title), null,null)},
+                    MessageType.Appointment
+                    , userDbName );
+                continue;
+            }
 
             // Each entry catches its own errors, so one bad entry does not stop the rest.
             ProcessCalendarEntry( item, status, localRepository, calendarId );
