@@ -134,13 +134,14 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
             return;
         }
 
-        // The history check comes before the in-run set, so a key found in history is never added
-        // to allExportedContactIds; later member lookups then treat it as not exported.
+        // The history check comes before the in-run set; a key found in history is still added
+        // to allExportedContactIds so later member lookups treat it as exported.
         if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _userId, id))
         {
             logger.Debug("skip already exported item={0}", id);
             ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, id, _userId,
                 MessageType.Contact, true, true);
+            this.allExportedContactIds.Add(id);
             return;
         }
 
@@ -345,10 +346,9 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
                     // every other member gets a contact key.
                     item = (member.Type == MailboxType.PrivateDL) ? GroupImportMessage.FormatItemId(member.ItemId, _userId) : ContactImportMessage.FormatContactKey(member.ItemId.Id, _userId);
                     logger.Debug("StoreGroupMembers member gal-id={0}", member.EmailAddress, item);
-                    // For a PrivateDL member this check looks at contact ids and so is always
-                    // false; its GetContact call can then fail, which sends it down the email
-                    // path.
-                    if (!allExportedContactIds.Contains(item))
+                    // For a PrivateDL member this check looks at group ids; an unknown one goes
+                    // to GetContact, which can fail and send it down the email path.
+                    if (member.Type == MailboxType.PrivateDL ? !allExportedGroupIds.Contains(item) : !allExportedContactIds.Contains(item))
                     {
                         logger.Debug("group member not exported: {0} {1}", member.EmailAddress, member.ItemId.Id);
                         try
