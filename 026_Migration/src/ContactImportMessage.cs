@@ -941,7 +941,7 @@ sealed class ContactImportMessage : ImportMessageBase
 
         if (!string.IsNullOrEmpty(internalContact.HtmlComments))
         {
-            message.GetContact().Body = new Body(internalContact.Comments, BodyType.Html);
+            message.GetContact().Body = new Body(internalContact.HtmlComments, BodyType.Html);
         }
         else if (!string.IsNullOrEmpty(internalContact.Comments))
         {
