@@ -32,8 +32,7 @@ abstract class ExchangmeltaLiaExporter : ItemExporterBase
     /// <summary>
     /// differentRestriction, when given, replaces defaultRestriction only for Sent Items. A
     /// non-empty filename switches the search to the configured OFFICEMAIL query. In that mode only
-    /// the first page is read, because the paging loop below ignores the query and uses the
-    /// restriction instead.
+    /// the first page is read; the paging loop below, which pages by the restriction, is skipped.
     /// </summary>
     protected void ExportFolderItems(UserStatistics userStatistics, List<ExchangmeltaLia> folders, List<PropertyPath> propertyPaths, Restriction defaultRestriction, Restriction differentRestriction, ItemCallback output, string filename)
     {
@@ -92,7 +91,7 @@ abstract class ExchangmeltaLiaExporter : ItemExporterBase
                     output(item, userStatistics, folder);
                 }
 
-                while (response.IncludesLastItemInRange == false)
+                while (response.IncludesLastItemInRange == false && string.IsNullOrWhiteSpace(filename))
                 {
                     Log.Debug("Doing paging to retrieve next 100 - IndexedPagingOffset: {0}", response.IndexedPagingOffset);
                     pageView = new IndexedPageView(response.IndexedPagingOffset)
