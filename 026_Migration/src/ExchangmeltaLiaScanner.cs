@@ -1445,7 +1445,8 @@ internal sealed class ExchangmeltaLiaScanner
 						CacheImportFolder(ResourceTextLookup.LookupString(-1681595900), folder.FolderId, GetDraftsFolderName());
 					}
 					text = ResourceTextLookup.LookupString(-1681595900);
-					AddToFoldersToMigrate(folder.FolderId, BasicFolderType.Drafts, string.Empty);
+					basicFolderType = BasicFolderType.Drafts;
+					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
 				else if (IsRootFolder(folder, GetDeletedItemsFolderId(), GetDeletedItemsFolderName()))
 				{
