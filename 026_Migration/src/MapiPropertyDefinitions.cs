@@ -258,7 +258,7 @@ internal sealed class MapiPropertyDefinitions
 
 	public static readonly PropertyId PropertyId10 = new PropertyId
 	{
-		Set = StandardPropertySet.Appointment,
+		Set = StandardPropertySet.Meeting,
 		Id = 10,
 		Type = MapiPropertyType.Boolean
 	};
