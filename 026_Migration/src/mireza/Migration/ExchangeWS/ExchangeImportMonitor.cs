@@ -1001,12 +1001,12 @@ namespace mireza.Migration.ExchangeWS
                 return;
             }
 
-            // The Exchange importer is assumed to exist here; it is null when PreProcess skipped
-            // Exchange setup for a non-OneDrive user.
+            // The Exchange importer is null when PreProcess skipped Exchange setup for a
+            // non-OneDrive user; the calendar import is then skipped.
             Log.Debug("Skipping process calendar (already done on pre-process step)");
             CheckException();
             PreProcess(statistics);
-            _exchangeWsUserImporter.ImportCalendars(User, statistics, _folderScanner, _categoryManager);
+            _exchangeWsUserImporter?.ImportCalendars(User, statistics, _folderScanner, _categoryManager);
         }
 
         public void ProcessSites(IUserStatistics statistics)
@@ -1024,7 +1024,7 @@ namespace mireza.Migration.ExchangeWS
             Log.Debug("Skipping process tasks (already done on pre-process step)");
             CheckException();
             PreProcess(statistics);
-            _exchangeWsUserImporter.ImportTasks(User, statistics, _folderScanner, _categoryManager);
+            _exchangeWsUserImporter?.ImportTasks(User, statistics, _folderScanner, _categoryManager);
         }
 
         public void ProcessContacts(IUserStatistics statistics, bool systemAddressBook)
@@ -1037,7 +1037,7 @@ namespace mireza.Migration.ExchangeWS
             Log.Debug("Start processing contact");
             CheckException();
             PreProcess(statistics);
-            _exchangeWsUserImporter.ImportContacts(User, statistics, _folderScanner);
+            _exchangeWsUserImporter?.ImportContacts(User, statistics, _folderScanner);
         }
 
         public void ProcessUserItems(IUserStatistics statistics)
@@ -1105,7 +1105,7 @@ namespace mireza.Migration.ExchangeWS
             Log.Debug("Skipping process notes (already done on pre-process step)");
             CheckException();
             PreProcess(statistics);
-            _exchangeWsUserImporter.ImportNotes(User, statistics, _folderScanner, _categoryManager);
+            _exchangeWsUserImporter?.ImportNotes(User, statistics, _folderScanner, _categoryManager);
         }
 
         public void ProcessDocument(string id, IUserStatistics statistics)
