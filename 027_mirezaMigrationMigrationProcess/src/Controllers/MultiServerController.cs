@@ -254,9 +254,8 @@ namespace mireza.Migration.MigrationProcess.Controllers
                 // continuation are not caught by the surrounding catch.
                 this._primaryMigrationServiceClient.Start(migrationRequest).ContinueWith((data) =>
                 {
-                    // If Start returns false, MigrationRequestInProgress stays true and no polling
-                    // timer is created.
-                    if (data.Result)
+                    // If Start fails or returns false, no polling timer is created.
+                    if (!data.IsFaulted && !data.IsCanceled && data.Result)
                     {
                         MigrationRequestInProgress = false; // ignore request - continue normal work - query service
 
@@ -264,6 +263,12 @@ namespace mireza.Migration.MigrationProcess.Controllers
                         _dbAccess = DbAccessFactory.Create(_configuration, typeof(UserStatistics), Constants.UserConfigurationTableName, false, true, false);
 
                         _checkMigrationStatusTimer = new Timer(CheckMigrationProcessState, null, 2500, 2500);
+                    }
+                    else
+                    {
+                        MigrationRequestInProgress = false;
+
+                        _logger.Error(data.Exception, "Unable to start migration service.");
                     }
                     return;
                 });
