@@ -236,9 +236,9 @@ namespace mireza.Migration.MigrationProcess.Controllers
         /// </summary>
         public int CurrentlyProcessingItemsCount
         {
-            // This is read without taking _dictionaryLock, while the supervision thread changes
-            // the dictionary under it.
-            get => _processes.Count;
+            // This is read under _dictionaryLock, which the supervision thread also holds while
+            // it changes the dictionary.
+            get { lock (_dictionaryLock) { return _processes.Count; } }
         }
 
         /// <summary>
@@ -249,7 +249,13 @@ namespace mireza.Migration.MigrationProcess.Controllers
             get
             {
                 var itemList = new List<SecondaryServiceProcessingItem>();
-                foreach (var item in _processes)
+                List<KeyValuePair<string, Process>> snapshot;
+                lock (_dictionaryLock)
+                {
+                    snapshot = _processes.ToList();
+                }
+
+                foreach (var item in snapshot)
                 {
                     var processItem = new SecondaryServiceProcessingItem
                     {
