@@ -936,6 +936,11 @@ namespace mireza.Migration.MigrationProcess.Controllers
         /// </summary>
         private void EnsureStatisticsValitity(UserStatistics userStatistics)
         {
+            if (userStatistics == null)
+            {
+                return;
+            }
+
             var now = DateTime.UtcNow;
             if (string.IsNullOrEmpty(userStatistics.ImportEndTime))
             {
