@@ -342,12 +342,16 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
                 foreach (T itemResult in items)
                 {
                     StringBuilder sb = new StringBuilder();
+                    sb.AppendQuotedComma(string.Empty); // Type: ItemResult has none
                     sb.AppendQuotedComma(itemResult.DetailedType);
                     sb.AppendQuotedComma(itemResult.Code.ToString());
                     sb.AppendQuotedComma(itemResult.Id);
                     sb.AppendQuotedComma(Escape(itemResult.Reason));
+                    sb.AppendQuotedComma(string.Empty); // FilePath: ItemResult has none
                     sb.AppendQuotedComma(itemResult.UserId);
                     sb.AppendQuotedComma(Escape(itemResult.Details));
+                    sb.AppendQuotedComma(string.Empty); // AdditionalInfo: ItemResult has none
+                    sb.AppendQuotedComma(string.Empty); // ParentId: ItemResult has none
                     file.WriteLine(sb.ToString());
                     writtenCount++;
                 }
