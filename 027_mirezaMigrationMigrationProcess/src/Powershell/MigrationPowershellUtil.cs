@@ -95,7 +95,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
             var result = new PowershellExecuteResult(true);
             if ((configuration != null) && configuration.IsExchangeWsImport())
             {
-                result = MigrationPowershellUtil.TryRunInitScript(configuration, checkUsersOnly, isImport);
+                result = MigrationPowershellUtil.TryRunInitScript(configuration, checkUsersOnly, configuration.ExchangeWsCreateUsers, isImport);
             }
 
             return result;
@@ -322,7 +322,7 @@ namespace mireza.Migration.MigrationProcess.Powershell
         {
             if ((configuration != null) && configuration.IsExchangeWsImport())
             {
-                MigrationPowershellUtil.TryRunFinalizeScript(configuration, checkUsersOnly, isImport);
+                MigrationPowershellUtil.TryRunFinalizeScript(configuration, checkUsersOnly, configuration.ExchangeWsCreateUsers, isImport);
             }
         }
 
