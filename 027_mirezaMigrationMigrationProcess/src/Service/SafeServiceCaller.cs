@@ -38,13 +38,22 @@ namespace mireza.Migration.MigrationProcess.Service
         {
             ServiceCallResult<T> result;
 
-            if (this.IsMethodInReentranceFilter(name))
+            bool inFilter;
+            lock (SyncObject)
+            {
+                inFilter = this.IsMethodInReentranceFilter(name);
+                if (!inFilter)
+                {
+                    this.AddToReentranceFilter(name);
+                }
+            }
+
+            if (inFilter)
             {
                 result = new ServiceCallResult<T> { State = ServiceCallState.InProgress };
             }
             else
             {
-                this.AddToReentranceFilter(name);
                 result = service();
                 this.RemoveFromReentranceFilter(name);
             }
