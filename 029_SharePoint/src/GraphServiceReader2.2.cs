@@ -364,10 +364,9 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         {
             var configuration = new InternalObjectCache(configurationResolver.Configuration);
             configuration.UserId = configurationResolver.AdminUserName;
-            // The cache entry is keyed by the admin user name and the direction only, not by the
-            // user id passed in, so every user id asked for under one direction shares one cached
-            // list.
-            configuration.Id = string.Format("{0}_{1}", "getOwnedObjectsList", direction);
+            // The cache entry is keyed by the admin user name, the direction and the user id passed
+            // in, so each user id keeps its own cached list.
+            configuration.Id = string.Format("{0}_{1}_{2}", "getOwnedObjectsList", direction, userIdParam1);
             var cachedOwnedObject = configuration;
             cachedOwnedObject.Load("getOwnedObjectsList");
 
