@@ -544,8 +544,8 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
                 // The window is a filter on the messages' last change; the model is the licensing model.
                 requestConfiguration.QueryParameters.Filter = "lastModifiedDateTime gt " + startDateRaw + " and lastModifiedDateTime lt " + endDateRaw;
                 requestConfiguration.QueryParameters.Model = mode == TeamsApiLicensingModelType.A ? "A" : "B";
-                // With the default pageSize of 0, Top is sent as 0 rather than being left out.
-                requestConfiguration.QueryParameters.Top = pageSize;
+                // With the default pageSize of 0, Top is left out so the server default applies.
+                requestConfiguration.QueryParameters.Top = pageSize > 0 ? pageSize : null;
             })
         );
     }
