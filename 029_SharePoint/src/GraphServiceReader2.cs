@@ -304,7 +304,10 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         var pageIterator = PageIterator<DirectoryObject, DirectoryObjectCollectionResponse>
             .CreatePageIterator(this.GetApplicationClient(), response, result =>
             {
-                results.Add(result.Id);
+                if (groupToCheck.Contains(result.Id, StringComparer.OrdinalIgnoreCase))
+                {
+                    results.Add(result.Id);
+                }
                 return true;
             });
 
@@ -354,7 +357,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
                 {
                     r.Headers.Add("ConsistencyLevel","eventual");
                     r.QueryParameters.Select =
-                        new[] {nameof(Group.DisplayName).ToCamelCase(), nameof(Group.Id).ToCamelCase(), nameof(Group.ProxyAddresses).ToCamelCase()};
+                        new[] {nameof(Group.DisplayName).ToCamelCase(), nameof(Group.Id).ToCamelCase(), nameof(Group.ProxyAddresses).ToCamelCase(), nameof(Group.GroupTypes).ToCamelCase()};
                     
                     if (!string.IsNullOrEmpty(email))
                     {
@@ -383,6 +386,8 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             {
                 throw new MicrosoftGroupTeamException($"The search on Graph did not return a unified group. Please verify.");
             }
+
+            results.RemoveAll(r => r.GroupTypes == null || !r.GroupTypes.Contains("Unified", StringComparer.OrdinalIgnoreCase));
         }
 
         return results;
@@ -407,7 +412,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
                     nameof(User.Mail).ToCamelCase(), nameof(User.Id).ToCamelCase(), nameof(User.DisplayName),"ProvisionedPlans"
                 };
 
-                r.QueryParameters.Filter = $"\"{property}:{query}\"";
+                r.QueryParameters.Search = $"\"{property}:{query}\"";
             }));
 
         var pageIterator = PageIterator<User, UserCollectionResponse>
@@ -457,6 +462,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
             r.Headers.Add("ConsistencyLevel", "eventual");
             r.QueryParameters.Top = 999;
             r.QueryParameters.Filter = $"accountEnabled eq true and displayName ne 'On-Premises Directory Synchronization Service Account'";
+            r.QueryParameters.Count = true;
             r.QueryParameters.Select = new[]
             {
                 nameof(User.Mail), nameof(User.Id), nameof(User.DisplayName), "Country", nameof(User.ProxyAddresses),
@@ -537,7 +543,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         {
             options.Headers.Add("ConsistencyLevel", "eventual");
             options.QueryParameters.Filter = filter;
-            options.QueryParameters.Select = new []{"displayName","DisplayName","Mail","UserPrincipalName","ProxyAddresses","Id"};
+            options.QueryParameters.Select = new []{"displayName","DisplayName","Mail","ProxyAddresses","Id"};
         }));
 
         var cnt = 0;
