@@ -246,7 +246,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
             // the load and the call is repeated. This path does not increment RetryCount, so it is
             // not limited by the configured retry budget. A second failure with the same message
             // reaches the retry branch because the flag is already false.
-            if (ex.Message.Contains("The property or method"))
+            if (ex.Message.Contains("The property or method") && getItemArgs.IncludeDescriptionColumn)
             {
                 getItemArgs.IncludeDescriptionColumn = false;
 
