@@ -93,10 +93,10 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                     clientContext.Load(uploadingFile, pFile => pFile.ListItemAllFields, pFile => pFile.ServerRelativeUrl, pFile => pFile.Versions, pFile => pFile.LinkingUrl, pFile => pFile.ServerRelativePath, pFile => pFile.UniqueId, pFile => pFile.Length);
                     clientContext.ExecuteQuery();
 
-                    // StartUpload always receives the full 10 MB buffer. This is reached only when
+                    // StartUpload receives only the bytes read into the buffer. This is reached only when
                     // the file is larger than one chunk, so the first read fills the buffer unless
                     // the stream returns short reads.
-                    using (MemoryStream memoryStream2 = new(buffer))
+                    using (MemoryStream memoryStream2 = new(buffer, 0, bytesRead))
                     {
                         var startUploadResult = uploadingFile.StartUpload(spUploadSessionId, memoryStream2);
                         clientContext.ExecuteQuery();
@@ -120,7 +120,14 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                 }
                 else
                 {
-                    ContinueUploadChunk(destinationConnectionId, ref clientContext, spUploadSessionId, ref uploadingFile, ref buffer, ref lastOffset, resource, 0);
+                    var chunkBuffer = buffer;
+                    if (bytesRead < buffer.Length)
+                    {
+                        chunkBuffer = new byte[bytesRead];
+                        Array.Copy(buffer, 0, chunkBuffer, 0, bytesRead);
+                    }
+
+                    ContinueUploadChunk(destinationConnectionId, ref clientContext, spUploadSessionId, ref uploadingFile, ref chunkBuffer, ref lastOffset, resource, 0);
                 }
 
                 logger2.Trace("uploading {lastOffset} chunk {fileSize} to {sharepointResource} chunk", lastOffset, spUploadSessionId);
