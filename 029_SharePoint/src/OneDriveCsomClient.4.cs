@@ -396,6 +396,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
             {
                 var groups = clientContext.Web.SiteGroups;
                 clientContext.Load(groups);
+                clientContext.Load(groups, gs => gs.Include(g => g.Owner.LoginName));
 
                 clientContext.ExecuteQuery();
                 var resultList = new System.Collections.Generic.List<mireza.Migration.Core.OneDriveSharePoint.GroupCsom>();
