@@ -350,8 +350,8 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                 {
                     var uri = new Uri(doc.StreamLocation);
                     // FromDecodedUrl expects a decoded path, so the percent escapes in the stream
-                    // location are removed first. Any query string is kept in the path.
-                    var resourcePath = ResourcePath.FromDecodedUrl(HttpUtility.UrlDecode(uri.PathAndQuery));
+                    // location are removed first. Any query string is left out of the path.
+                    var resourcePath = ResourcePath.FromDecodedUrl(Uri.UnescapeDataString(uri.AbsolutePath));
                     file = context.Web.GetFileByServerRelativePath(resourcePath);
                 }
                 else
