@@ -104,6 +104,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
         ThrowIf.Argument.IsEmpty(sessionAccessToken, nameof(sessionAccessToken));
         ThrowIf.Argument.IsEmpty(createOrUpdateListId, nameof(createOrUpdateListId));
 
+        int committed = 0;
         try
         {
             logger2.Trace("Bulk Insert Items to Target List (id) {0}", createOrUpdateListId);
@@ -123,11 +124,17 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                 }
 
                 // start adding bulk items to list
+                int queued = 0;
                 foreach (var importItem in bulkValues)
                 {
+                    // The previous item's requests, an update included, are sent before this
+                    // item's lookup, so a failure leaves only the items not yet committed.
+                    context.ExecuteQuery();
+                    committed = queued;
+                    queued++;
                     // Errors caught here are only those raised while queuing requests on the
-                    // client; server-side failures for any item surface at the single ExecuteQuery
-                    // below.
+                    // client; server-side failures for an item surface at the ExecuteQuery that
+                    // follows it.
                     try
                     {
                         if (overwrite)
@@ -140,6 +147,15 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                             {
                                 // an existing item, get item
                                 ListItem targetItem = targetList.GetItemById(currentItemId);
+                                context.Load(targetItem, t => t.Id);
+                                try
+                                {
+                                    context.ExecuteQuery();
+                                }
+                                catch (ServerException)
+                                {
+                                    targetItem = null;
+                                }
 
                                 if (targetItem != null)
                                 {
@@ -204,9 +220,9 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                     this.HandleWebException(sessionAccessToken, retryCount, we, null, null, null);
                 }
 
-                // A retry replays the whole batch with the same overwrite flag and the incremented
-                // count, then returns so the exception is not rethrown.
-                this.BulkInsertListItems(sessionAccessToken, createOrUpdateListId, bulkValues, overwrite, retryCount);
+                // A retry replays the items not yet committed with the same overwrite flag and the
+                // incremented count, then returns so the exception is not rethrown.
+                this.BulkInsertListItems(sessionAccessToken, createOrUpdateListId, bulkValues.Skip(committed).ToList(), overwrite, retryCount);
                 return;
             }
 
