@@ -180,14 +180,17 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
 					Owner = owner,
 					Template = "STS#0"
 				};
-				var siteCreation = tenant.CreateSite(siteProps);
+				var siteCreation = retryCount > 0 && TeamSiteExists(clientContext, tenant, tenantUrl) ? null : tenant.CreateSite(siteProps);
 				clientContext.Load(tenant);
-				clientContext.Load(siteCreation, c => c.IsComplete);
+				if (siteCreation != null)
+				{
+					clientContext.Load(siteCreation, c => c.IsComplete);
+				}
 				clientContext.ExecuteQuery();
 				// Site creation runs on the server asynchronously. This loop polls IsComplete
 				// every 30 seconds with no upper bound, so a creation that never finishes blocks
 				// this thread forever.
-				while (!siteCreation.IsComplete)
+				while (siteCreation != null && !siteCreation.IsComplete)
 				{
 					Thread.Sleep(30000);
 					siteCreation.RefreshLoad();
@@ -210,13 +213,28 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
 				{
 					HandleWebException(siteUrl, retryCount, webException, null, null, null);
 				}
-				// A retry calls CreateSite again for the same tenantUrl. This includes the case
-				// where the failure happened during polling or SetSiteAdmin, after the site was
-				// already requested.
+				// A retry calls CreateSite again for the same tenantUrl only when that site does
+				// not exist yet, so a failure during polling or SetSiteAdmin does not request it
+				// a second time.
 				CreateTeamSite(siteUrl, tenantUrl, title, owner, retryCount);
 				return;
 			}
 			throw CreateMigrationException(ex);
+		}
+	}
+
+	private static bool TeamSiteExists(ClientContext clientContext, Microsoft.Online.SharePoint.TenantAdministration.Tenant tenant, string url)
+	{
+		try
+		{
+			var siteProperties = tenant.GetSitePropertiesByUrl(url, false);
+			clientContext.Load(siteProperties);
+			clientContext.ExecuteQuery();
+			return true;
+		}
+		catch (ServerException)
+		{
+			return false;
 		}
 	}
 

@@ -338,6 +338,18 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
             return new SPOSitePropertiesEnumerable(Context, () => SpStore.SiteCollections(host).Select(u => new SiteProperties(Context, u, host)));
         }
 
+        /// <summary>The site collection at the url; a url with no site fails the query.</summary>
+        public SiteProperties GetSitePropertiesByUrl(string url, bool includeDetail)
+        {
+            var uri = new Uri(url);
+            Context.Enqueue(() =>
+            {
+                if (!System.IO.File.Exists(Path.Combine(SpStore.Dir(uri.Host, uri.AbsolutePath), SpStore.WebFile)))
+                    throw new ServerException("Cannot get site " + url + ".", "Microsoft.Online.SharePoint.Common.SpoNoSiteException", -1);
+            });
+            return new SiteProperties(Context, uri.AbsolutePath, uri.Host);
+        }
+
         public SpoOperation CreateSite(SiteCreationProperties properties)
         {
             var uri = new Uri(properties.Url);
