@@ -104,8 +104,8 @@ class SharePointRequestBase
 		{
 			return;
 		}
-		// Any restricted status code given makes the failure final, ahead of all other checks.
-		if (restrictedStatusCodes != null && restrictedStatusCodes.Count() > 0)
+		// A response status found in the restricted list makes the failure final, ahead of all other checks.
+		if (restrictedStatusCodes != null && restrictedStatusCodes.Count() > 0 && webException.Response is HttpWebResponse && restrictedStatusCodes.Contains(((HttpWebResponse)webException.Response).StatusCode))
 		{
 			logger.Debug(Localization.RetryThrottled, url, string.Join(", ", restrictedStatusCodes.Select((statusCode) => statusCode)));
 			throw CreateMigrationException(webException);
@@ -125,7 +125,7 @@ class SharePointRequestBase
 		var responseCode = ((HttpWebResponse)webException.Response).StatusCode;
 
 		//Execute handling
-		if (retryStatusCodes != null && retryStatusCodes.Count() > 0)
+		if (retryStatusCodes != null && retryStatusCodes.Count() > 0 && retryStatusCodes.Contains(responseCode))
 		{
 			logger.Debug(Localization.RetryTransient, url, string.Join(", ", retryStatusCodes.Select((statusCode) => statusCode)));
 			ExponentialDelayHelper.ExponentialDelay(retryCount, url, webException);
