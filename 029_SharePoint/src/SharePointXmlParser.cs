@@ -115,7 +115,7 @@ internal sealed class SharePointXmlParser
 
         var item = new InternalSharePointItem(config, listServerRelativeUrl);
         //Dealing with the strangeness in the XML where we want the second part of: 3;#SharePoint:Document or 4;#SharePoint:Folder
-        var pathPrefix = node.ChildNodes[i].Attributes["ows_FileRef"].Value;
+        var pathPrefix = node.ChildNodes[i].Attributes["ows_ID"].Value;
 
         var createDate = node.ChildNodes[i].Attributes["ows_Created"].Value;
         var fsTypeValue = node.ChildNodes[i].Attributes["ows_FSObjType"].Value;
@@ -165,7 +165,7 @@ internal sealed class SharePointXmlParser
         // Braces are removed and the text lower-cased so ids match however the server formats the
         // GUID.
         item.UniqueId = uniqueId.Trim(new char[] { '{', '}' }).ToLower();
-        var id = GetValue(node.ChildNodes[i].Attributes["ows_FileRef"].Value, pathPrefix);
+        var id = GetValue(node.ChildNodes[i].Attributes["ows_ID"].Value, pathPrefix);
         // Convert.ToInt32 throws if the value left after GetValue is not numeric.
         item.ItemId = Convert.ToInt32(id);
         item.AclItems = new List<AclItem>();
