@@ -63,7 +63,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 requestConfiguration.Options = new List<IRequestOption>
                 {
-                   CreateRetryOption("AddGroupOwner", 10, null, null)
+                   CreateRetryOption("AddGroupOwner", 10, expectedHttpStatusCodes, null)
                 };
             }));
         }
@@ -818,11 +818,11 @@ namespace mireza.Migration.SharePoint.Common
                             {
                                 throw new MicrosoftGroupTeamException("Response is not a correct channel url");
                             }
-                            // The offset 8 skips only "/channels", leaving "/('<id>')" or "/<id>";
+                            // The offset skips the whole "/channels/" segment, leaving "('<id>')" or "<id>";
                             // the Trim below then strips the surrounding parentheses and quotes. A
                             // leading slash is not among the trimmed characters, so a result that
                             // still starts with '/' keeps it.
-                            resultChannelId = tempId.Substring(indexof + 8);
+                            resultChannelId = tempId.Substring(indexof + "/channels/".Length);
 
                             // Trim removes these characters only at the two ends, so "('19:abc')"
                             // becomes "19:abc" while characters inside the id stay untouched.
