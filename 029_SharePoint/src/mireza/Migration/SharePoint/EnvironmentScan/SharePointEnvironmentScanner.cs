@@ -558,7 +558,7 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
 
             SharePointOneDriveEnvironmentScanUnit unit = new SharePointOneDriveEnvironmentScanUnit(validationResult)
             {
-                Inheritance = spoDocumentFolder.HasUniqueRoleAssignments ? "Inheritance" : "Unique",
+                Inheritance = spoDocumentFolder.HasUniqueRoleAssignments ? "Unique" : "Inheritance",
                 Library = library.Title,
                 UserId = context.ExportName,
                 IsCheckedOut = spoDocumentFolder.CheckOutType != CheckOutTypeNone,
