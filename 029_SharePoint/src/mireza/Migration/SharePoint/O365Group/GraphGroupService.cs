@@ -34,7 +34,7 @@ namespace mireza.Migration.SharePoint.O365Group
 		public void TestO365Group(string o365GroupEmail, bool checkIsSharePointTestShouldRun)
 		{
 			IGraphServiceFactory graphService = new GraphServiceFactory();
-			var result = graphService.CreateServiceReader(new ConfigurationResolver(_configuration, false, checkIsSharePointTestShouldRun, true)).GetInternalGroupByEmail(o365GroupEmail);
+			var result = graphService.CreateServiceReader(new ConfigurationResolver(_configuration, false, checkIsSharePointTestShouldRun, true))?.GetInternalGroupByEmail(o365GroupEmail);
 
 			// Throws or logs through the helper when the lookup finds no group; a reader is null
 			// when modern authentication is off, which the helper must accept.
