@@ -74,10 +74,8 @@ namespace mireza.Migration.SharePoint.O365Group.Service
                 {
                     await httpResponseMessage.Content.ReadAsByteArrayAsync();
                 }
+                throw;
             }
-
-            // Reached only after an exception; the result is null if the send itself threw.
-            return httpResponseMessage;
         }
 
         /// <summary>
