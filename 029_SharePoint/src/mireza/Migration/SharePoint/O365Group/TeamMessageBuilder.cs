@@ -67,11 +67,10 @@ namespace mireza.Migration.SharePoint.O365Group
         System.Text.RegularExpressions.Regex reAuthorId = new System.Text.RegularExpressions.Regex(@"itemprop=""mri"" itemid=""(.*?)""");
         System.Text.RegularExpressions.Regex reAuthorRead = new System.Text.RegularExpressions.Regex(@"itemprop=""displayName"">(.*?)\</span>");
         /// <summary>
-        /// The rehydrationMessageId group starts with ". ", which needs one character and then a
-        /// space, so a marker written as "|id" with no space after the bar will not match this
-        /// pattern.
+        /// The rehydrationMessageId group takes the characters after the second bar up to the next
+        /// double quote or tag, such as the closing div of the footer.
         /// </summary>
-        System.Text.RegularExpressions.Regex reMelveViaMessageHeaderRegEx = new System.Text.RegularExpressions.Regex(@"MelveViaPrivateChatMessage\|(?<messageEntryId>[^\|]+)\|(?<rehydrationMessageId>. [^""]+)");
+        System.Text.RegularExpressions.Regex reMelveViaMessageHeaderRegEx = new System.Text.RegularExpressions.Regex(@"MelveViaPrivateChatMessage\|(?<messageEntryId>[^\|]+)\|(?<rehydrationMessageId>[^""<]+)");
 
 
 
