@@ -409,6 +409,8 @@ namespace mireza.Migration.SharePoint.O365Group
                             {
                                 continue;
                             }
+
+                            channelMessages = new List<Common.Models.ChannelMessage.Message>();
                         }
 
                         _logger.Debug($"Number of messages for channel {channelDisplayName} = {channelMessages.Count}.");
