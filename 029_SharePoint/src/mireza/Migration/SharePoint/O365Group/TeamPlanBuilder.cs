@@ -533,8 +533,9 @@ namespace mireza.Migration.SharePoint.O365Group
                 string srcAssignmentUpn = srcAssignment.AssignedToEmail;
                 // Source e-mails go through domain replacement so they can be compared with
                 // destination e-mails. Destination e-mails are compared as they are.
-                DomainReplacer.ReplaceDomainAddreses(ref srcAssignmentUpn, DomainReplacementType.AllMatchingIdentities, configuration);
-                srcAssignmentIds.Add(srcAssignmentUpn.ToLower());
+                if (srcAssignmentUpn != null)
+                    DomainReplacer.ReplaceDomainAddreses(ref srcAssignmentUpn, DomainReplacementType.AllMatchingIdentities, configuration);
+                srcAssignmentIds.Add(srcAssignmentUpn?.ToLower());
             }
 
             // Both lists are sorted case-insensitively, so order and letter case do not count as a
@@ -697,22 +698,22 @@ namespace mireza.Migration.SharePoint.O365Group
                 // through the lengths of the new hints.
                 foreach (TeamPlanChecklistItem srcInternalChecklistItem in srcInternalChecklistItems.OrderByDescending(to => to.OrderHint, StringComparer.Ordinal))
                 {
-                    // Keys are item titles, not source ids. A title that is already a key, whether
-                    // it came from the destination or from an earlier source item, is logged and
-                    // skipped. That key keeps the value set above.
-                    if (plannerChecklistItems.AdditionalData.ContainsKey(srcInternalChecklistItem.Title))
+                    // Keys are item titles, not source ids. A title already written by an earlier
+                    // source item is logged and skipped. A destination key with the same title is
+                    // written again with the source item.
+                    if (plannerChecklistItems.AdditionalData.TryGetValue(srcInternalChecklistItem.Title, out object existingItem) && existingItem != null)
                     {
                         Logger.Trace("Ignored checklist item key '{0}' since one already exists.", srcInternalChecklistItem.Title);
                         continue;
                     }
 
-                    plannerChecklistItems.AdditionalData.Add(srcInternalChecklistItem.Title, new PlannerChecklistItem
+                    plannerChecklistItems.AdditionalData[srcInternalChecklistItem.Title] = new PlannerChecklistItem
                     {
                         IsChecked = srcInternalChecklistItem.IsChecked,
                         OdataType = "microsoft.graph.plannerChecklistItem",
                         Title = srcInternalChecklistItem.Title,
                         OrderHint = CalculateOrderHint(orderHint)
-                    });
+                    };
                     // This decrements only after an item is added, so skipped items leave no gap
                     // in the hint lengths.
                     orderHint--;
@@ -862,8 +863,11 @@ namespace mireza.Migration.SharePoint.O365Group
                 if (InternalDocumentRecord.TryFindExistingMigratedDocumentByNameAndBaseOriginalLocation(configuration, sessionUserId, srcReference.Alias, urls) == null)
                     continue;
 
-                // The stored key is the stripped, lowercased URL, not the decoded one. Two source
-                // references that reduce to the same key would collide on Add.
+                // The stored key is the stripped, lowercased URL, not the decoded one. When two
+                // source references reduce to the same key, only the first is kept.
+                if (references.AdditionalData.ContainsKey(url))
+                    continue;
+
                 references.AdditionalData.Add(url, new PlannerExternalReference
                 {
                     OdataType = "microsoft.graph.plannerExternalReference",
