@@ -1152,11 +1152,11 @@ namespace mireza.Migration.SharePoint
                     internalSharePointItem.SharePointRoleAssignment?.Count ?? 0,
                     internalSharePointItem.LibraryIdTitle.Name);
 
-                // Parent seeding continues only when the folder id ends with a reserved string;
-                // any other case throws and is caught below as a warning.
+                // Parent seeding is skipped when the folder id ends with a reserved string; that
+                // case throws and is caught below as a warning.
                 bool isSiteCollectionRoot = SharePointOnlineValidation.ReservedStringList.Any(x =>
                     !string.IsNullOrEmpty(internalFolderId) && internalFolderId.EndsWith(x));
-                if (!isSiteCollectionRoot)
+                if (isSiteCollectionRoot)
                 {
                     throw new SharePointExporterException(
                         "Site Collection root already resolved by default library assignment.");
@@ -1287,9 +1287,9 @@ namespace mireza.Migration.SharePoint
                 if (!isGuidSourceId)
                 {
                     Logger.Warn("Will try to process failed item for List with old export version string which cant process in current migration rules. SourceId: {sourceId}", sourceIdItems.SourceListId);
-                    // The first group whose list id is not a Guid ends the entire retry, including
-                    // groups that have not been processed yet.
-                    return;
+                    // A group whose list id is not a Guid is skipped; the remaining groups are
+                    // still processed.
+                    continue;
                 }
 
                 var library = _oneDriveServiceReader.LibraryLists.FirstOrDefault(l => l.Id == libId);
@@ -1353,8 +1353,8 @@ namespace mireza.Migration.SharePoint
                 return;
             }
 
-            // _listServerRelativeUrl is not refreshed here, so it keeps whatever value was set
-            // earlier.
+            // _listServerRelativeUrl is refreshed here from the library being retried.
+            _listServerRelativeUrl = library.ServerRelativeUrl;
             var isDefault = DefaultOneDriveLibraryHelper.SetDefaultLibrary(library, _configuration, _user);
             this._listDetail = new SharePointDocumentLibrary()
             {
