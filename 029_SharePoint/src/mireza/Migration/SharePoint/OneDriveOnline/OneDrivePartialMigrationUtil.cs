@@ -178,7 +178,7 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
                     _logger.Warn("Item not located {id}", str4);
                     continue;
                 }
-                if (((item.FolderNames != null) && item.FolderNames.Any<string>()) && fList.TryGetValue(item.FolderNames.First<string>(), out InternalDocument document3))
+                if (((item.FolderNames != null) && item.FolderNames.Any<string>()) && fList.TryGetValue(GetFolderKey(item.FolderNames.First<string>()), out InternalDocument document3))
                 {
                     item.ParentFolders = new List<string>
                     {
@@ -204,18 +204,29 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
             {
                 List<string> list2 = (from o in folderName.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                                       select o).ToList<string>();
-                // A non-empty string made only of slashes leaves list2 empty, and Last() then
-                // throws.
-                do
+                // A non-empty string made only of slashes leaves list2 empty and yields no pairs.
+                while (list2.Count > 0)
                 {
                     string folder = list2.Last<string>()?.Trim();
                     list2.RemoveAt(list2.Count - 1);
                     string path = string.Join("/", list2);
                     list.Add(new ValueTuple<string, string>(folder, path));
                 }
-                while (list2.Count > 0);
             }
             return list;
+        }
+
+        /// <summary>
+        /// Returns the fList key of the deepest folder of the given folder name.
+        /// </summary>
+        private static string GetFolderKey(string folderName)
+        {
+            List<(string, string)> paths = SplitPathIntoFolders(folderName);
+            if (paths.Count <= 0)
+            {
+                return folderName;
+            }
+            return string.IsNullOrEmpty(paths[0].Item2) ? (paths[0].Item1 ?? string.Empty) : paths[0].Item2 + "/" + paths[0].Item1;
         }
 
         /// <summary>
