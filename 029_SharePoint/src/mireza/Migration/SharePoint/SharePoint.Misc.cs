@@ -25,9 +25,9 @@ namespace mireza.Migration.SharePoint
             }
             else
             {
-                // With a large retryCount the double overflows int on the cast, so maxSleepTime is
-                // what keeps the sleep bounded.
-                delayTime = (int)(delayTime * Math.Pow(2, retryCount));
+                // With a large retryCount the double is clamped to int range before the cast, so
+                // maxSleepTime is what keeps the sleep bounded.
+                delayTime = (int)Math.Min(delayTime * Math.Pow(2, retryCount), int.MaxValue);
             }
 
             if (ex != null)
