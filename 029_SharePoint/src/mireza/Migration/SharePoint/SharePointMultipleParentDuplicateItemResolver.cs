@@ -62,10 +62,10 @@ namespace mireza.Migration.SharePoint
 					duplicate.Document.Title = originalFileName;
 					duplicate.Document.FileName = originalFileName;
 
-					// The first segment is skipped and the file name appears twice, e.g.
-					// "lib/f/x.txt" gives "/f/x.txt/x.txt"; for a single segment "x.txt" the
-					// result is "//x.txt".
-					duplicate.Path = string.Join(@"/", items.Skip(1)) + @"/" + originalFileName;
+					// The first segment is skipped and the file name appears once, e.g.
+					// "lib/f/x.txt" gives "/f/x.txt"; for a single segment "x.txt" the
+					// result is "/x.txt".
+					duplicate.Path = string.Join(@"/", items.Skip(1).Take(items.Length - 2)) + @"/" + originalFileName;
 					duplicate.Path = duplicate.Path.EnsureStartsWithSlash();
 					remainingDuplicates.Add(new PathInternalDocument(duplicate.Path, duplicate.Document));
 				}
