@@ -666,7 +666,7 @@ namespace mireza.Migration.SharePoint
                                     // match, the last one in enumeration order wins.
                                     foreach (var associatedMySite in _dictionaryAssociatedMySiteUrl)
                                     {
-                                        if (teamsite.Value.SiteUrl.IndexOf(associatedMySite.Key, StringComparison.Ordinal) != -1)
+                                        if ((teamsite.Value.SiteUrl + "/").IndexOf(associatedMySite.Key + "/", StringComparison.Ordinal) != -1)
                                         {
                                             teamsite.Value.UserImportName = _dictionaryAssociatedMySiteUrl[associatedMySite.Key];
                                         }
@@ -726,7 +726,7 @@ namespace mireza.Migration.SharePoint
                         // Row 0 is the header row and is skipped.
                         if (i > 0)
                         {
-                            var htmlNodeCollection2 = htmlNodeCollection[i].SelectNodes("//td");
+                            var htmlNodeCollection2 = htmlNodeCollection[i].SelectNodes("td");
                             var id = htmlNodeCollection[i].Attributes["id"].Value;
                             var text = htmlNodeCollection[i].Attributes["class"].Value;
                             var whoUrl = cleanWebUrl(htmlNodeCollection2[1].InnerText).TrimEnd(new[]
@@ -813,7 +813,7 @@ namespace mireza.Migration.SharePoint
                     {
                         if (i <= 0)
                             continue;
-                        var htmlNodeCollection3 = htmlNodeCollection2[i].SelectNodes("//td");
+                        var htmlNodeCollection3 = htmlNodeCollection2[i].SelectNodes("td");
                         // The key is the web application URL plus the cleaned managed path from
                         // the first cell, and the value is the content-database id.
                         var text = webApplicationUrlOne.Value + cleanWebUrl(htmlNodeCollection3[0].InnerText);
