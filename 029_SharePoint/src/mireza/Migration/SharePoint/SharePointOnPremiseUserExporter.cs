@@ -67,7 +67,9 @@ namespace mireza.Migration.SharePoint
         {
             // The exporter is built before the batch check, so it exists even when this method
             // returns early.
+            var user = _user;
             InitDocumentExporter(_user.ImportName, _user.ExportName, IsSharedDocumentsExport());
+            _user = user;
 
             //Process Failed Items only if its document migration
             if (!DocumentMigrationBatchAllowed())
