@@ -124,8 +124,8 @@ namespace PoweredBy.MigrationStats
         }
 
         /// <summary>
-        /// Returns how many items entered the index; a record is still written to the file when the
-        /// index rejects its key. Any write error stops the loop and keeps the count reached so
+        /// Returns how many items entered the index; a record whose key the index rejects is cut
+        /// from the file again. Any write error stops the loop and keeps the count reached so
         /// far.
         /// </summary>
         private int AddItemsToDictionary(BinaryWriter fileWriter, Dictionary<long, PersistentHistoryItem> newDic, string domain)
@@ -155,6 +155,10 @@ namespace PoweredBy.MigrationStats
                         catch
                         {
                             _logger.Warn("Will ignore update, unable to add {id} to the masters for {domain}", item.Key, domain);
+                            fileWriter.Flush();
+                            fileWriter.BaseStream.SetLength(position - 8);
+                            fileWriter.BaseStream.Seek(position - 8, SeekOrigin.Begin);
+                            continue;
                         }
 
                         position += 16;
