@@ -266,7 +266,7 @@ public class SqliteBackedMasterDictionaryManager : IMasterDictionaryManager, IDi
         using var command = _connection!.CreateCommand();
         command.CommandText = "SELECT COUNT(*) FROM MigratedItem;";
 
-        return command.ExecuteNonQuery();
+        return Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture);
     }
 
     private void ExecuteNonQuery(string commandText)
