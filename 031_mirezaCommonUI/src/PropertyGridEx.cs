@@ -16,11 +16,15 @@ namespace mireza.Common.UI
             // If the selected item is not a property row, IndexOf gives -1 and the first property
             // gets selected.
             var curGridItem = SelectedGridItem;
+            if (curGridItem == null)
+                return;
             // get root
             var gridRoot = GetGridRoot(curGridItem);
 
             // this fetches items (static time)
             var itemsToBrowse = GetGridItems(gridRoot).ToList();
+            if (itemsToBrowse.Count == 0)
+                return;
 
 
             // determine next
