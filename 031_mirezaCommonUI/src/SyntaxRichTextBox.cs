@@ -62,7 +62,7 @@ namespace mireza.Common.UI
             // than only the caret line.
             KeyPress += new KeyPressEventHandler((s, e) =>
             {
-                if (e.KeyChar == 'v' && Control.ModifierKeys == Keys.Control)
+                if (e.KeyChar == (char)22 && Control.ModifierKeys == Keys.Control)
                 {
                     ProcessAllLines();
                 }
@@ -303,6 +303,8 @@ namespace mireza.Common.UI
             Colorize();
 
             ShouldPaint = true;
+
+            base.OnTextChanged(e);
         }
         #endregion
 
