@@ -135,6 +135,7 @@ namespace mireza.Migration.Core.EmailArchive
       try
       {
         cdet.Feed(stream);
+        cdet.DataEnd();
       }
       finally
       {
