@@ -263,8 +263,8 @@ public class MigrationService : ServiceBase
                     {
                         // The Desktop process is always killed. The CLI process is killed only
                         // when this instance runs as primary.
-                        if ("MelveVia.MigrationService.Desktop".Equals(currentProcessName) ||
-                            (IsPrimaryMigrationService && "MelveVia.MigrationService.CLI".Equals(currentProcessName)))
+                        if ("MelveVia.MigrationService.Desktop".Equals(Path.GetFileNameWithoutExtension(currentProcessName), StringComparison.OrdinalIgnoreCase) ||
+                            (IsPrimaryMigrationService && "MelveVia.MigrationService.CLI".Equals(Path.GetFileNameWithoutExtension(currentProcessName), StringComparison.OrdinalIgnoreCase)))
                         {
                             KillProcess(item, currentProcessName);
                         }
