@@ -264,10 +264,10 @@ namespace mireza.Migration.Zimbra {
         }
 
         /// <summary>
-        /// Tag id to name map, shared across all folders and filled once on first need; it is never
+        /// Tag id to name map, held per folder instance and filled once on first need; it is never
         /// refreshed and the check-then-fill is not synchronised between threads.
         /// </summary>
-        private static Dictionary<string,string> _smartFolders;
+        private Dictionary<string,string> _smartFolders;
 
         private List<string> GetCategories(ZimbraService service, string tags) {
             if (string.IsNullOrEmpty(tags)) {
