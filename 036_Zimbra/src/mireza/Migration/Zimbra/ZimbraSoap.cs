@@ -453,15 +453,16 @@ namespace mireza.Migration.Zimbra
         {
             try
             {
-                var responseStream = wx.Response.GetResponseStream();
+                using (var response = wx.Response)
+                using (var responseStream = response.GetResponseStream())
+                using (var streamReader = new StreamReader(responseStream, Encoding.UTF8))
+                {
+                    string errorResponse = streamReader.ReadToEnd();
 
-                var streamReader = new StreamReader(responseStream, Encoding.UTF8);
+                    traceLogger.Trace("{0} Error:{1}{2}", token.GetDelegateUser(), Environment.NewLine, errorResponse);
 
-                string errorResponse = streamReader.ReadToEnd();
-
-                traceLogger.Trace("{0} Error:{1}{2}", token.GetDelegateUser(), Environment.NewLine, errorResponse);
-
-                return new SoapException(wx.Message, errorResponse);
+                    return new SoapException(wx.Message, errorResponse);
+                }
             }
             catch (Exception)
             {
