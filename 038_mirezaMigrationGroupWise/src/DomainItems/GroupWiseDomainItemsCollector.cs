@@ -69,8 +69,9 @@ namespace mireza.Migration.Groupwise.DomainItems
                 var groups = GetGroups();
                 _token.ThrowIfCancellationRequested();
                 // Each group maps to an empty member set, since only group names are counted.
-                // ToDictionary throws on two groups whose export names differ only by case.
-                result.Groups = groups.ToDictionary(g => g.ExportName, g => new HashSet<string>(), StringComparer.OrdinalIgnoreCase);
+                // Groups whose export names differ only by case count once.
+                result.Groups = groups.Select(g => g.ExportName).Distinct(StringComparer.OrdinalIgnoreCase)
+                    .ToDictionary(n => n, n => new HashSet<string>(), StringComparer.OrdinalIgnoreCase);
 
                 FireItemsObtainedEvent((long)result.Users.Count, (long)result.Groups.Count);
 
