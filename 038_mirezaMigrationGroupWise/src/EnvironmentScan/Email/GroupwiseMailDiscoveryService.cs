@@ -336,8 +336,8 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
 
                     QuickMessage2 messageItem = null;
                     Message2 message = null;
-                    // item stays null when the message throws. That null is still yielded below,
-                    // so consumers can see null entries for failed messages.
+                    // item stays null when the message throws, and that message is skipped
+                    // without yielding anything.
                     EmailScanItem item = null;
                     try
                     {
@@ -358,6 +358,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                         var message2 = $"Unable to get message at position {i}, message is: {ex.Message}";
                         _logger.Warn(message2);
                         _errorTracker.TrackError(_user, message2, false);
+                        continue;
                     }
                     finally
                     {
@@ -402,7 +403,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                     cancellationToken.ThrowIfCancellationRequested();
 
                     Message2 message = null;
-                    // As in the QuickMessages path, a message that throws yields a null item.
+                    // As in the QuickMessages path, a message that throws is skipped.
                     EmailScanItem item = null;
                     try
                     {
@@ -418,6 +419,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                         var exMesage = $"Unable to get message at position {i}, message is: {ex.Message}";
                         _logger.Warn(exMesage);
                         _errorTracker.TrackError(_user, exMesage, false);
+                        continue;
                     }
                     finally
                     {
