@@ -285,7 +285,7 @@ namespace mireza.Migration.GroupWise
 
 				var exportResult = ItemExporterBase.GetItemResultExport(_configuration, messageId, _userId, itemExporter.MessageType);
 
-				exportResult.Details = $"Date: {message.CreationDate}, Subject: {message.Subject.PlainText}";
+				exportResult.Details = $"Date: {message.CreationDate}, Subject: {message.Subject?.PlainText}";
 
 				try
 				{
