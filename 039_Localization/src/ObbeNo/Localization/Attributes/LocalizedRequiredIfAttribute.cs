@@ -44,7 +44,7 @@ namespace PoweredBy.Localization.Attributes
                 // the base RequiredAttribute.
                 if (value == null || value.ToString() == string.Empty)
                 {
-                    return new ValidationResult(this.ErrorMessage);
+                    return new ValidationResult(this.FormatErrorMessage(validationContext.DisplayName));
                 }
             }
 
