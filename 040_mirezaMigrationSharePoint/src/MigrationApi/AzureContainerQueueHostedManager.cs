@@ -112,11 +112,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
 
             var output = new ProvisionedMigrationContainersInfo();
 
-            // The deconstruction order does not match the returned tuple. The first element holds
-            // the data container and the second the metadata container, so
-            // output.MetadataContainer receives the data container and output.DataContainer the
-            // metadata one.
-            var (metadata, data) = this.CreateOrRefreshContainers(output);
+            // The deconstruction order matches the returned tuple. The first element holds
+            // the data container and the second the metadata container.
+            var (data, metadata) = this.CreateOrRefreshContainers(output);
 
             output.MetadataContainer = metadata;
             output.DataContainer = data;
@@ -524,10 +522,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
                 int dashIndex = sessionId.LastIndexOf('-');
                 int currentVersion = 0;
 
-                if (dashIndex != -1)
+                // got the dash, now find out what version we currently are
+                if (dashIndex != -1 && int.TryParse(sessionId.Substring(dashIndex + 1), out currentVersion))
                 {
-                    // got the dash, now find out what version we currently are
-                    int.TryParse(sessionId.Substring(dashIndex + 1), out currentVersion);
                     sessionId = sessionId.Substring(0, dashIndex);
 
                     currentVersion++;
