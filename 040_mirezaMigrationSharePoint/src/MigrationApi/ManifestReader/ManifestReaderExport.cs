@@ -78,11 +78,11 @@ namespace mireza.Migration.SharePoint.MigrationApi.ManifestReader {
                         }
 
                         InternalSharePointItem item = ListItemCsomHelper.GetInternalSharePointItemByUniqueId(Configuration, ImportName, listItem.DocId);
-                        // This returns from the whole method, not just the case, so every manifest
-                        // object after an unmatched list item is left unprocessed.
+                        // An unmatched list item is skipped, and processing moves on to the next
+                        // manifest object.
                         if (item == null) {
                             _log.Debug("Could not find matching reporting library of item {0}, file url: {1}", listItem.DocId, listItem.FileUrl);
-                            return;
+                            continue;
                         }
 
                         // Items recorded under the literal root marker take their parent from the
@@ -402,10 +402,10 @@ namespace mireza.Migration.SharePoint.MigrationApi.ManifestReader {
         }
 
         private string GetFolderFromUrl(string folder) {
-            // Removes every occurrence of the last segment, not just the trailing one. "a/b/c.txt"
+            // Removes only the trailing last segment. "a/b/c.txt"
             // gives "a/b".
             string parentDirName = Path.GetFileName(folder);
-            return folder.Replace(parentDirName, string.Empty).Trim('/');
+            return folder.Substring(0, folder.Length - parentDirName.Length).Trim('/');
         }
 
         /// <summary>
