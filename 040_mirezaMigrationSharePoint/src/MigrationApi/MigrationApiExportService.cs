@@ -509,7 +509,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
 
         /// <summary>
         /// Creates the container if absent; on a 409 from storage it waits 10 seconds and tries
-        /// again, and the original error is then rethrown.
+        /// again, returning the container from that attempt.
         /// </summary>
         private ICloudContainerWrapper CreateContainer(string containerName)
         {
@@ -532,7 +532,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                     if (requestInformation.RequestInformation.HttpStatusCode == 409)
                     {
                         Thread.Sleep(10000);
-                        CreateContainer(containerName);
+                        return CreateContainer(containerName);
                     }
                 }
 
