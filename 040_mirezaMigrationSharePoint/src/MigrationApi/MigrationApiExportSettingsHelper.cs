@@ -39,9 +39,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
             ThrowIf.Argument.IsNull(configuration, "configuration");
             ThrowIf.Argument.IsEmpty(userId, "userId");
 
-            // This marker differs from OTHER_SOURCE_TYPE ("Other"). The check below compares
-            // against this exact literal, so both must change together.
-            string sourceType = "OtherSource";
+            // This marker is OTHER_SOURCE_TYPE ("Other"). The check below compares
+            // against the same constant, so both stay in step.
+            string sourceType = OTHER_SOURCE_TYPE;
             string siteType = null;
 
             // Matched by name: several platforms and account types below are not members of the
@@ -95,7 +95,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                     sourceType = GOOGLE_DRIVE_SOURCE_TYPE;
                     break;
                 default:
-                    // Platforms not listed above keep the "OtherSource" source type and pass their
+                    // Platforms not listed above keep the "Other" source type and pass their
                     // enum name as the site type, so they never fail the check below. Some of them
                     // can still fail later in GetSearchRootSiteUrl.
                     siteType = configuration.MigrationPlatform.ToString();
@@ -105,7 +105,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
             // Only SharePoint with an account type other than SystemAccount or
             // AzureADAccessTokenUser, or FileShareCustom with an account type not listed there,
             // gets here with both values unset. Every other platform sets one of them.
-            if (sourceType == "OtherSource" && siteType == null)
+            if (sourceType == OTHER_SOURCE_TYPE && siteType == null)
             {
                 throw new SharePointMigrationException("Unknown Siteurl field html");
             }
