@@ -954,7 +954,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                             TimeCreated = document.Created,
                             TimeLastModified = document.LastModified,
                             Author = manifestArguments.Author,
-                            ModifiedBy = manifestArguments.Author,
+                            ModifiedBy = manifestArguments.ModifiedBy,
                             ParentFolderId = pathManagerFileOutput.ParentFolderUniqueId.Equals("/")
                                                  ? this._migrationApiConfiguration.RootFolderId.ToString()
                                                  : pathManagerFileOutput.ParentFolderUniqueId,
