@@ -123,6 +123,12 @@ namespace mireza.Migration.SharePoint.MigrationApi
             if (_task.Status != TaskStatus.Running)
             {
                 Logger.Debug(Constants.ModuleName + ":" + nameof(Close) + " Job is: {0}", _task.Status);
+                if (_task.IsCompleted)
+                {
+                    _blockingCollection.CompleteAdding();
+                    _hasStarted = false;
+                }
+
                 return;
             }
 
