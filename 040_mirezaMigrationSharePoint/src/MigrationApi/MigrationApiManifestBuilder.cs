@@ -98,9 +98,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
                 return;
             }
 
-            // When the task is not running, for example after it has faulted or completed, Close
-            // returns without completing the collection or resetting _locked.
-            if (_task.Status != TaskStatus.Running)
+            // When the task has already finished, for example after it has faulted or completed,
+            // Close returns without completing the collection or resetting _locked.
+            if (_task.IsCompleted)
             {
                 Logger.Debug("Close called when task is in state: {0}. Skipping.", _task.Status);
                 return;
