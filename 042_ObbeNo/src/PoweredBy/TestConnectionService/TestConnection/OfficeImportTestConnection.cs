@@ -113,7 +113,7 @@ namespace PoweredBy.TestConnectionService.TestConnection
                         // The token must carry both of these scopes. Any missing ones come back as
                         // a non-empty string, which is shown in the error together with the client
                         // id.
-                        var requiredDelegatedScopes = new HashSet<string> { "https://outlook.office.com/EWS.AccessAsUser.All", "https://outlook.office.com/Team.ReadBasic.All" };
+                        var requiredDelegatedScopes = new HashSet<string> { "https://outlook.office.com/EWS.AccessAsUser.All", new Uri(parameters.Scope).GetLeftPart(UriPartial.Authority) + "/Team.ReadBasic.All" };
                         var missingDelegatedScopes = _dependencies.MicrosoftGraphTokenProvider.ValidateDelegatedScopes(microsoftGraphOAuthCache.Scope, requiredDelegatedScopes);
                         if (!string.IsNullOrEmpty(missingDelegatedScopes))
                         {
