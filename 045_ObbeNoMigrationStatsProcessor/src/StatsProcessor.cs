@@ -158,7 +158,7 @@ namespace PoweredBy.MigrationStats.Processor
                                     continue;
                                 }
                                 //if the item is already in the master dictionary, only update the size if smaller or bigger
-                                var migratedItemInfo = _masterDictionaryManager.Get(key);
+                                var migratedItemInfo = updatesToMaster.ContainsKey(key) ? updatesToMaster[key] : _masterDictionaryManager.Get(key);
                                 // The delta is signed: an item held at 100 that arrives at 60 adds
                                 // -40 to the size and 0 to the count; an equal size adds nothing.
                                 if (persistentHistoryItem.Size < migratedItemInfo.Size)
