@@ -45,7 +45,7 @@ namespace mireza.Migration.Dropbox
 		/// <summary>
 		/// This single client is shared across all instances so connections are reused.
 		/// </summary>
-		private static readonly HttpClient httpClient = new HttpClient();
+		private static readonly HttpClient httpClient = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
 		private static readonly Logger logger = LogManager.GetLogger("DropboxRequest");
 
@@ -56,10 +56,8 @@ namespace mireza.Migration.Dropbox
 			ThrowIf.Argument.IsNull(configuration, nameof(configuration));
 			this.configuration = configuration;
 			this.webRequestHelper = new WebRequestHelper(this.configuration);
-		    // The HttpClient is static and shared, so every constructed instance overwrites its
-		    // Timeout. Once the client has sent a request, changing Timeout throws
-		    // InvalidOperationException.
-		    httpClient.Timeout = TimeSpan.FromMilliseconds(this.configuration.DropboxTimeoutExport);
+		    // The HttpClient is static and shared, so the configured timeout is applied to each
+		    // request instead of to the client.
         }
 
         public Stream GetDropboxFileStream(InternalDocument document, string resourceUrl, long from, long to, string payLoad, string userTeamMemberId, string tempFile, string adminMemberId = null)
@@ -418,11 +416,11 @@ namespace mireza.Migration.Dropbox
 								}
 								else
 								{
-									throw new Exception(dropboxError.ErrorSummary);
+									return new Exception(dropboxError.ErrorSummary);
 								}
 							}
 							
-							throw new Exception(dropboxError.ErrorSummary);
+							return new Exception(dropboxError.ErrorSummary);
 						}
 						
 						return new Exception(string.IsNullOrEmpty(text) ? webException.Message : text);
@@ -495,7 +493,10 @@ namespace mireza.Migration.Dropbox
 
                 // This blocks on the async calls so the method stays synchronous like the rest of
                 // the class.
-                httpResponseMessage = TaskHelper.ExecuteSyncTask(() => httpClient.SendAsync(request));
+                using (var cancellationTokenSource = new System.Threading.CancellationTokenSource(TimeSpan.FromMilliseconds(this.configuration.DropboxTimeoutExport)))
+                {
+                    httpResponseMessage = TaskHelper.ExecuteSyncTask(() => httpClient.SendAsync(request, cancellationTokenSource.Token));
+                }
                 httpResponseMessage.EnsureSuccessStatusCode();
                 var buffer = TaskHelper.ExecuteSyncTask(() => httpResponseMessage.Content.ReadAsByteArrayAsync());
                 // Unlike DownloadChunk, this appends at the current stream position. Chunks must
