@@ -19,6 +19,8 @@ namespace Dropbox.Api
         public string UserAgent { get; set; }
 
         public int MaxRetriesOnError { get; set; } = 4;
+
+        public System.Net.Http.HttpClient HttpClient { get; set; }
     }
 
     /// <summary>A client acting for the whole team, with a team access token.</summary>

@@ -14,6 +14,7 @@ namespace mireza.Migration.Dropbox
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Net;
+    using System.Net.Http;
     using System.Transactions;
 
     /// <summary>
@@ -54,6 +55,7 @@ namespace mireza.Migration.Dropbox
         private readonly string _clientId;
         private readonly string _adminEmail = string.Empty;
         private readonly DropboxClientConfig _client = null;
+        private static readonly HttpClient _sharedHttpClient = new HttpClient();
         private readonly IDropboxTokensWrapper _dropboxTokenWrapper;
         private DropboxOAuthCache _dropboxTeamCache;
 
@@ -63,7 +65,8 @@ namespace mireza.Migration.Dropbox
 
             this._client = new DropboxClientConfig
             {
-                UserAgent = VersionHelper.GetUserAgent()
+                UserAgent = VersionHelper.GetUserAgent(),
+                HttpClient = _sharedHttpClient
             };
 
             Configuration = dropboxServiceInitArgs.Configuration;
@@ -388,8 +391,8 @@ namespace mireza.Migration.Dropbox
                     };
 
                     // Only the server whose update succeeds fetches and stores a new token. The
-                    // others log and keep their current cache, and the caller still returns true,
-                    // so the retry reuses whatever token they already hold.
+                    // others log and reload the saved token, and the caller still returns true,
+                    // so the retry uses the token saved by the winning server.
                     if (connection.ExecuteSingleCustomQuery<bool>(query, parameters))
                     {
                         //now get the OAuth2 token
@@ -404,6 +407,7 @@ namespace mireza.Migration.Dropbox
                     else
                     {
                         _logger.Debug("Could not get the lock to refresh Dropbox tokens");
+                        _dropboxTeamCache = this._dropboxTokenWrapper.GetTokens().DropboxOAuthCache ?? _dropboxTeamCache;
                     }
                 }
             }
