@@ -24,8 +24,8 @@ namespace mireza.Migration.Dropbox
     {
         /// <summary>
         /// Maps an outside account id to the email found for it, so each account is looked up at
-        /// most once per service instance. It is a plain Dictionary with no lock, so it is not
-        /// guarded against the parallel calls made from EnvironmentScan.
+        /// most once per service instance. Every access takes a lock on the dictionary, because
+        /// EnvironmentScan reaches it from parallel calls.
         /// </summary>
         private readonly Dictionary<string, string> cacheUserAccount = new Dictionary<string, string>();
         protected DropboxRequest _request;
@@ -915,7 +915,7 @@ namespace mireza.Migration.Dropbox
             {
                 if (currentUserDetail.User != null)
                 {
-                    if (!currentUserDetail.User.SameTeam && !string.IsNullOrEmpty(currentUserDetail.User.AccountId) && !cacheUserAccount.ContainsKey(currentUserDetail.User.AccountId))
+                    if (!currentUserDetail.User.SameTeam && !string.IsNullOrEmpty(currentUserDetail.User.AccountId) && !IsAccountCached(currentUserDetail.User.AccountId))
                     {
                         var url = MessageTexts.GetDetailText();
                         var parameterCursor = new AccountReference { AccountId = currentUserDetail.User.AccountId };
@@ -936,19 +936,33 @@ namespace mireza.Migration.Dropbox
 
                         // A failed lookup still caches the account, so it is not queried again. If
                         // the response was null, result.Email throws here instead.
-                        if (!cacheUserAccount.ContainsKey(currentUserDetail.User.AccountId))
+                        lock (cacheUserAccount)
                         {
-                            cacheUserAccount.Add(currentUserDetail.User.AccountId, result.Email);
+                            if (!cacheUserAccount.ContainsKey(currentUserDetail.User.AccountId))
+                            {
+                                cacheUserAccount.Add(currentUserDetail.User.AccountId, result.Email);
+                            }
                         }
                     }
                     else
                     {
-                        if (!string.IsNullOrEmpty(currentUserDetail.User.AccountId) && cacheUserAccount.ContainsKey(currentUserDetail.User.AccountId))
+                        lock (cacheUserAccount)
                         {
-                            currentUserDetail.User.MemberEmail = cacheUserAccount[currentUserDetail.User.AccountId];
+                            if (!string.IsNullOrEmpty(currentUserDetail.User.AccountId) && cacheUserAccount.ContainsKey(currentUserDetail.User.AccountId))
+                            {
+                                currentUserDetail.User.MemberEmail = cacheUserAccount[currentUserDetail.User.AccountId];
+                            }
                         }
                     }
                 }
+            }
+        }
+
+        private bool IsAccountCached(string accountId)
+        {
+            lock (cacheUserAccount)
+            {
+                return cacheUserAccount.ContainsKey(accountId);
             }
         }
 
