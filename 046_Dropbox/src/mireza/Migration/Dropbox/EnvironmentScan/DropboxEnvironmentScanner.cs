@@ -434,6 +434,10 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
                             continue;
                         }
                     }
+                    catch (OperationCanceledException)
+                    {
+                        throw;
+                    }
                     catch (Exception recurexc)
                     {
                         _log.Error(recurexc, $"Error processing folder to base user scan for folder {_folder.Entry.Id}.");
@@ -450,6 +454,10 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
                     options.SetCursor(results.Cursor);
                     ProcessUserDrive(options);
                 }
+            }
+            catch (OperationCanceledException)
+            {
+                throw;
             }
             catch (Exception exc)
             {
@@ -595,8 +603,8 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
 
             if (users != null)
             {
-                result = users.Any(u => u.AccessType.Tag.Equals("owner") &&
-                                        u.User.TeamMemberId != null && 
+                result = users.Any(u => u.AccessType != null && u.AccessType.Tag.Equals("owner") &&
+                                        u.User != null && u.User.TeamMemberId != null && 
                                         u.User.TeamMemberId.Equals(drvTeamAdminMemberId));
             }
 
