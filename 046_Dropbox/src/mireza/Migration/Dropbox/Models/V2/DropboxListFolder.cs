@@ -78,7 +78,7 @@ namespace mireza.Migration.Dropbox.Models.V2
 
             public string ParentFolderId { get; set; }
 
-            public string Extension => string.IsNullOrEmpty(this.PathDisplay) ? string.Empty : this.PathDisplay.LastIndexOf(Constant.Character.DOT) == -1 ? string.Empty : !Constant.ServiceResult.FILE.Equals(this.Tag) ? this.PathDisplay.Substring((this.PathDisplay.LastIndexOf(Constant.Character.DOT))) : string.Empty;
+            public string Extension => string.IsNullOrEmpty(this.PathDisplay) ? string.Empty : this.PathDisplay.LastIndexOf(Constant.Character.DOT) == -1 ? string.Empty : Constant.ServiceResult.FILE.Equals(this.Tag) ? this.PathDisplay.Substring((this.PathDisplay.LastIndexOf(Constant.Character.DOT))) : string.Empty;
 
             public bool IsTeamSpace { get; set; }
 
