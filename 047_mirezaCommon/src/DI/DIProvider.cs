@@ -23,8 +23,12 @@ namespace mireza.Common.DI
         /// </summary>
         public static void Init(Autofac.IContainer container, IServiceProvider serviceProvider)
         {
-            SetContainer(container);
-            SetServiceProvider(serviceProvider);
+            lock (KnownTypes)
+            {
+                SetContainer(container);
+                SetServiceProvider(serviceProvider);
+                KnownTypes.Clear();
+            }
         }
 
         private static IServiceProvider _sp;
@@ -88,11 +92,14 @@ namespace mireza.Common.DI
                 throw new UnknownDiTypeException("Unregistered type, Container has not been set");
             }
 
-            // The cache is a plain Dictionary with no locking, and it is never cleared when Init
+            // The cache is guarded by a lock on itself, and it is cleared when Init
             // sets a new container.
-            if (KnownTypes.TryGetValue(typeof(T), out var type))
+            lock (KnownTypes)
             {
-                return type;
+                if (KnownTypes.TryGetValue(typeof(T), out var type))
+                {
+                    return type;
+                }
             }
 
             // SingleOrDefault throws if the type has more than one registration.
@@ -105,7 +112,10 @@ namespace mireza.Common.DI
                 // fall through to the throw.
                 if (reg.Activator is ReflectionActivator act)
                 {
-                    KnownTypes[typeof(T)] = act.LimitType;
+                    lock (KnownTypes)
+                    {
+                        KnownTypes[typeof(T)] = act.LimitType;
+                    }
                     return act.LimitType;
                 }
             }
