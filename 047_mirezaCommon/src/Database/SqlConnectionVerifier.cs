@@ -81,9 +81,8 @@ namespace mireza.Common.Database
         {
             if (!Verify(connectionString, timeout))
             {
-                // The message contains the full connection string, including anything secret in
-                // it.
-                throw new InvalidOperationException(string.Format("Unable to connect to database with current connection string '{0}'.", connectionString));
+                // The message does not contain the connection string.
+                throw new InvalidOperationException("Unable to connect to database with current connection string.");
             }
         }
     }
