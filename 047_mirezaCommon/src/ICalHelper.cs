@@ -56,9 +56,9 @@ namespace mireza.Common
 				{
 					if (item.Contains(":"))
 					{
-						// Only the text between the first and second ':' is returned, so a value
-						// that itself contains ':' is cut short.
-						return item.Split(new char[] { ':' })[1];
+						// Everything after the first ':' is returned, so a value that itself
+						// contains ':' is kept whole.
+						return item.Substring(item.IndexOf(':') + 1);
 					}
 				}
 			}
