@@ -147,12 +147,14 @@ namespace mireza.Common
                 if (_inputHashAlg != null & dispose)
                     _inputHashAlg.Dispose();
                 _inputHashAlg = FileHashTypeFactory.GetInitializedHashAlgorithm(_inputType);
+                _inputHash = null;
             }
             lock (_outputLock)
             {
                 if (_outputHashAlg != null & dispose)
                     _outputHashAlg.Dispose();
                 _outputHashAlg = FileHashTypeFactory.GetInitializedHashAlgorithm(_outputType);
+                _outputHash = null;
             }
         }
 
@@ -352,7 +354,19 @@ namespace mireza.Common
         public AesManaged Aes
         {
             get { return _aes; }
-            set { _aes = value; }
+            set
+            {
+                _aes = value;
+                if (value != null)
+                {
+                    if (_encryptor != null)
+                        _encryptor.Dispose();
+                    _encryptor = _aes.CreateEncryptor(_aes.Key, _aes.IV);
+                    _blockSize = _aes.BlockSize / 8;
+                    _hash = new byte[_blockSize];
+                    _xor = new byte[_blockSize];
+                }
+            }
         }
 
         public int RandomBlock
