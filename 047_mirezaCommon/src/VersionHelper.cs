@@ -56,7 +56,7 @@ namespace mireza.Common
         /// {0}.{1} is the major.minor folder, {2} is the full version, {3} is the x64 suffix and
         /// {4} is "-" plus the last dot segment of the informational version, or empty.
         /// </summary>
-        public const string BETA_MSI_DOWNLOAD_URL = "http://installers.example/beta/{0}.{1}/Setup-{2}{3}{4}.exe";
+        public const string BETA_MSI_DOWNLOAD_URL = "https://installers.example/beta/{0}.{1}/Setup-{2}{3}{4}.exe";
         /// <summary>
         /// This is a version string, so compare it as a parsed Version rather than as text.
         /// </summary>
