@@ -143,7 +143,7 @@ internal sealed class DriveFileExporter : ServiceBase
 
 				FilesResource.GetRequest request = this.serviceDrive_.Files.Get(documentId);
 				request.SupportsAllDrives = document.IsTeamDriveItem;
-				request.Fields = "id,mimeType,quotaBytesUsed,DownloadUrl,exportLinks,walkLinksState";
+				request.Fields = "id,mimeType,quotaBytesUsed,downloadUrl,exportLinks,capabilities";
 
 				// A 404 returns null instead of throwing, which is then reported as a
 				// DocumentExporterException.
