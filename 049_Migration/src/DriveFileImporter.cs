@@ -185,6 +185,10 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                 else
                     throw new GoogleImporterException("Cannot find table entry: " + tableEntry.Id);
             }
+            catch (FailMigrationException)
+            {
+                throw;
+            }
             catch (Exception)
             {
                 // A failed item adds an empty marker entry instead of stopping the batch.
