@@ -177,10 +177,10 @@ internal class GMailRequestBase
 				var subfeed = QueryFeed(query);
 				var extPropList = CollectEntriesById(subfeed, extProp);
 
-				// Add throws if a later page repeats a key that an earlier page already holds,
-				// unlike the overwrite within one page.
+				// A later page repeating a key that an earlier page already holds overwrites it,
+				// like the overwrite within one page.
 				foreach (var gdId in extPropList.Keys)
-					entryList.Add(gdId, extPropList[gdId]);
+					entryList[gdId] = extPropList[gdId];
 			}
 		}
 
@@ -583,13 +583,14 @@ internal class GMailRequestBase
 		}
 		catch (Exception e)
 		{
-			// While Controller.Stop is set, a failing batch is not retried and null is returned;
-			// the caller then reads Entries from a null feed.
+			// While Controller.Stop is set, a failing batch is not retried and the exception is
+			// passed on to the caller.
 			if (!Controller.Stop)
 			{	//When cancelling Batch for each entry, exception is thrown.
 				HandleError(e, "executeBatch2", retries);
 				return SubmitBatchWithRetry(batchUri, batchFeed, retries + 1);
 			}
+			throw;
 		}
 
 		GMailService.Timeout = AppConfig.GMailTimeout;
@@ -739,9 +740,8 @@ internal class GMailRequestBase
 		if (s.Length < pos + 1)
 			return null;
 
-		// Length pos + 1 includes the "[" itself, which makes int.TryParse fail; as written this
-		// returns null whenever the code is followed directly by "[".
-		if (!int.TryParse(s.Substring(0, pos + 1), out int code))
+		// The code is the text before the "[".
+		if (!int.TryParse(s.Substring(0, pos), out int code))
 			return null;
 
 		result.Code = code;
