@@ -313,7 +313,7 @@ internal sealed class GmailExporter : IDisposable
         // The destination check runs only when the Date header parses. A missing or unparsable
         // date skips this check and the item is exported.
         if (Rfc822DateParser.TryParse(MailMessageUtils.GetHeaderValue(headerCollections, MailConstants.DATE), out DateTime? emailDate)
-            && this.importMonitor.HadDestinationItem(messageType, cacheEntryId, emailDate, mailId))
+            && this.importMonitor?.HadDestinationItem(messageType, cacheEntryId, emailDate, mailId) == true)
         {
             logger.Debug("skipping uploaded: {id} has already been uploaded.", cacheEntryId);
             ItemResult.SaveAlreadyMigratedResult(
@@ -341,7 +341,6 @@ internal sealed class GmailExporter : IDisposable
 
         string tempFilename = MailMessageUtils.GetTempFileName(this.configuration, cacheEntryId);
 
-        itemResult.FailedItem = mailMesage.FailedItemRetry;
         try
         {
             mailMesage.FailedItemRetry = this.failedItemManager.CreateFailedItemRetry(
@@ -351,6 +350,7 @@ internal sealed class GmailExporter : IDisposable
                 MessageType.Mail,
                 GoogleFailedItemHelper.CreateMailChatId(mailId, mode),
                 this.userConfiguration.ExportName);
+            itemResult.FailedItem = mailMesage.FailedItemRetry;
 
             // In chat mode no metadata was loaded and hasMessage is still null here. The full
             // message is fetched and replaces it before labels are read.
