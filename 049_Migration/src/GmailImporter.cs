@@ -51,8 +51,8 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
 
     private readonly GoogleAdminService _adminService;
 
-    private static Dictionary<string, string> _folderLabels;
-    private static readonly HashSet<string> LabelsNotFound = new HashSet<string>();
+    private Dictionary<string, string> _folderLabels;
+    private readonly HashSet<string> LabelsNotFound = new HashSet<string>();
     private static readonly object labelBlock1 = new object();
     private static readonly object labelBlock2 = new object();
     private static readonly object labelBlock3 = new object();
@@ -103,8 +103,8 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
 
     private void RetrieveLabels(IUserStatistics user)
     {
-        // _folderLabels is static, so the label cache is shared by every importer instance and is
-        // built once per process. Later calls only add names that are missing.
+        // _folderLabels belongs to this importer instance, so the label cache is built once per
+        // mailbox. Later calls only add names that are missing.
         if (_folderLabels == null)
         {
             _folderLabels = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -340,7 +340,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
                             // becomes "INBOX/x".
                             if (CollectionHelpers.HasArrayElements(labelParts) && SystemLabelPrefixes.Contains(labelParts[0].ToUpperInvariant()))
                             {
-                                thisLabel = (labelParts[0] + "/" + Join("/", labelParts.Skip(1))).Trim('/');
+                                thisLabel = (labelParts[0].ToUpperInvariant() + "/" + Join("/", labelParts.Skip(1))).Trim('/');
                             }
 
                             // Label already exists, and was found either now
@@ -436,7 +436,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
     {
         var result = false;
 
-        // Each label name is refreshed only once per process. A second conflict on the same name
+        // Each label name is refreshed only once per importer. A second conflict on the same name
         // returns false straight away and stops the upward walk.
         if (!LabelsNotFound.Add(thisLabel))
         {
