@@ -528,47 +528,6 @@ internal sealed class GoogleContactImporter : GMailRequestBase
     }
 
     /// <summary>
-    /// Creates Google contacts for the specified list of guids.
-    /// </summary>
-    /// <param name="categoryGuids">The list of guids.</param>
-    /// <returns>List&lt;GoogleContact&gt;.</returns>
-    private List<GoogleContact> getGmailContacts(List<String> categoryGuids)
-    {
-        GoogleContact contact;
-        List<GoogleContact> result = new List<GoogleContact>();
-
-        foreach (string guid in categoryGuids)
-        {
-            InternalContact internalContact = new InternalContact(AppConfig, Domain);
-            if (internalContact.Load(guid))
-            {
-                contact = GoogleContact.CreateContact(AppConfig, internalContact);
-                // Retried contacts are rebuilt as fresh inserts without an address book, so
-                // address-book groups and the prior update or no action decision are lost on
-                // retry.
-                contact.AddGroupMembership(GetContactGroupsForMember(contact.Guid, null));
-                result.Add(contact);
-            }
-        }
-        return result;
-    }
-
-    /// <summary>
-    /// Waits and processes the failed contacts again.
-    /// </summary>
-    /// <param name="guids">The guids of the failed contacts.</param>
-    /// <param name="tableAccess">The database access object.</param>
-    /// <param name="contactResults">The result.</param>
-    /// <param name="userEmail">The user email.</param>
-    /// <param name="directory">Whether the shared contacts are processed.</param>
-    private bool retryBatch(List<string> guids, IDbAccess tableAccess, IUserStatistics contactResults, string userEmail, bool directory)
-    {
-        List<GoogleContact> contacts = getGmailContacts(guids);
-        WaitBeforeRetry();
-        return processBatch(contacts.ToArray(), tableAccess, contactResults, userEmail, directory);
-    }
-
-    /// <summary>
     /// Creates, updates or deletes the contacts one by one.
     /// </summary>
     /// <param name="contacts">The Contacts we need to create/update.</param>
@@ -742,7 +701,8 @@ internal sealed class GoogleContactImporter : GMailRequestBase
             }
             else
             {
-                return retryBatch(categoryCategoryGuids, tableAccess, contactResults, userEmail, directory);
+                WaitBeforeRetry();
+                return processBatch(contacts.Where(x => categoryCategoryGuids.Contains(x.Guid)).ToArray(), tableAccess, contactResults, userEmail, directory);
             }
         }
         else
