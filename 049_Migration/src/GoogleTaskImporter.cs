@@ -176,11 +176,14 @@ internal sealed class GoogleTaskImporter : TaskListExporter
     private List<InternalTask> BuildHierarchy(List<InternalTask> tasks, string parent)
     {
       var parentId = parent;
-      // Only tasks whose ParentId equals the given id are taken, so a task with a null ParentId,
-      // or whose parent is not among the unprocessed entries, is never placed in the tree and
-      // never imported. Tasks are sorted by descending Position because each insert or move
+      // Tasks whose ParentId equals the given id are taken; at the top level, a task with a null
+      // ParentId, or whose parent is not among the unprocessed entries, is taken as well.
+      // Tasks are sorted by descending Position because each insert or move
       // without a previous sibling lands first, so the final order comes out ascending.
-      var children = tasks.Where(u => parentId.Equals(u.ParentId)).OrderByDescending(a => a.Position).ToList();
+      var children = tasks.Where(u => parentId.Equals(u.ParentId)
+                                      || (string.IsNullOrEmpty(parentId)
+                                          && (string.IsNullOrEmpty(u.ParentId) || !tasks.Any(t => u.ParentId.Equals(t.Id)))))
+                          .OrderByDescending(a => a.Position).ToList();
       foreach (var childTask in children)
       {
         childTask.Children = BuildHierarchy(tasks, childTask.Id);
