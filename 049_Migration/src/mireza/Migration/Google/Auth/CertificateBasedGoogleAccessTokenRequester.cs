@@ -66,10 +66,10 @@ namespace mireza.Migration.Google.Auth
             var exp = DateTimeToUnixTimeSeconds(utcNow.AddHours(1));
 
             var claims = new List<Claim> {
-            new Claim("iss", "google"),
+            new Claim("iss", credential.Id),
             new Claim("iat", iat.ToString()),
             new Claim("exp", exp.ToString()),
-            new Claim("aud", credential.Id),
+            new Claim("aud", credential.TokenServerUrl),
             new Claim("scope", string.Join(" ",scopes))
         };
 
