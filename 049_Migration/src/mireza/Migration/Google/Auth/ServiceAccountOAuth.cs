@@ -81,8 +81,8 @@ namespace mireza.Migration.Google.Auth
         }
 
         /// <summary>
-        /// Here the service account is its own principal, and the API URL goes into the scope
-        /// claim.
+        /// Here the service account is its own principal, and the API URL goes into the
+        /// target_audience claim.
         /// </summary>
         private string GetTokenAssertion(ServiceAccountCredential credential, string subject)
         {
@@ -92,12 +92,12 @@ namespace mireza.Migration.Google.Auth
             long expiry = DateTimeToUnixTimeSeconds(utcNow.AddMinutes(60));
 
             var claims = new Claim[] {
-                new Claim("iss", "google"),
+                new Claim("iss", credential.Id),
                 new Claim("prn",credential.Id),
                 new Claim("iat", now.ToString()),
                 new Claim("exp", expiry.ToString()),
-                new Claim("aud",credential.Id),
-                new Claim("scope",subject)
+                new Claim("aud",credential.TokenServerUrl),
+                new Claim("target_audience",subject)
             };
 
             var signingCredentials = new Microsoft.IdentityModel.Tokens.SigningCredentials(new Microsoft.IdentityModel.Tokens.RsaSecurityKey(credential.Key), "RS256");
