@@ -593,7 +593,7 @@ namespace mireza.Migration.Google
         {
             FilesResource.ListRequest request = DriveClient.Files.List();
             request.MaxResults = _configuration.ExportGoogleDriveMaxItems;
-            request.Fields = "nextPageToken,items(id)";
+            request.Fields = "nextPageToken,items";
             // The base query; every later condition is appended with " and ".
             request.Q = "trashed = false ";
             request.SupportsAllDrives = UseDomainAdmin;
@@ -631,7 +631,7 @@ namespace mireza.Migration.Google
             if (_configuration.IsDeprovisioningMode && !string.IsNullOrEmpty(_configuration.Deprovisioning.GoogleDriveApiQuery))
             {
                 _logger.Trace("Using Query: {0}", _configuration.Deprovisioning.GoogleDriveApiQuery);
-                request.Q = request.Q + ") and (" + _configuration.Deprovisioning.GoogleDriveApiQuery + ") and trashed = false ";
+                request.Q = "(" + request.Q + ") and (" + _configuration.Deprovisioning.GoogleDriveApiQuery + ") and trashed = false ";
             }
 
             _logger.Debug("Beginning find all files to migrate for {0}. Query = {1}.", folderDescription, request.Q);
@@ -1065,10 +1065,10 @@ namespace mireza.Migration.Google
                     MimeType = file.MimeType,
                     LastModified = file.ModifiedDateDateTimeOffset?.UtcDateTime ?? DateTimeUtility.EpochTime,
                     Created = file.CreatedDateDateTimeOffset?.UtcDateTime ?? DateTimeUtility.EpochTime,
-                    IsStarred = file.Labels.Starred ?? false,
+                    IsStarred = file.Labels?.Starred ?? false,
                     WritersCanInvite = file.WritersCanShare ?? false,
                     IsGoogleDocument = true,
-                    IsRestricted = file.Labels.Restricted ?? false,
+                    IsRestricted = file.Labels?.Restricted ?? false,
                     ForceRemigration = shouldForceRemigration,
                     FileName = isFolder ? file.Title : GetFileName(file),
                     FileSize = file.FileSize.GetValueOrDefault(),
@@ -1883,6 +1883,7 @@ namespace mireza.Migration.Google
         {
             FilesResource.GetRequest request = DriveClient.Files.Get(fileId);
             request.Fields = "id,md5Checksum,originalFilename,fileSize";
+            request.SupportsAllDrives = true;
             DriveFile file = request.ExecuteWithRetry(_configuration, message: "Refreshing source file hash");
 
             return new FileHashRefresh()
