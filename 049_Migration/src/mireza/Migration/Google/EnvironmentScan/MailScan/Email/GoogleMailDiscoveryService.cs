@@ -44,7 +44,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
         private readonly string[] messageFields = new string[] { "labelIds", "sizeEstimate", "internalDate" };
         /// <summary>
         /// Completed by Find once the listing ends or fails; the page worker stops consuming only
-        /// after that.
+        /// after that or on cancellation.
         /// </summary>
         private readonly System.Collections.Concurrent.BlockingCollection<IList<string>> pageResults = new System.Collections.Concurrent.BlockingCollection<IList<string>>();
         /// <summary>
@@ -55,7 +55,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
 
         /// <summary>
         /// Completed only by ProcessMissingMessageDetails; if that worker never completes it,
-        /// enumerating Find's result blocks forever.
+        /// enumerating Find's result blocks until its token is cancelled.
         /// </summary>
         private readonly System.Collections.Concurrent.BlockingCollection<EmailScanItem> discoveredMessages = new System.Collections.Concurrent.BlockingCollection<EmailScanItem>();
         public GoogleMailDiscoveryService(ItemToScan user, Core.Configuration configuration, ISyncPolicy batchPolicy, ISyncPolicy<ListMessagesResponse> listPolicy, ISyncPolicy<Message> messagePolicy, IUserErrorTracker errorTracker)
@@ -176,13 +176,13 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
             } while (!string.IsNullOrEmpty(messageListRequest.PageToken));
 
             logger.Debug("Gmail page iteration complete for user '{0}'.", this.user);
-            // Without this, DoPageProcessing blocks forever and discoveredMessages never
+            // Without this, DoPageProcessing blocks until cancellation and discoveredMessages never
             // completes.
             this.pageResults.CompleteAdding();
 
             // let the caller iterate over the found messages as they are being discovered
             // accumulated all the missing details of those messages.
-            return this.discoveredMessages.GetConsumingEnumerable();
+            return this.discoveredMessages.GetConsumingEnumerable(cancellationToken);
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace mireza.Migration.Google.EnvironmentScan.MailScan.Email
         private void DoPageProcessing(CancellationToken cancellationToken)
         {
             // loop much of the execution of the call
-            foreach (var page in this.pageResults.GetConsumingEnumerable())
+            foreach (var page in this.pageResults.GetConsumingEnumerable(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
