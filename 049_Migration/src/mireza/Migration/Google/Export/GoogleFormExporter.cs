@@ -53,7 +53,7 @@ namespace mireza.Migration.Google.Export
             Form form = service.Forms.Get(formId).Execute();
 
             logger.Trace("Exporting {0} Form Responses due to API rate limits for form", formId);
-            ListFormResponsesResponse responses = service.Forms.Responses.List(formId).Execute();
+            ListFormResponsesResponse responses = ListAllResponses(service, formId);
 
             // A form with no responses reports a count of 0, because Responses is null in that
             // case.
@@ -64,8 +64,29 @@ namespace mireza.Migration.Google.Export
             // The hash is computed from a copy of the returned stream and stored on the document
             // before the stream is handed back.
             document.DestinationContentHash = GetHashString(configuration, returnStream, document.Id);
+            returnStream.Seek(0, SeekOrigin.Begin);
 
             return returnStream;
+        }
+
+        /// <summary>
+        /// Reads every page of the form's responses into the first page's response.
+        /// </summary>
+        private static ListFormResponsesResponse ListAllResponses(FormsService service, string formId)
+        {
+            var responsesRequest = service.Forms.Responses.List(formId);
+            ListFormResponsesResponse responses = responsesRequest.Execute();
+            while (!string.IsNullOrEmpty(responses.NextPageToken))
+            {
+                responsesRequest.PageToken = responses.NextPageToken;
+                ListFormResponsesResponse page = responsesRequest.Execute();
+                List<FormResponse> merged = new List<FormResponse>(responses.Responses ?? new List<FormResponse>());
+                merged.AddRange(page.Responses ?? new List<FormResponse>());
+                responses.Responses = merged;
+                responses.NextPageToken = page.NextPageToken;
+            }
+
+            return responses;
         }
 
         /// <summary>
@@ -127,6 +148,7 @@ namespace mireza.Migration.Google.Export
                         // The zip reference is kept outside the using block so it can be closed
                         // explicitly before the rewind.
                         zipOutputStream = zip;
+                        zip.IsStreamOwner = false;
                         formTemplateOutput.Write("<html><body>");
                         formTemplateOutput.Write("<h1>{0}</h1><p>{1}</p><hr><br>", WebUtility.HtmlEncode(form.Info.Title), WebUtility.HtmlEncode(form.Info.Description));
 
@@ -395,7 +417,7 @@ namespace mireza.Migration.Google.Export
                                         // Only URIs containing "=" are rewritten into a thumbnail
                                         // address. Any other YoutubeUri is written unchanged as
                                         // the video source.
-                                        imageId = imageId.Substring(imageId.IndexOf("=", StringComparison.Ordinal) + 3);
+                                        imageId = imageId.Substring(imageId.IndexOf("=", StringComparison.Ordinal) + 1);
                                         imageId = "https://img.youtube.com/vi/" + imageId + "/0.jpg";
                                     }
 
@@ -477,7 +499,7 @@ namespace mireza.Migration.Google.Export
             Form form = service.Forms.Get(formId).Execute();
 
             logger.Trace("Exporting {0} Form Responses due to API rate limits for form", formId);
-            ListFormResponsesResponse responses = service.Forms.Responses.List(formId).Execute();
+            ListFormResponsesResponse responses = ListAllResponses(service, formId);
 
             logger.Trace("Exported {0} form responses in form {1}", responses.Responses?.Count ?? 0, formId);
 
@@ -540,6 +562,7 @@ namespace mireza.Migration.Google.Export
                 formResponsesOutput,
                 formQuestions);
 
+            fileOutputStream.Seek(0, SeekOrigin.Begin);
             return fileOutputStream;
         }
 
@@ -561,10 +584,12 @@ namespace mireza.Migration.Google.Export
 
             if (listFormResponsesResponse.Responses != null)
             {
+                int responseNumber = 0;
                 foreach (FormResponse formResponse in listFormResponsesResponse.Responses)
                 {
                     if (formResponse != null)
                     {
+                        responseFile.Write(++responseNumber + ",");
                         if (formResponse.CreateTimeDateTimeOffset != null)
                         {
                             // The "d" format writes only the short date in the current culture, so
