@@ -54,7 +54,7 @@ namespace mireza.Migration.Google.Export.Spaces
             var internalSpaceMember = new InternalSpaceMember
             {
                 Email = GetEmailFromMemberId(member.Member.Name),
-                MemberId = GetEmailFromMemberId(member.Member.Name),
+                MemberId = member.Member.Name,
                 Role = member.Role
             };
             return internalSpaceMember;
