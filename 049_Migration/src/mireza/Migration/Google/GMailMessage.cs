@@ -152,7 +152,7 @@ namespace mireza.Migration.Google
                     // An item with no folder-derived or source labels gets the archive label so it
                     // still shows up somewhere; this applies only when exporting from the two
                     // named platforms.
-                    if (!result.MailItem.Labels.Any() &&
+                    if (String.IsNullOrEmpty(message.FolderName) &&
                         !CollectionHelpers.HasListElements(message.Labels))
                     {
                         result.MailItem.Labels.Add(new LabelElement(Resources.MailMessageArchiveLabel));
