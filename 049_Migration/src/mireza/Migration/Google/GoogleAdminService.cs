@@ -611,7 +611,7 @@ namespace mireza.Migration.Google
 
             MutexLocker.LockAndExecute(() =>
             {
-                string cacheKey = this.domain;
+                string cacheKey = this.domain + "-ActiveIds";
                 if (allDomains)
                 {
                     cacheKey += "-FULL";
@@ -683,15 +683,18 @@ namespace mireza.Migration.Google
                     logger.Debug("No cached groups found for the domain {0}, will check with admin API",
                         this.domain);
 
-                    // If cancellation stops the listing early, the partial group list is still
-                    // saved to the cache.
+                    // If cancellation stops the listing early, the partial group list is returned
+                    // but not saved to the cache.
                     var groups = this.GetGroups(userId, token, usersObtainedHandler);
 
                     // Store all groups returned.
                     cache.Items = new HashSet<string>(
                         groups.Select(x => x.Email));
 
-                    cache.Save();
+                    if (!token.IsCancellationRequested)
+                    {
+                        cache.Save();
+                    }
                 }
 
                 // The cached set is copied case-insensitively for callers.
