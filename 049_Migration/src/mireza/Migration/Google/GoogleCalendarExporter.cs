@@ -328,6 +328,10 @@ namespace mireza.Migration.Google
                                 {
                                     logger.Debug(StringLookup.bpk(-1515422831), calendarListEntry.Summary, calendarListEntry.Id);
                                     calName = calendarListEntry.Summary;
+                                    if (dictionary.ContainsKey(calName) || calName.Equals(InternalCalendar.MAIN_CALENDAR) || (_config.IsDeprovisioningMode == true && calName.Equals(_config.Deprovisioning?.GoogleCalendarName)))
+                                    {
+                                        calName = calName + " (" + calendarListEntry.Id + ")";
+                                    }
                                 }
                                 else
                                 {
@@ -335,9 +339,9 @@ namespace mireza.Migration.Google
                                     continue;
                                 }
                             }
-                            // Keys are calendar summaries, so two non-primary calendars with the
-                            // same summary overwrite each other here and only the last one is
-                            // exported. The primary calendar was already added with Add above, so
+                            // Keys are calendar summaries; a non-primary calendar whose summary is
+                            // already taken, or matches the main calendar name, is keyed with its id
+                            // appended. The primary calendar was already added with Add above, so
                             // this line just reassigns the same entry.
                             dictionary[calName] = calendarListEntry;
                             // The calendar stays in the dictionary, but an InternalCalendar record
