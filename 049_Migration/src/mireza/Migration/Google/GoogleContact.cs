@@ -441,7 +441,7 @@ namespace mireza.Migration.Google
 					else if (memberGroup is null)
 					{
 						// Google contact is not member in any exported/synced group
-						return;
+						continue;
 					}
 
 					var groupmember = new InternalGroupMember(
@@ -1765,7 +1765,7 @@ namespace mireza.Migration.Google
 			RemoveExtension(googleContact.Entry, EXTENSION_ID);
 			RemoveExtension(googleContact.Entry, EXTENSION_ID_HASH);
 
-			googleContact.Entry.ClientData = new List<ClientData>();
+			googleContact.Entry.ClientData = googleContact.Entry.ClientData ?? new List<ClientData>();
 
 			var migrationId = new ClientData()
 			{
