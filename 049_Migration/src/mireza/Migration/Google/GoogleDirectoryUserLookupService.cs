@@ -86,6 +86,11 @@ namespace mireza.Migration.Google
 
                     foreach (var user in users_obtained)
                     {
+                        if (user is null)
+                        {
+                            continue;
+                        }
+
                         try
                         {
                             users[user.OriginalEmail.ToLowerInvariant()] = user;
