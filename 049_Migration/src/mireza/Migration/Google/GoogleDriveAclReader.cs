@@ -202,8 +202,8 @@ namespace mireza.Migration.Google
                     id = emailAddress;
                 }
             }
-            else if (Role.FILE_ROLE_ORGANIZER.Equals(scope) ||
-                        Role.FILE_ROLE_FILEORGANIZER.Equals(scope))
+            else if (Role.FILE_ROLE_ORGANIZER.Equals(role) ||
+                        Role.FILE_ROLE_FILEORGANIZER.Equals(role))
             {
                 _logger.Debug($"Ignoring Organizer role for {permission.Id}");
                 if (!existingOwners.Contains(permission.Id))
