@@ -642,7 +642,7 @@ namespace mireza.Migration.Google
                 {
                     // Only parentless items are treated as orphaned. Orphan folders are then
                     // scanned as personal-drive folders, with their title as the root path.
-                    if (file.Parents.Count == 0)
+                    if ((file.Parents?.Count ?? 0) == 0)
                     {
                         if (Defaults.FolderMimeType.Equals(file.MimeType))
                         {
@@ -726,9 +726,8 @@ namespace mireza.Migration.Google
 
         private bool IsSharedExternallyPermissions(Permission pf)
         {
-            // A permission counts as external when its type is "user", or when its domain differs
-            // from the export domain.
-            return "user".Equals(pf.Type) || !_configuration.ExportDomain.Equals(pf.Domain);
+            // A permission counts as external when its domain differs from the export domain.
+            return !_configuration.ExportDomain.Equals(pf.Domain);
         }
 
         private bool IsOwnedExternallyPermissions(Permission pf)
