@@ -76,7 +76,7 @@ namespace mireza.Migration.Google
 
             var service = this.googleService.GmailSettings(userEmail, this.isExport);
 
-            var filter = new Filter {Criteria = {From = from, To = to, Subject = subject, Query = hasTheWords, NegatedQuery = doesNotHaveTheWords, HasAttachment = hasAttachment}};
+            var filter = new Filter {Criteria = new FilterCriteria {From = from, To = to, Subject = subject, Query = hasTheWords, NegatedQuery = doesNotHaveTheWords, HasAttachment = hasAttachment}, Action = new FilterAction()};
 
             // Both lists are always assigned, even when empty, so the filter action never carries
             // null label lists from here.
