@@ -134,7 +134,7 @@ namespace mireza.Migration.Google
             string emailAddress,
             bool export)
         {
-            string cacheKey = $"{emailAddress}@{(export ? "export" : "import")}".ToLowerInvariant();
+            string cacheKey = $"tasks{emailAddress}@{(export ? "export" : "import")}".ToLowerInvariant();
 
             lock (syncRoot)
             {
@@ -503,7 +503,7 @@ namespace mireza.Migration.Google
             bool export,
             bool isBot = false)
         {
-            string cacheKey = $"{emailAddress}@{(export ? "export" : "import")}".ToLowerInvariant();
+            string cacheKey = $"hangouts{emailAddress}@{(export ? "export" : "import")}@{isBot}".ToLowerInvariant();
 
             lock (syncRoot)
             {
