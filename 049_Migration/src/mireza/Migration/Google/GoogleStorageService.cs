@@ -141,9 +141,14 @@ namespace mireza.Migration.Google
 
             try
             {
+                long startPosition = stream.CanSeek ? stream.Position : 0;
                 new RetryExecuterBase(new RetryExecuterManualConfiguration(6, 1000, 10000)).Execute(() =>
                 {
                     logger.Trace("DownloadFile {0} from {1}", bucketName, objectName);
+                    if (stream.CanSeek)
+                    {
+                        stream.Position = startPosition;
+                    }
                     this.storageClient.DownloadObject(bucketName, objectName, stream);
                 }, "DownloadFile", false, false);
             }
@@ -169,9 +174,14 @@ namespace mireza.Migration.Google
 
             try
             {
+                long startPosition = stream.CanSeek ? stream.Position : 0;
                 new RetryExecuterBase(new RetryExecuterManualConfiguration(6, 1000, 10000)).Execute(() =>
                 {
                     logger.Trace("DownloadFile {0} from {1}", bucketName, objectName);
+                    if (stream.CanSeek)
+                    {
+                        stream.Position = startPosition;
+                    }
 
                     var progress = new Progress<IDownloadProgress>(x => logger.Trace(
                     "DownloadFile {0} from {1}: BytesDownloaded={2}:Status={3}", bucketName, objectName, x.BytesDownloaded, x.Status));
