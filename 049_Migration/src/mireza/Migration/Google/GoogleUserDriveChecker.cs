@@ -192,7 +192,7 @@ namespace mireza.Migration.Google
             }
 
             // Compares against INTERNAL and PRIVATE, ignoring case.
-            return (string.Equals(INTERNAL, about.DomainSharingPolicy, StringComparison.InvariantCultureIgnoreCase) ||
+            return !(string.Equals(INTERNAL, about.DomainSharingPolicy, StringComparison.InvariantCultureIgnoreCase) ||
                 string.Equals(PRIVATE, about.DomainSharingPolicy, StringComparison.InvariantCultureIgnoreCase));
         }
     }
