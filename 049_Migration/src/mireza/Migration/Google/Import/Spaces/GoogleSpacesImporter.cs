@@ -295,7 +295,7 @@ namespace mireza.Migration.Google.Import.Spaces
                             if (message.CardsV2 != null && message.CardsV2.Any())
                             {
                                 var matchingCard =
-                                    message.CardsV2.FirstOrDefault(x => x.CardId.StartsWith("user-cards"));
+                                    message.CardsV2.FirstOrDefault(x => x.CardId != null && x.CardId.StartsWith("user-cards"));
 
                                 if (matchingCard != null)
                                 {
