@@ -43,7 +43,7 @@ namespace mireza.Migration.Google.Import.Spaces
         /// The two capture groups take only ASCII letters and digits, so an id holding any other
         /// character stops the match at that point.
         /// </summary>
-        private Regex rehydrationOriginGoogleSpaceMessageIdRegex = new Regex("melvevia:original_spaceid=([0-9A-Za-z]+),original_entrymessageid=([0-9A-Za-z]+)");
+        private Regex rehydrationOriginGoogleSpaceMessageIdRegex = new Regex("melvevia:original_spaceid=(?<OriginalSpaceId>[0-9A-Za-z]+),original_entrymessageid=(?<MessageEntryId>[0-9A-Za-z]+)");
 
         #region supported emojis
 
