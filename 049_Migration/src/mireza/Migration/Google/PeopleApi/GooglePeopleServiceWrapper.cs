@@ -383,9 +383,8 @@ namespace mireza.Migration.Google.PeopleApi
     {
       ThrowIf.Argument.IsNull(contact, nameof(contact));
 
-      // Reads EmailAddresses without a null check, so a contact without that list throws here
-      // before any request is made.
-      var existingEmails = String.Join(", ", contact.EmailAddresses.Select(e => e.Value).ToArray());
+      // A contact without an email address list is logged with an empty address string.
+      var existingEmails = contact.EmailAddresses == null ? string.Empty : String.Join(", ", contact.EmailAddresses.Select(e => e.Value).ToArray());
 
       logger.Trace("Update the contact with the email address {emails} for {userEmail}", existingEmails, userEmail);
 
