@@ -203,6 +203,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
 
                 // A null response yields a null token and ends the loop.
                 nextPageToken = response?.Result.NextPageToken;
+                request.NextPageToken = nextPageToken;
             } while (!string.IsNullOrEmpty(nextPageToken));
         }
 
