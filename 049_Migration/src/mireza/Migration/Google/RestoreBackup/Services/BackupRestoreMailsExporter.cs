@@ -139,6 +139,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                 }
 
                 nextPageToken = response?.Result?.NextPageToken;
+                request.NextPageToken = nextPageToken;
             } while (!string.IsNullOrEmpty(nextPageToken));
         }
 
