@@ -188,15 +188,15 @@ namespace mireza.Migration.Google
 
       if (isExport)
       {
-        // When limited scopes are set, this returns the full mail scope, otherwise read-only Gmail
-        // plus email and profile; the import branch follows the same rule.
-        return configuration.GoogleExportMailLimitedScopes ? "https://mail.google.com/" :
-          "email profile https://www.googleapis.com/auth/gmail.readonly";
+        // When limited scopes are set, this returns read-only Gmail plus email and profile, otherwise
+        // the full mail scope; the import branch follows the same rule.
+        return configuration.GoogleExportMailLimitedScopes ? "email profile https://www.googleapis.com/auth/gmail.readonly" :
+          "https://mail.google.com/";
       }
       else
       {
-        return configuration.GoogleImportMailLimitedScopes ? "https://mail.google.com/" :
-          "email profile https://www.googleapis.com/auth/gmail.readonly";
+        return configuration.GoogleImportMailLimitedScopes ? "email profile https://www.googleapis.com/auth/gmail.readonly" :
+          "https://mail.google.com/";
       }
         
     }
