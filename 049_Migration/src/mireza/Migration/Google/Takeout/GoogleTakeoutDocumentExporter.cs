@@ -121,7 +121,7 @@ namespace mireza.Migration.Google.Takeout
 
                 Logger.Debug("directory : {parentFolderTree}", parentFolderTree);
 
-                var folderZipPath = this.GetFolderId(directory);
+                var folderZipPath = this.GetFolderId(directoryWithoutTrailingSlash.TrimEnd(TAKEOUT_PATH_SEPARATOR.ToCharArray()));
                 // The SHA-1 of the folder id serves as the folder's hash. A folder's hash changes
                 // only when its id changes.
                 var hash = StringUtil.SHA1(folderZipPath);
@@ -320,7 +320,7 @@ namespace mireza.Migration.Google.Takeout
             Logger.Debug("Document title : {name}, Parent Folder: {parent}", parent_folders.Item2, parent_folders.Item1);
 
             // Items outside any folder are dropped unless top-level documents are enabled.
-            if (this._configuration.DocumentsTopLevelFolder == false && parent_folders.Item2 == null)
+            if (this._configuration.DocumentsTopLevelFolder == false && string.IsNullOrEmpty(parent_folders.Item2))
             {
                 return false;
             }
@@ -383,7 +383,7 @@ namespace mireza.Migration.Google.Takeout
             Tuple<string, string> parent_folders = this.SplitFilePath(fileName);
             Logger.Debug("Document title : {name}, Parent Folder: {parent}", parent_folders.Item2, parent_folders.Item1);
 
-            if (this._configuration.DocumentsTopLevelFolder == false && parent_folders.Item2 == null)
+            if (this._configuration.DocumentsTopLevelFolder == false && string.IsNullOrEmpty(parent_folders.Item2))
             {
                 return false;
             }
