@@ -421,7 +421,7 @@ namespace mireza.Migration.Google.Takeout
             _log.Info(message);
             _userStatistics.UpdateStatus(message);
 
-            if (manifestItem.IsZipFile)
+            if (manifestItem.IsZipFile || manifestItem.ContainsGoogleTakeoutMigrationType(GoogleTakeoutMigrationType.Mail))
             {
                 TakeoutEncryptedExportFile exportFile = _googleTakeoutExportFileProcessorCommon.DownloadTakeoutExportFile(manifestItem);
                 // A missing download stream skips the archive without marking it processed.
