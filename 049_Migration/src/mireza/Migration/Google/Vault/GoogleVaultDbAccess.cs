@@ -14,10 +14,12 @@ namespace mireza.Migration.Google.Vault
         private readonly Configuration _configuration;
 
         /// <summary>
-        /// Created on first use and then reused, so it stays bound to the userId of the first call
-        /// even when later calls pass a different user.
+        /// Created on first use and reused while later calls pass the same userId; created again
+        /// when a call passes a different user.
         /// </summary>
         private IDbAccess _iDbAccess;
+
+        private string _iDbAccessUserId;
 
         public GoogleVaultDbAccess(Configuration configuration)
         {
@@ -168,8 +170,9 @@ namespace mireza.Migration.Google.Vault
         private IDbAccess GetIDbAccess(
             string userId)
         {
-            if (_iDbAccess == null)
+            if (_iDbAccess == null || _iDbAccessUserId != userId)
             {
+                _iDbAccessUserId = userId;
                 _iDbAccess = DbAccessFactory
                     .Create(_configuration,
                         typeof(InternalMatter),
