@@ -165,7 +165,7 @@ namespace mireza.Migration.Google.Vault
 
                     case ".xml":
                         {
-                            if (file.ObjectName.EndsWith("errors.csv", StringComparison.OrdinalIgnoreCase))
+                            if (file.ObjectName.EndsWith("errors.xml", StringComparison.OrdinalIgnoreCase))
                             {
                                 csvStream = exportFileProcessorCommon.DownloadVaultExportFile(export, file);
                                 processedExportInfo.NewErrors = DeserializeVaultExportErrorXmlFile(csvStream.Stream);
@@ -178,12 +178,12 @@ namespace mireza.Migration.Google.Vault
                         {
                             csvStream = exportFileProcessorCommon.DownloadVaultExportFile(export, file);
 
-                            if (file.ObjectName.EndsWith("results.xml", StringComparison.OrdinalIgnoreCase))
+                            if (file.ObjectName.EndsWith("results.csv", StringComparison.OrdinalIgnoreCase))
                             {
                                 var newCSVObj = exportFileProcessorCommon.CSVFileToObjects<NewExportCSVResult>(csvStream.Stream, true);
                                 processedExportInfo.NewCSVResults.AddRange(newCSVObj);
                             }
-                            else if (file.ObjectName.EndsWith("_metadata.xml", StringComparison.OrdinalIgnoreCase))
+                            else if (file.ObjectName.EndsWith("_metadata.csv", StringComparison.OrdinalIgnoreCase))
                             {
                                 var newMetaDataObj = exportFileProcessorCommon.CSVFileToObjects<MailExportCSVMetaData>(csvStream.Stream, true);
                                 processedExportInfo.HasItemMetaData = ProcessMailExportCSVMetaData(newMetaDataObj);
