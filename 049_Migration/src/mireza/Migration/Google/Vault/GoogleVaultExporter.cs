@@ -409,6 +409,7 @@ namespace mireza.Migration.Google.Vault
                     catch (Exception genEx)
                     {
                         s_log.Error(genEx);
+                        throw;
                     }
                 }
             }
@@ -718,7 +719,7 @@ namespace mireza.Migration.Google.Vault
                     }
                     if (m_configuration.IsDeprovisioningArchive)
                     {
-                        chatSearchTerm.Append(" AND 'MelveVia'");
+                        chatSearchTerm.Append(chatSearchTerm.ToString().EndsWith(" AND ") ? "'MelveVia'" : " AND 'MelveVia'");
                     }
 
                     var googleVaultExportFileProcessor = m_exportFileProcessorFactory.GetExportFileProcessor();
@@ -746,7 +747,7 @@ namespace mireza.Migration.Google.Vault
                     }
                     if (m_configuration.IsDeprovisioningArchive)
                     {
-                        mailSearchTerm.Append(" AND 'MelveVia'");
+                        mailSearchTerm.Append(mailSearchTerm.ToString().EndsWith(" AND ") ? "'MelveVia'" : " AND 'MelveVia'");
                     }
 
                     var googleVaultExportFileProcessor = m_exportFileProcessorFactory.GetExportFileProcessor();
@@ -782,7 +783,7 @@ namespace mireza.Migration.Google.Vault
                     // searches check IsDeprovisioningArchive.
                     if (m_configuration.IsDeprovisioningMode)
                     {
-                        driveSearchTerm.Append(" AND 'MelveVia'");
+                        driveSearchTerm.Append(driveSearchTerm.ToString().EndsWith(" AND ") ? "'MelveVia'" : " AND 'MelveVia'");
                     }
 
                     var googleVaultExportFileProcessor = m_exportFileProcessorFactory.GetExportFileProcessor();
