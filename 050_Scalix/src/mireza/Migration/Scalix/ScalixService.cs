@@ -52,7 +52,7 @@ namespace mireza.Migration.Scalix
             foreach (String server in _configuration.ScalixServerNames.Split(','))
             {
                 serverNode.Append("<server>");
-                serverNode.Append(server);
+                serverNode.Append(System.Security.SecurityElement.Escape(server));
                 serverNode.Append("</server>");
             }
 
@@ -68,7 +68,7 @@ namespace mireza.Migration.Scalix
             String request = String.Format(_rootNodeRequest,
                                   _apiUserName,
                                   _configuration.ScalixUsername,
-                                  _configuration.ScalixPassword,
+                                  System.Security.SecurityElement.Escape(_configuration.ScalixPassword),
                                   serverNode.ToString(),
                                   userNode.ToString());
             String replyMessage = _scalixHelper.MakePostRequestXml(GetScixConnection("/api/scalix/user/list/filter"), request, true, 0);
@@ -112,13 +112,13 @@ namespace mireza.Migration.Scalix
             foreach (String server in _configuration.ScalixServerNames.Split(','))
             {
                 serverNode.Append("<server>");
-                serverNode.Append(server);
+                serverNode.Append(System.Security.SecurityElement.Escape(server));
                 serverNode.Append("</server>");
             }
             String request = String.Format(_rootNodeRequestRecord,
                                   _apiUserName,
                                   _configuration.ScalixUsername,
-                                  _configuration.ScalixPassword,
+                                  System.Security.SecurityElement.Escape(_configuration.ScalixPassword),
                                   serverNode.ToString(),
                                   emailAddress);
             String reply = _scalixHelper.MakePostRequestXml(GetScixConnection("/api/scalix/user/get/"), request, true, 0);
