@@ -285,13 +285,13 @@ WHERE pc.""DestinationConnectionId"" IS NOT NULL
 		using (var conn = new NpgsqlConnection(builder.ConnectionString))
 		{
 			conn.Open();
-			var getQueryText = "SELECT pg_database_size(@DatabaseName)";
-			// A missing database yields DBNull rather than null, so the cast below would throw;
-			// the 0L fallback covers only a null result.
-			var size = (conn.ExecuteScalar(getQueryText, new { DatabaseName = databaseName }) ?? 0L);
+			var getQueryText = "SELECT pg_database_size(datname) FROM pg_database WHERE datname = @DatabaseName";
+			// A missing database yields no row (null) and a null size yields DBNull; both fall back
+			// to 0L.
+			var size = conn.ExecuteScalar(getQueryText, new { DatabaseName = databaseName }) as long? ?? 0L;
 
 			// Integer division truncates: 2.9 GB counts as 2 (Medium), 1.99 GB as 1 (Small).
-			long sizeInGb = (long)size / 1024 / 1024 / 1024;
+			long sizeInGb = size / 1024 / 1024 / 1024;
 
 			if (sizeInGb < 2) return PostgreDbSize.Small;
 			if (sizeInGb < 10) return PostgreDbSize.Medium;
