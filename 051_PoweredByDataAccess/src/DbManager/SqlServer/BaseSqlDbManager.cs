@@ -58,7 +58,7 @@ WHERE [PC].ProjectId IS NULL";
             using (IDbConnection connection = new SqlConnection(serverConnectionString))
             {
                 string backupPath = GetBackupFolder(connection);
-                if (File.Exists($@"{backupPath}{Path.DirectorySeparatorChar}{databaseName}.bak"))
+                if (FileExistsOnServer(connection, $@"{backupPath}{Path.DirectorySeparatorChar}{databaseName}.bak"))
                 {
                     // Single-user mode with immediate rollback drops other sessions so the restore
                     // can take exclusive access, then multi-user is restored.
@@ -101,6 +101,17 @@ EXEC master.dbo.xp_instance_regread
 ";
 
             return connection.ExecuteScalar<string>(backupFolderScript);
+        }
+
+        private static bool FileExistsOnServer(IDbConnection connection, string filePath)
+        {
+            // Checks the path on the server machine, where the backup folder lives.
+            string fileExistsScript = @"
+DECLARE @exists INT
+EXEC master.dbo.xp_fileexist @filePath, @exists OUTPUT
+SELECT @exists";
+
+            return connection.ExecuteScalar<int>(fileExistsScript, new { filePath }) == 1;
         }
 
         protected static bool CheckDatabaseExists(string databaseName, IDbConnection connection)
