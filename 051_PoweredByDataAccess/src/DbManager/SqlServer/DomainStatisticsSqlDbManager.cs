@@ -167,7 +167,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
                     long durationTime = CalculateMigrationTimeBasedOnMigrationArchive(allDurations);
                     if (durationTime > 0)
                     {
-                        EnsureDbUpToDate(true);
+                        EnsureDbUpToDate(domainName, true);
                     }
                 }
             }
