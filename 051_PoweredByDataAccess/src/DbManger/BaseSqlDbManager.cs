@@ -52,7 +52,7 @@ WHERE [PC].ProjectId IS NULL";
             using (IDbConnection connection = new SqlConnection(serverConnectionString))
             {
                 string backupFolder = GetBackupFolder(connection);
-                if (File.Exists($"{backupFolder}{Path.DirectorySeparatorChar}{databaseName}.bak"))
+                if (BackupFileExists(connection, $"{backupFolder}{Path.DirectorySeparatorChar}{databaseName}.bak"))
                 {
                     string query = $@"
 ALTER DATABASE [{databaseName}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE
@@ -97,6 +97,17 @@ EXEC master.dbo.xp_instance_regread
 ";
             string backupFolder = connection.ExecuteScalar<string>(script);
             return backupFolder;
+        }
+        /// <summary>
+        /// Checks for the file on the database server's own file system.
+        /// </summary>
+        private static bool BackupFileExists(IDbConnection connection, string path)
+        {
+            string script = @"
+DECLARE @exists INT
+EXEC master.dbo.xp_fileexist @path, @exists OUTPUT
+SELECT @exists";
+            return connection.ExecuteScalar<int>(script, new { path }) == 1;
         }
         protected static bool CheckDatabaseExists(string databaseName, IDbConnection connection)
         {
