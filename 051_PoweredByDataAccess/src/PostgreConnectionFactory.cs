@@ -9,7 +9,7 @@ namespace PoweredBy.DataAccess
 {
 	/// <summary>
 	/// Creates Npgsql connections from one connection string; the existence checks open a fresh
-	/// connection to the named database each call.
+	/// connection each call.
 	/// </summary>
 	public class PostgreConnectionFactory : IConnectionFactory
 	{
@@ -66,13 +66,13 @@ namespace PoweredBy.DataAccess
 		}
 
 		/// <summary>
-		/// Connects to the very database being checked, so a missing database makes Open throw
-		/// rather than the query returning false.
+		/// Connects to the "postgres" maintenance database, so a missing database makes the query
+		/// return false.
 		/// </summary>
 		public bool IsDatabaseExists(string databaseName)
 		{
 			ThrowIf.Argument.IsEmpty(databaseName, nameof(databaseName));
-			using var connection = new NpgsqlConnection(this.BuildConnectionStringForDatabase(databaseName));
+			using var connection = new NpgsqlConnection(this.BuildConnectionStringForDatabase("postgres"));
 			connection.Open();
 
 			const string sql = "SELECT EXISTS (SELECT 1 FROM pg_database WHERE datname = @DatabaseName);";
