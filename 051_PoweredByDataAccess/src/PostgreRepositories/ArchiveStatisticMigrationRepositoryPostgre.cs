@@ -312,7 +312,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
             {
                 ProjectId = projectId
             };
-            var result = ExecuteQuery<ArchiveMigrationDurationsEntry>(GET_OVERALL_MIGRATION_TIME_FOR_PROJECT_SP, parameters);
+            var result = GetList<ArchiveMigrationDurationsEntry>(GET_OVERALL_MIGRATION_TIME_FOR_PROJECT_SP, parameters);
 
             return result.ToList();
         }
