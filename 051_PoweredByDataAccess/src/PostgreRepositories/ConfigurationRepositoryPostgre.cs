@@ -376,7 +376,7 @@ namespace PoweredBy.DataAccess.PostgreRepositories
                 id = (Guid?)null,
                 projectId = projectId,
                 customerId = (Guid?)null,
-                isDomainEnvScan = includeDomainEnvScanConfigs,
+                isDomainEnvScan = includeDomainEnvScanConfigs ? (bool?)null : false,
             });
         }
 
