@@ -106,10 +106,9 @@ namespace PoweredBy.DataAccess.PostgreRepositories.DomainStatistics
             // last day. Example: Min 1 Jan, Max 10 Jan 12:00 gives a 9 day span, so rows up to 9
             // Jan 12:00 are static and later rows are dynamic.
             response.StaticItems = timeStatisticsSinceLastDataSent.Where(x => x.DateTime <= dateUpperBound).ToList();
-            // Rows dated after DateTime.Now are excluded from both lists. DateTime.Now is local
-            // time while StatDate elsewhere is built as UTC, so the comparison depends on how the
-            // database returns DateTime.
-            response.DynamicItems = timeStatisticsSinceLastDataSent.Where(x => x.DateTime > dateUpperBound && x.DateTime <= DateTime.Now).ToList();
+            // Rows dated after DateTime.UtcNow are excluded from both lists. StatDate elsewhere is
+            // built as UTC, so the comparison uses UTC as well.
+            response.DynamicItems = timeStatisticsSinceLastDataSent.Where(x => x.DateTime > dateUpperBound && x.DateTime <= DateTime.UtcNow).ToList();
 
             return response;
         }
