@@ -92,6 +92,48 @@ namespace Tests.SharePoint
             }
         }
 
+        /// <summary>A file over one 10 MB chunk, read from a stream that returns short reads as
+        /// network streams do, is uploaded chunk by chunk with only the bytes read.</summary>
+        [Fact]
+        public void Import_LargeFileFromShortReadsLandsWhole()
+        {
+            var csom = Csom();
+            var list = csom.CreateDocumentLibrary(Site, "Large Documents", true, false);
+            var bytes = new byte[13485760];
+            new Random(7).NextBytes(bytes);
+            using (var stream = new ShortReadStream(bytes, 4000000))
+            {
+                csom.UploadFileChunk(Site, new InternalDocument { Id = "big", FileName = "big.bin", FileSize = bytes.Length },
+                    stream, null, list.ServerRelativeUrl + "/big.bin", Guid.NewGuid(), null, null);
+            }
+
+            var written = File.ReadAllBytes(Path.Combine(_folder, "standin", "SharePoint", Host, "sites", "hr", "Large Documents", "big.bin"));
+            Assert.Equal(bytes.Length, written.Length);
+            Assert.True(bytes.SequenceEqual(written));
+        }
+
+        private sealed class ShortReadStream : MemoryStream
+        {
+            private readonly int _most;
+            public ShortReadStream(byte[] bytes, int most) : base(bytes) { _most = most; }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, _most));
+        }
+
+        /// <summary>An on-premise download finds a file whose name has a plus sign.</summary>
+        [Fact]
+        public void Download_OnPremiseFileWithPlusSignInName()
+        {
+            var csom = Csom();
+            var list = Import(csom, "Plus Documents", new Dictionary<string, string> { { "Reports/q1+q2.txt", "half year" } });
+
+            using (var stream = csom.DownloadFileFromSharePoint(Site,
+                new InternalDocument { Id = "q", StreamLocation = "https://" + Host + list.ServerRelativeUrl + "/Reports/q1+q2.txt" }, UserType.User, null))
+            using (var reader = new StreamReader(stream))
+            {
+                Assert.Equal("half year", reader.ReadToEnd());
+            }
+        }
+
         /// <summary>
         /// The environment scan (029 SharePointReportServiceReader through GetAllFilesFolders) hands
         /// every folder and file of a library to the report handler, which returns true only to stop.
