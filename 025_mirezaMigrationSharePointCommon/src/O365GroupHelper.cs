@@ -213,8 +213,9 @@ namespace mireza.Migration.SharePoint.Common
             sb.AppendLine(GetBodyContent(message, allUsers, configuration));
             int attachmentsCount = 0;
 
-            // With HtmlBodyOnly nothing is built into query, so the method returns an empty
-            // string.
+            // With HtmlBodyOnly the body content alone is returned.
+            query = sb.ToString();
+
             if (configuration.ExportChannelMessageType != ExportChatMessage.HtmlBodyOnly)
             {
                 var additionalSection = string.Empty;
@@ -278,7 +279,7 @@ namespace mireza.Migration.SharePoint.Common
             if (message.Attachments != null && message.Attachments.Any())
             {
 
-                foreach (var attachment in message.Attachments.Where(a => AttachmentTypes.Reference.Equals(a.ContentType)))
+                foreach (var attachment in message.Attachments.Where(a => AttachmentTypes.TeamsMessageReference.Equals(a.ContentType)))
                 {
                     string builder;
                     builder = BuildTeamsChatAttachmentDetail(attachment, allUsers, configuration, out string body);
