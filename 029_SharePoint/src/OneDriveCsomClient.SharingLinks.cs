@@ -24,7 +24,7 @@ internal sealed partial class OneDriveCsomClient
 		var kinds = new HashSet<SharingLinkKind>();
 		try
 		{
-			var url = string.Format("{0}/_api/web/lists/GetById('{1}')/items({2})/GetSharingInformation?$expand=permissionsInformation",
+			var url = string.Format("{0}/_api/web/lists/GetById('{1}')/GetItemByUniqueId('{2}')/GetSharingInformation?$expand=permissionsInformation",
 				siteUrl, listId, listItemId);
 			var response = request.PostRequest(url, "{}");
 			if (string.IsNullOrEmpty(response)) return;
