@@ -188,8 +188,7 @@ namespace mireza.Migration.SharePoint.Common {
                 }
 
                 if (item["File_x0020_Size"] != null) {
-                    DateTime listItemLastModified = Convert.ToDateTime(item["File_x0020_Size"]);
-                    stringBuilder.Append(listItemLastModified.Ticks);
+                    stringBuilder.Append(item["File_x0020_Size"]);
                 }
 
                 // If the key is missing this gives null, which the builder appends as nothing.
