@@ -99,10 +99,13 @@ namespace mireza.Migration.SharePoint.MigrationApi
             }
 
             // When the task has already finished, for example after it has faulted or completed,
-            // Close returns without completing the collection or resetting _locked.
+            // nothing consumes the collection: it is completed and _locked reset without waiting,
+            // so the next Initialise starts a new task.
             if (_task.IsCompleted)
             {
                 Logger.Debug("Close called when task is in state: {0}. Skipping.", _task.Status);
+                Containers.CompleteAdding();
+                _locked = false;
                 return;
             }
             
