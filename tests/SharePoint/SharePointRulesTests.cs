@@ -1,3 +1,4 @@
+using System.Linq;
 using mireza.Migration.Core;
 using mireza.Migration.SharePoint.Common;
 
@@ -30,6 +31,50 @@ namespace Tests.SharePoint
 
             Assert.Equal(siteUrl, resolver.SharePointUrl);
             Assert.Equal(mySiteUrl, resolver.SharePointMyUrl);
+        }
+
+        /// <summary>
+        /// A configured admin-center address of an online tenant is taken as it is, so the
+        /// SharePoint check passes.
+        /// </summary>
+        [Fact]
+        public void ConfiguredAdminUrl_IsTakenAsItIs()
+        {
+            Assert.Equal("https://contoso-admin.sharepoint.com",
+                OneDriveHelper.GetCheckSharePointAdminUrl("contoso.test", false, "https://contoso-admin.sharepoint.com"));
+        }
+
+        /// <summary>
+        /// A library's custom fields are the editable fields of an allowed type in its schema; a
+        /// read-only field is left out.
+        /// </summary>
+        [Fact]
+        public void CustomFields_AreTheEditableFieldsOfTheSchema()
+        {
+            var schema = "<List><Fields>"
+                + "<Field ID=\"{11111111-1111-1111-1111-111111111111}\" Name=\"Project\" DisplayName=\"Project\" Type=\"Text\" />"
+                + "<Field ID=\"{22222222-2222-2222-2222-222222222222}\" Name=\"Total\" DisplayName=\"Total\" Type=\"Number\" ReadOnly=\"TRUE\" />"
+                + "</Fields></List>";
+
+            Assert.Equal(new[] { "Project" }, SharePointHelper.GetCustomFields(schema).Select(f => f.Name));
+        }
+
+        /// <summary>
+        /// With the channel message type HtmlBodyOnly, a Teams channel message is exported with its
+        /// body.
+        /// </summary>
+        [Fact]
+        public void ChannelMessage_HtmlBodyOnly_KeepsTheBody()
+        {
+            var configuration = new Configuration { ExportChannelMessageType = ExportChatMessage.HtmlBodyOnly };
+            var message = new mireza.Migration.SharePoint.Common.Models.ChannelMessage.Message
+            {
+                Body = new mireza.Migration.SharePoint.Common.Models.ChannelMessage.Body { Content = "<p>Hello team</p>" }
+            };
+
+            var body = O365GroupHelper.BuildEmailChannelBody(message, "ann@contoso.test", null, configuration, new UserConfiguration(configuration));
+
+            Assert.Contains("<p>Hello team</p>", body);
         }
 
         /// <summary>
