@@ -15,7 +15,6 @@ using mireza.Migration.SharePoint.MigrationApi.Interfaces;
 using mireza.Migration.SharePoint.MigrationApi.Models;
 using Microsoft.Azure.Storage.Queue;
 using NLog;
-using TaskStatus = System.Threading.Tasks.TaskStatus;
 
 namespace mireza.Migration.SharePoint.MigrationApi
 {
@@ -120,15 +119,12 @@ namespace mireza.Migration.SharePoint.MigrationApi
             // If the worker has already stopped, whether faulted, cancelled or finished, nothing
             // is consuming the collection. Calling CompleteAdding and waiting for IsCompleted
             // could then spin until the collection was empty, so the method returns early instead.
-            if (_task.Status != TaskStatus.Running)
+            // A worker that is scheduled but not yet running is waited for like a running one.
+            if (_task.IsCompleted)
             {
                 Logger.Debug(Constants.ModuleName + ":" + nameof(Close) + " Job is: {0}", _task.Status);
-                if (_task.IsCompleted)
-                {
-                    _blockingCollection.CompleteAdding();
-                    _hasStarted = false;
-                }
-
+                _blockingCollection.CompleteAdding();
+                _hasStarted = false;
                 return;
             }
 
