@@ -383,7 +383,10 @@ namespace mireza.Migration.SharePoint.O365Group
             }
             // The channel list is assigned to the local team object. On the createMissing path
             // that team is never attached to the group.
-            team.Channels = new List<Channel>(channels);
+            if (team != null)
+            {
+                team.Channels = new List<Channel>(channels);
+            }
         }
 
         /// <summary>
@@ -511,7 +514,7 @@ namespace mireza.Migration.SharePoint.O365Group
         private Core.Team GetTeamConfiguration(InternalO365Group group, Microsoft.Graph.Models.Team teamConfiguration)
         {
             // A null team means the group has no team; the caller then assigns null to group.Team
-            // and the next line after the call throws.
+            // and no channels are set on it.
             if (teamConfiguration == null)
             {
                 return null;
