@@ -41,12 +41,12 @@ namespace mireza.Migration.SharePoint.O365Group.Service
         public void TestO365Group(string o365GroupEmail, bool checkIsSharePointTestShouldRun)
         {
             // A reader is built per call from a source-side resolver; the factory returns null
-            // without modern authentication, so GetInternalGroupByEmail would then throw.
+            // without modern authentication, and the helper then reports the group as not found.
             var graphServiceFactory = new GraphServiceFactory();
             var configurationResolver = new ConfigurationResolver(_configuration, false, checkIsSharePointTestShouldRun);
             var serviceReader = graphServiceFactory.CreateServiceReader(configurationResolver);
 
-            var group = serviceReader.GetInternalGroupByEmail(o365GroupEmail);
+            var group = serviceReader?.GetInternalGroupByEmail(o365GroupEmail);
 
             // Validation is left to the helper, which receives the group as read and the email for
             // its message.
