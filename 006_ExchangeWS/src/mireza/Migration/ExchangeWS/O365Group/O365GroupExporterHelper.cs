@@ -561,7 +561,10 @@ namespace mireza.Migration.ExchangeWS.O365Group
                 team = SetTeamSettings(o365Group, t);
                 o365Group.Team = team;
             }
-            team.Channels = new List<Channel>(channels);
+            if (team != null)
+            {
+                team.Channels = new List<Channel>(channels);
+            }
         }
 
         private void ExportChannelMessageRepliesAsEmail(List<string> fromAndToEmailAddresses, string subject, Guid groupId, string messageId, string channelDisplayName, ref List<string> references, string channelId)
