@@ -697,7 +697,7 @@ internal class SharePointSession
         if (retryAfterSeconds > 0)
             waitTime = retryAfterSeconds * 1000;
         else
-            waitTime = (int)(waitTime * Math.Pow(2d, (double)attempt));
+            waitTime = (int)Math.Min(waitTime * Math.Pow(2d, (double)attempt), int.MaxValue);
 
         Logger.Warn(exception, string.Format(StringTable.xp(1968658966), new object[] { waitTime, attempt, url, exception.Message }));
         // The sleep is capped at 180000 ms (three minutes), so a large Retry-After or a high
