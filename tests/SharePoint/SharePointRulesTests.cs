@@ -1,6 +1,7 @@
 using System.Linq;
 using mireza.Migration.Core;
 using mireza.Migration.SharePoint.Common;
+using mireza.Migration.SharePoint.O365Group;
 
 namespace Tests.SharePoint
 {
@@ -91,6 +92,22 @@ namespace Tests.SharePoint
         public void SharingLink_KindFollowsScopeAndRole(string scope, string role, SharingLinkKind expected)
         {
             Assert.Equal(expected, OneDriveHelper.ResolveLinkKind(scope, role, null));
+        }
+
+        /// <summary>
+        /// The hidden footer of a private-chat summary reads back as the ids written into it, so a
+        /// later run finds the chat it made for that conversation.
+        /// </summary>
+        [Fact]
+        public void ChatSummaryFooter_ReadsBackItsIds()
+        {
+            string marker = string.Format(TeamMessageBuilder.MESSAGE_IDENTIFIER_TEMPLATE, "1700000000000", "chat7");
+            string body = "<div>summary" + string.Format(TeamMessageBuilder.PRIVATE_CHAT_REHYDRATION_MESSAGE_FOOTER_TEMPLATE, "Chats", marker);
+
+            var identifier = new TeamMessageBuilder().ParsePrivateChatRehydrationMessageIdentifier(body);
+
+            Assert.Equal("1700000000000", identifier?.LatestMessageEntryId);
+            Assert.Equal("chat7", identifier?.RehydrationMessageId);
         }
     }
 }
