@@ -271,10 +271,10 @@ internal sealed class MapiPropertyCatalog
         Type = MapiPropertyType.Boolean
     };
 
-    // Property ID: 0x000A Property Set: PSETID_Appointment
+    // Property ID: 0x000A Property Set: PSETID_Meeting
     public static readonly PropertyId PropertyId10 = new PropertyId()
     {
-        Set = StandardPropertySet.Appointment,
+        Set = StandardPropertySet.Meeting,
         Id = 0x000A,
         Type = MapiPropertyType.Boolean
     };
