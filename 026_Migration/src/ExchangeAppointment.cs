@@ -167,7 +167,10 @@ internal sealed class ExchangeAppointment : AttachmentImportMessage
 				}
 
 				localStart = DateTimeUtility.ConvertTime(result.StartDate, source.StartTimeZone.Id);
-				localEnd = DateTimeUtility.ConvertTime(result.EndDate, source.EndTimeZone.Id);
+				localEnd = DateTimeUtility.ConvertTime(result.EndDate,
+					source.EndTimeZone != null && !string.IsNullOrEmpty(source.EndTimeZone.Id)
+						? source.EndTimeZone.Id
+						: source.StartTimeZone.Id);
 				if (source.IsAllDayEvent)
 				{
 					result.AllDayStartDateString = localStart.ToString("yyyyMMdd");
