@@ -169,9 +169,9 @@ namespace mireza.Migration.ExchangeWS
             StringBuilder sb = new StringBuilder();
             RelativeYearlyRecurrencePattern pattern = (RelativeYearlyRecurrencePattern)v;
 
-            // No FREQ=YEARLY or INTERVAL is written for the relative yearly case, unlike the
-            // absolute yearly case. Callers must supply the frequency themselves.
-            sb.Append(String.Format(";BYMONTH={0}", GetICalMonth(pattern.Month)));
+            // No INTERVAL is written for the relative yearly case, matching the absolute yearly
+            // case.
+            sb.Append(String.Format(";FREQ=YEARLY;BYMONTH={0}", GetICalMonth(pattern.Month)));
 
             if (pattern.Days.Count > 0)
             {
@@ -584,14 +584,14 @@ namespace mireza.Migration.ExchangeWS
                 try
                 {
                     // UNTIL is tried first as UTC with a trailing Z, then as a floating local
-                    // time. Any other form, such as a date-only value like 20240131, makes the
+                    // time or a date-only value like 20240131. Any other form makes the
                     // second ParseExact throw out of this method. The Z form is parsed with
                     // DateTimeStyles.None, so the result has Kind Unspecified and is not converted
                     // to local time.
                     range = new EndDateRecurrenceRange(start, DateTime.ParseExact(endDate, "yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture, DateTimeStyles.None));
                 }
                 catch (Exception){
-                    range = new EndDateRecurrenceRange(start, DateTime.ParseExact(endDate, "yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None));                    
+                    range = new EndDateRecurrenceRange(start, DateTime.ParseExact(endDate, new string[] { "yyyyMMdd'T'HHmmss", "yyyyMMdd" }, CultureInfo.InvariantCulture, DateTimeStyles.None));                    
                 }
             }
             else
@@ -648,13 +648,13 @@ namespace mireza.Migration.ExchangeWS
                         pattern = new RelativeYearlyRecurrencePattern();
                         pattern.DayIndex = GetIndexFromString(bySetPos);
                         pattern.Month = month;
-                        // This is the same exact-string test as in the monthly path, so any other
-                        // order of the weekend or weekday list is not recognised.
-                        if (days.Equals(ExchangeICalHelper.WEEKEND_PATTERN))
+                        // This is the same test as in the monthly path: the weekend or weekday
+                        // list is recognised in any order.
+                        if (IsSameDays(days, ExchangeICalHelper.WEEKEND_PATTERN))
                         {
                             pattern.Days.Add(DayOfWeek.WeekendDay);
                         }
-                        else if (days.Equals(ExchangeICalHelper.WEEKDAY_PATTERN))
+                        else if (IsSameDays(days, ExchangeICalHelper.WEEKDAY_PATTERN))
                         {
                             pattern.Days.Add(DayOfWeek.Weekday);
                         }
@@ -966,6 +966,11 @@ namespace mireza.Migration.ExchangeWS
             }
         }
 
+        private static bool IsSameDays(string days, string pattern)
+        {
+            return new HashSet<string>(days.Split(',')).SetEquals(pattern.Split(','));
+        }
+
         private static List<RecurrencePattern> getCustomMontlyPattern(string days, string bySetPos, string interval)
         {
             RelativeMonthlyRecurrencePattern pattern;
@@ -987,14 +992,14 @@ namespace mireza.Migration.ExchangeWS
                     pattern.Interval = 1;
                 }
 
-                // With BYSETPOS, the whole BYDAY text is compared as one string against the
-                // weekday and weekend lists. The order must match exactly: "SA,SU" matches, but
-                // "SU,SA" falls through to BuildDayOfWeekFromString, which maps it to Monday.
-                if (days.Equals(ExchangeICalHelper.WEEKEND_PATTERN))
+                // With BYSETPOS, the BYDAY list is compared as a set against the weekday and
+                // weekend lists, so "SA,SU" and "SU,SA" both match. Any other list falls through
+                // to BuildDayOfWeekFromString, which maps it to Monday.
+                if (IsSameDays(days, ExchangeICalHelper.WEEKEND_PATTERN))
                 {
                     pattern.Days.Add(DayOfWeek.WeekendDay);
                 }
-                else if (days.Equals(ExchangeICalHelper.WEEKDAY_PATTERN))
+                else if (IsSameDays(days, ExchangeICalHelper.WEEKDAY_PATTERN))
                 {
                     pattern.Days.Add(DayOfWeek.Weekday);
                 }
