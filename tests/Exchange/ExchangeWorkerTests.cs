@@ -184,6 +184,27 @@ namespace Tests.Exchange
         }
 
         /// <summary>
+        /// The RRULE of an exported yearly appointment on the last weekday of March carries its
+        /// frequency, as the absolute yearly rule does.
+        /// </summary>
+        [Fact]
+        public void ICal_RelativeYearlyRuleIsYearly()
+        {
+            Assert.Equal(";FREQ=YEARLY;BYMONTH=3;BYDAY=MO,TU,WE,TH,FR;BYSETPOS=-1;", mireza.Migration.ExchangeWS.ExchangeICalHelper.BuildICalFromRecurrece(
+                new RelativeYearlyRecurrencePattern(Independentsoft.Exchange.DayOfWeek.Weekday, DayOfWeekIndex.Last, Month.March)));
+        }
+
+        /// <summary>
+        /// A rule ending on a date-only UNTIL, as all-day events write it, ends on that date.
+        /// </summary>
+        [Fact]
+        public void ICal_DateOnlyUntilEndsTheRecurrence()
+        {
+            var recurrence = mireza.Migration.ExchangeWS.ExchangeICalHelper.BuildRecurranceFromICal(new DateTime(2024, 1, 1), "RRULE;FREQ=DAILY;UNTIL=20240131").Single();
+            Assert.Equal(new DateTime(2024, 1, 31), ((EndDateRecurrenceRange)recurrence.Range).EndDate);
+        }
+
+        /// <summary>
         /// Attribute values (006 XmlParsing) are XML text: "1.5" reads as 1.5 on a machine whose culture
         /// writes decimals with a comma, and an "id:value" attribute reads into a nullable number.
         /// </summary>
