@@ -178,9 +178,8 @@ internal class GMailServiceBase
 
                 foreach (KeyValuePair<string, AbstractEntry> kvp in GetEntriesByKey(nextFeed, extensionName))
                 {
-                    // Add, not the indexer: a key already taken on an earlier page throws instead
-                    // of being replaced.
-                    result.Add(kvp.Key, kvp.Value);
+                    // The indexer: a key already taken on an earlier page is replaced.
+                    result[kvp.Key] = kvp.Value;
                 }
 
             }
@@ -625,13 +624,13 @@ internal class GMailServiceBase
         }
         catch (Exception ex)
         {
-            // Once the controller is stopping, the error is swallowed and null is returned without
-            // a retry.
+            // Once the controller is stopping, the error is passed on without a retry.
             if (!Controller.Stop)
             {
                 HandleError(ex, "BatchProcess", index);
                 return ExecuteBatchWithRetry(uri, batchFeed, index + 1);
             }
+            throw;
         }
 
         GMailService.Timeout = Config.GMailTimeout;
