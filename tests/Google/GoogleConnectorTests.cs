@@ -1,8 +1,10 @@
 using System.Text;
+using Google.Apis.Forms.v1.Data;
 using ICSharpCode.SharpZipLib.Zip;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Google;
+using mireza.Migration.Google.Export;
 using mireza.Migration.Google.Takeout;
 
 namespace Tests.Google
@@ -103,6 +105,48 @@ namespace Tests.Google
             {
                 GoogleMailService.ParseGmailResponseStream(new MemoryStream(json), target);
                 Assert.Equal(original, target.ToArray());
+            }
+        }
+
+        [Fact]
+        public void FormExport_ArchiveIsReadableAndEachResponseRowFitsTheHeader()
+        {
+            // A Drive form is exported as a zip of its template and a CSV of its responses.
+            var configuration = new Configuration { ConfigurationName = "google-forms" };
+            FolderStructure.CreateRequiredFolders(configuration, false);
+            var form = new Form
+            {
+                Info = new Info { Title = "Survey", DocumentTitle = "Survey" },
+                Items = new List<Item> { new Item { Title = "Colour", QuestionItem = new QuestionItem { Question = new Question { QuestionId = "q1" } } } },
+            };
+            var submitted = new DateTimeOffset(2026, 12, 7, 10, 0, 0, TimeSpan.Zero);
+            var responses = new ListFormResponsesResponse
+            {
+                Responses = new List<FormResponse>
+                {
+                    new FormResponse
+                    {
+                        CreateTimeDateTimeOffset = submitted,
+                        LastSubmittedTimeDateTimeOffset = submitted,
+                        RespondentEmail = "ann@source.test",
+                        Answers = new Dictionary<string, Answer> { ["q1"] = new Answer { TextAnswers = new TextAnswers { Answers = new List<TextAnswer> { new TextAnswer { Value = "Blue" } } } } },
+                    },
+                },
+            };
+
+            var copy = new MemoryStream();
+            using (Stream exported = GoogleFormExporter.ExportForm(configuration, form, responses))
+            {
+                exported.CopyTo(copy);
+            }
+
+            using (var zip = new ZipFile(copy))
+            using (var reader = new StreamReader(zip.GetInputStream(zip.GetEntry("Survey.formresponses.csv"))))
+            {
+                string[] lines = reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal("Response Number,Response Create Time,Response Last Submit Time,Respondent email,\"Colour\"", lines[0]);
+                string day = submitted.UtcDateTime.ToString("d");
+                Assert.Equal("1," + day + "," + day + ",ann@source.test,\"Blue\"", lines[1]);
             }
         }
     }
