@@ -180,6 +180,7 @@ namespace mireza.Migration.Backup.Services
                 }
 
                 nextPageToken = response?.Result?.NextPageToken;
+                request.NextPageToken = nextPageToken;
             } while (!string.IsNullOrEmpty(nextPageToken));
         }
 
