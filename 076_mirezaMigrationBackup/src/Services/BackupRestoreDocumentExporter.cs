@@ -268,6 +268,7 @@ namespace mireza.Migration.Backup.Services
 
                 // A null response ends the loop, since the token is then null.
                 nextPageToken = response?.Result.NextPageToken;
+                backupItemsRequest.NextPageToken = nextPageToken;
             }
             while (!string.IsNullOrEmpty(nextPageToken));
         }
