@@ -365,7 +365,7 @@ namespace mireza.Migration.Google
             {
                 // Only orphans with no parents are rooted under the empty key; a folder whose
                 // parent is outside the tree stays unprocessed.
-                if (itemFile.Parents.Count == 0)
+                if ((itemFile.Parents?.Count ?? 0) == 0)
                 {
                     // The empty key is added as well so the top-level orphans registered under it
                     // get walked, together with each orphan's own subtree.
