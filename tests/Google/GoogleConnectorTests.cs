@@ -90,6 +90,17 @@ namespace Tests.Google
         }
 
         [Fact]
+        public void GmailScopes_FullMailScopeUnlessLimitedScopesAreSet()
+        {
+            // The Gmail import inserts mail, which the read-only scope refuses; "Use Limited Scopes"
+            // is the setting that narrows the scope to read-only.
+            var configuration = new Configuration();
+            Assert.Equal("https://mail.google.com/", ServiceBase.GetMailScopes(configuration, false));
+            configuration.GoogleExportMailLimitedScopes = true;
+            Assert.Equal("email profile https://www.googleapis.com/auth/gmail.readonly", ServiceBase.GetMailScopes(configuration, true));
+        }
+
+        [Fact]
         public void GmailRawDownload_StreamedBase64UrlBodyDecodesWhole()
         {
             // The Gmail source's download (GoogleMailService.GetEmailMessage) streams the "raw"
