@@ -44,7 +44,12 @@ namespace Tests.Connectors
         private readonly string _container = "cloud-backup-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         [Fact]
-        public void BackupSource_RestoresAnS3BackupIntoTheAzureTarget()
+        public void BackupSource_RestoresAnS3BackupIntoTheAzureTarget() => RestoreW1Backup(emptyFirstPage: false);
+
+        [Fact]
+        public void BackupSource_GoesOnPastAPageWithoutItems() => RestoreW1Backup(emptyFirstPage: true);
+
+        private void RestoreW1Backup(bool emptyFirstPage)
         {
             // The backup: W1 writes the mailbox's mail into an S3 bucket, as the S3 target stores it.
             var w1 = new WorkerTests();
@@ -53,7 +58,7 @@ namespace Tests.Connectors
             Assert.Contains(subjects, subject => subject.StartsWith("W1 "));
 
             Directory.CreateDirectory(_folder);
-            using (var services = new BackupServicesStandIn(w1._bucket, "restore-1", "mailbox-w1@target.test", _folder))
+            using (var services = new BackupServicesStandIn(w1._bucket, "restore-1", "mailbox-w1@target.test", _folder) { EmptyFirstPage = emptyFirstPage })
             {
                 Environment.SetEnvironmentVariable("AMAZON_STORAGE_SERVICE_URL", WorkerTests.S3Url);
                 Environment.SetEnvironmentVariable("AZURE_STORAGE_BLOB_ENDPOINT", CloudSourcesTests.AzureEndpoint);
@@ -99,7 +104,8 @@ namespace Tests.Connectors
                 using (var monitor = DIProvider.Resolve<IImportMonitorFactory>().GetImportMonitor(loaded, user, statistics))
                 {
                     var storage = new AmazonCloudStorageService(loaded, true, user, StorageObjectType.None);
-                    DIProvider.Resolve<IBackupDependencyFactory>().BuildBackupRestoreMailsExporter(loaded, user, storage, statistics, monitor).Process();
+                    var restore = Task.Run(() => DIProvider.Resolve<IBackupDependencyFactory>().BuildBackupRestoreMailsExporter(loaded, user, storage, statistics, monitor).Process());
+                    Assert.True(restore.Wait(TimeSpan.FromMinutes(2)), "the restore reads each page once");
                     monitor.PostExportComplete(statistics);
                 }
 
@@ -129,6 +135,7 @@ namespace Tests.Connectors
             private readonly AsymmetricCipherKeyPair _key;
             private readonly byte[] _tokenSecret = Guid.NewGuid().ToByteArray();
             public int PagesServed;
+            public bool EmptyFirstPage; // the first page holds no items, only the token of the next one
 
             public BackupServicesStandIn(string bucket, string restoreId, string backedUpUser, string secretsFolder)
             {
@@ -197,6 +204,13 @@ namespace Tests.Connectors
                 if ((string)request["RestoreId"] != _restoreId || (string)request["BucketName"] != _bucket)
                 {
                     Reply(context, 404, "{}");
+                    return;
+                }
+
+                if (EmptyFirstPage && request["NextPageToken"]?.Type != JTokenType.String)
+                {
+                    Interlocked.Increment(ref PagesServed);
+                    Reply(context, 200, JsonConvert.SerializeObject(new { StatusCode = 200, Result = new { Items = new object[0], NextPageToken = $"metadata/{_backedUpUser}/Mail/" } }));
                     return;
                 }
 
