@@ -84,10 +84,10 @@ sealed class FolderItemExporter : ItemExporterBase
         while (moreItems)
         {
             // The start date is moved back one day to widen the search range. The search string
-            // has no closing quote, parenthesis or brace after the end date, unlike the other
+            // is closed with a quote, parenthesis and brace after the end date, like the other
             // queries.
             string query = "{search(folder:\"" + _folder.FolderId + "\" date:\""
-                + _configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + "\" until:\"" + _configuration.EmailToDate.AddDays(1).ToZimbraDateString();
+                + _configuration.EmailFromDate.AddDays(-1).ToZimbraDateString() + "\" until:\"" + _configuration.EmailToDate.AddDays(1).ToZimbraDateString() + "\")}";
             // GetItems sets moreItems to false on the last page; that is the only way the loop
             // ends.
             var items = _folder.GetItems(_zService, offset, 0L, 0L, query, ref moreItems);
