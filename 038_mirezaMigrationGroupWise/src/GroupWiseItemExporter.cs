@@ -1629,7 +1629,7 @@ namespace mireza.Migration.GroupWise
                                         Id = key,
                                         UserId = _userId,
                                         Details =
-                                            $"Date: {attachedMessage.CreationDate}, Subject: {attachedMessage.Subject.PlainText}"
+                                            $"Date: {attachedMessage.CreationDate}, Subject: {attachedMessage.Subject?.PlainText}"
                                     };
 
                                 if (attachedExporter.MessageType == MessageType.Mail)
