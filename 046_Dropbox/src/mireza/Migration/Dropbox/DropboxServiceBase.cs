@@ -101,7 +101,7 @@ namespace mireza.Migration.Dropbox
                             // Ownership requires the "owner" access tag and a non-null team member
                             // id equal to the given one. Outside users have no team member id, so
                             // they never match.
-                            isOwner = result.Users.Any(x => x.AccessType.Tag.Equals("owner") && x.User.TeamMemberId != null && x.User.TeamMemberId.Equals(userTeamMemberId));
+                            isOwner = result.Users.Any(x => x.AccessType != null && x.AccessType.Tag.Equals("owner") && x.User != null && x.User.TeamMemberId != null && x.User.TeamMemberId.Equals(userTeamMemberId));
                             if (isOwner)
                             {
                                 // The first owner match ends paging early, and the remaining pages
@@ -187,7 +187,7 @@ namespace mireza.Migration.Dropbox
 
                         if (result != null && result.Users != null && result.Users.Any())
                         {
-                            isOwner = result.Users.Any(x => x.AccessType.Tag.Equals("owner") && x.User.TeamMemberId != null && x.User.TeamMemberId.Equals(userTeamMemberId));
+                            isOwner = result.Users.Any(x => x.AccessType != null && x.AccessType.Tag.Equals("owner") && x.User != null && x.User.TeamMemberId != null && x.User.TeamMemberId.Equals(userTeamMemberId));
                             if (isOwner)
                             {
                                 break;
