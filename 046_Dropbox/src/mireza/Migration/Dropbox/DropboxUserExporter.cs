@@ -486,10 +486,10 @@ namespace mireza.Migration.Dropbox
             if (item.Users != null)
             {
                 containsUser =
-                    item.Users.Any(i => i.AccessType.Tag.Equals("user") && i.User.TeamMemberId != null &&
+                    item.Users.Any(i => i.AccessType != null && i.AccessType.Tag.Equals("user") && i.User != null && i.User.TeamMemberId != null &&
                                         i.User.TeamMemberId.Equals(_userTeamMemberId));
 
-                containsGroup = item.Users.Any(i => i.User.TeamMemberId != null && i.User.TeamMemberId.Equals(_userTeamMemberId));
+                containsGroup = item.Users.Any(i => i.User != null && i.User.TeamMemberId != null && i.User.TeamMemberId.Equals(_userTeamMemberId));
             }
 
             if (item.Groups != null && containsGroup == false)
