@@ -98,6 +98,34 @@ namespace Tests.Connectors
             Assert.Equal(new[] { wanted }, update);
         }
 
+        /// <summary>
+        /// A second Dropbox request (046 DropboxRequest) built after a first one downloaded a file
+        /// through the HttpClient that all of them share: it is built.
+        /// </summary>
+        [Fact]
+        public void Request_BuiltAfterAnotherDownloadedAFile_IsBuilt()
+        {
+            var configuration = new Configuration { DropboxAdminEmailExport = Admin, DropboxTeamMemberFileAccessTokenExport = "member-token", DropboxTimeoutExport = 30000 };
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            using (var files = new HttpListener())
+            {
+                files.Prefixes.Add(url);
+                files.Start();
+                Task.Run(() => BackupRestoreTests.BackupServicesStandIn.Reply(files.GetContext(), 200, "0123456789"));
+                var first = new mireza.Migration.Dropbox.DropboxRequest(configuration, new mireza.Migration.Dropbox.DropboxServiceInitArgs(configuration, "alice@dropbox.test"));
+                var crypto = new mireza.Common.HashedResettableCryptoStreamWrapper(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), mireza.Common.FileHashType.None, mireza.Common.FileHashType.None);
+                using (var file = first.GetDropboxFileStreamChunk(new InternalDocument { FileSize = 10 }, 1024, crypto, new Uri(url + "a.txt"), new WebHeaderCollection()))
+                {
+                    Assert.Equal(10, file.Length);
+                }
+
+                new mireza.Migration.Dropbox.DropboxRequest(configuration, new mireza.Migration.Dropbox.DropboxServiceInitArgs(configuration, "bob@dropbox.test"));
+            }
+        }
+
         /// <summary>A token endpoint on 127.0.0.1: takes an authorisation code with its verifier, or a
         /// refresh token it issued, and answers with a new access token.</summary>
         private sealed class TokenEndpointStandIn : IDisposable
