@@ -785,7 +785,7 @@ namespace mireza.Migration.GroupWise
             {
                 _logger.Debug(@"Processing email message with ID: {0}, Raw ID: {1}, Attached: {2}, Subject: {3}, Attachments State: {4}, Recipients State: {5}, BodyText State: {6}",
                     _messageId, _message.MessageID, attached,
-                    _message.Subject.PlainText,
+                    _message.Subject?.PlainText,
                     _message.DownloadStatus.AttachmentsState,
                     _message.DownloadStatus.RecipientsState,
                     _message.DownloadStatus.BodyTextState);
@@ -883,7 +883,7 @@ namespace mireza.Migration.GroupWise
                 {
                     _logger.Debug(@"Message with ID: {0} and Subject: {1}. Could not obtain message from Mime attachment, creating from GroupWise message",
                         _messageId,
-                        ((Interop.GroupwareTypeLibrary.FormattedText2)(_message.Subject)).Unicode);
+                        ((Interop.GroupwareTypeLibrary.FormattedText2)(_message.Subject))?.Unicode);
 
                     // TooBigWithAttachments passes oversize = true. When ModifyMessages is on, the
                     // body is then replaced with a notice and the real body is never read.
@@ -1253,7 +1253,7 @@ namespace mireza.Migration.GroupWise
         {
             try
             {
-                return text.PlainText ?? string.Empty;
+                return text?.PlainText ?? string.Empty;
             }
             finally
             {
