@@ -133,6 +133,27 @@ namespace Tests.Legacy
             Assert.True(stored.Contains("GW after " + tag) && stored.Contains("GW last " + tag), output);
         }
 
+        /// <summary>A trashed mail without a subject (038 GroupWiseTrash.ProcessMessage) is migrated.</summary>
+        [Fact]
+        public void Worker_TrashedGroupWiseMailWithoutSubject_IsMigrated()
+        {
+            var worker = new LegacyWorker("gw-trash");
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            WriteAccount(worker.StandIn, "jdoe", new[] { "GW kept " + tag }, "GW meeting " + tag);
+            var file = Path.Combine(worker.StandIn, "GroupWise", "jdoe.json");
+            var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
+            var trashed = Newtonsoft.Json.Linq.JObject.FromObject(Mail(null, DateTime.UtcNow.Date.AddHours(8)));
+            trashed["BodyText"]["PlainText"] = "GW trashed " + tag;
+            account["Trash"] = Newtonsoft.Json.Linq.JObject.FromObject(new { TrashEntries = new[] { new { Message = trashed } } });
+            File.WriteAllText(file, account.ToString());
+            var configuration = GroupWiseConfiguration(worker);
+            LegacyWorker.AddUser(configuration, "jdoe", "jdoe-trash@target.test");
+
+            var (_, output) = worker.Run(configuration, "jdoe-trash@target.test");
+
+            Assert.True(worker.TargetBucket().Contains("GW trashed " + tag), output);
+        }
+
         [Fact]
         public void Worker_UnknownGroupWiseUser_FailsAsTheExporterReportsIt()
         {
