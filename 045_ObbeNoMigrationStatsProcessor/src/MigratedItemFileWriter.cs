@@ -101,18 +101,21 @@ namespace PoweredBy.MigrationStats.Processor
                         //This can happen if the proc hasn't saved off its file and the web has writted
                         try
                         {
-                            // The record is written to the file even when the id is a duplicate,
-                            // but only unique ids are counted and added.
+                            // Only unique ids are counted and added; a duplicate's record is cut
+                            // from the file again.
                             _masterDictionaryManager.Add(kv.Key, kv.Value.Size, newNextPos);
                             totalNewCount++;
                         }
                         catch
                         {
                             _logger.Warn("Duplicate Key found for Migration Item: {0} for Domain Migration: {1}", kv.Key, domain);
+                            binaryWriter.Flush();
+                            binaryWriter.BaseStream.SetLength(newNextPos - 8);
+                            binaryWriter.BaseStream.Seek(newNextPos - 8, SeekOrigin.Begin);
+                            continue;
                         }
 
-                        // Advances for every written record, duplicate or not, so offsets match
-                        // the file layout.
+                        // Advances for every record kept, so offsets match the file layout.
                         newNextPos += 16;
 
                         // Also fires while totalNewCount is still 0, i.e. after each leading
