@@ -129,6 +129,7 @@ namespace mireza.Migration.Core.EmailArchive
 			try
 			{
 				charsetDetector.Feed(stream);
+				charsetDetector.DataEnd();
 			}
 			finally
 			{
