@@ -71,7 +71,7 @@ public partial class StatsProcessor
                             continue;
                         }
 
-                        var known = _masterDictionaryManager.Get(key);
+                        var known = updates.ContainsKey(key) ? updates[key] : _masterDictionaryManager.Get(key);
                         if (known != null && known.Size != historyItem.Size)
                         {
                             UpdateStatisticsAndHistory(aggregates, updates, key, historyItem, historyItem.Size - known.Size);
