@@ -131,7 +131,7 @@ namespace mireza.Common
 
         public string GetCentralFailedItemLocation(string domainName, string userName, string configurationId)
         {
-            return _folderContext.GetDomainFailedItemFolder(domainName, configurationId) + string.Format(DOMAIN_CONFIGURATION_FAILED_ITEM_SQLITE_FILE_NAME_FORMAT, userName);
+            return _folderContext.GetDomainFailedItemFolder(domainName, configurationId) + string.Format(DOMAIN_CONFIGURATION_FAILED_ITEM_SQLITE_FILE_NAME_FORMAT, StringUtil.SanitiseUserId(userName));
         }
 
         public string GetDictionaryCacheConnectionString(string appName, string userName)
