@@ -7,6 +7,7 @@ using PoweredBy.DataAccess.DbManager.Postgre;
 using PoweredBy.DataAccess.PostgreRepositories;
 using PoweredBy.DataAccess.PostgreRepositories.DomainStatistics;
 using PoweredBy.MigrationStats;
+using PoweredBy.MigrationStats.Interfaces;
 using StackExchange.Redis;
 
 namespace Tests.Data
@@ -57,7 +58,7 @@ namespace Tests.Data
 
         private static IRetryExecuter Retry() => new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
 
-        private static StatsProcessor Processor(PostgreConnectionFactory factory, string folder, out StatisticsAggregatorRepositoryPostgre aggregator, out SqliteBackedMasterDictionaryManager dictionary)
+        private static StatsProcessor Processor(PostgreConnectionFactory factory, string folder, out StatisticsAggregatorRepositoryPostgre aggregator, out SqliteBackedMasterDictionaryManager dictionary, IPersistentHistoryItemReader reader = null)
         {
             dictionary = new SqliteBackedMasterDictionaryManager(folder);
             aggregator = new StatisticsAggregatorRepositoryPostgre(factory, Retry());
@@ -65,7 +66,7 @@ namespace Tests.Data
                 new ProjectRepositoryPostgre(factory, Retry()), new DataDispatcher(),
                 new ProjectConnectionRepositoryPostgre(factory, Retry()), new PlatformConnectionRepositoryPostgre(factory, Retry()));
             return new StatsProcessor(new SqliteMasterDictionaryReader(dictionary), new SqliteMasterDictionaryWriter(dictionary),
-                new PersistentHistoryItemReader(), aggregator, dictionary, dispatcher, factory);
+                reader ?? new PersistentHistoryItemReader(), aggregator, dictionary, dispatcher, factory);
         }
 
         /// <summary>
@@ -85,11 +86,24 @@ namespace Tests.Data
             return domain;
         }
 
+        private static PersistentHistoryItem Item(long id, string user, int itemType, long size) => new PersistentHistoryItem { Id = id.ToString(),
+            UserId = user, ItemType = itemType, Size = size, ConfigurationId = ConfigurationId.ToString(), Time = new DateTime(2026, 3, 1, 10, 5, 0) };
+
         private static void Push(IDatabase redis, string domain, long id, string user, int itemType, long size)
         {
-            var item = new PersistentHistoryItem { Id = id.ToString(), UserId = user, ItemType = itemType, Size = size,
-                ConfigurationId = ConfigurationId.ToString(), Time = new DateTime(2026, 3, 1, 10, 5, 0) };
-            redis.ListRightPush(System.Text.Encoding.ASCII.GetBytes(domain), item.GetBytes());
+            redis.ListRightPush(System.Text.Encoding.ASCII.GetBytes(domain), Item(id, user, itemType, size).GetBytes());
+        }
+
+        /// <summary>The queue of one domain as batches handed out in turn (a pass removes the batch it read), each item
+        /// read back from its bytes as the Redis reader does (which sets its Key).</summary>
+        private sealed class Batches : IPersistentHistoryItemReader
+        {
+            private readonly Queue<List<PersistentHistoryItem>> _batches;
+            public Batches(params List<PersistentHistoryItem>[] batches) => _batches = new Queue<List<PersistentHistoryItem>>(batches.Select(batch =>
+                batch.Select(item => { var read = new PersistentHistoryItem(); read.FromBytes(item.GetBytes()); return read; }).ToList()));
+            public void Initialise(string sqlConnectionString, DatabaseProvider databaseProvider) { }
+            public List<PersistentHistoryItem> GetItems(string migrationId) => _batches.Count > 0 ? _batches.Peek() : new List<PersistentHistoryItem>();
+            public void RemoveItems(string migrationId, int count) => _batches.Dequeue();
         }
 
         private static StatsProcessorParameters Parameters(string domain) => new StatsProcessorParameters
@@ -141,6 +155,26 @@ namespace Tests.Data
                 }
             }
             Assert.True(File.Exists(Path.Combine(folder, PoweredBy.MigrationStats.Constants.MIGRATED_ITEM_HISTORY_FILE_NAME)));
+        }
+
+        [Fact]
+        public void KnownItemChangingSizeTwiceInOneBatch_AddsTheDeltaFromItsLastSize()
+        {
+            var factory = NewMainDatabase();
+            var domain = NewDomain(factory);
+            var folder = Path.Combine(Path.GetTempPath(), "p1-" + Guid.NewGuid().ToString("N"));
+            var reader = new Batches(new List<PersistentHistoryItem> { Item(101, "ann@p1.test", 0, 100) },
+                new List<PersistentHistoryItem> { Item(101, "ann@p1.test", 0, 150), Item(101, "ann@p1.test", 0, 130) });
+            using (var portal = new Portal(PortalUrls.TRACKER_BASE_URL))
+            using (var processor = Processor(factory, folder, out var aggregator, out var dictionary, reader))
+            {
+                processor.Initialise(Parameters(domain));
+                processor.ProcessPeristentHistoryItems();
+                processor.ProcessPeristentHistoryItems();
+
+                Assert.Equal(130, dictionary.Get(101).Size);
+                Assert.Equal(130, Assert.Single(aggregator.GetUserDataForDomainStatisticsPortal(domain, new DateTime(2000, 1, 1))).Size);
+            }
         }
     }
 }
