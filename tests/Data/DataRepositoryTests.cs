@@ -72,5 +72,14 @@ namespace Tests.Data
             Assert.Equal(2, lastHour.Count);
             Assert.Equal(12, lastHour.Size);
         }
+
+        /// <summary>The repositories ask this before using a named (domain) database and skip a missing one.</summary>
+        [Fact]
+        public void IsDatabaseExists_AnswersFalseForAMissingDatabase()
+        {
+            var factory = StatsProcessorTests.NewMainDatabase();
+            Assert.True(factory.IsDatabaseExists(new Npgsql.NpgsqlConnectionStringBuilder(factory.ConnectionString).Database));
+            Assert.False(factory.IsDatabaseExists("missing_" + Guid.NewGuid().ToString("N")));
+        }
     }
 }
