@@ -167,6 +167,8 @@ namespace Tests.Service
                     }
                     Assert.Contains("\"m9-mail-1\",\"m9 item refused\"", failedCsv);
                     Assert.Contains("alice@m9.test", failedCsv);
+                    // Each value under its header: Id, Reason, FilePath (an item result has none), UserId.
+                    Assert.Contains("\"m9-mail-1\",\"m9 item refused\",\"\",\"alice@m9.test\"", failedCsv);
 
                     await primary.StopMigrationItem(new ItemToMigrate { MigrationProcessId = id.ToString(), Id = running });
                 }
