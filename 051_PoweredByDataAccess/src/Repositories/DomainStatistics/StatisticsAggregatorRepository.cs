@@ -89,8 +89,9 @@ namespace PoweredBy.DataAccess.Repositories.DomainStatistics
             }
 
             result.StaticItems = data.Where(x => x.DateTime <= dateUpperBound).ToList();
-            // Rows dated after the local current time are left out of both lists.
-            result.DynamicItems = data.Where(x => x.DateTime > dateUpperBound && x.DateTime <= DateTime.Now).ToList();
+            // Rows dated after the current UTC time, the time the history items carry, are left
+            // out of both lists.
+            result.DynamicItems = data.Where(x => x.DateTime > dateUpperBound && x.DateTime <= DateTime.UtcNow).ToList();
             return result;
         }
 
