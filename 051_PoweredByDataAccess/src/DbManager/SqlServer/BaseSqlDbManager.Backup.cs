@@ -74,7 +74,7 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
                 foreach (string databaseName in databaseNames)
                 {
                     string backupFile = GetBackupFilePath(backupDir, databaseName);
-                    if (!File.Exists(backupFile))
+                    if (!FileExistsOnServer(connection, backupFile))
                     {
                         ReportProgress($"No backup of database {databaseName} in {backupDir}");
                         continue;
