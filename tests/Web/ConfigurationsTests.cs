@@ -219,14 +219,18 @@ namespace Tests.Web
             var page = WebFakes.Controller<EnvironmentScanController>(portal.Web, _service.Clients(), new ServiceCaller(portal.Cache), portal.Configurations, scans, portal.Items, portal.Users, connections, helper);
             var request = new DomainScanEnvironmentInitModel { ProjectId = portal.ProjectId, SourceConnectionId = source, DestinationConnectionId = destination };
 
+            // The domain scan configurations: those that only the list including them holds.
+            IEnumerable<ConfigurationEntry> Scans() => portal.Configurations.GetConfigurationsByProjectId(portal.ProjectId, true)
+                .Where(c => portal.Configurations.GetConfigurationsByProjectId(portal.ProjectId, false).All(r => r.Id != c.Id));
+
             var first = page.InitializeDomainScanLevel(request);
             Assert.True(first.Status.Success, first.Status.Message);
-            var scan = Assert.Single(portal.Configurations.GetConfigurationsByProjectId(portal.ProjectId, true));
+            var scan = Assert.Single(Scans());
             Assert.Equal((source, destination), (scan.SourceConnectionId.Value, scan.DestinationConnectionId.Value));
             Assert.Equal(scan.Id, portal.Configurations.GetDomainScanConfigurationId(portal.ProjectId, source));
 
             Assert.True(page.InitializeDomainScanLevel(request).Status.Success);
-            Assert.Equal(scan.Id, Assert.Single(portal.Configurations.GetConfigurationsByProjectId(portal.ProjectId, true)).Id);
+            Assert.Equal(scan.Id, Assert.Single(Scans()).Id);
         }
 
         /// <summary>
