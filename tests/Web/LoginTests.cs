@@ -2,6 +2,8 @@ using PoweredBy.Common.User;
 using PoweredBy.DataAccess.Models;
 using PoweredBy.Localization;
 using PoweredBy.Web;
+using PoweredBy.Web.Models;
+using System.ComponentModel.DataAnnotations;
 
 namespace Tests.Web
 {
@@ -47,6 +49,15 @@ namespace Tests.Web
             Assert.False(whileLocked.Status.Success);
             Assert.Null(whileLocked.Value);
             Assert.False(auth.Authenticate("nobody", "right-password").Status.Success);
+        }
+
+        [Fact]
+        public void Empty_login_form_is_refused_with_the_required_message()
+        {
+            var model = new LoginModel();
+            var results = new List<ValidationResult>();
+            Assert.False(Validator.TryValidateObject(model, new ValidationContext(model), results, true));
+            Assert.Equal(new[] { "ValueRequired", "ValueRequired" }, results.Select(r => r.ErrorMessage));
         }
     }
 }

@@ -145,5 +145,14 @@ namespace PoweredBy.Localization {
                 return ResourceManager.GetString("User_With_Email_Already_Exists", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Value required..
+        /// </summary>
+        public static string ValueRequired {
+            get {
+                return ResourceManager.GetString("ValueRequired", resourceCulture);
+            }
+        }
     }
 }
