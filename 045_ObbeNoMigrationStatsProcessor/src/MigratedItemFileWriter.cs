@@ -118,8 +118,7 @@ namespace PoweredBy.MigrationStats.Processor
                         // Advances for every record kept, so offsets match the file layout.
                         newNextPos += 16;
 
-                        // Also fires while totalNewCount is still 0, i.e. after each leading
-                        // duplicate.
+                        // Fires after every 400 records kept.
                         if (totalNewCount % 400 == 0)
                         {
                             binaryWriter.Flush();
