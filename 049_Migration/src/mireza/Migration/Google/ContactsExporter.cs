@@ -201,7 +201,6 @@ namespace mireza.Migration.Google
                 return;
             }
 
-            var saveResult = true;
             try
             {
                 // This checks the local store, whereas the earlier check uses migration history.
@@ -214,8 +213,7 @@ namespace mireza.Migration.Google
 
                     itemResultExport.Details = $"Migrated user contact :{internalContact.DisplayName}";
 
-                    saveResult = internalContact.Save();
-                    if (!saveResult)
+                    if (!internalContact.Save())
                     {
                         throw new InvalidOperationException("Contact could not be saved");
                     }
@@ -230,12 +228,9 @@ namespace mireza.Migration.Google
                 }
 
                 // When Save returns false, the catch below records the failure. A skipped contact
-                // keeps saveResult true, so it counts as a success with code 201.
-                if (saveResult)
-                {
-                    itemResultExport.Save(saveResult: true);
-                    requestStatistics.ContactExportSuccess++;
-                }
+                // counts as a success with code 201.
+                itemResultExport.Save(saveResult: true);
+                requestStatistics.ContactExportSuccess++;
             }
             catch (Exception exception) // NOSONAR
             {
