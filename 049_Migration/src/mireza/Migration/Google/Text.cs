@@ -7,7 +7,6 @@ namespace mireza.Migration.Google
     {
         public const string InvalidSharingRequest = "invalidSharingRequest";
         public const string ServiceNotAvailable = "Service not available";
-        public const string BackendError = "backendError";
         public const string RateLimitExceeded = "rateLimitExceeded";
         public const string UserRateLimitExceeded = "userRateLimitExceeded";
         public const string UserRateLimitExceeded1 = "User-rate limit exceeded";
