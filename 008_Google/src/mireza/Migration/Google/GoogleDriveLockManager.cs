@@ -235,11 +235,11 @@ namespace mireza.Migration.Google
                 }
 
                 log.Trace($"====> conflicting lock files exist for {item.OriginalLocation}");
-                // Deletes our own file along with files of this requester and stale ones, so the
-                // retry starts from a clean folder.
+                // Deletes our own file along with stale ones, so the retry starts from a clean
+                // folder.
                 foreach (File conflictFile in files.Items)
                 {
-                    if (IsOwnFile(fileResult, conflictFile, name))
+                    if (IsOwnFile(fileResult, conflictFile))
                     {
                         log.Trace("conflict file for " + originId + " is " + conflictFile.Id + " dated " + conflictFile.ModifiedDate);
                         driveService.Files.Delete(conflictFile.Id).ExecuteWithRetry(_cfg, new List<HttpStatusCode> { HttpStatusCode.NotFound }, ReturnBehaviour.Null, conflictFile.Id);
@@ -260,7 +260,7 @@ namespace mireza.Migration.Google
         /// A file counts as removable when it is ours or was last touched more than
         /// ExpiryMilliseconds ago.
         /// </summary>
-        private bool IsOwnFile(File ourFile, File file, string name)
+        private bool IsOwnFile(File ourFile, File file)
         {
             return file.Id == ourFile.Id
                 || file.ModifiedDate.Value.AddMilliseconds(GoogleDriveLock.ExpiryMilliseconds) < DateTime.Now;
