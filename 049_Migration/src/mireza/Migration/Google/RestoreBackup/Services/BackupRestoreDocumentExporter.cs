@@ -186,13 +186,6 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                         ProcessBackupDriveItem(item);
                     }
 
-                    // The token is copied into the request so the next call fetches the following
-                    // page; the loop below stops once a response has no token.
-                    if (!string.IsNullOrEmpty(response.Result.NextPageToken))
-                    {
-                        request.NextPageToken = response.Result.NextPageToken;
-                    }
-
                     if (!isFolder)
                     {
                         // Files are handed to the monitor after every page, which keeps the queue
