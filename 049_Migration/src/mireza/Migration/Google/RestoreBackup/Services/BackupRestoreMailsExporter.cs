@@ -130,9 +130,6 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                         ProcessBackupMailAsync(t);
                     }
 
-                    if (!string.IsNullOrEmpty(response.Result?.NextPageToken))
-                        request.NextPageToken = response.Result.NextPageToken;
-
                     // Stored ids are handed to the import monitor after each page, not once at the
                     // end.
                     _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Mail, null);
