@@ -252,13 +252,6 @@ namespace mireza.Migration.Backup.Services
                         }
                     }
 
-                    // The token is only updated when a page has items; the loop exit below reads
-                    // the token straight from the response.
-                    if (!string.IsNullOrEmpty(response.Result.NextPageToken))
-                    {
-                        backupItemsRequest.NextPageToken = response.Result.NextPageToken;
-                    }
-
                     // wait for stored ids to process to reduce total memory
                     if (!ignormeltaLias && this.importMonitor != null)
                     {
