@@ -169,11 +169,6 @@ namespace mireza.Migration.Backup.Services
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(response.Result?.NextPageToken))
-                    {
-                        request.NextPageToken = response.Result.NextPageToken;
-                    }
-
                     // Runs once per non-empty page, after all of that page's mails are handed to
                     // the exporter.
                     _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Mail, null);
