@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Web;
 using ObjectSharingInformation = mireza.Migration.Core.ObjectSharingInformation;
 using ObjectSharingInformationUser = mireza.Migration.Core.ObjectSharingInformationUser;
@@ -82,10 +81,10 @@ namespace mireza.Migration.SharePoint.Common
                 return sharePointAdminUrl;
             }
 
-            // Uses the private URL check, not StringUtil.IsValidUrl, so a configured admin URL
-            // is taken as-is only when it passes that check and contains "sharepoint.com".
+            // A configured admin URL is taken as-is only when StringUtil.IsValidUrl accepts it
+            // and it contains "sharepoint.com".
             bool isGoodUrl = !string.IsNullOrEmpty(sharePointAdminUrl) &&
-                             IsValidUrl(sharePointAdminUrl.ToLower()) &&
+                             StringUtil.IsValidUrl(sharePointAdminUrl.ToLower()) &&
                              sharePointAdminUrl.ToLower().Contains(@"sharepoint.com");
             if (isGoodUrl)
                 return sharePointAdminUrl;
@@ -171,10 +170,10 @@ namespace mireza.Migration.SharePoint.Common
                             }
 
                             adminUrl = @"https://" + adminDomain + @"-admin." + onmicrosoftDomain;
-                            // The URL is accepted only when it passes the private IsValidUrl
-                            // check as an absolute http or https URL; otherwise the next
-                            // candidate domain is tried.
-                            if (IsValidUrl(adminUrl))
+                            // The URL is accepted only when StringUtil.IsValidUrl takes it as
+                            // an absolute http or https URL; otherwise the next candidate
+                            // domain is tried.
+                            if (StringUtil.IsValidUrl(adminUrl))
                             {
                                 break;
                             }
@@ -459,13 +458,6 @@ namespace mireza.Migration.SharePoint.Common
 
             logger.Trace("SharingLinkKind {0} for {1} {2} {3}", kind, scope, role, user);
             return kind;
-        }
-
-        static private bool IsValidUrl(string url)
-        {
-            // Accepts an absolute, well-formed http or https URL.
-            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) &&
-                   (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
         }
 
         /// <summary>
