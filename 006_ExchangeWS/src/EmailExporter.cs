@@ -127,7 +127,7 @@ internal sealed class EmailExporter : ExchangeItemExporter
                 return;
             }
             bool isCalendar = isCalendarFolder && IsAttachedToCalendar(itemClass);
-            var item = isCalendar ? GetItem(receivedItem) : GetMessageItem(receivedItem);
+            var item = GetItem(receivedItem, isCalendar);
 
             // Calendar items are keyed by entry id and all others by internet message id. The cast
             // to Message assumes every non-calendar item fetched is a message.
@@ -221,21 +221,12 @@ internal sealed class EmailExporter : ExchangeItemExporter
         }
     }
 
-    private Independentsoft.Exchange.Item GetItem(Independentsoft.Exchange.Item receivedItem)
+    private Independentsoft.Exchange.Item GetItem(Independentsoft.Exchange.Item receivedItem, bool isCalendar)
     {
-        // An empty or missing class is treated as "IPM.Note" and fetched as a message.
-        var itemClass = "IPM.Note";
-        if (!string.IsNullOrEmpty(receivedItem.ItemClass))
-            itemClass = receivedItem.ItemClass;
-        if (IsAttachedToCalendar(itemClass))
+        if (isCalendar)
         {
             return exchangeService.GetAppointment(receivedItem.ItemId, FlagProperty.IncludeAll);
         }
-        return GetMessageItem(receivedItem);
-    }
-
-    private Independentsoft.Exchange.Item GetMessageItem(Independentsoft.Exchange.Item receivedItem)
-    {
         // With headers only, the message is fetched with summary paths, not the paths built from
         // the configuration.
         if (_configuration.MessageHeadersOnly)
