@@ -355,7 +355,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
             }
             // This is a deferred query, so each Count() and ElementAt re-runs the filter over
             // PermissionsToRemove.
-            var toRemove = PermissionsToRemove.Where(d => d.IsExport == isExport && string.Equals(d.GroupId.ToString(), groupId.ToString(), StringComparison.OrdinalIgnoreCase));
+            var toRemove = PermissionsToRemove.Where(d => d.IsExport == isExport && d.GroupId == groupId);
             for (int i = 0; i < toRemove.Count(); i++)
             {
                 GroupCleanup removeGroupPersmission = toRemove.ElementAt(i);
