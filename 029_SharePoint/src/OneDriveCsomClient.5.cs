@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Web;
 using mireza.Common;
 using mireza.Migration.Core;
 using mireza.Migration.Core.OneDriveSharePoint;
