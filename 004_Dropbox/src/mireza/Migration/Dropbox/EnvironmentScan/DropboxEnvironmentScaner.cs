@@ -42,11 +42,6 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
         private readonly object _uniqueDirectoriesLock = new object();
 
         /// <summary>
-        /// The unique files entry lock
-        /// </summary>
-        private readonly object _uniqueFilesEntryLock = new object();
-
-        /// <summary>
         /// The team folder file size lock
         /// </summary>
         private readonly object _teamFolderFileSizeLock = new object();
@@ -903,19 +898,11 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
             {
                 Interlocked.Increment(ref scanProcessUserContext.UserFilesCount);
 
-                // The contains-check and the add are done together under a lock, since other
-                // users' threads also touch the shared collection. Only the first sighting of an id gets a
+                // The check and the add are one atomic step on the shared set, since other
+                // users' threads also touch it. Only the first sighting of an id gets a
                 // report row and adds to the unique counts; later sightings still add to the
                 // per-user count and size below.
-                bool uniqueEntryAdd;
-                lock (_uniqueFilesEntryLock)
-                {
-                    uniqueEntryAdd = !_totalUniqueFiles.Contains(listFolderEntry.Id);
-                    if (uniqueEntryAdd)
-                    {
-                        _totalUniqueFiles.Add(listFolderEntry.Id);
-                    }
-                }
+                bool uniqueEntryAdd = _totalUniqueFiles.Add(listFolderEntry.Id);
                 var sharedExternally = this.GetExternallySharedListIndicator(listFolderEntry);
 
                 if (uniqueEntryAdd)
