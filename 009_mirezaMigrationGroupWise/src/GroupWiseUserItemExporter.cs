@@ -495,7 +495,8 @@ namespace mireza.Migration.GroupWise
         private static bool BuildRule(ref StringBuilder sb, string previousOperator, List<string> ruleWords)
         {
             int count = 0;
-            int groupStart = sb.Length;
+            // The group starts after the operator that joins it to the earlier groups.
+            int groupStart = sb.Length + (previousOperator != null ? string.Format(" {0} ", previousOperator).Length : 0);
             for (int i = 0; i < ruleWords.Count; i += 4)
             {
                 StringBuilder sbReconstructed = new StringBuilder();
@@ -555,8 +556,6 @@ namespace mireza.Migration.GroupWise
                     }
                     // The joining operator is the one from the previous group, so the first term
                     // of the first group has no prefix.
-                    if (count == 0)
-                        groupStart = sb.Length + (previousOperator != null ? string.Format(" {0} ", previousOperator).Length : 0);
                     if (previousOperator != null)
                         sbReconstructed.Insert(0, string.Format(" {0} ", previousOperator));
                     if (i + 3 < ruleWords.Count)
