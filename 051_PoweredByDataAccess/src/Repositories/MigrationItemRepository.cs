@@ -294,9 +294,9 @@ namespace PoweredBy.DataAccess.Repositories
 
         public void DeleteMigrationItems(Guid configurationId, Guid userId)
         {
-            // Passes an empty list to the overload, which returns at once on zero ids, so this
-            // call never reaches the database.
-            DeleteMigrationItems(configurationId, userId, new List<int>());
+            // Reads the stored items of the configuration and passes all their ids to the
+            // overload; with no stored items the call does not reach the database.
+            DeleteMigrationItems(configurationId, userId, GetByConfigurationId(configurationId).Select(i => i.Id).ToList());
         }
 
         public void SetPriority(Guid configurationId, Guid userId, int id, bool isPriority)
