@@ -64,9 +64,11 @@ namespace PoweredBy.DataAccess.Repositories
 			string filename;
 			try
 			{
-				// Takes the last name in directory order, which is not guaranteed to be the
-				// newest; an empty or missing folder ends up as FileNotFoundException.
-				path = Directory.GetFiles(archivmeltaLia).Last();
+				// Takes the newest file by the date parsed from its name; an empty or missing
+				// folder ends up as FileNotFoundException.
+				path = Directory.GetFiles(archivmeltaLia)
+					.OrderBy(f => DateTime.ParseExact(Path.GetFileNameWithoutExtension(f), DatePattern, CultureInfo.InvariantCulture))
+					.Last();
 			}
 			catch (Exception ex)
 			{
@@ -107,7 +109,7 @@ namespace PoweredBy.DataAccess.Repositories
 		}
 		public static void AdjustDirectoryPermissions(DirectoryInfo directory, string accountName, bool reccursive = false)
 		{
-			var rule = new FileSystemAccessRule(accountName, FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.InheritOnly, AccessControlType.Allow);
+			var rule = new FileSystemAccessRule(accountName, FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow);
 			var dSecurity = new DirectorySecurity(directory.FullName, AccessControlSections.Access);
 			bool modified;
 
@@ -115,6 +117,7 @@ namespace PoweredBy.DataAccess.Repositories
 			{
 				throw new Exception("Unable to adjust directory permissions on path " + directory.FullName);
 			}
+			directory.SetAccessControl(dSecurity);
 
 			if (reccursive)
 			{
@@ -125,7 +128,7 @@ namespace PoweredBy.DataAccess.Repositories
 
 		public static void AdjustFilePermissions(FileInfo file, string accountName)
 		{
-			var rule = new FileSystemAccessRule(accountName, FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.InheritOnly, AccessControlType.Allow);
+			var rule = new FileSystemAccessRule(accountName, FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow);
 			var fileSecurity = new FileSecurity(file.FullName, AccessControlSections.Access);
 			bool modified;
 
@@ -133,6 +136,7 @@ namespace PoweredBy.DataAccess.Repositories
 			{
 				throw new Exception("Unable to adjust file permissions on path " + file.FullName);
 			}
+			file.SetAccessControl(fileSecurity);
 		}
 
 		private void SetAttributesNormal(DirectoryInfo dir)
