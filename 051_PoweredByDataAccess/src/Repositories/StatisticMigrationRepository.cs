@@ -344,9 +344,9 @@ namespace PoweredBy.DataAccess.Repositories
         private string BuildUserStatisticsSelectQueryString()
         {
             StringBuilder query = new StringBuilder();
-            // The trailing "int" after some columns acts as a column alias, so those values come
-            // back under the name int.
-            query.Append($"SELECT [UserId],[TotalImportSuccess] int,[TotalExportSuccess] int,[TotalExportFailure] int,[TotalImportFailure] int,[TotalImportWarnings],[TotalExportWarnings],[Status],[State],[SlaveId],[SizeImported],[UserExportName], ");
+            // Columns are selected without aliases, so each value comes back under its own
+            // column name.
+            query.Append($"SELECT [UserId],[TotalImportSuccess],[TotalExportSuccess],[TotalExportFailure],[TotalImportFailure],[TotalImportWarnings],[TotalExportWarnings],[Status],[State],[SlaveId],[SizeImported],[UserExportName], ");
             query.Append($"[FolderExportFailure],[EmailExportSuccess],[EmailExportFailure],[AppointmentExportSuccess],[AppointmentExportFailure],[OtherExportSuccess],[OtherExportFailure],[DocumentExportSuccess],[DocumentExportFailure],[DocumentFolderExportSuccess],[DocumentFolderExportFailure],[ChatMessageExportSuccess],[ChatMessageExportFailure],[ContactExportSuccess],[ContactExportFailure],[TaskExportSuccess],[TaskExportFailure],[GroupExportSuccess],[GroupExportFailure],[GroupMemberExportSuccess],[GroupMemberExportFailure], ");
             query.Append($"[EmailImportSuccess],[EmailImportFailure],[AppointmentImportSuccess],[AppointmentImportFailure],[TaskImportSuccess],[TaskImportFailure],[NoteExportSuccess],[NoteExportFailure],[NoteImportSuccess],[NoteImportFailure],[OtherImportSuccess],[OtherImportFailure],[FolderImportFailure],[DocumentImportSuccess],[DocumentImportFailure],[DocumentFolderImportSuccess],[DocumentFolderImportFailure],[ChatMessageImportSuccess],[ChatMessageImportFailure],[ContactImportSuccess],[ContactImportFailure],[GroupImportSuccess],[GroupImportFailure],[GroupMemberImportSuccess],[GroupMemberImportFailure], ");
             query.Append($"[ExportStartTime],[ExportEndTime],[ExportDuration],[ImportStartTime],[ImportEndTime],[ImportDuration],[ImportWarning],[ExportWarning],[MigrateItemsInParallel]");
