@@ -334,7 +334,7 @@ internal sealed partial class EnvironmentScanRunner
     private void UpdateStatus(EnvironmentScannerStatus status)
     {
         // Every status change also writes the report, so the stored status and statistics move
-        // together unless the lock is busy.
+        // together.
         Status = status;
         UpdateReport();
     }
@@ -360,9 +360,9 @@ internal sealed partial class EnvironmentScanRunner
     /// </summary>
     private void UpdateReport()
     {
-        // TryEnter does not wait. If the periodic loop or another status change is already
-        // writing, this call returns without saving anything.
-        if (Monitor.TryEnter(_lock))
+        // TryEnter waits without a timeout. If the periodic loop or another status change is
+        // already writing, this call saves after that write finishes.
+        if (Monitor.TryEnter(_lock, Timeout.Infinite))
         {
             try
             {
