@@ -72,7 +72,8 @@ internal static class MigrationStateStore
                     string pmSerialized = File.ReadAllText("Tasks_Finished.json");
 
                     processingMigrations =
-                        Newtonsoft.Json.JsonConvert.DeserializeObject<ConcurrentDictionary<string, ProcessingMigration>>(pmSerialized);
+                        Newtonsoft.Json.JsonConvert.DeserializeObject<ConcurrentDictionary<string, ProcessingMigration>>(pmSerialized)
+                        ?? new ConcurrentDictionary<string, ProcessingMigration>();
 
                     if (processingMigrations.Count > 0)
                     {
