@@ -944,7 +944,7 @@ namespace PoweredBy.MasterService.CoExistence
                             break;
 
                         case OfficeCoExistenceStatus.Completed:
-                            e.SetNotification("OfficeCoexistenceFailed", "OfficeCoexistenceFailedInfo", NotificationType.Success);
+                            e.SetNotification("OfficeCoexistenceSuccess", "OfficeCoexistenceSuccessInfo", NotificationType.Success);
                             break;
 
                         default:
