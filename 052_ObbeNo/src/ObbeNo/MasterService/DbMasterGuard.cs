@@ -64,7 +64,7 @@ namespace PoweredBy.MasterService
             var d = _registry.Get();
             // Our own record never counts as a running master, so a restarted instance can take
             // over its own stale entry at once.
-            if (d.MasterEndpoint != _entry.MasterEndpoint)
+            if (d != null && d.MasterEndpoint != _entry.MasterEndpoint)
             {
                 // Example: dead timeout 30000 and a timestamp 31 seconds old gives 31000 >= 30000,
                 // so no running master.
