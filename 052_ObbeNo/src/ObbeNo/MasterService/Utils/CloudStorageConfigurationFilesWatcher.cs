@@ -125,6 +125,8 @@ public class CloudStorageConfigurationFilesWatcher : ICloudStorageConfigurationF
                 logger.Debug("Changed configuration {0}, {1}, {2}", configurationEntry.Id, configurationEntry.Name,
                     lastEditedDateTime);
 
+                try
+                {
                 var cloudStorageDispatchParameters = new CloudStorageDispatchParameters()
                 {
                     Configuration =
@@ -151,6 +153,11 @@ public class CloudStorageConfigurationFilesWatcher : ICloudStorageConfigurationF
 
                 //Send it to the dispatcher
                 dispatcher.DispatchConfigurationFile(cloudStorageDispatchParameters);
+                }
+                catch (Exception ex)
+                {
+                    logger.Warn(ex, "Failed to dispatch the configuration: {0}", configurationEntry.Id);
+                }
             }
         }
         catch (Exception e)
