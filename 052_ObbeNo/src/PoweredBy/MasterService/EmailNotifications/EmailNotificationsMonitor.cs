@@ -235,6 +235,8 @@ namespace PoweredBy.MasterService.EmailNotifications
                 // send from running at all.
                 var _ = Task.Delay(time, taskCancellationSource.Token).ContinueWith(async (task) =>
                 {
+                    try
+                    {
                     var data = await GetScheduleSummaryDataAsync(projectId);
                     // With no summary data nothing is sent and no next run is scheduled from here.
                     if (data != null)
@@ -247,6 +249,13 @@ namespace PoweredBy.MasterService.EmailNotifications
                     else
                     {
                         zc.Warn("Email message wasn't prepared.");
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        zc.Error(ex, "ScheduleEmailNotification - Error");
+                        // schedule next
+                        ScheduleEmailNotifications();
                     }
                 }, taskCancellationSource.Token);
             }
