@@ -337,7 +337,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
                 {
                     // A process counts against MaxThreads until a tick sees it has exited, not
                     // only while it is running.
-                    if (this._modelsMap.Count <= 0 || this._processesMap.Count >= maxThreads)
+                    if (this._modelsMap.Count <= 0 || this._processesMap.Count >= maxThreads || this._cancelTokenSource.IsCancellationRequested)
                     {
                         break;
                     }
@@ -372,10 +372,11 @@ namespace PoweredBy.MasterService.EnvironmentScan
                     }
                 }
 
-                // The scan is finished only when nothing is running and nothing is waiting. The
+                // The scan is finished only when nothing is running and nothing is waiting, or
+                // nothing is running after the scan was stopped. The
                 // totals are collected once more here so that FileReport and MailReport show the
                 // last state before the report is written.
-                if ((this._processesMap.Count == 0) && (this._modelsMap.Count == 0))
+                if ((this._processesMap.Count == 0) && (this._modelsMap.Count == 0 || this._cancelTokenSource.IsCancellationRequested))
                 {
                     _logger.Trace($"Environment scan process is completed. Process animation button has to be disabled.");
                     this._estimationCompleted = true;
@@ -408,8 +409,8 @@ namespace PoweredBy.MasterService.EnvironmentScan
                     }
                 }
 
-                // Cancelling stops the statistics loop and any import still running, but not the
-                // Start loop itself.
+                // Cancelling stops the statistics loop, any import still running and the start of
+                // further scan processes.
                 this._cancelTokenSource.Cancel();
             }
         }
@@ -507,6 +508,7 @@ namespace PoweredBy.MasterService.EnvironmentScan
             catch (Exception ex)
             {
                 _logger.Error(ex, "ReadScanResults exception.");
+                throw;
             }
         }
 
