@@ -156,9 +156,17 @@ namespace PoweredBy.MasterService.EnvironmentScan
                 if (!_environmentScanLogics.TryAdd(request.ConfigurationId, collector))
                     throw new EnvironmentScanException("SCAN_DB_CONCURRENT_000");
 
-                // FinishScan runs only when RunAsync returns normally; if it throws, the catch
-                // records Failed but the runner stays in the map and blocks later scans.
-                await collector.RunAsync(request.Options);
+                // FinishScan runs only when RunAsync returns normally; if it throws, the runner is
+                // removed from the map and the catch below records Failed.
+                try
+                {
+                    await collector.RunAsync(request.Options);
+                }
+                catch
+                {
+                    _environmentScanLogics.TryRemove(request.ConfigurationId, out _);
+                    throw;
+                }
 
                 FinishScan(request.ConfigurationId);
             }
