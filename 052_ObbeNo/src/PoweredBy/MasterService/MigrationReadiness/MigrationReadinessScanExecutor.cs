@@ -26,6 +26,7 @@ namespace PoweredBy.MasterService.MigrationReadiness
         private readonly object objLock = new();
         private IReadinessScanner scanner;
         private CancellationTokenSource cancellationTokenSource;
+        private volatile bool cancelRequestedBeforeStart;
         private readonly bool isTestExecution;
         private Guid customerId;
         private Guid configurationId;
@@ -286,9 +287,10 @@ namespace PoweredBy.MasterService.MigrationReadiness
 
             // An instance with no stored entry, where Get returns null, is not treated as
             // cancelled.
-            if (instance?.Status == MigrationReadinessStatus.Cancelled)
+            if (cancelRequestedBeforeStart || instance?.Status == MigrationReadinessStatus.Cancelled)
             {
                 //If status is cancelled, throw OperationCanceledException
+                cancelRequestedBeforeStart = false;
                 throw new OperationCanceledException();
             }
 
@@ -396,8 +398,14 @@ namespace PoweredBy.MasterService.MigrationReadiness
         /// </summary>
         internal void Cancel()
         {
-            // Calling this before PrepareScan has created the token source throws
-            // NullReferenceException.
+            // Calling this before PrepareScan has created the token source records the request,
+            // and the next PrepareScan cancels the scan.
+            if (cancellationTokenSource == null)
+            {
+                cancelRequestedBeforeStart = true;
+                return;
+            }
+
             if (!cancellationTokenSource.IsCancellationRequested)
             {
                 //Cancel if it already hasn't been cancelled.
