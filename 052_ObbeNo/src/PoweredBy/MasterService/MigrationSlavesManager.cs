@@ -774,10 +774,10 @@ namespace PoweredBy.MasterService
 
                 // The token is keyed by application name and item id. Stopping the item or its
                 // migration cancels the token. ManageAggregatedTaskResult removes it once the
-                // continuation has run.
+                // continuation has run. Paths that start nothing do not keep it registered.
                 var cancelMigrationToken = new StringPair(overallMigrationConfiguration.ApplicationName, item.Id);
                 var cancellationTokenSource = new CancellationTokenSource();
-                _activeMigrations[cancelMigrationToken] = cancellationTokenSource;
+                if (item.RestartRequired || isNewItemId) { _activeMigrations[cancelMigrationToken] = cancellationTokenSource; }
 
                 if (item.RestartRequired)
                 {
@@ -807,6 +807,7 @@ namespace PoweredBy.MasterService
                         if (user.PreMigrationStepFail)
                         {
                             _eventsPublisher.PublishStateChanged(overallMigrationConfiguration.ApplicationName, item.Id, ResultStatus.Error);
+                            _activeMigrations.TryRemove(cancelMigrationToken, out _);
                             return;
                         }
                     }
@@ -820,6 +821,7 @@ namespace PoweredBy.MasterService
                             item.PreMigrationStepFail = false;
                             MigrationPowershellUtil.TryRunPreMigrationScriptExchange(overallMigrationConfiguration, processingMigrationInfo.UsersByImportName[item.Id], processingMigrationInfo.CheckUsersOnly);
                             _eventsPublisher.PublishStateChanged(overallMigrationConfiguration.ApplicationName, item.Id, processingMigrationInfo.UsersByImportName[item.Id].PreMigrationStepFail ? ResultStatus.Error : ResultStatus.Success);
+                            _activeMigrations.TryRemove(cancelMigrationToken, out _);
                             return;
                         }
                     }
@@ -835,6 +837,7 @@ namespace PoweredBy.MasterService
                             if (processingMigrationInfo.UsersByImportName[item.Id].PreMigrationStepFail)
                             {
                                 _eventsPublisher.PublishStateChanged(overallMigrationConfiguration.ApplicationName, item.Id, ResultStatus.Error);
+                                _activeMigrations.TryRemove(cancelMigrationToken, out _);
                                 return; // Skip migration due to a premigration script failure
                             }
                         }
@@ -914,11 +917,16 @@ namespace PoweredBy.MasterService
         {
             try
             {
-                // A cancelled load clears any partial history for the item and skips the
+                // A cancelled or failed load clears any partial history for the item and skips the
                 // completion action.
                 if (task.IsCanceled)
                 {
                     _logger.Trace("Task has been canceled.");
+                    _migrationHistoryAllocator.ClearMigrationHistoryInRedis(configuration, item.Id);
+                }
+                else if (task.IsFaulted)
+                {
+                    _logger.Error(task.Exception, "Loading the migration history failed for the item '{0}' slave id '{1}'", item.Id, slave.SlaveId);
                     _migrationHistoryAllocator.ClearMigrationHistoryInRedis(configuration, item.Id);
                 }
                 else
