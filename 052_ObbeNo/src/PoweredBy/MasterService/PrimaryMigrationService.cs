@@ -189,7 +189,6 @@ namespace PoweredBy.MasterService
                 // item's value. A second Start for an id that is already queued returns false and
                 // queues nothing.
                 alredyscheduled = this.queue.Any(e => e.GetValue() == request.MigrationId);
-            }
 
             // A local environment scan only blocks the start when MigrationId parses as a Guid.
             // Ids that are not Guids skip this check.
@@ -225,6 +224,7 @@ namespace PoweredBy.MasterService
                     Logger.Error(e, $"Failed to launch migration process: {e}");
                     result = false;
                 }
+            }
             }
 
             return result;
@@ -688,10 +688,14 @@ namespace PoweredBy.MasterService
                     }
 
                     Logger.Debug("Start a new migration process");
-                    // This takes a lock on the list itself, while every other queue access locks
-                    // on sync. The two locks do not exclude each other.
-                    lock (this.queue)
+                    // This takes the same sync lock as every other queue access.
+                    lock (this.sync)
                     {
+                        if (this.queue.Count == 0)
+                        {
+                            break;
+                        }
+
                         var item = this.queue[0];
                         // The payload is transformed before the item is removed from the queue. If
                         // TransformOut throws, the item stays at the head and the outer catch ends
