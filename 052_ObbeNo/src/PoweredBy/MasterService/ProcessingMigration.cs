@@ -296,9 +296,9 @@ public class ProcessingMigration
             { nameof(UserStatistics.State), MigrationState.Success.ToString() }
         });
 
-        // Assumes completed users form the tail of the order already handed out. Example: 10 users
-        // with 3 complete gives index 6, so the next fresh user is index 7.
-        this._nextUserIndex = _userIds.Length - foundStatistics.Count - 1;
+        // Assumes completed users are the first ones handed out, from index 0. Example: 10 users
+        // with 3 complete gives index 2, so the next fresh user is index 3.
+        this._nextUserIndex = foundStatistics.Count - 1;
         _logger.Debug("{_nextUserIndex}", _nextUserIndex);
     }
 
