@@ -24,6 +24,7 @@ namespace PoweredBy.MasterService.ServiceSettings
         /// </summary>
         private PrimaryServiceSettings primarySettingsCache;
         private SecondaryServiceSettings secondarySettingsCache;
+        private string secondarySettingsCacheMachine;
 
         public ServiceSettingsResolver(
             IServiceSettingsManager serviceSettingsManager,
@@ -102,10 +103,11 @@ namespace PoweredBy.MasterService.ServiceSettings
         public SecondaryServiceSettings GetSecondaryServiceSettings(string machineName)
         {
             ThrowIf.Argument.IsEmpty(machineName, "Machine name is empty");
-            // There is one cache for every machine name, so after the first call a different
-            // machineName still gets the settings resolved for the first one.
-            if (this.secondarySettingsCache == null)
+            // The cache holds the settings of the last machine name resolved; a different
+            // machineName resolves its own settings again.
+            if (this.secondarySettingsCache == null || this.secondarySettingsCacheMachine != machineName)
             {
+                this.secondarySettingsCacheMachine = machineName;
                 var secondarySettings = this._serviceSettingsManager.GetSecondarySettings(machineName);
                 if (secondarySettings == null || secondarySettings.Settings == null)
                 {
