@@ -222,8 +222,9 @@ namespace PoweredBy.MasterService
                         logger.Info("Recreating SecondaryServiceClient for {0}", this.SlaveId);
                         // The handler is moved to the new client so that deadline errors on it
                         // also trigger a rebuild and the old client no longer does.
+                        var newClient = grpcClientsFactory.BuildSecondaryMigrationServiceClient(this.SlaveId, true);
                         this.client.GrpcServiceExecuter.OnDeadlineErrorOverEvent -= GrpcServiceExecuter_OnDeadlineErrorOverEvent;
-                        this.client = grpcClientsFactory.BuildSecondaryMigrationServiceClient(this.SlaveId, true);
+                        this.client = newClient;
                         this.client.GrpcServiceExecuter.OnDeadlineErrorOverEvent += GrpcServiceExecuter_OnDeadlineErrorOverEvent;
                         logger.Info("Recreation SecondaryServiceClient for {0} completed", this.SlaveId);
                     }
