@@ -27,7 +27,7 @@ internal sealed class SlaveTracker
     private readonly HashSet<string> _completedTasks = new();
 
     private static readonly Logger logger = LogManager.GetLogger("WebApi");
-    private List<ActiveSecondaryServiceData> _slaves;
+    private volatile List<ActiveSecondaryServiceData> _slaves;
 
     public SlaveTracker(IMigrationBalancer balancer)
     {
@@ -127,9 +127,10 @@ internal sealed class SlaveTracker
         Dictionary<string, ActiveSecondaryServiceData> upd =
             newSlaves.ToDictionary(x => x.MachineName);
 
-        for (int i = 0; i < GetSlaves().Count; i++)
+        List<ActiveSecondaryServiceData> slaves = new List<ActiveSecondaryServiceData>(GetSlaves());
+        for (int i = 0; i < slaves.Count; i++)
         {
-            var slave = GetSlaves()[i];
+            var slave = slaves[i];
             if (!upd.ContainsKey(slave.MachineName))
             {
                 slave.Status = SecondaryServiceStatus.Stopped;
@@ -138,18 +139,19 @@ internal sealed class SlaveTracker
 
             // Swaps in the fresh object so callers see the balancer's latest data for that
             // machine.
-            GetSlaves()[i] = upd[slave.MachineName];
+            slaves[i] = upd[slave.MachineName];
         }
 
         foreach (ActiveSecondaryServiceData slave in newSlaves)
         {
             if (!_completedTasks.Contains(slave.MachineName))
             {
-                GetSlaves().Add(slave);
+                slaves.Add(slave);
                 _completedTasks.Add(slave.MachineName);
             }
         }
 
+        SetSlaves(slaves);
         OnRefreshed();
     }
 }
