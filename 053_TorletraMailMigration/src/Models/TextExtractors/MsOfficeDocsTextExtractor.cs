@@ -57,9 +57,8 @@ namespace Torletra.MailMigration.Models.TextExtractors
 				using (var memoryStream = new MemoryStream())
 				{
 					entry.Extract(memoryStream);
-					// Decodes with the machine's default code page, not the XML's declared
-					// encoding.
-					var content = Encoding.Default.GetString(memoryStream.ToArray());
+					// Decodes as UTF-8, the encoding Office XML parts are stored in.
+					var content = Encoding.UTF8.GetString(memoryStream.ToArray());
 					if (!string.IsNullOrWhiteSpace(content))
 					{
 						// AppendLine keeps each part's text on its own line.
