@@ -231,12 +231,13 @@ public class EventsPublisher : IEventsPublisher
                 try
                 {
                     Logger.Info("_recreateClient flag set, Recreating GRPC Client");
+                    // The factory gets true here and false in the constructor, which tells the
+                    // rebuild apart from the first build.
+                    var newClient = _grpcClientsFactory.BuildPrimaryMigrationServiceClient(true);
                     // Detach from the old executer before replacing it, so a late deadline error
                     // on the discarded client no longer sets the flag for the new one.
                     _primaryMigrationServiceClient.GrpcServiceExecuter.OnDeadlineErrorOverEvent -= OnDeadlineErrorOverEvent;
-                    // The factory gets true here and false in the constructor, which tells the
-                    // rebuild apart from the first build.
-                    _primaryMigrationServiceClient = _grpcClientsFactory.BuildPrimaryMigrationServiceClient(true);
+                    _primaryMigrationServiceClient = newClient;
                     // Subscribe the new client's executer so a later timeout can trigger another
                     // rebuild.
                     _primaryMigrationServiceClient.GrpcServiceExecuter.OnDeadlineErrorOverEvent += OnDeadlineErrorOverEvent;
