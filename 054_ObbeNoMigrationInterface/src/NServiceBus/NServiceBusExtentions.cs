@@ -106,9 +106,8 @@ namespace PoweredBy.MigrationInterface.NServiceBus
         /// <returns></returns>
         public static async Task SendAsync<TRequest>(this IBus bus, TRequest request) where TRequest : IMessage
         {
-            // Completes when the send is acknowledged by the callback registration; no reply
-            // payload is read.
-            await bus.Send(request).Register();
+            // Completes once the message has been handed to the bus; no reply is awaited.
+            await Task.FromResult(bus.Send(request)).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -123,7 +122,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus
         {
             // Same as above, but addressed to an explicit endpoint name instead of the routed
             // destination.
-            await bus.Send(sendTo, request).Register();
+            await Task.FromResult(bus.Send(sendTo, request)).ConfigureAwait(false);
         }
         #endregion Public Methods
     }
