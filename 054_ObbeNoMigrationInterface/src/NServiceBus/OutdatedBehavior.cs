@@ -70,7 +70,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus
         public void Invoke(IncomingContext context, Action next)
         {
             // Every exception, including those thrown by later pipeline steps and handlers inside
-            // next, is logged and swallowed here.
+            // next, is logged and rethrown here.
             try
             {
                 if (IsExpired())
@@ -92,6 +92,7 @@ namespace PoweredBy.MigrationInterface.NServiceBus
             catch (Exception e)
             {
                 logger.Error("Error in OutdatedBehavior: " + e.Message, e);
+                throw;
             }
         }
 
