@@ -29,7 +29,7 @@ namespace PoweredBy.MigrationInterface
 	/// </returns>
 		public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
 		{
-			return new NetDataContractSerializer(name, ns);
+			return new NetDataContractSerializer(name, ns) { Binder = new AllowedTypesBinder(type, knownTypes) };
 		}
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace PoweredBy.MigrationInterface
 	/// </returns>
 		public override XmlObjectSerializer CreateSerializer(Type type, System.Xml.XmlDictionaryString name, System.Xml.XmlDictionaryString ns, IList<Type> knownTypes)
 		{
-			return new NetDataContractSerializer(name, ns);
+			return new NetDataContractSerializer(name, ns) { Binder = new AllowedTypesBinder(type, knownTypes) };
 		}
 
 		internal static NetDataContractSerializerOperationBehavior ReplaceDataContractSerializerBehavior(OperationDescription operation)
@@ -56,6 +56,55 @@ namespace PoweredBy.MigrationInterface
 				return ndcsoperationBehavior_;
 			}
 			return null;
+		}
+
+		private sealed class AllowedTypesBinder : SerializationBinder
+		{
+			private static readonly HashSet<Type> _frameworkTypes = new HashSet<Type> { typeof(string), typeof(decimal), typeof(DateTime), typeof(DateTimeOffset), typeof(TimeSpan), typeof(Guid), typeof(Uri), typeof(Nullable<>), typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>) };
+			private readonly HashSet<System.Reflection.Assembly> _assemblies = new HashSet<System.Reflection.Assembly>();
+
+			public AllowedTypesBinder(Type type, IList<Type> knownTypes)
+			{
+				AddAssemblies(type);
+				if (knownTypes != null)
+					foreach (Type t in knownTypes)
+						AddAssemblies(t);
+			}
+
+			private void AddAssemblies(Type t)
+			{
+				if (t == null)
+					return;
+				if (t.HasElementType)
+				{
+					AddAssemblies(t.GetElementType());
+					return;
+				}
+				if (!t.Assembly.GlobalAssemblyCache)
+					_assemblies.Add(t.Assembly);
+				if (t.IsGenericType)
+					foreach (Type a in t.GetGenericArguments())
+						AddAssemblies(a);
+			}
+
+			private bool IsAllowed(Type t)
+			{
+				if (t.HasElementType)
+					return IsAllowed(t.GetElementType());
+				if (t.IsGenericType && !t.IsGenericTypeDefinition)
+					return IsAllowed(t.GetGenericTypeDefinition()) && t.GetGenericArguments().All(IsAllowed);
+				if (typeof(Delegate).IsAssignableFrom(t))
+					return false;
+				return t.IsPrimitive || t.IsEnum || _frameworkTypes.Contains(t) || _assemblies.Contains(t.Assembly);
+			}
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type t = Type.GetType(typeName + ", " + assemblyName, false);
+				if (t == null || !IsAllowed(t))
+					throw new SerializationException("Type '" + typeName + "' is not allowed.");
+				return t;
+			}
 		}
 	}
 }
