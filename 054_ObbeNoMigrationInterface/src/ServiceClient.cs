@@ -176,7 +176,23 @@ namespace PoweredBy.MigrationInterface
         {
             if (State != CommunicationState.Closed && State != CommunicationState.Faulted)
             {
-                base.Close();
+                try
+                {
+                    base.Close();
+                }
+                catch (CommunicationException)
+                {
+                    Abort();
+                }
+                catch (TimeoutException)
+                {
+                    Abort();
+                }
+                catch (Exception)
+                {
+                    Abort();
+                    throw;
+                }
             }
             else
             {
