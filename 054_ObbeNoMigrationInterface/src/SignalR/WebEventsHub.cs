@@ -72,7 +72,7 @@ namespace PoweredBy.MigrationInterface.SignalR
 
 				if (base.Context.Headers != null)
 				{
-					headers = String.Join(",", Context.Headers.Select(a => $"{a.Key}:{a.Value}"));
+					headers = String.Join(",", Context.Headers.Where(a => !String.Equals(a.Key, "Cookie", StringComparison.OrdinalIgnoreCase) && !String.Equals(a.Key, "Authorization", StringComparison.OrdinalIgnoreCase)).Select(a => $"{a.Key}:{a.Value}"));
 				}
 				logger.Trace("{0}, ConId:{1}, User:{2}, Header:{3}", eventName, base.Context.ConnectionId, userName, headers);
 			}
