@@ -329,6 +329,7 @@ public partial class ToolsService : IToolsService
                 var cancellationTokenSource = new CancellationTokenSource();
 
                 // Save work state before doing a work
+                bool added;
                 using (new WriteLocker(_importMigrationItemsLocker))
                 {
                     var importMigrationItemsStatus = new ImportMigrationItemsStatus
@@ -337,22 +338,47 @@ public partial class ToolsService : IToolsService
                         StartTime = DateTime.UtcNow,
                     };
 
-                    _importMigrationItems.TryAdd(configurationIdString,
+                    added = _importMigrationItems.TryAdd(configurationIdString,
                         (importMigrationItemsStatus, cancellationTokenSource));
                 }
-                
-                // Prepare migration Configuration again to load configuration from DB:
-                // remove fetched migration state to start from the initial state on service
-                _configurationHelper.PrepareConfigurationToMigrate(request, request.ConfigurationId, false);
-                var task = Task.Run(() => ProjectCleanup.RunImportMigrationItems(_dependencies, request,
-                    shortInfo!.DomainScanEnvironment, cancellationTokenSource.Token), cancellationTokenSource.Token);
 
-                // The completion handler finds the tracking entry by the string the import returns
-                // in Value. That string must equal configurationIdString, or the entry is never
-                // marked completed and no notification is sent.
-                task.ContinueWith(t =>
-                    UpdateImportStatusAfterCompletion(t.Result, request, shortInfo.ProjectId));
-                
+                if (added)
+                {
+                    try
+                    {
+                        // Prepare migration Configuration again to load configuration from DB:
+                        // remove fetched migration state to start from the initial state on service
+                        _configurationHelper.PrepareConfigurationToMigrate(request, request.ConfigurationId, false);
+                    }
+                    catch
+                    {
+                        using (new WriteLocker(_importMigrationItemsLocker))
+                        {
+                            _importMigrationItems.TryRemove(configurationIdString, out _);
+                        }
+
+                        throw;
+                    }
+
+                    var task = Task.Run(() => ProjectCleanup.RunImportMigrationItems(_dependencies, request,
+                        shortInfo!.DomainScanEnvironment, cancellationTokenSource.Token), cancellationTokenSource.Token);
+
+                    // The completion handler finds the tracking entry by the string the import returns
+                    // in Value. That string must equal configurationIdString, or the entry is never
+                    // marked completed and no notification is sent.
+                    task.ContinueWith(t =>
+                        UpdateImportStatusAfterCompletion(t.Status == System.Threading.Tasks.TaskStatus.RanToCompletion
+                            ? t.Result
+                            : new ActionResult<string>
+                            {
+                                Value = configurationIdString,
+                                Status = new Status
+                                {
+                                    Message = ConstMessages.InternalServerErrorString,
+                                    Success = false
+                                }
+                            }, request, shortInfo!.ProjectId));
+                }
             }
 
             response.Status = new Status
