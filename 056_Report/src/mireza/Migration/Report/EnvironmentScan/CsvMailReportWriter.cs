@@ -38,7 +38,7 @@ namespace mireza.Migration.Report.EnvironmentScan
         // errors still appear in the errors file, so a failed scan is not shown as an empty
         // mailbox.
         var preparedResult = results.UserEmails
-          .Where(a => a.Value.TotalEmails > 0 || a.Value.Errors.Count == 0)
+          .Where(a => a.Value.TotalEmails > 0 || (a.Value.Errors?.Count ?? 0) == 0)
           .Select(a => new MailReportScanUnit()
           {
             Name = a.Value.User,
