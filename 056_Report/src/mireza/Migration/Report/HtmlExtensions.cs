@@ -64,7 +64,7 @@ namespace mireza.Migration.Report
 
       // The image ({4}) sits between the two closing divs and the retry note ({5}) follows them.
       var mainHeader = string.Format
-        ("<h1>{0}</h1>" + "<div>Domain: {1}</div>" + "<div>Version: {2}</div>" + "<div>Date: {3}</div>" + "</div>" + "{5}" + "</div>",
+        ("<h1>{0}</h1>" + "<div>Domain: {1}</div>" + "<div>Version: {2}</div>" + "<div>Date: {3}</div>" + "</div>" + "{4}" + "</div>" + "{5}",
           title, WebUtility.HtmlEncode(domain), VersionHelper.GetAppVersionString(), DateTimeUtility.ParseUtcDateToLocal(DateTimeUtility.ConvertFolderStringToDate(dateString)), GetCompanyImageHtml(customImagePath), isFailedItemRun ? "<div>This is a failed item retry</div>" : string.Empty);
 
 
