@@ -240,16 +240,26 @@ namespace PoweredBy.Common.FileCompressionManager
             var completedJob = job;
             try
             {
-                var workingJob = workingCompressionJobs.FirstOrDefault(e => e.JobID.Equals(completedJob?.JobID));
-
-                if (workingJob != null)
+                bool jobRemoved = false;
+                bool allWorkDone = false;
+                lock (lockingObject)
                 {
-                    workingCompressionJobs.Remove(workingJob);
+                    var workingJob = workingCompressionJobs.FirstOrDefault(e => e.JobID.Equals(completedJob?.JobID));
+
+                    if (workingJob != null)
+                    {
+                        workingCompressionJobs.Remove(workingJob);
+                        jobRemoved = true;
+                    }
+                    // Work-completed fires only when nothing is working and nothing is waiting, so it
+                    // can fire once per drained queue.
+                    allWorkDone = workingCompressionJobs.Any() == false && compressionJobQueue.Any() == false;
+                }
+                if (jobRemoved)
+                {
                     NotifyJobComplete(completedJob);
                 }
-                // Work-completed fires only when nothing is working and nothing is waiting, so it
-                // can fire once per drained queue.
-                if (workingCompressionJobs.Any() == false && compressionJobQueue.Any() == false)
+                if (allWorkDone)
                 {
                     NotifyWorkCompleted();
                 }
@@ -270,10 +280,13 @@ namespace PoweredBy.Common.FileCompressionManager
             var wrapperID = jobID;
             try
             {
-                var job = workingCompressionJobs.FirstOrDefault(e => e.JobID.Equals(wrapperID));
-                if (job != null)
+                lock (lockingObject)
                 {
-                    job.Status = status;
+                    var job = workingCompressionJobs.FirstOrDefault(e => e.JobID.Equals(wrapperID));
+                    if (job != null)
+                    {
+                        job.Status = status;
+                    }
                 }
             }
             catch (Exception ex)
