@@ -107,6 +107,9 @@ namespace PoweredBy.Common.FileCompressionManager
 			var current = this;
 			var go = true;
 			startTime = DateTime.Now;
+			var existingZip = workingJob.ZipTargetStrategy == ZipFileTargetExistsStrategyType.Append && File.Exists(workingJob.ZipFileName)
+				? File.ReadAllBytes(workingJob.ZipFileName)
+				: null;
 			using (var outputZipFileStream = File.Create(workingJob.ZipFileName))
 			{
 				using (var outputStream = new ZipOutputStream(outputZipFileStream))
@@ -114,6 +117,7 @@ namespace PoweredBy.Common.FileCompressionManager
 					// Uses compression level 5 on SharpZipLib's 0–9 scale, trading speed against
 					// size.
 					outputStream.SetLevel(5);
+					if (existingZip != null) CopyExistingZipEntries(outputStream, existingZip);
 					// All items are queued, including ones already Completed. Validation
 					// guarantees at least one item, so the first Dequeue has data.
 					var jobItemQueue = new Queue<FileCompressionItem>(workingJob.JobItems);
@@ -161,6 +165,22 @@ namespace PoweredBy.Common.FileCompressionManager
 			foreach (var fileCompressionItem in workingJob.JobItems.Where(e => e.Status == FileCompressionItemStatus.Completed))
 			{
 				SafeFileUtils.RemoveFileInfoSafe(new FileInfo(fileCompressionItem.ItemID));
+			}
+		}
+
+		private static void CopyExistingZipEntries(ZipOutputStream outputStream, byte[] existingZip)
+		{
+			using (var existingFile = new ZipFile(new MemoryStream(existingZip)))
+			{
+				foreach (ZipEntry entry in existingFile)
+				{
+					outputStream.PutNextEntry(new ZipEntry(entry.Name) { DateTime = entry.DateTime });
+					if (!entry.IsFile) continue;
+					using (var entryStream = existingFile.GetInputStream(entry))
+					{
+						entryStream.CopyTo(outputStream);
+					}
+				}
 			}
 		}
 
