@@ -53,11 +53,11 @@ internal static class MigrationQueryMapper
 		var sortDirection = string.Compare(mDTParams.SortingDirection, "asc", System.StringComparison.CurrentCultureIgnoreCase) == 0 ? SortDirection.Ascending : SortDirection.Descending;
 
 		var result = new MigrationListQuery();
-		result.SetSortField(mDTParams.Search);
-		result.SetPageSize(page);
-		result.SetPageNumber(mDTParams.DisplayLength);
+		result.SetSortField(mDTParams.SortingColumn);
+		result.SetPageSize(mDTParams.DisplayLength);
+		result.SetPageNumber(page);
 		result.SetSortDirection(sortDirection);
-		result.SetSearchText(mDTParams.SortingColumn);
+		result.SetSearchText(mDTParams.Search);
 		result.SetMigrationStates(statuses);
 
 		return result;
@@ -94,11 +94,11 @@ internal static class MigrationQueryMapper
 		var sortDirection = string.Compare(searchParams.SortDirection, "asc", System.StringComparison.CurrentCultureIgnoreCase) == 0 ? SortDirection.Ascending : SortDirection.Descending;
 
 		var result = new MigrationListQuery();
-		result.SetSortField(searchParams.SearchText);
-		result.SetPageSize(searchParams.PageNumber);
-		result.SetPageNumber(searchParams.PageSize);
+		result.SetSortField(searchParams.SortColumn);
+		result.SetPageSize(searchParams.PageSize);
+		result.SetPageNumber(searchParams.PageNumber);
 		result.SetSortDirection(sortDirection);
-		result.SetSearchText(searchParams.SortColumn);
+		result.SetSearchText(searchParams.SearchText);
 		result.SetMigrationStates(statuses);
 
 		return result;

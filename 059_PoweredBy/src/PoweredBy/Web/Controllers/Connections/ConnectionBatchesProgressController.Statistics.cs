@@ -13,9 +13,7 @@ namespace PoweredBy.Web.Controllers.Connections
 {
     /// <summary>
     /// The statistics page of a batch's live run and of one of its stored archives, read with a
-    /// MigrationListQuery. The query is read as MigrationQueryMapper fills it: its page-size field
-    /// holds the page number, its page-number field the page size, its sort-field field the search
-    /// text and its search-text field the sort column.
+    /// MigrationListQuery as MigrationQueryMapper fills it.
     /// </summary>
     public partial class ConnectionBatchesProgressController
     {
@@ -26,10 +24,10 @@ namespace PoweredBy.Web.Controllers.Connections
         private StatisticsViewModel GetStatisticsViewModelAsync(Guid configurationId, int archiveId, MigrationListQuery query)
         {
             var totalMigrationData = this.GetTotalMigrationDataModel(configurationId, this.getMigrationStateInfo(configurationId));
-            int? pageSize = query.GetPageNumber() > 0 ? query.GetPageNumber() : (int?)null;
+            int? pageSize = query.GetPageSize() > 0 ? query.GetPageSize() : (int?)null;
             var states = query.GetMigrationStates();
             var page = this.statisticMigrationRepository.GetMigrationItemsStatistics(configurationId.ToString(),
-                pageSize, query.GetPageSize(), query.GetSearchText(), query.GetSortDirection(), query.GetSortField(),
+                pageSize, query.GetPageNumber(), query.GetSortField(), query.GetSortDirection(), query.GetSearchText(),
                 states != null && states.Any() ? states : null);
 
             return new StatisticsViewModel
@@ -49,7 +47,7 @@ namespace PoweredBy.Web.Controllers.Connections
         {
             var states = query.GetMigrationStates();
             var archive = this.dataAccessDependencies.ArchiveStatisticMigrationRepository.GetArchiveMigration(archiveId,
-                query.GetPageNumber(), query.GetPageSize(), query.GetSearchText(), query.GetSortDirection(), query.GetSortField(),
+                query.GetPageSize(), query.GetPageNumber(), query.GetSortField(), query.GetSortDirection(), query.GetSearchText(),
                 states != null && states.Any() ? states : null);
 
             return ProgressController.ArchiveStatisticsViewModel(archive, archiveId, Dependencies.Mapper, this.prepareTotalStatisticEntry);
