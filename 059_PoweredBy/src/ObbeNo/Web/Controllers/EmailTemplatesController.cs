@@ -189,6 +189,11 @@ namespace PoweredBy.Web.Controllers
                 result.CurrentProject = result.Projects.First();
             }
 
+            if (result.CurrentProject == null)
+            {
+                return result;
+            }
+
             var emailTemplateModels = _emailNotificationsManager.Get(result.CurrentProject.Id).Select(MapEmailTemplateModel).ToList();
             result.EmailNotifications = emailTemplateModels.Cast<BaseEmailTemplateModel>().ToList();
             result.CurrentEmailNotification = emailTemplateModels.First(e => e.Type == type);
