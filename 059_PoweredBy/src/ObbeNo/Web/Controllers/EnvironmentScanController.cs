@@ -320,7 +320,7 @@ namespace PoweredBy.Web.Controllers
             try
             {
                 var scanItems = this.migrationItemRepository.GetByConfigurationId(configurationId);
-                usersSelected = !scanItems.Any(item => scanType == EnvironmentScanType.ChangeMigrationSelection || item.Migrate);
+                usersSelected = scanItems.Any(item => scanType == EnvironmentScanType.ChangeMigrationSelection || item.Migrate);
             }
             catch (Exception ex)
             {
