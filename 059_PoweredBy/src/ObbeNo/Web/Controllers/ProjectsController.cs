@@ -122,11 +122,10 @@ namespace PoweredBy.Web.Controllers
             var domain = data.DomainName.ToLower();
             var ownerId = configDependencies.CommonDependencies.UserInfoProvider.CurrentUser.CustomerId;
 
-            // Domains are compared after lowercasing the new name, but stored domains are compared
-            // as they are; all projects are loaded to do this in memory.
+            // Domains are compared ignoring case; all projects are loaded to do this in memory.
             if (dataAccessDependencies.ProjectRepository.GetAll().ToList().Exists(x =>
             {
-                if (domain == x.Domain)
+                if (string.Equals(domain, x.Domain, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
