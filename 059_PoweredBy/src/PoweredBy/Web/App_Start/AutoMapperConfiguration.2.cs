@@ -99,7 +99,7 @@ namespace PoweredBy.Web.App_Start
 				IsPriority = model.IsPriority,
 				ProcessNotes = model.Notes,
 				ObjectRef = model.ObjectRef,
-				ImportObjectRef = model.ObjectRef,
+				ImportObjectRef = model.ImportObjectRef,
 				ProcessChannels = model.Channels
 			};
 
