@@ -260,8 +260,8 @@ namespace PoweredBy.Web.App_Start
 
             AutoMapper.Mapper.CreateMap<PoweredBy.Domain.ConfigurationModels.HostedExchangeExport, PoweredBy.Web.Models.Configuration.HostedExchangeExportModel>()
                 .ForMember(dest => dest.Exchange_SourceSide_Server, opt => opt.ResolveUsing(src => src.Exchange_SourceSide_Server))
-                .ForMember(dest => dest.Exchange_SourceSide_Password, opt => opt.ResolveUsing(src => src.Exchange_SourceSide_Password.Encrypt()))
-                .ForMember(dest => dest.Exchange_DestinationSide_Password, opt => opt.ResolveUsing(src => src.Exchange_DestinationSide_Password.Encrypt()));
+                .ForMember(dest => dest.Exchange_SourceSide_Password, opt => opt.ResolveUsing(src => src.Exchange_SourceSide_Password.Decrypt()))
+                .ForMember(dest => dest.Exchange_DestinationSide_Password, opt => opt.ResolveUsing(src => src.Exchange_DestinationSide_Password.Decrypt()));
 
             // The duplicate-prevention folder paths are converted the same way as the export
             // folder lists, both ways.
@@ -501,7 +501,7 @@ namespace PoweredBy.Web.App_Start
             gwModel.GWPersonalCalendarAccess = dmSettings.EmailAccess;
             gwModel.GWPersonalCalendarAddressBook = dmSettings.PersonalAddressBooks;
             gwModel.GWPersonalCalendarRules = dmSettings.Rules;
-            gwModel.GWPersonalCalendarRules = dmSettings.SignatureList;  // need in ER 3.0
+            // gwModel.GWPersonalCalendarRules = dmSettings.SignatureList;  // need in ER 3.0
             gwModel.GWExportExport = dmSettings.Export;
             gwModel.GWPersonalCalendarContacts = dmSettings.AllContacts;
 
