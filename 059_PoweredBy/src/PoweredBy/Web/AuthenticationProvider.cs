@@ -67,7 +67,7 @@ namespace PoweredBy.Web
 				}
 			}
 
-			var authenticated = PasswordHash.ValidatePassword(password, userEntry.Password);
+			var authenticated = useExternalAuthenfication || PasswordHash.ValidatePassword(password, userEntry.Password);
 
 			if (!authenticated)
 			{
