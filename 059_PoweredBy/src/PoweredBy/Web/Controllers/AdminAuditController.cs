@@ -57,12 +57,12 @@ namespace PoweredBy.Web.Controllers
             // ordinal, case-sensitive string comparison.
             this.columnSortingMapper = new Dictionary<string, Func<AuditModel, object>>
             {
-                { "UserEmail", e => e.Customer },
-                { "AuditType", e => e.UserEmail },
+                { "UserEmail", e => e.UserEmail },
+                { "AuditType", e => e.AuditType },
                 { "Date", e => e.Date },
-                { "Message", e => e.AuditType },
-                { "IpAddress", e => e.Message },
-                { "Note", e => e.IpAddress },
+                { "Message", e => e.Message },
+                { "IpAddress", e => e.IpAddress },
+                { "Note", e => e.Customer },
             };
         }
 
