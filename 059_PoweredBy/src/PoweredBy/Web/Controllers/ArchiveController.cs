@@ -144,6 +144,12 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
+                var archive = _dataAccessDependencies.ArchiveStatisticMigrationRepository.GetArchiveById(parameters.ArchiveId);
+                if (archive == null || archive.ConfigurationId != parameters.ConfigurationId)
+                {
+                    return CreateErrorResponse<bool>(ServerErrorTitleKey, ServerErrorMessageKey);
+                }
+
                 using (var ts = new TransactionScope())
                 {
                     _dataAccessDependencies.ArchiveStatisticMigrationRepository
@@ -187,7 +193,13 @@ namespace PoweredBy.Web.Controllers
             {
                 var configurationEntry =
                     _dataAccessDependencies.ConfigurationRepository.GetById(parameters.ConfigurationId);
-                var oldArchiveLabel = _dataAccessDependencies.ArchiveStatisticMigrationRepository.GetArchiveById(parameters.ArchiveId).EditableLabel;
+                var archive = _dataAccessDependencies.ArchiveStatisticMigrationRepository.GetArchiveById(parameters.ArchiveId);
+                if (archive == null || archive.ConfigurationId != parameters.ConfigurationId)
+                {
+                    return CreateErrorResponse<bool>(ServerErrorTitleKey, ServerErrorMessageKey);
+                }
+
+                var oldArchiveLabel = archive.EditableLabel;
                 _dataAccessDependencies.ArchiveStatisticMigrationRepository.UpdateLabel(parameters.ArchiveId, parameters.LabelValue);
                 var notificationMessage = NotificationMessage.Create(
                             "Edit_Archive_Label_Notification_Message",
