@@ -31,9 +31,11 @@ namespace Tests.Web
             var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
             var context = new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid() };
             var project = new ProjectEntry { Id = Guid.NewGuid(), CustomerId = context.CustomerId, Domain = "contoso-x12.test", CreatedBy = context.UserId, CreatedOn = DateTime.UtcNow };
-            new ProjectRepositoryPostgre(database, retry).Insert(project);
+            var projects = new ProjectRepositoryPostgre(database, retry);
+            projects.Insert(project);
             var data = Fake<IDataAccessDependencies>.Create(new Dictionary<string, object>
             {
+                ["ProjectRepository"] = projects,
                 ["CloudConfigSettingsRepository"] = new CloudConfigSettingsRepositoryPostgre(database, retry),
                 ["CloudConfigAdministrationRepository"] = new CloudConfigAdministrationRepositoryPostgre(database, retry),
                 ["CloudConfigLogsRepository"] = new CloudConfigLogsRepositoryPostgre(database, retry),

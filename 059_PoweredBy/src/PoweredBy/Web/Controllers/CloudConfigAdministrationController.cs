@@ -201,6 +201,11 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
+                if (!IsProjectAccessible(parameters.ProjectId))
+                {
+                    return this.CreateErrorResponse<bool>(ServerErrorTitleKey, ServerErrorMessageKey);
+                }
+
                 var cloudConfigSettings = _dataAccessDependencies.CloudConfigSettingsRepository.GetByProjectId(parameters.ProjectId);
 
                 if (cloudConfigSettings == null)
@@ -226,6 +231,11 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
+                if (!IsProjectAccessible(parameters.ProjectId))
+                {
+                    return this.CreateErrorResponse<bool>(ServerErrorTitleKey, ServerErrorMessageKey);
+                }
+
                 _dataAccessDependencies.CloudConfigAdministrationRepository.Update(parameters.ProjectId, parameters.ImportName, parameters.Migrate);
                 return this.CreateSuccessResponse(true);
             }
@@ -243,6 +253,11 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
+                if (!IsProjectAccessible(parameters.ProjectId))
+                {
+                    return this.CreateErrorResponse<Dictionary<string, int>>(ServerErrorTitleKey, ServerErrorMessageKey);
+                }
+
                 var stringIds = new List<string>();
                 var intIds = new List<int>();
 
@@ -336,7 +351,7 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
-                var regex = new System.Text.RegularExpressions.Regex("[^a-zA-Z0-9." + System.Text.RegularExpressions.Regex.Escape(string.Join(string.Empty, Path.GetInvalidFileNameChars())) + "]");
+                var regex = new System.Text.RegularExpressions.Regex("[" + System.Text.RegularExpressions.Regex.Escape(string.Join(string.Empty, Path.GetInvalidFileNameChars())) + "]");
                 if (regex.IsMatch(parameters.MsiName))
                 {
                     logger.Warn("Could not generate MSI file for name {FileName}.", parameters.MsiName);
@@ -349,6 +364,11 @@ namespace PoweredBy.Web.Controllers
                     return this.CreateErrorResponse<string>("poweredby.cloudconfig.generateMsi.urlMsiFormat", "poweredby.cloudconfig.generateMsi.urlMsiFormat");
                 }
 
+
+                if (!IsProjectAccessible(parameters.ProjectId))
+                {
+                    return this.CreateErrorResponse<string>(ServerErrorTitleKey, ServerErrorMessageKey);
+                }
 
                 var msiParameters = CreateMsiParameters(parameters);
                 var msiResult = _migrationService.GenerateCloudConfigMsi(msiParameters);
@@ -454,6 +474,18 @@ namespace PoweredBy.Web.Controllers
             }
 
             return Task.FromResult(result);
+        }
+
+        private bool IsProjectAccessible(Guid projectId)
+        {
+            var currentUser = _commonDependencies.UserInfoProvider.CurrentUser;
+            if (currentUser.CustomerId == Guid.Empty && currentUser.Role == UserRole.SystemAdmin)
+            {
+                return true;
+            }
+
+            var project = _dataAccessDependencies.ProjectRepository.GetById(projectId);
+            return project != null && project.CustomerId == currentUser.CustomerId;
         }
 
         private bool IsProjectMatched(CloudConfigSettingsEntry entry)
