@@ -72,7 +72,7 @@ namespace PoweredBy.Web.Controllers.Connections
         /// <returns>Return an <see cref="ActionResult{T}"/> containing a <see cref="MigrationDetailsModel"/></returns>
         [HttpGet]
         [AuthorizeAction(AccessLevel.Helpdesk)]
-        public async Task<ActionResult<MigrationDetailsModel>> GetDetailsForUser([FromBody]UserApiThroughputSearchParams parameters)
+        public async Task<ActionResult<MigrationDetailsModel>> GetDetailsForUser([FromUri]UserApiThroughputSearchParams parameters)
         {
             List<UserAPIStatisticsModel> userList = new List<UserAPIStatisticsModel>();
             List<UserAPIStatisticsModel> paginatedUserList = new List<UserAPIStatisticsModel>();
