@@ -62,7 +62,7 @@ namespace PoweredBy.Web.Controllers.Connections
         #region Actions
 
         [HttpPost]
-        [AuthorizeAction(AccessLevel.Read)]
+        [AuthorizeAction(AccessLevel.Write)]
         [AuditAction("Audit_Save_General_Settings_Action")]
         public NotificationActionResult SaveGeneralSettings([FromBody] BatchConfigGeneralSettingsModel settingsModel)
         {
