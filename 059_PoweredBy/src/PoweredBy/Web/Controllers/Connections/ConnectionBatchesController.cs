@@ -1506,16 +1506,17 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 List<MigrationItem> users = this._userManager.GetFromFile(file);
 
-                UserType batchType = (UserType)configurationEntry.MigrationItemsBatchType.Value;
+                MigrationItemsBatchType itemsBatchType = configurationEntry.MigrationItemsBatchType ?? MigrationItemsBatchType.Dummy;
+                UserType batchType = (UserType)itemsBatchType;
 
-                if (configurationEntry.MigrationItemsBatchType != MigrationItemsBatchType.Dummy)
+                if (itemsBatchType != MigrationItemsBatchType.Dummy)
                 {
                     users = users.Where(e => e.ExportType == batchType).ToList();
                 }
                 
                 List<UserPreviewModel> items = null;
 
-                if (configurationEntry.MigrationItemsBatchType != MigrationItemsBatchType.Dummy)
+                if (itemsBatchType != MigrationItemsBatchType.Dummy)
                 {
                     items = this._dependencies.Mapper.Map<List<UserPreviewModel>>(users)
                         .Where(e => e.ExportType == batchType).Take(parameters.Count).ToList();
@@ -1555,7 +1556,8 @@ namespace PoweredBy.Web.Controllers.Connections
 
                 string file = PathUtility.CombineSafePath(this.Dependencies.LocationManager.GetTempFolder(false), parameters.FileName);
 
-                if (configurationEntry.MigrationItemsBatchType != MigrationItemsBatchType.Dummy)
+                if (configurationEntry.MigrationItemsBatchType.HasValue &&
+                    configurationEntry.MigrationItemsBatchType != MigrationItemsBatchType.Dummy)
                 {
                     var exportBatchType = (UserType)configurationEntry.MigrationItemsBatchType.Value;
                     this._userManager.ImportFromFile(parameters.ConfigurationId, file, exportBatchType);
@@ -1867,6 +1869,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 
                 exists = batchesOverviews.Any(
                     e =>
+                        e.ConfigurationId != configurationId &&
                         e.DestinationConnectionId == currentConfiguration.DestinationConnectionId &&
                         string.Equals(e.BatchName, batchName, StringComparison.InvariantCultureIgnoreCase));
                 return this.CreateSuccessResponse(exists);
