@@ -56,7 +56,11 @@ namespace PoweredBy.Web.Controllers
                 CodeVerifier.Verify(out ConvertedCodeVerifier, out ConvertedCodeChallange);
 
                 //This will just insert the base connections details
-                base.Post(model);
+                var saved = base.Post(model);
+                if (model.Id == 0)
+                {
+                    model.Id = saved.Value;
+                }
 
                 //This is used for this connections migration only
                 var DropArgs = new DropboxPKCE()
