@@ -33,7 +33,7 @@ namespace PoweredBy.Web.Controllers
             {
                 if (string.IsNullOrEmpty(model.BaseDomainName) && !string.IsNullOrEmpty(model.AdminEmail) && model.AdminEmail.Contains("@"))
                     model.BaseDomainName = model.AdminEmail.Split('@')?[1];
-                else
+                else if (string.IsNullOrEmpty(model.BaseDomainName))
                     model.BaseDomainName = "Dropbox";
 
                 // Only source connections with no platform get a default. Other types keep the
