@@ -146,9 +146,8 @@ namespace PoweredBy.Web.Controllers
                 return CreateErrorResponse<int>(ServerErrorTitleKey, ServerErrorMessageKey);
             }
 
-            // The method returns the result of this second base.Post call, not the earlier result,
-            // so a successful path saves the model twice.
-            return base.Post(model);
+            // The method returns the result of the base.Post call above.
+            return result;
         }
     }
 }
