@@ -160,8 +160,8 @@ namespace PoweredBy.Web.Controllers
                 return CreateErrorResponse<int>(ServerErrorTitleKey, ServerErrorMessageKey);
             }
 
-            // The method returns this second base.Post call rather than the result above.
-            return base.Post(model);
+            // The method returns the result of the save above.
+            return result;
         }
     }
 }
