@@ -62,9 +62,9 @@ namespace PoweredBy.Web.Controllers
                 {
                     model.BaseDomainName = model.AdminName.Split('@')?[1];
                 }
-                else
+                else if (string.IsNullOrEmpty(model.BaseDomainName))
                 {
-                    // Any other case, including an already set BaseDomainName, is overwritten with
+                    // An empty BaseDomainName that cannot be taken from the admin name is set to
                     // "unknown.com".
                     model.BaseDomainName = "unknown.com";
                 }
