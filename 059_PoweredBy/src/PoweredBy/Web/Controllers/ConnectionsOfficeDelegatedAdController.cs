@@ -97,12 +97,11 @@ namespace PoweredBy.Web.Controllers
                     stateModel.VerificationToken = headers.FirstOrDefault();
                 }
 
-                // Only scheme and host are used, so a non-default port or application path is
-                // dropped from the redirect URL; it must match the one sent again when redeeming
-                // the code.
+                // Scheme, host, port and application path are used for the redirect URL; it must
+                // match the one sent again when redeeming the code.
                 redirectUrl = GetCallBackUrl() + UrlsHelper.OfficeOAuth2CallBack;
                 state = JsonConvert.SerializeObject(stateModel);
-                // State is JSON placed in the URL without encoding, and is passed as var1.
+                // State is JSON, URL-encoded and passed as the state parameter.
                 url = GetGraphAuthUrl(model.MicrosoftGraphClientIdDelegated, redirectUrl, state);
             }
             catch (Exception e)
@@ -201,8 +200,8 @@ namespace PoweredBy.Web.Controllers
                 var connectionResult = base.Get(stateModel.ConnectionId, PlatformConnectionType.Destination);
                 UpdateConnectionBaseOnCode(code, connectionResult.Value, stateModel.ConnectionId);
 
-                // Success is reported even if redeeming the code failed, since
-                // UpdateConnectionBaseOnCode logs and swallows its own errors.
+                // Success is reported only when redeeming the code succeeded, since
+                // UpdateConnectionBaseOnCode logs and rethrows its own errors.
                 oAuth2CompletedEvent.Success = true;
                 _webEventsToBrowser.OnOfficeDelegatedOAuth2Completed(oAuth2CompletedEvent);
             }
@@ -302,8 +301,10 @@ namespace PoweredBy.Web.Controllers
 
                     model.MicrosoftGraphDelegatedIdentificator = identification;
 
-                    // Saves the new key on the connection; the save result is not checked.
-                    base.Post(model);
+                    // Saves the new key on the connection; a failed save is thrown as an error.
+                    var saveResult = base.Post(model);
+                    if (saveResult.Status?.Success != true)
+                        throw new InvalidOperationException(saveResult.Status?.Message);
                 }
             }
             catch (Exception e)
@@ -330,18 +331,19 @@ namespace PoweredBy.Web.Controllers
                 // When a body was read, the audit gets an exception holding that body instead of
                 // the original one.
                 _dependencies.AuditManager.AuditError("Microsoft Graph resolve challenge flow failed", response != null ? new ObtainTokenAccessException(response) : e);
+                throw;
             }
         }
 
         private string GetCallBackUrl()
         {
-            // Scheme and host only; the port is not included.
-            return Request.RequestUri.Scheme + "://" + Request.RequestUri.Host;
+            // Scheme, host, port and application path.
+            return Request.RequestUri.GetLeftPart(UriPartial.Authority) + (Request.GetRequestContext()?.VirtualPathRoot ?? string.Empty).TrimEnd('/');
         }
 
         private static string GetGraphAuthUrl(string clientId, string callbackUrl, string state)
         {
-            return $"https://login.microsoftonline.com/common/oauth2/authorize?response_type=code&client_id={clientId}&redirect_uri={callbackUrl}&var1={state}";
+            return $"https://login.microsoftonline.com/common/oauth2/authorize?response_type=code&client_id={clientId}&redirect_uri={Uri.EscapeDataString(callbackUrl)}&state={Uri.EscapeDataString(state)}";
         }
     }
 }
