@@ -44,13 +44,13 @@ namespace PoweredBy.Web.Controllers
             try
             {
                 // Only applies when no base domain was given and the admin name has an @;
-                // everything else, including a base domain the client sent, is replaced by the
-                // fixed default below.
+                // otherwise a missing base domain is filled with the fixed default below,
+                // and a base domain the client sent is kept.
                 if (string.IsNullOrEmpty(model.BaseDomainName) && !string.IsNullOrEmpty(model.AdminName) && model.AdminName.Contains("@"))
                 {
                     model.BaseDomainName = model.AdminName.Split('@')?[1];
                 }
-                else
+                else if (string.IsNullOrEmpty(model.BaseDomainName))
                 {
                     model.BaseDomainName = "MelveVia.onmicrosoft.com";
                 }
