@@ -54,7 +54,7 @@ namespace PoweredBy.Web.Controllers
                 {
                     model.BaseDomainName = model.Username.Split('@')?[1];
                 }
-                else
+                else if (string.IsNullOrEmpty(model.BaseDomainName))
                 {
                     model.BaseDomainName = SCALIX_DEFAULT_HOST;
                 }
