@@ -48,7 +48,7 @@ namespace PoweredBy.Web.Controllers
             // replaces it.
             if (model.AdminPassword == "[Not Shown]")
                 model.AdminPassword = ConfigurationProvider.Configuration.OracleCommunicationsAdminPassword;
-            if (model.AdvancedSettings.TestPassword == "[Not Shown]")
+            if (model.AdvancedSettings != null && model.AdvancedSettings.TestPassword == "[Not Shown]")
                 model.AdvancedSettings.TestPassword = ConfigurationProvider.Configuration.OracleCommunicationsTestPassword;
             return base.Post(model);
         }
