@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Web.Http;
 using MelveVia.Grpc.Common.Models;
@@ -67,12 +68,13 @@ namespace PoweredBy.Web.Controllers
         {
             string doz = mireza.Common.SafeFileUtils.EnsureSafeFileName(string.IsNullOrEmpty(dlz.ConfigurationName) ? doy.ToString() : dlz.ConfigurationName);
             // An epoch LastMigrationStartTime acts as the "never started" marker. Only
-            // configurations that have a real start time get the "{name}_{time}" form. For
-            // example, a configuration named "Acme" that has run becomes "Acme_" followed by its
-            // start time. One that never ran becomes "MigrationConfiguration_Acme.xml".
+            // configurations that have a real start time get the time in the name. For example, a
+            // configuration named "Acme" that has run becomes "MigrationConfiguration_Acme_" followed
+            // by its start time (yyyyMMdd_HHmmss) and ".xml". One that never ran becomes
+            // "MigrationConfiguration_Acme.xml".
             if (dlz.LastMigrationStartTime != DateTimeUtility.EpochTime)
-                return string.Format("{0}_{1}", doz, dlz.LastMigrationStartTime);
-            // Only this branch adds the ".xml" extension; the timestamped form has none.
+                return string.Format("MigrationConfiguration_{0}_{1}.xml", doz, dlz.LastMigrationStartTime.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture));
+            // Both forms carry the prefix and the ".xml" extension.
             return "MigrationConfiguration_" + doz + ".xml";
         }
 
