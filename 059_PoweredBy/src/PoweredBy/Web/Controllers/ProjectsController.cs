@@ -345,9 +345,9 @@ namespace PoweredBy.Web.Controllers
             // Captured before paging, so both totals give the full filtered count rather than the
             // page size.
             int totalRecords = projectConfigurationModels.Count;
-            // A start that is not on a page boundary is reset to the first page. For example,
-            // start 15 with length 10 becomes start 0, while start 20 is kept.
-            if (tableParameters.DisplayStart != 0 && (tableParameters.DisplayStart % tableParameters.DisplayLength) != 0)
+            // A start that is not on a page boundary, or is past the last row, is reset to the
+            // first page. For example, start 15 with length 10 becomes start 0, while start 20 is kept.
+            if (tableParameters.DisplayStart != 0 && ((tableParameters.DisplayStart % tableParameters.DisplayLength) != 0 || tableParameters.DisplayStart >= projectConfigurationModels.Count))
             {
                 tableParameters.DisplayStart = 0;
             }
