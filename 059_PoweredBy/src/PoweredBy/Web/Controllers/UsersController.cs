@@ -323,15 +323,15 @@ namespace PoweredBy.Web.Controllers
         {
             var configuration = _configurationProvider.Configuration;
             var duplicateAllowed = currentDestination == MigrationPlatformImport.Office365 && _configurationProvider.Configuration.SharePointOnlineMigrationApi;
-            // This sets the recoverable items option on the shared configuration object, not on a
-            // copy, before the default columns are read, so the defaults never include recoverable
+            // The recoverable items option is taken as none for the default columns, without
+            // changing the shared configuration object, so the defaults never include recoverable
             // items.
-            configuration.ExchangeWsIncludeRecoverableMailItems = RecoverableItemsMigration.None;
+            var recoverableItems = RecoverableItemsMigration.None;
             var defaultColumnSet = MigrationItemPropertiesConfiguration.GetFieldsConfiguration(currentSource,
                                                                                                currentDestination,
                                                                                                exportType,
                                                                                                importType,
-                                                                                               configuration.ExchangeWsIncludeRecoverableMailItems,
+                                                                                               recoverableItems,
                                                                                                duplicateAllowed);
 
             // The import type is mapped after the column set is read, so the defaults use the
@@ -996,8 +996,7 @@ namespace PoweredBy.Web.Controllers
         [AuthorizeAction(AccessLevel.ConfigurationAccess)]
         public NotificationActionResult<List<int>> GetAllUserIds()
         {
-            // On failure the error response built in the catch is discarded, so the caller gets a
-            // result with no status and no value.
+            // On failure the error response built in the catch is returned to the caller.
             var result = new NotificationActionResult<List<int>>();
             try
             {
@@ -1010,7 +1009,7 @@ namespace PoweredBy.Web.Controllers
                 Dependencies.AuditManager
                             .AuditError("Audit_Error_On_GetAllUserIds", ex);
 
-                CreateErrorResponse(ServerErrorTitleKey, ServerErrorMessageKey);
+                result = CreateErrorResponse<List<int>>(ServerErrorTitleKey, ServerErrorMessageKey);
             }
 
             return result;
@@ -1036,7 +1035,7 @@ namespace PoweredBy.Web.Controllers
                 Dependencies.AuditManager
                             .AuditError("Audit_Error_On_GetAllUserIdsFromFilters", ex);
 
-                CreateErrorResponse(ServerErrorTitleKey, ServerErrorMessageKey);
+                result = CreateErrorResponse<List<int>>(ServerErrorTitleKey, ServerErrorMessageKey);
             }
 
             return result;
