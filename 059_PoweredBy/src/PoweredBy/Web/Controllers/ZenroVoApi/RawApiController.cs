@@ -98,9 +98,7 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
             // that composite type through this connection would fail.
             if (_dependencies.ConnectionFactory.DatabaseProvider == DatabaseProvider.PostgreSql)
             {
-                var dataSourceBuilder = new NpgsqlDataSourceBuilder(_dependencies.ConnectionFactory.ConnectionString);
-                dataSourceBuilder.MapComposite<MigrationItemPostgre>("MigrationItem");
-                return dataSourceBuilder.Build().CreateConnection();
+                return NpgsqlDataSourceCache.GetDataSource<MigrationItemPostgre>(_dependencies.ConnectionFactory.ConnectionString, "MigrationItem").CreateConnection();
             }
             // Other providers take the shared factory's connection unchanged.
             return  _dependencies.ConnectionFactory.CreateConnection();
