@@ -195,7 +195,12 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
         {
             try
             {
-                // A null body throws here; the catch below turns it into a 500 rather than a 400.
+                // A null body is answered with 400.
+                if (model == null)
+                {
+                    throw new RFC7807Exception(HttpStatusCode.BadRequest);
+                }
+
                 var id = model.ConfigurationId;
                 var configurationEntry = _dependencies.ConfigurationRepository.GetById(id);
 
@@ -242,9 +247,13 @@ namespace PoweredBy.Web.Controllers.ZenroVoApi
             }
             catch (Exception e)
             {
-                // Unlike the other endpoints, this one replaces every exception with a plain 500,
-                // so the 404 thrown above never reaches the client as 404.
+                // Unlike the other endpoints, this one replaces every other exception with a plain
+                // 500; the 400 and 404 thrown above reach the client as they are.
                 _logger.Error(e, "Retrieve user statistic by status error", nameof(model));
+                if (e is RFC7807Exception)
+                {
+                    throw;
+                }
                 throw new RFC7807Exception(HttpStatusCode.InternalServerError);
             }
         }
