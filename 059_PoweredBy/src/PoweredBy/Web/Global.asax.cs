@@ -113,7 +113,7 @@ namespace PoweredBy.Web
             }
 
             // Stops the browser and proxies from caching any response.
-            Response.CacheControl = "no-cache, no-store, must-revalidate";
+            Response.AddHeader("Cache-Control", "no-cache, no-store, must-revalidate");
 
             // Tell the browser that it should only be contacting this server using HTTPS. 
             if (Request.Url.Scheme == "https")
