@@ -130,6 +130,8 @@ namespace PoweredBy.Web.Helpers
 
                     status.TotalConfigsUpgrades += projectConfigurations.Count();
                 }
+
+                status.UpgradeSuccessful = true;
             }
             catch (Exception ex)
             {
@@ -617,6 +619,10 @@ namespace PoweredBy.Web.Helpers
                             _logger.Error(e, "Configuration {0} could not be marked as upgraded", configurationEntry.Id);
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex, "Configuration {0} could not be upgraded", configurationEntry?.Id);
                 }
             }
 
