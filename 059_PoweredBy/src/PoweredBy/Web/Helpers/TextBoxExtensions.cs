@@ -108,24 +108,21 @@ namespace PoweredBy.Web.Helpers
 			// the caller's inputAttributes already contain this key.
 			inpAttrs.Add("advancedSettingsSection", advancedSettingsSection);	// data attribute for show/hide control ov other input
 
-			// Placeholder {2} opens the div with the ng-class output. {6} is either an empty
-			// string or a bare "'readonly-input': true" fragment that is written as it stands
-			// after the validators.
-			var sSection = string.Format(@"<div {2}>{0}
+			// Placeholder {0} opens the div with the ng-class output, into which the readonly
+			// fragment from ClassForReadonlyInput is merged; {6} adds the wrapper attributes.
+			var sSection = string.Format(@"<div {0} {6}>
 				{1}
+				{2}
 				{3}
 				{4}
 				{5}
-				{6}
-				{7}
 			</div>",
-					ErrorClassExpressionForField(helper, expression, controlIdPostfix: controlIdPostfix).ToHtmlString(),	// error
+					AddClassToNgClass(ErrorClassExpressionForField(helper, expression, controlIdPostfix: controlIdPostfix).ToHtmlString(), ClassForReadonlyInput(helper, expression).ToHtmlString()),	// error
 					HtmlExtensions.LabelForField(helper, expression, controlIdPostfix),		// label
 					TextBoxForField(helper, expression, inpAttrs, controlIdPostfix), // textbox
 					HtmlExtensions.InfoIconForField(helper, expression, controlIdPostfix),	// info icon
 					HtmlExtensions.InfoForField(helper, expression, controlIdPostfix),		// more info
 					ValidatorsForField(helper, expression, (object)null, null, controlIdPostfix),	// validators messages
-					ClassForReadonlyInput(helper, expression),		// css class
 					ToHtmlAttributes(wrapperAttributes));	// other attributes
 
 			if (advancedSettingsSection != null) {
@@ -151,21 +148,19 @@ namespace PoweredBy.Web.Helpers
 			// and always wraps the result in the conditional section.
 			var inpAttrs = HtmlHelper.AnonymousObjectToHtmlAttributes(inputAttributes);
 
-			var sSection = string.Format(@"<div {2}>{0}
+			var sSection = string.Format(@"<div {0} {6}>
 				{1}
+				{2}
 				{3}
 				{4}
 				{5}
-				{6}
-				{7}
 			</div>",
-					ErrorClassExpressionForField(helper, expression, controlIdPostfix: controlIdPostfix).ToHtmlString(),    // error
+					AddClassToNgClass(ErrorClassExpressionForField(helper, expression, controlIdPostfix: controlIdPostfix).ToHtmlString(), ClassForReadonlyInput(helper, expression).ToHtmlString()),    // error
 					HtmlExtensions.LabelForField(helper, expression, controlIdPostfix),     // label
 					TextBoxForField(helper, expression, inpAttrs, controlIdPostfix), // textbox
 					HtmlExtensions.InfoIconForField(helper, expression, controlIdPostfix),    // info icon
 					HtmlExtensions.InfoForField(helper, expression, controlIdPostfix),       // more info
 					ValidatorsForField(helper, expression, (object)null, null, controlIdPostfix), // validators messages
-					ClassForReadonlyInput(helper, expression),		// css class
 					ToHtmlAttributes(wrapperAttributes));    // other attributes
 
 			return HtmlExtensions.RenderAdvancedSettingSectionConditional(helper, expression, sSection, ngIfAdvSectionCondition);
@@ -213,14 +208,13 @@ namespace PoweredBy.Web.Helpers
 			var inpAttrs = HtmlHelper.AnonymousObjectToHtmlAttributes(inputAttributes);
 			inpAttrs.Add("advancedSettingsSection", advancedSettingsSection);	// data attribute for show/hide control ov other input
 
-			// {= 'separator' =/} is literal text in the format string. string.Format would reject
-			// a brace followed by '=', so calling this formats the string with that token in it.
-			var sSection = string.Format(@"<div {5}>
+			// {= 'separator' =/} is literal text in the output. Its braces are doubled in the
+			// format string so string.Format writes them as they stand.
+			var sSection = string.Format(@"<div {4}>
 				{0}
 				{1}
-				{2}{= 'separator' =/}
+				{2}{{= 'separator' =/}}
 				{3}
-				{4}
 			</div>",
 				HtmlExtensions.LabelForField(helper, expression, controlIdPostfix),
 				HtmlExtensions.InfoIconForField(helper, expression, controlIdPostfix),
@@ -245,13 +239,12 @@ namespace PoweredBy.Web.Helpers
 		/// <param name="advancedSettingsSection">when not null, then an advanced setting icon is rendered</param>
 		/// <returns></returns>
 		public static MvcHtmlString RenderToggleSectionWithWarning<TModel>(this HtmlHelper<TModel> helper, Expression<Func<TModel, bool>> expression, string advancedSettingsSection = null, object wrapperAttributes = null, string ngIfAdvSectionCondition = null, string controlIdPostfix = null) {
-			var sSection = string.Format(@"<div {6}>
+			var sSection = string.Format(@"<div {5}>
 				{0}
 				{1}
-				{2}{= 'separator' =/}
+				{2}{{= 'separator' =/}}
 				{3}
 				{4}
-				{5}
 			</div>",
 				HtmlExtensions.LabelForField(helper, expression, controlIdPostfix),
 				HtmlExtensions.InfoIconForField(helper, expression, controlIdPostfix),
@@ -370,13 +363,14 @@ namespace PoweredBy.Web.Helpers
 
 			var readonlyAttribute = PoweredBy.Common.Helpers.GetAttribute<ReadonlyAttribute>(metadata);
 			StringBuilder ibuilder = new StringBuilder();
+			var formatAttributes = string.Empty;
 
 			// number input: add the input format of the property and the input type
 			if(inputAttributes != null && inputAttributes.ContainsKey("input-type") && 
 				String.Compare(inputAttributes["input-type"].ToString(), "number", StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				var inputType = inputAttributes.ContainsKey("type") ? inputAttributes["type"].ToString() : "number";
-				ibuilder.AppendFormat(@"input-format=""{0}"" input-type=""{1}""", propertyPath, inputType);
+				formatAttributes = string.Format(@"input-format=""{0}"" input-type=""{1}""", propertyPath, inputType);
 			}
 
 			//----------------------------
@@ -386,7 +380,7 @@ namespace PoweredBy.Web.Helpers
 			}
 			// The readonly attribute's Value is written into the tag as raw markup, after the
 			// other attributes.
-			ibuilder.AppendFormat(@"<input id=""{0}"" {1} {2}>", tbId, string.Join(" ", inpAttrs), readonlyAttribute != null ? readonlyAttribute.Value : string.Empty);
+			ibuilder.AppendFormat(@"<input id=""{0}"" {3} {1} {2}>", tbId, string.Join(" ", inpAttrs), readonlyAttribute != null ? readonlyAttribute.Value : string.Empty, formatAttributes);
 
 			//------------------
 			return new MvcHtmlString(ibuilder.ToString());
@@ -668,6 +662,15 @@ namespace PoweredBy.Web.Helpers
 				string range = string.Format(@"<span {2} ng-show=""f.{0}.$error.le === false || f.{0}.$error.he === false"" role=""alert"">{1}</span>", form, string.Format(attr.LocalizedErrorMessage, name, attr.Minimum, attr.Maximum), errClassAttrs);
 				validations.Add(new Tuple<string, string>(string.Format("{0} {1}", hi, he), range));
 			}
+		}
+
+		/// <summary>
+		/// Adds an entry to the object of an ng-class="{...}" attribute
+		/// </summary>
+		private static string AddClassToNgClass(string ngClassAttribute, string classEntry) {
+			if (string.IsNullOrEmpty(classEntry)) return ngClassAttribute;
+			var end = ngClassAttribute.LastIndexOf("}\"", StringComparison.Ordinal);
+			return end < 0 ? ngClassAttribute : ngClassAttribute.Insert(end, ", " + classEntry);
 		}
 
 		/// <summary>
