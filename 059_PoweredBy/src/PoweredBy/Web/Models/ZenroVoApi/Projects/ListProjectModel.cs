@@ -10,7 +10,7 @@ namespace PoweredBy.Web.Models.ZenroVoApi.Projects
     {
         public ListProjectModel(IList<ProjectModel> items, int totalResults, int totalPages, int pageNumber, int pageSize)
             : base(items, totalResults, totalPages, pageNumber, pageSize, LinkTemplates.Projects.ListProjects, 
-                new { pageNumber = pageNumber, pageSize = pageSize })
+                new { pageSize = pageSize })
         {
         }
 
