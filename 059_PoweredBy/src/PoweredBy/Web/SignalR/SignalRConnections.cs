@@ -55,9 +55,10 @@ namespace PoweredBy.Web.SignalR
         {
             Log.Trace("SignalR remove user connection. ConnectionId: {0}", connectionId);
 
-            // Removing a connection also drops its session's UserInfo, even if other connections
-            // of that session are still open; FilterConnections then skips those connections.
-            if (this._sessionConnections.TryRemove(connectionId, out var guid))
+            // Removing a connection drops its session's UserInfo only when no other connection
+            // of that session is still open.
+            if (this._sessionConnections.TryRemove(connectionId, out var guid)
+                && !this._sessionConnections.Values.Contains(guid))
             {
                 UserInfo removedUserInfo;
                 this._userInfos.TryRemove(guid, out removedUserInfo);
