@@ -60,7 +60,7 @@ namespace PoweredBy.Web.Utils
 
             // The issuer and audience expected here must match the ones used in GetJwtToken, or
             // validation fails.
-            var validationParameters = new TokenValidationParameters() { ValidAudience = audience, ValidIssuer = issuer, IssuerSigningKey = new SymmetricSecurityKey(key) };
+            var validationParameters = new TokenValidationParameters() { ValidAudience = audience, ValidIssuer = issuer, IssuerSigningKey = new SymmetricSecurityKey(key), ValidateAudience = audience != null, ValidateIssuer = issuer != null, RequireExpirationTime = false };
 
             return tokenHandler.ValidateToken(token, validationParameters, out var _);
         }
