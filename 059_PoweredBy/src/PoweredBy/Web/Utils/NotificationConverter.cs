@@ -22,9 +22,9 @@ namespace PoweredBy.Web.Utils
                 Type = entry.Type
             };
 
-            // The date is converted to server local time but still gets a literal Z suffix, so
+            // The date is converted to UTC and gets a literal Z suffix, so
             // clients read it as UTC.
-            model.Date = entry.Date.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+            model.Date = entry.Date.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
             model.UserId = entry.UserId;
             model.User = entry.UserName;
             model.Icon = GetIcon(entry.Type, entry.MetaType);
