@@ -61,7 +61,6 @@ namespace PoweredBy.Web.Utils
             {
                 var task = Task.Run(action);
                 task.Wait(timeout ?? _configuration.ServiceTimeout);
-                CheckTimeout(action.Target, action.Method, maxCountOfTimeoutCalls, ref isSuccessful, ref result, task);
 
                 if (task.IsCompleted)
                 {
