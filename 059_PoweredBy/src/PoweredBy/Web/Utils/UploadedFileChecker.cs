@@ -31,7 +31,7 @@ namespace PoweredBy.Web.Utils
         private static readonly List<string> jsonKeyExtensions = new List<string> { ".json" };
         private static readonly List<string> CsvExtensions = new List<string> { ".csv" };
         private static readonly List<string> PfxExtensions = new List<string> { ".pfx" };
-        private static readonly List<string> ImageExtensions = new List<string> { ".jpg", ".getScriptOutput", ".git", ".bmp" };
+        private static readonly List<string> ImageExtensions = new List<string> { ".jpg", ".png", ".gif" };
         private static readonly List<string> GoogleStorageKeyExtension = new List<string> { ".key2" };
         private static readonly List<string> AzureStorageKeyExtension = new List<string> { ".key" };
 
