@@ -108,9 +108,8 @@ namespace PoweredBy.Web.ZenroVoApi
                 }
             }
 
-            // GetType is called before the null check below, so a null advancedSettings throws
-            // here rather than being skipped.
-            var advancedPropertyInfos = advancedSettings.GetType().GetProperties();
+            // Null when advancedSettings is null, so the check below skips the advanced section.
+            var advancedPropertyInfos = advancedSettings?.GetType().GetProperties();
 
             //if advanced settings are not set ignore it.
             if (advancedSettings != null
