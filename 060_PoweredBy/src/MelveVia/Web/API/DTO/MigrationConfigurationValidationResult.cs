@@ -16,19 +16,19 @@ namespace MelveVia.Web.API.DTO
         private List<ConfigurationError> _sourceErrors = new List<ConfigurationError>();
         private List<ConfigurationError> _destinationErrors = new List<ConfigurationError>();
 
-        private bool ValidationSuccess
+        public bool ValidationSuccess
         {
             get => _validationSuccess;
             set => _validationSuccess = value;
         }
 
-        private List<ConfigurationError> SourceErrors
+        public List<ConfigurationError> SourceErrors
         {
             get => _sourceErrors;
             set => _sourceErrors = value;
         }
         
-        private List<ConfigurationError> DestinationErrors
+        public List<ConfigurationError> DestinationErrors
         {
             get => _destinationErrors;
             set => _destinationErrors = value;
