@@ -99,7 +99,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
             //file-name.last-migration-id.01.log
             CloudStorageTraceFileOptions fileOptions = new()
             {
-                FileName = verySafeConfigurationName + this.Settings.LastMigrationStartTime + ".main.log",
+                FileName = verySafeConfigurationName + "." + this.Settings.LastMigrationStartTime + ".main.log",
                 FileNamePattern = verySafeConfigurationName + "." + this.Settings.LastMigrationStartTime + ".*.main.log", // regex * matches any thing prior to the file name
                 OrphanedFileNamePattern = "*.main.log",
                 ActiveTraceFilesPattern = "." + this.Settings.LastMigrationStartTime + ".main.log",
