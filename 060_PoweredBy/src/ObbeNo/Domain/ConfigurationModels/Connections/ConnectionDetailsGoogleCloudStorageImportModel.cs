@@ -47,7 +47,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections {
             "^([Hh][Tt][Tt][Pp][Ss]|[Hh][Tt][Tt][Pp])?(\\:\\/\\/)?(?:[w|W]{0,3}\\.)?([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9])?\\.)+([a-zA-Z0-9]([-a-zA-Z0-9]*[a-zA-Z0-9]){1,}?)$")]
         [IsHashed]
         [SettingsSection("AccountDetails")]
-        [ConnectionConfigMap("GoogleCloudStorageDomainNameImport", PlatformConnectionType.GmailImport)]
+        [ConnectionConfigMap("GoogleCloudStorageDomainNameImport", PlatformConnectionType.GoogleCloudStorageExport)]
         public string DomainName { get; set; }
 
         /// <summary>
