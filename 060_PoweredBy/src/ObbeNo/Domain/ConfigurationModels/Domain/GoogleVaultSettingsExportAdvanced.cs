@@ -114,7 +114,7 @@ public class GoogleVaultSettingsExportAdvanced
     /// values, so an unset label still passes.
     /// </summary>
     [Localization("Configuration.Export_Google_ChatsLabel_Name", "Configuration.Export_Google_ChatsLabel_Description")]
-    [RegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;&#34&#39<>.?\\/.]+$")]
+    [RegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;\"'<>.?\\/.]+$")]
     [SettingsSection("ChatOptions")]
     [ConfigurationMap("GoogleExportChatsLabel")]
     public string ChatsLabel { get; set; }
