@@ -164,8 +164,8 @@ namespace PoweredBy.Domain.Utils
                             }
                             // Azure and Google keys both use ".key", and the dictionary lookup
                             // returns the first type listed for it. So for a .key file correctType
-                            // is GoogleStorageKey, and a key file is only checked against the
-                            // 32-byte Google length.
+                            // is GoogleStorageKey, and that case accepts a key of either the
+                            // Google or the Azure length.
                             case UploadedFileType.AzureStorageKey:
                             {
                                 var csvVerified = BoolConditionAndOutputString(AcceptedAzureStorageKeyExtensions.Contains(realExt),
@@ -177,7 +177,8 @@ namespace PoweredBy.Domain.Utils
                             case UploadedFileType.GoogleStorageKey:
                             {
                                 var csvVerified = BoolConditionAndOutputString(AcceptedGoogleStorageKeyExtensions.Contains(realExt),
-                                    CheckIfKeyAndDecrypt(path, UploadedFileType.GoogleStorageKey),
+                                    CheckIfKeyAndDecrypt(path, UploadedFileType.GoogleStorageKey) ||
+                                    CheckIfKeyAndDecrypt(path, UploadedFileType.AzureStorageKey),
                                     ref extensions);
 
                                 return csvVerified;
@@ -519,10 +520,10 @@ namespace PoweredBy.Domain.Utils
                         using (var outp = p1.StandardOutput)
                         {
                             var result = outp.ReadToEnd();
-                            // Match.Value includes the unit text, for example "1 bytes". A failed
+                            // Groups[1] holds only the digits, for example "1" from "1 bytes". A failed
                             // parse throws, which is logged, and isOssl stays false.
-                            var num1 = int.Parse(progressRegexBytes.Match(result).Value);
-                            var num2 = int.Parse(progressRegexPercent.Match(result).Value);
+                            var num1 = int.Parse(progressRegexBytes.Match(result).Groups[1].Value);
+                            var num2 = int.Parse(progressRegexPercent.Match(result).Groups[1].Value);
 
                             isOssl = num1 == 1 && num2 == 0;
 
