@@ -121,6 +121,9 @@ public class AzureAdPowerShellUtil : IPowerShellUtil
                         Status = errorStatus
                     };
                 }
+
+                throw new AzureAdException(
+                    $"[MSG40663] - PowerShell function execution failed. Success: {success}, Error: {errorMessage}");
             }
         }
 
@@ -217,6 +220,9 @@ public class AzureAdPowerShellUtil : IPowerShellUtil
                         Status = errorStatus
                     };
                 }
+
+                throw new AzureAdException(
+                    $"[MSG40663] - PowerShell function execution failed. Success: {success}, Error: {errorMessage}");
             }
         }
 
