@@ -287,7 +287,7 @@ namespace PoweredBy.Domain.AzureActiveDirectory
 
                 for (var attempt = 1; attempt <= retryCount; attempt++)
                 {
-                    using var body = new HttpRequestMessage(HttpMethod.Post, "{0}/oauth2/v2.0/token");
+                    using var body = new HttpRequestMessage(HttpMethod.Post, string.Format("{0}/oauth2/v2.0/token", UrlForDeviceTokenAcquisition(settings.AzureEnvironment) + settings.DomainName));
                     var content = new[]
                     {
                         new KeyValuePair<string, string>("code", code),
