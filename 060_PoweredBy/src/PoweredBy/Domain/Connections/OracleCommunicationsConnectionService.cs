@@ -76,13 +76,13 @@ public class OracleCommunicationsConnectionService : PlatformConnectionServiceBa
     }
 
     /// <summary>
-    /// Only the SOURCE connection type is mapped, so this platform is set up as a source only.
+    /// Only the Source connection type is mapped, so this platform is set up as a source only.
     /// </summary>
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> GetPortMappings()
     {
         Dictionary<PlatformConnectionType, int[]> portMapping = new()
         {
-            { PlatformConnectionType.SOURCE, [35] }
+            { PlatformConnectionType.Source, [35] }
         };
         return portMapping;
     }
