@@ -74,10 +74,10 @@ public class ScalixConnectionService : PlatformConnectionServiceBase<ScalixSetti
 
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> GetPortMappings()
     {
-        // Only SOURCE is mapped, so Scalix connections act only as sources.
+        // Only Source is mapped, so Scalix connections act only as sources.
         var portMapping = new Dictionary<PlatformConnectionType, int[]>
         {
-            { PlatformConnectionType.SOURCE, [17] }
+            { PlatformConnectionType.Source, [17] }
         };
         return portMapping;
     }
