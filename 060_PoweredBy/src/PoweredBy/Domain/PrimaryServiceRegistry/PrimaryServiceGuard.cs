@@ -127,8 +127,8 @@ public sealed class PrimaryServiceGuard : IPrimaryServiceGuard
   }
 
   /// <summary>
-  /// Only DbException is swallowed, so a transient database error skips a single beat. Any other
-  /// exception faults the heartbeat task.
+  /// Any exception is logged and swallowed, so a failed update skips a single beat and the
+  /// heartbeat task keeps running.
   /// </summary>
   private void UpdateAliveStatus()
   {
@@ -137,7 +137,7 @@ public sealed class PrimaryServiceGuard : IPrimaryServiceGuard
     {
       mMasterRegistryRepository.Update(mMasterRegistryEntry);
     }
-    catch (DbException e)
+    catch (Exception e)
     {
       Logger.Error(e, "Error while updating PrimaryServiceGuard.");
     }
