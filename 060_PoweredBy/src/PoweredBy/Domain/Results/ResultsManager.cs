@@ -174,9 +174,9 @@ namespace PoweredBy.Domain.Results
             if (files.Count > 0)
             {
                 var tempFilePath = configuration.StorageContext.GetTempFileName(applicationName);
-                // Unlike the latest-report path, Zip64 is never requested here, whatever the total
-                // size.
-                result.Value = ZipUtils.ZipFilesAndReturnStream(tempFilePath, files, false, 5, false);
+                // As in the latest-report path, Zip64 is requested when the total size is 4 GiB
+                // or more.
+                result.Value = ZipUtils.ZipFilesAndReturnStream(tempFilePath, files, false, 5, files.Sum(x => x.Length) >= 4294967296L);
             }
             else
             {
