@@ -59,7 +59,8 @@ internal sealed class AddressBookExporter : NotesExporterBase
             if (_configuration.NotesAddressBookMigration == AddressBookMigration.NoMails ||
                 _configuration.NotesAddressBookMigration == AddressBookMigration.NoMailsOnlineContacts ||
                 _configuration.NotesAddressBookMigration == AddressBookMigration.NoMailsOnlineContactsOnlineAddressBook ||
-                _configuration.NotesAddressBookMigration == AddressBookMigration.MailsAndOnlineContacts)
+                _configuration.NotesAddressBookMigration == AddressBookMigration.MailsAndOnlineContacts ||
+                _configuration.NotesAddressBookMigration == AddressBookMigration.MailsAndOnlineContactsOnlineAddressBook)
             {
                 // Public and or interal users
                 InvokeForEachDatabase(new[] {_configuration.NotesServerAddress + "!!" + _configuration.NotesUserDatabase},
