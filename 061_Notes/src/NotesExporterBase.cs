@@ -107,8 +107,8 @@ internal class NotesExporterBase : ItemExporterBase
             logger.Debug("initialized Notes Note task 'IAmUserDataManager'.");
         }
 
-        // Paths that already contain "\\" skip the UNC availability check.
-        if (!filename.Contains("\\\\"))
+        // Only paths that contain "\\" go through the UNC availability check.
+        if (filename.Contains("\\\\"))
         {
             WindowsFileUtils.EnsureUncAvailability(Path.GetDirectoryName(filename));
         }
