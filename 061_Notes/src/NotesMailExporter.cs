@@ -136,9 +136,9 @@ internal sealed class NotesMailExporter : NotesExporterBase
                         // Backslash separators in nested folder names become "/" before folder
                         // rules and logging use the name.
                         string ex = view.Name.Replace('\\', '/');
-                        // A folder selecting "@All" is put off until after trash and exported by
-                        // name. The list keeps each name only once, so such a folder is exported
-                        // at most once.
+                        // A folder selecting "@All" is put off until after trash and looked up
+                        // by its Notes name, with its items filed under the "/" form. The list
+                        // keeps each name only once, so such a folder is exported at most once.
                         if (view.SelectionFormula != null &&
                             view.SelectionFormula.Equals("SELECT @All",
                                 StringComparison.InvariantCultureIgnoreCase))
@@ -146,9 +146,9 @@ internal sealed class NotesMailExporter : NotesExporterBase
                             logger.Debug(
                                 "Cannot lookup {0} using '@All' select formula. Must be processed separately",
                                 ex);
-                            if (!selectUsingForumula.Contains(ex))
+                            if (!selectUsingForumula.Contains(view.Name))
                             {
-                                selectUsingForumula.Add(ex);
+                                selectUsingForumula.Add(view.Name);
                             }
                         }
                         else
@@ -170,7 +170,7 @@ internal sealed class NotesMailExporter : NotesExporterBase
 
                 foreach (string folder in selectUsingForumula)
                 {
-                    ExportViewDocuments(db, folder, ExportMailDocument, ImportScope.Mail, null, dateRange);
+                    ExportViewDocuments(db, null, folder, folder.Replace('\\', '/'), ExportMailDocument, ImportScope.Mail, null, dateRange);
                 }
             }
 
