@@ -115,9 +115,18 @@ namespace mireza.Migration.Notes
                     //back to notes
                     trace.Debug("query Notes for users");
 
-                    // Resource errors are swallowed here, so a cache filled after a resource
-                    // failure holds users only, and later runs keep returning it.
-                    var users = this.GetAllUsers(false);
+                    // A resource error leaves the cache empty, and this run returns users only, so
+                    // a later run queries Notes again.
+                    List<UserConfiguration> users;
+                    try
+                    {
+                        users = this.GetAllUsers(true);
+                    }
+                    catch (Exception ex)
+                    {
+                        trace.Warn(ex, "users are not cached: {0}", ex.Message);
+                        return this.GetAllUsers(false);
+                    }
                     // Inside this lambda, GetCurrentMethod reflects the compiler-generated method.
                     // Its ReflectedType may then be a nested closure class rather than
                     // NotesUserService, so this key can differ from the one used in the lookup
@@ -554,7 +563,7 @@ namespace mireza.Migration.Notes
             else
             {
                 // With no import name field, the name part of InternetAddress is used. A missing
-                // InternetAddress throws here.
+                // InternetAddress is read as an empty string, so the import name stays empty.
                 result.ImportName = StringUtil.GetEmailNamePart(internetAddress.ToLowerInvariant()); ;
             }
 
