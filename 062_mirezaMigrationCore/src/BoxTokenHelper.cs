@@ -145,7 +145,8 @@ namespace mireza.Migration.Core
             DateTime expire = DateTime.UtcNow.AddSeconds(45);
             var claims = new List<Claim>
             {
-                new Claim("box_sub_type", jwtAuthModel.EnterpriseID),
+                new Claim("sub", jwtAuthModel.EnterpriseID),
+                new Claim("box_sub_type", "enterprise"),
                 new Claim("aud", "https://api.box.com/oauth2/token"),
                 new Claim("jti", jwt_Id)
             };
