@@ -426,6 +426,12 @@ namespace mireza.Migration.Core.Storage
 			// Records the object names written during this attempt so a failure can remove partial
 			// uploads before the retry executer tries again.
 			List<string> uploadedObjects = new List<string>();
+			// The source values are kept so a failed attempt can restore them before the retry.
+			DocumentLocationType originalStreamType = document.StreamType;
+			string originalStreamLocation = document.StreamLocation;
+			bool originalIsGoogleDocument = document.IsGoogleDocument;
+			string originalOwnerEmail = document.OwnerEmail;
+			List<string> originalAclUsers = document.AclList?.Select((AclItem a) => a.User).ToList();
 			try
 			{
 				CloudStorageContentReferences cloudStorageContentReference = BuildContentReferences(document);
@@ -508,9 +514,33 @@ namespace mireza.Migration.Core.Storage
 			catch (Exception exception)
 			{
 				this.MaybeCleanupUploadedObjects(document.Id, uploadedObjects);
+				RestoreDocumentSource(document, originalStreamType, originalStreamLocation, originalIsGoogleDocument, originalOwnerEmail, originalAclUsers);
 				CloudStorageDocumentImporter._logger.Error(exception, "Z1525", new object[] { document.Title, document.Id });
 				// Rethrown so the retry executer can run the attempt again.
 				throw;
+			}
+		}
+
+		/// <summary>
+		/// Restores the source stream fields, owner and ACL users of a document after a failed attempt.
+		/// </summary>
+		private void RestoreDocumentSource(InternalDocument document, DocumentLocationType streamType, string streamLocation, bool isGoogleDocument, string ownerEmail, List<string> aclUsers)
+		{
+			document.StreamType = streamType;
+			document.StreamLocation = streamLocation;
+			document.IsGoogleDocument = isGoogleDocument;
+			document.OwnerEmail = ownerEmail;
+			if (aclUsers != null && document.AclList != null)
+			{
+				int index = 0;
+				foreach (AclItem aclItem in document.AclList)
+				{
+					if (index >= aclUsers.Count)
+					{
+						break;
+					}
+					aclItem.User = aclUsers[index++];
+				}
 			}
 		}
 
