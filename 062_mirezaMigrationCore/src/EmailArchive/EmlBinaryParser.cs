@@ -40,7 +40,7 @@ public class EmlBinaryParser : MboxBinaryParser
         if (InfoTexts.PATH_FILE_EXTENSION_EML.Equals(
           Common.StringUtil.GetExtensionSafe(this._fileName), System.StringComparison.OrdinalIgnoreCase))
         {
-            using FileStream fs = Pri.LongPath.File.Open(this._fileName, FileMode.Open);
+            using FileStream fs = Pri.LongPath.File.Open(this._fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             fs.CopyTo(outStream);
         }
         // Each instance yields at most one message. Later calls return immediately with a null
