@@ -35,6 +35,11 @@ namespace mireza.Migration.Core.EmailArchive
 					}
 				}
 				length = GetLength(Encoding.GetString(ms.GetBuffer(), 0, (int) ms.Length));
+				while (_mboxStream.ReadLineOfBytes(BinaryLineBreak, ms) != -1
+				       && Encoding.GetString(ms.GetBuffer(), 0, (int) ms.Length).Trim().Length != 0)
+				{
+				}
+				length += (int) (_mboxStream.Position - position);
 			}
 			_mboxStream.Seek(position, SeekOrigin.Begin);
 			return length;
@@ -53,8 +58,7 @@ namespace mireza.Migration.Core.EmailArchive
 			{
 				contentLength = (int) remaining;
 			}
-			// The buffer is sized from the header alone, so the separator and headers count toward
-			// the read.
+			// The buffer is sized to hold the separator, the headers and the body.
 			byte[] buffer = new byte[contentLength];
 			_mboxStream.Read(buffer, 0, contentLength);
 
