@@ -6,6 +6,6 @@ namespace mireza.Migration.Core.EnvironmentScan.Exchange {
     /// <summary>
     /// Fixes the report type for this source, so the options alone pick the Exchange scan.
     /// </summary>
-    public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.ExchangeScan;
+    public override MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType ReportType => MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.ExchangeScan;
   }
 }
