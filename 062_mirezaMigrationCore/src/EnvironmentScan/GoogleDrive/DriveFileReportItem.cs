@@ -7,7 +7,7 @@ namespace mireza.Migration.Core.EnvironmentScan.GoogleDrive {
   /// never set it.
   /// </summary>
   public class DriveFileReportItem : ReportItemBase {
-    public DriveFileReportItem():base(EnvironmentScanReportType.GoogleDriveFilesReport) {
+    public DriveFileReportItem():base(global::MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.GoogleDriveFilesReport) {
     }
     public string Title {
       get;
