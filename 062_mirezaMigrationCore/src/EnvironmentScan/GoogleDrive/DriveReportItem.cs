@@ -6,7 +6,7 @@ namespace mireza.Migration.Core.EnvironmentScan.GoogleDrive {
   /// Drive report row that keeps parent ids, so callers can place the item in its folder tree.
   /// </summary>
   public class DriveReportItem : ReportItemBase {
-    public DriveReportItem() : base(EnvironmentScanReportType.GoogleDriveFilesReport) {
+    public DriveReportItem() : base(global::MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.GoogleDriveFilesReport) {
     }
 
     /// <summary>
