@@ -6,7 +6,7 @@ namespace mireza.Migration.Core.EnvironmentScan.GoogleDrive {
     /// <summary>
     /// Fixes the report type to the drive files report for these options.
     /// </summary>
-    public override EnvironmentScanReportType ReportType => EnvironmentScanReportType.GoogleDriveFilesReport;
+    public override global::MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType ReportType => global::MelveVia.Grpc.Common.Models.Enums.EnvironmentScanReportType.GoogleDriveFilesReport;
 
   }
 }
