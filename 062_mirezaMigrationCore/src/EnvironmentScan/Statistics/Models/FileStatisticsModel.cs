@@ -71,9 +71,9 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.Models
             sb.Append($", sum(size) as {nameof(TotalFileSize)}");
             sb.Append($", sum(foldercount) as {nameof(TotalFolderCount)}");
             sb.Append($", sum(permissioncount) as {nameof(TotalPermissionCount)}");
-            // ErroredCount is used without an aggregate next to the sums, so its value is taken
-            // from the rows without summing.
-            sb.Append($", ErroredCount as {nameof(ErrorCount)}");
+            // ErroredCount is summed like the other columns, so its value is taken
+            // from all rows of the request.
+            sb.Append($", sum(ErroredCount) as {nameof(ErrorCount)}");
             sb.Append($", sum(containsLimitedItems) as {nameof(LimitationCount)}");
 
             // Each report type adds only the columns its scan table fills; types not listed get
