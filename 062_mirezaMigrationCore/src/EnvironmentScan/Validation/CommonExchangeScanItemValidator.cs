@@ -12,7 +12,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 		{
 			// Matches each single character outside the allowed set, so every bad character in a
 			// name becomes its own match.
-			_regex = new Regex("(([^A-Za-z0-9\\s\\-;!@#$%^'_`{}~.()+=,\\[\\]&&[^?*]]))");
+			_regex = new Regex("(([^A-Za-z0-9\\s\\-;!@#$%^'_`{}~.()+=,\\[\\]]))");
 		}
 
 		public override System.Collections.Generic.List<LimitationData> Validate(ReportItemBase item)
