@@ -39,7 +39,7 @@ namespace mireza.Migration.Core
                 item.EndDate, false, null));
             }
 
-            sb.Append("ExDate:");
+            sb.Append("RRULE:");
             // A pattern type not listed below appends no rule body.
             switch ((eStatusRPType)rpPattern.PatternType)
             {
@@ -128,16 +128,16 @@ namespace mireza.Migration.Core
         {
             // Period is in minutes. For example, 2880 / 60 / 24 gives INTERVAL=2; integer division
             // drops any partial day.
-            return string.Format("FREQ=DAILY;INTERVAL={0}", (int)(rpPattern.Period / 60 / 24));
+            return string.Format("FREQ=DAILY;INTERVAL={0};", (int)(rpPattern.Period / 60 / 24));
         }
 
         private string BuildICalMonth(RecurrencePatternStruct rpPattern)
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(string.Format("FREQ=YEARLY;INTERVAL={0};BYMONTH=", rpPattern.Period));
+            sb.Append(string.Format("FREQ=MONTHLY;INTERVAL={0};", rpPattern.Period));
             BuildICalExchangeDayOffWeek(rpPattern.PatternTypeSpecific.MonthNthRecurrencePatternDayOfWeek, sb);
-            sb.Append(string.Format(";BYSETPOS={0}", GetNthRepetition(rpPattern.PatternTypeSpecific.MonthNthRecurrencePatternN)));
+            sb.Append(string.Format(";BYSETPOS={0};", GetNthRepetition(rpPattern.PatternTypeSpecific.MonthNthRecurrencePatternN)));
 
             return sb.ToString();
         }
@@ -146,9 +146,9 @@ namespace mireza.Migration.Core
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(string.Format("FREQ=YEARLY;INTERVAL={0};BYMONTH=", ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate).Month));
+            sb.Append(string.Format("FREQ=YEARLY;INTERVAL=1;BYMONTH={0};", ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate).Month));
             BuildICalExchangeDayOffWeek(rpPattern.PatternTypeSpecific.MonthNthRecurrencePatternDayOfWeek, sb);
-            sb.Append(string.Format(";BYSETPOS={0}", GetNthRepetition(rpPattern.PatternTypeSpecific.MonthNthRecurrencePatternN)));
+            sb.Append(string.Format(";BYSETPOS={0};", GetNthRepetition(rpPattern.PatternTypeSpecific.MonthNthRecurrencePatternN)));
 
             return sb.ToString();
         }
@@ -168,19 +168,19 @@ namespace mireza.Migration.Core
 
         private string BuildICalNthMonth(RecurrencePatternStruct rpPattern)
         {
-            return string.Format("FREQ=YEARLY;INTERVAL=1;BYMONTH={0}", ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate).Month, rpPattern.PatternTypeSpecific.MonthRecurrencePattern);
+            return string.Format("FREQ=YEARLY;INTERVAL=1;BYMONTH={0};", ConvertExchangeDateTimeToDotNetDateTime(rpPattern.StartDate).Month, rpPattern.PatternTypeSpecific.MonthRecurrencePattern);
         }
 
         private string BuildICalNthMonthEnd(RecurrencePatternStruct rpPattern)
         {
-            return string.Format("FREQ=MONTHLY;INTERVAL={0};BYMONTHDAY={1}", rpPattern.Period, rpPattern.PatternTypeSpecific.MonthRecurrencePattern);
+            return string.Format("FREQ=MONTHLY;INTERVAL={0};BYMONTHDAY={1};", rpPattern.Period, rpPattern.PatternTypeSpecific.MonthRecurrencePattern);
         }
 
         private string BuildICalWeek(RecurrencePatternStruct rpPattern)
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(string.Format("FREQ=WEEKLY;INTERVAL={0}", rpPattern.Period));
+            sb.Append(string.Format("FREQ=WEEKLY;INTERVAL={0};", rpPattern.Period));
             BuildICalExchangeDayOffWeek(rpPattern.PatternTypeSpecific.WeekRecurrencePattern, sb);
             sb.Append(";");
 
