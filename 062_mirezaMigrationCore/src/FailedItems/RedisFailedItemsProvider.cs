@@ -120,6 +120,9 @@ namespace mireza.Migration.Core.FailedItems
 
                     // Kept as a long, so the running total cannot overflow across many batches.
                     totalCount += hashSetResult.Length;
+
+                    // HashGetAll returns the whole hash at once, so a single pass reads every item.
+                    break;
                 } while (hashSetResult.Length != 0 && hashSetResult.Length == 1000);
 
                 // We delete anyway even if there were zero items detected in Redis. In which case we won't have anything to upload
