@@ -163,6 +163,13 @@ namespace mireza.Migration.Core
         // Zero or a negative value turns off the memory cache, so later adds write each entry to
         // the database.
         this._limitCacheSize = this._cacheSize > 0;
+        if (!this._limitCacheSize && this._dictionary.Count > 0)
+        {
+          lock (this._lock)
+          {
+            CheckDumpToDb();
+          }
+        }
       }
     }
 
