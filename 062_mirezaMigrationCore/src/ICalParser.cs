@@ -947,9 +947,9 @@ namespace mireza.Migration.Core
                         // The DTSTART line is parsed without calendar text. An all-day master
                         // without DTEND gets a date-only DTEND one day later.
                         var dtstartDate = GetDate((string)null, tzLine, ref dateInfo);
-                        // Unlike the other lines, this is appended without a line break, so the
-                        // RRULE line that follows lands on the same line.
-                        result.Append($"DTEND:{dtstartDate.AddDays(1):yyyyMMdd}");
+                        // Like the other lines, this is appended with a line break, so the
+                        // RRULE line that follows starts on its own line.
+                        result.AppendWindowsEndOfLine($"DTEND:{dtstartDate.AddDays(1):yyyyMMdd}");
                     }
                     else
                     {
