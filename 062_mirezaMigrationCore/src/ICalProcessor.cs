@@ -84,11 +84,11 @@ namespace mireza.Migration.Core
                 iCalTask.Created = new iCalDateTime(task.StartDate);
             }
 
-            // Runs after the start date block, so a set end date replaces the Start and Created
-            // values written there.
+            // Runs after the start date block, so a set end date becomes the due date and replaces
+            // the Created value written there.
             if (task.EndDate != DateTimeUtility.EpochTime)
             {
-                iCalTask.Start = new iCalDateTime(task.EndDate);
+                iCalTask.Due = new iCalDateTime(task.EndDate);
                 iCalTask.Created = new iCalDateTime(task.EndDate);
             }
 
@@ -201,14 +201,14 @@ namespace mireza.Migration.Core
         private void CreateAlarms(InternalAppointment appointment, Event iCalEvent)
         {
             // Alarms are written only when the reminder flag is set; each extra reminder becomes
-            // one alarm whose duration is its minute count, e.g. 15 gives 00:15:00.
+            // one alarm triggered its minute count before the start, e.g. 15 gives -00:15:00.
             if (appointment.Reminder)
             {
                 foreach (var reminder in appointment.ExtraReminders)
                 {
                     DDay.iCal.Alarm alam = new DDay.iCal.Alarm()
                     {
-                        Duration = TimeSpan.FromMinutes(reminder.AlarmMinutes),
+                        Trigger = new Trigger(TimeSpan.FromMinutes(-reminder.AlarmMinutes)),
                         Action = GetAlarmAction(reminder.AlarmType),
                     };
                     iCalEvent.Alarms.Add(alam);
@@ -226,7 +226,7 @@ namespace mireza.Migration.Core
                     alarmAction = AlarmAction.Email;
                     break;
                 case "AUDIO":
-                    alarmAction = AlarmAction.Procedure;
+                    alarmAction = AlarmAction.Audio;
                     break;
             }
 
@@ -319,7 +319,7 @@ namespace mireza.Migration.Core
 
         private IOrganizer CreateOrganizer(InternalAppointment appointment)
         {
-            Organizer organizer = new Organizer(appointment.FromAddress)
+            Organizer organizer = new Organizer(string.Format("mailto:{0}", appointment.FromAddress))
             {
                 CommonName = appointment.FromName ?? appointment.FromAddress,
             };

@@ -144,9 +144,20 @@ namespace DDay.iCal
         public string Value { get; }
     }
 
+    /// <summary>When an alarm fires: an offset from the start of its event.</summary>
+    public class Trigger
+    {
+        public Trigger(TimeSpan duration)
+        {
+            Duration = duration;
+        }
+
+        public TimeSpan Duration { get; }
+    }
+
     public class Alarm
     {
-        public TimeSpan Duration { get; set; }
+        public Trigger Trigger { get; set; }
 
         public AlarmAction Action { get; set; }
     }
@@ -191,6 +202,7 @@ namespace DDay.iCal
     {
         public TodoStatus Status { get; set; }
         public GeographicLocation GeographicLocation { get; set; }
+        public iCalDateTime Due { get; set; }
         public iCalDateTime Completed { get; set; }
     }
 

@@ -82,7 +82,7 @@ namespace DDay.iCal.Serialization.iCalendar
                 {
                     w.Line("BEGIN:VALARM");
                     w.Line("ACTION:" + alarm.Action.ToString().ToUpperInvariant());
-                    w.Line("TRIGGER:-" + Duration(alarm.Duration));
+                    if (alarm.Trigger != null) w.Line("TRIGGER:" + (alarm.Trigger.Duration < TimeSpan.Zero ? "-" : string.Empty) + Duration(alarm.Trigger.Duration));
                     if (alarm.Action == AlarmAction.Display || alarm.Action == AlarmAction.Email) w.Line("DESCRIPTION:" + Escape(e.Summary ?? "Reminder"));
                     w.Line("END:VALARM");
                 }
@@ -94,6 +94,7 @@ namespace DDay.iCal.Serialization.iCalendar
                 w.Line("BEGIN:VTODO");
                 WriteCommon(w, t);
                 WriteDate(w, "DTSTART", t.Start, false);
+                WriteDate(w, "DUE", t.Due, false);
                 WriteDate(w, "COMPLETED", t.Completed, false);
                 w.Line("STATUS:" + (t.Status == TodoStatus.NeedsAction ? "NEEDS-ACTION" : t.Status == TodoStatus.InProcess ? "IN-PROCESS" : t.Status.ToString().ToUpperInvariant()));
                 if (!string.IsNullOrEmpty(t.GeographicLocation?.Value) && t.GeographicLocation.Value.Contains(";")) w.Line("GEO:" + t.GeographicLocation.Value);
@@ -315,6 +316,7 @@ namespace DDay.iCal.Serialization.iCalendar
                 case "DTSTART": c.Start = ToDateTime(p); break;
                 case "CREATED": c.Created = ToDateTime(p); break;
                 case "DTEND": if (c is Event e) e.End = ToDateTime(p); break;
+                case "DUE": if (c is Todo due) due.Due = ToDateTime(p); break;
                 case "COMPLETED": if (c is Todo t) t.Completed = ToDateTime(p); break;
                 case "ATTACH":
                     var att = new Attachment { AssociatedObject = c };
