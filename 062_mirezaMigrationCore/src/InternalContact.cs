@@ -413,12 +413,12 @@ namespace mireza.Migration.Core
             b.Append(Department);
             b.Append(DisplayName);
             b.Append(EmailAddress);
-            b.Append(EmailAddresses);
+            b.Append(string.Join(";", EmailAddresses ?? new List<string>()));
             b.Append(FaxNumber);
             b.Append(HomeAddress);
             b.Append(HomeFaxNumber);
             b.Append(HomePhoneNumber);
-            b.Append(ImAddresses);
+            b.Append(string.Join(";", ImAddresses ?? new List<string>()));
             b.Append(MobilePhoneNumber);
             b.Append(OfficePhoneNumber);
             // Operation is part of the hashed data, so the same contact saved as New and as Update
