@@ -27,15 +27,14 @@ namespace mireza.Migration.Core
         public string ApiLimit { get { return apiLimit; } set { apiLimit = value; } }
 
         /// <summary>
-        /// Loads by the empty-Guid key, not by Id, so it may not read back the row that Save wrote
-        /// under Id.
+        /// Loads by Id, the same key that Save writes under.
         /// </summary>
         public virtual bool Load()
         {
             // The accessor is created on first use, so Load and Save work without setup.
             if (_dbAccess == null) CreateDbAccessors(this.UserId);
 
-            return _dbAccess.Load(this, System.Guid.Empty.ToString());
+            return _dbAccess.Load(this, Id);
         }
         public override bool Save()
         {
