@@ -44,9 +44,7 @@ namespace mireza.Migration.Core.InternalObjects.MailboxRules
 		public bool StopProcessingRules { get => _StopProcessingRules; set => _StopProcessingRules = value; }
 
 		/// <summary>
-		/// Only categories, Delete, MarkImportance, PermanentDelete, ServerReplyWithMessage and
-		/// StopProcessingRules feed the text used for hashing; changing any other action leaves the
-		/// rule's hash unchanged.
+		/// All actions feed the text used for hashing, so changing any action changes the rule's hash.
 		/// </summary>
 		public override string ToString()
 		{
@@ -57,7 +55,17 @@ namespace mireza.Migration.Core.InternalObjects.MailboxRules
 			// There is no separator after the category list, so the last category runs straight
 			// into the Delete value, e.g. "A;bFalse;None;...".
 			sb.AppendFormat("{0};{1};{2};{3};{4}", Delete, MarkImportance, PermanentDelete, ServerReplyWithMessage, StopProcessingRules);
+			sb.AppendFormat(";{0};{1};{2};{3};{4};{5};{6}", MarkAsRead, CopyToFolder, MoveToFolder,
+				JoinList(ForwardToRecipients), JoinList(ForwardAsAttachmentToRecipients),
+				JoinList(RedirectToRecipients), JoinList(SendSMSAlertToRecipients));
 			return sb.ToString();
+		}
+
+		private static string JoinList(IList<string> list)
+		{
+			if (list == null)
+				return string.Empty;
+			return "[" + string.Join(",", list.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)) + "]";
 		}
 	}
 }
