@@ -102,9 +102,9 @@ namespace mireza.Migration.Core.InternalObjects.MailboxRules
 			// same text.
 			sb.Append(string.Join(";", ContainsBodyStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
 			sb.Append(string.Join(";", ContainsHeaderStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
-			// ContainsRecipientStrings and ContainsSenderStrings are not included above, and
-			// FromAddresses, FromConnectedAccounts and SentToAddresses are not included anywhere,
-			// so changes to them alone leave the hash the same.
+			// ContainsRecipientStrings, ContainsSenderStrings, FromAddresses, FromConnectedAccounts
+			// and SentToAddresses are written at the end, and only when non-empty, so rules that do
+			// not use them keep the same text.
 			sb.Append(string.Join(";", ContainsSubjectOrBodyStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
 			sb.Append(string.Join(";", ContainsSubjectStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
 			sb.Append(string.Join(";", ItemClasses.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
@@ -114,10 +114,25 @@ namespace mireza.Migration.Core.InternalObjects.MailboxRules
 			// IsVoiceMail into NotSentToMe.
 			sb.AppendFormat("{0};{1};{2};{3};{4};{5};{6}", FlaggedForAction, HasAttachments, Importance, IsApprovalRequest, IsAutomaticForward, IsAutomaticReply, IsEncrypted);
 			sb.AppendFormat("{0};{1};{2};{3};{4};{5};{6}", IsMeetingRequest, IsMeetingResponse, IsNDR, IsPermissionControlled, IsReadReceipt, IsSigned, IsVoiceMail);
-			// WithinDateRange and WithinSizeRange are not written, so changes to the ranges do not
-			// change the hash.
+			// WithinDateRange and WithinSizeRange are written at the end with their bounds when
+			// present, so a change to a range changes the text.
 			sb.AppendFormat("{0};{1};{2};{3};{4};{5}", NotSentToMe, SentCcMe, SentOnlyToMe, SentToMe, SentToOrCcMe, Sensitivity);
+			AppendIfAny(sb, "ContainsRecipientStrings", ContainsRecipientStrings);
+			AppendIfAny(sb, "ContainsSenderStrings", ContainsSenderStrings);
+			AppendIfAny(sb, "FromAddresses", FromAddresses);
+			AppendIfAny(sb, "FromConnectedAccounts", FromConnectedAccounts);
+			AppendIfAny(sb, "SentToAddresses", SentToAddresses);
+			if (WithinDateRange != null)
+				sb.AppendFormat(";WithinDateRange:{0:yyyyMMddHHmmss};{1:yyyyMMddHHmmss}", WithinDateRange.StartDate, WithinDateRange.EndDate);
+			if (WithinSizeRange != null)
+				sb.AppendFormat(";WithinSizeRange:{0};{1}", WithinSizeRange.MinimumSize, WithinSizeRange.MaximumSize);
 			return sb.ToString();
+		}
+
+		private static void AppendIfAny(StringBuilder sb, string name, IList<string> values)
+		{
+			if (values.Count > 0)
+				sb.Append(";" + name + ":").Append(string.Join(";", values.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
 		}
 	}
 }
