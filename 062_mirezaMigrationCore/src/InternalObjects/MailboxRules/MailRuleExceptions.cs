@@ -507,20 +507,26 @@ namespace mireza.Migration.Core.InternalObjects.MailboxRules
         {
             StringBuilder sb = new StringBuilder();
 
-            // Lists are joined with ";" but nothing separates one list from the next. Strings
-            // ending one list and starting the next run together, so different rules can give the
-            // same text. For example, Categories ["a"] with ContainsBodyStrings ["b"] gives "ab",
-            // the same as Categories ["ab"] with empty body strings.
-            sb.Append(string.Join(";", this.Categories.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
+            // Lists are joined with ";" and each list ends with "|", so strings ending one list
+            // and starting the next stay apart. For example, Categories ["a"] with
+            // ContainsBodyStrings ["b"] gives "a|b|", not the same as Categories ["ab"] with
+            // empty body strings.
+            sb.Append(string.Join(";", this.Categories.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
             // ContainsRecipientStrings, ContainsSenderStrings, FromAddresses,
-            // FromConnectedAccounts, SentToAddresses and both ranges never appear in this text, so
-            // rules that differ only in those give the same text.
-            sb.Append(string.Join(";", this.ContainsBodyStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
-            sb.Append(string.Join(";", this.ContainsHeaderStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
-            sb.Append(string.Join(";", this.ContainsSubjectOrBodyStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
-            sb.Append(string.Join(";", this.ContainsSubjectStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
-            sb.Append(string.Join(";", this.ItemClasses.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
-            sb.Append(string.Join(";", this.MessageClassifications.OrderBy(o => o, StringComparer.OrdinalIgnoreCase)));
+            // FromConnectedAccounts, SentToAddresses and both ranges also appear in this text, so
+            // rules that differ only in those give different text.
+            sb.Append(string.Join(";", this.ContainsBodyStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.ContainsHeaderStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.ContainsSubjectOrBodyStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.ContainsSubjectStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.ItemClasses.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.MessageClassifications.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.ContainsRecipientStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.ContainsSenderStrings.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.FromAddresses.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.FromConnectedAccounts.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Join(";", this.SentToAddresses.OrderBy(o => o, StringComparer.OrdinalIgnoreCase))).Append('|');
+            sb.Append(string.Format("{0}-{1}|{2}-{3}|", this.WithinDateRange?.StartDate.Ticks, this.WithinDateRange?.EndDate.Ticks, this.WithinSizeRange?.MinimumSize, this.WithinSizeRange?.MaximumSize));
             // Enums print by name and booleans as "True" or "False". Each group ends with ";" so
             // the next group stays apart. The order of these fields is part of the text, so
             // changing it changes the text for every rule.
