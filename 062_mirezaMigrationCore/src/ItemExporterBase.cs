@@ -602,26 +602,29 @@ namespace mireza.Migration.Core
                 // The finally block records count and elapsed time per type even when saving
                 // throws; the logged value is the running average in milliseconds.
                 long _endTime = (long)(DateTime.Now - _startTime).TotalMilliseconds;
-                // These dictionaries are static and shared by all exporters, and the code takes no
-                // lock around them.
-                if (typeMigrationCount.ContainsKey(_messageType))
+                // These dictionaries are static and shared by all exporters, so they are changed
+                // under a lock.
+                lock (typeMigrationCount)
                 {
-                    typeMigrationCount[_messageType]++;
-                }
-                else
-                {
-                    typeMigrationCount.Add(_messageType, 1);
-                }
+                    if (typeMigrationCount.ContainsKey(_messageType))
+                    {
+                        typeMigrationCount[_messageType]++;
+                    }
+                    else
+                    {
+                        typeMigrationCount.Add(_messageType, 1);
+                    }
 
-                if (typeMigrationTime.ContainsKey(_messageType))
-                {
-                    typeMigrationTime[_messageType] += _endTime;
+                    if (typeMigrationTime.ContainsKey(_messageType))
+                    {
+                        typeMigrationTime[_messageType] += _endTime;
+                    }
+                    else
+                    {
+                        typeMigrationTime.Add(_messageType, _endTime);
+                    }
+                    logger.Debug(Resources.MigratedItemInTime, _messageId, _endTime, typeMigrationTime[_messageType] / typeMigrationCount[_messageType]);
                 }
-                else
-                {
-                    typeMigrationTime.Add(_messageType, _endTime);
-                }
-                logger.Debug(Resources.MigratedItemInTime, _messageId, _endTime, typeMigrationTime[_messageType] / typeMigrationCount[_messageType]);
                 MemoryUtils.FlushMemory(false);
             }
         }
@@ -1518,9 +1521,9 @@ namespace mireza.Migration.Core
         {
             foreach (string fileExtension in badFileExtensions)
             {
-                // Entries begin with "*", so plain EndsWith matches only names that literally end
-                // with "*.ext"; the text shown here does not strip the asterisk first.
-                if (fileName.EndsWith(fileExtension))
+                // Entries begin with "*", so the asterisk is stripped and the name is matched
+                // against the ".ext" part.
+                if (fileName.EndsWith(fileExtension.Substring(1)))
                 {
                     logger.Debug("MessageID {0}: Attachment {1} cannot be processed as it is in the badFileExtension list", _messageId, fileName);
                     return true;
@@ -1534,7 +1537,7 @@ namespace mireza.Migration.Core
         {
             foreach (string fileExtension in badZipFileExtensions)
             {
-                if (fileName.EndsWith(fileExtension))
+                if (fileName.EndsWith(fileExtension.Substring(1)))
                 {
                     logger.Debug("MessageID {0}: Attachment {1} cannot be processed as it is in the badZipFileExtensions list", _messageId, fileName);
                     return true;
