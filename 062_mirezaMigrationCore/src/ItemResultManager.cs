@@ -168,6 +168,8 @@ namespace mireza.Migration.Core
                 // throw exception so file only processed again once cache is cleared. Prevents recurring duplicates.
                 if (throwException)
                 {
+                    // Keep the gathered items in remainingItems so the next call stores them.
+                    remainingItems.AddRange(items.Except(remainingItems).ToList());
                     throw;
                 }
                 else
