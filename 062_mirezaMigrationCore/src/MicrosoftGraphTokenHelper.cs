@@ -95,13 +95,13 @@ namespace mireza.Migration.Core
         public static string ValidateDelegatedScopes(string validateScopes, HashSet<string> requiredScopes = null)
         {
             // Set the requierd Scopes
-            if (requiredScopes != null)
-                delegatedScopes = requiredScopes;
+            if (requiredScopes == null)
+                requiredScopes = delegatedScopes;
 
             if (string.IsNullOrEmpty(validateScopes))
             {
                 // When no scopes are given, every required scope counts as missing.
-                return string.Join(", ", delegatedScopes);
+                return string.Join(", ", requiredScopes);
             }
 
             // Granted scopes are separated by spaces, as in OAuth scope strings. The match with
@@ -109,7 +109,7 @@ namespace mireza.Migration.Core
             string[] givenScopes = validateScopes.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             // Get the Missing Scopes
-            IEnumerable<string> missingScopes = delegatedScopes.Except(givenScopes);
+            IEnumerable<string> missingScopes = requiredScopes.Except(givenScopes);
 
             return string.Join(", ", missingScopes);
         }
