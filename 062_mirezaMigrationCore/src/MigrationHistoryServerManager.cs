@@ -79,6 +79,10 @@ namespace mireza.Migration.Core
                 var retryEngine = new RetryExecuterBase(new RetryExecuterManualConfiguration(25, 750, 10000));
                 var redisConnection = RedisExtensions.GetDatabase(GetRedisConnectorConnect(configuration, REDIS_DELETE_MAX_ERROR_MSG), RedisDatabase.MigrationHistory);
                 _ = ((IRetryExecuter)retryEngine).Execute(() => redisConnection.KeyDelete(mailBarReference), "Delete Migration History Redis Keys");
+            }
+
+            if ((userIds != null && userIds.Count > 0) || clearAll)
+            {
 
 
                 // Cleat the Disk
