@@ -31,7 +31,7 @@ namespace mireza.Migration.Core.OAuth.Microsoft
 
         /// <summary>
         /// Set only when not PowerShell-based and MultiServerMigration is true; the delegated Graph
-        /// path dereferences it whenever MultiServerMigration is true.
+        /// path uses it whenever MultiServerMigration is true and it is set.
         /// </summary>
         private readonly IGlobalLockManager globalLockManager;
 
@@ -292,7 +292,7 @@ namespace mireza.Migration.Core.OAuth.Microsoft
 
                 // Across several servers a distributed lock is needed so only one server refreshes
                 // the token; this is what requires globalLockManager.
-                if (this.configuration.MultiServerMigration == true)
+                if (this.configuration.MultiServerMigration == true && this.globalLockManager != null)
                 {
                     using (this.globalLockManager.AquireLock(new InternalDocument(), null, this.configuration.MigrationPlatform, key, true))
                     {
