@@ -53,11 +53,14 @@ namespace mireza.Migration.Core.OAuth.Microsoft {
         }
 
         /// <summary>
-        /// Json.NET writes every public property here, so the output includes ClientSecret and
-        /// CertificatePassword too.
+        /// Json.NET writes every public property here, with ClientSecret and
+        /// CertificatePassword masked.
         /// </summary>
         public override string ToString() {
-            return JsonConvert.SerializeObject(this);
+            var copy = (ObtainGraphAccessTokenParameters)this.MemberwiseClone();
+            copy.clientSecret = copy.clientSecret == null ? null : "***";
+            copy.certificatePassword = copy.certificatePassword == null ? null : "***";
+            return JsonConvert.SerializeObject(copy);
         }
     }
 }
