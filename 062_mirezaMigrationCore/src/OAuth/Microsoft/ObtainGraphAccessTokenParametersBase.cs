@@ -18,8 +18,8 @@ namespace mireza.Migration.Core.OAuth.Microsoft
 
         public override string ToString()
         {
-            // Serializes every public property, including secrets on subclasses.
-            return JsonConvert.SerializeObject(this);
+            // Serializes only the properties declared on this base class.
+            return JsonConvert.SerializeObject(new { this.Scope, this.ClientId, this.Tenant, this.Environment });
         }
     }
 }
