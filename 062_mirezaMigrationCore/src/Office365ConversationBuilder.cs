@@ -327,7 +327,7 @@ namespace mireza.Migration.Core
                     {
                         if (img.Attributes.Contains("id"))
                         {
-                            var div = HtmlNode.CreateNode("<div style='display:inline-block'>" + img.InnerHtml + "</div>");
+                            var div = HtmlNode.CreateNode("<div style='display:inline-block'>" + img.OuterHtml + "</div>");
                             img.ParentNode.ReplaceChild(div, img);
                         }
                     }
@@ -364,7 +364,7 @@ namespace mireza.Migration.Core
 
         private static string CreateConversationPageName(string name, string id, string extension)
         {
-            return name + "_" + id + extension;
+            return name + "_" + id + "." + extension;
         }
     }
 }
