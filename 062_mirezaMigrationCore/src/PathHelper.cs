@@ -74,8 +74,8 @@ namespace mireza.Migration.Core
                 return 0;
             }
 
-            // A lone separator is the root, depth 0.
-            if (path.Equals(Path.DirectorySeparatorChar.ToString()))
+            // A lone separator or '/' is the root, depth 0.
+            if (path.Equals(Path.DirectorySeparatorChar.ToString()) || path.Equals("/"))
             {
                 return 0;
             }
@@ -84,12 +84,12 @@ namespace mireza.Migration.Core
             path = path.TrimEnd('/');
             // A leading separator is added when missing so the first segment counts too; "a/b"
             // becomes "/a/b", depth 2.
-            path = !path.StartsWith(Path.DirectorySeparatorChar.ToString())
-                ? Path.DirectorySeparatorChar + path
+            path = !path.StartsWith("/")
+                ? "/" + path
                 : path;
             var depth = 0;
             var index = 0;
-            // Counts '/' only; with a backslash separator the added prefix is not counted.
+            // Counts '/' only, so the added prefix is always a '/'.
             while ((index = path.IndexOf('/', index)) != -1)
             {
                 index++;
