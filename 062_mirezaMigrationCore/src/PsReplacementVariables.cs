@@ -70,7 +70,7 @@ namespace mireza.Migration.Core
             // find all of the variables including placeholders
             Replacements = new Regex("\\[\\!(?<key>[ a-zA-Z0-9-]{1,50})]", RegexOptions.Compiled);
 
-            Comments = new Regex("((#|=begin|<#)[\\S\\s]+((=cut|#>)))|(#.*[\\n\\r])", RegexOptions.Compiled);
+            Comments = new Regex("((=begin|<#)[\\S\\s]+?((=cut|#>)))|(#.*[\\n\\r])", RegexOptions.Compiled);
 
             InitKeywords();
 
@@ -189,7 +189,7 @@ namespace mireza.Migration.Core
                     // put the certificate string here - must be base64 encoded PFX per Microsoft documentation
                     if (configuration.IsExchangeOnline(import))
                     {
-                        ThrowIf.Argument.IsEmpty(configuration.MicrosoftGraphPfxCertificatePath, "The Microsoft Graph PFX Certificate is not set in the configuration.");
+                        ThrowIf.Argument.IsEmpty(configuration.MicrosoftGraphPfxCertificatePathExport, "The Microsoft Graph PFX Certificate is not set in the configuration.");
 
                         var certificateBytes = CertificateHelper.GetFileData(configuration, configuration.MicrosoftGraphPfxCertificatePathExport);
                         ThrowIf.Argument.IsNull(certificateBytes, "Cannot read certificate file");
@@ -232,21 +232,21 @@ namespace mireza.Migration.Core
                     {
                         new NameValueStringPair
                         {
-                            Name = UserExportName, Value = user.ExportName
+                            Name = UserExportName, Value = StringUtil.EscapePs(user.ExportName)
                         },
                         new NameValueStringPair
                         {
-                            Name = UserImportName, Value = user.ImportName
+                            Name = UserImportName, Value = StringUtil.EscapePs(user.ImportName)
                         },
                         new NameValueStringPair
                         {
-                            Name = UserPassword, Value = user.Password
+                            Name = UserPassword, Value = StringUtil.EscapePs(user.Password)
                         },
                         new NameValueStringPair
                         {
-                            Name = UserGivenName, Value = user.GivenName
+                            Name = UserGivenName, Value = StringUtil.EscapePs(user.GivenName)
                         }, // first name
-                        new NameValueStringPair {Name = UserFamilyName, Value = user.FamilyName}, // last name
+                        new NameValueStringPair {Name = UserFamilyName, Value = StringUtil.EscapePs(user.FamilyName)}, // last name
                         new NameValueStringPair {Name = UserType, Value = user.ObjectType.ToString()}
                     });
                 }
