@@ -174,11 +174,19 @@ namespace mireza.Migration.Core
             }
 
             var censoredConnectionString = connectionString;
-            var passwordIndex = connectionString.IndexOf(@"Password=");
+            var passwordKey = @"Password=";
+            var passwordIndex = connectionString.IndexOf(passwordKey, StringComparison.OrdinalIgnoreCase);
+            if (passwordIndex == -1)
+            {
+                passwordKey = @"Pwd=";
+                passwordIndex = connectionString.IndexOf(passwordKey, StringComparison.OrdinalIgnoreCase);
+            }
+
             if (passwordIndex > -1)
             {
-                var passwordEndingIndex = connectionString.IndexOf(@";", passwordIndex);
-                censoredConnectionString = passwordEndingIndex == -1 ? censoredConnectionString.Substring(0, passwordIndex + 9) + @"****" : censoredConnectionString.Substring(0, passwordIndex + 9) + @"****" + censoredConnectionString.Substring(passwordEndingIndex);
+                var passwordValueIndex = passwordIndex + passwordKey.Length;
+                var passwordEndingIndex = connectionString.IndexOfAny(new[] { ';', ',' }, passwordValueIndex);
+                censoredConnectionString = passwordEndingIndex == -1 ? censoredConnectionString.Substring(0, passwordValueIndex) + @"****" : censoredConnectionString.Substring(0, passwordValueIndex) + @"****" + censoredConnectionString.Substring(passwordEndingIndex);
             }
 
             return censoredConnectionString;
