@@ -184,6 +184,10 @@ namespace mireza.Migration.Core.Storage
                         _storageService.UploadObject(saveReferences.Json, jsonMetaData, false);
                     }
                 }
+                else
+                {
+                    throw new InvalidOperationException("Unable to create the ics content for appointment: " + o.Id);
+                }
             }
             catch (Exception ex)
             {
