@@ -259,9 +259,16 @@ namespace mireza.Migration.Core.Storage
             vcard.DeliveryAddresses.Add(workAddress);
 
             // Email addresses
+            string mainAddress = o.EmailAddress;
+            if (!String.IsNullOrEmpty(mainAddress))
+            {
+                mainAddress = mainAddress.ToLowerInvariant();
+                DomainReplacer.ReplaceDomainAddreses(ref mainAddress, DomainReplacementType.Contact, _configuration);
+            }
+
             vCardEmailAddress mainEmail = new vCardEmailAddress()
             {
-                Address = o.EmailAddress,
+                Address = mainAddress,
                 EmailType = vCardEmailAddressType.None,
                 IsPreferred = true
             };
@@ -272,7 +279,7 @@ namespace mireza.Migration.Core.Storage
 
             foreach (var i in o.EmailAddresses)
             {
-                vcard.EmailAddresses.Add(new vCardEmailAddress(i));
+                vcard.EmailAddresses.Add(new vCardEmailAddress(i.Split(':')[0]));
             }
 
             // Phone numbers
