@@ -239,7 +239,7 @@ namespace mireza.Migration.Core.Storage
                 throw;
             }
 
-            return outputHashStream.Stream;
+            return outputHashStream?.Stream ?? new MemoryStream();
         }
 
 
@@ -374,6 +374,7 @@ namespace mireza.Migration.Core.Storage
                 //notify user
                 ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, messageId, _importUserId,
                     "Unable to extract metadata for document", ex, 500, null);
+                return; //continue to next
             }
 
             //export document to storage
