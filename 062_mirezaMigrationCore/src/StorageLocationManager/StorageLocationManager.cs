@@ -60,9 +60,8 @@ namespace mireza.Migration.Core.StorageLocationManager
         /// <returns>Configuration file name (configuration_DATE_startTime)</returns>
         public string BuildConfigurationFileNameByDate(DateTime dateTime)
         {
-            // Gives names such as configuration_2024-03-05_14:07:09,123; the colons in the time
-            // part are not valid in Windows file names.
-            return string.Format(CONFIGURATION_FILE_NAME_TEMPLATE, string.Format("{0}_{1}", dateTime.ToString("yyyy'-'MM'-'dd"), dateTime.ToString("HH:mm:ss,fff")));
+            // Gives names such as configuration_2024-03-05_14-07-09,123.
+            return string.Format(CONFIGURATION_FILE_NAME_TEMPLATE, string.Format("{0}_{1}", dateTime.ToString("yyyy'-'MM'-'dd"), dateTime.ToString("HH'-'mm'-'ss','fff")));
         }
 
         /// <summary>
