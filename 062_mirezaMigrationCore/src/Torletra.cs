@@ -97,11 +97,12 @@ namespace mireza.Migration.Core {
         public static bool ConfigureTorletraProxy(Configuration configuration) {
             Proxy.DefaultPolicyOwnerSmtpAddress = configuration.TorletraDefaultPolicyOwnerSmtpAddress;
 
-            Proxy.MigrationDomains = configuration.TorletraMigrationDomains;
             // The import domain is added only when it is absent, so it appears once in the list.
             if (!configuration.TorletraMigrationDomains.Contains(configuration.ImportDomain)) {
-                Proxy.MigrationDomains.Add(configuration.ImportDomain);
+                configuration.TorletraMigrationDomains.Add(configuration.ImportDomain);
             }
+
+            Proxy.MigrationDomains = configuration.TorletraMigrationDomains;
 
             Proxy.OrganizationPublicKey = configuration.TorletraOrganizationPublicKey;
             Proxy.Secret = configuration.TorletraSecret;
