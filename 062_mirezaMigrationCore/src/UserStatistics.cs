@@ -385,16 +385,16 @@ namespace mireza.Migration.Core
             {
                 return _folderImportFailure;
             }
-            // A folder import failure is added to the export failure total, not the import failure
-            // total, both in memory and in the database.
+            // A folder import failure is added to the import failure total, both in memory and in
+            // the database.
             set
             {
                 _folderImportFailure = value;
                 if (_update)
                 {
                     StoreIncrement(nameof(FolderImportFailure));
-                    StoreIncrement(nameof(TotalExportFailure));
-                    _totalExportFailure++;
+                    StoreIncrement(nameof(TotalImportFailure));
+                    _totalImportFailure++;
                 }
             }
         }
