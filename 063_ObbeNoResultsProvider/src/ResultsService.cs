@@ -94,7 +94,7 @@ namespace PoweredBy.ResultsProvider
                                 ,_t.[Operation]
                                 ,t.[Operation] AS DetailedType
                                 ,[Details]
-                                ,[Id]
+                                ,_t.[Id]
                                 ,[UserId]
                              FROM 
                                  [dbo].[PW#{databaseTableName}] _t
@@ -106,8 +106,8 @@ namespace PoweredBy.ResultsProvider
                 sb.AppendLine($"SELECT COUNT(_t.Code) FROM    [dbo].[PW#{databaseTableName}] _t");
             }
 
-            // Any other status adds no WHERE clause. In that case a worker or search filter that
-            // follows starts with AND and leaves the SQL invalid.
+            // Any other status adds a WHERE clause that matches every row, so a worker or search
+            // filter that follows can start with AND.
             switch (migrationItemStatus)
             {
                 case MigrationResultType.Current:
@@ -121,6 +121,10 @@ namespace PoweredBy.ResultsProvider
 
                 case MigrationResultType.Failed:
                     sb.AppendLine($"WHERE _t.{MigrateItemBase.FieldNameStatus} = {(int)MigrationResultType.Failed}");
+                    break;
+
+                default:
+                    sb.AppendLine("WHERE 1 = 1");
                     break;
             }
 
@@ -152,6 +156,7 @@ namespace PoweredBy.ResultsProvider
             }
             // Only the first sort column is used. The column name is placed into SQL as is, so it
             // must pass the allowlist first.
+            bool hasOrderBy = false;
             if (paging?.SortColumns != null && paging.SortColumns.Count > 0)
             {
                 SortColumn sortColumn = paging.SortColumns[0];
@@ -164,15 +169,20 @@ namespace PoweredBy.ResultsProvider
 
                     var sortOrder = sortColumn.SortDirection == SortDirection.Ascending ? "ASC" : "DESC";
                     sb.AppendLine($"ORDER BY _t.[{sortColumn.ColumnName}] {sortOrder}");
+                    hasOrderBy = true;
                 }
             }
 
             // OFFSET is only valid in SQL Server after ORDER BY, so paging without a sort column
-            // fails. PageNumber starts at 1: page 3 with size 20 skips 40 rows. A page number of 0
-            // or less gives a negative offset.
+            // uses an unspecified order. PageNumber starts at 1: page 3 with size 20 skips 40 rows.
+            // A page number of 0 or less starts at the first row.
             if (paging?.PageSize > 0)
             {
-                sb.AppendLine($"OFFSET {paging.PageSize * (paging.PageNumber - 1)} ROWS FETCH NEXT {paging.PageSize} ROWS ONLY");
+                if (!hasOrderBy)
+                {
+                    sb.AppendLine("ORDER BY (SELECT NULL)");
+                }
+                sb.AppendLine($"OFFSET {paging.PageSize * Math.Max(0, (paging.PageNumber ?? 1) - 1)} ROWS FETCH NEXT {paging.PageSize} ROWS ONLY");
             }
 
             return sb.ToString();
