@@ -293,7 +293,7 @@ namespace mireza.Migration.Box
             {
                 if (boxItem.OwnedBy.Login != scanProcessUserContext.ExportName)
                 {
-                    return;
+                    continue;
                 }
                 if (boxItem.OwnedBy.Login == scanProcessUserContext.ExportName)
                 {
