@@ -35,7 +35,9 @@ namespace mireza.Migration.Box
                     return jo.ToObject<BoxWebLink>(serializer);
             }
             // Unknown types fall back to the base BoxItem so new item kinds still load.
-            return jo.ToObject<BoxItem>(serializer);
+            var item = existingValue as BoxItem ?? (BoxItem)Activator.CreateInstance(typeof(BoxItem), true);
+            serializer.Populate(jo.CreateReader(), item);
+            return item;
         }
 
         /// <summary>
