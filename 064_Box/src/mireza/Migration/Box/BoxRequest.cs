@@ -371,6 +371,12 @@ namespace mireza.Migration.Box
                         if (_configuration.UseJWTAuthentication)
                         {
                             responseObject = GetJwtAccessToken();
+                            if (responseObject == null)
+                            {
+                                throw new BoxException("No OAuth2 token for current gsuite admin.");
+                            }
+                            // we dont use refresh_token with JWT so set to empty
+                            responseObject.RefreshToken = string.Empty;
                         }
                         else
                         {
@@ -384,7 +390,7 @@ namespace mireza.Migration.Box
                             // The refresh call goes through Request itself, so its failures take
                             // the same handling path.
                             var result = _retryOnLockRetry.Execute(() =>
-                                                                       Request("/api/oauth2/token", body,
+                                                                       Request("https://api.box.com/oauth2/token", body,
                                                                                RequestMethod.Post), "UpdateToken");
                             _logger.Debug("(UpdateTokenRefresh) https request complete");
                             responseObject = JsonConvert.DeserializeObject<BoxOAuthCache>(result);
@@ -449,7 +455,7 @@ namespace mireza.Migration.Box
         /// </summary>
         internal BoxOAuthCache GetJwtAccessToken()
         {
-            var result = new BoxOAuthCache();
+            BoxOAuthCache result = null;
             var jsonFileContent = string.Empty;
             var fileData = CertificateHelper.GetFileData(_configuration, _configuration.JWTConfigurationFile);
             if (fileData != null && fileData.Length > 0)
@@ -470,8 +476,8 @@ namespace mireza.Migration.Box
             var formData = BoxTokenHelper.GetBoxJwtAuthCodeContent(jwtSettings);
             using (var client = new HttpClient())
             {
-                // Blocks on the async call. On a failed status or an empty body, an empty
-                // BoxOAuthCache is returned, not an exception.
+                // Blocks on the async call. On a failed status or an empty body, null is
+                // returned, not an exception.
                 var response = client.PostAsync("https://api.box.com/oauth2/token", formData).Result;
 
                 if (response != null && response.IsSuccessStatusCode)
@@ -491,10 +497,14 @@ namespace mireza.Migration.Box
         internal void InitializeJwtToken()
         {
             var responseObject = GetJwtAccessToken();
+            if (responseObject == null)
+            {
+                return;
+            }
+            // we dont use refresh_token with JWT so set to empty
+            responseObject.RefreshToken = string.Empty;
             BoxTokenHelper.OAuth2TokenSave(_configuration, _adminEmail, responseObject);
             _boxToken = responseObject;
-            // we dont use refresh_token with JWT so set to empty
-            _boxToken.RefreshToken = string.Empty;
             _logger.Debug("(InitializeJwtToken) Updated Box OAuth2 Token");
         }
 
