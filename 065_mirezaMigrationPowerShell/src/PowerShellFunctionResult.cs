@@ -69,9 +69,9 @@ namespace mireza.Migration.PowerShell
         /// </summary>
         public List<string> ResultsAsStrings()
         {
-            // Unlike ToString, this calls PSObject.ToString for every item and keeps module info
-            // as is.
-            return Result.Select(d => d.ToString()).ToList();
+            // Unlike ToString, this calls PSObject.ToString for every non-null item and keeps
+            // module info as is.
+            return Result.Where(d => d != null).Select(d => d.ToString()).ToList();
         }
         #endregion
     }
