@@ -118,9 +118,8 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email {
               IsSubFolderOfInbox = false,
               IsReserved = false,
             });
-            // The placeholder means labels is never empty here, so IsArchived is always false on
-            // this path.
-            eMailToexlude.IsArchived = labels.Any() ? false : true;
+            // The placeholder is ignored here, so a message with no real labels counts as archived.
+            eMailToexlude.IsArchived = labels.Any(x => !string.IsNullOrEmpty(x)) ? false : true;
             eMailToexlude.IsDeleted = this.IsDeleted(labels);
             eMailToexlude.FoldersOrLabels = new HashSet<EmailScanFolder>(foldersOrLabels);
           } catch (Exception e) {
