@@ -86,9 +86,8 @@ namespace CloudConfig.Migration
                 var profs = ProfManLoader.new_Profiles();
                 _logger.Debug("PROFILEs loaded: " + profileName);
                 var prof = profs.Add(profileName);
-                // The profile becomes the default as soon as it is added, before any of its
-                // settings are written.
-                prof.Default = true;
+                // The profile becomes the default only after its store provider settings are
+                // written.
                 _logger.Debug("PROFILE_NAME: " + profileName);
                 var outlookProvs = prof.Services.Add(UID_EMAIL_PROVIDER, EMAIL_PROVIDER_NAME);
                 // UID of the service's EMSMDB section. It picks the matching provider in the loop
@@ -138,6 +137,11 @@ namespace CloudConfig.Migration
                         provStoreProfSec[PR_DISPLAY_NAME_W] = setSmtp;
                         res = StatusOfMigration.MigrationCompleted;
                     }
+                }
+
+                if (res == StatusOfMigration.MigrationCompleted)
+                {
+                    prof.Default = true;
                 }
 
                 _logger.Debug("Migration completed");
