@@ -110,6 +110,11 @@ namespace CloudConfig.Migration
                     return StatusOfMigration.IncorrectCredentials;
                 }
 
+                if (userSettings.ErrorCode != AutodiscoverErrorCode.NoError)
+                {
+                    return StatusOfMigration.Error;
+                }
+
                 // TryGetSettingValue leaves a string null when autodiscover did not return that
                 // setting.
                 string umUrl, proxyServer, requiresSsl, authMethods, rpcServer, displayName;
