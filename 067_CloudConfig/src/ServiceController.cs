@@ -152,7 +152,8 @@ namespace CloudConfig
 
         private string CreateCheckMigrateOutlookProfileUrl(string importName)
         {
-            return $"/GetSettings?projectId={_configuration.ProjectId}&userId={importName}";
+            // Reserved characters such as '+' and '&' are escaped; '@' may stand in a query as it is.
+            return $"/GetSettings?projectId={_configuration.ProjectId}&userId={Uri.EscapeDataString(importName ?? string.Empty).Replace("%40", "@")}";
         }
 
         private string GetSetCloudConfigLogUrl()
