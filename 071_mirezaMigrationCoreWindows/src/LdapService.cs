@@ -61,7 +61,8 @@ namespace mireza.Migration.Core.Windows
             userNames = string.Empty;
             // Searches the whole subtree under the root, and only the first value of the attribute
             // is used for each entry.
-            foreach (SearchResult res in ds.FindAll())
+            using (SearchResultCollection results = ds.FindAll())
+            foreach (SearchResult res in results)
 
             {
                 attr = res.Properties[attributeName];
