@@ -292,7 +292,7 @@ namespace mireza.Migration.Core.Windows
         {
             try
             {
-                using (var key2 = Registry.CurrentUser.OpenSubKey(subKey))
+                using (var key2 = Registry.LocalMachine.OpenSubKey(subKey))
                 {
                     if (key2 != null)
                     {
