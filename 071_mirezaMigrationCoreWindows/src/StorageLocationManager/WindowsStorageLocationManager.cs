@@ -32,8 +32,8 @@ namespace mireza.Migration.Core.Windows.StorageLocationManager
         }
 
         /// <summary>
-        /// Builds a rule for the given account that inherits to subfolders and files; the rule is
-        /// applied only to the in-memory DirectorySecurity object.
+        /// Builds a rule for the given account that inherits to subfolders and files, and applies
+        /// it to the folder.
         /// </summary>
         private static void AllowAccessToUser(string migrationDirectory, string userName, FileSystemRights fileSystemRights)
         {
@@ -47,6 +47,7 @@ namespace mireza.Migration.Core.Windows.StorageLocationManager
                     AccessControlType.Allow);
 
             directorySecurity.SetAccessRule(accessRule);
+            Directory.SetAccessControl(migrationDirectory, directorySecurity);
         }
     }
 }
