@@ -38,8 +38,8 @@ namespace mireza.Migration.Core.Windows.WorkstationHealth
                 {
                     foreach (var prop in item.Properties)
                     {
-                        // Null WMI values become empty strings, which later fail numeric
-                        // conversion and end the whole read.
+                        // Null WMI values become empty strings, which are later skipped for
+                        // numeric and summed properties.
                         result.Add(new WmiDeviceInfoResult { Name = prop.Name, Value = prop.Value != null ? prop.Value.ToString() : string.Empty });
                     }
                 }
@@ -81,6 +81,7 @@ namespace mireza.Migration.Core.Windows.WorkstationHealth
                     // name.
                     var propertyInfo = properties.FirstOrDefault(x => string.Equals(x.Name, item.Name, StringComparison.InvariantCultureIgnoreCase));
                     if (propertyInfo == null) continue;
+                    if (string.IsNullOrWhiteSpace(item.Value) && (sumOfProperties.Keys.Contains(item.Name) || propertyInfo.PropertyType != typeof(string))) continue;
 
                     // For non-summed properties with several instances, the last instance's value
                     // wins.
