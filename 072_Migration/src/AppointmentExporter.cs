@@ -83,7 +83,7 @@ internal sealed class AppointmentExporter : PstItemExporterBase<Appointment>
         {
             // An item already in the store is not saved again, but it still gets a result with
             // code 201 and counts as a success.
-            if (!this.AppointmentExists(itemKey, _userId))
+            if (!this.AppointmentExists(this.BuildItemKey(item.Id.ToString(), _userId), _userId))
             {
                 _appointmentMessage = this.GetAppointmentMessage(item, _userId);
 
