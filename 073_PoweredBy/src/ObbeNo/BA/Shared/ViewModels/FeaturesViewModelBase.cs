@@ -220,7 +220,7 @@ public abstract class FeaturesViewModelBase<TMainWindowViewModel> : ViewModelBas
 
                         // The Windows version is checked only when PostgreSQL will be installed.
                         // With an existing server, any Windows version is let through.
-                        if (!isWindowsVersionValidForSQLInstall() && !UseExistingSql)
+                        if (!UseExistingSql && !isWindowsVersionValidForSQLInstall())
                         {
                             AddError(this.GetPropertyName(_ => _.IsWindowsVersionOK),
                                 "New installations of MelveVia Migrate require Windows 10+ or Windows Server 2016+.");
