@@ -6,10 +6,11 @@ namespace PoweredBy.Web.App_Start
         
         partial void MapAdminModels()
         {
-            // Id is turned into its string form for the admin user list.
+            // Id is turned into its string form for the admin user list. No VAT number is stored
+            // for a user, so the VAT number is left empty.
             CreateMap<PoweredBy.DataAccess.Models.UserEntry, PoweredBy.Web.Models.Admin.UserAdminModel>()
                 .ForMember(dest => dest.Id, source => source.MapFrom(x => x.Id.ToString()))
-                .ForMember(dest => dest.VATNumber, source => source.MapFrom(x => (string.IsNullOrEmpty(x.Address) ? string.Empty : x.Address) ));
+                .ForMember(dest => dest.VATNumber, source => source.MapFrom(x => string.Empty));
             // ToUniversalTime treats a Date of Unspecified kind as local time, so stored values
             // must carry a known kind to convert correctly. The "G" format gives the enum member
             // name, comma-joined names for flag combinations, or the number when undefined.

@@ -2,7 +2,7 @@ namespace PoweredBy.Web.Models.Admin
 {
     /// <summary>
     /// The user fields the admin grid and the user dialog share; Id is the user's Guid as text
-    /// (empty for a new user), VATNumber is shown from the user's address field.
+    /// (empty for a new user); VATNumber is not stored for a user, so it is shown empty.
     /// </summary>
     public class BaseUserAdminModel
     {
