@@ -96,6 +96,24 @@ namespace Tests.Web
         }
 
         /// <summary>
+        /// Before a scan of the selected users the page asks whether any user of the configuration
+        /// is chosen for migration: not while none is, yes once one is.
+        /// </summary>
+        [Fact]
+        public void Page_sees_whether_users_are_chosen_for_a_scan_of_the_selected_users()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            var stored = ToolsServiceTests.StoreConfiguration(database, new Configuration { MigrationPlatform = MigrationPlatformExport.Imap, ImapServerAddress = "127.0.0.1" });
+            var items = new MigrationItemRepositoryPostgre(database, new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000)));
+            items.Insert(new MigrationItem { ConfigurationId = stored.ConfigurationId, ExportName = "ann", Password = "", ImportName = "ann@target.test", Mail = true, Migrate = false }, stored.UserId);
+            var controller = Page(database, stored);
+
+            Assert.False(controller.AreUsersSelected(stored.ConfigurationId, EnvironmentScanType.SelectedToMigrateItems).Value);
+            items.Insert(new MigrationItem { ConfigurationId = stored.ConfigurationId, ExportName = "bob", Password = "", ImportName = "bob@target.test", Mail = true, Migrate = true }, stored.UserId);
+            Assert.True(controller.AreUsersSelected(stored.ConfigurationId, EnvironmentScanType.SelectedToMigrateItems).Value);
+        }
+
+        /// <summary>
         /// X10 report download: a scan that the service ran (the request that StartScan sends, over
         /// the gRPC client) is found by the page's GetReportInfo and downloaded by DownloadReport:
         /// the EnvironmentReportScan.zip the service left in the report folder of the storage
