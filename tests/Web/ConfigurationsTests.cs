@@ -200,6 +200,35 @@ namespace Tests.Web
         }
 
         /// <summary>
+        /// X5 on the batches page: a users file uploaded for a configuration with no batch type is
+        /// previewed whole and imported as its migration items.
+        /// </summary>
+        [Fact]
+        public void Users_file_of_a_configuration_without_batch_type_is_previewed_and_imported()
+        {
+            var portal = Portal.Of(_service.Database, MigrationControlTests.ImapToS3(), new Dictionary<string, object>
+            {
+                ["Mapper"] = new AutoMapper.MapperConfiguration(c => c.AddProfile<PoweredBy.Web.App_Start.WebMappingProfile>()).CreateMapper(),
+            });
+            Assert.Null(portal.Configurations.GetById(portal.ConfigurationId).MigrationItemsBatchType);
+            var clients = _service.Clients();
+            var batches = WebFakes.Controller<ConnectionBatchesController>(new PlatformConnectionRepositoryPostgre(_service.Database, Portal.Retry()), portal.Config(clients), portal.Data(),
+                new ProjectConnectionRepositoryPostgre(_service.Database, Portal.Retry()), portal.Cache, new ServiceCaller(portal.Cache), clients, portal.Users, portal.Web, portal.Projects);
+            var file = Path.Combine(portal.ConfigurationId.ToString(), Guid.NewGuid().ToString(), "users.csv");
+            var path = Path.Combine(new mireza.Migration.Core.StorageLocationManager.StorageLocationManager().GetTempFolder(false), file);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "Migrate;ExportObjectType;ImportObjectType;ExportName;ImportName;MigrateMail\ntrue;Mailbox;Mailbox;cid@source.test;cid@target.test;true\n");
+            var upload = new PreviewFilteredUsersFromFileModel { ConfigurationId = portal.ConfigurationId, FileName = file };
+
+            var preview = batches.PreviewFilteredUsersFromFile(upload);
+            Assert.True(preview.Status.Success, preview.Status.Message);
+            Assert.Equal((1, "cid@source.test"), (preview.Value.TotalItems, Assert.Single(preview.Value.Items).ExportName));
+            var imported = batches.ImportUsersFromFile(upload);
+            Assert.True(imported.Status.Success, imported.Status.Message);
+            Assert.Equal(new[] { "cid@source.test" }, portal.Items.GetByConfigurationId(portal.ConfigurationId).Select(i => i.ExportName));
+        }
+
+        /// <summary>
         /// X10: the domain scan of a source connection is prepared once (InitializeDomainScanLevel):
         /// the first call makes its configuration from the project's connections, the second finds it.
         /// </summary>
