@@ -44,7 +44,7 @@ namespace PoweredBy.Web.Controllers
             {
                 model.AdminPassword = ConfigurationProvider.Configuration.ImapAdminPassword;
             }
-            if (model.AdvancedSettings.TestPassword == CommonConstants.MaskedPassword)
+            if (model.AdvancedSettings != null && model.AdvancedSettings.TestPassword == CommonConstants.MaskedPassword)
             {
                 model.AdvancedSettings.TestPassword = ConfigurationProvider.Configuration.ImapTestPassword;
             }
