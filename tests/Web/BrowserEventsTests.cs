@@ -68,5 +68,30 @@ namespace Tests.Web
                 server.Stop();
             }
         }
+
+        /// <summary>
+        /// X16: a user has the portal open in two tabs of one session (two hub connections, WebEventsHub) and
+        /// closes one; a notification for the user still reaches the other tab (WebEventsToBrowser).
+        /// </summary>
+        [Fact]
+        public void NotificationReachesTheTabLeftOpenWhenAnotherTabOfTheSessionCloses()
+        {
+            var user = new PoweredBy.Common.User.UserInfo("anna", new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid(), SessionId = Guid.NewGuid() });
+            var web = Type.GetType("System.Web.HttpContext, System.Web, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a").Assembly;
+            var ticket = Activator.CreateInstance(web.GetType("System.Web.Security.FormsAuthenticationTicket"), 1, "anna", DateTime.Now, DateTime.Now.AddHours(1), false, Newtonsoft.Json.JsonConvert.SerializeObject(user));
+            var principal = new System.Security.Principal.GenericPrincipal((System.Security.Principal.IIdentity)Activator.CreateInstance(web.GetType("System.Web.Security.FormsIdentity"), ticket), new string[0]);
+            var tabs = new[] { "tab1-" + Guid.NewGuid(), "tab2-" + Guid.NewGuid() };
+            foreach (var tab in tabs)
+            {
+                Microsoft.AspNet.SignalR.MessageStore.Open(tab);
+                new PoweredBy.Web.SignalR.WebEventsHub { Context = new Microsoft.AspNet.SignalR.HubCallerContext(tab, principal, null, null) }.OnConnected().Wait();
+            }
+            new PoweredBy.Web.SignalR.WebEventsHub { Context = new Microsoft.AspNet.SignalR.HubCallerContext(tabs[0], principal, null, null) }.OnDisconnected(true).Wait();
+            Microsoft.AspNet.SignalR.MessageStore.Close(tabs[0]);
+
+            new PoweredBy.Web.SignalR.WebEventsToBrowser().OnNewNotification(new NewNotificationInfo(NotificationLevel.User, user.CustomerId, user.UserId));
+
+            Assert.Contains("newNotification", Assert.Single(Microsoft.AspNet.SignalR.MessageStore.Drain(tabs[1])));
+        }
     }
 }
