@@ -293,5 +293,22 @@ namespace Tests.Web
             Assert.Null(portal.Projects.GetById(portal.ProjectId));
             Assert.Null(portal.Configurations.GetById(portal.ConfigurationId));
         }
+
+        /// <summary>
+        /// X3 projects page: a user on the second page of the project's configurations types a
+        /// search that leaves fewer rows than the page's start; the page answers the first page.
+        /// </summary>
+        [Fact]
+        public void Search_on_a_later_page_of_the_configurations_lists_the_first_page()
+        {
+            var portal = NewPortal();
+            var clients = _service.Clients();
+            var projects = WebFakes.Controller<ProjectsController>(portal.Config(clients), portal.Data(), portal.Users, clients, portal.Web, portal.Cache, _service.Database);
+
+            var list = projects.GetProjectConfigurations(new ProjectConfigurationsDataTableParameters { ProjectId = portal.ProjectId, ProjectType = ProjectConfigurationType.All, DisplayStart = 10, DisplayLength = 10, Search = "TOOLS" });
+
+            Assert.True(list.Status.Success, list.Status.Message);
+            Assert.Equal((portal.ConfigurationId, 1), (Assert.Single(list.Value.Items).Id, list.Value.TotalRecords));
+        }
     }
 }
