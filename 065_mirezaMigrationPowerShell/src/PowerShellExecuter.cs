@@ -195,7 +195,7 @@ namespace mireza.Migration.PowerShell
                         if (!string.IsNullOrEmpty(sCommandParameter))
                         {
                             scriptPrefix.AppendFormat("{0},", sCommandParameter);
-                            CommandParameter cmdParam = new CommandParameter(sCommandParameter, replacementVariable.Value);
+                            CommandParameter cmdParam = new CommandParameter(sCommandParameter.TrimStart('$'), replacementVariable.Value);
                             paramList.Add(cmdParam);
 
                             if (traceScript)
@@ -248,7 +248,7 @@ namespace mireza.Migration.PowerShell
 
             StringBuilder scriptText = new StringBuilder(@"param($CommandId,");
             // The command id is always bound, whatever parameters the caller adds.
-            paramList.Add(new CommandParameter("$CommandId", CommandIdText));
+            paramList.Add(new CommandParameter("CommandId", CommandIdText));
 
             StringBuilder debugText = new StringBuilder();
             preparePowerShellCommand(scriptText, debugText, paramList);
