@@ -138,7 +138,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
                                     IsReserved = false
                                 });
 
-                        item.IsArchived = messageLabels.Any() == false;
+                        item.IsArchived = messageLabels.Any(labelId => !string.IsNullOrEmpty(labelId)) == false;
                         item.IsDeleted = IsInTheDeletedFolder(messageLabels);
                         item.FoldersOrLabels = new HashSet<EmailScanFolder>(emailFolderOrLabels);
                     }
