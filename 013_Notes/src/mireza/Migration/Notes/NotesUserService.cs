@@ -92,9 +92,18 @@ namespace mireza.Migration.Notes
                     }
 
                     log.Debug("GetAllUsersCached Getting the user from Notes");
-                    // Passing false means a failure reading resources still caches and returns the
-                    // people alone. That partial list stays cached until the rows are removed.
-                    List<mireza.Migration.Core.UserConfiguration> users = GetAllUsers(false);
+                    // A failure reading resources caches nothing and returns the people alone, so a
+                    // later call reads the directory again.
+                    List<mireza.Migration.Core.UserConfiguration> users;
+                    try
+                    {
+                        users = GetAllUsers(true);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Warn(ex, "GetAllUsersCached users are not cached: " + ex.Message);
+                        return GetAllUsers(false);
+                    }
 
                     List<InternalObjectCache> cachedUsersToInsert = users.Select
                         (
