@@ -56,6 +56,15 @@ namespace Tests.CloudConfig
         }
 
         [Fact]
+        public void PendingSwitchAsksForAPlusAddressedUserUnchanged()
+        {
+            var result = new ServiceController().CheckMigrateOutlookProfileFlagAsync("old.user+tag@example.test");
+
+            Assert.True(result.Success, result.Message);
+            Assert.Contains(Api.Requested, r => r.EndsWith("&userId=old.user%2Btag@example.test"));
+        }
+
+        [Fact]
         public void ProfileMigrationBuildsTheDefaultProfileFromAutodiscover()
         {
             var migrator = new OutlookProfileMigrator(15);
