@@ -31,13 +31,13 @@ namespace PoweredBy.Domain.ConfigurationModels
         }
 
         /// <summary>
-        /// The character class rejects common punctuation, including '.', '/' and '@'; the
-        /// "&amp;#34&amp;#39" sequence is literal characters inside the class, not decoded quotes.
+        /// The character class rejects common punctuation, including '.', '/', '@' and both
+        /// quote characters.
         /// A null value is not checked by the pattern, so the label is optional.
         /// </summary>
         [Localization("Configuration.Export_Google_ChatsLabel_Name", "Configuration.Export_Google_ChatsLabel_Description")]
         [SettingsSection("ChatOptions")]
-        [LocalizedRegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;&#34&#39<>.?\\/.]+$")]
+        [LocalizedRegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;\"'<>.?\\/.]+$")]
         public string ChatsLabel
         {
             get
