@@ -203,7 +203,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// empty label does not match, since the pattern needs at least one character.
         /// </summary>
         [Localization("Configuration.Export_OfficeExchange_ExchangeWsRecoverableMailItemsLabel_Name", "Configuration.Export_OfficeExchange_ExchangeWsRecoverableMailItemsLabel_Desc")]
-        [LocalizedRegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;&#34&#39<>.?\\/.]+$")]
+        [LocalizedRegularExpression("^[^!~`@#$%\\^&*()+={}\\[\\]|:;\"'<>.?\\/.]+$")]
         [SettingsSection("MessageOptions")]
         public string ExchangeWsRecoverableMailItemsLabel { get; set; }
 
