@@ -42,7 +42,7 @@ namespace mireza.Migration.Core.EmailArchive
             if (".eml".Equals(ext, StringComparison.OrdinalIgnoreCase))
             {
                 // Pri.LongPath allows paths beyond the usual length limit.
-                using (var emlStream = System.IO.File.Open(_fileName, FileMode.Open))
+                using (var emlStream = System.IO.File.Open(_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     emlStream.CopyTo(outStream);
                 }
