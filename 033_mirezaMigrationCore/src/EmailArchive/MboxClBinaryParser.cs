@@ -42,6 +42,13 @@ namespace mireza.Migration.Core.EmailArchive
         }
 
         output = CleanFromContentLength(Encoding.GetString(line.GetBuffer(), 0, (int)line.Length));
+        // The headers that follow, up to the blank line, and the separator before them count
+        // too, so the read below takes the whole message and not only its body.
+        while (this._mboxStream.ReadLineOfBytes(BinaryLineBreak, line) != -1
+          && Encoding.GetString(line.GetBuffer(), 0, (int)line.Length).Trim().Length != 0)
+        {
+        }
+        output += (int)(_mboxStream.Position - pos);
       }
 
       _mboxStream.Seek(pos, SeekOrigin.Begin);
