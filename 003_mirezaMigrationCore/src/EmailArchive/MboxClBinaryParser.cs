@@ -40,6 +40,13 @@ namespace mireza.Migration.Core.EmailArchive
             }
 
             var length = ParseContentLength(Encoding.GetString(line));
+            // The headers that follow, up to the blank line, and the separator before them count
+            // too, so the read takes the whole message and not only its body.
+            while (line != null && Encoding.GetString(line).Trim().Length != 0)
+            {
+                line = MboxStream.ReadLineOfBytes(BinaryLineBreak);
+            }
+            length += (int)(MboxStream.Position - pos);
             // Rewinding here is required: GetNextEmail reads the byte count starting from the
             // original position.
             MboxStream.Seek(pos, System.IO.SeekOrigin.Begin);
