@@ -78,11 +78,11 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 			}
 
 			var index = this.Path.IndexOf(item.RootFolder);
-			// Trims only when the cut point falls inside the path and after its first character; a
-			// root found at position 0 with MigrateTopFolder set leaves the path as is.
-			if ((index + rootFolderIndexLengthToTrimUsingRootFolder) < this.Path.Length && (index + rootFolderIndexLengthToTrimUsingRootFolder) > 0)
+			// Trims only when the root is found and the cut point falls inside the path and after its
+			// first character; a root found at position 0 with MigrateTopFolder set leaves the path as is.
+			if (index > -1 && (index + rootFolderIndexLengthToTrimUsingRootFolder) < this.Path.Length && (index + rootFolderIndexLengthToTrimUsingRootFolder) > 0)
 			{
-				this.Path = this.Path.Substring(this.Path.IndexOf(item.RootFolder) + rootFolderIndexLengthToTrimUsingRootFolder).TrimStart('/');
+				this.Path = this.Path.Substring(index + rootFolderIndexLengthToTrimUsingRootFolder).TrimStart('/');
 			}
 
 			// Apply the topmost level folder override
