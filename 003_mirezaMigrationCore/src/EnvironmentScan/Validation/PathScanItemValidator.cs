@@ -87,11 +87,11 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 
             // Skips the cut when RootFolder is absent or sits at index 0 with nothing to remove,
             // so Path may keep its full value.
-            if ((destinationStart + startIndex < Path.Length) && (destinationStart + startIndex > 0))
+            if (destinationStart > -1 && (destinationStart + startIndex < Path.Length) && (destinationStart + startIndex > 0))
             {
                 //checking if item.Path.Length - 1) is needed for not causing an OutOfRangeEx
                 //for example: c:\ is an drive-Root, Path is c:\, Rootfolder is c:\, with following Substring the Path remains empty
-                Path = Path.Substring(Path.IndexOf(item.RootFolder) + startIndex).TrimStart('/');
+                Path = Path.Substring(destinationStart + startIndex).TrimStart('/');
             }
 
             
