@@ -302,6 +302,47 @@ namespace Tests.Core
             Assert.All(subjects, subject => Assert.Contains(subject, target));
         }
 
+        /// <summary>W2 mail archive (024) in the Content-Length format, whose header counts the body
+        /// alone: each message is read whole, so its subject and body reach the target.</summary>
+        [Fact]
+        public void Worker_MigratesAContentLengthMailArchiveWithWholeMessages()
+        {
+            var archive = Path.Combine(_folder, "archive");
+            Directory.CreateDirectory(archive);
+            var expected = new List<string>();
+            var mbox = new System.Text.StringBuilder();
+            for (var i = 0; i < 2; i++)
+            {
+                var subject = "ARCH " + Guid.NewGuid().ToString("N");
+                var body = "body " + Guid.NewGuid().ToString("N") + "\n";
+                expected.Add(subject);
+                expected.Add(body.Trim());
+                mbox.Append($"From sender@source.test Sat Dec 12 09:00:0{i} 2026\nFrom: Sender <sender@source.test>\nTo: room@source.test\n")
+                    .Append($"Subject: {subject}\nDate: Sat, 12 Dec 2026 09:00:0{i} +0000\nContent-Length: {body.Length}\n\n{body}");
+            }
+            File.WriteAllText(Path.Combine(archive, "inbox.mbox"), mbox.ToString());
+
+            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
+            configuration.FileSystemArchiveFormatType = FileSystemArchiveFormatType.MboxCL;
+            configuration.FileSystemArchiveAutoMessageIds = true;
+            var importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Group,
+                ExportObjectType = UserType.Group,
+                ExportName = "archive-owner",
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessMail = true,
+                ArchivePath = archive,
+            });
+
+            RunWorker(Save(configuration), importName);
+
+            var target = TargetBucket(_bucket);
+            Assert.All(expected, text => Assert.Contains(text, target));
+        }
+
         /// <summary>W2 PST (072): a personal-folders file written by the Independentsoft.Pst stand-in is read back by the exporter.</summary>
         [Fact]
         public void Worker_MigratesAPstFileIntoTheS3Target()
