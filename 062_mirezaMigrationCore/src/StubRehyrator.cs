@@ -81,11 +81,11 @@ namespace mireza.Migration.Core
 
                 _logger.Debug("User endpoint {ApiEndpoint}, {ServiceMethod} request for archive {ArchiveId}", url, "/api/v1/Recon", archiveId);
                 var response = client.Execute<Models.ReconResponse>(request);
-                // A missing response or an undeserializable body throws NonRetryableException, so
-                // the retry executer does not try again.
+                // A missing response or an undeserializable body throws StubRehydrationException, so
+                // the retry executer can try again.
                 if (response == null || response.Data == null)
                 {
-                    throw new NonRetryableException($@"No data for fetching stub file from {url}{"/api/v1/Recon"}");
+                    throw new StubRehydrationException($@"No data for fetching stub file from {url}{"/api/v1/Recon"}");
                 }
 
                 _logger.Debug("User endpoint {ApiEndpoint}, {ServiceMethod} response code {ResponseCode}", url, "/api/v1/Recon", response.StatusCode);
