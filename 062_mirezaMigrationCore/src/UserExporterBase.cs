@@ -447,7 +447,10 @@ namespace mireza.Migration.Core
 
                 // SkipsIds is static and shared by all exporters in the process; an id loaded twice,
                 // for example for a second user with the same skip, takes the latest value.
-                SkipsIds[skip1.Id] = skip1.Value;
+                lock (SkipsIds)
+                {
+                    SkipsIds[skip1.Id] = skip1.Value;
+                }
 
                 _logger.Info("User migration skip found: {0}", skip1.Id);
             }
