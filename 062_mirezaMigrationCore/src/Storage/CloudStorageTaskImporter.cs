@@ -166,8 +166,8 @@ namespace mireza.Migration.Core.Storage
                 var iCalProcessor = new ICalProcessor();
                 var iCalTask = iCalProcessor.CreateICalTask(task);
 
-                // When no iCal task is produced, nothing is uploaded and no exception is thrown,
-                // so the caller still reports success.
+                // When no iCal task is produced, nothing is uploaded and an exception is thrown,
+                // so the caller reports a failure.
                 if (iCalTask != null)
                 {
                     _storageService.UploadObject(dataReference.File, iCalTask, true);
@@ -178,6 +178,10 @@ namespace mireza.Migration.Core.Storage
                     {
                         _storageService.UploadObject(dataReference.Json, jsonStream, false, null);
                     }
+                }
+                else
+                {
+                    throw new InvalidOperationException("Unable to create the ics content for task: " + task.Id);
                 }
             }
             catch (Exception x)
