@@ -372,6 +372,42 @@ namespace Tests.Core
         }
 
         /// <summary>
+        /// W2 PST with domain replacement for contacts: the contact's main address, which the vCard marks as
+        /// preferred, is stored in the S3 target with the target domain (CloudStorageContactImporter.PrepareVCard).
+        /// </summary>
+        [Fact]
+        public void Worker_PstContactOfAReplacedDomain_IsStoredWithTheTargetDomain()
+        {
+            var name = "carl" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var pstPath = Path.Combine(_folder, "contacts.pst");
+            var pst = new Independentsoft.Pst.PstFile();
+            var contacts = new Independentsoft.Pst.Folder { Id = 11, DisplayName = "Contacts" };
+            contacts.Items.Add(new Independentsoft.Pst.Contact { Id = 12, MessageClass = "IPM.Contact", GivenName = name, Surname = "Friend", Email1Address = name + "@source.test" });
+            pst.MailboxRoot.Folders.Add(contacts);
+            pst.Save(pstPath);
+
+            var configuration = NewConfiguration(MigrationPlatformExport.Pst, Password);
+            configuration.PstEncoding = "utf-8";
+            configuration.DomainReplacementContact = true;
+            configuration.DomainReplacements = new List<mireza.Common.NameValueStringPair> { new mireza.Common.NameValueStringPair { Name = "@source.test", Value = "@target.test" } };
+            var importName = $"pst-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Mailbox,
+                ExportName = "pst-owner",
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessContacts = true,
+                ArchivePath = pstPath,
+            });
+
+            var run = RunWorker(Save(configuration), importName);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            Assert.Contains($"EMAIL;TYPE=INTERNET,PREF:{name}@target.test", TargetBucket(_bucket));
+        }
+
+        /// <summary>
         /// W2 Oracle Communications (037): the calendars of one user over its CalDAV endpoint, served by a
         /// local stand-in that the setting OracleCommunicationsCalendarEndpoint points at.
         /// </summary>
