@@ -81,7 +81,7 @@ internal sealed class NoteItemExporter :
 
 		try
 		{
-			var existing = IsExisting(id, _userId);
+			var existing = IsExisting(BuildRecordKey(note.Id.ToString(), _userId), _userId);
 			if (!existing)
 			{
 				logger.Debug("Lookup for {0} external id not found", id);
