@@ -360,9 +360,9 @@ internal sealed partial class EnvironmentScanRunner
     /// </summary>
     private void UpdateReport()
     {
-        // TryEnter waits without a timeout. If the periodic loop or another status change is
-        // already writing, this call saves after that write finishes.
-        if (Monitor.TryEnter(_lock, Timeout.Infinite))
+        // If the periodic loop or another status change is already writing, this call saves
+        // after that write finishes.
+        lock (_lock)
         {
             try
             {
@@ -402,10 +402,6 @@ internal sealed partial class EnvironmentScanRunner
             catch (Exception ex)
             {
                 Logger.Error(ex, "Failed to update environment scan report.");
-            }
-            finally
-            {
-                Monitor.Exit(_lock);
             }
         }
     }
