@@ -80,36 +80,25 @@ namespace mireza.Migration.Core.FailedItems
                 // Both directions use Redis database index 3, so reads and writes must agree on
                 // it.
                 var database = _connectionMultiplexer.GetDatabase(3);
-                // Created only once the first non-empty batch arrives, so a user with no failed
-                // items never gets a database or schema check.
-                IDbAccess dbAccess = null;
                 var key = FailedItemHelper.GetKey(
                     configuration.ImportDomain,
                     userId,
                     SyncDirection.Push);
 
-                HashEntry[] hashSetResult;
-                do
+                // HashGetAll returns the whole hash at once, so a single read takes every item.
+                HashEntry[] hashSetResult = _retryExecuter.Execute(
+                    () =>
+                    {
+                        return database.HashGetAll(key);
+                    },
+                    "Getting all failed 'push' items for a given user from Redis cache");
+
+                // The database is created only when there are items, so a user with no failed
+                // items never gets a database or schema check.
+                if (hashSetResult.Length > 0)
                 {
-                    hashSetResult = _retryExecuter.Execute(
-                        () =>
-                        {
-                            return database.HashGetAll(key);
-                        },
-                        "Getting all failed 'push' items for a given user from Redis cache");
-
-                    // With zero entries the loop condition is false, so this continue leaves the
-                    // loop.
-                    if (hashSetResult.Length == 0)
-                    {
-                        continue;
-                    }
-
-                    if (dbAccess == null)
-                    {
-                        dbAccess = DbAccessFactory.Create(configuration, typeof(FailedItemRetry), userId, true);
-                        dbAccess.CheckSchema();
-                    }
+                    IDbAccess dbAccess = DbAccessFactory.Create(configuration, typeof(FailedItemRetry), userId, true);
+                    dbAccess.CheckSchema();
 
                     var allItems = new List<Dictionary<string, object>>(hashSetResult.Length);
 
@@ -118,12 +107,8 @@ namespace mireza.Migration.Core.FailedItems
 
                     dbAccess.BulkInsert(allItems);
 
-                    // Kept as a long, so the running total cannot overflow across many batches.
                     totalCount += hashSetResult.Length;
-
-                    // HashGetAll returns the whole hash at once, so a single pass reads every item.
-                    break;
-                } while (hashSetResult.Length != 0 && hashSetResult.Length == 1000);
+                }
 
                 // We delete anyway even if there were zero items detected in Redis. In which case we won't have anything to upload
                 FailedItemHelper.ClearFailedItemsInRedis(configuration.ImportDomain, userId, database, _retryExecuter, SyncDirection.Push);
