@@ -42,8 +42,8 @@ internal static class RegistryHelper
     {
         var postgresKey = ReadRegKey(POSTGRES_INSTALLATION_REG_KEY);
 
-        // Stays empty when no installation key exists, which IsPostgreInstalled reads as not
-        // installed.
+        // Stays empty when no installation key exists or the first one has no Version, which
+        // IsPostgreInstalled reads as not installed.
         var installedVersion = string.Empty;
         if (postgresKey != null)
         {
@@ -56,7 +56,7 @@ internal static class RegistryHelper
                 {
                     if (key != null)
                     {
-                        installedVersion = key.GetValue("Version")?.ToString();
+                        installedVersion = key.GetValue("Version")?.ToString() ?? string.Empty;
                         // Example: a Version of "16.4-1" is cut to "16.4-" and then split at the
                         // dash, giving "16.4". "17.11-2" is cut to "17.11", which has no dash.
                         if (installedVersion!.Length > 5)
