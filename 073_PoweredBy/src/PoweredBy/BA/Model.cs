@@ -82,12 +82,12 @@ namespace PoweredBy.BA
 				var result = connectionString;
 				if (!string.IsNullOrWhiteSpace(result) && provider == DatabaseProvider.PostgreSQL)
 				{
-					// Greedy match up to the last ";Database", so for
+					// Masks a quoted value whole (as a connection string builder quotes one with ';'),
+					// else the value up to the next ";" or the end, so for
 					// "Host=h;Password=p;Database=d" the output is
-					// "Host=h;Password=*****;Database=d". A string without a following Database
-					// key is left unchanged.
-					var regex = new Regex("Password=(.+);Database");
-					result = regex.Replace(connectionString, "Password=*****;Database", 1);
+					// "Host=h;Password=*****;Database=d", wherever the Password key appears.
+					var regex = new Regex("Password=((\"[^\"]*\")+|('[^']*')+|[^;]*)");
+					result = regex.Replace(connectionString, "Password=*****");
 				}
 				return result;
 			}
