@@ -1,3 +1,4 @@
+using System.Data.Common;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
@@ -125,11 +126,18 @@ public class PostgreConnectionDetailsViewModel : ViewModelBase<MainWindowViewMod
         try
         {
             Model.UseExistingSql = true;
-            // The connection string is built from raw field values, so a value that contains ';'
-            // or '=' changes the parsed keys. Example:
-            // Host=db;Port=5432;Username=u;Password=p;Database=m;
-            Model.SqlConnectionString =
-                $"Host={Model.PostgreServerName};Port={Model.PostgreServerPort};Username={Model.PostgreUsername};Password={Model.PostgrePassword};Database={Model.PostgreDatabaseName};";
+            // The connection string is built with a builder that quotes field values where
+            // needed. Example:
+            // Host=db;Port=5432;Username=u;Password=p;Database=m
+            var connectionStringBuilder = new DbConnectionStringBuilder
+            {
+                ["Host"] = Model.PostgreServerName,
+                ["Port"] = Model.PostgreServerPort,
+                ["Username"] = Model.PostgreUsername,
+                ["Password"] = Model.PostgrePassword,
+                ["Database"] = Model.PostgreDatabaseName
+            };
+            Model.SqlConnectionString = connectionStringBuilder.ConnectionString;
 
             // Reachability is checked before the schema, so an unreachable server gives the
             // connection warning rather than the database-name warning.
