@@ -207,7 +207,14 @@ public class PostgresUpdateViewModel : ViewModelBase<MainWindowViewModelBase>
             {
                 Model.UseExistingSql = true;
                 Model.SqlConnectionString =
-                    $"Host={Model.PostgreServerName};Port={Model.PostgreServerPort};Username={Model.PostgreUsername};Password={Model.PostgrePassword};Database={Model.PostgreDatabaseName};";
+                    new Npgsql.NpgsqlConnectionStringBuilder
+                    {
+                        Host = Model.PostgreServerName,
+                        Port = Model.PostgreServerPort,
+                        Username = Model.PostgreUsername,
+                        Password = Model.PostgrePassword,
+                        Database = Model.PostgreDatabaseName
+                    }.ConnectionString;
 
                 return await IsValidDatabase();
             }
