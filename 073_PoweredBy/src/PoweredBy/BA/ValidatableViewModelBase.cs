@@ -82,6 +82,7 @@ public class ValidatableViewModelBase : NotifyPropertyChanged, INotifyDataErrorI
     protected void AddError(string propertyKey, string message)
     {
         _validationErrors[propertyKey] = new List<string> { message };
+        RaiseErrorsChanged(propertyKey);
         OnErrorsChanged();
     }
 }
