@@ -207,7 +207,8 @@ namespace mireza.Migration.FileSystem
             }
 
             // Any message, including a plain warning with no exception, makes validation fail. The
-            // exception is not caught in ProcessFolders, so it ends the pass over all folders.
+            // exception is caught in ProcessFolders for a subfolder, which is then skipped; for a
+            // root it ends the user's export.
             if (exceptionMessages.IsAny())
             {
                 throw new FileSystemExporterException($"Issues while validating '{displayPath}':" + Environment.NewLine +
@@ -242,7 +243,16 @@ namespace mireza.Migration.FileSystem
                     {
                         DirectoryInfo folder = new DirectoryInfo(directoryPath);
 
-                        ValidatmeltaLia(folder, directoryPath, false);
+                        try
+                        {
+                            ValidatmeltaLia(folder, directoryPath, false);
+                        }
+                        catch (FileSystemExporterException vex)
+                        {
+                            _logger.Warn(vex, vex.Message);
+                            ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, directoryPath, vex);
+                            continue;
+                        }
 
                         string importName = $"{folder.FullName}{MigrationConstants.UNC_SEPARATOR}{_user.ImportName}";
                         string key = FileMetadataReader.GetFileMigrationKey(folder, _configuration);
@@ -301,12 +311,15 @@ namespace mireza.Migration.FileSystem
             {
                 // Part or whole file.
                 fileStream.Seek(from, SeekOrigin.Begin);
-                // A single Read call is made, so it may return fewer bytes than were asked for.
-                int read = fileStream.Read(buffer, 0, buffer.Length);
+                // Reads repeat until the buffer is full or the end of the file is reached.
+                int read = 0;
+                int count;
+                while (read < buffer.Length && (count = fileStream.Read(buffer, read, buffer.Length - read)) > 0)
+                {
+                    read += count;
+                }
 
-                // A chunk ending exactly at the file size is trimmed to the bytes read. A short
-                // read on any other chunk still returns the full buffer, with zeros after the
-                // data.
+                // A chunk ending exactly at the file size is trimmed to the bytes read.
                 if ((from + read) == document.FileSize)
                 {
                     // On the last chunk return only the bytes actually read.
