@@ -100,8 +100,8 @@ namespace PoweredBy.FolderExplorerService
         private IFolderExplorer GetFolderExplorer(BasmeltaLiaExplorerRequest request)
         {
             var key = request.ConfigurationId.ToString();
-            // The cache holds one dictionary per configuration, keyed by user, so each
-            // configuration and user pair gets its own browser.
+            // The cache holds one dictionary per configuration, keyed by side and user, so each
+            // configuration, side and user gets its own browser.
             var usersDictionary = this.GetFromCache<ConcurrentDictionary<string, IFolderExplorer>>(key);
             // Two concurrent first calls can both see null and each add a dictionary; the later
             // add replaces the earlier, so a browser stored in the replaced dictionary is lost and
@@ -114,21 +114,22 @@ namespace PoweredBy.FolderExplorerService
 
             // The user name is matched exactly as sent, so different spellings of the same user
             // get separate browsers.
-            if (!usersDictionary.TryGetValue(request.User, out var explorer))
+            var userKey = (request.IsSource ? "source|" : "destination|") + request.User;
+            if (!usersDictionary.TryGetValue(userKey, out var explorer))
             {
                 var configuration = this.configurationHelper.PrepareConfigurationToMigrate(
                     request,
                     request.ConfigurationId, false);
 
-                // The key does not include the source or destination flag, so once a browser is
-                // cached for a user, later requests get it whichever side they ask for.
+                // The key includes the source or destination flag, so each side gets its own
+                // cached browser for a user.
                 explorer = request.IsSource
                                ? this.CreateSourcmeltaLiaExplorer(configuration, request)
                                : this.CreateDestinationFolderExplorer(configuration, request);
 
                 // If another call added a browser for this user first, TryAdd keeps that one and
                 // this call returns its own uncached browser.
-                usersDictionary.TryAdd(request.User, explorer);
+                usersDictionary.TryAdd(userKey, explorer);
             }
 
             return explorer;
