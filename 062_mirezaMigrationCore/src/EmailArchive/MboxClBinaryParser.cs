@@ -60,7 +60,12 @@ namespace mireza.Migration.Core.EmailArchive
 			}
 			// The buffer is sized to hold the separator, the headers and the body.
 			byte[] buffer = new byte[contentLength];
-			_mboxStream.Read(buffer, 0, contentLength);
+			// Reads repeat until the buffer is full, as one Read may return fewer bytes.
+			int read = 0, count;
+			while (read < contentLength && (count = _mboxStream.Read(buffer, read, contentLength - read)) > 0)
+			{
+				read += count;
+			}
 
 			var startPosition = GetLineStart(buffer);
 			// Identifier always stays null in this format.
