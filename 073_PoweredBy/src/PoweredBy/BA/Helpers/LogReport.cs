@@ -26,10 +26,11 @@ public class LogReport
 		// The destination is the source path plus "_yyyyMMdd_HHmmss"; ReportPath adds ".zip".
 		this._logDestinationPath = $"{this._logSourcePath}_{this._starTime:yyyyMMdd_HHmmss}";
 		ReportPath = $"{this._logDestinationPath}.zip";
-		// The greedy (.+) runs to the last ";Connection" or ";Database" in the value. Everything
-		// before it is masked, so a password containing those words is still hidden.
+		// The greedy (.+) runs to the last ";Connection" in the value. Everything before it is
+		// masked, so a password containing that word is still hidden. The second masks a quoted
+		// value whole, else the value up to the next ";", wherever the Password key appears.
 		this._hidePasswordInConnectionStringRegex = new Regex("Password=(.+);Connection");
-		this._hidePasswordInConnectionStringPostgreRegex = new Regex("Password=(.+);Database");
+		this._hidePasswordInConnectionStringPostgreRegex = new Regex("Password=((\"[^\"]*\")+|('[^']*')+|[^;]*)");
 	}
 
 	public string ReportPath { get; private set; }
@@ -56,7 +57,7 @@ public class LogReport
 					if (IsSensitive(name) && value is string)
 					{
 						value = _hidePasswordInConnectionStringRegex.Replace(value.ToString(), "Password=*****;Connection", 1);
-						value = _hidePasswordInConnectionStringPostgreRegex.Replace(value.ToString(), "Password=*****;Database", 1);
+						value = _hidePasswordInConnectionStringPostgreRegex.Replace(value.ToString(), "Password=*****");
 					}
 
 					registryDumpFile.WriteLine("{0}: {1}", name, value ?? "{NULL}");
