@@ -1,4 +1,5 @@
 using Npgsql;
+using PoweredBy.BA;
 using PoweredBy.BA.Helpers;
 
 namespace Tests.Installer
@@ -56,6 +57,17 @@ namespace Tests.Installer
             var database = Tests.Data.StatsProcessorTests.NewMainDatabase();
 
             Assert.True(await SqlHelper.ValidateDatabase(database.ConnectionString));
+        }
+
+        /// <summary>The settings logged when the install is applied hide the password wherever its key stands, and
+        /// whole where the details page quotes it for a ';'.</summary>
+        [Fact]
+        public void LoggedSettingsHideThePassword()
+        {
+            foreach (var connectionString in new[] { "Host=db;Database=m;Username=u;Password=se1cret", "Host=db;Port=5432;Username=u;Password=\"se;cret\";Database=m" })
+            {
+                Assert.DoesNotContain("cret", new Model(null, false) { SqlConnectionString = connectionString }.ToString());
+            }
         }
     }
 }
