@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using Npgsql;
 using PoweredBy.BA;
 using PoweredBy.BA.Helpers;
@@ -8,6 +9,7 @@ namespace Tests.Installer
     /// Job I1, the database details page: the checks PostgreConnectionDetailsViewModel runs before it
     /// lets the install go on, against the PostgreSQL that .ci/run starts (DATA_PG_CONNECTION).
     /// </summary>
+    [Collection("Mono registry")]
     public class DatabaseCheckTests
     {
         private static readonly string Pg = Environment.GetEnvironmentVariable("DATA_PG_CONNECTION")
@@ -67,6 +69,28 @@ namespace Tests.Installer
             foreach (var connectionString in new[] { "Host=db;Database=m;Username=u;Password=se1cret", "Host=db;Port=5432;Username=u;Password=\"se;cret\";Database=m" })
             {
                 Assert.DoesNotContain("cret", new Model(null, false) { SqlConnectionString = connectionString }.ToString());
+            }
+        }
+
+        /// <summary>The registry dump of the log report hides a stored password that follows the Database key.</summary>
+        [Fact]
+        public void RegistryDumpHidesThePassword()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\RenriRex\Installation"))
+            {
+                key.SetValue("PostgreDB", "Host=db;Database=m;Username=u;Password=se1cret");
+            }
+
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ba_" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                new LogReport(folder).DumpRegistry("Registry");
+                Assert.DoesNotContain("cret", File.ReadAllText(Directory.GetFiles(folder).Single()));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\RenriRex");
+                Directory.Delete(folder, true);
             }
         }
     }
