@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using PoweredBy.BA.Helpers;
+using PoweredBy.BA.Shared.ViewModels;
 
 namespace Tests.Installer
 {
@@ -32,6 +33,21 @@ namespace Tests.Installer
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\PostgreSQL");
                 if (Registry.LocalMachine.OpenSubKey("SOFTWARE") is { SubKeyCount: 0, ValueCount: 0 }) Registry.LocalMachine.DeleteSubKey("SOFTWARE");
             }
+        }
+
+        /// <summary>A failed connection test tells the bound fields of its error at once.</summary>
+        [Fact]
+        public async Task FailedConnectionTestRaisesErrorsChanged()
+        {
+            var database = new DatabaseViewModel { UseExistingServer = true, Host = "127.0.0.1", Port = 1, Database = "ba", UserName = "postgres", Password = "postgres" };
+            var changed = new List<string>();
+            database.ErrorsChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            database.TestConnectionCommand.Execute(null);
+            await database.TestConnectionCommand.Execution!;
+
+            Assert.Equal(new[] { nameof(DatabaseViewModel.TestConnectionCommand) }, changed);
+            Assert.Equal(new[] { "Unable to connect to server." }, database.GetErrors(nameof(DatabaseViewModel.TestConnectionCommand)).Cast<string>());
         }
     }
 }
