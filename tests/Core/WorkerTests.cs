@@ -259,6 +259,45 @@ namespace Tests.Core
             Assert.All(files.Values, content => Assert.Contains(content, target));
         }
 
+        /// <summary>W2 file system (075): a subfolder whose write time cannot be read (past the year 9999) is
+        /// saved as a folder error, and the files of the other folders still reach the target.</summary>
+        [Fact]
+        public void Worker_MigratesTheOtherFoldersPastASubfolderWithAnUnreadableTime()
+        {
+            var share = Path.Combine("/dev/shm", "core-w1-" + Guid.NewGuid().ToString("N")); // tmpfs keeps the time, ext4 would clamp it
+            var contents = new[] { "alpha " + Guid.NewGuid().ToString("N"), "beta " + Guid.NewGuid().ToString("N") };
+            Directory.CreateDirectory(Path.Combine(share, "sub"));
+            Directory.CreateDirectory(Path.Combine(share, "bad"));
+            File.WriteAllText(Path.Combine(share, "a.txt"), contents[0]);
+            File.WriteAllText(Path.Combine(share, "sub", "b.txt"), contents[1]);
+            System.Diagnostics.Process.Start("touch", $"-d @{1L << 40} \"{Path.Combine(share, "bad")}\"").WaitForExit(); // year 36812
+            try
+            {
+                var configuration = NewConfiguration(MigrationPlatformExport.FileSystem, Password);
+                configuration.DocumentFileSystemSharingType = DocumentEmailSharingType.None;
+                configuration.DocumentsFolderExtensions = new List<string> { "*.*", "text/plain" };
+                configuration.DocumentsToDate = DateTime.UtcNow.AddDays(1);
+                configuration.DocumentsThreadCount = 2;
+                configuration.AmazonStorageMaxFileSizeImport = 1 << 20;
+                var importName = $"files-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+                {
+                    ObjectType = UserType.Mailbox, ExportName = "share-owner", ImportName = importName,
+                    ProcessUser = true, ProcessMail = false, ProcessDocuments = true, DocumentsPath = share,
+                });
+
+                var run = RunWorker(Save(configuration), importName);
+
+                Assert.True((int)ResultStatus.Warning == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+                var target = TargetBucket(_bucket);
+                Assert.All(contents, content => Assert.Contains(content, target));
+            }
+            finally
+            {
+                Directory.Delete(share, true);
+            }
+        }
+
         /// <summary>W2 mail archive (024): mbox files in a folder tree of one group mailbox (not counted by the licence rule).</summary>
         [Fact]
         public void Worker_MigratesAMailArchiveFolderTreeIntoTheS3Target()
