@@ -67,6 +67,44 @@ namespace Tests.Service
         }
 
         /// <summary>
+        /// One user's source browser, then (within the cache's one-second window) a destination
+        /// request of the same configuration: the destination side answers (its platform, Amazon S3,
+        /// has no browser) instead of the cached source browser listing the source's folders.
+        /// </summary>
+        [Fact]
+        public async Task ListFolders_SourceThenDestinationForOneUser_DestinationGetsNoSourceBrowser()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "explorer-sides-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Plans"));
+            try
+            {
+                var database = StatsProcessorTests.NewMainDatabase();
+                using (var service = await MigrationServiceTests.RunningService.Start(database))
+                {
+                    var stored = ToolsServiceTests.StoreConfiguration(database, new Configuration
+                    {
+                        MigrationPlatform = MigrationPlatformExport.FileSystem, MigrationPlatformImport = MigrationPlatformImport.AmazonStorage, AmazonStorageDomainNameImport = "target.test"
+                    });
+                    var explorer = GrpcServiceProxy<IFolderExplorerService, IFolderExplorerService>.Create(
+                        new GrpcServiceExecuter("127.0.0.1:" + GrpcServicePortsConfig.Load().PrimaryServicePort, TimeSpan.FromSeconds(60)));
+                    ListFoldersRequest Request(bool isSource) => new ListFoldersRequest
+                    {
+                        ConfigurationId = stored.ConfigurationId, ApplicationName = stored.ApplicationName, CustomerId = stored.CustomerId, UserId = stored.UserId,
+                        User = "ann@source.test", UserType = UserType.User, IsSource = isSource, FolderId = folder, PageNumber = 1, PageSize = 50
+                    };
+
+                    Assert.Equal(new[] { "Plans" }, (await explorer.ListFoldersAsync(Request(true))).Items.Select(f => f.Name));
+                    var refused = await Assert.ThrowsAsync<global::Grpc.Core.RpcException>(() => explorer.ListFoldersAsync(Request(false)));
+                    Assert.Contains("doesn't support", refused.Status.Detail);
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
         /// A file system source (007 FileSystemFolderExplorer, as the service builds it): the
         /// subfolders of a folder are listed even where a folder's security descriptor cannot be
         /// read (FolderNode2.CreateNode; Mono reads none).
