@@ -154,12 +154,14 @@ namespace Tests.Web
                         ConfigurationId = stored.ConfigurationId, CustomerId = stored.CustomerId, UserId = stored.UserId, ExportDomainName = "source.test",
                         Options = new ImapScanEnvironmentOptions { ScanSourceOption = ScanSourceOption.Email, MaxThreads = 1 }
                     });
-                    Func<bool> completed = () => scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap) is { Status: EnvironmentScannerStatus.Completed } entry && entry.Start != previousStart;
-                    for (var i = 0; i < 90 && !completed(); i++)
+                    // Done once the service has let go of the scan too: until then it refuses the next one.
+                    Func<Task<bool>> completed = async () => scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap) is { Status: EnvironmentScannerStatus.Completed } entry && entry.Start != previousStart
+                        && (await primary.GetEnvironmentScanState()).ConfigurationId != stored.ConfigurationId;
+                    for (var i = 0; i < 90 && !await completed(); i++)
                     {
                         await Task.Delay(2000);
                     }
-                    Assert.True(completed(), service.Log());
+                    Assert.True(await completed(), service.Log());
                     previousStart = scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap).Start;
                 }
             }
