@@ -72,6 +72,13 @@ namespace PoweredBy.BA
 		public string PostgrePassword { get; set; }
 
 		/// <summary>
+		/// A PostgreSQL connection string's password: a quoted value whole (as a connection string
+		/// builder quotes one with ';'), else the value up to the next ";" or the end. The logged
+		/// settings and the log report's registry dump mask it.
+		/// </summary>
+		internal static readonly Regex PostgrePasswordRegex = new Regex("Password=((\"[^\"]*\")+|('[^']*')+|[^;]*)");
+
+		/// <summary>
 		/// Builds a loggable summary of the chosen options. AdminPassword, PostgrePassword and
 		/// PasswordHash are left out, and the password in the connection string is masked.
 		/// </summary>
@@ -82,12 +89,9 @@ namespace PoweredBy.BA
 				var result = connectionString;
 				if (!string.IsNullOrWhiteSpace(result) && provider == DatabaseProvider.PostgreSQL)
 				{
-					// Masks a quoted value whole (as a connection string builder quotes one with ';'),
-					// else the value up to the next ";" or the end, so for
-					// "Host=h;Password=p;Database=d" the output is
+					// For "Host=h;Password=p;Database=d" the output is
 					// "Host=h;Password=*****;Database=d", wherever the Password key appears.
-					var regex = new Regex("Password=((\"[^\"]*\")+|('[^']*')+|[^;]*)");
-					result = regex.Replace(connectionString, "Password=*****");
+					result = PostgrePasswordRegex.Replace(connectionString, "Password=*****");
 				}
 				return result;
 			}

@@ -30,7 +30,7 @@ public class LogReport
 		// masked, so a password containing that word is still hidden. The second masks a quoted
 		// value whole, else the value up to the next ";", wherever the Password key appears.
 		this._hidePasswordInConnectionStringRegex = new Regex("Password=(.+);Connection");
-		this._hidePasswordInConnectionStringPostgreRegex = new Regex("Password=((\"[^\"]*\")+|('[^']*')+|[^;]*)");
+		this._hidePasswordInConnectionStringPostgreRegex = Model.PostgrePasswordRegex;
 	}
 
 	public string ReportPath { get; private set; }
