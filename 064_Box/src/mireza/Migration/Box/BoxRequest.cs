@@ -375,8 +375,6 @@ namespace mireza.Migration.Box
                             {
                                 throw new BoxException("No OAuth2 token for current gsuite admin.");
                             }
-                            // we dont use refresh_token with JWT so set to empty
-                            responseObject.RefreshToken = string.Empty;
                         }
                         else
                         {
@@ -486,6 +484,8 @@ namespace mireza.Migration.Box
                     if (!string.IsNullOrEmpty(responseJson))
                     {
                         result = JsonConvert.DeserializeObject<BoxOAuthCache>(responseJson);
+                        // we dont use refresh_token with JWT so set to empty
+                        if (result != null) result.RefreshToken = string.Empty;
                     }
                 }
             }
@@ -501,8 +501,6 @@ namespace mireza.Migration.Box
             {
                 return;
             }
-            // we dont use refresh_token with JWT so set to empty
-            responseObject.RefreshToken = string.Empty;
             BoxTokenHelper.OAuth2TokenSave(_configuration, _adminEmail, responseObject);
             _boxToken = responseObject;
             _logger.Debug("(InitializeJwtToken) Updated Box OAuth2 Token");
