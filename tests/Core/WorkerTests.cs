@@ -234,13 +234,23 @@ namespace Tests.Core
                 File.WriteAllText(path, file.Value);
             }
 
+            var importName = $"files-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            var run = RunWorker(Save(FileShareConfiguration(share, importName)), importName);
+
+            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            var target = TargetBucket(_bucket);
+            Assert.All(files.Values, content => Assert.Contains(content, target));
+        }
+
+        /// <summary>The file-system job (075) of one user over the folder share, into the S3 target as importName.</summary>
+        private Configuration FileShareConfiguration(string share, string importName)
+        {
             var configuration = NewConfiguration(MigrationPlatformExport.FileSystem, Password);
             configuration.DocumentFileSystemSharingType = DocumentEmailSharingType.None; // file ACLs (GetAccessControl) are Windows-only
             configuration.DocumentsFolderExtensions = new List<string> { "*.*", "text/plain" }; // the file pattern, then the MIME type the filter admits
             configuration.DocumentsToDate = DateTime.UtcNow.AddDays(1);
             configuration.DocumentsThreadCount = 2; // 0 would never start a document thread
             configuration.AmazonStorageMaxFileSizeImport = 1 << 20;
-            var importName = $"files-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
             configuration.UserConfigurations.Add(new UserConfiguration(configuration)
             {
                 ObjectType = UserType.Mailbox,
@@ -251,12 +261,7 @@ namespace Tests.Core
                 ProcessDocuments = true,
                 DocumentsPath = share,
             });
-
-            var run = RunWorker(Save(configuration), importName);
-
-            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
-            var target = TargetBucket(_bucket);
-            Assert.All(files.Values, content => Assert.Contains(content, target));
+            return configuration;
         }
 
         /// <summary>W2 file system (075): a subfolder whose write time cannot be read (past the year 9999) is
@@ -273,20 +278,8 @@ namespace Tests.Core
             System.Diagnostics.Process.Start("touch", $"-d @{1L << 40} \"{Path.Combine(share, "bad")}\"").WaitForExit(); // year 36812
             try
             {
-                var configuration = NewConfiguration(MigrationPlatformExport.FileSystem, Password);
-                configuration.DocumentFileSystemSharingType = DocumentEmailSharingType.None;
-                configuration.DocumentsFolderExtensions = new List<string> { "*.*", "text/plain" };
-                configuration.DocumentsToDate = DateTime.UtcNow.AddDays(1);
-                configuration.DocumentsThreadCount = 2;
-                configuration.AmazonStorageMaxFileSizeImport = 1 << 20;
                 var importName = $"files-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
-                configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-                {
-                    ObjectType = UserType.Mailbox, ExportName = "share-owner", ImportName = importName,
-                    ProcessUser = true, ProcessMail = false, ProcessDocuments = true, DocumentsPath = share,
-                });
-
-                var run = RunWorker(Save(configuration), importName);
+                var run = RunWorker(Save(FileShareConfiguration(share, importName)), importName);
 
                 Assert.True((int)ResultStatus.Warning == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
                 var target = TargetBucket(_bucket);
