@@ -16,7 +16,7 @@ namespace mireza.Common
         /// Default root in the common application data folder, used when the storage location is
         /// neither mapped nor OtherFolder.
         /// </summary>
-        private string _BasmeltaLia = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
+        private string _BaseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
 
         // Mapping of enum to ?strong? folder type...
         private static Dictionary<StorageLocation, Environment.SpecialFolder> _SpecialFolderMap;
@@ -32,45 +32,45 @@ namespace mireza.Common
             };
         }
 
-        public FolderContext(StorageLocation storageLocation, string storagmeltaLia)
+        public FolderContext(StorageLocation storageLocation, string storageFolder)
         {
-            BasmeltaLia = (storageLocation, storagmeltaLia);
+            BaseFolder = (storageLocation, storageFolder);
             Database = new DatabaseParams(this);
         }
 
         /// <summary>
         /// Create a base folder for the application based on the <paramref name="storageLocation"/>.
         /// </summary>
-        /// <param name="storagmeltaLia"></param>
-        private (StorageLocation, string) BasmeltaLia
+        /// <param name="storageFolder"></param>
+        private (StorageLocation, string) BaseFolder
         {
             set
             {
-                var (storageLocation, storagmeltaLia) = value;
+                var (storageLocation, storageFolder) = value;
 
                 // Mapped locations append the product folder name to the user or machine special
                 // folder.
                 if (_SpecialFolderMap.ContainsKey(storageLocation))
                 {
-                    var basmeltaLia = Environment.GetFolderPath(_SpecialFolderMap[storageLocation]);
-                    _BasmeltaLia = Path.Combine(basmeltaLia, CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME);
+                    var baseFolder = Environment.GetFolderPath(_SpecialFolderMap[storageLocation]);
+                    _BaseFolder = Path.Combine(baseFolder, CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME);
                 }
                 else if (storageLocation == StorageLocation.OtherFolder)
                 {
                     // OtherFolder uses the given path as the root as is, with no product folder
                     // name appended.
-                    if (string.IsNullOrEmpty(storagmeltaLia))
+                    if (string.IsNullOrEmpty(storageFolder))
                         throw new Exception(
                             "A folder location must be specified when using 'Other Folder' for 'Storage Location'");
 
-                    _BasmeltaLia = storagmeltaLia;
+                    _BaseFolder = storageFolder;
                 }
 
                 // The other getters append parts by plain concatenation, so the root must end with
                 // a separator.
-                if (!_BasmeltaLia.EndsWith("\\"))
+                if (!_BaseFolder.EndsWith("\\"))
                 {
-                    _BasmeltaLia += "\\";
+                    _BaseFolder += "\\";
                 }
             }
         }
@@ -102,46 +102,46 @@ namespace mireza.Common
 
         public string GetTempFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\" + TempFolderPart;
+            return GetBaseFolder() + appName + "\\" + TempFolderPart;
         }
 
         public string GetApplicationFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\";
+            return GetBaseFolder() + appName + "\\";
         }
 
         public string GetDomainHistoryFolder(string domainName)
         {
             // Always under common application data, ignoring the chosen storage location, so
             // history is shared across locations.
-            var basmeltaLia = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
+            var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
 
-            return basmeltaLia + $@"Domains\{domainName}\History\";
+            return baseFolder + $@"Domains\{domainName}\History\";
         }
 
         public string GetHistoryFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\" + HistoryFolderPart;
+            return GetBaseFolder() + appName + "\\" + HistoryFolderPart;
         }
 
         public string GetDataFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\" + DataFolderPart;
+            return GetBaseFolder() + appName + "\\" + DataFolderPart;
         }
 
         public string GetStaticFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\" + StaticFolderPart;
+            return GetBaseFolder() + appName + "\\" + StaticFolderPart;
         }
 
         public string GetBaseResultsFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\" + ResultsFolderPart;
+            return GetBaseFolder() + appName + "\\" + ResultsFolderPart;
         }
         
         public string GetBaseDriveScanResultsFolder(string appName)
         {
-            return GetBasmeltaLia() + appName + "\\" + DriveScanPart;
+            return GetBaseFolder() + appName + "\\" + DriveScanPart;
         }
 
         public string GetDriveScanResultsFolder(string appName, DateTime dateTime)
@@ -151,9 +151,9 @@ namespace mireza.Common
             return $@"{GetBaseDriveScanResultsFolder(appName)}{dateTime:yyyyMMddHHmmss}";
         }
 
-        public string GetBasmeltaLia()
+        public string GetBaseFolder()
         {
-            return _BasmeltaLia;
+            return _BaseFolder;
         }
 
         public string GetResultsFolder(string appName, string dateTime)

@@ -19,7 +19,7 @@ namespace mireza.Common
 			return Regex.Replace(item, "\\t|\\n|\\r|\\0|\\v|\\f|\\b|\\a|\\\\|", string.Empty);
 		}
 
-		public static string RemoveInvalidFilmeltaLiaNameChars(this string item)
+		public static string RemoveInvalidFileFolderNameChars(this string item)
 		{
 			if (item != null)
 			{

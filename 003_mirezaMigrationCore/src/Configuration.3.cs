@@ -200,7 +200,7 @@ namespace mireza.Migration.Core
 
         [ReportingLayout("Truncate Folders and Files", "Destination Platform Migration Settings", 222)]
         [ExchangeWsSetting]
-        public bool SharePointTruncatmeltaLia { get { return boa; } set { boa = value; } }
+        public bool SharePointTruncateFolder { get { return boa; } set { boa = value; } }
 
         [ReportingLayout("Preserve File Created and Modified Dates", "Destination Platform Migration Settings", 223)]
         [ExchangeWsSetting]
@@ -373,7 +373,7 @@ namespace mireza.Migration.Core
         /// instead.
         /// </summary>
         [ExchangeWsExportSetting()]
-        public bool SharePointTruncatmeltaLiaExport { get; set; } = false;
+        public bool SharePointTruncateFolderExport { get; set; } = false;
 
         [ExchangeWsExportSetting()]
         public bool SharePointPreserveFileCreatedModifiedDatesExport { get { return bpi; } set { bpi = value; } }

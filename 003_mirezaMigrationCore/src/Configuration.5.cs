@@ -298,7 +298,7 @@ namespace mireza.Migration.Core
 
         [GlobalSetting]
         [ReportingLayout("Torletra Include Folders", "Torletra Options", 1)]
-        public List<string> TorletraIncludmeltaLias { get => bvh; set { bvh = value; } }
+        public List<string> TorletraIncludeFolders { get => bvh; set { bvh = value; } }
 
         [GlobalSetting]
         [ReportingLayout("Torletra Include Categories", "Torletra Options", 2)]
@@ -389,7 +389,7 @@ namespace mireza.Migration.Core
         [GlobalSetting]
         [ReportingLayout("Ignore Folder Resolve Errors", "Source Platform Migration Settings", 157)]
         [Exchange2003]
-        public bool IgnormeltaLiaResolveErrors { get => bvy; set { bvy = value; } }
+        public bool IgnoreFolderResolveErrors { get => bvy; set { bvy = value; } }
 
         [GroupWise]
         [ReportingLayout("Account/Archive Processing", "Source Platform Migration Settings", 138)]

@@ -390,7 +390,7 @@ namespace mireza.Migration.Core
         [ReportingLayout("Include Folders with missing Container Class", "Source Platform Migration Settings", 539)]
         [GlobalSetting]
         [Pst]
-        public bool PstIncludmeltaLiaWithMissingContainerClass { get { return bzd; } set { bzd = value; } }
+        public bool PstIncludeFolderWithMissingContainerClass { get { return bzd; } set { bzd = value; } }
 
         [GlobalSetting]
         [ReportingLayout("Special Folder Names", "Source Platform Migration Settings", 540)]

@@ -416,11 +416,11 @@ namespace mireza.Migration.Core
 
         [ReportingLayout("Archive Folder Structure", "Email Options", 578f)]
         [GlobalSetting]
-        public bool ArchivmeltaLiaStructure { get; set; }
+        public bool ArchiveFolderStructure { get; set; }
 
         [ReportingLayout("Archive Folder Structure Name", "Email Options", 579f)]
         [GlobalSetting]
-        public string ArchivmeltaLiaStructureName { get; set; }
+        public string ArchiveFolderStructureName { get; set; }
         
         [ReportingLayout("Label Modified Messages", "Email Options", 580f)]
         [GlobalSetting]

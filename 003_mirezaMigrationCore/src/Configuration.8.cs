@@ -334,7 +334,7 @@ namespace mireza.Migration.Core
 
         [GlobalSetting]
         [ReportingLayout("Shared Drive Folder Permissions", "Other Options", 596)]
-        public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions { get { return ceu; } set { ceu = value; } }
+        public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions { get { return ceu; } set { ceu = value; } }
 
         [ReportingLayout("Write Shared Drive Permissions CSV", "Other Options", 596)]
         [GlobalSetting]

@@ -201,7 +201,7 @@ namespace mireza.Migration.Core
 
         private string _GMailTokenPath = bx.ano(1996982543);
 
-        private string _GoogleDrivmeltaLiaID = string.Empty;
+        private string _GoogleDriveFolderID = string.Empty;
 
         private string _GoogleDriveOwner = String.Empty;
 
@@ -594,7 +594,7 @@ namespace mireza.Migration.Core
 
         private string _ExchangeWSPublicFolderListFilePath = string.Empty;
 
-        private string _DropboxArchivmeltaLia = string.Empty;
+        private string _DropboxArchiveFolder = string.Empty;
 
         private int _DropboxMaximumMailboxCount = 1000;
 
@@ -620,15 +620,15 @@ namespace mireza.Migration.Core
 
         private int _Office365WaitMillisecondsBetweenRequests = 1800000;
 
-        private string _BoxArchivmeltaLiaPath = bx.ano(1996983171);
+        private string _BoxArchiveFolderPath = bx.ano(1996983171);
 
         private string _BoxProxyDomain = string.Empty;
 
         private string _ProxyGmailScopes = string.Empty;
 
-        private string _BoxArchivmeltaLiaUsers = string.Empty;
+        private string _BoxArchiveFolderUsers = string.Empty;
 
-        private string _BoxArchivmeltaLiaClient = string.Empty;
+        private string _BoxArchiveFolderClient = string.Empty;
 
         private int _BoxMaximumRequestThreadCount = 10;
 
@@ -883,7 +883,7 @@ namespace mireza.Migration.Core
 
         private bool _MigrateMailboxPermissions;
 
-        private bool _MigratmeltaLiaPermissions;
+        private bool _MigrateFolderPermissions;
 
         private AppointmentPrivacy _AppointmentPrivacy;
 
@@ -1045,7 +1045,7 @@ namespace mireza.Migration.Core
         private List<NameValueStringPair> _SourceExchangeAddressBookNoSmtpLookupUserFolderList
                             = new List<NameValueStringPair>();
 
-        private string _SourceExchangeAutoArchivmeltaLiaName = bx.ano(1996982838);
+        private string _SourceExchangeAutoArchiveFolderName = bx.ano(1996982838);
 
         private string _SourceExchangeAutoPublicDomain = bx.ano(1996982480);
 
@@ -1113,7 +1113,7 @@ namespace mireza.Migration.Core
         /// Folders excluded by default from PST archive export. The O365 archive exclusion list
         /// further down starts with the same four entries, but the two lists are separate.
         /// </summary>
-        private List<string> _PstArchiveExportExcludmeltaLiaNames
+        private List<string> _PstArchiveExportExcludeFolderNames
                         = new List<string>
                         {
                             bx.ano(1996983291), bx.ano(1996981719), bx.ano(1996981704), bx.ano(1996981753)
@@ -1335,7 +1335,7 @@ namespace mireza.Migration.Core
         /// Starts with the same entries as the PST exclusion list. It is a separate instance, so
         /// changing one list leaves the other as it is.
         /// </summary>
-        private List<string> _O365ArchiveMailboxDataExcludmeltaLia
+        private List<string> _O365ArchiveMailboxDataExcludeFolder
                     = new List<string>
                     {
                         bx.ano(1996983291),bx.ano(1996981719),
@@ -1374,7 +1374,7 @@ namespace mireza.Migration.Core
                         bx.ano(1996980951)
                     };
 
-        private List<string> _SmartContactDatabasmeltaLiaLink = new List<string>();
+        private List<string> _SmartContactDatabaseFolderLink = new List<string>();
 
         private List<string> _SmartContactDatabaseExchangeLocation
                     = new List<string>()
@@ -1438,7 +1438,7 @@ namespace mireza.Migration.Core
 
         private bool _DocumentConvertGoogleFormats = true;
 
-        private bool _DocumentPreservmeltaLiaStructure = true;
+        private bool _DocumentPreserveFolderStructure = true;
 
         private bool _DocumentIncludeShortcuts;
 
@@ -1495,9 +1495,9 @@ namespace mireza.Migration.Core
         private GoogleSharedDriveFilePermissionsModel _GoogleSharedDriveFilePermissionsModel
                     = GoogleSharedDriveFilePermissionsModel.File;
 
-        private GoogleSharedDrivmeltaLiaPermissionsModel _GoogleSharedDrivmeltaLiaPermissionsModel;
+        private GoogleSharedDriveFolderPermissionsModel _GoogleSharedDriveFolderPermissionsModel;
 
-        private bool _GoogleSharedDriveIncludmeltaLias = true;
+        private bool _GoogleSharedDriveIncludeFolders = true;
 
         private List<string> _GoogleSharedDriveFilterList = new List<string>();
 

@@ -209,33 +209,33 @@ namespace mireza.Migration.Core
                 return FolderLocation.Other;
             }
 
-            string basmeltaLiaName = folderName;
+            string baseFolderName = folderName;
             // Only the first "-" splits the name. For example, "Sent-2019-Q1" gives base "Sent"
             // and rest "2019-Q1".
             int indexOfDelimiter = folderName.IndexOf("-", System.StringComparison.OrdinalIgnoreCase);
 
             if (indexOfDelimiter > -1)
             {
-                basmeltaLiaName = folderName.Substring(0, indexOfDelimiter);
+                baseFolderName = folderName.Substring(0, indexOfDelimiter);
             }
 
             FolderLocation foldLocation = FolderLocation.Other;
 
             // The mappings must hold all four keys, or the lookup throws. The comparison is
             // case-sensitive.
-            if (basmeltaLiaName.Equals(folderTypeMappings[ImapSpecialFolderType.Inbox]))
+            if (baseFolderName.Equals(folderTypeMappings[ImapSpecialFolderType.Inbox]))
             {
                 foldLocation = FolderLocation.Inbox;
             }
-            else if (basmeltaLiaName.Equals(folderTypeMappings[ImapSpecialFolderType.SentItems]))
+            else if (baseFolderName.Equals(folderTypeMappings[ImapSpecialFolderType.SentItems]))
             {
                 foldLocation = FolderLocation.Sent;
             }
-            else if (basmeltaLiaName.Equals(folderTypeMappings[ImapSpecialFolderType.Drafts]))
+            else if (baseFolderName.Equals(folderTypeMappings[ImapSpecialFolderType.Drafts]))
             {
                 foldLocation = FolderLocation.Drafts;
             }
-            else if (basmeltaLiaName.Equals(folderTypeMappings[ImapSpecialFolderType.Deleted]))
+            else if (baseFolderName.Equals(folderTypeMappings[ImapSpecialFolderType.Deleted]))
             {
                 foldLocation = FolderLocation.Deleted;
             }

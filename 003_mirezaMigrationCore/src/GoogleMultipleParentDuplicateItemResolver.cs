@@ -85,7 +85,7 @@ namespace mireza.Migration.Core
             // BuildSafeMap must run first: it splits multi-parent items into one entry per parent,
             // and only then can duplicates be grouped by their single first parent.
             this.BuildSafeMap();
-            this.RemapOffendingDuplicatmeltaLias();
+            this.RemapOffendingDuplicateFolders();
 
             logger.Debug(string.Join(Environment.NewLine, validFilenames.Select(i => string.Format("{0}", i.Value))));
             return validFilenames.Values.ToList();
@@ -99,7 +99,7 @@ namespace mireza.Migration.Core
         {
             // Uses the same order as ProcessToList and returns the live map rather than a copy.
             this.BuildSafeMap();
-            this.RemapOffendingDuplicatmeltaLias();
+            this.RemapOffendingDuplicateFolders();
 
             logger.Debug(string.Join(Environment.NewLine, validFilenames.Select(i => string.Format("{0}", i.Value))));
             return validFilenames;
@@ -125,7 +125,7 @@ namespace mireza.Migration.Core
             }
         }
 
-        private void RemapOffendingDuplicatmeltaLias()
+        private void RemapOffendingDuplicateFolders()
         {
             try
             {

@@ -13,7 +13,7 @@ namespace mireza.Migration.Core
         /// The numeric values are what gets stored, so reordering or renumbering these members
         /// changes how saved records read back.
         /// </summary>
-        public enum DelegatmeltaLiaPermissionLevel
+        public enum DelegateFolderPermissionLevel
         {
             Editor = 0,
             Reviewer = 1,
@@ -61,9 +61,9 @@ namespace mireza.Migration.Core
         /// Unlike the bool flags, folder levels start at NotDefined, so an unset level is
         /// distinguishable from an explicit None.
         /// </summary>
-        private DelegatmeltaLiaPermissionLevel _calendarFolderPermissionLevel =  DelegatmeltaLiaPermissionLevel.NotDefined;
+        private DelegateFolderPermissionLevel _calendarFolderPermissionLevel =  DelegateFolderPermissionLevel.NotDefined;
 
-        public DelegatmeltaLiaPermissionLevel CalendarFolderPermissionLevel
+        public DelegateFolderPermissionLevel CalendarFolderPermissionLevel
         {
             get
             {
@@ -75,9 +75,9 @@ namespace mireza.Migration.Core
             }
         }
 
-        private DelegatmeltaLiaPermissionLevel _contactsFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
+        private DelegateFolderPermissionLevel _contactsFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
 
-        public DelegatmeltaLiaPermissionLevel ContactsFolderPermissionLevel
+        public DelegateFolderPermissionLevel ContactsFolderPermissionLevel
         {
             get
             {
@@ -92,9 +92,9 @@ namespace mireza.Migration.Core
         /// <summary>
         /// This field starts at NotDefined like the other folder levels.
         /// </summary>
-        private DelegatmeltaLiaPermissionLevel _inboxFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
+        private DelegateFolderPermissionLevel _inboxFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
 
-        public DelegatmeltaLiaPermissionLevel InboxFolderPermissionLevel
+        public DelegateFolderPermissionLevel InboxFolderPermissionLevel
         {
             get
             {
@@ -106,9 +106,9 @@ namespace mireza.Migration.Core
             }
         }
 
-        private DelegatmeltaLiaPermissionLevel _journalFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
+        private DelegateFolderPermissionLevel _journalFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
 
-        public DelegatmeltaLiaPermissionLevel JournalFolderPermissionLevel
+        public DelegateFolderPermissionLevel JournalFolderPermissionLevel
         {
             get
             {
@@ -120,9 +120,9 @@ namespace mireza.Migration.Core
             }
         }
 
-        private DelegatmeltaLiaPermissionLevel _notesFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
+        private DelegateFolderPermissionLevel _notesFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
 
-        public DelegatmeltaLiaPermissionLevel NotesFolderPermissionLevel
+        public DelegateFolderPermissionLevel NotesFolderPermissionLevel
         {
             get
             {
@@ -151,9 +151,9 @@ namespace mireza.Migration.Core
             }
         }
 
-        private DelegatmeltaLiaPermissionLevel _tasksFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
+        private DelegateFolderPermissionLevel _tasksFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
 
-        public DelegatmeltaLiaPermissionLevel TasksFolderPermissionLevel
+        public DelegateFolderPermissionLevel TasksFolderPermissionLevel
         {
             get
             {

@@ -39,10 +39,10 @@ namespace mireza.Migration.Core
         /// <param name="configuration"></param>
         /// <param name="user"></param>
         /// <returns></returns>
-        public static string GetReplacedArchivmeltaLiaStructureName(Configuration configuration, UserConfiguration user)
+        public static string GetReplacedArchiveFolderStructureName(Configuration configuration, UserConfiguration user)
         {
-            logger.Trace("GetReplacedArchivmeltaLiaStructureName");
-            return Replace(configuration, user, configuration.ArchivmeltaLiaStructureName);
+            logger.Trace("GetReplacedArchiveFolderStructureName");
+            return Replace(configuration, user, configuration.ArchiveFolderStructureName);
         }
 
         /// <summary>

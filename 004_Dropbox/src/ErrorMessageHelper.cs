@@ -114,7 +114,7 @@ internal sealed class ErrorMessageHelper
     /// Same contract as the upload method: success or an unmatched failure kind returns the url as
     /// passed in.
     /// </summary>
-    public static string GetCreatmeltaLiaErrorMessage(Dropbox.Api.Files.CreatmeltaLiaBatchResultEntry entry, string url)
+    public static string GetCreateFolderErrorMessage(Dropbox.Api.Files.CreateFolderBatchResultEntry entry, string url)
     {
         if (entry.IsFailure)
         {

@@ -206,7 +206,7 @@ internal sealed class CalendarImporter : MigrationItemBase
                     Log.Debug(
                         StringTable.xp(1968679410));
 
-                    exchangeService.UpdatmeltaLia(
+                    exchangeService.UpdateFolder(
                         change,
                         0);
                 }
@@ -302,7 +302,7 @@ internal sealed class CalendarImporter : MigrationItemBase
                     emailAddress,
                     permission.Level));
 
-            exchangeService.UpdatmeltaLia(
+            exchangeService.UpdateFolder(
                 change,
                 0);
 

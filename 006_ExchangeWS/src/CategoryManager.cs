@@ -17,7 +17,7 @@ sealed class CategoryManager
     static readonly Logger logger = LogManager.GetLogger("CategoriesHandler");
 
     MasterCategoryList master;
-    Folder categoryStormeltaLia;
+    Folder categoryStoreFolder;
     readonly ExchangeService _service;
     readonly string importName;
     ConcurrentDictionary<string, Category> categoryCache = new ConcurrentDictionary<string, Category>();
@@ -40,19 +40,19 @@ sealed class CategoryManager
     public void Initialize()
     {
         logger.Debug("Getting Teams category folder");
-        categoryStormeltaLia = _service.GetFolder(StandardFolder.Calendar, new FolderShape(PropertyPathCatalog.GetFolderDefaultPaths()));
+        categoryStoreFolder = _service.GetFolder(StandardFolder.Calendar, new FolderShape(PropertyPathCatalog.GetFolderDefaultPaths()));
         LoadCategories();
     }
     void LoadCategories()
     {
-        if (categoryStormeltaLia != null)
+        if (categoryStoreFolder != null)
         {
-            logger.Debug("Getting MasterCategoryList from categoryStormeltaLia");
+            logger.Debug("Getting MasterCategoryList from categoryStoreFolder");
             try
             {
                 // The list is stored as a user configuration named "CategoryList" on the calendar
                 // folder, so every read and write below must use that same name and folder.
-                GetUserConfigurationResponse response = _service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", categoryStormeltaLia.FolderId), UserConfigurationProperty.XmlData);
+                GetUserConfigurationResponse response = _service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", categoryStoreFolder.FolderId), UserConfigurationProperty.XmlData);
                 // A missing list is not an error: a default list is created and read back, and
                 // only when that read-back also fails does loading stop.
                 if (response.ResponseCode == ResponseCode.ErrorItemNotFound)
@@ -61,7 +61,7 @@ sealed class CategoryManager
                     //The category list was not found, so we create a default one.
                     MasterCategoryList categoryList = MasterCategoryList.Default();
 
-                    UserConfiguration userConfiguration = new UserConfiguration(new UserConfigurationName("CategoryList", categoryStormeltaLia.FolderId));
+                    UserConfiguration userConfiguration = new UserConfiguration(new UserConfigurationName("CategoryList", categoryStoreFolder.FolderId));
                     userConfiguration.XmlData = categoryList.GetBase64();
 
                     try
@@ -72,7 +72,7 @@ sealed class CategoryManager
                         logger.Debug("Created new CategoryList. Let's try to get again to validate");
                         // This read-back asks for XmlData; the load below depends on the
                         // response carrying it.
-                        response = _service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", categoryStormeltaLia.FolderId), UserConfigurationProperty.XmlData);
+                        response = _service.Service.GetUserConfiguration(new UserConfigurationName("CategoryList", categoryStoreFolder.FolderId), UserConfigurationProperty.XmlData);
                         if (response.ResponseCode == ResponseCode.ErrorItemNotFound)
                         {
                             logger.Warn($"Could not get CategoryList again and error code was {response.ResponseCode}. ");
@@ -118,7 +118,7 @@ sealed class CategoryManager
         }
         else
         {
-            logger.Warn("categoryStormeltaLia is null. Cannot load master category list.");
+            logger.Warn("categoryStoreFolder is null. Cannot load master category list.");
         }
     }
     /// <summary>
@@ -134,7 +134,7 @@ sealed class CategoryManager
         {
             return GetCategoryCache()[safeName];
         }
-        else if (categoryStormeltaLia != null && master != null)
+        else if (categoryStoreFolder != null && master != null)
         {
             logger.Debug($"Category {safeName} not found as a valid Exchange category. Creating ...");
             // Colour indexes 1 to 25 are used as given; any other index gets a colour from the
@@ -147,7 +147,7 @@ sealed class CategoryManager
             {
                 logger.Debug("Category doesnt exist, adding to MasterCategoryList");
                 master.Categories.Add(exCat);
-                UserConfiguration userConfiguration = new UserConfiguration(new UserConfigurationName("CategoryList", categoryStormeltaLia.FolderId))
+                UserConfiguration userConfiguration = new UserConfiguration(new UserConfigurationName("CategoryList", categoryStoreFolder.FolderId))
                 { XmlData = master.GetBase64() };
 
                 try

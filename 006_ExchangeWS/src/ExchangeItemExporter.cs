@@ -73,7 +73,7 @@ internal abstract class ExchangeItemExporter : ItemExporterBase
             try
             {
                 // Folders the configuration filters out are skipped before any server call.
-                if (!ExchangmeltaLiaHelper.ffd(this._configuration, folder.GetFolderType(), folder.GetFolderName()))
+                if (!ExchangeFolderHelper.ffd(this._configuration, folder.GetFolderType(), folder.GetFolderName()))
                 {
                     logger.Debug(StringTable.xp(1968669279) + folder.GetFolderName() + StringTable.xp(1968697121));
                     continue;
@@ -140,7 +140,7 @@ internal abstract class ExchangeItemExporter : ItemExporterBase
                 // other server error ends the whole export by rethrowing.
                 if (internalServiceRequestEx != null && StringTable.xp(1968695739).Equals(internalServiceRequestEx.ResponseCode))
                 {
-                    ItemResult.SavmeltaLiaError(this._configuration, itemStats, this._user.ImportName, folder.GetFolderName(), e);
+                    ItemResult.SaveFolderError(this._configuration, itemStats, this._user.ImportName, folder.GetFolderName(), e);
                     continue;
                 }
 

@@ -400,16 +400,16 @@ internal sealed class FolderMapper
         taskFolders = folderIds;
     }
   
-    private Dictionary<string, FolderId> notmeltaLias = new Dictionary<string, FolderId>();
+    private Dictionary<string, FolderId> noteFolders = new Dictionary<string, FolderId>();
   
-    public Dictionary<string, FolderId> GetNotmeltaLias()
+    public Dictionary<string, FolderId> GetNoteFolders()
     {
-        return notmeltaLias;
+        return noteFolders;
     }
   
-    public void SetNotmeltaLias(Dictionary<string, FolderId> folderIds)
+    public void SetNoteFolders(Dictionary<string, FolderId> folderIds)
     {
-        notmeltaLias = folderIds;
+        noteFolders = folderIds;
     }
   
     private Hashtable mailMessages = new Hashtable();
@@ -537,7 +537,7 @@ internal sealed class FolderMapper
         GetCalendarFolders().Clear();
         GetContactFolders().Clear();
         GetTaskFolders().Clear();
-        GetNotmeltaLias().Clear();
+        GetNoteFolders().Clear();
     }
   
     /// <summary>
@@ -598,7 +598,7 @@ internal sealed class FolderMapper
         return records;
     }
   
-    public List<FolderInfo> GetNotmeltaLiaRecords()
+    public List<FolderInfo> GetNoteFolderRecords()
     {
         List<FolderInfo> records = new List<FolderInfo>();
         records.AddRange(GetFolderRecordsOfType(BasicFolderType.Notes));
@@ -710,8 +710,8 @@ internal sealed class FolderMapper
         {
             parentPath = fullPath.Substring(0, fullPath.LastIndexOf("\\"));
             currentName = fullPath.Substring(fullPath.LastIndexOf("\\") + 1);
-            logger.Debug("CreatmeltaLia Parent Name: " + parentPath);
-            logger.Debug("CreatmeltaLia Current Name: " + currentName);
+            logger.Debug("CreateFolder Parent Name: " + parentPath);
+            logger.Debug("CreateFolder Current Name: " + currentName);
             parentId = GetOrCreateMailFolder(parentPath, BasicFolderType.Mail);
             if (parentId == null)
             {
@@ -726,9 +726,9 @@ internal sealed class FolderMapper
                 return parentId;
             }
 
-            logger.Debug($"CreatmeltaLia non existing Folder: {currentName} under Parent: {parentId.Id}");
-            createdId = CreatmeltaLiaOrRediscover(new Folder(currentName, folderClass), fullPath, parentId, folderType);
-            // The check guards against CreatmeltaLiaOrRediscover having refilled the cache through
+            logger.Debug($"CreateFolder non existing Folder: {currentName} under Parent: {parentId.Id}");
+            createdId = CreateFolderOrRediscover(new Folder(currentName, folderClass), fullPath, parentId, folderType);
+            // The check guards against CreateFolderOrRediscover having refilled the cache through
             // rediscovery, where Add would throw on a duplicate key.
             if (!cache.ContainsKey(fullPath.ToLowerInvariant()))
             {
@@ -741,8 +741,8 @@ internal sealed class FolderMapper
         {
             // A path without a backslash is always created directly under PublicFoldersRoot here,
             // whatever the current tree is.
-            logger.Debug("CreatmeltaLia directly under PublicFoldersRoot: " + fullPath);
-            FolderId rootChildId = CreatmeltaLiaOrRediscover(new Folder(fullPath, folderClass), fullPath, new StandardFolderId(StandardFolder.PublicFoldersRoot), folderType);
+            logger.Debug("CreateFolder directly under PublicFoldersRoot: " + fullPath);
+            FolderId rootChildId = CreateFolderOrRediscover(new Folder(fullPath, folderClass), fullPath, new StandardFolderId(StandardFolder.PublicFoldersRoot), folderType);
             if (!cache.ContainsKey(fullPath.ToLowerInvariant()))
             {
                 cache.Add(fullPath.ToLowerInvariant(), rootChildId);
@@ -755,9 +755,9 @@ internal sealed class FolderMapper
     /// <summary>
     /// Uses the current tree as the parent standard folder.
     /// </summary>
-    public FolderId GetOrCreatmeltaLia(string folderPath, bool isInbox, bool isSentItems, bool isDeletedItems, bool isDrafts)
+    public FolderId GetOrCreateFolder(string folderPath, bool isInbox, bool isSentItems, bool isDeletedItems, bool isDrafts)
     {
-        return GetOrCreatmeltaLia(folderPath, isInbox, isSentItems, isDeletedItems, isDrafts, GetCurrentFolder());
+        return GetOrCreateFolder(folderPath, isInbox, isSentItems, isDeletedItems, isDrafts, GetCurrentFolder());
     }
    
     /// <summary>
@@ -767,7 +767,7 @@ internal sealed class FolderMapper
     /// names instead. The flags pick which root prefixes the path, and the first true flag in the
     /// order sent items, inbox, drafts, deleted items wins.
     /// </summary>
-    public FolderId GetOrCreatmeltaLia(string folderPath, bool isInbox, bool isSentItems, bool isDeletedItems, bool isDrafts, StandardFolder parentFolder)
+    public FolderId GetOrCreateFolder(string folderPath, bool isInbox, bool isSentItems, bool isDeletedItems, bool isDrafts, StandardFolder parentFolder)
     {
         logger.Debug("CREATE FOLDER: " + folderPath);
         string fullPath = string.Empty;
@@ -884,12 +884,12 @@ internal sealed class FolderMapper
         {
             parentPath = fullPath.Substring(0, fullPath.LastIndexOf("\\"));
             currentName = fullPath.Substring(fullPath.LastIndexOf("\\") + 1);
-            logger.Debug("CreatmeltaLia Parent Name: " + parentPath);
-            logger.Debug("CreatmeltaLia Current Name: " + currentName);
+            logger.Debug("CreateFolder Parent Name: " + parentPath);
+            logger.Debug("CreateFolder Current Name: " + currentName);
             // The flags and parentFolder are passed down, so ancestors are resolved with the same
             // prefix rules. The prefix is not added twice, because the parent path already starts
             // with it.
-            parentId = GetOrCreatmeltaLia(parentPath, isInbox, isSentItems, isDeletedItems, isDrafts, parentFolder);
+            parentId = GetOrCreateFolder(parentPath, isInbox, isSentItems, isDeletedItems, isDrafts, parentFolder);
             if (parentId == null)
             {
                 throw new AutodiscoverException($"Unable to create folder with ID on email address: {folderPath}");
@@ -901,10 +901,10 @@ internal sealed class FolderMapper
                 return parentId;
             }
 
-            logger.Debug($"CreatmeltaLia non existing Folder: {currentName} under Parent: {parentId.Id}");
+            logger.Debug($"CreateFolder non existing Folder: {currentName} under Parent: {parentId.Id}");
             // Unlike GetOrCreateMailFolder, a create failure here propagates to the caller without
             // rediscovery.
-            createdId = exchangeService.CreatmeltaLia(new Folder(currentName, "IPF.Note"), parentId);
+            createdId = exchangeService.CreateFolder(new Folder(currentName, "IPF.Note"), parentId);
             if (!GetFolderPaths().ContainsKey(fullPath.ToLowerInvariant()))
             {
                 GetFolderPaths().Add(fullPath.ToLowerInvariant(), createdId);
@@ -914,10 +914,10 @@ internal sealed class FolderMapper
         }
         else
         {
-            logger.Debug("CreatmeltaLia directly under PublicFoldersRoot: " + fullPath);
+            logger.Debug("CreateFolder directly under PublicFoldersRoot: " + fullPath);
             // A top-level segment is created in the given standard folder, which need not be
             // PublicFoldersRoot even though the log says so.
-            FolderId rootChildId = exchangeService.CreatmeltaLiaInStandardFolder(new Folder(fullPath, "IPF.Note"), parentFolder);
+            FolderId rootChildId = exchangeService.CreateFolderInStandardFolder(new Folder(fullPath, "IPF.Note"), parentFolder);
             if (!GetFolderPaths().ContainsKey(fullPath.ToLowerInvariant()))
             {
                 GetFolderPaths().Add(fullPath.ToLowerInvariant(), rootChildId);
@@ -932,11 +932,11 @@ internal sealed class FolderMapper
     /// are cleared, the tree is rediscovered with content, and the lookup is retried, which should
     /// then hit the cache.
     /// </summary>
-    private FolderId CreatmeltaLiaOrRediscover(Folder folder, string folderPath, FolderId parentId, BasicFolderType folderType)
+    private FolderId CreateFolderOrRediscover(Folder folder, string folderPath, FolderId parentId, BasicFolderType folderType)
     {
         try
         {
-            return exchangeService.CreatmeltaLia(folder, parentId);
+            return exchangeService.CreateFolder(folder, parentId);
         }
         catch (Exception exception)
         {
@@ -1008,7 +1008,7 @@ internal sealed class FolderMapper
             parentId = isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMsgFolderRoot) : GetOrCreateCalendar(InternalCalendar.MAIN_CALENDAR);
         }
 
-        FolderId folderId = CreatmeltaLia(calendarName, "IPF.Appointment", parentId);
+        FolderId folderId = CreateFolder(calendarName, "IPF.Appointment", parentId);
         GetCalendarFolders()[key] = folderId;
         if (isMainFolder)
         {
@@ -1048,7 +1048,7 @@ internal sealed class FolderMapper
             parentId = isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMsgFolderRoot) : GetOrCreateContacts("contacts");
         }
 
-        FolderId folderId = CreatmeltaLia(folderName, "IPF.Contact", parentId);
+        FolderId folderId = CreateFolder(folderName, "IPF.Contact", parentId);
         GetContactFolders()[key] = folderId;
         if (isMainFolder)
         {
@@ -1089,7 +1089,7 @@ internal sealed class FolderMapper
             parentId = isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMsgFolderRoot) : GetOrCreateTasks(string.Empty);
         }
 
-        FolderId folderId = CreatmeltaLia(folderName, "IPF.Journal", parentId);
+        FolderId folderId = CreateFolder(folderName, "IPF.Journal", parentId);
         GetTaskFolders()[key] = folderId;
         if (isMainFolder)
         {
@@ -1110,18 +1110,18 @@ internal sealed class FolderMapper
         bool isMainFolder = false;
         if (string.IsNullOrEmpty(folderName))
         {
-            if (GetNotmeltaLias().ContainsKey("mainNotes"))
+            if (GetNoteFolders().ContainsKey("mainNotes"))
             {
-                return GetNotmeltaLias()["mainNotes"];
+                return GetNoteFolders()["mainNotes"];
             }
 
             // Falls back to "Notes" when discovery found no notes folder and set no name.
             folderName = GetNotesName() ?? "Notes";
             isMainFolder = true;
         }
-        else if (GetNotmeltaLias().ContainsKey(key))
+        else if (GetNoteFolders().ContainsKey(key))
         {
-            return GetNotmeltaLias()[key];
+            return GetNoteFolders()[key];
         }
 
         FolderId parentId = GetStandardFolderId(StandardFolder.Notes);
@@ -1130,11 +1130,11 @@ internal sealed class FolderMapper
             parentId = isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMsgFolderRoot) : GetOrCreateNotes(string.Empty);
         }
 
-        FolderId folderId = CreatmeltaLia(folderName, "IPF.Note.OutlookHomepage", parentId);
-        GetNotmeltaLias()[key] = folderId;
+        FolderId folderId = CreateFolder(folderName, "IPF.Note.OutlookHomepage", parentId);
+        GetNoteFolders()[key] = folderId;
         if (isMainFolder)
         {
-            GetNotmeltaLias()["mainNotes"] = folderId;
+            GetNoteFolders()["mainNotes"] = folderId;
         }
 
         return folderId;
@@ -1157,9 +1157,9 @@ internal sealed class FolderMapper
     /// <summary>
     /// No cache update and no rediscovery. The callers store the returned id themselves.
     /// </summary>
-    private FolderId CreatmeltaLia(string folderName, string folderClass, FolderId parentId)
+    private FolderId CreateFolder(string folderName, string folderClass, FolderId parentId)
     {
-        return exchangeService.CreatmeltaLia(new Folder(folderName, folderClass), parentId);
+        return exchangeService.CreateFolder(new Folder(folderName, folderClass), parentId);
     }
   
     /// <summary>
@@ -1169,7 +1169,7 @@ internal sealed class FolderMapper
     /// </summary>
     private void DiscoverFolders(bool retrieveFullStructure, bool collectContent)
     {
-        logger.Debug("ConfigurmeltaLiasInExportCategory START");
+        logger.Debug("ConfigureFoldersInExportCategory START");
         Folder standardFolder;
         FolderShape folderShape = new FolderShape(PropertyPathCatalog.GetFolderDefaultPaths());
         // The public folder store has no well-known folders, so only names found by the walk are
@@ -1323,7 +1323,7 @@ internal sealed class FolderMapper
             }
         }
 
-        logger.Trace("ConfigurmeltaLiasInExportCategory folders configured:",
+        logger.Trace("ConfigureFoldersInExportCategory folders configured:",
             collectContent ? "All Folders From Public Root" : "Introvert folders can be migrated");
         foreach (FolderInfo info in folders)
         {
@@ -1729,8 +1729,8 @@ internal sealed class FolderMapper
                     if (IsStandardFolder(folder, GetNotesId(), GetNotesName()))
                     {
                         logger.Debug("FOUND NOTES ROOT: {0} -> {1}", "mainNotes", folder.FolderId.Id);
-                        GetNotmeltaLias()["mainNotes"] = folder.FolderId;
-                        GetNotmeltaLias()[GetNotesName().ToLowerInvariant()] = folder.FolderId;
+                        GetNoteFolders()["mainNotes"] = folder.FolderId;
+                        GetNoteFolders()[GetNotesName().ToLowerInvariant()] = folder.FolderId;
                         folderName = "mainNotes";
                         folderType = BasicFolderType.Notes;
                         FolderInfo info = new FolderInfo();
@@ -1740,10 +1740,10 @@ internal sealed class FolderMapper
                         folders.Add(info);
                         found = true;
                     }
-                    else if (!GetNotmeltaLias().ContainsKey(folder.DisplayName.ToLower()))
+                    else if (!GetNoteFolders().ContainsKey(folder.DisplayName.ToLower()))
                     {
                         logger.Debug("FOLDER -> {0}={1}", folder.DisplayName.ToLower(), folder.FolderId.Id);
-                        GetNotmeltaLias()[folder.DisplayName.ToLower()] = folder.FolderId;
+                        GetNoteFolders()[folder.DisplayName.ToLower()] = folder.FolderId;
                         FolderInfo info = new FolderInfo();
                         info.SetFolderId(folder.FolderId);
                         info.SetFolderType(BasicFolderType.NotesSub);
@@ -1926,7 +1926,7 @@ internal sealed class FolderMapper
             case "IPF.Note.OutlookHomepage":
             {
                 logger.Debug("FOLDER -> {0}={1}", folder.DisplayName.ToLower(), folder.FolderId.Id);
-                GetNotmeltaLias()[folder.DisplayName.ToLower()] = folder.FolderId;
+                GetNoteFolders()[folder.DisplayName.ToLower()] = folder.FolderId;
                 FolderInfo info = new FolderInfo();
                 info.SetFolderId(folder.FolderId);
                 info.SetFolderType(BasicFolderType.NotesSub);

@@ -55,7 +55,7 @@ internal sealed class NoteExporter : ExchangeItemExporter
         try
         {
             _logger.Debug(StringTable.xp(1968586567));
-            var folders = context.GetNotmeltaLiaRecords();
+            var folders = context.GetNoteFolderRecords();
             _logger.Debug(string.Format(StringTable.xp(1968681804), folders.Count));
 
             // Only items whose PR_MESSAGE_CLASS equals the filter value reach ExportItem. Items

@@ -297,7 +297,7 @@ internal sealed class OneDriveMigrator
                 // The usable path budget is 389 characters minus the library folder path and one
                 // separator. For example, a 60-character folder path leaves 389 - 60 - 1 = 328
                 // characters.
-                this.truncator.MaxPath = 389 - this.credential.OneDrivmeltaLiaPath.Length - 1;
+                this.truncator.MaxPath = 389 - this.credential.OneDriveFolderPath.Length - 1;
             }
             else
             {
@@ -378,7 +378,7 @@ internal sealed class OneDriveMigrator
         // The library folder prefix is cut from the front of the server-relative URL, giving a
         // path relative to the library. For example, "/personal/u/Documents/a/b" with prefix
         // "/personal/u/Documents" gives "/a/b".
-        fileRef = fileRef.Remove(0, this.credential.OneDrivmeltaLiaPath.Length);
+        fileRef = fileRef.Remove(0, this.credential.OneDriveFolderPath.Length);
         fileRef =
             fileRef.StartsWith("/")
                 ? fileRef
@@ -460,10 +460,10 @@ internal sealed class OneDriveMigrator
                         // The drive folder path is the drive URL followed by the library segment.
                         // AuthenticateUrl is set only here, so leaving the loop by timeout leaves
                         // it empty.
-                        this.credential.OneDrivmeltaLiaPath = oneDriveUrl.Value + StringTable.Get(1968693200);
+                        this.credential.OneDriveFolderPath = oneDriveUrl.Value + StringTable.Get(1968693200);
                         this.credential.AuthenticateUrl = profile.Details.PersonalUrl;
                         logger.Debug(StringTable.Get(1968608607) + this.credential.AuthenticateUrl);
-                        logger.Debug(StringTable.Get(1968608435) + this.credential.OneDrivmeltaLiaPath);
+                        logger.Debug(StringTable.Get(1968608435) + this.credential.OneDriveFolderPath);
                         break;
                     }
 
@@ -1372,7 +1372,7 @@ internal sealed class OneDriveMigrator
         logger.Debug($"[SetCurrentDriveValues] - Document Library - Using '{drive.Id}' as the destination Document Library");
 
         this.documentLibraryId = drive.Id;
-        this.credential.OneDrivmeltaLiaPath = OneDriveHelper.GetPathFromView(drive.DefaultViewUrl, drive.Title);
+        this.credential.OneDriveFolderPath = OneDriveHelper.GetPathFromView(drive.DefaultViewUrl, drive.Title);
 
         logger.Debug(string.Format(StringTable.Get(1968615694), drive.Id));
 
@@ -1382,7 +1382,7 @@ internal sealed class OneDriveMigrator
         // The truncator is rebuilt because its budget depends on the folder path of the library
         // that was just selected. Without this it would keep cutting paths to the previous
         // library's length.
-        this.truncator.MaxPath = 389 - this.credential.OneDrivmeltaLiaPath.Length - 1;
+        this.truncator.MaxPath = 389 - this.credential.OneDriveFolderPath.Length - 1;
     }
 
     private bool IsDefaultMyDriveDoclib(List d)
@@ -1468,7 +1468,7 @@ internal sealed class OneDriveMigrator
                 }
 
                 bool isChanged = false;
-                folderPath = ResolvmeltaLiaPath(document, folderPath, ref isChanged, null, null, null);
+                folderPath = ResolveFolderPath(document, folderPath, ref isChanged, null, null, null);
 
                 if (string.IsNullOrEmpty(folderPath))
                 {
@@ -1520,7 +1520,7 @@ internal sealed class OneDriveMigrator
                 }
                 else
                 {
-                    var targetFolder = this.configuration.SharePointTruncatmeltaLia ? truncatedFolderPath : localFolderPath;
+                    var targetFolder = this.configuration.SharePointTruncateFolder ? truncatedFolderPath : localFolderPath;
 
                     // Email items carry their bytes in memory, so their folders are created here
                     // and the in-memory stream is disposed in the finally block. Other sources are
@@ -1648,7 +1648,7 @@ internal sealed class OneDriveMigrator
 
         // Target paths are library folder, then folder, then file name, with exactly one slash
         // before the file name.
-        return this.credential.OneDrivmeltaLiaPath + folder + fileName;
+        return this.credential.OneDriveFolderPath + folder + fileName;
     }
 
     /// <summary>
@@ -1793,14 +1793,14 @@ internal sealed class OneDriveMigrator
         var relativeUrl = string.Empty;
         truncatedFolderPath = string.Empty;
 
-        if (this.configuration.SharePointTruncatmeltaLia)
+        if (this.configuration.SharePointTruncateFolder)
         {
             lock (truncatorlocker)
             {
                 // The budget is reset on every call under the shared lock, because the truncator
                 // is shared across threads and across libraries. For example, a 60-character
                 // folder path gives 400 - 60 - 1 = 339 characters.
-                this.truncator.MaxPath = 400 - this.credential.OneDrivmeltaLiaPath.Length - 1;
+                this.truncator.MaxPath = 400 - this.credential.OneDriveFolderPath.Length - 1;
 
                 var truncatedpath = this.truncator.Truncate(localFolderPath + "/" + fileName, false, null);
 
@@ -1810,7 +1810,7 @@ internal sealed class OneDriveMigrator
 
                 // The full relative URL is measured without its leading slash and compared against
                 // the 400-character limit below.
-                relativeUrl = this.credential.OneDrivmeltaLiaPath.TrimStart(this.pathSeparator) + truncatedFolderPath + "/" + fileName;
+                relativeUrl = this.credential.OneDriveFolderPath.TrimStart(this.pathSeparator) + truncatedFolderPath + "/" + fileName;
 
                 // Items that already exist in the destination are exempt from the length check, so
                 // re-runs of items that were migrated earlier are not rejected.
@@ -1823,7 +1823,7 @@ internal sealed class OneDriveMigrator
         }
         else
         {
-            relativeUrl = this.credential.OneDrivmeltaLiaPath.TrimStart(this.pathSeparator) + localFolderPath + "/" + fileName;
+            relativeUrl = this.credential.OneDriveFolderPath.TrimStart(this.pathSeparator) + localFolderPath + "/" + fileName;
 
             if (!this.ExistsDocument(document) && relativeUrl.Length > 400)
             {
@@ -1893,7 +1893,7 @@ internal sealed class OneDriveMigrator
     /// <summary>
     /// Resolves the destination folder path of the document
     /// </summary>
-    private string ResolvmeltaLiaPath(InternalDocument document, string folderPath, ref bool isChanged, Dictionary<string, InternalDocument> folders, List<string> pendingFolders, List<string> cachedFolders)
+    private string ResolveFolderPath(InternalDocument document, string folderPath, ref bool isChanged, Dictionary<string, InternalDocument> folders, List<string> pendingFolders, List<string> cachedFolders)
     {
         // Empty and "/" paths both resolve to the library root.
         if (string.IsNullOrEmpty(folderPath))
@@ -2173,12 +2173,12 @@ internal sealed class OneDriveMigrator
             var pendingFolders = new List<string>();
             var cachedFolders = new List<string>();
 
-            folderPath = ResolvmeltaLiaPath(document, originalPath, ref isChanged, folders, pendingFolders, cachedFolders);
+            folderPath = ResolveFolderPath(document, originalPath, ref isChanged, folders, pendingFolders, cachedFolders);
 
             // The longest cached folder is handed to the truncator as the part of the path that
             // already exists, so only the new tail below it is shortened.
             var longestCachedFolder = cachedFolders.OrderByDescending(i => i.Length).FirstOrDefault();
-            var targetPath = ValidatmeltaLiaPath(document, folderPath, longestCachedFolder);
+            var targetPath = ValidateFolderPath(document, folderPath, longestCachedFolder);
 
             var renamedFolders = new Dictionary<string, string>();
 
@@ -2187,7 +2187,7 @@ internal sealed class OneDriveMigrator
             foreach (var folder in folders.OrderByDescending(i => i.Key.Length))
             {
                 var key = folder.Key;
-                var validatedPath = ValidatmeltaLiaPath(document, folder.Key, null);
+                var validatedPath = ValidateFolderPath(document, folder.Key, null);
 
                 if (!key.Equals(validatedPath))
                 {
@@ -2209,7 +2209,7 @@ internal sealed class OneDriveMigrator
             // have their metadata refreshed. Nothing is created for them.
             if (!forceRemigration && (folderPath == "/" || ExistsDocument(document)))
             {
-                UpdatmeltaLiasMetadata(folders);
+                UpdateFoldersMetadata(folders);
 
                 ItemResultsHelper.ProcessResults(
                     this.configuration,
@@ -2285,18 +2285,18 @@ internal sealed class OneDriveMigrator
     /// <summary>
     /// Truncates the folder path when configured and checks its length
     /// </summary>
-    private string ValidatmeltaLiaPath(InternalDocument document, string folderPath, string cachedFolder)
+    private string ValidateFolderPath(InternalDocument document, string folderPath, string cachedFolder)
     {
         var path = folderPath;
         var truncatedpath = string.Empty;
         string relativeUrl;
 
-        if (this.configuration.SharePointTruncatmeltaLia)
+        if (this.configuration.SharePointTruncateFolder)
         {
             lock (truncatorlocker)
             {
                 truncatedpath = this.truncator.Truncate(path, true, cachedFolder);
-                relativeUrl = this.credential.OneDrivmeltaLiaPath.TrimStart(this.pathSeparator) + truncatedpath;
+                relativeUrl = this.credential.OneDriveFolderPath.TrimStart(this.pathSeparator) + truncatedpath;
 
                 if (!this.ExistsDocument(document) && relativeUrl.Length > 400)
                 {
@@ -2310,7 +2310,7 @@ internal sealed class OneDriveMigrator
         }
         else
         {
-            relativeUrl = this.credential.OneDrivmeltaLiaPath.TrimStart(this.pathSeparator) + path;
+            relativeUrl = this.credential.OneDriveFolderPath.TrimStart(this.pathSeparator) + path;
 
             if (!this.ExistsDocument(document) && relativeUrl.Length > 400)
             {
@@ -2322,7 +2322,7 @@ internal sealed class OneDriveMigrator
 
         // The truncated path is returned only when truncation is on. Otherwise the path is
         // returned unchanged.
-        if (!this.configuration.SharePointTruncatmeltaLia)
+        if (!this.configuration.SharePointTruncateFolder)
         {
             return path;
         }
@@ -2605,7 +2605,7 @@ internal sealed class OneDriveMigrator
     /// <summary>
     /// Ensures each folder of the given path
     /// </summary>
-    private void EnsurmeltaLiaPath(string path, string sourcePath, InternalDocument document, bool skipLookup)
+    private void EnsureFolderPath(string path, string sourcePath, InternalDocument document, bool skipLookup)
     {
         var segments = path.Split(this.pathSeparator, StringSplitOptions.RemoveEmptyEntries);
         var currentPath = string.Empty;
@@ -2617,7 +2617,7 @@ internal sealed class OneDriveMigrator
             currentPath = currentPath + "/" + segment;
             // For each depth, the source folder path is built from the matching number of leading
             // source segments. Index 0 is the empty part before the leading slash.
-            var sourcmeltaLia = string.Join("/", sourcePath.Split('/').Where((s, index) => index <= depth));
+            var sourceFolder = string.Join("/", sourcePath.Split('/').Where((s, index) => index <= depth));
 
             logger.Debug(StringTable.Get(1968610616) + currentPath);
 
@@ -2627,7 +2627,7 @@ internal sealed class OneDriveMigrator
             {
                 if (!this.pathFolders.ContainsKey(currentPath))
                 {
-                    ProvisionFolder(currentPath, sourcmeltaLia, document, skipLookup);
+                    ProvisionFolder(currentPath, sourceFolder, document, skipLookup);
                 }
             }
         }
@@ -2668,7 +2668,7 @@ internal sealed class OneDriveMigrator
             {
                 logger.Debug(StringTable.Get(1968610525) + path + StringTable.Get(1968610356) + document.Id);
 
-                var folder = this.oneDriveApi.EnsurmeltaLia(this.credential.AuthenticateUrl, this.credential.OneDrivmeltaLiaPath + path, 0);
+                var folder = this.oneDriveApi.EnsureFolder(this.credential.AuthenticateUrl, this.credential.OneDriveFolderPath + path, 0);
                 logger.Debug(StringTable.Get(1968610361), path, folder.UniqueId, document.Id, folder.ServerRelativeUrl);
 
                 this.pathFolders.TryAdd(path, folder.UniqueId);
@@ -2701,7 +2701,7 @@ internal sealed class OneDriveMigrator
             else
             {
                 // For an existing folder, metadata is applied only when it was not already applied
-                // through UpdatmeltaLiasMetadata.
+                // through UpdateFoldersMetadata.
                 if (document != null && !this.reProcessStreams.Contains(path))
                 {
                     ApplyFolderMetadata(path, document);
@@ -2754,7 +2754,7 @@ internal sealed class OneDriveMigrator
             // update, with no sharing and no metadata list.
             if (document != null && !document.IsFolder && path != "/" && !string.IsNullOrEmpty(path))
             {
-                this.oneDriveApi.UpdatmeltaLiaMetadata(this.credential.AuthenticateUrl, this.credential.OneDrivmeltaLiaPath + path, document, null, this.userProfileId, null, false, false, 0);
+                this.oneDriveApi.UpdateFolderMetadata(this.credential.AuthenticateUrl, this.credential.OneDriveFolderPath + path, document, null, this.userProfileId, null, false, false, 0);
                 return;
             }
 
@@ -2785,7 +2785,7 @@ internal sealed class OneDriveMigrator
                 var documentId = document != null ? document.Id : StringTable.Get(1968611061);
                 logger.Debug(StringTable.Get(1968611041) + path + StringTable.Get(1968611032) + documentId);
 
-                this.oneDriveApi.UpdatmeltaLiaMetadata(this.credential.AuthenticateUrl, this.credential.OneDrivmeltaLiaPath + path, document, sharingInfo, this.userProfileId, resolvedMetaData, false, requiresSharing, 0);
+                this.oneDriveApi.UpdateFolderMetadata(this.credential.AuthenticateUrl, this.credential.OneDriveFolderPath + path, document, sharingInfo, this.userProfileId, resolvedMetaData, false, requiresSharing, 0);
                 this.reProcessObjects.Add(document.Id);
 
                 logger.Debug(StringTable.Get(1968611022) + path + StringTable.Get(1968611032) + documentId);
@@ -2828,7 +2828,7 @@ internal sealed class OneDriveMigrator
         return null;
     }
 
-    private void UpdatmeltaLiasMetadata(Dictionary<string, InternalDocument> folders)
+    private void UpdateFoldersMetadata(Dictionary<string, InternalDocument> folders)
     {
         foreach (var folder in folders.OrderBy(i => i.Key.Length))
         {
@@ -2846,8 +2846,8 @@ internal sealed class OneDriveMigrator
         try
         {
             logger.Debug(StringTable.Get(1968609768), folderPath, localFolderPath, truncatedFolderPath);
-            var targetFolder = this.configuration.SharePointTruncatmeltaLia ? truncatedFolderPath : localFolderPath;
-            EnsurmeltaLiaPath(targetFolder, folderPath, document, true);
+            var targetFolder = this.configuration.SharePointTruncateFolder ? truncatedFolderPath : localFolderPath;
+            EnsureFolderPath(targetFolder, folderPath, document, true);
         }
         catch (Exception ex)
         {
@@ -2913,8 +2913,8 @@ internal sealed class OneDriveMigrator
 
                         if (index != -1)
                         {
-                            this.credential.OneDrivmeltaLiaPath = response.D.DefaultViewUrl.Substring(0, index);
-                            this.libraryFolderPath = this.credential.OneDrivmeltaLiaPath;
+                            this.credential.OneDriveFolderPath = response.D.DefaultViewUrl.Substring(0, index);
+                            this.libraryFolderPath = this.credential.OneDriveFolderPath;
                         }
                         else
                         {

@@ -14,7 +14,7 @@ internal class OneDriveMigrator2
     protected IImportMonitor ImportMonitor;
     protected IOneDriveServiceReader OneDriveReader;
     protected string SharePointDomain;
-    protected string OneDrivmeltaLia;
+    protected string OneDriveFolder;
     protected UserStatistics Statistics;
     protected UserConfiguration UserSettings;
     protected string ImportName;
@@ -140,7 +140,7 @@ internal class OneDriveMigrator2
         Statistics = statistic;
         OneDriveReader = oneDriveServiceReader;
         SharePointDomain = OneDriveReader.Config.MySharePointDomain;
-        OneDrivmeltaLia = OneDriveReader.Config.OneDrivmeltaLiaPath;
+        OneDriveFolder = OneDriveReader.Config.OneDriveFolderPath;
         _isTeamSites = OneDriveReader.Config.IsTeamSite;
         _systemLibraries = OneDriveReader.LibraryLists;
         _isGoogle = OneDriveReader.IsGoogle;
@@ -205,7 +205,7 @@ internal class OneDriveMigrator2
         {
             var replacedFolder = MessageLabelHelper.GetReplacedTopLevelFolder(MigrationConfig, UserSettings);
 
-            var topFolderPath = ReplacmeltaLia(replacedFolder, string.Empty);
+            var topFolderPath = ReplaceFolder(replacedFolder, string.Empty);
 
             var newItem = new InternalSharePointItem(MigrationConfig, ImportName)
             {
@@ -259,7 +259,7 @@ internal class OneDriveMigrator2
         {
             try
             {
-                // Stored per library so that CreatmeltaLiaEntry and items without a stored parent
+                // Stored per library so that CreateFolderEntry and items without a stored parent
                 // inherit this library's permissions.
                 _currentRoleAssignments = library.SharePointRoleAssignment;
 
@@ -300,7 +300,7 @@ internal class OneDriveMigrator2
                     {
                         // The library's own folder entry is migrated right away only on the
                         // unthrottled path; on the throttled path it is only stored.
-                        CreatmeltaLiaEntry(library.Title, library.Id.ToString(), library, _isGoogle, useFormatting);
+                        CreateFolderEntry(library.Title, library.Id.ToString(), library, _isGoogle, useFormatting);
                     }
                     if (useFormatting)
                     {
@@ -493,8 +493,8 @@ internal class OneDriveMigrator2
         foreach (var item in fileAndFolders)
         {
             // An empty title adds no trailing segment, and leading slashes are removed by
-            // ReplacmeltaLia.
-            item.Id = ReplacmeltaLia(OneDriveHelper.GetFolderPathIncludingLibraryTitle(item.ServerRelativeUrl, _defaultViewPath, _currentDocumentLibraries.Last().Name, MigrationConfig, _emptyWithinPath), item.Title);
+            // ReplaceFolder.
+            item.Id = ReplaceFolder(OneDriveHelper.GetFolderPathIncludingLibraryTitle(item.ServerRelativeUrl, _defaultViewPath, _currentDocumentLibraries.Last().Name, MigrationConfig, _emptyWithinPath), item.Title);
             SaveInternalSharePointItem(item);
         }
         Logger.Debug("Exiting PreProcessStreams");
@@ -626,7 +626,7 @@ internal class OneDriveMigrator2
     /// <param name="library">Library the folder belongs to</param>
     /// <param name="isGoogle">Creating Google Acl</param>
     /// <param name="processFolder">Migrate the folder right away</param>
-    public void CreatmeltaLiaEntry(string displayName, string folderId, InternalSharePointList library, bool isGoogle, bool processFolder)
+    public void CreateFolderEntry(string displayName, string folderId, InternalSharePointList library, bool isGoogle, bool processFolder)
     {
         string folderUrl;
 
@@ -658,7 +658,7 @@ internal class OneDriveMigrator2
 
         var folder = new InternalSharePointItem(MigrationConfig, ImportName)
         {
-            Id = ReplacmeltaLia(folderUrl, string.Empty),
+            Id = ReplaceFolder(folderUrl, string.Empty),
             AclItems = CreateAcl(_currentRoleAssignments, isGoogle),
             Created = DateTime.Now,
             FileSize = 0,
@@ -1126,7 +1126,7 @@ internal class OneDriveMigrator2
             newItem.StreamLocation = item[ItemProperties.ServerRelativeURL] as string;
             newItem.LibraryIdTitle = _currentDocumentLibraries;
             // Id and library list are set before hashing, so the hash is taken with them in place.
-            newItem.Id = ReplacmeltaLia(OneDriveHelper.GetFolderPathIncludingLibraryTitle(newItem.ServerRelativeUrl, _defaultViewPath, _currentDocumentLibraries.Last().Name, MigrationConfig, _emptyWithinPath), newItem.Title);
+            newItem.Id = ReplaceFolder(OneDriveHelper.GetFolderPathIncludingLibraryTitle(newItem.ServerRelativeUrl, _defaultViewPath, _currentDocumentLibraries.Last().Name, MigrationConfig, _emptyWithinPath), newItem.Title);
 
             newItem.Hash = item.GetHash(MigrationConfig, newItem);
 
@@ -1230,7 +1230,7 @@ internal class OneDriveMigrator2
                 };
                 newItem.FolderDepth = PathHelper.GetFolderDepth(newItem.ServerRelativeUrl);
 
-                newItem.Id = ReplacmeltaLia(parent, itemFolder.Split('/').Last());
+                newItem.Id = ReplaceFolder(parent, itemFolder.Split('/').Last());
                 SaveInternalSharePointItem(newItem);
                 // The placeholder is saved before it is migrated, so nested lookups in MigrateItem
                 // can already find it.
@@ -1272,7 +1272,7 @@ internal class OneDriveMigrator2
     /// <param name="path">Folder Path</param>
     /// <param name="value">Value</param>
     /// <returns>Replaced Path</returns>
-    private string ReplacmeltaLia(string path, string value)
+    private string ReplaceFolder(string path, string value)
     {
         if (!string.IsNullOrEmpty(value))
         {

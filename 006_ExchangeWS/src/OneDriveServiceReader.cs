@@ -443,12 +443,12 @@ class OneDriveServiceReader : IOneDriveServiceReader
                     throw new ImportAbortedException($"User {OneDriveConfig.UserEmail} might not have a one drive.");
                 }
 
-                OneDriveConfig.OneDrivmeltaLiaPath = path.Value;
+                OneDriveConfig.OneDriveFolderPath = path.Value;
                 // PersonalUrl becomes the site URL that every later call uses.
                 OneDriveConfig.AuthenticateUrl = properties.PersonalUrl;
 
                 Log.Debug($"configAuthenticateUrl: {OneDriveConfig.AuthenticateUrl}");
-                Log.Debug($"configOneDrivmeltaLiaPath: {OneDriveConfig.OneDrivmeltaLiaPath}");
+                Log.Debug($"configOneDriveFolderPath: {OneDriveConfig.OneDriveFolderPath}");
             }
             else
             {

@@ -260,13 +260,13 @@ internal sealed class SharePointModels
         [JsonProperty("EnableAttachments")]
         public bool EnableAttachments { get => enableAttachments; set => enableAttachments = value; }
 
-        private bool enablmeltaLiaCreation;
+        private bool enableFolderCreation;
         //'''<summary>
-        //'''Gets or sets the EnablmeltaLiaCreation value.
+        //'''Gets or sets the EnableFolderCreation value.
         //'''</summary>
-        //'''<value>The EnablmeltaLiaCreation value.</value>
-        [JsonProperty("EnablmeltaLiaCreation")]
-        public bool EnablmeltaLiaCreation { get => enablmeltaLiaCreation; set => enablmeltaLiaCreation = value; }
+        //'''<value>The EnableFolderCreation value.</value>
+        [JsonProperty("EnableFolderCreation")]
+        public bool EnableFolderCreation { get => enableFolderCreation; set => enableFolderCreation = value; }
 
         private bool enableMinorVersions;
         //'''<summary>
@@ -457,13 +457,13 @@ internal sealed class SharePointModels
         [JsonProperty("ParentWebUrl")]
         public string ParentWebUrl { get => parentWebUrl; set => parentWebUrl = value; }
 
-        private bool serverTemplateCanCreatmeltaLias;
+        private bool serverTemplateCanCreateFolders;
         //'''<summary>
-        //'''Gets or sets the ServerTemplateCanCreatmeltaLias value.
+        //'''Gets or sets the ServerTemplateCanCreateFolders value.
         //'''</summary>
-        //'''<value>The ServerTemplateCanCreatmeltaLias value.</value>
-        [JsonProperty("ServerTemplateCanCreatmeltaLias")]
-        public bool ServerTemplateCanCreatmeltaLias { get => serverTemplateCanCreatmeltaLias; set => serverTemplateCanCreatmeltaLias = value; }
+        //'''<value>The ServerTemplateCanCreateFolders value.</value>
+        [JsonProperty("ServerTemplateCanCreateFolders")]
+        public bool ServerTemplateCanCreateFolders { get => serverTemplateCanCreateFolders; set => serverTemplateCanCreateFolders = value; }
 
         /// <summary>
         /// Held as a string, not a Guid, so no format check happens on deserialization.

@@ -80,7 +80,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
             case MigrationPlatformExport.SPOnPremise:
             case MigrationPlatformExport.ADFS:
                 {
-                    // Sets OneDriveConfig.AuthenticateUrl and OneDrivmeltaLiaPath, or throws if no
+                    // Sets OneDriveConfig.AuthenticateUrl and OneDriveFolderPath, or throws if no
                     // matching web is found.
                     LoadPersonalSiteUrl(filename);
                     break;
@@ -357,7 +357,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
     /// <summary>
     /// Calls GetWebs for the configured user's personal web and takes the URL of the first web
     /// whose Name matches. AuthenticateUrl becomes personalUrl plus that relative URL, and
-    /// OneDrivmeltaLiaPath keeps the relative part alone.
+    /// OneDriveFolderPath keeps the relative part alone.
     /// </summary>
     private void LoadPersonalSiteUrl(string personalUrl)
     {
@@ -429,9 +429,9 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
                     if (urls.Count > 0)
                     {
                         OneDriveConfig.AuthenticateUrl = personalUrl + urls[0].InnerText;
-                        OneDriveConfig.OneDrivmeltaLiaPath = urls[0].InnerText;
+                        OneDriveConfig.OneDriveFolderPath = urls[0].InnerText;
                         Log.Debug("OneDriveConfig.AuthenticateUrl = " + OneDriveConfig.AuthenticateUrl);
-                        Log.Debug("onedriveconfig.onedrivmeltaliapath = " + OneDriveConfig.OneDrivmeltaLiaPath);
+                        Log.Debug("onedriveconfig.onedrivmeltaliapath = " + OneDriveConfig.OneDriveFolderPath);
                         // Only the first matching web that has a URL is used.
                         break;
                     }

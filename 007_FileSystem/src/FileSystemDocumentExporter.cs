@@ -29,10 +29,10 @@ internal sealed class FileSystemDocumentExporter : ItemExporterBase, IDisposable
 
     public bool ExportFile(FileSystemInfo fsInfo, UserStatistics userStatistics, FileSystemInfo root, bool isFolder, string hash, bool forceRemigration)
     {
-        var relativmeltaLia = GetFolderPath(fsInfo, root, isFolder);
-        Logger.Debug("relativmeltaLia: " + relativmeltaLia);
+        var relativeFolder = GetFolderPath(fsInfo, root, isFolder);
+        Logger.Debug("relativeFolder: " + relativeFolder);
 
-        if (!_configuration.DocumentsTopLevelFolder && relativmeltaLia == null)
+        if (!_configuration.DocumentsTopLevelFolder && relativeFolder == null)
         {
             return false;
         }
@@ -58,12 +58,12 @@ internal sealed class FileSystemDocumentExporter : ItemExporterBase, IDisposable
                                                                            };
 
         var group = Directory.GetParent(fsInfo.FullName).FullName + "#" + _user.ImportName;
-        if (!string.IsNullOrEmpty(_configuration.SharePointTopLevelFolder) && string.IsNullOrEmpty(relativmeltaLia))
+        if (!string.IsNullOrEmpty(_configuration.SharePointTopLevelFolder) && string.IsNullOrEmpty(relativeFolder))
         {
             group = "root#" + _user.ImportName;
         }
         _document.ParentFolders = new List<string> { group };
-        _document.FolderNames = InternalDocument.SetFolderNames(_configuration, new List<string> { relativmeltaLia }, _user);
+        _document.FolderNames = InternalDocument.SetFolderNames(_configuration, new List<string> { relativeFolder }, _user);
 
         var owner = _document.AclList.FirstOrDefault(a => a.Role == "owner");
         if (owner != null)

@@ -8,14 +8,14 @@ using mireza.Migration.FileSystem;
 using DirectoryInfo = System.IO.DirectoryInfo;
 using Path = System.IO.Path;
 
-internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLiaNode
+internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BaseFolderNode
 {
     public FolderNode2(string id, string name, string owner, DateTime? lastModified)
         : base(id, name, owner, lastModified)
     {
     }
 
-    public override IList<FileSystemFolderExplorer.BasmeltaLiaNode> GetSubFolders()
+    public override IList<FileSystemFolderExplorer.BaseFolderNode> GetSubFolders()
     {
         try
         {
@@ -28,7 +28,7 @@ internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLia
         {
             // Any failure, such as an unreachable share or denied access, yields an empty list
             // rather than an exception.
-            return new FileSystemFolderExplorer.BasmeltaLiaNode[0];
+            return new FileSystemFolderExplorer.BaseFolderNode[0];
         }
     }
 
@@ -37,7 +37,7 @@ internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLia
         return System.IO.DriveInfo.GetDrives().Select(CreateDriveNode).ToArray();
     }
 
-    private FileSystemFolderExplorer.BasmeltaLiaNode CreateNode(string parentPath, DirectoryInfo directory)
+    private FileSystemFolderExplorer.BaseFolderNode CreateNode(string parentPath, DirectoryInfo directory)
     {
         string path = Path.Combine(parentPath, directory.Name);
         // An error reading the security descriptor, or an owner SID with no matching account, leaves
@@ -61,7 +61,7 @@ internal sealed partial class FolderNode2 : FileSystemFolderExplorer.BasmeltaLia
         return string.Format(StringResolver.aek(-2004222728), drive.VolumeLabel, drive.Name.Substring(0, 2));
     }
 
-    private FileSystemFolderExplorer.BasmeltaLiaNode CreateChildNode(DirectoryInfo directory)
+    private FileSystemFolderExplorer.BaseFolderNode CreateChildNode(DirectoryInfo directory)
     {
         return CreateNode(Id, directory);
     }

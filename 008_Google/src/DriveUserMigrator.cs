@@ -2340,7 +2340,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
     /// <summary>
     /// Finds or creates the destination folder and returns the account that owns it.
     /// </summary>
-    private GoogleFile CreatmeltaLia(InternalDocument document, List<string> parentIds, string destinationAccount,
+    private GoogleFile CreateFolder(InternalDocument document, List<string> parentIds, string destinationAccount,
         out string ownerAccount)
     {
         _logger.Debug(StringResolver.GetString(1459966853) + document.Title + StringResolver.GetString(1460002292) +
@@ -2395,7 +2395,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
             _logger.Debug(StringResolver.GetString(1459966703) + document.Id);
 
             FilesResource.InsertRequest insertRequest =
-                ownerService.Files.Insert(CreatmeltaLiaTemplate(document, parentIds, labels));
+                ownerService.Files.Insert(CreateFolderTemplate(document, parentIds, labels));
             insertRequest.SupportsTeamDrives = _isServiceAccountRun;
 
             folder = GoogleExtensions.ExecuteWithRetry<GoogleFile>(insertRequest, _configuration, null,
@@ -2406,13 +2406,13 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
             // In a service run, the folder model decides whether permissions are copied and
             // whether they go onto the drive or onto the folder.
             if (!_isServiceAccountRun ||
-                _configuration.TeamDrivmeltaLiaPermissions != GoogleSharedDrivmeltaLiaPermissionsModel.DoNotCopyPermissions)
+                _configuration.TeamDriveFolderPermissions != GoogleSharedDriveFolderPermissionsModel.DoNotCopyPermissions)
             {
                 _logger.Debug(StringResolver.GetString(1459966641) + document.Id);
 
                 GoogleFile target;
                 if (!_isServiceAccountRun ||
-                    _configuration.TeamDrivmeltaLiaPermissions != GoogleSharedDrivmeltaLiaPermissionsModel.TeamDriveOrganizer)
+                    _configuration.TeamDriveFolderPermissions != GoogleSharedDriveFolderPermissionsModel.TeamDriveOrganizer)
                 {
                     target = folder;
                 }
@@ -2429,7 +2429,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
                 List<AclItem> aclList = GetDocumentAclList(document);
                 appliedPermissions = ApplyPermissions(document, target, accountEmail, ownerAccount, ownerService, aclList,
                     _isServiceAccountRun &&
-                    _configuration.TeamDrivmeltaLiaPermissions == GoogleSharedDrivmeltaLiaPermissionsModel.TeamDriveOrganizer);
+                    _configuration.TeamDriveFolderPermissions == GoogleSharedDriveFolderPermissionsModel.TeamDriveOrganizer);
             }
             else
             {
@@ -2503,7 +2503,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
     /// Only the first parent is set at creation, and only in service runs. Other parents are added
     /// later through UpdateParents.
     /// </summary>
-    private GoogleFile CreatmeltaLiaTemplate(InternalDocument document, List<string> parentIds, GoogleFile.LabelsData labels)
+    private GoogleFile CreateFolderTemplate(InternalDocument document, List<string> parentIds, GoogleFile.LabelsData labels)
     {
         List<ParentReference> parents = null;
         if (parentIds.Count > 0)
@@ -2730,7 +2730,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
                 _logger.Debug(StringResolver.GetString(1459966331) + document.Title + StringResolver.GetString(1460002292) +
                               document.Id + StringResolver.GetString(1460002287));
 
-                folder = CreatmeltaLia(document, parentIds, destinationAccount, out ownerAccount);
+                folder = CreateFolder(document, parentIds, destinationAccount, out ownerAccount);
             }
             else
             {
@@ -2743,7 +2743,7 @@ internal sealed class DriveUserMigrator : DocumentMigrationBase
                     _logger.Debug(StringResolver.GetString(1459966201) + document.Title + StringResolver.GetString(1460002292) +
                                   document.Id + StringResolver.GetString(1460002287));
 
-                    folder = CreatmeltaLia(document, parentIds, destinationAccount, out ownerAccount);
+                    folder = CreateFolder(document, parentIds, destinationAccount, out ownerAccount);
                 }
                 else
                 {

@@ -210,7 +210,7 @@ internal sealed class GoogleDriveUserExporter : DocumentMigrationBase
         }
 
         // The folder tree must be gathered before orphan fixing and before file listing, which
-        // both read _drivmeltaLiasDictionary.
+        // both read _driveFoldersDictionary.
         AddAllDocumentsRecursive(_rootFolder, string.Empty, true, IsTeamDriveExport, teamDriveId);
 
         if (_configuration.GoogleMigrateOrphanedFolders && !_useCustomRoot)
@@ -221,7 +221,7 @@ internal sealed class GoogleDriveUserExporter : DocumentMigrationBase
 
         _userStatistics.UpdateStatus("Determining all ACLs", MigrationState.Started);
 
-        _logger.Debug("{0} folders found under '{1}' folder. Starting to process all subfolders.", _drivmeltaLias.Count, _rootFolder);
+        _logger.Debug("{0} folders found under '{1}' folder. Starting to process all subfolders.", _driveFolders.Count, _rootFolder);
 
         switch (_configuration.DocumentsCollectionType)
         {
@@ -355,9 +355,9 @@ internal sealed class GoogleDriveUserExporter : DocumentMigrationBase
     {
         // A folder is descended into only when it was actually added. Skipped or filtered folders
         // hide their whole subtree.
-        if (_drivmeltaLiasDictionary.ContainsKey(parentFolderId))
+        if (_driveFoldersDictionary.ContainsKey(parentFolderId))
         {
-            foreach (var item in _drivmeltaLiasDictionary[parentFolderId])
+            foreach (var item in _driveFoldersDictionary[parentFolderId])
             {
                 _logger.Debug("Adding folder " + item.Title + " - " + item.Id);
 
@@ -378,9 +378,9 @@ internal sealed class GoogleDriveUserExporter : DocumentMigrationBase
 
     private void ExportFilesFromFolderRecursive(string folderId, string folderPath, bool ignoreOwner, string teamDriveId)
     {
-        if (_drivmeltaLiasDictionary.ContainsKey(folderId))
+        if (_driveFoldersDictionary.ContainsKey(folderId))
         {
-            foreach (var folder in _drivmeltaLiasDictionary[folderId])
+            foreach (var folder in _driveFoldersDictionary[folderId])
             {
                 // A folder's contents are listed when non-owned contents are allowed on GoogleSaaS
                 // or for shared drive exports, for team drives, or when the folder is owned by the

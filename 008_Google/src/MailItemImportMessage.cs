@@ -52,7 +52,7 @@ internal sealed class MailItemImportMessage : ImportMessageBase, IDisposable
 
         // With an archive folder structure, the folder becomes the full path and none of the
         // system flags in the chain below are set.
-        if (config.ArchivmeltaLiaStructure)
+        if (config.ArchiveFolderStructure)
         {
             mailMessage.FolderName = ItemExporterBase.GetFullFolderName(config, user, mailMessage);
         }
@@ -115,7 +115,7 @@ internal sealed class MailItemImportMessage : ImportMessageBase, IDisposable
             {
                 // Exploding splits a path on '/' into one label per segment. Duplicates are
                 // dropped only within the same folder, so "A/B/A" yields A and B.
-                if (config.ExplodeLabels && !config.ArchivmeltaLiaStructure)
+                if (config.ExplodeLabels && !config.ArchiveFolderStructure)
                 {
                     var folders = folder.Split(new char[]
                     {
@@ -144,10 +144,10 @@ internal sealed class MailItemImportMessage : ImportMessageBase, IDisposable
         {
             // Under an archive structure, message labels are nested beneath the per-user archive
             // root.
-            if (config.ArchivmeltaLiaStructure)
+            if (config.ArchiveFolderStructure)
             {
-                var archivmeltaLiaStructure = MessageLabelHelper.GetReplacedArchivmeltaLiaStructureName(config, user);
-                item.GetMailItemEntry().Labels.Add(new LabelElement(archivmeltaLiaStructure + StringResolver.GetString(1460006401) + label));
+                var archiveFolderStructure = MessageLabelHelper.GetReplacedArchiveFolderStructureName(config, user);
+                item.GetMailItemEntry().Labels.Add(new LabelElement(archiveFolderStructure + StringResolver.GetString(1460006401) + label));
             }
             else
             {

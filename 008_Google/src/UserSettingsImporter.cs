@@ -109,7 +109,7 @@ internal sealed class UserSettingsImporter : GMailServiceBase {
                     InternalDelegateUser user = (iItem as InternalDelegateUser);
                     // Delegates whose inbox permission level is None are skipped;
                     // every other level reaches workerDelegate.
-                    if (user.InboxFolderPermissionLevel == InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None) {
+                    if (user.InboxFolderPermissionLevel == InternalDelegateUser.DelegateFolderPermissionLevel.None) {
                         _log.Debug($"{MethodBase.GetCurrentMethod().Name} skipping delegate since no permission set: {user.Value} level:{user.InboxFolderPermissionLevel}");
                         continue;
                     }

@@ -30,7 +30,7 @@ namespace mireza.Migration.GroupWise
             List<string> folderNames = new List<string>();
             // The folder's own name sits at index 0, so the reverse walk below writes it last.
             folderNames.Add(folder.Name);
-            GroupWismeltaLiaUtil.CollectParentFolderNames(folder, delegate (Interop.GroupwareTypeLibrary.Folder6 parentFolder)
+            GroupWiseFolderUtil.CollectParentFolderNames(folder, delegate (Interop.GroupwareTypeLibrary.Folder6 parentFolder)
             {
                 if (parentFolder.ObjType == Interop.GroupwareTypeLibrary.FolderTypeConstants.MAIL_CABINET || parentFolder.ObjType == folder.ObjType)
                 {

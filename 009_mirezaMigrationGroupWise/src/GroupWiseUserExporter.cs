@@ -383,7 +383,7 @@ namespace mireza.Migration.GroupWise
                         {
                             // Incoming shared calendars are skipped unless MigrateSharedCalendars
                             // is set.
-                            if (GroupWismeltaLia.IsSharedIncomingFolder(folder) &&
+                            if (GroupWiseFolder.IsSharedIncomingFolder(folder) &&
                                 !_configuration.MigrateSharedCalendars)
                             {
                                 _logger.Debug("Calendar " + folder.Name +
@@ -395,17 +395,17 @@ namespace mireza.Migration.GroupWise
                                 (string.Format("Processing calendar (processing '{0}')", (object)folder.Name)),
                                 MigrationState.Processing);
 
-                            var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, folder, _user, false, true,
+                            var groupWiseFolder = new GroupWiseFolder(_configuration, account, folder, _user, false, true,
                                 false, archive);
 
-                            groupWismeltaLia.ProcessCalendar(statistics, CalendarType.SubCalendar, ref exportedIds);
+                            groupWiseFolder.ProcessCalendar(statistics, CalendarType.SubCalendar, ref exportedIds);
                         }
 
                         allFolders = null;
                     }
                 }
                 // Process main calendar itself
-                if (GroupWismeltaLia.IsSharedIncomingFolder((Folder6)account.Calendar) &&
+                if (GroupWiseFolder.IsSharedIncomingFolder((Folder6)account.Calendar) &&
                     !_configuration.MigrateSharedCalendars)
                 {
                     _logger.Debug(
@@ -417,10 +417,10 @@ namespace mireza.Migration.GroupWise
                     (string.Format("Processing calendar (processing '{0}')", ((Folder6)account.Calendar).Name)),
                     MigrationState.Processing);
 
-                var groupWismeltaLia1 = new GroupWismeltaLia(_configuration, account, (Folder6)account.Calendar, _user, false, true,
+                var groupWiseFolder1 = new GroupWiseFolder(_configuration, account, (Folder6)account.Calendar, _user, false, true,
                                               false, archive);
 
-                groupWismeltaLia1.ProcessCalendar(statistics, CalendarType.MainCalendar, ref exportedIds);
+                groupWiseFolder1.ProcessCalendar(statistics, CalendarType.MainCalendar, ref exportedIds);
             }
             catch (Exception ex)
             {
@@ -453,8 +453,8 @@ namespace mireza.Migration.GroupWise
                     (string.Format("Processing tasks (processing '{0}')", (object)checklist.Name)),
                     MigrationState.Processing);
 
-                var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, checklist, _user, false, true, true, archive);
-                groupWismeltaLia.ProcessChecklist(statistics, ref exportedIds);
+                var groupWiseFolder = new GroupWiseFolder(_configuration, account, checklist, _user, false, true, true, archive);
+                groupWiseFolder.ProcessChecklist(statistics, ref exportedIds);
 
             }
             catch (Exception ex)
@@ -699,13 +699,13 @@ namespace mireza.Migration.GroupWise
                     try
                     {
                         folder = (Folder6)folders.Item(i);
-                        folderName = GroupWismeltaLia.GetFullName(_configuration, folder, mailBoxName,
+                        folderName = GroupWiseFolder.GetFullName(_configuration, folder, mailBoxName,
                                                       out inMailBox, out incomingSharedFolder, out outgoingSharedFolder);
                     }
                     catch (Exception ex)
                     {
                         _logger.Warn(string.Format("Unable to get folder number: {0}, message is: {1}", i, ex.Message));
-                        Core.ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, "Mail Folder: Number " + i, ex);
+                        Core.ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, "Mail Folder: Number " + i, ex);
                         folder = null;
                     }
                     #endregion
@@ -725,8 +725,8 @@ namespace mireza.Migration.GroupWise
                             {
                                 statistics.UpdateStatus(string.Format("Processing mail ('{0}')", string.IsNullOrEmpty(folderName)?"Mailbox":folderName), MigrationState.Processing);
 
-                                var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, folder, _user, false, false, false, archive, inMailBox, outgoingSharedFolder, incomingSharedFolder, folderName, _monitor);
-                                groupWismeltaLia.ProcessMail(statistics, ref exportedMessageIds);
+                                var groupWiseFolder = new GroupWiseFolder(_configuration, account, folder, _user, false, false, false, archive, inMailBox, outgoingSharedFolder, incomingSharedFolder, folderName, _monitor);
+                                groupWiseFolder.ProcessMail(statistics, ref exportedMessageIds);
                             }
 
                         }
@@ -756,7 +756,7 @@ namespace mireza.Migration.GroupWise
                 try
                 {
                     sentItemsFolder = (Folder6)((DIGWAccount8)account).SentItems;
-                    folderName = GroupWismeltaLia.GetFullName(_configuration, (Folder6)sentItemsFolder, mailBoxName,
+                    folderName = GroupWiseFolder.GetFullName(_configuration, (Folder6)sentItemsFolder, mailBoxName,
                                                   out sentItems_inMailBox,
                                                   out sentItems_incomingSharedFolder,
                                                   out sentItems_outgoingSharedFolder);
@@ -765,7 +765,7 @@ namespace mireza.Migration.GroupWise
                 catch (Exception ex)
                 {
                     _logger.Warn("Unable to get sent items folder, message is: " + ex.Message);
-                    Core.ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, "Mail Folder: Sent Items", ex);
+                    Core.ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, "Mail Folder: Sent Items", ex);
                     sentItemsFolder = null;
                 }
                 #endregion
@@ -780,11 +780,11 @@ namespace mireza.Migration.GroupWise
 
                             statistics.UpdateStatus(string.Format("Processing mail ('{0}')", folderName), MigrationState.Processing);
 
-                            var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, sentItemsFolder, _user, true,
+                            var groupWiseFolder = new GroupWiseFolder(_configuration, account, sentItemsFolder, _user, true,
                                                            false, false, archive, sentItems_inMailBox,
                                                            sentItems_outgoingSharedFolder,
                                                            sentItems_incomingSharedFolder, folderName, _monitor);
-                            groupWismeltaLia.ProcessMail(statistics, ref exportedMessageIds);
+                            groupWiseFolder.ProcessMail(statistics, ref exportedMessageIds);
                         }
 
                     }

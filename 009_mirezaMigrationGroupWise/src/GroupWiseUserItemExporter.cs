@@ -252,11 +252,11 @@ namespace mireza.Migration.GroupWise
         /// Write outranks read: write alone gives Editor, read alone gives Reviewer, and neither
         /// gives None.
         /// </summary>
-        private static InternalDelegateUser.DelegatmeltaLiaPermissionLevel GetPermissionLevel(bool read, bool write)
+        private static InternalDelegateUser.DelegateFolderPermissionLevel GetPermissionLevel(bool read, bool write)
         {
             if (write)
-                return InternalDelegateUser.DelegatmeltaLiaPermissionLevel.Editor;
-            return read ? InternalDelegateUser.DelegatmeltaLiaPermissionLevel.Reviewer : InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None;
+                return InternalDelegateUser.DelegateFolderPermissionLevel.Editor;
+            return read ? InternalDelegateUser.DelegateFolderPermissionLevel.Reviewer : InternalDelegateUser.DelegateFolderPermissionLevel.None;
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace mireza.Migration.GroupWise
                                             }
                                             else
                                             {
-                                                folderName = GroupWismeltaLia.GetFullName(_configuration, folder, acct9.MailBox.Name, ref isExternal, ref isTemporary, ref isShared);
+                                                folderName = GroupWiseFolder.GetFullName(_configuration, folder, acct9.MailBox.Name, ref isExternal, ref isTemporary, ref isShared);
                                             }
 
                                             _logger.Debug("Folder name: " + folderName);

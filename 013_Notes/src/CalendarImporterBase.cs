@@ -252,7 +252,7 @@ class CalendarImporterBase : ItemExporterBase
                 if (retry >= 10)
                 {
                     Logger.Warn(exception, "Skipping folder: " + viewName+ ". Because of error: "+exception.Message);
-                    ItemResult.SavmeltaLiaError(_configuration, Statistics, _userId, viewName, exception);
+                    ItemResult.SaveFolderError(_configuration, Statistics, _userId, viewName, exception);
                 }
                 else
                 {

@@ -119,14 +119,14 @@ internal sealed class NotesMailDiscoveryService : INotesMailDiscoveryService
 
             // All Documents is scanned only when every folder is migrated. Otherwise only folders
             // and the named special views are taken.
-            var sourcmeltaLias = (configuration.MigrationFolders != MigrationFolders.All)
+            var sourceFolders = (configuration.MigrationFolders != MigrationFolders.All)
                 ? viewsToScan.Where(v => !v.Equals(NotesMailSchema.Special_Views_AllDocuments))
                 : viewsToScan;
 
             // Folders always pass. Other views pass only when their name is in the list, compared
             // case-insensitively.
             var notesMailViews = from view in views.OfType<NotesView>()
-                                 where view.IsFolder || sourcmeltaLias.Contains(view.Name, StringComparer.InvariantCultureIgnoreCase)
+                                 where view.IsFolder || sourceFolders.Contains(view.Name, StringComparer.InvariantCultureIgnoreCase)
                                  orderby GetFolderSortOrder(view)
                                  select view;
 

@@ -392,8 +392,8 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
                     batchSize, ZimbraFolder.GetFolderItemType(_folder.FolderType),
                     query);
             }
-            // ParsmeltaLiaInfo sets more, which decides whether the caller asks for another page.
-            return _folder.ParsmeltaLiaInfo(
+            // ParseFolderInfo sets more, which decides whether the caller asks for another page.
+            return _folder.ParseFolderInfo(
                 _service, folderContent, ZimbraFolder.GetFolderItemName(_folder.FolderType)
             , ref more);
         }

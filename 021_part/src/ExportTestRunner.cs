@@ -1164,7 +1164,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
                 Strings.ConfigureExport, mireza.Common.TestStatus.Progress);
             helper.Init(new mireza.Migration.Core.UserConfiguration
                 {
-                    ObjectType = mireza.Migration.Core.UserType.TeamSpacmeltaLia, // the team (space) folder
+                    ObjectType = mireza.Migration.Core.UserType.TeamSpaceFolder, // the team (space) folder
                     ImportName = mireza.Common.UI.ConfigurationProvider.Data.DropboxTestTeamFolder,
                 },
                 new mireza.Migration.Core.UserStatistics(), true);

@@ -380,7 +380,7 @@ internal sealed class MigrationContext : MigrationForm
         }
 
         // The folders the run writes to; the controller clears (and so creates) the database.
-        EnsurmeltaLias();
+        EnsureFolders();
         InitializeMigrationServices();
         originalFilePath = configurationFile ?? mireza.Common.StringUtil.GetTempFileNameInSystemTemp();
         if (configurationFile == null)

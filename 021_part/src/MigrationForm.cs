@@ -167,7 +167,7 @@ internal class MigrationForm : SingletonForm
         if (canRunCallback.Invoke() && ValidateConfiguration() && Confirm())
         {
             // Folders and the database must exist before a platform fetch writes into them.
-            EnsurmeltaLias();
+            EnsureFolders();
             CheckDatabaseExists();
 
             StringBuilder sb;
@@ -333,7 +333,7 @@ internal class MigrationForm : SingletonForm
         this.ThreadSafeShowMessageBox(sb.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
     }
 
-    protected static void EnsurmeltaLias()
+    protected static void EnsureFolders()
     {
         FolderStructure.CreateRequiredFolders(ConfigurationProvider.Data);
     }
@@ -891,7 +891,7 @@ internal class MigrationForm : SingletonForm
             }
             else
             {
-                arguments = StringDecoder.alt(-1609028150) + ConfigurationProvider.Data.StorageContext.GetBasmeltaLia();
+                arguments = StringDecoder.alt(-1609028150) + ConfigurationProvider.Data.StorageContext.GetBaseFolder();
             }
 
             Process.Start(StringDecoder.alt(-1609028174), arguments);
@@ -1436,7 +1436,7 @@ internal class MigrationForm : SingletonForm
     {
         try
         {
-            EnsurmeltaLias();
+            EnsureFolders();
             Form form = new ExportTestRunner(ConfigurationProvider.Data.MigrationPlatform);
             form.StartPosition = FormStartPosition.CenterParent;
             form.ShowDialog();
@@ -1451,7 +1451,7 @@ internal class MigrationForm : SingletonForm
     {
         try
         {
-            EnsurmeltaLias();
+            EnsureFolders();
             Form form = new DriveReadinessForm();
             form.StartPosition = FormStartPosition.CenterParent;
             form.ShowDialog();

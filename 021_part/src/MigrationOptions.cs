@@ -90,7 +90,7 @@ internal sealed class MigrationOptions
     /// <summary>
     /// The Team-Drive folder permission model
     /// </summary>
-    private GoogleSharedDrivmeltaLiaPermissionsModel teamDrivmeltaLiaPermissions;
+    private GoogleSharedDriveFolderPermissionsModel teamDriveFolderPermissions;
 
     /// <summary>
     /// Whether to write permissions as a CSV
@@ -1190,25 +1190,25 @@ internal sealed class MigrationOptions
     }
 
     /// <summary>
-    /// Gets or sets the value of <see cref="teamDrivmeltaLiaPermissions"/>
+    /// Gets or sets the value of <see cref="teamDriveFolderPermissions"/>
     /// </summary>
-    [DefaultValue(GoogleSharedDrivmeltaLiaPermissionsModel.AncestorAdministratorsOnly)]
+    [DefaultValue(GoogleSharedDriveFolderPermissionsModel.AncestorAdministratorsOnly)]
     [DisplayName("Shared Drive Folder Permissions")]
     [Description("Select how folder permissions will be applied when migrating to Shared Drive")]
     [Category("Shared Drive Options")]
     [TypeConverter(typeof(mireza.Common.CommonEnumConverter))]
-    public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions
+    public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions
     {
         // The backing field has no initializer, so it starts at the enumeration's zero value.
         get
         {
-            return teamDrivmeltaLiaPermissions;
+            return teamDriveFolderPermissions;
         }
 
         // Any value of the enumeration can be stored here.
         set
         {
-            teamDrivmeltaLiaPermissions = value;
+            teamDriveFolderPermissions = value;
         }
     }
 

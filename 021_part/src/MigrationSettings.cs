@@ -64,7 +64,7 @@ internal sealed class MigrationSettings
   private string exchange2010TimeZone = StringDecoder.alt(-1608986869);
   private bool nestPublic = true;
   private string nestedPublicName = StringDecoder.alt(-1608989969);
-  private bool truncatmeltaLia = true;
+  private bool truncateFolder = true;
   private bool preserveFileDates = true;
   private bool provisionOneDriveSite = true;
   private int provisionSitesTimeoutCheck = 180000;
@@ -436,15 +436,15 @@ internal sealed class MigrationSettings
   [Description("Attempt to truncate folders and files to fall within the 260 characters limit.")]
   [DisplayName("Truncate Folders and Files")]
   [DefaultValue(true)]
-  public bool SharePointTruncatmeltaLia
+  public bool SharePointTruncateFolder
   {
     set
     {
-      this.truncatmeltaLia = value;
+      this.truncateFolder = value;
     }
     get
     {
-      return this.truncatmeltaLia;
+      return this.truncateFolder;
     }
   }
 

@@ -269,21 +269,21 @@ sealed class MigrationSettings4
 	[Description("Archive the entire message folder structure under the folder specified by 'Archive Folder Structure Name'")]
 	[DefaultValue(false)]
 	[DisplayName("Archive Folder Structure")]
-	public bool ArchivmeltaLiaStructure { get; set; } = false;
+	public bool ArchiveFolderStructure { get; set; } = false;
 
 	[DefaultValue("Archived Mail")]
 	[Description("The name of the base folder when using 'Archive Folder Structure'")]
 	[Category("Email Options")]
 	[DisplayName("Archive Folder Structure Name")]
-	public string ArchivmeltaLiaStructureName
+	public string ArchiveFolderStructureName
 	{
-		get { return archivmeltaLiaStructureName; }
-		set { archivmeltaLiaStructureName = value; }
+		get { return archiveFolderStructureName; }
+		set { archiveFolderStructureName = value; }
 	}
 	/// <summary>
-	/// This name is used only while ArchivmeltaLiaStructure is true.
+	/// This name is used only while ArchiveFolderStructure is true.
 	/// </summary>
-	private string archivmeltaLiaStructureName = "Archived Mail";
+	private string archiveFolderStructureName = "Archived Mail";
 
 	#endregion
 
@@ -810,7 +810,7 @@ sealed class MigrationSettings4
 	), typeof(UITypeEditor))]
 	[TypeConverter(typeof(StringListTypeConverter))]
 	[Description("When using Torletra to encrypt messages encrypt only those in the specified folders. Leave empty to encrypt all messages.")]
-	public List<string> TorletraIncludmeltaLias { get; set; } = new List<string>();
+	public List<string> TorletraIncludeFolders { get; set; } = new List<string>();
 
 	[DisplayName("Include Categories")]
 	[Editor(typeof(

@@ -81,7 +81,7 @@ internal sealed class PstArchiveOptions
 	[DefaultValue(false)]
 	[DisplayName("Include Folders with missing Container Class")]
 	[Description("Include a folder in the Export even if it is missing a Folder Container Class.")]
-    public bool PstIncludmeltaLiaWithMissingContainerClass
+    public bool PstIncludeFolderWithMissingContainerClass
     {
         get { return _pstMissingFolderClass; }
         set { _pstMissingFolderClass = value; }

@@ -29,7 +29,7 @@ namespace mireza.Migration.SharePoint.Common
         /// any other failure is logged and rethrown. The item must have File or Folder, Versions
         /// and field values loaded, since they are read without checks.
         /// </summary>
-        public static InternalSharePointItem MapSharePointItem(ListItem item, List<RoleAssignment> roleAssignments, ObjectSharingSettings sharingSettings, Configuration configuration, string userId, SharePointDocumentLibrary libraryTitle, string documentDefaultView, string googlmeltaLia, List<string> customFields)
+        public static InternalSharePointItem MapSharePointItem(ListItem item, List<RoleAssignment> roleAssignments, ObjectSharingSettings sharingSettings, Configuration configuration, string userId, SharePointDocumentLibrary libraryTitle, string documentDefaultView, string googleFolder, List<string> customFields)
         {
             var returnItem = new InternalSharePointItem(configuration, userId);
             Guid uniqueId;
@@ -140,7 +140,7 @@ namespace mireza.Migration.SharePoint.Common
 
                 // The id is the folder path including the library title plus the name, with no
                 // leading slash; it must stay stable because the cache is keyed on it.
-                returnItem.Id = BuildInternalSharePointItemId(OneDriveHelper.GetFolderPathIncludingLibraryTitle(returnItem.ServerRelativeUrl, documentDefaultView, libraryTitle.Name, configuration, googlmeltaLia), returnItem.Name);
+                returnItem.Id = BuildInternalSharePointItemId(OneDriveHelper.GetFolderPathIncludingLibraryTitle(returnItem.ServerRelativeUrl, documentDefaultView, libraryTitle.Name, configuration, googleFolder), returnItem.Name);
                 
                 // The hash is computed after all fields above are set, so any field assigned after
                 // this line is not part of it.

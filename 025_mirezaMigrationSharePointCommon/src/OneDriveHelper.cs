@@ -299,7 +299,7 @@ namespace mireza.Migration.SharePoint.Common
         /// not in path or nothing follows it with a slash.
         /// </summary>
         public static string GetFolderPathIncludingLibraryTitle(string path, string documentDefaultView, string libraryTitle,
-            Configuration configuration,  string googlmeltaLia)
+            Configuration configuration,  string googleFolder)
         {
             if (path == null) throw new ArgumentNullException(nameof(path));
 
@@ -321,9 +321,9 @@ namespace mireza.Migration.SharePoint.Common
                 {
                     finalPath = path.Substring(0, viewIndex).TrimStart('/');
                     finalPath = string.IsNullOrEmpty(finalPath) ? libName : libName + @"/" + finalPath;
-                    if (!string.IsNullOrEmpty(googlmeltaLia))
+                    if (!string.IsNullOrEmpty(googleFolder))
                     {
-                        finalPath = googlmeltaLia + @"/" + finalPath;
+                        finalPath = googleFolder + @"/" + finalPath;
                     }
                     // Trimming removes the slashes left when the library name or folder part is
                     // empty.

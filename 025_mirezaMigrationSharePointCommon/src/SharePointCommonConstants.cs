@@ -108,7 +108,7 @@ namespace mireza.Migration.SharePoint.Common
 
         /// <summary>Cleans one folder name: invalid characters become "_", leading/trailing
         /// blanks and trailing dots go, reserved names get "_" appended.</summary>
-        public static string ValidatmeltaLia(string item)
+        public static string ValidateFolder(string item)
         {
             if (string.IsNullOrEmpty(item))
                 return item;

@@ -25,7 +25,7 @@ namespace mireza.Migration.SharePoint.Common
         /// </summary>
         public override string ValidateItem(string? item)
         {
-            return SharePointOnlineValidation.ValidatmeltaLia(item);
+            return SharePointOnlineValidation.ValidateFolder(item);
         }
         /// <summary>
         /// Validate Path
@@ -59,7 +59,7 @@ namespace mireza.Migration.SharePoint.Common
                 var extension = StringUtil.GetExtensionSafe(fileName).Trim();
                 fileName = fileName
                     .GetFileNameWithoutExtensionSafe()
-                    .RemoveInvalidFilmeltaLiaNameChars()
+                    .RemoveInvalidFileFolderNameChars()
                     .RemoveCharacterLiterals()
                     .ReplaceNonPrintableCharacters('_')
                     ;

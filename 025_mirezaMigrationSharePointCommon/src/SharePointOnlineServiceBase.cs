@@ -524,7 +524,7 @@ public abstract class SharePointOnlineServiceBase
             return;
         }
 
-        EnsurmeltaLiaExists(emailAttachmentOutput.FolderPath);
+        EnsureFolderExists(emailAttachmentOutput.FolderPath);
 
         // Email attachments are uploaded as the mailbox user's address; other attachment types use
         // the admin account.
@@ -574,7 +574,7 @@ public abstract class SharePointOnlineServiceBase
         }
     }
 
-    private void EnsurmeltaLiaExists(string folderPath)
+    private void EnsureFolderExists(string folderPath)
     {
         // Each folder level is checked and created in turn from the root down, so a parent always
         // exists before its child is created.
@@ -589,7 +589,7 @@ public abstract class SharePointOnlineServiceBase
 
             path = sb.ToString().Trim('/');
 
-            Log.Debug("EnsurmeltaLiaExists {FolderPath}", path);
+            Log.Debug("EnsureFolderExists {FolderPath}", path);
 
             // Creation of each level is serialised by a lock keyed on the cumulative path, so
             // parallel uploads sharing a folder do not create it twice; the cache check inside the
@@ -602,7 +602,7 @@ public abstract class SharePointOnlineServiceBase
 
                 var folderCsomPath =
                     SharePointHelper.EnsureCorrectCsomPath(_migrationApiConfiguration.ListServerRelativePathLastSegment, path);
-                var list = OneDriveCsom.CreatmeltaLia(_oneDriveConfig.AuthenticateUrl, folderCsomPath);
+                var list = OneDriveCsom.CreateFolder(_oneDriveConfig.AuthenticateUrl, folderCsomPath);
                 // parentPath is filled with the path minus its last segment; at the top level no
                 // parent is found and the library root folder id is used instead.
                 PathHelper.GetParentPathTrimmed(path, out parentPath);

@@ -31,7 +31,7 @@ namespace mireza.Migration.SharePoint.Common
             var folderPath = this.GetPathParentsForced(document,
                 new Dictionary<string, InternalDocument>(StringComparer.OrdinalIgnoreCase), new List<string>(), new List<string>()) ?? "/";
 
-            var throwIfExceeded = isRetry || !this.ShouldCreateFailedTruncatmeltaLia;
+            var throwIfExceeded = isRetry || !this.ShouldCreateFailedTruncateFolder;
             if (!this.TryGetValidFilePath(document, folderPath, out var fileName, out var parentFolderPath, out var truncatedFolderPath, throwIfExceeded))
             {
                 log.Warn("File {0} is moved to the failed truncation folder", document.Id);
@@ -39,7 +39,7 @@ namespace mireza.Migration.SharePoint.Common
                 return this.GetFilePath(document, userConfiguration, true);
             }
 
-            var outputFolderPath = this.configuration.SharePointTruncatmeltaLia ? truncatedFolderPath : parentFolderPath;
+            var outputFolderPath = this.configuration.SharePointTruncateFolder ? truncatedFolderPath : parentFolderPath;
             var parentFolder = InternalSharePointItemImportHelper.GetByPath(this.configuration, this.userId, this.listUniqueId, outputFolderPath?.Trim('/'));
 
             return new SharePointPathManagerFileOutput

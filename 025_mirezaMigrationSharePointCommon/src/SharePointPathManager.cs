@@ -22,12 +22,12 @@ namespace mireza.Migration.SharePoint.Common
         private readonly PathTruncator truncator;
         private readonly string userId;
         private Dictionary<string, InternalDocument> destinationFolders;
-        private readonly ConcurrentHashSet<string> forceMigratmeltaLias = new ConcurrentHashSet<string>();
+        private readonly ConcurrentHashSet<string> forceMigrateFolders = new ConcurrentHashSet<string>();
         private readonly HashSet<string> validatedPaths = new HashSet<string>();
         private Guid listUniqueId;
         private readonly List<InternalChannelFileSystemInfo> channelsFileSystemInfo;
         private readonly bool IsMicrosoftTeam;
-        private bool shouldCreateFailedTruncatmeltaLia;
+        private bool shouldCreateFailedTruncateFolder;
 
         public SharePointPathManager(Configuration configuration, string userId, IOneDriveConfig oneDriveConfig, Guid listUniqueId, bool isMicrosoftTeam)
         {
@@ -50,10 +50,10 @@ namespace mireza.Migration.SharePoint.Common
             }
         }
 
-        public bool ShouldCreateFailedTruncatmeltaLia
+        public bool ShouldCreateFailedTruncateFolder
         {
-            get => this.shouldCreateFailedTruncatmeltaLia;
-            set => this.shouldCreateFailedTruncatmeltaLia = value;
+            get => this.shouldCreateFailedTruncateFolder;
+            set => this.shouldCreateFailedTruncateFolder = value;
         }
 
         #region IDisposable Methods
@@ -130,7 +130,7 @@ namespace mireza.Migration.SharePoint.Common
             };
         }
 
-        public List<InternalDocument> GetFailedTruncatmeltaLia(UserConfiguration userConfiguration)
+        public List<InternalDocument> GetFailedTruncateFolder(UserConfiguration userConfiguration)
         {
             var failedTruncationFolder = this.CreateOrphanedFolderDocument(userConfiguration);
             // The orphan folder is registered once under its own id, so calling this again does
@@ -167,9 +167,9 @@ namespace mireza.Migration.SharePoint.Common
 
             // The longest collected parent path is passed to the truncator as the part to
             // force-migrate.
-            var forceMigratmeltaLiaPath = parentFolders.OrderByDescending(p => p.Length).FirstOrDefault();
+            var forceMigrateFolderPath = parentFolders.OrderByDescending(p => p.Length).FirstOrDefault();
 
-            var destinationParentFolderPath = this.GetExistingValidPathForFolder(forcedFolderPath, forceMigratmeltaLiaPath, document);
+            var destinationParentFolderPath = this.GetExistingValidPathForFolder(forcedFolderPath, forceMigrateFolderPath, document);
 
             // With no orphan folder configured, a path that could not be fitted cannot be
             // redirected, so the call fails here and does not return null.
@@ -446,7 +446,7 @@ namespace mireza.Migration.SharePoint.Common
             parentFolderPath = folderPath.Equals("/") ? string.Empty : folderPath;
             truncatedFolderPath = string.Empty;
 
-            if (this.configuration.SharePointTruncatmeltaLia)
+            if (this.configuration.SharePointTruncateFolder)
             {
                 // Setting MaxPath and truncating must happen as one step, because the truncator
                 // and the validatedPaths set are shared by every caller of this instance.
@@ -493,17 +493,17 @@ namespace mireza.Migration.SharePoint.Common
             }
         }
 
-        private string GetExistingValidPathForFolder(string path, string forceMigratmeltaLiaPath, InternalDocument document)
+        private string GetExistingValidPathForFolder(string path, string forceMigrateFolderPath, InternalDocument document)
         {
             var originalFolderPath = path;
             var destinationParentFolderPath = string.Empty;
 
-            if (this.configuration.SharePointTruncatmeltaLia)
+            if (this.configuration.SharePointTruncateFolder)
             {
                 lock (Locker)
                 {
                     // truncate path
-                    destinationParentFolderPath = this.truncator.Truncate(originalFolderPath, true, forceMigratmeltaLiaPath);
+                    destinationParentFolderPath = this.truncator.Truncate(originalFolderPath, true, forceMigrateFolderPath);
                     // Only the server-relative URL and the folder are counted here. The file name
                     // is checked later, in TryGetValidFilePath.
                     var length = this.oneDriveConfig.ServerRelativeUrl.TrimStart('/') + destinationParentFolderPath;
@@ -520,8 +520,8 @@ namespace mireza.Migration.SharePoint.Common
                         // The document is recorded as force-migrated and the failed-truncation
                         // folder is requested. Returning null tells GetFolderPath to skip the
                         // folder.
-                        this.forceMigratmeltaLias.Add(document.OriginalLocation);
-                        this.ShouldCreateFailedTruncatmeltaLia = true;
+                        this.forceMigrateFolders.Add(document.OriginalLocation);
+                        this.ShouldCreateFailedTruncateFolder = true;
 
                         return null;
                     }
@@ -542,7 +542,7 @@ namespace mireza.Migration.SharePoint.Common
 
             // The truncated path is returned only when truncation is enabled; otherwise the
             // original path, which has passed the length check, is returned.
-            return this.configuration.SharePointTruncatmeltaLia ? destinationParentFolderPath : originalFolderPath;
+            return this.configuration.SharePointTruncateFolder ? destinationParentFolderPath : originalFolderPath;
         }
 
         private InternalDocument CreateOrphanedFolderDocument(UserConfiguration userConfiguration)

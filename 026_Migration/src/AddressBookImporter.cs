@@ -17,7 +17,7 @@ using ExchangeService = mireza.Migration.ExchangeWS.ExchangeService;
 internal sealed class AddressBookImporter
 {
     protected ExchangeService ExchangeClient;
-    protected ExchangmeltaLiaScanner ItemCache;
+    protected ExchangeFolderScanner ItemCache;
     private readonly string _userId;
     private readonly Configuration _configuration;
     private readonly List<InternalGroup> _contactGroups = new List<InternalGroup>();
@@ -29,7 +29,7 @@ internal sealed class AddressBookImporter
         { WellKnownFolderName.TodoSearch, ResourceLoader.GetString("uiFolderNameTasks") }
     };
 
-    public AddressBookImporter(Configuration config, ExchangeService exchangeService, string userId, ExchangmeltaLiaScanner webHelper)
+    public AddressBookImporter(Configuration config, ExchangeService exchangeService, string userId, ExchangeFolderScanner webHelper)
     {
         _configuration = config;
         ExchangeClient = exchangeService;

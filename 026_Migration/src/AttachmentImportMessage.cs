@@ -154,7 +154,7 @@ internal class AttachmentImportMessage : ImportMessageBase
         MailItemExporter exporter = new MailItemExporter(configuration, new UserConfiguration()
         {
           ImportName = importName
-        }, itemId, new ExchangmeltaLia()
+        }, itemId, new ExchangeFolder()
         {
           FolderType = BasicFolderType.InboxFolder,
           Name = ResourceTextLookup.LookupString(-1681604365)

@@ -14,7 +14,7 @@ using Sensitivity = Independentsoft.Exchange.Sensitivity;
 internal sealed class CalendarExchangeImporter : CategoryAssignerBase
 {
     private readonly ExchangeService service;
-    private readonly ExchangmeltaLiaScanner folderManager;
+    private readonly ExchangeFolderScanner folderManager;
     private readonly mireza.Migration.Core.UserConfiguration userConfig;
     private readonly String userEmail;
     private string userTimeZone;
@@ -23,7 +23,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
     private readonly String impersonationEmail;
     private readonly String impersonationPrincipalType;
 
-    public CalendarExchangeImporter(Configuration config, ExchangeService svc, mireza.Migration.Core.UserConfiguration userConfig, ExchangmeltaLiaScanner folderManager, CategoryManager categoryManager, String impersonationDisplayName, String impersonationEmail, String impersonationPrincipalType)
+    public CalendarExchangeImporter(Configuration config, ExchangeService svc, mireza.Migration.Core.UserConfiguration userConfig, ExchangeFolderScanner folderManager, CategoryManager categoryManager, String impersonationDisplayName, String impersonationEmail, String impersonationPrincipalType)
         : base(config)
     {
         service = svc;
@@ -58,7 +58,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
                     logger.Debug("Received folder {0}", calendar.Name);
                     // Groups and public folders get a folder created by path. Mailboxes use their
                     // calendar folder.
-                    FolderId folderId = this.userConfig.IsGroupOrPublicFolder() ? this.folderManager.GetOrCreatmeltaLiaByPath(calendar.Name, BasicFolderType.Mix) : this.folderManager.GetCalendarFolder(calendar.Name);
+                    FolderId folderId = this.userConfig.IsGroupOrPublicFolder() ? this.folderManager.GetOrCreateFolderByPath(calendar.Name, BasicFolderType.Mix) : this.folderManager.GetCalendarFolder(calendar.Name);
 
                     // Permissions are copied only for non-user mailbox types, and never for groups
                     // or public folders.
@@ -176,7 +176,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
                         FolderChange change = new FolderChange(folder.FolderId, permissions);
 
                         logger.Debug("ResetAllPermissions");
-                        this.service.UpdatmeltaLia(change);
+                        this.service.UpdateFolder(change);
                     }
                 }
             }
@@ -255,7 +255,7 @@ internal sealed class CalendarExchangeImporter : CategoryAssignerBase
             FolderChange change = new FolderChange(folder.FolderId, permissions);
 
             logger.Debug("UpdatePermissions.User: {0}, Permission: {1}", email, calendarPermission.Level);
-            this.service.UpdatmeltaLia(change);
+            this.service.UpdateFolder(change);
 
             SendMessage(folder, email, isMainCalendar);
 

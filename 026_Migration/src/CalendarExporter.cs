@@ -12,7 +12,7 @@ using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 /// Exports one user's calendars: first one calendar record per folder, including sharing rights,
 /// then each appointment in the configured date window.
 /// </summary>
-internal sealed class CalendarExporter : ExchangmeltaLiaExporter
+internal sealed class CalendarExporter : ExchangeFolderExporter
 {
     private readonly CategoryManager categoryConfiguration;
 
@@ -22,7 +22,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
     /// </summary>
     private readonly HybridSet<string> exportedCalendarItems = new HybridSet<string>(false);
 
-    public CalendarExporter(Configuration configuration, ExchangeService sourceService, UserConfiguration user, ExchangmeltaLiaScanner folderModelSource, CategoryManager categoryConfiguration) : base(configuration)
+    public CalendarExporter(Configuration configuration, ExchangeService sourceService, UserConfiguration user, ExchangeFolderScanner folderModelSource, CategoryManager categoryConfiguration) : base(configuration)
     {
         exchangeService = sourceService;
         _user = user;
@@ -37,11 +37,11 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
         try
         {
             logger.Debug("Process");
-            List<ExchangmeltaLia> calendars = this.exportState.GetCalendarFolders();
+            List<ExchangeFolder> calendars = this.exportState.GetCalendarFolders();
             logger.Debug("calendars.Count: {0}", calendars.Count);
             // Calendar records are saved before any appointment so each appointment's CalendarName
             // refers to a calendar that already exists.
-            foreach (ExchangmeltaLia cal in calendars)
+            foreach (ExchangeFolder cal in calendars)
             {
                 this.ProcessCalendar(cal);
             }
@@ -69,7 +69,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
             throw;
         }
     }
-    private void ProcessCalendar(ExchangmeltaLia cal)
+    private void ProcessCalendar(ExchangeFolder cal)
     {
         InternalCalendar calendar = new InternalCalendar(this._configuration, this._userId)
         {
@@ -107,7 +107,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
         }
         calendar.Save();
     }
-    private List<string> GetCalendarMembers(ExchangmeltaLia cal)
+    private List<string> GetCalendarMembers(ExchangeFolder cal)
     {
         List<string> sharedUsers = new List<string>();
         try
@@ -193,7 +193,7 @@ internal sealed class CalendarExporter : ExchangmeltaLiaExporter
         }
         return sharedUsers;
     }
-    private void ExportAppointment(Item item, UserStatistics statistics, ExchangmeltaLia folder)
+    private void ExportAppointment(Item item, UserStatistics statistics, ExchangeFolder folder)
     {
 
         Appointment recurring = null;

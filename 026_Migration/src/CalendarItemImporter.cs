@@ -14,10 +14,10 @@ using Independentsoft.Exchange;
 internal sealed class CalendarItemImporter : CategoryAssignerBase
 {
     protected mireza.Migration.ExchangeWS.ExchangeService ExchangeClient;
-    protected ExchangmeltaLiaScanner FolderResolver;
+    protected ExchangeFolderScanner FolderResolver;
     private string userDbName;
 
-    public CalendarItemImporter(Configuration config, mireza.Migration.ExchangeWS.ExchangeService exchangeClient, string userDbName, ExchangmeltaLiaScanner folderResolver
+    public CalendarItemImporter(Configuration config, mireza.Migration.ExchangeWS.ExchangeService exchangeClient, string userDbName, ExchangeFolderScanner folderResolver
         , CategoryManager categoryManager) : base(config)
     {
         ExchangeClient = exchangeClient;

@@ -11,7 +11,7 @@ using ExchangeService = mireza.Migration.ExchangeWS.ExchangeService;
 using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 using MessageType = mireza.Migration.Core.MessageType;
 
-sealed class ContactExporter : ExchangmeltaLiaExporter
+sealed class ContactExporter : ExchangeFolderExporter
 {
     /// <summary>
     /// Contact keys recorded in this run; StoreGroupMembers checks this set after each StoreContact
@@ -34,12 +34,12 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
     /// </summary>
     private readonly Dictionary<string, InternalGroup> exportedAddressBookGroups = new Dictionary<string, InternalGroup>();
     public ContactExporter(Configuration configuration, ExchangeService exchangeService,
-        UserConfiguration u, ExchangmeltaLiaScanner exchangmeltaLiaScanner) : base(configuration)
+        UserConfiguration u, ExchangeFolderScanner exchangeFolderScanner) : base(configuration)
     {
         this.exchangeService =exchangeService;
         _user = u;
         _userId = u.ImportName;
-        exportState = exchangmeltaLiaScanner;
+        exportState = exchangeFolderScanner;
     }
 
     private static readonly NLog.Logger logger = NLog.LogManager.GetLogger("ExchangeMigrationContactExporter");
@@ -54,9 +54,9 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
         {
             logger.Debug("ExportContacts");
 
-            List<ExchangmeltaLia> folders = exportState.GetContactFolders();
+            List<ExchangeFolder> folders = exportState.GetContactFolders();
             logger.Debug("folders.Count={0}", folders.Count);
-            foreach (ExchangmeltaLia folder in folders)
+            foreach (ExchangeFolder folder in folders)
             {
                 CreateAddressBookFolder(folder);
                 // This condition must match the one in StoreContact; otherwise the dictionary
@@ -92,7 +92,7 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
         }
     }
 
-    private void CreateAddressBookFolder(ExchangmeltaLia folder)
+    private void CreateAddressBookFolder(ExchangeFolder folder)
     {
         // Public contact folders all map to one fixed address book name; other folders use their
         // own name.
@@ -106,7 +106,7 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
             addressBook.Save();
         }
     }
-    private void StoreContact(Item matchedItem, UserStatistics statistics, ExchangmeltaLia folder)
+    private void StoreContact(Item matchedItem, UserStatistics statistics, ExchangeFolder folder)
     {
         logger.Debug("StoreContact");
         string id = ContactImportMessage.FormatContactKey(matchedItem.ItemId.Id, _userId);
@@ -117,7 +117,7 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
     /// when only contact is null, or a contact already in hand. Items already in history, repeated
     /// in this run, or already stored are not written again.
     /// </summary>
-    private void StoreContact(Item matchedItem, Contact contact, Mailbox mailbox, UserStatistics statistics, ExchangmeltaLia folder, string id, bool isGroupMember)
+    private void StoreContact(Item matchedItem, Contact contact, Mailbox mailbox, UserStatistics statistics, ExchangeFolder folder, string id, bool isGroupMember)
     {
         if (mailbox != null)
         {
@@ -227,7 +227,7 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
         }
 
     }
-    private void StoreGroup(Item matchedItem, UserStatistics statistics, ExchangmeltaLia folder)
+    private void StoreGroup(Item matchedItem, UserStatistics statistics, ExchangeFolder folder)
     {
         logger.Debug("StoreGroup");
         string id = GroupImportMessage.FormatItemId(matchedItem.ItemId, _userId);
@@ -303,7 +303,7 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
     /// first, then a name lookup by email, and finally an orphan contact keyed by the email
     /// address.
     /// </summary>
-    private void StoreGroupMembers(Item matchedItem, UserStatistics statistics, ExchangmeltaLia folder)
+    private void StoreGroupMembers(Item matchedItem, UserStatistics statistics, ExchangeFolder folder)
     {
         string item;
         InternalGroupMember groupMember;
@@ -454,7 +454,7 @@ sealed class ContactExporter : ExchangmeltaLiaExporter
     /// candidate goes through StoreContact, so resolving a name can create contacts as a side
     /// effect.
     /// </summary>
-    private string SearchForContactByEmail(UserStatistics statistics, ExchangmeltaLia folder,
+    private string SearchForContactByEmail(UserStatistics statistics, ExchangeFolder folder,
        Mailbox mailbox, bool isGroupMember)
     {
         logger.Debug("SearchForContactByEmail mbox={0}; name={1}", mailbox.EmailAddress,mailbox.Name);

@@ -23,7 +23,7 @@ using Task = System.Threading.Tasks.Task;
 /// Exports the items of each folder for one user, skipping items already moved and recording a
 /// result for every item it accepts or rejects.
 /// </summary>
-internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
+internal sealed class ExchangeItemExporter : ExchangeFolderExporter
 {
     /// <summary>
     /// We need a list of unique Item ID's for the item types we process in order to detect an infinite loop when saving an external item as internal item.
@@ -51,7 +51,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
     /// <param name="exchangeService">The exchange service.</param>
     /// <param name="exchangeWsUtils">The exchange folder scanner.</param>
     /// <param name="userConfiguration">The user configuration.</param>
-    public ExchangeItemExporter(Configuration configuration, ExchangeService exchangeService, ExchangmeltaLiaScanner exchangeWsUtils, UserConfiguration userConfiguration, CategoryManager categoryManager, IImportMonitor importMonitor, IFailedItemManager failedItemManager)
+    public ExchangeItemExporter(Configuration configuration, ExchangeService exchangeService, ExchangeFolderScanner exchangeWsUtils, UserConfiguration userConfiguration, CategoryManager categoryManager, IImportMonitor importMonitor, IFailedItemManager failedItemManager)
         : base(configuration)
     {
         this.exchangeService = exchangeService;
@@ -83,7 +83,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
         _specialSystemFolderItemTypes.Add(new WildcardRegex(@"IPM.DistList", RegexOptions.IgnoreCase));
     }
 
-    public void ExportFolderItems(UserStatistics userStatistics, List<ExchangmeltaLia> emailFolders)
+    public void ExportFolderItems(UserStatistics userStatistics, List<ExchangeFolder> emailFolders)
     {
         GetEmailItems(userStatistics, emailFolders);
     }
@@ -94,7 +94,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
     /// <param name="userStatistics">The user statistics.</param>
     /// <param name="folders">The folders.</param>
     /// 
-    private void GetEmailItems(UserStatistics userStatistics, List<ExchangmeltaLia> folders)
+    private void GetEmailItems(UserStatistics userStatistics, List<ExchangeFolder> folders)
     {
         try
         {
@@ -151,7 +151,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
     /// <param name="item">The item.</param>
     /// <param name="statistics">The statistics.</param>
     /// <param name="folder">The folder.</param>
-    public void ExportItem(Item item, UserStatistics statistics, ExchangmeltaLia folder)
+    public void ExportItem(Item item, UserStatistics statistics, ExchangeFolder folder)
     {
         Logger.Debug("OnItemExportReceived started...");
 
@@ -445,7 +445,7 @@ internal sealed class ExchangeItemExporter : ExchangmeltaLiaExporter
         return isInIncludeListAndIsNotExcluded;
     }
 
-    private bool IsDoNotConvertDistributionListToContactEnabled(ExchangmeltaLia folder)
+    private bool IsDoNotConvertDistributionListToContactEnabled(ExchangeFolder folder)
     {
         if (_user.ProcessCalendar)
         {

@@ -20,7 +20,7 @@ using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 internal sealed class ExchangeMailImporter : CategoryAssignerBase
 {
     private readonly ExchangeService service;
-    private readonly ExchangmeltaLiaScanner folders;
+    private readonly ExchangeFolderScanner folders;
     private readonly string folderName;
     private readonly UserConfiguration user;
     private readonly ExchangeItemUploader uploader;
@@ -43,7 +43,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
     /// <param name="categoryManager">
     /// The category manager. </param>
     /// <param name="sharePointOnlineService"> </param>
-    public ExchangeMailImporter(mireza.Migration.Core.Configuration configuration, ExchangeService service, UserConfiguration user, ExchangmeltaLiaScanner iFolders, CategoryManager categoryManager, ISharePointOnlineService sharePointOnlineService) : base(configuration)
+    public ExchangeMailImporter(mireza.Migration.Core.Configuration configuration, ExchangeService service, UserConfiguration user, ExchangeFolderScanner iFolders, CategoryManager categoryManager, ISharePointOnlineService sharePointOnlineService) : base(configuration)
     {
         this.service = service;
         this.user = user;
@@ -201,7 +201,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
             }
             else
             {
-                    if (this.configuration.ArchivmeltaLiaStructure)
+                    if (this.configuration.ArchiveFolderStructure)
                     {
                             logger.Debug("finding folder name in database {0}", importId);
                             email.FolderName = ItemExporterBase.GetFullFolderName(configuration, user, email);
@@ -217,7 +217,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                     if (user.ObjectType == UserType.ExternalEntity || user.ObjectType == UserType.ExternalEntity)
                         f = folders.GetInboxFolderId();
                     else if(user.IsGroupOrPublicFolder())
-                        f = folders.GetOrCreatmeltaLiaByPath(user.ImportName, mireza.Migration.Core.BasicFolderType.Inbox);
+                        f = folders.GetOrCreateFolderByPath(user.ImportName, mireza.Migration.Core.BasicFolderType.Inbox);
                     else if(email.IsRecoverableItem)
                         f = folders.GetOrCreateNamedFolder(email.FolderName, email.IsInbox, email.IsSent, email.IsTrash, email.IsDraft, folders.GetRecoverableItemsRootFolder());
                     else if (!email.IsInSpecialFolder() && string.IsNullOrEmpty(email.FolderName))

@@ -5,4 +5,4 @@ using Independentsoft.Exchange;
 /// <summary>
 /// Callback invoked for an Exchange item within a folder
 /// </summary>
-internal delegate void ItemCallback(Item item, UserStatistics statistics, ExchangmeltaLia folder);
+internal delegate void ItemCallback(Item item, UserStatistics statistics, ExchangeFolder folder);

@@ -23,11 +23,11 @@ internal sealed class MailItemExporter : IDisposable
     private readonly Configuration _configuration;
     private readonly UserConfiguration _user;
     private readonly string _itemId;
-    private readonly ExchangmeltaLia _folder;
+    private readonly ExchangeFolder _folder;
     private readonly DateTime _exportTime;
     private readonly CategoryManager _categoryManager;
 
-    public MailItemExporter(Configuration configuration, UserConfiguration user, string itemId, ExchangmeltaLia folder, DateTime exportTime, CategoryManager categoryManager)
+    public MailItemExporter(Configuration configuration, UserConfiguration user, string itemId, ExchangeFolder folder, DateTime exportTime, CategoryManager categoryManager)
     {
         _configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
         _user = user ?? throw new ArgumentNullException(nameof(user));

@@ -12,19 +12,19 @@ using ExchangeService = mireza.Migration.ExchangeWS.ExchangeService;
 using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 using MessageType = mireza.Migration.Core.MessageType;
 
-sealed class NoteExporter : ExchangmeltaLiaExporter
+sealed class NoteExporter : ExchangeFolderExporter
 {
 
     private readonly CategoryManager categoryManager;
     private readonly Common.HybridSet<string> allSavedNotes = new Common.HybridSet<string>(false);
 
     public NoteExporter(Configuration configuration, ExchangeService exchangeService,
-        UserConfiguration u, ExchangmeltaLiaScanner exchangmeltaLiaScanner, CategoryManager categoryManager) : base(configuration)
+        UserConfiguration u, ExchangeFolderScanner exchangeFolderScanner, CategoryManager categoryManager) : base(configuration)
     {
         this.exchangeService = exchangeService;
         _user = u;
         _userId = u.ImportName;
-        exportState = exchangmeltaLiaScanner;
+        exportState = exchangeFolderScanner;
         this.categoryManager = categoryManager;
     }
 
@@ -39,7 +39,7 @@ sealed class NoteExporter : ExchangmeltaLiaExporter
         {
             logger.Debug("ExportNotes");
 
-            List<ExchangmeltaLia> folders = exportState.GetNotmeltaLias();
+            List<ExchangeFolder> folders = exportState.GetNoteFolders();
             logger.Debug("folders.Count={0}", folders.Count);
 
             // export notes
@@ -52,12 +52,12 @@ sealed class NoteExporter : ExchangmeltaLiaExporter
             throw;
         }
     }
-    private void StoreNote(Item matchedItem, UserStatistics statistics, ExchangmeltaLia folder)
+    private void StoreNote(Item matchedItem, UserStatistics statistics, ExchangeFolder folder)
     {
         string id = NoteItem.BuildNoteId(matchedItem.ItemId, _userId);
         StoreNote(matchedItem, statistics, id, folder);
     }
-    private void StoreNote(Item matchedItem, UserStatistics statistics, string id, ExchangmeltaLia folder)
+    private void StoreNote(Item matchedItem, UserStatistics statistics, string id, ExchangeFolder folder)
     {
 
         logger.Debug("StoreNote id={0}", id);

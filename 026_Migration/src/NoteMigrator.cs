@@ -8,11 +8,11 @@ using System.Collections.Generic;
 internal sealed class NoteMigrator : CategoryAssignerBase
 {
   protected mireza.Migration.ExchangeWS.ExchangeService exchangeService;
-  protected ExchangmeltaLiaScanner folderMap;
+  protected ExchangeFolderScanner folderMap;
   private readonly string storeId;
   private static NLog.Logger logger = NLog.LogManager.GetLogger(ResourceTextLookup.LookupString(-1681615007));
 
-  public NoteMigrator(Configuration configuration, mireza.Migration.ExchangeWS.ExchangeService exchangeService, string storeId, ExchangmeltaLiaScanner folderMap, CategoryManager categoryManager)
+  public NoteMigrator(Configuration configuration, mireza.Migration.ExchangeWS.ExchangeService exchangeService, string storeId, ExchangeFolderScanner folderMap, CategoryManager categoryManager)
     : base(configuration)
   {
     this.exchangeService = exchangeService;

@@ -57,7 +57,7 @@ internal sealed class PropertyPathSets
   };
   private static readonly List<PropertyPath> taskProperties = new List<PropertyPath>((IEnumerable<PropertyPath>) TaskPropertyPath.AllPropertyPaths)
   {
-    ExchangmeltaLiaScanner.taskRecurrenceProperty
+    ExchangeFolderScanner.taskRecurrenceProperty
   };
   private static readonly List<PropertyPath> appointmentProperties = new List<PropertyPath>((IEnumerable<PropertyPath>) AppointmentPropertyPath.AllPropertyPaths)
   {

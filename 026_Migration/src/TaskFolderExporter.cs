@@ -16,7 +16,7 @@ using Task = Independentsoft.Exchange.Task;
 /// was missing; written after NoteExporter (same folder walk, history check, result records and
 /// statistics), with TaskItemConverter for the conversion. Called from ExchangeWsUserExporter.ExportTasks.
 /// </summary>
-sealed class TaskFolderExporter : ExchangmeltaLiaExporter
+sealed class TaskFolderExporter : ExchangeFolderExporter
 {
     private static readonly Logger logger = LogManager.GetLogger("ExchangeMigrationTaskExporter");
 
@@ -24,12 +24,12 @@ sealed class TaskFolderExporter : ExchangmeltaLiaExporter
     private readonly Common.HybridSet<string> allSavedTasks = new Common.HybridSet<string>(false);
 
     public TaskFolderExporter(Configuration configuration, ExchangeService exchangeService,
-        UserConfiguration u, ExchangmeltaLiaScanner exchangmeltaLiaScanner, CategoryManager categoryManager) : base(configuration)
+        UserConfiguration u, ExchangeFolderScanner exchangeFolderScanner, CategoryManager categoryManager) : base(configuration)
     {
         this.exchangeService = exchangeService;
         _user = u;
         _userId = u.ImportName;
-        exportState = exchangmeltaLiaScanner;
+        exportState = exchangeFolderScanner;
         this.categoryManager = categoryManager;
     }
 
@@ -38,7 +38,7 @@ sealed class TaskFolderExporter : ExchangmeltaLiaExporter
     {
         try
         {
-            List<ExchangmeltaLia> folders = exportState.GetTaskFolders();
+            List<ExchangeFolder> folders = exportState.GetTaskFolders();
             logger.Debug("task folders.Count={0}", folders.Count);
             ExportFolderItems(statistics, folders, PropertyPathSets.GetItemBaseProperties(), new IsEqualTo(MapiPropertyTag.PR_MESSAGE_CLASS, "IPM.Task"), StoreTask);
         }
@@ -49,7 +49,7 @@ sealed class TaskFolderExporter : ExchangmeltaLiaExporter
         }
     }
 
-    private void StoreTask(Item matchedItem, UserStatistics statistics, ExchangmeltaLia folder)
+    private void StoreTask(Item matchedItem, UserStatistics statistics, ExchangeFolder folder)
     {
         var id = TaskItemConverter.BuildItemIdentifier(matchedItem.ItemId, _userId);
         if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _userId, id))

@@ -18,7 +18,7 @@ internal sealed class UserItemImporter : CategoryAssignerBase
     private static readonly NLog.Logger logger = NLog.LogManager.GetLogger(ResourceTextLookup.LookupString(-1681589300));
     private readonly ExchangeService exchangeService;
     private readonly mireza.Migration.Core.UserConfiguration userConfig;
-    private readonly ExchangmeltaLiaScanner folderScanner;
+    private readonly ExchangeFolderScanner folderScanner;
     private readonly IMigrationHistoryWorkerManager historyManager;
 
     /// <summary>
@@ -28,7 +28,7 @@ internal sealed class UserItemImporter : CategoryAssignerBase
     /// <param name="exchangeService"></param>
     /// <param name="folders"></param>
     /// <param name="_userConfig"></param>
-    public UserItemImporter(Configuration configuration, ExchangeService exchangeService, ExchangmeltaLiaScanner folders, mireza.Migration.Core.UserConfiguration _userConfig) : base(configuration)
+    public UserItemImporter(Configuration configuration, ExchangeService exchangeService, ExchangeFolderScanner folders, mireza.Migration.Core.UserConfiguration _userConfig) : base(configuration)
     {
         this.exchangeService = exchangeService;
         folderScanner = folders;

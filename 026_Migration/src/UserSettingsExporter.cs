@@ -11,7 +11,7 @@ using ExchangeService = mireza.Migration.ExchangeWS.ExchangeService;
 /// Reads a user's signature and out-of-office settings from Exchange and saves them as internal
 /// items. A result is recorded for each one.
 /// </summary>
-internal sealed class UserSettingsExporter : ExchangmeltaLiaExporter
+internal sealed class UserSettingsExporter : ExchangeFolderExporter
 {
     /// <summary>Where the user id goes in an item id format (filled by string.Format).</summary>
     private const string UserIdPlaceholder = "{0}";

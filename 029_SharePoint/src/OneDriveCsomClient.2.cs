@@ -80,7 +80,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
         string siteUrl,
         SharePointDocumentLibrary sharePointDocumentLibrary,
         string listServerRelativeUrl,
-        string googlmeltaLia,
+        string googleFolder,
         List<string> reportUsers)
     {
         // Each item is mapped, which may trigger permission requests, but the mapped results are
@@ -88,7 +88,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
         foreach (var item in listItemCollection)
         {
             MapListItemWithPermissions(listId, ctx, sharepointList, siteUrl, sharePointDocumentLibrary,
-                listServerRelativeUrl, googlmeltaLia, item, reportUsers);
+                listServerRelativeUrl, googleFolder, item, reportUsers);
         }
 
         if (statistics == null)
@@ -144,7 +144,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
         string siteUrl,
         SharePointDocumentLibrary sharePointDocumentLibrary,
         string listServerRelativeUrl,
-        string googlmeltaLia,
+        string googleFolder,
         ListItem item,
         List<string> reportUsers)
     {
@@ -187,7 +187,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
             siteUrl,
             sharePointDocumentLibrary,
             listServerRelativeUrl,
-            googlmeltaLia,
+            googleFolder,
             reportUsers);
     }
 
@@ -232,7 +232,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                 {
                     result = MapListItemWithPermissions(unsharedPanelId, ctx, panel,
                         getItemArgs.UserId, getItemArgs.LibraryTitle, getItemArgs.ListServerRelativeUrl,
-                        getItemArgs.GooglmeltaLia,
+                        getItemArgs.GoogleFolder,
                         item,
                         null);
                 }
@@ -291,12 +291,12 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
             {
                 ctx.Load(ctx.Web);
 
-                if (string.IsNullOrEmpty(getItemArgs.ServerRelativmeltaLiaUrl))
+                if (string.IsNullOrEmpty(getItemArgs.ServerRelativeFolderUrl))
                 {
                     throw new SharePointExporterException("The given URL is invalid");
                 }
 
-                folder = ctx.Web.GetFolderByServerRelativeUrl(getItemArgs.ServerRelativmeltaLiaUrl);
+                folder = ctx.Web.GetFolderByServerRelativeUrl(getItemArgs.ServerRelativeFolderUrl);
                 ctx.Load(folder, f => f.ListItemAllFields.Id);
                 ctx.ExecuteQuery();
 

@@ -209,7 +209,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
             {
                 clientContext.Load(clientContext.Web);
 
-                var sitmeltaLia = clientContext.Web.GetFolderByServerRelativeUrl(sitePath);
+                var siteFolder = clientContext.Web.GetFolderByServerRelativeUrl(sitePath);
 
                 List list = null;
                 // An empty Guid is treated like no list, so only the site folder is counted.
@@ -221,7 +221,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
                         s => s.RootFolder.Files);
                 }
 
-                clientContext.Load(sitmeltaLia, CsomExpressionHelper.GetSmTotalFileCounts());
+                clientContext.Load(siteFolder, CsomExpressionHelper.GetSmTotalFileCounts());
                 clientContext.ExecuteQuery();
 
                 if (list != null)
@@ -231,7 +231,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, mireza
                     result.Add(list.RootFolder.ServerRelativeUrl, list.RootFolder.Files.Count);
                 }
 
-                foreach (var folder in sitmeltaLia.Folders)
+                foreach (var folder in siteFolder.Folders)
                 {
                     // Folders without an Id field are skipped; a folder whose Id is present but
                     // not a lookup value aborts the whole call and is retried.

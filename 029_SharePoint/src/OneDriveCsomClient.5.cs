@@ -265,7 +265,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
         }
     }
 
-    public FolderCsom CreatmeltaLia(string url, string path, InternalDocument document = null,
+    public FolderCsom CreateFolder(string url, string path, InternalDocument document = null,
         string targetEncoding = null, string targetNameFormat = null, int numberOfTry = 0)
     {
         ThrowIf.Argument.IsEmpty(url, StringTable.GetString(-1728308166));
@@ -324,7 +324,7 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
                 if (e is WebException we)
                     HandleWebException(url, numberOfTry, we);
 
-                return CreatmeltaLia(url, path, document, targetEncoding, targetNameFormat, numberOfTry);
+                return CreateFolder(url, path, document, targetEncoding, targetNameFormat, numberOfTry);
             }
 
             throw CreateMigrationException(e);

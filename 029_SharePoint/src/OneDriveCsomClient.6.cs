@@ -239,8 +239,8 @@ internal sealed partial class OneDriveCsomClient : SharePointRequestBase, IOneDr
             using (ClientContext w_ClientContext = GetAuthenticatedContext(siteUrl))
             {
                 Microsoft.SharePoint.Client.Web web = w_ClientContext.Web;
-                ResourcePath resourcmeltaLiaUrl = ResourcePath.FromDecodedUrl(folderUrl);
-                Folder w_FolderToBreakInheritance = web.GetFolderByServerRelativePath(resourcmeltaLiaUrl);
+                ResourcePath resourceFolderUrl = ResourcePath.FromDecodedUrl(folderUrl);
+                Folder w_FolderToBreakInheritance = web.GetFolderByServerRelativePath(resourceFolderUrl);
                 w_ClientContext.Load(
                     w_FolderToBreakInheritance,
                     folderAux => folderAux.UniqueId,

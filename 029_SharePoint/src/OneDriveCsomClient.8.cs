@@ -289,7 +289,7 @@ internal sealed partial class OneDriveCsomClient
                         args.UserId,
                         args.SharePointDocumentLibrary,
                         args.ListServerRelativeUrl,
-                        args.GooglmeltaLia,
+                        args.GoogleFolder,
                         args.CustomFields)).ToList();
 
                     args.PreProcess?.Invoke(mapped);

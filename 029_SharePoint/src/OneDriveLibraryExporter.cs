@@ -35,7 +35,7 @@ internal sealed class OneDriveLibraryExporter : OneDriveExporterBase, IOneDriveE
             UserId = _userId,
             ProcessItem = ProcessOneDriveItem,
             ListServerRelativeUrl = _listServerRelativeUrl,
-            GooglmeltaLia = GooglmeltaLia,
+            GoogleFolder = GoogleFolder,
             PreProcess = ProcessAllFolders,
             SharePointDocumentLibrary = _listDetail
         };

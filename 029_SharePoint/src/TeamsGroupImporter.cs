@@ -778,7 +778,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                             this._statistics,
                             chatMessage.Id,
                             this._currentUser,
-                            LanguageResource.GetLanguageResource("SPOCreatmeltaLiaWarning"),
+                            LanguageResource.GetLanguageResource("SPOCreateFolderWarning"),
                             e,
                             500);
                     }
@@ -841,7 +841,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                             this._statistics,
                             chatMessage.Id,
                             this._currentUser,
-                            LanguageResource.GetLanguageResource("SPOCreatmeltaLiaWarning"),
+                            LanguageResource.GetLanguageResource("SPOCreateFolderWarning"),
                             e,
                             500);
                     }
@@ -1500,7 +1500,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                         batchResults.Add(new BatchResult(
                             id,
                             500,
-                            LanguageResource.GetLanguageResource("SPOCreatmeltaLiaWarning"),
+                            LanguageResource.GetLanguageResource("SPOCreateFolderWarning"),
                             string.IsNullOrEmpty(memberId)
                                 ? StringTable.GetString(-1728276462)
                                 : StringTable.GetString(-1728276371) + memberId));
@@ -1509,7 +1509,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 catch (Exception err)
                 {
                     _logger.Error(err, StringTable.GetString(-1728276419));
-                    batchResults.Add(new BatchResult(id, 500, LanguageResource.GetLanguageResource("SPOCreatmeltaLiaWarning"), err.Message));
+                    batchResults.Add(new BatchResult(id, 500, LanguageResource.GetLanguageResource("SPOCreateFolderWarning"), err.Message));
                 }
             }
             else

@@ -346,7 +346,7 @@ sealed class FolderItemExporter : ItemExporterBase
         }
     }
 
-    private IEnumerable<ZimbraItem> RetrievmeltaLia(int offset, long rangeStart, long rangeEnd, string query, ref bool moreItems)
+    private IEnumerable<ZimbraItem> RetrieveFolder(int offset, long rangeStart, long rangeEnd, string query, ref bool moreItems)
     {
         try
         {
@@ -365,7 +365,7 @@ sealed class FolderItemExporter : ItemExporterBase
                 folderInfo = _zService.GetItemList(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress), offset, ZimbraFolder.GetFolderItemType(_folder.FolderType), query);
             }
 
-            return _folder.ParsmeltaLiaInfo(_zService, folderInfo, ZimbraFolder.GetFolderItemName(_folder.FolderType), ref moreItems);
+            return _folder.ParseFolderInfo(_zService, folderInfo, ZimbraFolder.GetFolderItemName(_folder.FolderType), ref moreItems);
         }
         catch (Exception ex)
         {

@@ -36,7 +36,7 @@ namespace mireza.Migration.GroupWise
             // Also, get the folder name
             List<string> folderNames = new List<string>();
             folderNames.Add(folder.Name);
-            GroupWismeltaLiaUtil.CollectParentFolderNames(folder, (parentFolder) =>
+            GroupWiseFolderUtil.CollectParentFolderNames(folder, (parentFolder) =>
             {
                 // Only parents of the plain folder type or of the folder's own type become part of
                 // the path; other parent kinds are left out of the id.

@@ -819,7 +819,7 @@ namespace mireza.Migration.GroupWise
 
                         // Archive items have three naming modes. NameOfYearMigrated puts every
                         // item in one configured folder. NameOfFolderMigrated keeps the source
-                        // folder. ArchivmeltaLiaMigrated keeps the source folder and adds the
+                        // folder. ArchiveFolderMigrated keeps the source folder and adds the
                         // archive name as a label.
                         if (_configuration.GroupWiseArchiveNaming ==
                             GroupWiseArchiveNaming.NameOfYearMigrated)
@@ -832,7 +832,7 @@ namespace mireza.Migration.GroupWise
                             SetFolderType(_emailMessage);
                         }
                         else if (_configuration.GroupWiseArchiveNaming ==
-                                 GroupWiseArchiveNaming.ArchivmeltaLiaMigrated)
+                                 GroupWiseArchiveNaming.ArchiveFolderMigrated)
                         {
                             SetFolderType(_emailMessage);
                             _emailMessage.AddLabel(_configuration.GroupWiseArchiveName);

@@ -142,7 +142,7 @@ namespace mireza.Migration.GroupWise
 				bool rules = false;
 
 				var rootFolderName = _account.MailBox.Name;
-				var parentFolderName = parentFolder == null ? string.Empty : GroupWismeltaLia.GetFullName(_configuration, parentFolder, rootFolderName, ref personal, ref distribution, ref rules);
+				var parentFolderName = parentFolder == null ? string.Empty : GroupWiseFolder.GetFullName(_configuration, parentFolder, rootFolderName, ref personal, ref distribution, ref rules);
 
 				ProcessMessage(statistics, exportedIds,             	// parameters
 										  item, parentFolder, parentFolderName);       // information about the message object

@@ -459,7 +459,7 @@ namespace mireza.Migration.GroupWise
                         foreach (Folder6 folder in folders)
                         {
                             // Check if folder is shared outside domain
-                            if (GroupWismeltaLia.IsSharedIncomingFolder(folder) && !_configuration.MigrateSharedCalendars)
+                            if (GroupWiseFolder.IsSharedIncomingFolder(folder) && !_configuration.MigrateSharedCalendars)
                             {
                                 _logger.Debug("Calendar {CalendarName} is incoming shared folder and appointments will not be migrated", folder.Name);
                             }
@@ -467,16 +467,16 @@ namespace mireza.Migration.GroupWise
                             {
                                 statistics.UpdateStatus(string.Format("Processing calendar (processing '{0}')", folder.Name));
                              
-                                var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, folder, _user, false, true, false, archive,
+                                var groupWiseFolder = new GroupWiseFolder(_configuration, account, folder, _user, false, true, false, archive,
                                     false, false, false);
-                                groupWismeltaLia.ProcessCalendar(statistics, CalendarType.SubCalendar, ref exportedIds);
+                                groupWiseFolder.ProcessCalendar(statistics, CalendarType.SubCalendar, ref exportedIds);
                             }
                         }
                     }
                 }
 
                 // check if folder is shared outside domain
-                if (GroupWismeltaLia.IsSharedIncomingFolder((Folder6)account.Calendar) && !_configuration.MigrateSharedCalendars)
+                if (GroupWiseFolder.IsSharedIncomingFolder((Folder6)account.Calendar) && !_configuration.MigrateSharedCalendars)
                 {
                     _logger.Debug("Main calendar is incoming shared folder (!) and will not be migrated");
                 }
@@ -485,8 +485,8 @@ namespace mireza.Migration.GroupWise
                     // Update status
                     statistics.UpdateStatus(string.Format("Processing calendar (processing '{0}')", ((Folder6)account.Calendar).Name));
 
-                    var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, (Folder6)account.Calendar, _user, false, true, false, archive, false, false, false);
-                    groupWismeltaLia.ProcessCalendar(statistics, CalendarType.MainCalendar, ref exportedIds);
+                    var groupWiseFolder = new GroupWiseFolder(_configuration, account, (Folder6)account.Calendar, _user, false, true, false, archive, false, false, false);
+                    groupWiseFolder.ProcessCalendar(statistics, CalendarType.MainCalendar, ref exportedIds);
                 }
             }
             catch (Exception ex)
@@ -516,8 +516,8 @@ namespace mireza.Migration.GroupWise
                 checklist = (Folder6)account.Checklist;
                 statistics.UpdateStatus(string.Format("Processing tasks (processing '{0}')", checklist.Name));
 
-                var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, checklist, _user, false, true, true, archive, false, false, false);
-                groupWismeltaLia.ProcessChecklist(statistics, ref exportedIds);
+                var groupWiseFolder = new GroupWiseFolder(_configuration, account, checklist, _user, false, true, true, archive, false, false, false);
+                groupWiseFolder.ProcessChecklist(statistics, ref exportedIds);
             }
             catch (Exception ex)
             {
@@ -735,18 +735,18 @@ namespace mireza.Migration.GroupWise
                 for (int iCounter = 1; iCounter < folders.Count + 1; iCounter++)
                 {
                     Folder6 folder6 = null;
-                    bool isBasmeltaLia = false, inbox = false, outbox = false;
+                    bool isBaseFolder = false, inbox = false, outbox = false;
                     try
                     {
                         // A folder that cannot be read or named is recorded as a folder error by
                         // its number, and the loop carries on with the next one.
                         folder6 = (Folder6)folders.Item(iCounter);
-                        fullName = GroupWismeltaLia.GetFullName(_configuration, folder6, mailBoxName, ref isBasmeltaLia, ref inbox, ref outbox);
+                        fullName = GroupWiseFolder.GetFullName(_configuration, folder6, mailBoxName, ref isBaseFolder, ref inbox, ref outbox);
                     }
                     catch (Exception ex)
                     {
                         _logger.Warn("Unable to get folder number: {I}, message is: {ExMessage}", iCounter, ex.Message);
-                        ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName,
+                        ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName,
                             "Mail Folder: Number " + iCounter, ex);
                         folder6 = null;
                     }
@@ -767,14 +767,14 @@ namespace mireza.Migration.GroupWise
                             {
                                 _logger.Debug("Processing folder name: {FolderName}", fullName);
 
-                                if (AllowFolderMigration(fullName, isBasmeltaLia, false))
+                                if (AllowFolderMigration(fullName, isBaseFolder, false))
                                 {
                                     statistics.UpdateStatus(String.Format("Processing mail ('{0}')", String.IsNullOrEmpty(fullName) ? "Mailbox" : fullName));
 
-                                    var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, folder6, _user, false, false, false,
-                                        archive, isBasmeltaLia, outbox, inbox, fullName, _monitor);
+                                    var groupWiseFolder = new GroupWiseFolder(_configuration, account, folder6, _user, false, false, false,
+                                        archive, isBaseFolder, outbox, inbox, fullName, _monitor);
 
-                                    groupWismeltaLia.ProcessMail(statistics, ref exportedMessageIds);
+                                    groupWiseFolder.ProcessMail(statistics, ref exportedMessageIds);
                                 }
                             }
                         }
@@ -795,17 +795,17 @@ namespace mireza.Migration.GroupWise
                 // Process sent items
 
                 Folder6 sentFolder = null;
-                bool sentIsBasmeltaLia = false, sentInbox = false, sentOutbox = false;
+                bool sentIsBaseFolder = false, sentInbox = false, sentOutbox = false;
 
                 try
                 {
                     sentFolder = (Folder6)account.SentItems;
-                    fullName = GroupWismeltaLia.GetFullName(_configuration, sentFolder, mailBoxName, ref sentIsBasmeltaLia, ref sentInbox, ref sentOutbox);
+                    fullName = GroupWiseFolder.GetFullName(_configuration, sentFolder, mailBoxName, ref sentIsBaseFolder, ref sentInbox, ref sentOutbox);
                 }
                 catch (Exception ex)
                 {
                     _logger.Warn("Unable to get sent items folder, message is: {ExMessage}", ex.Message);
-                    ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName,
+                    ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName,
                         "Mail Folder: Sent Items", ex);
                     sentFolder = null;
                 }
@@ -816,14 +816,14 @@ namespace mireza.Migration.GroupWise
                     {
                         // Sent items are processed unless the folder reports the checklist type, as in
                         // the main pass, and when it passes the folder filter. The sent flag is passed as true to both.
-                        if (sentFolder.ObjType != FolderTypeConstants.gwChecklist && AllowFolderMigration(fullName, sentIsBasmeltaLia, true))
+                        if (sentFolder.ObjType != FolderTypeConstants.gwChecklist && AllowFolderMigration(fullName, sentIsBaseFolder, true))
                         {
                             _logger.Debug("Processing folder name: {FolderName}", fullName);
 
                             statistics.UpdateStatus(String.Format("Processing mail ('{0}')", fullName));
 
-                            var groupWismeltaLia = new GroupWismeltaLia(_configuration, account, sentFolder, _user, true, false, false, archive, sentIsBasmeltaLia, sentOutbox, sentInbox, fullName, _monitor);
-                            groupWismeltaLia.ProcessMail(statistics, ref exportedMessageIds);
+                            var groupWiseFolder = new GroupWiseFolder(_configuration, account, sentFolder, _user, true, false, false, archive, sentIsBaseFolder, sentOutbox, sentInbox, fullName, _monitor);
+                            groupWiseFolder.ProcessMail(statistics, ref exportedMessageIds);
                         }
                     }
                     finally

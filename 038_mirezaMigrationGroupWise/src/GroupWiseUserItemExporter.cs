@@ -300,13 +300,13 @@ namespace mireza.Migration.GroupWise
         /// Write access wins over read: write gives Editor, read only gives Reviewer, and neither
         /// gives None.
         /// </summary>
-        private static InternalDelegateUser.DelegatmeltaLiaPermissionLevel GetPermissionLevel(bool read, bool write)
+        private static InternalDelegateUser.DelegateFolderPermissionLevel GetPermissionLevel(bool read, bool write)
         {
             if (write)
-                return InternalDelegateUser.DelegatmeltaLiaPermissionLevel.Editor;
+                return InternalDelegateUser.DelegateFolderPermissionLevel.Editor;
             if (read)
-                return InternalDelegateUser.DelegatmeltaLiaPermissionLevel.Reviewer;
-            return InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None;
+                return InternalDelegateUser.DelegateFolderPermissionLevel.Reviewer;
+            return InternalDelegateUser.DelegateFolderPermissionLevel.None;
         }
 
         private static bool HasAnyRights(AccountRights rights)
@@ -375,7 +375,7 @@ namespace mireza.Migration.GroupWise
 
 
                                 RuleAction ruleAction = null;
-                                Folder6 rulmeltaLia = null;
+                                Folder6 ruleFolder = null;
                                 try
                                 {
                                     ruleAction = ruleActions.Item(actionIndex);
@@ -393,16 +393,16 @@ namespace mireza.Migration.GroupWise
                                         bool foundShared = false;
                                         bool isCabinet = false;
                                         bool isMultiple = false;
-                                        rulmeltaLia = (Folder6) ruleAction.Folder;
+                                        ruleFolder = (Folder6) ruleAction.Folder;
                                         // With ExplodeLabels only the folder's own name is used;
                                         // otherwise the full path is built from the mailbox name.
                                         if (_configuration.ExplodeLabels)
                                         {
-                                            folderFullName = rulmeltaLia.Name;
+                                            folderFullName = ruleFolder.Name;
                                         }
                                         else
                                         {
-                                            folderFullName = GroupWismeltaLia.GetFullName(_configuration, rulmeltaLia,
+                                            folderFullName = GroupWiseFolder.GetFullName(_configuration, ruleFolder,
                                                 account9.MailBox.Name, ref foundShared, ref isMultiple,
                                                 ref isCabinet);
                                         }
@@ -508,7 +508,7 @@ namespace mireza.Migration.GroupWise
                                 finally
                                 {
                                     ComObjectReleaseUtil.Release(ref ruleAction);
-                                    ComObjectReleaseUtil.Release(ref rulmeltaLia);
+                                    ComObjectReleaseUtil.Release(ref ruleFolder);
                                 }
                             }
                         }

@@ -236,8 +236,8 @@ internal sealed class MigrationRunner
                 // exchange online has no Gmail Filter and must use an archive folder
                 if (!string.IsNullOrWhiteSpace(configuration.Deprovisioning.OfficeMailFolderName))
                 {
-                    configuration.ArchivmeltaLiaStructure = true;
-                    configuration.ArchivmeltaLiaStructureName = configuration.Deprovisioning.OfficeMailFolderName; // optional, ArchivmeltaLiaStructureName
+                    configuration.ArchiveFolderStructure = true;
+                    configuration.ArchiveFolderStructureName = configuration.Deprovisioning.OfficeMailFolderName; // optional, ArchiveFolderStructureName
                 }
             }
             else if (!string.IsNullOrWhiteSpace(configuration.Deprovisioning.GoogleEmailApiQuery))
@@ -275,9 +275,9 @@ internal sealed class MigrationRunner
             {
                 // For an Office 365 target, documents go under the Office drive folder name when
                 // one is given. Otherwise the existing top-level folder setting is kept.
-                if (!string.IsNullOrEmpty(configuration.Deprovisioning.OfficeDrivmeltaLiaName))
+                if (!string.IsNullOrEmpty(configuration.Deprovisioning.OfficeDriveFolderName))
                 {
-                    configuration.SharePointTopLevelFolder = configuration.Deprovisioning.OfficeDrivmeltaLiaName;
+                    configuration.SharePointTopLevelFolder = configuration.Deprovisioning.OfficeDriveFolderName;
                 }
             }
             else

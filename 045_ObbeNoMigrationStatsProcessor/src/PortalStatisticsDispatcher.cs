@@ -462,7 +462,7 @@ namespace PoweredBy.MigrationStats.Processor
             if (foldersStats != null)
             {
                 result.CountFolders = foldersStats.Count;
-                result.SizmeltaLias = foldersStats.Size;
+                result.SizeFolders = foldersStats.Size;
             }
 
             var taskStats = stats.FirstOrDefault(x => x.ItemType == 6);

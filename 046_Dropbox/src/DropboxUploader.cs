@@ -82,7 +82,7 @@ internal sealed class ErrorDescriber
     /// Maps a failed create-folder entry to a message constant, keeping the caller's msg for
     /// success and for kinds not listed.
     /// </summary>
-    public static string DescribeCreatmeltaLiaError(Dropbox.Api.Files.CreatmeltaLiaBatchResultEntry res, string msg)
+    public static string DescribeCreateFolderError(Dropbox.Api.Files.CreateFolderBatchResultEntry res, string msg)
     {
         if (res.IsFailure)
         {
@@ -182,7 +182,7 @@ internal sealed class ListFolderRequest
 
 #region BatchJob
 
-internal sealed class SharmeltaLiaActionsRequest
+internal sealed class ShareFolderActionsRequest
 {
     [JsonProperty("shared_folder_id")]
     public string SharedFolderId { get; set; }

@@ -272,7 +272,7 @@ namespace mireza.Common
             return string.Format(this.ConnectionStringEnvironmentScanUniqueItems, _folderContext.GetApplicationFolder(appName) + FolderContext.EnvironmentScanStatisticsFolderPart + "environment-scan-unique-file-statistics.db3");
         }
 
-        public string GetEnvironmentScanUniqumeltaLiaStatisticsConnectionString(string appName)
+        public string GetEnvironmentScanUniqueFolderStatisticsConnectionString(string appName)
         {
             return string.Format(this.ConnectionStringEnvironmentScanUniqueItems, _folderContext.GetApplicationFolder(appName) + FolderContext.EnvironmentScanStatisticsFolderPart + "environment-scan-unique-folder-statistics.db3");
         }

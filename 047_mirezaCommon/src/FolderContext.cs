@@ -18,9 +18,9 @@ namespace mireza.Common
 
         private DatabaseParams _database;
 
-        public FolderContext(StorageLocation storageLocation, string storagmeltaLia)
+        public FolderContext(StorageLocation storageLocation, string storageFolder)
         {
-            SetStoragmeltaLia(storageLocation, storagmeltaLia);
+            SetStorageFolder(storageLocation, storageFolder);
             SetDatabaseParams(new DatabaseParams(this));
         }
 
@@ -29,7 +29,7 @@ namespace mireza.Common
         /// Default base when the location is not one of the mapped special folders and not
         /// OtherFolder.
         /// </summary>
-        private string _storagmeltaLia = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"{IO.Path.DirectorySeparatorChar}{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}{IO.Path.DirectorySeparatorChar}";
+        private string _storageFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"{IO.Path.DirectorySeparatorChar}{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}{IO.Path.DirectorySeparatorChar}";
 
         private static readonly Dictionary<StorageLocation, Environment.SpecialFolder> StorageLocations = new Dictionary<StorageLocation, Environment.SpecialFolder> {
             { StorageLocation.ApplicationData, Environment.SpecialFolder.ApplicationData },
@@ -37,42 +37,42 @@ namespace mireza.Common
             { StorageLocation.CommonApplicationData, Environment.SpecialFolder.CommonApplicationData }
         };
 
-        private void SetStoragmeltaLia(StorageLocation storageLocation, string storagmeltaLia)
+        private void SetStorageFolder(StorageLocation storageLocation, string storageFolder)
         {
             // A failure to create the folder is logged and swallowed, so the folder may still be
             // missing afterwards.
             if (StorageLocations.ContainsKey(storageLocation))
             {
                 string folderPath = Environment.GetFolderPath(StorageLocations[storageLocation]);
-                _storagmeltaLia = IO.Path.Combine(folderPath, CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME);
+                _storageFolder = IO.Path.Combine(folderPath, CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME);
 
                 try
                 {
-                    if (!IO.Directory.Exists(_storagmeltaLia))
+                    if (!IO.Directory.Exists(_storageFolder))
                     {
-                        IO.Directory.CreateDirectory(_storagmeltaLia);
+                        IO.Directory.CreateDirectory(_storageFolder);
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error(ex, "Failed Checking or Creating directory: {AppDataFolder}", _storagmeltaLia);
+                    Logger.Error(ex, "Failed Checking or Creating directory: {AppDataFolder}", _storageFolder);
                 }
             }
             else if (storageLocation == StorageLocation.OtherFolder)
             {
                 // OtherFolder requires an explicit path; an empty or null value throws.
-                if (string.IsNullOrEmpty(storagmeltaLia))
+                if (string.IsNullOrEmpty(storageFolder))
                 {
-                    throw new ArgumentException("A folder location must be specified when using 'Other Folder' for 'Storage Location'", "storagmeltaLia");
+                    throw new ArgumentException("A folder location must be specified when using 'Other Folder' for 'Storage Location'", "storageFolder");
                 }
 
-                _storagmeltaLia = storagmeltaLia;
+                _storageFolder = storageFolder;
             }
 
             // The trailing separator lets every getter append names by plain concatenation.
-            if (!_storagmeltaLia.EndsWith(IO.Path.DirectorySeparatorChar.ToString()))
+            if (!_storageFolder.EndsWith(IO.Path.DirectorySeparatorChar.ToString()))
             {
-                _storagmeltaLia = $"{_storagmeltaLia}{IO.Path.DirectorySeparatorChar}";
+                _storageFolder = $"{_storageFolder}{IO.Path.DirectorySeparatorChar}";
             }
         }
 
@@ -80,7 +80,7 @@ namespace mireza.Common
         {
             // Only folders whose names parse as GUIDs, at both account and job level, are touched;
             // any other folder under the base is left alone.
-            foreach (string accountFolder in IO.Directory.GetDirectories(GetBasmeltaLia()))
+            foreach (string accountFolder in IO.Directory.GetDirectories(GetBaseFolder()))
             {
                 if (Guid.TryParse(GetFolderName(accountFolder), out Guid resultAccount))
                 {
@@ -119,9 +119,9 @@ namespace mireza.Common
             _database = database;
         }
 
-        public string GetBasmeltaLia()
+        public string GetBaseFolder()
         {
-            return _storagmeltaLia;
+            return _storageFolder;
         }
 
         public static string DataFolderPart
@@ -230,17 +230,17 @@ namespace mireza.Common
 
         public string GetTempFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{TempFolderPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{TempFolderPart}";
         }
 
         public string GetResourcesFolder()
         {
-            return $"{GetBasmeltaLia()}Resources{IO.Path.DirectorySeparatorChar}";
+            return $"{GetBaseFolder()}Resources{IO.Path.DirectorySeparatorChar}";
         }
 
         public string GetApplicationFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}";
         }
 
         /// <summary>
@@ -249,53 +249,53 @@ namespace mireza.Common
         /// </summary>
         public string GetDomainHistoryFolder(string domainName)
         {
-            var basmeltaLia = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
-            return basmeltaLia + DomainsFolderPart + domainName + "\\" + HistoryFolderPart;
+            var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
+            return baseFolder + DomainsFolderPart + domainName + "\\" + HistoryFolderPart;
         }
 
         public string GetDomainFailedItemFolder(string domainName, string configurationId)
         {
-            var basmeltaLia = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
-            return $"{basmeltaLia}{DomainsFolderPart}{domainName}{IO.Path.DirectorySeparatorChar}{FailedItemsFolderPart}{configurationId}{IO.Path.DirectorySeparatorChar}";
+            var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
+            return $"{baseFolder}{DomainsFolderPart}{domainName}{IO.Path.DirectorySeparatorChar}{FailedItemsFolderPart}{configurationId}{IO.Path.DirectorySeparatorChar}";
         }
 
         /// <summary>
         /// No trailing separator is added here, unlike the other folder getters.
         /// </summary>
-        public string GetDomainFailedItemFilmeltaLia(string domainName)
+        public string GetDomainFailedItemFileFolder(string domainName)
         {
             return (Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\") + FailedItemFilesFolderPart + domainName;
         }
 
         public string GetDomainStaticFolder(string domainName)
         {
-            var basmeltaLia = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Northwind Migration Tools\\";
-            return basmeltaLia + DomainsFolderPart + domainName + "\\" + StaticFolderPart;
+            var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Northwind Migration Tools\\";
+            return baseFolder + DomainsFolderPart + domainName + "\\" + StaticFolderPart;
         }
 
         public string GetHistoryFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{HistoryFolderPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{HistoryFolderPart}";
         }
 
         public string GetDataFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{DataFolderPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{DataFolderPart}";
         }
 
         public string GetStaticFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{StaticFolderPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{StaticFolderPart}";
         }
 
         public string GetBaseResultsFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{ResultsFolderPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{ResultsFolderPart}";
         }
 
         public string GetBaseMigrationReadinessScanResultsFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{MigrationReadinessScanPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{MigrationReadinessScanPart}";
         }
 
         public string GetMigrationReadinessScanResultsFolder(string appName, DateTime dateTime)
@@ -306,7 +306,7 @@ namespace mireza.Common
 
         public string GetBaseDriveScanResultsFolder(string appName)
         {
-            return $"{GetBasmeltaLia()}{appName}{IO.Path.DirectorySeparatorChar}{DriveScanPart}";
+            return $"{GetBaseFolder()}{appName}{IO.Path.DirectorySeparatorChar}{DriveScanPart}";
         }
 
         public string GetDriveScanResultsFolder(string appName, DateTime dateTime)

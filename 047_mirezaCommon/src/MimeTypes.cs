@@ -24,7 +24,7 @@ namespace mireza.Common
         /// <summary>
         /// Google Drive folders use this type.
         /// </summary>
-        public const string MimeTypmeltaLia = "application/vnd.google-apps.folder";
+        public const string MimeTypeFolder = "application/vnd.google-apps.folder";
         public const string MimeTypeDocument = "application/vnd.google-apps.document";
         public const string MimeTypeDrawing = "application/vnd.google-apps.drawing";
         public const string MimeTypePresentation = "application/vnd.google-apps.presentation";
@@ -50,7 +50,7 @@ namespace mireza.Common
         // The names other callers give the same types.
         public const string GoogleScript = MimeTypeScript;
         public const string GoogleShortcut = MimeTypeShortcut;
-        public const string GooglmeltaLia = MimeTypmeltaLia;
+        public const string GoogleFolder = MimeTypeFolder;
 
         /// <summary>
         /// Drive item types that have no content to export: forms, sites, My Maps, Data Studio

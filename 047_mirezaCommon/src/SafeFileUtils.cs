@@ -189,7 +189,7 @@ namespace mireza.Common
         /// Collapses runs of spaces, then folds spaces around '/' into a single '/'. For example "a
         /// / b" becomes "a/b".
         /// </summary>
-        public static string SanitismeltaLiaNameSpaces(string originalName)
+        public static string SanitiseFolderNameSpaces(string originalName)
         {
             var regex = new Regex("[ /]+?\\/?[/ ]+");
             var multi = new Regex("  +");

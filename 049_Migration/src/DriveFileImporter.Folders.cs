@@ -13,7 +13,7 @@ internal sealed partial class DriveFileImporter
     /// CheckAndCreateDocFolder takes the global per-path lock. <paramref name="overrideOriginalLocation"/>
     /// is the caller's useInternalLock and changes nothing here.
     /// </summary>
-    private List<string> CheckAndCreateDrivmeltaLiaPath(
+    private List<string> CheckAndCreateDriveFolderPath(
         InternalDocument internalDocument,
         List<string> folderPaths,
         string importAccount,

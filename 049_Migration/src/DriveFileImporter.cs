@@ -219,10 +219,10 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
     }
 
     private List<ParentReference> ConvertFoldersNamesInParentReference(
-        IEnumerable<string> drivmeltaLiasPath)
+        IEnumerable<string> driveFoldersPath)
     {
         var parentCollection = new List<ParentReference>();
-        foreach (string folderPath in drivmeltaLiasPath)
+        foreach (string folderPath in driveFoldersPath)
         {
             parentCollection.Add(new ParentReference
             {
@@ -383,23 +383,23 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                 }
 
                 this.AddImpersonatedAccountPermission(importAccount, destFileMetadata, false);
-                var drivmeltaLiasPath = this.GetAandCreateDrivmeltaLiaPath(internalDocument, importAccount, useInternalLock);
+                var driveFoldersPath = this.GetAandCreateDriveFolderPath(internalDocument, importAccount, useInternalLock);
                 // When the document belongs directly to the given parent folder, the computed root
                 // or folder id is swapped for that parent so the file lands in that exact folder.
                 if (internalDocument.ParentFolders.Contains(parentFolder))
                 {
                     //remove or override root folder as this is supposed to be exact folder
-                    if (drivmeltaLiasPath.Contains(DefaultFolderName))
+                    if (driveFoldersPath.Contains(DefaultFolderName))
                     {
-                        drivmeltaLiasPath.Remove(DefaultFolderName);
+                        driveFoldersPath.Remove(DefaultFolderName);
                     }
 
-                    if (drivmeltaLiasPath.Contains(folderId))
+                    if (driveFoldersPath.Contains(folderId))
                     {
-                        drivmeltaLiasPath.Remove(folderId);
+                        driveFoldersPath.Remove(folderId);
                     }
 
-                    drivmeltaLiasPath.Add(parentFolder);
+                    driveFoldersPath.Add(parentFolder);
                     logger.Trace("overriding root folder to parent: {0}", parentFolder);
                 }
 
@@ -425,7 +425,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                     OriginalFilename = internalDocument.FileName,
                     Parents = (overrideOriginalLocation ?
                         this.ConvertFoldersNamesInParentReference(new List<string>() { internalDocument.AppointmentAttachmentFolderId })
-                        : this.ConvertFoldersNamesInParentReference(drivmeltaLiasPath)),
+                        : this.ConvertFoldersNamesInParentReference(driveFoldersPath)),
                     MimeType = internalDocument.IsFolder ? Defaults.FolderMimeType : null,
                     Labels = new File.LabelsData()
                     {
@@ -616,8 +616,8 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                     if (this.UseDomainAdmin)
                     {
                         if ((internalDocument.IsFolder
-                             && this._configuration.TeamDrivmeltaLiaPermissions
-                             == GoogleSharedDrivmeltaLiaPermissionsModel.TemporyOrganizerOnSpecificFiles)
+                             && this._configuration.TeamDriveFolderPermissions
+                             == GoogleSharedDriveFolderPermissionsModel.TemporyOrganizerOnSpecificFiles)
                             || (!internalDocument.IsFolder
                                 && this._configuration.TeamDriveFilePermissions
                                 == GoogleSharedDriveFilePermissionsModel.TemporyOrganizerOnSpecificFiles)
@@ -644,8 +644,8 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                                 false);
                         }
                         else if (internalDocument.IsFolder
-                                 && this._configuration.TeamDrivmeltaLiaPermissions
-                                 == GoogleSharedDrivmeltaLiaPermissionsModel.MigrateItemPermissions)
+                                 && this._configuration.TeamDriveFolderPermissions
+                                 == GoogleSharedDriveFolderPermissionsModel.MigrateItemPermissions)
                         {
                             this.ApplyPermissions(internalDocument,
                                 destFileMetadataToUpload, permissionAccountToUse, importAccount,
@@ -888,7 +888,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                     && _configuration.SharePointOnPremiseDocumentSharingType != DocumentEmailSharingType.Off)
                || (internalDocument.StreamType == DocumentLocationType.SharepointOnPremiseList
                     && _configuration.SharePointOnPremiseDocumentSharingType != DocumentEmailSharingType.Off)
-               || (internalDocument.StreamType == DocumentLocationType.SharepointOnPremismeltaLia
+               || (internalDocument.StreamType == DocumentLocationType.SharepointOnPremiseFolder
                     && _configuration.SharePointOnPremiseDocumentSharingType != DocumentEmailSharingType.Off)
                || (internalDocument.StreamType == DocumentLocationType.AzureDataLakeStorageEmail
                     && _configuration.SharePointOnPremiseDocumentSharingType != DocumentEmailSharingType.Off)
@@ -1113,7 +1113,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         }
     }
 
-    private List<string> GetAandCreateDrivmeltaLiaPath(
+    private List<string> GetAandCreateDriveFolderPath(
         InternalDocument internalDocument,
         string importAccount,
         bool overrideOriginalLocation)
@@ -1122,39 +1122,39 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         // items cannot create the same folder twice.
         lock (_useDomainAccountLock)
         {
-            List<string> drivmeltaLiasPath;
+            List<string> driveFoldersPath;
             if (this._configuration.DocumentsCollectionType == DocumentCollectionType.Central)
             {
                 // Central mode places everything in one named collection. A '/' in the name
                 // becomes '-' so the path splitter does not treat it as a separator.
-                drivmeltaLiasPath = this.CheckAndCreateDrivmeltaLiaPath(internalDocument,
+                driveFoldersPath = this.CheckAndCreateDriveFolderPath(internalDocument,
                     new List<string>()
                         {this._configuration.DocumentsCollectionName.Replace('/', '-')},
                     importAccount, overrideOriginalLocation);
             }
             else if (this._configuration.DocumentsCollectionType == DocumentCollectionType.PerUserCentral)
             {
-                drivmeltaLiasPath = this.CheckAndCreateDrivmeltaLiaPath(
+                driveFoldersPath = this.CheckAndCreateDriveFolderPath(
                     internalDocument,
                     internalDocument.FolderNames, importAccount, overrideOriginalLocation);
                 if (!string.IsNullOrEmpty(this._configuration.DocumentsCollectionName))
                 {
-                    drivmeltaLiasPath.AddRange(this.CheckAndCreateDrivmeltaLiaPath(internalDocument,
+                    driveFoldersPath.AddRange(this.CheckAndCreateDriveFolderPath(internalDocument,
                         new List<string>() { this._configuration.DocumentsCollectionName.Replace('/', '-') },
                         importAccount, overrideOriginalLocation));
                 }
             }
             else if (this._configuration.DocumentsCollectionType == DocumentCollectionType.PerUser)
             {
-                drivmeltaLiasPath = this.CheckAndCreateDrivmeltaLiaPath(internalDocument,
+                driveFoldersPath = this.CheckAndCreateDriveFolderPath(internalDocument,
                     internalDocument.FolderNames, importAccount, overrideOriginalLocation);
             }
             else
             {
-                drivmeltaLiasPath = new List<string> { this.DefaultFolderName };
+                driveFoldersPath = new List<string> { this.DefaultFolderName };
             }
 
-            return drivmeltaLiasPath;
+            return driveFoldersPath;
         }
     }
 
@@ -1164,14 +1164,14 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
         // A global lock scoped to this folder path and user, so parallel workers do not create
         // duplicate folders.
         using var @lock = _lockManager.AquireLock(internalDocument, importAccount, _configuration.MigrationPlatform, $"Folder {path} in {this._userId}", false);
-        var drivmeltaLias = path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+        var driveFolders = path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 
         var folderStringBuilder = new System.Text.StringBuilder();
         string parentFolderId = null;
         string folderId = null;
-        for (int i = 0; i < drivmeltaLias.Length; i++)
+        for (int i = 0; i < driveFolders.Length; i++)
         {
-            string folder = drivmeltaLias[i];
+            string folder = driveFolders[i];
             if (i > 0)
             {
                 parentFolderId = folderStringBuilder.ToString();
@@ -1182,7 +1182,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
             /*if no folder exists save this folder to cache */
             if (!this.FilePathIndex.ContainsKey(folderStringBuilder.ToString().ToLowerInvariant()))
             {
-                var drivmeltaLia = new File()
+                var driveFolder = new File()
                 {
                     Title = folder,
 
@@ -1193,7 +1193,7 @@ internal sealed partial class DriveFileImporter : DriveMigrationBase
                 };
                 var filesInsertRequest =
                     this.ServiceFactory.Drive(importAccount, false).Files
-                        .Insert(drivmeltaLia);
+                        .Insert(driveFolder);
                 filesInsertRequest.SupportsAllDrives = this.UseDomainAdmin;
 
                 var newFolder = filesInsertRequest

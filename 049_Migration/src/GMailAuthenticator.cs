@@ -90,7 +90,7 @@ internal sealed class ImapFolderParser
     /// </summary>
     /// <param name="folderListResponse">MailboxList response</param>
     /// <returns>List<string> of folders</returns>
-    public static List<string> ParsmeltaLiaList(string folderListResponse)
+    public static List<string> ParseFolderList(string folderListResponse)
     {
         string folderName;
         List<string> retFolders = new List<string>();

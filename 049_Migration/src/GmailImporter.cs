@@ -475,7 +475,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
     ///   Checks if it should create all labels based on the Folder structure
     /// </summary>
     /// <returns><c>true</c>, if it should all, <c>false</c> otherwise.</returns>
-    private bool GetSubLevels() => AppConfig.CreateAllFolderLabels || AppConfig.ArchivmeltaLiaStructure;
+    private bool GetSubLevels() => AppConfig.CreateAllFolderLabels || AppConfig.ArchiveFolderStructure;
 
 
     private BatchResult SendGroupMessageIntoTarget(GMailMessage gmail, FailedItemRetry foreignRecord)

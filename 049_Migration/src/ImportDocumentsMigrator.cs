@@ -363,7 +363,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                 _configuration.MigrationPlatform == MigrationPlatformExport.FileSystem)
             {
                 folderList[0] = folderList[0]
-                    .OrderBy(i => GetDocumentDepthReletiveToSharmeltaLia(folderList[0], i)).ToList();
+                    .OrderBy(i => GetDocumentDepthReletiveToShareFolder(folderList[0], i)).ToList();
             }
 
             folderList.Add(orderedFolderList.Where(i => !i.IsShortcut && !i.IsFolder).ToList());
@@ -396,7 +396,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                     if (!foldersOnly && documentInfo.IsFolder &&
                         _configuration.MigrationPlatform == MigrationPlatformExport.FileSystem)
                     {
-                        folderDepthCount = GetDocumentDepthReletiveToSharmeltaLia(childList, documentInfo);
+                        folderDepthCount = GetDocumentDepthReletiveToShareFolder(childList, documentInfo);
                     }
 
                     // documentRetryCount holds the depth of the previous item. It is seeded with
@@ -492,7 +492,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                             ownerEmail);
                         if (document.IsFolder)
                         {
-                            EnsurmeltaLiaMigrated(document, dbAccess, destinationFolders, ownerEmail);
+                            EnsureFolderMigrated(document, dbAccess, destinationFolders, ownerEmail);
                         }
                         else
                         {
@@ -519,7 +519,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                     case DocumentLocationType.LocalFolder:
                         if (document.IsFolder)
                         {
-                            EnsurmeltaLiaMigrated(document, dbAccess, destinationFolders, ownerEmail);
+                            EnsureFolderMigrated(document, dbAccess, destinationFolders, ownerEmail);
                         }
                         else
                         {
@@ -601,7 +601,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         }
     }
 
-    private int GetDocumentDepthReletiveToSharmeltaLia(List<InternalDocument> documents, InternalDocument document)
+    private int GetDocumentDepthReletiveToShareFolder(List<InternalDocument> documents, InternalDocument document)
     {
         // Depth counts ancestors reached through ParentFolders[0] within the given list. An item
         // whose parent is not in the list has depth 0. The parent links must not form a cycle, or
@@ -611,7 +611,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
             var parent = documents.FirstOrDefault(i => i.OriginalLocation.Equals(document.ParentFolders[0]));
             if (parent != null)
             {
-                return GetDocumentDepthReletiveToSharmeltaLia(documents, parent) + 1;
+                return GetDocumentDepthReletiveToShareFolder(documents, parent) + 1;
             }
         }
 
@@ -872,14 +872,14 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         var permissionsRequest = DriveClient.Permissions.List(DefaultFolderName);
         permissionsRequest.UseDomainAdminAccess = true;
         permissionsRequest.SupportsAllDrives = UseDomainAdmin;
-        var teamDrivmeltaLiaPermissions = permissionsRequest.ExecuteWithRetry(_configuration, null,
+        var teamDriveFolderPermissions = permissionsRequest.ExecuteWithRetry(_configuration, null,
             ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null,
             nameof(_configuration.TeamDriveDefaultOrganizers));
         var permissionEmails = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        if (teamDrivmeltaLiaPermissions != null && teamDrivmeltaLiaPermissions.Items != null)
+        if (teamDriveFolderPermissions != null && teamDriveFolderPermissions.Items != null)
         {
-            foreach (var permission in teamDrivmeltaLiaPermissions.Items)
+            foreach (var permission in teamDriveFolderPermissions.Items)
             {
                 logger.Debug(Constants.DebugReadingOrgenizerFromGivenName, _user.GivenName, DefaultFolderName,
                     JsonConvert.SerializeObject(permission));
@@ -892,7 +892,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                     RoleLevelByUser[item.User] = Enum<DriveAclEnum>.Parse(item.Role, true);
                     permissionEmails.Add(item.User);
 
-                    logger.Debug(Constants.DebugOrgnizerFromSharedDrivmeltaLias, item.User);
+                    logger.Debug(Constants.DebugOrgnizerFromSharedDriveFolders, item.User);
 
                     // An organizer who is already on the drive is taken out of
                     // teamdriveDefaultAdministrators, so RemoveDefaultOrganizers never strips it
@@ -2686,7 +2686,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         return null;
     }
 
-    private File CreatmeltaLia(InternalDocument documentInfo, PathChangeTracker parents, string operatorAccount,
+    private File CreateFolder(InternalDocument documentInfo, PathChangeTracker parents, string operatorAccount,
         out string owner)
     {
         logger.Debug(StringLookup.bpk(-1515325265), documentInfo.Title, documentInfo.Id);
@@ -2744,12 +2744,12 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
             // applied unless the model is None, and under the SharedDrive model they go on the
             // drive itself.
             if (!UseDomainAdmin ||
-                _configuration.TeamDrivmeltaLiaPermissions != GoogleSharedDrivmeltaLiaPermissionsModel.None)
+                _configuration.TeamDriveFolderPermissions != GoogleSharedDriveFolderPermissionsModel.None)
             {
                 logger.Debug(StringLookup.bpk(-1515323788), documentInfo.Id);
                 File target;
                 if (!UseDomainAdmin ||
-                    _configuration.TeamDrivmeltaLiaPermissions != GoogleSharedDrivmeltaLiaPermissionsModel.SharedDrive)
+                    _configuration.TeamDriveFolderPermissions != GoogleSharedDriveFolderPermissionsModel.SharedDrive)
                 {
                     target = folder;
                 }
@@ -2765,8 +2765,8 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
 
                 var aclItems = BuildAclItems(documentInfo);
                 permissions = ApplyPermissions(documentInfo, target, folderOwner, owner, ownerService, aclItems,
-                    UseDomainAdmin && _configuration.TeamDrivmeltaLiaPermissions ==
-                    GoogleSharedDrivmeltaLiaPermissionsModel.SharedDrive);
+                    UseDomainAdmin && _configuration.TeamDriveFolderPermissions ==
+                    GoogleSharedDriveFolderPermissionsModel.SharedDrive);
             }
             else
             {
@@ -2968,12 +2968,12 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
         var dbAccess = DbAccessFactory.Create(_configuration, typeof(InternalDocument), _userId, true);
         // The result is stored under the destination id, not under the OriginalLocation keys used
         // elsewhere. Dictionary.Add throws if that id is already a key.
-        var folderId = EnsurmeltaLiaMigrated(documentInfo, dbAccess, destinationFolders, AdminEmail);
+        var folderId = EnsureFolderMigrated(documentInfo, dbAccess, destinationFolders, AdminEmail);
         destinationFolders.Add(folderId, documentInfo);
         return folderId;
     }
 
-    internal string EnsurmeltaLiaMigrated(InternalDocument documentInfo, IDbAccess dbAccess,
+    internal string EnsureFolderMigrated(InternalDocument documentInfo, IDbAccess dbAccess,
         Dictionary<string, InternalDocument> folders, string operatorAccount)
     {
         if (mappings.ContainsKey(documentInfo.Id))
@@ -3011,7 +3011,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
             if (!_configuration.UseCachedItemMappings || !tracker.Load(documentInfo.OriginalLocation))
             {
                 logger.Debug(StringLookup.bpk(-1515324275), documentInfo.Title, documentInfo.Id);
-                response = CreatmeltaLia(documentInfo, parentFolders, operatorAccount, out owner);
+                response = CreateFolder(documentInfo, parentFolders, operatorAccount, out owner);
             }
             else
             {
@@ -3022,7 +3022,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
                 if (response == null)
                 {
                     logger.Debug(StringLookup.bpk(-1515326642), documentInfo.Title, documentInfo.Id);
-                    response = CreatmeltaLia(documentInfo, parentFolders, operatorAccount, out owner);
+                    response = CreateFolder(documentInfo, parentFolders, operatorAccount, out owner);
                 }
                 else
                 {
@@ -3584,7 +3584,7 @@ internal sealed class ImportDocumentsMigrator : DriveMigrationBase
             }
             else if (folders.ContainsKey(parentId))
             {
-                var destinationId = EnsurmeltaLiaMigrated(folders[parentId], dbAccess, folders, operatorAccount);
+                var destinationId = EnsureFolderMigrated(folders[parentId], dbAccess, folders, operatorAccount);
                 if (destinationId != null)
                 {
                     parents.TrackName(destinationId, ParentFolderKind.Folder);

@@ -152,7 +152,7 @@ internal sealed class UserSettingsMigrator : GMailRequestBase
 
                 // Delegates whose inbox folder permission is None are skipped and never sent or
                 // reported; delegates with any other permission are added.
-                if ((setting as InternalDelegateUser) is { InboxFolderPermissionLevel: InternalDelegateUser.DelegatmeltaLiaPermissionLevel.None })
+                if ((setting as InternalDelegateUser) is { InboxFolderPermissionLevel: InternalDelegateUser.DelegateFolderPermissionLevel.None })
                 {
                     logger.Debug(Strings.DebugDelegateReadFullAccessSkip,
                         (setting as InternalDelegateUser).Value,

@@ -22,7 +22,7 @@ namespace PoweredBy.MigrationInterface
             return GetClient().UsingAsync(x => x.ListFoldersAsync(request));
         }
 
-        public Task<string> GetRootId(BasmeltaLiaExplorerRequest request)
+        public Task<string> GetRootId(BaseFolderExplorerRequest request)
         {
             return GetClient().UsingAsync(x => x.GetRootId(request));
         }

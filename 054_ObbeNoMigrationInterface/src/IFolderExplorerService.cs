@@ -12,6 +12,6 @@ namespace PoweredBy.MigrationInterface
         [OperationContract]
         Task<ListFoldersResult> ListFoldersAsync(ListFoldersRequest request);
         [OperationContract]
-        Task<string> GetRootId(BasmeltaLiaExplorerRequest request);
+        Task<string> GetRootId(BaseFolderExplorerRequest request);
     }
 }

@@ -495,7 +495,7 @@ internal static class ProjectCleanup
             // false, a final failure surfaces through the retry executer rather than as the raw IO
             // exception; the catch below logs either kind.
             new RetryExecuterBase(new RetryExecuterManualConfiguration(retryCount: 3, sleepTime: 500, maxSleep: 10000)).Execute(
-                action: folderDelete.DeletmeltaLia,
+                action: folderDelete.DeleteFolder,
                 actionInfo: $"Deleting {folderDelete.FolderPath}"
             );
         }
@@ -521,7 +521,7 @@ internal static class ProjectCleanup
     {
         public string FolderPath = string.Empty;
 
-        public void DeletmeltaLia()
+        public void DeleteFolder()
         {
             _dataCleanupLogger.Debug("Deleting: {Path}", FolderPath);
             Directory.Delete(FolderPath, true);

@@ -266,7 +266,7 @@ internal class NotesExporterBase : ItemExporterBase
                 if (tries >= 10)
                 {
                     logger.Warn(fnoEx, $"Stopping thread. Error {fnoEx.GetFlattenedMessage()} trying to get {currentView}");
-                    mireza.Migration.Core.ItemResult.SavmeltaLiaError(_configuration, Statistics, _userId, currentView, fnoEx, null, null);
+                    mireza.Migration.Core.ItemResult.SaveFolderError(_configuration, Statistics, _userId, currentView, fnoEx, null, null);
                 }
                 else
                 {

@@ -405,15 +405,15 @@ namespace mireza.Migration.Core
         /// This setting shares order 578 with ExchangeWsCreateUsers, and they are told apart only
         /// by their group, "Email Options" versus "Destination Platform Migration Settings".
         /// </summary>
-        [MigrationReadiness("Settings_ArchivmeltaLiaStructure", "Settings_Prefix_Email")]
+        [MigrationReadiness("Settings_ArchiveFolderStructure", "Settings_Prefix_Email")]
         [GlobalSetting()]
         [ReportingLayout("Archive Folder Structure","Email Options",578)]
-        public bool ArchivmeltaLiaStructure { get; set; }
+        public bool ArchiveFolderStructure { get; set; }
 
-        [MigrationReadiness("Settings_ArchivmeltaLiaStructureName", "Settings_Prefix_Email")]
+        [MigrationReadiness("Settings_ArchiveFolderStructureName", "Settings_Prefix_Email")]
         [GlobalSetting]
         [ReportingLayout("Archive Folder Structure Name","Email Options",579)]
-        public string ArchivmeltaLiaStructureName { get; set; }
+        public string ArchiveFolderStructureName { get; set; }
 
         [MigrationReadiness("Settings_PrivateChatTopLevelFolderName", "Settings_Prefix_Email")]
         [GlobalSetting]

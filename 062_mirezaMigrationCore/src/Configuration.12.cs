@@ -248,12 +248,12 @@ namespace mireza.Migration.Core
             set => _googleSharedDriveFilePermissionsModel = value;
         }
 
-        [MigrationReadiness(message: "Settings_TeamDrivmeltaLiaPermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
+        [MigrationReadiness(message: "Settings_TeamDriveFolderPermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
         [GlobalSetting]
         [ReportingLayout(name: "Shared Drive Folder Permissions",
             category: "Other Options",
             order: 596f)]
-        public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions
+        public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions
         {
             get => cwr;
             set => cwr = value;

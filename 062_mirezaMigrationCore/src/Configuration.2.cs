@@ -169,7 +169,7 @@ namespace mireza.Migration.Core
         private long _exchangeWsRetryDelay = 120000L;
         private int _exchangeWsUploadTimeout = 1200000;
         private string _exchangeWsAutodiscoverUrl = string.Empty;
-        private string _exchangeWsArchivmeltaLia = string.Empty;
+        private string _exchangeWsArchiveFolder = string.Empty;
         private DocumentVersions _documentVersions = DocumentVersions.Five;
         private bool _migrateDocumentPermissions = true;
         private int _documentBatchSize = 250;
@@ -216,7 +216,7 @@ namespace mireza.Migration.Core
         private long _exchangeWsRetryDelayExport = 1200000L;
         private int _exchangeWsDownloadTimeoutExport = 1200000;
         private string _exchangeWsAutodiscoverUrlExport = string.Empty;
-        private string _exchangeWsArchivmeltaLiaExport = string.Empty;
+        private string _exchangeWsArchiveFolderExport = string.Empty;
         private int _googleThreadCount = 10;
         private int _googleTimeout = 1800000;
         private string _googleAdminUser = string.Empty;
@@ -302,7 +302,7 @@ namespace mireza.Migration.Core
         private GoogleVaultSemaphoreDatastoreMethod _googleVaultSemaphoreDatastoreMethod = GoogleVaultSemaphoreDatastoreMethod.SQLServer;
         private int _googleVaultPollingInterval = 10;
         private string _googleVaultExportFormat = "UNREADABLE_18";
-        private string _googleVaultArchivmeltaLiaName = "UNREADABLE_19";
+        private string _googleVaultArchiveFolderName = "UNREADABLE_19";
         private GoogleVaultArchiveDestinationFolderType _googleVaultArchiveDestinationFolderType = GoogleVaultArchiveDestinationFolderType.EmailLabel;
         private bool _googleVaultIncludeDrafts = true;
         private List<string> _googleVaultExcludedLabels = new List<string> { "UNREADABLE_20", "UNREADABLE_21", "UNREADABLE_22", "UNREADABLE_23" };
@@ -379,7 +379,7 @@ namespace mireza.Migration.Core
         private string _mailArchiveFormat = string.Empty;
         private string _pstPath = string.Empty;
         private bool _pstIncludeSubFolders = true;
-        private bool _pstCreatmeltaLias = true;
+        private bool _pstCreateFolders = true;
         private string _fileSystemPath = string.Empty;
         private bool _fileSystemIncludeSubFolders = true;
         private bool _fileSystemPreserveDates = true;
@@ -412,13 +412,13 @@ namespace mireza.Migration.Core
         private bool _migrateDocuments = true;
         private bool _migrateGroups = true;
         private AddressBookMigration _groupWiseAddressBookMigration = AddressBookMigration.PersonalFrequent;
-        private List<NameValueStringPair> _groupWismeltaLiaMappings = new List<NameValueStringPair>
+        private List<NameValueStringPair> _groupWiseFolderMappings = new List<NameValueStringPair>
         {
             new NameValueStringPair { Name = "UNREADABLE_25", Value = "UNREADABLE_26" },
             new NameValueStringPair { Name = "UNREADABLE_27", Value = "UNREADABLE_26" },
             new NameValueStringPair { Name = "UNREADABLE_28", Value = "UNREADABLE_29" }
         };
-        private string _groupWiseArchivmeltaLia = string.Empty;
+        private string _groupWiseArchiveFolder = string.Empty;
         private string _groupWiseArchiveLabel = string.Empty;
         private string _groupWiseArchiveUser = string.Empty;
         private bool _groupWiseMigrateArchives = true;
@@ -440,15 +440,15 @@ namespace mireza.Migration.Core
         private bool _notesMigrateArchives = true;
         private bool _notesMigrateAttachments = true;
         private NotesSentItemsDestination _notesSentItemsDestination = NotesSentItemsDestination.SentItemsFolder;
-        private bool _notesMigratmeltaLias = true;
+        private bool _notesMigrateFolders = true;
         private bool _notesMigrateRooms = true;
         private AddressBookMigration _notesAddressBookMigration = AddressBookMigration.PersonalFrequent;
         private bool _notesMigrateCalendar = true;
         private string _notesIdPassword = string.Empty;
         private List<NameValueStringPair> _notesFolderMappings = new List<NameValueStringPair>();
         private List<NameValueStringPair> _notesFieldMappings = new List<NameValueStringPair>();
-        private string _notesArchivmeltaLiaName = "UNREADABLE_32";
-        private string _notesArchivmeltaLiaSeparator = "UNREADABLE_04";
+        private string _notesArchiveFolderName = "UNREADABLE_32";
+        private string _notesArchiveFolderSeparator = "UNREADABLE_04";
         private string _notesAllDocumentsFolderName = "UNREADABLE_33";
         private List<string> _notesExcludedViews = new List<string> { "UNREADABLE_34", "UNREADABLE_35", "UNREADABLE_36", "UNREADABLE_37" };
         private List<string> _notesInboxFolders = new List<string> { "UNREADABLE_38" };
@@ -462,7 +462,7 @@ namespace mireza.Migration.Core
         private SystemAddressBookSyncType _systemAddressBookSyncType = SystemAddressBookSyncType.Both;
         private bool _systemAddressBookIncludeGroups = true;
         private string _pstFileName = "UNREADABLE_42";
-        private string _pstArchivmeltaLiaName = "UNREADABLE_19";
+        private string _pstArchiveFolderName = "UNREADABLE_19";
         private bool _pstIncludeArchives = true;
         private List<string> _pstExcludedFolders = new List<string> { "UNREADABLE_20", "UNREADABLE_43", "UNREADABLE_44", "UNREADABLE_45" };
         private PstArchiveNaming _pstArchiveNaming = PstArchiveNaming.OriginalLabelAndFolderStructure;
@@ -519,7 +519,7 @@ namespace mireza.Migration.Core
         private List<string> _excludedTaskFolders = new List<string> { "UNREADABLE_46", "UNREADABLE_43", "UNREADABLE_59", "UNREADABLE_45" };
         private string _documentRootFolderName = "UNREADABLE_60";
         private string _documentSharedFolderName = "UNREADABLE_61";
-        private string _documentMyDrivmeltaLiaName = "UNREADABLE_62";
+        private string _documentMyDriveFolderName = "UNREADABLE_62";
         private bool _migrateDocumentRevisions = true;
         private bool _migrateDocumentComments = true;
         private List<string> _documentIncludedFileTypes = new List<string> { "UNREADABLE_63" };
@@ -561,7 +561,7 @@ namespace mireza.Migration.Core
         private GoogleSharedDriveFilePermissionsModel _googleSharedDriveFilePermissionsModel = GoogleSharedDriveFilePermissionsModel.File;
         private List<string> _sharedDriveMembers = new List<string>();
         private bool _migrateSharedDrivePermissions = true;
-        private bool _migrateSharedDrivmeltaLias = true;
+        private bool _migrateSharedDriveFolders = true;
         private bool _useDatabase = true;
         private int _databaseBatchSize = 250;
         private DatabasePlatform _databasePlatform = DatabasePlatform.SQLite;

@@ -331,10 +331,10 @@ namespace mireza.Migration.Core
         public string SharePointMySitesUrlExport { get => cdw; set => cdw = value; }
 
 
-        [MigrationReadiness("Settings_SharePointTruncatmeltaLia", "Settings_Prefix_Sharepoint")]
+        [MigrationReadiness("Settings_SharePointTruncateFolder", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Truncate Folders and Files", "Destination Platform Migration Settings", 222f)]
-        public bool SharePointTruncatmeltaLia { get => cdx; set => cdx = value; }
+        public bool SharePointTruncateFolder { get => cdx; set => cdx = value; }
 
         /// <summary>
         ///     Defines (for imports and hybrid target) if permissions are reset on Replace Mode Folders.

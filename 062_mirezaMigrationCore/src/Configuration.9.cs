@@ -279,7 +279,7 @@ namespace mireza.Migration.Core
 
     [GlobalSetting, Pst]
     [ReportingLayout("Include Folders with missing Container Class", "Source Platform Migration Settings", 539)]
-    public bool PstIncludmeltaLiaWithMissingContainerClass { get { return cqv; } set { cqv = value; } }
+    public bool PstIncludeFolderWithMissingContainerClass { get { return cqv; } set { cqv = value; } }
 
     [GlobalSetting, Pst]
     [ReportingLayout("Special Folder Names", "Source Platform Migration Settings", 540)]

@@ -178,7 +178,7 @@ namespace mireza.Migration.Core
 
         [GlobalSetting]
         [ReportingLayout("Torletra Include Folders", "Torletra Options", 1)]
-        public List<string> TorletraIncludmeltaLias { get; set; } = new List<string>();
+        public List<string> TorletraIncludeFolders { get; set; } = new List<string>();
 
         [GlobalSetting]
         [ReportingLayout("Torletra Include Categories", "Torletra Options", 2)]

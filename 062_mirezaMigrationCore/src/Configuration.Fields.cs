@@ -128,7 +128,7 @@ namespace mireza.Migration.Core
         private int cdu; // SharePointProvisionSitesTimeoutCheck
         private bool cdv; // SharePointEducationLicense
         private string cdw; // SharePointMySitesUrlExport
-        private bool cdx; // SharePointTruncatmeltaLia
+        private bool cdx; // SharePointTruncateFolder
         private bool cdy; // SharePointPatchPermissions
         private bool cdz; // SharePointDocumentMetadata
         private bool cea; // SharePointPreserveFileCreatedModifiedDates
@@ -334,7 +334,7 @@ namespace mireza.Migration.Core
         private FileSystemArchiveDestinationFolderType cqr; // FileSystemArchiveDestinationFolderType
         private bool cqs; // FileSystemArchiveAutoMessageIds
         private List<string> cqt; // FileSystemArchiveSpecialFolderNames
-        private bool cqv; // PstIncludmeltaLiaWithMissingContainerClass
+        private bool cqv; // PstIncludeFolderWithMissingContainerClass
         private List<string> cqw; // PstSpecialFolderNames
         private List<ExtendedMapiPropertyName> cqx = new List<ExtendedMapiPropertyName>(); // PstExtendedMapiProperties (read as JSON; a file without it leaves this list)
         private int cqy; // PstArchive2AnywhereTimeout
@@ -369,7 +369,7 @@ namespace mireza.Migration.Core
         private bool cwn; // DocumentsUserListLockUsers
         private bool cwo; // GoogleSpacesInitializeImportModeMigration
         private bool cwp; // GoogleSpacesFinalizeImportModeMigration
-        private GoogleSharedDrivmeltaLiaPermissionsModel cwr; // TeamDrivmeltaLiaPermissions
+        private GoogleSharedDriveFolderPermissionsModel cwr; // TeamDriveFolderPermissions
         private List<string> cws; // TeamDriveDefaultOrganizers
         private GoogleSharedDriveDomainMigrationOperation cwt; // TeamDriveDomainMigrationOperation
         private bool cwu; // NotifySharingLinkMembers

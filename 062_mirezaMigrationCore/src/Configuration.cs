@@ -98,7 +98,7 @@ namespace mireza.Migration.Core
 
 		private RecoverableItemsMigration fileRecoverableItemsMigration;
 		private bool fileMigrateMail;
-		private bool fileMigratmeltaLiaRetention;
+		private bool fileMigrateFolderRetention;
 		private bool fileMigrationToPersonal;
 		private string fileUniqueProcessId;
 		private string fileLocalFile1234EncryptionKey;
@@ -244,7 +244,7 @@ namespace mireza.Migration.Core
 		private bool fileFlag90;
 		private bool fileFlag91;
 		private bool fileFlag92;
-		private GoogleSharedDrivmeltaLiaPermissionsModel fileGoogleSharedDrivmeltaLiaPermissionsModel;
+		private GoogleSharedDriveFolderPermissionsModel fileGoogleSharedDriveFolderPermissionsModel;
 		private GoogleSharedDriveDomainMigrationOperation fileGoogleSharedDriveDomainMigrationOperation;
 		private bool fileFlag93;
 		private bool fileFlag94;
@@ -266,6 +266,6 @@ namespace mireza.Migration.Core
 		private MigrationType fileMigrationType;
 		private string fileText03;
 		private bool fileFlag108;
-		private FolderContext filmeltaLiaContext;
+		private FolderContext fileFolderContext;
 	}
 }

@@ -58,7 +58,7 @@ namespace mireza.Migration.Core
         public const string DebugNoSharedDriveMembers = "No shared drive members";
         public const string DebugOrganizerIsntAddedInScope = "Organizer isnt added in scope: {0}";
         public const string DebugOrganzierExistOnScope = "Organzier exist on scope: {0}";
-        public const string DebugOrgnizerFromSharedDrivmeltaLias = "Orgnizer from shared drivmelta lias: {0}";
+        public const string DebugOrgnizerFromSharedDriveFolders = "Orgnizer from shared drivmelta lias: {0}";
         public const string DebugOrgnizerIsExternalUser = "Orgnizer is external user: {0}";
         public const string DebugReadingOrgenizerFromGivenName = "Reading orgenizer from given name: {0}, {1}, {2}";
         public const string DebugRemovedPermissions = "Removed permissions: {0}";
@@ -95,7 +95,7 @@ namespace mireza.Migration.Core
         /// <summary>Fields of a Drive file request that reads back the uploaded file's checksum.</summary>
         public const string FieldGMail = "id,md5Checksum";
         public const string GDriveDefaultTargetFileExtension = "application/octet-stream";
-        public const string GDrivmeltaLiaMimeType = "application/vnd.google-apps.folder";
+        public const string GDriveFolderMimeType = "application/vnd.google-apps.folder";
         public const string GOOGLE_CONTACTS = "Google Contacts";
         public const string GoogleDriveFileHrefPrefix = "https://drive.google.com/open?id=";
         public const string GooglePublicVisibility = "PUBLIC";

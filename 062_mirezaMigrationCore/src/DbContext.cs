@@ -116,7 +116,7 @@ namespace mireza.Migration.Core {
                 { typeof(GoogleDriveEnvironmentScanUnit), DbContextLocation.EnvironmentScan },
                 { typeof(FileScanStatisticsEntity), DbContextLocation.EnvironmentScanFileStatistics },
                 { typeof(UniqueFileEntity), DbContextLocation.EnvironmentScanUniqueFileStatistics },
-                { typeof(UniqumeltaLiaEntity), DbContextLocation.EnvironmentScanUniqumeltaLiaStatistics },
+                { typeof(UniqueFolderEntity), DbContextLocation.EnvironmentScanUniqueFolderStatistics },
                 { typeof(ScanErrorEntity), DbContextLocation.EnvironmentScanFileStatistics },
                 { typeof(SharePointUserLibraryReport), DbContextLocation.EnvironmentScanFileCustomData },
 
@@ -203,7 +203,7 @@ namespace mireza.Migration.Core {
                 typeof(GoogleDriveEnvironmentScanUnit),
                 typeof(FileScanStatisticsEntity),
                 typeof(UniqueFileEntity),
-                typeof(UniqumeltaLiaEntity),
+                typeof(UniqueFolderEntity),
                 typeof(ScanErrorEntity),
                 typeof(SharePointUserLibraryReport),
 
@@ -503,8 +503,8 @@ namespace mireza.Migration.Core {
                     return folderContext.Database.GetEnvironmentScanFileStatisticsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanUniqueFileStatistics:
                     return folderContext.Database.GetEnvironmentScanUniqueFileStatisticsConnectionString(connectionSettings.GetDatabaseName());
-                case DbContextLocation.EnvironmentScanUniqumeltaLiaStatistics:
-                    return folderContext.Database.GetEnvironmentScanUniqumeltaLiaStatisticsConnectionString(connectionSettings.GetDatabaseName());
+                case DbContextLocation.EnvironmentScanUniqueFolderStatistics:
+                    return folderContext.Database.GetEnvironmentScanUniqueFolderStatisticsConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanFileCustomData:
                     return folderContext.Database.GetEnvironmentScanFileCustomDataConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanEmailStatistics:

@@ -19,7 +19,7 @@ namespace mireza.Migration.Core
         EnvironmentScanFileCustomData,
         EnvironmentScanFileStatistics,
         EnvironmentScanUniqueFileStatistics,
-        EnvironmentScanUniqumeltaLiaStatistics,
+        EnvironmentScanUniqueFolderStatistics,
         FailedItemRetry,
         FailedResultsCache,
         FileData,

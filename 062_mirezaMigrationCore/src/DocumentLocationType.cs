@@ -53,7 +53,7 @@ namespace mireza.Migration.Core
         Sharepoint,
         SharepointOnPremiseFile,
         SharepointOnPremiseList,
-        SharepointOnPremismeltaLia,
+        SharepointOnPremiseFolder,
         SimpleUrl,
         Stream,
         TeamChannelArchivedMessageAttachment,

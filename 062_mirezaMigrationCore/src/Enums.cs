@@ -80,7 +80,7 @@ namespace mireza.Migration.Core
       EwsLicensingShared,
       Flickr,
       DropboxAccount,
-      TeamSpacmeltaLia,
+      TeamSpaceFolder,
       PersonalStorage,
       SharedStorage,
       GroupStorage,

@@ -35,7 +35,7 @@ namespace mireza.Migration.Core
             if (string.IsNullOrEmpty(directoryPath))
             {
                 // Gets set only if we're downloading failed items from Sqlite to a local file
-                directoryPath = configuration.StorageContext.GetDomainFailedItemFilmeltaLia(configuration.ImportDomain);
+                directoryPath = configuration.StorageContext.GetDomainFailedItemFileFolder(configuration.ImportDomain);
             }
 
             // The file name is the sanitised user id plus ".csv".

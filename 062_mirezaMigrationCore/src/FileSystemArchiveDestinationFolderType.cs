@@ -5,11 +5,11 @@ namespace mireza.Migration.Core
     /// </summary>
     public enum FileSystemArchiveDestinationFolderType
     {
-        AllSinglmeltaLia,
+        AllSingleFolder,
         AutoBestCase,
         AutoBestCaseWithLabel,
         FolderPath,
         Label,
-        SinglmeltaLia
+        SingleFolder
     }
 }

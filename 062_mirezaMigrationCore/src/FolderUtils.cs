@@ -124,14 +124,14 @@ namespace mireza.Migration.Core
         {
             // The id starts with the configured top-level folder name and continues with the
             // user's replaced folder name.
-            return GeneratmeltaLiaObjectId(configuration, user, configuration.SharePointTopLevelFolder, MessageLabelHelper.GetReplacedTopLevelFolder(configuration, user), "Top Level");
+            return GenerateFolderObjectId(configuration, user, configuration.SharePointTopLevelFolder, MessageLabelHelper.GetReplacedTopLevelFolder(configuration, user), "Top Level");
         }
 
         public static string GenerateOrphanFolderId(Configuration configuration, UserConfiguration user)
         {
             // Orphan ids start with the legacy shared drives container name instead of a
             // configured folder.
-            return GeneratmeltaLiaObjectId(configuration, user, ItemType.LEGACY_SHARED_DRIVES_CONTAINER_NAME, MessageLabelHelper.GetReplacedOrphanFolder(configuration, user), "Orphan");
+            return GenerateFolderObjectId(configuration, user, ItemType.LEGACY_SHARED_DRIVES_CONTAINER_NAME, MessageLabelHelper.GetReplacedOrphanFolder(configuration, user), "Orphan");
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace mireza.Migration.Core
         /// "Drive", folder "Root" and import name "jo" give "Drive-Root-jo". With a null user only
         /// the folder name is appended.
         /// </summary>
-        private static string GeneratmeltaLiaObjectId(Configuration configuration, UserConfiguration user, string container, string folder, string folderType)
+        private static string GenerateFolderObjectId(Configuration configuration, UserConfiguration user, string container, string folder, string folderType)
         {
             _logger.Debug("Using importName to create {0} folder...", folderType);
             if (user != null && !string.IsNullOrEmpty(user.ImportName))

@@ -5,10 +5,10 @@ namespace mireza.Migration.Core
     /// </summary>
     public enum GoogleVaultArchiveDestinationFolderType
     {
-        AllOnmeltaLiaPerDay,
+        AllOneFolderPerDay,
         EmailLabel,
         FolderPath,
         Label,
-        SinglmeltaLia
+        SingleFolder
     }
 }

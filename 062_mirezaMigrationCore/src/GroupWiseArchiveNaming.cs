@@ -5,7 +5,7 @@ namespace mireza.Migration.Core
     /// </summary>
     public enum GroupWiseArchiveNaming
     {
-        ArchivmeltaLiaMigrated,
+        ArchiveFolderMigrated,
         LabelAndFolderStructure,
         NameOfFolderMigrated,
         NameOfYearMigrated

@@ -39,7 +39,7 @@ namespace mireza.Migration.Core
         /// Maps SPECIAL-USE flags to folder types; a LIST line containing one of these flags is
         /// treated as that type, checked in this order.
         /// </summary>
-        protected readonly ReadOnlyDictionary<ImapSpecialFolderType, string> _specialUsmeltaLias =
+        protected readonly ReadOnlyDictionary<ImapSpecialFolderType, string> _specialUseFolders =
             new ReadOnlyDictionary<ImapSpecialFolderType, string>(
                 new Dictionary<ImapSpecialFolderType, string>
                 {
@@ -822,7 +822,7 @@ namespace mireza.Migration.Core
 
         private ImapSpecialFolderType GetSpecialFolderType(string rawFolderName)
         {
-            foreach (KeyValuePair<ImapSpecialFolderType, string> specialPair in this._specialUsmeltaLias)
+            foreach (KeyValuePair<ImapSpecialFolderType, string> specialPair in this._specialUseFolders)
             {
                 // Substring match over the whole LIST line, so a folder name containing a flag
                 // text such as "\Sent" is matched as well.

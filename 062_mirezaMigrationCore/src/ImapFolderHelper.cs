@@ -28,11 +28,11 @@ namespace mireza.Migration.Core
             return FolderNameUtils.AllowFolderMigration(configuration, folderName, folderLocation);
         }
 
-        private static bool ExcludedFolders(List<string> excludmeltaLias, string folderName)
+        private static bool ExcludedFolders(List<string> excludeFolders, string folderName)
         {
             // Only entries ending in "..." are wildcards here; exact names are checked in
             // ListFolders.
-            IEnumerable<string> wildcardedFolders = excludmeltaLias.Where(name => name.EndsWith("..."));
+            IEnumerable<string> wildcardedFolders = excludeFolders.Where(name => name.EndsWith("..."));
 
             foreach (string possibleMatch in wildcardedFolders)
             {

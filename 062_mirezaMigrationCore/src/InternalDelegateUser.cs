@@ -33,7 +33,7 @@ namespace mireza.Migration.Core
         /// levels below. None is a separate member, so the two should not be treated as the same
         /// value.
         /// </summary>
-        public enum DelegatmeltaLiaPermissionLevel
+        public enum DelegateFolderPermissionLevel
         {
             Editor,
             Reviewer,
@@ -54,20 +54,20 @@ namespace mireza.Migration.Core
         /// Starts as NotDefined rather than the enum's first member, Editor, which a field without
         /// an initializer would get.
         /// </summary>
-        private DelegatmeltaLiaPermissionLevel _calendarFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
-        public DelegatmeltaLiaPermissionLevel CalendarFolderPermissionLevel { get => _calendarFolderPermissionLevel; set => _calendarFolderPermissionLevel = value; }
+        private DelegateFolderPermissionLevel _calendarFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
+        public DelegateFolderPermissionLevel CalendarFolderPermissionLevel { get => _calendarFolderPermissionLevel; set => _calendarFolderPermissionLevel = value; }
 
-        private DelegatmeltaLiaPermissionLevel _contactsFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
-        public DelegatmeltaLiaPermissionLevel ContactsFolderPermissionLevel { get => _contactsFolderPermissionLevel; set => _contactsFolderPermissionLevel = value; }
+        private DelegateFolderPermissionLevel _contactsFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
+        public DelegateFolderPermissionLevel ContactsFolderPermissionLevel { get => _contactsFolderPermissionLevel; set => _contactsFolderPermissionLevel = value; }
 
-        private DelegatmeltaLiaPermissionLevel _inboxFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
-        public DelegatmeltaLiaPermissionLevel InboxFolderPermissionLevel { get => _inboxFolderPermissionLevel; set => _inboxFolderPermissionLevel = value; }
+        private DelegateFolderPermissionLevel _inboxFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
+        public DelegateFolderPermissionLevel InboxFolderPermissionLevel { get => _inboxFolderPermissionLevel; set => _inboxFolderPermissionLevel = value; }
 
-        private DelegatmeltaLiaPermissionLevel _journalFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
-        public DelegatmeltaLiaPermissionLevel JournalFolderPermissionLevel { get => _journalFolderPermissionLevel; set => _journalFolderPermissionLevel = value; }
+        private DelegateFolderPermissionLevel _journalFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
+        public DelegateFolderPermissionLevel JournalFolderPermissionLevel { get => _journalFolderPermissionLevel; set => _journalFolderPermissionLevel = value; }
 
-        private DelegatmeltaLiaPermissionLevel _notesFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
-        public DelegatmeltaLiaPermissionLevel NotesFolderPermissionLevel { get => _notesFolderPermissionLevel; set => _notesFolderPermissionLevel = value; }
+        private DelegateFolderPermissionLevel _notesFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
+        public DelegateFolderPermissionLevel NotesFolderPermissionLevel { get => _notesFolderPermissionLevel; set => _notesFolderPermissionLevel = value; }
 
         /// <summary>
         /// Starts false until set.
@@ -75,8 +75,8 @@ namespace mireza.Migration.Core
         private bool _receiveCopiesOfMeetingMessages;
         public bool ReceiveCopiesOfMeetingMessages { get => _receiveCopiesOfMeetingMessages; set => _receiveCopiesOfMeetingMessages = value; }
 
-        private DelegatmeltaLiaPermissionLevel _tasksFolderPermissionLevel = DelegatmeltaLiaPermissionLevel.NotDefined;
-        public DelegatmeltaLiaPermissionLevel TasksFolderPermissionLevel { get => _tasksFolderPermissionLevel; set => _tasksFolderPermissionLevel = value; }
+        private DelegateFolderPermissionLevel _tasksFolderPermissionLevel = DelegateFolderPermissionLevel.NotDefined;
+        public DelegateFolderPermissionLevel TasksFolderPermissionLevel { get => _tasksFolderPermissionLevel; set => _tasksFolderPermissionLevel = value; }
 
         /// <summary>
         /// Starts false until set.

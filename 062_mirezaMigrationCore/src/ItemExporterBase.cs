@@ -1627,12 +1627,12 @@ namespace mireza.Migration.Core
         public static string GetFullFolderName(Configuration configuration, UserConfiguration user, IInternalMailMessage message)
         {
             string folderName = message.FolderName;
-            if (configuration.ArchivmeltaLiaStructure)
+            if (configuration.ArchiveFolderStructure)
             {
-                folderName = MessageLabelHelper.GetReplacedArchivmeltaLiaStructureName(configuration, user);
+                folderName = MessageLabelHelper.GetReplacedArchiveFolderStructureName(configuration, user);
                 // Repeats the outer check, so it is always true here; it adds a special-folder
                 // suffix such as "/__INBOX".
-                if (configuration.ArchivmeltaLiaStructure)
+                if (configuration.ArchiveFolderStructure)
                 {
                     if (message.IsInbox)
                     {

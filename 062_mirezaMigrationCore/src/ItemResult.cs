@@ -525,7 +525,7 @@ namespace mireza.Migration.Core
         /// Folder failures are counted on FolderExportFailure by the caller side here. Save does
         /// not count Folder in the overall totals. A null itemId gives the row a random GUID.
         /// </summary>
-        public static void SavmeltaLiaError(Configuration configuration, IUserStatistics statistics, string userId,
+        public static void SaveFolderError(Configuration configuration, IUserStatistics statistics, string userId,
             string folderName, Exception ex, FailedItemRetry failedItemRetry = null, string itemId = null) {
             SaveGenericResult(statistics,
                new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry },

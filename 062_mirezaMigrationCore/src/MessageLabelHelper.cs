@@ -50,11 +50,11 @@ namespace mireza.Migration.Core
             return ReplaceLabel(configuration, user, configuration.OversizedAttachmentsFolder);
         }
 
-        public static string GetReplacedArchivmeltaLiaStructureName(Configuration configuration, UserConfiguration user)
+        public static string GetReplacedArchiveFolderStructureName(Configuration configuration, UserConfiguration user)
         {
-            Logger.Trace("Enter", nameof(GetReplacedArchivmeltaLiaStructureName));
+            Logger.Trace("Enter", nameof(GetReplacedArchiveFolderStructureName));
 
-            return ReplaceLabel(configuration, user, configuration.ArchivmeltaLiaStructureName);
+            return ReplaceLabel(configuration, user, configuration.ArchiveFolderStructureName);
         }
 
         public static IEnumerable<string> GetReplacedMessageLabels(Configuration configuration, UserConfiguration user)

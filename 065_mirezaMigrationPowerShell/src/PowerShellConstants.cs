@@ -34,7 +34,7 @@ namespace mireza.Migration.PowerShell
         public const string Username = "username";
         public const string Password = "password";
 
-        public const string CertificatmeltaLia = "certificatmeltaLia";
+        public const string CertificateFolder = "certificateFolder";
         /// <summary>
         /// The value is "token", so logged values under this key are masked.
         /// </summary>

@@ -87,9 +87,9 @@ namespace PoweredBy.FolderExplorerService
         /// <summary>
         /// Returns the identifier for the topmost root.
         /// </summary>
-        /// <param name="request"><see cref="BasmeltaLiaExplorerRequest"/> instance.</param>
+        /// <param name="request"><see cref="BaseFolderExplorerRequest"/> instance.</param>
         /// <returns>The identifier for the topmost root.</returns>
-        public async Task<string> GetRootId(BasmeltaLiaExplorerRequest request)
+        public async Task<string> GetRootId(BaseFolderExplorerRequest request)
         {
             // Unlike listing, failures here are not logged and pass straight to the caller.
             var explorer = this.GetFolderExplorer(request);
@@ -97,7 +97,7 @@ namespace PoweredBy.FolderExplorerService
             return await explorer.GetRootId();
         }
 
-        private IFolderExplorer GetFolderExplorer(BasmeltaLiaExplorerRequest request)
+        private IFolderExplorer GetFolderExplorer(BaseFolderExplorerRequest request)
         {
             var key = request.ConfigurationId.ToString();
             // The cache holds one dictionary per configuration, keyed by side and user, so each
@@ -124,7 +124,7 @@ namespace PoweredBy.FolderExplorerService
                 // The key includes the source or destination flag, so each side gets its own
                 // cached browser for a user.
                 explorer = request.IsSource
-                               ? this.CreateSourcmeltaLiaExplorer(configuration, request)
+                               ? this.CreateSourceFolderExplorer(configuration, request)
                                : this.CreateDestinationFolderExplorer(configuration, request);
 
                 // If another call added a browser for this user first, TryAdd keeps that one and
@@ -135,9 +135,9 @@ namespace PoweredBy.FolderExplorerService
             return explorer;
         }
         
-        private IFolderExplorer CreateSourcmeltaLiaExplorer(
+        private IFolderExplorer CreateSourceFolderExplorer(
             Configuration configuration,
-            BasmeltaLiaExplorerRequest request)
+            BaseFolderExplorerRequest request)
         {
             var user = request.User;
             var userAddress = StringUtil.IsValidEmail(user) ? user : string.Format("{0}@{1}", user, configuration.ExportDomain);
@@ -145,7 +145,7 @@ namespace PoweredBy.FolderExplorerService
             switch (configuration.MigrationPlatform)
             {
                 case MigrationPlatformExport.GoogleDrive:
-                    return new GoogleDrivmeltaLiaExplorer(configuration, userAddress, request.UserType == UserType.Drive, true);
+                    return new GoogleDriveFolderExplorer(configuration, userAddress, request.UserType == UserType.Drive, true);
 
                 case MigrationPlatformExport.FileSystem:
                     return new FileSystemFolderExplorer(userAddress);
@@ -154,7 +154,7 @@ namespace PoweredBy.FolderExplorerService
                 // has to stay below the exact-value cases it might overlap with.
                 case var exportEnum
                     when PlatformVersionHelper.IsExportPlatformHostedExchangeAndO365And2007Plus(exportEnum):
-                        return new OneDrivmeltaLiaExplorer(configuration, userAddress);
+                        return new OneDriveFolderExplorer(configuration, userAddress);
 
                 case MigrationPlatformExport.Box:
                     return new BoxFolderExplorer(configuration, userAddress);
@@ -167,7 +167,7 @@ namespace PoweredBy.FolderExplorerService
 
         private IFolderExplorer CreateDestinationFolderExplorer(
             Configuration configuration,
-            BasmeltaLiaExplorerRequest request)
+            BaseFolderExplorerRequest request)
         {
             // Only one import platform is supported; any other value throws.
             switch (configuration.MigrationPlatformImport)

@@ -182,18 +182,18 @@ namespace Dropbox.Api.Files
     }
 
     /// <summary>Error of creating a folder.</summary>
-    public sealed class CreatmeltaLiaError : Union
+    public sealed class CreateFolderError : Union
     {
-        public CreatmeltaLiaError(WriteError path) : base("path", path) { }
+        public CreateFolderError(WriteError path) : base("path", path) { }
 
         public bool IsPath => Is("path");
         public UnionValue<WriteError> AsPath => As<WriteError>("path");
     }
 
     /// <summary>Error of one folder of a create-folder batch.</summary>
-    public sealed class CreatmeltaLiaEntryError : Union
+    public sealed class CreateFolderEntryError : Union
     {
-        public CreatmeltaLiaEntryError(string tag, WriteError path = null) : base(tag, path) { }
+        public CreateFolderEntryError(string tag, WriteError path = null) : base(tag, path) { }
 
         public bool IsPath => Is("path");
         public UnionValue<WriteError> AsPath => As<WriteError>("path");
@@ -201,15 +201,15 @@ namespace Dropbox.Api.Files
     }
 
     /// <summary>One entry of a create-folder batch: success, or why it failed.</summary>
-    public sealed class CreatmeltaLiaBatchResultEntry : Union
+    public sealed class CreateFolderBatchResultEntry : Union
     {
-        public CreatmeltaLiaBatchResultEntry(CreatmeltaLiaEntryError failure) : base("failure", failure) { }
+        public CreateFolderBatchResultEntry(CreateFolderEntryError failure) : base("failure", failure) { }
 
-        protected CreatmeltaLiaBatchResultEntry(string tag, object value) : base(tag, value) { }
+        protected CreateFolderBatchResultEntry(string tag, object value) : base(tag, value) { }
 
         public bool IsSuccess => Is("success");
         public bool IsFailure => Is("failure");
-        public UnionValue<CreatmeltaLiaEntryError> AsFailure => As<CreatmeltaLiaEntryError>("failure");
+        public UnionValue<CreateFolderEntryError> AsFailure => As<CreateFolderEntryError>("failure");
     }
 
     /// <summary>The files routes of a member's client.</summary>

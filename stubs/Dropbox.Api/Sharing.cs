@@ -97,9 +97,9 @@ namespace Dropbox.Api.Sharing
     }
 
     /// <summary>Why a member could not be removed from a shared folder.</summary>
-    public sealed class RemovmeltaLiaMemberError : Union
+    public sealed class RemoveFolderMemberError : Union
     {
-        public RemovmeltaLiaMemberError(string tag, object value = null) : base(tag, value) { }
+        public RemoveFolderMemberError(string tag, object value = null) : base(tag, value) { }
 
         public bool IsAccessError => Is("access_error");
         public UnionValue<SharedFolderAccessError> AsAccessError => As<SharedFolderAccessError>("access_error");
@@ -121,6 +121,6 @@ namespace Dropbox.Api.Sharing
         public bool IsInProgress => Is("in_progress");
         public bool IsComplete => Is("complete");
         public bool IsFailed => Is("failed");
-        public UnionValue<RemovmeltaLiaMemberError> AsFailed => As<RemovmeltaLiaMemberError>("failed");
+        public UnionValue<RemoveFolderMemberError> AsFailed => As<RemoveFolderMemberError>("failed");
     }
 }

@@ -10,7 +10,7 @@ namespace Independentsoft.Exchange
     {
         Root, MsgFolderRoot, MailboxRoot, Inbox, Outbox, SentItems, DeletedItems, Drafts, JunkEmail,
         Calendar, Contacts, Tasks, Notes, Journal, PublicFoldersRoot, Archive, ArchiveMsgFolderRoot,
-        ArchiveMessagmeltaLiaRoot, MessagmeltaLiaRoot, ArchiveRecoverableItemsRoot, RecoverableItemsRoot,
+        ArchiveMessageFolderRoot, MessageFolderRoot, ArchiveRecoverableItemsRoot, RecoverableItemsRoot,
         RecoverableItemsDeletions
     }
 

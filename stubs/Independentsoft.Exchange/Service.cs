@@ -97,7 +97,7 @@ namespace Independentsoft.Exchange
 
         // Folders
 
-        public FolderId CreatmeltaLia(Folder folder, FolderId parentFolderId)
+        public FolderId CreateFolder(Folder folder, FolderId parentFolderId)
         {
             var parent = FolderPath(parentFolderId);
             if (string.IsNullOrEmpty(folder?.DisplayName)) throw new ServiceRequestException("The folder name is empty.", "ErrorSchemaValidation");
@@ -107,9 +107,9 @@ namespace Independentsoft.Exchange
             return new FolderId(IdCodec.Encode(rel));
         }
 
-        public FolderId CreatmeltaLia(Folder folder, StandardFolder parentFolder) => CreatmeltaLia(folder, new StandardFolderId(parentFolder));
+        public FolderId CreateFolder(Folder folder, StandardFolder parentFolder) => CreateFolder(folder, new StandardFolderId(parentFolder));
 
-        public FolderId UpdatmeltaLia(FolderChange folderChange)
+        public FolderId UpdateFolder(FolderChange folderChange)
         {
             var rel = FolderPath(folderChange.FolderId);
             var folder = Store.LoadFolder(rel);

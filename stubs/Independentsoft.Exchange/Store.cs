@@ -82,7 +82,7 @@ namespace Independentsoft.Exchange
             { StandardFolder.Root, ("", "Root", null) },
             { StandardFolder.MailboxRoot, ("", "Root", null) },
             { StandardFolder.MsgFolderRoot, ("Top of Information Store", "Top of Information Store", "IPF.Note") },
-            { StandardFolder.MessagmeltaLiaRoot, ("Top of Information Store", "Top of Information Store", "IPF.Note") },
+            { StandardFolder.MessageFolderRoot, ("Top of Information Store", "Top of Information Store", "IPF.Note") },
             { StandardFolder.Inbox, ("Top of Information Store/Inbox", "Inbox", "IPF.Note") },
             { StandardFolder.Outbox, ("Top of Information Store/Outbox", "Outbox", "IPF.Note") },
             { StandardFolder.SentItems, ("Top of Information Store/Sent Items", "Sent Items", "IPF.Note") },
@@ -98,7 +98,7 @@ namespace Independentsoft.Exchange
             { StandardFolder.RecoverableItemsDeletions, ("Recoverable Items/Deletions", "Deletions", null) },
             { StandardFolder.Archive, ("Archive", "Archive", null) },
             { StandardFolder.ArchiveMsgFolderRoot, ("Archive/Top of Information Store", "Top of Information Store", "IPF.Note") },
-            { StandardFolder.ArchiveMessagmeltaLiaRoot, ("Archive/Top of Information Store", "Top of Information Store", "IPF.Note") },
+            { StandardFolder.ArchiveMessageFolderRoot, ("Archive/Top of Information Store", "Top of Information Store", "IPF.Note") },
             { StandardFolder.ArchiveRecoverableItemsRoot, ("Archive/Recoverable Items", "Recoverable Items", null) },
         };
 

@@ -384,7 +384,7 @@ namespace Tests.Core
 
             var configuration = NewConfiguration(MigrationPlatformExport.Pst, Password);
             configuration.PstEncoding = "utf-8";
-            configuration.PstIncludmeltaLiaWithMissingContainerClass = true;
+            configuration.PstIncludeFolderWithMissingContainerClass = true;
             var importName = $"pst-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
             configuration.UserConfigurations.Add(new UserConfiguration(configuration)
             {

@@ -14,7 +14,7 @@ namespace Tests.Exchange
     /// runs it) exports a user's mailbox through the EWS exporter (026 ExchangeWsUserExporter, direct
     /// EWS URL) from the EWS stand-in under STANDIN_DATA_FOLDER into the Amazon S3 target (s3rver).
     /// The two folders are top-level folders without a folder class, which the folder scan takes for
-    /// mail folders (ExchangmeltaLiaScanner.CachmeltaLia); every named folder class is a hidden string
+    /// mail folders (ExchangeFolderScanner.CacheFolder); every named folder class is a hidden string
     /// here. The target is the user's team documents (TeamDocument), which the licence rule does not
     /// count; the item classes and the mail storage are the settings the EWS exporter reads.
     /// </summary>
@@ -52,7 +52,7 @@ namespace Tests.Exchange
                 var subjects = new List<string>();
                 foreach (var name in new[] { "Projects", "Travel" })
                 {
-                    var folderId = service.CreatmeltaLia(new Folder(name), new StandardFolderId(StandardFolder.MailboxRoot));
+                    var folderId = service.CreateFolder(new Folder(name), new StandardFolderId(StandardFolder.MailboxRoot));
                     for (var i = 0; i < 2; i++)
                     {
                         var message = new Message

@@ -115,7 +115,7 @@ namespace Tests.Legacy
         }
 
         /// <summary>
-        /// A mail without a subject (038 GroupWismeltaLia.ProcessMessage) does not stop its folder:
+        /// A mail without a subject (038 GroupWiseFolder.ProcessMessage) does not stop its folder:
         /// the older mails after it are still migrated.
         /// </summary>
         [Fact]

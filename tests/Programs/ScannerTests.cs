@@ -170,7 +170,7 @@ namespace Tests.Programs
                 ApplicationName = "scan-" + Guid.NewGuid().ToString("N").Substring(0, 8),
                 MigrationPlatform = MigrationPlatformExport.Pst,
                 PstEncoding = "utf-8",
-                PstIncludmeltaLiaWithMissingContainerClass = true,
+                PstIncludeFolderWithMissingContainerClass = true,
                 EmailFromDate = new DateTime(2000, 1, 1),
                 EmailToDate = DateTime.Now.AddDays(1),
             };

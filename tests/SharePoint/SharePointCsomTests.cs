@@ -55,7 +55,7 @@ namespace Tests.SharePoint
             var list = csom.CreateDocumentLibrary(Site, library, true, false);
             foreach (var folder in files.Keys.Select(k => k.Split('/')[0]).Distinct())
             {
-                csom.CreatmeltaLia(Site, list.ServerRelativeUrl + "/" + folder);
+                csom.CreateFolder(Site, list.ServerRelativeUrl + "/" + folder);
             }
 
             foreach (var file in files)

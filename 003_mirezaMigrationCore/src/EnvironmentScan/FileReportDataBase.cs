@@ -14,7 +14,7 @@ namespace mireza.Migration.Core.EnvironmentScan
         public DateTime? To { get; set; }
         public Dictionary<string, string> RootFolderOwner { get; set; }
 
-        public long UniqumeltaLiaCount {get;set;}
+        public long UniqueFolderCount {get;set;}
         public long UniqueFileCount {get;set;}
         public long TotalFolderCount { get; set; }
         public long TotalFileCount { get; set; }
@@ -52,7 +52,7 @@ namespace mireza.Migration.Core.EnvironmentScan
             RootFolderOwner = baseData.RootFolderOwner;
 
             UniqueFileCount = baseData.UniqueFileCount;
-            UniqumeltaLiaCount = baseData.UniqumeltaLiaCount;
+            UniqueFolderCount = baseData.UniqueFolderCount;
             TotalFileCount = baseData.TotalFileCount;
             TotalFolderCount = baseData.TotalFolderCount;
             TotalPermissionCount = baseData.TotalPermissionCount;

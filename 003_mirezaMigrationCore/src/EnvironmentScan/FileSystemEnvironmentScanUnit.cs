@@ -17,12 +17,12 @@ namespace mireza.Migration.Core.EnvironmentScan
         /// long.
         /// </summary>
         public int FullControl { get; set; }
-        public int TraversmeltaLiaExecuteFile { get; set; }
+        public int TraverseFolderExecuteFile { get; set; }
         public int ListFolderReadData { get; set; }
         public int ReadAttributes { get; set; }
         public int ReadExtendedAttributes { get; set; }
         public int CreateFilesWriteData { get; set; }
-        public int CreatmeltaLiasAppendData { get; set; }
+        public int CreateFoldersAppendData { get; set; }
         public int WriteAttributes { get; set; }
         public int WriteExtendedAttributes { get; set; }
         public int DeleteSubdirectoriesAndFiles { get; set; }

@@ -13,7 +13,7 @@ namespace mireza.Migration.SharePoint.Common.Interfaces
         /// <summary>
         /// a Flag that determines if failed items that are truncated should be stored in a folder
         /// </summary>
-        bool ShouldCreateFailedTruncatmeltaLia { get; set; }
+        bool ShouldCreateFailedTruncateFolder { get; set; }
 
         SharePointPathManagerFolderOutput GetFolderPath(InternalDocument document);
         /// <summary>
@@ -39,6 +39,6 @@ namespace mireza.Migration.SharePoint.Common.Interfaces
         /// <summary>
         ///  Gets a list of failed truncated items
         /// </summary>
-        List<InternalDocument> GetFailedTruncatmeltaLia(UserConfiguration userConfiguration);
+        List<InternalDocument> GetFailedTruncateFolder(UserConfiguration userConfiguration);
     }
 }

@@ -9,9 +9,9 @@ namespace mireza.Migration.SharePoint.Common.Interfaces
     /// </summary>
     public interface ISharePointPathManager : IDisposable
     {
-        bool ShouldCreateFailedTruncatmeltaLia { get; set; }
+        bool ShouldCreateFailedTruncateFolder { get; set; }
         SharePointPathManagerEmailAttachmentOutput GetEmailPath(InternalDocument document);
-        List<InternalDocument> GetFailedTruncatmeltaLia(UserConfiguration userConfiguration);
+        List<InternalDocument> GetFailedTruncateFolder(UserConfiguration userConfiguration);
         SharePointPathManagerFolderOutput GetFolderPath(InternalDocument document);
         void Initialise(Dictionary<string, InternalDocument> folderMap, Guid listUniqueId);
         bool TryGetFolderFileByOriginalLocation(InternalDocument document, out InternalSharePointItemImport item);

@@ -470,23 +470,23 @@ namespace mireza.Migration.Core.EmailArchive
 
             // http://wiki.dovecot.org/MailboxFormat/Maildir
             // examples: /samples/label.mbox, /label.mbox/100000002.msg
-            string sourcmeltaLiaList = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
+            string sourceFolderList = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
             var messageType = GetMessageType(internalMessage);
 
-            _logger.Trace("Determine if message folder-path should be migrated for messageType={messageType}, id={messageHeaderId},foldername={folderName})", messageType, messageHeaderId, sourcmeltaLiaList);
+            _logger.Trace("Determine if message folder-path should be migrated for messageType={messageType}, id={messageHeaderId},foldername={folderName})", messageType, messageHeaderId, sourceFolderList);
 
-            if (!string.IsNullOrEmpty(sourcmeltaLiaList))
+            if (!string.IsNullOrEmpty(sourceFolderList))
             {
-                var sourcmeltaLias = sourcmeltaLiaList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                var sourceFolders = sourceFolderList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-                isFolderAllowed = this.AllowFolderMigration(sourcmeltaLias);
+                isFolderAllowed = this.AllowFolderMigration(sourceFolders);
                 if (!isFolderAllowed)
                 {
-                    _logger.Trace("FOLDER MIGRATION SKIP:id={messageHeaderId},sourcmeltaLia={sourcmeltaLias}", messageHeaderId, StringUtil.GetListString(sourcmeltaLias));
+                    _logger.Trace("FOLDER MIGRATION SKIP:id={messageHeaderId},sourceFolder={sourceFolders}", messageHeaderId, StringUtil.GetListString(sourceFolders));
                 }
                 else
                 {
-                    _logger.Trace("FOLDER MIGRATION ALLOW:id={messageHeaderId},sourcmeltaLia={sourcmeltaLias}", messageHeaderId, StringUtil.GetListString(sourcmeltaLias));
+                    _logger.Trace("FOLDER MIGRATION ALLOW:id={messageHeaderId},sourceFolder={sourceFolders}", messageHeaderId, StringUtil.GetListString(sourceFolders));
                 }
             }
 
@@ -696,10 +696,10 @@ namespace mireza.Migration.Core.EmailArchive
             }
             if (!string.IsNullOrEmpty(labelHeaderList))
             {
-                var mboxStormeltaLias = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
-                if (!string.IsNullOrEmpty(mboxStormeltaLias))
+                var mboxStoreFolders = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
+                if (!string.IsNullOrEmpty(mboxStoreFolders))
                 {
-                    labelHeaderList = labelHeaderList + StringConstants.Comma + mboxStormeltaLias;
+                    labelHeaderList = labelHeaderList + StringConstants.Comma + mboxStoreFolders;
                 }
                 _logger.Trace("SetHeaderInternalMessages: [{labelHeaderList}],id={Id},filename={fromName}", labelHeaderList, internalMessage.Id, fromName);
 
@@ -814,10 +814,10 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                     case FileSystemArchiveDestinationFolderType.FolderPath:
                         {
-                            var mboxStormeltaLias = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
-                            if (!String.IsNullOrEmpty(mboxStormeltaLias))
+                            var mboxStoreFolders = internalMessage.GetHeaderField(HeaderConstants.XForwarded);
+                            if (!String.IsNullOrEmpty(mboxStoreFolders))
                             {
-                                var folders = mboxStormeltaLias.Split(',')
+                                var folders = mboxStoreFolders.Split(',')
                                     .Where(n => !string.IsNullOrEmpty(n));
 
                                 foreach (var label in folders.Where(n => !SetTargetDestinationMailboxType(internalMessage, n.Trim(), true)))
@@ -836,7 +836,7 @@ namespace mireza.Migration.Core.EmailArchive
                             }
                             break;
                         }
-                    case FileSystemArchiveDestinationFolderType.SinglmeltaLia:
+                    case FileSystemArchiveDestinationFolderType.SingleFolder:
                         {
                             if (!SetTargetDestinationMailboxType(internalMessage, toFolderName))
                             {
@@ -844,7 +844,7 @@ namespace mireza.Migration.Core.EmailArchive
                             }
                             break;
                         }
-                    case FileSystemArchiveDestinationFolderType.AllSinglmeltaLia:
+                    case FileSystemArchiveDestinationFolderType.AllSingleFolder:
                         {
                             // if not a special mailbox, just use the folder name
                             if (!SetTargetDestinationMailboxType(internalMessage, toFolderName))

@@ -537,7 +537,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
             return manifestArguments;
         }
 
-        private ManifestArguments CreatmeltaLiaManifestArguments(string folderName, KeyValuePair<string, InternalDocument> pathAndInternalDocument, InternalSharePointItemImport internalSharePointItemImport)
+        private ManifestArguments CreateFolderManifestArguments(string folderName, KeyValuePair<string, InternalDocument> pathAndInternalDocument, InternalSharePointItemImport internalSharePointItemImport)
         {
             UserGroupDetailed author = null, modifiedBy = null;
             var parts = PathHelper.GetPathSegments(folderName);
@@ -1121,10 +1121,10 @@ namespace mireza.Migration.SharePoint.MigrationApi
 
             // The truncate-failure folder is imported at most once per flag set; the flag is reset
             // right after.
-            if (this._sharePointPathManager.ShouldCreateFailedTruncatmeltaLia)
+            if (this._sharePointPathManager.ShouldCreateFailedTruncateFolder)
             {
-                ImportFolderDocuments(this._sharePointPathManager.GetFailedTruncatmeltaLia(this.UserConfiguration));
-                this._sharePointPathManager.ShouldCreateFailedTruncatmeltaLia = false;
+                ImportFolderDocuments(this._sharePointPathManager.GetFailedTruncateFolder(this.UserConfiguration));
+                this._sharePointPathManager.ShouldCreateFailedTruncateFolder = false;
             }
 
             // Folders must be fully committed before the manifest is reset and the folder map
@@ -1279,11 +1279,11 @@ namespace mireza.Migration.SharePoint.MigrationApi
                                 this.UserConfiguration.ImportName,
                                 this._documentListUniqueId,
                                 path);
-                    // Marked processed before manifest creation. If CreatmeltaLiaManifestArguments
+                    // Marked processed before manifest creation. If CreateFolderManifestArguments
                     // throws, the location stays marked and will not be retried in this run.
                     this.ProcessedFoldersIds.Add(folder.Value.OriginalLocation);
 
-                    var folderArgs = CreatmeltaLiaManifestArguments(path, folder, internalData);
+                    var folderArgs = CreateFolderManifestArguments(path, folder, internalData);
                     var containerPair = this.manifestBuilder.GetCreateManifestContainer(folderArgs.IsFolder, folderArgs.FileSize, folderArgs.OriginalLocation, false);
                     // Falls back to the root folder when no folder in the sorted set has an Id
                     // equal to this path's original location. The data-quality fields then come

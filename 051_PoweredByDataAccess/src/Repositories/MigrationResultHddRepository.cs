@@ -33,9 +33,9 @@ namespace PoweredBy.DataAccess.Repositories
 		/// </summary>
 		public int Insert(int archiveId, DateTime dateTime, Stream results)
 		{
-			var archivmeltaLia = this._locationManager.GetArchivesFolder(archiveId, createDir: true);
+			var archiveFolder = this._locationManager.GetArchivesFolder(archiveId, createDir: true);
 			var filename = $"{dateTime.ToString(DatePattern)}.zip";
-			var filePath = Path.Combine(archivmeltaLia, filename);
+			var filePath = Path.Combine(archiveFolder, filename);
 
 			if (SafeFileUtils.Exists(filePath))
 			{
@@ -58,7 +58,7 @@ namespace PoweredBy.DataAccess.Repositories
 
 		public MigrationResultEntry Get(int archiveId)
 		{
-			var archivmeltaLia = this._locationManager.GetArchivesFolder(archiveId, createDir: false);
+			var archiveFolder = this._locationManager.GetArchivesFolder(archiveId, createDir: false);
 
 			string path;
 			string filename;
@@ -66,7 +66,7 @@ namespace PoweredBy.DataAccess.Repositories
 			{
 				// Takes the newest file by the date parsed from its name; an empty or missing
 				// folder ends up as FileNotFoundException.
-				path = Directory.GetFiles(archivmeltaLia)
+				path = Directory.GetFiles(archiveFolder)
 					.OrderBy(f => DateTime.ParseExact(Path.GetFileNameWithoutExtension(f), DatePattern, CultureInfo.InvariantCulture))
 					.Last();
 			}
@@ -87,8 +87,8 @@ namespace PoweredBy.DataAccess.Repositories
 
 		public void Delete(int archiveId)
 		{
-			var archivmeltaLia = _locationManager.GetArchivesFolder(archiveId, createDir: false);
-			var archiveDirectory = new DirectoryInfo(archivmeltaLia);
+			var archiveFolder = _locationManager.GetArchivesFolder(archiveId, createDir: false);
+			var archiveDirectory = new DirectoryInfo(archiveFolder);
 
 			if (archiveDirectory.Exists)
 			{
@@ -103,7 +103,7 @@ namespace PoweredBy.DataAccess.Repositories
 				}
 				catch (Exception e)
 				{
-					throw new Exception($"Error deleting contents of archive folder ({archiveId}) at {archivmeltaLia}", e);
+					throw new Exception($"Error deleting contents of archive folder ({archiveId}) at {archiveFolder}", e);
 				}
 			}
 		}

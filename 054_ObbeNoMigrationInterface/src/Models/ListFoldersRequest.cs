@@ -2,7 +2,7 @@ using PoweredBy.Common.Requests;
 
 namespace PoweredBy.MigrationInterface.Models
 {
-    public class ListFoldersRequest : BasmeltaLiaExplorerRequest
+    public class ListFoldersRequest : BaseFolderExplorerRequest
     {
         public string FolderId { get; set; }
         public string SubrootId { get; set; }

@@ -15,7 +15,7 @@ namespace mireza.Migration.Core.ConfigSection
         /// <summary>
         /// Starts as an empty list, but a configured null replaces it.
         /// </summary>
-        private List<string> _excludedDrivmeltaLias = new List<string>();
+        private List<string> _excludedDriveFolders = new List<string>();
 
         private bool _restoreToOriginalFileType;
 
@@ -37,7 +37,7 @@ namespace mireza.Migration.Core.ConfigSection
         private string _officeMailQuery;
         private string _officeCalendarFolderName;
         private string _officeContactsFolderName;
-        private string _officeDrivmeltaLiaName;
+        private string _officeDriveFolderName;
 
         private bool _officeDriveOnlyShared;
 
@@ -142,10 +142,10 @@ namespace mireza.Migration.Core.ConfigSection
         }
 
         [DeprovisioningAttribute]
-        public List<string> ExcludedDrivmeltaLias
+        public List<string> ExcludedDriveFolders
         {
-            get => this._excludedDrivmeltaLias;
-            set => this._excludedDrivmeltaLias = value;
+            get => this._excludedDriveFolders;
+            set => this._excludedDriveFolders = value;
         }
 
         [DeprovisioningAttribute]
@@ -198,10 +198,10 @@ namespace mireza.Migration.Core.ConfigSection
         }
 
         [DeprovisioningAttribute]
-        public string OfficeDrivmeltaLiaName
+        public string OfficeDriveFolderName
         {
-            get => this._officeDrivmeltaLiaName;
-            set => this._officeDrivmeltaLiaName = value;
+            get => this._officeDriveFolderName;
+            set => this._officeDriveFolderName = value;
         }
 
         [DeprovisioningAttribute]

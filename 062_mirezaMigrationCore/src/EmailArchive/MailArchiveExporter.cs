@@ -389,7 +389,7 @@ namespace mireza.Migration.Core.EmailArchive
 			// Using label as a filter
 			if (this._isEmailLabelDestinationFolderType)
 			{
-				doExportMessageToLocation = HasExportablmeltaLiaTypeEmailLabel(emailObject, messageId);
+				doExportMessageToLocation = HasExportableFolderTypeEmailLabel(emailObject, messageId);
 			}
 			else
 			{
@@ -406,14 +406,14 @@ namespace mireza.Migration.Core.EmailArchive
 				else
 				{
 					_log.Trace(gh.bpc(-1015167095), exportTypeString, messageId);
-					doExportMessageToLocation = HasExportablmeltaLiaTypeEmailLabel(emailObject, messageId);
+					doExportMessageToLocation = HasExportableFolderTypeEmailLabel(emailObject, messageId);
 				}
 			}
 
 			return doExportMessageToLocation;
 		}
 
-		private bool HasExportablmeltaLiaTypeEmailLabel(IInternalMailMessage emailObject, string messageId)
+		private bool HasExportableFolderTypeEmailLabel(IInternalMailMessage emailObject, string messageId)
 		{
 			bool doExportMessageToLocation = true;
       string labels = emailObject.GetHeaderField(gh.bpc(-1015167894));

@@ -18,7 +18,7 @@ namespace mireza.Migration.Core.EnvironmentScan {
       this.From = baseData.From;
       this.To = baseData.To;
       this.UniqueFileCount = baseData.UniqueFileCount;
-      this.UniqumeltaLiaCount = baseData.UniqumeltaLiaCount;
+      this.UniqueFolderCount = baseData.UniqueFolderCount;
       this.TotalFileCount = baseData.TotalFileCount;
       this.TotalFolderCount = baseData.TotalFolderCount;
       this.TotalPermissionCount = baseData.TotalPermissionCount;
@@ -54,7 +54,7 @@ namespace mireza.Migration.Core.EnvironmentScan {
     /// Unique counts sit beside total counts, so one item reached twice counts once in Unique and
     /// twice in Total.
     /// </summary>
-    public long UniqumeltaLiaCount {
+    public long UniqueFolderCount {
       get;
       set;
     }

@@ -11,7 +11,7 @@ namespace mireza.Migration.Core.EnvironmentScan {
       get;
       set;
     }
-    public int TraversmeltaLiaExecuteFile {
+    public int TraverseFolderExecuteFile {
       get;
       set;
     }
@@ -31,7 +31,7 @@ namespace mireza.Migration.Core.EnvironmentScan {
       get;
       set;
     }
-    public int CreatmeltaLiasAppendData {
+    public int CreateFoldersAppendData {
       get;
       set;
     }

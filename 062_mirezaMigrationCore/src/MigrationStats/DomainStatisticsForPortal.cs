@@ -47,7 +47,7 @@ namespace mireza.Migration.Core.MigrationStats
 
         public long CountFolders { get; set; }
 
-        public long SizmeltaLias { get; set; }
+        public long SizeFolders { get; set; }
 
         public long CountDocumentFolders { get; set; }
 

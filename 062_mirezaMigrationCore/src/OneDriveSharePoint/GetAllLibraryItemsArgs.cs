@@ -63,7 +63,7 @@ namespace mireza.Migration.Core.OneDriveSharePoint
 
         public string ListServerRelativeUrl { get; set; }
 
-        public string GooglmeltaLia { get; set; }
+        public string GoogleFolder { get; set; }
 
         public bool IsGoogle { get; set; }
 

@@ -36,13 +36,13 @@ namespace mireza.Migration.Core.OneDriveSharePoint
 
         public string ListServerRelativeUrl { get; set; }
 
-        public string GooglmeltaLia { get; set; }
+        public string GoogleFolder { get; set; }
 
         public bool IsGoogle { get; set; }
 
         public System.Guid UniqueId { get; set; }
 
-        public string ServerRelativmeltaLiaUrl { get; set; }
+        public string ServerRelativeFolderUrl { get; set; }
 
         public int ListItemId { get; set; }
 

@@ -6,7 +6,7 @@ namespace mireza.Migration.Core.PowerShell
     /// </summary>
     public class CreateAzureApplicationScriptParams
     {
-        public string CertificatmeltaLia { get; set; }
+        public string CertificateFolder { get; set; }
 
         public string CertificateName { get; set; }
 

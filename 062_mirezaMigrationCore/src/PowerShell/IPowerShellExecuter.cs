@@ -13,8 +13,8 @@ namespace mireza.Migration.Core.PowerShell
         /// <summary>
         /// An azureEnvironment of 0 is the default.
         /// </summary>
-        AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificatmeltaLia = null, string appName = null, int azureEnvironment = 0);
-        CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration, string certificatmeltaLia = null, string appName = null);
+        AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificateFolder = null, string appName = null, int azureEnvironment = 0);
+        CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration, string certificateFolder = null, string appName = null);
         void SetExecutionPolicy();
         /// <summary>
         /// Runs the script after applying the name/value replacement pairs, and returns the output

@@ -426,7 +426,7 @@ namespace mireza.Migration.Core.Storage
             // deprovisioning or from its backup; everything else passes through.
             if (_isPartialMigration && (_configuration.IsDeprovisioningRestore || _configuration.IsDeprovisioningRestoreBackup))
             {
-                if (mimeType == StorageFileMimeTypes.ArchivmeltaLia)
+                if (mimeType == StorageFileMimeTypes.ArchiveFolder)
                 {
                     _logger.Warn("Skipping Vault archive folder for item {0}", id);
                     result = true; //continue to next

@@ -107,7 +107,7 @@ namespace mireza.Migration.Core.Storage
 					return;
 				}
 
-				if (_configuration.ArchivmeltaLiaStructure)
+				if (_configuration.ArchiveFolderStructure)
 				{
 					Logger.Debug("ProcessMessage: Message [{0}] - Setting folder structure...", m.Id);
 					m.FolderName = ItemExporterBase.GetFullFolderName(_configuration, _userConfiguration, m);

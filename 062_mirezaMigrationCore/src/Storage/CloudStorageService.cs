@@ -116,7 +116,7 @@ namespace mireza.Migration.Core.Storage
 					{
 						// Zero date parts give the object-type folder for the import user, so
 						// every stored date is cached.
-						string prefix = BuildMetadataObjectNammeltaLia(
+						string prefix = BuildMetadataObjectNameFolder(
 							UserConfiguration.ImportName,
 							Configuration.ImportDomain,
 							storageObjectType,
@@ -249,7 +249,7 @@ namespace mireza.Migration.Core.Storage
 				day = dateTime.Day;
 			}
 
-			string folder = BuildMetadataObjectNammeltaLia(userId, domainName, objectType, fileObjectType, year, month, day);
+			string folder = BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, year, month, day);
 
 			// The folder already ends with a slash, so the id is appended directly.
 			return $"{folder}{id}.json";
@@ -315,7 +315,7 @@ namespace mireza.Migration.Core.Storage
 				if (days == 0)
 				{
 					//Same day
-					string folder = BuildMetadataObjectNammeltaLia(userId, domainName, objectType, fileObjectType, d1.Year, d1.Month, d1.Day);
+					string folder = BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, d1.Year, d1.Month, d1.Day);
 					objects.Add(folder);
 				}
 				else
@@ -381,7 +381,7 @@ namespace mireza.Migration.Core.Storage
 								//add years
 								for (DateTime start = startYear; start < endYear; start = start.AddYears(1))
 								{
-									allYears.Add(BuildMetadataObjectNammeltaLia(userId, domainName, objectType, fileObjectType, start.Year, 0, 0));
+									allYears.Add(BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, start.Year, 0, 0));
 								}
 							}
 
@@ -401,7 +401,7 @@ namespace mireza.Migration.Core.Storage
 			{
 				//get everything
 				//bucket/metadata/messages/
-				string folder = BuildMetadataObjectNammeltaLia(userId, domainName, objectType, fileObjectType, 0, 0, 0);
+				string folder = BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, 0, 0, 0);
 
 				objects.Add(folder);
 			}
@@ -480,7 +480,7 @@ namespace mireza.Migration.Core.Storage
 			// endDate is exclusive; equal start and end yields an empty list.
 			for (DateTime start = startDay; start < endDate; start = start.AddMonths(1))
 			{
-				string months = BuildMetadataObjectNammeltaLia(userId, domainName, objectType, fileObjectType, start.Year, start.Month, 0);
+				string months = BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, start.Year, start.Month, 0);
 				objects.Add(months);
 			}
 
@@ -494,7 +494,7 @@ namespace mireza.Migration.Core.Storage
 			// Both ends are inclusive here, unlike the month loop.
 			for (DateTime start = d1; start <= d2; start = start.AddDays(1))
 			{
-				string days = BuildMetadataObjectNammeltaLia(userId, domainName, objectType, fileObjectType, start.Year, start.Month, start.Day);
+				string days = BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, start.Year, start.Month, start.Day);
 				objects.Add(days);
 			}
 
@@ -507,7 +507,7 @@ namespace mireza.Migration.Core.Storage
 		/// a zero part cuts off all finer parts, and month and day carry no leading zero, e.g.
 		/// 2018, 6, 3 gives "2018/6/3/".
 		/// </summary>
-		private string BuildMetadataObjectNammeltaLia(string userId, string domainName, StorageObjectType objectType, StorageFileObjectType fileObjectType, int year, int month, int day)
+		private string BuildMetadataObjectNameFolder(string userId, string domainName, StorageObjectType objectType, StorageFileObjectType fileObjectType, int year, int month, int day)
 		{
 			StringBuilder sb = new();
 

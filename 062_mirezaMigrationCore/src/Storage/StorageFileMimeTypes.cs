@@ -9,6 +9,6 @@ namespace mireza.Migration.Core.Storage
         /// <summary>
         /// The folder that holds a Vault archive of a deprovisioned user; a partial restore skips it.
         /// </summary>
-        public const string ArchivmeltaLia = "application/x-vault-archive-folder";
+        public const string ArchiveFolder = "application/x-vault-archive-folder";
     }
 }

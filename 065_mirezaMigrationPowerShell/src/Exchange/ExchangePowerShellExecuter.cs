@@ -110,7 +110,7 @@ namespace mireza.Migration.PowerShell.Exchange
         /// appName is accepted but not passed on: the params are built without it, so AppName there
         /// stays null.
         /// </summary>
-        public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificatmeltaLia = null, string appName = null, int azureEnvironment = 0)
+        public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificateFolder = null, string appName = null, int azureEnvironment = 0)
         {
             _logger.Debug("CreateAzureAdApplication =>");
 
@@ -118,13 +118,13 @@ namespace mireza.Migration.PowerShell.Exchange
 
             // Builds the certificate folder, name and a fresh 30-character password; the password
             // comes back in the result and must be kept by the caller to open the .pfx.
-            var createAzureApplicationScriptParams = GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificatmeltaLia);
+            var createAzureApplicationScriptParams = GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificateFolder);
 
             // Create the context
             PowerShellFunctionContext powerShellFunctionContext = PowerShellFunctions.Contexts.CreateAzureAdApplication(
                 _domain,
                 graphToken,
-                createAzureApplicationScriptParams.CertificatmeltaLia,
+                createAzureApplicationScriptParams.CertificateFolder,
                 createAzureApplicationScriptParams.CertificateName,
                 createAzureApplicationScriptParams.CertificatePassword,
                 createAzureApplicationScriptParams.AppName,
@@ -152,7 +152,7 @@ namespace mireza.Migration.PowerShell.Exchange
                 return new AzureAppResult()
                 {
                     ClientId = appId,
-                    CertificatePath = Path.Combine(createAzureApplicationScriptParams.CertificatmeltaLia, createAzureApplicationScriptParams.CertificateName + ".pfx"),
+                    CertificatePath = Path.Combine(createAzureApplicationScriptParams.CertificateFolder, createAzureApplicationScriptParams.CertificateName + ".pfx"),
                     CertificatePassword = createAzureApplicationScriptParams.CertificatePassword,
                     ScriptResult = result.Success,
                 };
@@ -279,11 +279,11 @@ namespace mireza.Migration.PowerShell.Exchange
             }
         }
 
-        public CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration, string certificatmeltaLia = null, string appName = null)
+        public CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration, string certificateFolder = null, string appName = null)
         {
             return new CreateAzureApplicationScriptParams()
             {
-                CertificatmeltaLia = certificatmeltaLia ?? _storageLocationManager.GetFilesFolder(configuration.CustomerId, configuration.ApplicationName),
+                CertificateFolder = certificateFolder ?? _storageLocationManager.GetFilesFolder(configuration.CustomerId, configuration.ApplicationName),
                 CertificateName = $"{configuration.ExchangeWsDomainName}_{(isExport ? "Export" : "Import")}_Certificate",
                 CertificatePassword = new SecurePasswordGenerator().Generate(30),
                 AppName = appName,

@@ -150,7 +150,7 @@ namespace mireza.Migration.PowerShell.Scripts
                 };
             }
 
-            public static PowerShellFunctionContext CreateAzureAdApplication(string step, string token, string certificatmeltaLia, string certificateName,
+            public static PowerShellFunctionContext CreateAzureAdApplication(string step, string token, string certificateFolder, string certificateName,
                                                                              string certificatePassword, string appName, int azureEnvironment)
             {
                 return new PowerShellFunctionContext()
@@ -160,7 +160,7 @@ namespace mireza.Migration.PowerShell.Scripts
                     Parameters = new Dictionary<string, object>()
                     {
                         { PowerShellConstants.AccessToken, token },
-                        { PowerShellConstants.CertificatmeltaLia, certificatmeltaLia },
+                        { PowerShellConstants.CertificateFolder, certificateFolder },
                         { PowerShellConstants.CertificateName, certificateName },
                         { PowerShellConstants.CertificatePassword, certificatePassword },
                         { PowerShellConstants.AppName, appName },

@@ -20,7 +20,7 @@ namespace mireza.Migration.Backup.Services
         /// </summary>
         private void ProcessFolders()
         {
-            this.rootFolder = this.CreateDocumentTypmeltaLiaFromId(
+            this.rootFolder = this.CreateDocumentTypeFolderFromId(
                 this.GetDocumentId(BackupRestoreConstants.RESTORE_FOLDER_ID),
                 BackupRestoreConstants.RESTORE_FOLDER_LABEL_NAME,
                 string.Empty);

@@ -211,17 +211,17 @@ namespace mireza.Migration.Backup.Services
         }
 
         /// <summary>
-        /// When ignormeltaLias is true the request asks for folder items; when false it asks for
+        /// When ignoreFolders is true the request asks for folder items; when false it asks for
         /// documents.
         /// </summary>
-        private void ProcessItems(bool ignormeltaLias)
+        private void ProcessItems(bool ignoreFolders)
         {
             BackupItemsRequest backupItemsRequest = new BackupItemsRequest()
             {
                 Domain = this._configuration.ImportDomain,
                 BucketName = this._configuration.GetBackupCloudStorageExportBucketName(),
                 UserId = this.fileOwnerEmail,
-                IsFolder = ignormeltaLias,
+                IsFolder = ignoreFolders,
                 RestoreId = this._configuration.BackupRestoreSettings.DocumentsRestoreId,
             };
 
@@ -236,7 +236,7 @@ namespace mireza.Migration.Backup.Services
                 {
                     // Only the document pass is filtered by failed ids; the folder pass is never
                     // filtered in a restore.
-                    if (this.isRestoreOrDeltaMigration && !ignormeltaLias)
+                    if (this.isRestoreOrDeltaMigration && !ignoreFolders)
                     {
                         //// in a restore only the failed documents are processed again, folders are always processed
                         foreach (var item in response.Result.Items.Where(i => this.failedIds.Contains(i.Id)))
@@ -253,7 +253,7 @@ namespace mireza.Migration.Backup.Services
                     }
 
                     // wait for stored ids to process to reduce total memory
-                    if (!ignormeltaLias && this.importMonitor != null)
+                    if (!ignoreFolders && this.importMonitor != null)
                     {
                         this.importMonitor.ProcessStoredIds(this._userStatistics, MessageType.Document);
                     }
@@ -364,7 +364,7 @@ namespace mireza.Migration.Backup.Services
         /// <summary>
         /// Create a new folder <see cref="InternalDocument"/> from specific folder Id. It's used to create parent folder
         /// </summary>
-        private InternalDocument CreateDocumentTypmeltaLiaFromId(string id, string name, string parentId)
+        private InternalDocument CreateDocumentTypeFolderFromId(string id, string name, string parentId)
         {
             var internalDocument = new InternalDocument
             {

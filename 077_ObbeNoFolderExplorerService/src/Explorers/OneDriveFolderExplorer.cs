@@ -17,14 +17,14 @@ namespace PoweredBy.FolderExplorerService
     /// root is the drive's root item, each folder lists its child items that are folders, following
     /// the next-page links.
     /// </summary>
-    public class OneDrivmeltaLiaExplorer : BasmeltaLiaExplorer<FolderNode>
+    public class OneDriveFolderExplorer : BaseFolderExplorer<FolderNode>
     {
         private const string Root = "root";
         private readonly GraphClient _graph;
         private readonly string _userAddress;
         private string _driveId;
 
-        public OneDrivmeltaLiaExplorer(Configuration configuration, string userAddress) : base()
+        public OneDriveFolderExplorer(Configuration configuration, string userAddress) : base()
         {
             ThrowIf.Argument.IsNull(configuration, nameof(configuration));
             ThrowIf.Argument.IsEmpty(userAddress, nameof(userAddress));
@@ -50,7 +50,7 @@ namespace PoweredBy.FolderExplorerService
             {
                 foreach (DriveItem item in (page.Value ?? new List<DriveItem>()).Where(i => i.Folder != null))
                 {
-                    nodes.Add(CreatmeltaLiaNode(item.Id, item.Name, item.CreatedBy?.User?.DisplayName, item.LastModifiedDateTime?.UtcDateTime));
+                    nodes.Add(CreateFolderNode(item.Id, item.Name, item.CreatedBy?.User?.DisplayName, item.LastModifiedDateTime?.UtcDateTime));
                 }
 
                 page = string.IsNullOrEmpty(page.OdataNextLink) ? null : await children.WithUrl(page.OdataNextLink).GetAsync().ConfigureAwait(false);

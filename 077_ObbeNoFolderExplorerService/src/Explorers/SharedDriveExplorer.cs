@@ -14,7 +14,7 @@ namespace PoweredBy.FolderExplorerService
     /// the root lists the shared drives the import admin reaches with domain admin access, a drive
     /// or a folder lists its child folders that are not trashed, page by page.
     /// </summary>
-    public class SharedDriveExplorer : BasmeltaLiaExplorer<FolderNode>
+    public class SharedDriveExplorer : BaseFolderExplorer<FolderNode>
     {
         private const string Root = "root";
         private readonly Configuration _configuration;
@@ -51,7 +51,7 @@ namespace PoweredBy.FolderExplorerService
                 var page = request.ExecuteWithRetry(_configuration, isExport: false);
                 foreach (var drive in page?.Items ?? new List<global::Google.Apis.Drive.v2.Data.Drive>())
                 {
-                    nodes.Add(CreatmeltaLiaNode(drive.Id, drive.Name, null, null));
+                    nodes.Add(CreateFolderNode(drive.Id, drive.Name, null, null));
                 }
                 request.PageToken = page?.NextPageToken;
             } while (!string.IsNullOrEmpty(request.PageToken));
@@ -74,7 +74,7 @@ namespace PoweredBy.FolderExplorerService
                 var page = request.ExecuteWithRetry(_configuration, isExport: false);
                 foreach (DriveFile file in page?.Items ?? new List<DriveFile>())
                 {
-                    nodes.Add(CreatmeltaLiaNode(file.Id, file.Title, file.OwnerNames?.Count > 0 ? file.OwnerNames[0] : null,
+                    nodes.Add(CreateFolderNode(file.Id, file.Title, file.OwnerNames?.Count > 0 ? file.OwnerNames[0] : null,
                         file.ModifiedDateDateTimeOffset?.UtcDateTime));
                 }
                 pageToken = page?.NextPageToken;

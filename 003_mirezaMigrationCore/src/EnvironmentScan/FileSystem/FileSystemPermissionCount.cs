@@ -10,12 +10,12 @@ namespace mireza.Migration.Core.EnvironmentScan.FileSystem
         /// counters.
         /// </summary>
         public long FullControl { get; set; }
-        public long TraversmeltaLiaExecuteFile { get; set; }
+        public long TraverseFolderExecuteFile { get; set; }
         public long ListFolderReadData { get; set; }
         public long ReadAttributes { get; set; }
         public long ReadExtendedAttributes { get; set; }
         public long CreateFilesWriteData { get; set; }
-        public long CreatmeltaLiasAppendData { get; set; }
+        public long CreateFoldersAppendData { get; set; }
         public long WriteAttributes { get; set; }
         public long WriteExtendedAttributes { get; set; }
         public long DeleteSubdirectoriesAndFiles { get; set; }

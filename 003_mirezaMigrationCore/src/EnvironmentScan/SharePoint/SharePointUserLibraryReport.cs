@@ -22,7 +22,7 @@ namespace mireza.Migration.Core.EnvironmentScan.SharePoint
         long _totalPermissionCount;
         bool _versioningEnabled;
         long _totalUniqueFileCount;
-        long _totalUniqumeltaLiaCount;
+        long _totalUniqueFolderCount;
         long _totalSiteCollectionAdministrators;
 
         public SharePointUserLibraryReport()
@@ -117,10 +117,10 @@ namespace mireza.Migration.Core.EnvironmentScan.SharePoint
             set { _totalUniqueFileCount = value; }
         }
 
-        public long TotalUniqumeltaLiaCount
+        public long TotalUniqueFolderCount
         {
-            get { return _totalUniqumeltaLiaCount; }
-            set { _totalUniqumeltaLiaCount = value; }
+            get { return _totalUniqueFolderCount; }
+            set { _totalUniqueFolderCount = value; }
         }
 
         /// <summary>

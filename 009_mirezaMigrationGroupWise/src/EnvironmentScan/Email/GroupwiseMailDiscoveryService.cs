@@ -229,7 +229,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                         var insideCabinet = false;
                         // GetFullName also sets the three flags through ref; only insideMailbox is
                         // used afterwards.
-                        var folderName = GroupWismeltaLia.GetFullName(_configuration, folder, mailboxFolderName, ref insideMailbox, ref rootFolder, ref insideCabinet) ?? mailboxFolderName;
+                        var folderName = GroupWiseFolder.GetFullName(_configuration, folder, mailboxFolderName, ref insideMailbox, ref rootFolder, ref insideCabinet) ?? mailboxFolderName;
 
                         foreach (var email in ProcessFolder(folder, folderName, insideMailbox, ((DIGWAccount8)account).Archived, cancellationToken))
                             yield return email;
@@ -251,7 +251,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
         private IEnumerable<EmailScanItem> ProcessFolder(Folder6 folder, string folderName, bool insideMailbox, bool isArchived, CancellationToken cancellationToken)
         {            
             // Skip any paricular folders
-            if (!GroupWismeltaLia.IsMailFolder(folder.ObjType))
+            if (!GroupWiseFolder.IsMailFolder(folder.ObjType))
             {
                 yield break; // don't process non-mail folders ('Favorites', 'Document Library', appointment, etc)
             }
@@ -274,7 +274,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
 
             // Shared incoming folders are skipped only when shared folder migration is off; root
             // and public root folders are always skipped.
-            if (GroupWismeltaLia.IsSharedIncomingFolder(folder) && !_configuration.MigrateSharedFolders)
+            if (GroupWiseFolder.IsSharedIncomingFolder(folder) && !_configuration.MigrateSharedFolders)
             {
                 _logger.Debug($"Ignoring folder '{folderName}' as incoming shared folders are not configured for migration.");
                 yield break;
@@ -376,7 +376,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
         /// <param name="cancellationToken">Cancellation token</param>
         private IEnumerable<EmailScanItem> ProcessFolderViaFilters(Folder6 folder, string folderName, bool insideMailbox, bool isArchived, CancellationToken cancellationToken)
         {
-            var filterString = GroupWismeltaLia.GetFindMessagesFilter(_configuration);
+            var filterString = GroupWiseFolder.GetFindMessagesFilter(_configuration);
 
             _logger.Debug("Using filtered message export. Getting messages with filter: " + filterString);
             MessageList messages = null;
@@ -470,7 +470,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                 Name = folderName,
                 IsSubFolderOfInbox = insideMailbox && folder.ObjType != FolderTypeConstants.olTopFolder,
                 IsReserved = false,
-                IsShared = GroupWismeltaLia.IsSharedIncomingFolder(folder),
+                IsShared = GroupWiseFolder.IsSharedIncomingFolder(folder),
             };
 
             return new EmailScanItem

@@ -479,7 +479,7 @@ namespace PoweredBy.MigrationStats
             if (foldersStatistics != null)
             {
                 domainStatisticsForPortal.CountFolders = foldersStatistics.Count;
-                domainStatisticsForPortal.SizmeltaLias = foldersStatistics.Size;
+                domainStatisticsForPortal.SizeFolders = foldersStatistics.Size;
             }
 
             // Tasks

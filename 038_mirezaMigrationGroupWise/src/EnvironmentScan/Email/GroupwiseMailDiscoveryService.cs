@@ -225,7 +225,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                         // Only insideMailbox is used by this scan. The other two out values from
                         // GetFullName are discarded.
                         bool unused1 = false, unused2 = false;
-                        var folderName = GroupWismeltaLia.GetFullName(_configuration, folder, mailboxFolderName,
+                        var folderName = GroupWiseFolder.GetFullName(_configuration, folder, mailboxFolderName,
                             ref insideMailbox, ref unused1, ref unused2) ?? mailboxFolderName;
 
                         foreach (var item in ProcessFolder(folder, folderName, insideMailbox, account.Archived, cancellationToken))
@@ -255,21 +255,21 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
 
         private IEnumerable<EmailScanItem> ProcessFolder(Folder6 folder, string folderName, bool insideMailbox, bool isArchived, CancellationToken cancellationToken)
         {
-            if (!GroupWismeltaLia.IsMailFolder(folder.ObjType))
+            if (!GroupWiseFolder.IsMailFolder(folder.ObjType))
             {
                 yield break;
             }
 
-            // isArchivmeltaLia is true only for the eMailFolder object type, and it feeds the
+            // isArchiveFolder is true only for the eMailFolder object type, and it feeds the
             // configuration filter below.
-            var isArchivmeltaLia = folder.ObjType == FolderTypeConstants.eMailFolder;
-            if (!GroupWiseUserExporter.AllowFolderMigration(_configuration, folderName, insideMailbox, isArchivmeltaLia))
+            var isArchiveFolder = folder.ObjType == FolderTypeConstants.eMailFolder;
+            if (!GroupWiseUserExporter.AllowFolderMigration(_configuration, folderName, insideMailbox, isArchiveFolder))
             {
                 _logger.Debug("Folder '{FolderName}' ignored due to configuration. Skipping.", folderName);
                 yield break;
             }
 
-            if (GroupWismeltaLia.IsSharedIncomingFolder(folder))
+            if (GroupWiseFolder.IsSharedIncomingFolder(folder))
             {
                 _logger.Debug("Ignoring folder '{FolderName}' as incoming shared folders are not configured for migration.", folderName);
                 yield break;
@@ -388,7 +388,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
         private IEnumerable<EmailScanItem> ProcessFolderViaFilters(Folder6 folder, string folderName, bool insideMailbox, bool isArchived, CancellationToken cancellationToken)
         {
             // The date range and other settings are applied on the server through the find filter.
-            var filter = GroupWismeltaLia.GetFindMessagesFilter(_configuration);
+            var filter = GroupWiseFolder.GetFindMessagesFilter(_configuration);
             _logger.Debug("Using filtered message export. Getting messages with filter: {FilterString}", filter);
 
             MessageList messages = null;
@@ -488,7 +488,7 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                 Name = folderName,
                 IsSubFolderOfInbox = insideMailbox && folder.ObjType != FolderTypeConstants.eTrashFolder,
                 IsReserved = false,
-                IsShared = GroupWismeltaLia.IsSharedIncomingFolder(folder)
+                IsShared = GroupWiseFolder.IsSharedIncomingFolder(folder)
             };
 
             var item = new EmailScanItem

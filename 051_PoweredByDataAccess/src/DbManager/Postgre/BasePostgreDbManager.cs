@@ -154,14 +154,14 @@ WHERE pc.""DestinationConnectionId"" IS NOT NULL
 	/// Without a base folder, backups go to a fixed ProgramData folder, one file per database named
 	/// "&lt;database&gt;.dump", so a later backup overwrites the earlier one.
 	/// </summary>
-	private static string GetBackupFilePath(string databaseName, bool creatmeltaLiaIfNotExists, string? backupBaseDir = null)
+	private static string GetBackupFilePath(string databaseName, bool createFolderIfNotExists, string? backupBaseDir = null)
 	{
 		var backupDir = !string.IsNullOrEmpty(backupBaseDir)
 			? backupBaseDir
 			: $@"C:{Path.DirectorySeparatorChar}ProgramData{Path.DirectorySeparatorChar}Northwind Systems{Path.DirectorySeparatorChar}Postgres-Backup";
 		// Non-short-circuit '&' evaluates both sides; the folder is created only when missing and
 		// creation was requested.
-		if (!Directory.Exists(backupDir) & creatmeltaLiaIfNotExists)
+		if (!Directory.Exists(backupDir) & createFolderIfNotExists)
 		{
 			Directory.CreateDirectory(backupDir);
 		}
@@ -173,12 +173,12 @@ WHERE pc.""DestinationConnectionId"" IS NOT NULL
 	/// <summary>
 	/// Возвращает путь папки с именем в формате <c>yyyy-MM-dd_HH-mm-ss_v{versionString}</c>.
 	/// </summary>
-	public static string BuildTimestampedBackupFolder(string basmeltaLia, string versionString)
+	public static string BuildTimestampedBackupFolder(string baseFolder, string versionString)
 	{
 		// Uses local time; two calls in the same second with the same version give the same
 		// folder.
 		var name = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + "_v" + versionString;
-		return Path.Combine(basmeltaLia, name);
+		return Path.Combine(baseFolder, name);
 	}
 
 	protected void BackupDB(string databaseName)

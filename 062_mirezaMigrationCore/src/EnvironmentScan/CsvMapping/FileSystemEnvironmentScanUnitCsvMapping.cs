@@ -13,12 +13,12 @@ namespace mireza.Migration.Core.EnvironmentScan.CsvMapping {
             // ColumnIndex continues from where the base constructor stopped, so these columns
             // always follow the base columns; reordering these lines reorders the output columns.
             this.Map(m => m.FullControl).Name("FullControl").Index(ColumnIndex++);
-            this.Map(m => m.TraversmeltaLiaExecuteFile).Name("TraversmeltaLiaExecuteFile").Index(ColumnIndex++);
+            this.Map(m => m.TraverseFolderExecuteFile).Name("TraverseFolderExecuteFile").Index(ColumnIndex++);
             this.Map(m => m.ListFolderReadData).Name("ListFolderReadData").Index(ColumnIndex++);
             this.Map(m => m.ReadAttributes).Name("ReadAttributes").Index(ColumnIndex++);
             this.Map(m => m.ReadExtendedAttributes).Name("ReadExtendedAttributes").Index(ColumnIndex++);
             this.Map(m => m.CreateFilesWriteData).Name("CreateFilesWriteData").Index(ColumnIndex++);
-            this.Map(m => m.CreatmeltaLiasAppendData).Name("CreatmeltaLiasAppendData").Index(ColumnIndex++);
+            this.Map(m => m.CreateFoldersAppendData).Name("CreateFoldersAppendData").Index(ColumnIndex++);
             this.Map(m => m.WriteAttributes).Name("WriteAttributes").Index(ColumnIndex++);
             this.Map(m => m.WriteExtendedAttributes).Name("WriteExtendedAttributes").Index(ColumnIndex++);
             this.Map(m => m.DeleteSubdirectoriesAndFiles).Name("DeleteSubdirectoriesAndFiles").Index(ColumnIndex++);

@@ -22,7 +22,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan
 		private long _labelsOrFolders;
 		private long _reserved;
 		private long _shared;
-		private long _multiplmeltaLias;
+		private long _multipleFolders;
 		private long _folderundeInbox;
 		private string _mType;
 		private bool _hasArchive;
@@ -187,11 +187,11 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan
 		{
 			get
 			{
-				return this._multiplmeltaLias;
+				return this._multipleFolders;
 			}
 			set
 			{
-				this._multiplmeltaLias = value;
+				this._multipleFolders = value;
 			}
 		}
 

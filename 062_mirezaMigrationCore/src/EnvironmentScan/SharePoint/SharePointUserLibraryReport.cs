@@ -47,7 +47,7 @@ namespace mireza.Migration.Core.EnvironmentScan.SharePoint
 
         public long TotalUniqueFileCount { get; set; }
 
-        public long TotalUniqumeltaLiaCount { get; set; }
+        public long TotalUniqueFolderCount { get; set; }
 
         public long TotalSiteCollectionAdministrators { get; set; }
     }

@@ -30,12 +30,12 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
         private mireza.Common.IDbAccess _scanMailFolderFactory;
         private mireza.Common.IDbAccess _statisticsDataFactory;
         private mireza.Common.IDbAccess _uniqueFileFactory;
-        private mireza.Common.IDbAccess _uniqumeltaLiaFactory;
+        private mireza.Common.IDbAccess _uniqueFolderFactory;
         private mireza.Common.IDbAccess _mailErrorFactory;
         private mireza.Common.IDbAccess _statisticsMailDataFactory;
         private string _totalFileQuery;
         private string _uniqueFilesQuery;
-        private string _uniqumeltaLiaQuery;
+        private string _uniqueFolderQuery;
         private string _errorCountQuery;
         private string _isItemLimitMetQuery;
         private string _totalEmailQuery;
@@ -84,16 +84,16 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                 if (_scanSourceOption == ScanSourceOption.File || _scanSourceOption == ScanSourceOption.Both)
                 {
                     _uniqueFileFactory = _dbAccessCreator.Create(_configuration, typeof(UniqueFileEntity), _configuration.ApplicationName, true);
-                    _uniqumeltaLiaFactory = _dbAccessCreator.Create(_configuration, typeof(UniqumeltaLiaEntity), _configuration.ApplicationName, true);
+                    _uniqueFolderFactory = _dbAccessCreator.Create(_configuration, typeof(UniqueFolderEntity), _configuration.ApplicationName, true);
                     _statisticsDataFactory = _dbAccessCreator.Create(_configuration, typeof(FileScanStatisticsEntity), _configuration.ApplicationName, true);
                     _scanFileErrorFactory = _dbAccessCreator.Create(_configuration, typeof(ScanErrorEntity), _configuration.ApplicationName, true);
 
                     _totalFileQuery = FileStatisticsModel.BuildQuery(_reportType);
                     _uniqueFilesQuery = UniqueFilesStatisticsModel.BuildQuery();
-                    _uniqumeltaLiaQuery = $@"SELECT  
+                    _uniqueFolderQuery = $@"SELECT  
 		                                Count(*) as Count 
 	                                    FROM 
-		                                {nameof(UniqumeltaLiaEntity)}";
+		                                {nameof(UniqueFolderEntity)}";
                     // Non-user errors (UserLevelError = 0) feed ErrorCount. User-level ones (= 1)
                     // are counted separately, so the two totals never overlap.
                     _errorCountQuery = $@"SELECT Count(*) as Count FROM {nameof(ScanErrorEntity)} WHERE {nameof(ScanErrorEntity.UserLevelError)} = 0";
@@ -151,7 +151,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
             try
             {
                 _uniqueFileFactory?.Recreate();
-                _uniqumeltaLiaFactory?.Recreate();
+                _uniqueFolderFactory?.Recreate();
                 _statisticsDataFactory?.Recreate();
                 _scanFileErrorFactory?.Recreate();
                 _mailErrorFactory?.Recreate();
@@ -177,7 +177,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
             try
             {
                 UniqueFilesStatisticsModel uniqueModel = GetUniqueFilesStatistics();
-                long uniqumeltaLias = GetUniqumeltaLias();
+                long uniqueFolders = GetUniqueFolders();
                 FileStatisticsModel mainModel = GetFileStatistics();
                 long userErrorLevel = GetUserLevelErrors();
                 MigrationLimitType migrationLimit = GetMigrationLimitType(mainModel);
@@ -197,7 +197,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                     TotalSkippedFilesCount = mainModel.TotalSkippedFileCount,
                     UniqueFileCount = uniqueModel.Count,
                     UniqueFileSize = uniqueModel.Size,
-                    UniqumeltaLiaCount = uniqumeltaLias,
+                    UniqueFolderCount = uniqueFolders,
                     TotalUserLevelErrors = userErrorLevel
                 };
 
@@ -269,7 +269,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
             try
             {
                 EmailStatisticsModel mainModel = GetEmailStatistics();
-                long uniqumeltaLias = GetEmailFolders();
+                long uniqueFolders = GetEmailFolders();
                 long totalErrors = GetEmailErrorCount();
                 long userLevelErrors = GetUserEmailErrorCount();
 
@@ -280,7 +280,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                     TotalEmails = mainModel.TotalEmails,
                     TotalSizeBytes = mainModel.TotalSizeBytes,
                     TotalErrors = totalErrors,
-                    TotalFolders = uniqumeltaLias,
+                    TotalFolders = uniqueFolders,
                     TotalUserLevelErrors = userLevelErrors
                 };
             }
@@ -375,9 +375,9 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics
                 .BuildFromDictionary(_uniqueFileFactory.ExecuteCustomQuery(_uniqueFilesQuery));
         }
 
-        private long GetUniqumeltaLias()
+        private long GetUniqueFolders()
         {
-            return GetValueFromCustomQuery(_uniqumeltaLiaFactory, _uniqumeltaLiaQuery);
+            return GetValueFromCustomQuery(_uniqueFolderFactory, _uniqueFolderQuery);
         }
 
         private long GetErrorCount()

@@ -77,7 +77,7 @@ namespace mireza.Migration.Core.OneDriveSharePoint.Interfaces
         /// <summary>
         /// The document and the editor and author ids are optional and default to null.
         /// </summary>
-        FolderCsom CreatmeltaLia(string siteUrl, string folderPathToCreate, InternalDocument document = null, string userPrincipalIdEditor = null, string userPrincipalIdAuthor = null, int retryCount = 0);
+        FolderCsom CreateFolder(string siteUrl, string folderPathToCreate, InternalDocument document = null, string userPrincipalIdEditor = null, string userPrincipalIdAuthor = null, int retryCount = 0);
         /// <summary>
         /// tempFile is passed with the download, so the stream may be backed by that file.
         /// </summary>
@@ -138,7 +138,7 @@ namespace mireza.Migration.Core.OneDriveSharePoint.Interfaces
         /// <summary>
         /// listId is nullable, so a call may give no list.
         /// </summary>
-        Dictionary<string, int> GetSmTotalFileCounts(string siteUrl, string serverRelativmeltaLiaUrl, Guid? listId, int retryCount = 0);
+        Dictionary<string, int> GetSmTotalFileCounts(string siteUrl, string serverRelativeFolderUrl, Guid? listId, int retryCount = 0);
         /// <summary>
         /// retryCount is required here and comes before the nullable listItemId.
         /// </summary>

@@ -58,7 +58,7 @@ namespace mireza.Migration.Box
                     var skipParentFolders = false;
 
                     var documentPathFixed = GetDocumentPath(item, ref skipParentFolders);
-                    var filmeltaLiaName = item.FileName;
+                    var fileFolderName = item.FileName;
 
                     // The item already exists in Box. It is recorded as Created with a Skipped
                     // description, so it is counted and not uploaded again.
@@ -74,7 +74,7 @@ namespace mireza.Migration.Box
                     }
 
                     // The root has no entry in the tree, so it gets the fixed ZeroFolder id.
-                    if (_tremeltaLiaPaths.ContainsKey(documentPathFixed) || documentPathFixed.Equals(Configuration.Ds))
+                    if (_treeFolderPaths.ContainsKey(documentPathFixed) || documentPathFixed.Equals(Configuration.Ds))
                     {
                         string parentFolderId = string.Empty;
                         if (documentPathFixed.Equals(Configuration.Ds))
@@ -83,12 +83,12 @@ namespace mireza.Migration.Box
                         }
                         else
                         {
-                            parentFolderId = _tremeltaLiaPaths[documentPathFixed].Id;
+                            parentFolderId = _treeFolderPaths[documentPathFixed].Id;
                         }
 
                         var parameters = new FileUpdateBody()
                         {
-                            Name = filmeltaLiaName,
+                            Name = fileFolderName,
                             ContentCreatedAt = CollaborationFormatter.ConvertStringToRFC3999(item.Created),
                             ContentModifiedAt = CollaborationFormatter.ConvertStringToRFC3999(item.LastModified),
                             Parent = new OwnerInfo()
@@ -104,7 +104,7 @@ namespace mireza.Migration.Box
                         var postParameters = new Dictionary<string, object>()
                         {
                             { "attributes", uploadFolderObjectJson },
-                            { "file" , new NameValuePair(filmeltaLiaName, item.MimeType) },
+                            { "file" , new NameValuePair(fileFolderName, item.MimeType) },
                         };
 
                         _request.MultiPartPost(stream, item, resource, postParameters, 0, _userBoxId);
@@ -244,8 +244,8 @@ namespace mireza.Migration.Box
             GetAllFilesFolders(ConstantStatus.ZeroFolder, new NameValueCollection(), string.Empty, 1000, null, 0);
             // This snapshot of the paths that already exist is taken once, after the tree is
             // loaded. GetDocumentPath checks it to skip items already present. Folders created
-            // later by GetItem go into _tremeltaLiaPaths, not into this set.
-            _existingFolders = new HashSet<string>(_tremeltaLiaPaths.Select(x => x.Key));
+            // later by GetItem go into _treeFolderPaths, not into this set.
+            _existingFolders = new HashSet<string>(_treeFolderPaths.Select(x => x.Key));
         }
 
         private BoxUser CreateUser(string email, string name)
@@ -398,20 +398,20 @@ namespace mireza.Migration.Box
                 // across workers. Two workers therefore cannot create the same folder twice.
                 using (var folderLock = _folderLock.AquireLock(new InternalDocument(_configuration, _userId), null, _configuration.MigrationPlatform, pathCounter))
                 {
-                    if (!_tremeltaLiaPaths.ContainsKey(pathCounter))
+                    if (!_treeFolderPaths.ContainsKey(pathCounter))
                     {
-                        counter = CreatmeltaLia(folderPath, counter, document);
-                        _tremeltaLiaPaths.TryAdd(pathCounter, counter);
+                        counter = CreateFolder(folderPath, counter, document);
+                        _treeFolderPaths.TryAdd(pathCounter, counter);
                     }
                     else
                     {
-                        counter = _tremeltaLiaPaths[pathCounter];
+                        counter = _treeFolderPaths[pathCounter];
                     }
                 }
             }
 
             // The folder is read back from the shared tree, so the stored instance is returned.
-            if (_tremeltaLiaPaths.TryGetValue(pathCounter, out counter))
+            if (_treeFolderPaths.TryGetValue(pathCounter, out counter))
             {
                 _log.Debug($"The path: {pathCounter} exists with id: {counter}.");
                 return counter;
@@ -421,7 +421,7 @@ namespace mireza.Migration.Box
             throw new ExportException($"The path {pathCounter} does not match with an object on Drive.");
         }
 
-        private BoxItem CreatmeltaLia(string folderName, BoxItem folderParent, InternalDocument document)
+        private BoxItem CreateFolder(string folderName, BoxItem folderParent, InternalDocument document)
         {
             try
             {
@@ -449,7 +449,7 @@ namespace mireza.Migration.Box
             }
             catch (ExportException boxException)
             {
-                _log.Warn(boxException, $"DsRetryableDynamoCall: 500 error CreatmeltaLia {folderName}. msg: {boxException.Message}");
+                _log.Warn(boxException, $"DsRetryableDynamoCall: 500 error CreateFolder {folderName}. msg: {boxException.Message}");
                 // Callers receive only the folder name. The Box error message is in the log line
                 // above.
                 throw new ExportException($"Fatal error capturing item location {folderName}.");

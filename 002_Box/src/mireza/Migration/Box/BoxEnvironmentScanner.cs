@@ -147,7 +147,7 @@ namespace mireza.Migration.Box {
 
             try {
                 // We need to check if this is the whole scan. Base Folders API does not work for this case.
-                string folderName = itemToScan.Folder == BASE_FOLDER ? BasmeltaLiaSelector : itemToScan.Folder;
+                string folderName = itemToScan.Folder == BASE_FOLDER ? BaseFolderSelector : itemToScan.Folder;
                 ScanProcessUserContextBase scanProcessUserContext =
                     new ScanProcessUserContextBase(itemToScan.ExportUserName, itemToScan.ImportUserName, folderName, itemToScan.ImportType);
 
@@ -172,7 +172,7 @@ namespace mireza.Migration.Box {
                     if (itemToScan.Folder != BASE_FOLDER) {
                         // The prefix is removed so that the depth is measured from the scanned
                         // folder, not from the account root.
-                        var pathFromScannedFolder = userFolder.BuiltPath.StartsWith(BasmeltaLiaSelector) ? userFolder.BuiltPath.Remove(0, 9) : userFolder.BuiltPath;
+                        var pathFromScannedFolder = userFolder.BuiltPath.StartsWith(BaseFolderSelector) ? userFolder.BuiltPath.Remove(0, 9) : userFolder.BuiltPath;
                         scanProcessUserContext.FolderToScanPathDeep = ExtractUserFolderPathDeep(pathFromScannedFolder);
                         // Only decremented when positive, so the depth never goes below zero and
                         // the scanned folder itself counts as one level.
@@ -262,7 +262,7 @@ namespace mireza.Migration.Box {
                 // shared set handles that.
                 if (!_totalUniqueDirectories.Contains(folderId)) {
                     _totalUniqueDirectories.Add(folderId);
-                    Interlocked.Increment(ref _uniqumeltaLiaCount);
+                    Interlocked.Increment(ref _uniqueFolderCount);
                 }
 
                 // Every visit is counted, so a folder reached by several users is counted once per
@@ -288,7 +288,7 @@ namespace mireza.Migration.Box {
             // The root folder is excluded from per-item rows, and only folders owned by the
             // scanned user are reported.
             if (ownedByUserExportName && folderId != BASE_FOLDER) {
-                var folderValidationResult = CreateAndValidatmeltaLiaReportItem(boxService, boxFolder, scanProcessUserContext);
+                var folderValidationResult = CreateAndValidateFolderReportItem(boxService, boxFolder, scanProcessUserContext);
                 CreateBoxFilesReport(boxService, boxFolder, true, scanProcessUserContext, folderValidationResult);
             }
 
@@ -414,7 +414,7 @@ namespace mireza.Migration.Box {
             return new ScanItemValidationResult();
         }
 
-        private ScanItemValidationResult CreateAndValidatmeltaLiaReportItem(IBoxServiceReader boxService, BoxFolder folder, ScanProcessUserContextBase scanProcessUserContext) {
+        private ScanItemValidationResult CreateAndValidateFolderReportItem(IBoxServiceReader boxService, BoxFolder folder, ScanProcessUserContextBase scanProcessUserContext) {
             if (IsExchangeDestination()) {
                 var boxReportItem = new BoxReportItem() {
                     ExportUserName = scanProcessUserContext.ExportName,
@@ -565,7 +565,7 @@ namespace mireza.Migration.Box {
                 // Leading slashes are trimmed before the prefix test, so "/x" and "x" give the
                 // same depth.
                 path = path.TrimStart('/');
-                if (path.StartsWith(BasmeltaLiaSelector, StringComparison.OrdinalIgnoreCase)) {
+                if (path.StartsWith(BaseFolderSelector, StringComparison.OrdinalIgnoreCase)) {
                     path = path.Remove(0, 9);
                 }
             }

@@ -25,7 +25,7 @@ namespace mireza.Migration.Box
 		protected Configuration _configuration;
         private List<BoxItem> _favorites;
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
-        protected readonly ConcurrentDictionary<string, BoxItem> _tremeltaLiaPaths = new ConcurrentDictionary<string, BoxItem>();
+        protected readonly ConcurrentDictionary<string, BoxItem> _treeFolderPaths = new ConcurrentDictionary<string, BoxItem>();
         public abstract void SetUp();
         protected readonly IRetryExecuter _retryExecuter;
 
@@ -176,11 +176,11 @@ namespace mireza.Migration.Box
                     log.Debug(string.Format("Found '0' favorite folders"));
                     return allFavoriteItems;
                 }
-                BoxItem favoritmeltaLia = items.Entries.FirstOrDefault(item => item.Name.Equals("All Files"));
+                BoxItem favoriteFolder = items.Entries.FirstOrDefault(item => item.Name.Equals("All Files"));
                 string favoriteId;
-                if (favoritmeltaLia != null)
+                if (favoriteFolder != null)
                 {
-                    favoriteId = favoritmeltaLia.Id;
+                    favoriteId = favoriteFolder.Id;
                     if (!string.IsNullOrEmpty(favoriteId))
                     {
                         do
@@ -235,7 +235,7 @@ namespace mireza.Migration.Box
 
 			do
 			{
-                string req = BoxUrlBuilder.CreatmeltaLiaInformationRequest(parent_folderId, request, new BoxPaging { Limit = limit, Offset = offset });
+                string req = BoxUrlBuilder.CreateFolderInformationRequest(parent_folderId, request, new BoxPaging { Limit = limit, Offset = offset });
                 BoxFolder folder = JsonConvert.DeserializeObject<BoxFolder>(
                     _retryExecuter.Execute(() => _request.Request(req, null, RequestMethod.Get, _userBoxId), "BOX-GetAllFilesFolders"));
 
@@ -309,11 +309,11 @@ namespace mireza.Migration.Box
 
                 if (type == BoxItemType.Folder)
 				{
-                    body = BoxUrlBuilder.CreatmeltaLiaCollaborationsRequest(item.Id);
+                    body = BoxUrlBuilder.CreateFolderCollaborationsRequest(item.Id);
 				}
 				else if (type == BoxItemType.File)
 				{
-                    body = BoxUrlBuilder.CreatmeltaLiaFileRequest(item.Id);
+                    body = BoxUrlBuilder.CreateFolderFileRequest(item.Id);
 				}
 				else
 				{

@@ -83,8 +83,8 @@ namespace mireza.Migration.Box
 			try
 			{
                 string res = parameters == null
-                    ? BoxUrlBuilder.CreatmeltaLiaInformationRequest(folderId)
-                    : BoxUrlBuilder.CreatmeltaLiaInformationRequest(folderId, parameters);
+                    ? BoxUrlBuilder.CreateFolderInformationRequest(folderId)
+                    : BoxUrlBuilder.CreateFolderInformationRequest(folderId, parameters);
 
                 return JsonConvert.DeserializeObject<BoxFolder>(
                     _retryExecuter.Execute(() => _request.Request(res, null, RequestMethod.Get, this._userBoxId), "BOX-GetFolderInformation"));
@@ -137,7 +137,7 @@ namespace mireza.Migration.Box
 			{
 				do
 				{
-					string req = BoxUrlBuilder.CreatmeltaLiaInformationRequest(folderId, nvParams, new BoxPaging { Limit = limit, Offset = offset });
+					string req = BoxUrlBuilder.CreateFolderInformationRequest(folderId, nvParams, new BoxPaging { Limit = limit, Offset = offset });
 
                     folder = JsonConvert.DeserializeObject<BoxFolder>(_request.Request(req, null, RequestMethod.Get, this._userBoxId), jss);
 

@@ -224,7 +224,7 @@ namespace mireza.Migration.Box
             _internalDocumentTarget = FileUtils.ProcessTopLevelFolder(_configuration, _monitor, _statistics, _user, DocumentLocationType.BoxMyDrive);
 
             string boxfolderId = "0";
-            string nammeltaLia = string.Empty;
+            string nameFolder = string.Empty;
             int skipLevels = 0;
             if (!string.IsNullOrEmpty(_user.DocumentsPath))
             {
@@ -232,7 +232,7 @@ namespace mireza.Migration.Box
                 BoxFolder boxFolder = _boxService.GetFolderInformation(boxfolderId);
                 if (boxFolder != null && !string.IsNullOrEmpty(boxFolder.Name))
                 {
-                    nammeltaLia = boxFolder.Name;
+                    nameFolder = boxFolder.Name;
                     skipLevels = boxFolder.BuiltPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Count();
                 }
                 else
@@ -241,7 +241,7 @@ namespace mireza.Migration.Box
                 }
             }
 
-            var result = _boxService.GetAllFilesFolders(boxfolderId, parameters, nammeltaLia, 1000, _processItem, skipLevels);
+            var result = _boxService.GetAllFilesFolders(boxfolderId, parameters, nameFolder, 1000, _processItem, skipLevels);
 
             var files = result.Where(item => item.Type == "file").ToList();
             ProcessEnumerateItems<BoxItem>(files, true);

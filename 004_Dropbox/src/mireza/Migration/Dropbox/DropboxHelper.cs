@@ -462,7 +462,7 @@ namespace mireza.Migration.Dropbox
 
             var dex = ex as DropboxException ?? null;
 
-            return dex != null && dex is global::Dropbox.Api.ApiException<global::Dropbox.Api.Files.CreatmeltaLiaError> && (dex as global::Dropbox.Api.ApiException<global::Dropbox.Api.Files.CreatmeltaLiaError>).ErrorResponse.AsPath.Value.IsConflict;
+            return dex != null && dex is global::Dropbox.Api.ApiException<global::Dropbox.Api.Files.CreateFolderError> && (dex as global::Dropbox.Api.ApiException<global::Dropbox.Api.Files.CreateFolderError>).ErrorResponse.AsPath.Value.IsConflict;
 
         }
 

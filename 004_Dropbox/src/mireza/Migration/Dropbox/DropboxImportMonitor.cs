@@ -121,7 +121,7 @@ namespace mireza.Migration.Dropbox
       _dropboxImportProcessor = new DropboxMigrator(_configuration, user,
         statistics, isTestConnections);
 
-      _dropboxImportProcessor.InitializmeltaLias();
+      _dropboxImportProcessor.InitializeFolders();
     }
 
     public void ProcessCalendar(UserStatistics statistics)

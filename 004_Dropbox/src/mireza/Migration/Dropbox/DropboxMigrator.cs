@@ -163,7 +163,7 @@ namespace mireza.Migration.Dropbox
             this.AccessDocs = DbAccessFactory.Create(this.Configuration, typeof(InternalDocument), this.objUser.ImportName);
 
             // The admin email in the configured domain is used as the key into dictDropboxUsers in
-            // InitializmeltaLias. An admin missing from that dictionary stops the run there.
+            // InitializeFolders. An admin missing from that dictionary stops the run there.
             this.ProcessGuid = DropboxHelper.CheckCreateEmailAddress(this.Configuration.DropboxAdminEmail, this.Configuration.DropboxDomain);
 
             var dropboxModel = new DropboxServiceInitArgs(this.Configuration, false, this.myImportName, IsBusiness);
@@ -698,7 +698,7 @@ namespace mireza.Migration.Dropbox
         /// and the PathRoot, then loads existing tagged folders into the cache. It must run before
         /// any upload because TEMPLATE_ID and dropboxClient are set here.
         /// </summary>
-        public void InitializmeltaLias()
+        public void InitializeFolders()
         {
             if (this.systemConfigured)
                 return;
@@ -754,7 +754,7 @@ namespace mireza.Migration.Dropbox
 
             this.statsManager.UpdateStatus("Getting Google Account Files for backup.", MigrationState.Processing);
 
-            this.processorDocuments.SavmeltaLias(
+            this.processorDocuments.SaveFolders(
                 this.AccessDropboxItem,
                 this.dropboxClient,
                 listArg,
@@ -1044,7 +1044,7 @@ namespace mireza.Migration.Dropbox
                 // folder that was never shared are skipped.
                 if (aclsShouldBeAdded.Any() && string.IsNullOrEmpty(objDropboxItemSource.DropboxSharedFolderId) )
                 {
-                    objDropboxItemSource.DropboxSharedFolderId = this.SharmeltaLia(objDropboxItemSource.DropboxPathDisplay);
+                    objDropboxItemSource.DropboxSharedFolderId = this.ShareFolder(objDropboxItemSource.DropboxPathDisplay);
                 }
                 if (!string.IsNullOrEmpty(objDropboxItemSource.DropboxSharedFolderId))
                 {
@@ -1168,7 +1168,7 @@ namespace mireza.Migration.Dropbox
 
                     Logger.Debug($"Folder Batch [{batchNumber}] Count [{batchCount}]");
 
-                    ProcessFolderConflicts(batch, CreatmeltaLiaBatch(batch), folders);
+                    ProcessFolderConflicts(batch, CreateFolderBatch(batch), folders);
                 }
 
                 Logger.Debug("Folder Batches Done");
@@ -1284,9 +1284,9 @@ namespace mireza.Migration.Dropbox
                     Logger.Debug("Folder not found creating one in root " + this.myImportName);
 
                     // create the folder
-                    metadataFile = this.processorDocuments.CreatmeltaLia(
+                    metadataFile = this.processorDocuments.CreateFolder(
                         this.dropboxClient
-                        , new CreatmeltaLiaArg($"/{this.myImportName}", false))?.Metadata;
+                        , new CreateFolderArg($"/{this.myImportName}", false))?.Metadata;
 
                     // Re-reads the folder by id because the create result may not include
                     // SharedFolderId yet.
@@ -1454,7 +1454,7 @@ namespace mireza.Migration.Dropbox
                     {
                         Logger.Debug($"Processing folder [{fileGuid}] Thread Retry ");
 
-                        var folder = this.processorDocuments.CreatmeltaLia(this.dropboxClient, new CreatmeltaLiaArg(itemSource.Key, false));
+                        var folder = this.processorDocuments.CreateFolder(this.dropboxClient, new CreateFolderArg(itemSource.Key, false));
 
                         if (folder == null || folder.Metadata == null)
                         {
@@ -1688,7 +1688,7 @@ namespace mireza.Migration.Dropbox
         /// consumer while that queue still accepts adds. Any other failure throws and stops the
         /// remaining batches.
         /// </summary>
-        private void ProcessFolderConflicts(IEnumerable<KeyValuePair<string, string>> listFolders, List<CreatmeltaLiaBatchResultEntry> lstFolder, IEnumerable<InternalDocument> currentFolderList)
+        private void ProcessFolderConflicts(IEnumerable<KeyValuePair<string, string>> listFolders, List<CreateFolderBatchResultEntry> lstFolder, IEnumerable<InternalDocument> currentFolderList)
         {
             if (lstFolder == null)
             {
@@ -1719,7 +1719,7 @@ namespace mireza.Migration.Dropbox
                     if (lstFolder[i].IsFailure)
                     {
                         bool notRaiseException = true;
-                        dropboxMessage = ErrorMessageHelper.GetCreatmeltaLiaErrorMessage(lstFolder[i], dropboxMessage);
+                        dropboxMessage = ErrorMessageHelper.GetCreateFolderErrorMessage(lstFolder[i], dropboxMessage);
 
                         if (lstFolder[i].AsFailure.Value.IsPath)
                         {
@@ -1958,7 +1958,7 @@ namespace mireza.Migration.Dropbox
                 // removed sharings that are no longer on the list
                 try
                 {
-                    this.RemovmeltaLiaMembers(dropboxSharedFolderId, aclShouldBeRemoved);
+                    this.RemoveFolderMembers(dropboxSharedFolderId, aclShouldBeRemoved);
                 }
                 catch (Exception ex)
                 {
@@ -1970,7 +1970,7 @@ namespace mireza.Migration.Dropbox
                 // update role 
                 try
                 {
-                    this.UpdatmeltaLiaMembers(dropboxSharedFolderId, aclShouldBeChanged);
+                    this.UpdateFolderMembers(dropboxSharedFolderId, aclShouldBeChanged);
                 }
                 catch (Exception ex)
                 {
@@ -2152,13 +2152,13 @@ namespace mireza.Migration.Dropbox
         /// Removes members one at a time and polls each async removal until done or timed out. One
         /// member's failure is logged and the rest continue.
         /// </summary>
-        private void RemovmeltaLiaMembers(string dropboxSharedFolderId, List<AclItem> aclItems)
+        private void RemoveFolderMembers(string dropboxSharedFolderId, List<AclItem> aclItems)
         {
             foreach (MemberSelector memberSelector in this.GenerateDropboxMemberSelectors(aclItems))
             {
                 try
                 {
-                    LaunchResultBase resultRemove = this.processorDocuments.RemovmeltaLiaMember(this.dropboxClient, new RemovmeltaLiaMemberArg(dropboxSharedFolderId, memberSelector, false));
+                    LaunchResultBase resultRemove = this.processorDocuments.RemoveFolderMember(this.dropboxClient, new RemoveFolderMemberArg(dropboxSharedFolderId, memberSelector, false));
 
                     if (resultRemove != null && resultRemove.IsAsyncJobId)
                     {
@@ -2210,7 +2210,7 @@ namespace mireza.Migration.Dropbox
 
                         if (resultCheck != null && !resultCheck.IsComplete)
                         {
-                            PrintTimeoutWarning("RemovmeltaLiaMember", resultRemove.AsAsyncJobId.Value, sw.Elapsed);
+                            PrintTimeoutWarning("RemoveFolderMember", resultRemove.AsAsyncJobId.Value, sw.Elapsed);
                         }
                     }
                 }
@@ -2226,24 +2226,24 @@ namespace mireza.Migration.Dropbox
         /// order. A count mismatch throws. A polling error instead queues every folder for
         /// one-by-one creation and returns an empty list, which the caller treats as nothing to do.
         /// </summary>
-        private List<CreatmeltaLiaBatchResultEntry> CreatmeltaLiaBatch(IEnumerable<KeyValuePair<string, string>> dropFolders)
+        private List<CreateFolderBatchResultEntry> CreateFolderBatch(IEnumerable<KeyValuePair<string, string>> dropFolders)
         {
             // Autorename is off so conflicts surface as errors and are counted as existing
             // folders. The job is forced async, so results always come from polling.
-            var batchRequest = new CreatmeltaLiaBatchArg(dropFolders.Select(a => a.Key), false, true);
+            var batchRequest = new CreateFolderBatchArg(dropFolders.Select(a => a.Key), false, true);
 
-            var lstFolder = new List<CreatmeltaLiaBatchResultEntry>();
+            var lstFolder = new List<CreateFolderBatchResultEntry>();
             try
             {
-                var batchAccepted = this.processorDocuments.CreatmeltaLiaBatch(this.dropboxClient, batchRequest);
+                var batchAccepted = this.processorDocuments.CreateFolderBatch(this.dropboxClient, batchRequest);
                 if (batchAccepted != null && batchAccepted.IsAsyncJobId)
                 {
                     var sw = Stopwatch.StartNew();
 
-                    CreatmeltaLiaBatchJobStatus resultCheck = null;
+                    CreateFolderBatchJobStatus resultCheck = null;
                     while (sw.Elapsed < TimeSpan.FromMilliseconds(Configuration.DropboxBatchTimeoutCheck))
                     {
-                        resultCheck = this.processorDocuments.CreatmeltaLiaBatchCheck(this.dropboxClient, batchAccepted.AsAsyncJobId.Value);
+                        resultCheck = this.processorDocuments.CreateFolderBatchCheck(this.dropboxClient, batchAccepted.AsAsyncJobId.Value);
                         if (resultCheck == null)
                         {
                             throw new Exception("Check Batch was not returned.");
@@ -2251,9 +2251,9 @@ namespace mireza.Migration.Dropbox
 
                         if (resultCheck.IsFailed)
                         {
-                            Logger.Debug($"CreatmeltaLiaBatchResult Failed [{batchAccepted.AsAsyncJobId.Value}] [{resultCheck.AsFailed.Value}]");
+                            Logger.Debug($"CreateFolderBatchResult Failed [{batchAccepted.AsAsyncJobId.Value}] [{resultCheck.AsFailed.Value}]");
 
-                            throw new Exception($"CreatmeltaLiaBatchResult Failed [{batchAccepted.AsAsyncJobId.Value}] [{resultCheck.AsFailed.Value}]");
+                            throw new Exception($"CreateFolderBatchResult Failed [{batchAccepted.AsAsyncJobId.Value}] [{resultCheck.AsFailed.Value}]");
                         }
                         if (resultCheck.IsInProgress)
                         {
@@ -2274,7 +2274,7 @@ namespace mireza.Migration.Dropbox
 
                     sw.Stop();
 
-                    Logger.Debug($"CreatmeltaLiaBatchResult Stop Watch elapse [{sw.Elapsed}]");
+                    Logger.Debug($"CreateFolderBatchResult Stop Watch elapse [{sw.Elapsed}]");
 
                     if (resultCheck != null && !resultCheck.IsComplete)
                     {
@@ -2313,12 +2313,12 @@ namespace mireza.Migration.Dropbox
         /// <summary>
         /// Shares the folder and returns its shared folder id
         /// </summary>
-        private string SharmeltaLia(string folder)
+        private string ShareFolder(string folder)
         {
             try
             {
                 // sharing folder //The default behavior is that other members' changes can only be seen by other members once accept_invitation has been called.
-                SharmeltaLiaLaunch resultSharing = this.processorDocuments.SharmeltaLia(this.dropboxClient, new SharmeltaLiaArg(folder));
+                ShareFolderLaunch resultSharing = this.processorDocuments.ShareFolder(this.dropboxClient, new ShareFolderArg(folder));
 
                 string id = null;
 
@@ -2328,7 +2328,7 @@ namespace mireza.Migration.Dropbox
                     {
                         var sw = Stopwatch.StartNew();
 
-                        SharmeltaLiaJobStatus resultCheck = null;
+                        ShareFolderJobStatus resultCheck = null;
                         while (sw.Elapsed < TimeSpan.FromMilliseconds(Configuration.DropboxBatchTimeoutCheck))
                         {
                             resultCheck = this.processorDocuments.CheckShareJobStatus(this.dropboxClient, new PollArg(resultSharing.AsAsyncJobId.Value));
@@ -2376,7 +2376,7 @@ namespace mireza.Migration.Dropbox
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, $"SharmeltaLia Error [" + ex.GetMessage() + "]");
+                Logger.Error(ex, $"ShareFolder Error [" + ex.GetMessage() + "]");
             }
             return null;
         }
@@ -2385,7 +2385,7 @@ namespace mireza.Migration.Dropbox
         /// Updates each member's access level. The request uses the member selector built from the
         /// ACL. A member with a missing level or selector is logged and skipped.
         /// </summary>
-        private void UpdatmeltaLiaMembers(string dropboxSharedFolderId, List<AclItem> aclItems)
+        private void UpdateFolderMembers(string dropboxSharedFolderId, List<AclItem> aclItems)
         {
             foreach (AclItem acl in aclItems)
             {
@@ -2401,7 +2401,7 @@ namespace mireza.Migration.Dropbox
 
                     Logger.Debug("Updating folder [" + dropboxSharedFolderId + "] member " + acl.ToString());
 
-                    MemberAccessLevelResult result = this.processorDocuments.UpdatmeltaLiaMember(this.dropboxClient, new UpdatmeltaLiaMemberArg(dropboxSharedFolderId, member, level));
+                    MemberAccessLevelResult result = this.processorDocuments.UpdateFolderMember(this.dropboxClient, new UpdateFolderMemberArg(dropboxSharedFolderId, member, level));
 
                     Logger.Debug($"Updated folder [{dropboxSharedFolderId}] member [{acl.ToString()}] access [{result.AccessLevel}]");
                 }

@@ -51,7 +51,7 @@ namespace mireza.Migration.Dropbox
       }
 
       // check root folder edge cases 
-      if (_nonAssignableFilmeltaLiaErrors.Contains(document.FileName))
+      if (_nonAssignableFileFolderErrors.Contains(document.FileName))
       {
         message = "File / Folder name is " + document.FileName + " is a root Google Doc reference.";
         return false;
@@ -60,7 +60,7 @@ namespace mireza.Migration.Dropbox
       return true;
     }
 
-    private static readonly List<string> _nonAssignableFilmeltaLiaErrors = new List<string>()
+    private static readonly List<string> _nonAssignableFileFolderErrors = new List<string>()
     {
       "My Drive", "Trash", "Computers", "Computers shared with me", "Shared Drives", "Shared Drive"
     };
@@ -70,7 +70,7 @@ namespace mireza.Migration.Dropbox
     /// </summary>
     /// <param name="item"></param>
     /// <returns></returns>
-    public static string ValidatmeltaLia(string item)
+    public static string ValidateFolder(string item)
     {
       // trim string terminator
       item = item.Trim('/');
@@ -108,7 +108,7 @@ namespace mireza.Migration.Dropbox
         // we need to extract the extension in order not to sanitize it :(
         string extension = StringUtil.GetExtensionSafe(fileName);
         fileName = fileName.GetFileNameWithoutExtensionSafe();
-        fileName = fileName.RemoveInvalidFilmeltaLiaNameChars().RemoveCharacterLiterals().ReplaceNonPrintableCharacters('_');
+        fileName = fileName.RemoveInvalidFileFolderNameChars().RemoveCharacterLiterals().ReplaceNonPrintableCharacters('_');
 
         fileName += extension;
       }
@@ -126,7 +126,7 @@ namespace mireza.Migration.Dropbox
       // _isFolder comes from the base class and chooses between folder and file rules.
       if (_isFolder)
       {
-        return ValidatmeltaLia(item);
+        return ValidateFolder(item);
       }
 
       return ValidateFileName(item);

@@ -153,7 +153,7 @@ namespace mireza.Migration.Dropbox
                     }
                     if (DropboxListFolder.ListFolderEntry.TagType.folder.Equals(rootNode.Tag))
                     {
-                        _serviceReader.UpdatmeltaLiaPath(rootNode, skippedFoldersCount);
+                        _serviceReader.UpdateFolderPath(rootNode, skippedFoldersCount);
                         RegisterFolder(rootNode);
                         if (ProcessEntry(rootNode))
                         {

@@ -50,7 +50,7 @@ namespace mireza.Migration.Dropbox
         /// </summary>
         DropboxEnvironmentScanResults EnvironmentScan(string folderPath, bool processPermissions, System.Threading.CancellationToken cancellationToken, string cursor = null, string adminTeamMemberId = null);
         List<DropboxListFolder.ListFolderEntry> GetUsersFoldersFiles(string parentFolderName, DropboxUserExporter.ProcessDropboxItemDelegate processItem, DropboxUserExporter.ProcessDropboxFolderDelegate processFolder, string folderPath, bool hasAlternateRoot, int folderDepth, string adminTeamMemberId, bool testConnection = false);
-        void UpdatmeltaLiaPath(DropboxListFolder.ListFolderEntry entry, int folderDepth);
+        void UpdateFolderPath(DropboxListFolder.ListFolderEntry entry, int folderDepth);
 
         /// <summary>
         /// The flags let callers skip the member lookups when only the entry itself is needed.

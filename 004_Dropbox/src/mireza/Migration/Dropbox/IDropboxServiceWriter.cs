@@ -35,7 +35,7 @@ namespace mireza.Migration.Dropbox
         void GetCachedUsersGroups(out Dictionary<string, DropboxBasicUser> allUsers, out Dictionary<string, DropboxBasicGroup> allGroups);
         MemberAccessLevelResult UpdateFileMember(DropboxClientArgs dropboxServiceArg, UpdateFileMemberArgs updateFileMemberArg);
         List<PropertiesSearchMatch> PropertiesSearch(DropboxClientArgs dropboxServiceArg, PropertiesSearchArg propertiesSearchArg);
-        CreatmeltaLiaResult CreatmeltaLia(DropboxClientArgs dropboxServiceArg, CreatmeltaLiaArg creatmeltaLiaArg);
+        CreateFolderResult CreateFolder(DropboxClientArgs dropboxServiceArg, CreateFolderArg createFolderArg);
         TeamFolderMetadata CreateTeamFolder(TeamFolderCreateArg teamFolderCreateArg);
         List<GroupSummary> GetGroups(GroupsListArg groupsListArg);
         FileMemberRemoveActionResult RemoveFileMember(DropboxClientArgs dropboxServiceArg, RemoveFileMemberArg removeFileMemberArg);
@@ -45,29 +45,29 @@ namespace mireza.Migration.Dropbox
         List<TeamFolderMetadata> TeamFolderListList(TeamFolderListArg teamFolderListArg);
         List<NamespaceMetadata> TeamNamespacesList(TeamNamespacesListArg teamNamespacesListArg);
         /// <summary>
-        /// Sharing a folder may run as an async job; poll this with the job id from SharmeltaLia
+        /// Sharing a folder may run as an async job; poll this with the job id from ShareFolder
         /// until it ends.
         /// </summary>
-        SharmeltaLiaJobStatus CheckShareJobStatus(DropboxClientArgs dropboxServiceArg, PollArg pollArg);
+        ShareFolderJobStatus CheckShareJobStatus(DropboxClientArgs dropboxServiceArg, PollArg pollArg);
         /// <summary>
         /// Member removal may also run as an async job; poll it with the job id returned by the
         /// removal.
         /// </summary>
         RemoveMemberJobStatus CheckRemoveMemberJobStatus(DropboxClientArgs dropboxServiceArg, PollArg pollArg);
-        MemberAccessLevelResult UpdatmeltaLiaMember(DropboxClientArgs dropboxServiceArg, UpdatmeltaLiaMemberArg updatmeltaLiaMemberArg);
+        MemberAccessLevelResult UpdateFolderMember(DropboxClientArgs dropboxServiceArg, UpdateFolderMemberArg updateFolderMemberArg);
         /// <summary>
         /// Returns a launch result because removal can finish at once or start a job to poll.
         /// </summary>
-        LaunchResultBase RemovmeltaLiaMember(DropboxClientArgs dropboxServiceArg, RemovmeltaLiaMemberArg removmeltaLiaMemberArg);
+        LaunchResultBase RemoveFolderMember(DropboxClientArgs dropboxServiceArg, RemoveFolderMemberArg removeFolderMemberArg);
         SharedItemAcls ListFolderMembers(DropboxClientArgs dropboxServiceArg, ListFolderMembersArgs listFolderMembersArgs);
         /// <summary>
-        /// Batch creation returns a launch result; CreatmeltaLiaBatchCheck polls it by async job id.
+        /// Batch creation returns a launch result; CreateFolderBatchCheck polls it by async job id.
         /// </summary>
-        CreatmeltaLiaBatchLaunch CreatmeltaLiaBatch(DropboxClientArgs dropboxServiceArg, CreatmeltaLiaBatchArg creatmeltaLiaBatchArg);
-        CreatmeltaLiaBatchJobStatus CreatmeltaLiaBatchCheck(DropboxClientArgs dropboxServiceArg, string asyncJobId);
+        CreateFolderBatchLaunch CreateFolderBatch(DropboxClientArgs dropboxServiceArg, CreateFolderBatchArg createFolderBatchArg);
+        CreateFolderBatchJobStatus CreateFolderBatchCheck(DropboxClientArgs dropboxServiceArg, string asyncJobId);
         GetTemplateResult GetTemplate(string templateId);
         ListTemplateResult ListTemplates();
-        SharmeltaLiaLaunch SharmeltaLia(DropboxClientArgs dropboxServiceArg, SharmeltaLiaArg sharmeltaLiaArg);
+        ShareFolderLaunch ShareFolder(DropboxClientArgs dropboxServiceArg, ShareFolderArg shareFolderArg);
         AddTemplateResult AddTemplate(AddTemplateArg addTemplateArg);
         List<global::Dropbox.Api.Team.TeamMemberInfo> GetUsers(MembersListArg membersListArg);
 
@@ -78,7 +78,7 @@ namespace mireza.Migration.Dropbox
         /// Lists folders and stores them through dbAccess under the given template and user;
         /// isOwner and parentFolderId default to null when unknown.
         /// </summary>
-        void SavmeltaLias(IDbAccess dbAccess, DropboxClientArgs dropboxServiceArg, ListFolderArg listFolderArg, string zenroVoTemplateId,
+        void SaveFolders(IDbAccess dbAccess, DropboxClientArgs dropboxServiceArg, ListFolderArg listFolderArg, string zenroVoTemplateId,
             string userId, bool? isOwner = null, string parentFolderId = null, string userEmail = null, bool isTestConnection=false);
         FullAccount GetUserFullAccount(DropboxClientArgs dropboxServiceArg);
         /// <summary>

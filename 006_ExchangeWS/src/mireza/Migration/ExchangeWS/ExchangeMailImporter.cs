@@ -175,7 +175,7 @@ namespace mireza.Migration.ExchangeWS
 
           // When archiving, the full source path becomes the folder name and the special-folder
           // flags are cleared, so even inbox or sent mail lands in a plain folder under that path.
-          if (MigrationConfig.ArchivmeltaLiaStructure)
+          if (MigrationConfig.ArchiveFolderStructure)
           {
             log.Debug("Applying archive folder structure to: " + messageId);
             message.FolderName = ItemExporterBase.GetFullFolderName(MigrationConfig, config, message);
@@ -198,15 +198,15 @@ namespace mireza.Migration.ExchangeWS
           }
           else if (message.IsRecoverableItem)
           {
-            folder_id = folderMapper.GetOrCreatmeltaLia(message.FolderName, message.IsInbox, message.IsSent, message.IsTrash, message.IsDraft, folderMapper.GetRecoverableRootFolder());
+            folder_id = folderMapper.GetOrCreateFolder(message.FolderName, message.IsInbox, message.IsSent, message.IsTrash, message.IsDraft, folderMapper.GetRecoverableRootFolder());
           }
           else if (!message.IsInSpecialFolder() && string.IsNullOrEmpty(message.FolderName))
           {
-            folder_id = folderMapper.GetOrCreatmeltaLia("Imported", message.IsInbox, message.IsSent, message.IsTrash, message.IsDraft);
+            folder_id = folderMapper.GetOrCreateFolder("Imported", message.IsInbox, message.IsSent, message.IsTrash, message.IsDraft);
           }
           else
           {
-            folder_id = folderMapper.GetOrCreatmeltaLia(message.FolderName, message.IsInbox, message.IsSent, message.IsTrash, message.IsDraft);
+            folder_id = folderMapper.GetOrCreateFolder(message.FolderName, message.IsInbox, message.IsSent, message.IsTrash, message.IsDraft);
           }
 
           log.Debug(messageId + " - importing to FolderId: " + folder_id.Id);

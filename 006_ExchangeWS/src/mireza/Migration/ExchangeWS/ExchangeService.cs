@@ -89,18 +89,18 @@ namespace mireza.Migration.ExchangeWS
 
         private static readonly NLog.Logger logger = NLog.LogManager.GetLogger("ExchangeRestAPI");
 
-        #region "CreatmeltaLia"
+        #region "CreateFolder"
 
         /// <summary>
         /// Same retry behaviour as the shared ReTry helpers, written out inline. ErrorFolderExists
         /// is thrown on the first attempt and not retried.
         /// </summary>
-        public FolderId CreatmeltaLia(Folder folder, FolderId parentFolder, int retryCount = 0)
+        public FolderId CreateFolder(Folder folder, FolderId parentFolder, int retryCount = 0)
 
         {
             try
             {
-                return this.Service.CreatmeltaLia(folder, parentFolder);
+                return this.Service.CreateFolder(folder, parentFolder);
             }
             catch (Exception ex)
             {
@@ -111,7 +111,7 @@ namespace mireza.Migration.ExchangeWS
                 }
 
                 this.Retry(retryCount, ex);
-                return this.CreatmeltaLia(folder, parentFolder, retryCount + 1);
+                return this.CreateFolder(folder, parentFolder, retryCount + 1);
 
             }
         }
@@ -120,14 +120,14 @@ namespace mireza.Migration.ExchangeWS
         /// The public folder root has no owning mailbox, so only other standard folders are
         /// addressed in the user's mailbox.
         /// </summary>
-        public FolderId CreatmeltaLiaInStandardFolder(Folder folder, StandardFolder parentFolder)
-            => this.CreatmeltaLiaInStandardFolder(folder, parentFolder != StandardFolder.PublicFoldersRoot ? new StandardFolderId(parentFolder, new Mailbox(this.UserEmail)) : new StandardFolderId(parentFolder), 0);
+        public FolderId CreateFolderInStandardFolder(Folder folder, StandardFolder parentFolder)
+            => this.CreateFolderInStandardFolder(folder, parentFolder != StandardFolder.PublicFoldersRoot ? new StandardFolderId(parentFolder, new Mailbox(this.UserEmail)) : new StandardFolderId(parentFolder), 0);
 
-        private FolderId CreatmeltaLiaInStandardFolder(Folder folder, StandardFolderId parentFolder, int retryCount = 0)
+        private FolderId CreateFolderInStandardFolder(Folder folder, StandardFolderId parentFolder, int retryCount = 0)
         {
             try
             {
-                return this.Service.CreatmeltaLia(folder, parentFolder);
+                return this.Service.CreateFolder(folder, parentFolder);
             }
             catch (Exception ex)
             {
@@ -138,7 +138,7 @@ namespace mireza.Migration.ExchangeWS
                 }
 
                 this.Retry(retryCount, ex);
-                return this.CreatmeltaLiaInStandardFolder(folder, parentFolder, retryCount + 1);
+                return this.CreateFolderInStandardFolder(folder, parentFolder, retryCount + 1);
             }
         }
 
@@ -495,16 +495,16 @@ namespace mireza.Migration.ExchangeWS
 
         #region "Update"
 
-        public FolderId UpdatmeltaLia(FolderChange folderChange, int retryCount = 0)
+        public FolderId UpdateFolder(FolderChange folderChange, int retryCount = 0)
 
         {
             try
             {
-                return this.Service.UpdatmeltaLia(folderChange);
+                return this.Service.UpdateFolder(folderChange);
             }
             catch (Exception ex)
             {
-                return this.ReTry(() => this.UpdatmeltaLia(folderChange, retryCount + 1), ex, retryCount);
+                return this.ReTry(() => this.UpdateFolder(folderChange, retryCount + 1), ex, retryCount);
             }
         }
 

@@ -19,7 +19,7 @@ namespace mireza.Migration.ExchangeWS
         string MySharePointHost { get; }
         string SharePointHost { get; }
 
-        string OneDrivmeltaLiaPath { get; set; }
+        string OneDriveFolderPath { get; set; }
         string SharePointUserId { get; }
         string UserEmail { get; }
     }

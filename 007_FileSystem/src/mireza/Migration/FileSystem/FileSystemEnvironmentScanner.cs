@@ -133,19 +133,19 @@ namespace mireza.Migration.FileSystem
 					var userContext = new ScanProcessUserContextBase(item.ExportUserName, item.ImportUserName, item.Folder, item.ImportType);
 					for (var folderIndex = 0; folderIndex < folders.Length; folderIndex++)
 					{
-						var sourcmeltaLia = folders[folderIndex];
+						var sourceFolder = folders[folderIndex];
 
 						// A missing root is reported as an error and the other roots of the same
 						// item are still scanned.
-						if (!Directory.Exists(sourcmeltaLia))
+						if (!Directory.Exists(sourceFolder))
 						{
 							AddError(new ScanError(item.ExportUserName,
-								$"Directory does not exist: [{sourcmeltaLia}]"));
+								$"Directory does not exist: [{sourceFolder}]"));
 
 							continue;
 						}
 
-						var sharedFolder = new DirectoryInfo(sourcmeltaLia);
+						var sharedFolder = new DirectoryInfo(sourceFolder);
 						//Add Source Folder's name 
 						_usersRootNamesDictioanry[item.ExportUserName] = sharedFolder.Name;
 
@@ -153,7 +153,7 @@ namespace mireza.Migration.FileSystem
 						// relative to this root.
 						userContext.FolderToScanPathDeep = ExtractUserFolderPathDeep(sharedFolder.FullName);
 
-						ScanFolder(sourcmeltaLia, item, userContext);
+						ScanFolder(sourceFolder, item, userContext);
 					}
 
 					// Fires even when every root of the item was missing.
@@ -271,7 +271,7 @@ namespace mireza.Migration.FileSystem
 				if (!_totalUniqueDirectories.Contains(folderPathHash))
 				{
 					_totalUniqueDirectories.Add(folderPathHash);
-					Interlocked.Increment(ref _uniqumeltaLiaCount);
+					Interlocked.Increment(ref _uniqueFolderCount);
 				}
 
 				// Every visit counts, so a folder reached through two roots adds twice here but
@@ -576,7 +576,7 @@ namespace mireza.Migration.FileSystem
 							}
 							if ((rightFlag & FileSystemRights.AppendData) == FileSystemRights.AppendData)
 							{
-								result.CreatmeltaLiasAppendData++;
+								result.CreateFoldersAppendData++;
 								userContext.TotalPermissionCount++;
 							}
 							if ((rightFlag & FileSystemRights.ReadExtendedAttributes) == FileSystemRights.ReadExtendedAttributes)
@@ -592,7 +592,7 @@ namespace mireza.Migration.FileSystem
 
 							if ((rightFlag & FileSystemRights.ExecuteFile) == FileSystemRights.ExecuteFile)
 							{
-								result.TraversmeltaLiaExecuteFile++;
+								result.TraverseFolderExecuteFile++;
 								userContext.TotalPermissionCount++;
 							}
 

@@ -11,7 +11,7 @@ namespace mireza.Migration.FileSystem
     /// <summary>
     /// provides functionalities for navigation through folder's structure on file system
     /// </summary>
-    public class FileSystemFolderExplorer : BasmeltaLiaExplorer<FileSystemFolderExplorer.BasmeltaLiaNode>
+    public class FileSystemFolderExplorer : BaseFolderExplorer<FileSystemFolderExplorer.BaseFolderNode>
     {
         #region Fields
 
@@ -33,7 +33,7 @@ namespace mireza.Migration.FileSystem
 
 
         /// <inheritdoc />
-        protected override Task<IList<BasmeltaLiaNode>> LoadFromSourceAsync(string folderId, BasmeltaLiaNode folderNode, string subrootId)
+        protected override Task<IList<BaseFolderNode>> LoadFromSourceAsync(string folderId, BaseFolderNode folderNode, string subrootId)
         {
             // Requests for the root id (the empty string) list the drives and the root folders.
             // Any other id lists the subfolders of the given node.
@@ -54,29 +54,29 @@ namespace mireza.Migration.FileSystem
         }
 
         /// <inheritdoc />
-        protected override BasmeltaLiaNode CreateNodeInstance(string id, string name, string owner, DateTime? lastModified)
+        protected override BaseFolderNode CreateNodeInstance(string id, string name, string owner, DateTime? lastModified)
         {
             // Ids recognised as drives get a drive node. Every other id becomes a plain folder
             // node.
-            if (!DrivmeltaLiaNode.IsDrive(id))
+            if (!DriveFolderNode.IsDrive(id))
             {
                 return new FolderNode2(id, name, owner, lastModified);
             }
 
-            return new DrivmeltaLiaNode(id, false);
+            return new DriveFolderNode(id, false);
         }
 
         #endregion
 
-        private IList<BasmeltaLiaNode> LoadRootNodes()
+        private IList<BaseFolderNode> LoadRootNodes()
         {
-            var nodes = new List<BasmeltaLiaNode>(FolderNode2.ListDrives());
+            var nodes = new List<BaseFolderNode>(FolderNode2.ListDrives());
 
             // If loading the root folders fails, the error is logged and only the drives are
             // returned, so browsing still works.
             try
             {
-                var folderNodes = DrivmeltaLiaNode.LoadRootFolders();
+                var folderNodes = DriveFolderNode.LoadRootFolders();
                 nodes.AddRange(folderNodes);
             }
             catch (Exception e)
@@ -87,12 +87,12 @@ namespace mireza.Migration.FileSystem
             return nodes;
         }
 
-        public abstract class BasmeltaLiaNode : FolderNode
+        public abstract class BaseFolderNode : FolderNode
         {
             #region Ctor
 
             /// <inheritdoc />
-            protected BasmeltaLiaNode(string id, string name, string owner, DateTime? lastModified)
+            protected BaseFolderNode(string id, string name, string owner, DateTime? lastModified)
                 : base(id, name, owner, lastModified, false)
             {
             }
@@ -104,7 +104,7 @@ namespace mireza.Migration.FileSystem
             /// <summary>
             /// Each node type lists its own children. The explorer caches them by id.
             /// </summary>
-            public abstract IList<BasmeltaLiaNode> GetSubFolders();
+            public abstract IList<BaseFolderNode> GetSubFolders();
 
             #endregion
         }

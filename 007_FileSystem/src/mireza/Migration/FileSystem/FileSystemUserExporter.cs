@@ -212,7 +212,7 @@ namespace mireza.Migration.FileSystem
 
                     // A missing root is recorded as a folder error and the remaining roots
                     // continue.
-                    ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, folderPath, new DirectoryNotFoundException(string.Format("@FileSystemUserExporter.user_folder_path_not_found {0}", p)));
+                    ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, folderPath, new DirectoryNotFoundException(string.Format("@FileSystemUserExporter.user_folder_path_not_found {0}", p)));
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace mireza.Migration.FileSystem
                 {
                     _logger.Warn("@FileSystemUserExporter.user_folder_not_found_: " + p);
 
-                    ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, p, new DirectoryNotFoundException(string.Format("@FileSystemUserExporter.user_folder_path_not_found {0}", p)));
+                    ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, p, new DirectoryNotFoundException(string.Format("@FileSystemUserExporter.user_folder_path_not_found {0}", p)));
                 }
             }
         }

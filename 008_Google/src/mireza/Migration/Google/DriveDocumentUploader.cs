@@ -392,7 +392,7 @@ namespace mireza.Migration.Google
                     //Create document info
                     IEnumerable<string> destinationFolder = GetDestinationFolder(document, userEmailAddress, true);
 
-                    string mimmeltaLiaText = string.Empty;
+                    string mimeFolderText = string.Empty;
 
                     File documentMetadata = new File()
                     {
@@ -418,7 +418,7 @@ namespace mireza.Migration.Google
                         },
                         OriginalFilename = document.FileName,
                         Parents = GetParents(destinationFolder),
-                        MimeType = document.IsFolder ? MimeGooglmeltaLia : null,
+                        MimeType = document.IsFolder ? MimeGoogleFolder : null,
                         Labels = new File.LabelsData()
                         {
                             Trashed = false,
@@ -437,22 +437,22 @@ namespace mireza.Migration.Google
                     {
                         if (existingFile == null)
                         {
-                            mimmeltaLiaText = "files";
+                            mimeFolderText = "files";
 
                             bool convertDocument = GoogleDriveHelper.ShouldConvert(
                                 _configuration,
                                 document.FileName.GetExtensionSafe(),
                                 document.FileSize,
-                                ref mimmeltaLiaText);
+                                ref mimeFolderText);
 
                             // A zero-byte file whose extension maps to a conversion target other
                             // than "files" is created as an empty native document. Only metadata
                             // is sent, with no media upload.
-                            if (convertDocument && document.FileSize == 0 && !"files".Equals(mimmeltaLiaText))
+                            if (convertDocument && document.FileSize == 0 && !"files".Equals(mimeFolderText))
                             {
                                 // Native file import
 
-                                documentMetadata.MimeType = mimmeltaLiaText;
+                                documentMetadata.MimeType = mimeFolderText;
 
                                 FilesResource.InsertRequest insertReq = _serviceFactory.Drive(userEmailAddress, false).Files.Insert(documentMetadata);
                                 insertReq.SupportsTeamDrives = this._sharedDrive;
@@ -547,7 +547,7 @@ namespace mireza.Migration.Google
                             // With the CurrentOwner model, permissions go onto the shared drive
                             // itself, using the drive id, and not onto the item. Folders under the
                             // Standard model get no permissions here.
-                            if (document.IsFolder && this._configuration.TeamDrivmeltaLiaPermissions == GoogleSharedDrivmeltaLiaPermissionsModel.CurrentOwner
+                            if (document.IsFolder && this._configuration.TeamDriveFolderPermissions == GoogleSharedDriveFolderPermissionsModel.CurrentOwner
                                 || (!document.IsFolder && this._configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.CurrentOwner))
                             {
                                 File teamService = new File()
@@ -991,7 +991,7 @@ namespace mireza.Migration.Google
         /// <summary>
         /// Gets the folders and subfolder ids for the document based on the configuration
         /// </summary>
-        private IEnumerable<string> GetDestinationFolder(InternalDocument document, string targetUserEmailAddress, bool creatmeltaLias)
+        private IEnumerable<string> GetDestinationFolder(InternalDocument document, string targetUserEmailAddress, bool createFolders)
         {
             // Folder resolution and creation are serialized with initialization under the same
             // lock, so two uploads cannot create the same folder at once.
@@ -1004,7 +1004,7 @@ namespace mireza.Migration.Google
                         document,
                         new List<string>() { _configuration.DocumentsCollectionName.Replace('/', '-') },
                         targetUserEmailAddress,
-                        creatmeltaLias);
+                        createFolders);
                 }
                 else if (_configuration.DocumentsCollectionType == DocumentCollectionType.Both)
                 {
@@ -1012,7 +1012,7 @@ namespace mireza.Migration.Google
                         document,
                         document.FolderNames,
                         targetUserEmailAddress,
-                        creatmeltaLias);
+                        createFolders);
 
                     // The Both type places the item in its source folders and also in the
                     // configured collection. The Drive item gets several parents.
@@ -1021,7 +1021,7 @@ namespace mireza.Migration.Google
                             document,
                             new List<string>() { _configuration.DocumentsCollectionName.Replace('/', '-') },
                             targetUserEmailAddress,
-                            creatmeltaLias));
+                            createFolders));
                 }
                 else if (_configuration.DocumentsCollectionType == DocumentCollectionType.Folder)
                 {
@@ -1029,7 +1029,7 @@ namespace mireza.Migration.Google
                         document,
                         document.FolderNames,
                         targetUserEmailAddress,
-                        creatmeltaLias);
+                        createFolders);
                 }
                 else
                 {
@@ -1046,7 +1046,7 @@ namespace mireza.Migration.Google
         /// Gets a list of collections or folders where the destination document should be uploaded.
         /// </summary>
         private List<string> GetCollectionDestination(InternalDocument document, List<string> folderNames,
-            string targetUserEmailAddress, bool creatmeltaLias)
+            string targetUserEmailAddress, bool createFolders)
         {
             List<string> destinationCollection = new List<string>();
             if ((folderNames != null) && (folderNames.Count > 0))
@@ -1078,7 +1078,7 @@ namespace mireza.Migration.Google
                             continue;
                         }
 
-                        if (creatmeltaLias)
+                        if (createFolders)
                         {
                             int retries = 0;
                             bool found = false;
@@ -1107,7 +1107,7 @@ namespace mireza.Migration.Google
                             if (!found)
                             {
                                 destinationCollection.Add(
-                                    this.CreatmeltaLia(
+                                    this.CreateFolder(
                                     folder,
                                     document,
                                     targetUserEmailAddress));
@@ -1126,7 +1126,7 @@ namespace mireza.Migration.Google
                             else
                             {
                                 destinationCollection.Add(
-                                    this.CreatmeltaLia(
+                                    this.CreateFolder(
                                     folder,
                                     document,
                                     targetUserEmailAddress));
@@ -1150,7 +1150,7 @@ namespace mireza.Migration.Google
         /// <summary>
         /// Creates multiple sub-folders in the target user.
         /// </summary>
-        private string CreatmeltaLia(string folderHierarchyName, InternalDocument document, string targetUserEmailAddress)
+        private string CreateFolder(string folderHierarchyName, InternalDocument document, string targetUserEmailAddress)
         {
             _logger.Debug("Created sub folder" + folderHierarchyName);
             StringBuilder folderHierarchy = new StringBuilder();

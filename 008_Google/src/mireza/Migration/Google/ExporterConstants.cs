@@ -15,7 +15,7 @@ namespace mireza.Migration.Google
         /// <summary>Fields of a TeamDrives.List page.</summary>
         public const string ZenroVoTeamDriveList = "nextPageToken,items(id,name)";
 
-        public const string MimeTypmeltaLia = MimeTypes.MimeTypmeltaLia;
+        public const string MimeTypeFolder = MimeTypes.MimeTypeFolder;
 
         public const char FolderSeparatorChar = '/';
 

@@ -127,7 +127,7 @@ namespace mireza.Migration.Google
                     {
                         // Delegates whose inbox folder permission level is none are skipped, so no
                         // result or history entry is written for them; any other level is imported.
-                        if(loader is Core.InternalDelegateUser internalDelegateUser && internalDelegateUser.InboxFolderPermissionLevel == Core.InternalDelegateUser.DelegatmeltaLiaPermissionLevel.none)
+                        if(loader is Core.InternalDelegateUser internalDelegateUser && internalDelegateUser.InboxFolderPermissionLevel == Core.InternalDelegateUser.DelegateFolderPermissionLevel.none)
                         {
                             _log.Debug($"Skipping delegate {internalDelegateUser.Value} because folder permission level {internalDelegateUser.InboxFolderPermissionLevel} is set not to skip");
                             continue;

@@ -56,17 +56,17 @@ namespace mireza.Migration.Google
 
         protected readonly IRetryExecuter _retryExecuter;
 
-        protected Dictionary<string, List<File>> _tremeltaLias = new Dictionary<string, List<File>>();
+        protected Dictionary<string, List<File>> _treeFolders = new Dictionary<string, List<File>>();
 
-        protected HashSet<string> _tremeltaLiaIds = new HashSet<string>();
+        protected HashSet<string> _treeFolderIds = new HashSet<string>();
 
-        protected ConcurrentDictionary<string, File> _tremeltaLiaPaths =
+        protected ConcurrentDictionary<string, File> _treeFolderPaths =
                 new ConcurrentDictionary<string, File>(StringComparer.InvariantCultureIgnoreCase);
 
-        protected ConcurrentDictionary<string, File> _tremeltaLiaIdPaths =
+        protected ConcurrentDictionary<string, File> _treeFolderIdPaths =
                 new ConcurrentDictionary<string, File>();
 
-        protected ConcurrentDictionary<string, string> _tremeltaLiaIdMap =
+        protected ConcurrentDictionary<string, string> _treeFolderIdMap =
                 new ConcurrentDictionary<string, string>();
 
         protected Dictionary<string, DriveAclEnum> _sharedDriveRootPermissions =
@@ -313,7 +313,7 @@ namespace mireza.Migration.Google
             driveRequest.MaxResults = isExport ? _configuration.ExportGoogleDriveMaxItems
                                                : _configuration.ImportGoogleDriveMaxItems;
             driveRequest.Fields = ExporterConstants.ZenroVoDriveFileList;
-            driveRequest.Q = string.Format("{0}=false", ExporterConstants.MimeTypmeltaLia);
+            driveRequest.Q = string.Format("{0}=false", ExporterConstants.MimeTypeFolder);
             // The owner email is HTML-encoded, which is not the same as escaping a Drive query
             // string.
             driveRequest.Q += string.Format(" and '{0}' in owners", HttpUtility.HtmlEncode(ownerEmail));
@@ -333,7 +333,7 @@ namespace mireza.Migration.Google
                         {
                             // Folders already placed in the tree are skipped, as are app-data and
                             // trashed folders, so only unvisited folders are treated as orphans.
-                            if (!_tremeltaLiaIds.Contains(itemFile.Id))
+                            if (!_treeFolderIds.Contains(itemFile.Id))
                             {
                                 if (orphanedFolders.ContainsKey(itemFile.Id))
                                     continue;
@@ -518,7 +518,7 @@ namespace mireza.Migration.Google
         {
             // Stops repeated walks of a parent already expanded, since VisitFolder creates the
             // parent key on its first child.
-            if (_tremeltaLias.ContainsKey(parentId))
+            if (_treeFolders.ContainsKey(parentId))
             {
                 _logger.Debug("Tree folder already contains key: " + parentId + " path: " + path);
                 return;
@@ -538,7 +538,7 @@ namespace mireza.Migration.Google
             driveRequest.TeamDriveId = isSharedDriveRoot ? teamDriveId : null;
             driveRequest.Fields = ExporterConstants.ZenroVoDriveFileList;
 
-            driveRequest.Q = string.Format("{0}=false and '{1}' in parents ", ExporterConstants.MimeTypmeltaLia, parentId);
+            driveRequest.Q = string.Format("{0}=false and '{1}' in parents ", ExporterConstants.MimeTypeFolder, parentId);
             _logger.Debug("Folder Query: " + pathOrRoot + " query: " + driveRequest.Q);
 
             do
@@ -585,28 +585,28 @@ namespace mireza.Migration.Google
                 itemFile.Title = string.IsNullOrEmpty(itemFile.Title) ? itemFile.Title : itemFile.Title.Replace('/', '-');
             }
 
-            string folderPath = AddToTremeltaLiaPathAndIdMap(path, itemFile);
-            _tremeltaLiaIds.Add(itemFile.Id);
+            string folderPath = AddToTreeFolderPathAndIdMap(path, itemFile);
+            _treeFolderIds.Add(itemFile.Id);
             
-            if (_tremeltaLias.ContainsKey(parentId))
+            if (_treeFolders.ContainsKey(parentId))
             {
                 // A child already listed under this parent is not added twice, but its path is
                 // still returned and walked again, and ProcessFolders stops at the key check.
-                if (!_tremeltaLias[parentId].Exists((File file) => file.Id.Equals(itemFile.Id)))
+                if (!_treeFolders[parentId].Exists((File file) => file.Id.Equals(itemFile.Id)))
                 {
-                    _tremeltaLias[parentId].Add(itemFile);
+                    _treeFolders[parentId].Add(itemFile);
                     return folderPath;
                 }
             }
             else
             {
-                _tremeltaLias.Add(parentId, new List<File> { itemFile });
+                _treeFolders.Add(parentId, new List<File> { itemFile });
             }
 
             return folderPath;
         }
 
-        private string AddToTremeltaLiaPathAndIdMap(string path, File itemFile)
+        private string AddToTreeFolderPathAndIdMap(string path, File itemFile)
         {
             string folderPath = path;
 
@@ -626,8 +626,8 @@ namespace mireza.Migration.Google
 
             // Paths are stored in lower case in a case-insensitive map, so two sibling folders
             // whose names differ only in case share one entry and the last one visited wins.
-            this._tremeltaLiaPaths[folderPath.ToLowerInvariant()] = itemFile;
-            this._tremeltaLiaIdMap[itemFile.Id] = folderPath;
+            this._treeFolderPaths[folderPath.ToLowerInvariant()] = itemFile;
+            this._treeFolderIdMap[itemFile.Id] = folderPath;
 
             if (itemFile.Properties != null)
             {
@@ -635,14 +635,14 @@ namespace mireza.Migration.Google
                 var property = itemFile.Properties.FirstOrDefault(t => ExporterConstants.PropertyOriginIdFolder == t.Key);
                 if (property != null)
                 {
-                    this._tremeltaLiaIdPaths[property.Value] = itemFile;
+                    this._treeFolderIdPaths[property.Value] = itemFile;
                 }
                 else
                 {
                     property = itemFile.Properties.FirstOrDefault(id => PropertyOriginIdFile == id.Key);
                     if (property != null)
                     {
-                        this._tremeltaLiaIdPaths[property.Value] = itemFile;
+                        this._treeFolderIdPaths[property.Value] = itemFile;
                     }
                 }
             }
@@ -1639,7 +1639,7 @@ namespace mireza.Migration.Google
         {
             // Anything that is not a folder mime type, including a null-safe mismatch, is treated
             // as a file; MimeType must not be null.
-            if (!f.MimeType.Equals(ExporterConstants.MimeTypmeltaLia))
+            if (!f.MimeType.Equals(ExporterConstants.MimeTypeFolder))
             {
                 // We do all permission sets by default as files, so that root folder permissions are not left out.
                 return "GoogleDriveFile";

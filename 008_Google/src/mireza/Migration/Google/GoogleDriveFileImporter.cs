@@ -315,7 +315,7 @@ namespace mireza.Migration.Google
                         },
                         OriginalFilename = wfDocument.FileName,
                         Parents = GetParentReferences(folders),
-                        MimeType = wfDocument.IsFolder ? Constants.GDrivmeltaLiaMimeType : null,
+                        MimeType = wfDocument.IsFolder ? Constants.GDriveFolderMimeType : null,
                         Labels = new File.LabelsData
                         {
                             Trashed = false,
@@ -401,7 +401,7 @@ namespace mireza.Migration.Google
                         string ownerUser = setOwnerWriterOnFileReuse ? documentOwner : _userEmail;
                         if (_supportsTeamDrives)
                         {
-                            if (wfDocument.IsFolder && _configuration.TeamDrivmeltaLiaPermissions == GoogleSharedDrivmeltaLiaPermissionsModel.InheritFromParents
+                            if (wfDocument.IsFolder && _configuration.TeamDriveFolderPermissions == GoogleSharedDriveFolderPermissionsModel.InheritFromParents
                                 || !wfDocument.IsFolder && _configuration.TeamDriveFilePermissions == GoogleSharedDriveFilePermissionsModel.InheritFromParents)
                             {
                                 var sharedDriveFile = new File { Id = _rootFolderId, Title = _user.GivenName, MimeType = insertRequest.MimeType };
@@ -439,7 +439,7 @@ namespace mireza.Migration.Google
                     }
 
                     // Add to cache
-                    _tremeltaLiaPaths[folderPath.ToLowerInvariant()] = insertRequest;
+                    _treeFolderPaths[folderPath.ToLowerInvariant()] = insertRequest;
 
                     // Recording the id here makes the duplicate checks at the start of ImportFile
                     // skip this item on later calls.
@@ -858,17 +858,17 @@ namespace mireza.Migration.Google
                                 {
                                     // A mapping for the source parent folder takes priority over a
                                     // match by path name.
-                                    if (!string.IsNullOrEmpty(original) && _tremeltaLiaIdPaths.ContainsKey(original))
+                                    if (!string.IsNullOrEmpty(original) && _treeFolderIdPaths.ContainsKey(original))
                                     {
                                         // Get from mapped Original Folder ID
-                                        folderIds.Add(_tremeltaLiaIdPaths[original].Id);
+                                        folderIds.Add(_treeFolderIdPaths[original].Id);
                                         found = true;
                                         break;
                                     }
-                                    if (_tremeltaLiaPaths.ContainsKey(key))
+                                    if (_treeFolderPaths.ContainsKey(key))
                                     {
                                         // Get from new folder created
-                                        folderIds.Add(_tremeltaLiaPaths[key].Id);
+                                        folderIds.Add(_treeFolderPaths[key].Id);
                                         found = true;
                                         break;
                                     }
@@ -884,15 +884,15 @@ namespace mireza.Migration.Google
                                 continue;
                             }
 
-                            if (!string.IsNullOrEmpty(original) && _tremeltaLiaIdPaths.ContainsKey(original))
+                            if (!string.IsNullOrEmpty(original) && _treeFolderIdPaths.ContainsKey(original))
                             {
                                 // Get from mapped Original Folder ID
-                                folderIds.Add(_tremeltaLiaIdPaths[original].Id);
+                                folderIds.Add(_treeFolderIdPaths[original].Id);
                             }
-                            else if (_tremeltaLiaPaths.ContainsKey(key))
+                            else if (_treeFolderPaths.ContainsKey(key))
                             {
                                 // Get from new folder created
-                                folderIds.Add(_tremeltaLiaPaths[key].Id);
+                                folderIds.Add(_treeFolderPaths[key].Id);
                             }
                             else
                             {
@@ -942,15 +942,15 @@ namespace mireza.Migration.Google
                     sb.Append(folder);
 
                     // Check if the folder was created
-                    if (!_tremeltaLiaPaths.ContainsKey(sb.ToString().ToLowerInvariant()))
+                    if (!_treeFolderPaths.ContainsKey(sb.ToString().ToLowerInvariant()))
                     {
                         // A parent is always present in the cache here, because the previous loop
                         // step either found it or created and cached it.
-                        string sParentRef = sBase == null ? _rootFolderId : _tremeltaLiaPaths[sBase.ToLowerInvariant()].Id;
+                        string sParentRef = sBase == null ? _rootFolderId : _treeFolderPaths[sBase.ToLowerInvariant()].Id;
                         File newFolder = new File
                         {
                             Title = folder,
-                            MimeType = Constants.GDrivmeltaLiaMimeType,
+                            MimeType = Constants.GDriveFolderMimeType,
                             Properties =
                                 new List<Property>
                                 {
@@ -959,17 +959,17 @@ namespace mireza.Migration.Google
                         };
                         newFolder.Parents = new[] { new ParentReference { Id = sParentRef } };
 
-                        FilesResource.InsertRequest creatmeltaLiaReq = _serviceFactory.Drive(owner, false).Files.Insert(newFolder);
-                        creatmeltaLiaReq.SupportsTeamDrives = _supportsTeamDrives;
-                        var request = creatmeltaLiaReq.ExecuteWithRetry(_configuration);
+                        FilesResource.InsertRequest createFolderReq = _serviceFactory.Drive(owner, false).Files.Insert(newFolder);
+                        createFolderReq.SupportsTeamDrives = _supportsTeamDrives;
+                        var request = createFolderReq.ExecuteWithRetry(_configuration);
                         sNewPathId = request.Id;
 
-                        _tremeltaLiaPaths[sb.ToString().ToLowerInvariant()] = request;
+                        _treeFolderPaths[sb.ToString().ToLowerInvariant()] = request;
 
                         continue;
                     }
 
-                    sNewPathId = _tremeltaLiaPaths[sb.ToString().ToLowerInvariant()].Id;
+                    sNewPathId = _treeFolderPaths[sb.ToString().ToLowerInvariant()].Id;
                 }
 
                 // Returns the id of the deepest folder. If the path contains no segments, it

@@ -437,7 +437,7 @@ namespace mireza.Migration.Google
                                                     teamDriveImpersonatorUser);
                                                 if (document.IsFolder)
                                                 {
-                                                    this.ProcessGoogleDrivmeltaLia(
+                                                    this.ProcessGoogleDriveFolder(
                                                         document,
                                                         dbaccess,
                                                         workItemsMap,
@@ -2737,13 +2737,13 @@ namespace mireza.Migration.Google
         /// <param name="userEmailAddress">impersonated email address</param>
         /// <param name="ownerEmailAddress">returns the folder owner</param>
         /// <returns>destination folder</returns>
-        private File CreateGoogleDrivmeltaLia(
+        private File CreateGoogleDriveFolder(
             InternalDocument document,
             List<string> parents,
             string userEmailAddress,
             out string ownerEmailAddress)
         {
-            logger.Debug("CreateGoogleDrivmeltaLia title=" + document.Title + " id=" + document.Id + ".");
+            logger.Debug("CreateGoogleDriveFolder title=" + document.Title + " id=" + document.Id + ".");
             File folder;
             File.LabelsData labels = new File.LabelsData();
             if (document.IsOwnDocument)
@@ -2799,11 +2799,11 @@ namespace mireza.Migration.Google
                 folder = insertRequest.ExecuteWithRetry(_configuration);
 
                 Dictionary<string, GoogleDriveAcl> permissions;
-                if (!_supportsTeamDrives || _configuration.TeamDrivmeltaLiaPermissions != GoogleSharedDrivmeltaLiaPermissionsModel.None)
+                if (!_supportsTeamDrives || _configuration.TeamDriveFolderPermissions != GoogleSharedDriveFolderPermissionsModel.None)
                 {
                     logger.Debug("Applying folder permissions itemId=" + document.Id);
                     bool asRootDriveDestination = _supportsTeamDrives &&
-                        _configuration.TeamDrivmeltaLiaPermissions == GoogleSharedDrivmeltaLiaPermissionsModel.SharedDriveRoot;
+                        _configuration.TeamDriveFolderPermissions == GoogleSharedDriveFolderPermissionsModel.SharedDriveRoot;
                     File permissionTarget = asRootDriveDestination
                         ? new File
                         {
@@ -3028,7 +3028,7 @@ namespace mireza.Migration.Google
         /// <param name="workItemMap">work item map</param>
         /// <param name="userEmailAddress">impersonated email address</param>
         /// <returns>destination folder id</returns>
-        internal string ProcessGoogleDrivmeltaLia(
+        internal string ProcessGoogleDriveFolder(
             InternalDocument document,
             IDbAccess connection,
             Dictionary<string, InternalDocument> workItemMap,
@@ -3072,7 +3072,7 @@ namespace mireza.Migration.Google
                 if (!_configuration.UseCachedItemMappings || !mapping.Load(document.OriginalLocation))
                 {
                     logger.Debug("Creating folder title=" + document.Title + " id=" + document.Id + ".");
-                    folder = this.CreateGoogleDrivmeltaLia(document, parents, userEmailAddress, out ownerEmail);
+                    folder = this.CreateGoogleDriveFolder(document, parents, userEmailAddress, out ownerEmail);
                 }
                 else
                 {
@@ -3085,7 +3085,7 @@ namespace mireza.Migration.Google
                     if (folder == null)
                     {
                         logger.Debug("Mapped folder not found title=" + document.Title + " id=" + document.Id + ".");
-                        folder = this.CreateGoogleDrivmeltaLia(document, parents, userEmailAddress, out ownerEmail);
+                        folder = this.CreateGoogleDriveFolder(document, parents, userEmailAddress, out ownerEmail);
                     }
                     else
                     {
@@ -3624,10 +3624,10 @@ namespace mireza.Migration.Google
                     InternalDocument temporalLookupParent = workitemMap[parentFolderId];
                     // Recursion creates ancestor folders on demand. The lock and the imported-id
                     // map stop a folder being created twice.
-                    string drivmeltaLiaId = this.ProcessGoogleDrivmeltaLia(temporalLookupParent, connection, workitemMap, authUserId);
-                    if (drivmeltaLiaId != null)
+                    string driveFolderId = this.ProcessGoogleDriveFolder(temporalLookupParent, connection, workitemMap, authUserId);
+                    if (driveFolderId != null)
                     {
-                        files.Add(drivmeltaLiaId);
+                        files.Add(driveFolderId);
                     }
                 }
                 else
@@ -3650,7 +3650,7 @@ namespace mireza.Migration.Google
                         DriveService driveService = _serviceFactory.Drive(authUserId);
 
                         // lookup for the item into destination drive user, if is not found just ignore
-                        File existingDrivmeltaLia = this.LocateExistingDriveItem(
+                        File existingDriveFolder = this.LocateExistingDriveItem(
                             parentFolderId,
                             driveService,
                             GoogleConstants.ExternalIdKey,
@@ -3659,9 +3659,9 @@ namespace mireza.Migration.Google
                             true,
                             null);
 
-                        if (existingDrivmeltaLia != null)
+                        if (existingDriveFolder != null)
                         {
-                            files.Add(existingDrivmeltaLia.Id);
+                            files.Add(existingDriveFolder.Id);
                         }
                         else
                         {

@@ -236,7 +236,7 @@ namespace mireza.Migration.Google
             _statistics.UpdateStatus("Completed reading folder information. Reading items information.",
                                      MigrationState.InProgress);
 
-            Logger.Debug($"There were {_tremeltaLiaIds.Count} folders below {_rootFolderId} root-folder.");
+            Logger.Debug($"There were {_treeFolderIds.Count} folders below {_rootFolderId} root-folder.");
 
             // Folder entries are stored only for the collection types that keep folders.
             if (_configuration.DocumentsCollectionType.Equals(DocumentCollectionType.FolderHierarchy) || _configuration.DocumentsCollectionType.Equals(DocumentCollectionType.ConsolidatedList))
@@ -389,12 +389,12 @@ namespace mireza.Migration.Google
         /// </summary>
         private void PruneNonOwnedFolders(string parentFolderId, List<global::Google.Apis.Drive.v2.Data.File> folderPath)
         {
-            if (!_tremeltaLias.ContainsKey(parentFolderId))
+            if (!_treeFolders.ContainsKey(parentFolderId))
             {
                 return;
             }
 
-            List<global::Google.Apis.Drive.v2.Data.File> childFolders = _tremeltaLias[parentFolderId];
+            List<global::Google.Apis.Drive.v2.Data.File> childFolders = _treeFolders[parentFolderId];
 
             if (childFolders.IsNullOrEmpty())
             {
@@ -412,7 +412,7 @@ namespace mireza.Migration.Google
                     {
                         if (nonOwnedFolderId != null)
                         {
-                            _tremeltaLias.Remove(nonOwnedFolderId);
+                            _treeFolders.Remove(nonOwnedFolderId);
                         }
 
                         return;
@@ -443,9 +443,9 @@ namespace mireza.Migration.Google
         /// </summary>
         private void ProcessFilePaths(string parentFolderId)
         {
-            if (_tremeltaLias.ContainsKey(parentFolderId))
+            if (_treeFolders.ContainsKey(parentFolderId))
             {
-                foreach (var folder in _tremeltaLias[parentFolderId])
+                foreach (var folder in _treeFolders[parentFolderId])
                 {
                     Logger.Debug($"Processing folder '{folder.Title}' {folder.Id}");
 
@@ -471,9 +471,9 @@ namespace mireza.Migration.Google
         private void ProcessNonOwnedFiles(string parentFolderId, string parentFilePath,
                                           bool legacyFolders, string teamDriveId)
         {
-            if (_tremeltaLias.ContainsKey(parentFolderId))
+            if (_treeFolders.ContainsKey(parentFolderId))
             {
-                List<global::Google.Apis.Drive.v2.Data.File> parentFolders = _tremeltaLias[parentFolderId];
+                List<global::Google.Apis.Drive.v2.Data.File> parentFolders = _treeFolders[parentFolderId];
 
                 foreach (var parentFolder in parentFolders)
                 {
@@ -1329,9 +1329,9 @@ namespace mireza.Migration.Google
                 {
                     // The '/' entry is left out so that a root placement never competes with a
                     // real folder path.
-                    if (_tremeltaLiaIdMap.ContainsKey(parent.Id) && parent.Id != Forward.Slash)
+                    if (_treeFolderIdMap.ContainsKey(parent.Id) && parent.Id != Forward.Slash)
                     {
-                        parentFolders[_tremeltaLiaIdMap[parent.Id]] = parent.Id;
+                        parentFolders[_treeFolderIdMap[parent.Id]] = parent.Id;
                     }
                 }
             }

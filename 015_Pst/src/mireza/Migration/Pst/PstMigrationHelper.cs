@@ -38,12 +38,12 @@ namespace mireza.Migration.Pst
 				return false;
 			}
 			// A folder with no container class is let through only when
-			// PstIncludmeltaLiaWithMissingContainerClass is set. Any other class that is not in the
+			// PstIncludeFolderWithMissingContainerClass is set. Any other class that is not in the
 			// list is rejected.
 			if (!ValidPstContainerClasses.Any((string s) => string.Equals(s, folder.Class, StringComparison.InvariantCultureIgnoreCase)))
 			{
 				string text = (string.IsNullOrEmpty(folder.Class) ? "null" : folder.Class);
-				if (string.IsNullOrEmpty(folder.Class) && configuration.PstIncludmeltaLiaWithMissingContainerClass)
+				if (string.IsNullOrEmpty(folder.Class) && configuration.PstIncludeFolderWithMissingContainerClass)
 				{
 					logger.Debug("Allowing item " + text + " because it is an old folders.");
 					return true;
@@ -131,7 +131,7 @@ namespace mireza.Migration.Pst
 			}
 		}
 
-		internal static string BuildSourcmeltaLiaName(Configuration configuration, IFolderWrapper folder, string parentFolderSourceName, PstFolderType parentFolderType)
+		internal static string BuildSourceFolderName(Configuration configuration, IFolderWrapper folder, string parentFolderSourceName, PstFolderType parentFolderType)
 		{
 			if (UseProvidedName(configuration, folder, parentFolderType))
 			{
@@ -146,7 +146,7 @@ namespace mireza.Migration.Pst
 
 		public static string GetFolderNameForSourceComparison(Configuration configuration, IFolderWrapper folder, FolderInfo parentFolderInfo)
 		{
-			return BuildSourcmeltaLiaName(configuration, folder, parentFolderInfo.SourceName, parentFolderInfo.Type);
+			return BuildSourceFolderName(configuration, folder, parentFolderInfo.SourceName, parentFolderInfo.Type);
 		}
 
 		public static string GetRootFolderName(Configuration configuration)

@@ -47,7 +47,7 @@ namespace mireza.Migration.Pst
             _user = user;
             _statistics = statistics;
             _monitor = (IImportMonitor)monitor;
-            InitializmeltaLiaNames(_configuration.PstSpecialFolderNames);
+            InitializeFolderNames(_configuration.PstSpecialFolderNames);
         }
 
 
@@ -58,7 +58,7 @@ namespace mireza.Migration.Pst
         /// through the configuration.
         /// </summary>
         /// <param name="specialFolderNames"></param>
-        void InitializmeltaLiaNames(IList<string> specialFolderNames)
+        void InitializeFolderNames(IList<string> specialFolderNames)
         {
             AddToFolderNameList("Inbox", PstSpecialFolderType.Inbox, specialFolderNames);
             AddToFolderNameList("Drafts", PstSpecialFolderType.Drafts, specialFolderNames);

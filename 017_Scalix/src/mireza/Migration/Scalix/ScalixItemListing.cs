@@ -122,14 +122,14 @@ namespace mireza.Migration.Scalix
 
             // Folders are appended to the existing list, so calling this twice adds every folder a
             // second time.
-            ParsmeltaLiaList(response);
+            ParseFolderList(response);
         }
 
         /// <summary>
         /// Parses the folder list.
         /// </summary>
         /// <param name="data">The data.</param>
-        private void ParsmeltaLiaList(string data)
+        private void ParseFolderList(string data)
         {
             logger.Debug("Parsing folder list. Data: " + data);
             XmlReader reader = StringUtil.GetReader(data);
@@ -146,7 +146,7 @@ namespace mireza.Migration.Scalix
                     if (reader.Name.Equals("item"))
                     {
                         logger.Debug("Parsing folder information...");
-                        ParsmeltaLiaInformation(reader);
+                        ParseFolderInformation(reader);
                     }
                 }
             }
@@ -155,7 +155,7 @@ namespace mireza.Migration.Scalix
         /// Parses the folder information and only store the defined folders
         /// </summary>
         /// <param name="reader">The reader.</param>
-        private void ParsmeltaLiaInformation(XmlReader reader)
+        private void ParseFolderInformation(XmlReader reader)
         {
             ExportFolder folder = new ExportFolder();
             string name = reader.GetAttribute("name");

@@ -11,7 +11,7 @@ namespace mireza.Migration.Zimbra
 {
     /// <summary>
     /// Flattens a folder tree read from admin XML into a list of typed folders; the list only grows
-    /// as ParsmeltaLiaTree runs, so parsing twice keeps the first run's entries.
+    /// as ParseFolderTree runs, so parsing twice keeps the first run's entries.
     /// </summary>
     internal sealed class FolderListBuilder
     {
@@ -83,7 +83,7 @@ namespace mireza.Migration.Zimbra
         /// Every child of each "folders" element starts a walk at the root with no parent path and
         /// no parent type.
         /// </summary>
-        public void ParsmeltaLiaTree(string xml)
+        public void ParseFolderTree(string xml)
         {
             XNamespace adminNamespace = "urn:zimbraAdmin";
             foreach (XElement element in from e in XDocument.Parse(xml).Descendants(adminNamespace + "folders")
@@ -91,7 +91,7 @@ namespace mireza.Migration.Zimbra
             {
                 foreach (XElement element2 in element.Elements())
                 {
-                    this.ParsmeltaLiaElement(element2, string.Empty, BasicFolderType.Undefined);
+                    this.ParseFolderElement(element2, string.Empty, BasicFolderType.Undefined);
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace mireza.Migration.Zimbra
         /// Paths are built from raw names joined by "/", while encodedPath escapes only this
         /// folder's name and appends it to the parent's raw path.
         /// </summary>
-        private void ParsmeltaLiaElement(XElement element, string parentPath, BasicFolderType parentType)
+        private void ParseFolderElement(XElement element, string parentPath, BasicFolderType parentType)
         {
             if (element.Name.LocalName.Equals("folder") || element.Name.LocalName.Equals("Folder"))
             {
@@ -119,7 +119,7 @@ namespace mireza.Migration.Zimbra
                         // Children of an Undefined folder inherit the grandparent type, not
                         // Undefined.
                         foreach (XElement child in element.Elements()) {
-                            this.ParsmeltaLiaElement(child, string.Empty, parentType);
+                            this.ParseFolderElement(child, string.Empty, parentType);
                         }
                     }
                 }
@@ -143,7 +143,7 @@ namespace mireza.Migration.Zimbra
                     if (element.HasElements)
                     {
                         foreach (XElement child in element.Elements()) {
-                            ParsmeltaLiaElement(child, path, type);
+                            ParseFolderElement(child, path, type);
                         }
                     }
                 }
@@ -285,7 +285,7 @@ namespace mireza.Migration.Zimbra
                     select w).ToList<ZimbraFolder>();
         }
 
-        public bool ShouldMigratmeltaLia(ZimbraFolder folder)
+        public bool ShouldMigrateFolder(ZimbraFolder folder)
         {
             return FolderNameUtils.AllowFolderMigration(this.configuration, folder.Name, FolderNameUtils.GetFolderLocationFromBasicFolderType(folder.FolderType));
         }

@@ -179,7 +179,7 @@ namespace mireza.Migration.Zimbra
             }
         }
 
-        public List<ZimbraItem> ParsmeltaLiaInfo(ZimbraService service, string xml, string elementName, ref bool haveMore)
+        public List<ZimbraItem> ParseFolderInfo(ZimbraService service, string xml, string elementName, ref bool haveMore)
         {
             // parse the SOAPResponse that is returned as the result
             var document = XDocument.Parse(xml);
@@ -304,7 +304,7 @@ namespace mireza.Migration.Zimbra
                         GetFolderItemType(FolderType), query);
                 }
 
-                return ParsmeltaLiaInfo(service, xml, GetFolderItemName(FolderType), ref moreSoItems);
+                return ParseFolderInfo(service, xml, GetFolderItemName(FolderType), ref moreSoItems);
             }
             catch (Exception e)
             {

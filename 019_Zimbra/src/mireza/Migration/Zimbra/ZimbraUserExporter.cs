@@ -63,7 +63,7 @@ namespace mireza.Migration.Zimbra
                     }
                     catch (Exception ex)
                     {
-                        ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, folder.Name, ex);
+                        ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, folder.Name, ex);
                     }
 
                     MemoryUtils.FlushMemory(true);

@@ -30,7 +30,7 @@ namespace mireza.Migration.ExchangeWS
 
         private UserItemImporter _userItemImporter;
 
-        private ExchangmeltaLiaScanner _folderScanner;
+        private ExchangeFolderScanner _folderScanner;
 
         private CategoryManager _categoryManager;
 
@@ -171,7 +171,7 @@ namespace mireza.Migration.ExchangeWS
                     statistics.UpdateStatus("Exchange Service initialised", MigrationState.InProgress);
 
                     Log.Debug("Instantiate of document uploader");
-                    _folderScanner = new ExchangmeltaLiaScanner(
+                    _folderScanner = new ExchangeFolderScanner(
                         _configuration,
                         _exchangeWsUserImporter.GetExchangeService(),
                         User);
@@ -1144,7 +1144,7 @@ namespace mireza.Migration.ExchangeWS
                     User.ImportName,
                     true);
 
-                OneDrivePartialMigrationUtil.BuildAndSavmeltaLiaStructure(
+                OneDrivePartialMigrationUtil.BuildAndSaveFolderStructure(
                     _configuration,
                     User.ImportName,
                     internalDb);

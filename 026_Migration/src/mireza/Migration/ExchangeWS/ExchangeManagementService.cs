@@ -87,9 +87,9 @@ namespace mireza.Migration.ExchangeWS
         /// <summary>
         /// Creates an Azure AD application
         /// </summary>
-        public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificatmeltaLia = null, string appName = null)
+        public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificateFolder = null, string appName = null)
         {
-            return _powerShellExecuter.CreateAzureAdApplication(configuration, isExport, graphToken, certificatmeltaLia, appName);
+            return _powerShellExecuter.CreateAzureAdApplication(configuration, isExport, graphToken, certificateFolder, appName);
         }
 
 
@@ -112,9 +112,9 @@ namespace mireza.Migration.ExchangeWS
 
 
         public CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration,
-            string certificatmeltaLia = null, string appName = null)
+            string certificateFolder = null, string appName = null)
         {
-            return _powerShellExecuter.GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificatmeltaLia, appName);
+            return _powerShellExecuter.GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificateFolder, appName);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace mireza.Migration.ExchangeWS
         /// unmodified S/MIME on IPM.Note, the raw MIME bytes are kept as they are instead of being
         /// parsed, so the body and signature reach the target byte for byte.
         /// </summary>
-        public static IInternalMailMessage ConvertToInternalMessage(Configuration Config, Message Item, ExchangmeltaLia Folder, CategoryManager CategoryManager, string Id, string UserId, bool dontDisposeStreams)
+        public static IInternalMailMessage ConvertToInternalMessage(Configuration Config, Message Item, ExchangeFolder Folder, CategoryManager CategoryManager, string Id, string UserId, bool dontDisposeStreams)
         {
             IInternalMailMessage Message = Core.MailMessageFactory.Create(Config, UserId);
 
@@ -168,7 +168,7 @@ namespace mireza.Migration.ExchangeWS
         /// MIME bytes are decoded with the item's own character set, and that call throws if the
         /// set name is unknown.
         /// </summary>
-        public static IInternalMailMessage CreateFromAppointment(Configuration Config, Appointment Item, ExchangmeltaLia Folder, ExchangeService Service, string Id, string UserId)
+        public static IInternalMailMessage CreateFromAppointment(Configuration Config, Appointment Item, ExchangeFolder Folder, ExchangeService Service, string Id, string UserId)
         {
             IInternalMailMessage Message = Core.MailMessageFactory.Create(Config, UserId);
 

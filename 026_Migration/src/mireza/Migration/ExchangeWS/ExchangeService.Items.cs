@@ -239,16 +239,16 @@ namespace mireza.Migration.ExchangeWS
             }
         }
 
-        public FolderId UpdatmeltaLia(FolderChange folderChange, int retryCount = 0)
+        public FolderId UpdateFolder(FolderChange folderChange, int retryCount = 0)
         {
             try
             {
-                IncrementCount(null, "UpdatmeltaLia");
-                return Service.UpdatmeltaLia(folderChange);
+                IncrementCount(null, "UpdateFolder");
+                return Service.UpdateFolder(folderChange);
             }
             catch (Exception ex)
             {
-                return RetryOrThrow(() => UpdatmeltaLia(folderChange, retryCount + 1), ex, retryCount);
+                return RetryOrThrow(() => UpdateFolder(folderChange, retryCount + 1), ex, retryCount);
             }
         }
 

@@ -73,12 +73,12 @@ namespace mireza.Migration.ExchangeWS
             _export = configuration.Export;
         }
 
-        public FolderId CreatmeltaLia(Folder folder, FolderId parentFolder, int retryCount = 0)
+        public FolderId CreateFolder(Folder folder, FolderId parentFolder, int retryCount = 0)
         {
             try
             {
-                IncrementCount(folder, "CreatmeltaLia");
-                return Service.CreatmeltaLia(folder, parentFolder);
+                IncrementCount(folder, "CreateFolder");
+                return Service.CreateFolder(folder, parentFolder);
             }
             catch (Exception ex)
             {
@@ -94,16 +94,16 @@ namespace mireza.Migration.ExchangeWS
                 }
 
                 RetryWait(retryCount, ex);
-                return CreatmeltaLia(folder, parentFolder, retryCount + 1);
+                return CreateFolder(folder, parentFolder, retryCount + 1);
             }
 
         }
 
-        public FolderId CreatmeltaLiaInStandardFolder(Folder folder, StandardFolder parentFolder)
+        public FolderId CreateFolderInStandardFolder(Folder folder, StandardFolder parentFolder)
         {
             // The public folders root is not tied to a mailbox, so only other standard folders are
             // addressed in the user's mailbox.
-            return CreatmeltaLia(folder,
+            return CreateFolder(folder,
                     parentFolder == StandardFolder.PublicFoldersRoot
                     ? new StandardFolderId(parentFolder)
                     : new StandardFolderId(parentFolder, new Mailbox(UserEmail)),
@@ -111,12 +111,12 @@ namespace mireza.Migration.ExchangeWS
                 );
         }
 
-        private FolderId CreatmeltaLia(Folder folder, StandardFolderId parentFolderId, int retryCount)
+        private FolderId CreateFolder(Folder folder, StandardFolderId parentFolderId, int retryCount)
         {
             try
             {
-                IncrementCount(folder, "CreatmeltaLia");
-                return Service.CreatmeltaLia(folder, parentFolderId);
+                IncrementCount(folder, "CreateFolder");
+                return Service.CreateFolder(folder, parentFolderId);
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace mireza.Migration.ExchangeWS
                 }
 
                 RetryWait(retryCount, ex);
-                return CreatmeltaLia(folder, parentFolderId, retryCount + 1);
+                return CreateFolder(folder, parentFolderId, retryCount + 1);
             }
 
         }
@@ -552,8 +552,8 @@ namespace mireza.Migration.ExchangeWS
         }
 
         /// <summary>
-        /// Builds the statistics key from tag and class. For example, tag "CreatmeltaLia" and class
-        /// "IPF.Note" on an import count under "ExchangeWS.Call.Import.CreatmeltaLia.IPF.Note". With
+        /// Builds the statistics key from tag and class. For example, tag "CreateFolder" and class
+        /// "IPF.Note" on an import count under "ExchangeWS.Call.Import.CreateFolder.IPF.Note". With
         /// both empty, nothing is counted.
         /// </summary>
         private void IncrementClassCount(string className, string tag)

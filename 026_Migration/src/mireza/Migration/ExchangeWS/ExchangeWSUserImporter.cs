@@ -220,7 +220,7 @@ namespace mireza.Migration.ExchangeWS
 
         internal void ImportCalendars(UserConfiguration userConfiguration,
                                         IUserStatistics statistics,
-                                        ExchangmeltaLiaScanner folderScanner,
+                                        ExchangeFolderScanner folderScanner,
                                         CategoryManager categoryManager)
         {
             if (userConfiguration.ProcessCalendar)
@@ -285,7 +285,7 @@ namespace mireza.Migration.ExchangeWS
         }
 
 
-        internal void ImportContacts(UserConfiguration userConfiguration, IUserStatistics statistics, ExchangmeltaLiaScanner folderScanner)
+        internal void ImportContacts(UserConfiguration userConfiguration, IUserStatistics statistics, ExchangeFolderScanner folderScanner)
         {
             if (userConfiguration.ProcessContacts)
             {
@@ -297,7 +297,7 @@ namespace mireza.Migration.ExchangeWS
             }
         }
 
-        internal void ImportTasks(UserConfiguration userConfiguration, IUserStatistics statistics, ExchangmeltaLiaScanner folderScanner,
+        internal void ImportTasks(UserConfiguration userConfiguration, IUserStatistics statistics, ExchangeFolderScanner folderScanner,
                                                                                                              CategoryManager categoryManager)
         {
             if (userConfiguration.ProcessTasks)
@@ -310,7 +310,7 @@ namespace mireza.Migration.ExchangeWS
             }
         }
 
-        internal void ImportNotes(UserConfiguration userConfiguration, IUserStatistics statistics, ExchangmeltaLiaScanner folderScanner,
+        internal void ImportNotes(UserConfiguration userConfiguration, IUserStatistics statistics, ExchangeFolderScanner folderScanner,
                                                                                                             CategoryManager categoryManager)
         {
             if (userConfiguration.ProcessNotes)

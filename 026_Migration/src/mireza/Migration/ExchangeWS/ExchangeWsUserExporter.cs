@@ -440,11 +440,11 @@ namespace mireza.Migration.ExchangeWS
 				InitDocumentExporter(_user, _user.ExportName, !CanExportChatMessages());
 			}
 
-			ExchangmeltaLiaScanner folderScanner = null;
+			ExchangeFolderScanner folderScanner = null;
 			if (_proceedPlatformMigration)
 			{
 				statistics.Status = "BuildMessageMappings";
-				folderScanner = new ExchangmeltaLiaScanner(_configuration, GetExchangeService(), _user);
+				folderScanner = new ExchangeFolderScanner(_configuration, GetExchangeService(), _user);
 			}
 
 			// folderScanner is null when _proceedPlatformMigration is false; every branch that
@@ -540,7 +540,7 @@ namespace mireza.Migration.ExchangeWS
 			return oneDriveServiceReader;
 		}
 
-		private void ExportPublicFolderMails(UserStatistics stats, ExchangmeltaLiaScanner folderScanner)
+		private void ExportPublicFolderMails(UserStatistics stats, ExchangeFolderScanner folderScanner)
 		{
 			if (_user.ProcessMail)
 			{
@@ -556,7 +556,7 @@ namespace mireza.Migration.ExchangeWS
 			}
 		}
 
-		private void ProcessUser(UserStatistics stats, ExchangmeltaLiaScanner folderScanner)
+		private void ProcessUser(UserStatistics stats, ExchangeFolderScanner folderScanner)
 		{
 			// User settings are exported only for plain users when the target is neither cloud
 			// storage nor an O365 group.
@@ -685,7 +685,7 @@ namespace mireza.Migration.ExchangeWS
 		/// construction is tried again on the next call.
 		/// </summary>
 		private IExchangeMailboxRulesExporter GetMailboxRulesExporter(UserConfiguration user, 
-			ExchangmeltaLiaScanner folderScanner)
+			ExchangeFolderScanner folderScanner)
 		{
 			if (_exchangeMailboxRulesExporter == null)
 			{
@@ -698,9 +698,9 @@ namespace mireza.Migration.ExchangeWS
 					graphServiceReader.InitialiseUsersCache(_user.ImportName);
 					
 					// load exchange folder paths
-					Dictionary<string, string> dExchangmeltaLias = MailRulesBuilder.FoldersToDictionary (folderScanner.GetMailFolders ());
+					Dictionary<string, string> dExchangeFolders = MailRulesBuilder.FoldersToDictionary (folderScanner.GetMailFolders ());
 					
-					var mailRulesBuilder = new MailRulesBuilder(_configuration, user.ImportName, dExchangmeltaLias, graphServiceReader.AllUsers);
+					var mailRulesBuilder = new MailRulesBuilder(_configuration, user.ImportName, dExchangeFolders, graphServiceReader.AllUsers);
 					_exchangeMailboxRulesExporter = new ExchangeMailboxRulesExporter(user.ImportName, 
 						_configuration,
 						GetExchangeService(), mailRulesBuilder, _monitor);
@@ -728,7 +728,7 @@ namespace mireza.Migration.ExchangeWS
 		/// <param name="user">User.</param>
 		/// <param name="statistics">Statistics.</param>
 		/// <param name="folderScanner">Folder scanner.</param>
-		private void ProcessMailboxRules(UserConfiguration user, UserStatistics statistics, ExchangmeltaLiaScanner folderScanner)
+		private void ProcessMailboxRules(UserConfiguration user, UserStatistics statistics, ExchangeFolderScanner folderScanner)
 		{
 			if (!user.ProcessMail)
 			{
@@ -781,7 +781,7 @@ namespace mireza.Migration.ExchangeWS
 			return _user.CanMigrateDocuments() || CanMigrateGroup(_user);
 		}
 
-		private void ExportNotes(UserConfiguration user, UserStatistics stats, ExchangmeltaLiaScanner folderScanner)
+		private void ExportNotes(UserConfiguration user, UserStatistics stats, ExchangeFolderScanner folderScanner)
 		{
 			if (user.ProcessNotes)
 			{
@@ -805,7 +805,7 @@ namespace mireza.Migration.ExchangeWS
 			}
 		}
 
-		internal void ExportMails(UserConfiguration user, UserStatistics stats, ExchangmeltaLiaScanner folderScanner, List<ExchangmeltaLia> folders)
+		internal void ExportMails(UserConfiguration user, UserStatistics stats, ExchangeFolderScanner folderScanner, List<ExchangeFolder> folders)
 		{
 			if (user.ProcessMail)
 			{
@@ -833,7 +833,7 @@ namespace mireza.Migration.ExchangeWS
 			_monitor?.ProcessUserItems(stats);
 		}
 
-		internal void ExportCalendar(UserConfiguration user, UserStatistics stats, ExchangmeltaLiaScanner folderScanner)
+		internal void ExportCalendar(UserConfiguration user, UserStatistics stats, ExchangeFolderScanner folderScanner)
 		{
 			if (user.ProcessCalendar)
 			{
@@ -850,7 +850,7 @@ namespace mireza.Migration.ExchangeWS
 			}
 		}
 
-		internal void ExportContacts(UserConfiguration user, UserStatistics stats, ExchangmeltaLiaScanner folderScanner)
+		internal void ExportContacts(UserConfiguration user, UserStatistics stats, ExchangeFolderScanner folderScanner)
 		{
 			if (user.ProcessContacts)
 			{
@@ -862,7 +862,7 @@ namespace mireza.Migration.ExchangeWS
 			}
 		}
 
-		internal void ExportTasks(UserConfiguration user, UserStatistics stats, ExchangmeltaLiaScanner folderScanner)
+		internal void ExportTasks(UserConfiguration user, UserStatistics stats, ExchangeFolderScanner folderScanner)
 		{
 			if (user.ProcessTasks)
 			{
@@ -1278,11 +1278,11 @@ namespace mireza.Migration.ExchangeWS
 				InitDocumentExporter(_user, _user.ExportName, !CanExportChatMessages());
 			}
 
-			ExchangmeltaLiaScanner folderScanner = null;
+			ExchangeFolderScanner folderScanner = null;
 			if (_proceedPlatformMigration)
 			{
 				statistics.Status = "BuildMessageMappings";
-				folderScanner = new ExchangmeltaLiaScanner(_configuration, GetExchangeService(), _user);
+				folderScanner = new ExchangeFolderScanner(_configuration, GetExchangeService(), _user);
 			}
 
 			if (_user.ExportObjectType.Equals(UserType.Group) && _proceedPlatformMigration && !CanMigrateGroup(_user))
@@ -1327,11 +1327,11 @@ namespace mireza.Migration.ExchangeWS
 			_logger.Info("Processing failed item mail ");
 			// The mail folders are scanned again here, separately from the scan done in
 			// ProcessAccountFailedItems.
-			ExchangmeltaLiaScanner folderScanner = null;
+			ExchangeFolderScanner folderScanner = null;
 			if (_proceedPlatformMigration)
 			{
 				statistics.Status = "BuildMessageMappings";
-				folderScanner = new ExchangmeltaLiaScanner(_configuration, GetExchangeService(), _user);
+				folderScanner = new ExchangeFolderScanner(_configuration, GetExchangeService(), _user);
 			}
 
 			if (_user.ExportObjectType.Equals(UserType.Group) && _proceedPlatformMigration && !CanMigrateGroup(_user))
@@ -1347,7 +1347,7 @@ namespace mireza.Migration.ExchangeWS
 
 			// folderScanner is null when _proceedPlatformMigration is false, so this line throws
 			// in that case.
-			List<ExchangmeltaLia> mailFolders = folderScanner.GetMailFolders();
+			List<ExchangeFolder> mailFolders = folderScanner.GetMailFolders();
 
 			var itemExporter = new ExchangeItemExporter(_configuration, GetExchangeService(), folderScanner, _user,
 				_categoryManager,
@@ -1377,7 +1377,7 @@ namespace mireza.Migration.ExchangeWS
 			_monitor?.ProcessStoredIds(statistics, MessageType.Mail);
 		}
 
-		private void ExportMessageItemFromEWS(UserStatistics statistics, FailedItemRetry row, ExchangeItemExporter itemExporter, IEnumerable<ExchangmeltaLia> mailFolders)
+		private void ExportMessageItemFromEWS(UserStatistics statistics, FailedItemRetry row, ExchangeItemExporter itemExporter, IEnumerable<ExchangeFolder> mailFolders)
 		{
 			// Rows missing either the item ID or the parent folder ID cannot be located and are
 			// skipped with a debug message.
@@ -1399,9 +1399,9 @@ namespace mireza.Migration.ExchangeWS
 
 			// The stored parent ID must match a folder from the current scan; items whose folder
 			// has since disappeared are skipped.
-			ExchangmeltaLia exchangmeltaLia = mailFolders.Where(f => f.FolderId.Id == folderIdEnc).FirstOrDefault();
+			ExchangeFolder exchangeFolder = mailFolders.Where(f => f.FolderId.Id == folderIdEnc).FirstOrDefault();
 
-			if (exchangmeltaLia == null)
+			if (exchangeFolder == null)
 			{
 				_logger.Debug("Not export folder id for folder {folder} and skipping.", folderIdEnc);
 
@@ -1424,7 +1424,7 @@ namespace mireza.Migration.ExchangeWS
 					_categoryManager.Initialize();
 				}
 
-				itemExporter.ExportItem(message, statistics, exchangmeltaLia);
+				itemExporter.ExportItem(message, statistics, exchangeFolder);
 			}
 		}
 

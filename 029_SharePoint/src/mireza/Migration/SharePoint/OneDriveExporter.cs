@@ -44,7 +44,7 @@ namespace mireza.Migration.SharePoint
                 UserId = _userId,
                 ProcessItem = ProcessOneDriveItem,
                 ListServerRelativeUrl = _listServerRelativeUrl,
-                GooglmeltaLia = GooglmeltaLia,
+                GoogleFolder = GoogleFolder,
                 SharePointDocumentLibrary = _listDetail,
                 PreProcess = ProcessAllFolders,
                 CustomFields = null
@@ -84,7 +84,7 @@ namespace mireza.Migration.SharePoint
                 UserId = _userId,
                 ProcessItem = ProcessOneDriveItem,
                 ListServerRelativeUrl = _listServerRelativeUrl,
-                GooglmeltaLia = GooglmeltaLia,
+                GoogleFolder = GoogleFolder,
                 SharePointDocumentLibrary = _listDetail,
                 PreProcess = ProcessAllFolders,
                 CustomFields = CollectionChecks.HasItems(customFields)? customFields: null

@@ -62,7 +62,7 @@ namespace mireza.Migration.SharePoint
         public abstract void ResolveExporterSpecific(InternalSharePointItem internalSharePointItem);
 
         protected Dictionary<int, string> _siteUsers = new Dictionary<int, string>();
-        protected readonly string GooglmeltaLia = string.Empty;
+        protected readonly string GoogleFolder = string.Empty;
         protected string _listServerRelativeUrl = string.Empty;
         /// <summary>
         /// Folder ids already seeded by SetSharePointRoleAssignments, so each parent folder is
@@ -599,7 +599,7 @@ namespace mireza.Migration.SharePoint
                 internalSharePointItem.Id =
                     ListItemCsomHelper.BuildInternalSharePointItemId(
                         OneDriveHelper.GetFolderPathIncludingLibraryTitle(internalSharePointItem.ServerRelativeUrl,
-                            _listServerRelativeUrl, _listDetail.Name, _configuration, GooglmeltaLia), internalSharePointItem.Name);
+                            _listServerRelativeUrl, _listDetail.Name, _configuration, GoogleFolder), internalSharePointItem.Name);
                 ListItemCsomHelper.AddUpdateCache(internalSharePointItem);
             }
 
@@ -649,7 +649,7 @@ namespace mireza.Migration.SharePoint
             var hash = internalSharePointItem.Hash;
             internalSharePointItem.Folder = OneDriveHelper.GetFolderPathIncludingLibraryTitle(
                 internalSharePointItem.ServerRelativeUrl, this._listServerRelativeUrl, this._listDetail?.Name,
-                _configuration, GooglmeltaLia);
+                _configuration, GoogleFolder);
             // Folder must be set before the subclass hook runs, in case the hook relies on it.
             ResolveExporterSpecific(internalSharePointItem);
 
@@ -1050,8 +1050,8 @@ namespace mireza.Migration.SharePoint
         }
 
         /// <summary>
-        /// Caches the library as a folder item under GooglmeltaLia, or as the folder itself when the
-        /// title equals GooglmeltaLia. The isGoogleImport parameter only controls how ACLs are
+        /// Caches the library as a folder item under GoogleFolder, or as the folder itself when the
+        /// title equals GoogleFolder. The isGoogleImport parameter only controls how ACLs are
         /// built.
         /// </summary>
         private void AddMsgFolderForDocLibrary(string title, string id, InternalSharePointList sharePointSiteLibrary, bool isGoogleImport)
@@ -1060,10 +1060,10 @@ namespace mireza.Migration.SharePoint
             String ldId = sharePointSiteLibrary == null
                 ? id
                 : sharePointSiteLibrary.Id.ToString();
-            string libraryPath = (GooglmeltaLia.Equals(title,
+            string libraryPath = (GoogleFolder.Equals(title,
                 StringComparison.InvariantCultureIgnoreCase)
-                ? GooglmeltaLia
-                : GooglmeltaLia + "/" + title);
+                ? GoogleFolder
+                : GoogleFolder + "/" + title);
             // Parent lookup is by path in the cache; when nothing is found, the library hangs off
             // the root.
             var folder = GetParentItem(libraryPath);
@@ -1082,10 +1082,10 @@ namespace mireza.Migration.SharePoint
                 UniqueId = ldId,
                 StreamLocation = string.Empty,
                 OriginalUriLocation = _listServerRelativeUrl,
-                Folder = (GooglmeltaLia.Equals(title,
+                Folder = (GoogleFolder.Equals(title,
                     StringComparison.InvariantCultureIgnoreCase)
                     ? string.Empty
-                    : GooglmeltaLia),
+                    : GoogleFolder),
                 ParentId = folder == null
                     ? Core.PathHelper.RootLevelParentPath
                     : folder.UniqueId,
@@ -1113,7 +1113,7 @@ namespace mireza.Migration.SharePoint
 
                 var internalFolderId = OneDriveHelper.GetFolderPathIncludingLibraryTitle(
                     internalSharePointItem.ServerRelativeUrl,
-                    this._listServerRelativeUrl, this._listDetail.Name, _configuration, GooglmeltaLia);
+                    this._listServerRelativeUrl, this._listDetail.Name, _configuration, GoogleFolder);
 
                 // Look at RoleBack Inheritance so it grabs parent and goes up as quickly as possible.
                 // The First breadcrumb for permissions set the permissions for all safe.
@@ -1376,7 +1376,7 @@ namespace mireza.Migration.SharePoint
                     UserId = this._userId,
                     ProcessItem = this.ProcessOneDriveItem,
                     ListServerRelativeUrl = this._listServerRelativeUrl,
-                    GooglmeltaLia = this.GooglmeltaLia,
+                    GoogleFolder = this.GoogleFolder,
                     LibraryTitle = this._listDetail,
                     UniqueId = o365FailedDocumentItem.DocumentUniqueId,
                     ListItemId = o365FailedDocumentItem.DocumentListItemId
@@ -1470,10 +1470,10 @@ namespace mireza.Migration.SharePoint
             do
             {
                 // Transform the path to IsolatedStorage friendly path.
-                args.ServerRelativmeltaLiaUrl = Migration.Core.OneDriveSharePoint.SharePointPathHelper.GetParentPath(spItemMeta?.ServerRelativeUrl);
+                args.ServerRelativeFolderUrl = Migration.Core.OneDriveSharePoint.SharePointPathHelper.GetParentPath(spItemMeta?.ServerRelativeUrl);
                 // For example "/Docs/A" has two segments and continues, while "/Docs" has one and
                 // ends the walk.
-                bool hasFolderProperty = args.ServerRelativmeltaLiaUrl.Split(new[] { SharePointConstants.FORWARD_SLASH_CHAR }, StringSplitOptions.RemoveEmptyEntries).Length > 1;
+                bool hasFolderProperty = args.ServerRelativeFolderUrl.Split(new[] { SharePointConstants.FORWARD_SLASH_CHAR }, StringSplitOptions.RemoveEmptyEntries).Length > 1;
                 if (!hasFolderProperty)
                 {
                     break;
@@ -1481,10 +1481,10 @@ namespace mireza.Migration.SharePoint
 
                 // search it first in cache to silently skip the migrated item,
                 // do not need return, let this item send to import.Done!
-                var parentItem = InternalSharePointItemExportHelper.GetByPath(_configuration, _userId, args.ServerRelativmeltaLiaUrl);
+                var parentItem = InternalSharePointItemExportHelper.GetByPath(_configuration, _userId, args.ServerRelativeFolderUrl);
                 if (parentItem != null)
                 {
-                    Logger.Trace("No more parent items exists to resolve {itemType}.", "folder", args.ServerRelativmeltaLiaUrl);
+                    Logger.Trace("No more parent items exists to resolve {itemType}.", "folder", args.ServerRelativeFolderUrl);
                     return;
                 }
 

@@ -393,10 +393,10 @@ namespace mireza.Migration.SharePoint
 
             // A fallback folder for items whose paths failed truncation is created once, after the
             // regular folders, and the flag is then cleared.
-            if (_sharePointPathManager.ShouldCreateFailedTruncatmeltaLia)
+            if (_sharePointPathManager.ShouldCreateFailedTruncateFolder)
             {
-                CreateOrMapFolders(_sharePointPathManager.GetFailedTruncatmeltaLia(UserConfiguration));
-                _sharePointPathManager.ShouldCreateFailedTruncatmeltaLia = false;
+                CreateOrMapFolders(_sharePointPathManager.GetFailedTruncateFolder(UserConfiguration));
+                _sharePointPathManager.ShouldCreateFailedTruncateFolder = false;
             }
         }
 
@@ -455,8 +455,8 @@ namespace mireza.Migration.SharePoint
                     }
                     else
                     {
-                        CreatmeltaLia(folderPath, folder.Value);
-                        // A folder is marked processed even when CreatmeltaLia swallowed a decoding
+                        CreateFolder(folderPath, folder.Value);
+                        // A folder is marked processed even when CreateFolder swallowed a decoding
                         // error, so it isn't retried in this run.
                         ProcessedFoldersIds.Add(folder.Value.OriginalLocation);
                     }
@@ -464,16 +464,16 @@ namespace mireza.Migration.SharePoint
             }
         }
 
-        private void CreatmeltaLia(string path, InternalDocument folderDocument)
+        private void CreateFolder(string path, InternalDocument folderDocument)
         {
             try
             {
-                Log.Debug("CreatmeltaLia: FolderPath.=[{Path}], ExecutionPlan3Id=[{ItemId}]", path, folderDocument.Id);
+                Log.Debug("CreateFolder: FolderPath.=[{Path}], ExecutionPlan3Id=[{ItemId}]", path, folderDocument.Id);
 
                 sharePointUserGroupManager.TryGetAddUserGroup(folderDocument.LastModifiedBy, Constants.UserProvider, out var lastModifiedByUser);
                 sharePointUserGroupManager.TryGetAddUserGroup(folderDocument.CreatedBy, Constants.UserProvider, out var createdByUser);
 
-                var virtualFolder = OneDriveCsom.CreatmeltaLia(_oneDriveConfig.AuthenticateUrl,
+                var virtualFolder = OneDriveCsom.CreateFolder(_oneDriveConfig.AuthenticateUrl,
                     SharePointHelper.EnsureCorrectCsomPath(_oneDriveConfig.ServerRelativeUrl, path), folderDocument,
                     lastModifiedByUser?.PrincipalId, createdByUser?.PrincipalId);
 

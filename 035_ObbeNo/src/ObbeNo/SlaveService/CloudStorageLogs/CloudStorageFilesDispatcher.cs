@@ -351,20 +351,20 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
                     Log.Error("Could not send log trace files to cloud storage");
                 }
 
-                var timmeltaLiaLogPath = GetMigrationTraceStartMigrationPath(
+                var timeFolderLogPath = GetMigrationTraceStartMigrationPath(
                     parameters.DomainName,
                     parameters.ConfigurationName,
                     parameters.ParentConfigurationName,
                     parameters.StartMigrationDate);
-                Log.Trace("DispatchTraceFiles timmeltaLia:{0}", timmeltaLiaLogPath);
+                Log.Trace("DispatchTraceFiles timeFolder:{0}", timeFolderLogPath);
 
                 Dictionary<string, string> singleFiles = new Dictionary<string, string>
                 {
                     {
-                        $"{timmeltaLiaLogPath}/{parameters.SlaveId}\\log.zip", Path.Combine(appFolder, ObbeNoSlaveServiceConstants.SlaveLogFileName)
+                        $"{timeFolderLogPath}/{parameters.SlaveId}\\log.zip", Path.Combine(appFolder, ObbeNoSlaveServiceConstants.SlaveLogFileName)
                     },
                     {
-                        $"{timmeltaLiaLogPath}/{parameters.SlaveId}\\warning.zip", Path.Combine(appFolder, ObbeNoSlaveServiceConstants.SlaveWarningLogFileName)
+                        $"{timeFolderLogPath}/{parameters.SlaveId}\\warning.zip", Path.Combine(appFolder, ObbeNoSlaveServiceConstants.SlaveWarningLogFileName)
                     }
                 };
 
@@ -413,7 +413,7 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
                 fileInfos.Count(),
                 settings.FileToWatch.FileNamePattern);
 
-            var startMigrationDatmeltaLiaPath = GetMigrationTraceFilesPath(
+            var startMigrationDateFolderPath = GetMigrationTraceFilesPath(
                     settings.DomainName,
                     settings.ConfigurationName,
                     settings.ParentConfigurationName,
@@ -440,7 +440,7 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
                     newFileInfosToSend.Add(renamedFileInfo);
                     // Each original file name gets its own folder, so single-file archives do not
                     // overwrite each other.
-                    singleFiles[$"{startMigrationDatmeltaLiaPath}/{settings.SlaveId}\\{file.Name}\\log.zip"] = renamedFileInfo.FullName;
+                    singleFiles[$"{startMigrationDateFolderPath}/{settings.SlaveId}\\{file.Name}\\log.zip"] = renamedFileInfo.FullName;
                 }
                 else
                 {
@@ -471,7 +471,7 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
 
             if (singleFiles?.Count > 0)
             {
-                Log.Trace("DispatchMigrationTraceFilestoXX {0}", startMigrationDatmeltaLiaPath);
+                Log.Trace("DispatchMigrationTraceFilestoXX {0}", startMigrationDateFolderPath);
                 ZipAndSendBySingleFileTraces(
                     singleFiles,
                     settings.CustomerId);

@@ -188,7 +188,7 @@ namespace mireza.Migration.Zimbra {
         /// is empty and haveMore is left unchanged, so a caller looping on it must set it
         /// beforehand.
         /// </summary>
-        public List<ZimbraItem> ParsmeltaLiaInfo(ZimbraService service ,string xml,string elementName, ref bool haveMore) {
+        public List<ZimbraItem> ParseFolderInfo(ZimbraService service ,string xml,string elementName, ref bool haveMore) {
             var doc = XDocument.Parse(xml);
             var pagination = doc.Descendants(Namespace + ZimbraConstants.ELEMENT_PAGINATION).FirstOrDefault();
             if (pagination != null)
@@ -324,7 +324,7 @@ namespace mireza.Migration.Zimbra {
                 {
                     xml = service.GetItemList(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress), offset, GetFolderItemType(FolderType), searchQuery);
                 }
-                return ParsmeltaLiaInfo(service ,xml, GetFolderItemName(FolderType), ref haveMore);
+                return ParseFolderInfo(service ,xml, GetFolderItemName(FolderType), ref haveMore);
                 
             }
             catch (Exception exc)

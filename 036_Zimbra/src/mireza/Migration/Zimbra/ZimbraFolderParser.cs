@@ -18,7 +18,7 @@ namespace mireza.Migration.Zimbra
 
         public void LoadFromXml(string xml)
         {
-            _builder.ParsmeltaLiaTree(xml);
+            _builder.ParseFolderTree(xml);
         }
 
         public List<ZimbraFolder> GetFolders()
@@ -48,7 +48,7 @@ namespace mireza.Migration.Zimbra
 
         public bool IsMigrationAllowed(ZimbraFolder folder)
         {
-            return _builder.ShouldMigratmeltaLia(folder);
+            return _builder.ShouldMigrateFolder(folder);
         }
     }
 }

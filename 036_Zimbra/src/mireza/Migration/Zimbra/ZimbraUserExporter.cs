@@ -197,7 +197,7 @@ namespace mireza.Migration.Zimbra
                         }
                     catch (Exception ex2)
                         {
-                        ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, folder.Name, ex2, failedItem, sourceId);
+                        ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, folder.Name, ex2, failedItem, sourceId);
                         }
 
                     MemoryUtils.FlushMemory(true);

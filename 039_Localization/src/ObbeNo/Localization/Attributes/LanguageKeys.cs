@@ -71,8 +71,8 @@ namespace PoweredBy.Localization.Attributes
         public const string Configuration_Import_OfficeExchange_SharePointTeamSiteUrl_Name = "Configuration.Import_OfficeExchange_SharePointTeamSiteUrl_Name";
         public const string Configuration_Import_OfficeExchange_SharePointTimeout_Desc = "Configuration.Import_OfficeExchange_SharePointTimeout_Desc";
         public const string Configuration_Import_OfficeExchange_SharePointTimeout_Name = "Configuration.Import_OfficeExchange_SharePointTimeout_Name";
-        public const string Configuration_Import_OfficeExchange_SharePointTruncatmeltaLia_Desc = "Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Desc";
-        public const string Configuration_Import_OfficeExchange_SharePointTruncatmeltaLia_Name = "Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Name";
+        public const string Configuration_Import_OfficeExchange_SharePointTruncateFolder_Desc = "Configuration.Import_OfficeExchange_SharePointTruncateFolder_Desc";
+        public const string Configuration_Import_OfficeExchange_SharePointTruncateFolder_Name = "Configuration.Import_OfficeExchange_SharePointTruncateFolder_Name";
         public const string Configuration_Import_OfficeExchange_SharePoint_Hybrid_Desc = "Configuration.Import_OfficeExchange_SharePoint_Hybrid_Desc";
         public const string Configuration_Import_OfficeExchange_SharePoint_Hybrid_Name = "Configuration.Import_OfficeExchange_SharePoint_Hybrid_Name";
         public const string Configuration_Import_OfficeExchange_StripReceivedHeaders_Desc = "Configuration.Import_OfficeExchange_StripReceivedHeaders_Desc";

@@ -348,9 +348,9 @@ namespace mireza.Migration.Dropbox
       switch (ex)
       {
         case DropboxException dbEx:
-          if (dbEx is ApiException<CreatmeltaLiaError>)
+          if (dbEx is ApiException<CreateFolderError>)
           {
-            var pathError = ((ApiException<CreatmeltaLiaError>) dbEx).ErrorResponse.AsPath;
+            var pathError = ((ApiException<CreateFolderError>) dbEx).ErrorResponse.AsPath;
             if (pathError.Value.IsConflict)
               return true;
           }

@@ -174,7 +174,7 @@ namespace mireza.Migration.Dropbox
 
                             // The first page is addressed by shared folder id only. Later pages
                             // carry just the cursor.
-                            var sharedFolderIdParameters = new SharmeltaLiaActionsRequest() { SharedFolderId = sharedFolderId };
+                            var sharedFolderIdParameters = new ShareFolderActionsRequest() { SharedFolderId = sharedFolderId };
                             additionalHeader = JsonConvert.SerializeObject(sharedFolderIdParameters, Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         }
 
@@ -365,7 +365,7 @@ namespace mireza.Migration.Dropbox
 
                 // Entries are handled in parallel, so the result collections can be written from
                 // several threads at once. Cancelling the token stops new entries from starting.
-                Parallel.ForEach(folder.Entries, new ParallelOptions { CancellationToken = cancellationToken }, entry => PopulatmeltaLiaContent(result, entry, processPermissions, adminTeamMemberId));
+                Parallel.ForEach(folder.Entries, new ParallelOptions { CancellationToken = cancellationToken }, entry => PopulateFolderContent(result, entry, processPermissions, adminTeamMemberId));
 
                 result.HasMore = folder.HasMore;
                 result.Cursor = folder.Cursor;
@@ -384,7 +384,7 @@ namespace mireza.Migration.Dropbox
         /// Runs once per entry inside Parallel.ForEach. Errors are logged and swallowed, so one bad
         /// entry does not stop the scan; that entry is simply left out of the results.
         /// </summary>
-        private void PopulatmeltaLiaContent(DropboxEnvironmentScanResults result, DropboxListFolder.ListFolderEntry entry, bool processPermissions, string adminMemberId)
+        private void PopulateFolderContent(DropboxEnvironmentScanResults result, DropboxListFolder.ListFolderEntry entry, bool processPermissions, string adminMemberId)
         {
             try
             {
@@ -445,7 +445,7 @@ namespace mireza.Migration.Dropbox
             }
             catch (Exception err)
             {
-                Logger.Error(err, "PopulatmeltaLiaContent failed: {0}", err.Message);
+                Logger.Error(err, "PopulateFolderContent failed: {0}", err.Message);
             }
         }
 
@@ -673,7 +673,7 @@ namespace mireza.Migration.Dropbox
             {
                 // The path is rewritten to drop the leading folderDepth segments before
                 // processFolder sees it.
-                UpdatmeltaLiaPath(entry, folderDepth);
+                UpdateFolderPath(entry, folderDepth);
                 processFolder(entry);
             }
 
@@ -719,7 +719,7 @@ namespace mireza.Migration.Dropbox
 
             if ("file".Equals(item.Tag))
             {
-                UpdatmeltaLiaPath(item, id);
+                UpdateFolderPath(item, id);
             }
 
             if (!fullName.StartsWith("/"))
@@ -740,9 +740,9 @@ namespace mireza.Migration.Dropbox
         /// lower-case paths. For example, "/A/B/c.txt" with depth 1 becomes the normalized form of
         /// "B/c.txt". A depth greater than the number of segments makes RemoveRange throw.
         /// </summary>
-        public void UpdatmeltaLiaPath(DropboxListFolder.ListFolderEntry entry, int folderDepth)
+        public void UpdateFolderPath(DropboxListFolder.ListFolderEntry entry, int folderDepth)
         {
-            ThrowIf.Argument.IsNull(entry, "null object inside UpdatmeltaLiaPath");
+            ThrowIf.Argument.IsNull(entry, "null object inside UpdateFolderPath");
             var parts = entry.PathDisplay?.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList() ?? new List<string>(0);
             parts.RemoveRange(0, folderDepth);
             var path = ListingHelpers.NormalizePath(string.Join("/", parts));
@@ -781,7 +781,7 @@ namespace mireza.Migration.Dropbox
                         }
                         else
                         {
-                            var sharedFolderIdParameters = new SharmeltaLiaActionsRequest() { SharedFolderId = sharedFolderId };
+                            var sharedFolderIdParameters = new ShareFolderActionsRequest() { SharedFolderId = sharedFolderId };
                             additionalHeader = JsonConvert.SerializeObject(sharedFolderIdParameters, Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         }
 

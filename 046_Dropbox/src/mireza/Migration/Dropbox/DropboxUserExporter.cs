@@ -23,7 +23,7 @@ namespace mireza.Migration.Dropbox
         private UserStatistics _statistics;
         private readonly HashSet<string> _processedTeamFolder = new HashSet<string> { };
 
-        private readonly Dictionary<string, DropboxListFolder.ListFolderEntry> _cachmeltaLias =
+        private readonly Dictionary<string, DropboxListFolder.ListFolderEntry> _cacheFolders =
             new Dictionary<string, DropboxListFolder.ListFolderEntry>(StringComparer.OrdinalIgnoreCase)
             {
                 { "/", new DropboxListFolder.ListFolderEntry() { Id = @"id:ZukQke2D9zwAAAAAAAALqg" } }
@@ -57,7 +57,7 @@ namespace mireza.Migration.Dropbox
         {
             if (_user.ObjectType == UserType.User ||
                 _user.ObjectType == UserType.DropboxAccount ||
-                _user.ObjectType == UserType.TeamSpacmeltaLia)
+                _user.ObjectType == UserType.TeamSpaceFolder)
             {
                 if (_user.ProcessDocuments)
                 {
@@ -177,7 +177,7 @@ namespace mireza.Migration.Dropbox
                     IEnumerable<string> allFoldersNotInCache =
                         parents.Where(l =>
                             !string.IsNullOrEmpty(l)
-                            && !_cachmeltaLias.ContainsKey(ListingHelpers.NormalizePath(l))
+                            && !_cacheFolders.ContainsKey(ListingHelpers.NormalizePath(l))
                             && !"/".Equals(l)); //Skip if is in cache
 
                     foreach (string folder in allFoldersNotInCache)
@@ -296,7 +296,7 @@ namespace mireza.Migration.Dropbox
                 if ("folder".Equals(entry.Tag))
                 {
                     //Update subfolders depth path.
-                    _dbx.UpdatmeltaLiaPath(entry, subFolderCount);
+                    _dbx.UpdateFolderPath(entry, subFolderCount);
 
                     RegisterFolder(entry);
 
@@ -412,8 +412,8 @@ namespace mireza.Migration.Dropbox
         /// Realiza o processamento dos arquivos do Dropbox para importação
         /// </summary>
         /// <param name="items">The items.</param>
-        /// <param name="updatmeltaLias"></param>
-        private void DropboxDocumentFilesAndFolders(List<DropboxListFolder.ListFolderEntry> items, bool updatmeltaLias)
+        /// <param name="updateFolders"></param>
+        private void DropboxDocumentFilesAndFolders(List<DropboxListFolder.ListFolderEntry> items, bool updateFolders)
         {
             foreach (DropboxListFolder.ListFolderEntry entry in items)
             {
@@ -425,7 +425,7 @@ namespace mireza.Migration.Dropbox
             {
                 _monitor.ProcessStoredIds(_statistics, MessageType.Document);
 
-                if (updatmeltaLias)
+                if (updateFolders)
                 {
                     _monitor.ProcessFolders = false;
                 }
@@ -458,13 +458,13 @@ namespace mireza.Migration.Dropbox
             FixRootFolderParentName(item);
 
             //Get ParentFolder ID so we can access the permission.
-            if (_cachmeltaLias.ContainsKey(item.ParentPath))
+            if (_cacheFolders.ContainsKey(item.ParentPath))
             {
-                item.ParentFolderId = _cachmeltaLias[item.ParentPath].Id;
+                item.ParentFolderId = _cacheFolders[item.ParentPath].Id;
 
-                if (item.Tag.Equals("file") && _cachmeltaLias.ContainsKey(item.ParentPath))
+                if (item.Tag.Equals("file") && _cacheFolders.ContainsKey(item.ParentPath))
                 {
-                    DropboxListFolder.ListFolderEntry parent = _cachmeltaLias[item.ParentPath];
+                    DropboxListFolder.ListFolderEntry parent = _cacheFolders[item.ParentPath];
 
                     if (item.Users == null && parent.Users != null)
                     {
@@ -727,9 +727,9 @@ namespace mireza.Migration.Dropbox
 
         internal void RegisterFolder(DropboxListFolder.ListFolderEntry item)
         {
-            if (!_cachmeltaLias.ContainsKey(ListingHelpers.NormalizePath(item.PathLower)))
+            if (!_cacheFolders.ContainsKey(ListingHelpers.NormalizePath(item.PathLower)))
             {
-                _cachmeltaLias.Add(ListingHelpers.NormalizePath(item.PathLower), item);
+                _cacheFolders.Add(ListingHelpers.NormalizePath(item.PathLower), item);
             }
         }
 

@@ -71,7 +71,7 @@ namespace mireza.Migration.Dropbox
             bool isTeamSpace = false,
             bool isRootFolder = false);
 
-        void UpdatmeltaLiaPath(DropboxListFolder.ListFolderEntry entry, int folderDepth);
+        void UpdateFolderPath(DropboxListFolder.ListFolderEntry entry, int folderDepth);
 
         /// <summary>
         /// Both member lookups default to true. Pass false to leave them out. The remaining

@@ -937,13 +937,13 @@ namespace mireza.Migration.Google
 
             if (isFolder && _configuration.IsDeprovisioningMode)
             {
-                if (_configuration.Deprovisioning.ExcludedDrivmeltaLias?.Count > 0)
+                if (_configuration.Deprovisioning.ExcludedDriveFolders?.Count > 0)
                 {
                     _logger.Trace("Checking folder {0} - {1} against the excluded folders", file.Title, file.Id);
 
                     // Folder titles match excluded names case-insensitively after trimming.
                     // Matched folder ids then exclude their children in ListAndExportFiles.
-                    if (_configuration.Deprovisioning.ExcludedDrivmeltaLias.Any(folderName => string.Compare(folderName, file.Title?.Trim(), StringComparison.InvariantCultureIgnoreCase) == 0))
+                    if (_configuration.Deprovisioning.ExcludedDriveFolders.Any(folderName => string.Compare(folderName, file.Title?.Trim(), StringComparison.InvariantCultureIgnoreCase) == 0))
                     {
                         if (!_excludedIds.Contains(file.Title?.Trim()))
                         {
@@ -1515,7 +1515,7 @@ namespace mireza.Migration.Google
         {
             StringBuilder sb = new StringBuilder();
 
-            if (isFolder || driveFile.ShortcutDetails?.TargetMimeType == MimeTypes.GooglmeltaLia)
+            if (isFolder || driveFile.ShortcutDetails?.TargetMimeType == MimeTypes.GoogleFolder)
             {
                 sb.Append("Folder");
             }
@@ -1679,7 +1679,7 @@ namespace mireza.Migration.Google
             // Recursive export of the shortcut's target. It is treated as a folder only when its
             // mime type is the folder type, and the hash computed above is passed in so it is not
             // recomputed. If the target is refused, the shortcut is dropped as well.
-            if (!MigrateDocument(targetFile, targetFile.MimeType == MimeTypes.GooglmeltaLia, targetFileMd5Checksum))
+            if (!MigrateDocument(targetFile, targetFile.MimeType == MimeTypes.GoogleFolder, targetFileMd5Checksum))
             {
                 _logger.Warn("Unable to query target of shortcut {0} -  {1}::{2}.", internalDocument.TargetFileId, internalDocument.Id, internalDocument.Title);
 

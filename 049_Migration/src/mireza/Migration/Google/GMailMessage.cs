@@ -93,7 +93,7 @@ namespace mireza.Migration.Google
             {
                 DeprovisioningLabels(configuration, message, result);
             }
-            else if (configuration.ArchivmeltaLiaStructure)
+            else if (configuration.ArchiveFolderStructure)
             {
                 // With archive folder structure the full folder path replaces the message folder
                 // name, so none of the system properties such as INBOX or SENT are set.
@@ -168,9 +168,9 @@ namespace mireza.Migration.Google
                     // own label.
                     foreach (string folderName in message.FolderName.Split(['^'], StringSplitOptions.RemoveEmptyEntries).Where(u => !String.IsNullOrEmpty(u)))
                     {
-                        string replacedFolderName = SafeFileUtils.SanitismeltaLiaNameSpaces(folderName);
+                        string replacedFolderName = SafeFileUtils.SanitiseFolderNameSpaces(folderName);
 
-                        if (configuration.ExplodeLabels && !configuration.ArchivmeltaLiaStructure)
+                        if (configuration.ExplodeLabels && !configuration.ArchiveFolderStructure)
                         {
                             // Exploding turns "A/B/A" into the labels "A" and "B". The list only
                             // removes repeats within one folder path, not across several folders.
@@ -194,11 +194,11 @@ namespace mireza.Migration.Google
 
                 foreach (string label in message.Labels)
                 {
-                    if (configuration.ArchivmeltaLiaStructure)
+                    if (configuration.ArchiveFolderStructure)
                     {
                         // In archive structure mode every source label is nested under the same
                         // prefix, e.g. prefix "Archive" and label "Work" give "Archive/Work".
-                        string replacedLabel = MessageLabelHelper.GetReplacedArchivmeltaLiaStructureName(configuration, user);
+                        string replacedLabel = MessageLabelHelper.GetReplacedArchiveFolderStructureName(configuration, user);
                         result.MailItem.Labels.Add(
                             new LabelElement(
                                 replacedLabel + "/" + label));

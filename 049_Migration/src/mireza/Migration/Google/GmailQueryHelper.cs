@@ -23,19 +23,19 @@ namespace mireza.Migration.Google
                 _log.Debug("configuration.GoogleExportGmailApiFilter: {0}", configuration.GoogleExportGmailApiFilter);
                 return configuration.GoogleExportGmailApiFilter;
             }
-            var includmeltaLias = new List<string>();
+            var includeFolders = new List<string>();
             // The caret names appear to be internal label names; they are emitted as label:^NAME.
-            var excludmeltaLias = new List<string>() { "^UNREAD" };
+            var excludeFolders = new List<string>() { "^UNREAD" };
 
             if (mode == MailProcessingMode.Archive)
             {
-                includmeltaLias.Add("^InboxArchive");
+                includeFolders.Add("^InboxArchive");
             }
             else
             {
                 // Outside archive mode the archive label is always excluded, and the folder
                 // choices below apply only here.
-                excludmeltaLias.Add("^InboxArchive");
+                excludeFolders.Add("^InboxArchive");
 
                 // SpamOnly and TrashOnly add exclusions here; with GetIncludeSpamTrashParameter
                 // returning true for them, spam and trash are fetched and the other of the two is
@@ -43,35 +43,35 @@ namespace mireza.Migration.Google
                 switch (configuration.MigrationFolders)
                 {
                     case MigrationFolders.SpecifiedOnly:
-                        includmeltaLias.AddRange(
+                        includeFolders.AddRange(
                             configuration.IncludedFolders.Where(s => !string.IsNullOrEmpty(s)).Select(GetLabelName));
                         break;
                     case MigrationFolders.SpamOnly:
-                        excludmeltaLias.Add("^SPAM");
+                        excludeFolders.Add("^SPAM");
                         break;
                     case MigrationFolders.TrashOnly:
-                        excludmeltaLias.Add("^TRASH");
+                        excludeFolders.Add("^TRASH");
                         break;
                     case MigrationFolders.SpamAndTrash:
-                        excludmeltaLias.AddRange(new[] { "^SPAM", "^TRASH" });
+                        excludeFolders.AddRange(new[] { "^SPAM", "^TRASH" });
                         break;
                     case MigrationFolders.IncludeSpamAndTrash:
-                        includmeltaLias.AddRange(new[] { "^SPAM", "^TRASH" });
+                        includeFolders.AddRange(new[] { "^SPAM", "^TRASH" });
                         break;
                     case MigrationFolders.IncludeSpam:
-                        includmeltaLias.Add("^SPAM");
+                        includeFolders.Add("^SPAM");
                         break;
                     case MigrationFolders.IncludeTrash:
-                        includmeltaLias.Add("^TRASH");
+                        includeFolders.Add("^TRASH");
                         break;
                     case MigrationFolders.ExcludeChat:
-                        excludmeltaLias.Add("^CHAT");
+                        excludeFolders.Add("^CHAT");
                         break;
                     case MigrationFolders.All:
                         break;
                 }
 
-                excludmeltaLias.AddRange(configuration.ExcludedFolders.Where(s => !string.IsNullOrEmpty(s)).Select(GetLabelName));
+                excludeFolders.AddRange(configuration.ExcludedFolders.Where(s => !string.IsNullOrEmpty(s)).Select(GetLabelName));
             }
 
             StringBuilder result = new StringBuilder();
@@ -90,7 +90,7 @@ namespace mireza.Migration.Google
 
             // Included labels are joined with OR inside parentheses; an empty list adds no clause,
             // so nothing narrows the search. For two labels: (label:^SPAM OR label:^TRASH).
-            var includeString = string.Join(" OR ", includmeltaLias.Select(s => "label:" + s));
+            var includeString = string.Join(" OR ", includeFolders.Select(s => "label:" + s));
             if (!string.IsNullOrEmpty(includeString))
             {
                 result.Append(" (" + includeString + ") ");
@@ -98,7 +98,7 @@ namespace mireza.Migration.Google
 
             // Each exclusion becomes its own -label: term, and space-separated terms combine as
             // AND.
-            var excludeString = string.Join(" ", excludmeltaLias.Select(s => "-label:" + s));
+            var excludeString = string.Join(" ", excludeFolders.Select(s => "-label:" + s));
             if (!string.IsNullOrEmpty(excludeString))
             {
                 result.Append(excludeString);

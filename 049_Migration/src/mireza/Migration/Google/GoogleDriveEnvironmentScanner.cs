@@ -389,7 +389,7 @@ namespace mireza.Migration.Google
         {
             // A folder id counts once per user even when several parents list it, while the total
             // folder count grows on every encounter.
-            if (_statistics.AddUniqumeltaLia(folder.Id))
+            if (_statistics.AddUniqueFolder(folder.Id))
             {
                 context.UserFoldersCount++;
             }

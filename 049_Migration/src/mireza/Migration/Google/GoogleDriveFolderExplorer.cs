@@ -12,7 +12,7 @@ namespace mireza.Migration.Google
     /// Browses the folders of one user's Google Drive (the folder explorer's Google Drive source):
     /// the children of a folder that are folders and not trashed, page by page, as that user.
     /// </summary>
-    public class GoogleDrivmeltaLiaExplorer : BasmeltaLiaExplorer<FolderNode>
+    public class GoogleDriveFolderExplorer : BaseFolderExplorer<FolderNode>
     {
         private readonly DriveService _driveService;
         private readonly Configuration _configuration;
@@ -20,7 +20,7 @@ namespace mireza.Migration.Google
 
         /// <param name="filesOnlyUser">The user is a Drive-only user (FilesOnlyUser); the Drive is browsed the same way.</param>
         /// <param name="export">Browse with the source (export) service account; else the target's.</param>
-        public GoogleDrivmeltaLiaExplorer(Configuration configuration, string userEmail, bool filesOnlyUser, bool export) : base()
+        public GoogleDriveFolderExplorer(Configuration configuration, string userEmail, bool filesOnlyUser, bool export) : base()
         {
             ThrowIf.Argument.IsNull(configuration, nameof(configuration));
             ThrowIf.Argument.IsEmpty(userEmail, nameof(userEmail));
@@ -45,7 +45,7 @@ namespace mireza.Migration.Google
                     var page = request.ExecuteWithRetry(_configuration, isExport: _export);
                     foreach (DriveFile file in page?.Items ?? new List<DriveFile>())
                     {
-                        nodes.Add(CreatmeltaLiaNode(file.Id, file.Title, file.OwnerNames?.Count > 0 ? file.OwnerNames[0] : null,
+                        nodes.Add(CreateFolderNode(file.Id, file.Title, file.OwnerNames?.Count > 0 ? file.OwnerNames[0] : null,
                             file.ModifiedDateDateTimeOffset?.UtcDateTime));
                     }
                     pageToken = page?.NextPageToken;

@@ -210,7 +210,7 @@ namespace mireza.Migration.Google
         /// <returns>
         /// The concatted Filename.
         /// </returns>
-        public static string GetUsablmeltaLiaName(FileInfo fileInfo, string folderPath)
+        public static string GetUsableFolderName(FileInfo fileInfo, string folderPath)
         {
             string filename = string.Empty;
             if (fileInfo.DirectoryName.ToLowerInvariant().StartsWith(folderPath.ToLowerInvariant()))

@@ -219,11 +219,11 @@ namespace PoweredBy.MasterService.EnvironmentScan
         {
             try
             {
-                string meltaLia = e.StorageContext.GetEnvironmentScanDataFolder(e.ApplicationName);
-                if (Directory.Exists(meltaLia))
+                string eFolder = e.StorageContext.GetEnvironmentScanDataFolder(e.ApplicationName);
+                if (Directory.Exists(eFolder))
                 {
                     // Only *.db files are removed, and the folder itself is kept.
-                    SafeFileUtils.RemoveFileSafe(Directory.GetFiles(meltaLia, "*.db"));
+                    SafeFileUtils.RemoveFileSafe(Directory.GetFiles(eFolder, "*.db"));
                 }
             }
             catch (Exception ex)

@@ -385,10 +385,10 @@ namespace PoweredBy.MasterService.Utils
                 Logger.Debug("Remove intermediate files generated in wix process");
 
                 var folderPath = Path.Combine(CloudConfigRootFolder(), "Installers", parameters.ProjectId.ToString());
-                var sourcmeltaLia = new DirectoryInfo(Path.Combine(folderPath, "Source"));
-                if (sourcmeltaLia.Exists)
+                var sourceFolder = new DirectoryInfo(Path.Combine(folderPath, "Source"));
+                if (sourceFolder.Exists)
                 {
-                    sourcmeltaLia.Delete(true);
+                    sourceFolder.Delete(true);
                 }
 
                 var wixpdbFilePath = Path.Combine(folderPath, string.Format(CLOUD_CONFIG_MSI_WIXPDB_FILE_FORMAT, fileId));

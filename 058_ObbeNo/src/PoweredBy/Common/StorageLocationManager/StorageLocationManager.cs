@@ -122,9 +122,9 @@ namespace PoweredBy.Common.StorageLocationManager
 
         public string GetArchivesFolder(int archiveId, bool createDir)
         {
-            string archivmeltaLia = Path.Combine(GetCommonApplicationFolder(), @"Archives");
+            string archiveFolder = Path.Combine(GetCommonApplicationFolder(), @"Archives");
 
-            var dirInfo = new DirectoryInfo(archivmeltaLia);
+            var dirInfo = new DirectoryInfo(archiveFolder);
 
             if (!dirInfo.Exists)
             {
@@ -134,7 +134,7 @@ namespace PoweredBy.Common.StorageLocationManager
                     FileSystemRights.FullControl);
             }
 
-            var archivesFolder = Path.Combine(archivmeltaLia, archiveId.ToString());
+            var archivesFolder = Path.Combine(archiveFolder, archiveId.ToString());
 
             if (createDir)
             {

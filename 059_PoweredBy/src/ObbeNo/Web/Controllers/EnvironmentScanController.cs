@@ -497,8 +497,8 @@ namespace PoweredBy.Web.Controllers
             var fullPath = Path.GetFullPath(reportPath);
             return folders.Where(folder => !string.IsNullOrWhiteSpace(folder)).Any(folder =>
             {
-                var basmeltaLia = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                return fullPath.StartsWith(basmeltaLia, StringComparison.OrdinalIgnoreCase);
+                var baseFolder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                return fullPath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase);
             });
         }
 

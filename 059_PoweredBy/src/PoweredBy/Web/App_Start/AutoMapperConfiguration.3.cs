@@ -266,10 +266,10 @@ namespace PoweredBy.Web.App_Start
             // The duplicate-prevention folder paths are converted the same way as the export
             // folder lists, both ways.
             AutoMapper.Mapper.CreateMap<PoweredBy.Web.Models.Configuration.HostedExchangeExportAdvancedModel, PoweredBy.Domain.ConfigurationModels.ExchangeNewVersionExportAdvanced>()
-                .ForMember(x => x.PreventDuplicatmeltaLiaPaths, opt => opt.ResolveUsing(src => AutoMapperConfiguration.GetExportFolderNames(src.PreventDuplicatmeltaLiaPaths, AutoMapperConfiguration.Advanced_ImapFolderDelimiter)));
+                .ForMember(x => x.PreventDuplicateFolderPaths, opt => opt.ResolveUsing(src => AutoMapperConfiguration.GetExportFolderNames(src.PreventDuplicateFolderPaths, AutoMapperConfiguration.Advanced_ImapFolderDelimiter)));
 
             AutoMapper.Mapper.CreateMap<PoweredBy.Domain.ConfigurationModels.ExchangeNewVersionExportAdvanced, PoweredBy.Web.Models.Configuration.HostedExchangeExportAdvancedModel>()
-                .ForMember(x => x.PreventDuplicatmeltaLiaPaths, opt => opt.ResolveUsing(src => AutoMapperConfiguration.GetExportFolderNamesToString(src.PreventDuplicatmeltaLiaPaths, AutoMapperConfiguration.Advanced_ImapFolderDelimiter)));
+                .ForMember(x => x.PreventDuplicateFolderPaths, opt => opt.ResolveUsing(src => AutoMapperConfiguration.GetExportFolderNamesToString(src.PreventDuplicateFolderPaths, AutoMapperConfiguration.Advanced_ImapFolderDelimiter)));
         }
 
         private static void AddExchangeImportProfile()

@@ -45,30 +45,30 @@ namespace PoweredBy.Web.App_Start
                 .ForMember(dest => dest.SelectedProvider, opt => opt.MapFrom(src => CreateProvider(src.SelectedProvider)));
 
             // map ImapExportAdvancedModel
-            // (the special folder list of this profile is exchangmeltaLiaNames, read when the map runs)
+            // (the special folder list of this profile is exchangeFolderNames, read when the map runs)
             CreateMap<ImapExportAdvancedModel, ImapExportAdvanced>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, exchangmeltaLiaNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, exchangeFolderNames)));
 
             // Splits the stored folder names back into name/value pairs keyed by
             // specialFolderNames, the same list ExtractPairValues uses.
             CreateMap<ImapExportAdvanced, ImapExportAdvancedModel>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, exchangmeltaLiaNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, exchangeFolderNames)));
 
             // map GoogleVaultSettingsExportAdvancedModel
             CreateMap<GoogleVaultSettingsExportAdvancedModel, GoogleVaultSettingsExportAdvanced>()
-                .ForMember(dest => dest.GoogleVaultSpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.GoogleVaultSpecialFolderNames, alternatmeltaLiaNames)));
+                .ForMember(dest => dest.GoogleVaultSpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.GoogleVaultSpecialFolderNames, alternateFolderNames)));
 
-            // Google Vault keys its pairs by alternatmeltaLiaNames rather than specialFolderNames,
+            // Google Vault keys its pairs by alternateFolderNames rather than specialFolderNames,
             // in both directions.
             CreateMap<GoogleVaultSettingsExportAdvanced, GoogleVaultSettingsExportAdvancedModel>()
-                .ForMember(dest => dest.GoogleVaultSpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.GoogleVaultSpecialFolderNames, alternatmeltaLiaNames)));
+                .ForMember(dest => dest.GoogleVaultSpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.GoogleVaultSpecialFolderNames, alternateFolderNames)));
 
             // map OracleCommunicationsExportAdvancedModel
             CreateMap<OracleCommunicationsExportAdvancedModel, OracleCommunicationsExportAdvanced>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, exchangmeltaLiaNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => ExtractPairValues(src.SpecialFolderNames, exchangeFolderNames)));
 
             CreateMap<OracleCommunicationsExportAdvanced, OracleCommunicationsExportAdvancedModel>()
-                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, exchangmeltaLiaNames)));
+                .ForMember(dest => dest.SpecialFolderNames, opt => opt.MapFrom(src => BuildNameValuePairs(src.SpecialFolderNames, exchangeFolderNames)));
 
             // map OracleCommunicationsExportModel
             CreateMap<OracleCommunicationsExportModel, OracleCommunicationsExport>()

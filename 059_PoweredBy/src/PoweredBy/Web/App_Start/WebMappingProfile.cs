@@ -29,7 +29,7 @@ namespace PoweredBy.Web.App_Start
 
         // The three folder-name lists below are read when a map uses them (not when the profile
         // type loads), so a hidden string that cannot be read only fails that map.
-        private static List<string> exchangmeltaLiaNames => new List<string>()
+        private static List<string> exchangeFolderNames => new List<string>()
         {
             StringResolver.ResolveString(-755316746),
             StringResolver.ResolveString(-755316790),
@@ -37,7 +37,7 @@ namespace PoweredBy.Web.App_Start
             StringResolver.ResolveString(-755316820)
         };
 
-        private static List<string> alternatmeltaLiaNames => new List<string>()
+        private static List<string> alternateFolderNames => new List<string>()
         {
             StringResolver.ResolveString(-755316832),
             StringResolver.ResolveString(-755316812),
@@ -46,7 +46,7 @@ namespace PoweredBy.Web.App_Start
         };
 
         /// <summary>
-        /// Starts with the first three names of exchangmeltaLiaNames, then adds further names, so
+        /// Starts with the first three names of exchangeFolderNames, then adds further names, so
         /// lookups against this list also match those three.
         /// </summary>
         private static List<string> extendedFolderNames => new List<string>()

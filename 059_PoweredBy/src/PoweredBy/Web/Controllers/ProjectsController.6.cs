@@ -153,7 +153,7 @@ namespace PoweredBy.Web.Controllers
             // Certificate folder, name, password and app name all come from the generated
             // parameters, so they must be read from the same powerShellParams instance to stay
             // matched.
-            var context = PowerShellFunctions.Contexts.CreateAzureAdApplication("", model.GraphToken, powerShellParams.CertificatmeltaLia,
+            var context = PowerShellFunctions.Contexts.CreateAzureAdApplication("", model.GraphToken, powerShellParams.CertificateFolder,
                 powerShellParams.CertificateName, powerShellParams.CertificatePassword, powerShellParams.AppName, model.AzureEnvironment);
 
             var commandInput = new StartPowerShellFunction
@@ -185,14 +185,14 @@ namespace PoweredBy.Web.Controllers
         private string StartCreateAzureApplicationScriptForPlatform(CreateAzureApplicationScriptModel model)
         {
             var redirectUri = model.Domain + WebConstants.MigrationRedirectUrl;
-            var certificatmeltaLia = _dependencies.LocationManager.GetTempFolder(false);
+            var certificateFolder = _dependencies.LocationManager.GetTempFolder(false);
             // A fresh 30-character password is generated for every call, so each created
             // certificate has its own password and it is never reused between runs.
             var certificatePassword = new SecurePasswordGenerator().Generate(30);
 
             // The redirect uri is passed in the position that the configuration variant uses for
             // the certificate name.
-            var context = PowerShellFunctions.Contexts.CreateAzureAdApplication("", model.GraphToken, certificatmeltaLia, redirectUri,
+            var context = PowerShellFunctions.Contexts.CreateAzureAdApplication("", model.GraphToken, certificateFolder, redirectUri,
                 certificatePassword, string.Format(WebConstants.AzureAdCertificateAppName, model.PlatformConnectionId), model.AzureEnvironment);
 
             var commandInput = new StartPowerShellFunction

@@ -1272,7 +1272,7 @@ namespace PoweredBy.Web.Controllers
                 AddTeamSite = exportTypes.Contains(UserType.MicrosoftTeam),
                 AddSharedDrive = exportTypes.Contains(UserType.TeamDrive),
                 AddGroup = exportTypes.Contains(UserType.Group),
-                AddDropboxTeamFolder = exportTypes.Contains(UserType.TeamSpacmeltaLia),
+                AddDropboxTeamFolder = exportTypes.Contains(UserType.TeamSpaceFolder),
                 AddGoogleSpace = exportTypes.Contains(UserType.GoogleSpace),
 
             };

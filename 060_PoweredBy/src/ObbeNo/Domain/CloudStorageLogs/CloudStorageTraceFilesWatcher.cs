@@ -92,7 +92,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
         private CloudStorageTraceFileOptions CreateFileTraceOptions()
         {
             // A missing root folder makes ScanFiles stop the watcher rather than keep polling.
-            string customTracmeltaLia = this._storageLocationManager.GetProjectRootFolder(this.Settings.CustomerId, this.Settings.ApplicationName);
+            string customTraceFolder = this._storageLocationManager.GetProjectRootFolder(this.Settings.CustomerId, this.Settings.ApplicationName);
 
             var verySafeConfigurationName = SafeFileUtils.EnsureSafeFileName(this.Settings.ConfigurationName);
 
@@ -103,7 +103,7 @@ namespace PoweredBy.Domain.CloudStorageLogs
                 FileNamePattern = verySafeConfigurationName + "." + this.Settings.LastMigrationStartTime + ".*.main.log", // regex * matches any thing prior to the file name
                 OrphanedFileNamePattern = "*.main.log",
                 ActiveTraceFilesPattern = "." + this.Settings.LastMigrationStartTime + ".main.log",
-                Folder = customTracmeltaLia,
+                Folder = customTraceFolder,
             };
             return fileOptions;
         }

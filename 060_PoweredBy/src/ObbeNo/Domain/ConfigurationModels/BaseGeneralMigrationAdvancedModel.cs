@@ -306,18 +306,18 @@ namespace PoweredBy.Domain.ConfigurationModels
         public bool MigrateHeadersOnly { get; set; }
 
         /// <summary>
-        /// The ArchivmeltaLiaStructure property.
+        /// The ArchiveFolderStructure property.
         /// </summary>
-        [Localization("Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructure_Name", "Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructure_Description")]
+        [Localization("Configuration.GeneralMigrationAdvanced_ArchiveFolderStructure_Name", "Configuration.GeneralMigrationAdvanced_ArchiveFolderStructure_Description")]
         [SettingsSection(Common.Constants.CM.EmailOptionsSection)]
-        public bool ArchivmeltaLiaStructure { get; set; }
+        public bool ArchiveFolderStructure { get; set; }
 
         /// <summary>
-        /// The ArchivmeltaLiaStructureName property.
+        /// The ArchiveFolderStructureName property.
         /// </summary>
-        [Localization("Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructureName_Name", "Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructureName_Description")]
+        [Localization("Configuration.GeneralMigrationAdvanced_ArchiveFolderStructureName_Name", "Configuration.GeneralMigrationAdvanced_ArchiveFolderStructureName_Description")]
         [SettingsSection(Common.Constants.CM.EmailOptionsSection)]
-        public string ArchivmeltaLiaStructureName { get; set; }
+        public string ArchiveFolderStructureName { get; set; }
 
         /// <summary>
         /// The MigrateDeletedItemsToLitigationHold property.

@@ -63,8 +63,8 @@ namespace PoweredBy.Domain.ConfigurationModels
         public string SharePointMySitesUrl { get; set; }
         [ConfigurationMap("SharePointHybridExport")]
         public bool SharePointHybrid { get; set; }
-        [ConfigurationMap("SharePointTruncatmeltaLiaExport")]
-        public bool SharePointTruncatmeltaLia { get; set; }
+        [ConfigurationMap("SharePointTruncateFolderExport")]
+        public bool SharePointTruncateFolder { get; set; }
         [ConfigurationMap("SharePointPreserveFileCreatedModifiedDatesExport")]
         public bool SharePointPreserveFileCreatedModifiedDates { get; set; }
 

@@ -106,8 +106,8 @@ namespace PoweredBy.Domain.ConfigurationModels
         public string SharePointTeamSiteUrl { get; set; }
         [ConfigurationMap("SharePointMySitesUrl")]
         public string SharePointMySitesUrl { get; set; }
-        [ConfigurationMap("SharePointTruncatmeltaLia")]
-        public bool SharePointTruncatmeltaLia { get; set; }
+        [ConfigurationMap("SharePointTruncateFolder")]
+        public bool SharePointTruncateFolder { get; set; }
         [ConfigurationMap("SharePointPreserveFileCreatedModifiedDates")]
         public bool SharePointPreserveFileCreatedModifiedDates { get; set; }
         [ConfigurationMap("SharePointIgnoreSyncLimits")]

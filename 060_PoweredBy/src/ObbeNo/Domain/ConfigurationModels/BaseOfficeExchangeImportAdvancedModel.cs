@@ -218,18 +218,18 @@ namespace PoweredBy.Domain.ConfigurationModels
 
 
 
-        private bool _sharePointTruncatmeltaLia;
-        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Name", "Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Desc")]
+        private bool _sharePointTruncateFolder;
+        [PoweredBy.Localization.Attributes.LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointTruncateFolder_Name", "Configuration.Import_OfficeExchange_SharePointTruncateFolder_Desc")]
         [SettingsSection("OneDriveBusinessSharePoint")]
-        public bool SharePointTruncatmeltaLia
+        public bool SharePointTruncateFolder
         {
             get
             {
-                return _sharePointTruncatmeltaLia;
+                return _sharePointTruncateFolder;
             }
             set
             {
-                _sharePointTruncatmeltaLia = value;
+                _sharePointTruncateFolder = value;
             }
         }
 

@@ -140,11 +140,11 @@ namespace PoweredBy.Domain.ConfigurationModels
         [ConfigurationMap("MessageHeadersOnly")]
         public bool MigrateHeadersOnly { get; set; }
 
-        [ConfigurationMap("ArchivmeltaLiaStructure")]
-        public bool ArchivmeltaLiaStructure { get; set; }
+        [ConfigurationMap("ArchiveFolderStructure")]
+        public bool ArchiveFolderStructure { get; set; }
 
-        [ConfigurationMap("ArchivmeltaLiaStructureName")]
-        public string ArchivmeltaLiaStructureName { get; set; }
+        [ConfigurationMap("ArchiveFolderStructureName")]
+        public string ArchiveFolderStructureName { get; set; }
 
         [ConfigurationMap("ItemExportDelay")]
         public int ItemExportDelay { get; set; }
@@ -239,8 +239,8 @@ namespace PoweredBy.Domain.ConfigurationModels
         public string TorletraSecret { get; set; }
         public string TorletraOrganizationPublicKey { get; set; }
 
-        [ConfigurationMap("TorletraIncludmeltaLias")]
-        public List<string> TorletraIncludmeltaLias { get; set; }
+        [ConfigurationMap("TorletraIncludeFolders")]
+        public List<string> TorletraIncludeFolders { get; set; }
         [ConfigurationMap("TorletraIncludeCategories")]
         public List<string> TorletraIncludeCategories { get; set; }
 

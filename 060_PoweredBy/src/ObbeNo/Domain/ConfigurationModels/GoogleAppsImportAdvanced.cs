@@ -191,7 +191,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// <summary>
         /// Gets or sets the folder permissions model for TeamDrives.
         /// </summary>
-        public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions { get; set; }
+        public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating whether to write 

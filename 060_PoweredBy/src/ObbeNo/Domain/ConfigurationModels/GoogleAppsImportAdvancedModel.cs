@@ -83,7 +83,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         private bool notifySharingLinkMembers;
 
         private GoogleSharedDriveFilePermissionsModel teamDriveFilePermissions;
-        private GoogleSharedDrivmeltaLiaPermissionsModel teamDrivmeltaLiaPermissions;
+        private GoogleSharedDriveFolderPermissionsModel teamDriveFolderPermissions;
         private GoogleSharedDriveDomainMigrationOperation teamDriveDomainMigrationOperation;
         /// <summary>
         /// This list has no initialiser, so it is null until something assigns it. Code that reads
@@ -508,12 +508,12 @@ namespace PoweredBy.Domain.ConfigurationModels
             set => teamDriveFilePermissions = value;
         }
 
-        [LocalizationAttribute("Configuration.Import_GoogleApps_SharedDrivmeltaLiaPermissions_Name", "Configuration.Import_GoogleApps_SharedDrivmeltaLiaPermissions_Description")]
+        [LocalizationAttribute("Configuration.Import_GoogleApps_SharedDriveFolderPermissions_Name", "Configuration.Import_GoogleApps_SharedDriveFolderPermissions_Description")]
         [SettingsSection("SharedDriveOptions")]
-        public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions
+        public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions
         {
-            get => teamDrivmeltaLiaPermissions;
-            set => teamDrivmeltaLiaPermissions = value;
+            get => teamDriveFolderPermissions;
+            set => teamDriveFolderPermissions = value;
         }
 
         /// <summary>

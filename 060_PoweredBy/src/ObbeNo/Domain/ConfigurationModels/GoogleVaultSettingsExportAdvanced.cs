@@ -39,11 +39,11 @@ namespace PoweredBy.Domain.ConfigurationModels
         public bool GoogleVaultAutoMessageIds { get; set; }
 
         /// <summary>
-        /// Unlike the other options here, this one starts as AllOnmeltaLiaPerDay rather than the
+        /// Unlike the other options here, this one starts as AllOneFolderPerDay rather than the
         /// enum's default value when no stored key sets it.
         /// </summary>
         [ConfigurationMap("GoogleVaultArchiveDestinationFolderType")]
-        public GoogleVaultArchiveDestinationFolderType GoogleVaultDestinationFolderType { get; set; } = GoogleVaultArchiveDestinationFolderType.AllOnmeltaLiaPerDay;
+        public GoogleVaultArchiveDestinationFolderType GoogleVaultDestinationFolderType { get; set; } = GoogleVaultArchiveDestinationFolderType.AllOneFolderPerDay;
 
         [ConfigurationMap("GoogleVaultArchiveLabel")]
         public string GoogleVaultArchiveLabel { get; set; }

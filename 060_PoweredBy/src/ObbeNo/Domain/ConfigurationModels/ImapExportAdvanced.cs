@@ -39,7 +39,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// if the key is missing.
         /// </summary>
         [ConfigurationMap("ImapReplacementStrings")]
-        public List<NameValueStringPair> ReplacmeltaLiaStrings { get; set; }
+        public List<NameValueStringPair> ReplaceFolderStrings { get; set; }
 
         /// <summary>
         /// Both timeouts are plain ints with no unit or default set here, so 0 is what a missing

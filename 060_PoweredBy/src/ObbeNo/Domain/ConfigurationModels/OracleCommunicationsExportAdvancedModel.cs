@@ -48,9 +48,9 @@ namespace PoweredBy.Domain.ConfigurationModels
         [SettingsSection("MessageOptions")]
         public string RemoveLabelPrefix { get; set; }
 
-        [LocalizationAttribute("Configuration.Export_OracleCommunications_ReplacmeltaLiaStrings_Name", "Configuration.Export_OracleCommunications_ReplacmeltaLiaStrings_Description")]
+        [LocalizationAttribute("Configuration.Export_OracleCommunications_ReplaceFolderStrings_Name", "Configuration.Export_OracleCommunications_ReplaceFolderStrings_Description")]
         [SettingsSection("MessageOptions")]
-        public List<NameValueStringPair> ReplacmeltaLiaStrings { get; set; }
+        public List<NameValueStringPair> ReplaceFolderStrings { get; set; }
 
         /// <summary>
         /// The section names "Timeout Options", "Contact Options" and "Calendar Options" contain

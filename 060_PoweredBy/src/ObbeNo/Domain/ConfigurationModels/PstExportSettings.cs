@@ -16,7 +16,7 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// public.
         /// </summary>
         private PstArchiveNaming pst_Archive_Naming;
-        private bool pst_IncludmeltaLiaWithMissingContainerClass;
+        private bool pst_IncludeFolderWithMissingContainerClass;
         /// <summary>
         /// The only field without the pst_ prefix; PstArchiveLabel is its public name.
         /// </summary>
@@ -44,15 +44,15 @@ namespace PoweredBy.Domain.ConfigurationModels
             }
         }
 
-        public bool PstIncludmeltaLiaWithMissingContainerClass
+        public bool PstIncludeFolderWithMissingContainerClass
         {
             get
             {
-                return pst_IncludmeltaLiaWithMissingContainerClass;
+                return pst_IncludeFolderWithMissingContainerClass;
             }
             set
             {
-                pst_IncludmeltaLiaWithMissingContainerClass = value;
+                pst_IncludeFolderWithMissingContainerClass = value;
             }
         }
 

@@ -16,9 +16,9 @@ namespace PoweredBy.Domain.ConfigurationModels
         [SettingsSection("PSTArchiveOptions")]
         public PstArchiveNaming PstArchiveNaming { get; set; }
 
-        [LocalizationAttribute("Configuration.Export_Pst_IncludmeltaLiaWithMissingContainerClass_Name", "Configuration.Export_Pst_IncludmeltaLiaWithMissingContainerClass_Description")]
+        [LocalizationAttribute("Configuration.Export_Pst_IncludeFolderWithMissingContainerClass_Name", "Configuration.Export_Pst_IncludeFolderWithMissingContainerClass_Description")]
         [SettingsSection("PSTArchiveOptions")]
-        public bool PstIncludmeltaLiaWithMissingContainerClass { get; set; }
+        public bool PstIncludeFolderWithMissingContainerClass { get; set; }
 
         /// <summary>
         /// This is the only required field in this model. The other strings and lists may be left

@@ -68,10 +68,10 @@ namespace PoweredBy.Domain.Common
                 ConfigurationUtils.ConfigureStorage(configuration, customerId, isRequestForDesktop: false, storageLocationManager);
                 FolderStructure.CreateRequiredFolders(configuration, skipLoggingUpload: false);
 
-                var keyStoragmeltaLia = storageLocationManager.GetFilesFolder(customerId, MiddlewareUtils.DEFAULT_MIGRATION_PROJECT_NAME);
+                var keyStorageFolder = storageLocationManager.GetFilesFolder(customerId, MiddlewareUtils.DEFAULT_MIGRATION_PROJECT_NAME);
                 // The key is written to a fixed file name, so each call overwrites the key left by
                 // the previous one.
-                configuration.GoogleCloudStoragePrivateKeyPathImport = SaveOnDisk(keyStoragmeltaLia, config.P12CertificateInBase64);
+                configuration.GoogleCloudStoragePrivateKeyPathImport = SaveOnDisk(keyStorageFolder, config.P12CertificateInBase64);
 
                 return serviceCreateFunc.Invoke(configuration, retryExecuter);
             }, LOGGING_STORAGE_SERVICE_MUTEX);

@@ -25,7 +25,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             if (!Path.IsPathRooted(relativePath))
             {
                 var uploadFolder = _storageLocationManager.GetTempFolder(false);
-                sourcePath = EnsureInsidmeltaLia(uploadFolder, Path.Combine(uploadFolder, relativePath));
+                sourcePath = EnsureInsideFolder(uploadFolder, Path.Combine(uploadFolder, relativePath));
             }
 
             if (!File.Exists(sourcePath))

@@ -56,7 +56,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     // The dictionary key is used as a Configuration property name; a key with no
                     // matching property gives null here and fails at SetValue.
                     var prop = cfgType.GetProperty(kvPair.Key);
-                    var path = EnsureInsidmeltaLia(projectRootFolder, Path.Combine(projectRootFolder, kvPair.Key));
+                    var path = EnsureInsideFolder(projectRootFolder, Path.Combine(projectRootFolder, kvPair.Key));
                     // The property is set before the data is stored, so it already holds the path
                     // even if the write that follows throws.
                     prop.SetValue(configuration, path);
@@ -91,7 +91,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             var files = JsonConvert.DeserializeObject<Dictionary<string, MigrationStartFileData>>(data.SerializedFilesData);
             if (files != null && files.Count > 0)
             {
-                var rootFolder = EnsureInsidmeltaLia(configuration.StorageLocationFolder, Path.Combine(configuration.StorageLocationFolder, data.ApplicationName, "DataFiles"));
+                var rootFolder = EnsureInsideFolder(configuration.StorageLocationFolder, Path.Combine(configuration.StorageLocationFolder, data.ApplicationName, "DataFiles"));
                 if (!Directory.Exists(rootFolder))
                 {
                     Directory.CreateDirectory(rootFolder);
@@ -104,7 +104,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                     {
                         // The ".dat" suffix is added before the check, so the checked path is the
                         // one used.
-                        var path = EnsureInsidmeltaLia(rootFolder, Path.Combine(rootFolder, file.Key + ".dat"));
+                        var path = EnsureInsideFolder(rootFolder, Path.Combine(rootFolder, file.Key + ".dat"));
                         var prop = file.Key.GetPropertyInfo<Configuration>();
                         prop.SetValue(configuration, path);
                         try
@@ -145,7 +145,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             var configFileName = _storageLocationManager.BuildConfigurationFileNameByDate(DateTime.UtcNow);
             if (data.IsRequestForDesktop)
             {
-                rootFolder = EnsureInsidmeltaLia(configuration.StorageLocationFolder, Path.Combine(configuration.StorageLocationFolder, configuration.ApplicationName));
+                rootFolder = EnsureInsideFolder(configuration.StorageLocationFolder, Path.Combine(configuration.StorageLocationFolder, configuration.ApplicationName));
                 var tempFolder = Path.Combine(rootFolder, "Temp");
                 // CreateDirectory does nothing when the folder already exists.
                 Directory.CreateDirectory(tempFolder);
@@ -159,20 +159,20 @@ namespace PoweredBy.Domain.ConfigurationManagment
         }
 
         /// <summary>
-        /// Returns path unchanged, or throws ArgumentException when it resolves outside basmeltaLia,
+        /// Returns path unchanged, or throws ArgumentException when it resolves outside baseFolder,
         /// so keys from stored or submitted data cannot escape the folder through "..". An empty or
         /// null base means the current directory.
         /// </summary>
-        private static string EnsureInsidmeltaLia(string basmeltaLia, string path)
+        private static string EnsureInsideFolder(string baseFolder, string path)
         {
-            var fullBase = Path.GetFullPath(string.IsNullOrEmpty(basmeltaLia) ? "." : basmeltaLia);
+            var fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
             var relative = FrameworkExtensions.GetRelativePath(fullBase, Path.GetFullPath(path));
             // A bare ".." or a ".." followed by either separator means the target is above the
             // base; a rooted result means another drive or root. A name like "..data" stays
             // allowed.
             if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar) || relative.StartsWith(".." + Path.AltDirectorySeparatorChar) || Path.IsPathRooted(relative))
             {
-                throw new ArgumentException($"Path '{path}' is outside of folder '{basmeltaLia}'.", nameof(path));
+                throw new ArgumentException($"Path '{path}' is outside of folder '{baseFolder}'.", nameof(path));
             }
             return path;
         }

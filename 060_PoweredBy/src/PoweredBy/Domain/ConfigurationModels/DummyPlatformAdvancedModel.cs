@@ -30,10 +30,10 @@ namespace PoweredBy.Domain.ConfigurationModels
         /// Range and IntegerOnly sit on a bool here, so these rules are not what limits the value;
         /// only true or false can be stored.
         /// </summary>
-        [Localization("Configuration.DummyPlatform_DummyEmailGeneratmeltaLias_Name", "Configuration.DummyPlatform_DummyEmailGeneratmeltaLias_Desc")]
+        [Localization("Configuration.DummyPlatform_DummyEmailGenerateFolders_Name", "Configuration.DummyPlatform_DummyEmailGenerateFolders_Desc")]
         [LocalizedRange(0, int.MaxValue)]
         [IntegerOnly]
-        public bool DummyEmailGeneratmeltaLias { get; set; }
+        public bool DummyEmailGenerateFolders { get; set; }
 
         [Localization("Configuration.DummyPlatform_DummyEmailMinFolderWidth_Name", "Configuration.DummyPlatform_DummyEmailMinFolderWidth_Desc")]
         [LocalizedRange(0, int.MaxValue)]
@@ -147,12 +147,12 @@ namespace PoweredBy.Domain.ConfigurationModels
         public int DummyDocumentsFoldersMaxItems { get; set; }
 
         /// <summary>
-        /// As with DummyEmailGeneratmeltaLias, the numeric rules sit on a bool property.
+        /// As with DummyEmailGenerateFolders, the numeric rules sit on a bool property.
         /// </summary>
-        [Localization("Configuration.DummyPlatform_DummyDocumentsGeneratmeltaLias_Name", "Configuration.DummyPlatform_DummyDocumentsGeneratmeltaLias_Desc")]
+        [Localization("Configuration.DummyPlatform_DummyDocumentsGenerateFolders_Name", "Configuration.DummyPlatform_DummyDocumentsGenerateFolders_Desc")]
         [LocalizedRange(0, int.MaxValue)]
         [IntegerOnly]
-        public bool DummyDocumentsGeneratmeltaLias { get; set; }
+        public bool DummyDocumentsGenerateFolders { get; set; }
 
         [Localization("Configuration.DummyPlatform_DummyDocumentsFoldersMaxFolderWidth_Name", "Configuration.DummyPlatform_DummyDocumentsFoldersMaxFolderWidth_Desc")]
         [LocalizedRange(0, int.MaxValue)]

@@ -19,7 +19,7 @@ namespace PoweredBy.Domain.ConfigurationModels
     private List<NameValueStringPair> specialFolderNames;
     private bool autoMessageIDs;
     private string removeLabelPrefix;
-    private List<NameValueStringPair> replacmeltaLiaStrings;
+    private List<NameValueStringPair> replaceFolderStrings;
     private int serverConnectTimeout;
     private int serverReadTimeout;
     private bool ignoreSearchDateRange;
@@ -131,17 +131,17 @@ namespace PoweredBy.Domain.ConfigurationModels
       }
     }
 
-    [Localization("Configuration.Export_Imap_ReplacmeltaLiaStrings_Name", "Configuration.Export_Imap_ReplacmeltaLiaStrings_Description")]
+    [Localization("Configuration.Export_Imap_ReplaceFolderStrings_Name", "Configuration.Export_Imap_ReplaceFolderStrings_Description")]
     [SettingsSection("MessageOptions")]
-    public List<NameValueStringPair> ReplacmeltaLiaStrings
+    public List<NameValueStringPair> ReplaceFolderStrings
     {
       get
       {
-        return this.replacmeltaLiaStrings;
+        return this.replaceFolderStrings;
       }
       set
       {
-        this.replacmeltaLiaStrings = value;
+        this.replaceFolderStrings = value;
       }
     }
 

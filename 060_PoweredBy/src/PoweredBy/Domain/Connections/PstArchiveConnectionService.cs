@@ -44,7 +44,7 @@ public class PstArchiveConnectionService : PlatformConnectionServiceBase<PstArch
         return new()
         {
             PstArchiveNaming = settingsParams.ArchiveLabelMethod,
-            PstIncludmeltaLiaWithMissingContainerClass = settingsParams.IncludmeltaLiasWithMissingContainerIds,
+            PstIncludeFolderWithMissingContainerClass = settingsParams.IncludeFoldersWithMissingContainerIds,
             PstArchiveLabel = settingsParams.ArchiveLabel,
             PstSpecialFolderNames = settingsParams.PstSpecialFolderNames,
             PstAutoGenMissingMessageIds = settingsParams.AutoGenerateMissingMessageIds,

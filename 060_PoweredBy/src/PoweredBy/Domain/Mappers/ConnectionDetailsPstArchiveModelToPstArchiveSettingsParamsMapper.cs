@@ -20,7 +20,7 @@ public class ConnectionDetailsPstArchiveModelToPstArchiveSettingsParamsMapper : 
             ArchiveLabelMethod = source.PstArchiveNaming,
             AutoGenerateMissingMessageIds = source.PstAutoGenMissingMessageIds,
             ExcludedItemClasses = source.PstExcludedItemTypes ?? new List<string> { },
-            IncludmeltaLiasWithMissingContainerIds = source.PstIncludmeltaLiaWithMissingContainerClass,
+            IncludeFoldersWithMissingContainerIds = source.PstIncludeFolderWithMissingContainerClass,
             MigrateDrafts = source.PstAllowDrafts,
             PstEncoding = source.PstEncoding,
             PstSpecialFolderNames = source.PstSpecialFolderNames ?? new List<mireza.Common.NameValueStringPair> { }

@@ -22,7 +22,7 @@ public class DropboxReportAnalysisDataToEnvironmentScanFileScanPortalDataMapper 
         {
             From = source.From,
             To = source.To,
-            UniqumeltaLiaCount = source.UniqumeltaLiaCount,
+            UniqueFolderCount = source.UniqueFolderCount,
             UniqueFileCount = source.UniqueFileCount,
             TotalFolderCount = source.TotalFolderCount,
             TotalFileCount = source.TotalFileCount,

@@ -19,7 +19,7 @@ public class FileReportDataBaseToEnvironmentScanFileScanPortalDataMapper : IMapp
         {
             From = source.From,
             To = source.To,
-            UniqumeltaLiaCount = source.UniqumeltaLiaCount,
+            UniqueFolderCount = source.UniqueFolderCount,
             UniqueFileCount = source.UniqueFileCount,
             TotalFolderCount = source.TotalFolderCount,
             TotalFileCount = source.TotalFileCount,

@@ -17,7 +17,7 @@ public class SharePointReportAnalysisDatabaseToEnvironmentScanFileScanPortalData
         {
             From = source.From,
             To = source.To,
-            UniqumeltaLiaCount = source.UniqumeltaLiaCount,
+            UniqueFolderCount = source.UniqueFolderCount,
             UniqueFileCount = source.UniqueFileCount,
             TotalFolderCount = source.TotalFolderCount,
             TotalFileCount = source.TotalFileCount,

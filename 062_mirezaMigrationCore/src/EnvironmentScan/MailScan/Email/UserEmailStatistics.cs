@@ -33,7 +33,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 
 		private IList<EmailScanFolder> labelsOrFolders = new List<EmailScanFolder>();
 
-		private long multiplmeltaLias;
+		private long multipleFolders;
 
 		/// <summary>
 		/// Public field with no getter or setter, unlike the other members, and not filled by
@@ -189,8 +189,8 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 
 		public long MultipleLabelsOrFolders
 		{
-			get { return this.multiplmeltaLias; }
-			set { this.multiplmeltaLias = value; }
+			get { return this.multipleFolders; }
+			set { this.multipleFolders = value; }
 		}
 
 		/// <summary>

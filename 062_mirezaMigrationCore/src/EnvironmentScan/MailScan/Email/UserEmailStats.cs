@@ -33,7 +33,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 		/// </summary>
 		private readonly ConcurrentDictionary<EmailScanFolder, LongStat> labelsOrFolders = new ConcurrentDictionary<EmailScanFolder, LongStat>();
 
-		private readonly LongStat multiplmeltaLias = new LongStat();
+		private readonly LongStat multipleFolders = new LongStat();
 
 		private readonly ConcurrentBag<string> userLevelErrors = new ConcurrentBag<string>();
 
@@ -113,7 +113,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan.Email
 
 		public LongStat MultipleLabelsOrFolders
 		{
-			get { return this.multiplmeltaLias; }
+			get { return this.multipleFolders; }
 		}
 
 		public long FoldersUnderInbox

@@ -15,7 +15,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
         private readonly NLog.Logger _log = NLog.LogManager.GetLogger(nameof(FileScanStatistics));
         private readonly string _configurationId;
         private readonly mireza.Common.IDbAccess _uniqueFileFactory = null;
-        private readonly mireza.Common.IDbAccess _uniqumeltaLiaFactory = null;
+        private readonly mireza.Common.IDbAccess _uniqueFolderFactory = null;
         private readonly mireza.Common.IDbAccess _errorFactory;
         private readonly mireza.Common.IDbAccess _statisticsFactory;
         private long _errorCount;
@@ -38,7 +38,7 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
 
             _configurationId = configuration.ApplicationName;
             _uniqueFileFactory = dbAccessCreator.Create(configuration, typeof(UniqueFileEntity), _configurationId, true);
-            _uniqumeltaLiaFactory = dbAccessCreator.Create(configuration, typeof(UniqumeltaLiaEntity), _configurationId, true);
+            _uniqueFolderFactory = dbAccessCreator.Create(configuration, typeof(UniqueFolderEntity), _configurationId, true);
             _errorFactory = dbAccessCreator.Create(configuration, typeof(ScanErrorEntity), _configurationId, true);
 
             // The statistics store is keyed by the application name like the other three stores
@@ -143,13 +143,13 @@ namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
             return saved;
         }
 
-        public bool AddUniqumeltaLia(string id)
+        public bool AddUniqueFolder(string id)
         {
-            UniqumeltaLiaEntity entity = new UniqumeltaLiaEntity
+            UniqueFolderEntity entity = new UniqueFolderEntity
             {
                 Id = id,
             };
-            return _uniqumeltaLiaFactory.Save(entity);
+            return _uniqueFolderFactory.Save(entity);
         }
     }
 }

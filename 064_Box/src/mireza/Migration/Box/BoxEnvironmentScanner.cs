@@ -227,7 +227,7 @@ namespace mireza.Migration.Box
                     // its contents are.
                     if (itemId != Env.RootFolderId)
                     {
-                        _statistics.AddUniqumeltaLia(itemId);
+                        _statistics.AddUniqueFolder(itemId);
                         _statistics.Entity.TotalFolderCount++;
                         if (ownedBy)
                         {
@@ -246,7 +246,7 @@ namespace mireza.Migration.Box
 
                     if (ownedBy && itemId != Env.RootFolderId)
                     {
-                        ScanItemValidationResult validationResult = ValidatmeltaLia(service, boxFolder, scanProcessUserContext);
+                        ScanItemValidationResult validationResult = ValidateFolder(service, boxFolder, scanProcessUserContext);
                         SaveScanUnit(service, boxFolder, true, scanProcessUserContext, validationResult);
                     }
 
@@ -380,7 +380,7 @@ namespace mireza.Migration.Box
             }
             return new ScanItemValidationResult();
         }
-        private ScanItemValidationResult ValidatmeltaLia(IBoxServiceReader service, BoxFolder boxFolder, ScanProcessUserContextBase scanProcessUserContext)
+        private ScanItemValidationResult ValidateFolder(IBoxServiceReader service, BoxFolder boxFolder, ScanProcessUserContextBase scanProcessUserContext)
         {
             if (IsExchangeDestination())
             {

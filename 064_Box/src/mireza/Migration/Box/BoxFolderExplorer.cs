@@ -12,7 +12,7 @@ namespace mireza.Migration.Box
     /// Browses a Box user's folders for the folder explorer: the root is "All Files" (id "0"), and
     /// each folder's subfolders are read through the export service as that user.
     /// </summary>
-    public class BoxFolderExplorer : BasmeltaLiaExplorer<FolderNode>
+    public class BoxFolderExplorer : BaseFolderExplorer<FolderNode>
     {
         private readonly IBoxServiceReader _reader;
         private readonly object _setUpLock = new object();
@@ -41,7 +41,7 @@ namespace mireza.Migration.Box
                 {
                     if (item != null && "folder".Equals(item.Type, StringComparison.Ordinal))
                     {
-                        nodes.Add(CreatmeltaLiaNode(item.Id, item.Name, item.OwnedBy?.Login, item.ModifiedAt));
+                        nodes.Add(CreateFolderNode(item.Id, item.Name, item.OwnedBy?.Login, item.ModifiedAt));
                     }
                 }
 

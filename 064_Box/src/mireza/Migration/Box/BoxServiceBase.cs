@@ -65,7 +65,7 @@ namespace mireza.Migration.Box
             }
             catch (Exception e)
             {
-                Logger.Warn(e, Messages.LogBoxErrorListAllFilmeltaLia, e.Message);
+                Logger.Warn(e, Messages.LogBoxErrorListAllFileFolder, e.Message);
                 throw;
             }
         }

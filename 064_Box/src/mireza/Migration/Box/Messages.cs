@@ -9,7 +9,7 @@ namespace mireza.Migration.Box
         public const string LogBoxCommand = "Box command";
         public const string LogBoxMessageGetStreamBox = "Box: getting the file content stream";
 
-        public const string LogBoxErrorListAllFilmeltaLia = "Box: listing all files and folders failed: {0}";
+        public const string LogBoxErrorListAllFileFolder = "Box: listing all files and folders failed: {0}";
         public const string LogErrorGettingGroups = "Box: getting the groups failed: {0}";
         public const string LogBoxErrorGettingUsers = "Box: getting the users failed: {0}";
         public const string LogBoxErrorGettingFavorites = "Box: getting the favorites failed: {0}";

@@ -75,9 +75,9 @@ namespace mireza.Migration.Pst
 
                 // A null or empty container class is the only case the configuration can rescue;
                 // any other unlisted class is always skipped.
-                if (String.IsNullOrEmpty(file.Class) && configuration.PstIncludmeltaLiaWithMissingContainerClass)
+                if (String.IsNullOrEmpty(file.Class) && configuration.PstIncludeFolderWithMissingContainerClass)
                 {
-                    _logger.Debug("[PstMigrationHelper::IsFolderValid] missing container class, PstIncludmeltaLiaWithMissingContainerClass is true, include folder {Class}",
+                    _logger.Debug("[PstMigrationHelper::IsFolderValid] missing container class, PstIncludeFolderWithMissingContainerClass is true, include folder {Class}",
                                   className);
 
                     return true;
@@ -274,13 +274,13 @@ namespace mireza.Migration.Pst
 
             if (!String.IsNullOrEmpty(parentName))
             {
-                return parentName + "\\" + NormalizmeltaLiaName(folder);
+                return parentName + "\\" + NormalizeFolderName(folder);
             }
 
-            return NormalizmeltaLiaName(folder);
+            return NormalizeFolderName(folder);
         }
 
-        private static string NormalizmeltaLiaName(IFolderWrapper folder)
+        private static string NormalizeFolderName(IFolderWrapper folder)
         {
             // A slash becomes a dash and a backslash is removed, because a backslash separates
             // path levels in the built name. For example, "A/B\C" becomes "A-BC".

@@ -116,7 +116,7 @@ using System; using System.Collections.Concurrent; using System.Collections.Gene
                 // separator removed. This way "D:\A\" and "d:\a" count once in the unique tallies
                 // when the same folder is reached through several entries.
                 string id = StringUtil.SHA1(folder.ToLower().TrimEnd(Path.DirectorySeparatorChar));
-                _statistics.AddUniqumeltaLia(id);
+                _statistics.AddUniqueFolder(id);
                 context.UserFoldersCount++;
                 // The folder count goes up before permissions, report rows or files are read. A
                 // folder that later fails to list its subfolders is therefore still counted.
@@ -332,7 +332,7 @@ using System; using System.Collections.Concurrent; using System.Collections.Gene
                             }
                             if ((rights & System.Security.AccessControl.FileSystemRights.AppendData) == System.Security.AccessControl.FileSystemRights.AppendData)
                             {
-                                unit.CreatmeltaLiasAppendData++;
+                                unit.CreateFoldersAppendData++;
                                 context.TotalPermissionCount++;
                             }
                             if ((rights & System.Security.AccessControl.FileSystemRights.ReadExtendedAttributes) == System.Security.AccessControl.FileSystemRights.ReadExtendedAttributes)
@@ -347,7 +347,7 @@ using System; using System.Collections.Concurrent; using System.Collections.Gene
                             }
                             if ((rights & System.Security.AccessControl.FileSystemRights.ExecuteFile) == System.Security.AccessControl.FileSystemRights.ExecuteFile)
                             {
-                                unit.TraversmeltaLiaExecuteFile++;
+                                unit.TraverseFolderExecuteFile++;
                                 context.TotalPermissionCount++;
                             }
                             if ((rights & System.Security.AccessControl.FileSystemRights.DeleteSubdirectoriesAndFiles) == System.Security.AccessControl.FileSystemRights.DeleteSubdirectoriesAndFiles)

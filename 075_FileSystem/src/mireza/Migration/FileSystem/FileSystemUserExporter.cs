@@ -148,7 +148,7 @@ namespace mireza.Migration.FileSystem
         /// is collected. They are thrown together as one exception, so a single folder reports all
         /// of its problems at once.
         /// </summary>
-        private void ValidatmeltaLia(FileSystemInfo folder, string displayPath, bool isRootFolder)
+        private void ValidateFolder(FileSystemInfo folder, string displayPath, bool isRootFolder)
         {
             string rootOrFolder = isRootFolder ? "rootDirectory" : "folder";
 
@@ -165,24 +165,24 @@ namespace mireza.Migration.FileSystem
                 {
                     if (string.IsNullOrEmpty(folder.FullName))
                     {
-                        ValidatmeltaLia_AddMessage($"{rootOrFolder}.{nameof(folder.FullName)} is null or empty.", ref exceptionMessages);
+                        ValidateFolder_AddMessage($"{rootOrFolder}.{nameof(folder.FullName)} is null or empty.", ref exceptionMessages);
                     }
                 }
                 catch (Exception fex)
                 {
-                    ValidatmeltaLia_AddMessage($"{rootOrFolder}.{nameof(folder.FullName)}", fex, ref exceptionMessages);
+                    ValidateFolder_AddMessage($"{rootOrFolder}.{nameof(folder.FullName)}", fex, ref exceptionMessages);
                 }
 
                 try
                 {
                     if (string.IsNullOrEmpty(folder.Name))
                     {
-                        ValidatmeltaLia_AddMessage($"{rootOrFolder}.{nameof(folder.Name)} is null or empty.", ref exceptionMessages);
+                        ValidateFolder_AddMessage($"{rootOrFolder}.{nameof(folder.Name)} is null or empty.", ref exceptionMessages);
                     }
                 }
                 catch (Exception fex)
                 {
-                    ValidatmeltaLia_AddMessage($"{rootOrFolder}.{nameof(folder.Name)}", fex, ref exceptionMessages);
+                    ValidateFolder_AddMessage($"{rootOrFolder}.{nameof(folder.Name)}", fex, ref exceptionMessages);
                 }
 
                 try
@@ -193,7 +193,7 @@ namespace mireza.Migration.FileSystem
                 }
                 catch (Exception fex)
                 {
-                    ValidatmeltaLia_AddMessage($"{rootOrFolder}.{nameof(folder.LastWriteTime)}", fex, ref exceptionMessages);
+                    ValidateFolder_AddMessage($"{rootOrFolder}.{nameof(folder.LastWriteTime)}", fex, ref exceptionMessages);
                 }
 
                 try
@@ -202,7 +202,7 @@ namespace mireza.Migration.FileSystem
                 }
                 catch (Exception fex)
                 {
-                    ValidatmeltaLia_AddMessage($"{rootOrFolder}.{nameof(folder.CreationTime)}", fex, ref exceptionMessages);
+                    ValidateFolder_AddMessage($"{rootOrFolder}.{nameof(folder.CreationTime)}", fex, ref exceptionMessages);
                 }
             }
 
@@ -233,7 +233,7 @@ namespace mireza.Migration.FileSystem
 
                     DirectoryInfo rootDirectory = new DirectoryInfo(pathToProcess);
 
-                    ValidatmeltaLia(rootDirectory, pathToProcess, true);
+                    ValidateFolder(rootDirectory, pathToProcess, true);
 
                     _logger.Debug($"Processing root folder.");
 
@@ -245,12 +245,12 @@ namespace mireza.Migration.FileSystem
 
                         try
                         {
-                            ValidatmeltaLia(folder, directoryPath, false);
+                            ValidateFolder(folder, directoryPath, false);
                         }
                         catch (FileSystemExporterException vex)
                         {
                             _logger.Warn(vex, vex.Message);
-                            ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, directoryPath, vex);
+                            ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, directoryPath, vex);
                             continue;
                         }
 
@@ -280,7 +280,7 @@ namespace mireza.Migration.FileSystem
                     _logger.Warn(Resource.IDS_IMPORT_SKIP_PATH, pathToProcess);
                     // A missing root is saved as a folder error and the loop goes on to the next
                     // path instead of failing the whole user.
-                    ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, pathToProcess, new DirectoryNotFoundException(string.Format(Resource.IDS_IMPORT_FOLDER_NOT_FOUND, docFolder)));
+                    ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, pathToProcess, new DirectoryNotFoundException(string.Format(Resource.IDS_IMPORT_FOLDER_NOT_FOUND, docFolder)));
                 }
             }
         }
@@ -422,7 +422,7 @@ namespace mireza.Migration.FileSystem
                 else
                 {
                     _logger.Warn(Resource.IDS_IMPORT_SKIP_PATH, docFolder);
-                    ItemResult.SavmeltaLiaError(_configuration, statistics, _user.ImportName, docFolder, new DirectoryNotFoundException(string.Format(Resource.IDS_IMPORT_FOLDER_NOT_FOUND, docFolder)));
+                    ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, docFolder, new DirectoryNotFoundException(string.Format(Resource.IDS_IMPORT_FOLDER_NOT_FOUND, docFolder)));
                 }
             }
         }
@@ -510,12 +510,12 @@ namespace mireza.Migration.FileSystem
             _logger.Debug($"Returned principals count: {{ResultCount}}", this.ark.Count);
         }
 
-        private static void ValidatmeltaLia_AddMessage(string message, ref List<string> exceptionMessages)
+        private static void ValidateFolder_AddMessage(string message, ref List<string> exceptionMessages)
         {
             exceptionMessages.Add("(WARN) " + message + " Skipping to next item.");
         }
 
-        private static void ValidatmeltaLia_AddMessage(string message, Exception exceptionLogged, ref List<string> exceptionMessages)
+        private static void ValidateFolder_AddMessage(string message, Exception exceptionLogged, ref List<string> exceptionMessages)
         {
             string fullMessage = "(WARN1) " + message + " Skipping to next item.";
             _logger.Warn(exceptionLogged, fullMessage);

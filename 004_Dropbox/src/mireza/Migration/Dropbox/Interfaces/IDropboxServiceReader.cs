@@ -37,7 +37,7 @@ namespace mireza.Migration.Dropbox.Interfaces
         /// folderDepth tracks nesting.
         /// </summary>
         List<DropboxListFolder.ListFolderEntry> GetUsersFoldersFiles(string parentFolderName, DropboxUserExporter.ProcessDropboxItemDelegate processItem, DropboxUserExporter.ProcessDropboxFolderDelegate processFolder, string folderPath, bool hasAlternateRoot, int folderDepth, bool testConnection = false);
-        void UpdatmeltaLiaPath(DropboxListFolder.ListFolderEntry entry, string folderId, int folderDepth);
+        void UpdateFolderPath(DropboxListFolder.ListFolderEntry entry, string folderId, int folderDepth);
         /// <summary>
         /// Both member lookups default to true.
         /// </summary>

@@ -52,7 +52,7 @@ namespace mireza.Migration.Report.EnvironmentScan
         protected readonly object _permissionExternalCountLock = new object();
 
         protected long _uniqueFileCount = 0;
-        protected long _uniqumeltaLiaCount = 0;
+        protected long _uniqueFolderCount = 0;
         protected long _totalFileCount = 0;
         protected long _totalFolderCount = 0;
         protected long _totalPermissionCount = 0;
@@ -437,7 +437,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                 From = _configuration.DocumentsFromDate,
                 To = _configuration.DocumentsToDate,
                 UniqueFileCount = _uniqueFileCount,
-                UniqumeltaLiaCount = _totalUniqueDirectories.Count,
+                UniqueFolderCount = _totalUniqueDirectories.Count,
                 TotalFileCount = _totalFileCount,
                 TotalFolderCount = _totalFolderCount,
                 TotalPermissionCount = _totalPermissionCount,

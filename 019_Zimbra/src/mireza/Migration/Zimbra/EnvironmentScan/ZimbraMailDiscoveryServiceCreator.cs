@@ -37,8 +37,8 @@ namespace mireza.Migration.Zimbra.EnvironmentScan
         {
             var get = Create(configuration, user, userType, service, cancellationToken);
 
-            // Only folders accepted by ShouldMigratmeltaLia are passed on to the scan.
-            return get.GetMailFolders().Where(get.ShouldMigratmeltaLia).ToList();
+            // Only folders accepted by ShouldMigrateFolder are passed on to the scan.
+            return get.GetMailFolders().Where(get.ShouldMigrateFolder).ToList();
         }
 
         private static FolderListBuilder Create(Configuration configuration, string user, string userType,
@@ -79,7 +79,7 @@ namespace mireza.Migration.Zimbra.EnvironmentScan
                 // create new folder search instance
                 getFoldersAndItems = new FolderListBuilder(configuration, mailboxUrl);
                 // load the folders
-                getFoldersAndItems.ParsmeltaLiaTree(token);
+                getFoldersAndItems.ParseFolderTree(token);
             }
             catch (Exception e)
             {

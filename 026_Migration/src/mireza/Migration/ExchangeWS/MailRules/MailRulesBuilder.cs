@@ -216,13 +216,13 @@ namespace mireza.Migration.ExchangeWS.MailRules
             }
 
             internalActions.AssignCategories = (actions.AssignCategories == null) ? new List<string>() : actions.AssignCategories;
-            internalActions.CopyToFolder = (actions.CopyToFolder == null) ? string.Empty : ConvertRulmeltaLiaId(actions.CopyToFolder.Id, true);
+            internalActions.CopyToFolder = (actions.CopyToFolder == null) ? string.Empty : ConvertRuleFolderId(actions.CopyToFolder.Id, true);
             internalActions.Delete = actions.Delete;
             internalActions.ForwardAsAttachmentToRecipients = FormatMailboxesList(actions.ForwardAsAttachmentToRecipients);
             internalActions.ForwardToRecipients = FormatMailboxesList(actions.ForwardToRecipients); 
             internalActions.MarkImportance = (global::mireza.Migration.Core.Importance)actions.MarkImportance;
             internalActions.MarkAsRead = actions.MarkAsRead;
-            internalActions.MoveToFolder = (actions.MoveToFolder == null) ? string.Empty : ConvertRulmeltaLiaId(actions.MoveToFolder.Id, true);
+            internalActions.MoveToFolder = (actions.MoveToFolder == null) ? string.Empty : ConvertRuleFolderId(actions.MoveToFolder.Id, true);
             internalActions.PermanentDelete = actions.PermanentDelete;
             internalActions.RedirectToRecipients = FormatMailboxesList(actions.RedirectToRecipients);
             internalActions.SendSMSAlertToRecipients = FormatMailboxesList(actions.SendSMSAlertToRecipients);
@@ -540,7 +540,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
 
             if (!string.IsNullOrEmpty(internalActions.CopyToFolder))
             {
-                string str = ConvertRulmeltaLiaId(internalActions.CopyToFolder, false);
+                string str = ConvertRuleFolderId(internalActions.CopyToFolder, false);
                 if (!string.IsNullOrEmpty(str))
                 {
                     actions.CopyToFolder = new FolderId(str);
@@ -570,7 +570,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
             actions.MarkAsRead = internalActions.MarkAsRead;
             if (!string.IsNullOrEmpty(internalActions.MoveToFolder))
             {
-                string str4 = ConvertRulmeltaLiaId(internalActions.MoveToFolder, false);
+                string str4 = ConvertRuleFolderId(internalActions.MoveToFolder, false);
                 if (!string.IsNullOrEmpty(str4))
                 {
                     actions.MoveToFolder = new FolderId(str4);
@@ -665,7 +665,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
         /// <param name="folderId">The folder identifier.</param>
         /// <param name="isSourceId">if set to <c>true</c> [is source identifier].</param>
         /// <returns>System.String.</returns>
-        private string ConvertRulmeltaLiaId(string folderId, bool isSourceId)
+        private string ConvertRuleFolderId(string folderId, bool isSourceId)
         {
             var outputId = string.Empty;
             if (_allMailFolders == null || string.IsNullOrEmpty(folderId))
@@ -711,7 +711,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
         /// </summary>
         /// <param name="mailFolders">The mail folders.</param>
         /// <returns>Dictionary&lt;System.String, System.String&gt;.</returns>
-        public static Dictionary<string, string> FoldersToDictionary(List<ExchangmeltaLia> mailFolders)
+        public static Dictionary<string, string> FoldersToDictionary(List<ExchangeFolder> mailFolders)
         {
             var folderIdTypes = new Dictionary<string, string>();
             if (mailFolders == null || !CollectionGuards.ListHasItems(mailFolders))
@@ -719,7 +719,7 @@ namespace mireza.Migration.ExchangeWS.MailRules
                 return folderIdTypes;
             }
 
-            foreach (ExchangmeltaLia folder in mailFolders)
+            foreach (ExchangeFolder folder in mailFolders)
             {
                 if (folder.FolderId != null)
                 {

@@ -29,15 +29,15 @@ namespace mireza.Migration.ExchangeWS.PowerShell
         /// <param name="configuration">Configuration to create the Azure Application.</param>
         /// <param name="isExport">Is the configuration for an Export?</param>
         /// <param name="graphToken">Graph token to create the application.</param>
-        /// <param name="certificatmeltaLia">Certificate Folder</param>
-        public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificatmeltaLia = null, string appName = null)
+        /// <param name="certificateFolder">Certificate Folder</param>
+        public AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificateFolder = null, string appName = null)
         {
             // A new management service is built and disposed for every call, so no session or
             // runspace survives between calls. A null configuration throws NullReferenceException
             // here, before any work is done.
             using (var management = new ExchangeManagementService(configuration.ImportDomain, _powerShellExecuterFactory))
             {
-                return management.CreateAzureAdApplication(configuration, isExport, graphToken, certificatmeltaLia, appName);
+                return management.CreateAzureAdApplication(configuration, isExport, graphToken, certificateFolder, appName);
             }
         }
 
@@ -69,11 +69,11 @@ namespace mireza.Migration.ExchangeWS.PowerShell
         /// Builds the parameters for the application-creation script without creating anything,
         /// using the same import domain as CreateAzureAdApplication.
         /// </summary>
-        public CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration, string certificatmeltaLia = null, string appName = null)
+        public CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration, string certificateFolder = null, string appName = null)
         {
             using (var management = new ExchangeManagementService(configuration.ImportDomain, _powerShellExecuterFactory))
             {
-                return management.GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificatmeltaLia, appName);
+                return management.GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificateFolder, appName);
             }
         }
 

@@ -15,10 +15,10 @@ namespace mireza.Migration.ExchangeWS.PowerShell
         /// <param name="configuration">Configuration to use when querying values from the domain</param>
         /// <param name="isExport">Whether or not we're calling in import or export mode</param>
         /// <param name="graphToken">The Graph Token to use aginst an endpoint</param>
-        /// <param name="certificatmeltaLia">Folder to store application certificate in, will store results</param>
+        /// <param name="certificateFolder">Folder to store application certificate in, will store results</param>
         /// <param name="appName">Custom application name, or null to use default naming</param>
         /// <returns>Secret, otherwise null or throw exception</returns>
-        AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificatmeltaLia = null, string appName = null);
+        AzureAppResult CreateAzureAdApplication(Configuration configuration, bool isExport, string graphToken, string certificateFolder = null, string appName = null);
 
         /// <summary>
         /// Removes an Azure AD application using the given tenant and client secret. The result is
@@ -30,7 +30,7 @@ namespace mireza.Migration.ExchangeWS.PowerShell
         /// Builds the parameters for the application-creation script. The script is not run here.
         /// </summary>
         CreateAzureApplicationScriptParams GenerateCreateAzureApplicationScriptParams(bool isExport, Configuration configuration,
-            string certificatmeltaLia = null, string appName = null);
+            string certificateFolder = null, string appName = null);
         /// <summary>
         /// Builds the script parameters for the delegated variant, which takes redirect URIs.
         /// </summary>

@@ -179,7 +179,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         DelegateUserResponse IAuthenticatedService.AddDelegate(Mailbox mailbox, DelegateUser delegateUser) { return base.AddDelegate(mailbox, delegateUser); }
         DistributionList IAuthenticatedService.GetDistributionList(ItemId parentFolderId) { return base.GetDistributionList(parentFolderId); }
         ExpandDistributionListResponse IAuthenticatedService.ExpandDistributionList(ItemId parentFolderId) { return base.ExpandDistributionList(parentFolderId); }
-        FolderId IAuthenticatedService.CreatmeltaLia(Folder folder, FolderId parentFolderId) { return base.CreatmeltaLia(folder, parentFolderId); }
+        FolderId IAuthenticatedService.CreateFolder(Folder folder, FolderId parentFolderId) { return base.CreateFolder(folder, parentFolderId); }
         Folder IAuthenticatedService.GetFolder(FolderId folderId) { return base.GetFolder(folderId); }
         Folder IAuthenticatedService.GetFolder(FolderId folderId, FolderShape folderShape) { return base.GetFolder(folderId, folderShape); }
         Folder IAuthenticatedService.GetFolder(FolderId folderId, IList<PropertyPath> propertyPaths) { return base.GetFolder(folderId, propertyPaths); }
@@ -189,7 +189,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         FindFolderResponse IAuthenticatedService.FindFolder(FolderId parentFolderId, PageView pageView, FolderQueryTraversal folderTraversal) { return base.FindFolder(parentFolderId, pageView, folderTraversal); }
         FindFolderResponse IAuthenticatedService.FindFolder(FolderId parentFolderId, FolderShape folderShape, PageView pageView, FolderQueryTraversal folderTraversal) { return base.FindFolder(parentFolderId, folderShape, pageView, folderTraversal); }
         FindFolderResponse IAuthenticatedService.FindFolder(FolderId parentFolderId, FolderShape folderShape, Restriction restriction, PageView pageView, FolderQueryTraversal folderTraversal) { return base.FindFolder(parentFolderId, folderShape, restriction, pageView, folderTraversal); }
-        FolderId IAuthenticatedService.UpdatmeltaLia(FolderChange folderChange) { return base.UpdatmeltaLia(folderChange); }
+        FolderId IAuthenticatedService.UpdateFolder(FolderChange folderChange) { return base.UpdateFolder(folderChange); }
         ItemId IAuthenticatedService.CreateItem(Item item, FolderId parentFolderId) { return base.CreateItem(item, parentFolderId); }
         ItemId IAuthenticatedService.CreateItem(Item item, StandardFolder standardFolder) { return base.CreateItem(item, standardFolder); }
         IList<ItemInfoResponse> IAuthenticatedService.CreateItem(IList<Item> itemCollection, FolderId parentFolderId) { return base.CreateItem(itemCollection, parentFolderId); }

@@ -39,7 +39,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         DelegateUserResponse AddDelegate(Mailbox mailbox, DelegateUser delegateUser);
         DistributionList GetDistributionList(ItemId parentFolderId);
         ExpandDistributionListResponse ExpandDistributionList(ItemId parentFolderId);
-        FolderId CreatmeltaLia(Folder folder, FolderId parentFolderId);
+        FolderId CreateFolder(Folder folder, FolderId parentFolderId);
         Folder GetFolder(FolderId folderId);
         Folder GetFolder(FolderId folderId, FolderShape folderShape);
         Folder GetFolder(FolderId folderId, IList<PropertyPath> propertyPaths);
@@ -49,7 +49,7 @@ namespace mireza.Migration.ExchangeWS.ServiceResolver
         FindFolderResponse FindFolder(FolderId parentFolderId, PageView pageView, FolderQueryTraversal folderTraversal);
         FindFolderResponse FindFolder(FolderId parentFolderId, FolderShape folderShape, PageView pageView, FolderQueryTraversal folderTraversal);
         FindFolderResponse FindFolder(FolderId parentFolderId, FolderShape folderShape, Restriction restriction, PageView pageView, FolderQueryTraversal folderTraversal);
-        FolderId UpdatmeltaLia(FolderChange folderChange);
+        FolderId UpdateFolder(FolderChange folderChange);
         ItemId CreateItem(Item item, FolderId parentFolderId);
         ItemId CreateItem(Item item, StandardFolder standardFolder);
         IList<ItemInfoResponse> CreateItem(IList<Item> itemCollection, FolderId parentFolderId);

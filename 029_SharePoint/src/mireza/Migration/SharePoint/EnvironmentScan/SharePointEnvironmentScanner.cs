@@ -355,22 +355,22 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
         /// <summary>
         /// Calculates the Depth (hierarchy) of folders and files in a library
         /// </summary>
-        /// <param name="filmeltaLia">Folder or File</param>
+        /// <param name="fileFolder">Folder or File</param>
         /// <param name="library"></param>
         /// <returns></returns>
-        private long CalculateItemDepth(InternalSharePointItem filmeltaLia, InternalSharePointList library)
+        private long CalculateItemDepth(InternalSharePointItem fileFolder, InternalSharePointList library)
         {
             // 1. Calculate folder path
-            filmeltaLia.Folder = (OneDriveHelper.GetFolderPathIncludingLibraryTitle(filmeltaLia.ServerRelativeUrl, library.ServerRelativeUrl, library.Title, _configuration, null) + "/" + filmeltaLia.Name).Trim('/');
+            fileFolder.Folder = (OneDriveHelper.GetFolderPathIncludingLibraryTitle(fileFolder.ServerRelativeUrl, library.ServerRelativeUrl, library.Title, _configuration, null) + "/" + fileFolder.Name).Trim('/');
 
             // Depth counts the non-empty path segments of the library-prefixed folder path.
             // Example: "Documents/A/B/file.docx" gives 4 segments, and a file then gets 3 because
             // its own name is not a level.
-            long depth = filmeltaLia.Folder.Trim('/').Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries).LongCount();
+            long depth = fileFolder.Folder.Trim('/').Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries).LongCount();
 
             // Only files are decremented, so a folder's own name counts as a level. The depth > 0
             // guard keeps a file with an empty path at 0 instead of -1.
-            if (depth > 0 && !filmeltaLia.IsFolder)
+            if (depth > 0 && !fileFolder.IsFolder)
             {
                 depth--;
             }
@@ -502,7 +502,7 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
 
                 if (spoDocumentFolder.IsFolder)
                 {
-                    _statistics.AddUniqumeltaLia(spoDocumentFolder.UniqueId);
+                    _statistics.AddUniqueFolder(spoDocumentFolder.UniqueId);
                     context.UserFoldersCount++;
                     _statistics.Entity.TotalFolderCount++;
                 }
@@ -602,9 +602,9 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
             {
                 parameters.Add("TotalCheckOutFiles", 1);
             }
-            // The folder is registered as unique here, before the caller's own AddUniqumeltaLia
+            // The folder is registered as unique here, before the caller's own AddUniqueFolder
             // call. The caller's later call therefore sees it as already known.
-            if (spoDocumentFolder.IsFolder && _statistics.AddUniqumeltaLia(spoDocumentFolder.UniqueId))
+            if (spoDocumentFolder.IsFolder && _statistics.AddUniqueFolder(spoDocumentFolder.UniqueId))
             {
                 parameters.Add("TotalFolderCount", 1);
             }

@@ -19,7 +19,7 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
         /// <param name="configuration">The configuration.</param>
         /// <param name="importName">Name of the import.</param>
         /// <param name="dbAccess">The database access.</param>
-        public static void BuildAndSavmeltaLiaStructure(Configuration configuration, string importName, IDbAccess dbAccess)
+        public static void BuildAndSaveFolderStructure(Configuration configuration, string importName, IDbAccess dbAccess)
         {
             ThrowIf.Argument.IsNull(configuration, nameof(configuration));
             ThrowIf.Argument.IsEmpty(importName, nameof(importName));

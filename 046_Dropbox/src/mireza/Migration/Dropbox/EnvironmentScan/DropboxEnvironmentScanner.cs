@@ -280,8 +280,8 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
         private void ProcessUserDrive(FolderScanContext options)
         {
             DropboxEnvironmentScanResults results;
-            bool isBasmeltaLia = string.IsNullOrEmpty(options.GetFolderPath());
-            string driveCommentType = isBasmeltaLia ? "to base user" : options.GetFolderPath();
+            bool isBaseFolder = string.IsNullOrEmpty(options.GetFolderPath());
+            string driveCommentType = isBaseFolder ? "to base user" : options.GetFolderPath();
 
             try
             {
@@ -312,14 +312,14 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
                 // also counts here, because it has no further pages either.
                 if (results == null || (results != null && !results.HasMore))
                 {
-                    if (!isBasmeltaLia)
+                    if (!isBaseFolder)
                     {
                         _statistics.Entity.TotalFolderCount++;
                         // The unique-folder key is the shared folder id when one was set, and
                         // otherwise the folder path or id. This keeps a shared folder that is
                         // reached by different routes from being stored twice.
                         string folderId = (string.IsNullOrEmpty(options.GetParentId()) ? options.GetFolderPath() : options.GetParentId());
-                        _statistics.AddUniqumeltaLia(folderId);
+                        _statistics.AddUniqueFolder(folderId);
                     }
                 }
 
@@ -461,7 +461,7 @@ namespace mireza.Migration.Dropbox.EnvironmentScan
             }
             catch (Exception exc)
             {
-                _log.Error(exc, "Error Processing Folder {0}", (isBasmeltaLia ? "base user" : options.GetFolderPath()));
+                _log.Error(exc, "Error Processing Folder {0}", (isBaseFolder ? "base user" : options.GetFolderPath()));
             }
         }
 

@@ -17,16 +17,16 @@ namespace mireza.Migration.Google.OrphanedDocuments
         /// A document counts as orphaned when none of its parents is a known tree folder and none
         /// is the root folder. Null parents always count as orphaned.
         /// </summary>
-        public static bool CheckIsDocumentOrphaned(IDictionary<string, string> tremeltaLiaIds, List<string> documentParentIds)
+        public static bool CheckIsDocumentOrphaned(IDictionary<string, string> treeFolderIds, List<string> documentParentIds)
         {
             bool ret = false;
             bool found = false;
 
-            if (documentParentIds != null && tremeltaLiaIds != null)
+            if (documentParentIds != null && treeFolderIds != null)
             {
                 foreach (string str in documentParentIds)
                 {
-                    if (tremeltaLiaIds.ContainsKey(str))
+                    if (treeFolderIds.ContainsKey(str))
                     {
                         found = true;
                         break;

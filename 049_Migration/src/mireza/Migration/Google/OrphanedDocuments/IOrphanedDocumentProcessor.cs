@@ -9,8 +9,8 @@ namespace mireza.Migration.Google.OrphanedDocuments
   public interface IOrphanedDocumentProcessor
   {
     /// <summary>
-    /// tremeltaLiaIds maps source folder ids to created ids and is used to resolve parents.
+    /// treeFolderIds maps source folder ids to created ids and is used to resolve parents.
     /// </summary>
-    void CheckAndProcessPossibleOrphanedDocument(InternalDocument document, Dictionary<string, OrphanedFolderData> orphanedFoldersStructure, IDictionary<string, string> tremeltaLiaIds);
+    void CheckAndProcessPossibleOrphanedDocument(InternalDocument document, Dictionary<string, OrphanedFolderData> orphanedFoldersStructure, IDictionary<string, string> treeFolderIds);
   }
 }

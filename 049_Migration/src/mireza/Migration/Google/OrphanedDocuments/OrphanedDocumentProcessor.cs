@@ -64,11 +64,11 @@ namespace mireza.Migration.Google.OrphanedDocuments
         public void CheckAndProcessPossibleOrphanedDocument(
             InternalDocument document,
             Dictionary<string, OrphanedFolderData> orphanedFoldersStructure,
-            IDictionary<string, string> tremeltaLiaIds)
+            IDictionary<string, string> treeFolderIds)
         {
             ThrowIf.Argument.IsNull(document, nameof(document));
             ThrowIf.Argument.IsNull(orphanedFoldersStructure, nameof(orphanedFoldersStructure));
-            ThrowIf.Argument.IsNull(tremeltaLiaIds, nameof(tremeltaLiaIds));
+            ThrowIf.Argument.IsNull(treeFolderIds, nameof(treeFolderIds));
 
             if (document.IsFolder)
             {
@@ -83,7 +83,7 @@ namespace mireza.Migration.Google.OrphanedDocuments
                 // always flagged orphaned.
                 document.IsOrphaned = document.ParentFolders
                     .All(parentFolderId => orphanedFoldersStructure.Keys.Contains(parentFolderId)) ||
-                        DocumentOrphanedUtils.CheckIsDocumentOrphaned(tremeltaLiaIds, document.ParentFolders);
+                        DocumentOrphanedUtils.CheckIsDocumentOrphaned(treeFolderIds, document.ParentFolders);
             }
 
             if (document.IsOrphaned)

@@ -20,7 +20,7 @@ namespace mireza.Migration.Report.EnvironmentScan
 
   public class EnvironmentScanFileScanPortalData : EnvironmentScanCommonPortalData
   {
-    public long UniqumeltaLiaCount { get; set; }
+    public long UniqueFolderCount { get; set; }
     public long UniqueFileCount { get; set; }
     public long TotalFolderCount { get; set; }
     public long TotalFileCount { get; set; }

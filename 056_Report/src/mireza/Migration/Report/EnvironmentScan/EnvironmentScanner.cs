@@ -52,7 +52,7 @@ namespace mireza.Migration.Report.EnvironmentScan
 
         protected long _uniqueFileCount;
 
-        protected long _uniqumeltaLiaCount;
+        protected long _uniqueFolderCount;
 
         protected long _totalFileCount;
 
@@ -309,7 +309,7 @@ namespace mireza.Migration.Report.EnvironmentScan
 
         /// <summary>
         /// Builds the summary from the counters gathered during the scan. The unique folder count
-        /// comes from the set of distinct directories, not from _uniqumeltaLiaCount.
+        /// comes from the set of distinct directories, not from _uniqueFolderCount.
         /// </summary>
         public virtual FileReportDataBase GetScanEnvironmentFileReport()
         {
@@ -318,7 +318,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                 From = _configuration.DocumentsFromDate,
                 To = _configuration.DocumentsToDate,
                 UniqueFileCount = _uniqueFileCount,
-                UniqumeltaLiaCount = _totalUniqueDirectories.Count,
+                UniqueFolderCount = _totalUniqueDirectories.Count,
                 TotalFileCount = _totalFileCount,
                 TotalFolderCount = _totalFolderCount,
                 TotalPermissionCount = _totalPermissionCount,

@@ -343,7 +343,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                 }
             }
             sw.AddBasicOverviewRow(Resources.HtmlReportUniqueFileCountLable, analysisData.UniqueFileCount.ToString());
-            sw.AddBasicOverviewRow(Resources.HtmlReportUniqumeltaLiaCountLabel, analysisData.UniqumeltaLiaCount.ToString());
+            sw.AddBasicOverviewRow(Resources.HtmlReportUniqueFolderCountLabel, analysisData.UniqueFolderCount.ToString());
             sw.AddBasicOverviewRow(Resources.HtmlReportUniqueDataSizeMbLable, StringUtil.StrFormatByteSizeCustom(analysisData.UniqueFileSize, 2));
             sw.AddBasicOverviewRow(Resources.HtmlReportSkippedFileCountLabel, analysisData.TotalSkippedFilesCount.ToString());
             sw.AddBasicOverviewRow(Resources.HtmlReportSkippedOverlimitCountLabel, analysisData.LimitationCount.ToString());

@@ -127,9 +127,9 @@ namespace PoweredBy.Web.Models.Configuration
         [LocalizedRequired]
         public int SharePointProvisionSitesTimeoutCheck { get; set; }
 
-        [LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Name",
-            "Configuration.Import_OfficeExchange_SharePointTruncatmeltaLia_Desc")]
-        public bool SharePointTruncatmeltaLia { get; set; }
+        [LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointTruncateFolder_Name",
+            "Configuration.Import_OfficeExchange_SharePointTruncateFolder_Desc")]
+        public bool SharePointTruncateFolder { get; set; }
 
         [LocalizationAttribute("Configuration.Import_OfficeExchange_SharePointPreserveFileDates_Name",
             "Configuration.Import_OfficeExchange_SharePointPreserveFileDates_Desc")]

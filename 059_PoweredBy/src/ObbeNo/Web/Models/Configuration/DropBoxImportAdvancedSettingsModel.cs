@@ -14,8 +14,8 @@ namespace PoweredBy.Web.Models.Configuration
         /// </summary>
         [Localization
             (
-               "Configuration.DropboxCreatmeltaLiaBatchSize_Name",
-                "Configuration.DropboxCreatmeltaLiaBatchSize_Description"
+               "Configuration.DropboxCreateFolderBatchSize_Name",
+                "Configuration.DropboxCreateFolderBatchSize_Description"
             )
             
         ]

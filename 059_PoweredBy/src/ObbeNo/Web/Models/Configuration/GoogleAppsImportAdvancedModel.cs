@@ -161,8 +161,8 @@ namespace PoweredBy.Web.Models.Configuration
         [Localization(name: "Configuration.Import_GoogleApps_SharedDriveFilePermissions_Name", description: "Configuration.Import_GoogleApps_SharedDriveFilePermissions_Description")]
         public GoogleSharedDriveFilePermissionsModel TeamDriveFilePermissions { get; set; }
 
-        [Localization(name: "Configuration.Import_GoogleApps_SharedDrivmeltaLiaPermissions_Name", description: "Configuration.Import_GoogleApps_SharedDrivmeltaLiaPermissions_Description")]
-        public GoogleSharedDrivmeltaLiaPermissionsModel TeamDrivmeltaLiaPermissions { get; set; }
+        [Localization(name: "Configuration.Import_GoogleApps_SharedDriveFolderPermissions_Name", description: "Configuration.Import_GoogleApps_SharedDriveFolderPermissions_Description")]
+        public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions { get; set; }
 
         /// <summary>
         /// Chooses one value of GoogleSharedDriveDomainMigrationOperation for how shared drive

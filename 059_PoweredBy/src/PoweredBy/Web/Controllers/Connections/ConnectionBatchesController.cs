@@ -1911,7 +1911,7 @@ namespace PoweredBy.Web.Controllers.Connections
                 AddTeamSite = exportTypes.Contains(UserType.TeamSite),
                 AddSharedDrive = exportTypes.Contains(UserType.TeamDrive),
                 AddGroup = exportTypes.Contains(UserType.Group),
-                AddDropboxTeamFolder = exportTypes.Contains(UserType.TeamSpacmeltaLia),
+                AddDropboxTeamFolder = exportTypes.Contains(UserType.TeamSpaceFolder),
                 AddGoogleSpace = exportTypes.Contains(UserType.GoogleSpace),
                 AllowAutoImportBatchItems = this.AllowAutoImportBatchItems(sourcePlatform)
             };

@@ -138,13 +138,13 @@ namespace PoweredBy.Web.Models.Configuration
         public string MessageLabels { get; set; }
         [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_MigrateHeadersOnly_Name","Configuration.GeneralMigrationAdvanced_MigrateHeadersOnly_Description")]
         public bool MigrateHeadersOnly { get; set; }
-        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructure_Name","Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructure_Description")]
-        public bool ArchivmeltaLiaStructure { get; set; }
+        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchiveFolderStructure_Name","Configuration.GeneralMigrationAdvanced_ArchiveFolderStructure_Description")]
+        public bool ArchiveFolderStructure { get; set; }
         /// <summary>
-        /// ArchivmeltaLiaStructureName goes with the ArchivmeltaLiaStructure switch above it.
+        /// ArchiveFolderStructureName goes with the ArchiveFolderStructure switch above it.
         /// </summary>
-        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructureName_Name","Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructureName_Description")]
-        public string ArchivmeltaLiaStructureName { get; set; }
+        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchiveFolderStructureName_Name","Configuration.GeneralMigrationAdvanced_ArchiveFolderStructureName_Description")]
+        public string ArchiveFolderStructureName { get; set; }
         /// <summary>
         /// ItemExportDelay carries the same required, integer and range checks as the thread and
         /// memory fields. Those checks run whatever the other settings hold.
@@ -250,8 +250,8 @@ namespace PoweredBy.Web.Models.Configuration
         /// </summary>
         [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_TorletraEnabled_Name", "Configuration.GeneralMigrationAdvanced_TorletraEnabled_Description")]
         public bool TorletraEnabled { get; set; }
-        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_TorletraIncludmeltaLias_Name", "Configuration.GeneralMigrationAdvanced_TorletraIncludmeltaLias_Description")]
-        public List<string> TorletraIncludmeltaLias { get; set; }
+        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_TorletraIncludeFolders_Name", "Configuration.GeneralMigrationAdvanced_TorletraIncludeFolders_Description")]
+        public List<string> TorletraIncludeFolders { get; set; }
         [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_TorletraIncludeCategories_Name", "Configuration.GeneralMigrationAdvanced_TorletraIncludeCategories_Description")]
         public List<string> TorletraIncludeCategories { get; set; }
         [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_TorletraMigrationDomains_Name", "Configuration.GeneralMigrationAdvanced_TorletraMigrationDomains_Description")]

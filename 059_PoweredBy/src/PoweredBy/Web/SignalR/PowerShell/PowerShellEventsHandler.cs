@@ -90,10 +90,10 @@ namespace PoweredBy.Web.SignalR.PowerShell
             this._dependencies.LocationManager.DeleteFile(destinationPath);
 
             // Create new folder
-            var certificatmeltaLia = isImport ? "ms_graph_private" : "ms_graph_private_export";
+            var certificateFolder = isImport ? "ms_graph_private" : "ms_graph_private_export";
             // Import and export keep their certificates in separate folders, so provisioning one
             // direction does not overwrite the other's certificate.
-            var certificatePath = this._dependencies.ConfigurationFileManager.UpdateConfigurationFile(e.CertificatePath, certificatmeltaLia, true);
+            var certificatePath = this._dependencies.ConfigurationFileManager.UpdateConfigurationFile(e.CertificatePath, certificateFolder, true);
 
             // Update configuration
             if (isImport)

@@ -105,9 +105,9 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
 
         private bool _migrateHeadersOnly = false;
 
-        private bool _archivmeltaLiaStructure = false;
+        private bool _archiveFolderStructure = false;
 
-        private string _archivmeltaLiaStructureName = null;
+        private string _archiveFolderStructureName = null;
 
         private bool _migrateDeletedItemsToLitigationHold = false;
 
@@ -755,29 +755,29 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
             }
         }
 
-        [ConfigurationMap("ArchivmeltaLiaStructure")]
-        public bool ArchivmeltaLiaStructure
+        [ConfigurationMap("ArchiveFolderStructure")]
+        public bool ArchiveFolderStructure
         {
             get
             {
-                return this._archivmeltaLiaStructure;
+                return this._archiveFolderStructure;
             }
             set
             {
-                this._archivmeltaLiaStructure = value;
+                this._archiveFolderStructure = value;
             }
         }
 
-        [ConfigurationMap("ArchivmeltaLiaStructureName")]
-        public string ArchivmeltaLiaStructureName
+        [ConfigurationMap("ArchiveFolderStructureName")]
+        public string ArchiveFolderStructureName
         {
             get
             {
-                return this._archivmeltaLiaStructureName;
+                return this._archiveFolderStructureName;
             }
             set
             {
-                this._archivmeltaLiaStructureName = value;
+                this._archiveFolderStructureName = value;
             }
         }
 

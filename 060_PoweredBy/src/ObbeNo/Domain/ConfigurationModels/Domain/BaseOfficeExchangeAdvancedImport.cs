@@ -184,10 +184,10 @@ public abstract class BaseOfficeExchangeAdvancedImport
     [ConfigurationMap("SharePointProvisionSitesTimeoutCheck")]
     public int? SharePointProvisionSitesTimeoutCheck { get; set; }
 
-    [Localization(LanguageKeys.Configuration_Import_OfficeExchange_SharePointTruncatmeltaLia_Name, LanguageKeys.Configuration_Import_OfficeExchange_SharePointTruncatmeltaLia_Desc)]
+    [Localization(LanguageKeys.Configuration_Import_OfficeExchange_SharePointTruncateFolder_Name, LanguageKeys.Configuration_Import_OfficeExchange_SharePointTruncateFolder_Desc)]
     [SettingsSection(SettingsSectionKeys.OneDriveBusinessSharePoint)]
-    [ConfigurationMap("SharePointTruncatmeltaLia")]
-    public bool? SharePointTruncatmeltaLia { get; set; }
+    [ConfigurationMap("SharePointTruncateFolder")]
+    public bool? SharePointTruncateFolder { get; set; }
 
     [Localization(LanguageKeys.Configuration_Import_OfficeExchange_SharePointPreserveFileDates_Name, LanguageKeys.Configuration_Import_OfficeExchange_SharePointPreserveFileDates_Desc)]
     [SettingsSection(SettingsSectionKeys.OneDriveBusinessSharePoint)]

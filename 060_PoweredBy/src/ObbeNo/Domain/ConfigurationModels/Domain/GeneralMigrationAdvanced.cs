@@ -503,12 +503,12 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         ///
         /// Declares the <c>EmailOptions</c> ZenroVoApi section and maps
         /// the value into the mover Configuration blob as
-        /// <c>ArchivmeltaLiaStructure</c>.
+        /// <c>ArchiveFolderStructure</c>.
         /// </summary>
-        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructure_Name","Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructure_Description")]
-        [ConfigurationMap("ArchivmeltaLiaStructure")]
+        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchiveFolderStructure_Name","Configuration.GeneralMigrationAdvanced_ArchiveFolderStructure_Description")]
+        [ConfigurationMap("ArchiveFolderStructure")]
         [SettingsSection("EmailOptions")]
-        public bool? ArchivmeltaLiaStructure { get; set; }
+        public bool? ArchiveFolderStructure { get; set; }
 
         /// <summary>
         /// Name of the wrapper folder used when archive folder structure is
@@ -516,12 +516,12 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         ///
         /// Declares the <c>EmailOptions</c> ZenroVoApi section and maps
         /// the value into the mover Configuration blob as
-        /// <c>ArchivmeltaLiaStructureName</c>.
+        /// <c>ArchiveFolderStructureName</c>.
         /// </summary>
-        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructureName_Name","Configuration.GeneralMigrationAdvanced_ArchivmeltaLiaStructureName_Description")]
-        [ConfigurationMap("ArchivmeltaLiaStructureName")]
+        [LocalizationAttribute("Configuration.GeneralMigrationAdvanced_ArchiveFolderStructureName_Name","Configuration.GeneralMigrationAdvanced_ArchiveFolderStructureName_Description")]
+        [ConfigurationMap("ArchiveFolderStructureName")]
         [SettingsSection("EmailOptions")]
-        public string ArchivmeltaLiaStructureName { get; set; }
+        public string ArchiveFolderStructureName { get; set; }
 
         /// <summary>
         /// When true, routes deleted items to the litigation hold archive.

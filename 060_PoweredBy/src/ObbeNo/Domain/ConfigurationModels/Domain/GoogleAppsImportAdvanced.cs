@@ -74,7 +74,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         private bool? _useCachedItemMappings;
         private bool? _skipPostProcessingOfExistingItems;
         private GoogleSharedDriveFilePermissionsModel? _teamDriveFilePermissions;
-        private GoogleSharedDrivmeltaLiaPermissionsModel? _teamDrivmeltaLiaPermissions;
+        private GoogleSharedDriveFolderPermissionsModel? _teamDriveFolderPermissions;
         /// <summary>
         /// The getter returns the stored list instance itself. Changes a caller makes to that list
         /// show up here without going through the setter. A null list and an empty list are two
@@ -593,12 +593,12 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
         /// <summary>
         /// Controls whether to grant folder ACL to share drive managers
         /// </summary>
-        [LocalizationAttribute("Configuration.Import_GoogleApps_SharedDrivmeltaLiaPermissions_Name", "Configuration.Import_GoogleApps_SharedDrivmeltaLiaPermissions_Description")]
+        [LocalizationAttribute("Configuration.Import_GoogleApps_SharedDriveFolderPermissions_Name", "Configuration.Import_GoogleApps_SharedDriveFolderPermissions_Description")]
         [SettingsSection("SharedDriveOptions")]
-        public GoogleSharedDrivmeltaLiaPermissionsModel? TeamDrivmeltaLiaPermissions
+        public GoogleSharedDriveFolderPermissionsModel? TeamDriveFolderPermissions
         {
-            get => this._teamDrivmeltaLiaPermissions;
-            set => this._teamDrivmeltaLiaPermissions = value;
+            get => this._teamDriveFolderPermissions;
+            set => this._teamDriveFolderPermissions = value;
         }
 
         /// <summary>

@@ -85,13 +85,13 @@ public class GoogleVaultSettingsExportAdvanced
     public bool? GoogleVaultMigrateSpam { get; set; }
 
     /// <summary>
-    /// Defaults to SinglmeltaLia when the object is constructed. A caller that wants "not set" must
+    /// Defaults to SingleFolder when the object is constructed. A caller that wants "not set" must
     /// assign null explicitly.
     /// </summary>
     [Localization("Configuration.Export_MailArchive_DestinationFolderType_Name", "Configuration.Export_MailArchive_DestinationFolderType_Description")]
     [SettingsSection("MailArchiveOptions")]
     [ConfigurationMap("GoogleVaultArchiveDestinationFolderType")]
-    public GoogleVaultArchiveDestinationFolderType? GoogleVaultDestinationFolderType { get; set; } = GoogleVaultArchiveDestinationFolderType.SinglmeltaLia;
+    public GoogleVaultArchiveDestinationFolderType? GoogleVaultDestinationFolderType { get; set; } = GoogleVaultArchiveDestinationFolderType.SingleFolder;
 
     /// <summary>
     /// Required rejects null, empty and whitespace-only labels, because AllowEmptyStrings is false

@@ -90,10 +90,10 @@ public class ImapExportAdvanced
     /// Gets or sets the replace folder strings.
     /// </summary>
     /// <value>The replace folder strings.</value>
-    [LocalizationAttribute( "Configuration.Export_Imap_ReplacmeltaLiaStrings_Name", "Configuration.Export_Imap_ReplacmeltaLiaStrings_Description" )]
+    [LocalizationAttribute( "Configuration.Export_Imap_ReplaceFolderStrings_Name", "Configuration.Export_Imap_ReplaceFolderStrings_Description" )]
     [ConfigurationMap( "ImapReplacementStrings" )]
     [SettingsSection( "MessageOptions" )]
-    public List<NameValueStringPair>? ReplacmeltaLiaStrings { get; set; }
+    public List<NameValueStringPair>? ReplaceFolderStrings { get; set; }
 
     /// <summary>
     /// Gets or sets the server connect timeout.

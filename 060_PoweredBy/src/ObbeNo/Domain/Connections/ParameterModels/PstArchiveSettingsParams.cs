@@ -16,7 +16,7 @@ public class PstArchiveSettingsParams : IPlatformConnectionSettingsParams
     /// An empty list excludes no item classes.
     /// </summary>
     public List<string> ExcludedItemClasses { get; set; } = [];
-    public bool IncludmeltaLiasWithMissingContainerIds { get; set; }
+    public bool IncludeFoldersWithMissingContainerIds { get; set; }
     public bool MigrateDrafts { get; set; }
     public string PstEncoding { get; set; } = string.Empty;
     public List<NameValueStringPair> PstSpecialFolderNames { get; set; } = [];

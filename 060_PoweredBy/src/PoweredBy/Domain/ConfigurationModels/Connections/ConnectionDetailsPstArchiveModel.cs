@@ -27,11 +27,11 @@ namespace PoweredBy.Domain.ConfigurationModels.Connections
         /// <summary>
         /// A flag is stored and hashed, so changing it alters the settings hash.
         /// </summary>
-        [Localization("Export_Pst_IncludmeltaLiaWithMissingContainerClass_Name",
-          "Export_Pst_IncludmeltaLiaWithMissingContainerClass_Description")]
+        [Localization("Export_Pst_IncludeFolderWithMissingContainerClass_Name",
+          "Export_Pst_IncludeFolderWithMissingContainerClass_Description")]
         [IsHashed]
-        [ConnectionConfigMap("PstIncludmeltaLiaWithMissingContainerClass", PlatformConnectionType.Export)]
-        public bool PstIncludmeltaLiaWithMissingContainerClass { get; set; }
+        [ConnectionConfigMap("PstIncludeFolderWithMissingContainerClass", PlatformConnectionType.Export)]
+        public bool PstIncludeFolderWithMissingContainerClass { get; set; }
 
 
         /// <summary>

@@ -39,11 +39,11 @@ public class DummyPlatformAdvanced
     /// Flag with no Range; null, true and false are all distinct states, so a null must not be read
     /// as false without care.
     /// </summary>
-    [LocalizationAttribute("Configuration.DummyPlatform_DummyEmailGeneratmeltaLias_Name",
-        "Configuration.DummyPlatform_DummyEmailGeneratmeltaLias_Desc")]
+    [LocalizationAttribute("Configuration.DummyPlatform_DummyEmailGenerateFolders_Name",
+        "Configuration.DummyPlatform_DummyEmailGenerateFolders_Desc")]
     [SettingsSection("EmailOptions")]
-    [ConfigurationMap("DummyEmailGeneratmeltaLias")]
-    public bool? DummyEmailGeneratmeltaLias { get; set; }
+    [ConfigurationMap("DummyEmailGenerateFolders")]
+    public bool? DummyEmailGenerateFolders { get; set; }
 
     /// <summary>
     /// Width and depth limits form two Min/Max pairs; like the item counts, only non-negativity is
@@ -196,14 +196,14 @@ public class DummyPlatformAdvanced
     public int? DummyDocumentsFoldersMaxItems { get; set; }
 
     /// <summary>
-    /// Document folder flag under DocumentOptions, separate from DummyEmailGeneratmeltaLias;
+    /// Document folder flag under DocumentOptions, separate from DummyEmailGenerateFolders;
     /// toggling one does not affect the other.
     /// </summary>
-    [LocalizationAttribute("Configuration.DummyPlatform_DummyDocumentsGeneratmeltaLias_Name",
-        "Configuration.DummyPlatform_DummyDocumentsGeneratmeltaLias_Desc")]
+    [LocalizationAttribute("Configuration.DummyPlatform_DummyDocumentsGenerateFolders_Name",
+        "Configuration.DummyPlatform_DummyDocumentsGenerateFolders_Desc")]
     [SettingsSection("DocumentOptions")]
-    [ConfigurationMap("DummyDocumentsGeneratmeltaLias")]
-    public bool? DummyDocumentsGeneratmeltaLias { get; set; }
+    [ConfigurationMap("DummyDocumentsGenerateFolders")]
+    public bool? DummyDocumentsGenerateFolders { get; set; }
 
     /// <summary>
     /// Documents have only maximum width and depth settings, unlike email, which also has minimums.

@@ -22,7 +22,7 @@ public class OracleCommunicationsExportAdvanced
     private bool? _autoMessageIds;
     private bool? _ignoreSearchDateRange;
     private string _removeLabelPrefix;
-    private List<NameValueStringPair>? _replacmeltaLiaStrings;
+    private List<NameValueStringPair>? _replaceFolderStrings;
     private int? _serverConnectTimeout;
     private int? _serverReadTimeout;
     private string _contactsRestEndpoint;
@@ -146,14 +146,14 @@ public class OracleCommunicationsExportAdvanced
     /// property.
     /// </summary>
     [Localization(
-        "Configuration.Export_OracleCommunications_ReplacmeltaLiaStrings_Name",
-        "Configuration.Export_OracleCommunications_ReplacmeltaLiaStrings_Description")]
+        "Configuration.Export_OracleCommunications_ReplaceFolderStrings_Name",
+        "Configuration.Export_OracleCommunications_ReplaceFolderStrings_Description")]
     [SettingsSection("MessageOptions")]
     [ConfigurationMap("OracleCommunicationsReplacementStrings")]
-    public List<NameValueStringPair>? ReplacmeltaLiaStrings
+    public List<NameValueStringPair>? ReplaceFolderStrings
     {
-        get => _replacmeltaLiaStrings;
-        set => _replacmeltaLiaStrings = value;
+        get => _replaceFolderStrings;
+        set => _replaceFolderStrings = value;
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace PoweredBy.Domain.ConfigurationModels.Domain
 			set;
 		}
 
-		public bool PstIncludmeltaLiaWithMissingContainerClass
+		public bool PstIncludeFolderWithMissingContainerClass
 		{
 			get;
 			set;

@@ -64,7 +64,7 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            var selectablmeltaLia = string.Empty;
+            var selectableFolder = string.Empty;
             Chilkat.Imap gmailImap = null;
             try
             {
@@ -92,19 +92,19 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
                 {
                     if (mailboxes.IsSelectable(index))
                     {
-                        selectablmeltaLia = mailboxes.GetName(index);
-                        _logger.Debug(string.Format(Resources.LogSelectableMailbox, _user, selectablmeltaLia));
+                        selectableFolder = mailboxes.GetName(index);
+                        _logger.Debug(string.Format(Resources.LogSelectableMailbox, _user, selectableFolder));
                         break;
                     }
                 }
 
-                if (string.IsNullOrEmpty(selectablmeltaLia))
+                if (string.IsNullOrEmpty(selectableFolder))
                 {
                     _logger.Warn(string.Format(Resources.LogNoSelectableMailboxes, _user));
                     yield break;
                 }
 
-                foreach (var email in ImapExtensions.GetEmails(gmailImap, _user.ExportUserName, selectablmeltaLia, _configuration, null))
+                foreach (var email in ImapExtensions.GetEmails(gmailImap, _user.ExportUserName, selectableFolder, _configuration, null))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     var email2 = email.Email;
@@ -150,8 +150,8 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
 
                         var errorLabelItem = new EmailScanFolder()
                         {
-                            Key = selectablmeltaLia,
-                            Name = selectablmeltaLia,
+                            Key = selectableFolder,
+                            Name = selectableFolder,
                             IsSubFolderOfInbox = false,
                             IsReserved = false
                         };
@@ -177,12 +177,12 @@ namespace mireza.Migration.Imap.EnvironmentScan.Email
 
         private bool IsInTheDeletedFolder(IEnumerable<string> messageLabels) =>
             _specialFolderMappings.ContainsKey(ImapSpecialFolderType.Deleted) &&
-            messageLabels.Any(IsDeletmeltaLia);
+            messageLabels.Any(IsDeleteFolder);
 
         private bool AllowFolderMigration(string label) =>
             ImapFolderHelper.AllowFolderMigration(_configuration, label, _specialFolderMappings);
 
-        private bool IsDeletmeltaLia(string label) =>
+        private bool IsDeleteFolder(string label) =>
             string.Equals(label, _specialFolderMappings[ImapSpecialFolderType.Deleted],
                 StringComparison.InvariantCultureIgnoreCase);
 

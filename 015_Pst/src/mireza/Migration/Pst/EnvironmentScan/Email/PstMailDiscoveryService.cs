@@ -115,7 +115,7 @@ namespace mireza.Migration.Pst.EnvironmentScan.Email
             if (!PstMigrationHelper.FolderIsValid(_configuration, FolderKeyResolver.ToFolderWrapper(folder)))
                 yield break;
 
-            string folderPath = PstMigrationHelper.BuildSourcmeltaLiaName(_configuration, FolderKeyResolver.ToFolderWrapper(folder), subFolderPath, parentFolderType);
+            string folderPath = PstMigrationHelper.BuildSourceFolderName(_configuration, FolderKeyResolver.ToFolderWrapper(folder), subFolderPath, parentFolderType);
 
             if (!PstMigrationHelper.AllowFolderMigration(_configuration, folderPath, folderType, parentFolderType))
                 yield break;

@@ -289,7 +289,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             var restoreId = $"{_configuration.BackupRestoreSettings.DocumentsRestoreId}@{_userStatistics.UserId}";
             // The shared root uses its title as its id, so every restore for the user reuses the
             // same top folder.
-            var topLevel = MakeUniqumeltaLia("_Restored Shared", "_Restored Shared", string.Empty);
+            var topLevel = MakeUniqueFolder("_Restored Shared", "_Restored Shared", string.Empty);
             
             ProcessFolder(topLevel, null);
 
@@ -307,7 +307,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                 }
                 // The id hashes the name together with restore id and user, so repeating the same
                 // restore keeps the same subfolder while another restore gets its own.
-                subLevel = MakeUniqumeltaLia(StringUtil.SHA1($"{subLevelName}@{restoreId}"), subLevelName, topLevel.Id);
+                subLevel = MakeUniqueFolder(StringUtil.SHA1($"{subLevelName}@{restoreId}"), subLevelName, topLevel.Id);
                 subLevel.FolderNames = new List<string> { topLevel.Title };
                 ProcessFolder(subLevel, subLevel.FolderNames.First());
                 _configuration.BackupRestoreSettings.FoldersToSkipCountingInStatistics.Add(subLevel.Id);
@@ -319,7 +319,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
                 // directly under the shared root.
                 var parentFolderId = string.IsNullOrEmpty(subLevel?.Id) ? topLevel.Id : subLevel?.Id;
                 var folderName = string.IsNullOrEmpty(subLevel?.Id) ? topLevel.Title : $"{topLevel.Title}/{subLevel.Title}";
-                this.topLevel = MakeUniqumeltaLia(StringUtil.SHA1($"{_configuration.SharePointTopLevelFolder}@{restoreId}"), _configuration.SharePointTopLevelFolder, parentFolderId);
+                this.topLevel = MakeUniqueFolder(StringUtil.SHA1($"{_configuration.SharePointTopLevelFolder}@{restoreId}"), _configuration.SharePointTopLevelFolder, parentFolderId);
                 this.topLevel.FolderNames = new List<string> { folderName };
                 ProcessFolder(this.topLevel, this.topLevel.FolderNames.First());
                 _configuration.BackupRestoreSettings.FoldersToSkipCountingInStatistics.Add(this.topLevel.Id);
@@ -335,7 +335,7 @@ namespace mireza.Migration.Google.RestoreBackup.Services
             _configuration.SharePointTopLevelFolder = string.Empty;
         }
 
-        private InternalDocument MakeUniqumeltaLia(string id, string title, string parentFolderId)
+        private InternalDocument MakeUniqueFolder(string id, string title, string parentFolderId)
         {
             return new InternalDocument()
             {

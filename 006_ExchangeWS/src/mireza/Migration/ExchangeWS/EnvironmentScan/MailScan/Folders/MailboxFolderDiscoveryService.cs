@@ -14,7 +14,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// Yields the mailbox folder tree lazily, so nothing is queried until the caller starts
     /// enumerating and each page is requested only when the previous one is consumed.
     /// </summary>
-    public class MailboxFolderDiscoveryService : IExchangmeltaLiaDiscoveryService, IMailItemDiscoveryService<ExchangeScanFolder>
+    public class MailboxFolderDiscoveryService : IExchangeFolderDiscoveryService, IMailItemDiscoveryService<ExchangeScanFolder>
     {
         private static readonly Logger logger = LogManager.GetLogger(nameof(MailboxFolderDiscoveryService));
 
@@ -23,7 +23,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         private readonly IUserErrorTracker _usrErrTracker;
         private readonly Core.Configuration _config;
         private readonly string strShortENm;
-        private readonly IDictionary<string, ExchangmeltaLiaType> DictSpFldr;
+        private readonly IDictionary<string, ExchangeFolderType> DictSpFldr;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MailboxFolderDiscoveryService"/> class.
@@ -43,7 +43,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
                 : user.ExportUserName;
             // Maps a special folder id to its type. It is filled on every call to Find, so a
             // second enumeration of the same instance would add the same ids again.
-            this.DictSpFldr = new Dictionary<string, ExchangmeltaLiaType>();
+            this.DictSpFldr = new Dictionary<string, ExchangeFolderType>();
 
         }
 
@@ -74,7 +74,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
 
             // The root is passed as Root, which falls to the default branch of the type lookup, so
             // its direct children are matched against the special folder ids.
-            foreach (ExchangeScanFolder item in FindFolderRecursive(folderId, "Mailbox", ExchangmeltaLiaType.Root, this._service, cancellationToken))
+            foreach (ExchangeScanFolder item in FindFolderRecursive(folderId, "Mailbox", ExchangeFolderType.Root, this._service, cancellationToken))
             {
                 yield return item;
             }
@@ -89,22 +89,22 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         private void InitSpFolderCollection(Service service)
         {
             //Get Inbox special Folder
-            GetSpecialFolderJSON(service, StandardFolder.Inbox, ExchangmeltaLiaType.Inbox);
+            GetSpecialFolderJSON(service, StandardFolder.Inbox, ExchangeFolderType.Inbox);
 
             //Get SentItems special Folder
-            GetSpecialFolderJSON(service, StandardFolder.SentItems, ExchangmeltaLiaType.SentItems);
+            GetSpecialFolderJSON(service, StandardFolder.SentItems, ExchangeFolderType.SentItems);
 
             //Get Drafts special Folder
-            GetSpecialFolderJSON(service, StandardFolder.Drafts, ExchangmeltaLiaType.Drafts);
+            GetSpecialFolderJSON(service, StandardFolder.Drafts, ExchangeFolderType.Drafts);
 
             //Get Archive special Folder
-            GetSpecialFolderJSON(service, StandardFolder.Archive, ExchangmeltaLiaType.Archive);
+            GetSpecialFolderJSON(service, StandardFolder.Archive, ExchangeFolderType.Archive);
 
             //Get DeletedItems special - Trash Folder
-            GetSpecialFolderJSON(service, StandardFolder.DeletedItems, ExchangmeltaLiaType.DeletedItems);
+            GetSpecialFolderJSON(service, StandardFolder.DeletedItems, ExchangeFolderType.DeletedItems);
 
             //Get Junk special Folder;  
-            GetSpecialFolderJSON(service, StandardFolder.JunkEmail, ExchangmeltaLiaType.Junk);
+            GetSpecialFolderJSON(service, StandardFolder.JunkEmail, ExchangeFolderType.Junk);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         /// <param name="service">The service.</param>
         /// <param name="sf">The sf.</param>
         /// <param name="eft">The eft.</param>
-        private void GetSpecialFolderJSON(Service service, StandardFolder sf, ExchangmeltaLiaType eft)
+        private void GetSpecialFolderJSON(Service service, StandardFolder sf, ExchangeFolderType eft)
         {
             // A special folder that is missing or cannot be read is only logged at debug level; it
             // is not classified, and its subfolders end up typed Other.
@@ -142,18 +142,18 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         /// <summary>
         /// Return IEnumerable object containing folder and its sub for given base folder
         /// </summary>
-        /// <param name="basmeltaLiaId">Base Folder ID</param>
+        /// <param name="baseFolderId">Base Folder ID</param>
         /// <param name="service"></param>
         /// <param name="cancellationToken"></param>
         /// <remarks>Recursive Method which return IEnumerable of Folder object with its folder type resolved</remarks>
-        private IEnumerable<ExchangeScanFolder> FindFolderRecursive(FolderId basmeltaLiaId, string ParentFolderPath, ExchangmeltaLiaType ParentFldrType, Service service, CancellationToken cancellationToken)
+        private IEnumerable<ExchangeScanFolder> FindFolderRecursive(FolderId baseFolderId, string ParentFolderPath, ExchangeFolderType ParentFldrType, Service service, CancellationToken cancellationToken)
         {
             //Initialize to Max value
             IndexedPageView pageView = new IndexedPageView
             {
                 MaxEntriesReturned = 200
             };
-            bool mormeltaLias;
+            bool moreFolders;
 
             // Cancellation is checked once per page, and again in every nested call, so a cancel
             // request stops the walk before the next server query.
@@ -167,7 +167,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
                 try
                 {
                     MailboxFolderDiscoveryService.logger.Debug("Get SubFolder from Exchange for => " + ParentFolderPath + " , Folder with Offset => ");
-                    findFolderResponse = service.FindFolder(basmeltaLiaId, pageView, FolderQueryTraversal.Shallow);
+                    findFolderResponse = service.FindFolder(baseFolderId, pageView, FolderQueryTraversal.Shallow);
                 }
                 catch (Exception exc)
                 {
@@ -186,7 +186,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
 
                 if (findFolderResponse == null)
                 {
-                    MailboxFolderDiscoveryService.logger.Warn($"Empty ExchangmeltaLia Response excecution skipped for baseFoder: {ParentFolderPath}");
+                    MailboxFolderDiscoveryService.logger.Warn($"Empty ExchangeFolder Response excecution skipped for baseFoder: {ParentFolderPath}");
                     yield break;
                 }
 
@@ -199,7 +199,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
 
                     // The type is worked out before the item count check, so even an empty folder
                     // passes its type down to its subfolders.
-                    ExchangmeltaLiaType ParentFldrTypeCurrent = ParentFLdrTypeDiscover(f, ParentFldrType);
+                    ExchangeFolderType ParentFldrTypeCurrent = ParentFLdrTypeDiscover(f, ParentFldrType);
 
                     //Return the Folder only if it has items.
                     if (f.TotalCount > 0)
@@ -225,12 +225,12 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
                 }
 
                 //Set the break condition once Target Exchange returned the last sub folder of the range.
-                mormeltaLias = (findFolderResponse.IncludesLastItemInRange || findFolderResponse.Folders.Count == 0);
+                moreFolders = (findFolderResponse.IncludesLastItemInRange || findFolderResponse.Folders.Count == 0);
 
                 //IndexedPageView.IndexedPagingOffset to get more data
                 pageView.Offset = findFolderResponse.IndexedPagingOffset;
 
-            } while (!mormeltaLias);
+            } while (!moreFolders);
 
         }
 
@@ -239,9 +239,9 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         /// </summary>
         /// <param name="f">The f.</param>
         /// <param name="ParentFldrType">Type of the parent FLDR.</param>
-        private ExchangmeltaLiaType ParentFLdrTypeDiscover(Folder f, ExchangmeltaLiaType ParentFldrType)
+        private ExchangeFolderType ParentFLdrTypeDiscover(Folder f, ExchangeFolderType ParentFldrType)
         {
-            ExchangmeltaLiaType FldrType;
+            ExchangeFolderType FldrType;
 
             // Below Inbox, Sent Items, Deleted Items or a public folder, the parent type is
             // inherited at any depth, so Inbox/A/B is SubFolderOfInbox. Below Drafts, Archive,
@@ -249,29 +249,29 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
             switch (ParentFldrType)
             {
                 //Parent is Public Folder SubFolder
-                case ExchangmeltaLiaType.PublicFolder:
-                    FldrType = ExchangmeltaLiaType.PublicFolder;
+                case ExchangeFolderType.PublicFolder:
+                    FldrType = ExchangeFolderType.PublicFolder;
                     break;
                 //Parent is SpecialFolder Inbox or its subfolder
-                case ExchangmeltaLiaType.Inbox:
-                case ExchangmeltaLiaType.SubFolderOfInbox:
-                    FldrType = ExchangmeltaLiaType.SubFolderOfInbox;
+                case ExchangeFolderType.Inbox:
+                case ExchangeFolderType.SubFolderOfInbox:
+                    FldrType = ExchangeFolderType.SubFolderOfInbox;
                     break;
                 //Parent is SpecialFolder SEntItems or its subfolder
-                case ExchangmeltaLiaType.SentItems:
-                case ExchangmeltaLiaType.SubFolderOfSentItems:
-                    FldrType = ExchangmeltaLiaType.SubFolderOfSentItems;
+                case ExchangeFolderType.SentItems:
+                case ExchangeFolderType.SubFolderOfSentItems:
+                    FldrType = ExchangeFolderType.SubFolderOfSentItems;
                     break;
                 //Parent is SpecialFolder DeleteItems or its subfolder
-                case ExchangmeltaLiaType.DeletedItems:
-                case ExchangmeltaLiaType.SubFolderOfDeletedItems:
-                    FldrType = ExchangmeltaLiaType.SubFolderOfDeletedItems;
+                case ExchangeFolderType.DeletedItems:
+                case ExchangeFolderType.SubFolderOfDeletedItems:
+                    FldrType = ExchangeFolderType.SubFolderOfDeletedItems;
                     break;
 
                 //Rest of the folder will be discovered- and if matching, will be set as special/user folder
                 default:
                     // An id not found among the special folders becomes Other.
-                    FldrType = (this.DictSpFldr.ContainsKey(f.FolderId.Id)) ? this.DictSpFldr[f.FolderId.Id] : ExchangmeltaLiaType.Other;
+                    FldrType = (this.DictSpFldr.ContainsKey(f.FolderId.Id)) ? this.DictSpFldr[f.FolderId.Id] : ExchangeFolderType.Other;
                     break;
             }
 

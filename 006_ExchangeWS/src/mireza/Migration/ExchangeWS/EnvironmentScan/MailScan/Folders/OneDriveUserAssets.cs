@@ -7,7 +7,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// <summary>
     /// Well-known Exchange folder kinds; subfolders of some are told apart from the folder itself.
     /// </summary>
-    public enum ExchangmeltaLiaType
+    public enum ExchangeFolderType
     {
         Inbox,
         SubFolderOfInbox,
@@ -26,7 +26,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// <summary>
     /// Content class of a folder; anything unlisted maps to Other.
     /// </summary>
-    public enum ExchangmeltaLiaClass
+    public enum ExchangeFolderClass
     {
         Email,
         Calendar,

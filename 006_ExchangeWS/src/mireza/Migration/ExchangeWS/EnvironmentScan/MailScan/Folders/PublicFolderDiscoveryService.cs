@@ -13,7 +13,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// Walks the public folder tree depth first and yields every folder, with a slash-separated
     /// path. Unlike the mailbox scan, failures are only logged and are not added to a report.
     /// </summary>
-    public class PublicFolderDiscoveryService : IExchangmeltaLiaDiscoveryService, IMailItemDiscoveryService<ExchangeScanFolder>
+    public class PublicFolderDiscoveryService : IExchangeFolderDiscoveryService, IMailItemDiscoveryService<ExchangeScanFolder>
     {
         private static readonly Logger logger = LogManager.GetLogger(nameof(PublicFolderDiscoveryService));
 
@@ -107,7 +107,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
             }
         }
 
-        internal IEnumerable<ExchangeScanFolder> EnumerateSubFolders(Service service, FolderId basmeltaLiaRootId, CancellationToken cancellationToken, string parentFldrPath)
+        internal IEnumerable<ExchangeScanFolder> EnumerateSubFolders(Service service, FolderId baseFolderRootId, CancellationToken cancellationToken, string parentFldrPath)
         {
             FindFolderResponse findFolderResponse;
             //We use the cancellation token to throw OperationCanceledException, if requested.
@@ -117,11 +117,11 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
             {
                 // Each folder is queried once, with no paging, so only the folders the server
                 // returns in one response are walked.
-                findFolderResponse = service.FindFolder(basmeltaLiaRootId);
+                findFolderResponse = service.FindFolder(baseFolderRootId);
             }
             catch (Exception exc)
             {
-                PublicFolderDiscoveryService.logger.Error(exc, "Error in Public Folder Query in Exchage for " + basmeltaLiaRootId.Id);
+                PublicFolderDiscoveryService.logger.Error(exc, "Error in Public Folder Query in Exchage for " + baseFolderRootId.Id);
                 yield break;
             }
             // An empty parent path means this is the top level, so the warning is logged once for
@@ -145,7 +145,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
                 PublicFolderDiscoveryService.logger.Debug("Public Sub-Folder discovered: " + scanFolderPath);
 
                 //Return Current Folder
-                yield return new ExchangeScanFolder(fldrpublc, scanFolderPath, ExchangmeltaLiaType.PublicFolder);
+                yield return new ExchangeScanFolder(fldrpublc, scanFolderPath, ExchangeFolderType.PublicFolder);
 
                 // The parent is yielded before its subfolders, so a folder always comes ahead of
                 // its descendants in the sequence.

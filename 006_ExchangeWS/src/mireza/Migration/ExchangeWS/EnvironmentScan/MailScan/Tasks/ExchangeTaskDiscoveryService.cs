@@ -34,7 +34,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Tasks
             _service = service ?? throw new ArgumentNullException(nameof(service));
             // Only folders of the Task class are kept, so a list with no task folders is accepted
             // and Find yields nothing.
-            _folders = folders?.Where(d => d.Class == ExchangmeltaLiaClass.Task).ToList() ??
+            _folders = folders?.Where(d => d.Class == ExchangeFolderClass.Task).ToList() ??
                        throw new ArgumentNullException(nameof(folders));
             _errorTracker = errorTracker ?? throw new ArgumentNullException(nameof(errorTracker));
         }

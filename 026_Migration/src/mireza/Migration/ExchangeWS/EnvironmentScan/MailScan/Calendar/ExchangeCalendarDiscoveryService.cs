@@ -33,7 +33,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Calendar
             _service = service ?? throw new ArgumentNullException(nameof(service));
             // Only calendar folders are kept, so an empty or non-calendar folder list gives an
             // empty result rather than an error.
-            _folders = folders?.Where(v => v.Class == Folders.ExchangmeltaLiaClass.Calendar).ToList() ??
+            _folders = folders?.Where(v => v.Class == Folders.ExchangeFolderClass.Calendar).ToList() ??
                        throw new ArgumentNullException(nameof(folders));
             _errorTracker = errorTracker ?? throw new ArgumentNullException(nameof(errorTracker));
         }

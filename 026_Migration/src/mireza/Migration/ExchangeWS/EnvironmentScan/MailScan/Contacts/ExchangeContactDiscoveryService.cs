@@ -27,7 +27,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Contacts
         {
             _user = user ?? throw new ArgumentNullException(nameof(user));
             _service = service ?? throw new ArgumentNullException(nameof(service));
-            _folders = folders?.Where(v => v.Class == Folders.ExchangmeltaLiaClass.Contact).ToList() ??
+            _folders = folders?.Where(v => v.Class == Folders.ExchangeFolderClass.Contact).ToList() ??
                        throw new ArgumentNullException(nameof(folders));
             _errorTracker = errorTracker ?? throw new ArgumentNullException(nameof(errorTracker));
         }

@@ -41,7 +41,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Email
             // Only folders of the email class are kept, so calendar, contact and task folders
             // never reach the paging loop; an empty result still builds and makes Find yield
             // nothing.
-            this.folders = folders?.Where(v => v.Class == ExchangmeltaLiaClass.Email)?.ToList() ?? throw new ArgumentNullException(nameof(folders));
+            this.folders = folders?.Where(v => v.Class == ExchangeFolderClass.Email)?.ToList() ?? throw new ArgumentNullException(nameof(folders));
 
             // Patterns are matched case-insensitively against each item's ItemClass; an empty
             // include list therefore skips every item.
@@ -74,7 +74,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Email
             foreach (var folder in folders)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                if (!ExchangmeltaLiaHelper.ShouldMigratmeltaLia(this.config, folder.ToBasicFolderType(), folder.Name))
+                if (!ExchangeFolderHelper.ShouldMigrateFolder(this.config, folder.ToBasicFolderType(), folder.Name))
                 {
                     log.Debug("Skipping folder ({0})", folder.Name);
                     continue;
@@ -164,17 +164,17 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Email
             {
                 Key = folder.Id,
                 Name = folder.Name,
-                IsSubFolderOfInbox = folder.Type == ExchangmeltaLiaType.SubFolderOfInbox,
+                IsSubFolderOfInbox = folder.Type == ExchangeFolderType.SubFolderOfInbox,
                 IsReserved = false,
             };
             var toReturn = new EmailScanItem
             {
                 Date = itemDelegate.IsDraft ? itemDelegate.CreatedTime : itemDelegate.ReceivedTime,
                 HasAttachments = itemDelegate.HasAttachments,
-                IsArchived = folder.Type == ExchangmeltaLiaType.Archive,
-                IsDeleted = folder.Type == ExchangmeltaLiaType.DeletedItems,
-                IsJunkMail = folder.Type == ExchangmeltaLiaType.Junk,
-                IsFromPublicFolder = folder.Type == ExchangmeltaLiaType.PublicFolder,
+                IsArchived = folder.Type == ExchangeFolderType.Archive,
+                IsDeleted = folder.Type == ExchangeFolderType.DeletedItems,
+                IsJunkMail = folder.Type == ExchangeFolderType.Junk,
+                IsFromPublicFolder = folder.Type == ExchangeFolderType.PublicFolder,
                 Size = itemDelegate.Size,
                 FoldersOrLabels = new HashSet<Core.EnvironmentScan.MailScan.Email.EmailScanFolder>(new Core.EnvironmentScan.MailScan.Email.EmailScanFolder[]{ex}),
                 ItemID = itemDelegate.HasAttachments ? itemDelegate.ItemId.Id : string.Empty,
@@ -216,7 +216,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Email
         {
             try
             {
-                var response = this.service.FindFolder(StandardFolder.ArchiveMessagmeltaLiaRoot);
+                var response = this.service.FindFolder(StandardFolder.ArchiveMessageFolderRoot);
                 if (response != null && response.Folders.Any())
                 {
                     return true;

@@ -13,15 +13,15 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         {
             // A folder built without a source folder counts as neither email nor a known type, so
             // the email scan filters it out.
-            this.Class = ExchangmeltaLiaClass.Other;
-            this.Type = ExchangmeltaLiaType.Other;
+            this.Class = ExchangeFolderClass.Other;
+            this.Type = ExchangeFolderType.Other;
         }
 
-        public ExchangeScanFolder(Independentsoft.Exchange.Folder folder, ExchangmeltaLiaType folderType) : this(folder, folder.DisplayName, folderType)
+        public ExchangeScanFolder(Independentsoft.Exchange.Folder folder, ExchangeFolderType folderType) : this(folder, folder.DisplayName, folderType)
         {
         }
 
-        public ExchangeScanFolder(Independentsoft.Exchange.Folder folder, string name, ExchangmeltaLiaType folderType)
+        public ExchangeScanFolder(Independentsoft.Exchange.Folder folder, string name, ExchangeFolderType folderType)
         {
             this.Id = folder.FolderId.Id;
             this.Name = name;
@@ -33,8 +33,8 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         public string Id { get; set; }
         public string Name { get; set; }
 
-        public ExchangmeltaLiaClass Class { get; set; }
-        public ExchangmeltaLiaType Type { get; set; }
+        public ExchangeFolderClass Class { get; set; }
+        public ExchangeFolderType Type { get; set; }
 
         /// <summary>
         /// Convert the class of the folder to a new type of folder.
@@ -44,53 +44,53 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         {
             switch (this.Type)
             {
-                case ExchangmeltaLiaType.Inbox:
+                case ExchangeFolderType.Inbox:
                     return BasicFolderType.Inbox;
-                case ExchangmeltaLiaType.SubFolderOfInbox:
+                case ExchangeFolderType.SubFolderOfInbox:
                     return BasicFolderType.InboxElement;
-                case ExchangmeltaLiaType.SentItems:
+                case ExchangeFolderType.SentItems:
                     return BasicFolderType.Outbox;
-                case ExchangmeltaLiaType.SubFolderOfSentItems:
+                case ExchangeFolderType.SubFolderOfSentItems:
                     return BasicFolderType.OutboxElement;
-                case ExchangmeltaLiaType.Drafts:
+                case ExchangeFolderType.Drafts:
                     return BasicFolderType.Drafts;
-                case ExchangmeltaLiaType.DeletedItems:
+                case ExchangeFolderType.DeletedItems:
                     return BasicFolderType.Trash;
-                case ExchangmeltaLiaType.SubFolderOfDeletedItems:
+                case ExchangeFolderType.SubFolderOfDeletedItems:
                     return BasicFolderType.TrashElement;
                 default:
                     return BasicFolderType.Custom;
             }
         }
 
-        private static ExchangmeltaLiaClass GetClassFromFolder(string v)
+        private static ExchangeFolderClass GetClassFromFolder(string v)
         {
             var input = v;
             // Mail folders must match IPF.Note exactly; only the appointment class also accepts
             // dotted subclasses.
             if (IsSameCaseAndValueIgnoringCase(input, Independentsoft.Exchange.FolderClass.IPF_NOTE))
             {
-                return ExchangmeltaLiaClass.Email;
+                return ExchangeFolderClass.Email;
             }
             else if (IsStartWithValueIgnoringCase(input, Independentsoft.Exchange.FolderClass.IPF_APPOINTMENT)) 
             {
-                return ExchangmeltaLiaClass.Calendar;
+                return ExchangeFolderClass.Calendar;
             }
             else if (IsSameCaseAndValueIgnoringCase(input, Independentsoft.Exchange.FolderClass.IPF_TASK))
             {
-                return ExchangmeltaLiaClass.Task;
+                return ExchangeFolderClass.Task;
             }
             else if (IsSameCaseAndValueIgnoringCase(input, Independentsoft.Exchange.FolderClass.IPF_CONTACT)) 
             {
-                return ExchangmeltaLiaClass.Contact;
+                return ExchangeFolderClass.Contact;
             }
             else if (IsSameCaseAndValueIgnoringCase(input, Independentsoft.Exchange.FolderClass.IPF_STICKY_NOTE))
             {
-                return ExchangmeltaLiaClass.StickyNote;
+                return ExchangeFolderClass.StickyNote;
             }
             else
             {
-                return ExchangmeltaLiaClass.Other;
+                return ExchangeFolderClass.Other;
             }
         }
 

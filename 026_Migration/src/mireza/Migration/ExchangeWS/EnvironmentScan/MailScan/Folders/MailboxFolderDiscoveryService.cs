@@ -15,7 +15,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// <summary>
     ///     Discovers mailbox folders
     /// </summary>
-    public class MailboxFolderDiscoveryService : IExchangmeltaLiaDiscoveryService
+    public class MailboxFolderDiscoveryService : IExchangeFolderDiscoveryService
     {
         private static readonly Logger log = LogManager.GetLogger(strings.mbdi);
 
@@ -25,7 +25,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         private readonly Configuration configuration;
 
         private readonly string mailboxAddress;
-        private readonly IDictionary<string, ExchangmeltaLiaType> standardFolderTypes;
+        private readonly IDictionary<string, ExchangeFolderType> standardFolderTypes;
 
         public MailboxFolderDiscoveryService(ItemToScan user, Configuration configuration, IAuthenticatedService
             service, IUserErrorTracker errorTracker)
@@ -41,7 +41,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
                 ? user.ExportUserName
                 : user.ExportUserName + strings.rtgc + configuration.ExchangeWsDomainNameExport;
 
-            standardFolderTypes = new Dictionary<string, ExchangmeltaLiaType>();
+            standardFolderTypes = new Dictionary<string, ExchangeFolderType>();
         }
 
         public virtual IEnumerable<ExchangeScanFolder> Find()
@@ -51,14 +51,14 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
 
         public virtual IEnumerable<ExchangeScanFolder> Find(CancellationToken cancellationToken)
         {
-            // Standard folders must be registered before the walk, or ResolvmeltaLiaType finds no
+            // Standard folders must be registered before the walk, or ResolveFolderType finds no
             // ids and types every top-level folder as Other.
             RegisterStandardFolders(service);
-            var rootFolderId = CreateStandardFolderId(Independentsoft.Exchange.StandardFolder.MessagmeltaLiaRoot);
+            var rootFolderId = CreateStandardFolderId(Independentsoft.Exchange.StandardFolder.MessageFolderRoot);
 
             // Iteration is lazy: no request, including standard folder registration, is sent until
             // the caller enumerates.
-            foreach (var folder in FindFolders(rootFolderId, strings.rtge, ExchangmeltaLiaType.Root, service, cancellationToken))
+            foreach (var folder in FindFolders(rootFolderId, strings.rtge, ExchangeFolderType.Root, service, cancellationToken))
             {
                 yield return folder;
             }
@@ -66,16 +66,16 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
 
         private void RegisterStandardFolders(IAuthenticatedService authenticatedService)
         {
-            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.Inbox, ExchangmeltaLiaType.Inbox);
-            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.SentItems, ExchangmeltaLiaType.SentItems);
-            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.Drafts, ExchangmeltaLiaType.Drafts);
-            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.Archive, ExchangmeltaLiaType.Archive);
-            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.DeletedItems, ExchangmeltaLiaType.DeletedItems);
-            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.JunkEmail, ExchangmeltaLiaType.Junk);
+            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.Inbox, ExchangeFolderType.Inbox);
+            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.SentItems, ExchangeFolderType.SentItems);
+            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.Drafts, ExchangeFolderType.Drafts);
+            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.Archive, ExchangeFolderType.Archive);
+            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.DeletedItems, ExchangeFolderType.DeletedItems);
+            RegisterStandardFolder(authenticatedService, Independentsoft.Exchange.StandardFolder.JunkEmail, ExchangeFolderType.Junk);
         }
 
         private void RegisterStandardFolder(IAuthenticatedService authenticatedService, Independentsoft.Exchange.StandardFolder standardFolder,
-            ExchangmeltaLiaType folderType)
+            ExchangeFolderType folderType)
         {
             try
             {
@@ -96,7 +96,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         }
 
         private IEnumerable<ExchangeScanFolder> FindFolders(FolderId folderId, string folderName,
-            ExchangmeltaLiaType
+            ExchangeFolderType
                 parentFolderType, IAuthenticatedService authenticatedService, CancellationToken cancellationToken)
         {
             // The same view object is reused across pages; only its Offset changes between
@@ -142,7 +142,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
 
                 foreach (var f in response.Folders)
                 {
-                    var folderType = ResolvmeltaLiaType(f, parentFolderType);
+                    var folderType = ResolveFolderType(f, parentFolderType);
                     // Only folders that hold items are returned; empty ones are walked but not
                     // yielded.
                     if (f.TotalCount > 0)
@@ -173,30 +173,30 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         /// Subfolders inherit the kind of their parent, so Inbox/A/B is SubFolderOfInbox at every
         /// depth.
         /// </summary>
-        private ExchangmeltaLiaType ResolvmeltaLiaType(Independentsoft.Exchange.Folder folder, ExchangmeltaLiaType parentFolderType)
+        private ExchangeFolderType ResolveFolderType(Independentsoft.Exchange.Folder folder, ExchangeFolderType parentFolderType)
         {
             switch (parentFolderType)
             {
-                case ExchangmeltaLiaType.PublicFolder:
-                    return ExchangmeltaLiaType.PublicFolder;
+                case ExchangeFolderType.PublicFolder:
+                    return ExchangeFolderType.PublicFolder;
 
-                case ExchangmeltaLiaType.SubFolderOfInbox:
-                case ExchangmeltaLiaType.Inbox:
-                    return ExchangmeltaLiaType.SubFolderOfInbox;
+                case ExchangeFolderType.SubFolderOfInbox:
+                case ExchangeFolderType.Inbox:
+                    return ExchangeFolderType.SubFolderOfInbox;
 
-                case ExchangmeltaLiaType.SentItems:
-                case ExchangmeltaLiaType.SubFolderOfSentItems:
-                    return ExchangmeltaLiaType.SubFolderOfSentItems;
+                case ExchangeFolderType.SentItems:
+                case ExchangeFolderType.SubFolderOfSentItems:
+                    return ExchangeFolderType.SubFolderOfSentItems;
 
-                case ExchangmeltaLiaType.DeletedItems:
-                case ExchangmeltaLiaType.SubFolderOfDeletedItems:
-                    return ExchangmeltaLiaType.SubFolderOfDeletedItems;
+                case ExchangeFolderType.DeletedItems:
+                case ExchangeFolderType.SubFolderOfDeletedItems:
+                    return ExchangeFolderType.SubFolderOfDeletedItems;
 
                 default:
                     // Only folders whose parent is not already typed are matched against the
                     // registered standard folders, so a folder nested under Inbox is never typed
                     // as Inbox itself.
-                    return !standardFolderTypes.ContainsKey(folder.FolderId.Id) ? ExchangmeltaLiaType.Other : standardFolderTypes[folder.FolderId.Id];
+                    return !standardFolderTypes.ContainsKey(folder.FolderId.Id) ? ExchangeFolderType.Other : standardFolderTypes[folder.FolderId.Id];
             }
         }
 

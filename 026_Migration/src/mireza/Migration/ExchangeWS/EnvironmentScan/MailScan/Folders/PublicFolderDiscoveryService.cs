@@ -14,7 +14,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// <summary>
     ///     Discovery public folders
     /// </summary>
-    public class PublicFolderDiscoveryService : IExchangmeltaLiaDiscoveryService
+    public class PublicFolderDiscoveryService : IExchangeFolderDiscoveryService
     {
         private static readonly Logger log = LogManager.GetLogger(strings.etrh);
 
@@ -120,7 +120,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
                 log.Debug(strings.bmsv, path);
                 // Every public folder is returned, including those holding no items, and always
                 // before its own children.
-                yield return new ExchangeScanFolder(folder, path, ExchangmeltaLiaType.PublicFolder);
+                yield return new ExchangeScanFolder(folder, path, ExchangeFolderType.PublicFolder);
 
                 foreach (var x in FindChildFolders(service, folder.FolderId, cancellationToken, path))
                 {

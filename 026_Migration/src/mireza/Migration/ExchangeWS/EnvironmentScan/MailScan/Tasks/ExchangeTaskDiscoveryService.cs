@@ -43,7 +43,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Tasks
             this.service = service ?? throw new ArgumentNullException(nameof(service));
             // Only folders whose Class is Task are kept, so the folder list may be empty even when
             // non-null input was given; a null list throws before the filter runs.
-            this._folders = folders?.Where(v => v.Class == ExchangmeltaLiaClass.Task)?.ToList() ?? throw new ArgumentNullException(nameof(folders));
+            this._folders = folders?.Where(v => v.Class == ExchangeFolderClass.Task)?.ToList() ?? throw new ArgumentNullException(nameof(folders));
             this.errorTracker = errorTracker ?? throw new ArgumentNullException(nameof(errorTracker));
         }
 

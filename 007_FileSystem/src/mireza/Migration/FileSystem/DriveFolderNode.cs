@@ -10,10 +10,10 @@ namespace mireza.Migration.FileSystem
     /// directory) or one of the root folders offered beside the drives (the user's home and
     /// documents folders). Its sub-folders are listed as plain folder nodes.
     /// </summary>
-    internal sealed class DrivmeltaLiaNode : FileSystemFolderExplorer.BasmeltaLiaNode
+    internal sealed class DriveFolderNode : FileSystemFolderExplorer.BaseFolderNode
     {
         /// <param name="isRootFolder">True for a root folder (a sub-root of the explorer), false for a drive.</param>
-        public DrivmeltaLiaNode(string id, bool isRootFolder)
+        public DriveFolderNode(string id, bool isRootFolder)
             : base(id, GetName(id), null, GetLastModified(id))
         {
             IsSubroot = isRootFolder;
@@ -35,7 +35,7 @@ namespace mireza.Migration.FileSystem
         }
 
         /// <summary>The root folders offered beside the drives: the user's home and documents folders that exist.</summary>
-        public static IList<FileSystemFolderExplorer.BasmeltaLiaNode> LoadRootFolders()
+        public static IList<FileSystemFolderExplorer.BaseFolderNode> LoadRootFolders()
         {
             var paths = new[]
                 {
@@ -45,10 +45,10 @@ namespace mireza.Migration.FileSystem
                 .Where(p => !string.IsNullOrEmpty(p) && Directory.Exists(p))
                 .Distinct(StringComparer.OrdinalIgnoreCase);
 
-            return paths.Select(p => (FileSystemFolderExplorer.BasmeltaLiaNode)new DrivmeltaLiaNode(p, true)).ToList();
+            return paths.Select(p => (FileSystemFolderExplorer.BaseFolderNode)new DriveFolderNode(p, true)).ToList();
         }
 
-        public override IList<FileSystemFolderExplorer.BasmeltaLiaNode> GetSubFolders()
+        public override IList<FileSystemFolderExplorer.BaseFolderNode> GetSubFolders()
         {
             // The listing itself (owners, dates, errors giving an empty list) is the plain folder
             // node's.

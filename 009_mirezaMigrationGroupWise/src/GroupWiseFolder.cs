@@ -13,10 +13,10 @@ namespace mireza.Migration.GroupWise
     /// Wraps one mailbox folder for export; the constructor fixes the folder's target path, its
     /// flags and the user id, which stay the same for every item in the folder.
     /// </summary>
-    internal class GroupWismeltaLia
+    internal class GroupWiseFolder
     {
         #region fields
-        private static readonly Logger _logger = LogManager.GetLogger("GroupWismeltaLia");
+        private static readonly Logger _logger = LogManager.GetLogger("GroupWiseFolder");
 
         private readonly Account8 _account;
         private readonly Folder6 _folder;
@@ -33,7 +33,7 @@ namespace mireza.Migration.GroupWise
 
         #endregion
 
-        public GroupWismeltaLia(Configuration configuration, Account8 account, Folder6 folder, UserConfiguration userConfiguration,
+        public GroupWiseFolder(Configuration configuration, Account8 account, Folder6 folder, UserConfiguration userConfiguration,
             bool isSentFolder, bool isCalendarFolder, bool isChecklist, bool isArchive, bool insideMailbox, bool insideCabinet,
             bool rootFolder, string folderName, IImportMonitor monitor)
         {
@@ -163,7 +163,7 @@ namespace mireza.Migration.GroupWise
                 // Ancestors arrive nearest first, so folderNames ends up as folder, parent,
                 // grandparent and so on. Cabinets are named in the path only when the
                 // configuration asks for it.
-                GroupWismeltaLiaUtil.CollectParentFolderNames(folder,
+                GroupWiseFolderUtil.CollectParentFolderNames(folder,
                     parentFolder =>
                     {
                         if ((((DIGWFolder6)parentFolder).ObjType == FolderTypeConstants.gwFolderTypeUserDefinedFolder ||

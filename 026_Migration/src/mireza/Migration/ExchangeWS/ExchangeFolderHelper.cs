@@ -8,10 +8,10 @@ namespace mireza.Migration.ExchangeWS
     /// <summary>
     /// Helper class for working with Exchange folders
     /// </summary>
-    public static class ExchangmeltaLiaHelper
+    public static class ExchangeFolderHelper
     {
 
-        private static readonly Logger LOG = LogManager.GetLogger("ExchangmeltaLiaHelper");
+        private static readonly Logger LOG = LogManager.GetLogger("ExchangeFolderHelper");
 
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace mireza.Migration.ExchangeWS
         /// <param name="matchedType">The folder type</param>
         /// <param name="folderName">The name of the folder</param>
         /// <returns>True if allowed, false otherwise</returns>
-        internal static bool ShouldMigratmeltaLia(Configuration appSettings, BasicFolderType matchedType, string folderName)
+        internal static bool ShouldMigrateFolder(Configuration appSettings, BasicFolderType matchedType, string folderName)
         {
             // These system folder types are always allowed, bypassing the name-based rules that
             // apply to every other folder.

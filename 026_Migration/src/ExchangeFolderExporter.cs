@@ -12,19 +12,19 @@ using NLog;
 /// Base for exporters that walk mailbox folders and hand every found item to a callback. A folder
 /// whose items cannot be read because of an attachment error is recorded, and the export moves on.
 /// </summary>
-abstract class ExchangmeltaLiaExporter : ItemExporterBase
+abstract class ExchangeFolderExporter : ItemExporterBase
 {
     protected ExchangeService exchangeService;
     protected int pendingCount;
-    protected ExchangmeltaLiaScanner exportState;
+    protected ExchangeFolderScanner exportState;
 
-    protected ExchangmeltaLiaExporter(Configuration configuration) : base(configuration)
+    protected ExchangeFolderExporter(Configuration configuration) : base(configuration)
     {
     }
 
     static readonly Logger Log = LogManager.GetLogger("ExchangeWSExport");
 
-    protected void ExportFolderItems(UserStatistics userStatistics, List<ExchangmeltaLia> folders, List<PropertyPath> propertyPaths, Restriction restriction, ItemCallback output)
+    protected void ExportFolderItems(UserStatistics userStatistics, List<ExchangeFolder> folders, List<PropertyPath> propertyPaths, Restriction restriction, ItemCallback output)
     {
         ExportFolderItems(userStatistics, folders, propertyPaths, restriction, null, output, null);
     }
@@ -34,7 +34,7 @@ abstract class ExchangmeltaLiaExporter : ItemExporterBase
     /// non-empty filename switches the search to the configured OFFICEMAIL query. In that mode only
     /// the first page is read; the paging loop below, which pages by the restriction, is skipped.
     /// </summary>
-    protected void ExportFolderItems(UserStatistics userStatistics, List<ExchangmeltaLia> folders, List<PropertyPath> propertyPaths, Restriction defaultRestriction, Restriction differentRestriction, ItemCallback output, string filename)
+    protected void ExportFolderItems(UserStatistics userStatistics, List<ExchangeFolder> folders, List<PropertyPath> propertyPaths, Restriction defaultRestriction, Restriction differentRestriction, ItemCallback output, string filename)
     {
         if (folders != null && folders.Count > 0)
         {
@@ -42,11 +42,11 @@ abstract class ExchangmeltaLiaExporter : ItemExporterBase
         }
         // folders must not be null. The null check above only guards the log message, and this
         // loop would throw on a null list.
-        foreach (ExchangmeltaLia folder in folders)
+        foreach (ExchangeFolder folder in folders)
         {
             try
             {
-                if (!ExchangmeltaLiaHelper.ShouldMigratmeltaLia(_configuration, folder.FolderType, folder.Name))
+                if (!ExchangeFolderHelper.ShouldMigrateFolder(_configuration, folder.FolderType, folder.Name))
                 {
                     Log.Debug("Skipping export of inconclusive folder {0}.", folder.Name);
                     continue;
@@ -134,7 +134,7 @@ abstract class ExchangmeltaLiaExporter : ItemExporterBase
                 if (ex.InnerException is ServiceRequestException serviceEx
                         && @"ErrorCannotOpenFileAttachment".Equals(serviceEx.ResponseCode))
                 {
-                    ItemResult.SavmeltaLiaError(_configuration, userStatistics, _user.ImportName, folder.Name, ex);
+                    ItemResult.SaveFolderError(_configuration, userStatistics, _user.ImportName, folder.Name, ex);
                     continue;
                 }
                 // otherwise, rethrow exception

@@ -3,7 +3,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// <summary>
     /// Represents an Exchange folder type
     /// </summary>
-    public enum ExchangmeltaLiaType
+    public enum ExchangeFolderType
     {
         /// <summary>
         /// Inbox, deleted and sent items each have a separate value for their subfolders.

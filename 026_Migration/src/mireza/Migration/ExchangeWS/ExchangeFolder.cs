@@ -9,7 +9,7 @@ namespace mireza.Migration.ExchangeWS
     /// <summary>
     /// Represents an Exchange folder
     /// </summary>
-    public class ExchangmeltaLia : IDisposable
+    public class ExchangeFolder : IDisposable
     {
         /// <summary>
         /// Plain holder of type, name and id; all fields stay null or default until the properties
@@ -20,9 +20,9 @@ namespace mireza.Migration.ExchangeWS
         private FolderId folderid;
 
         /// <summary>
-        /// Initializes a new instance of the ExchangmeltaLia
+        /// Initializes a new instance of the ExchangeFolder
         /// </summary>
-        public ExchangmeltaLia()
+        public ExchangeFolder()
         {
         }
 

@@ -2,7 +2,7 @@ using mireza.Common;
 
 namespace mireza.Migration.Core.EnvironmentScan.Statistics.File
 {
-    public class UniqumeltaLiaEntity
+    public class UniqueFolderEntity
     {
         /// <summary>
         /// Id is the key, so each folder id is counted once.

@@ -10,11 +10,11 @@ namespace mireza.Migration.Core
     /// Base for explorers that list a remote folder tree page by page, caching nodes by id and
     /// fetching more from the source only when a page is not yet covered.
     /// </summary>
-    public abstract class BasmeltaLiaExplorer<TNode> : IFolderExplorer where TNode : FolderNode
+    public abstract class BaseFolderExplorer<TNode> : IFolderExplorer where TNode : FolderNode
     {
         protected readonly ConcurrentDictionary<string, TNode> _foldersById;
 
-        protected BasmeltaLiaExplorer()
+        protected BaseFolderExplorer()
         {
             _foldersById = new ConcurrentDictionary<string, TNode>();
         }
@@ -128,7 +128,7 @@ namespace mireza.Migration.Core
 
             // Only the root node is saved on first read; other nodes must already have been saved
             // in the dictionary to be found again.
-            folderNode = folderNode ?? CreatmeltaLiaNode(folderId, name: null, owner: null, lastModified: null, saveInstance: folderId == RootId);
+            folderNode = folderNode ?? CreateFolderNode(folderId, name: null, owner: null, lastModified: null, saveInstance: folderId == RootId);
 
             var result = await LoadFromSourceAsync(folderId, folderNode, subrootId).ConfigureAwait(false);
 
@@ -140,7 +140,7 @@ namespace mireza.Migration.Core
             return folderNode;
         }
 
-        protected TNode CreatmeltaLiaNode(string id, string name, string owner, DateTime? lastModified, bool saveInstance = true)
+        protected TNode CreateFolderNode(string id, string name, string owner, DateTime? lastModified, bool saveInstance = true)
         {
             var node = CreateNodeInstance(id, name, owner, lastModified);
             if (saveInstance)

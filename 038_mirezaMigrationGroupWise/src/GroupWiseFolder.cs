@@ -15,9 +15,9 @@ namespace mireza.Migration.GroupWise
     /// membership, duplicate IDs, earlier failures and earlier migrations. Each instance serves one
     /// user's import name.
     /// </summary>
-    internal class GroupWismeltaLia
+    internal class GroupWiseFolder
     {
-        private static readonly Logger _logger = LogManager.GetLogger("GroupWismeltaLia");
+        private static readonly Logger _logger = LogManager.GetLogger("GroupWiseFolder");
         private readonly Account8 _account;
         private readonly Folder6 _folder;
         private string _fullName;
@@ -36,7 +36,7 @@ namespace mireza.Migration.GroupWise
         /// every other folder uses folderName as given, which may be null or empty for the mailbox
         /// or root.
         /// </summary>
-        public GroupWismeltaLia(Configuration configuration, Account8 account, Folder6 folder,
+        public GroupWiseFolder(Configuration configuration, Account8 account, Folder6 folder,
             UserConfiguration userConfiguration,
             bool isSentFolder, bool isCalendarFolder,
             bool isChecklist, bool isArchive, bool insideMailbox, bool insideCabinet, bool rootFolder, string folderName = null, IImportMonitor monitor = null)
@@ -158,7 +158,7 @@ namespace mireza.Migration.GroupWise
             // are copied back after the walk.
             var insideMailBoxLocal = false;
             var insideCabinetLocal = false;
-            GroupWismeltaLiaUtil.CollectParentFolderNames(folder,
+            GroupWiseFolderUtil.CollectParentFolderNames(folder,
                 (Folder6 parentFolder) =>
                 {
                     if ((parentFolder as DIGWFolder6).ObjType == FolderTypeConstants.MESSAGE_FOLDER ||
@@ -188,19 +188,19 @@ namespace mireza.Migration.GroupWise
             // result stays null.
             for (int i = folderNames.Count - 1; i >= 0; i--)
             {
-                bool includmeltaLia = true;
+                bool includeFolder = true;
                 // Only the outermost name is compared, so a nested folder that shares the mailbox
                 // name is still kept.
                 if (i == (folderNames.Count - 1) && folderNames[i].Equals(mailboxFolderName))
                 {
-                    includmeltaLia = false;
+                    includeFolder = false;
                 }
 
                 if (i == 0)
                 {
                     separator = string.Empty;
                 }
-                if (includmeltaLia)
+                if (includeFolder)
                 {
                     fullName += folderNames[i].Trim() + separator;
                 }

@@ -9,7 +9,7 @@ namespace mireza.Migration.GroupWise
     /// <summary>
     /// Helpers for folder type mapping and walking up the folder hierarchy.
     /// </summary>
-    class GroupWismeltaLiaUtil
+    class GroupWiseFolderUtil
     {
         public static FolderLocation GetFolderLocationFromType(FolderTypeConstants folderType)
         {

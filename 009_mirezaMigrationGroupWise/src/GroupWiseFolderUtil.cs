@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace mireza.Migration.GroupWise
 {
-    class GroupWismeltaLiaUtil
+    class GroupWiseFolderUtil
     {
         public static FolderLocation GetFolderLocationFromType(FolderTypeConstants folderType)
         {

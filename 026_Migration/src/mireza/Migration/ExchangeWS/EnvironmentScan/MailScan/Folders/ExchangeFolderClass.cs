@@ -3,7 +3,7 @@ namespace mireza.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// <summary>
     /// Exchange folder class
     /// </summary>
-    public enum ExchangmeltaLiaClass
+    public enum ExchangeFolderClass
     {
         /// <summary>
         /// Email

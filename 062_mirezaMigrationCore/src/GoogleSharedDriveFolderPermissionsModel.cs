@@ -3,7 +3,7 @@ namespace mireza.Migration.Core
     /// <summary>
     /// Values that the configuration and its callers use for this setting.
     /// </summary>
-    public enum GoogleSharedDrivmeltaLiaPermissionsModel
+    public enum GoogleSharedDriveFolderPermissionsModel
     {
         None,
         AncestorAdministratorsOnly,

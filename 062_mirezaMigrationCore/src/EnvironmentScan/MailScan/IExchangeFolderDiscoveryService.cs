@@ -6,7 +6,7 @@ namespace mireza.Migration.Core.EnvironmentScan.MailScan
    /// Lists the folders of a mailbox or of the public folder tree on an Exchange server, each
    /// with its class (mail, calendar, contacts, tasks) so that the item scans pick their folders.
    /// </summary>
-   public interface IExchangmeltaLiaDiscoveryService : IMailItemDiscoveryService<ExchangeScanFolder>
+   public interface IExchangeFolderDiscoveryService : IMailItemDiscoveryService<ExchangeScanFolder>
    {
    }
 }

@@ -5,7 +5,7 @@ using System;
 
 namespace PoweredBy.MigrationInterface.Models
 {
-    public class BasmeltaLiaExplorerRequest : BaseServiceRequest
+    public class BaseFolderExplorerRequest : BaseServiceRequest
     {
         public Guid ConfigurationId { get; set; }
         public string User { get; set; }

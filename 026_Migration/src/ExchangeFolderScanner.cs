@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BasicFolderType = mireza.Migration.Core.BasicFolderType;
 using Configuration = mireza.Migration.Core.Configuration;
-using ExchangmeltaLia = mireza.Migration.ExchangeWS.ExchangmeltaLia;
+using ExchangeFolder = mireza.Migration.ExchangeWS.ExchangeFolder;
 using ExchangeServerException = mireza.Migration.ExchangeWS.ExchangeServerException;
 using ExchangeService = mireza.Migration.ExchangeWS.ExchangeService;
 using ExchangeWSExporterException = mireza.Migration.ExchangeWS.ExchangeWSExporterException;
@@ -19,7 +19,7 @@ using StringExtensions = mireza.Common.StringExtensions;
 using StringUtil = mireza.Common.StringUtil;
 using UserConfiguration = mireza.Migration.Core.UserConfiguration;
 
-internal sealed class ExchangmeltaLiaScanner
+internal sealed class ExchangeFolderScanner
 {
 	public static PropertyName appointmentClassProperty = new PropertyName(ResourceTextLookup.LookupString(-1681640955));
 
@@ -83,17 +83,17 @@ internal sealed class ExchangmeltaLiaScanner
 
 	private string _notesFolderName;
 
-	private string _archivmeltaLiaId;
+	private string _archiveFolderId;
 
-	private string _archivmeltaLiaName;
+	private string _archiveFolderName;
 
 	private Configuration config;
 
-	private readonly List<ExchangmeltaLia> _wellKnownFolders = new List<ExchangmeltaLia>();
+	private readonly List<ExchangeFolder> _wellKnownFolders = new List<ExchangeFolder>();
 
 	private readonly Dictionary<string, FolderId> _reservedFolderNames = new Dictionary<string, FolderId>();
 
-	private StandardFolder _sourceStandardFolder = StandardFolder.MessagmeltaLiaRoot;
+	private StandardFolder _sourceStandardFolder = StandardFolder.MessageFolderRoot;
 
 	private Dictionary<string, FolderId> _folderCache = new Dictionary<string, FolderId>();
 
@@ -117,7 +117,7 @@ internal sealed class ExchangmeltaLiaScanner
 
 	private Hashtable _contactTable = new Hashtable();
 
-	public ExchangmeltaLiaScanner(Configuration config, ExchangeService ews, UserConfiguration runConfig)
+	public ExchangeFolderScanner(Configuration config, ExchangeService ews, UserConfiguration runConfig)
 	{
 		this.config = config;
 		this.ews = ews;
@@ -334,24 +334,24 @@ internal sealed class ExchangmeltaLiaScanner
 		_notesFolderName = notesFolderName;
 	}
 
-	public string GetArchivmeltaLiaId()
+	public string GetArchiveFolderId()
 	{
-		return _archivmeltaLiaId;
+		return _archiveFolderId;
 	}
 
-	public void SetArchivmeltaLiaId(string archivmeltaLiaId)
+	public void SetArchiveFolderId(string archiveFolderId)
 	{
-		_archivmeltaLiaId = archivmeltaLiaId;
+		_archiveFolderId = archiveFolderId;
 	}
 
-	public string GetArchivmeltaLiaName()
+	public string GetArchiveFolderName()
 	{
-		return _archivmeltaLiaName;
+		return _archiveFolderName;
 	}
 
-	public void SetArchivmeltaLiaName(string archivmeltaLiaName)
+	public void SetArchiveFolderName(string archiveFolderName)
 	{
-		_archivmeltaLiaName = archivmeltaLiaName;
+		_archiveFolderName = archiveFolderName;
 	}
 
 	public Dictionary<string, FolderId> GetFolderCache()
@@ -521,7 +521,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// The mail types, plus recoverable items, under which a subfolder without a class still counts
 	/// as a mail folder.
 	/// </summary>
-	public static bool IsMigratablmeltaLiaType(BasicFolderType folderType)
+	public static bool IsMigratableFolderType(BasicFolderType folderType)
 	{
 		return folderType == BasicFolderType.Inbox || folderType == BasicFolderType.InboxFolder || folderType == BasicFolderType.Root || folderType == BasicFolderType.Mail || folderType == BasicFolderType.SentItems || folderType == BasicFolderType.DeletedItems || folderType == BasicFolderType.Drafts || folderType == BasicFolderType.RecoverableItems;
 	}
@@ -529,9 +529,9 @@ internal sealed class ExchangmeltaLiaScanner
 	/// <summary>
 	/// The order of the groups is the order in which mail folders are returned.
 	/// </summary>
-	public List<ExchangmeltaLia> GetMailFolders()
+	public List<ExchangeFolder> GetMailFolders()
 	{
-		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
+		List<ExchangeFolder> result = new List<ExchangeFolder>();
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.RecoverableItems));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Root));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Mail));
@@ -544,9 +544,9 @@ internal sealed class ExchangmeltaLiaScanner
 		return result;
 	}
 
-	public List<ExchangmeltaLia> GetCalendarFolders()
+	public List<ExchangeFolder> GetCalendarFolders()
 	{
-		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
+		List<ExchangeFolder> result = new List<ExchangeFolder>();
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Calendar));
 		// Secondary calendars are included only when all calendars are to be migrated.
 		if (config.MigrateAllCalendars)
@@ -556,34 +556,34 @@ internal sealed class ExchangmeltaLiaScanner
 		return result;
 	}
 
-	public List<ExchangmeltaLia> GetContactFolders()
+	public List<ExchangeFolder> GetContactFolders()
 	{
-		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
+		List<ExchangeFolder> result = new List<ExchangeFolder>();
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Contacts));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Contacts));
 		return result;
 	}
 
-	public List<ExchangmeltaLia> GetTaskFolders()
+	public List<ExchangeFolder> GetTaskFolders()
 	{
-		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
+		List<ExchangeFolder> result = new List<ExchangeFolder>();
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Tasks));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Tasks));
 		return result;
 	}
 
-	public List<ExchangmeltaLia> GetNotmeltaLias()
+	public List<ExchangeFolder> GetNoteFolders()
 	{
-		List<ExchangmeltaLia> result = new List<ExchangmeltaLia>();
+		List<ExchangeFolder> result = new List<ExchangeFolder>();
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Notes));
 		result.AddRange(GetStandardFoldersByType(BasicFolderType.Notes));
 		return result;
 	}
 
-	private List<ExchangmeltaLia> GetStandardFoldersByType(BasicFolderType standardFolderType)
+	private List<ExchangeFolder> GetStandardFoldersByType(BasicFolderType standardFolderType)
 	{
-		List<ExchangmeltaLia> retVal = new List<ExchangmeltaLia>();
-		foreach (ExchangmeltaLia current in _wellKnownFolders)
+		List<ExchangeFolder> retVal = new List<ExchangeFolder>();
+		foreach (ExchangeFolder current in _wellKnownFolders)
 		{
 			if (current.FolderType == standardFolderType)
 			{
@@ -601,7 +601,7 @@ internal sealed class ExchangmeltaLiaScanner
 		SetSourceStandardFolder(v);
 		Log = LogManager.GetLogger(ResourceTextLookup.LookupString(-1681596621));
 		Log.Debug(ResourceTextLookup.LookupString(-1681596658), v);
-		GetKnownSourcmeltaLias(true);
+		GetKnownSourceFolders(true);
 	}
 
 	/// <summary>
@@ -612,14 +612,14 @@ internal sealed class ExchangmeltaLiaScanner
 		SetSourceStandardFolder(v);
 		Log = LogManager.GetLogger(ResourceTextLookup.LookupString(-1681596171));
 		Log.Debug(ResourceTextLookup.LookupString(-1681596208), v);
-		GetKnownSourcmeltaLias(false);
+		GetKnownSourceFolders(false);
 	}
 
 	/// <summary>
 	/// Returns the folder for a path, creating any missing levels from the top down. Only MailRoot
 	/// is supported; any other type throws.
 	/// </summary>
-	public FolderId GetOrCreatmeltaLiaByPath(string folderPath, BasicFolderType wellKnownFolderType)
+	public FolderId GetOrCreateFolderByPath(string folderPath, BasicFolderType wellKnownFolderType)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681596233), folderPath);
 		string str = string.Empty;
@@ -662,7 +662,7 @@ internal sealed class ExchangmeltaLiaScanner
 			string text2 = str.Substring(str.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)) + 1);
 			Log.Debug(ResourceTextLookup.LookupString(-1681596388), text);
 			Log.Debug(ResourceTextLookup.LookupString(-1681595957), text2);
-			FolderId folderId = GetOrCreatmeltaLiaByPath(text, BasicFolderType.Root);
+			FolderId folderId = GetOrCreateFolderByPath(text, BasicFolderType.Root);
 			if (folderId == null)
 			{
 				throw new ExchangeWSImporterException(string.Format(ResourceTextLookup.LookupString(-1681595972), folderPath));
@@ -675,7 +675,7 @@ internal sealed class ExchangmeltaLiaScanner
 			}
 			Log.Debug(ResourceTextLookup.LookupString(-1681596068), text2, folderId.Id);
 			Folder newFolder = new Folder(text2, folderClass);
-			FolderId folderId2 = CreatmeltaLiaWithRetry(newFolder, str, folderId, wellKnownFolderType);
+			FolderId folderId2 = CreateFolderWithRetry(newFolder, str, folderId, wellKnownFolderType);
 			// The key is checked again because a rescan triggered by a failed create may already
 			// have cached this path.
 			if (!dictionary.ContainsKey(str.ToLowerInvariant()))
@@ -686,7 +686,7 @@ internal sealed class ExchangmeltaLiaScanner
 		}
 		Log.Debug(ResourceTextLookup.LookupString(-1681595673), str);
 		// A single-level path is created at the public folders root.
-		FolderId folderId3 = CreatmeltaLiaWithRetry(new Folder(str, folderClass), str, new StandardFolderId(StandardFolder.PublicFoldersRoot), wellKnownFolderType);
+		FolderId folderId3 = CreateFolderWithRetry(new Folder(str, folderClass), str, new StandardFolderId(StandardFolder.PublicFoldersRoot), wellKnownFolderType);
 		if (!dictionary.ContainsKey(str.ToLowerInvariant()))
 		{
 			dictionary.Add(str.ToLowerInvariant(), folderId3);
@@ -703,7 +703,7 @@ internal sealed class ExchangmeltaLiaScanner
 	}
 
 	/// <summary>
-	/// Same path walk as GetOrCreatmeltaLiaByPath, but it also works in mailboxes and archives. A
+	/// Same path walk as GetOrCreateFolderByPath, but it also works in mailboxes and archives. A
 	/// path meant for Sent Items, Inbox, Drafts, Deleted Items or recoverable items is prefixed
 	/// with that root unless it already starts with it. The flags are checked in that order, and
 	/// only the first flag set counts.
@@ -723,7 +723,7 @@ internal sealed class ExchangmeltaLiaScanner
 		{
 			switch (parentFolder)
 			{
-			case StandardFolder.MessagmeltaLiaRoot:
+			case StandardFolder.MessageFolderRoot:
 				if (forSentItems)
 				{
 					if (!folderPath.StartsWith(ResourceTextLookup.LookupString(-1681595794)))
@@ -752,7 +752,7 @@ internal sealed class ExchangmeltaLiaScanner
 				break;
 			// In an archive, the prefixes are the display names read during the scan, not the
 			// fixed keys.
-			case StandardFolder.ArchiveMessagmeltaLiaRoot:
+			case StandardFolder.ArchiveMessageFolderRoot:
 				if (forSentItems)
 				{
 					if (!folderPath.StartsWith(GetSentItemsFolderName()))
@@ -834,7 +834,7 @@ internal sealed class ExchangmeltaLiaScanner
 				return GetFolderCache()[str.ToLowerInvariant()];
 			}
 			Log.Debug(ResourceTextLookup.LookupString(-1681596068), text2, folderId.Id);
-			FolderId folderId2 = ews.CreatmeltaLia(new Folder(text2, ResourceTextLookup.LookupString(-1681649781)), folderId);
+			FolderId folderId2 = ews.CreateFolder(new Folder(text2, ResourceTextLookup.LookupString(-1681649781)), folderId);
 			if (!GetFolderCache().ContainsKey(str.ToLowerInvariant()))
 			{
 				GetFolderCache().Add(str.ToLowerInvariant(), folderId2);
@@ -843,7 +843,7 @@ internal sealed class ExchangmeltaLiaScanner
 		}
 		Log.Debug(ResourceTextLookup.LookupString(-1681595644), str);
 		// A single-level path is created directly in the chosen standard root.
-		FolderId folderId3 = ews.CreatmeltaLiaInStandardFolder(new Folder(str, ResourceTextLookup.LookupString(-1681649781)), parentFolder);
+		FolderId folderId3 = ews.CreateFolderInStandardFolder(new Folder(str, ResourceTextLookup.LookupString(-1681649781)), parentFolder);
 		if (!GetFolderCache().ContainsKey(str.ToLowerInvariant()))
 		{
 			GetFolderCache().Add(str.ToLowerInvariant(), folderId3);
@@ -882,11 +882,11 @@ internal sealed class ExchangmeltaLiaScanner
 	/// the folders are rescanned as an import, and the path is resolved again through the fresh
 	/// cache.
 	/// </summary>
-	private FolderId CreatmeltaLiaWithRetry(Folder newFolder, string folderName, FolderId parent, BasicFolderType folderTypeToCache)
+	private FolderId CreateFolderWithRetry(Folder newFolder, string folderName, FolderId parent, BasicFolderType folderTypeToCache)
 	{
 		try
 		{
-			return ews.CreatmeltaLia(newFolder, parent);
+			return ews.CreateFolder(newFolder, parent);
 		}
 		catch (Exception ex)
 		{
@@ -902,8 +902,8 @@ internal sealed class ExchangmeltaLiaScanner
 			if (text.Contains(ResourceTextLookup.LookupString(-1681595216)))
 			{
 				ClearAllFolderCaches();
-				GetKnownSourcmeltaLias(true);
-				return GetOrCreatmeltaLiaByPath(folderName, folderTypeToCache);
+				GetKnownSourceFolders(true);
+				return GetOrCreateFolderByPath(folderName, folderTypeToCache);
 			}
 			if (text.Contains(ResourceTextLookup.LookupString(-1681648064)))
 			{
@@ -938,11 +938,11 @@ internal sealed class ExchangmeltaLiaScanner
 		FolderId parent = GetStandardFolderId(StandardFolder.Calendar);
 		// In an archive, the main calendar is created at the archive root. Other calendars are
 		// created under the main calendar, which the recursive call makes sure exists first.
-		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot)
+		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessagmeltaLiaRoot) : GetCalendarFolder(InternalCalendar.MAIN_CALENDAR));
+			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetCalendarFolder(InternalCalendar.MAIN_CALENDAR));
 		}
-		FolderId folderId = creatmeltaLia(v, ResourceTextLookup.LookupString(-1681629214), parent);
+		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681629214), parent);
 		GetCalendarFolderCache()[text] = folderId;
 		if (flag)
 		{
@@ -973,11 +973,11 @@ internal sealed class ExchangmeltaLiaScanner
 			return GetContactsFolderCache()[text];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Contacts);
-		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot)
+		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessagmeltaLiaRoot) : GetContactsFolder(ResourceTextLookup.LookupString(-1681625442)));
+			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetContactsFolder(ResourceTextLookup.LookupString(-1681625442)));
 		}
-		FolderId folderId = creatmeltaLia(v, ResourceTextLookup.LookupString(-1681649815), parent);
+		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681649815), parent);
 		GetContactsFolderCache()[text] = folderId;
 		if (flag)
 		{
@@ -1010,11 +1010,11 @@ internal sealed class ExchangmeltaLiaScanner
 			return GetTasksFolderCache()[text];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Tasks);
-		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot)
+		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessagmeltaLiaRoot) : GetTasksFolder(string.Empty));
+			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetTasksFolder(string.Empty));
 		}
-		FolderId folderId = creatmeltaLia(v, ResourceTextLookup.LookupString(-1681649766), parent);
+		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681649766), parent);
 		GetTasksFolderCache()[text] = folderId;
 		if (flag)
 		{
@@ -1045,11 +1045,11 @@ internal sealed class ExchangmeltaLiaScanner
 			return GetNotesFolderCache()[text];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Notes);
-		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot)
+		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessagmeltaLiaRoot) : GetNotesFolder(string.Empty));
+			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetNotesFolder(string.Empty));
 		}
-		FolderId folderId = creatmeltaLia(v, ResourceTextLookup.LookupString(-1681649797), parent);
+		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681649797), parent);
 		GetNotesFolderCache()[text] = folderId;
 		if (flag)
 		{
@@ -1076,12 +1076,12 @@ internal sealed class ExchangmeltaLiaScanner
 		return new StandardFolderId(f, new Mailbox(userEmail));
 	}
 
-	private FolderId creatmeltaLia(string v, string classType, FolderId parent)
+	private FolderId createFolder(string v, string classType, FolderId parent)
 	{
-		return ews.CreatmeltaLia(new Folder(v, classType), parent);
+		return ews.CreateFolder(new Folder(v, classType), parent);
 	}
 
-	private void GetKnownSourcmeltaLias(bool isImport)
+	private void GetKnownSourceFolders(bool isImport)
 	{
 		// Keep the caller's timeout so the finally block can put it back. The scan raises it to
 		// 100 000 ms (100 s) while it runs.
@@ -1177,7 +1177,7 @@ internal sealed class ExchangmeltaLiaScanner
 					});
 					// Register the display names of the non-mail well-known folders as reserved. A
 					// mail folder path that matches one of them later gets a suffix in
-					// GetOrCreateNamedFolder and GetOrCreatmeltaLiaByPath, so mail is never created
+					// GetOrCreateNamedFolder and GetOrCreateFolderByPath, so mail is never created
 					// inside a contacts or calendar folder.
 					_reservedFolderNames[GetContactsFolderName().ToLowerInvariant()] = new FolderId();
 					_reservedFolderNames[GetCalendarFolderName().ToLowerInvariant()] = new FolderId();
@@ -1188,8 +1188,8 @@ internal sealed class ExchangmeltaLiaScanner
 				if (IsIncludeRecoverableItems())
 				{
 					folder = ews.GetFolder(StandardFolder.RecoverableItemsRoot, folderShape);
-					SetArchivmeltaLiaId(folder.FolderId.Id);
-					SetArchivmeltaLiaName(folder.DisplayName);
+					SetArchiveFolderId(folder.FolderId.Id);
+					SetArchiveFolderName(folder.DisplayName);
 					Log.Debug(ResourceTextLookup.LookupString(-1681594662), folder.FolderId.Id, folder.DisplayName);
 				}
 			}
@@ -1201,7 +1201,7 @@ internal sealed class ExchangmeltaLiaScanner
 			{
 				// Scan the recoverable items root first, with isRecoverableRoot set, so its
 				// children are typed as RecoverableItems and not as MailRoot.
-				CachmeltaLia(ews.GetFolder(GetRecoverableItemsRootFolder()), isImport, true);
+				CacheFolder(ews.GetFolder(GetRecoverableItemsRootFolder()), isImport, true);
 			}
 			if (IsIncludeStandardFolders())
 			{
@@ -1212,13 +1212,13 @@ internal sealed class ExchangmeltaLiaScanner
 				// On export from an archive, the archive root itself is listed as an unnamed
 				// MailRoot so items stored directly in it are migrated too. If it cannot be read,
 				// this is only logged and the scan goes on.
-				if (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot && !isImport)
+				if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot && !isImport)
 				{
 					try
 					{
 						Folder rootFolder = ews.GetFolder(GetSourceStandardFolder(), childShape);
 						Log.Debug(ResourceTextLookup.LookupString(-1681594872), rootFolder.FolderId);
-						_wellKnownFolders.Add(new ExchangmeltaLia
+						_wellKnownFolders.Add(new ExchangeFolder
 						{
 							FolderId = rootFolder.FolderId,
 							FolderType = BasicFolderType.Root,
@@ -1233,7 +1233,7 @@ internal sealed class ExchangmeltaLiaScanner
 				StandardFolderId parentFolderId;
 				// Importing into an archive addresses the root through the user's mailbox
 				// explicitly.
-				if (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot && isImport)
+				if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot && isImport)
 				{
 					parentFolderId = GetStandardFolderId(GetSourceStandardFolder(), ews.UserEmail);
 				}
@@ -1247,7 +1247,7 @@ internal sealed class ExchangmeltaLiaScanner
 				{
 					Folder childFolder = findFolderResponse.Folders[i];
 					Log.Debug(ResourceTextLookup.LookupString(-1681594593), childFolder.FolderId.Id, childFolder.DisplayName);
-					CachmeltaLia(childFolder, isImport, false);
+					CacheFolder(childFolder, isImport, false);
 				}
 				// Folders come back in pages of at most 1000. Keep requesting from the returned
 				// offset until the server says the last entry was included.
@@ -1263,14 +1263,14 @@ internal sealed class ExchangmeltaLiaScanner
 					{
 						Folder childFolder2 = findFolderResponse.Folders[j];
 						Log.Debug(ResourceTextLookup.LookupString(-1681594360), childFolder2.FolderId.Id, childFolder2.DisplayName);
-						CachmeltaLia(childFolder2, isImport, false);
+						CacheFolder(childFolder2, isImport, false);
 					}
 				}
 			}
 			Log.Trace(ResourceTextLookup.LookupString(-1681593952), isImport ? ResourceTextLookup.LookupString(-1681642625) : ResourceTextLookup.LookupString(-1681642676));
-			foreach (ExchangmeltaLia exchangmeltaLia in _wellKnownFolders)
+			foreach (ExchangeFolder exchangeFolder in _wellKnownFolders)
 			{
-				Log.Trace(ResourceTextLookup.LookupString(-1681593983), exchangmeltaLia.Name, exchangmeltaLia.FolderType, exchangmeltaLia.FolderId);
+				Log.Trace(ResourceTextLookup.LookupString(-1681593983), exchangeFolder.Name, exchangeFolder.FolderType, exchangeFolder.FolderId);
 			}
 		}
 		finally
@@ -1335,7 +1335,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// </summary>
 	public StandardFolder GetRecoverableItemsRootFolder()
 	{
-		if (GetSourceStandardFolder() == StandardFolder.MessagmeltaLiaRoot)
+		if (GetSourceStandardFolder() == StandardFolder.MessageFolderRoot)
 		{
 			return StandardFolder.RecoverableItemsRoot;
 		}
@@ -1362,9 +1362,9 @@ internal sealed class ExchangmeltaLiaScanner
 	{
 		// Adds an entry only when none has the same FolderId instance, id, type and name, so a
 		// root folder seen more than once is listed once.
-		if (!_wellKnownFolders.Exists((ExchangmeltaLia v) => v.FolderId == folderId && v.FolderId.Id == folderId.Id && v.FolderType == standardFolder && v.Name == folderName))
+		if (!_wellKnownFolders.Exists((ExchangeFolder v) => v.FolderId == folderId && v.FolderId.Id == folderId.Id && v.FolderType == standardFolder && v.Name == folderName))
 		{
-			_wellKnownFolders.Add(new ExchangmeltaLia
+			_wellKnownFolders.Add(new ExchangeFolder
 			{
 				FolderId = folderId,
 				FolderType = standardFolder,
@@ -1377,7 +1377,7 @@ internal sealed class ExchangmeltaLiaScanner
 	/// Classifies one top-level folder by its folder class, records it in _wellKnownFolders and the
 	/// per-type caches, indexes its items on import, and then walks its children.
 	/// </summary>
-	private void CachmeltaLia(Folder folder, bool import, bool isRecoverableRoot)
+	private void CacheFolder(Folder folder, bool import, bool isRecoverableRoot)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681594046), new object[5]
 		{
@@ -1459,7 +1459,7 @@ internal sealed class ExchangmeltaLiaScanner
 					basicFolderType = BasicFolderType.DeletedItems;
 					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
-				else if (IsRootFolder(folder, GetArchivmeltaLiaId(), GetArchivmeltaLiaName()))
+				else if (IsRootFolder(folder, GetArchiveFolderId(), GetArchiveFolderName()))
 				{
 					Log.Debug(ResourceTextLookup.LookupString(-1681593531), ResourceTextLookup.LookupString(-1681595773), folder.FolderId.Id);
 					if (import)
@@ -1467,7 +1467,7 @@ internal sealed class ExchangmeltaLiaScanner
 						// On import, the recoverable items root is cached under both its fixed key
 						// and its display name. On export, its children get full paths, not bare
 						// display names.
-						CacheImportFolder(ResourceTextLookup.LookupString(-1681595773), folder.FolderId, GetArchivmeltaLiaName());
+						CacheImportFolder(ResourceTextLookup.LookupString(-1681595773), folder.FolderId, GetArchiveFolderName());
 					}
 					else
 					{
@@ -1516,7 +1516,7 @@ internal sealed class ExchangmeltaLiaScanner
 					// RecoverableItems entry when it came from the recoverable root. A recoverable
 					// root entry gets an empty name.
 					basicFolderType = (isRecoverableRoot ? BasicFolderType.RecoverableItems : BasicFolderType.Root);
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = basicFolderType,
@@ -1558,7 +1558,7 @@ internal sealed class ExchangmeltaLiaScanner
 					GetCalendarFolderCache()[GetCalendarFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681595351);
 					basicFolderType = BasicFolderType.Calendar;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Calendar,
@@ -1570,7 +1570,7 @@ internal sealed class ExchangmeltaLiaScanner
 				{
 					Log.Debug(ResourceTextLookup.LookupString(-1681593065), folder.DisplayName.ToLower(), folder.FolderId.Id);
 					GetCalendarFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Calendar,
@@ -1607,7 +1607,7 @@ internal sealed class ExchangmeltaLiaScanner
 					GetContactsFolderCache()[GetContactsFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681594944);
 					basicFolderType = BasicFolderType.Contacts;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Contacts,
@@ -1619,7 +1619,7 @@ internal sealed class ExchangmeltaLiaScanner
 				{
 					Log.Debug(ResourceTextLookup.LookupString(-1681592674), folder.DisplayName.ToLower(), folder.FolderId.Id);
 					GetContactsFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Contacts,
@@ -1654,7 +1654,7 @@ internal sealed class ExchangmeltaLiaScanner
 					GetTasksFolderCache()[GetTasksFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681594988);
 					basicFolderType = BasicFolderType.Tasks;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Tasks,
@@ -1666,7 +1666,7 @@ internal sealed class ExchangmeltaLiaScanner
 				{
 					Log.Debug(ResourceTextLookup.LookupString(-1681592802), folder.DisplayName.ToLower(), folder.FolderId.Id);
 					GetTasksFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Tasks,
@@ -1701,7 +1701,7 @@ internal sealed class ExchangmeltaLiaScanner
 					GetNotesFolderCache()[GetNotesFolderName().ToLowerInvariant()] = folder.FolderId;
 					text = ResourceTextLookup.LookupString(-1681595096);
 					basicFolderType = BasicFolderType.Notes;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Notes,
@@ -1713,7 +1713,7 @@ internal sealed class ExchangmeltaLiaScanner
 				{
 					Log.Debug(ResourceTextLookup.LookupString(-1681592426), folder.DisplayName.ToLower(), folder.FolderId.Id);
 					GetNotesFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-					_wellKnownFolders.Add(new ExchangmeltaLia
+					_wellKnownFolders.Add(new ExchangeFolder
 					{
 						FolderId = folder.FolderId,
 						FolderType = BasicFolderType.Notes,
@@ -1768,7 +1768,7 @@ internal sealed class ExchangmeltaLiaScanner
 			}
 			return rootFolderName.Equals(folder.DisplayName);
 		}
-		return rootFolderId.Equals(folder.FolderId.Id) || (GetSourceStandardFolder() == StandardFolder.ArchiveMessagmeltaLiaRoot && rootFolderName.Equals(folder.DisplayName));
+		return rootFolderId.Equals(folder.FolderId.Id) || (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot && rootFolderName.Equals(folder.DisplayName));
 	}
 
 	/// <summary>
@@ -1829,7 +1829,7 @@ internal sealed class ExchangmeltaLiaScanner
 		string folderClass = folder.FolderClass;
 		// An empty class is taken as mail only under a mail-type parent. Elsewhere the folder
 		// matches no branch and is ignored.
-		if (string.IsNullOrEmpty(folderClass) && IsMigratablmeltaLiaType(basicFolderType))
+		if (string.IsNullOrEmpty(folderClass) && IsMigratableFolderType(basicFolderType))
 		{
 			folderClass = ResourceTextLookup.LookupString(-1681594089);
 		}
@@ -1839,7 +1839,7 @@ internal sealed class ExchangmeltaLiaScanner
 		{
 			Log.Debug(ResourceTextLookup.LookupString(-1681593065), folder.DisplayName.ToLower(), folder.FolderId.Id);
 			GetCalendarFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-			_wellKnownFolders.Add(new ExchangmeltaLia
+			_wellKnownFolders.Add(new ExchangeFolder
 			{
 				FolderId = folder.FolderId,
 				FolderType = BasicFolderType.Calendar,
@@ -1854,7 +1854,7 @@ internal sealed class ExchangmeltaLiaScanner
 		{
 			Log.Debug(ResourceTextLookup.LookupString(-1681592802), folder.DisplayName.ToLower(), folder.FolderId.Id);
 			GetTasksFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-			_wellKnownFolders.Add(new ExchangmeltaLia
+			_wellKnownFolders.Add(new ExchangeFolder
 			{
 				FolderId = folder.FolderId,
 				FolderType = BasicFolderType.Tasks,
@@ -1869,7 +1869,7 @@ internal sealed class ExchangmeltaLiaScanner
 		{
 			Log.Debug(ResourceTextLookup.LookupString(-1681591453), folder.DisplayName.ToLower(), folder.FolderId.Id);
 			GetNotesFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-			_wellKnownFolders.Add(new ExchangmeltaLia
+			_wellKnownFolders.Add(new ExchangeFolder
 			{
 				FolderId = folder.FolderId,
 				FolderType = BasicFolderType.Notes,
@@ -1888,7 +1888,7 @@ internal sealed class ExchangmeltaLiaScanner
 			}
 			Log.Debug(ResourceTextLookup.LookupString(-1681592674), folder.DisplayName.ToLower(), folder.FolderId.Id);
 			GetContactsFolderCache()[folder.DisplayName.ToLower()] = folder.FolderId;
-			_wellKnownFolders.Add(new ExchangmeltaLia
+			_wellKnownFolders.Add(new ExchangeFolder
 			{
 				FolderId = folder.FolderId,
 				FolderType = BasicFolderType.Contacts,
@@ -1980,7 +1980,7 @@ internal sealed class ExchangmeltaLiaScanner
 			case BasicFolderType.Contacts:
 				break;
 			}
-			_wellKnownFolders.Add(new ExchangmeltaLia
+			_wellKnownFolders.Add(new ExchangeFolder
 			{
 				FolderId = folder.FolderId,
 				FolderType = basicFolderType,
@@ -2005,12 +2005,12 @@ internal sealed class ExchangmeltaLiaScanner
 	/// differs from the number of names requested, the matched names are removed from the caller's
 	/// list, and the names that remain are reported in an exception.
 	/// </summary>
-	public List<ExchangmeltaLia> SelectFoldersByNameAndType(List<string> folderNames, List<BasicFolderType> foldersType)
+	public List<ExchangeFolder> SelectFoldersByNameAndType(List<string> folderNames, List<BasicFolderType> foldersType)
 	{
-		List<ExchangmeltaLia> retVal = _wellKnownFolders.Where((ExchangmeltaLia v) => foldersType.Contains(v.FolderType) && folderNames.Contains(v.Name)).ToList();
+		List<ExchangeFolder> retVal = _wellKnownFolders.Where((ExchangeFolder v) => foldersType.Contains(v.FolderType) && folderNames.Contains(v.Name)).ToList();
 		if (folderNames.Count != retVal.Count)
 		{
-			folderNames.RemoveAll((string name) => retVal.Select((ExchangmeltaLia f) => f.Name).ToList().Contains(name));
+			folderNames.RemoveAll((string name) => retVal.Select((ExchangeFolder f) => f.Name).ToList().Contains(name));
 			throw new ExchangeWSExporterException(string.Format(ResourceTextLookup.LookupString(-1681591263), StringUtil.GetListString(folderNames)));
 		}
 		return retVal;
