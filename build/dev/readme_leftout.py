@@ -17,7 +17,8 @@ for p in files:
             if c and 'does not compile yet' not in c.group(1) and not c.group(1).startswith('Part '): last = c.group(1)
             if '</ItemGroup>' in line: last = None
             continue
-        f = m.group(1).replace('$(RepoRoot)', '')
+        f = re.sub(r'^\.\./', '', m.group(1).replace('$(RepoRoot)', ''))  # a program project names its part's files from beside it
+        if f.startswith('obj*/'): continue  # a stub's own build output folders, not left-out source
         if '**' in f and f.endswith('.xaml.cs'): reason = m.group(3) or last or 'WPF code-behind: WPF is not built here'
         reason = 'does not compile yet (its gaps are not filled)' if pending else (m.group(3) or last or 'second copy')
         reason = re.sub(r'\s+', ' ', reason)
