@@ -282,7 +282,7 @@ RETURNS TABLE ("UserId" text, "ItemType" integer, "Count" bigint, "Size" bigint)
     ORDER BY "UserId", "ItemType";
 $$ LANGUAGE sql;
 
--- Audit, statistics, notifications, uploads, processes and logs (issue 25): the project statistics page's reads of the domain
+-- Audit, statistics, notifications, uploads, processes and logs: the project statistics page's reads of the domain
 -- (059 DomainStatisticsController: GetProjectStatistics, CalculateEstimate), through DomainStatisticsRepositoryPostgre.
 
 -- GetStatsOverTime: the domain's items and bytes of each minute, over every item type.

@@ -482,7 +482,7 @@ RETURNS void AS $$
 BEGIN
     DELETE FROM "ConfigurationMigrationItems" m WHERE m."ConfigurationId" = p_ConfigurationId
         AND m."Id" NOT IN (SELECT COALESCE(i."id", 0) FROM unnest(p_MigrationItems) i);
-    -- MigrationItem_Change and MigrationItem_Insert (below, with the configuration functions of issue 25).
+    -- MigrationItem_Change and MigrationItem_Insert (below, with the configuration functions).
     PERFORM "MigrationItem_Change"(p_ConfigurationId, p_MigrationItems, p_UpdateTs, p_UserId);
     PERFORM "MigrationItem_Insert"(p_ConfigurationId, ARRAY(SELECT i FROM unnest(p_MigrationItems) i WHERE COALESCE(i."id", 0) = 0), p_UpdateTs, p_UserId);
     UPDATE "Configurations" SET "ChangedOn" = p_UpdateTs, "ChangedBy" = p_UserId
@@ -1197,7 +1197,7 @@ RETURNS bigint AS $$
     WHERE n."UserId" = p_UserId AND NOT EXISTS (SELECT 1 FROM "NotificationViews" v WHERE v."NotificationId" = n."Id" AND v."UserId" = p_UserId);
 $$ LANGUAGE sql;
 
--- Configurations, projects and connections (issue 25)
+-- Configurations, projects and connections
 
 -- Customers (CustomerRepositoryPostgre; the portal's sign-in reads the customer of the user, GetById).
 CREATE TABLE IF NOT EXISTS "Customers" (
@@ -1640,7 +1640,7 @@ RETURNS void AS $$
     WHERE m."ConfigurationId" = p_ConfigurationId AND m."Id" = i."id";
 $$ LANGUAGE sql;
 
--- Audit, statistics, notifications, uploads, processes and logs (issue 25)
+-- Audit, statistics, notifications, uploads, processes and logs
 
 -- The audit log (AuditRepositoryPostgre.Insert; AuditManager writes one row for every [AuditAction] action and every
 -- audited error of the portal). InsertAudit returns the new row's id.
