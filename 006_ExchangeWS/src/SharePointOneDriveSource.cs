@@ -431,7 +431,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
                         OneDriveConfig.AuthenticateUrl = personalUrl + urls[0].InnerText;
                         OneDriveConfig.OneDriveFolderPath = urls[0].InnerText;
                         Log.Debug("OneDriveConfig.AuthenticateUrl = " + OneDriveConfig.AuthenticateUrl);
-                        Log.Debug("onedriveconfig.onedrivmeltaliapath = " + OneDriveConfig.OneDriveFolderPath);
+                        Log.Debug("onedriveconfig.onedrivefolderpath = " + OneDriveConfig.OneDriveFolderPath);
                         // Only the first matching web that has a URL is used.
                         break;
                     }

@@ -97,11 +97,11 @@ internal sealed class ErrorDescriber
                 else if (error.AsPath.Value.IsMalformedPath)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_MALFORMED_PATH;
                 else if (error.AsPath.Value.IsNoWritePermission)
-                    msg = Constants.DROPBOX_CREATMELTALIA_ERROR_NOWRITEPERMISSION;
+                    msg = Constants.DROPBOX_CREATEFOLDER_ERROR_NOWRITEPERMISSION;
                 else if (error.AsPath.Value.IsOther)
                     msg = Constants.DROPBOX_RESULT_ERROR;
                 else if (error.AsPath.Value.IsTeamFolder)
-                    msg = Constants.DROPBOX_CREATMELTALIA_ERROR_TEAMFOLDER;
+                    msg = Constants.DROPBOX_CREATEFOLDER_ERROR_TEAMFOLDER;
             }
             else if (error.IsOther)
                 msg = Constants.DROPBOX_ADDMEMBER_ERROR_DROPBOX_OTHER;

@@ -58,7 +58,7 @@ namespace mireza.Migration.Core
         public const string DebugNoSharedDriveMembers = "No shared drive members";
         public const string DebugOrganizerIsntAddedInScope = "Organizer isnt added in scope: {0}";
         public const string DebugOrganzierExistOnScope = "Organzier exist on scope: {0}";
-        public const string DebugOrgnizerFromSharedDriveFolders = "Orgnizer from shared drivmelta lias: {0}";
+        public const string DebugOrgnizerFromSharedDriveFolders = "Orgnizer from shared drive folders: {0}";
         public const string DebugOrgnizerIsExternalUser = "Orgnizer is external user: {0}";
         public const string DebugReadingOrgenizerFromGivenName = "Reading orgenizer from given name: {0}, {1}, {2}";
         public const string DebugRemovedPermissions = "Removed permissions: {0}";

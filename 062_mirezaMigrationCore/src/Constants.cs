@@ -27,8 +27,8 @@ namespace mireza.Migration.Core
         public const string DROPBOX_ADDMEMBER_ERROR_DROPBOX_OTHER = "The member could not be added to the shared folder.";
         public const string DROPBOX_ERROR_UNABLE_TO_REMOVE_MEMBER = "The member could not be removed from the shared folder.";
         public const string DROPBOX_QUOTA_TOO_MANY_SHARED_FOLDERS_TARGET = "The target user has too many shared folders.";
-        public const string DROPBOX_CREATMELTALIA_ERROR_NOWRITEPERMISSION = "The folder could not be created: no write permission.";
-        public const string DROPBOX_CREATMELTALIA_ERROR_TEAMFOLDER = "The folder could not be created inside a team folder.";
+        public const string DROPBOX_CREATEFOLDER_ERROR_NOWRITEPERMISSION = "The folder could not be created: no write permission.";
+        public const string DROPBOX_CREATEFOLDER_ERROR_TEAMFOLDER = "The folder could not be created inside a team folder.";
         public const string DROPBOX_UPLOAD_SESSION_FINISH_ERROR_CLOSED = "The upload session was closed before the file was written.";
         public const string DROPBOX_UPLOAD_SESSION_FINISH_ERROR_CONFLICT = "A file or folder with this name already exists.";
         public const string DROPBOX_UPLOAD_SESSION_FINISH_ERROR_DISALLOWED_NAME = "Dropbox does not allow this file name.";

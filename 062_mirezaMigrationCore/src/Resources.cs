@@ -113,7 +113,7 @@ namespace mireza.Migration.Core
         public static string HtmlReportTotalFileCountLabel => "Html report total file count label";
         public static string HtmlReportUniqueDataSizeMbLable => "Html report unique data size mb lable";
         public static string HtmlReportUniqueFileCountLable => "Html report unique file count lable";
-        public static string HtmlReportUniqueFolderCountLabel => "Html report uniqumelta lia count label";
+        public static string HtmlReportUniqueFolderCountLabel => "Html report unique folder count label";
         public static string HtmlReportVersionDetailsMainTitle => "Html report version details main title";
         public static string HtmlReportVersionSectionTitle => "Html report version section title";
         public static string IgnoreDuplicateExistingFileStatisticsMessage => "Ignore duplicate existing file statistics: {0}, {1}, {2}, {3}, {4}";

@@ -322,7 +322,7 @@ namespace mireza.Migration.Report.EnvironmentScan
                 HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLESCANTO, analysisData.To.Value.ToString(Constants.DATEFORMATSTRING));
             }
             HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLEUNIQUEFILECOUNT, analysisData.UniqueFileCount.ToString());
-            HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLEUNIQUMELTALIACOUNT, analysisData.UniqueFolderCount.ToString());
+            HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLEUNIQUEFOLDERCOUNT, analysisData.UniqueFolderCount.ToString());
             HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLEUNIQUETOTALFILESIZE, StringUtil.StrFormatByteSizeCustom(analysisData.UniqueFileSize, 2));
             HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLESUMMARYSKIPPEDCOUNT, analysisData.TotalSkippedFilesCount.ToString());
             HtmlExtensions.AddBasicOverviewRow(sw, Constants.DATATITLESUMMARYLIMITCOUNT, analysisData.LimitationCount.ToString());
