@@ -21,8 +21,8 @@ namespace mireza.Migration.Core
 
         public FolderContext StorageContext
         {
-            get { return cyb; }
-            private set { cyb = value; }
+            get { return _storageContext; }
+            private set { _storageContext = value; }
         }
 
         #endregion
