@@ -804,9 +804,9 @@ namespace mireza.Migration.Core
 
             // A TraceLevel that is not in the map leaves the level at Off. Off ranks above Fatal,
             // so the loop below disables every level from Trace to Fatal.
-            if (bzf.ContainsKey(TraceLevel))
+            if (debugLevelToNLogLevel.ContainsKey(TraceLevel))
             {
-                level = bzf[TraceLevel];
+                level = debugLevelToNLogLevel[TraceLevel];
             }
 
             var ordinalMinimum = NLog.LogLevel.Trace.Ordinal;
@@ -940,7 +940,7 @@ namespace mireza.Migration.Core
             {
                 // The failure is logged before it is wrapped, so the original exception and its
                 // stack trace appear in the log.
-                byz.Error(e);
+                log.Error(e);
                 throw new ConfigurationException(String.Format("Unable to write configuration: {0}", e.Message));
             }
         }

@@ -13,24 +13,8 @@ namespace mireza.Migration.Core
     /// </summary>
     public partial class Configuration
     {
-        private static readonly NLog.Logger byz = NLog.LogManager.GetLogger(nameof(Configuration));
-
         /// <summary>Default message size limit: 512 MiB, the largest value Redis stores.</summary>
         private int _defaultMaxMessageSize = 512 * 1024 * 1024;
-
-        /// <summary>NLog level of each TraceLevel setting.</summary>
-        private readonly Dictionary<DebugLevel, NLog.LogLevel> bzf = new Dictionary<DebugLevel, NLog.LogLevel>
-        {
-            { DebugLevel.Off, NLog.LogLevel.Off },
-            { DebugLevel.Error, NLog.LogLevel.Error },
-            { DebugLevel.Warning, NLog.LogLevel.Warn },
-            { DebugLevel.Information, NLog.LogLevel.Info },
-            { DebugLevel.Debug, NLog.LogLevel.Debug },
-            { DebugLevel.Trace, NLog.LogLevel.Trace },
-        };
-
-        /// <summary>Version of the configuration file that was read.</summary>
-        private Version bza;
 
         /// <summary>
         /// Users by lower-case object reference and by lower-case export name, built on first
