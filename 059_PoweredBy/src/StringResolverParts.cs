@@ -1,6 +1,6 @@
 using System;
 
-// Parts that StringResolver and its Sequences (X.cs) name but that the first commit lacks. They
+// Parts that StringResolver and its Sequences (StringResolver.cs) name but that the first commit lacks. They
 // only let the given code compile: the enumerator interfaces have the members its state machines
 // implement, and the build fingerprint of the original assembly is not known here, so
 // ComputeFingerprint gives none (0) and no hidden string is decoded by it.
