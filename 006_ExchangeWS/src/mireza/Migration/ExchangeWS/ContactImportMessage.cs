@@ -64,7 +64,7 @@ namespace mireza.Migration.ExchangeWS
 
             logger.Debug("InternalContact(Mailbox)(" + id + ")" + mailbox.EmailAddress);
 
-            var eldaliaContact = new mireza.Migration.Core.InternalContact(configuration, userIdKey)
+            var internalContact = new mireza.Migration.Core.InternalContact(configuration, userIdKey)
             {
                 Id = id,
                 DisplayName = mailbox.Name
@@ -78,9 +78,9 @@ namespace mireza.Migration.ExchangeWS
             if (StringUtil.IsValidEmail(email))
             {
                 // GAL items are always best quality
-                eldaliaContact.AddEmailAddress(string.Format("{0}:{1}", email, true), true);
+                internalContact.AddEmailAddress(string.Format("{0}:{1}", email, true), true);
             }
-            return eldaliaContact;
+            return internalContact;
         }
         /// <summary>
         /// Converts an Exchange contact to an internal contact ready for import
@@ -90,17 +90,17 @@ namespace mireza.Migration.ExchangeWS
         {
             logger.Debug("InternalContact(" + id);
 
-            var eldaliaContact = new mireza.Migration.Core.InternalContact(configuration, userIdKey)
+            var internalContact = new mireza.Migration.Core.InternalContact(configuration, userIdKey)
             {
                 Id = id
             };
 
 
-            if (!string.IsNullOrEmpty(contact.GivenName)) eldaliaContact.ForeName = contact.GivenName;
-            if (!string.IsNullOrEmpty(contact.Surname)) eldaliaContact.SurName = contact.Surname;
-            if (!string.IsNullOrEmpty(contact.MiddleName)) eldaliaContact.MiddleName = contact.MiddleName;
-            if (!string.IsNullOrEmpty(contact.Generation)) eldaliaContact.Postfix = contact.Generation;
-            if (!string.IsNullOrEmpty(contact.Nickname)) eldaliaContact.Nickname = contact.Nickname;
+            if (!string.IsNullOrEmpty(contact.GivenName)) internalContact.ForeName = contact.GivenName;
+            if (!string.IsNullOrEmpty(contact.Surname)) internalContact.SurName = contact.Surname;
+            if (!string.IsNullOrEmpty(contact.MiddleName)) internalContact.MiddleName = contact.MiddleName;
+            if (!string.IsNullOrEmpty(contact.Generation)) internalContact.Postfix = contact.Generation;
+            if (!string.IsNullOrEmpty(contact.Nickname)) internalContact.Nickname = contact.Nickname;
 
             // Applied after the individual fields, so a non-empty CompleteName part overrides
             // GivenName, Surname and the rest. An empty part leaves the earlier value in place.
@@ -108,99 +108,99 @@ namespace mireza.Migration.ExchangeWS
             {
                 // defualt to complete name where available as I've seen several examples of GivenName, Surname 
                 // being missing but the data being in CompleteName
-                if (!string.IsNullOrEmpty(contact.CompleteName.FirstName)) eldaliaContact.ForeName = contact.CompleteName.FirstName;
-                if (!string.IsNullOrEmpty(contact.CompleteName.LastName)) eldaliaContact.SurName = contact.CompleteName.LastName;
-                if (!string.IsNullOrEmpty(contact.CompleteName.MiddleName)) eldaliaContact.MiddleName = contact.CompleteName.MiddleName;
-                if (!string.IsNullOrEmpty(contact.CompleteName.Suffix)) eldaliaContact.Postfix = contact.CompleteName.Suffix;
-                if (!string.IsNullOrEmpty(contact.CompleteName.Title)) eldaliaContact.Prefix = contact.CompleteName.Title;
-                if (!string.IsNullOrEmpty(contact.CompleteName.Nickname)) eldaliaContact.Nickname = contact.CompleteName.Nickname;
+                if (!string.IsNullOrEmpty(contact.CompleteName.FirstName)) internalContact.ForeName = contact.CompleteName.FirstName;
+                if (!string.IsNullOrEmpty(contact.CompleteName.LastName)) internalContact.SurName = contact.CompleteName.LastName;
+                if (!string.IsNullOrEmpty(contact.CompleteName.MiddleName)) internalContact.MiddleName = contact.CompleteName.MiddleName;
+                if (!string.IsNullOrEmpty(contact.CompleteName.Suffix)) internalContact.Postfix = contact.CompleteName.Suffix;
+                if (!string.IsNullOrEmpty(contact.CompleteName.Title)) internalContact.Prefix = contact.CompleteName.Title;
+                if (!string.IsNullOrEmpty(contact.CompleteName.Nickname)) internalContact.Nickname = contact.CompleteName.Nickname;
             }
 
             // Plain text is preferred. Otherwise HTML with its tags stripped is used, and
             // otherwise the generic Body according to its type. A Body of any other type leaves
             // Comments unset.
-            if (!string.IsNullOrEmpty(contact.BodyPlainText)) eldaliaContact.Comments = contact.BodyPlainText;
+            if (!string.IsNullOrEmpty(contact.BodyPlainText)) internalContact.Comments = contact.BodyPlainText;
             else
             if (!string.IsNullOrEmpty(contact.BodyHtmlText))
-                eldaliaContact.Comments = StringUtil.StripHtmlAgility(contact.BodyHtmlText);
+                internalContact.Comments = StringUtil.StripHtmlAgility(contact.BodyHtmlText);
             else
             if (contact.Body != null && !string.IsNullOrEmpty(contact.Body.Text))
             {
-                if (contact.Body.Type == BodyType.Text) eldaliaContact.Comments = contact.Body.Text;
+                if (contact.Body.Type == BodyType.Text) internalContact.Comments = contact.Body.Text;
                 else
-                if (contact.Body.Type == BodyType.Html) eldaliaContact.Comments = StringUtil.StripHtmlAgility(contact.Body.Text);
+                if (contact.Body.Type == BodyType.Html) internalContact.Comments = StringUtil.StripHtmlAgility(contact.Body.Text);
             }
 
             // HtmlComments is filled only from HTML sources. ToExchangeContact prefers it over the
             // plain Comments when writing the body.
             if (!string.IsNullOrEmpty(contact.BodyHtmlText))
-                eldaliaContact.HtmlComments = contact.BodyHtmlText;
+                internalContact.HtmlComments = contact.BodyHtmlText;
             else
             if (contact.Body != null && !string.IsNullOrEmpty(contact.Body.Text) && contact.Body.Type == BodyType.Html)
-                eldaliaContact.HtmlComments = contact.Body.Text;
+                internalContact.HtmlComments = contact.Body.Text;
 
 
-            if (!string.IsNullOrEmpty(contact.Profession)) eldaliaContact.Profession = contact.Profession;
+            if (!string.IsNullOrEmpty(contact.Profession)) internalContact.Profession = contact.Profession;
 
             // DateTime.MinValue is how an unset birthday arrives, so it is not copied. The text
             // form uses a fixed en-US culture so it does not depend on the host locale.
             if (contact.Birthday != DateTime.MinValue)
             {
-                eldaliaContact.RawBirthday = contact.Birthday;
-                eldaliaContact.TextBirthDay = contact.Birthday
+                internalContact.RawBirthday = contact.Birthday;
+                internalContact.TextBirthDay = contact.Birthday
                                                  .ToString(DateTimeUtility.DefaultDateTimeFormat,
                                                            new CultureInfo("en-US"));
             }
 
-            if (!string.IsNullOrEmpty(contact.BusinessAddress)) eldaliaContact.WorkAddress = contact.BusinessAddress;
-            if (!string.IsNullOrEmpty(contact.BusinessAddressStreet)) eldaliaContact.WorkAddressStreet = contact.BusinessAddressStreet;
-            if (!string.IsNullOrEmpty(contact.BusinessAddressCity)) eldaliaContact.WorkAddressCity = contact.BusinessAddressCity;
-            if (!string.IsNullOrEmpty(contact.BusinessAddressState)) eldaliaContact.WorkAddressState = contact.BusinessAddressState;
-            if (!string.IsNullOrEmpty(contact.BusinessAddressCountry)) eldaliaContact.WorkAddressCountry = contact.BusinessAddressCountry;
-            if (!string.IsNullOrEmpty(contact.BusinessAddressPostalCode)) eldaliaContact.WorkAddressPostCode = contact.BusinessAddressPostalCode;
+            if (!string.IsNullOrEmpty(contact.BusinessAddress)) internalContact.WorkAddress = contact.BusinessAddress;
+            if (!string.IsNullOrEmpty(contact.BusinessAddressStreet)) internalContact.WorkAddressStreet = contact.BusinessAddressStreet;
+            if (!string.IsNullOrEmpty(contact.BusinessAddressCity)) internalContact.WorkAddressCity = contact.BusinessAddressCity;
+            if (!string.IsNullOrEmpty(contact.BusinessAddressState)) internalContact.WorkAddressState = contact.BusinessAddressState;
+            if (!string.IsNullOrEmpty(contact.BusinessAddressCountry)) internalContact.WorkAddressCountry = contact.BusinessAddressCountry;
+            if (!string.IsNullOrEmpty(contact.BusinessAddressPostalCode)) internalContact.WorkAddressPostCode = contact.BusinessAddressPostalCode;
 
-            if (!string.IsNullOrEmpty(contact.OtherAddress)) eldaliaContact.OtherAddress = contact.OtherAddress;
-            if (!string.IsNullOrEmpty(contact.OtherAddressStreet)) eldaliaContact.OtherAddressStreet = contact.OtherAddressStreet;
-            if (!string.IsNullOrEmpty(contact.OtherAddressCity)) eldaliaContact.OtherAddressCity = contact.OtherAddressCity;
-            if (!string.IsNullOrEmpty(contact.OtherAddressState)) eldaliaContact.OtherAddressState = contact.OtherAddressState;
-            if (!string.IsNullOrEmpty(contact.OtherAddressCountry)) eldaliaContact.OtherAddressCountry = contact.OtherAddressCountry;
-            if (!string.IsNullOrEmpty(contact.OtherAddressPostalCode)) eldaliaContact.OtherAddressPostCode = contact.OtherAddressPostalCode;
+            if (!string.IsNullOrEmpty(contact.OtherAddress)) internalContact.OtherAddress = contact.OtherAddress;
+            if (!string.IsNullOrEmpty(contact.OtherAddressStreet)) internalContact.OtherAddressStreet = contact.OtherAddressStreet;
+            if (!string.IsNullOrEmpty(contact.OtherAddressCity)) internalContact.OtherAddressCity = contact.OtherAddressCity;
+            if (!string.IsNullOrEmpty(contact.OtherAddressState)) internalContact.OtherAddressState = contact.OtherAddressState;
+            if (!string.IsNullOrEmpty(contact.OtherAddressCountry)) internalContact.OtherAddressCountry = contact.OtherAddressCountry;
+            if (!string.IsNullOrEmpty(contact.OtherAddressPostalCode)) internalContact.OtherAddressPostCode = contact.OtherAddressPostalCode;
 
-            if (!string.IsNullOrEmpty(contact.HomeAddress)) eldaliaContact.HomeAddress = contact.HomeAddress;
-            if (!string.IsNullOrEmpty(contact.HomeAddressStreet)) eldaliaContact.HomeAddressStreet = contact.HomeAddressStreet;
-            if (!string.IsNullOrEmpty(contact.HomeAddressCity)) eldaliaContact.HomeAddressCity = contact.HomeAddressCity;
-            if (!string.IsNullOrEmpty(contact.HomeAddressState)) eldaliaContact.HomeAddressState = contact.HomeAddressState;
-            if (!string.IsNullOrEmpty(contact.HomeAddressCountry)) eldaliaContact.HomeAddressCountry = contact.HomeAddressCountry;
-            if (!string.IsNullOrEmpty(contact.HomeAddressPostalCode)) eldaliaContact.HomeAddressPostCode = contact.HomeAddressPostalCode;
+            if (!string.IsNullOrEmpty(contact.HomeAddress)) internalContact.HomeAddress = contact.HomeAddress;
+            if (!string.IsNullOrEmpty(contact.HomeAddressStreet)) internalContact.HomeAddressStreet = contact.HomeAddressStreet;
+            if (!string.IsNullOrEmpty(contact.HomeAddressCity)) internalContact.HomeAddressCity = contact.HomeAddressCity;
+            if (!string.IsNullOrEmpty(contact.HomeAddressState)) internalContact.HomeAddressState = contact.HomeAddressState;
+            if (!string.IsNullOrEmpty(contact.HomeAddressCountry)) internalContact.HomeAddressCountry = contact.HomeAddressCountry;
+            if (!string.IsNullOrEmpty(contact.HomeAddressPostalCode)) internalContact.HomeAddressPostCode = contact.HomeAddressPostalCode;
 
 
             // MinValue again means no anniversary is set.
             if (contact.WeddingAnniversary != DateTime.MinValue)
-                eldaliaContact.Anniversary = contact.WeddingAnniversary;
+                internalContact.Anniversary = contact.WeddingAnniversary;
 
-            if (!string.IsNullOrEmpty(contact.SpouseName)) eldaliaContact.Spouse = contact.SpouseName;
-            if (!string.IsNullOrEmpty(contact.AssistantName)) eldaliaContact.Assistant = contact.AssistantName;
-            if (!string.IsNullOrEmpty(contact.JobTitle)) eldaliaContact.Title = contact.JobTitle;
-            if (!string.IsNullOrEmpty(contact.Department)) eldaliaContact.Department = contact.Department;
-            if (!string.IsNullOrEmpty(contact.Manager)) eldaliaContact.Manager = contact.Manager;
-            if (!string.IsNullOrEmpty(contact.OfficeLocation)) eldaliaContact.Location = contact.OfficeLocation;
-            if (!string.IsNullOrEmpty(contact.CompanyName)) eldaliaContact.Organisation = contact.CompanyName;
+            if (!string.IsNullOrEmpty(contact.SpouseName)) internalContact.Spouse = contact.SpouseName;
+            if (!string.IsNullOrEmpty(contact.AssistantName)) internalContact.Assistant = contact.AssistantName;
+            if (!string.IsNullOrEmpty(contact.JobTitle)) internalContact.Title = contact.JobTitle;
+            if (!string.IsNullOrEmpty(contact.Department)) internalContact.Department = contact.Department;
+            if (!string.IsNullOrEmpty(contact.Manager)) internalContact.Manager = contact.Manager;
+            if (!string.IsNullOrEmpty(contact.OfficeLocation)) internalContact.Location = contact.OfficeLocation;
+            if (!string.IsNullOrEmpty(contact.CompanyName)) internalContact.Organisation = contact.CompanyName;
 
-            if (!string.IsNullOrEmpty(contact.BusinessPhone)) eldaliaContact.OfficePhoneNumber = null != contact.BusinessPhone ? contact.BusinessPhone : null;
-            if (!string.IsNullOrEmpty(contact.BusinessPhone2)) eldaliaContact.OfficePhoneNumber2 = null != contact.BusinessPhone2 ? contact.BusinessPhone2 : null;
-            if (!string.IsNullOrEmpty(contact.BusinessFax)) eldaliaContact.FaxNumber = null != contact.BusinessFax ? contact.BusinessFax : null;
-            if (!string.IsNullOrEmpty(contact.HomePhone)) eldaliaContact.HomePhoneNumber = null != contact.HomePhone ? contact.HomePhone : null;
-            if (!string.IsNullOrEmpty(contact.HomePhone2)) eldaliaContact.HomePhoneNumber2 = null != contact.HomePhone2 ? contact.HomePhone2 : null;
-            if (!string.IsNullOrEmpty(contact.HomeFax)) eldaliaContact.HomeFaxNumber = null != contact.HomeFax ? contact.HomeFax : null;
-            if (!string.IsNullOrEmpty(contact.MobilePhone)) eldaliaContact.MobilePhoneNumber = null != contact.MobilePhone ? contact.MobilePhone : null;
-            if (!string.IsNullOrEmpty(contact.Pager)) eldaliaContact.PagerNumber = null != contact.Pager ? contact.Pager : null;
-            if (!string.IsNullOrEmpty(contact.OtherPhone)) eldaliaContact.OtherPhoneNumber = null != contact.OtherPhone ? contact.OtherPhone : null;
-            if (!string.IsNullOrEmpty(contact.CallbackPhone)) eldaliaContact.CallbackPhoneNumber = null != contact.CallbackPhone ? contact.CallbackPhone : null;
-            if (!string.IsNullOrEmpty(contact.AssistantPhone)) eldaliaContact.AssistantPhoneNumber = null != contact.AssistantPhone ? contact.AssistantPhone : null;
-            if (!string.IsNullOrEmpty(contact.CarPhone)) eldaliaContact.CarPhoneNumber = null != contact.CarPhone ? contact.CarPhone : null;
-            if (!string.IsNullOrEmpty(contact.CompanyPhone)) eldaliaContact.CompanyPhoneNumber = null != contact.CompanyPhone ? contact.CompanyPhone : null;
+            if (!string.IsNullOrEmpty(contact.BusinessPhone)) internalContact.OfficePhoneNumber = null != contact.BusinessPhone ? contact.BusinessPhone : null;
+            if (!string.IsNullOrEmpty(contact.BusinessPhone2)) internalContact.OfficePhoneNumber2 = null != contact.BusinessPhone2 ? contact.BusinessPhone2 : null;
+            if (!string.IsNullOrEmpty(contact.BusinessFax)) internalContact.FaxNumber = null != contact.BusinessFax ? contact.BusinessFax : null;
+            if (!string.IsNullOrEmpty(contact.HomePhone)) internalContact.HomePhoneNumber = null != contact.HomePhone ? contact.HomePhone : null;
+            if (!string.IsNullOrEmpty(contact.HomePhone2)) internalContact.HomePhoneNumber2 = null != contact.HomePhone2 ? contact.HomePhone2 : null;
+            if (!string.IsNullOrEmpty(contact.HomeFax)) internalContact.HomeFaxNumber = null != contact.HomeFax ? contact.HomeFax : null;
+            if (!string.IsNullOrEmpty(contact.MobilePhone)) internalContact.MobilePhoneNumber = null != contact.MobilePhone ? contact.MobilePhone : null;
+            if (!string.IsNullOrEmpty(contact.Pager)) internalContact.PagerNumber = null != contact.Pager ? contact.Pager : null;
+            if (!string.IsNullOrEmpty(contact.OtherPhone)) internalContact.OtherPhoneNumber = null != contact.OtherPhone ? contact.OtherPhone : null;
+            if (!string.IsNullOrEmpty(contact.CallbackPhone)) internalContact.CallbackPhoneNumber = null != contact.CallbackPhone ? contact.CallbackPhone : null;
+            if (!string.IsNullOrEmpty(contact.AssistantPhone)) internalContact.AssistantPhoneNumber = null != contact.AssistantPhone ? contact.AssistantPhone : null;
+            if (!string.IsNullOrEmpty(contact.CarPhone)) internalContact.CarPhoneNumber = null != contact.CarPhone ? contact.CarPhone : null;
+            if (!string.IsNullOrEmpty(contact.CompanyPhone)) internalContact.CompanyPhoneNumber = null != contact.CompanyPhone ? contact.CompanyPhone : null;
 
-            if (!string.IsNullOrEmpty(contact.BusinessHomePage)) eldaliaContact.WorkWebSite = contact.BusinessHomePage;
+            if (!string.IsNullOrEmpty(contact.BusinessHomePage)) internalContact.WorkWebSite = contact.BusinessHomePage;
 
             #region Other Email Addresses
 
@@ -230,7 +230,7 @@ namespace mireza.Migration.ExchangeWS
                     // Entries are stored as "address:True" or "address:False", because bool
                     // formats with a capital letter. ToExchangeContact splits on ':' and expects
                     // exactly two parts, and it parses the flag with bool.TryParse.
-                    eldaliaContact.AddEmailAddress(string.Format("{0}:{1}", ge, true), true);
+                    internalContact.AddEmailAddress(string.Format("{0}:{1}", ge, true), true);
                     primary = false;
                 }
             }
@@ -245,7 +245,7 @@ namespace mireza.Migration.ExchangeWS
 
                 if (StringUtil.IsValidEmail(fe))
                 {
-                    eldaliaContact.AddEmailAddress(string.Format("{0}:{1}", fe, primary), primary);
+                    internalContact.AddEmailAddress(string.Format("{0}:{1}", fe, primary), primary);
                     primary = false;
                 }
             }
@@ -259,7 +259,7 @@ namespace mireza.Migration.ExchangeWS
 
                 if (StringUtil.IsValidEmail(se))
                 {
-                    eldaliaContact.AddEmailAddress(string.Format("{0}:{1}", se, primary), primary);
+                    internalContact.AddEmailAddress(string.Format("{0}:{1}", se, primary), primary);
                     primary = false;
                 }
             }
@@ -274,18 +274,18 @@ namespace mireza.Migration.ExchangeWS
                 if (StringUtil.IsValidEmail(te))
                 {
                     // The last block, so primary is not cleared afterwards.
-                    eldaliaContact.AddEmailAddress(string.Format("{0}:{1}", te, primary), primary);
+                    internalContact.AddEmailAddress(string.Format("{0}:{1}", te, primary), primary);
                 }
             }
             #endregion
 
             // if the email adress is in the Group-GAL then automatically set it - as is doesn't resolve correctly
-            if (bulk && configuration.ExcludeGroupGALContactAliases && resolvesToContactInGAL(exchangeService, eldaliaContact.EmailAddress))
+            if (bulk && configuration.ExcludeGroupGALContactAliases && resolvesToContactInGAL(exchangeService, internalContact.EmailAddress))
             {
                 // Replaces every collected address with the single primary one, flagged True. Any
                 // other addresses from the GAL entry and Email1 to Email3 are dropped for these
                 // contacts.
-                eldaliaContact.EmailAddresses = new List<string>() { string.Format("{0}:{1}", eldaliaContact.EmailAddress, true) };
+                internalContact.EmailAddresses = new List<string>() { string.Format("{0}:{1}", internalContact.EmailAddress, true) };
             }
 
 
@@ -293,11 +293,11 @@ namespace mireza.Migration.ExchangeWS
             // Instance messenger addresses
             //
             if (!string.IsNullOrEmpty(contact.InstantMessengerAddress1))
-                eldaliaContact.ImAddresses.Add(string.Format("{0}:{1}", contact.InstantMessengerAddress1, "sip"));
+                internalContact.ImAddresses.Add(string.Format("{0}:{1}", contact.InstantMessengerAddress1, "sip"));
             if (!string.IsNullOrEmpty(contact.InstantMessengerAddress2))
-                eldaliaContact.ImAddresses.Add(string.Format("{0}:{1}", contact.InstantMessengerAddress2, "sip"));
+                internalContact.ImAddresses.Add(string.Format("{0}:{1}", contact.InstantMessengerAddress2, "sip"));
             if (!string.IsNullOrEmpty(contact.InstantMessengerAddress3))
-                eldaliaContact.ImAddresses.Add(string.Format("{0}:{1}", contact.InstantMessengerAddress3, "sip"));
+                internalContact.ImAddresses.Add(string.Format("{0}:{1}", contact.InstantMessengerAddress3, "sip"));
 
             #endregion
 
@@ -307,50 +307,50 @@ namespace mireza.Migration.ExchangeWS
             //
             if (!string.IsNullOrEmpty(contact.DisplayName))
             {
-                eldaliaContact.DisplayName = contact.DisplayName;
+                internalContact.DisplayName = contact.DisplayName;
             }
             else
             {
                 logger.Debug("DisplayName is blank..");
                 if (null != gal && !string.IsNullOrEmpty(gal.Name))
                 {
-                    eldaliaContact.DisplayName = gal.Name;
+                    internalContact.DisplayName = gal.Name;
                 }
                 else
-                    if (!string.IsNullOrWhiteSpace(eldaliaContact.ForeName)
-                    && !string.IsNullOrWhiteSpace(eldaliaContact.SurName))
-                    eldaliaContact.DisplayName = eldaliaContact.SurName + ", " + eldaliaContact.ForeName;
+                    if (!string.IsNullOrWhiteSpace(internalContact.ForeName)
+                    && !string.IsNullOrWhiteSpace(internalContact.SurName))
+                    internalContact.DisplayName = internalContact.SurName + ", " + internalContact.ForeName;
                 else
-                        if (!string.IsNullOrEmpty(eldaliaContact.EmailAddress))
-                    eldaliaContact.DisplayName = eldaliaContact.EmailAddress;
+                        if (!string.IsNullOrEmpty(internalContact.EmailAddress))
+                    internalContact.DisplayName = internalContact.EmailAddress;
                 else
                         if (!string.IsNullOrEmpty(contact.CompanyName))
-                    eldaliaContact.DisplayName = contact.CompanyName;
+                    internalContact.DisplayName = contact.CompanyName;
                 else
                         if (!string.IsNullOrEmpty(contact.BusinessHomePage))
-                    eldaliaContact.DisplayName = contact.BusinessHomePage;
+                    internalContact.DisplayName = contact.BusinessHomePage;
                 else
                         if (!string.IsNullOrEmpty(contact.Department))
-                    eldaliaContact.DisplayName = contact.Department;
+                    internalContact.DisplayName = contact.Department;
                 else
                         if (!string.IsNullOrEmpty(contact.JobTitle))
-                    eldaliaContact.DisplayName = contact.JobTitle;
+                    internalContact.DisplayName = contact.JobTitle;
                 else
                         if (!string.IsNullOrEmpty(contact.OfficeLocation))
-                    eldaliaContact.DisplayName = contact.OfficeLocation;
+                    internalContact.DisplayName = contact.OfficeLocation;
                 else
-                    eldaliaContact.DisplayName = Constants.DefaultContactDisplayName;
+                    internalContact.DisplayName = Constants.DefaultContactDisplayName;
             }
 
             if (!string.IsNullOrEmpty(contact.FileAs))
             {
-                eldaliaContact.FileAs = contact.FileAs;
+                internalContact.FileAs = contact.FileAs;
                 // Stored as the enum's integer value. ToExchangeContact casts it straight back to
                 // FileAsMapping.
-                eldaliaContact.FileAsMapping = Convert.ToInt32(contact.FileAsMapping);
+                internalContact.FileAsMapping = Convert.ToInt32(contact.FileAsMapping);
             }
 
-            return eldaliaContact;
+            return internalContact;
 
         }
 
