@@ -58,10 +58,10 @@ namespace mireza.Common
 			{
 				return func();
 			}
-			bool flag;
+			bool createdNew;
 			// Initial and maximum count are both maxCount. If the name already exists, the
 			// existing semaphore is opened, so all users of one name share a single count.
-			using (Semaphore semaphore = new Semaphore(maxCount, maxCount, name, out flag, SemaphoreLocker.SemaphoreSecurity))
+			using (Semaphore semaphore = new Semaphore(maxCount, maxCount, name, out createdNew, SemaphoreLocker.SemaphoreSecurity))
 			{
 				SemaphoreLocker.Process(name, traceUser, waitTime, semaphore);
 				try
@@ -81,11 +81,11 @@ namespace mireza.Common
 			{
 				SemaphoreLocker.Logger.Trace(string.Concat("[", traceUser, "] Waiting on Semaphore: ", name));
 			}
-			int num = 0;
+			int counter = 0;
 			// Polls without blocking; MathUtilities.GetNextCounterValue decides, from waitTime and
 			// the running counter, when to stop polling.
 			bool acquired;
-			while (!(acquired = semaphore.WaitOne(0, false)) && !MathUtilities.GetNextCounterValue(waitTime, ref num))
+			while (!(acquired = semaphore.WaitOne(0, false)) && !MathUtilities.GetNextCounterValue(waitTime, ref counter))
 			{
 			}
 			if (!acquired)

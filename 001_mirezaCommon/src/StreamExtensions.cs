@@ -11,11 +11,11 @@ namespace mireza.Common
 		/// </summary>
 		public static void CopyToEx(this Stream fromStream, Stream toStream, int bufferSize = 81920)
 		{
-			int num = 0;
-			byte[][] numArray = new byte[][] { new byte[bufferSize], new byte[bufferSize] };
+			int bufferIndex = 0;
+			byte[][] buffers = new byte[][] { new byte[bufferSize], new byte[bufferSize] };
 			IAsyncResult asyncResult = null;
-			int num1 = fromStream.Read(numArray[0], 0, bufferSize);
-			while (num1 > 0)
+			int bytesRead = fromStream.Read(buffers[0], 0, bufferSize);
+			while (bytesRead > 0)
 			{
 				if (asyncResult != null)
 				{
@@ -23,11 +23,11 @@ namespace mireza.Common
 					// outstanding. The buffer about to be refilled is then no longer in use.
 					toStream.EndWrite(asyncResult);
 				}
-				asyncResult = toStream.BeginWrite(numArray[num], 0, num1, null, null);
+				asyncResult = toStream.BeginWrite(buffers[bufferIndex], 0, bytesRead, null, null);
 				// Swaps buffers only after BeginWrite, so the next Read never overwrites data
 				// still being written.
-				num = 1 - num;
-				num1 = fromStream.Read(numArray[num], 0, bufferSize);
+				bufferIndex = 1 - bufferIndex;
+				bytesRead = fromStream.Read(buffers[bufferIndex], 0, bufferSize);
 			}
 			if (asyncResult != null)
 			{
@@ -38,24 +38,24 @@ namespace mireza.Common
 
 		public static void WriteBufferAsBase64(this Stream stream, byte[] buffer, System.Text.Encoding encoding)
 		{
-			int num = 0;
+			int offset = 0;
 			// 3072 is a multiple of 3, so each full chunk encodes to exactly 4096 characters with
 			// no padding, and chunks join into one valid Base64 text.
-			while (num <= (int)buffer.Length - 3072)
+			while (offset <= buffer.Length - 3072)
 			{
-				byte[] numArray = new byte[3072];
-				Buffer.BlockCopy(buffer, num, numArray, 0, 3072);
-				byte[] bytes = encoding.GetBytes(Convert.ToBase64String(numArray, 0, (int)numArray.Length));
-				stream.Write(bytes, 0, (int)bytes.Length);
-				num = num + 3072;
+				byte[] chunk = new byte[3072];
+				Buffer.BlockCopy(buffer, offset, chunk, 0, 3072);
+				byte[] bytes = encoding.GetBytes(Convert.ToBase64String(chunk, 0, chunk.Length));
+				stream.Write(bytes, 0, bytes.Length);
+				offset = offset + 3072;
 			}
 			// The tail is 0 to 3071 bytes. An empty tail writes an empty string, and only the tail
 			// can carry padding.
-			int length = (int)buffer.Length - num;
-			byte[] numArray1 = new byte[length];
-			ArrayExtensions.FastCopy(buffer, num, numArray1, 0, length);
-			byte[] numArray2 = encoding.GetBytes(Convert.ToBase64String(numArray1, 0, (int)numArray1.Length));
-			stream.Write(numArray2, 0, (int)numArray2.Length);
+			int length = buffer.Length - offset;
+			byte[] tail = new byte[length];
+			ArrayExtensions.FastCopy(buffer, offset, tail, 0, length);
+			byte[] tailBytes = encoding.GetBytes(Convert.ToBase64String(tail, 0, tail.Length));
+			stream.Write(tailBytes, 0, tailBytes.Length);
 		}
 	}
 }

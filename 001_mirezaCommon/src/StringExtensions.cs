@@ -33,17 +33,16 @@ namespace mireza.Common
 		{
 			// Empty pieces are dropped, so runs of delimiters collapse and leading or trailing
 			// ones vanish. Example: "a,,b," with ',' and "-" gives "a-b".
-			string[] strArrays = str.Split(toReplace, StringSplitOptions.RemoveEmptyEntries);
-			return string.Join(replacement, strArrays);
+			string[] pieces = str.Split(toReplace, StringSplitOptions.RemoveEmptyEntries);
+			return string.Join(replacement, pieces);
 		}
 
 		public static string ReplaceNonPrintableCharacters(this string item, char replaceWith)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			string str = item;
-			for (int i = 0; i < str.Length; i++)
+			for (int i = 0; i < item.Length; i++)
 			{
-				char chr = str[i];
+				char chr = item[i];
 				// Control characters are replaced one for one, so the length stays the same.
 				stringBuilder.Append((char.IsControl(chr) ? replaceWith : chr));
 			}
@@ -60,20 +59,20 @@ namespace mireza.Common
 				return input;
 			}
 			StringBuilder stringBuilder = new StringBuilder(input.Length);
-			int num = 0;
+			int startIndex = 0;
 			while (true)
 			{
-				int num1 = input.IndexOf(oldValue, num, comparisonType);
-				if (num1 < 0)
+				int matchIndex = input.IndexOf(oldValue, startIndex, comparisonType);
+				if (matchIndex < 0)
 				{
 					break;
 				}
-				stringBuilder.Append(input, num, num1 - num);
+				stringBuilder.Append(input, startIndex, matchIndex - startIndex);
 				stringBuilder.Append(newValue);
 				// Searching resumes after the match, so replaced text is never searched again.
-				num = num1 + oldValue.Length;
+				startIndex = matchIndex + oldValue.Length;
 			}
-			stringBuilder.Append(input, num, input.Length - num);
+			stringBuilder.Append(input, startIndex, input.Length - startIndex);
 			return stringBuilder.ToString();
 		}
 

@@ -24,8 +24,8 @@ namespace mireza.Common
 
 		public bool TryRemove(string s)
 		{
-			string str;
-			return this._lock.TryRemove(s, out str);
+			string removed;
+			return this._lock.TryRemove(s, out removed);
 		}
 	}
 }
