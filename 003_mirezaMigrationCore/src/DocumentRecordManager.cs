@@ -27,7 +27,7 @@ namespace mireza.Migration.Core
         /// <summary>
         /// Records from the last failed send, added to the next batch; only touched under _lock.
         /// </summary>
-        private static readonly List<InternalDocumentRecord> list = new List<InternalDocumentRecord>();
+        private static readonly List<InternalDocumentRecord> retryRecords = new List<InternalDocumentRecord>();
 
         public static void CheckCreateInternalDocumentRecordSchema(Configuration configuration)
         {
@@ -105,25 +105,25 @@ namespace mireza.Migration.Core
                     }
 
                     // Records from the previous failed call join this batch.
-                    if (list.Count > 0)
+                    if (retryRecords.Count > 0)
                     {
-                        _logger.Debug($"Document-Id-Store. Retry {list.Count} items.");
-                        records.AddRange(list);
+                        _logger.Debug($"Document-Id-Store. Retry {retryRecords.Count} items.");
+                        records.AddRange(retryRecords);
                         retryMerged = true;
                     }
 
                     if (records.Count > 0)
                     {
-                        var list2 = new List<Dictionary<string, object>>();
+                        var rows = new List<Dictionary<string, object>>();
                         foreach (var item in records)
                         {
-                            list2.Add((Dictionary<string, object>)item.AsDictionary());
+                            rows.Add((Dictionary<string, object>)item.AsDictionary());
                         }
-                        DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), "tobulkinsert", true, true).BulkInsert(list2);
+                        DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), "tobulkinsert", true, true).BulkInsert(rows);
                     }
                     // Cleared only after the bulk insert returned, so the retry items just sent
                     // are not sent again.
-                    list.Clear();
+                    retryRecords.Clear();
 
                     if (final && filesToDelete.Count > 0)
                     {
@@ -157,9 +157,9 @@ namespace mireza.Migration.Core
                     // the earlier retry items they are replaced, so nothing is counted twice.
                     if (retryMerged)
                     {
-                        list.Clear();
+                        retryRecords.Clear();
                     }
-                    list.AddRange(failedRecords);
+                    retryRecords.AddRange(failedRecords);
                     // On the final send the failure is rethrown; otherwise the records wait for
                     // the next call.
                     if (final)

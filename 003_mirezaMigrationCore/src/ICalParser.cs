@@ -619,9 +619,9 @@ namespace mireza.Migration.Core
 
             // Four characters is the length of "UID:". Encoded line breaks inside the UID are
             // turned into real ones before the common id is derived.
-            var str = commonID.Substring(4).Split(new[] { "&#xD;&#xA;" }, StringSplitOptions.RemoveEmptyEntries);
+            var uidLines = commonID.Substring(4).Split(new[] { "&#xD;&#xA;" }, StringSplitOptions.RemoveEmptyEntries);
             var sb = new StringBuilder();
-            foreach (var stTempString in str)
+            foreach (var stTempString in uidLines)
             {
                 sb.AppendLine(stTempString);
             }

@@ -549,30 +549,30 @@ namespace mireza.Migration.Core
 		static  ConnectionMultiplexer connection;
 		private static readonly Logger logger = LogManager.GetLogger("TotalStatisticsManager");
 
-		private static readonly Dictionary<string, TotalStatistics> dictionary= new Dictionary<string, TotalStatistics>();
+		private static readonly Dictionary<string, TotalStatistics> instances= new Dictionary<string, TotalStatistics>();
 		/// <summary>
 		/// Creates the instance lazily and does not load it, so its counters start at zero until
 		/// Load runs.
 		/// </summary>
 		public static  TotalStatistics GetInstance(Configuration configuration)
 		{
-			if (!dictionary.ContainsKey(configuration.ApplicationName))
+			if (!instances.ContainsKey(configuration.ApplicationName))
 			{
-				dictionary[configuration.ApplicationName] = new TotalStatistics(configuration);
+				instances[configuration.ApplicationName] = new TotalStatistics(configuration);
 
 			}
-			return dictionary[configuration.ApplicationName];
+			return instances[configuration.ApplicationName];
 		}
 
         public static TotalStatistics GetAndLoadInstance(Configuration configuration)
         {
-			if (!dictionary.ContainsKey(configuration.ApplicationName))
+			if (!instances.ContainsKey(configuration.ApplicationName))
 			{
-				dictionary[configuration.ApplicationName] = new TotalStatistics(configuration);
+				instances[configuration.ApplicationName] = new TotalStatistics(configuration);
 
 			}
 
-			TotalStatistics totalStatistics = dictionary[configuration.ApplicationName];
+			TotalStatistics totalStatistics = instances[configuration.ApplicationName];
 			// In multi-server mode this returns a fresh merged object built from Redis instead of
 			// the cached instance, so increments on the result are not persisted because it has no
 			// database access.
@@ -599,9 +599,9 @@ namespace mireza.Migration.Core
 
 			// The reset applies only to application names already cached; a later GetInstance
 			// creates a fresh instance anyway.
-			if (dictionary.ContainsKey(configuration.ApplicationName))
+			if (instances.ContainsKey(configuration.ApplicationName))
 			{
-				dictionary[configuration.ApplicationName] = new TotalStatistics(configuration);
+				instances[configuration.ApplicationName] = new TotalStatistics(configuration);
 			}
 		}
 

@@ -797,7 +797,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
         string row, principalId, metaDataField;
         string[] values, valuesWithMetadata;
 
-        List<AclItem> list = new List<AclItem>();
+        List<AclItem> aclItems = new List<AclItem>();
 
         // The response is parsed as HTML, and only when it contains this exact marker string.
         if (!String.IsNullOrEmpty(jsonResponse) && siteMapping != null && jsonResponse.Contains("<!-- Copyright (c) Microsoft Corporation.  All rights reserved. -->"))
@@ -872,7 +872,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
                                 principalId = UserEmailsByLogin[principalId];
                         }
 
-                        list.Add(new AclItem
+                        aclItems.Add(new AclItem
                         {
                             Scope = row,
                             User = principalId,
@@ -887,7 +887,7 @@ internal class SharePointOneDriveSource : OneDriveServiceReader
             Log.Debug("No Permission Changes Was Found");
         }
 
-        siteMapping.AclItems = new List<AclItem>(list);
+        siteMapping.AclItems = new List<AclItem>(aclItems);
     }
 
     /// <summary>

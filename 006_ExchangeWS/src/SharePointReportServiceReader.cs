@@ -94,9 +94,9 @@ internal sealed class SharePointReportServiceReader : SharePointOneDriveSource ,
             var coll = GetSharePointUsers();
             var apiUrl = OneDriveConfig.AuthenticateUrl + "/_vti_bin/client.svc/ProcessQuery";
             var payloadXml = string.Format("SITE_DETAIL_QUERY_XML:{0}", OneDriveConfig.AuthenticateUrl);
-            var str = requestHelper.MakePostRequestXmlUTF8(apiUrl, payloadXml, AdminUser, AdminPassword, TenantName, 0);
+            var responseXml = requestHelper.MakePostRequestXmlUTF8(apiUrl, payloadXml, AdminUser, AdminPassword, TenantName, 0);
 
-            var siteData = SharePointXmlParser.ParseSiteData(str);
+            var siteData = SharePointXmlParser.ParseSiteData(responseXml);
             return new SharePointSiteDetail
             {
                 CollectionAdministrators = new List<SharePointUser>( coll.Where((p)=>p.IsSiteAdmin)),

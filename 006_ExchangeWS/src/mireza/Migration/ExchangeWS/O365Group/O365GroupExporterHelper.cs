@@ -201,18 +201,18 @@ namespace mireza.Migration.ExchangeWS.O365Group
             _graphServiceReader.GetInternalGroupByName(groupName);
         }
 
-        private void EndChatMessagesExportToPST(InternalChatMessage obj)
+        private void EndChatMessagesExportToPST(InternalChatMessage chatMessage)
         {
             try
             {
                 //Save the item to the export tracking log (ItemResults)
-                ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, obj.Id, _userConfiguration.ImportName, MessageType.ChatMessage);
+                ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, chatMessage.Id, _userConfiguration.ImportName, MessageType.ChatMessage);
                 itemResult.Details = string.Empty;
 
-                MessageExporter messageHelper = new MessageExporter(_configuration, _userConfiguration, obj.Id, MessageType.ChatMessage);
+                MessageExporter messageHelper = new MessageExporter(_configuration, _userConfiguration, chatMessage.Id, MessageType.ChatMessage);
                 // The result is saved and counted only when the export returns true. The monitor
                 // is checked with size 0 either way.
-                if (messageHelper.ExportChatMessage(obj, _userStatistics))
+                if (messageHelper.ExportChatMessage(chatMessage, _userStatistics))
                 {
                     itemResult.Save();
                     _userStatistics.ChatMessageExportSuccess++;
@@ -220,7 +220,7 @@ namespace mireza.Migration.ExchangeWS.O365Group
 
                 if (_importMonitor != null)
                 {
-                    _importMonitor.CheckImport(obj.Id, 0, _userStatistics, MessageType.ChatMessage);
+                    _importMonitor.CheckImport(chatMessage.Id, 0, _userStatistics, MessageType.ChatMessage);
                 }
             }
             catch (Exception e)

@@ -54,8 +54,8 @@ namespace mireza.Migration.ExchangeWS.Utils
             if (responseCode != null && !responseCode.Value.Equals(NO_ERROR_RESPONSE_CODE))
             {
                 // Message text may be missing; concatenation then adds nothing after "Message:".
-                var text = doc.Descendants(XName.Get(MESSAGE_TEXT_ELEMENT_NAME, ERRORS_NAMESPACE)).FirstOrDefault()?.Value;
-                var sb = new System.Text.StringBuilder("Response exception: ResponseCode: " + responseCode.Value + " Message:" + text + "\n---");
+                var messageText = doc.Descendants(XName.Get(MESSAGE_TEXT_ELEMENT_NAME, ERRORS_NAMESPACE)).FirstOrDefault()?.Value;
+                var sb = new System.Text.StringBuilder("Response exception: ResponseCode: " + responseCode.Value + " Message:" + messageText + "\n---");
 
                 var message = doc.Descendants(XName.Get(MESSAGE_XML_ELEMENT_NAME, ERRORS_NAMESPACE))?.FirstOrDefault();
                 if (message != null)
