@@ -102,7 +102,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 		string id,
 		string legacyId)
 	{
-		GoogleAppointmentMapper obj = new GoogleAppointmentMapper(configuration);
+		GoogleAppointmentMapper mapper = new GoogleAppointmentMapper(configuration);
 		InternalAppointment appointment
 			= new InternalAppointment(configuration, owner);
 		appointment.CalendarName = calendarName;
@@ -112,40 +112,40 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 		appointment.LegacyId = legacyId;
 		appointment.Accepted = (eventItem.Status == "confirmed");
 
-		obj.SetInternalAppointment(appointment);
+		mapper.SetInternalAppointment(appointment);
 
 		if (eventItem.Summary != null)
 		{
-			obj.GetInternalAppointment().Title = eventItem.Summary;
+			mapper.GetInternalAppointment().Title = eventItem.Summary;
 		}
 		if ((eventItem.HangoutLink != null)
 			&& configuration.GoogleExportMigrateHangoutLinks)
 		{
-			obj.GetInternalAppointment().HangoutLink = eventItem.HangoutLink;
+			mapper.GetInternalAppointment().HangoutLink = eventItem.HangoutLink;
 		}
 
 		if (!String.IsNullOrEmpty(eventItem.ICalUID))
 		{
-			obj.GetInternalAppointment().CommonId =
+			mapper.GetInternalAppointment().CommonId =
 				InternalAppointment.GetCommonId(configuration,
 					eventItem.ICalUID);
 		}
 
 		if (eventItem.Description != null)
 		{
-			obj.GetInternalAppointment().TextContent =
+			mapper.GetInternalAppointment().TextContent =
 				StringUtil.StripHtmlAgility(eventItem.Description);
 		}
 
-		obj.SetPrivateIndicator(eventItem);
-		obj.AddLocation(eventItem);
-		obj.SetReminders(eventItem);
-		obj.SetDates(eventItem);
-		obj.SetToAndCcList(eventItem);
+		mapper.SetPrivateIndicator(eventItem);
+		mapper.AddLocation(eventItem);
+		mapper.SetReminders(eventItem);
+		mapper.SetDates(eventItem);
+		mapper.SetToAndCcList(eventItem);
 
 		// An organizer entry in the attendee list takes precedence; the Organizer field only fills
 		// FromAddress when that left it empty.
-		if (String.IsNullOrEmpty(obj.GetInternalAppointment().FromAddress)
+		if (String.IsNullOrEmpty(mapper.GetInternalAppointment().FromAddress)
 			&& (eventItem.Organizer != null)
 			&& !String.IsNullOrEmpty(eventItem.Organizer.Email))
 		{
@@ -155,16 +155,16 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 				&& (eventItem.Organizer.Email.EndsWith(ProviderUserGroup
 					.GoogleSharedContact)))
 			{
-				obj.GetInternalAppointment().FromAddress = id;
+				mapper.GetInternalAppointment().FromAddress = id;
 			}
 			else
 			{
-				obj.GetInternalAppointment().FromAddress =
+				mapper.GetInternalAppointment().FromAddress =
 					eventItem.Organizer.Email;
 				if (!String.IsNullOrEmpty(
 					eventItem.Organizer.DisplayName))
 				{
-					obj.GetInternalAppointment().FromName
+					mapper.GetInternalAppointment().FromName
 						= eventItem.Organizer.DisplayName;
 				}
 			}
@@ -172,12 +172,12 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 
 		// An event owned by the user with no To or Cc recipients is imported as a plain
 		// appointment, not a meeting.
-		if (obj.GetInternalAppointment().IsOwner
-			&& !HasInviteAttendees(obj.GetInternalAppointment()))
+		if (mapper.GetInternalAppointment().IsOwner
+			&& !HasInviteAttendees(mapper.GetInternalAppointment()))
 		{
-			obj.GetInternalAppointment().ExchangeIsMeeting = false;
+			mapper.GetInternalAppointment().ExchangeIsMeeting = false;
 		}
-		return obj.GetInternalAppointment();
+		return mapper.GetInternalAppointment();
 	}
 
 	private static bool HasInviteAttendees(InternalAppointment appoiontment)
@@ -513,7 +513,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 	private void AddAttendee(string email, Dictionary<string, string> aliasingMap)
 	{
 		string address = email;
-		string str = this.m_configuration.ForceAppointmentAcceptance ? "accepted" : "needsAction";
+		string responseStatus = this.m_configuration.ForceAppointmentAcceptance ? "accepted" : "needsAction";
 		if (String.IsNullOrEmpty(address))
 		{
 			return;
@@ -525,7 +525,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 			{
 				// ForceAppointmentAcceptance overrides any parsed status, so every attendee is
 				// sent as accepted.
-				str = this.m_configuration.ForceAppointmentAcceptance ? "accepted" : ConvertResponseStatus(address.Substring(i + 1));
+				responseStatus = this.m_configuration.ForceAppointmentAcceptance ? "accepted" : ConvertResponseStatus(address.Substring(i + 1));
 			}
 			address = address.Substring(0, i);
 		}
@@ -554,7 +554,7 @@ internal sealed class GoogleAppointmentMapper : IEntryHolder
 			GetGoogleEvent().Attendees.Add(new EventAttendee
 			{
 				Email = address,
-				ResponseStatus = str,
+				ResponseStatus = responseStatus,
 				Resource = IsExternalGroupEmail(address)
 			});
 		}

@@ -77,17 +77,17 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
             [StringResolver.GetString(1460000010)] = false
         };
         var entries = groupMemberDb.GetEntriesOrdered(conditions, StringResolver.GetString(1460001044));
-        var list = new List<InternalGroupMember>();
+        var members = new List<InternalGroupMember>();
         for (int i = 0; i < entries.Length; i++)
         {
             var entry = new InternalGroupMember(Config, ContextName);
             entry.Load(entries[i].Id);
-            list.Add(entry);
+            members.Add(entry);
         }
 
         Log.Debug(StringResolver.GetString(1460000056));
         foreach (var group in
-            from e in list
+            from e in members
             group e by new
             {
                 e.GroupId,
@@ -103,7 +103,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
             Log.Debug(string.Format(StringResolver.GetString(1459999956), group.GroupMembers.GroupName, group.GroupMembers.GroupId, group.Count));
         }
 
-        foreach (var member in list)
+        foreach (var member in members)
         {
             // Duplicate member/group rows are collapsed, so each group link is added at most once
             // per member.
@@ -169,7 +169,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
 
     public List<string> GetGroupLinks(string memberId)
     {
-        var list = new List<string>();
+        var links = new List<string>();
         if (memberGroups.ContainsKey(memberId))
         {
             var groupIds = memberGroups[memberId];
@@ -177,9 +177,9 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
             {
                 if (groupLinks.ContainsKey(groupIds[i]))
                 {
-                    string text = groupLinks[groupIds[i]];
-                    Log.Trace(StringResolver.GetString(1459999775) + memberId + StringResolver.GetString(1459999759) + text);
-                    list.Add(text);
+                    string groupLink = groupLinks[groupIds[i]];
+                    Log.Trace(StringResolver.GetString(1459999775) + memberId + StringResolver.GetString(1459999759) + groupLink);
+                    links.Add(groupLink);
                 }
             }
         }
@@ -188,10 +188,10 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
         // no stored memberships. If a member also lists that group, the link appears twice.
         if (Config.UseMyContacts && groupLinks.ContainsKey(MyContactsGroupKey))
         {
-            list.Add(groupLinks[MyContactsGroupKey]);
+            links.Add(groupLinks[MyContactsGroupKey]);
         }
 
-        return list;
+        return links;
     }
 
     public void SyncContacts(UserStatistics statistics, InternalContact.ContactType contactType, bool importDirectory)
@@ -214,8 +214,8 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
 
         IDbAccess dbAccess = DbAccessFactory.Create(Config, typeof(InternalContact), ContextName, true, false);
         TableEntry[] entries = dbAccess.GetEntries(StringResolver.GetString(1460000023), ContextName);
-        var list = new List<ContactConverter>();
-        bool flag = true;
+        var batch = new List<ContactConverter>();
+        bool allSucceeded = true;
 
         for (int i = 0; i < entries.Length; i++)
         {
@@ -242,18 +242,18 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                             {
                                 if (item != null)
                                 {
-                                    list.Add(item);
+                                    batch.Add(item);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        ContactConverter iyInternalContactEntry = CreateUserEntry(userContacts, internalContact);
-                        if (iyInternalContactEntry != null)
+                        ContactConverter converter = CreateUserEntry(userContacts, internalContact);
+                        if (converter != null)
                         {
                             Log.Trace(StringResolver.GetString(1459999710) + internalContact.EmailAddress);
-                            list.Add(iyInternalContactEntry);
+                            batch.Add(converter);
                         }
                         else
                         {
@@ -267,25 +267,25 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                     // least one here. Domain entries can add two converters per contact, so the
                     // count can step past either limit and then never equal it again, leaving the
                     // whole remainder for the final flush.
-                    if (list.Count == Config.GMailMaxBatchCount || list.Count == 100)
+                    if (batch.Count == Config.GMailMaxBatchCount || batch.Count == 100)
                     {
                         // The results of all batches are combined, so an earlier batch with a
                         // non-200/201 code is still remembered after a later batch succeeds.
-                        flag &= ImportBatch(list.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
-                        list = new List<ContactConverter>();
+                        allSucceeded &= ImportBatch(batch.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
+                        batch = new List<ContactConverter>();
                     }
                 }
             }
         }
 
-        if (list.Count > 0)
+        if (batch.Count > 0)
         {
-            flag &= ImportBatch(list.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
+            allSucceeded &= ImportBatch(batch.ToArray(), dbAccess, statistics, importDirectory ? Config.GMailDomain : userEmail, importDirectory);
         }
 
         // Local group memberships are cleared only when every batch reported all items as 200
         // or 201 and local data is not to be retained.
-        if (flag && !Config.RetainLocalData)
+        if (allSucceeded && !Config.RetainLocalData)
         {
             DeleteLocalGroupMembers();
         }
@@ -293,33 +293,33 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
 
     private ContactConverter CreateUserEntry(Dictionary<string, AbstractEntry> userContacts, InternalContact contact)
     {
-        ContactConverter iyInternalContactEntry;
+        ContactConverter converter;
         // Existing contacts are matched by local id in the feed, which is keyed by the converter's
         // id extended property. Matches become updates that reuse the remote edit link, and all
         // others become inserts.
         if (userContacts.ContainsKey(contact.Id))
         {
             var contactEntry = (ContactEntry)userContacts[contact.Id];
-            iyInternalContactEntry = ContactConverter.BuildEntry(Config, contact, contactEntry);
-            ((AtomEntry)iyInternalContactEntry.GetEntry()).EditUri = new AtomUri(new Uri(((AtomEntry)contactEntry).EditUri.Content).AbsoluteUri);
-            iyInternalContactEntry.SetOperation(1);
+            converter = ContactConverter.BuildEntry(Config, contact, contactEntry);
+            ((AtomEntry)converter.GetEntry()).EditUri = new AtomUri(new Uri(((AtomEntry)contactEntry).EditUri.Content).AbsoluteUri);
+            converter.SetOperation(1);
             Log.Debug(StringResolver.GetString(1459999628) + contact.EmailAddress);
         }
         else
         {
-            iyInternalContactEntry = ContactConverter.BuildNewEntry(Config, contact);
-            iyInternalContactEntry.SetOperation(0);
+            converter = ContactConverter.BuildNewEntry(Config, contact);
+            converter.SetOperation(0);
             Log.Debug(StringResolver.GetString(1459999669) + contact.EmailAddress);
         }
 
-        iyInternalContactEntry.AddGroupMemberships(GetGroupLinks(iyInternalContactEntry.GetKey()));
-        return iyInternalContactEntry;
+        converter.AddGroupMemberships(GetGroupLinks(converter.GetKey()));
+        return converter;
     }
 
     private List<ContactConverter> CreateDomainEntries(Dictionary<string, AbstractEntry> domainContacts, Dictionary<string, AbstractEntry> domainProfiles, InternalContact contact)
     {
-        ContactConverter iyInternalContactEntry;
-        var list = new List<ContactConverter>();
+        ContactConverter converter;
+        var converters = new List<ContactConverter>();
         if (Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Both || Config.SystemAddressBookSyncType == SystemAddressBookSyncType.None)
         {
             if (!string.IsNullOrEmpty(contact.EmailAddress))
@@ -330,20 +330,20 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                 if (domainProfiles.ContainsKey(key))
                 {
                     var contactEntry = (ContactEntry)domainProfiles[key];
-                    iyInternalContactEntry = BuildEntry(contact, contactEntry);
-                    iyInternalContactEntry.SetOperation(1);
+                    converter = BuildEntry(contact, contactEntry);
+                    converter.SetOperation(1);
                     // Setting the local contact to operation 2 makes the normal-contact pass below
                     // issue a delete for any existing domain contact with this id and skip
                     // creating a new one. With sync type None that pass does not run at all.
                     contact.Operation = 2;
-                    list.Add(iyInternalContactEntry);
+                    converters.Add(converter);
                 }
             }
         }
 
         if (Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Both || Config.SystemAddressBookSyncType == SystemAddressBookSyncType.Normal)
         {
-            iyInternalContactEntry = null;
+            converter = null;
             if (domainContacts.ContainsKey(contact.Id))
             {
                 var contactEntry = (ContactEntry)domainContacts[contact.Id];
@@ -356,35 +356,35 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                     unchanged = true;
                 }
 
-                iyInternalContactEntry = BuildEntry(contact, contactEntry);
+                converter = BuildEntry(contact, contactEntry);
                 // The delete decision takes priority over the unchanged check, so a matching hash
                 // does not stop a delete.
                 if (contact.Operation == 2)
                 {
-                    iyInternalContactEntry.SetOperation(2);
+                    converter.SetOperation(2);
                 }
                 else if (unchanged)
                 {
-                    iyInternalContactEntry.SetOperation(3);
+                    converter.SetOperation(3);
                 }
                 else
                 {
-                    iyInternalContactEntry.SetOperation(1);
+                    converter.SetOperation(1);
                 }
             }
             else if (contact.Operation != 2)
             {
-                iyInternalContactEntry = ContactConverter.BuildNewEntry(Config, contact);
-                iyInternalContactEntry.SetOperation(0);
+                converter = ContactConverter.BuildNewEntry(Config, contact);
+                converter.SetOperation(0);
             }
 
-            if (iyInternalContactEntry != null)
+            if (converter != null)
             {
-                list.Add(iyInternalContactEntry);
+                converters.Add(converter);
             }
         }
 
-        return list;
+        return converters;
     }
 
     private ContactConverter BuildEntry(InternalContact contact, ContactEntry contactEntry)
@@ -394,7 +394,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
 
     private List<ContactConverter> BuildEntries(List<string> ids)
     {
-        var list = new List<ContactConverter>();
+        var converters = new List<ContactConverter>();
         foreach (string item in ids)
         {
             var internalContact = new InternalContact(Config, ContextName);
@@ -404,53 +404,52 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                 // whatever operation they had originally.
                 ContactConverter converter = ContactConverter.BuildNewEntry(Config, internalContact);
                 converter.AddGroupMemberships(GetGroupLinks(converter.GetKey()));
-                list.Add(converter);
+                converters.Add(converter);
             }
         }
 
-        return list;
+        return converters;
     }
 
     private bool RetryFailed(List<string> ids, IDbAccess dbAccess, UserStatistics statistics, string target, bool importDirectory)
     {
         // A retried batch can itself return retry ids, so this recursion continues until nothing
         // fails or the retry limit throws.
-        List<ContactConverter> list = BuildEntries(ids);
+        List<ContactConverter> converters = BuildEntries(ids);
         WaitBeforeRetry();
-        return ImportBatch(list.ToArray(), dbAccess, statistics, target, importDirectory);
+        return ImportBatch(converters.ToArray(), dbAccess, statistics, target, importDirectory);
     }
 
     private BatchResult[] ImportIndividually(ContactConverter[] entries, string feedUrl, bool importDirectory)
     {
         var feedUri = new ContactsQuery(feedUrl);
-        var list = new List<BatchResult>();
-        ContactConverter[] array = entries;
-        foreach (ContactConverter iyInternalContactEntry in array)
+        var results = new List<BatchResult>();
+        foreach (ContactConverter converter in entries)
         {
             var batchResult = new BatchResult();
-            batchResult.Id = ((AtomEntry)iyInternalContactEntry.GetEntry()).BatchData.Id;
+            batchResult.Id = ((AtomEntry)converter.GetEntry()).BatchData.Id;
             // Each entry keeps its own batch id in the result, so the result can be matched to the
             // item even after a request fails.
             try
             {
                 if (importDirectory)
                 {
-                    if (iyInternalContactEntry.GetOperation() == 0)
+                    if (converter.GetOperation() == 0)
                     {
-                        InsertEntry(new Uri(feedUrl), iyInternalContactEntry.GetEntry());
+                        InsertEntry(new Uri(feedUrl), converter.GetEntry());
                         batchResult.Reason = StringResolver.GetString(1459999650);
                     }
-                    else if (iyInternalContactEntry.GetOperation() == 1)
+                    else if (converter.GetOperation() == 1)
                     {
-                        UpdateEntry(iyInternalContactEntry.GetEntry());
+                        UpdateEntry(converter.GetEntry());
                         batchResult.Reason = StringResolver.GetString(1459999568);
                     }
-                    else if (iyInternalContactEntry.GetOperation() == 2)
+                    else if (converter.GetOperation() == 2)
                     {
-                        DeleteEntry(iyInternalContactEntry.GetEntry());
+                        DeleteEntry(converter.GetEntry());
                         batchResult.Reason = StringResolver.GetString(1459999558);
                     }
-                    else if (iyInternalContactEntry.GetOperation() == 3)
+                    else if (converter.GetOperation() == 3)
                     {
                         batchResult.Reason = StringResolver.GetString(1459999604);
                     }
@@ -462,14 +461,14 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                 }
                 else
                 {
-                    if (iyInternalContactEntry.GetOperation() == 0)
+                    if (converter.GetOperation() == 0)
                     {
-                        InsertEntry(new Uri(feedUrl), iyInternalContactEntry.GetEntry());
+                        InsertEntry(new Uri(feedUrl), converter.GetEntry());
                         batchResult.Reason = StringResolver.GetString(1459999650);
                     }
-                    else if (iyInternalContactEntry.GetOperation() == 1)
+                    else if (converter.GetOperation() == 1)
                     {
-                        UpdateEntry(iyInternalContactEntry.GetEntry());
+                        UpdateEntry(converter.GetEntry());
                         batchResult.Reason = StringResolver.GetString(1459999568);
                     }
 
@@ -491,7 +490,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                         batchResult.Reason = ex.Message;
                     }
 
-                    batchResult.Id = ((AtomEntry)iyInternalContactEntry.GetEntry()).BatchData.Id;
+                    batchResult.Id = ((AtomEntry)converter.GetEntry()).BatchData.Id;
                 }
                 else
                 {
@@ -500,10 +499,10 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                 }
             }
 
-            list.Add(batchResult);
+            results.Add(batchResult);
         }
 
-        return list.ToArray();
+        return results.ToArray();
     }
 
     private bool ImportBatch(ContactConverter[] entries, IDbAccess dbAccess, UserStatistics statistics, string target, bool importDirectory)
@@ -526,36 +525,36 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
         }
 
         Log.Debug(string.Format(StringResolver.GetString(1459999588), entries.Length));
-        BatchResult[] array = null;
+        BatchResult[] results = null;
         // The non-short-circuit OR evaluates both operands, but the result matches a normal OR.
         // Directory imports always go one item at a time, because only that path handles delete
         // and skip (operations 2 and 3).
         if (Config.UseAlternateContactImport | importDirectory)
         {
-            array = ImportIndividually(entries, string.Format(ContactsFeedFormat, Config.HttpScheme, target), importDirectory);
+            results = ImportIndividually(entries, string.Format(ContactsFeedFormat, Config.HttpScheme, target), importDirectory);
         }
         else
         {
             IEntryHolder[] holders = entries;
-            array = BatchByUri(holders, string.Format(ContactsFeedFormat, Config.HttpScheme, target));
+            results = BatchByUri(holders, string.Format(ContactsFeedFormat, Config.HttpScheme, target));
         }
 
         MemoryUtils.FlushMemory(true);
 
-        bool flag = true;
-        foreach (BatchResult f in array)
+        bool allSucceeded = true;
+        foreach (BatchResult f in results)
         {
             if (f.Code != 200 && f.Code != 201)
             {
-                flag = false;
+                allSucceeded = false;
                 break;
             }
         }
 
         // The returned ids are the items that need another attempt. They are rebuilt from local
         // data and sent again.
-        List<string> list = ItemResultsHelper.ProcessResults(Config, dbAccess, statistics, array, MessageType.Contact, ContextName);
-        if (list.Count > 0)
+        List<string> retryIds = ItemResultsHelper.ProcessResults(Config, dbAccess, statistics, results, MessageType.Contact, ContextName);
+        if (retryIds.Count > 0)
         {
             // RetryAttempt is read here and reset below but never increased in this class. The
             // limit therefore depends on WaitBeforeRetry or the base class advancing it.
@@ -565,13 +564,13 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                 throw new BatchException(string.Format(StringResolver.GetString(1459999471), Array.Empty<object>()));
             }
 
-            return RetryFailed(list, dbAccess, statistics, target, importDirectory);
+            return RetryFailed(retryIds, dbAccess, statistics, target, importDirectory);
         }
 
         // Reaching this point means no item needed a retry, so the counter goes back to 1 for the
         // next batch.
         RetryAttempt = 1;
-        return flag;
+        return allSucceeded;
     }
 
     private void DeleteLocalGroupMembers()

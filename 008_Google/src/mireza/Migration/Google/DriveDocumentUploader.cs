@@ -882,13 +882,13 @@ namespace mireza.Migration.Google
             {
                 if (iex is global::Google.Apis.Auth.OAuth2.Responses.TokenResponseException)
                 {
-                    global::Google.Apis.Auth.OAuth2.Responses.TokenResponseException text = (global::Google.Apis.Auth.OAuth2.Responses.TokenResponseException)iex;
+                    global::Google.Apis.Auth.OAuth2.Responses.TokenResponseException tokenException = (global::Google.Apis.Auth.OAuth2.Responses.TokenResponseException)iex;
                     // An impersonation failure for a user missing from the domain is turned into a
                     // configuration error. Other token errors fall through and are retried.
-                    if (text.Error != null && "invalid_grant".Equals(text.Error.Error)
-                        && text.Error.ErrorDescription != null
-                        && (text.Error.ErrorDescription.StartsWith("Not a valid email.")
-                                    || text.Error.ErrorDescription.StartsWith("Invalid impersonation")))
+                    if (tokenException.Error != null && "invalid_grant".Equals(tokenException.Error.Error)
+                        && tokenException.Error.ErrorDescription != null
+                        && (tokenException.Error.ErrorDescription.StartsWith("Not a valid email.")
+                                    || tokenException.Error.ErrorDescription.StartsWith("Invalid impersonation")))
                     {
                         throw new GoogleExporterException("The user is not configured in the Google domain. Use the parameter -googleUserDomain to indicate"
                             + " the domain of the target users (they must already exist in Google).");

@@ -82,13 +82,13 @@ namespace mireza.Migration.Google
                         }
                         catch (Exception ex)
                         {
-                            var text = ex.Message;
-                            if (ex.InnerException != null) text += " --> " + ex.InnerException.Message;
+                            var errorMessage = ex.Message;
+                            if (ex.InnerException != null) errorMessage += " --> " + ex.InnerException.Message;
 
-                            _log.Warn(ex, "calling gmail service gave error: " + text);
+                            _log.Warn(ex, "calling gmail service gave error: " + errorMessage);
                             // A failure here is stored with a plain Exception and no history
                             // entry, while the generic path uses GoogleImporterException.
-                            ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.InternalReplyLanguage.Length > 64 ? loader.InternalReplyLanguage.Substring(0, 64) + "..." : loader.InternalReplyLanguage)}", new Exception(text), 500);
+                            ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.InternalReplyLanguage.Length > 64 ? loader.InternalReplyLanguage.Substring(0, 64) + "..." : loader.InternalReplyLanguage)}", new Exception(errorMessage), 500);
                             continue;
                         }
                     }
@@ -149,19 +149,19 @@ namespace mireza.Migration.Google
                         }
                         catch (Exception ex)
                         {
-                            string text = string.Empty;
+                            string errorMessage = string.Empty;
 
                             // Only an exact AppsException gets its error code and reason in the
                             // text; subclasses fall through to the generic message with the inner
                             // exception appended.
                             if (ex.GetType() == typeof(global::Google.GData.Apps.AppsException))
                             {
-                                text = "AppsException-ErrorCode: " + ((AppsException) ex).ErrorCode + "-Reason: " + ((AppsException) ex).Reason + " --> " + ex.Message;
+                                errorMessage = "AppsException-ErrorCode: " + ((AppsException) ex).ErrorCode + "-Reason: " + ((AppsException) ex).Reason + " --> " + ex.Message;
                             }
                             else
                             {
-                                text = ex.Message;
-                                if (ex.InnerException != null) text += " --> " + ex.InnerException.Message;
+                                errorMessage = ex.Message;
+                                if (ex.InnerException != null) errorMessage += " --> " + ex.InnerException.Message;
                             }
 
                             // Delegate failures get an extra note because a failing import creates
@@ -169,14 +169,14 @@ namespace mireza.Migration.Google
                             // must be removed by hand.
                             if (typeof(T) == typeof(Core.InternalDelegateUser))
                             {
-                                text += "\n(You need to manually remove any *old* delegate users - they are not updated anymore - but instead a new delegate is created.)";
+                                errorMessage += "\n(You need to manually remove any *old* delegate users - they are not updated anymore - but instead a new delegate is created.)";
                             }
 
-                            _log.Warn(ex, "calling gmail service gave error: " + text);
+                            _log.Warn(ex, "calling gmail service gave error: " + errorMessage);
                             // A failed item is recorded with status 500 but no history entry,
                             // while success writes both the import result and a history entry with
                             // status 200.
-                            ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.Value?.Length > 64 ? loader.Value.Substring(0, 64) + "..." : loader.Value)}", new GoogleImporterException(text), 500);
+                            ItemResult.SaveOtherImportResult(_configuration, userStatistics, item.Id, _userId, $"{logName}: {(loader.Value?.Length > 64 ? loader.Value.Substring(0, 64) + "..." : loader.Value)}", new GoogleImporterException(errorMessage), 500);
                             continue;
                         }
                     }

@@ -1584,13 +1584,13 @@ namespace mireza.Migration.Google
                 // is treated as already gone.
                 if (targetAcls.ContainsKey(destinationAcl.User))
                 {
-                    string text;
-                    if (IsChangedRole(targetAcls, sourceAclList, destinationAcl, out text))
+                    string currentAclRole;
+                    if (IsChangedRole(targetAcls, sourceAclList, destinationAcl, out currentAclRole))
                     {
-                        _logger.Debug($"Resetting permission: {destinationAcl.User} to role: {destinationAcl.Role} from {text} on destination file/folder {destinationFile.Id}");
+                        _logger.Debug($"Resetting permission: {destinationAcl.User} to role: {destinationAcl.Role} from {currentAclRole} on destination file/folder {destinationFile.Id}");
                         // The patch goes to the permission id from targetAcls, not the one read
                         // from the destination ACL.
-                        PatchDriveItemPermission(GetPermission(destinationAcl.User, destinationAcl.Scope, text,
+                        PatchDriveItemPermission(GetPermission(destinationAcl.User, destinationAcl.Scope, currentAclRole,
                                     destinationAcl.WithLink), destinationFile.Id, targetAcls[destinationAcl.User].PermissionId,
                                     destinationService, _supportsTeamDrives);
                     }

@@ -27,7 +27,7 @@ namespace mireza.Migration.Google
         /// </summary>
         public Dictionary<string, TaskList> GetLists()
         {
-            var list = _taskService.Tasklists.List();
+            var listRequest = _taskService.Tasklists.List();
             
             TaskLists lists;
             var result = new Dictionary<string, TaskList>();
@@ -41,30 +41,30 @@ namespace mireza.Migration.Google
                 defaultList.Id = string.Empty;
                 result.Add(string.Empty, defaultList);
             }
-            lists = GoogleExtensions.ExecuteWithRetry(list, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
+            lists = GoogleExtensions.ExecuteWithRetry(listRequest, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
             if (lists != null && lists.Items != null)
             {
-                foreach (var current in lists.Items)
+                foreach (var taskList in lists.Items)
                 {
                     // Skips the default list so it is not added a second time under its own title.
-                    if (!current.Id.Equals(defaultListId))
+                    if (!taskList.Id.Equals(defaultListId))
                     {
-                        result[current.Title] = current;
+                        result[taskList.Title] = taskList;
                     }
                 }
             }
             // Paging stops at an empty page even when a next page token is present.
             while (lists != null && lists.Items != null && lists.Items.Count > 0 && !string.IsNullOrEmpty(lists.NextPageToken))
             {
-                list.PageToken = lists.NextPageToken;
-                lists = GoogleExtensions.ExecuteWithRetry(list, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
+                listRequest.PageToken = lists.NextPageToken;
+                lists = GoogleExtensions.ExecuteWithRetry(listRequest, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
                 if (lists != null && lists.Items != null)
                 {
-                    foreach (var current2 in lists.Items)
+                    foreach (var taskList in lists.Items)
                     {
-                        if (!current2.Id.Equals(defaultListId))
+                        if (!taskList.Id.Equals(defaultListId))
                         {
-                            result[current2.Title] = current2;
+                            result[taskList.Title] = taskList;
                         }
                     }
                 }

@@ -36,10 +36,10 @@ namespace mireza.Migration.Google
 
        internal void TestConnection()
         {
-            var list = _taskService.Tasklists.Get("@default");
+            var request = _taskService.Tasklists.Get("@default");
 
 
-            GoogleExtensions.ExecuteWithRetry(list, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
+            GoogleExtensions.ExecuteWithRetry(request, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
         }
 
         public void Process(mireza.Migration.Core.UserStatistics statistics)
@@ -51,17 +51,17 @@ namespace mireza.Migration.Google
                 _logger.Debug("Getting Task lists");
                 var lists = GetLists();
                 _logger.Debug(string.Format("Task lists size[{0}]", lists.Count));
-                foreach (TaskList current in lists.Values)
+                foreach (TaskList taskList in lists.Values)
                 {
                     var exportedCount = 0;
-                    _logger.Debug("Task list name=" + current.Title + ", id= " + current.Id);
+                    _logger.Debug("Task list name=" + taskList.Title + ", id= " + taskList.Id);
                     // The default list is queried by alias and exported under an empty calendar
                     // name; other lists use their own title.
-                    var tasks = GetTasks(string.IsNullOrEmpty(current.Id) ? "@default" : current.Id);
-                    _logger.Debug(string.Format("Task list size[{0}] for list[{1}]", tasks.Count, current.Title));
+                    var tasks = GetTasks(string.IsNullOrEmpty(taskList.Id) ? "@default" : taskList.Id);
+                    _logger.Debug(string.Format("Task list size[{0}] for list[{1}]", tasks.Count, taskList.Title));
                     foreach (Task task in tasks)
                     {
-                        if (ExportTask(task, string.IsNullOrEmpty(current.Id) ? string.Empty : current.Title, statistics, timeZone))
+                        if (ExportTask(task, string.IsNullOrEmpty(taskList.Id) ? string.Empty : taskList.Title, statistics, timeZone))
                         {
                             exportedCount++;
                         }
@@ -80,9 +80,9 @@ namespace mireza.Migration.Google
        /// </summary>
        public List<Task> GetTasks(string taskListId)
         {
-            var list = _taskService.Tasks.List(taskListId);
+            var listRequest = _taskService.Tasks.List(taskListId);
             var result = new List<Task>();
-            Tasks tasks = GoogleExtensions.ExecuteWithRetry(list, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
+            Tasks tasks = GoogleExtensions.ExecuteWithRetry(listRequest, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
             if (tasks != null && tasks.Items != null)
             {
                 foreach (Task task in tasks.Items)
@@ -92,13 +92,13 @@ namespace mireza.Migration.Google
             }
             while (tasks != null && tasks.Items != null && tasks.Items.Count > 0 && !string.IsNullOrEmpty(tasks.NextPageToken))
             {
-                list.PageToken = tasks.NextPageToken;
-                tasks = GoogleExtensions.ExecuteWithRetry(list, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
+                listRequest.PageToken = tasks.NextPageToken;
+                tasks = GoogleExtensions.ExecuteWithRetry(listRequest, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown);
                 if (tasks != null && tasks.Items != null)
                 {
-                    foreach (Task current in tasks.Items)
+                    foreach (Task task in tasks.Items)
                     {
-                        result.Add(current);
+                        result.Add(task);
                     }
                 }
             }

@@ -286,7 +286,7 @@ namespace mireza.Migration.Google.Vault
         {
             ThrowIf.Argument.IsNull(stream, nameof(stream));
 
-            var list = new List<T>();
+            var records = new List<T>();
 
             try
             {
@@ -312,7 +312,7 @@ namespace mireza.Migration.Google.Vault
 
                     using (var csvReader = new CsvReader(textReader, configuration))
                     {
-                        list = csvReader.GetRecords<T>().ToList();
+                        records = csvReader.GetRecords<T>().ToList();
                     }
                 }
             }
@@ -322,7 +322,7 @@ namespace mireza.Migration.Google.Vault
                 throw;
             }
 
-            return list;
+            return records;
         }
 
         /// <summary>
