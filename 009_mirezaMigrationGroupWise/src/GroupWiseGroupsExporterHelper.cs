@@ -200,13 +200,13 @@ namespace mireza.Migration.GroupWise
                         if (!StringUtil.IsValidEmail(entity.MemberId))
                         {
                             // Filter out the invalid email users/resources or DLs 
-                            string delegate2 = null;
-                            if (!GroupWiseUserResolver.GetDelegate(_configuration, entity.MemberId, ref delegate2))
+                            string importName = null;
+                            if (!GroupWiseUserResolver.GetDelegate(_configuration, entity.MemberId, ref importName))
                             {
                                 continue;
                             }
 
-                            entity.MemberId = delegate2;
+                            entity.MemberId = importName;
                             result.Add(entity);
                         }
                         else
@@ -263,15 +263,15 @@ namespace mireza.Migration.GroupWise
 
                 if (!StringUtil.IsValidEmail(entity.MemberId))
                 {
-                    string delegate2 = null;
-                    if (!GroupWiseUserResolver.GetDelegate(_configuration, entity.MemberId, ref delegate2))
+                    string importName = null;
+                    if (!GroupWiseUserResolver.GetDelegate(_configuration, entity.MemberId, ref importName))
                     {
                         entity.MemberId = user.Name + "@" + _configuration.ImportDomain;
                         result.Add(entity);
                     }
                     else
                     {
-                        entity.MemberId = delegate2;
+                        entity.MemberId = importName;
                         result.Add(entity);
                     }
                 }

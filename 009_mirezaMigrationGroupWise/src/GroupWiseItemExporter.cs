@@ -1580,8 +1580,8 @@ namespace mireza.Migration.GroupWise
 
             // The attached message's data attachments are copied onto the parent in all cases,
             // whatever kind of body it has.
-            var num = attachedMessage.NumAttachments;
-            for (var i = 0; i < num; i++)
+            var attachmentCount = attachedMessage.NumAttachments;
+            for (var i = 0; i < attachmentCount; i++)
             {
                 _logger.Debug("Message Id " + _messageId + ". ProcessAttachmentMessage. Adding other data attachment: " + attachedMessage.GetAttachmentFilename(i));
                 emailMessage.AddDataAttachment(attachedMessage.GetAttachmentFilename(i), attachedMessage.GetAttachmentData(i));

@@ -178,25 +178,25 @@ namespace mireza.Migration.GroupWise
                                         UserId = _userId
                                     };
 
-                                    AccountRights delegate1 = null;
+                                    AccountRights accountRights = null;
                                     try
                                     {
-                                        delegate1 = rights.Item(i);
+                                        accountRights = rights.Item(i);
 
                                         // Entries with no address or with every read and write
                                         // flag off are skipped without any result being recorded.
-                                        if (delegate1 != null && delegate1.Address != null && HasAnyRights(delegate1))
+                                        if (accountRights != null && accountRights.Address != null && HasAnyRights(accountRights))
                                         {
-                                            _logger.Debug(string.Format("AccountRights ReadMailPhone: {0}", delegate1.ReadMailPhone));
-                                            _logger.Debug(string.Format("AccountRights WriteMailPhone: {0}", delegate1.WriteMailPhone));
-                                            _logger.Debug(string.Format("AccountRights ReadAppointments: {0}", delegate1.ReadAppointments));
-                                            _logger.Debug(string.Format("AccountRights WriteAppointments: {0}", delegate1.WriteAppointments));
-                                            _logger.Debug(string.Format("AccountRights ReadNotes: {0}", delegate1.ReadNotes));
-                                            _logger.Debug(string.Format("AccountRights WriteNotes: {0}", delegate1.WriteNotes));
-                                            _logger.Debug(string.Format("AccountRights ReadTasks: {0}", delegate1.ReadTasks));
-                                            _logger.Debug(string.Format("AccountRights WriteTasks: {0}", delegate1.WriteTasks));
-                                            _logger.Debug("AccountRights.EmailAddress : " + delegate1.Address.EmailAddress);
-                                            address = delegate1.Address.EmailAddress;
+                                            _logger.Debug(string.Format("AccountRights ReadMailPhone: {0}", accountRights.ReadMailPhone));
+                                            _logger.Debug(string.Format("AccountRights WriteMailPhone: {0}", accountRights.WriteMailPhone));
+                                            _logger.Debug(string.Format("AccountRights ReadAppointments: {0}", accountRights.ReadAppointments));
+                                            _logger.Debug(string.Format("AccountRights WriteAppointments: {0}", accountRights.WriteAppointments));
+                                            _logger.Debug(string.Format("AccountRights ReadNotes: {0}", accountRights.ReadNotes));
+                                            _logger.Debug(string.Format("AccountRights WriteNotes: {0}", accountRights.WriteNotes));
+                                            _logger.Debug(string.Format("AccountRights ReadTasks: {0}", accountRights.ReadTasks));
+                                            _logger.Debug(string.Format("AccountRights WriteTasks: {0}", accountRights.WriteTasks));
+                                            _logger.Debug("AccountRights.EmailAddress : " + accountRights.Address.EmailAddress);
+                                            address = accountRights.Address.EmailAddress;
                                             string importName = null;
                                             _logger.Debug("Attempting to resolve delegate to ImportName");
                                             // Only delegates that resolve to a migrated user are
@@ -207,10 +207,10 @@ namespace mireza.Migration.GroupWise
                                             {
                                                 _logger.Debug("Found ImportName: " + importName);
                                                 permission.Value = importName;
-                                                permission.CalendarFolderPermissionLevel = GetPermissionLevel(delegate1.ReadAppointments, delegate1.WriteAppointments);
-                                                permission.InboxFolderPermissionLevel = GetPermissionLevel(delegate1.ReadMailPhone, delegate1.WriteMailPhone);
-                                                permission.TasksFolderPermissionLevel = GetPermissionLevel(delegate1.ReadTasks, delegate1.WriteTasks);
-                                                permission.NotesFolderPermissionLevel = GetPermissionLevel(delegate1.ReadNotes, delegate1.WriteNotes);
+                                                permission.CalendarFolderPermissionLevel = GetPermissionLevel(accountRights.ReadAppointments, accountRights.WriteAppointments);
+                                                permission.InboxFolderPermissionLevel = GetPermissionLevel(accountRights.ReadMailPhone, accountRights.WriteMailPhone);
+                                                permission.TasksFolderPermissionLevel = GetPermissionLevel(accountRights.ReadTasks, accountRights.WriteTasks);
+                                                permission.NotesFolderPermissionLevel = GetPermissionLevel(accountRights.ReadNotes, accountRights.WriteNotes);
                                                 permission.Save();
                                                 _logger.Debug(string.Format("InboxFolderPermissionLevel for '{0}' is '{1}'", importName, permission.InboxFolderPermissionLevel));
                                                 ItemResult.SaveOtherExportResult(_configuration, statistics, id, _userId,
@@ -221,7 +221,7 @@ namespace mireza.Migration.GroupWise
                                     }
                                     finally
                                     {
-                                        ComObjectReleaseUtil.Release(ref delegate1);
+                                        ComObjectReleaseUtil.Release(ref accountRights);
                                     }
                                 }
                                 catch (Exception ex)
