@@ -241,11 +241,11 @@ internal sealed class AppointmentBuilder : AppointmentImporterBase
             }
 
             var categories = NoteFieldReader.GetItemList(note, Constants.AppointmentCategories);
-            foreach (var str in categories)
+            foreach (var category in categories)
             {
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(category))
                 {
-                    retVal.Categories.Add(new ColoredCategory { Name = str });
+                    retVal.Categories.Add(new ColoredCategory { Name = category });
                 }
             }
 
@@ -433,7 +433,7 @@ internal sealed class AppointmentBuilder : AppointmentImporterBase
     private static Dictionary<String, ResponseInfo> GetTypeAndResponseStatus(
         Configuration sys, NotesSession session, NotesDocument doc, String userId)
     {
-        Dictionary<string, ResponseInfo> list = new Dictionary<string, ResponseInfo>();
+        Dictionary<string, ResponseInfo> responsesByAddress = new Dictionary<string, ResponseInfo>();
         try
         {
             NotesDocument responseDoc;
@@ -485,16 +485,16 @@ internal sealed class AppointmentBuilder : AppointmentImporterBase
                             if (!string.IsNullOrEmpty(sentByResolved.Value))
                             {
                                 int time_response = GetTimeContextV1(sentBy);
-                                if (list.ContainsKey(sentByResolved.Value))
+                                if (responsesByAddress.ContainsKey(sentByResolved.Value))
                                 {
                                     // An older response for the same address never overwrites a
                                     // newer one.
-                                    if (postedDate > list[sentByResolved.Value].ResponseTime_Millis())
+                                    if (postedDate > responsesByAddress[sentByResolved.Value].ResponseTime_Millis())
                                     {
                                         var detail = new ResponseInfo();
                                         detail.SetAttendeeType(time_response);
                                         detail.SetResponseTime(postedDate);
-                                        list[sentByResolved.Value] = detail;
+                                        responsesByAddress[sentByResolved.Value] = detail;
                                     }
                                 }
                                 else
@@ -502,7 +502,7 @@ internal sealed class AppointmentBuilder : AppointmentImporterBase
                                     var detail = new ResponseInfo();
                                     detail.SetAttendeeType(time_response);
                                     detail.SetResponseTime(postedDate);
-                                    list[sentByResolved.Value] = detail;
+                                    responsesByAddress[sentByResolved.Value] = detail;
                                 }
                             }
                         }
@@ -521,7 +521,7 @@ internal sealed class AppointmentBuilder : AppointmentImporterBase
             Logger.Warn("Exception processing appointment responses. " + e.Message);
         }
 
-        return list;
+        return responsesByAddress;
     }
 
     /// <summary>

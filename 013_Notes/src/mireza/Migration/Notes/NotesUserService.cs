@@ -533,12 +533,12 @@ namespace mireza.Migration.Notes
             if (!String.IsNullOrEmpty(MailOwnerAccess))
             {
                 string[] members = MailOwnerAccess.Split(';');
-                string str=string.Empty;
+                string separator=string.Empty;
                 StringBuilder objRef = new StringBuilder();
 
                 foreach(string member in members)
                 {
-                    objRef.Append(str);
+                    objRef.Append(separator);
                     objRef.Append(member);
 
                     if (!String.IsNullOrEmpty(Adminp))
@@ -560,7 +560,7 @@ namespace mireza.Migration.Notes
                         objRef.Append(Core.Constants.Multival + targetMemberShortName+ Core.Constants.Colon + Adminp);
                     }
                     // The separator starts empty so no Multival precedes the first owner.
-                    str=Core.Constants.Multival;
+                    separator=Core.Constants.Multival;
 
                 }
 
