@@ -154,8 +154,8 @@ namespace mireza.Migration.Pst
 			{
 				if (folderInfo.ContainsKey(item.Id))
 				{
-					FolderInfo value2 = folderInfo[item.Id];
-					ProcessChildFolders(item, value2, rootFolderId);
+					FolderInfo childFolderInfo = folderInfo[item.Id];
+					ProcessChildFolders(item, childFolderInfo, rootFolderId);
 				}
 			}
 		}
@@ -197,7 +197,7 @@ namespace mireza.Migration.Pst
 			{
 				Id = "Unknown-" + Guid.NewGuid().ToString() + ".txt"
 			};
-			string text = null;
+			string exportId = null;
 			ite.UserId = user.ImportName;
 			ite.DetailedType = MessageType.Email.ToString();
 			try
@@ -207,11 +207,11 @@ namespace mireza.Migration.Pst
 				Independentsoft.Email.Mime.Message convertToMime = PstExtensions.PstConvertToMime(messageFile);
 				convertToMime.MessageID = messageFile.InternetMessageId;
 				ite.Details = $"Mail [{convertToMime.Date}] [{convertToMime.Subject}]";
-				text = convertToMime.MessageID;
+				exportId = convertToMime.MessageID;
 				// Drafts include both items in the Drafts folder and any message whose date is
 				// MinValue.
 				bool isDraft = folderInfo[msgItem.ParentId].Type == PstFolderType.Draft || convertToMime.Date.Equals(DateTime.MinValue);
-				if (text == null)
+				if (exportId == null)
 				{
 					if (config.PstAutoGenMissingMessageIds || (isDraft && config.PstAllowDrafts))
 					{
@@ -220,7 +220,7 @@ namespace mireza.Migration.Pst
 						eml = $"<{StringUtil.MD5(msgItem.ParentId + "|" + messageFile.CreationTime.Ticks + "|" + convertToMime.Subject, true)}.pst>";
 						logger.Debug("No message id found, generated synthetic value: " + eml);
 						convertToMime.MessageID = eml;
-						text = eml + "-" + user.ImportName;
+						exportId = eml + "-" + user.ImportName;
 					}
 					else
 					{
@@ -232,19 +232,19 @@ namespace mireza.Migration.Pst
 				{
 					// When duplicates are allowed, the parent folder id goes into the key. For
 					// example, "<a@b>-42-user" and "<a@b>-57-user" are then both kept.
-					text = text + "-" + msgItem.ParentId + "-" + user.ImportName;
+					exportId = exportId + "-" + msgItem.ParentId + "-" + user.ImportName;
 				}
 				else
 				{
-					text = text + "-" + user.ImportName;
+					exportId = exportId + "-" + user.ImportName;
 				}
-				logger.Debug("Item export id: " + text);
-				ite.Id = text;
+				logger.Debug("Item export id: " + exportId);
+				ite.Id = exportId;
 				// The id is claimed before the date filter and the history check, so a message
 				// skipped by either is not tried again later in the same run.
-				if (!exportIds.Add(text))
+				if (!exportIds.Add(exportId))
 				{
-					logger.Debug("Item export id: " + text + " duplicate ignoring.");
+					logger.Debug("Item export id: " + exportId + " duplicate ignoring.");
 					return;
 				}
 				// A draft with no date takes its creation time, so the date-range filter can still
@@ -253,24 +253,24 @@ namespace mireza.Migration.Pst
 				{
 					convertToMime.Date = messageFile.CreationTime;
 				}
-				if (!MailFilter.CheckMailDateIsInRange(config, text, convertToMime.Subject, convertToMime.Date))
+				if (!MailFilter.CheckMailDateIsInRange(config, exportId, convertToMime.Subject, convertToMime.Date))
 				{
 					return;
 				}
-				if (MigrationHistoryManager.HadHistoryResult(config, user.ImportName, text))
+				if (MigrationHistoryManager.HadHistoryResult(config, user.ImportName, exportId))
 				{
-					logger.Debug("Item id: " + text + " already exists.");
-					ItemResult.SaveAlreadyMigratedResult(config, statistics, text, user.ImportName, MessageType.Email, true, true);
+					logger.Debug("Item id: " + exportId + " already exists.");
+					ItemResult.SaveAlreadyMigratedResult(config, statistics, exportId, user.ImportName, MessageType.Email, true, true);
 					return;
 				}
 				// The properties are read from the PST item before the addresses are rewritten,
 				// and they do not depend on the MIME message.
 				List<ExtendedMapiProperty> propertis = GetPropertis(msgItem);
 				ModifyMessageAddresses(convertToMime);
-				ite.Id = text;
+				ite.Id = exportId;
 				bool result = true;
 				bool isMessageRead = messageFile.MessageFlags != null && messageFile.MessageFlags.Contains(Independentsoft.Msg.MessageFlag.Read);
-				using (PstMail pstMail = new PstMail(config, user, convertToMime, folderInfo[msgItem.ParentId], text, msgItem.Categories, isDraft, isMessageRead, msgItem.MessageClass))
+				using (PstMail pstMail = new PstMail(config, user, convertToMime, folderInfo[msgItem.ParentId], exportId, msgItem.Categories, isDraft, isMessageRead, msgItem.MessageClass))
 				{
 					pstMail.SetExtendedMapiProperties(propertis);
 					if (pstMail.UpdateOriginalSize(statistics))
@@ -290,7 +290,7 @@ namespace mireza.Migration.Pst
 						statistics.EmailExportSuccess++;
 						if (monitor != null)
 						{
-							monitor.CheckImport(text, pstMail.OriginalSize, statistics, MessageType.Email);
+							monitor.CheckImport(exportId, pstMail.OriginalSize, statistics, MessageType.Email);
 						}
 					}
 				}
@@ -304,7 +304,7 @@ namespace mireza.Migration.Pst
 			catch (Exception e)
 			{
 				statistics.EmailExportFailure++;
-				ItemExporterBase.SaveItemError(ite, user.ImportName, text, MessageType.Email, e);
+				ItemExporterBase.SaveItemError(ite, user.ImportName, exportId, MessageType.Email, e);
 			}
 		}
 
@@ -353,13 +353,13 @@ namespace mireza.Migration.Pst
 			}
 			if (!StringUtil.IsValidEmail(mailbox.EmailAddress) && !string.IsNullOrWhiteSpace(mailbox.EmailAddress))
 			{
-				string value = mailbox.EmailAddress;
-				int num = value.LastIndexOf(":", StringComparison.OrdinalIgnoreCase);
-				if (num != -1)
+				string address = mailbox.EmailAddress;
+				int colonIndex = address.LastIndexOf(":", StringComparison.OrdinalIgnoreCase);
+				if (colonIndex != -1)
 				{
-					string text = value.Substring(num + 1);
-					text = StringExtensions.ReplaceAll(text, new char[7] { ' ', '<', '>', '\'', '"', '@', '/' }, string.Empty);
-					mailbox.EmailAddress = text + "@" + configuration.ImportDomain;
+					string localPart = address.Substring(colonIndex + 1);
+					localPart = StringExtensions.ReplaceAll(localPart, new char[7] { ' ', '<', '>', '\'', '"', '@', '/' }, string.Empty);
+					mailbox.EmailAddress = localPart + "@" + configuration.ImportDomain;
 					return true;
 				}
 			}
@@ -373,7 +373,7 @@ namespace mireza.Migration.Pst
 		/// </summary>
 		private List<ExtendedMapiProperty> GetPropertis(Item item)
 		{
-			List<ExtendedMapiProperty> list = new List<ExtendedMapiProperty>();
+			List<ExtendedMapiProperty> properties = new List<ExtendedMapiProperty>();
 			if (config.PstExtendedMapiProperties.Count > 0 && item.ExtendedProperties != null)
 			{
 				logger.Debug(string.Format("Item contains #{0} extended properties.", item.ExtendedProperties.Count));
@@ -387,9 +387,9 @@ namespace mireza.Migration.Pst
 							Guid guid = new Guid(((ExtendedPropertyName)extendedProperty.Tag).Guid);
 							name = ((ExtendedPropertyName)extendedProperty.Tag).Name;
 							ExtendedMapiPropertyName extendedMapiPropertyName = config.PstExtendedMapiProperties.FirstOrDefault((ExtendedMapiPropertyName p) => p.Guid.Equals(guid.ToString(), StringComparison.OrdinalIgnoreCase) && p.Name.Equals(name) && p.Type.Equals(extendedProperty.Tag.Type.ToString()));
-							if (extendedMapiPropertyName != null && !list.Exists((ExtendedMapiProperty p) => p.PropertyName.Guid.Equals(guid.ToString(), StringComparison.OrdinalIgnoreCase) && p.PropertyName.Name.Equals(name)))
+							if (extendedMapiPropertyName != null && !properties.Exists((ExtendedMapiProperty p) => p.PropertyName.Guid.Equals(guid.ToString(), StringComparison.OrdinalIgnoreCase) && p.PropertyName.Name.Equals(name)))
 							{
-								list.Add(new ExtendedMapiProperty
+								properties.Add(new ExtendedMapiProperty
 								{
 									PropertyName = extendedMapiPropertyName,
 									Value = GetValue(extendedProperty, extendedProperty.Tag.Type)
@@ -403,7 +403,7 @@ namespace mireza.Migration.Pst
 					}
 				}
 			}
-			return list;
+			return properties;
 		}
 
 		/// <summary>

@@ -42,13 +42,13 @@ namespace mireza.Migration.Pst
 			// list is rejected.
 			if (!ValidPstContainerClasses.Any((string s) => string.Equals(s, folder.Class, StringComparison.InvariantCultureIgnoreCase)))
 			{
-				string text = (string.IsNullOrEmpty(folder.Class) ? "null" : folder.Class);
+				string folderClass = (string.IsNullOrEmpty(folder.Class) ? "null" : folder.Class);
 				if (string.IsNullOrEmpty(folder.Class) && configuration.PstIncludeFolderWithMissingContainerClass)
 				{
-					logger.Debug("Allowing item " + text + " because it is an old folders.");
+					logger.Debug("Allowing item " + folderClass + " because it is an old folders.");
 					return true;
 				}
-				logger.Debug("Ignoring item " + text + " because it is not in the supported list.");
+				logger.Debug("Ignoring item " + folderClass + " because it is not in the supported list.");
 				return false;
 			}
 			return true;
@@ -73,8 +73,8 @@ namespace mireza.Migration.Pst
 			}
 			if (!ItemClassIsSupported(item, configuration))
 			{
-				string text = (string.IsNullOrEmpty(item.Class) ? "null" : item.Class);
-				logger.Debug("Ignoring item " + text + " because it is not in the supported list.");
+				string itemClass = (string.IsNullOrEmpty(item.Class) ? "null" : item.Class);
+				logger.Debug("Ignoring item " + itemClass + " because it is not in the supported list.");
 				return false;
 			}
 			return true;
@@ -160,23 +160,23 @@ namespace mireza.Migration.Pst
 
 		public static string GetFolderNameForMigraton(Configuration configuration, IFolderWrapper folder, FolderInfo parentFolderInfo)
 		{
-			string text = parentFolderInfo.Name;
+			string parentPath = parentFolderInfo.Name;
 			// With PrefixPersonalFolders set, a top-level personal folder "Work" under a root
 			// labelled "Archive" becomes "Archive/Personal Folders/Work".
 			if (parentFolderInfo.Type == PstFolderType.Root && configuration.PrefixPersonalFolders && GetTopLevelFolderType(configuration, folder) == PstFolderType.PersonalMail)
 			{
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(parentPath))
 				{
-					text = "Personal Folders";
+					parentPath = "Personal Folders";
 				}
 				else
 				{
-					text += "/Personal Folders";
+					parentPath += "/Personal Folders";
 				}
 			}
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(parentPath))
 			{
-				return text + "/" + FolderName(folder);
+				return parentPath + "/" + FolderName(folder);
 			}
 			return FolderName(folder);
 		}
@@ -194,12 +194,12 @@ namespace mireza.Migration.Pst
 		/// </summary>
 		public static string GetSpecialFolderName(string defaultName, IList<string> names, PstSpecialFolderType folderType)
 		{
-			int num = (int)folderType;
-			if (names.Count <= num)
+			int index = (int)folderType;
+			if (names.Count <= index)
 			{
 				return defaultName;
 			}
-			return names[num];
+			return names[index];
 		}
 
 		public static PstFolderType GetFolderType(Configuration configuration, IFolderWrapper folder, PstFolderType parentFolderType)
