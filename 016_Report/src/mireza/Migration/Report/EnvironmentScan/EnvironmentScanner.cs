@@ -98,32 +98,32 @@ namespace mireza.Migration.Report.EnvironmentScan
         {
             add
             {
-                System.EventHandler<ItemScanCompletedEventArgs> eventHandler = _itemScanCompleted;
-                System.EventHandler<ItemScanCompletedEventArgs> eventHandler2;
+                System.EventHandler<ItemScanCompletedEventArgs> current = _itemScanCompleted;
+                System.EventHandler<ItemScanCompletedEventArgs> snapshot;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    snapshot = current;
                     // Lock-free subscribe: combine against a snapshot, then publish only if the
                     // field still holds that snapshot; otherwise retry with the value another
                     // thread stored, so concurrent subscriptions are never lost.
-                    System.EventHandler<ItemScanCompletedEventArgs> value2 = (System.EventHandler<ItemScanCompletedEventArgs>)System.Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref _itemScanCompleted, value2, eventHandler2);
+                    System.EventHandler<ItemScanCompletedEventArgs> combined = (System.EventHandler<ItemScanCompletedEventArgs>)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _itemScanCompleted, combined, snapshot);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != snapshot);
             }
             remove
             {
-                System.EventHandler<ItemScanCompletedEventArgs> eventHandler = _itemScanCompleted;
-                System.EventHandler<ItemScanCompletedEventArgs> eventHandler2;
+                System.EventHandler<ItemScanCompletedEventArgs> current = _itemScanCompleted;
+                System.EventHandler<ItemScanCompletedEventArgs> snapshot;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    snapshot = current;
                     // Same compare-and-swap loop as add; removing a handler that is not subscribed
                     // leaves the list unchanged and the loop ends after one pass.
-                    System.EventHandler<ItemScanCompletedEventArgs> value2 = (System.EventHandler<ItemScanCompletedEventArgs>)System.Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref _itemScanCompleted, value2, eventHandler2);
+                    System.EventHandler<ItemScanCompletedEventArgs> remaining = (System.EventHandler<ItemScanCompletedEventArgs>)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _itemScanCompleted, remaining, snapshot);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != snapshot);
             }
         }
 
