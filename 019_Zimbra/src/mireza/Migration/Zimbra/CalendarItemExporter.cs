@@ -77,12 +77,12 @@ namespace mireza.Migration.Zimbra
                         var parser = new ICalParser(base._configuration, base._user, first ? AppointmentMessage : new InternalAppointment(_configuration,_userId), _messageId);
                         if (!first)
                         {
-                            var str = parser.ParseRecurrenceExceptions(info.Content);
-                            if (!string.IsNullOrEmpty(str))
+                            var exceptionText = parser.ParseRecurrenceExceptions(info.Content);
+                            if (!string.IsNullOrEmpty(exceptionText))
                             {
                                 // Exception text is appended straight after the existing rule,
                                 // with no separator added here.
-                                AppointmentMessage.RecurranceRule = AppointmentMessage.RecurranceRule + str;
+                                AppointmentMessage.RecurranceRule = AppointmentMessage.RecurranceRule + exceptionText;
                             }
                         }
                         else
@@ -150,13 +150,13 @@ namespace mireza.Migration.Zimbra
         /// </summary>
         public List<ZimbraItem> FetchAppointmentItems()
         {
-            string str = null;
-            bool flag = false;
+            string content = null;
+            bool hasInvite = false;
             try
             {
                 foreach (var element in XDocument.Parse(service.GetMailboxSize(mireza.Migration.Zimbra.ZimbraSoap.GetSoapUrl(this._configuration, this._configuration.ZimbraServerAddress), this.aud.Id)).Descendants(ZimbraFolder.ZimbraNamespace + "invt"))
                 {
-                    flag = true;
+                    hasInvite = true;
                     break;
                 }
             }
@@ -164,17 +164,17 @@ namespace mireza.Migration.Zimbra
             {
                 Logger.Warn("Failed to iterate over the appointment content to check if it is a MIME message for " + _messageId + ", Reason:" + exception.Message + ".  Will retry using legacy process");
             }
-            if (flag)
+            if (hasInvite)
             {
                 try
                 {
                     var info = MimeUtils.GetMimeObject(auk(1));
-                    str = MimeUtils.GetAppointmentContent(info);
-                    if (string.IsNullOrEmpty(str))
+                    content = MimeUtils.GetAppointmentContent(info);
+                    if (string.IsNullOrEmpty(content))
                     {
                         throw new ZimbraExporterException("No appointment was found in the mime data");
                     }
-                    Logger.Trace("Appointment content:" + Environment.NewLine + str);
+                    Logger.Trace("Appointment content:" + Environment.NewLine + content);
                     this.attachments = MimeUtils.GetAttachments(info);
                 }
                 catch (Exception exception2)
@@ -182,12 +182,12 @@ namespace mireza.Migration.Zimbra
                     Logger.Warn("Failed to parse potential MIME formatted appointment " + _messageId + ", Reason:" + exception2.Message + ".  Will retry using legacy process");
                 }
             }
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(content))
             {
                 try
                 {
-                    str = auj(null);
-                    Logger.Trace("Appointment content:" + Environment.NewLine + str);
+                    content = auj(null);
+                    Logger.Trace("Appointment content:" + Environment.NewLine + content);
                 }
                 catch (Exception exception3)
                 {
@@ -195,11 +195,11 @@ namespace mireza.Migration.Zimbra
                     throw;
                 }
             }
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(content))
             {
                 throw new ZimbraExporterException("Unable to download the appointment due to missing MIME content.");
             }
-            return this.SplitEvents(str);
+            return this.SplitEvents(content);
         }
 
         /// <summary>
@@ -211,14 +211,14 @@ namespace mireza.Migration.Zimbra
             var info = new ICalParser();
             var collection = new List<ZimbraItem>();
             var events = info.ParseICalEvents(content);
-            var str = string.Empty;
-            var num = 1;
+            var idSuffix = string.Empty;
+            var eventNumber = 1;
             foreach (var @event in events)
             {
-                str = "_Event" + num++;
+                idSuffix = "_Event" + eventNumber++;
                 collection.Add(new ZimbraItem { 
                     Date = aud.Date,
-                    Id = aud.Id + str,
+                    Id = aud.Id + idSuffix,
                     IsRead = aud.IsRead,
                     MessageType = aud.MessageType,
                     Subject = aud.Subject,
