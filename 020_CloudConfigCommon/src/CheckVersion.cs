@@ -87,9 +87,9 @@ namespace CloudConfig.Common
         /// For "16.0", true gives SOFTWARE\Microsoft\Office\16.0\Outlook; false gives the same path
         /// under Wow6432Node.
         /// </summary>
-        private static string GetRegPathOutlook(string version, bool flag = true)
+        private static string GetRegPathOutlook(string version, bool nativePath = true)
         {
-            if (flag)
+            if (nativePath)
             {
                 return string.Format(@"SOFTWARE\Microsoft\Office\{0}\{1}", version, "Outlook");
             }

@@ -67,8 +67,7 @@ sealed class ExchangeSettings {
 			return this.exchangeBaseUrl;
 		}
 		set {
-			bool flag = value.StartsWith("/") || value.EndsWith("/");
-			if (flag)
+			if (value.StartsWith("/") || value.EndsWith("/"))
 			{
 				throw new Exception("The URL cannot start or end with a '/' character.      e.g. exchange");
 			}
@@ -267,10 +266,9 @@ sealed class DocumentSettings {
 			// Every entry must pass IsValidNTAccount before anything is stored. On the first
 			// invalid entry a message is shown and the setter returns, so the earlier list stays
 			// in place and none of the new entries are kept.
-			foreach (string text in value) {
-				bool flag = !text.IsValidNTAccount();
-				if (flag) {
-					MessageBoxEx.Show(string.Format("{0} is not a valid NT account string. Please specify the account in the format DOMAIN\\accountname", text), "Invalid Format", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			foreach (string account in value) {
+				if (!account.IsValidNTAccount()) {
+					MessageBoxEx.Show(string.Format("{0} is not a valid NT account string. Please specify the account in the format DOMAIN\\accountname", account), "Invalid Format", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
 				}
 			}
@@ -318,8 +316,7 @@ public sealed class UserCheckStateRenderer : CheckStateRenderer
 	{
 		this.DrawBackground(g, r);
 		// With no column there is no check state to read, so only the background is painted.
-		bool flag = base.Column == null;
-		if (!flag)
+		if (base.Column != null)
 		{
 			// Padding is applied before either branch, so the printed image and the on-screen box
 			// share the same inner bounds.
@@ -329,8 +326,7 @@ public sealed class UserCheckStateRenderer : CheckStateRenderer
 			// A box is drawn only when both the row's export type and its object type are in the
 			// lists given to the constructor. Any other row keeps just the cleared background, so
 			// its check state is never shown.
-			bool flag2 = this.exportObjectType.Contains(userConfiguration.ExportObjectType) && this.objectType.Contains(userConfiguration.ObjectType);
-			if (flag2)
+			if (this.exportObjectType.Contains(userConfiguration.ExportObjectType) && this.objectType.Contains(userConfiguration.ObjectType))
 			{
 				CheckState checkState = base.Column.GetCheckState(userConfiguration);
 				bool isPrinting = base.IsPrinting;
@@ -342,13 +338,11 @@ public sealed class UserCheckStateRenderer : CheckStateRenderer
 					string key = "checked";
 					// The key starts as "checked" and is replaced only for Unchecked or
 					// Indeterminate, so any other state prints as checked.
-					bool flag3 = checkState == CheckState.Unchecked;
-					if (flag3)
+					if (checkState == CheckState.Unchecked)
 					{
 						key = "unchecked";
 					}
-					bool flag4 = checkState == CheckState.Indeterminate;
-					if (flag4)
+					if (checkState == CheckState.Indeterminate)
 					{
 						key = "indeterminate";
 					}

@@ -34,8 +34,7 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
   {
     SaveFileDialog saveFileDialog1 = new SaveFileDialog();
     saveFileDialog1.FileName = string. Format(format: "Value8Of8", arg0: this.migrationName, arg1: DateTime.Now);
-    bool flag = saveFileDialog1.ShowDialog() == DialogResult.OK;
-    if (flag)
+    if (saveFileDialog1.ShowDialog() == DialogResult.OK)
     { 
       LogExportForm.ExportContext context = new LogExportForm.ExportContext();
       context.Owner = this;
@@ -75,8 +74,7 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
 
   protected override void Dispose(bool disposing)
   {
-    bool flag1 = disposing && this.components != null;
-    if (flag1)
+    if (disposing && this.components != null)
     {
       this.components.Dispose();
     }

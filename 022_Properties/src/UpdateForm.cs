@@ -811,22 +811,19 @@ public sealed class UpdateForm : SingletonForm
 
     private DialogResult ThreadSafeShowMessageBoxWithCopyToClibBoard(string text, bool isError)
     {
-        var t = text;
-        var s = isError;
-
         if (InvokeRequired)
         {
             // Invoke marshals the dialog to the UI thread and waits for it to close, so a worker
             // thread blocks until the user dismisses it.
             return (DialogResult)Invoke((Func<DialogResult>)(() =>
             {
-                var f = new MessageDialog(t,s);
+                var f = new MessageDialog(text,isError);
                 var r = f.ShowDialog(this);
                 return r;
             }));
         }
 
-        var form = new MessageDialog(t,s);
+        var form = new MessageDialog(text,isError);
         var dialogResult = form.ShowDialog(this);
 
         return dialogResult;
