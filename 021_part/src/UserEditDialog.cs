@@ -207,10 +207,10 @@ internal sealed class UserEditDialog : MaterialForm
     {
         // Both checks run before the results are combined, so both boxes show their error icon at
         // the same time. Using && here would skip the second check.
-        var result1 = ValidateExportNameTextBox();
-        var result2 = ValidateImportNameTextBox();
+        var exportNameValid = ValidateExportNameTextBox();
+        var importNameValid = ValidateImportNameTextBox();
 
-        if (result1 && result2)
+        if (exportNameValid && importNameValid)
         {
             // The configuration is stored before the character check, so a failed check still
             // leaves it set even though the dialog stays open.
@@ -265,13 +265,13 @@ new UserConfiguration(ConfigurationProvider.Data)
         {
             var message = string.Empty;
 
-            if (result1 == false)
+            if (exportNameValid == false)
             {
                 // Both text boxes use one ErrorProvider, so each message is read back per control.
                 message += string.Format(@"{0}{1}", exportUserNameCheck.GetError(exportUserNameTextBox), Environment.NewLine);
             }
 
-            if (result2 == false)
+            if (importNameValid == false)
             {
                 message += string.Format(@"{0}{1}", exportUserNameCheck.GetError(importUserNameTextBox), Environment.NewLine);
             }

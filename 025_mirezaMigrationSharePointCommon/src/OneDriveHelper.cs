@@ -479,7 +479,7 @@ namespace mireza.Migration.SharePoint.Common
             {
                 return new List<AclItem>();
             }
-            var list = new List<AclItem>();
+            var aclItems = new List<AclItem>();
             foreach (var ra in roleAssignments)
             {
                 // Assignments without a member are skipped instead of failing the whole list.
@@ -529,12 +529,12 @@ namespace mireza.Migration.SharePoint.Common
                     if (acl != null)
                     {
                         logger.Trace("ACL added user: {0} role: {1}, scope: {2}", acl.User, acl.Role, acl.Scope);
-                        list.Add(acl);
+                        aclItems.Add(acl);
                     }
                 }
             }
 
-            return list;
+            return aclItems;
         }
 
         /// <summary>

@@ -134,23 +134,23 @@ namespace mireza.Migration.SharePoint.Common
         public List<UserConfiguration> GetTeamSites(List<UserConfiguration> users)
         {
             ThrowIf.Argument.IsNull(users, nameof(users));
-            var list = new List<UserConfiguration>();
+            var teamSites = new List<UserConfiguration>();
             try
             {
                 Logger.Debug("GetTeamSites");
                 // Sites from the configured SharePoint URL are added first. Site collections from
                 // the admin listing are added after them and skip any URL already in the list.
-                GetSpSites(list);
-                GetSubOneDriveSites(list);
+                GetSpSites(teamSites);
+                GetSubOneDriveSites(teamSites);
             }
             catch (Exception ex)
             {
                 Logger.Warn(ex, @"GetTeamSites fails: {0}", ex.Message);
             }
-            return list;
+            return teamSites;
         }
 
-        private void GetSubOneDriveSites(List<UserConfiguration> list)
+        private void GetSubOneDriveSites(List<UserConfiguration> teamSites)
         {
             // Entries without a title or URL are dropped before a Uri is built from them.
             var spsites = _oneDriveCsom.GetSiteCollections(OneDriveHelper.GetCheckSharePointAdminUrl(
@@ -169,17 +169,17 @@ namespace mireza.Migration.SharePoint.Common
                 };
                 // The collection and its subsites are skipped when an entry with this URL as its
                 // export name is already present.
-                if (!list.Any(c => c.ExportName.Equals(site.Url, StringComparison.OrdinalIgnoreCase)))
+                if (!teamSites.Any(c => c.ExportName.Equals(site.Url, StringComparison.OrdinalIgnoreCase)))
                 {
-                    SharePointTeamSiteHelper.AddUserConfiguration(_configurationResolver.Configuration, list, spTeamSite);
+                    SharePointTeamSiteHelper.AddUserConfiguration(_configurationResolver.Configuration, teamSites, spTeamSite);
                     Logger.Debug("GetSubSiteCollections");
                     try { 
                         _oneDriveCsom.GetSubSiteCollections(site.Url, syncedTeamSites);
                         // The filter tests the parent site URL rather than each subsite, so it
                         // gives the same answer for every item.
-                        foreach (var item in syncedTeamSites.Where(c => !list.Any(a => a.ExportName.Equals(site.Url, StringComparison.OrdinalIgnoreCase))))
+                        foreach (var item in syncedTeamSites.Where(c => !teamSites.Any(a => a.ExportName.Equals(site.Url, StringComparison.OrdinalIgnoreCase))))
                         {
-                            SharePointTeamSiteHelper.AddUserConfiguration(_configurationResolver.Configuration, list, item.Value);
+                            SharePointTeamSiteHelper.AddUserConfiguration(_configurationResolver.Configuration, teamSites, item.Value);
                         }
                     }
                     catch(Exception ex)
@@ -193,8 +193,8 @@ namespace mireza.Migration.SharePoint.Common
         /// <summary>
         /// Gets SharePoint sites from a users
         /// </summary>
-        /// <param name="list"><see cref="UserConfiguration"/>User configuration list</param>
-        private void GetSpSites(List<UserConfiguration> list)
+        /// <param name="teamSites"><see cref="UserConfiguration"/>User configuration list</param>
+        private void GetSpSites(List<UserConfiguration> teamSites)
         {
             try
             {
@@ -220,7 +220,7 @@ namespace mireza.Migration.SharePoint.Common
                             continue;
                         }
 
-                        SharePointTeamSiteHelper.AddUserConfiguration(_configurationResolver.Configuration, list, teamSite);
+                        SharePointTeamSiteHelper.AddUserConfiguration(_configurationResolver.Configuration, teamSites, teamSite);
                     }
                     catch (Exception ex)
                     {

@@ -82,14 +82,14 @@ namespace mireza.Migration.SharePoint.Common
             string id = ServerRelativeUrl;
             parts = id.Split('/');
 
-            var list = new List<string>();
+            var segments = new List<string>();
 
             // Keeps the "sites"/"teams" prefix as is and cleans only the site segment with the
             // stricter site character set.
             if (parts != null && parts.Length > 1 && Type == TeamTypes.TenantSitesTeams)
             {
-                list.Add(parts[0]);
-                list.Add(CleanString(parts[1], SITE_SPECIAL_CHARS));
+                segments.Add(parts[0]);
+                segments.Add(CleanString(parts[1], SITE_SPECIAL_CHARS));
             }
 
             if (SubSite)
@@ -106,14 +106,14 @@ namespace mireza.Migration.SharePoint.Common
                 }
 
                 SubSiteUrl = string.Join("/", sp);
-                list.Add(SubSiteUrl);
+                segments.Add(SubSiteUrl);
                 // Subsites are limited on the cleaned subsite path alone, up to 255 characters
                 // inclusive; the overflow value is negative when within the limit.
                 IsValidTeamSiteLength = SubSiteUrl.Length <= SUB_TEAM_SITE_URL_LENGTH;
                 ValidTeamSiteLength = SubSiteUrl.Length - SUB_TEAM_SITE_URL_LENGTH;
             }
 
-            var serverRelativeUrlCleaned = string.Join("/", list);
+            var serverRelativeUrlCleaned = string.Join("/", segments);
             // SiteUrl is rebuilt from cleaned segments, so it can differ from the source address.
             SiteUrl = baseUrl + "/" + serverRelativeUrlCleaned;
             if (!SubSite)
