@@ -235,13 +235,13 @@ internal sealed class AutodiscoverHelper
     }
     public static NetworkCredential BuildCredential( string userName, string password )
     {
-        NetworkCredential networkCredential;string[ ] strArrays;
+        NetworkCredential networkCredential;string[ ] parts;
         if( userName.Contains( "\\" ) )
         {
-            strArrays = userName.Split( '\\' );
-            if( strArrays.Length == 2 )
+            parts = userName.Split( '\\' );
+            if( parts.Length == 2 )
             {
-                networkCredential = new NetworkCredential( strArrays[ 1 ], password, strArrays[ 0 ] );
+                networkCredential = new NetworkCredential( parts[ 1 ], password, parts[ 0 ] );
             }
             else
             {

@@ -622,76 +622,76 @@ internal sealed class ExchangeFolderScanner
 	public FolderId GetOrCreateFolderByPath(string folderPath, BasicFolderType wellKnownFolderType)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681596233), folderPath);
-		string str = string.Empty;
+		string fullPath = string.Empty;
 		string folderClass = ResourceTextLookup.LookupString(-1681649781);
 		// In a public folder store with nesting enabled, every path is placed under the configured
 		// nesting folder unless it already starts with it.
 		if (GetSourceStandardFolder() == StandardFolder.PublicFoldersRoot && config.ExchangeWsNestPublic && !string.IsNullOrEmpty(config.ExchangeWsNestedPublicName) && !folderPath.StartsWith(config.ExchangeWsNestedPublicName))
 		{
-			str = config.ExchangeWsNestedPublicName;
+			fullPath = config.ExchangeWsNestedPublicName;
 		}
-		if (!string.IsNullOrEmpty(folderPath) && !folderPath.StartsWith(str) && !string.IsNullOrEmpty(str))
+		if (!string.IsNullOrEmpty(folderPath) && !folderPath.StartsWith(fullPath) && !string.IsNullOrEmpty(fullPath))
 		{
-			str += ResourceTextLookup.LookupString(-1681653717);
+			fullPath += ResourceTextLookup.LookupString(-1681653717);
 		}
-		str += folderPath;
-		Dictionary<string, FolderId> dictionary;
+		fullPath += folderPath;
+		Dictionary<string, FolderId> folderCache;
 		if (wellKnownFolderType == BasicFolderType.Root)
 		{
 			// A path equal to a reserved non-mail folder name gets the suffix, so it does not
 			// resolve to that folder.
-			if (_reservedFolderNames.ContainsKey(str.ToLowerInvariant()))
+			if (_reservedFolderNames.ContainsKey(fullPath.ToLowerInvariant()))
 			{
-				str += ResourceTextLookup.LookupString(-1681596318);
+				fullPath += ResourceTextLookup.LookupString(-1681596318);
 			}
-			dictionary = GetFolderCache();
+			folderCache = GetFolderCache();
 		}
 		else
 		{
 			throw new ExchangeWSImporterException(ResourceTextLookup.LookupString(-1681596301) + wellKnownFolderType.ToString());
 		}
-		if (dictionary.ContainsKey(str.ToLowerInvariant()))
+		if (folderCache.ContainsKey(fullPath.ToLowerInvariant()))
 		{
-			Log.Debug(ResourceTextLookup.LookupString(-1681596326), str);
-			return dictionary[str.ToLowerInvariant()];
+			Log.Debug(ResourceTextLookup.LookupString(-1681596326), fullPath);
+			return folderCache[fullPath.ToLowerInvariant()];
 		}
-		if (str.Contains(ResourceTextLookup.LookupString(-1681653717)))
+		if (fullPath.Contains(ResourceTextLookup.LookupString(-1681653717)))
 		{
-			string text = str.Substring(0, str.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)));
+			string parentPath = fullPath.Substring(0, fullPath.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)));
 			// The +1 assumes the separator is one character long.
-			string text2 = str.Substring(str.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)) + 1);
-			Log.Debug(ResourceTextLookup.LookupString(-1681596388), text);
-			Log.Debug(ResourceTextLookup.LookupString(-1681595957), text2);
-			FolderId folderId = GetOrCreateFolderByPath(text, BasicFolderType.Root);
-			if (folderId == null)
+			string leafName = fullPath.Substring(fullPath.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)) + 1);
+			Log.Debug(ResourceTextLookup.LookupString(-1681596388), parentPath);
+			Log.Debug(ResourceTextLookup.LookupString(-1681595957), leafName);
+			FolderId parentFolderId = GetOrCreateFolderByPath(parentPath, BasicFolderType.Root);
+			if (parentFolderId == null)
 			{
 				throw new ExchangeWSImporterException(string.Format(ResourceTextLookup.LookupString(-1681595972), folderPath));
 			}
 			// A trailing separator leaves an empty leaf, and then the parent itself is the result.
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(leafName))
 			{
 				Log.Debug(ResourceTextLookup.LookupString(-1681596045));
-				return folderId;
+				return parentFolderId;
 			}
-			Log.Debug(ResourceTextLookup.LookupString(-1681596068), text2, folderId.Id);
-			Folder newFolder = new Folder(text2, folderClass);
-			FolderId folderId2 = CreateFolderWithRetry(newFolder, str, folderId, wellKnownFolderType);
+			Log.Debug(ResourceTextLookup.LookupString(-1681596068), leafName, parentFolderId.Id);
+			Folder newFolder = new Folder(leafName, folderClass);
+			FolderId newFolderId = CreateFolderWithRetry(newFolder, fullPath, parentFolderId, wellKnownFolderType);
 			// The key is checked again because a rescan triggered by a failed create may already
 			// have cached this path.
-			if (!dictionary.ContainsKey(str.ToLowerInvariant()))
+			if (!folderCache.ContainsKey(fullPath.ToLowerInvariant()))
 			{
-				dictionary.Add(str.ToLowerInvariant(), folderId2);
+				folderCache.Add(fullPath.ToLowerInvariant(), newFolderId);
 			}
-			return folderId2;
+			return newFolderId;
 		}
-		Log.Debug(ResourceTextLookup.LookupString(-1681595673), str);
+		Log.Debug(ResourceTextLookup.LookupString(-1681595673), fullPath);
 		// A single-level path is created at the public folders root.
-		FolderId folderId3 = CreateFolderWithRetry(new Folder(str, folderClass), str, new StandardFolderId(StandardFolder.PublicFoldersRoot), wellKnownFolderType);
-		if (!dictionary.ContainsKey(str.ToLowerInvariant()))
+		FolderId topFolderId = CreateFolderWithRetry(new Folder(fullPath, folderClass), fullPath, new StandardFolderId(StandardFolder.PublicFoldersRoot), wellKnownFolderType);
+		if (!folderCache.ContainsKey(fullPath.ToLowerInvariant()))
 		{
-			dictionary.Add(str.ToLowerInvariant(), folderId3);
+			folderCache.Add(fullPath.ToLowerInvariant(), topFolderId);
 		}
-		return folderId3;
+		return topFolderId;
 	}
 
 	/// <summary>
@@ -711,12 +711,12 @@ internal sealed class ExchangeFolderScanner
 	public FolderId GetOrCreateNamedFolder(string folderPath, bool forInbox, bool forSentItems, bool forDeletedItems, bool forDrafts, StandardFolder parentFolder)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681595689), folderPath);
-		string str = string.Empty;
+		string fullPath = string.Empty;
 		if (GetSourceStandardFolder() == StandardFolder.PublicFoldersRoot && config.ExchangeWsNestPublic && !string.IsNullOrEmpty(config.ExchangeWsNestedPublicName))
 		{
 			if (!folderPath.StartsWith(config.ExchangeWsNestedPublicName))
 			{
-				str = config.ExchangeWsNestedPublicName;
+				fullPath = config.ExchangeWsNestedPublicName;
 			}
 		}
 		else
@@ -728,26 +728,26 @@ internal sealed class ExchangeFolderScanner
 				{
 					if (!folderPath.StartsWith(ResourceTextLookup.LookupString(-1681595794)))
 					{
-						str = ResourceTextLookup.LookupString(-1681595794);
+						fullPath = ResourceTextLookup.LookupString(-1681595794);
 					}
 				}
 				else if (forInbox)
 				{
 					if (!folderPath.StartsWith(ResourceTextLookup.LookupString(-1681595815)))
 					{
-						str = ResourceTextLookup.LookupString(-1681595815);
+						fullPath = ResourceTextLookup.LookupString(-1681595815);
 					}
 				}
 				else if (forDrafts)
 				{
 					if (!folderPath.StartsWith(ResourceTextLookup.LookupString(-1681595900)))
 					{
-						str = ResourceTextLookup.LookupString(-1681595900);
+						fullPath = ResourceTextLookup.LookupString(-1681595900);
 					}
 				}
 				else if (forDeletedItems && !folderPath.StartsWith(ResourceTextLookup.LookupString(-1681595409)))
 				{
-					str = ResourceTextLookup.LookupString(-1681595409);
+					fullPath = ResourceTextLookup.LookupString(-1681595409);
 				}
 				break;
 			// In an archive, the prefixes are the display names read during the scan, not the
@@ -757,98 +757,98 @@ internal sealed class ExchangeFolderScanner
 				{
 					if (!folderPath.StartsWith(GetSentItemsFolderName()))
 					{
-						str = GetSentItemsFolderName();
+						fullPath = GetSentItemsFolderName();
 					}
 				}
 				else if (forInbox)
 				{
 					if (!folderPath.StartsWith(GetInboxFolderName()))
 					{
-						str = GetInboxFolderName();
+						fullPath = GetInboxFolderName();
 					}
 				}
 				else if (forDrafts)
 				{
 					if (!folderPath.StartsWith(GetDraftsFolderName()))
 					{
-						str = GetDraftsFolderName();
+						fullPath = GetDraftsFolderName();
 					}
 				}
 				else if (forDeletedItems && !folderPath.StartsWith(GetDeletedItemsFolderName()))
 				{
-					str = GetDeletedItemsFolderName();
+					fullPath = GetDeletedItemsFolderName();
 				}
 				break;
 			case StandardFolder.RecoverableItemsRoot:
 				if (!folderPath.StartsWith(ResourceTextLookup.LookupString(-1681595773)))
 				{
-					str = ResourceTextLookup.LookupString(-1681595773);
+					fullPath = ResourceTextLookup.LookupString(-1681595773);
 				}
 				break;
 			}
 		}
-		if (!string.IsNullOrEmpty(folderPath) && !folderPath.StartsWith(str) && !string.IsNullOrEmpty(str))
+		if (!string.IsNullOrEmpty(folderPath) && !folderPath.StartsWith(fullPath) && !string.IsNullOrEmpty(fullPath))
 		{
-			str += ResourceTextLookup.LookupString(-1681653717);
+			fullPath += ResourceTextLookup.LookupString(-1681653717);
 		}
-		str += folderPath;
-		if (_reservedFolderNames.ContainsKey(str.ToLowerInvariant()))
+		fullPath += folderPath;
+		if (_reservedFolderNames.ContainsKey(fullPath.ToLowerInvariant()))
 		{
-			str += ResourceTextLookup.LookupString(-1681596318);
+			fullPath += ResourceTextLookup.LookupString(-1681596318);
 		}
-		if (GetFolderCache().ContainsKey(str.ToLowerInvariant()))
+		if (GetFolderCache().ContainsKey(fullPath.ToLowerInvariant()))
 		{
-			Log.Debug(ResourceTextLookup.LookupString(-1681595430), str);
-			return GetFolderCache()[str.ToLowerInvariant()];
+			Log.Debug(ResourceTextLookup.LookupString(-1681595430), fullPath);
+			return GetFolderCache()[fullPath.ToLowerInvariant()];
 		}
-		if (str.Contains(ResourceTextLookup.LookupString(-1681653717)))
+		if (fullPath.Contains(ResourceTextLookup.LookupString(-1681653717)))
 		{
-			string text = str.Substring(0, str.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)));
-			string text2 = str.Substring(str.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)) + 1);
-			Log.Debug(ResourceTextLookup.LookupString(-1681596388), text);
-			Log.Debug(ResourceTextLookup.LookupString(-1681595957), text2);
+			string parentPath = fullPath.Substring(0, fullPath.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)));
+			string leafName = fullPath.Substring(fullPath.LastIndexOf(ResourceTextLookup.LookupString(-1681653717)) + 1);
+			Log.Debug(ResourceTextLookup.LookupString(-1681596388), parentPath);
+			Log.Debug(ResourceTextLookup.LookupString(-1681595957), leafName);
 			// A reserved parent gets the suffix, and the full path is rebuilt, before recursing,
 			// so the parent and the cache key agree.
-			if (_reservedFolderNames.ContainsKey(text.ToLowerInvariant()))
+			if (_reservedFolderNames.ContainsKey(parentPath.ToLowerInvariant()))
 			{
-				text += ResourceTextLookup.LookupString(-1681596318);
-				str = text + ResourceTextLookup.LookupString(-1681653717) + text2;
-				Log.Debug(ResourceTextLookup.LookupString(-1681595498), str);
+				parentPath += ResourceTextLookup.LookupString(-1681596318);
+				fullPath = parentPath + ResourceTextLookup.LookupString(-1681653717) + leafName;
+				Log.Debug(ResourceTextLookup.LookupString(-1681595498), fullPath);
 			}
-			FolderId folderId = GetOrCreateNamedFolder(text, forInbox, forSentItems, forDeletedItems, forDrafts, parentFolder);
-			if (folderId == null)
+			FolderId parentFolderId = GetOrCreateNamedFolder(parentPath, forInbox, forSentItems, forDeletedItems, forDrafts, parentFolder);
+			if (parentFolderId == null)
 			{
 				throw new ExchangeWSImporterException(string.Format(ResourceTextLookup.LookupString(-1681595972), folderPath));
 			}
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(leafName))
 			{
 				Log.Debug(ResourceTextLookup.LookupString(-1681596045));
-				return folderId;
+				return parentFolderId;
 			}
 			// Every reserved segment in the path is given the suffix, so the cache key matches the
 			// names that were actually created.
-			str = mapFolderPath(str);
-			if (GetFolderCache().ContainsKey(str.ToLowerInvariant()))
+			fullPath = mapFolderPath(fullPath);
+			if (GetFolderCache().ContainsKey(fullPath.ToLowerInvariant()))
 			{
-				Log.Debug(ResourceTextLookup.LookupString(-1681595430), str);
-				return GetFolderCache()[str.ToLowerInvariant()];
+				Log.Debug(ResourceTextLookup.LookupString(-1681595430), fullPath);
+				return GetFolderCache()[fullPath.ToLowerInvariant()];
 			}
-			Log.Debug(ResourceTextLookup.LookupString(-1681596068), text2, folderId.Id);
-			FolderId folderId2 = ews.CreateFolder(new Folder(text2, ResourceTextLookup.LookupString(-1681649781)), folderId);
-			if (!GetFolderCache().ContainsKey(str.ToLowerInvariant()))
+			Log.Debug(ResourceTextLookup.LookupString(-1681596068), leafName, parentFolderId.Id);
+			FolderId newFolderId = ews.CreateFolder(new Folder(leafName, ResourceTextLookup.LookupString(-1681649781)), parentFolderId);
+			if (!GetFolderCache().ContainsKey(fullPath.ToLowerInvariant()))
 			{
-				GetFolderCache().Add(str.ToLowerInvariant(), folderId2);
+				GetFolderCache().Add(fullPath.ToLowerInvariant(), newFolderId);
 			}
-			return folderId2;
+			return newFolderId;
 		}
-		Log.Debug(ResourceTextLookup.LookupString(-1681595644), str);
+		Log.Debug(ResourceTextLookup.LookupString(-1681595644), fullPath);
 		// A single-level path is created directly in the chosen standard root.
-		FolderId folderId3 = ews.CreateFolderInStandardFolder(new Folder(str, ResourceTextLookup.LookupString(-1681649781)), parentFolder);
-		if (!GetFolderCache().ContainsKey(str.ToLowerInvariant()))
+		FolderId topFolderId = ews.CreateFolderInStandardFolder(new Folder(fullPath, ResourceTextLookup.LookupString(-1681649781)), parentFolder);
+		if (!GetFolderCache().ContainsKey(fullPath.ToLowerInvariant()))
 		{
-			GetFolderCache().Add(str.ToLowerInvariant(), folderId3);
+			GetFolderCache().Add(fullPath.ToLowerInvariant(), topFolderId);
 		}
-		return folderId3;
+		return topFolderId;
 	}
 
 	/// <summary>
@@ -860,13 +860,13 @@ internal sealed class ExchangeFolderScanner
 	{
 		try
 		{
-			string[] array = StringExtensions.Split(folderPath, ResourceTextLookup.LookupString(-1681653717), StringSplitOptions.RemoveEmptyEntries);
-			foreach (string text in array)
+			string[] segments = StringExtensions.Split(folderPath, ResourceTextLookup.LookupString(-1681653717), StringSplitOptions.RemoveEmptyEntries);
+			foreach (string segment in segments)
 			{
-				if (_reservedFolderNames.ContainsKey(text.ToLowerInvariant()))
+				if (_reservedFolderNames.ContainsKey(segment.ToLowerInvariant()))
 				{
-					string @string = text + ResourceTextLookup.LookupString(-1681596318);
-					folderPath = folderPath.Replace(text, @string);
+					string suffixedSegment = segment + ResourceTextLookup.LookupString(-1681596318);
+					folderPath = folderPath.Replace(segment, suffixedSegment);
 				}
 			}
 		}
@@ -890,22 +890,22 @@ internal sealed class ExchangeFolderScanner
 		}
 		catch (Exception ex)
 		{
-			string text = string.Empty;
+			string errorText = string.Empty;
 			if (ex is ServiceRequestException)
 			{
-				text = ((ServiceRequestException)ex).XmlMessage;
+				errorText = ((ServiceRequestException)ex).XmlMessage;
 			}
 			else
 			{
-				text = ex.Message;
+				errorText = ex.Message;
 			}
-			if (text.Contains(ResourceTextLookup.LookupString(-1681595216)))
+			if (errorText.Contains(ResourceTextLookup.LookupString(-1681595216)))
 			{
 				ClearAllFolderCaches();
 				GetKnownSourceFolders(true);
 				return GetOrCreateFolderByPath(folderName, folderTypeToCache);
 			}
-			if (text.Contains(ResourceTextLookup.LookupString(-1681648064)))
+			if (errorText.Contains(ResourceTextLookup.LookupString(-1681648064)))
 			{
 				throw new ExchangeWSImporterException(ResourceTextLookup.LookupString(-1681595256));
 			}
@@ -920,8 +920,8 @@ internal sealed class ExchangeFolderScanner
 	public FolderId GetCalendarFolder(string v)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681595268), v);
-		string text = v.ToLower();
-		bool flag = false;
+		string cacheKey = v.ToLower();
+		bool isMainFolder = false;
 		if (v.Equals(InternalCalendar.MAIN_CALENDAR))
 		{
 			if (GetCalendarFolderCache().ContainsKey(ResourceTextLookup.LookupString(-1681595351)))
@@ -929,22 +929,22 @@ internal sealed class ExchangeFolderScanner
 				return GetCalendarFolderCache()[ResourceTextLookup.LookupString(-1681595351)];
 			}
 			v = GetCalendarFolderName();
-			flag = true;
+			isMainFolder = true;
 		}
-		else if (GetCalendarFolderCache().ContainsKey(text))
+		else if (GetCalendarFolderCache().ContainsKey(cacheKey))
 		{
-			return GetCalendarFolderCache()[text];
+			return GetCalendarFolderCache()[cacheKey];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Calendar);
 		// In an archive, the main calendar is created at the archive root. Other calendars are
 		// created under the main calendar, which the recursive call makes sure exists first.
 		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetCalendarFolder(InternalCalendar.MAIN_CALENDAR));
+			parent = (isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetCalendarFolder(InternalCalendar.MAIN_CALENDAR));
 		}
 		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681629214), parent);
-		GetCalendarFolderCache()[text] = folderId;
-		if (flag)
+		GetCalendarFolderCache()[cacheKey] = folderId;
+		if (isMainFolder)
 		{
 			GetCalendarFolderCache()[ResourceTextLookup.LookupString(-1681595351)] = folderId;
 		}
@@ -957,8 +957,8 @@ internal sealed class ExchangeFolderScanner
 	public FolderId GetContactsFolder(string v)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681595372), v);
-		string text = v.ToLower();
-		bool flag = false;
+		string cacheKey = v.ToLower();
+		bool isMainFolder = false;
 		if (v.Equals(ResourceTextLookup.LookupString(-1681625442)))
 		{
 			if (GetContactsFolderCache().ContainsKey(ResourceTextLookup.LookupString(-1681594944)))
@@ -966,20 +966,20 @@ internal sealed class ExchangeFolderScanner
 				return GetContactsFolderCache()[ResourceTextLookup.LookupString(-1681594944)];
 			}
 			v = GetContactsFolderName();
-			flag = true;
+			isMainFolder = true;
 		}
-		else if (GetContactsFolderCache().ContainsKey(text))
+		else if (GetContactsFolderCache().ContainsKey(cacheKey))
 		{
-			return GetContactsFolderCache()[text];
+			return GetContactsFolderCache()[cacheKey];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Contacts);
 		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetContactsFolder(ResourceTextLookup.LookupString(-1681625442)));
+			parent = (isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetContactsFolder(ResourceTextLookup.LookupString(-1681625442)));
 		}
 		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681649815), parent);
-		GetContactsFolderCache()[text] = folderId;
-		if (flag)
+		GetContactsFolderCache()[cacheKey] = folderId;
+		if (isMainFolder)
 		{
 			GetContactsFolderCache()[ResourceTextLookup.LookupString(-1681594944)] = folderId;
 		}
@@ -994,8 +994,8 @@ internal sealed class ExchangeFolderScanner
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681594965), v);
 		// ToLower runs before the empty check, so a null name throws here.
-		string text = v.ToLower();
-		bool flag = false;
+		string cacheKey = v.ToLower();
+		bool isMainFolder = false;
 		if (string.IsNullOrEmpty(v))
 		{
 			if (GetTasksFolderCache().ContainsKey(ResourceTextLookup.LookupString(-1681594988)))
@@ -1003,20 +1003,20 @@ internal sealed class ExchangeFolderScanner
 				return GetTasksFolderCache()[ResourceTextLookup.LookupString(-1681594988)];
 			}
 			v = GetTasksFolderName();
-			flag = true;
+			isMainFolder = true;
 		}
-		else if (GetTasksFolderCache().ContainsKey(text))
+		else if (GetTasksFolderCache().ContainsKey(cacheKey))
 		{
-			return GetTasksFolderCache()[text];
+			return GetTasksFolderCache()[cacheKey];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Tasks);
 		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetTasksFolder(string.Empty));
+			parent = (isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetTasksFolder(string.Empty));
 		}
 		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681649766), parent);
-		GetTasksFolderCache()[text] = folderId;
-		if (flag)
+		GetTasksFolderCache()[cacheKey] = folderId;
+		if (isMainFolder)
 		{
 			GetTasksFolderCache()[ResourceTextLookup.LookupString(-1681594988)] = folderId;
 		}
@@ -1029,8 +1029,8 @@ internal sealed class ExchangeFolderScanner
 	public FolderId GetNotesFolder(string v)
 	{
 		Log.Debug(ResourceTextLookup.LookupString(-1681595009), v);
-		string text = v.ToLower();
-		bool flag = false;
+		string cacheKey = v.ToLower();
+		bool isMainFolder = false;
 		if (string.IsNullOrEmpty(v))
 		{
 			if (GetNotesFolderCache().ContainsKey(ResourceTextLookup.LookupString(-1681595096)))
@@ -1038,20 +1038,20 @@ internal sealed class ExchangeFolderScanner
 				return GetNotesFolderCache()[ResourceTextLookup.LookupString(-1681595096)];
 			}
 			v = GetNotesFolderName() ?? ResourceTextLookup.LookupString(-1681597636);
-			flag = true;
+			isMainFolder = true;
 		}
-		else if (GetNotesFolderCache().ContainsKey(text))
+		else if (GetNotesFolderCache().ContainsKey(cacheKey))
 		{
-			return GetNotesFolderCache()[text];
+			return GetNotesFolderCache()[cacheKey];
 		}
 		FolderId parent = GetStandardFolderId(StandardFolder.Notes);
 		if (GetSourceStandardFolder() == StandardFolder.ArchiveMessageFolderRoot)
 		{
-			parent = (flag ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetNotesFolder(string.Empty));
+			parent = (isMainFolder ? GetStandardFolderId(StandardFolder.ArchiveMessageFolderRoot) : GetNotesFolder(string.Empty));
 		}
 		FolderId folderId = createFolder(v, ResourceTextLookup.LookupString(-1681649797), parent);
-		GetNotesFolderCache()[text] = folderId;
-		if (flag)
+		GetNotesFolderCache()[cacheKey] = folderId;
+		if (isMainFolder)
 		{
 			GetNotesFolderCache()[ResourceTextLookup.LookupString(-1681595096)] = folderId;
 		}
@@ -1076,9 +1076,9 @@ internal sealed class ExchangeFolderScanner
 		return new StandardFolderId(f, new Mailbox(userEmail));
 	}
 
-	private FolderId createFolder(string v, string classType, FolderId parent)
+	private FolderId createFolder(string folderName, string classType, FolderId parent)
 	{
-		return ews.CreateFolder(new Folder(v, classType), parent);
+		return ews.CreateFolder(new Folder(folderName, classType), parent);
 	}
 
 	private void GetKnownSourceFolders(bool isImport)
@@ -1395,15 +1395,15 @@ internal sealed class ExchangeFolderScanner
 		// On import, names are lowercased because every cache lookup uses lowercase keys. On
 		// export, the original case is kept for display and for matching in
 		// SelectFoldersByNameAndType.
-		string text = (import ? folder.DisplayName.ToLower() : folder.DisplayName);
+		string folderName = (import ? folder.DisplayName.ToLower() : folder.DisplayName);
 		bool useDisplayNameOnly = true;
-		string text2 = folder.FolderClass;
+		string folderClass = folder.FolderClass;
 		// A folder without a class is treated as a mail folder.
-		if (string.IsNullOrEmpty(text2))
+		if (string.IsNullOrEmpty(folderClass))
 		{
-			text2 = ResourceTextLookup.LookupString(-1681594089);
+			folderClass = ResourceTextLookup.LookupString(-1681594089);
 		}
-		if (text2 == ResourceTextLookup.LookupString(-1681593610) || text2 == ResourceTextLookup.LookupString(-1681594089) || text2 == ResourceTextLookup.LookupString(-1681593659) || text2 == ResourceTextLookup.LookupString(-1681593641) || text2 == ResourceTextLookup.LookupString(-1681649781) || text2 == ResourceTextLookup.LookupString(-1681593667) || text2 == ResourceTextLookup.LookupString(-1681593698) || text2 == ResourceTextLookup.LookupString(-1681593752) || text2 == ResourceTextLookup.LookupString(-1681593790))
+		if (folderClass == ResourceTextLookup.LookupString(-1681593610) || folderClass == ResourceTextLookup.LookupString(-1681594089) || folderClass == ResourceTextLookup.LookupString(-1681593659) || folderClass == ResourceTextLookup.LookupString(-1681593641) || folderClass == ResourceTextLookup.LookupString(-1681649781) || folderClass == ResourceTextLookup.LookupString(-1681593667) || folderClass == ResourceTextLookup.LookupString(-1681593698) || folderClass == ResourceTextLookup.LookupString(-1681593752) || folderClass == ResourceTextLookup.LookupString(-1681593790))
 		{
 			// Mail folders are also needed when channel messages are exported as posts, not only
 			// when mail is processed.
@@ -1422,7 +1422,7 @@ internal sealed class ExchangeFolderScanner
 					{
 						CacheImportFolder(ResourceTextLookup.LookupString(-1681595815), folder.FolderId, GetInboxFolderName());
 					}
-					text = ResourceTextLookup.LookupString(-1681595815);
+					folderName = ResourceTextLookup.LookupString(-1681595815);
 					basicFolderType = BasicFolderType.Inbox;
 					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
@@ -1433,7 +1433,7 @@ internal sealed class ExchangeFolderScanner
 					{
 						CacheImportFolder(ResourceTextLookup.LookupString(-1681595794), folder.FolderId, GetSentItemsFolderName());
 					}
-					text = ResourceTextLookup.LookupString(-1681595794);
+					folderName = ResourceTextLookup.LookupString(-1681595794);
 					basicFolderType = BasicFolderType.SentItems;
 					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
@@ -1444,7 +1444,7 @@ internal sealed class ExchangeFolderScanner
 					{
 						CacheImportFolder(ResourceTextLookup.LookupString(-1681595900), folder.FolderId, GetDraftsFolderName());
 					}
-					text = ResourceTextLookup.LookupString(-1681595900);
+					folderName = ResourceTextLookup.LookupString(-1681595900);
 					basicFolderType = BasicFolderType.Drafts;
 					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
@@ -1455,7 +1455,7 @@ internal sealed class ExchangeFolderScanner
 					{
 						CacheImportFolder(ResourceTextLookup.LookupString(-1681595409), folder.FolderId, GetDeletedItemsFolderName());
 					}
-					text = ResourceTextLookup.LookupString(-1681595409);
+					folderName = ResourceTextLookup.LookupString(-1681595409);
 					basicFolderType = BasicFolderType.DeletedItems;
 					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
@@ -1473,7 +1473,7 @@ internal sealed class ExchangeFolderScanner
 					{
 						useDisplayNameOnly = false;
 					}
-					text = ResourceTextLookup.LookupString(-1681595773);
+					folderName = ResourceTextLookup.LookupString(-1681595773);
 					basicFolderType = BasicFolderType.RecoverableItems;
 					AddToFoldersToMigrate(folder.FolderId, basicFolderType, string.Empty);
 				}
@@ -1503,10 +1503,10 @@ internal sealed class ExchangeFolderScanner
 						Log.Debug(ResourceTextLookup.LookupString(-1681593283));
 						return;
 					}
-					Log.Debug(ResourceTextLookup.LookupString(-1681592852), text, folder.FolderId.Id);
+					Log.Debug(ResourceTextLookup.LookupString(-1681592852), folderName, folder.FolderId.Id);
 					if (import)
 					{
-						string key = text.ToLowerInvariant();
+						string key = folderName.ToLowerInvariant();
 						if (!GetFolderCache().ContainsKey(key))
 						{
 							GetFolderCache().Add(key, folder.FolderId);
@@ -1520,7 +1520,7 @@ internal sealed class ExchangeFolderScanner
 					{
 						FolderId = folder.FolderId,
 						FolderType = basicFolderType,
-						Name = (isRecoverableRoot ? string.Empty : text)
+						Name = (isRecoverableRoot ? string.Empty : folderName)
 					});
 					// Children of custom top-level folders are named by full path so that two
 					// subfolders with the same name under different parents stay apart.
@@ -1529,7 +1529,7 @@ internal sealed class ExchangeFolderScanner
 			}
 			if (import)
 			{
-				IndexMailGlobally(folder, text);
+				IndexMailGlobally(folder, folderName);
 			}
 			// On export, only folders that received a type have their children walked. A folder
 			// still Unknown here is left out together with its subtree.
@@ -1537,10 +1537,10 @@ internal sealed class ExchangeFolderScanner
 			{
 				return;
 			}
-			Log.Debug(ResourceTextLookup.LookupString(-1681592906), text, folder.ChildFolderCount);
-			CacheChildFolders(folder.FolderId, text, basicFolderType, import, useDisplayNameOnly);
+			Log.Debug(ResourceTextLookup.LookupString(-1681592906), folderName, folder.ChildFolderCount);
+			CacheChildFolders(folder.FolderId, folderName, basicFolderType, import, useDisplayNameOnly);
 		}
-		else if (text2 == ResourceTextLookup.LookupString(-1681629214))
+		else if (folderClass == ResourceTextLookup.LookupString(-1681629214))
 		{
 			if (!runConfig.ProcessCalendar)
 			{
@@ -1556,7 +1556,7 @@ internal sealed class ExchangeFolderScanner
 					Log.Debug(ResourceTextLookup.LookupString(-1681593014), ResourceTextLookup.LookupString(-1681595351), folder.FolderId.Id);
 					GetCalendarFolderCache()[ResourceTextLookup.LookupString(-1681595351)] = folder.FolderId;
 					GetCalendarFolderCache()[GetCalendarFolderName().ToLowerInvariant()] = folder.FolderId;
-					text = ResourceTextLookup.LookupString(-1681595351);
+					folderName = ResourceTextLookup.LookupString(-1681595351);
 					basicFolderType = BasicFolderType.Calendar;
 					_wellKnownFolders.Add(new ExchangeFolder
 					{
@@ -1587,9 +1587,9 @@ internal sealed class ExchangeFolderScanner
 			{
 				return;
 			}
-			CacheChildFolders(folder.FolderId, text, basicFolderType, import, useDisplayNameOnly);
+			CacheChildFolders(folder.FolderId, folderName, basicFolderType, import, useDisplayNameOnly);
 		}
-		else if (text2 == ResourceTextLookup.LookupString(-1681649815))
+		else if (folderClass == ResourceTextLookup.LookupString(-1681649815))
 		{
 			// Contacts folders excluded for a Google import are dropped before anything is cached
 			// or indexed.
@@ -1605,7 +1605,7 @@ internal sealed class ExchangeFolderScanner
 					Log.Debug(ResourceTextLookup.LookupString(-1681592623), ResourceTextLookup.LookupString(-1681594944), folder.FolderId.Id);
 					GetContactsFolderCache()[ResourceTextLookup.LookupString(-1681594944)] = folder.FolderId;
 					GetContactsFolderCache()[GetContactsFolderName().ToLowerInvariant()] = folder.FolderId;
-					text = ResourceTextLookup.LookupString(-1681594944);
+					folderName = ResourceTextLookup.LookupString(-1681594944);
 					basicFolderType = BasicFolderType.Contacts;
 					_wellKnownFolders.Add(new ExchangeFolder
 					{
@@ -1636,9 +1636,9 @@ internal sealed class ExchangeFolderScanner
 			{
 				return;
 			}
-			CacheChildFolders(folder.FolderId, text, basicFolderType, import, useDisplayNameOnly);
+			CacheChildFolders(folder.FolderId, folderName, basicFolderType, import, useDisplayNameOnly);
 		}
-		else if (text2 == ResourceTextLookup.LookupString(-1681649766))
+		else if (folderClass == ResourceTextLookup.LookupString(-1681649766))
 		{
 			if (!runConfig.ProcessTasks)
 			{
@@ -1652,7 +1652,7 @@ internal sealed class ExchangeFolderScanner
 					Log.Debug(ResourceTextLookup.LookupString(-1681592745), ResourceTextLookup.LookupString(-1681594988), folder.FolderId.Id);
 					GetTasksFolderCache()[ResourceTextLookup.LookupString(-1681594988)] = folder.FolderId;
 					GetTasksFolderCache()[GetTasksFolderName().ToLowerInvariant()] = folder.FolderId;
-					text = ResourceTextLookup.LookupString(-1681594988);
+					folderName = ResourceTextLookup.LookupString(-1681594988);
 					basicFolderType = BasicFolderType.Tasks;
 					_wellKnownFolders.Add(new ExchangeFolder
 					{
@@ -1683,9 +1683,9 @@ internal sealed class ExchangeFolderScanner
 			{
 				return;
 			}
-			CacheChildFolders(folder.FolderId, text, basicFolderType, import, useDisplayNameOnly);
+			CacheChildFolders(folder.FolderId, folderName, basicFolderType, import, useDisplayNameOnly);
 		}
-		else if (text2 == ResourceTextLookup.LookupString(-1681649797))
+		else if (folderClass == ResourceTextLookup.LookupString(-1681649797))
 		{
 			if (!runConfig.ProcessNotes)
 			{
@@ -1699,7 +1699,7 @@ internal sealed class ExchangeFolderScanner
 					Log.Debug(ResourceTextLookup.LookupString(-1681592364), ResourceTextLookup.LookupString(-1681595096), folder.FolderId.Id);
 					GetNotesFolderCache()[ResourceTextLookup.LookupString(-1681595096)] = folder.FolderId;
 					GetNotesFolderCache()[GetNotesFolderName().ToLowerInvariant()] = folder.FolderId;
-					text = ResourceTextLookup.LookupString(-1681595096);
+					folderName = ResourceTextLookup.LookupString(-1681595096);
 					basicFolderType = BasicFolderType.Notes;
 					_wellKnownFolders.Add(new ExchangeFolder
 					{
@@ -1730,7 +1730,7 @@ internal sealed class ExchangeFolderScanner
 			{
 				return;
 			}
-			CacheChildFolders(folder.FolderId, text, basicFolderType, import, useDisplayNameOnly);
+			CacheChildFolders(folder.FolderId, folderName, basicFolderType, import, useDisplayNameOnly);
 		}
 		else
 		{
@@ -2021,8 +2021,8 @@ internal sealed class ExchangeFolderScanner
 		if (PlatformHelper.IsGoogleImport(config.MigrationPlatformImport))
 		{
 			string folderClass = folder.FolderClass;
-			string text = folder.DisplayName;
-			if (folderClass == ResourceTextLookup.LookupString(-1681591332) || folderClass == ResourceTextLookup.LookupString(-1681591678) || folderClass == ResourceTextLookup.LookupString(-1681591708) || folderClass == ResourceTextLookup.LookupString(-1681591804) || folderClass == ResourceTextLookup.LookupString(-1681591305) || folderClass == ResourceTextLookup.LookupString(-1681591558) || folderClass == ResourceTextLookup.LookupString(-1681591586) || text == ResourceTextLookup.LookupString(-1681591269) || text == ResourceTextLookup.LookupString(-1681590798))
+			string displayName = folder.DisplayName;
+			if (folderClass == ResourceTextLookup.LookupString(-1681591332) || folderClass == ResourceTextLookup.LookupString(-1681591678) || folderClass == ResourceTextLookup.LookupString(-1681591708) || folderClass == ResourceTextLookup.LookupString(-1681591804) || folderClass == ResourceTextLookup.LookupString(-1681591305) || folderClass == ResourceTextLookup.LookupString(-1681591558) || folderClass == ResourceTextLookup.LookupString(-1681591586) || displayName == ResourceTextLookup.LookupString(-1681591269) || displayName == ResourceTextLookup.LookupString(-1681590798))
 			{
 				return true;
 			}
@@ -2160,7 +2160,7 @@ internal sealed class ExchangeFolderScanner
 			Log.Debug(ResourceTextLookup.LookupString(-1681590091));
 			return;
 		}
-		ExtendedProperty obj = item.ExtendedProperties[ppm_class[0]];
+		ExtendedProperty messageClassProperty = item.ExtendedProperties[ppm_class[0]];
 		ExtendedProperty extendedProperty = item.ExtendedProperties[ppm_class[1]];
 		ExtendedProperty extendedProperty2 = null;
 		ExtendedProperty extendedProperty3 = null;
@@ -2172,7 +2172,7 @@ internal sealed class ExchangeFolderScanner
 		{
 			extendedProperty3 = item.ExtendedProperties[ppm_class[3]];
 		}
-		if (obj != null && obj.Value != null && (obj.Value.Equals(PR_MESSAGE_CLASS) || obj.Value.StartsWith(PR_MESSAGE_CLASS + ResourceTextLookup.LookupString(-1681636690))) && extendedProperty != null && extendedProperty.Value != null)
+		if (messageClassProperty != null && messageClassProperty.Value != null && (messageClassProperty.Value.Equals(PR_MESSAGE_CLASS) || messageClassProperty.Value.StartsWith(PR_MESSAGE_CLASS + ResourceTextLookup.LookupString(-1681636690))) && extendedProperty != null && extendedProperty.Value != null)
 		{
 			// Contacts and distribution lists store the whole fetched object, which costs one
 			// extra request per item.
@@ -2189,25 +2189,25 @@ internal sealed class ExchangeFolderScanner
 			}
 			else
 			{
-				string text = extendedProperty.Value;
+				string indexKey = extendedProperty.Value;
 				// The key is taken from the third property when it is present, otherwise from the
 				// fourth. Only when neither is present is the second property used.
 				if (extendedProperty2?.Value != null)
 				{
-					text = extendedProperty2.Value;
+					indexKey = extendedProperty2.Value;
 				}
 				else if (extendedProperty3?.Value != null)
 				{
-					text = extendedProperty3.Value;
+					indexKey = extendedProperty3.Value;
 				}
 				else if (GetSourceStandardFolder() == StandardFolder.PublicFoldersRoot)
 				{
 					// In public folders, the destination path is appended to the key, so the same
 					// id in two folders gives two separate entries.
-					text += destinationPath;
+					indexKey += destinationPath;
 				}
 				// A later item with the same key overwrites the earlier one.
-				index[text] = item.ItemId.Id;
+				index[indexKey] = item.ItemId.Id;
 			}
 		}
 		else

@@ -129,8 +129,6 @@ internal sealed class NoteItem : AttachmentImportMessage
 
 
 
-        var obj = new NoteItem(msg.Id, 0) {note = note};
-
-        return obj;
+        return new NoteItem(msg.Id, 0) {note = note};
     }
 }

@@ -141,16 +141,16 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                     catch (Exception ex) { 
                         // The inner message is appended so the recorded error also shows the
                         // wrapped cause.
-                        string text = ex.Message;
+                        string errorMessage = ex.Message;
                         if (ex.InnerException != null)
                         {
-                            text = text + ResourceTextLookup.LookupString(-1681641704) + ex.InnerException.Message;
+                            errorMessage = errorMessage + ResourceTextLookup.LookupString(-1681641704) + ex.InnerException.Message;
                         }
 
-                        logger.Warn(ex, ResourceTextLookup.LookupString(-1681613922), text);
+                        logger.Warn(ex, ResourceTextLookup.LookupString(-1681613922), errorMessage);
 
                         // A failed row is recorded as 500, and the loop moves on to the next row.
-                        ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), oofColumn, (internalOutOfOffice.InternalReplyLanguage?.Length > 64 ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalOutOfOffice.InternalReplyLanguage)), new ExchangeWSImporterException(text), 500);
+                        ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), oofColumn, (internalOutOfOffice.InternalReplyLanguage?.Length > 64 ? internalOutOfOffice.InternalReplyLanguage.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalOutOfOffice.InternalReplyLanguage)), new ExchangeWSImporterException(errorMessage), 500);
                     }
                 }
             }
@@ -187,14 +187,14 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                         logger.Debug(ResourceTextLookup.LookupString(-1681613628), tableEntry.Id);
                         try
                         {
-                            bool flag = false;
+                            bool isNew = false;
                             // If no configuration exists, a new one is built under the root
-                            // folder. flag decides between Create and Update below.
+                            // folder. isNew decides between Create and Update below.
                             UserConfiguration userConfiguration = exchangeService.GetUserConfiguration(0);
                             if (userConfiguration == null)
                             {
                                 userConfiguration = new UserConfiguration(new UserConfigurationName(ResourceTextLookup.LookupString(-1681643993), folderScanner.GetStandardFolderId(StandardFolder.Root)));
-                                flag = true;
+                                isNew = true;
                             }
                             else
                             {
@@ -222,7 +222,7 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                                 });
                             }
 
-                            if (flag)
+                            if (isNew)
                             {
                                 exchangeService.CreateUserConfiguration(userConfiguration, 0);
                             }
@@ -239,14 +239,14 @@ internal sealed class UserItemImporter : CategoryAssignerBase
                         }
                         catch (Exception ex)
                         {
-                            string text = ex.Message;
+                            string errorMessage = ex.Message;
                             if (ex.InnerException != null)
                             {
-                                text = text + ResourceTextLookup.LookupString(-1681641704) + ex.InnerException.Message;
+                                errorMessage = errorMessage + ResourceTextLookup.LookupString(-1681641704) + ex.InnerException.Message;
                             }
 
-                            logger.Warn(ex, ResourceTextLookup.LookupString(-1681613922), text);
-                            ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), itemName, (internalSignature.Value.Length > 64 ? internalSignature.Value.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalSignature.Value)), new ExchangeWSImporterException(text), 500);
+                            logger.Warn(ex, ResourceTextLookup.LookupString(-1681613922), errorMessage);
+                            ItemResult.SaveOtherImportResult(configuration, report, tableEntry.Id, userEmail, string.Format(ResourceTextLookup.LookupString(-1681613947), itemName, (internalSignature.Value.Length > 64 ? internalSignature.Value.Substring(0, 64) + ResourceTextLookup.LookupString(-1681613932) : internalSignature.Value)), new ExchangeWSImporterException(errorMessage), 500);
                         }
                     }
                 }

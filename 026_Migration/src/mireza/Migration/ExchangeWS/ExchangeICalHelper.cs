@@ -722,12 +722,11 @@ namespace mireza.Migration.ExchangeWS
         /// else to the day. For example, "-1SU" gives index "-1" and day "SU", and "+2TU" gives
         /// index "2" and day "+TU".
         /// </summary>
-        private static void StringSplitter(string str, out StringBuilder index, out StringBuilder day)
+        private static void StringSplitter(string input, out StringBuilder index, out StringBuilder day)
         {
             index = new StringBuilder();
             day = new StringBuilder();
 
-            string input = str;
             for (int i = 0; i < input.Length; i++)
             {
                 char c = input[i];

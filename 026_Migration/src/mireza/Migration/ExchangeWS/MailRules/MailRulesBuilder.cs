@@ -285,50 +285,50 @@ namespace mireza.Migration.ExchangeWS.MailRules
                 conditions.Categories.Add(category);
             }
 
-            foreach (string str in internalConditions.ContainsBodyStrings)
+            foreach (string bodyString in internalConditions.ContainsBodyStrings)
             {
-                conditions.ContainsBodyStrings.Add(str);
+                conditions.ContainsBodyStrings.Add(bodyString);
             }
 
-            foreach (string str2 in internalConditions.ContainsHeaderStrings)
+            foreach (string headerString in internalConditions.ContainsHeaderStrings)
             {
-                conditions.ContainsHeaderStrings.Add(str2);
+                conditions.ContainsHeaderStrings.Add(headerString);
             }
 
-            foreach (string str3 in internalConditions.ContainsRecipientStrings)
+            foreach (string recipientString in internalConditions.ContainsRecipientStrings)
             {
-                conditions.ContainsRecipientStrings.Add(str3);
+                conditions.ContainsRecipientStrings.Add(recipientString);
             }
 
-            foreach (string str4 in internalConditions.ContainsSenderStrings)
+            foreach (string senderString in internalConditions.ContainsSenderStrings)
             {
-                conditions.ContainsSenderStrings.Add(str4);
+                conditions.ContainsSenderStrings.Add(senderString);
             }
 
-            foreach (string str5 in internalConditions.ContainsSubjectOrBodyStrings)
+            foreach (string subjectOrBodyString in internalConditions.ContainsSubjectOrBodyStrings)
             {
-                conditions.ContainsSubjectOrBodyStrings.Add(str5);
+                conditions.ContainsSubjectOrBodyStrings.Add(subjectOrBodyString);
             }
 
-            foreach (string str6 in internalConditions.ContainsSubjectStrings)
+            foreach (string subjectString in internalConditions.ContainsSubjectStrings)
             {
-                conditions.ContainsSubjectStrings.Add(str6);
+                conditions.ContainsSubjectStrings.Add(subjectString);
             }
 
             conditions.FlaggedForAction = (global::Independentsoft.Exchange.FlaggedForAction)internalConditions.FlaggedForAction;
 
-            foreach (string str7 in internalConditions.FromAddresses)
+            foreach (string fromAddress in internalConditions.FromAddresses)
             {
                 var mailbox = new Mailbox
                 {
-                    EmailAddress = str7
+                    EmailAddress = fromAddress
                 };
                 conditions.FromAddresses.Add(mailbox);
             }
 
-            foreach (string str8 in internalConditions.FromConnectedAccounts ?? new List<string>())
+            foreach (string connectedAccount in internalConditions.FromConnectedAccounts ?? new List<string>())
             {
-                conditions.FromConnectedAccounts.Add(str8);
+                conditions.FromConnectedAccounts.Add(connectedAccount);
             }
 
             conditions.HasAttachments = internalConditions.HasAttachments;
@@ -345,27 +345,27 @@ namespace mireza.Migration.ExchangeWS.MailRules
             conditions.IsSigned = internalConditions.IsSigned;
             conditions.IsVoiceMail = internalConditions.IsVoiceMail;
 
-            foreach (string str9 in internalConditions.ItemClasses)
+            foreach (string itemClass in internalConditions.ItemClasses)
             {
-                conditions.ItemClasses.Add(str9);
+                conditions.ItemClasses.Add(itemClass);
             }
 
-            foreach (string str10 in internalConditions.MessageClassifications)
+            foreach (string classification in internalConditions.MessageClassifications)
             {
-                conditions.MessageClassifications.Add(str10);
+                conditions.MessageClassifications.Add(classification);
             }
 
             conditions.NotSentToMe = internalConditions.NotSentToMe;
             conditions.SentCcMe = internalConditions.SentCcMe;
             conditions.SentOnlyToMe = internalConditions.SentOnlyToMe;
 
-            foreach (string str11 in internalConditions.SentToAddresses)
+            foreach (string sentToAddress in internalConditions.SentToAddresses)
             {
-                var item = new Mailbox
+                var mailbox = new Mailbox
                 {
-                    EmailAddress = str11
+                    EmailAddress = sentToAddress
                 };
-                conditions.SentToAddresses.Add(item);
+                conditions.SentToAddresses.Add(mailbox);
             }
 
             conditions.SentToMe = internalConditions.SentToMe;
@@ -412,50 +412,50 @@ namespace mireza.Migration.ExchangeWS.MailRules
                 exceptions.Categories.Add(category);
             }
 
-            foreach (string str in internalExceptions.ContainsBodyStrings)
+            foreach (string bodyString in internalExceptions.ContainsBodyStrings)
             {
-                exceptions.ContainsBodyStrings.Add(str);
+                exceptions.ContainsBodyStrings.Add(bodyString);
             }
 
-            foreach (string str2 in internalExceptions.ContainsHeaderStrings)
+            foreach (string headerString in internalExceptions.ContainsHeaderStrings)
             {
-                exceptions.ContainsHeaderStrings.Add(str2);
+                exceptions.ContainsHeaderStrings.Add(headerString);
             }
 
-            foreach (string str3 in internalExceptions.ContainsRecipientStrings)
+            foreach (string recipientString in internalExceptions.ContainsRecipientStrings)
             {
-                exceptions.ContainsRecipientStrings.Add(str3);
+                exceptions.ContainsRecipientStrings.Add(recipientString);
             }
 
-            foreach (string str4 in internalExceptions.ContainsSenderStrings)
+            foreach (string senderString in internalExceptions.ContainsSenderStrings)
             {
-                exceptions.ContainsSenderStrings.Add(str4);
+                exceptions.ContainsSenderStrings.Add(senderString);
             }
 
-            foreach (string str5 in internalExceptions.ContainsSubjectOrBodyStrings)
+            foreach (string subjectOrBodyString in internalExceptions.ContainsSubjectOrBodyStrings)
             {
-                exceptions.ContainsSubjectOrBodyStrings.Add(str5);
+                exceptions.ContainsSubjectOrBodyStrings.Add(subjectOrBodyString);
             }
 
-            foreach (string str6 in internalExceptions.ContainsSubjectStrings)
+            foreach (string subjectString in internalExceptions.ContainsSubjectStrings)
             {
-                exceptions.ContainsSubjectStrings.Add(str6);
+                exceptions.ContainsSubjectStrings.Add(subjectString);
             }
 
             exceptions.FlaggedForAction = (global::Independentsoft.Exchange.FlaggedForAction)internalExceptions.FlaggedForAction;
 
-            foreach (string str7 in internalExceptions.FromAddresses)
+            foreach (string fromAddress in internalExceptions.FromAddresses)
             {
                 var mailbox = new Mailbox
                 {
-                    EmailAddress = str7
+                    EmailAddress = fromAddress
                 };
                 exceptions.FromAddresses.Add(mailbox);
             }
 
-            foreach (string str8 in internalExceptions.FromConnectedAccounts ?? new List<string>())
+            foreach (string connectedAccount in internalExceptions.FromConnectedAccounts ?? new List<string>())
             {
-                exceptions.FromConnectedAccounts.Add(str8);
+                exceptions.FromConnectedAccounts.Add(connectedAccount);
             }
 
             exceptions.HasAttachments = internalExceptions.HasAttachments;
@@ -472,27 +472,27 @@ namespace mireza.Migration.ExchangeWS.MailRules
             exceptions.IsSigned = internalExceptions.IsSigned;
             exceptions.IsVoiceMail = internalExceptions.IsVoiceMail;
 
-            foreach (string str9 in internalExceptions.ItemClasses)
+            foreach (string itemClass in internalExceptions.ItemClasses)
             {
-                exceptions.ItemClasses.Add(str9);
+                exceptions.ItemClasses.Add(itemClass);
             }
 
-            foreach (string str10 in internalExceptions.MessageClassifications)
+            foreach (string classification in internalExceptions.MessageClassifications)
             {
-                exceptions.MessageClassifications.Add(str10);
+                exceptions.MessageClassifications.Add(classification);
             }
 
             exceptions.NotSentToMe = internalExceptions.NotSentToMe;
             exceptions.SentCcMe = internalExceptions.SentCcMe;
             exceptions.SentOnlyToMe = internalExceptions.SentOnlyToMe;
 
-            foreach (string str11 in internalExceptions.SentToAddresses)
+            foreach (string sentToAddress in internalExceptions.SentToAddresses)
             {
-                var item = new Mailbox
+                var mailbox = new Mailbox
                 {
-                    EmailAddress = str11
+                    EmailAddress = sentToAddress
                 };
-                exceptions.SentToAddresses.Add(item);
+                exceptions.SentToAddresses.Add(mailbox);
             }
 
             exceptions.SentToMe = internalExceptions.SentToMe;
@@ -540,60 +540,60 @@ namespace mireza.Migration.ExchangeWS.MailRules
 
             if (!string.IsNullOrEmpty(internalActions.CopyToFolder))
             {
-                string str = ConvertRuleFolderId(internalActions.CopyToFolder, false);
-                if (!string.IsNullOrEmpty(str))
+                string copyToFolderId = ConvertRuleFolderId(internalActions.CopyToFolder, false);
+                if (!string.IsNullOrEmpty(copyToFolderId))
                 {
-                    actions.CopyToFolder = new FolderId(str);
+                    actions.CopyToFolder = new FolderId(copyToFolderId);
                 }
             }
 
             actions.Delete = internalActions.Delete;
-            foreach (string str2 in internalActions.ForwardAsAttachmentToRecipients)
+            foreach (string recipient in internalActions.ForwardAsAttachmentToRecipients)
             {
                 var mailbox = new Mailbox
                 {
-                    EmailAddress = str2
+                    EmailAddress = recipient
                 };
                 actions.ForwardAsAttachmentToRecipients.Add(mailbox);
             }
 
-            foreach (string str3 in internalActions.ForwardToRecipients)
+            foreach (string recipient in internalActions.ForwardToRecipients)
             {
-                var item = new Mailbox
+                var mailbox = new Mailbox
                 {
-                    EmailAddress = str3
+                    EmailAddress = recipient
                 };
-                actions.ForwardToRecipients.Add(item);
+                actions.ForwardToRecipients.Add(mailbox);
             }
 
             actions.MarkImportance = (global::Independentsoft.Exchange.Importance)internalActions.MarkImportance;
             actions.MarkAsRead = internalActions.MarkAsRead;
             if (!string.IsNullOrEmpty(internalActions.MoveToFolder))
             {
-                string str4 = ConvertRuleFolderId(internalActions.MoveToFolder, false);
-                if (!string.IsNullOrEmpty(str4))
+                string moveToFolderId = ConvertRuleFolderId(internalActions.MoveToFolder, false);
+                if (!string.IsNullOrEmpty(moveToFolderId))
                 {
-                    actions.MoveToFolder = new FolderId(str4);
+                    actions.MoveToFolder = new FolderId(moveToFolderId);
                 }
             }
 
             actions.PermanentDelete = internalActions.PermanentDelete;
-            foreach (string str5 in internalActions.RedirectToRecipients)
+            foreach (string recipient in internalActions.RedirectToRecipients)
             {
-                var mailbox2 = new Mailbox
+                var mailbox = new Mailbox
                 {
-                    EmailAddress = str5
+                    EmailAddress = recipient
                 };
-                actions.RedirectToRecipients.Add(mailbox2);
+                actions.RedirectToRecipients.Add(mailbox);
             }
 
-            foreach (string str6 in internalActions.SendSMSAlertToRecipients)
+            foreach (string recipient in internalActions.SendSMSAlertToRecipients)
             {
-                var mailbox3 = new Mailbox
+                var mailbox = new Mailbox
                 {
-                    EmailAddress = str6
+                    EmailAddress = recipient
                 };
-                actions.SendSMSAlertToRecipients.Add(mailbox3);
+                actions.SendSMSAlertToRecipients.Add(mailbox);
             }
 
             if (!string.IsNullOrEmpty(internalActions.ServerReplyWithMessage))
