@@ -95,18 +95,18 @@ namespace mireza.Migration.Pst
 				{ pstReader.MailboxRoot.Id, folderInfo }
 			};
 			ProcessChildFolders(pstReader.MailboxRoot, folderInfo, rootFolderId);
-			foreach (Folder item2 in pstReader.Root.GetFolders(false))
+			foreach (Folder folder in pstReader.Root.GetFolders(false))
 			{
-				if (item2.Id != rootFolderId)
+				if (folder.Id != rootFolderId)
 				{
-					FolderInfo item = new FolderInfo()
+					FolderInfo info = new FolderInfo()
 					{
-						Name = item2.DisplayName,
-						SourceName = item2.DisplayName,
+						Name = folder.DisplayName,
+						SourceName = folder.DisplayName,
 						Type = PstFolderType.PersonalMail
 					};
-					this.folderInfo.Add(item2.Id, item);
-					ProcessChildFolders(item2, item, rootFolderId);
+					this.folderInfo.Add(folder.Id, info);
+					ProcessChildFolders(folder, info, rootFolderId);
 					continue;
 				}
 			}
