@@ -137,16 +137,16 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
                     // Every node returned by the query is expected to carry this attribute; if it
                     // is absent the indexer throws, and the catch below replaces the node with the
                     // fallback markup.
-                    string str = node.Attributes[StringTable.GetString(-1728281822)].Value;
+                    string source = node.Attributes[StringTable.GetString(-1728281822)].Value;
                     // Only sources with the expected prefix are fetched; any other source is left
                     // untouched and no hosted content is recorded for it.
-                    if (!str.StartsWith(StringTable.GetString(-1728282404)))
+                    if (!source.StartsWith(StringTable.GetString(-1728282404)))
                         continue;
 
                     // The native response handler captures the raw HttpResponseMessage, so the
                     // status and headers can be read instead of only a deserialized body.
                     NativeResponseHandler nativeResponseHandler = new NativeResponseHandler();
-                    var requestInformation = new RequestInformation { URI = new Uri(str) };
+                    var requestInformation = new RequestInformation { URI = new Uri(source) };
                     requestInformation.SetResponseHandler(nativeResponseHandler);
 
                     // Sends the request through the application client's adapter, so the image
@@ -291,15 +291,15 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
     private IDictionary<string, UserGroupDetailed> LoadGroupCache(Action<int, bool> update)
     {
 
-        IDictionary<string, UserGroupDetailed> dictionary = null;
+        IDictionary<string, UserGroupDetailed> userGroups = null;
         // Building the group map runs under a named mutex keyed by the domain, so group building
         // for the same domain is never run concurrently through this lock. The -1 argument is
         // passed as the timeout.
         MutexLocker.LockAndExecute(() =>
         {
-            dictionary = this.BuildUserGroups(update);
+            userGroups = this.BuildUserGroups(update);
         }, StringTable.GetString(-1728271139) + this.configurationResolver.Domain, Timeout.InfiniteTimeSpan);
-        return dictionary;
+        return userGroups;
 
     }
 

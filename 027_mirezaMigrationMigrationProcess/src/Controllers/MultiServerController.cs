@@ -493,11 +493,11 @@ namespace mireza.Migration.MigrationProcess.Controllers
                 List<UserConfiguration> configurations = _configuration.ResolveUserConfigurations(_configuration.UserConfigurations, true);
 
                 // Copies into an array so the caller gets its own snapshot of the resolved list.
-                UserConfiguration[] array = new UserConfiguration[configurations.Count];
+                UserConfiguration[] snapshot = new UserConfiguration[configurations.Count];
 
-                configurations.CopyTo(array);
+                configurations.CopyTo(snapshot);
 
-                items = array;
+                items = snapshot;
             }
 
             return items;

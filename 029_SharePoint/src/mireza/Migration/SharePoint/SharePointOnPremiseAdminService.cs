@@ -179,11 +179,11 @@ namespace mireza.Migration.SharePoint
 
 
             var userConfigurations = new List<UserConfiguration>();
-            var ex = string.Empty;
-            XmlTextExtractor.ExtractText(xmlResponse, ref ex);
-            if (!string.IsNullOrEmpty(ex))
+            var errorText = string.Empty;
+            XmlTextExtractor.ExtractText(xmlResponse, ref errorText);
+            if (!string.IsNullOrEmpty(errorText))
             {
-                throw new Exception(ex);
+                throw new Exception(errorText);
             }
 
             if (!string.IsNullOrEmpty(xmlResponse))
@@ -391,7 +391,7 @@ namespace mireza.Migration.SharePoint
                                     {
                                         if (mySubsite.Value.ServerRelativeUrl.StartsWith(serverRelativeUrlOne))
                                         {
-                                            var num = mySubsite.Value.ServerRelativeUrl.IndexOf(serverRelativeUrlOne, 0,
+                                            var matchIndex = mySubsite.Value.ServerRelativeUrl.IndexOf(serverRelativeUrlOne, 0,
                                                 StringComparison.Ordinal);
 
                                             Logger.Debug("Evaluating {0} with {1}",
@@ -411,7 +411,7 @@ namespace mireza.Migration.SharePoint
                                             // IndexOf is ordinal while StartsWith above is
                                             // culture-sensitive. The leading segment is dropped
                                             // only when the ordinal search also finds the prefix.
-                                            if (num != -1)
+                                            if (matchIndex != -1)
                                             {
                                                 mySubsite.Value.ServerRelativeUrl = string.Join("/",
                                                     mySubsite.Value.ServerRelativeUrl.Split('/')
@@ -609,10 +609,10 @@ namespace mireza.Migration.SharePoint
                                     {
                                         if (teamsite.Value.ServerRelativeUrl.StartsWith(serverRelativeUrlOne))
                                         {
-                                            var num = teamsite.Value.ServerRelativeUrl.IndexOf(serverRelativeUrlOne,
+                                            var matchIndex = teamsite.Value.ServerRelativeUrl.IndexOf(serverRelativeUrlOne,
                                                 0, StringComparison.Ordinal);
                                             var ending = teamsite.Value.ServerRelativeUrl.Split(new[] { '/' }).Last();
-                                            if (num != -1)
+                                            if (matchIndex != -1)
                                             {
                                                 Logger.Debug(StringTable.GetString(-1728199261),
                                                     teamsite.Value.ServerRelativeUrl, serverRelativeUrlOne);
@@ -728,7 +728,7 @@ namespace mireza.Migration.SharePoint
                         {
                             var htmlNodeCollection2 = htmlNodeCollection[i].SelectNodes("td");
                             var id = htmlNodeCollection[i].Attributes["id"].Value;
-                            var text = htmlNodeCollection[i].Attributes["class"].Value;
+                            var rowClass = htmlNodeCollection[i].Attributes["class"].Value;
                             var whoUrl = cleanWebUrl(htmlNodeCollection2[1].InnerText).TrimEnd(new[]
                             {
                                 '/'
@@ -736,8 +736,8 @@ namespace mireza.Migration.SharePoint
                             // Rows with no URL, no class, or the "dbdisabled" class are ignored.
                             // Only enabled databases are recorded and get their member list
                             // loaded.
-                            if (!string.IsNullOrEmpty(whoUrl) && !string.IsNullOrEmpty(text) &&
-                                !"dbdisabled".Equals(text, StringComparison.OrdinalIgnoreCase))
+                            if (!string.IsNullOrEmpty(whoUrl) && !string.IsNullOrEmpty(rowClass) &&
+                                !"dbdisabled".Equals(rowClass, StringComparison.OrdinalIgnoreCase))
                             {
                                 Logger.Debug("Added Guid {0}, Url {1}", id, whoUrl);
                                 // The key is the row's id attribute, and Add throws if an id
@@ -782,7 +782,7 @@ namespace mireza.Migration.SharePoint
         private Dictionary<string, string> GetDatabaseManagePath(Dictionary<string, string> webApplicationUrlList)
         {
             var webRequestHelper = new WebRequestHelper(_configuration);
-            var dictionary = new Dictionary<string, string>();
+            var databaseIdsByUrl = new Dictionary<string, string>();
             // This removes the MySite web application from the caller's dictionary itself, not
             // from a copy. After this call, the content-database map no longer holds the MySite
             // entry, so its sites are never listed as web-application sites here.
@@ -795,10 +795,10 @@ namespace mireza.Migration.SharePoint
             foreach (var webApplicationUrlOne in webApplicationUrlList)
             {
                 Logger.Debug("About to get Url to Site www.{0}", webApplicationUrlOne.Value);
-                var ex = webApplicationUrlOne.Key;
+                var databaseId = webApplicationUrlOne.Key;
                 var contentDatabase = webRequestHelper.MakeGetRequest(
                     _configuration.SharePointOnPremiseCentralAdministrationUrlExport + "/_admin/sitemanager.aspx?WebAppId=" +
-                    ex + "&Scope=&apos;Webs&apos;", "_admin/sitemanager.aspx",
+                    databaseId + "&Scope=&apos;Webs&apos;", "_admin/sitemanager.aspx",
                     _sharePointOnPremiseAdminNameExport, _sharePointOnPremiseAdminPasswordExport, false, 0,
                     _sharePointOnPremiseDomainNameExport);
                 // The list is parsed only when this marker is in the page. Other responses add
@@ -816,13 +816,13 @@ namespace mireza.Migration.SharePoint
                         var htmlNodeCollection3 = htmlNodeCollection2[i].SelectNodes("td");
                         // The key is the web application URL plus the cleaned managed path from
                         // the first cell, and the value is the content-database id.
-                        var text = webApplicationUrlOne.Value + cleanWebUrl(htmlNodeCollection3[0].InnerText);
-                        Logger.Debug("Adding Farm with {0}, with farmID: {1}.", text, ex);
+                        var siteUrl = webApplicationUrlOne.Value + cleanWebUrl(htmlNodeCollection3[0].InnerText);
+                        Logger.Debug("Adding Farm with {0}, with farmID: {1}.", siteUrl, databaseId);
                         try
                         {
                             // A duplicate URL makes Add throw. It is logged and skipped, so the
                             // first mapping wins.
-                            dictionary.Add(text, ex);
+                            databaseIdsByUrl.Add(siteUrl, databaseId);
                         }
                         catch (Exception exception)
                         {
@@ -836,7 +836,7 @@ namespace mireza.Migration.SharePoint
                 }
             }
 
-            return dictionary;
+            return databaseIdsByUrl;
         }
 
         /// <summary>
@@ -910,10 +910,10 @@ namespace mireza.Migration.SharePoint
 
             // Only the part after the first backslash is kept, then lowercased. Example:
             // "CONTOSO\\JDoe" becomes "jdoe". Empty input returns the fixed marker.
-            int num = userEmail.IndexOf('\\');
-            if (num != -1)
+            int backslashIndex = userEmail.IndexOf('\\');
+            if (backslashIndex != -1)
             {
-                userEmail = userEmail.Substring(num + 1);
+                userEmail = userEmail.Substring(backslashIndex + 1);
             }
 
             return userEmail.ToLowerInvariant();
@@ -937,9 +937,9 @@ namespace mireza.Migration.SharePoint
                 // The first word is the given name and the rest is the surname. Example: "Ana
                 // Maria Lopez" gives "Ana" and "Maria Lopez". A one-word name gets the marker as
                 // surname.
-                var array = displayName.Split(' ');
-                givenName = array[0];
-                surname = string.Join(" ", array.Where((_, i) => i >= 1)).Trim();
+                var words = displayName.Split(' ');
+                givenName = words[0];
+                surname = string.Join(" ", words.Where((_, i) => i >= 1)).Trim();
                 surname = string.IsNullOrEmpty(surname) ? "i:0#.w|" : surname;
             }
         }
@@ -964,24 +964,24 @@ namespace mireza.Migration.SharePoint
                 htmlDocument.LoadHtml(contentDatabase);
                 // The header row of the second table is skipped, and each remaining row becomes a
                 // list of trimmed cell texts.
-                var list = (from n in htmlDocument.DocumentNode.SelectSingleNode("//table[2]").Descendants("tr").Skip(1)
+                var rows = (from n in htmlDocument.DocumentNode.SelectSingleNode("//table[2]").Descendants("tr").Skip(1)
                             select n.Elements("td").Select(p => p.InnerText.Trim()).ToList()).ToList();
-                var list2 = new List<string>();
-                foreach (var item in list)
+                var memberUrls = new List<string>();
+                foreach (var cells in rows)
                 {
                     // Only rows with exactly three cells are used. The second cell holds the
                     // server-relative URL that is added as a member path.
-                    if (item.Count == 3)
+                    if (cells.Count == 3)
                     {
-                        var text = item.Skip(1).ToArray()[0];
-                        Logger.Debug("Adding team user to farmId: {0} with member {1}", farmId, text);
-                        list2.Add(text);
+                        var memberUrl = cells.Skip(1).ToArray()[0];
+                        Logger.Debug("Adding team user to farmId: {0} with member {1}", farmId, memberUrl);
+                        memberUrls.Add(memberUrl);
                     }
                 }
 
                 // Add throws if this id already has an entry. Each database id must be processed
                 // once.
-                _dictionaryGroupMembers.Add(farmId, list2);
+                _dictionaryGroupMembers.Add(farmId, memberUrls);
             }
             else
             {

@@ -34,14 +34,14 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
             // Entries still marked not complete are loaded only to find a document whose parent
             // list holds "/", which is treated as the existing site root folder.
             Dictionary<string, InternalDocument> docs = new Dictionary<string, InternalDocument>();
-            foreach (string str in (from o in dbAccess.GetEntries(new Dictionary<string, object>
+            foreach (string entryId in (from o in dbAccess.GetEntries(new Dictionary<string, object>
             {
                 ["importName"] = importName,
                 ["notComplete"] = true
             }) select o.Id).ToList())
             {
                 InternalDocument dItem = new InternalDocument(configuration, importName, dbAccess);
-                if (dItem.Load(str))
+                if (dItem.Load(entryId))
                 {
                     docs[dItem.Id] = dItem;
                 }
@@ -57,18 +57,18 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
             }
             // The complete entries are the stored files; their ids are read once and used in both
             // the folder-building pass and the final linking pass.
-            List<string> list = (from o in dbAccess.GetEntries(new Dictionary<string, object>()
+            List<string> fileIds = (from o in dbAccess.GetEntries(new Dictionary<string, object>()
             {
                 ["importName"] = importName,
                 ["notComplete"] = false
             }) select o.Id).ToList();
             Dictionary<string, InternalDocument> fList = new Dictionary<string, InternalDocument>();
-            foreach (string str2 in list)
+            foreach (string fileId in fileIds)
             {
                 InternalDocument item = new InternalDocument(configuration, importName, dbAccess);
-                if (!item.Load(str2))
+                if (!item.Load(fileId))
                 {
-                    _logger.Warn("Item not located {id}", str2);
+                    _logger.Warn("Item not located {id}", fileId);
                     continue;
                 }
                 string folderName;
@@ -87,54 +87,54 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
                 {
                     continue;
                 }
-                foreach (ValueTuple<string, string> item2 in paths)
+                foreach (ValueTuple<string, string> level in paths)
                 {
-                    string str;
+                    string fullPath;
                     // Each folder is created with an empty byte array and a new id, and is kept
                     // only if its full path has not been seen before.
                     InternalDocument documentItem = new InternalDocument(configuration, importName, dbAccess)
                     {
                         FileBytes = new byte[0]
                     };
-                    string path = item2.Item2;
-                    str = string.Empty;
+                    string path = level.Item2;
+                    fullPath = string.Empty;
                     documentItem.Id = Guid.NewGuid().ToString();
                     documentItem.IsFolder = true;
                     // A top-level folder has an empty parent path, so its key is just its own name
                     // and it gets no FolderNames.
                     if (string.IsNullOrEmpty(path))
                     {
-                        str = item2.Item1 ?? string.Empty;
+                        fullPath = level.Item1 ?? string.Empty;
                     }
                     else
                     {
                         // The key is the full path, for example "a/b" plus "c" gives "a/b/c", and
                         // FolderNames holds the parent path "a/b", which is itself a key in fList.
-                        str = path + "/" + item2.Item1;
+                        fullPath = path + "/" + level.Item1;
                         documentItem.FolderNames = new List<string>
                         {
-                            item2.Item2
+                            level.Item2
                         };
                     }
-                    if (!fList.ContainsKey(str))
+                    if (!fList.ContainsKey(fullPath))
                     {
-                        documentItem.FileName = item2.Item1;
-                        documentItem.OriginalLocation = str;
+                        documentItem.FileName = level.Item1;
+                        documentItem.OriginalLocation = fullPath;
                         // A folder whose path matches the site root document's file name, ignoring
                         // case, reuses that existing document instead of the new folder record.
                         if ((kv.Value != null) && IsSameLocation(documentItem.OriginalLocation, kv.Value.FileName))
                         {
-                            fList[str] = kv.Value;
+                            fList[fullPath] = kv.Value;
                         }
                         else
                         {
-                            fList[str] = documentItem;
-                            _logger.Trace("Found [{doc}], original location [{path}]", documentItem.FileName, str);
+                            fList[fullPath] = documentItem;
+                            _logger.Trace("Found [{doc}], original location [{path}]", documentItem.FileName, fullPath);
                         }
                     }
                     else
                     {
-                        _logger.Trace("Path [{path}] already processed.", str);
+                        _logger.Trace("Path [{path}] already processed.", fullPath);
                     }
                 }
             }
@@ -170,23 +170,23 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
             }
             // Third pass: files are reloaded from storage and linked by the folder record's Id,
             // while folders store the parent's path.
-            foreach (string str4 in list)
+            foreach (string fileId in fileIds)
             {
                 InternalDocument item = new InternalDocument(configuration, importName, dbAccess);
-                if (!item.Load(str4))
+                if (!item.Load(fileId))
                 {
-                    _logger.Warn("Item not located {id}", str4);
+                    _logger.Warn("Item not located {id}", fileId);
                     continue;
                 }
-                if (((item.FolderNames != null) && item.FolderNames.Any<string>()) && fList.TryGetValue(GetFolderKey(item.FolderNames.First<string>()), out InternalDocument document3))
+                if (((item.FolderNames != null) && item.FolderNames.Any<string>()) && fList.TryGetValue(GetFolderKey(item.FolderNames.First<string>()), out InternalDocument folderDocument))
                 {
                     item.ParentFolders = new List<string>
                     {
-                        document3.Id
+                        folderDocument.Id
                     };
                     if (item.Save(true))
                     {
-                        _logger.Trace("File [{doc}] updated with parent folder id [{id}], path [{path}].", item.FileName, document3.Id, document3.OriginalLocation);
+                        _logger.Trace("File [{doc}] updated with parent folder id [{id}], path [{path}].", item.FileName, folderDocument.Id, folderDocument.OriginalLocation);
                     }
                 }
             }
@@ -199,21 +199,21 @@ namespace mireza.Migration.SharePoint.OneDriveOnline
         /// </summary>
         internal static List<(string, string)> SplitPathIntoFolders(string folderName)
         {
-            List<ValueTuple<string, string>> list = new List<ValueTuple<string, string>>();
+            List<ValueTuple<string, string>> pairs = new List<ValueTuple<string, string>>();
             if (!string.IsNullOrEmpty(folderName))
             {
-                List<string> list2 = (from o in folderName.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
+                List<string> segments = (from o in folderName.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                                       select o).ToList<string>();
-                // A non-empty string made only of slashes leaves list2 empty and yields no pairs.
-                while (list2.Count > 0)
+                // A non-empty string made only of slashes leaves segments empty and yields no pairs.
+                while (segments.Count > 0)
                 {
-                    string folder = list2.Last<string>()?.Trim();
-                    list2.RemoveAt(list2.Count - 1);
-                    string path = string.Join("/", list2);
-                    list.Add(new ValueTuple<string, string>(folder, path));
+                    string folder = segments.Last<string>()?.Trim();
+                    segments.RemoveAt(segments.Count - 1);
+                    string path = string.Join("/", segments);
+                    pairs.Add(new ValueTuple<string, string>(folder, path));
                 }
             }
-            return list;
+            return pairs;
         }
 
         /// <summary>

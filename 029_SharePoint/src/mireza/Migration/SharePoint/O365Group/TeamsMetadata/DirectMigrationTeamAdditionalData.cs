@@ -48,17 +48,17 @@ namespace mireza.Migration.SharePoint.O365Group.TeamsMetadata
         /// </summary>
         public override string ToString()
         {
-            string str = string.Empty;
+            string json = string.Empty;
             try
             {
-                str = JsonConvert.SerializeObject(this);
+                json = JsonConvert.SerializeObject(this);
             }
             catch (System.Exception ex)
             {
                 Logger.Error(ex, "Failed to ToString for DirectMigrationTeamPreparationMessage");
             }
 
-            return str;
+            return json;
         }
     }
 }
