@@ -194,19 +194,17 @@ internal sealed partial class UserConfigurationsControl : UserControl
 
     public void SetStatusText(String text)
     {
-        String content = text;
-
         // May be called from a worker thread, so the label is set through Invoke when needed.
         if (this.InvokeRequired)
         {
             this.Invoke(new MethodInvoker(delegate
             {
-                lbImportListImportedCount.Text = content;
+                lbImportListImportedCount.Text = text;
             }));
         }
         else
         {
-            this.lbImportListImportedCount.Text = content;
+            this.lbImportListImportedCount.Text = text;
         }
     }
 

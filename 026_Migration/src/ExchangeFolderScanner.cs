@@ -2143,8 +2143,8 @@ internal sealed class ExchangeFolderScanner
 			Log.Debug(ResourceTextLookup.LookupString(-1681590407), findItemResponse.Items.Count);
 			for (int j = 0; j < findItemResponse.Items.Count; j++)
 			{
-				Item item2 = findItemResponse.Items[j];
-				CacheIndexedItem<T>(ppm_class, PR_MESSAGE_CLASS, index, isNestPath, destinationPath, item2);
+				Item item = findItemResponse.Items[j];
+				CacheIndexedItem<T>(ppm_class, PR_MESSAGE_CLASS, index, isNestPath, destinationPath, item);
 			}
 		}
 	}
