@@ -21,7 +21,7 @@ namespace mireza.Common
 				{
 					// The stream is writable and its buffer is publicly visible, so GetBuffer
 					// returns the array being filled.
-					using (MemoryStream memoryStream = new MemoryStream(content, 0, (int)content.Length, true, true))
+					using (MemoryStream memoryStream = new MemoryStream(content, 0, content.Length, true, true))
 					{
 						stream.CopyTo(memoryStream);
 						content = memoryStream.GetBuffer();
