@@ -28,7 +28,7 @@ internal sealed class ImportAbortedException : System.Exception
     /// A string second argument binds here rather than to the params overload, so message is never
     /// treated as a format string; only this constructor records the template.
     /// </summary>
-    public ImportAbortedException(string message, string fileid) : base(String.Format("{0} Unique Source Id: {1}", (object)message, (object)fileid))
+    public ImportAbortedException(string message, string fileid) : base(String.Format("{0} Unique Source Id: {1}", message, fileid))
     {
         SetFormatTemplate(message);
     }

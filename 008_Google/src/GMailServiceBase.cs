@@ -931,7 +931,7 @@ internal class GMailServiceBase
         {
             // Each holder's entry must already be an AtomEntry with its batch data set. Otherwise
             // the cast throws.
-            batchFeed.Entries.Add((AtomEntry)entries[i].GetEntry());
+            batchFeed.Entries.Add(entries[i].GetEntry());
         }
         AbstractFeed resultFeed = ExecuteBatch(feed, batchFeed);
         return CollectBatchResults(results, resultFeed);
@@ -943,7 +943,7 @@ internal class GMailServiceBase
         AtomFeed batchFeed = new AtomFeed(feed);
         for (int i = 0; i < entries.Length; i++)
         {
-            batchFeed.Entries.Add((AtomEntry)entries[i].GetEntry());
+            batchFeed.Entries.Add(entries[i].GetEntry());
         }
         AbstractFeed resultFeed = ExecuteBatchWithRetry(batchUri, batchFeed, 0);
         return CollectBatchResults(results, resultFeed);

@@ -101,7 +101,7 @@ internal sealed class UserSettingsImporter : GMailServiceBase {
             TableEntry[] entries = DbAccessFactory.Create(Config, typeof(T), ContextName).GetEntries(typeof(T).Name, ContextName);
             _log.Debug("" + MethodBase.GetCurrentMethod().Name + " " + entries.Length + " Items found in Cache for:" + typeof(T) + " ");
             foreach (TableEntry tableEntry in entries) {
-                IBasicInternalItem iItem = (Core.IBasicInternalItem)factory();
+                IBasicInternalItem iItem = factory();
                 iItem.UserId = ContextName;
                 if (!iItem.Load(tableEntry.Id)) continue;
 

@@ -65,7 +65,7 @@ namespace mireza.Migration.MailArchive
                     ProcessMailSync(_user, statistics);
 
                     // Store the number of processed messages to the monitor in the very end
-                    _monitor?.ProcessStoredIds(statistics as IUserStatistics, MessageType.Mail);
+                    _monitor?.ProcessStoredIds(statistics, MessageType.Mail);
                 }
                 
             }

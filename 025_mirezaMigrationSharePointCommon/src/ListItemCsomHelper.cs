@@ -110,7 +110,7 @@ namespace mireza.Migration.SharePoint.Common
                     returnItem.IsOneNoteNotebook = item[Field.CheckInItems_Status]?.Equals(CheckInItemsStatus.OneNoteNotebook) ?? false;
                 }
 
-                returnItem.FileSize = item.FileSystemObjectType == FileSystemObjectType.Folder ? 0 : (long)item.File.Length;
+                returnItem.FileSize = item.FileSystemObjectType == FileSystemObjectType.Folder ? 0 : item.File.Length;
                 // The stream type depends only on whether the source is on-premise SharePoint, not
                 // on MigrationPlatform.
                 returnItem.StreamType = configuration.IsSharePointOnPremise(true) ? DocumentLocationType.SharePoint : DocumentLocationType.Google;

@@ -150,7 +150,7 @@ namespace mireza.Migration.SharePoint.Common
                 Hidden = list.Hidden,
                 Modified = list.LastItemModifiedDate,
                 EnableVersioning = list.EnableVersioning,
-                SharePointRoleAssignment = OneDriveHelper.RoleAssignments(((SecurableObject)list).RoleAssignments.ToList()),
+                SharePointRoleAssignment = OneDriveHelper.RoleAssignments(list.RoleAssignments.ToList()),
                 Hash = string.Empty,
                 BaseType = list.BaseType.ToString(),
                 IsCatalog = list.IsCatalog,

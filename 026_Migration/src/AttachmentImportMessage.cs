@@ -41,7 +41,7 @@ internal class AttachmentImportMessage : ImportMessageBase
         // The sequence is lazy and is enumerated three times: by Sum, by Count in the error
         // message, and by the loop. Each pass calls GetAttachments on the service again and
         // re-saves any embedded items.
-        IEnumerable<ItemAttachment> attachments = (IEnumerable<ItemAttachment>) AttachmentImportMessage.GetAttachments(configuration, item, service, categoryManager, importName);
+        IEnumerable<ItemAttachment> attachments = AttachmentImportMessage.GetAttachments(configuration, item, service, categoryManager, importName);
         if (attachments == null)
           return;
         // Each attachment is counted as its content length plus 600 bytes, with null content
@@ -50,7 +50,7 @@ internal class AttachmentImportMessage : ImportMessageBase
         // This is checked before any attachment is added, so when the limit is passed the target
         // gets no attachments at all rather than a partial set.
         if (totalSize > 500000000L)
-          throw new AttachmentSizeExceededException(string.Format(ResourceTextLookup.LookupString(-1681637381), (object) attachments.Count<ItemAttachment>(), (object) totalSize, (object) 500000000L));
+          throw new AttachmentSizeExceededException(string.Format(ResourceTextLookup.LookupString(-1681637381), attachments.Count<ItemAttachment>(), totalSize, 500000000L));
         AttachmentImportMessage.Log.Debug(ResourceTextLookup.LookupString(-1681637483));
         foreach (ItemAttachment attachment in attachments)
           target.Attachments.Add(attachment);
@@ -58,14 +58,14 @@ internal class AttachmentImportMessage : ImportMessageBase
     }
     catch (AttachmentSizeExceededException ex1)
     {
-      AttachmentImportMessage.Log.Warn((Exception) ex1, ResourceTextLookup.LookupString(-1681637522) + ex1.Message);
+      AttachmentImportMessage.Log.Warn(ex1, ResourceTextLookup.LookupString(-1681637522) + ex1.Message);
       // Rethrown so the caller sees the size limit; every other failure below is only logged, and
       // the item continues without attachments.
       throw;
     }
     catch (Exception ex2)
     {
-      AttachmentImportMessage.Log.Warn(ex2, ResourceTextLookup.LookupString(-1681637548), (object) ex2.Message);
+      AttachmentImportMessage.Log.Warn(ex2, ResourceTextLookup.LookupString(-1681637548), ex2.Message);
     }
   }
 
@@ -98,7 +98,7 @@ internal class AttachmentImportMessage : ImportMessageBase
             AttachmentImportMessage.Log.Debug(ResourceTextLookup.LookupString(-1681637784), (object) attachment.Name);
             Independentsoft.Exchange.ItemAttachment itemAttachment = (Independentsoft.Exchange.ItemAttachment) attachment;
             Item embeddedItem = itemAttachment.Item;
-            ItemAttachment converted = AttachmentImportMessage.ConvertItemAttachment(configuration, service, categoryManager, importName, ((Independentsoft.Exchange.Attachment) itemAttachment).AttachmentId.Id, attachment.Name, embeddedItem);
+            ItemAttachment converted = AttachmentImportMessage.ConvertItemAttachment(configuration, service, categoryManager, importName, itemAttachment.AttachmentId.Id, attachment.Name, embeddedItem);
             // A null result means conversion failed or the item type is not handled, and that
             // attachment is left out.
             if (converted != null)
@@ -120,7 +120,7 @@ internal class AttachmentImportMessage : ImportMessageBase
     {
       // The id is built from the attachment id and the import name, so the same attachment saved
       // again in the same import gets the same id.
-      string itemId = string.Format(ResourceTextLookup.LookupString(-1681637627), (object) attachmentId, (object) importName);
+      string itemId = string.Format(ResourceTextLookup.LookupString(-1681637627), attachmentId, importName);
       // The item class is checked before the type tests, so an item with this class is stored as a
       // note whatever its runtime type.
       if (item.ItemClass == ResourceTextLookup.LookupString(-1681637602))
@@ -202,6 +202,6 @@ internal class AttachmentImportMessage : ImportMessageBase
     {
       AttachmentImportMessage.Log.Warn<string, string>(ResourceTextLookup.LookupString(-1681604412), fileName, ex1.Message);
     }
-    return (ItemAttachment) null;
+    return null;
   }
 }

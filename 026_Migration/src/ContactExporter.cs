@@ -470,11 +470,11 @@ sealed class ContactExporter : ExchangeFolderExporter
                 string item;
                 if (resolution.Contact != null)
                 {
-                    logger.Debug("SearchForContactByEmail 1{0} {1}", resolution.Contact.Email1Address, ((Item)resolution.Contact).DisplayName);
+                    logger.Debug("SearchForContactByEmail 1{0} {1}", resolution.Contact.Email1Address, resolution.Contact.DisplayName);
                     logger.Debug("SearchForContactByEmail 4 {0} email1={1}; email2={2}; email3={3} disp={4} disp1={5} disp2={6} disp3={7} given={8} surname={9} complete={10} display1as={11} display2as={12} display3as={13}",
                         mailbox.EmailAddress
                         , resolution.Contact.Email1Address, resolution.Contact.Email2Address, resolution.Contact.Email3Address
-                        , ((Item)resolution.Contact).DisplayName, resolution.Contact.Email1DisplayName, resolution.Contact.Email2DisplayName, resolution.Contact.Email3DisplayName
+                        , resolution.Contact.DisplayName, resolution.Contact.Email1DisplayName, resolution.Contact.Email2DisplayName, resolution.Contact.Email3DisplayName
                         , resolution.Contact.GivenName, resolution.Contact.Surname, resolution.Contact.CompleteName
                         , resolution.Contact.Email1DisplayAs, resolution.Contact.Email2DisplayAs, resolution.Contact.Email3DisplayAs
                         );
@@ -487,7 +487,7 @@ sealed class ContactExporter : ExchangeFolderExporter
                     {
                         return item;
                     }
-                    logger.Warn("group member orphan NOT exported: {0} {1}", resolution.Contact.Email1Address, ((Item)resolution.Contact).DisplayName);
+                    logger.Warn("group member orphan NOT exported: {0} {1}", resolution.Contact.Email1Address, resolution.Contact.DisplayName);
                     continue;
                 }
                 else if (!string.IsNullOrEmpty(resolution?.Mailbox?.ItemId?.Id))

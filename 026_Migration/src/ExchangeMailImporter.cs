@@ -80,7 +80,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                 var x = MailMessageFactory.Create(configuration, folderName);
                 try
                 {
-                    if (((IPersistable) x).Load(entries[i].Id))
+                    if (x.Load(entries[i].Id))
                     {
                         if (MailFilter.CheckMessageDateIsInRange(configuration, x))
                         {
@@ -89,7 +89,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                             {
                                 ProcessMail(x, stats, db);
                                 sw.Stop();
-                                logger.Debug("Elapsed for {0} ms: {1}", ((IPersistable)x).Id, sw.ElapsedMilliseconds);
+                                logger.Debug("Elapsed for {0} ms: {1}", x.Id, sw.ElapsedMilliseconds);
                             }
                             finally
                             {
@@ -124,7 +124,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                 {
                     if (x != null)
                     {
-                        ((IDisposable)x).Dispose();
+                        x.Dispose();
                     }
                 }
             }
@@ -146,7 +146,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
     /// The database. </param>
     private void ProcessMail(IInternalMailMessage email, IUserStatistics stats, IDbAccess db)
 	{
-	    var importId = ((IPersistable) email).Id;
+	    var importId = email.Id;
 	    Independentsoft.Exchange.FolderId f = null;
 	    var messageType = email.IsChat ? MessageType.ChatMessage : MessageType.Mail;
 	    var itemDescription = string.Format("{0} {1}", email.EmailDate, email.InternalSubject);
@@ -288,7 +288,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
 
                             ItemResultsHelper.ProcessResults(configuration, db, stats, new List<BatchResult>(new[]
                             {
-                                new BatchResult(((IPersistable)email).Id, 200, "Successfully migrated", itemDescription, null, null)
+                                new BatchResult(email.Id, 200, "Successfully migrated", itemDescription, null, null)
                             }), messageType, new IImportMessage[]{msg}, folderName, false, false, true);
 
                         }
@@ -322,7 +322,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
 	            importId);
             ItemResultsHelper.ProcessResults(configuration, db, stats, new List<BatchResult>(new[]
             {
-                new BatchResult(importId, 500, ex.Message, itemDescription, null, ((IFailedItemRetry)email).FailedItemRetry)
+                new BatchResult(importId, 500, ex.Message, itemDescription, null, email.FailedItemRetry)
             }), messageType, folderName);
         }
 	    finally
@@ -349,7 +349,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                 var x = MailMessageFactory.Create(configuration, folderName);
                 try
                 {
-                    if (((IPersistable)x).Load(msg))
+                    if (x.Load(msg))
                     {
                         if (MailFilter.CheckMessageDateIsInRange(configuration, x))
                         {
@@ -358,7 +358,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                             {
                                 ProcessMail(x, stats, db);
                                 sw.Stop();
-                                logger.Debug("Elapsed for {0} ms: {1}", ((IPersistable)x).Id, sw.ElapsedMilliseconds);
+                                logger.Debug("Elapsed for {0} ms: {1}", x.Id, sw.ElapsedMilliseconds);
                             }
                             finally
                             {
@@ -382,7 +382,7 @@ internal sealed class ExchangeMailImporter : CategoryAssignerBase
                 {
                     if (x != null)
                     {
-                        ((IDisposable)x).Dispose();
+                        x.Dispose();
                     }
                 }
 

@@ -31,7 +31,7 @@ internal sealed class GroupImportMessage : ImportMessageBase
   /// </summary>
   public static string FormatItemId(ItemId itemId, string importName)
   {
-    return string.Format(ResourceTextLookup.LookupString(-1681637646), (object) itemId.Id, (object) importName);
+    return string.Format(ResourceTextLookup.LookupString(-1681637646), itemId.Id, importName);
   }
 
   public static InternalGroup CreateGroup(Configuration configuration, Item item, string importName, string addressBook)
@@ -50,7 +50,7 @@ internal sealed class GroupImportMessage : ImportMessageBase
     message.SetItem(ContactListItemBuilder.CreateListItem(group.Name, members, configuration.MigrationPlatformImport));
     // Tags the list item with an extended property derived from the group's metadata id, so the
     // imported item can be matched back to the group.
-    message.GetItem().ExtendedProperties.Add(new ExtendedProperty((ExtendedPropertyPath) new PropertyName(ResourceTextLookup.LookupString(-1681637690)), StringUtil.GetTagOrMd5(group.GetMetadataId())));
+    message.GetItem().ExtendedProperties.Add(new ExtendedProperty(new PropertyName(ResourceTextLookup.LookupString(-1681637690)), StringUtil.GetTagOrMd5(group.GetMetadataId())));
     return message;
   }
 

@@ -42,12 +42,12 @@ internal sealed class NoteMigrator : CategoryAssignerBase
     {
       if (this.folderMap.ContainsNote(note.Id) || this.folderMap.ContainsNote(note.GetMetadataId()))
       {
-        ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, (IEnumerable<BatchResult>) new BatchResult[1]
+        ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, new BatchResult[1]
         {
-          new BatchResult(note.Id, 201, ResourceTextLookup.LookupString(-1681628501), string.Format(ResourceTextLookup.LookupString(-1681614863), (object) note.Subject), (string) null, (FailedItemRetry) null)
-        }, MessageType.Other, (IEnumerable<IImportMessage>) new IImportMessage[1]
+          new BatchResult(note.Id, 201, ResourceTextLookup.LookupString(-1681628501), string.Format(ResourceTextLookup.LookupString(-1681614863), note.Subject), null, null)
+        }, MessageType.Other, new IImportMessage[1]
         {
-          (IImportMessage) new ImportMessageBase(note.Id, 0L)
+          new ImportMessageBase(note.Id, 0L)
         }, this.storeId, false, false, true);
       }
       else
@@ -55,15 +55,15 @@ internal sealed class NoteMigrator : CategoryAssignerBase
         NoteMigrator.logger.Debug(ResourceTextLookup.LookupString(-1681615023), note.Id);
         NoteItem noteItem = NoteItem.FromInternalNote(note);
         if (PlatformVersionHelper.IsExchangeWSImportVersionNewerThan2007(this.configuration.MigrationPlatformImport))
-          this.AddCategories(note.Categories, (List<string>) null);
-        ItemId itemId = this.exchangeService.CreateItem((Item) noteItem.GetNote(), parentFolderId);
-        this.folderMap.GetNoteTable()[(object) note.Id] = (object) itemId;
-        ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, (IEnumerable<BatchResult>) new BatchResult[1]
+          this.AddCategories(note.Categories, null);
+        ItemId itemId = this.exchangeService.CreateItem(noteItem.GetNote(), parentFolderId);
+        this.folderMap.GetNoteTable()[note.Id] = itemId;
+        ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, new BatchResult[1]
         {
-          new BatchResult(note.Id, 200, ResourceTextLookup.LookupString(-1681628565), string.Format(ResourceTextLookup.LookupString(-1681631053), (object) note.Subject), (string) null, (FailedItemRetry) null)
-        }, MessageType.Other, (IEnumerable<IImportMessage>) new IImportMessage[1]
+          new BatchResult(note.Id, 200, ResourceTextLookup.LookupString(-1681628565), string.Format(ResourceTextLookup.LookupString(-1681631053), note.Subject), null, null)
+        }, MessageType.Other, new IImportMessage[1]
         {
-          (IImportMessage) noteItem
+          noteItem
         }, this.storeId, false, false, true);
       }
     }
@@ -71,7 +71,7 @@ internal sealed class NoteMigrator : CategoryAssignerBase
     {
       ItemResultsHelper.ProcessResults(this.configuration, dataAccess, statistics, new BatchResult[1]
       {
-        new BatchResult(note.Id, 500, ex.Message, string.Format(ResourceTextLookup.LookupString(-1681631053), (object) note.Subject), (string) null, (FailedItemRetry) null)
+        new BatchResult(note.Id, 500, ex.Message, string.Format(ResourceTextLookup.LookupString(-1681631053), note.Subject), null, null)
       }, MessageType.Other, this.storeId);
       if (ex is NonRetryableException) // retryable unless marked otherwise, as RetryExecuterBase decides
         return;

@@ -50,16 +50,16 @@ internal sealed class PropertyPathSets
     MapiPropertyDefinitions.PropertyId33321,
     MapiPropertyTag.PR_INTERNET_MESSAGE_ID
   };
-  private static readonly List<PropertyPath> migrationProperties = new List<PropertyPath>((IEnumerable<PropertyPath>) MessagePropertyPath.CmtPropertyPaths);
-  private static readonly List<PropertyPath> contactProperties = new List<PropertyPath>((IEnumerable<PropertyPath>) ContactPropertyPath.AllPropertyPaths)
+  private static readonly List<PropertyPath> migrationProperties = new List<PropertyPath>(MessagePropertyPath.CmtPropertyPaths);
+  private static readonly List<PropertyPath> contactProperties = new List<PropertyPath>(ContactPropertyPath.AllPropertyPaths)
   {
     MapiPropertyDefinitions.PropertyId32995
   };
-  private static readonly List<PropertyPath> taskProperties = new List<PropertyPath>((IEnumerable<PropertyPath>) TaskPropertyPath.AllPropertyPaths)
+  private static readonly List<PropertyPath> taskProperties = new List<PropertyPath>(TaskPropertyPath.AllPropertyPaths)
   {
     ExchangeFolderScanner.taskRecurrenceProperty
   };
-  private static readonly List<PropertyPath> appointmentProperties = new List<PropertyPath>((IEnumerable<PropertyPath>) AppointmentPropertyPath.AllPropertyPaths)
+  private static readonly List<PropertyPath> appointmentProperties = new List<PropertyPath>(AppointmentPropertyPath.AllPropertyPaths)
   {
     MapiPropertyDefinitions.PropertyId35,
     MapiPropertyDefinitions.PropertyId3,
@@ -124,7 +124,7 @@ internal sealed class PropertyPathSets
       {
         try
         {
-          propertyPathList.Add((PropertyPath) new CustomPropertyName(mapiProperty.Name, mapiProperty.Guid)
+          propertyPathList.Add(new CustomPropertyName(mapiProperty.Name, mapiProperty.Guid)
           {
             Type = Enum<MapiPropertyType>.Parse(mapiProperty.Type)
           });

@@ -296,7 +296,7 @@ internal sealed class TaskItemConverter : AttachmentImportMessage
                     task.Task.IsRecurring = true;
                     task.Task.Recurrence = new TaskRecurrence()
                     {
-                        Pattern = (TaskRecurrencePattern)recurrence[0].Pattern,
+                        Pattern = recurrence[0].Pattern,
                         Range = recurrence[0].Range
                     };
                 }

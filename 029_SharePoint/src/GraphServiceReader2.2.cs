@@ -151,7 +151,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
     {
         List<Room> rooms = [];
 
-        var results = (RoomCollectionResponse)TaskHelper.ExecuteSyncTask(
+        var results = TaskHelper.ExecuteSyncTask(
             () => GetApplicationClient().Places.GraphRoom.GetAsync(
                 requestConfiguration: requestConfiguration =>
                 {
@@ -182,7 +182,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         try
         {
-            var drive = (Drive)TaskHelper.ExecuteSyncTask(
+            var drive = TaskHelper.ExecuteSyncTask(
                 () => GetApplicationClient().Users[userEmail].Drive.GetAsync(
                     requestConfiguration: requestConfiguration =>
                     {
@@ -412,7 +412,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         List<Channel> resultChannelCollectionPages = [];
 
-        var result = (ChannelCollectionResponse)TaskHelper.ExecuteSyncTask(
+        var result = TaskHelper.ExecuteSyncTask(
             () => GetApplicationClient().Teams[teamIdValue.ToString()].Channels.GetAsync(
                 requestConfiguration: requestConfiguration =>
                 {
@@ -442,7 +442,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         List<ChannelMember> resultPages = [];
 
-        var result = (ConversationMemberCollectionResponse)TaskHelper.ExecuteSyncTask(
+        var result = TaskHelper.ExecuteSyncTask(
             () => GetApplicationClient().Teams[teamIdValue.ToString()].Channels[channelId].Members.GetAsync(
                 requestConfiguration: requestConfiguration =>
                 {
@@ -484,7 +484,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         ThrowIf.Argument.IsEmpty(channelId, "ChannelId");
 
         var channelFsInfo =
-            (DriveItem)TaskHelper.ExecuteSyncTask(() => GetApplicationClient().Teams[teamIdValue.ToString()].Channels[channelId]
+            TaskHelper.ExecuteSyncTask(() => GetApplicationClient().Teams[teamIdValue.ToString()].Channels[channelId]
                 .FilesFolder.GetAsync(
                     requestConfiguration: requestConfiguration =>
                     {
@@ -505,7 +505,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
         // No retry option is attached to this call, unlike the other reads, and the status codes
         // passed in are not applied to it.
         var groupDrive =
-            (Drive)TaskHelper.ExecuteSyncTask(
+            TaskHelper.ExecuteSyncTask(
                 () => GetApplicationClient().Groups[groupIdArgument.ToString()].Drive.GetAsync(cancellationToken:
                     CancellationToken.None));
 
@@ -521,7 +521,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         // The delta skip token and retry status codes passed in are not applied; every page is
         // always read from the start.
-        var result = (ConversationCollectionResponse)TaskHelper.ExecuteSyncTask(
+        var result = TaskHelper.ExecuteSyncTask(
             () => GetApplicationClient().Groups[groupIdArgument.ToString()].Conversations.GetAsync(
                 requestConfiguration: requestConfiguration =>
                 {
@@ -605,7 +605,7 @@ internal sealed partial class GraphServiceReader2 : GraphClientBase, IGraphServi
 
         // The delta query only expands replies and asks for pages of 50; it sets no filter, and
         // the page iterator follows the next links to the last page.
-        var result = (DeltaGetResponse)TaskHelper.ExecuteSyncTask(
+        var result = TaskHelper.ExecuteSyncTask(
             () => GetApplicationClient().Teams[teamIdValue.ToString()].Channels[channelId].Messages.Delta.GetAsDeltaGetResponseAsync(
                 requestConfiguration: requestConfiguration =>
                 {

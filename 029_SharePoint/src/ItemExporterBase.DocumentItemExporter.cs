@@ -94,7 +94,7 @@ internal sealed class DocumentItemExporter : ItemExporterBase
 				OriginalUriLocation = item.OriginalUriLocation,
 				IsSharePointLibrary = item.IsSharePointLibrary,
 				Description = item.Description,
-				Metadata = (Dictionary<string, object>)item.CustomFields ?? new Dictionary<string, object>(),
+				Metadata = item.CustomFields ?? new Dictionary<string, object>(),
 				ParentFileId = parentFileId ?? string.Empty,
 				CheckInComment = item.CheckInComment ?? string.Empty,
 				Version = new FileVersion(item.Version.Key, item.Version.Value),

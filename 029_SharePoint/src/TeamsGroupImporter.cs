@@ -1542,7 +1542,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
         ItemResultsHelper.ProcessResults(
             this._configurationResolver.Configuration,
             null,
-            this._statistics as IUserStatistics,
+            this._statistics,
             batchResults.ToArray(),
             MessageType.GroupMember,
             null,

@@ -136,7 +136,7 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
             {
                 // The "as" cast gives null if the result is not a List, and the next check treats
                 // null the same as no rows.
-                List<MultipleSourceAccountUserStatistics> results = GetMultipleSourceAccountUserStatistics(userIds, configuration) as List<MultipleSourceAccountUserStatistics>;
+                List<MultipleSourceAccountUserStatistics> results = GetMultipleSourceAccountUserStatistics(userIds, configuration);
                 if (results == null || !results.Any())
                 {
                     return;
@@ -241,7 +241,7 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
                 // One equality constraint is added per user ID. An empty list adds no constraints.
                 userIds.ForEach(userId => dbConstraints.Add(new DbConstraint() { Name = "UserId", Value = userId, Operator = "=" }));
 
-                results = dataAccess.GetObjects<MultipleSourceAccountUserStatistics>(dbConstraints, null, true, -1) as List<MultipleSourceAccountUserStatistics>;
+                results = dataAccess.GetObjects<MultipleSourceAccountUserStatistics>(dbConstraints, null, true, -1);
             }
             catch (Exception ex)
             {
@@ -261,14 +261,14 @@ namespace mireza.Migration.MigrationProcess.MigrationResults
                 results = _dataAccess.GetObjects<UserStatistics>(
                     new List<DbConstraint>(){
                         new DbConstraint(){ Name="Status", Value=MigrationState.Success.ToString("d"), Operator="<>" }
-                    }, null, false, -1) as List<UserStatistics>;
+                    }, null, false, -1);
             }
             else
             {
                 List<DbConstraint> dbConstraints = new List<DbConstraint>();
                 userIds.ForEach(userId => dbConstraints.Add(new DbConstraint() { Name = "UserId", Value = userId, Operator = "=" }));
 
-                results = _dataAccess.GetObjects<UserStatistics>(dbConstraints, null, true, -1) as List<UserStatistics>;
+                results = _dataAccess.GetObjects<UserStatistics>(dbConstraints, null, true, -1);
             }
             return results;
         }

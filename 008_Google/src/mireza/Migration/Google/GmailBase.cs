@@ -857,7 +857,7 @@ namespace mireza.Migration.Google
 
         private BatchResult[] EvaluateBatch(List<BatchResult> result, AbstractFeed feedResult)
         {
-            AtomFeed batchResultFeed = (AtomFeed)feedResult;
+            AtomFeed batchResultFeed = feedResult;
             foreach (AtomEntry entry in batchResultFeed.Entries)
             {
                 BatchResult resultItem = new BatchResult();

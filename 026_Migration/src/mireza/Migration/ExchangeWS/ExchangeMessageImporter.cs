@@ -409,7 +409,7 @@ namespace mireza.Migration.ExchangeWS
                 // parse as MapiPropertyType, and a null Value throws here.
                 foreach(var ExtProp in Message.ExtendedMapiProperties)
                 {
-                    ((List<ExtendedProperty>)ExchangeMessage.ExtendedProperties).Add(new ExtendedProperty(new CustomPropertyName
+                    ExchangeMessage.ExtendedProperties.Add(new ExtendedProperty(new CustomPropertyName
                     {
                         Name = ExtProp.PropertyName.Name,
                         Set = ExtProp.PropertyName.Guid,
@@ -417,7 +417,7 @@ namespace mireza.Migration.ExchangeWS
                     }, ExtProp.Value.ToString()));
                 }
             }
-            ((List<ExtendedProperty>)ExchangeMessage.ExtendedProperties).Add(new ExtendedProperty(new PropertyName("PR_GW_MAPI_PROPS"), StringUtil.GetTagOrMd5(Message.GetMetadataId())));
+            ExchangeMessage.ExtendedProperties.Add(new ExtendedProperty(new PropertyName("PR_GW_MAPI_PROPS"), StringUtil.GetTagOrMd5(Message.GetMetadataId())));
             return ExchangeMessage;
         }
 

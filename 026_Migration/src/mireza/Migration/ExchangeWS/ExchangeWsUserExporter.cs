@@ -94,7 +94,7 @@ namespace mireza.Migration.ExchangeWS
 
 			IndexedPageView indexedPageView = new IndexedPageView();
 			indexedPageView.MaxEntriesReturned = 1000;
-			IndexedPageView indexedView = (IndexedPageView)indexedPageView;
+			IndexedPageView indexedView = indexedPageView;
 			FolderShape folderShape = new FolderShape(ShapeType.AllProperties);
 			FindFolderResponse findFolderResponse = ListFolders(folderId, parentUserConfiguration, ref userConfigurationList,
 				indexedView, folderShape);
@@ -106,7 +106,7 @@ namespace mireza.Migration.ExchangeWS
 			{
 				IndexedPageView indexedPageView1 = new IndexedPageView(findFolderResponse.IndexedPagingOffset);
 				indexedPageView1.MaxEntriesReturned = 1000;
-				indexedView = (IndexedPageView)indexedPageView1;
+				indexedView = indexedPageView1;
 
 				findFolderResponse = ListFolders(folderId, parentUserConfiguration, ref userConfigurationList, indexedView, folderShape);
 			}

@@ -281,7 +281,7 @@ namespace mireza.Migration.SharePoint
                         {
                             // A last segment of "personal" means the path is the shared personal
                             // root, not a user's own site, so no owner is recorded for it.
-                            if (((IEnumerable<string>)userPersonalSite.Split('/')).Last<string>().
+                            if (userPersonalSite.Split('/').Last<string>().
                                 Equals("personal", StringComparison.OrdinalIgnoreCase))
                             {
                                 Logger.Warn("Personal site point to shared personal root {0}",

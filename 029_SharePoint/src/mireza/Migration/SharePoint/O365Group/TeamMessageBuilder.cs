@@ -251,7 +251,7 @@ namespace mireza.Migration.SharePoint.O365Group
 
         public TeamsContextHeader ParseTeamsContextHeader(IInternalMailMessage internalMailMessage)
         {
-            logger.Trace("Attempting to get '{headerName}' for: {messageId}", TEAM_CONTEXT_HEADER_NAME, ((IPersistable)internalMailMessage).Id);
+            logger.Trace("Attempting to get '{headerName}' for: {messageId}", TEAM_CONTEXT_HEADER_NAME, internalMailMessage.Id);
 
             try
             {
@@ -259,7 +259,7 @@ namespace mireza.Migration.SharePoint.O365Group
 
                 if (string.IsNullOrEmpty(teamsContextHeader))
                 {
-                    logger.Trace("Member:'{headerName}' doesn't exist in message: {messageId}.", TEAM_CONTEXT_HEADER_NAME, ((IPersistable)internalMailMessage).Id);
+                    logger.Trace("Member:'{headerName}' doesn't exist in message: {messageId}.", TEAM_CONTEXT_HEADER_NAME, internalMailMessage.Id);
                     return null;
                 }
                 var headerValue =  JsonConvert.DeserializeObject<TeamsContextHeader>(teamsContextHeader);
