@@ -1204,7 +1204,7 @@ internal sealed class ExportTestRunner : ScannerBaseForm
         mireza.Migration.Google.GoogleUserImporter helper =
             new mireza.Migration.Google.GoogleUserImporter(
                 mireza.Common.UI.ConfigurationProvider.Data,
-                (mireza.Migration.Core.UserConfiguration)null);
+                null);
 
         var testProxyId = InitTest(string.Format(testNameFormat, "Create Application"),
             Strings.ConfigureExport, mireza.Common.TestStatus.Progress);

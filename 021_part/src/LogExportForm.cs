@@ -77,7 +77,7 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
 	{
 		// An empty Guid is passed as the third argument; the service stream is disposed after
 		// copying, but the destination is left open for the continuation.
-		using (Stream stream = await ((ILogsService)new LogsServiceClient(StringDecoder.alt(-1608995731), this.serverName)).DownloadAsync(logType, this.sourceName, customerId: default(Guid)))
+		using (Stream stream = await new LogsServiceClient(StringDecoder.alt(-1608995731), this.serverName).DownloadAsync(logType, this.sourceName, customerId: default(Guid)))
 		{
 			await stream.CopyToAsync(destination);
 		}

@@ -1706,7 +1706,7 @@ internal class MigrationForm : SingletonForm
                 true);
 
             List<UserConfiguration> tenantUsers =
-                googleDS.GetUserList((UsersObtainedHandler)null, (string)null, (string)null, true);
+                googleDS.GetUserList(null, null, null, true);
 
             if (!ListHelper.rm(tenantUsers))
             {
@@ -1743,7 +1743,7 @@ internal class MigrationForm : SingletonForm
                             ConfigurationProvider.Data.GoogleExportAdminName,
                             true);
 
-            var sourceUsers = googleAdminService.GetUserList((UsersObtainedHandler)null, (string)null, (string)null, true);
+            var sourceUsers = googleAdminService.GetUserList(null, null, null, true);
 
             if (sourceUsers.Count == 0)
             {

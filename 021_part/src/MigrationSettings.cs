@@ -423,7 +423,7 @@ internal sealed class MigrationSettings
         // showing the old value. Zero gets its own message. Negative or oversized values get a
         // message formatted with the 16106127360 limit. The dialog is modal and is raised from the
         // setter itself, so any code that assigns this property will also block on it.
-        MessageBoxEx.Show(value == 0L ? StringDecoder.alt(-1608990062) : string.Format(StringDecoder.alt(-1608990010), (object) 16106127360L), StringDecoder.alt(-1609027528), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        MessageBoxEx.Show(value == 0L ? StringDecoder.alt(-1608990062) : string.Format(StringDecoder.alt(-1608990010), 16106127360L), StringDecoder.alt(-1609027528), MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
     }
     get

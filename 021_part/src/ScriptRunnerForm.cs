@@ -252,7 +252,7 @@ internal sealed class ScriptRunnerForm : MaterialForm
         // _cmdClear
         // 
         this._cmdClear.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-        this._cmdClear.Image = (System.Drawing.Image) ImageResources.GetBitmap77();
+        this._cmdClear.Image = ImageResources.GetBitmap77();
         this._cmdClear.Location = new System.Drawing.Point(797, 546);
         this._cmdClear.Name = "_cmdClear";
         this._cmdClear.Size = new System.Drawing.Size(75, 25);
@@ -266,7 +266,7 @@ internal sealed class ScriptRunnerForm : MaterialForm
         // _cmdExecute
         // 
         this._cmdExecute.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-        this._cmdExecute.Image = (System.Drawing.Image) ImageResources.GetBitmap75();
+        this._cmdExecute.Image = ImageResources.GetBitmap75();
         this._cmdExecute.Location = new System.Drawing.Point(716, 546);
         this._cmdExecute.Name = "_cmdExecute";
         this._cmdExecute.Size = new System.Drawing.Size(75, 25);
@@ -291,7 +291,7 @@ internal sealed class ScriptRunnerForm : MaterialForm
         // 
         this._pictureBox1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
         this._pictureBox1.BackColor = System.Drawing.Color.Transparent;
-        this._pictureBox1.Image = (System.Drawing.Image) ImageResources.GetBitmap02();
+        this._pictureBox1.Image = ImageResources.GetBitmap02();
         this._pictureBox1.Location = new System.Drawing.Point(8, 550);
         this._pictureBox1.Name = "_pictureBox1";
         this._pictureBox1.Size = new System.Drawing.Size(220, 20);
