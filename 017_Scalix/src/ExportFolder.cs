@@ -99,17 +99,13 @@ sealed class ExportFolder
     // fields above (URL = path, visible path = display name, record count = count).
     int entryNumber;
 
-    public void bhq(string url) => SetPath(url);
     public string GetFolderUrl() => GetPath();
-    public string bhr() => GetPath();
-    public void bhs(string parent) => SetParentPath(parent);
-    public string bht() => GetParentPath();
 
     /// <summary>
     /// The listing's range attribute: a count ("25") or an inclusive range ("1-25"), stored as the
     /// number of records.
     /// </summary>
-    public void bhu(string range)
+    public void SetRange(string range)
     {
         var numbers = System.Text.RegularExpressions.Regex.Matches(range ?? string.Empty, @"\d+");
         if (numbers.Count >= 2)
@@ -119,16 +115,10 @@ sealed class ExportFolder
     }
 
     public int GetRecordCount() => GetCount();
-    public void bhw(int value) => entryNumber = value;
+    public void SetEntryNumber(int value) => entryNumber = value;
     public int GetEntryNumber() => entryNumber;
-    public ShareScope bhx() => GetExportMode();
-    public void bhy(ShareScope value) => SetExportMode(value);
-    public MailFolderKind bhz() => GetFolderKind();
-    public void bia(MailFolderKind value) => SetFolderKind(value);
     public MailFolderKind FolderType => GetFolderKind();
     public MailFolderKind GetSelectedWorkSpace() => GetFolderKind();
-    public string bib() => GetDisplayName();
-    public void bic(string path) => SetDisplayName(path);
     public string GetVisibleURL() => GetDisplayName();
     public string GetWorkBase() => GetDisplayName();
 

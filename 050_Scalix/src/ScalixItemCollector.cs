@@ -113,20 +113,20 @@ sealed class ScalixItemCollector
 
         if (!String.IsNullOrEmpty(url))
         {
-            newEntry.bhq(url);
+            newEntry.SetPath(url);
         }
 
         if (!String.IsNullOrEmpty(parent))
         {
-            newEntry.bhs(parent);
+            newEntry.SetParentPath(parent);
         }
 
         if (!String.IsNullOrEmpty(range))
         {
-            newEntry.bhu(range);
+            newEntry.SetRange(range);
         }
 
-        newEntry.bhw(entryNumber);
+        newEntry.SetEntryNumber(entryNumber);
         logger.Debug(StringLookup.bgo(-1509562317), entryNumber);
 
         if (!String.IsNullOrEmpty(name))
@@ -139,23 +139,23 @@ sealed class ScalixItemCollector
             }
             if (name.Equals(StringLookup.bgo(-1509562290)))
             {
-                newEntry.bia(MailFolderKind.Tasks);
+                newEntry.SetFolderKind(MailFolderKind.Tasks);
             }
             else if (name.Equals(StringLookup.bgo(-1509562302)))
             {
-                newEntry.bia(MailFolderKind.DeletedItems);
+                newEntry.SetFolderKind(MailFolderKind.DeletedItems);
             }
             else if (name.Equals(StringLookup.bgo(-1509566545)))
             {
-                newEntry.bia(MailFolderKind.SentItems);
+                newEntry.SetFolderKind(MailFolderKind.SentItems);
             }
             else if (name.Equals(StringLookup.bgo(-1509566561)))
             {
-                newEntry.bia(MailFolderKind.CalendarMain);
+                newEntry.SetFolderKind(MailFolderKind.CalendarMain);
             }
             else if (name.Equals(StringLookup.bgo(-1509566580)))
             {
-                newEntry.bia(MailFolderKind.Contacts);
+                newEntry.SetFolderKind(MailFolderKind.Contacts);
             }
 
         }
@@ -163,11 +163,11 @@ sealed class ScalixItemCollector
         {
             if (scope.Equals(StringLookup.bgo(-1509566467)))
             {
-                newEntry.bia(MailFolderKind.Calendar);
+                newEntry.SetFolderKind(MailFolderKind.Calendar);
             }
             else if (scope.Equals(StringLookup.bgo(-1509566485)))
             {
-                newEntry.bia(MailFolderKind.Contacts);
+                newEntry.SetFolderKind(MailFolderKind.Contacts);
             }
             else if (scope.Equals(StringLookup.bgo(-1509566507)) || scope.Equals(StringLookup.bgo(-1509566521)) || scope.Equals(StringLookup.bgo(-1509566668)))
             {
@@ -179,67 +179,67 @@ sealed class ScalixItemCollector
         {
             // Inherits Deleted or Sent from the parent, so this depends on parents being parsed
             // before their children; an unknown parent falls back to personal mail.
-            ExportFolder browsableParent = FindFolder(newEntry.bht());
+            ExportFolder browsableParent = FindFolder(newEntry.GetParentPath());
             if (browsableParent != null)
             {
-                if (browsableParent.bhz() == MailFolderKind.DeletedItems)
+                if (browsableParent.GetFolderKind() == MailFolderKind.DeletedItems)
                 {
-                    newEntry.bia(MailFolderKind.DeletedItems);
+                    newEntry.SetFolderKind(MailFolderKind.DeletedItems);
                 }
-                else if (browsableParent.bhz() == MailFolderKind.SentItems)
+                else if (browsableParent.GetFolderKind() == MailFolderKind.SentItems)
                 {
-                    newEntry.bia(MailFolderKind.SentItems);
+                    newEntry.SetFolderKind(MailFolderKind.SentItems);
                 }
                 else
                 {
-                    newEntry.bia(MailFolderKind.PersonalMail);
+                    newEntry.SetFolderKind(MailFolderKind.PersonalMail);
                 }
             }
             else
             {
-                newEntry.bia(MailFolderKind.PersonalMail);
+                newEntry.SetFolderKind(MailFolderKind.PersonalMail);
             }
         }
         if (!String.IsNullOrEmpty(path))
         {
             if (path.Equals(StringLookup.bgo(-1509566605)))
             {
-                newEntry.bic(path);
-                newEntry.bia(MailFolderKind.InboxMail);
+                newEntry.SetDisplayName(path);
+                newEntry.SetFolderKind(MailFolderKind.InboxMail);
             }
             else
             {
                 if (path.StartsWith(StringLookup.bgo(-1509566617)))
                 {
-                    newEntry.bia(MailFolderKind.InboxMail);
+                    newEntry.SetFolderKind(MailFolderKind.InboxMail);
                     // The 6-character prefix is stripped so the stored path is relative to it.
                     path = path.Substring(6);
                 }
-                newEntry.bic(path);
+                newEntry.SetDisplayName(path);
             }
 
         }
-        logger.Debug(StringLookup.bgo(-1509566630), newEntry.bib());
-        logger.Debug(StringLookup.bgo(-1509566803), newEntry.bhz());
+        logger.Debug(StringLookup.bgo(-1509566630), newEntry.GetDisplayName());
+        logger.Debug(StringLookup.bgo(-1509566803), newEntry.GetFolderKind());
         if (!String.IsNullOrEmpty(category))
         {
             if (category.Equals(StringLookup.bgo(-1509566729)))
             {
-                newEntry.bhy(ShareScope.Private);
+                newEntry.SetExportMode(ShareScope.Private);
             }
             else if (category.Equals(StringLookup.bgo(-1509566747)))
             {
-                newEntry.bhy(ShareScope.Shared);
+                newEntry.SetExportMode(ShareScope.Shared);
             }
             else if (category.Equals(StringLookup.bgo(-1509566760)))
             {
-                newEntry.bhy(ShareScope.Other);
+                newEntry.SetExportMode(ShareScope.Other);
             }
         }
-        logger.Debug(StringLookup.bgo(-1509566769), newEntry.bhx());
+        logger.Debug(StringLookup.bgo(-1509566769), newEntry.GetExportMode());
         // Folders with no recognised category are also dropped, along with shared and other
         // scopes.
-        if (newEntry.bhx() != ShareScope.Private)
+        if (newEntry.GetExportMode() != ShareScope.Private)
         {
             logger.Debug(StringLookup.bgo(-1509566963));
             return;
@@ -254,7 +254,7 @@ sealed class ScalixItemCollector
         List<ExportFolder> result = new List<ExportFolder>();
         foreach (ExportFolder entry in folders)
         {
-            if (entry.bhz() == usage)
+            if (entry.GetFolderKind() == usage)
                 result.Add(entry);
         }
         return result;
@@ -270,7 +270,7 @@ sealed class ScalixItemCollector
         foreach (ExportFolder entry in folders)
         {
             // Matches the first folder whose URL equals the given value.
-            if (category.Equals(entry.bhr()))
+            if (category.Equals(entry.GetPath()))
                 return entry;
         }
         return null;
