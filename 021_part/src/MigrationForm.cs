@@ -1708,7 +1708,7 @@ internal class MigrationForm : SingletonForm
             List<UserConfiguration> tenantUsers =
                 googleDS.GetUserList(null, null, null, true);
 
-            if (!ListHelper.rm(tenantUsers))
+            if (!ListHelper.HasEntries(tenantUsers))
             {
                 ThreadSafeShowMessageBox("Unable to locate Google Users.  Please check the user settings.", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
