@@ -238,7 +238,7 @@ internal sealed class MigrationResultsForm : MaterialForm
                 var exportTable = new ResultsDataSet.ExportResultsTable();
                 foreach (ItemResult result in GetExportEntries())
                 {
-                    exportTable.ewd(result.DetailedType, result.Code, result.Id, result.Reason, result.UserId, result.Details);
+                    exportTable.AddExportResultsRow(result.DetailedType, result.Code, result.Id, result.Reason, result.UserId, result.Details);
                 }
 
                 if (InvokeRequired)
@@ -251,7 +251,7 @@ internal sealed class MigrationResultsForm : MaterialForm
                 var importTable = new ResultsDataSet.ImportResultsTable();
                 foreach (ItemResult result in GetImportEntries())
                 {
-                    importTable.euo(result.DetailedType, result.Code, result.Id, result.Reason, result.UserId, result.Details);
+                    importTable.AddImportResultsRow(result.DetailedType, result.Code, result.Id, result.Reason, result.UserId, result.Details);
                 }
 
                 if (InvokeRequired)

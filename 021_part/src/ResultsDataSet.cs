@@ -4,7 +4,8 @@ using System.Data;
 /// <summary>
 /// The item results that MigrationResultsForm shows for one user: an export table and an import
 /// table, each with one row per item result (type, result code, item id, reason, user id and
-/// details). ewd and euo add a row to the export and the import table.
+/// details). AddExportResultsRow and AddImportResultsRow add a row to the export and the import
+/// table.
 /// </summary>
 [Serializable]
 internal sealed class ResultsDataSet : DataSet
@@ -40,7 +41,7 @@ internal sealed class ResultsDataSet : DataSet
         {
         }
 
-        public DataRow ewd(string detailedType, int code, string id, string reason, string userId, string details)
+        public DataRow AddExportResultsRow(string detailedType, int code, string id, string reason, string userId, string details)
         {
             return AddResultRow(detailedType, code, id, reason, userId, details);
         }
@@ -52,7 +53,7 @@ internal sealed class ResultsDataSet : DataSet
         {
         }
 
-        public DataRow euo(string detailedType, int code, string id, string reason, string userId, string details)
+        public DataRow AddImportResultsRow(string detailedType, int code, string id, string reason, string userId, string details)
         {
             return AddResultRow(detailedType, code, id, reason, userId, details);
         }
