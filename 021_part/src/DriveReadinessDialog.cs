@@ -108,7 +108,7 @@ internal sealed class DriveReadinessDialog : MaterialForm
 	{
 		DriveReadinessForm driveReadinessForm = new DriveReadinessForm();
 		driveReadinessForm.StartPosition = FormStartPosition.CenterParent;
-		driveReadinessForm.dzj(true);
+		driveReadinessForm.SetStartOnShow(true);
 		driveReadinessForm.ShowDialog();
 		UpdateStatus();
 	}

@@ -93,7 +93,7 @@ internal class ScannerBaseForm : MaterialForm
     /// Whether the tests start as soon as the window is shown (the readiness dialog's "Run scan"
     /// opens the form this way) instead of waiting for Start.
     /// </summary>
-    public void dzj(bool startWhenShown)
+    public void SetStartOnShow(bool startWhenShown)
     {
         startOnShow = startWhenShown;
     }
