@@ -19,7 +19,7 @@ internal sealed partial class Icons
 
     internal static Bitmap gear_16 => GetBitmap("gear_16");
 
-    internal static Bitmap no() => GetBitmap("no");
+    internal static Bitmap GetLogExportProgressImage() => GetBitmap("no");
 
     internal static Icon GetPendingIcon() => GetIcon("pending");
 
