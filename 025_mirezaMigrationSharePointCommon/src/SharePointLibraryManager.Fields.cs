@@ -9,7 +9,7 @@ namespace mireza.Migration.SharePoint.Common
         /// (the failure itself is logged by the caller). The column's id and display name go in the
         /// migration log, so each column of the source list can be traced on the target.
         /// </summary>
-        private void zv(string fieldId, string displayName, int statusCode, string status)
+        private void ReportFieldStatus(string fieldId, string displayName, int statusCode, string status)
         {
             var level = statusCode >= 500 ? LogLevel.Warn : LogLevel.Debug;
             Logger.Log(level, "Custom field '{0}' ({1}) on {2}: {3} {4}", displayName, fieldId, _siteUrl, statusCode, status);

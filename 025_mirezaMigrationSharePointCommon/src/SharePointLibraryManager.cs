@@ -224,9 +224,9 @@ namespace mireza.Migration.SharePoint.Common
         }
 
         /// <summary>
-        /// Unlike the required fields, errors here are not rethrown. Every outcome is passed to zv
-        /// with a 201, 200 or 500 code and a status text, so one bad column does not stop the
-        /// others.
+        /// Unlike the required fields, errors here are not rethrown. Every outcome is passed to
+        /// ReportFieldStatus with a 201, 200 or 500 code and a status text, so one bad column does
+        /// not stop the others.
         /// </summary>
         public void CheckCreateCustomField(Guid documentListUniqueId, InternalSharePointListField internalSharePointListField)
         {
@@ -243,12 +243,12 @@ namespace mireza.Migration.SharePoint.Common
                     }
                     Logger.Trace("SharePoint library with UniqueId '{0}' contains field {1}", documentListUniqueId, internalSharePointListField.Name);
 
-                    zv(internalSharePointListField.Id, internalSharePointListField.DisplayName, 201, "FieldArleadyExists");
+                    ReportFieldStatus(internalSharePointListField.Id, internalSharePointListField.DisplayName, 201, "FieldArleadyExists");
 
                     return;
                 }
-                // A fresh id is assigned before the schema is built, so the schema and the zv
-                // report carry the same id. An existing field is reported with its incoming Id
+                // A fresh id is assigned before the schema is built, so the schema and the
+                // ReportFieldStatus report carry the same id. An existing field is reported with its incoming Id
                 // instead.
                 internalSharePointListField.Id = Guid.NewGuid().ToString();
                 var fieldSchema = SharePointHelper.FieldSchema(internalSharePointListField);
@@ -260,12 +260,12 @@ namespace mireza.Migration.SharePoint.Common
                 }
                 SiteLists[documentListUniqueId].Fields.Add(internalSharePointListField.Name);
 
-                zv(internalSharePointListField.Id, internalSharePointListField.DisplayName, 200, "FieldCreated");
+                ReportFieldStatus(internalSharePointListField.Id, internalSharePointListField.DisplayName, 200, "FieldCreated");
             }
             catch (Exception ex)
             {
                 Logger.Warn(ex, "{0}: cannot set field {1} : {2}", "There are reserved characters in field", internalSharePointListField.Name, ex.Message);
-                zv(internalSharePointListField.Id, internalSharePointListField.DisplayName, 500, "FieldCreatingError");
+                ReportFieldStatus(internalSharePointListField.Id, internalSharePointListField.DisplayName, 500, "FieldCreatingError");
             }
         }
 
