@@ -22,7 +22,7 @@ namespace mireza.Migration.Notes
     {
         private static Logger log = LogManager.GetLogger("NotesUserService");
         private readonly Configuration currentConfiguration;
-        private readonly IDbAccess psa;
+        private readonly IDbAccess dbAccess;
 
         public const int NotesMutexWaitTime = 60000;
         public const int NotesMutexMaxWaitTime = 300000;
@@ -30,7 +30,7 @@ namespace mireza.Migration.Notes
         public NotesUserService(Core.Configuration configuration)
         {
             this.currentConfiguration = configuration;
-            psa = DbAccessFactory.Create(
+            dbAccess = DbAccessFactory.Create(
                 this.currentConfiguration,
                 typeof(InternalObjectCache),
                 InternalObjectCache.UserCollection,
@@ -82,7 +82,7 @@ namespace mireza.Migration.Notes
                 () =>
                 {
                     log.Debug("GetAllUsersCached MutexLocker Start");
-                    List<InternalObjectCache> cachedUsers = psa.GetObjects<InternalObjectCache>(
+                    List<InternalObjectCache> cachedUsers = dbAccess.GetObjects<InternalObjectCache>(
                         new Dictionary<string, object> { { nameof(InternalObjectCache.ObjectType), InternalObjectCache.UserCollection } }
                         );
                     if (cachedUsers.Count > 0)
@@ -114,7 +114,7 @@ namespace mireza.Migration.Notes
                         ).ToList();
 
                     List<Dictionary<string, object>> newCachedUsers = cachedUsersToInsert.Select(u => (Dictionary<string, object>)u.AsDictionary()).ToList();
-                    psa.BulkInsert(newCachedUsers);
+                    dbAccess.BulkInsert(newCachedUsers);
 
                     log.Debug(String.Format("GetAllUsersCached MutexLocker End. Return {0} Users", cachedUsersToInsert.Count));
                     // Returns the freshly read objects, not copies from the cache; later calls get
