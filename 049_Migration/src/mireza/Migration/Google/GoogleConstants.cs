@@ -26,7 +26,7 @@ namespace mireza.Migration.Google
         public const string DriveBatchUri = "https://www.googleapis.com/batch/drive/v2";
 
         /// <summary>Link of a Drive file: {0} = file id.</summary>
-        public const string DordpoolUrlTemplate = "https://drive.google.com/open?id={0}";
+        public const string DriveFileUrlTemplate = "https://drive.google.com/open?id={0}";
 
         /// <summary>Keys of the private properties put on imported Drive files.</summary>
         public const string ExternalIdKey = "migrationExternalId";
