@@ -19,8 +19,6 @@ internal sealed partial class Icons
 
     internal static Bitmap gear_16 => GetBitmap("gear_16");
 
-    internal static Bitmap GetLogExportProgressImage() => GetBitmap("no");
-
     internal static Icon GetPendingIcon() => GetIcon("pending");
 
     internal static Icon GetInProgressIcon() => GetIcon("inProgress");

@@ -105,7 +105,7 @@ public sealed class LogExportForm : MaterialSkin.Controls.MaterialForm
     this.progress.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
     this.progress.BackColor = System.Drawing.Color.Transparent;
     this.progress.Enabled = false;
-    this.progress.Image = ((System.Drawing.Image) Icons.GetLogExportProgressImage());
+    this.progress.Image = ((System.Drawing.Image) Icons.GetProgressImage());
     this.progress.Location = new System.Drawing.Point(13, 113);
     this.progress.Name = "vASjsR8XaSCqyaR5pf7bZL0tH6gZIPqKrYnF6_nYVUYNVkYHhvKOeDjT_E8uezrLjaLM3";
     this.progress.Size = new System.Drawing.Size(220, 20);
