@@ -316,17 +316,17 @@ public class MigrationService : ServiceBase
         // registry value time to reach the complete state.
         var retryer = new RetryExecuterBase(new RetryExecuterManualConfiguration(5, 30000, 10000));
 
-        var val = (int?)null;
+        var generalizationState = (int?)null;
         retryer.Execute(() =>
         {
-            val = mireza.Migration.Core.Windows.RegistryHelper.GetGeneralizationState();
+            generalizationState = mireza.Migration.Core.Windows.RegistryHelper.GetGeneralizationState();
             // A missing registry value is accepted. Only a value that is present and differs from
             // ImageStateComplete counts as not ready.
-            if (val.HasValue && val.Value != ImageStateComplete)
+            if (generalizationState.HasValue && generalizationState.Value != ImageStateComplete)
             {
-                throw new InvalidOperationException($"Generalization state must be completed! Current value is: {val}");
+                throw new InvalidOperationException($"Generalization state must be completed! Current value is: {generalizationState}");
             }
-            Logger.Debug("Current registry generalization selection value is {0}", val);
+            Logger.Debug("Current registry generalization selection value is {0}", generalizationState);
         }, "Verify generalization completed", false, false);
     }
 
