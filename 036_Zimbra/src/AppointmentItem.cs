@@ -58,7 +58,7 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
         // The default calendar maps to the main calendar, and any other folder keeps its own name
         // as the calendar name.
         AppointmentMessage.CalendarName = CurrentFolder.FolderType.Equals(BasicFolderType.Calendar) ? InternalCalendar.MAIN_CALENDAR : CurrentFolder.Name;
-        bool flag;
+        bool prepared;
         try
         {
             // Only index 0 loads the item and splits its events. Later indexes reuse the
@@ -66,29 +66,29 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
             if (_index == 0)
             {
                 zimbraItems = LoadCalendarItems();
-                var flag2 = true;
-                flag = true;
+                var isFirstEvent = true;
+                prepared = true;
                 foreach (var current in zimbraItems)
                 {
                     // The first event fills AppointmentMessage. Each later event is parsed into a
                     // throwaway appointment only to pull out its exception rules.
-                    var iCalParser = new ICalParser(_configuration, _user, (IRepeatingItem)(flag2 ? AppointmentMessage : new InternalAppointment(_configuration, _userId)), _messageId);
-                    if (!flag2)
+                    var iCalParser = new ICalParser(_configuration, _user, (IRepeatingItem)(isFirstEvent ? AppointmentMessage : new InternalAppointment(_configuration, _userId)), _messageId);
+                    if (!isFirstEvent)
                     {
-                        var text = iCalParser.ParseRecurrenceExceptions(current.Content);
-                        if (!string.IsNullOrEmpty(text))
+                        var exceptionRules = iCalParser.ParseRecurrenceExceptions(current.Content);
+                        if (!string.IsNullOrEmpty(exceptionRules))
                         {
                             var appointmentMessage = AppointmentMessage;
                             // Exception text is appended to the master rule, so the master must be
                             // parsed first. The loop order ensures this.
-                            appointmentMessage.RecurranceRule = appointmentMessage.RecurranceRule + text;
+                            appointmentMessage.RecurranceRule = appointmentMessage.RecurranceRule + exceptionRules;
                         }
                     }
                     else
                     {
                         if (!ApplyEvent(iCalParser, current.Content))
                         {
-                            flag = false;
+                            prepared = false;
                             break;
                         }
                         // Several events with no master recurrence rule cannot be merged. The flag
@@ -97,21 +97,21 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
                         if (zimbraItems.Count > 1 && string.IsNullOrEmpty(AppointmentMessage.RecurranceRule))
                         {
                             _recurrenceConflict = true;
-                            flag = false;
+                            prepared = false;
                             break;
                         }
                     }
-                    flag2 = false;
+                    isFirstEvent = false;
                 }
             }
             else
             {
-                var flag3 = ApplyEvent(new ICalParser(_configuration, _user, (IRepeatingItem)AppointmentMessage, _messageId), CurrentItem.Content);
+                var applied = ApplyEvent(new ICalParser(_configuration, _user, (IRepeatingItem)AppointmentMessage, _messageId), CurrentItem.Content);
                 var appointmentMessage2 = AppointmentMessage;
                 // Appending the index keeps the CommonId distinct for each event taken from the
                 // same item, e.g. a CommonId with index 2 appended.
                 appointmentMessage2.CommonId = appointmentMessage2.CommonId + ResourceStrings.GetString(-1585230306) + _index;
-                flag = flag3;
+                prepared = applied;
             }
         }
         catch (System.Exception ex)
@@ -119,7 +119,7 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
             _logger.Warn(ResourceStrings.GetString(-1585230298), _messageId, ex.Message);
             throw;
         }
-        return flag;
+        return prepared;
     }
 
     private bool ApplyEvent(ICalParser iCalParser, string content)
@@ -149,8 +149,8 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
 
     public List<ZimbraItem> LoadCalendarItems()
     {
-        string text = null;
-        var flag = false;
+        string calendarText = null;
+        var isShared = false;
         try
         {
             // A failure while checking shares is only logged. The flag stays false and the item
@@ -159,7 +159,7 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
             {
                 if (enumerator.MoveNext())
                 {
-                    flag = true;
+                    isShared = true;
                 }
             }
         }
@@ -168,21 +168,21 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
             _logger.Warn(ResourceStrings.GetString(-1585230204) + _messageId + ResourceStrings.GetString(-1585230144) + ex.Message + ResourceStrings.GetString(-1585230115));
         }
 
-        if (flag)
+        if (isShared)
         {
             try
             {
                 // If the item is shared, its appointment is read from attachment 1 of the MIME,
                 // and attachments taken from there are added to the event in ApplyEvent.
                 var mimeObject = MimeUtils.GetMimeObject(GetAttachmentBytes(1));
-                text = MimeUtils.GetAppointmentContent(mimeObject);
-                if (string.IsNullOrEmpty(text))
+                calendarText = MimeUtils.GetAppointmentContent(mimeObject);
+                if (string.IsNullOrEmpty(calendarText))
                 {
                     // This throw is caught just below, so an empty attachment only makes the code
                     // fall back to the item text.
                     throw new ZimbraExporterException(ResourceStrings.GetString(-1585230583));
                 }
-                _logger.Trace(ResourceStrings.GetString(-1585230521), Environment.NewLine, text);
+                _logger.Trace(ResourceStrings.GetString(-1585230521), Environment.NewLine, calendarText);
                 attachments = MimeUtils.GetAttachments(mimeObject);
             }
             catch (System.Exception ex)
@@ -191,13 +191,13 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
             }
         }
 
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(calendarText))
         {
             try
             {
                 // Unlike the share path, a failure while reading the item text is rethrown.
-                text = GetItemText(null);
-                _logger.Trace(ResourceStrings.GetString(-1585230521), Environment.NewLine, text);
+                calendarText = GetItemText(null);
+                _logger.Trace(ResourceStrings.GetString(-1585230521), Environment.NewLine, calendarText);
             }
             catch (System.Exception ex)
             {
@@ -205,12 +205,12 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
                 throw;
             }
         }
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(calendarText))
         {
             // With both sources empty there is nothing to parse, so the item fails.
             throw new ZimbraExporterException(ResourceStrings.GetString(-1585230339));
         }
-        return SplitEvents(text);
+        return SplitEvents(calendarText);
     }
 
     /// <summary>
@@ -220,20 +220,18 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
     private List<ZimbraItem> SplitEvents(string content)
     {
         var iCalParser = new ICalParser();
-        var list = new List<ZimbraItem>();
-        var array = iCalParser.ParseICalEvents(content);
-        var text = string.Empty;
-        var num = 1;
-        foreach (var iCalEvent in array)
+        var items = new List<ZimbraItem>();
+        var events = iCalParser.ParseICalEvents(content);
+        var idSuffix = string.Empty;
+        var eventNumber = 1;
+        foreach (var iCalEvent in events)
         {
             var arg = ResourceStrings.GetString(-1585230811);
-            var num2 = num;
-            num = num2 + 1;
-            text = arg + num2;
-            list.Add(new ZimbraItem
+            idSuffix = arg + eventNumber++;
+            items.Add(new ZimbraItem
             {
                 Date = CurrentItem.Date,
-                Id = CurrentItem.Id + text,
+                Id = CurrentItem.Id + idSuffix,
                 IsRead = CurrentItem.IsRead,
                 MessageType = CurrentItem.MessageType,
                 Subject = CurrentItem.Subject,
@@ -242,7 +240,7 @@ internal sealed class AppointmentItem : ZimbraItemExporterBase, IItemExportTask
                 Content = iCalEvent.Content
             });
         }
-        return list;
+        return items;
     }
 
     bool IItemExportTask.Accepts(string messageId)

@@ -249,21 +249,21 @@ sealed class FolderItemExporter : ItemExporterBase
 
         // The initial key combines the item ID with the import user. The exporter may replace it
         // after Initialize.
-        string guid = item.Id + "-" + _userId;
-        ItemResultExport iResult = GetItemResultExport(_configuration, guid, _userId, item.MessageType);
+        string messageId = item.Id + "-" + _userId;
+        ItemResultExport iResult = GetItemResultExport(_configuration, messageId, _userId, item.MessageType);
 
         try
         {
             // parse and create iCalendar, iCalendar Todo or VCard
-            exporter.Initialize(_zService, guid);
+            exporter.Initialize(_zService, messageId);
 
-            guid = exporter.MessageId; // message Id can change with some item types
-            iResult.Id = guid;
+            messageId = exporter.MessageId; // message Id can change with some item types
+            iResult.Id = messageId;
             // The failed-item retry is always recorded as Mail, whatever the item's real type.
-            iResult.FailedItem = this._failedItemManager.CreateFailedItemRetry(this._configuration, this._userId, guid, MessageType.Mail, ZimbraFailedItemHelper.CreateMailId(item.Id), _userConfig.ExportName);
+            iResult.FailedItem = this._failedItemManager.CreateFailedItemRetry(this._configuration, this._userId, messageId, MessageType.Mail, ZimbraFailedItemHelper.CreateMailId(item.Id), _userConfig.ExportName);
 
             // Check to skip item
-            if (!ContinueMigration(_configuration, guid, _addressBookIndex, item.MessageType, statistics, _userId))
+            if (!ContinueMigration(_configuration, messageId, _addressBookIndex, item.MessageType, statistics, _userId))
             {
                 return null;
             }
@@ -301,9 +301,9 @@ sealed class FolderItemExporter : ItemExporterBase
 
                 SetStatistics(statistics, item, true);
 
-                _importMonitor?.CheckImport(guid, exporter.OriginalSize, statistics, item.MessageType, null);
+                _importMonitor?.CheckImport(messageId, exporter.OriginalSize, statistics, item.MessageType, null);
 
-                return guid;
+                return messageId;
             }
         }
         catch (ImportThreadException)
@@ -313,7 +313,7 @@ sealed class FolderItemExporter : ItemExporterBase
         catch (Exception e)
         {
             SetStatistics(statistics, item, false);
-            SaveItemError(iResult, guid, item.MessageType, e, null);
+            SaveItemError(iResult, messageId, item.MessageType, e, null);
         }
 
         return null;

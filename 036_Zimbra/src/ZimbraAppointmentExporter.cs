@@ -21,8 +21,8 @@ internal sealed class ZimbraAppointmentExporter : ZimbraItemExporterBase
 	/// </summary>
 	public List<ZimbraItem> ExportAppointments(ref List<ItemAttachment> attachments)
 	{
-		string text = null;
-		bool flag = false;
+		string calendarText = null;
+		bool isShared = false;
 		try
 		{
 			string content = this.zimbraService.GetFolderShares(ZimbraSoap.GetSoapUrl(this._configuration, this._configuration.ZimbraServerAddress), this.CurrentItem.Id);
@@ -30,7 +30,7 @@ internal sealed class ZimbraAppointmentExporter : ZimbraItemExporterBase
 			// one.
 			foreach (XElement xelement in XDocument.Parse(content).Descendants(ZimbraFolder.Namespace + ResourceStrings.GetString(-1585230209)))
 			{
-				flag = true;
+				isShared = true;
 				break;
 			}
 		}
@@ -38,66 +38,66 @@ internal sealed class ZimbraAppointmentExporter : ZimbraItemExporterBase
 		{
 			ZimbraAppointmentExporter.logger.Warn<string, string>(ResourceStrings.GetString(-1585227747), this._messageId, ex.Message);
 		}
-		if (flag)
+		if (isShared)
 		{
 			try
 			{
 				Chilkat.Mime mimeObject = MimeUtils.GetMimeObject(this.GetAttachmentBytes(1));
-				text = MimeUtils.GetAppointmentContent(mimeObject);
-				if (string.IsNullOrEmpty(text))
+				calendarText = MimeUtils.GetAppointmentContent(mimeObject);
+				if (string.IsNullOrEmpty(calendarText))
 				{
 					// Throwing here sends empty calendar content through the same
 					// log-and-fall-back path as a download failure.
 					throw new ZimbraExporterException(ResourceStrings.GetString(-1585230583));
 				}
-				ZimbraAppointmentExporter.logger.Debug<string, string>(ResourceStrings.GetString(-1585230521), Environment.NewLine, text);
+				ZimbraAppointmentExporter.logger.Debug<string, string>(ResourceStrings.GetString(-1585230521), Environment.NewLine, calendarText);
 				attachments = MimeUtils.GetAttachments(mimeObject);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ZimbraAppointmentExporter.logger.Warn<string, string>(ResourceStrings.GetString(-1585230475), this._messageId, ex2.Message);
+				ZimbraAppointmentExporter.logger.Warn<string, string>(ResourceStrings.GetString(-1585230475), this._messageId, ex.Message);
 			}
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(calendarText))
 		{
 			try
 			{
-				text = this.GetItemText(null);
-				ZimbraAppointmentExporter.logger.Trace<string, string>(ResourceStrings.GetString(-1585230521), Environment.NewLine, text);
+				calendarText = this.GetItemText(null);
+				ZimbraAppointmentExporter.logger.Trace<string, string>(ResourceStrings.GetString(-1585230521), Environment.NewLine, calendarText);
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				ZimbraAppointmentExporter.logger.Warn<string, string>(ResourceStrings.GetString(-1585230298), this._messageId, ex3.Message);
+				ZimbraAppointmentExporter.logger.Warn<string, string>(ResourceStrings.GetString(-1585230298), this._messageId, ex.Message);
 				// The error is rethrown because the raw download is the last source left.
 				throw;
 			}
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(calendarText))
 		{
 			throw new ZimbraExporterException(ResourceStrings.GetString(-1585230339));
 		}
-		return this.ParseAppointments(text);
+		return this.ParseAppointments(calendarText);
 	}
 
 	private List<ZimbraItem> ParseAppointments(string content)
 	{
 		ICalParser icalParser = new ICalParser();
-		List<ZimbraItem> list = new List<ZimbraItem>();
+		List<ZimbraItem> items = new List<ZimbraItem>();
 		List<ICalEvent> events = icalParser.ParseICalEvents(content);
-		string text = string.Empty;
-		int num = 0;
+		string idSuffix = string.Empty;
+		int eventNumber = 0;
 		foreach (ICalEvent icalEvent in events)
 		{
 			// The first event keeps the original Id. Later events get a suffix plus their 1-based
 			// position, e.g. the third event gets suffix + "3".
-			if (num++ > 0)
+			if (eventNumber++ > 0)
 			{
-				text = ResourceStrings.GetString(-1585230811) + num.ToString();
+				idSuffix = ResourceStrings.GetString(-1585230811) + eventNumber.ToString();
 			}
-			list.Add(new ZimbraItem
+			items.Add(new ZimbraItem
 			{
 				Date = this.CurrentItem.Date,
-				Id = this.CurrentItem.Id + text,
+				Id = this.CurrentItem.Id + idSuffix,
 				IsRead = this.CurrentItem.IsRead,
 				MessageType = this.CurrentItem.MessageType,
 				Subject = this.CurrentItem.Subject,
@@ -106,7 +106,7 @@ internal sealed class ZimbraAppointmentExporter : ZimbraItemExporterBase
 				Content = icalEvent.Content
 			});
 		}
-		return list;
+		return items;
 	}
 
 	private static Logger logger = LogManager.GetLogger(ResourceStrings.GetString(-1585227280));

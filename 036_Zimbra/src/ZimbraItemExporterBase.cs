@@ -35,18 +35,18 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 		byte[] result;
 		try
 		{
-			string text = this.CurrentFolder.BasePath + ResourceStrings.GetString(-1585227834) + this.CurrentItem.Id;
+			string url = this.CurrentFolder.BasePath + ResourceStrings.GetString(-1585227834) + this.CurrentItem.Id;
 			if (!string.IsNullOrEmpty(format))
 			{
-				text = text + ResourceStrings.GetString(-1585227827) + format;
+				url = url + ResourceStrings.GetString(-1585227827) + format;
 			}
-			ZimbraItemExporterBase.logger.Debug<string, string>(ResourceStrings.GetString(-1585227823), this._messageId, text);
-			byte[] array = this.WebClient.GetBytes(text);
-			if (array == null)
+			ZimbraItemExporterBase.logger.Debug<string, string>(ResourceStrings.GetString(-1585227823), this._messageId, url);
+			byte[] bytes = this.WebClient.GetBytes(url);
+			if (bytes == null)
 			{
-				throw new ZimbraExporterException(string.Format(ResourceStrings.GetString(-1585228255), text));
+				throw new ZimbraExporterException(string.Format(ResourceStrings.GetString(-1585228255), url));
 			}
-			result = array;
+			result = bytes;
 		}
 		catch (Exception ex)
 		{
@@ -61,33 +61,33 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 	/// </summary>
 	protected string GetItemText(string format)
 	{
-		string text2;
+		string result;
 		try
 		{
-			string text = this.CurrentFolder.BasePath + ResourceStrings.GetString(-1585227834) + this.CurrentItem.Id;
+			string url = this.CurrentFolder.BasePath + ResourceStrings.GetString(-1585227834) + this.CurrentItem.Id;
 			if (!string.IsNullOrEmpty(format))
 			{
-				text = text + ResourceStrings.GetString(-1585227827) + format;
+				url = url + ResourceStrings.GetString(-1585227827) + format;
 			}
-			ZimbraItemExporterBase.logger.Debug<string, string>(ResourceStrings.GetString(-1585227823), this._messageId, text);
-			string text3 = this.WebClient.GetText(text);
+			ZimbraItemExporterBase.logger.Debug<string, string>(ResourceStrings.GetString(-1585227823), this._messageId, url);
+			string itemText = this.WebClient.GetText(url);
 			// Invalid XML characters are removed only for one specific format value.
 			if (ResourceStrings.GetString(-1585230721).Equals(format))
 			{
-				text3 = StringUtil.RemoveInvalidXmlChars(text3);
+				itemText = StringUtil.RemoveInvalidXmlChars(itemText);
 			}
-			if (string.IsNullOrEmpty(text3))
+			if (string.IsNullOrEmpty(itemText))
 			{
-				throw new ZimbraExporterException(string.Format(ResourceStrings.GetString(-1585228255), text));
+				throw new ZimbraExporterException(string.Format(ResourceStrings.GetString(-1585228255), url));
 			}
-			text2 = text3;
+			result = itemText;
 		}
 		catch (Exception ex)
 		{
 			ZimbraItemExporterBase.logger.Warn<string, string>(ResourceStrings.GetString(-1585228201), this._messageId, ex.Message);
 			throw;
 		}
-		return text2;
+		return result;
 	}
 
 	/// <summary>
@@ -99,14 +99,14 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 		byte[] result;
 		try
 		{
-			string variable = string.Format(ResourceStrings.GetString(-1585228117), ZimbraRestClient.BuildBaseUrl(this._configuration, this._configuration.ZimbraServerAddress), this.CurrentItem.Id, part);
-			ZimbraItemExporterBase.logger.Debug<string, string>(ResourceStrings.GetString(-1585228072), this._messageId, variable);
-			byte[] array = this.WebClient.GetBytes(variable);
-			if (array == null)
+			string url = string.Format(ResourceStrings.GetString(-1585228117), ZimbraRestClient.BuildBaseUrl(this._configuration, this._configuration.ZimbraServerAddress), this.CurrentItem.Id, part);
+			ZimbraItemExporterBase.logger.Debug<string, string>(ResourceStrings.GetString(-1585228072), this._messageId, url);
+			byte[] bytes = this.WebClient.GetBytes(url);
+			if (bytes == null)
 			{
-				throw new ZimbraExporterException(string.Format(ResourceStrings.GetString(-1585228504), variable));
+				throw new ZimbraExporterException(string.Format(ResourceStrings.GetString(-1585228504), url));
 			}
-			result = array;
+			result = bytes;
 		}
 		catch (Exception ex)
 		{

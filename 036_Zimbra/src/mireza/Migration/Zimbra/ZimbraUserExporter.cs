@@ -195,9 +195,9 @@ namespace mireza.Migration.Zimbra
                         {
                         throw;
                         }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                         {
-                        ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, folder.Name, ex2, failedItem, sourceId);
+                        ItemResult.SaveFolderError(_configuration, statistics, _user.ImportName, folder.Name, ex, failedItem, sourceId);
                         }
 
                     MemoryUtils.FlushMemory(true);
