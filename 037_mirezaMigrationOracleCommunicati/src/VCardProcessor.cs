@@ -271,13 +271,13 @@ namespace mireza.Migration.Oracle.Communications
 
         private string FormatAddress(string value)
         {
-            var list = value?.Split(";", StringSplitOptions.RemoveEmptyEntries);
-            if (list == null || list.Count() == 0)
+            var addressParts = value?.Split(";", StringSplitOptions.RemoveEmptyEntries);
+            if (addressParts == null || addressParts.Count() == 0)
             {
                 return null;
             }
 
-            return string.Join(Environment.NewLine, list);
+            return string.Join(Environment.NewLine, addressParts);
         }
 
         private string ConvertImAddress(string value)
