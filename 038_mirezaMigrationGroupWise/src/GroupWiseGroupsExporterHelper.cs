@@ -35,7 +35,7 @@ namespace mireza.Migration.GroupWise
             try
             {
                 _service = new GroupWiseService();
-                if ((int)_configuration.MigrationPlatform < 6)
+                if (_configuration.MigrationPlatform < MigrationPlatformExport.GroupWise2014)
                 {
                     // A domain path takes priority over the domain and tree name pair.
                     if (!string.IsNullOrEmpty(_configuration.GroupwiseAdminDomainPath))
@@ -59,7 +59,7 @@ namespace mireza.Migration.GroupWise
         public override IEnumerable<InternalSystemGroup> GetGroups()
         {
             Initialize();
-            if ((int)_configuration.MigrationPlatform < 6)
+            if (_configuration.MigrationPlatform < MigrationPlatformExport.GroupWise2014)
             {
                 return GetGroupsAdminApi();
             }
@@ -71,19 +71,19 @@ namespace mireza.Migration.GroupWise
 
         public override InternalSystemGroup GetGroup(string groupId)
         {
-            InternalSystemGroup list = null;
+            InternalSystemGroup group = null;
             try
             {
-                if ((int)_configuration.MigrationPlatform < 6)
+                if (_configuration.MigrationPlatform < MigrationPlatformExport.GroupWise2014)
                 {
                     AIPCore.DistributionList distributionList = _service.GetGroupWiseDistributionList(groupId);
                     if (distributionList != null)
-                        list = this.FromDistributionList(distributionList);
+                        group = this.FromDistributionList(distributionList);
                 }
                 else
                 {
                     ApiGroup apiGroup = _service.GetGroupWise2014DistributionList(_configuration, groupId);
-                    list = this.FromAipGroup(apiGroup);
+                    group = this.FromAipGroup(apiGroup);
                 }
             }
             catch (Exception ex)
@@ -91,7 +91,7 @@ namespace mireza.Migration.GroupWise
                 _logger.Error(ex, "Get group error");
                 throw;
             }
-            return list;
+            return group;
         }
 
         /// <summary>

@@ -240,7 +240,7 @@ namespace mireza.Migration.GroupWise
             // The enum is compared as an integer. Values of 5 and above allow the Mail8 cast. If
             // the cast or the property reads fail, the error is ignored and the completion date
             // and percentage keep their defaults.
-            if ((int)_configuration.MigrationPlatform >= 5)
+            if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
             {
                 var mail8 = (Interop.GroupwareTypeLibrary.Mail8)mail;
                 //Percentage Complete and Completed Date
@@ -308,7 +308,7 @@ namespace mireza.Migration.GroupWise
                 };
             // Only platform values of 5 and above use the Task8 interface. Read failures are
             // ignored, so the completion date and percentage keep their defaults.
-            if ((int)_configuration.MigrationPlatform >= 5)
+            if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
             {
                 var task8 = (Interop.GroupwareTypeLibrary.Task8)_task;
 
@@ -547,7 +547,7 @@ namespace mireza.Migration.GroupWise
                 // The AllDay flag needs the Appointment7 interface, which is used only for
                 // platform values of 4 and above. A failed cast is logged and AllDay keeps its
                 // default.
-                if ((int)_configuration.MigrationPlatform >= 4)
+                if (_configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise70)
                 {
                     try
                     {
@@ -859,7 +859,7 @@ namespace mireza.Migration.GroupWise
                 var mimeStatus = MimeMessageStatus.Unknown;
 
                 if (_configuration.GroupWiseServerMimeGeneration
-                    && (int)_configuration.MigrationPlatform >= 5)
+                    && _configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80)
                 {
                     mimeStatus = GetMessageFromServerMime(mimeStatus);
                 }
