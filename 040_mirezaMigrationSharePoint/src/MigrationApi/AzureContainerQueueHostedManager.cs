@@ -213,9 +213,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
 
                 ContainerResultSegment resultSegment;
 
-                foreach (string str in searchStrings)
+                foreach (string prefix in searchStrings)
                 {
-                    Logger.Debug("deleting containers starting with {0}", str);
+                    Logger.Debug("deleting containers starting with {0}", prefix);
 
                     BlobContinuationToken token = null;
                     do
@@ -224,7 +224,7 @@ namespace mireza.Migration.SharePoint.MigrationApi
                         // the metadata name pattern. Paging continues until the continuation token
                         // is null, so result sets longer than one segment are fully removed.
                         resultSegment = this.azureServiceWrapper.CloudBlobClientWrapper.ListContainersSegmented(
-                            str,
+                            prefix,
                             ContainerListingDetails.None,
                             null,
                             token);

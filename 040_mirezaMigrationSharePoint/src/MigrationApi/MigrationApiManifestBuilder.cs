@@ -1329,10 +1329,10 @@ namespace mireza.Migration.SharePoint.MigrationApi
             //Check for any uncompleted/ timed out doc ids and remove from container
             for (var i = container.Value.DocumentIdsResults.Count - 1; i >= 0; i--)
             {
-                var str = container.Value.DocumentIdsResults[i];
+                var documentId = container.Value.DocumentIdsResults[i];
                 // Only status 500 is removed here; other non-200 codes were already dropped by
                 // CreateItemForContainer when the package was processed.
-                if (GetItemStatus(str) == 500)
+                if (GetItemStatus(documentId) == 500)
                 {
                     container.Value.DocumentIdsResults.RemoveAt(i);
                 }
