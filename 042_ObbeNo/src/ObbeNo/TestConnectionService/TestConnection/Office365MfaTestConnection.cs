@@ -23,52 +23,52 @@ namespace PoweredBy.TestConnectionService.TestConnection
 		/// </summary>
 		public List<Tuple<string, Action, bool>> GraphConnectionTests()
 		{
-			List<Tuple<string, Action, bool>> list = new List<Tuple<string, Action, bool>>();
+			List<Tuple<string, Action, bool>> tests = new List<Tuple<string, Action, bool>>();
 			mireza.Migration.SharePoint.Common.Interfaces.IGraphServiceReader graphServiceReader = null;
-			Exception ex = null;
-			bool flag = false;
-			bool flag2 = false;
+			Exception setupException = null;
+			bool userTestFails = false;
+			bool groupTestFails = false;
 			// Setup errors are captured rather than thrown, so the list is always returned with at
 			// least the user test.
 			try
 			{
 				graphServiceReader = new GraphServiceFactory().CreateServiceReader(m_configurationResolver);
 				bool isMfaEnabled = graphServiceReader.IsMfaEnabled;
-				bool flag3 = !string.IsNullOrWhiteSpace(m_configurationResolver.AppPassword);
-				bool flag4 = !string.IsNullOrWhiteSpace(m_configurationResolver.TestGroupEmail);
+				bool hasAppPassword = !string.IsNullOrWhiteSpace(m_configurationResolver.AppPassword);
+				bool hasTestGroup = !string.IsNullOrWhiteSpace(m_configurationResolver.TestGroupEmail);
 				// An MFA tenant with no app password fails the user test only when the SharePoint
 				// test is set to run.
-				if (isMfaEnabled && !flag3 && m_configurationResolver.CheckIsSharePointTestShouldRun)
+				if (isMfaEnabled && !hasAppPassword && m_configurationResolver.CheckIsSharePointTestShouldRun)
 				{
-					flag = true;
+					userTestFails = true;
 				}
 				// With MFA on, the group test always fails while a test group is configured.
-				if (isMfaEnabled && flag4)
+				if (isMfaEnabled && hasTestGroup)
 				{
-					flag2 = true;
+					groupTestFails = true;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ex = ex2;
+				setupException = ex;
 			}
-			list.Add(Tuple.Create<string, Action, bool>(ApplicationText.Test_User_Display, delegate
+			tests.Add(Tuple.Create<string, Action, bool>(ApplicationText.Test_User_Display, delegate
 			{
-				if (graphServiceReader == null || flag)
+				if (graphServiceReader == null || userTestFails)
 				{
-					if (flag)
+					if (userTestFails)
 					{
 						throw new Exception(string.Format(ApplicationText.MFA_Tenant_With_Secret_Invalid_Description, ApplicationText.Test_SharePoint_Connection));
 					}
-					if (ex != null)
+					if (setupException != null)
 					{
-						if (!(ex is mireza.Migration.SharePoint.Common.Authentication.InvalidGrantException))
+						if (!(setupException is mireza.Migration.SharePoint.Common.Authentication.InvalidGrantException))
 						{
-							throw ex;
+							throw setupException;
 						}
 						// Invalid grants keep their message and add guidance on the user's
 						// consent.
-						throw new Exception($"{ex.Message} {ApplicationText.Error_Invalid_Grant_User}");
+						throw new Exception($"{setupException.Message} {ApplicationText.Error_Invalid_Grant_User}");
 					}
 				}
 				// Runs only when setup created a reader and no MFA failure applies.
@@ -76,28 +76,28 @@ namespace PoweredBy.TestConnectionService.TestConnection
 			}, false));
 			if (!string.IsNullOrWhiteSpace(m_configurationResolver.TestGroupEmail))
 			{
-				list.Add(Tuple.Create<string, Action, bool>(ApplicationText.Test_Group_Display, delegate
+				tests.Add(Tuple.Create<string, Action, bool>(ApplicationText.Test_Group_Display, delegate
 				{
 					// Without an MFA failure or setup error, the group test passes without
 					// connecting.
-					if (graphServiceReader == null || flag2)
+					if (graphServiceReader == null || groupTestFails)
 					{
-						if (flag2)
+						if (groupTestFails)
 						{
 							throw new Exception(string.Format(ApplicationText.MFA_Tenant_Invalid_For_Group_Description, ApplicationText.Test_SharePoint_Connection));
 						}
-						if (ex != null)
+						if (setupException != null)
 						{
-							if (!(ex is mireza.Migration.SharePoint.Common.Authentication.InvalidGrantException))
+							if (!(setupException is mireza.Migration.SharePoint.Common.Authentication.InvalidGrantException))
 							{
-								throw ex;
+								throw setupException;
 							}
-							throw new Exception(ex.Message + " " + string.Format(ApplicationText.Error_Invalid_Grant_Admin, ApplicationText.Test_Group_Connection));
+							throw new Exception(setupException.Message + " " + string.Format(ApplicationText.Error_Invalid_Grant_Admin, ApplicationText.Test_Group_Connection));
 						}
 					}
 				}, true));
 			}
-			return list;
+			return tests;
 		}
 	}
 }
