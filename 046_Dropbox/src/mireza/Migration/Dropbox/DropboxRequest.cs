@@ -388,14 +388,14 @@ namespace mireza.Migration.Dropbox
 			{
 				using (var sr = new StreamReader(stream))
 				{
-					var text = sr.ReadToEnd();
-					logger.Error("Exception={0}", text);
+					var responseBody = sr.ReadToEnd();
+					logger.Error("Exception={0}", responseBody);
 
 					// Only bodies that look like JSON are parsed. A plain-text error falls back to
 					// the WebException message.
-					if (text.StartsWith("{"))
+					if (responseBody.StartsWith("{"))
 					{
-						var dropboxError = JsonConvert.DeserializeObject<DropboxError>(text);
+						var dropboxError = JsonConvert.DeserializeObject<DropboxError>(responseBody);
 						
 						if (dropboxError != null)
 						{
@@ -423,7 +423,7 @@ namespace mireza.Migration.Dropbox
 							return new Exception(dropboxError.ErrorSummary);
 						}
 						
-						return new Exception(string.IsNullOrEmpty(text) ? webException.Message : text);
+						return new Exception(string.IsNullOrEmpty(responseBody) ? webException.Message : responseBody);
 					}
 					
 					return new Exception(webException.Message);
@@ -442,14 +442,14 @@ namespace mireza.Migration.Dropbox
 				return;
 			}
 			
-			StringBuilder stringBuilder = new StringBuilder();
+			StringBuilder headers = new StringBuilder();
 
 			foreach (var key in response.Headers.AllKeys)
 			{
-				stringBuilder.AppendWindowsEndOfLine($"{key}={response.Headers[key]}");
+				headers.AppendWindowsEndOfLine($"{key}={response.Headers[key]}");
 			}
 
-			logger.Warn("Response Headers: {0}", stringBuilder);
+			logger.Warn("Response Headers: {0}", headers);
 		}
 
 		/// <summary>

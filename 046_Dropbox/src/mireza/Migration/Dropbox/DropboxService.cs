@@ -536,10 +536,10 @@ namespace mireza.Migration.Dropbox
                            // When the server gives a retry-after hint it replaces the computed
                            // backoff, and the value is read as seconds. If it cannot be parsed,
                            // the shared exponential delay below is used.
-                           if (double.TryParse(r?.RetryAfter.ToString(), out var val))
+                           if (double.TryParse(r?.RetryAfter.ToString(), out var retryAfterSeconds))
                            {
-                               _logger.Debug("Getting RetryAfter from dropbox api = {0}", val);
-                               return TimeSpan.FromSeconds(val);
+                               _logger.Debug("Getting RetryAfter from dropbox api = {0}", retryAfterSeconds);
+                               return TimeSpan.FromSeconds(retryAfterSeconds);
                            }
                        }
 

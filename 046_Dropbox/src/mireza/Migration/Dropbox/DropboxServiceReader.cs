@@ -284,8 +284,8 @@ namespace mireza.Migration.Dropbox
         {
             try
             {
-                List<DropboxSharedListFolder.SharedEntry> list = new List<DropboxSharedListFolder.SharedEntry>();
-                Log.Debug("Dropbox Read Service - getting list of files");
+                List<DropboxSharedListFolder.SharedEntry> entries = new List<DropboxSharedListFolder.SharedEntry>();
+                Log.Debug("Dropbox Read Service - getting entries of files");
                 // The first request goes to the non-continue address with no body; once a cursor
                 // is returned, later pages post the cursor to the continue address.
                 var sSearchAddress = MessageTexts.GetHintWithFlagSuffix(false);
@@ -309,20 +309,20 @@ namespace mireza.Migration.Dropbox
                     if (_isTeamSpaceAccount)
                     {
                         jsonResponse = RetryExecuter.Execute(() =>
-                            _request.PostRequest(sSearchAddress, searchJson, _userTeamMemberId, DropboxRequest.RequestMethod.Post, null, TeamSpacesPathRoot), "Failed to Get list of files from Dropbox", (RetryErrorsData)null);
+                            _request.PostRequest(sSearchAddress, searchJson, _userTeamMemberId, DropboxRequest.RequestMethod.Post, null, TeamSpacesPathRoot), "Failed to Get entries of files from Dropbox", (RetryErrorsData)null);
                     }
                     else
                     {
                         jsonResponse = RetryExecuter.Execute(() =>
-                            _request.PostRequest(sSearchAddress, searchJson, _userTeamMemberId, DropboxRequest.RequestMethod.Post, _adminTeamMemberId, TeamSpacesPathRoot), "Failed to Get list of files from Dropbox", (RetryErrorsData)null);
+                            _request.PostRequest(sSearchAddress, searchJson, _userTeamMemberId, DropboxRequest.RequestMethod.Post, _adminTeamMemberId, TeamSpacesPathRoot), "Failed to Get entries of files from Dropbox", (RetryErrorsData)null);
                     }
                     var searchList = JsonConvert.DeserializeObject<DropboxSharedListFolder>(jsonResponse);
-                    list.AddRange(searchList.Entries);
+                    entries.AddRange(searchList.Entries);
                     fileSearch.Cursor = searchList.Cursor;
-                    Log.Debug($"Dropbox Read Service - Got {list.Count} files, Next Cursor {searchList.Cursor}");
+                    Log.Debug($"Dropbox Read Service - Got {entries.Count} files, Next Cursor {searchList.Cursor}");
                 } while (fileSearch.Cursor != null);
-                Log.Debug($"Dropbox Read Service - Got total list of {list.Count} files");
-                return list;
+                Log.Debug($"Dropbox Read Service - Got total entries of {entries.Count} files");
+                return entries;
 
             }
             catch (Exception ex)
