@@ -58,26 +58,26 @@ internal sealed class FailedItemsMonitor
     {
         EventHandler<FailedItemsEventArgs> handler = _failedItems;
 
-        EventHandler<FailedItemsEventArgs> handler2;
+        EventHandler<FailedItemsEventArgs> original;
         do
         {
-            handler2 = handler;
-            var value = (EventHandler<FailedItemsEventArgs>)Delegate.Combine(handler2, e);
-            handler = Interlocked.CompareExchange(ref _failedItems, value, handler2);
-        } while (handler != handler2);
+            original = handler;
+            var combined = (EventHandler<FailedItemsEventArgs>)Delegate.Combine(original, e);
+            handler = Interlocked.CompareExchange(ref _failedItems, combined, original);
+        } while (handler != original);
     }
 
     public void RemoveFailedItemsHandler(EventHandler<FailedItemsEventArgs> e)
     {
         EventHandler<FailedItemsEventArgs> handler = _failedItems;
 
-        EventHandler<FailedItemsEventArgs> handler2;
+        EventHandler<FailedItemsEventArgs> original;
         do
         {
-            handler2 = handler;
-            var value = (EventHandler<FailedItemsEventArgs>)Delegate.Remove(handler2, e);
-            handler = Interlocked.CompareExchange(ref _failedItems, value, handler2);
-        } while (handler != handler2);
+            original = handler;
+            var remaining = (EventHandler<FailedItemsEventArgs>)Delegate.Remove(original, e);
+            handler = Interlocked.CompareExchange(ref _failedItems, remaining, original);
+        } while (handler != original);
     }
 
     public void Start()

@@ -44,9 +44,9 @@ internal sealed class SlaveTracker
 
     public List<ActiveSecondaryServiceData> GetSlaves() => _slaves;
 
-    private void SetSlaves(List<ActiveSecondaryServiceData> val)
+    private void SetSlaves(List<ActiveSecondaryServiceData> slaves)
     {
-        _slaves = val;
+        _slaves = slaves;
     }
 
     private EventHandler _updated;
@@ -59,13 +59,13 @@ internal sealed class SlaveTracker
     {
         EventHandler handler = _updated;
 
-        EventHandler handler2;
+        EventHandler original;
         do
         {
-            handler2 = handler;
-            EventHandler value = (EventHandler)Delegate.Combine(handler2, e);
-            handler = System.Threading.Interlocked.CompareExchange(ref _updated, value, handler2);
-        } while (handler != handler2);
+            original = handler;
+            EventHandler combined = (EventHandler)Delegate.Combine(original, e);
+            handler = System.Threading.Interlocked.CompareExchange(ref _updated, combined, original);
+        } while (handler != original);
     }
 
     /// <summary>
@@ -75,13 +75,13 @@ internal sealed class SlaveTracker
     {
         EventHandler handler = _updated;
 
-        EventHandler handler2;
+        EventHandler original;
         do
         {
-            handler2 = handler;
-            EventHandler value = (EventHandler)Delegate.Remove(handler2, e);
-            handler = System.Threading.Interlocked.CompareExchange(ref _updated, value, handler2);
-        } while (handler != handler2);
+            original = handler;
+            EventHandler remaining = (EventHandler)Delegate.Remove(original, e);
+            handler = System.Threading.Interlocked.CompareExchange(ref _updated, remaining, original);
+        } while (handler != original);
     }
 
     public async Task RefreshAsync()

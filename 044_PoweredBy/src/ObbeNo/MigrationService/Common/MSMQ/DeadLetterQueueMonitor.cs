@@ -107,25 +107,25 @@ namespace PoweredBy.MigrationService.Common.MSMQ
                 // Lock-free subscribe: retries Combine until no other thread has changed the
                 // handler list in between.
                 DeadLetterRecivedEventHandler handler = OnDeadLetterRecivedEvent;
-                DeadLetterRecivedEventHandler handler2;
+                DeadLetterRecivedEventHandler original;
                 do
                 {
-                    handler2 = handler;
-                    DeadLetterRecivedEventHandler handler3 = (DeadLetterRecivedEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DeadLetterRecivedEventHandler>(ref OnDeadLetterRecivedEvent, handler3, handler2);
-                } while (handler != handler2);
+                    original = handler;
+                    DeadLetterRecivedEventHandler combined = (DeadLetterRecivedEventHandler)Delegate.Combine(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange<DeadLetterRecivedEventHandler>(ref OnDeadLetterRecivedEvent, combined, original);
+                } while (handler != original);
             }
             remove
             {
                 // Lock-free unsubscribe, retried the same way as add.
                 DeadLetterRecivedEventHandler handler = OnDeadLetterRecivedEvent;
-                DeadLetterRecivedEventHandler handler2;
+                DeadLetterRecivedEventHandler original;
                 do
                 {
-                    handler2 = handler;
-                    DeadLetterRecivedEventHandler handler3 = (DeadLetterRecivedEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DeadLetterRecivedEventHandler>(ref OnDeadLetterRecivedEvent, handler3, handler2);
-                } while (handler != handler2);
+                    original = handler;
+                    DeadLetterRecivedEventHandler remaining = (DeadLetterRecivedEventHandler)Delegate.Remove(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange<DeadLetterRecivedEventHandler>(ref OnDeadLetterRecivedEvent, remaining, original);
+                } while (handler != original);
             }
         }
 
