@@ -26,50 +26,50 @@ internal sealed class ErrorDescriber
             var error = res.AsFailure.Value;
             if (error.IsLookupFailed)
             {
-                var error2 = error.AsLookupFailed.Value;
-                if (error2.IsClosed)
+                var lookupError = error.AsLookupFailed.Value;
+                if (lookupError.IsClosed)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_CLOSED;
-                else if (error2.IsIncorrectOffset)
+                else if (lookupError.IsIncorrectOffset)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_INCORRECT_OFFSET;
-                else if (error2.IsNotClosed)
+                else if (lookupError.IsNotClosed)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_NOT_CLOSED;
-                else if (error2.IsOther)
+                else if (lookupError.IsOther)
                     msg = Constants.DROPBOX_ADDMEMBER_ERROR_DROPBOX_OTHER;
-                else if (error2.IsNotFound)
+                else if (lookupError.IsNotFound)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_NOT_FOUND;
-                else if (error2.IsTooLarge)
+                else if (lookupError.IsTooLarge)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_TOO_LARGE;
             }
             else if (error.IsOther)
                 msg = Constants.DROPBOX_RESULT_ERROR;
             else if (error.IsPath)
             {
-                var error2 = error.AsPath.Value;
-                if (error2.IsConflict)
+                var pathError = error.AsPath.Value;
+                if (pathError.IsConflict)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_CONFLICT;
-                else if (error2.IsDisallowedName)
+                else if (pathError.IsDisallowedName)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_DISALLOWED_NAME;
-                else if (error2.IsInsufficientSpace)
+                else if (pathError.IsInsufficientSpace)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_INSUFFICIENT_SPACE;
-                else if (error2.IsMalformedPath)
+                else if (pathError.IsMalformedPath)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_MALFORMED_PATH;
-                else if (error2.IsOther)
+                else if (pathError.IsOther)
                     msg = Constants.DROPBOX_RESULT_ERROR;
-                else if (error2.IsNoWritePermission)
+                else if (pathError.IsNoWritePermission)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_NO_WRITE_PERMISSION;
-                else if (error2.IsTeamFolder)
+                else if (pathError.IsTeamFolder)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_TEAM_FOLDER;
             }
             else if (error.IsPropertiesError)
             {
-                var error2 = error.AsPropertiesError.Value;
-                if (error2.IsDoesNotFitTemplate)
+                var propertiesError = error.AsPropertiesError.Value;
+                if (propertiesError.IsDoesNotFitTemplate)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_PROPERTIES_DOES_NOT_FIT_TEMPLATE;
-                else if (error2.IsPath)
-                    msg = error2.AsPath.Value.ToString();
-                else if (error2.IsPropertyFieldTooLarge)
+                else if (propertiesError.IsPath)
+                    msg = propertiesError.AsPath.Value.ToString();
+                else if (propertiesError.IsPropertyFieldTooLarge)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_PROPERTIES_FIELD_TOO_LARGE;
-                else if (error2.IsUnsupportedFolder)
+                else if (propertiesError.IsUnsupportedFolder)
                     msg = Constants.DROPBOX_UPLOAD_SESSION_FINISH_ERROR_PROPERTIES_UNSUPPORTED_FOLDER;
             }
             else if (error.IsTooManySharedFolderTargets)
