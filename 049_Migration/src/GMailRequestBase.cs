@@ -395,8 +395,8 @@ internal class GMailRequestBase
 	/// <returns>the inserted entry</returns>
 	protected AtomEntry InsertEntry(Uri targetUri, AbstractEntry entry)
 	{
-		var val = false;
-		return InsertEntry(targetUri, entry, ref val);
+		var saveAsLabel = false;
+		return InsertEntry(targetUri, entry, ref saveAsLabel);
 	}
 
 	/// <summary>

@@ -37,7 +37,7 @@ internal sealed class GoogleTaskImporter : TaskListExporter
 
     private Task InsertTask(InternalTask task)
     {
-      var list = string.IsNullOrEmpty(task.CalendarName) ? "@default" :_taskLists[task.CalendarName].Id;
+      var taskListId = string.IsNullOrEmpty(task.CalendarName) ? "@default" :_taskLists[task.CalendarName].Id;
 
       var taskBody = task.TextContent;
       if ((string.IsNullOrEmpty(taskBody)) && (!string.IsNullOrEmpty(task.HtmlContent)))
@@ -65,16 +65,16 @@ internal sealed class GoogleTaskImporter : TaskListExporter
           Status = task.CompletedDate.Equals(DateTimeUtility.EpochTime) && !task.Completed ? "needsAction" : "completed",
       };
 
-      var insert = tasksService.Tasks.Insert(item, list);
+      var insert = tasksService.Tasks.Insert(item, taskListId);
       var createdItem = insert.ExecuteWithRetry(_configuration);
       return createdItem;
     }
 
     private Task MoveTask(InternalTask task, string taskId, string parentId)
     {
-      var list = string.IsNullOrEmpty(task.CalendarName) ? "@default" : _taskLists[task.CalendarName].Id;
+      var taskListId = string.IsNullOrEmpty(task.CalendarName) ? "@default" : _taskLists[task.CalendarName].Id;
 
-      var move = tasksService.Tasks.Move(list, taskId);
+      var move = tasksService.Tasks.Move(taskListId, taskId);
       move.Parent = parentId;
 
       var createdItem = move.ExecuteWithRetry(_configuration);

@@ -290,7 +290,7 @@ namespace mireza.Migration.Google
             // Holds the export addresses of every configured user, despite the name. It is
             // compared against lower-cased ACL scope values.
             var internalDomains = new HashSet<string>(_config.UserConfigurations.Select(c => GoogleAddressUtil.GetEmail(c.ExportName, _config, true)));
-            Dictionary<string, CalendarListEntry> dictionary = new Dictionary<string, CalendarListEntry>();
+            Dictionary<string, CalendarListEntry> calendarEntries = new Dictionary<string, CalendarListEntry>();
             var request = _calendarService.CalendarList.List();
             do
             {
@@ -315,7 +315,7 @@ namespace mireza.Migration.Google
                                 {
                                     calName = InternalCalendar.MAIN_CALENDAR;
                                 }
-                                dictionary.Add(calName, calendarListEntry);
+                                calendarEntries.Add(calName, calendarListEntry);
                                 GetUserCalendarPermissions(calendarListEntry, internalDomains, ref sharedUsers);
                             }
                             else
@@ -328,7 +328,7 @@ namespace mireza.Migration.Google
                                 {
                                     logger.Debug(StringLookup.bpk(-1515422831), calendarListEntry.Summary, calendarListEntry.Id);
                                     calName = calendarListEntry.Summary;
-                                    if (dictionary.ContainsKey(calName) || calName.Equals(InternalCalendar.MAIN_CALENDAR) || (_config.IsDeprovisioningMode == true && calName.Equals(_config.Deprovisioning?.GoogleCalendarName)))
+                                    if (calendarEntries.ContainsKey(calName) || calName.Equals(InternalCalendar.MAIN_CALENDAR) || (_config.IsDeprovisioningMode == true && calName.Equals(_config.Deprovisioning?.GoogleCalendarName)))
                                     {
                                         calName = calName + " (" + calendarListEntry.Id + ")";
                                     }
@@ -343,7 +343,7 @@ namespace mireza.Migration.Google
                             // already taken, or matches the main calendar name, is keyed with its id
                             // appended. The primary calendar was already added with Add above, so
                             // this line just reassigns the same entry.
-                            dictionary[calName] = calendarListEntry;
+                            calendarEntries[calName] = calendarListEntry;
                             // The calendar stays in the dictionary, but an InternalCalendar record
                             // is saved only for the primary calendar, or for every listed calendar
                             // when MigrateAllCalendars is set.
@@ -380,7 +380,7 @@ namespace mireza.Migration.Google
                 }
             }
             while (!string.IsNullOrEmpty(request.PageToken));
-            return dictionary;
+            return calendarEntries;
         }
 
         /// <summary>

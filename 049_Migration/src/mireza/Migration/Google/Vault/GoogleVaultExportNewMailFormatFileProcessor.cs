@@ -218,11 +218,11 @@ namespace mireza.Migration.Google.Vault
             // Stays false on empty input, so an empty metadata file leaves HasItemMetaData false.
             var postProcessingNeeded = false;
             var customDataCacheList = new List<InternalObjectCache>();
-            foreach (var obj in exportData)
+            foreach (var metaData in exportData)
             {
                 // Key is the message id in angle brackets plus a post-process suffix. Duplicate
                 // ids produce duplicate keys in the batch.
-                customDataCacheList.Add(exportFileProcessorCommon.CreateObjectCache(MessageIdHelper.WrapInAngleBrackets(obj.Rfc822MessageId) + CacheConstants.PostProcessMetaData, exportFileProcessorCommon.CleanLabels(obj.Labels)));
+                customDataCacheList.Add(exportFileProcessorCommon.CreateObjectCache(MessageIdHelper.WrapInAngleBrackets(metaData.Rfc822MessageId) + CacheConstants.PostProcessMetaData, exportFileProcessorCommon.CleanLabels(metaData.Labels)));
 
                 // Run batch size of 10000 insert
                 if (customDataCacheList.Count == 10000)

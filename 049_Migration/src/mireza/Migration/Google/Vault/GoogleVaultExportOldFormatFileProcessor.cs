@@ -169,13 +169,13 @@ namespace mireza.Migration.Google.Vault
                             {
                                 // Result rows are read with the default CsvHelper options. Error
                                 // rows below pass two extra flags to the common reader.
-                                var obj = exportFileProcessorCommon.CSVFileToObjects<OldExportCSVResult>(stream.Stream);
-                                processedExportInfo.OldCSVResults.AddRange(obj);
+                                var results = exportFileProcessorCommon.CSVFileToObjects<OldExportCSVResult>(stream.Stream);
+                                processedExportInfo.OldCSVResults.AddRange(results);
                             }
                             else if (file.ObjectName.EndsWith("errors.csv", StringComparison.OrdinalIgnoreCase))
                             {
-                                var obj = exportFileProcessorCommon.CSVFileToObjects<ExportCSVError>(stream.Stream, true, true);
-                                processedExportInfo.OldErrors.AddRange(obj);
+                                var errors = exportFileProcessorCommon.CSVFileToObjects<ExportCSVError>(stream.Stream, true, true);
+                                processedExportInfo.OldErrors.AddRange(errors);
                             }
                         }
 
