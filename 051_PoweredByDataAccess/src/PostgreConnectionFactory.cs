@@ -99,13 +99,13 @@ namespace PoweredBy.DataAccess
 		/// </summary>
 		private static NpgsqlConnectionStringBuilder GetConnectionStringBuilder(string connectionString)
 		{
-			var stringBuilder = new NpgsqlConnectionStringBuilder(connectionString);
-			if (stringBuilder.Timeout < DEFAULT_CONNECTION_TIMEOUT)
+			var connectionStringBuilder = new NpgsqlConnectionStringBuilder(connectionString);
+			if (connectionStringBuilder.Timeout < DEFAULT_CONNECTION_TIMEOUT)
 			{
-				stringBuilder.Timeout = DEFAULT_CONNECTION_TIMEOUT;
+				connectionStringBuilder.Timeout = DEFAULT_CONNECTION_TIMEOUT;
 			}
 
-			return stringBuilder;
+			return connectionStringBuilder;
 		}
 	}
 }

@@ -453,20 +453,20 @@ public class StatisticMigrationRepositoryPostgre : BaseQueryRepositoryPostgre, I
 
     public ActiveParallelStatsState GetParallelStatsState(string applicationName)
     {
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder query = new StringBuilder();
 
         // Counts running users, split by whether their items move in parallel.
-        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = true AND \"State\" = '{MigrationState.InProgress}';");
-        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"ParallelStatistics\" WHERE \"State\" = '{MigrationState.InProgress}';");
-        stringBuilder.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = false AND \"State\" = '{MigrationState.InProgress}';");
+        query.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = true AND \"State\" = '{MigrationState.InProgress}';");
+        query.AppendLine($"SELECT COUNT(*) FROM \"ParallelStatistics\" WHERE \"State\" = '{MigrationState.InProgress}';");
+        query.AppendLine($"SELECT COUNT(*) FROM \"UserStatistics\" WHERE \"MigrateItemsInParallel\" = false AND \"State\" = '{MigrationState.InProgress}';");
 
         ActiveParallelStatsState activeParallelStatsStateState = new ActiveParallelStatsState();
         
         //Postgre command returns readers instead of IDataReader
         using (var connection = GetConnectionForDataBase(applicationName))
         {
-            OpenConnection(connection, stringBuilder.ToString());
-            using (var reader = connection.QueryMultiple(stringBuilder.ToString()))
+            OpenConnection(connection, query.ToString());
+            using (var reader = connection.QueryMultiple(query.ToString()))
             {
                 activeParallelStatsStateState.RunningUsersInParallel = (reader.Read<int>().Single());
                 activeParallelStatsStateState.ActiveMigrationWorkers = (reader.Read<int>().Single());

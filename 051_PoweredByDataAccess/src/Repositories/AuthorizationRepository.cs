@@ -120,17 +120,17 @@ namespace PoweredBy.DataAccess.Repositories
 			{
 				// Example: IsUserCanAccessToProjectData_<userId>_<projectId>.
 				string argument = BuildCacheKey(cacheType, arguments.Select((object b) => b.ToString()).ToArray());
-				bool? flag = _cacheProvider.GetOrNull<bool>(argument);
-				if (!flag.HasValue)
+				bool? allowed = _cacheProvider.GetOrNull<bool>(argument);
+				if (!allowed.HasValue)
 				{
 					_logger.Trace("No cached data found for operation: {CacheType}, cached key: {Key}. Executing sql-query.", cacheType.ToString("G"), argument);
 					// A false answer is cached too, so newly granted access shows only after an
 					// hour or ClearCache.
-					flag = checkFunc();
-					_cacheProvider.Add(argument, flag.GetValueOrDefault(), DateTime.Now.AddMinutes(60.0));
+					allowed = checkFunc();
+					_cacheProvider.Add(argument, allowed.GetValueOrDefault(), DateTime.Now.AddMinutes(60.0));
 					AddKey(argument);
 				}
-				return flag.GetValueOrDefault();
+				return allowed.GetValueOrDefault();
 			}
 			catch (Exception exception)
 			{
@@ -182,8 +182,8 @@ namespace PoweredBy.DataAccess.Repositories
 		{
 			lock (_syncRoot)
 			{
-				string str = $"AUTHORIZATION-KEYS-{_userInfoProvider.CurrentUser.UserId}";
-				HashSet<string> keyList = _cacheProvider.Get<HashSet<string>>(str);
+				string keysCacheKey = $"AUTHORIZATION-KEYS-{_userInfoProvider.CurrentUser.UserId}";
+				HashSet<string> keyList = _cacheProvider.Get<HashSet<string>>(keysCacheKey);
 				if (keyList == null)
 				{
 					keyList = new HashSet<string>();
@@ -192,7 +192,7 @@ namespace PoweredBy.DataAccess.Repositories
 				{
 					keyList.Add(keyToAdd);
 				}
-				_cacheProvider.Add(str, keyList, DateTime.Now.AddMinutes(60.0));
+				_cacheProvider.Add(keysCacheKey, keyList, DateTime.Now.AddMinutes(60.0));
 			}
 		}
 

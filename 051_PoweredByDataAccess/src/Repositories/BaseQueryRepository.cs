@@ -118,10 +118,10 @@ namespace PoweredBy.DataAccess.Repositories
 						return default(T);
 					}
 					// More than one row throws from Single; no row returns default(T).
-					List<T> list = dbConnection.Query<T>(query, parameters, null, buffered: true, null, commandType).ToList();
-					if (list.Any())
+					List<T> rows = dbConnection.Query<T>(query, parameters, null, buffered: true, null, commandType).ToList();
+					if (rows.Any())
 					{
-						return list.Single();
+						return rows.Single();
 					}
 					return default(T);
 				}

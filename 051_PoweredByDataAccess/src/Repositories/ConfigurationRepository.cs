@@ -104,7 +104,7 @@ namespace PoweredBy.DataAccess.Repositories
         /// </summary>
         public Guid CreateBatchConfiguration(Guid configurationId, List<int> ids, string name, string tags, int batchConfigurationType, Guid userId)
         {
-            var dateTime = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
 
             // The anonymous type's property name "id" has to match the column of the table type.
             var idsTable = DbHelpers.AsTableValuedParameter(ids.Select(b => new { id = b }), "[dbo].[Array]");
@@ -119,9 +119,9 @@ namespace PoweredBy.DataAccess.Repositories
                 Tags = tags,
                 BatchConfigurationType = batchConfigurationType,
                 CreatedBy = userId,
-                CreatedOn = dateTime,
+                CreatedOn = now,
                 ChangedBy = userId,
-                ChangedOn = dateTime
+                ChangedOn = now
             };
 
             return ExecuteScalar<Guid>(CREATE_BATCH_CONFIGURATION_SP, parameters);
@@ -139,7 +139,7 @@ namespace PoweredBy.DataAccess.Repositories
             ThrowIf.Argument.IsNull(ids, nameof(ids));
             ThrowIf.Argument.IsNull(name, nameof(name));
 
-            var dateTime = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
 
             var idsTable = DbHelpers.AsTableValuedParameter(ids.Select(b => new { id = b }), "[dbo].[Array]");
             var newBatchId = Guid.NewGuid();
@@ -152,9 +152,9 @@ namespace PoweredBy.DataAccess.Repositories
                 Name = name,
                 BatchConfigurationType = batchConfigurationType,
                 CreatedBy = userId,
-                CreatedOn = dateTime,
+                CreatedOn = now,
                 ChangedBy = userId,
-                ChangedOn = dateTime,
+                ChangedOn = now,
                 Tags = tags
             };
 
@@ -249,13 +249,13 @@ namespace PoweredBy.DataAccess.Repositories
 
         public ConfigurationEntry UpdateConfigurationData(Guid configurationId, string configuration, Guid userId)
         {
-            var dateTime = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
             var parameters = new
             {
                 Id = configurationId,
                 Configuration = configuration,
                 ChangedBy = userId,
-                ChangedOn = dateTime
+                ChangedOn = now
             };
             return ExecuteQuerySingle(UPDATE_PROJECT_CONFIGURATION_SP, parameters);
         }
@@ -316,14 +316,14 @@ namespace PoweredBy.DataAccess.Repositories
         /// </summary>
         private object GetNewConfigurationParams(ConfigurationEntry entity, Guid userId, bool domainScanEnvironment = false)
         {
-            var dateTime = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
 
             var parameters = new
             {
                 UserId = userId,
-                DateTime = dateTime,
+                DateTime = now,
                 ChangedBy = entity.ChangedBy,
-                ChangedOn = dateTime,
+                ChangedOn = now,
                 Configuration = entity.Configuration,
                 Description = entity.Description,
                 Id = entity.Id,
@@ -350,11 +350,11 @@ namespace PoweredBy.DataAccess.Repositories
         /// </summary>
         private object GetUpdateConfigurationParams(ConfigurationEntry entity, Guid userId, bool updateChangedOn = false)
         {
-            var dateTime = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
             var parameters = new
             {
                 ChangedBy = userId,
-                ChangedOn = updateChangedOn ? dateTime : entity.ChangedOn,
+                ChangedOn = updateChangedOn ? now : entity.ChangedOn,
                 MigrationPhase = entity.MigrationPhase,
                 Configuration = entity.Configuration,
                 Description = entity.Description,
@@ -423,7 +423,7 @@ namespace PoweredBy.DataAccess.Repositories
             ThrowIf.Argument.IsNull(configurationId, nameof(configurationId));
             ThrowIf.Argument.IsNull(userId, nameof(userId));
             ThrowIf.Argument.IsNull(name, nameof(name));
-            var dateTime = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
 
             var newBatchId = Guid.NewGuid();
 
@@ -434,9 +434,9 @@ namespace PoweredBy.DataAccess.Repositories
                 Name = name,
                 CopyImportItems = copyImportItems,
                 CreatedBy = userId,
-                CreatedOn = dateTime,
+                CreatedOn = now,
                 ChangedBy = userId,
-                ChangedOn = dateTime,
+                ChangedOn = now,
                 Tags = tags
             };
 

@@ -182,15 +182,15 @@ namespace PoweredBy.DataAccess.DbManager.SqlServer
         public void DeleteDb(string domainName)
         {
             string databaseName = BaseDomainStatisticsRepository.GetDomainStatsDatabaseName(domainName);
-            var stringBuilder = new StringBuilder();
-            stringBuilder.AppendFormat(KILL_SESSIONS, databaseName);
-            stringBuilder.AppendLine();
-            stringBuilder.AppendFormat(DELETE_DATABASE_SCRIPT, databaseName);
+            var script = new StringBuilder();
+            script.AppendFormat(KILL_SESSIONS, databaseName);
+            script.AppendLine();
+            script.AppendFormat(DELETE_DATABASE_SCRIPT, databaseName);
 
             using (IDbConnection connection = new SqlConnection(_serverConnectionString))
             {
                 connection.Open();
-                connection.Execute(stringBuilder.ToString());
+                connection.Execute(script.ToString());
                 connection.Close();
             }
         }
