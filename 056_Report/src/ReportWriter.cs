@@ -457,12 +457,12 @@ sealed class ReportWriter : IDisposable
         _file.AddText(ReportResource.Configuration_Overview_Text);
 
         // combine both in a header
-        var list = ReportingLayoutHelper.GetAttributesForExportPlatform(config.MigrationPlatform);
+        var attributes = ReportingLayoutHelper.GetAttributesForExportPlatform(config.MigrationPlatform);
         // The common header is filtered by the attributes of both the export platform and the
         // import platform together.
-        list.AddRange(ReportingLayoutHelper.GetAttributesForImportPlatform(config.MigrationPlatformImport));
+        attributes.AddRange(ReportingLayoutHelper.GetAttributesForImportPlatform(config.MigrationPlatformImport));
         // The null display name makes the title fall back to the section name.
-        CreateConfigurationSection(config, ReportResource.CommonHeader, null, list, false);
+        CreateConfigurationSection(config, ReportResource.CommonHeader, null, attributes, false);
 
         CreateConfigurationSection(config, ReportResource.MigrationUsers, false);
 

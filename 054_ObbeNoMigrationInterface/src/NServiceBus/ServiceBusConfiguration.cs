@@ -220,19 +220,19 @@ namespace PoweredBy.MigrationInterface.NServiceBus
         {
             get
             {
-                int val;
+                int minutes;
                 // Parsing the string form, not a direct cast, lets a value that does not parse as
                 // an int fall back instead of throwing.
-                if (int.TryParse(this["MasterPersistStateIntervalMinutes"].ToString(), out val))
+                if (int.TryParse(this["MasterPersistStateIntervalMinutes"].ToString(), out minutes))
                 {
                     // Values outside 0..1000 become 15; 0 itself is accepted, and so is 1000.
-                    if (val < 0 || val > 1000) val = 15;
+                    if (minutes < 0 || minutes > 1000) minutes = 15;
                 }
                 else
                 {
-                    val = 15;
+                    minutes = 15;
                 }
-                return val;
+                return minutes;
             }
             set { this["MasterPersistStateIntervalMinutes"] = value; }
         }

@@ -81,10 +81,10 @@ namespace PoweredBy.Common
                 return string.Empty;
             }
 
-            var text = source.ToString();
-            var field = source.GetType().GetField(text);
+            var name = source.ToString();
+            var field = source.GetType().GetField(name);
             var attribute = field?.GetCustomAttributes(typeof(DescriptionAttribute), false).OfType<DescriptionAttribute>().FirstOrDefault();
-            return attribute?.Description ?? text;
+            return attribute?.Description ?? name;
         }
 
         /// <summary>
