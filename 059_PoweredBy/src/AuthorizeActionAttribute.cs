@@ -137,10 +137,10 @@ internal sealed partial class AuthorizeActionAttribute : ControllerFilterBase
     private ColumnRole? GetParameterRole(ParameterInfo param)
     {
         ColumnRole? annotation = null;
-        var list = param.GetCustomAttributes(typeof(ConfigBindingAttribute));
-        if (list != null && list.Any())
+        var attributes = param.GetCustomAttributes(typeof(ConfigBindingAttribute));
+        if (attributes != null && attributes.Any())
         {
-            annotation = (list.First() as ConfigBindingAttribute).GetBinding();
+            annotation = (attributes.First() as ConfigBindingAttribute).GetBinding();
         }
         return annotation;
     }

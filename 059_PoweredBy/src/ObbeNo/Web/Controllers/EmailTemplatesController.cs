@@ -336,8 +336,8 @@ namespace PoweredBy.Web.Controllers
             }
             if (e.Body.Contains("{content}"))
             {
-                var array = Regex.Split(e.Body, "{content}");
-                if ((array[1]?.Replace("<p></p>", string.Empty)) == string.Empty)
+                var parts = Regex.Split(e.Body, "{content}");
+                if ((parts[1]?.Replace("<p></p>", string.Empty)) == string.Empty)
                 {
                     return false;
                 }

@@ -87,16 +87,16 @@ namespace PoweredBy.Web.Controllers
                         break;
                     case GoogleAuthenticationMethod.JsonKeyFile:
                         privateKeyPath = model.JsonKeyPath;
-                        var result2 = GetParsedJsonFileDataParams(model.JsonKeyPath);
-                        if (result2 != null)
+                        var jsonKeyData = GetParsedJsonFileDataParams(model.JsonKeyPath);
+                        if (jsonKeyData != null)
                         {
-                            if (result2.ServiceAccountEmail != null)
+                            if (jsonKeyData.ServiceAccountEmail != null)
                             {
-                                model.ServiceAccountEmailAddress = result2.ServiceAccountEmail;
+                                model.ServiceAccountEmailAddress = jsonKeyData.ServiceAccountEmail;
                             }
-                            if (result2.FileName != null)
+                            if (jsonKeyData.FileName != null)
                             {
-                                model.JsonKeyPath = result2.FileName;
+                                model.JsonKeyPath = jsonKeyData.FileName;
                             }
                         }
                         break;

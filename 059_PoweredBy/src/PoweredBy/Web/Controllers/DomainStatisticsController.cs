@@ -466,11 +466,11 @@ namespace PoweredBy.Web.Controllers
                     foreach (var item in statistics.DomainStats.SizeItemTypeStats)
                     {
                         csvExport.WriteField(item.ItemType);
-                        var sizeStr2 = formatBytes(item.Size);
+                        var sizeStr = formatBytes(item.Size);
 
                         // Each item-type size is shown against the total of all types, for example
                         // "1.5 GB of 10 GB".
-                        var itemSizeStr = string.Format("{0} of {1}", sizeStr2, totalSizeStr);
+                        var itemSizeStr = string.Format("{0} of {1}", sizeStr, totalSizeStr);
                         csvExport.WriteField(itemSizeStr);
                         csvExport.NextRecord();
                     }

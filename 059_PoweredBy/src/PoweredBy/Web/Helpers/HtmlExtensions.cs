@@ -363,16 +363,16 @@ namespace PoweredBy.Web.Helpers
         {
             string innerAttr = string.Empty;
 
-            string controlId2;
-            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out controlId2);
+            string propertyPath;
+            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out propertyPath);
 
-            if (!string.IsNullOrEmpty(controlId2))
+            if (!string.IsNullOrEmpty(propertyPath))
             {
                 // The advanced field is shown only when its editData flag is true. The caller's
                 // condition is added after that when one is given.
                 innerAttr = string.IsNullOrEmpty(ngIfAdvSectionCondition)
-                    ? $@"ng-if=""editData['{controlId2}'] == true"""
-                    : $@"ng-if=""editData['{controlId2}'] == true"" && {ngIfAdvSectionCondition}""";
+                    ? $@"ng-if=""editData['{propertyPath}'] == true"""
+                    : $@"ng-if=""editData['{propertyPath}'] == true"" && {ngIfAdvSectionCondition}""";
             }
             else if (!string.IsNullOrEmpty(ngIfAdvSectionCondition))
             {
@@ -394,8 +394,8 @@ namespace PoweredBy.Web.Helpers
         {
             string innerAttr = string.Empty;
 
-            string controlId2;
-            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out controlId2);
+            string propertyPath;
+            PoweredBy.Common.Helpers.GetExpressionsPropertyPath(expression, out propertyPath);
 
             // Only the caller's condition controls whether the element renders. The property path
             // is fetched but not used in the markup.

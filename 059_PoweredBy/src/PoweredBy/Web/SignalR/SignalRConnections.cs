@@ -41,9 +41,9 @@ namespace PoweredBy.Web.SignalR
                 Log.Trace("Add SignalR connection: {0}", JsonConvert.SerializeObject(userInfo));
                 // The session id from the login ticket is the key, so a second tab of the same
                 // session replaces the stored UserInfo rather than adding one.
-                var guid = userInfo.UserContext.SessionId;
-                this._sessionConnections[connectionId] = guid;
-                this._userInfos[guid] = userInfo;
+                var sessionId = userInfo.UserContext.SessionId;
+                this._sessionConnections[connectionId] = sessionId;
+                this._userInfos[sessionId] = userInfo;
             }
             else
             {
@@ -57,19 +57,19 @@ namespace PoweredBy.Web.SignalR
 
             // Removing a connection drops its session's UserInfo only when no other connection
             // of that session is still open.
-            if (this._sessionConnections.TryRemove(connectionId, out var guid)
-                && !this._sessionConnections.Values.Contains(guid))
+            if (this._sessionConnections.TryRemove(connectionId, out var sessionId)
+                && !this._sessionConnections.Values.Contains(sessionId))
             {
                 UserInfo removedUserInfo;
-                this._userInfos.TryRemove(guid, out removedUserInfo);
+                this._userInfos.TryRemove(sessionId, out removedUserInfo);
             }
         }
 
         public void UpdateUserInfo(UserInfo userInfo)
         {
             // Only the UserInfo is replaced; connection ids keep pointing to the same session id.
-            var guid = userInfo.UserContext.SessionId;
-            this._userInfos[guid] = userInfo;
+            var sessionId = userInfo.UserContext.SessionId;
+            this._userInfos[sessionId] = userInfo;
         }
 
         public bool Contains(string connectionId)
@@ -96,10 +96,10 @@ namespace PoweredBy.Web.SignalR
         {
             UserInfo userInfo = null;
 
-            Guid guid;
-            if (this._sessionConnections.TryGetValue(connectionId, out guid))
+            Guid sessionId;
+            if (this._sessionConnections.TryGetValue(connectionId, out sessionId))
             {
-                this._userInfos.TryGetValue(guid, out userInfo);
+                this._userInfos.TryGetValue(sessionId, out userInfo);
             }
 
             return userInfo;
