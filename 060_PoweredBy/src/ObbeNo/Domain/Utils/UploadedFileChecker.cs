@@ -144,21 +144,21 @@ namespace PoweredBy.Domain.Utils
                     {
                         // Only the first line is checked for CSV and plist. For example, "a,b"
                         // passes as CSV and "<?xml version=..." passes as plist.
-                        var text = sr.ReadLine();
+                        var firstLine = sr.ReadLine();
 
                         switch (correctType)
                         {
                             case UploadedFileType.Csv:
                             {
                                 var csvVerified = BoolConditionAndOutputString(AcceptedCsvExtensions.Contains(realExt),
-                                    !string.IsNullOrEmpty(text) && text.Contains(','), ref extensions);
+                                    !string.IsNullOrEmpty(firstLine) && firstLine.Contains(','), ref extensions);
 
                                 return csvVerified;
                             }
                             case UploadedFileType.Config:
                             {
                                 var csvVerified = BoolConditionAndOutputString(AcceptedConfigExtensions.Contains(realExt),
-                                    !string.IsNullOrEmpty(text) && text.StartsWith("<?xml", StringComparison.OrdinalIgnoreCase), ref extensions);
+                                    !string.IsNullOrEmpty(firstLine) && firstLine.StartsWith("<?xml", StringComparison.OrdinalIgnoreCase), ref extensions);
 
                                 return csvVerified;
                             }
@@ -200,11 +200,11 @@ namespace PoweredBy.Domain.Utils
                                     return status;
                                 }
 
-                                var status2 = BoolConditionAndOutputString(AcceptedJsonKeyExtensions.Contains(realExt),
+                                var jsonKeyStatus = BoolConditionAndOutputString(AcceptedJsonKeyExtensions.Contains(realExt),
                                     CheckJsonKeyContent(textFromFile, UploadedFileType.json),
                                     ref extensions);
 
-                                return status2;
+                                return jsonKeyStatus;
                             }
                         }
                     }
@@ -522,10 +522,10 @@ namespace PoweredBy.Domain.Utils
                             var result = outp.ReadToEnd();
                             // Groups[1] holds only the digits, for example "1" from "1 bytes". A failed
                             // parse throws, which is logged, and isOssl stays false.
-                            var num1 = int.Parse(progressRegexBytes.Match(result).Groups[1].Value);
-                            var num2 = int.Parse(progressRegexPercent.Match(result).Groups[1].Value);
+                            var byteCount = int.Parse(progressRegexBytes.Match(result).Groups[1].Value);
+                            var percent = int.Parse(progressRegexPercent.Match(result).Groups[1].Value);
 
-                            isOssl = num1 == 1 && num2 == 0;
+                            isOssl = byteCount == 1 && percent == 0;
 
                             if (isOssl != true)
                             {

@@ -57,9 +57,9 @@ public class AmazonStorageConnectionService : PlatformConnectionServiceBase<Amaz
     /// </summary>
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> SupportedConnectionSettings()
     {
-        Dictionary<PlatformConnectionType, int[]> dictionary = new();
-        dictionary.Add(PlatformConnectionType.Source, new int[] { 39 });
-        dictionary.Add(PlatformConnectionType.Destination, new int[] { 11 });
-        return dictionary;
+        Dictionary<PlatformConnectionType, int[]> mappings = new();
+        mappings.Add(PlatformConnectionType.Source, new int[] { 39 });
+        mappings.Add(PlatformConnectionType.Destination, new int[] { 11 });
+        return mappings;
     }
 }

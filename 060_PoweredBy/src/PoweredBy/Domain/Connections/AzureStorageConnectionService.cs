@@ -63,10 +63,10 @@ public class AzureStorageConnectionService : PlatformConnectionServiceBase<Azure
     /// </summary>
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> SupportedConnectionSettings()
     {
-        Dictionary<PlatformConnectionType, int[]> dictionary = new();
-        dictionary.Add(PlatformConnectionType.Source, new int[] { 33 });
-        dictionary.Add(PlatformConnectionType.Destination, new int[] { 9 });
-        dictionary.Add(PlatformConnectionType.NativeSource, new int[] { 9 });
-        return dictionary;
+        Dictionary<PlatformConnectionType, int[]> mappings = new();
+        mappings.Add(PlatformConnectionType.Source, new int[] { 33 });
+        mappings.Add(PlatformConnectionType.Destination, new int[] { 9 });
+        mappings.Add(PlatformConnectionType.NativeSource, new int[] { 9 });
+        return mappings;
     }
 }

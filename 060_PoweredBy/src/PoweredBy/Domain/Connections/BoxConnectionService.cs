@@ -47,8 +47,8 @@ public class BoxConnectionService : PlatformConnectionServiceBase<BoxSettingsPar
     
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> SupportedConnectionSettings()
     {
-        Dictionary<PlatformConnectionType, int[]> dictionary = new();
-        dictionary.Add(PlatformConnectionType.Source, new int[] { 21 });
-        return dictionary;
+        Dictionary<PlatformConnectionType, int[]> mappings = new();
+        mappings.Add(PlatformConnectionType.Source, new int[] { 21 });
+        return mappings;
     }
 }

@@ -43,8 +43,8 @@ public class DropboxConnectionService : PlatformConnectionServiceBase<DropboxSet
 
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> SupportedConnectionSettings()
     {
-        Dictionary<PlatformConnectionType, int[]> dictionary = new();
-        dictionary.Add(PlatformConnectionType.Source, new int[] { 22 });
-        return dictionary;
+        Dictionary<PlatformConnectionType, int[]> mappings = new();
+        mappings.Add(PlatformConnectionType.Source, new int[] { 22 });
+        return mappings;
     }
 }

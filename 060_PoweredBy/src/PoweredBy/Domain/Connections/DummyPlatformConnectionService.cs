@@ -41,9 +41,9 @@ public class DummyPlatformConnectionService : PlatformConnectionServiceBase<Dumm
 
     private static IReadOnlyDictionary<PlatformConnectionType, int[]> SupportedConnectionSettings()
     {
-        Dictionary<PlatformConnectionType, int[]> dictionary = new();
+        Dictionary<PlatformConnectionType, int[]> mappings = new();
         // Registers the single Source id 999.
-        dictionary.Add(PlatformConnectionType.Source, new int[] { 999 });
-        return dictionary;
+        mappings.Add(PlatformConnectionType.Source, new int[] { 999 });
+        return mappings;
     }
 }

@@ -102,12 +102,12 @@ namespace PoweredBy.Domain.Notification
 
 		public IList<INotification> GetNotifications(NotificationFilter filter)
 		{
-			var list = notificationRepository.GetNotifications(filter);
+			var entries = notificationRepository.GetNotifications(filter);
 			var builder = CreateBuilder();
 
 			// One contextless builder converts every entry; an entry with an unknown meta type
 			// makes the whole call throw.
-			return list.Select(builder.Create).ToList();
+			return entries.Select(builder.Create).ToList();
 		}
 
 		public long GetNotificationsTotalCount(Guid userId)
@@ -126,13 +126,13 @@ namespace PoweredBy.Domain.Notification
 		/// </summary>
 		public void DeletePerServiceNotifications()
 		{
-			var list = new List<MetaType>
+			var metaTypes = new List<MetaType>
 			{
 				MetaType.InProgress,
 				MetaType.FailedUsers,
 			};
 
-			notificationRepository.DeleteNotificationsByPredicate(list);
+			notificationRepository.DeleteNotificationsByPredicate(metaTypes);
 		}
 
 		public void SetNotificationsAsViewed(Guid userId, List<long> ids)
