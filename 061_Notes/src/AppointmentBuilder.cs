@@ -163,10 +163,10 @@ internal sealed class AppointmentBuilder : AppointmentEnricher
         // its reply.
         var attendeeEntries = GetOrganzierFromResponses(configuration, session, doc, userId);
 
-        foreach (var item1 in attendeeEntries.Keys)
+        foreach (var attendee in attendeeEntries.Keys)
         {
-            logger.Debug("response {0} type {1} time {2} ", item1, attendeeEntries[item1].GetCount(),
-                attendeeEntries[item1].GetTimestamp());
+            logger.Debug("response {0} type {1} time {2} ", attendee, attendeeEntries[attendee].GetCount(),
+                attendeeEntries[attendee].GetTimestamp());
         }
 
         logger.Debug("processing requiredAttendee");
@@ -598,17 +598,17 @@ internal sealed class AppointmentBuilder : AppointmentEnricher
             logger.Debug("processing {0}", orginazingSource);
             var result = NotesMailImporter.ResolveRecipientList(configuration, session, orginazingSource, configuration.NotesNameResolutionAppointments);
 
-            foreach (var item1 in result)
+            foreach (var recipient in result)
             {
                 // Attendees with a reply are added as "address + separator + status code"; others
                 // as the plain address.
-                if (attendeeEntries.ContainsKey(item1.Value))
+                if (attendeeEntries.ContainsKey(recipient.Value))
                 {
-                    addOrganizerMethod.Invoke(item1.Value + Definitions.SEPERATOR + attendeeEntries[item1.Value].GetCount().ToString());
+                    addOrganizerMethod.Invoke(recipient.Value + Definitions.SEPERATOR + attendeeEntries[recipient.Value].GetCount().ToString());
                 }
                 else
                 {
-                    addOrganizerMethod.Invoke(item1.Value);
+                    addOrganizerMethod.Invoke(recipient.Value);
                 }
             }
         }

@@ -46,20 +46,20 @@ internal class NotesExporterBase : ItemExporterBase
     /// flushed after every path, even when opening or the action throws. An exception stops the
     /// loop, so the remaining paths are not processed.
     /// </summary>
-    protected void InvokeForEachDatabase(string[] mailPath, ImportScope @object, DatabaseAction customAction)
+    protected void InvokeForEachDatabase(string[] mailPath, ImportScope fileType, DatabaseAction customAction)
     {
-        foreach (string text in mailPath)
+        foreach (string path in mailPath)
         {
             NotesDatabase notesDatabase = null;
             try
             {
-                notesDatabase = OpenDatabase(text, @object);
+                notesDatabase = OpenDatabase(path, fileType);
                 if (notesDatabase == null)
                 {
                     throw new NotesExporterException("null return from getDatabase");
                 }
 
-                customAction.Invoke(notesDatabase, text);
+                customAction.Invoke(notesDatabase, path);
             }
             finally
             {

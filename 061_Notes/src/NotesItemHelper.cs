@@ -117,12 +117,12 @@ internal sealed class NotesItemHelper
                 }
                 else
                 {
-                    var list = (object[])item.Values;
-                    if (list.Length > 0)
+                    var values = (object[])item.Values;
+                    if (values.Length > 0)
                     {
                         var sb = new StringBuilder();
                         var virgule = string.Empty;
-                        foreach (var ob in list)
+                        foreach (var ob in values)
                         {
                             sb.Append(virgule);
                             if (logger.IsTraceEnabled)
@@ -314,50 +314,50 @@ internal sealed class NotesItemHelper
     /// </summary>
     internal static DateTime GetDocumentDate(NotesDocument notesMessage)
     {
-        var valueAtDateTime = GetItemDate(notesMessage, NotesConstants.ITEMNAME_POSTED_DATE);
-        var valueAtDateTime2 = (DateTime)notesMessage.Created;
-        var valueAtDateTime3 = GetItemDate(notesMessage, NotesConstants.ITEMNAME_NOTES_MODIFIED_DATE);
-        var valueAtDateTime4 = GetItemDate(notesMessage, NotesConstants.ITEMNAME_CREATED_DATE);
-        var valueAtDateTime5 = GetItemDate(notesMessage, NotesConstants.ITEMNAME_DELIVERED_DATE);
-        var valueAtDateTime6 = GetItemDate(notesMessage, NotesConstants.ITEMNAME_PRIMARY_REPLY_DATE);
-        var valueAtDateTime7 = GetItemDate(notesMessage, NotesConstants.ITEMNAME_PRIMARY_MODIFIED_DATE);
-        var valueAtDateTime8 = GetItemDate(notesMessage, NotesConstants.ITEMNAME_PRIMARY_CREATED_DATE);
-        var valueAtDateTime9 = valueAtDateTime;
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        var postedDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_POSTED_DATE);
+        var createdProperty = (DateTime)notesMessage.Created;
+        var notesModifiedDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_NOTES_MODIFIED_DATE);
+        var createdDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_CREATED_DATE);
+        var deliveredDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_DELIVERED_DATE);
+        var primaryReplyDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_PRIMARY_REPLY_DATE);
+        var primaryModifiedDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_PRIMARY_MODIFIED_DATE);
+        var primaryCreatedDate = GetItemDate(notesMessage, NotesConstants.ITEMNAME_PRIMARY_CREATED_DATE);
+        var documentDate = postedDate;
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime3;
+            documentDate = notesModifiedDate;
         }
 
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime2;
+            documentDate = createdProperty;
         }
 
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime4;
+            documentDate = createdDate;
         }
 
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime5;
+            documentDate = deliveredDate;
         }
 
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime6;
+            documentDate = primaryReplyDate;
         }
 
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime7;
+            documentDate = primaryModifiedDate;
         }
 
-        if (valueAtDateTime9.Equals(DateTime.MinValue))
+        if (documentDate.Equals(DateTime.MinValue))
         {
-            valueAtDateTime9 = valueAtDateTime8;
+            documentDate = primaryCreatedDate;
         }
 
-        return valueAtDateTime9;
+        return documentDate;
     }
 }

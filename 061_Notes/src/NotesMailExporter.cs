@@ -408,12 +408,12 @@ internal sealed class NotesMailExporter : NotesExporterBase
 
         if (!string.IsNullOrEmpty(mimeValue))
         {
-            var list = StringUtil.GetMessageHeaderList(mimeValue);
-            logger.Debug("MIME part count {0}", list.Count);
+            var headers = StringUtil.GetMessageHeaderList(mimeValue);
+            logger.Debug("MIME part count {0}", headers.Count);
 
-            if (list.ContainsKey(NotesConstants.ZENROVO_ID))
+            if (headers.ContainsKey(NotesConstants.ZENROVO_ID))
             {
-                var migrationId = list[NotesConstants.ZENROVO_ID];
+                var migrationId = headers[NotesConstants.ZENROVO_ID];
                 itemId = migrationId;
                 logger.Debug("Found migration Id {0}", migrationId);
                 migrationIdPresent = true;
