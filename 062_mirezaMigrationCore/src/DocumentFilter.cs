@@ -37,13 +37,13 @@ namespace mireza.Migration.Core
                 }
                 if (!string.IsNullOrEmpty(document.Extension) || !string.IsNullOrEmpty(document.MimeType))
                 {
-                    string text;
+                    string extension;
                     // The extension is prefixed before lookup, so list entries must use that same
                     // prefixed form. An empty extension never matches an extension entry.
-                    text = ((!string.IsNullOrEmpty(document.Extension)) ? StringDecoder.alt(-1720744736) + document.Extension : string.Empty);
+                    extension = ((!string.IsNullOrEmpty(document.Extension)) ? StringDecoder.alt(-1720744736) + document.Extension : string.Empty);
                     string mimeType = document.MimeType;
                     // Exclusion is checked before inclusion, so a type on both lists is rejected.
-                    if (configuration.DocumentsFolderExtensionsExclude.Count > 0 && (configuration.DocumentsFolderExtensionsExclude.Contains(text) || configuration.DocumentsFolderExtensionsExclude.Contains(mimeType)))
+                    if (configuration.DocumentsFolderExtensionsExclude.Count > 0 && (configuration.DocumentsFolderExtensionsExclude.Contains(extension) || configuration.DocumentsFolderExtensionsExclude.Contains(mimeType)))
                     {
                         logger.Warn(StringDecoder.alt(-1720731575), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensionsExclude));
                         return false;
@@ -51,7 +51,7 @@ namespace mireza.Migration.Core
                     // The allowed list must contain the mime type, the prefixed extension or the
                     // wildcard entry. When both extension and mime type are empty, this block is
                     // skipped and the document passes.
-                    if (!configuration.DocumentsFolderExtensions.Contains(mimeType) && !configuration.DocumentsFolderExtensions.Contains(text) && !configuration.DocumentsFolderExtensions.Contains(StringDecoder.alt(-1720741463)))
+                    if (!configuration.DocumentsFolderExtensions.Contains(mimeType) && !configuration.DocumentsFolderExtensions.Contains(extension) && !configuration.DocumentsFolderExtensions.Contains(StringDecoder.alt(-1720741463)))
                     {
                         logger.Warn(StringDecoder.alt(-1720731443), document.MessageId, document.Title, document.Extension, document.MimeType, StringUtil.GetListString(configuration.DocumentsFolderExtensions));
                         return false;
@@ -62,23 +62,23 @@ namespace mireza.Migration.Core
                     string title = document.Title;
                     // Empty patterns are dropped. If no patterns remain, or the wildcard entry is
                     // present, every title passes the include step.
-                    List<string> list = configuration.DocumentNameIncludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
-                    if (list.AnyItems() && !list.Contains(StringDecoder.alt(-1720741463)))
+                    List<string> includePatterns = configuration.DocumentNameIncludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
+                    if (includePatterns.AnyItems() && !includePatterns.Contains(StringDecoder.alt(-1720741463)))
                     {
-                        bool flag = false;
-                        foreach (string item in list)
+                        bool matched = false;
+                        foreach (string pattern in includePatterns)
                         {
                             // Once one pattern matches, the remaining patterns are not compiled.
-                            if (!flag)
+                            if (!matched)
                             {
-                                WildcardRegex wildcardRegex = new WildcardRegex(item, RegexOptions.None);
+                                WildcardRegex wildcardRegex = new WildcardRegex(pattern, RegexOptions.None);
                                 if (wildcardRegex.IsMatch(title))
                                 {
-                                    flag = true;
+                                    matched = true;
                                 }
                             }
                         }
-                        if (!flag)
+                        if (!matched)
                         {
                             logger.Warn(StringDecoder.alt(-1720730830), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameIncludePatterns));
                             return false;
@@ -86,13 +86,13 @@ namespace mireza.Migration.Core
                     }
                     // Any single matching exclude pattern rejects the document, even if it passed
                     // the include patterns.
-                    List<string> list2 = configuration.DocumentNameExcludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
-                    if (list2.AnyItems())
+                    List<string> excludePatterns = configuration.DocumentNameExcludePatterns.Where((string o) => !string.IsNullOrEmpty(o)).ToList();
+                    if (excludePatterns.AnyItems())
                     {
-                        foreach (string item2 in list2)
+                        foreach (string pattern in excludePatterns)
                         {
-                            WildcardRegex wildcardRegex2 = new WildcardRegex(item2, RegexOptions.None);
-                            if (wildcardRegex2.IsMatch(title))
+                            WildcardRegex wildcardRegex = new WildcardRegex(pattern, RegexOptions.None);
+                            if (wildcardRegex.IsMatch(title))
                             {
                                 logger.Warn(StringDecoder.alt(-1720730682), document.MessageId, title, StringUtil.GetListString(configuration.DocumentNameExcludePatterns));
                                 return false;
@@ -124,13 +124,13 @@ namespace mireza.Migration.Core
         public static DocumentFilterModel GetDocumentToFilter(string messageId, string userImportName, bool isFolder, string itemName, DateTime? createdDate, DateTime? lastModifiedDate, string definedMimeType = null)
         {
             logger.Trace(StringDecoder.alt(-1720731109), messageId, itemName);
-            string text = !isFolder ? StringUtil.GetExtensionSafe(itemName) : string.Empty;
-            string text2 = !isFolder ? StringUtil.GetMimeTypeFromExtension(text) : string.Empty;
+            string extension = !isFolder ? StringUtil.GetExtensionSafe(itemName) : string.Empty;
+            string mimeType = !isFolder ? StringUtil.GetMimeTypeFromExtension(extension) : string.Empty;
             // A caller-supplied mime type replaces the derived one only when the lookup returned
             // that specific fallback value.
-            if (text2.Equals(StringDecoder.alt(-1720730101)) && !string.IsNullOrEmpty(definedMimeType))
+            if (mimeType.Equals(StringDecoder.alt(-1720730101)) && !string.IsNullOrEmpty(definedMimeType))
             {
-                text2 = definedMimeType;
+                mimeType = definedMimeType;
             }
             return new DocumentFilterModel
             {
@@ -140,8 +140,8 @@ namespace mireza.Migration.Core
                 Title = itemName,
                 Created = (createdDate ?? DateTimeUtility.EpochTime),
                 LastModified = (lastModifiedDate ?? DateTimeUtility.EpochTime),
-                Extension = text,
-                MimeType = text2
+                Extension = extension,
+                MimeType = mimeType
             };
         }
     }

@@ -66,11 +66,11 @@ namespace mireza.Migration.Core
 
             lock (syncRoot)
             {
-                List<InternalDocumentRecord> list = new List<InternalDocumentRecord>();
+                List<InternalDocumentRecord> records = new List<InternalDocumentRecord>();
                 bool pendingMerged = false;
                 try
                 {
-                    List<string> list2 = new List<string>();
+                    List<string> cacheFilesToDelete = new List<string>();
                     foreach (string userId in userIds)
                     {
                         MutexLocker.LockAndExecute(() =>
@@ -79,13 +79,13 @@ namespace mireza.Migration.Core
                             if (File.Exists(documentRecordCacheLocation))
                             {
                                 IDbAccess dbAccess = DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), userId, true, false);
-                                list.AddRange(dbAccess.GetObjects<InternalDocumentRecord>());
+                                records.AddRange(dbAccess.GetObjects<InternalDocumentRecord>());
                                 // The cache is cleared as soon as it is read. After that, these
                                 // records exist only in the list until the bulk insert succeeds.
                                 dbAccess.Clear();
                                 if (final)
                                 {
-                                    list2.Add(documentRecordCacheLocation);
+                                    cacheFilesToDelete.Add(documentRecordCacheLocation);
                                 }
                             }
                         }, GetLockObjectId(configuration, userId));
@@ -94,14 +94,14 @@ namespace mireza.Migration.Core
                     if (pendingRecords.Count > 0)
                     {
                         logger.Debug(StringDecoder.alt(-1720738150), pendingRecords.Count);
-                        list.AddRange(pendingRecords);
+                        records.AddRange(pendingRecords);
                         pendingMerged = true;
                     }
 
-                    if (list.Count > 0)
+                    if (records.Count > 0)
                     {
                         
-                        var insertdictionary = list.Select(o => (Dictionary<string, object>)o.AsDictionary()).ToList();
+                        var insertdictionary = records.Select(o => (Dictionary<string, object>)o.AsDictionary()).ToList();
                         IDbAccess dbAccess2 = DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), StringDecoder.alt(-1720745420), true, true, false);
                         dbAccess2.BulkInsert(insertdictionary);
                     }
@@ -110,21 +110,21 @@ namespace mireza.Migration.Core
                     // the list, so they are not lost.
                     pendingRecords.Clear();
 
-                    if (final && list2.Count > 0)
+                    if (final && cacheFilesToDelete.Count > 0)
                     {
-                        foreach (string item in list2)
+                        foreach (string cacheFile in cacheFilesToDelete)
                         {
                             try
                             {
                                 // Pooled SQLite connections are closed first because they can keep
                                 // the cache file open and block the delete.
                                 DatabaseCreator.SQLiteClearAllPools();
-                                File.Delete(item);
-                                logger.Warn(StringDecoder.alt(-1720732312), item);
+                                File.Delete(cacheFile);
+                                logger.Warn(StringDecoder.alt(-1720732312), cacheFile);
                             }
-                            catch (Exception ex2)
+                            catch (Exception ex)
                             {
-                                logger.Warn(StringDecoder.alt(-1720732370), item, ex2.Message);
+                                logger.Warn(StringDecoder.alt(-1720732370), cacheFile, ex.Message);
                             }
                         }
                     }
@@ -133,7 +133,7 @@ namespace mireza.Migration.Core
                     // file delete is logged and does not count as a failure.
                     Interlocked.Exchange(ref consecutiveFailures, 0);
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
                     Interlocked.Increment(ref consecutiveFailures);
                     // The whole batch is kept for the next call; earlier pending records are
@@ -143,8 +143,8 @@ namespace mireza.Migration.Core
                     {
                         pendingRecords.Clear();
                     }
-                    pendingRecords.AddRange(list);
-                    logger.Warn(StringDecoder.alt(-1720732196), list.Count, ex3.Message);
+                    pendingRecords.AddRange(records);
+                    logger.Warn(StringDecoder.alt(-1720732196), records.Count, ex.Message);
                     if (final)
                     {
                         throw;

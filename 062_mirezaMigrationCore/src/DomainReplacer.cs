@@ -193,11 +193,11 @@ namespace mireza.Migration.Core
 		{
 			address = original;
 			aclItem.Scope = StringDecoder.alt(-1720744223);
-			int num = address.IndexOf(':');
-			if (num != -1)
+			int colonIndex = address.IndexOf(':');
+			if (colonIndex != -1)
 			{
-				address = original.Substring(0, num);
-				string groupScopeType = original.Substring(num + 1);
+				address = original.Substring(0, colonIndex);
+				string groupScopeType = original.Substring(colonIndex + 1);
 				if (StringDecoder.alt(-1720744337).Equals(groupScopeType) || StringDecoder.alt(-1720744223).Equals(groupScopeType))
 				{
 					aclItem.WithLink = false;

@@ -137,9 +137,9 @@ namespace mireza.Migration.Core
 
                 Logger.Trace("OAuth2TokenIssued for {0} ({1})", email, scope);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Logger.Debug("Errored OAuth2TokenIssued for ({0})", ex1.Message);
+                Logger.Debug("Errored OAuth2TokenIssued for ({0})", ex.Message);
             }
         }
 

@@ -235,7 +235,7 @@ namespace mireza.Migration.Core
 
         private IList<IAttachment> CreateAttachments(List<ItemAttachment> attachments, ICalendarObject calendarObject)
         {
-            List<IAttachment> list = new List<IAttachment>();
+            List<IAttachment> calendarAttachments = new List<IAttachment>();
             foreach (var attachment in attachments)
             {
                 Attachment att = new Attachment()
@@ -247,10 +247,10 @@ namespace mireza.Migration.Core
                 // X-FILENAME is what SetAttachmentsFromStream later uses to find the matching item
                 // attachment.
                 att.Parameters.Add("X-FILENAME", attachment.FileName);
-                list.Add(att);
+                calendarAttachments.Add(att);
             }
 
-            return list;
+            return calendarAttachments;
         }
 
         private TodoStatus CreateTodoStatus(InternalTask task)

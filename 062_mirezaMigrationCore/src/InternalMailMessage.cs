@@ -755,7 +755,7 @@ namespace mireza.Migration.Core
                 fileSizeChanged = true;
                 return email.SetFromMimeBytes(arr);
             }
-            catch (OutOfMemoryException ex0)
+            catch (OutOfMemoryException ex)
             {
                 // Out of memory is treated as permanent for this item. The Chilkat object is
                 // released and the error is rethrown as non-retryable, so the item is not queued
@@ -763,7 +763,7 @@ namespace mireza.Migration.Core
                 // only be disposed.
                 email.Dispose();
 
-                throw new NonRetryableException(StringLookup.Get(2948), ex0);
+                throw new NonRetryableException(StringLookup.Get(2948), ex);
             }
         }
 
@@ -773,14 +773,14 @@ namespace mireza.Migration.Core
             {
                 return email.AddRelatedData(fileName, inData);
             }
-            catch (OutOfMemoryException ex0)
+            catch (OutOfMemoryException ex)
             {
                 // This has the same out-of-memory handling as SetFromMimeBytes. The email is
                 // released and a non-retryable exception is thrown, so the instance must not be
                 // used again.
                 email.Dispose();
 
-                throw new NonRetryableException(StringLookup.Get(2948), ex0);
+                throw new NonRetryableException(StringLookup.Get(2948), ex);
             }
         }
 

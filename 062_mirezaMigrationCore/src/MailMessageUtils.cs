@@ -77,11 +77,11 @@ namespace mireza.Migration.Core
         {
             if (!message.Rfc822Message.IsNullOrEmpty()) return;
 
-            using (var str = GetDataStream(configuration, message, fileOperation))
+            using (var stream = GetDataStream(configuration, message, fileOperation))
             {
                 // Reads the whole stream into memory, so the stream must report its Length.
-                var bytes = new byte[str.Length];
-                str.FillBufferFromStream(bytes, 0);
+                var bytes = new byte[stream.Length];
+                stream.FillBufferFromStream(bytes, 0);
                 message.Rfc822Message = bytes;
             }
         }

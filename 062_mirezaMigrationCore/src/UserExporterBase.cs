@@ -441,18 +441,18 @@ namespace mireza.Migration.Core
             var skipped = ids.Select(o => new InternalSkipItem(_configuration, _user.ImportName, o.Id));
 
             // Preload all skipped items for future checks
-            foreach (var skip1 in skipped)
+            foreach (var skip in skipped)
             {
-                skip1.Load();
+                skip.Load();
 
                 // SkipsIds is static and shared by all exporters in the process; an id loaded twice,
                 // for example for a second user with the same skip, takes the latest value.
                 lock (SkipsIds)
                 {
-                    SkipsIds[skip1.Id] = skip1.Value;
+                    SkipsIds[skip.Id] = skip.Value;
                 }
 
-                _logger.Info("User migration skip found: {0}", skip1.Id);
+                _logger.Info("User migration skip found: {0}", skip.Id);
             }
         }
 

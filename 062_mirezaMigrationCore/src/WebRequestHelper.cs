@@ -876,19 +876,19 @@ namespace mireza.Migration.Core
                         return true;
                     }
 
-                    var str = values?.FirstOrDefault();
-                    if (string.IsNullOrEmpty(str))
+                    var retryAfter = values?.FirstOrDefault();
+                    if (string.IsNullOrEmpty(retryAfter))
                     {
                         return true;
                     }
 
-                    if (!int.TryParse(str, out var seconds))
+                    if (!int.TryParse(retryAfter, out var seconds))
                     {
                         logger.Warn($"{RETRY_AFTER_HEADER} header could not be parsed.");
                         return true;
                     }
 
-                    logger.Trace($"HandleWebException encountered {{0}}, {RETRY_AFTER_HEADER} {{1}}", nameof(HTTP_STATUS_TOO_MANY_REQUESTS), str);
+                    logger.Trace($"HandleWebException encountered {{0}}, {RETRY_AFTER_HEADER} {{1}}", nameof(HTTP_STATUS_TOO_MANY_REQUESTS), retryAfter);
                     throw new RetryAfterTimeException(seconds * 1000);
             }
 

@@ -63,8 +63,8 @@ namespace mireza.Migration.Core.Storage
 					_configuration.ChatMessagesFromDate : _configuration.EmailFromDate;
 				var end = objectType == StorageObjectType.GoogleChat ?
 					_configuration.ChatMessagesToDate : _configuration.EmailToDate;
-				var list = _storageService.BuildMetadataListPrefixes(_exportUserId, _exportDomainName, objectType, start, end, StorageFileObjectType.None);
-				foreach (var metaDataPrefix in list)
+				var metaDataPrefixes = _storageService.BuildMetadataListPrefixes(_exportUserId, _exportDomainName, objectType, start, end, StorageFileObjectType.None);
+				foreach (var metaDataPrefix in metaDataPrefixes)
 				{
 					_storageService.ListObjects(metaDataPrefix,
 						o =>

@@ -243,10 +243,10 @@ namespace mireza.Migration.Core.Storage
 			{
 				// Dates are converted to UTC before picking year, month and day, so local times
 				// near midnight can land in the neighbouring day's folder.
-				DateTime dateTime = ToUtc(date.Value);
-				year = dateTime.Year;
-				month = dateTime.Month;
-				day = dateTime.Day;
+				DateTime utcDate = ToUtc(date.Value);
+				year = utcDate.Year;
+				month = utcDate.Month;
+				day = utcDate.Day;
 			}
 
 			string folder = BuildMetadataObjectNameFolder(userId, domainName, objectType, fileObjectType, year, month, day);
@@ -599,9 +599,9 @@ namespace mireza.Migration.Core.Storage
 			List<UserConfiguration> userConfigurations = new();
 			IEnumerable<InternalCloudStorageObject> internalCloudStorageObjects = ListObjects("metadata/", itemsWithMetadataOnly: true);
 
-			foreach (InternalCloudStorageObject obj in internalCloudStorageObjects)
+			foreach (InternalCloudStorageObject storageObject in internalCloudStorageObjects)
 			{
-				string[] paths = obj.Id.Split('/');
+				string[] paths = storageObject.Id.Split('/');
 				string id = paths.LastOrDefault();
 
 				// Only the last path segment is checked, and it must end with the current export

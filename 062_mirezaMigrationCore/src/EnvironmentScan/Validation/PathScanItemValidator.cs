@@ -146,41 +146,41 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 				return;
 			}
 
-			var path1 = item.RootFolder?.Replace('\\', '/').Trim(new[] { '/', '\\' });
-			var path2 = item.Path?.Replace('\\', '/').Trim(new[] { '/', '\\' });
+			var rootPath = item.RootFolder?.Replace('\\', '/').Trim(new[] { '/', '\\' });
+			var itemPath = item.Path?.Replace('\\', '/').Trim(new[] { '/', '\\' });
 
 			if (item.ReportType == EnvironmentScanReportType.Dropbox)
 			{
-				if (!string.IsNullOrEmpty(path1) && path1.StartsWith("Dropbox/"))
+				if (!string.IsNullOrEmpty(rootPath) && rootPath.StartsWith("Dropbox/"))
 				{
 					// Skips 9 characters although "Dropbox/" is 8, so the first character after
 					// the prefix is dropped as well.
-					path1 = path1.Substring(9).TrimStart('/');
+					rootPath = rootPath.Substring(9).TrimStart('/');
 				}
 
-				if (!string.IsNullOrEmpty(path2) && path2.StartsWith("Dropbox/"))
+				if (!string.IsNullOrEmpty(itemPath) && itemPath.StartsWith("Dropbox/"))
 				{
-					path2 = path2.Substring(9).TrimStart('/');
+					itemPath = itemPath.Substring(9).TrimStart('/');
 				}
 			}
 
 			var name = string.Empty;
 			// With no root folder, a name is taken only when the path has exactly one segment.
-			if (string.IsNullOrWhiteSpace(path1))
+			if (string.IsNullOrWhiteSpace(rootPath))
 			{
-				var path2Parts = path2.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
-				if (path2Parts.Length == 1)
+				var itemPathParts = itemPath.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+				if (itemPathParts.Length == 1)
 				{
-					name = path2Parts.First();
+					name = itemPathParts.First();
 				}
 			}
-			else if (path1.Trim(new[] { '/', '\\' }).Length == path2.Trim(new[] { '/', '\\' }).Length)
+			else if (rootPath.Trim(new[] { '/', '\\' }).Length == itemPath.Trim(new[] { '/', '\\' }).Length)
 			{
-				var path2Parts = path2.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+				var itemPathParts = itemPath.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
 
-				if (path2Parts.Length > 0)
+				if (itemPathParts.Length > 0)
 				{
-					name = path2Parts.Last();
+					name = itemPathParts.Last();
 				}
 			}
 			else if (item.ReportType == EnvironmentScanReportType.ExchangeOnlineFileServer)
@@ -188,18 +188,18 @@ namespace mireza.Migration.Core.EnvironmentScan.Validation
 				var includeTop = 0;
 				if (!item.MigrateTopFolder)
 				{
-					includeTop = path1.Length;
+					includeTop = rootPath.Length;
 				}
 
-				var index = path2.IndexOf(path1);
-				if (index > -1 && (index + includeTop) <= path2.Length)
+				var index = itemPath.IndexOf(rootPath);
+				if (index > -1 && (index + includeTop) <= itemPath.Length)
 				{
-					name = path2.Substring(index + includeTop).TrimStart('/');
+					name = itemPath.Substring(index + includeTop).TrimStart('/');
 				}
 
-				var lastPath1 = path1.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
+				var lastRootSegment = rootPath.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
 				if (string.Compare(name, "/", StringComparison.InvariantCultureIgnoreCase) == 0 &&
-					string.Compare(lastPath1.Trim(new[] { '/', '\\' }), "/", StringComparison.InvariantCultureIgnoreCase) == 0)
+					string.Compare(lastRootSegment.Trim(new[] { '/', '\\' }), "/", StringComparison.InvariantCultureIgnoreCase) == 0)
 				{
 					return;
 				}

@@ -166,9 +166,9 @@ namespace mireza.Migration.Core.Groups.Office365Group
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Logger.Error(ex1, "Building attachments list for HTML body failed");
+                Logger.Error(ex, "Building attachments list for HTML body failed");
             }
 
             return attachmentTable.ToString();
