@@ -264,11 +264,11 @@ namespace mireza.Migration.Box
                 {
                     // We sometimes can receive invalid JSON or even HTML from Box (usually 403 Forbbiden with some internal gray log)
                     // In that case we can use Retry-Header (if sent) to detect possible scenario
-                    var str = string.Join(",", retryHeader.Split(',')
+                    var description = string.Join(",", retryHeader.Split(',')
                         .Where(s => s.Contains("description="))
                         .Select(s => s.Replace("description=", string.Empty).Replace("\"", string.Empty)
                             .Trim()));
-                    return new BoxException(GetAuthenticationErrorMessage(str));
+                    return new BoxException(GetAuthenticationErrorMessage(description));
                 }
                 return new BoxException(responseString);
             }
