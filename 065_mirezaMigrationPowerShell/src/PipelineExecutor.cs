@@ -80,8 +80,8 @@ namespace mireza.Migration.PowerShell
                 do
                 {
                     comparand = handler;
-                    DataReadyDelegate value2 = (DataReadyDelegate)Delegate.Combine(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DataReadyDelegate>(ref this.dataReadyCallback, value2, comparand);
+                    DataReadyDelegate combined = (DataReadyDelegate)Delegate.Combine(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<DataReadyDelegate>(ref this.dataReadyCallback, combined, comparand);
                 }
                 while (handler != comparand);
             }
@@ -94,8 +94,8 @@ namespace mireza.Migration.PowerShell
                 do
                 {
                     comparand = handler;
-                    DataReadyDelegate value2 = (DataReadyDelegate)Delegate.Remove(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DataReadyDelegate>(ref this.dataReadyCallback, value2, comparand);
+                    DataReadyDelegate remaining = (DataReadyDelegate)Delegate.Remove(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<DataReadyDelegate>(ref this.dataReadyCallback, remaining, comparand);
                 }
                 while (handler != comparand);
             }
@@ -114,8 +114,8 @@ namespace mireza.Migration.PowerShell
                 do
                 {
                     comparand = handler;
-                    DataEndDelegate value2 = (DataEndDelegate)Delegate.Combine(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DataEndDelegate>(ref this.dataEndCallback, value2, comparand);
+                    DataEndDelegate combined = (DataEndDelegate)Delegate.Combine(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<DataEndDelegate>(ref this.dataEndCallback, combined, comparand);
                 }
                 while (handler != comparand);
             }
@@ -127,8 +127,8 @@ namespace mireza.Migration.PowerShell
                 do
                 {
                     comparand = handler;
-                    DataEndDelegate value2 = (DataEndDelegate)Delegate.Remove(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DataEndDelegate>(ref this.dataEndCallback, value2, comparand);
+                    DataEndDelegate remaining = (DataEndDelegate)Delegate.Remove(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<DataEndDelegate>(ref this.dataEndCallback, remaining, comparand);
                 }
                 while (handler != comparand);
             }
@@ -148,8 +148,8 @@ namespace mireza.Migration.PowerShell
                 do
                 {
                     comparand = handler;
-                    ErrorReadyDelegate value2 = (ErrorReadyDelegate)Delegate.Combine(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<ErrorReadyDelegate>(ref this.errorReadyCallback, value2, comparand);
+                    ErrorReadyDelegate combined = (ErrorReadyDelegate)Delegate.Combine(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<ErrorReadyDelegate>(ref this.errorReadyCallback, combined, comparand);
                 }
                 while (handler != comparand);
             }
@@ -161,8 +161,8 @@ namespace mireza.Migration.PowerShell
                 do
                 {
                     comparand = handler;
-                    ErrorReadyDelegate value2 = (ErrorReadyDelegate)Delegate.Remove(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<ErrorReadyDelegate>(ref this.errorReadyCallback, value2, comparand);
+                    ErrorReadyDelegate remaining = (ErrorReadyDelegate)Delegate.Remove(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<ErrorReadyDelegate>(ref this.errorReadyCallback, remaining, comparand);
                 }
                 while (handler != comparand);
             }

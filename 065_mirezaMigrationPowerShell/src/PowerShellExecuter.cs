@@ -399,21 +399,21 @@ namespace mireza.Migration.PowerShell
             // Progress is written to the console only; the handler does not affect the result.
             pipeline.StateChanged += new EventHandler<PipelineStateEventArgs>(delegate (object sender, PipelineStateEventArgs args)
             {
-                Pipeline pipeline2 = (Pipeline)sender;
+                Pipeline changedPipeline = (Pipeline)sender;
                 Console.WriteLine("State Changed: {0}", args.PipelineStateInfo.State);
-                Console.WriteLine("Output Count: {0}", pipeline2.Output.Count);
+                Console.WriteLine("Output Count: {0}", changedPipeline.Output.Count);
             });
 
             Collection<PSObject> results = pipeline.Invoke();
 
-            StringBuilder stringBuilder = new StringBuilder();
-            foreach (PSObject obj in results)
+            StringBuilder output = new StringBuilder();
+            foreach (PSObject result in results)
             {
                 // Each line is trimmed, so trailing padding from Out-String is removed.
-                stringBuilder.AppendLine(obj.ToString().Trim());
+                output.AppendLine(result.ToString().Trim());
             }
 
-            return stringBuilder.ToString();
+            return output.ToString();
         }
 
         #region IDisposable Members
