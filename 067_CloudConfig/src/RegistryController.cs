@@ -37,11 +37,11 @@ namespace CloudConfig
                 var subKey = Registry.CurrentUser.CreateSubKey(OUTLOOK_PROFILE_MIGRATION_COMPLETED_REGISTRY_PATH);
                 if (subKey != null)
                 {
-                    var obj = subKey.GetValue(MIGRATION_COMPLETED_KEY);
-                    if (obj != null)
+                    var storedValue = subKey.GetValue(MIGRATION_COMPLETED_KEY);
+                    if (storedValue != null)
                     {
                         migrationCompletedKeyValue =
-                            string.Compare(obj.ToString(), "true", StringComparison.CurrentCultureIgnoreCase) == 0;
+                            string.Compare(storedValue.ToString(), "true", StringComparison.CurrentCultureIgnoreCase) == 0;
                     }
                 }
             }

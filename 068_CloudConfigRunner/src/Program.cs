@@ -10,19 +10,19 @@ namespace CloudConfig.Runner {
 
         public static void Main(string[] args) {
             try {
-                bool asW32 = false;
+                bool runAs32Bit = false;
                 if (!Common.CheckVersion.IsOS64Bit()) {
-                    asW32 = true;
+                    runAs32Bit = true;
                 } else {
                     // Only a 64-bit OS reaches this check; the mail client's own bitness then
                     // picks the helper, since a 32-bit client needs the 32-bit helper.
                     if (Common.CheckVersion.GetOutlookBitness() == "x86") {
-                        asW32 = true;
+                        runAs32Bit = true;
                     }
-                    _logger.Debug("IsRunAs32Process={0}", asW32);
+                    _logger.Debug("IsRunAs32Process={0}", runAs32Bit);
                 }
 
-                string wrapperPath = Path.Combine(GetBinDirectoryPath(), asW32 ? "CloudConfig.Wrapper32.exe" : "CloudConfig.Wrapper64.exe");
+                string wrapperPath = Path.Combine(GetBinDirectoryPath(), runAs32Bit ? "CloudConfig.Wrapper32.exe" : "CloudConfig.Wrapper64.exe");
 
                 if(!File.Exists(wrapperPath)) {
                     _logger.Error("Wrapper file '{0}' not found", wrapperPath);

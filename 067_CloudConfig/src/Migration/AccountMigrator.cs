@@ -72,12 +72,12 @@ namespace CloudConfig.Migration
             // ProfMan collections are 1-based, so i runs from 1 up to and including Count.
             for (var i = 1; i <= profiles.Count; i++)
             {
-                var val = profiles[i].GlobalProfSect[PR_DISPLAY_NAME];
+                var displayName = profiles[i].GlobalProfSect[PR_DISPLAY_NAME];
 
                 // Profiles without a display name are left out of the list.
-                if (val == null) continue;
+                if (displayName == null) continue;
 
-                var name = val.ToString();
+                var name = displayName.ToString();
                 result.Add(name);
                 _logger.Debug(i + " profile: " + name);
             }

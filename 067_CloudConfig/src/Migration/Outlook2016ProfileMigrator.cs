@@ -92,8 +92,8 @@ namespace CloudConfig.Migration
                 var outlookProvs = prof.Services.Add(UID_EMAIL_PROVIDER, EMAIL_PROVIDER_NAME);
                 // UID of the service's EMSMDB section. It picks the matching provider in the loop
                 // below.
-                var guild1 = outlookProvs.ProfSect[PR_EMSMDB_SECTION_UID].ToString();
-                _logger.Debug("GUID1:" + guild1);
+                var emsmdbSectionUid = outlookProvs.ProfSect[PR_EMSMDB_SECTION_UID].ToString();
+                _logger.Debug("GUID1:" + emsmdbSectionUid);
                 if (Progress != null)
                 {
                     Progress.Invoke(this, new EventArgs());
@@ -103,7 +103,7 @@ namespace CloudConfig.Migration
                     var provider = outlookProvs.Providers[i];
                     var provUid = provider.UID;
                     _logger.Debug("Provider:" + provider.DisplayName + " UID:" + provUid);
-                    if (provUid == guild1)
+                    if (provUid == emsmdbSectionUid)
                     {
                         _logger.Debug("Found matching provider ...");
                         var provProfSec = provider.ProfSect;

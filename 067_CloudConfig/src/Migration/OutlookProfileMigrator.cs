@@ -172,14 +172,14 @@ namespace CloudConfig.Migration
 
                 // When SSL is reported as exactly "On", bit 2 is added: 41 | 2 = 43. Any other
                 // value, including a missing one, keeps 41.
-                var flag = 41;
+                var rohFlags = 41;
                 if (requiresSsl == "On")
                 {
-                    flag = flag | 2;
+                    rohFlags = rohFlags | 2;
                 }
 
                 globcatProfSed[PR_ROH_PROXY_AUTH_SCHEME] = 1;
-                globcatProfSed[PR_ROH_FLAGS] = flag;
+                globcatProfSed[PR_ROH_FLAGS] = rohFlags;
                 globcatProfSed[PR_ROH_PROXY_SERVER_W] = proxyServer;
 
                 if (Progress != null)
