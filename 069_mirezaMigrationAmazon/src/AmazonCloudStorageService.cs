@@ -509,13 +509,13 @@ namespace mireza.Migration.Amazon
             // under the prefix.
             ThrowIf.Argument.IsEmpty(prefix, nameof(prefix));
 
-            var list = new List<InternalCloudStorageObject>();
+            var objects = new List<InternalCloudStorageObject>();
 
-            void action(List<InternalCloudStorageObject> l) => list.AddRange(l);
+            void action(List<InternalCloudStorageObject> l) => objects.AddRange(l);
 
             ListObjects(prefix, action, itemsWithMetadataOnly);
 
-            return list;
+            return objects;
         }
 
         /// <summary>
@@ -555,7 +555,7 @@ namespace mireza.Migration.Amazon
 
                         nextToken = response.NextContinuationToken;
 
-                        List<InternalCloudStorageObject> list = new();
+                        List<InternalCloudStorageObject> pageObjects = new();
 
                         foreach (var item in response.S3Objects)
                         {
@@ -564,10 +564,10 @@ namespace mireza.Migration.Amazon
                             // passed to ProcessCloudStorageObjects.
                             InternalCloudStorageObject? information = GetCloudStorageObject(item.Key);
 
-                            list.Add(information);
+                            pageObjects.Add(information);
                         }
 
-                        ProcessCloudStorageObjects(action, list, itemsWithMetadataOnly);
+                        ProcessCloudStorageObjects(action, pageObjects, itemsWithMetadataOnly);
 
                         pageCounter++;
                     } while (response.IsTruncated && nextToken != null);
@@ -849,12 +849,12 @@ namespace mireza.Migration.Amazon
                 //Note:This service uses hierarchical structure. Bucket name IS the file share name
                 if (!TaskHelper.ExecuteSyncTask(() => DoesBucketExistAsync()))
                 {
-                    PutBucketRequest putRequest1 = new()
+                    PutBucketRequest putRequest = new()
                     {
                         BucketName = _bucketName,
                         UseClientRegion = true
                     };
-                    TaskHelper.ExecuteSyncTask(() => _client.PutBucketAsync(putRequest1));
+                    TaskHelper.ExecuteSyncTask(() => _client.PutBucketAsync(putRequest));
                 }
             }
             catch (AmazonS3Exception s3E)
