@@ -16,9 +16,9 @@ internal static class FolderWrapperExtensions
 	{
 		var retVal = new List<IFolderWrapper>(value.Count);
 
-		foreach (var val in value)
+		foreach (var folder in value)
 		{
-			retVal.Add(new FolderWrapper(val));
+			retVal.Add(new FolderWrapper(folder));
 		}
 
 		return retVal;

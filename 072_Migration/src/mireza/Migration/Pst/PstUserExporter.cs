@@ -63,8 +63,8 @@ namespace mireza.Migration.Pst
             // Several archives may be given as one string separated by semicolons; empty entries
             // such as a trailing ';' are dropped. Archives are processed one after another, and an
             // exception stops the remaining archives.
-            var list = archive.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var filePath in list)
+            var filePaths = archive.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var filePath in filePaths)
             {
                 // Only keep this for .PST migrations.  Based on testing, this delay will timeout with other exporter types.
                 WindowsFileUtils.EnsureUncAvailability(System.IO.Path.GetDirectoryName(filePath));
