@@ -230,35 +230,35 @@ internal class EngineState
 					break;
 
 				case "USEEXISTINGSQL":
-					if (!bool.TryParse(pair.Value, out var result1))
+					if (!bool.TryParse(pair.Value, out var useExistingSql))
 					{
 						continue;
 					}
 
-					model.UseExistingSql = result1;
+					model.UseExistingSql = useExistingSql;
 					break;
 
 				// INSTALLMASTER also sets InstallWebApp, so whichever of it and INSTALLWEBAPP is
 				// applied last decides that value.
 				case "INSTALLMASTER":
-					if (!bool.TryParse(pair.Value, out var result2))
+					if (!bool.TryParse(pair.Value, out var installMaster))
 					{
 						continue;
 					}
 
-					model.InstallWebApp = result2;
-					model.InstallMaster = result2;
+					model.InstallWebApp = installMaster;
+					model.InstallMaster = installMaster;
 					model.IsBasicMode = false;
 
 					break;
 
 				case "INSTALLSLAVE":
-					if (!bool.TryParse(pair.Value, out var result3))
+					if (!bool.TryParse(pair.Value, out var installSlave))
 					{
 						continue;
 					}
 
-					model.InstallSlave = result3;
+					model.InstallSlave = installSlave;
 					model.IsBasicMode = false;
 					break;
 
@@ -271,63 +271,63 @@ internal class EngineState
 					break;
 
 				case "MAXUSERSPERSLAVE":
-					if (!int.TryParse(pair.Value, out var result4))
+					if (!int.TryParse(pair.Value, out var maxUsersPerSlave))
 					{
 						continue;
 					}
 
-					model.MaxUsersPerSlave = result4;
+					model.MaxUsersPerSlave = maxUsersPerSlave;
 					break;
 
 				case "INSTALLWEBAPP":
-					if (!bool.TryParse(pair.Value, out var result5))
+					if (!bool.TryParse(pair.Value, out var installWebApp))
 					{
 						continue;
 					}
 
-					model.InstallWebApp = result5;
+					model.InstallWebApp = installWebApp;
 					break;
 
 				case "LAUNCHWEBAPP":
-					if (!bool.TryParse(pair.Value, out var result6))
+					if (!bool.TryParse(pair.Value, out var launchWebApp))
 					{
 						continue;
 					}
 
-					model.LaunchWebApp = result6;
+					model.LaunchWebApp = launchWebApp;
 					break;
 
 				case "PRIMARYSERVICEPORT":
-					if (!int.TryParse(pair.Value, out var result7))
+					if (!int.TryParse(pair.Value, out var primaryServicePort))
 					{
 						continue;
 					}
 
-					model.PrimaryServicePort = result7;
+					model.PrimaryServicePort = primaryServicePort;
 					break;
 
 				case "SECONDARYSERVICEPORT":
-					if (!int.TryParse(pair.Value, out var result8))
+					if (!int.TryParse(pair.Value, out var secondaryServicePort))
 					{
 						continue;
 					}
 
-					model.SecondaryServicePort = result8;
+					model.SecondaryServicePort = secondaryServicePort;
 					break;
 
 				case "RESULTSLOGSSERVICEPORT":
-					if (!int.TryParse(pair.Value, out var result9))
+					if (!int.TryParse(pair.Value, out var logServicePort))
 					{
 						continue;
 					}
 
-					model.LogServicePort = result9;
+					model.LogServicePort = logServicePort;
 					break;
 
 				case "SERVICECONTROLLERPORT":
-					if (int.TryParse(pair.Value, out var result10))
+					if (int.TryParse(pair.Value, out var serviceControllerPort))
 					{
-						model.ServiceControllerPort = result10;
+						model.ServiceControllerPort = serviceControllerPort;
 					}
 					break;
 			}
