@@ -641,9 +641,9 @@ namespace mireza.Migration.GroupWise
                 // runs.
                 return GetAddressBookEntryId(id.Value) + (!_processSystemAddressBook ? _userId : string.Empty);
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                _logger.Debug("Unable to get PABGuid (string) for contact. {ExMessage}", exception1.Message);
+                _logger.Debug("Unable to get PABGuid (string) for contact. {ExMessage}", exception.Message);
             }
             finally
             {
@@ -655,9 +655,9 @@ namespace mireza.Migration.GroupWise
                 id = addressBookEntry.Fields.Item("GUID", FieldTypeConstants.FieldTypeString);
                 return id.Value.ToString() + (!_processSystemAddressBook ? _userId : string.Empty);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                _logger.Debug("Unable to get GUID (string) for contact. {ExMessage}", exception2.Message);
+                _logger.Debug("Unable to get GUID (string) for contact. {ExMessage}", exception.Message);
             }
             finally
             {
@@ -669,9 +669,9 @@ namespace mireza.Migration.GroupWise
                 id = addressBookEntry.Fields.Item("External GUID", FieldTypeConstants.FieldTypeString);
                 return id.Value.ToString() + (!_processSystemAddressBook ? _userId : string.Empty);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                _logger.Debug("Unable to get External GUID (string) for contact. {ExMessage}", exception3.Message);
+                _logger.Debug("Unable to get External GUID (string) for contact. {ExMessage}", exception.Message);
                 _logger.Debug("Unable to get ID for contact, PABGuid, GUID or External GUID fields do not exist");
             }
             finally

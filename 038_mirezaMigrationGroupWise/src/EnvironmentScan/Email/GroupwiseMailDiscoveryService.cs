@@ -355,9 +355,9 @@ namespace mireza.Migration.GroupWise.EnvironmentScan.Email
                     {
                         // Per-message failures are tracked as non-fatal and do not stop the
                         // folder.
-                        var message2 = $"Unable to get message at position {i}, message is: {ex.Message}";
-                        _logger.Warn(message2);
-                        _errorTracker.TrackError(_user, message2, false);
+                        var warning = $"Unable to get message at position {i}, message is: {ex.Message}";
+                        _logger.Warn(warning);
+                        _errorTracker.TrackError(_user, warning, false);
                         continue;
                     }
                     finally
