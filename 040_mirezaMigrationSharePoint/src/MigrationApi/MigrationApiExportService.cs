@@ -417,12 +417,12 @@ namespace mireza.Migration.SharePoint.MigrationApi
                 if (!string.IsNullOrEmpty(aes256CbcKey) && cloudBlob.Metadata.ContainsKey(@"iv")) {
                     var iv = cloudBlob.Metadata[@"iv"];
 
-                    var fileName2 = AzureMessageFileHelper.DecryptFile(configuration, tempFileName, aes256CbcKey, iv, ".gz.enc" );
+                    var decryptedFileName = AzureMessageFileHelper.DecryptFile(configuration, tempFileName, aes256CbcKey, iv, ".gz.enc" );
                     SafeFileUtils.RemoveFileSafe(tempFileName);
 
                     // The decrypted file replaces the download so the finally block removes it
                     // too.
-                    tempFileName = fileName2;
+                    tempFileName = decryptedFileName;
                 }
 
                 var (user, group) = manifestReader.SaveDeploymentUserGroupMap(tempFileName);
