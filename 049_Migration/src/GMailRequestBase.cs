@@ -142,11 +142,11 @@ internal class GMailRequestBase
 				}
 				else
 				{
-					var itemId2 = GoogleAddressUtil
+					var exportEmail = GoogleAddressUtil
 						.GetEmail(itemId.Substring(index + 1), AppConfig, Direction.Export)
 						.ToLowerInvariant();
 					// Within one page a repeated key overwrites the earlier entry.
-					entryList[itemId2] = entry;
+					entryList[exportEmail] = entry;
 				}
 
 			}

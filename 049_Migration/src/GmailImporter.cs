@@ -53,9 +53,9 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
 
     private Dictionary<string, string> _folderLabels;
     private readonly HashSet<string> LabelsNotFound = new HashSet<string>();
-    private static readonly object labelBlock1 = new object();
-    private static readonly object labelBlock2 = new object();
-    private static readonly object labelBlock3 = new object();
+    private static readonly object resultsLock = new object();
+    private static readonly object labelsLock = new object();
+    private static readonly object importListLock = new object();
     private readonly object kaChatLock = new object();
     private long _totalMigrationTime;
     private long _migratedItems;
@@ -316,7 +316,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
             // A single static lock covers the whole label pass. This keeps parallel workers from
             // creating the same label twice and from writing to the shared dictionary at the same
             // time.
-            lock (labelBlock2)
+            lock (labelsLock)
             {
                 var messageLabelList = new HashSet<string>();
 
@@ -629,7 +629,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
 
                         // List<T> is not thread-safe, so every write to the shared lists goes
                         // through a lock.
-                        lock (labelBlock1)
+                        lock (resultsLock)
                         {
                             batchResults.Add(new BatchResult(message, (int)HttpStatusCode.InternalServerError, "Mail not in created", string.Empty, null, null));
                         }
@@ -637,7 +637,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
                     else
                     {
                         // Required for proper Progress inventory tracking on the Target-service
-                        lock (labelBlock3)
+                        lock (importListLock)
                         {
                             importList.Add(new ImportMessage
                             {
@@ -662,7 +662,7 @@ internal sealed class GmailImporter : GMailRequestBase, IDisposable
                             throw new GoogleScopeException();
                         }
 
-                        lock (labelBlock1)
+                        lock (resultsLock)
                         {
                             if (isChatMessage)
                             {

@@ -585,16 +585,16 @@ namespace mireza.Migration.Google.PeopleApi
 
       request.Execute();
 
-      OtherContactsResource.ListRequest request2 =
+      OtherContactsResource.ListRequest otherContactsRequest =
           connectionsService.OtherContacts.List();
-      request2.ReadMask = otherContactsReadMask;
-      request2.PageSize = 1;
+      otherContactsRequest.ReadMask = otherContactsReadMask;
+      otherContactsRequest.PageSize = 1;
 
       // Contact groups are probed separately because they use their own resource and field mask.
-      var request3 = connectionsService.ContactGroups.List();
-      request3.GroupFields = contactGroupFields;
-      request3.PageSize = 1;
-      request3.Execute();
+      var contactGroupsRequest = connectionsService.ContactGroups.List();
+      contactGroupsRequest.GroupFields = contactGroupFields;
+      contactGroupsRequest.PageSize = 1;
+      contactGroupsRequest.Execute();
     }
 
     private Dictionary<string, Person> GetDirectoryContactsAsDictionary(PeopleResource.ListDirectoryPeopleRequest.SourcesEnum source,

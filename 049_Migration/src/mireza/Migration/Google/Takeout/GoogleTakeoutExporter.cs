@@ -356,9 +356,9 @@ namespace mireza.Migration.Google.Takeout
                 throw new GoogleExporterException("Could not read from Google Takeout Stream, unable to continue");
             }
 
-            const string message2 = "Analyzing zip archive...";
-            _log.Info(message2);
-            _userStatistics.UpdateStatus(message2);
+            const string message = "Analyzing zip archive...";
+            _log.Info(message);
+            _userStatistics.UpdateStatus(message);
             using (_currentZipFile = new ZipFile(exportFile.Stream))
             {
                 ZipEntry manifest = _currentZipFile.GetEntry("Takeout/manifest.json");
