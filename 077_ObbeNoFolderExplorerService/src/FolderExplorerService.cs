@@ -183,16 +183,16 @@ namespace PoweredBy.FolderExplorerService
 
         private T GetFromCache<T>(string key)
         {
-            var @object = cache.Get(key);
+            var cached = cache.Get(key);
 
-            if (@object == null)
+            if (cached == null)
             {
                 // A missing or expired entry comes back as the default value, which for the
                 // dictionary type is null; the caller checks for that.
                 return default(T);
             }
 
-            return (T)@object;
+            return (T)cached;
         }
 
         private void AddToCache(string key, object objectToAdd)
