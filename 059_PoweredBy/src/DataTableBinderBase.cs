@@ -40,7 +40,7 @@ internal abstract class DataTableBinderBase
         // key built from that index. When no index is sent, the column stays null or empty.
         if (!string.IsNullOrEmpty(parameters.SortingColumn))
         {
-            parameters.SortingColumn = GetString(bindingContext, string.Format(StringResolver.ResolveString(-755330373), (object)parameters.SortingColumn));
+            parameters.SortingColumn = GetString(bindingContext, string.Format(StringResolver.ResolveString(-755330373), parameters.SortingColumn));
         }
 
         return parameters;

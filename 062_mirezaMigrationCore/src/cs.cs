@@ -278,7 +278,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
             }
         }
         public override string ToString() {
-            return string.Format(StringDecoder.alt(-1720744373), (object)User, (object)Scope, (object)Role);
+            return string.Format(StringDecoder.alt(-1720744373), User, Scope, Role);
         }
         /// <summary>
         /// Returns null for any scope other than the two checked here. A null WithLink counts as
@@ -461,7 +461,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
         }
         private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger(StringDecoder.alt(-1720744235));
         public static string GetAddressBookId(string name, string userId) {
-            return string.Format(StringDecoder.alt(-1720744245), (object)name, (object)userId);
+            return string.Format(StringDecoder.alt(-1720744245), name, userId);
         }
         /// <summary>
         /// Returns null both when the group was already migrated and when saving failed. Callers
@@ -484,7 +484,7 @@ internal sealed class UnquotedStringValueFormatter : NLog.IValueFormatter {
                 // The group is saved before its export result, so a failure in saving the result
                 // is caught below after the group already exists, and null is returned.
                 group.Save();
-                new ItemResultExport(configuration, userId){Id = group.Id, Details = string.Format(StringDecoder.alt(-1720745638), (object)name), UserId = userId, DetailedType = MessageType.Group.ToString()}.Save(true, true);
+                new ItemResultExport(configuration, userId){Id = group.Id, Details = string.Format(StringDecoder.alt(-1720745638), name), UserId = userId, DetailedType = MessageType.Group.ToString()}.Save(true, true);
                 // Counted only once both saves succeed.
                 statistics.GroupExportSuccess++;
                 result = group;

@@ -245,7 +245,7 @@ namespace mireza.Migration.Core.Windows
         public static void EnableAutoUpdates()
         {
             var key = Registry.LocalMachine.OpenSubKey(RegistryKeyNameConstants.WindowsUpdatePath, true);
-            key.SetValue("NoAutoUpdate", (int)0);
+            key.SetValue("NoAutoUpdate", 0);
         }
 
         private static bool GetFlagFromRegistry(string registryKeyValueName, string subKey, bool defaultValue)
