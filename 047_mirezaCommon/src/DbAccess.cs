@@ -1181,7 +1181,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
     /// <param name="objects"></param>
     public void BulkInsert(List<Dictionary<string, object>> objects)
     {
-        if ((int) _dbType == 0 || _dbType == CmtDbType.PostgreSql)
+        if (_dbType == CmtDbType.Sqlite || _dbType == CmtDbType.PostgreSql)
         {
             EnsureTable();
 
@@ -1265,7 +1265,7 @@ public class DbAccess(CmtDbType dbType, string connectionString, string database
     /// <param name="defaultValuesObject"></param>
     public void BulkInsert(List<string> ids, Dictionary<string, object> values, object defaultValuesObject)
     {
-        if ((int)_dbType == 0 || _dbType == CmtDbType.PostgreSql)
+        if (_dbType == CmtDbType.Sqlite || _dbType == CmtDbType.PostgreSql)
         {
             EnsureTable();
 

@@ -305,9 +305,9 @@ internal sealed class ReportBuilder
         var constr_user = new List<DbConstraint>();
         // if serialized items are provided. it should just pick them
         List<UserStatistics> user_list;
-        // The ID list is used only when ReportType's numeric value is 2 or higher and IDs were
+        // The ID list is used only when ReportType is SingleIndividual or MultiIndividual and IDs were
         // given; otherwise every finished user is reported, even if IDs were passed.
-        if ((int)_parser.ReportType >= 2 && !string.IsNullOrEmpty(_parser.SerializedItemIds))
+        if (_parser.ReportType >= ReportType.SingleIndividual && !string.IsNullOrEmpty(_parser.SerializedItemIds))
         {
             // The argument must be Base64 of a UTF-8 JSON array of strings; bad Base64 or JSON
             // throws here and Main exits with code 4.
