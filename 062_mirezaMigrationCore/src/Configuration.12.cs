@@ -27,14 +27,14 @@ namespace mireza.Migration.Core
             order: 003f)]
         public string ApplicationName
         {
-            get => cxt;
-            set => cxt = value;
+            get => _applicationName;
+            set => _applicationName = value;
         }
 
         [GlobalSetting]
         public Guid CustomerId { get => cxu; set => cxu = value; }
 
-        public string GoogleExportHttpScheme { get => cxv; set => cxv = value; }
+        public string GoogleExportHttpScheme { get => _googleExportHttpScheme; set => _googleExportHttpScheme = value; }
 
         /// <summary>
         ///     License Domain for the Current Import platform
@@ -74,8 +74,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public bool MultiServerMigration
         {
-            get => cxw;
-            set => cxw = value;
+            get => _multiServerMigration;
+            set => _multiServerMigration = value;
         }
 
         [GlobalSetting]
@@ -87,8 +87,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public MigrationType MigrationType
         {
-            get => cxx;
-            set => cxx = value;
+            get => _migrationType;
+            set => _migrationType = value;
         }
 
         /// <summary>
@@ -96,25 +96,25 @@ namespace mireza.Migration.Core
         /// </summary>
         public bool Loaded
         {
-            get => cxs;
-            private set => cxs = value;
+            get => _loaded;
+            private set => _loaded = value;
         }
 
-        [JsonIgnore] public bool Sanitize { get => cxr; set => cxr = value; }
+        [JsonIgnore] public bool Sanitize { get => _sanitize; set => _sanitize = value; }
 
         [JsonIgnore]
         /// <summary>
         ///   Indicates that host migration service is not used.
         ///   This configuration is being used for agent side of migration service invocation
         /// </summary>
-        public bool SlaveSide { get => cxy; set => cxy = value; }
+        public bool SlaveSide { get => _slaveSide; set => _slaveSide = value; }
 
-        public string OriginalConfigLocation { get => cxz; set => cxz = value; }
+        public string OriginalConfigLocation { get => _originalConfigLocation; set => _originalConfigLocation = value; }
 
         /// <summary>
         /// Indicates if the agent should include progress stats in each migration update
         /// </summary>
-        public bool ProgressStatsEnabled { get => this.cya; set => this.cya = value; }
+        public bool ProgressStatsEnabled { get => this._progressStatsEnabled; set => this._progressStatsEnabled = value; }
 
         /// <summary>
         /// Returns a byte limit that depends on the import platform, checked in order: Gmail, then
@@ -149,7 +149,7 @@ namespace mireza.Migration.Core
             else
             {
                 ////Default is the max value our redis storage supports
-                return bzh;
+                return _defaultMaxMessageSize;
             }
         }
 
@@ -160,8 +160,8 @@ namespace mireza.Migration.Core
             order: 594.4f)]
         public bool GoogleApointmentAttachmentSharing
         {
-            get => cwl;
-            set => cwl = value;
+            get => _googleApointmentAttachmentSharing;
+            set => _googleApointmentAttachmentSharing = value;
         }
         
         /// <summary>
@@ -190,8 +190,8 @@ namespace mireza.Migration.Core
             order: 119)]
         public bool DocumentsStripAllWhenOversized
         {
-            get => cwm;
-            set => cwm = value;
+            get => _documentsStripAllWhenOversized;
+            set => _documentsStripAllWhenOversized = value;
         }
 
         [MigrationReadiness(
@@ -204,8 +204,8 @@ namespace mireza.Migration.Core
             order: 595.100f)]
         public bool DocumentsUserListLockUsers
         {
-            get => cwn;
-            set => cwn = value;
+            get => _documentsUserListLockUsers;
+            set => _documentsUserListLockUsers = value;
         }
 
         [GlobalSetting]
@@ -215,8 +215,8 @@ namespace mireza.Migration.Core
             order: 603f)]
         public bool GoogleSpacesInitializeImportModeMigration
         {
-            get => cwo;
-            set => cwo = value;
+            get => _googleSpacesInitializeImportModeMigration;
+            set => _googleSpacesInitializeImportModeMigration = value;
         }
 
         [GlobalSetting]
@@ -226,8 +226,8 @@ namespace mireza.Migration.Core
             order: 604f)]
         public bool GoogleSpacesFinalizeImportModeMigration
         {
-            get => cwp;
-            set => cwp = value;
+            get => _googleSpacesFinalizeImportModeMigration;
+            set => _googleSpacesFinalizeImportModeMigration = value;
         }
 
         [MigrationReadiness(message: "Settings_DocumentsThreadCount", settingPrefix: "Settings_Prefix_System")]
@@ -255,8 +255,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions
         {
-            get => cwr;
-            set => cwr = value;
+            get => _teamDriveFolderPermissions;
+            set => _teamDriveFolderPermissions = value;
         }
 
         [MigrationReadiness(message: "Settings_TeamDriveDefaultOrganizers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -266,8 +266,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public List<string> TeamDriveDefaultOrganizers
         {
-            get => cws;
-            set => cws = value;
+            get => _teamDriveDefaultOrganizers;
+            set => _teamDriveDefaultOrganizers = value;
         }
 
         [MigrationReadiness(message: "Settings_TeamDriveDomainMigrationOperation", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -277,8 +277,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public GoogleSharedDriveDomainMigrationOperation TeamDriveDomainMigrationOperation
         {
-            get => cwt;
-            set => cwt = value;
+            get => _teamDriveDomainMigrationOperation;
+            set => _teamDriveDomainMigrationOperation = value;
         }
 
         [GlobalSetting]
@@ -287,8 +287,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool NotifySharingLinkMembers
         {
-            get => cwu;
-            set => cwu = value;
+            get => _notifySharingLinkMembers;
+            set => _notifySharingLinkMembers = value;
         }
 
         [MigrationReadiness(message: "Settings_RemoveTeamDriveDefaultOrganizers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -298,8 +298,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool RemoveTeamDriveDefaultOrganizers
         {
-            get => cwv;
-            set => cwv = value;
+            get => _removeTeamDriveDefaultOrganizers;
+            set => _removeTeamDriveDefaultOrganizers = value;
         }
 
         [MigrationReadiness(message: "Settings_RePatchSharedDrivePermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -309,8 +309,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool RePatchSharedDrivePermissions
         {
-            get => cww;
-            set => cww = value;
+            get => _rePatchSharedDrivePermissions;
+            set => _rePatchSharedDrivePermissions = value;
         }
 
         [MigrationReadiness(message: "Settings_MigrateTeamDriveMembers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -320,8 +320,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool MigrateTeamDriveMembers
         {
-            get => cwx;
-            set => cwx = value;
+            get => _migrateTeamDriveMembers;
+            set => _migrateTeamDriveMembers = value;
         }
 
         [MigrationReadiness(message: "Settings_MigrateExternalSharedDriveMembers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -331,8 +331,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool MigrateExternalSharedDriveMembers
         {
-            get => cwy;
-            set => cwy = value;
+            get => _migrateExternalSharedDriveMembers;
+            set => _migrateExternalSharedDriveMembers = value;
         }
 
         [MigrationReadiness(message: "Settings_ItemExportDelay", settingPrefix: "Settings_Prefix_System")]
@@ -342,15 +342,15 @@ namespace mireza.Migration.Core
             order: 597f)]
         public int ItemExportDelay
         {
-            get => cwz;
-            set => cwz = value;
+            get => _itemExportDelay;
+            set => _itemExportDelay = value;
         }
 
         [GlobalSetting]
         public bool SendMigrationData
         {
-            get => cxa;
-            set => cxa = value;
+            get => _sendMigrationData;
+            set => _sendMigrationData = value;
         }
 
         /// <summary>
@@ -364,8 +364,8 @@ namespace mireza.Migration.Core
             order: 172)]
         public bool ZimbraExportAllGroupMembers
         {
-            get => cxb;
-            set => cxb = value;
+            get => _zimbraExportAllGroupMembers;
+            set => _zimbraExportAllGroupMembers = value;
         }
 
         /// <summary>
@@ -379,8 +379,8 @@ namespace mireza.Migration.Core
             order: 174)]
         public bool ZimbraIncomingMailFolders
         {
-            get => cxc;
-            set => cxc = value;
+            get => _zimbraIncomingMailFolders;
+            set => _zimbraIncomingMailFolders = value;
         }
 
         /// <summary>
@@ -394,8 +394,8 @@ namespace mireza.Migration.Core
             order: 173)]
         public bool ZimbraIncomingContactFolders
         {
-            get => cxd;
-            set => cxd = value;
+            get => _zimbraIncomingContactFolders;
+            set => _zimbraIncomingContactFolders = value;
         }
 
         /// <summary>
@@ -409,8 +409,8 @@ namespace mireza.Migration.Core
             order: 175)]
         public bool ZimbraIncomingAppointmentFolders
         {
-            get => cxe;
-            set => cxe = value;
+            get => _zimbraIncomingAppointmentFolders;
+            set => _zimbraIncomingAppointmentFolders = value;
         }
 
         /// <summary>
@@ -424,8 +424,8 @@ namespace mireza.Migration.Core
             order: 599f)]
         public bool ZimbraIncomingTaskFolders
         {
-            get => cxf;
-            set => cxf = value;
+            get => _zimbraIncomingTaskFolders;
+            set => _zimbraIncomingTaskFolders = value;
         }
 
         /// <summary>
@@ -439,8 +439,8 @@ namespace mireza.Migration.Core
             order: 176)]
         public bool ZimbraCategories
         {
-            get => cxg;
-            set => cxg = value;
+            get => _zimbraCategories;
+            set => _zimbraCategories = value;
         }
 
         /// <summary>
@@ -454,8 +454,8 @@ namespace mireza.Migration.Core
             order: 177)]
         public int ZimbraUnavailableWait
         {
-            get => cxh;
-            set => cxh = value;
+            get => _zimbraUnavailableWait;
+            set => _zimbraUnavailableWait = value;
         }
 
         /// <summary>
@@ -469,8 +469,8 @@ namespace mireza.Migration.Core
             order: 601)]
         public bool ZimbraDirectMailboxConnection
         {
-            get => cxi;
-            set => cxi = value;
+            get => _zimbraDirectMailboxConnection;
+            set => _zimbraDirectMailboxConnection = value;
         }
 
         [GlobalSetting]
@@ -480,8 +480,8 @@ namespace mireza.Migration.Core
             order: 174)]
         public bool ZimbraAllowDuplicateMessages
         {
-            get => cxj;
-            set => cxj = value;
+            get => _zimbraAllowDuplicateMessages;
+            set => _zimbraAllowDuplicateMessages = value;
         }
 
         [GlobalSetting]
@@ -510,8 +510,8 @@ namespace mireza.Migration.Core
             order: 602)]
         public bool ZimbraUseSoapDate
         {
-            get => cxk;
-            set => cxk = value;
+            get => _zimbraUseSoapDate;
+            set => _zimbraUseSoapDate = value;
         }
 
         [GlobalSetting]
@@ -522,11 +522,11 @@ namespace mireza.Migration.Core
         {
             get
             {
-                return cxl;
+                return _migrationHistoryLocation;
             }
             set
             {
-                cxl = value;
+                _migrationHistoryLocation = value;
             }
         }
 
@@ -537,8 +537,8 @@ namespace mireza.Migration.Core
             order: 010f)]
         public int MigrationHistoryInterval
         {
-            get => cxm;
-            set => cxm = value;
+            get => _migrationHistoryInterval;
+            set => _migrationHistoryInterval = value;
         }
 
         [MigrationReadiness(message: "Settings_MigrationPerformanceStatsInterval", settingPrefix: "Settings_Prefix_System")]
@@ -546,7 +546,7 @@ namespace mireza.Migration.Core
         [ReportingLayout(name: "Migration Performance Interval",
             category: "General Settings",
             order: 011f)]
-        public int MigrationPerformanceStatsInterval { get => cxn; set => cxn = value; }
+        public int MigrationPerformanceStatsInterval { get => _migrationPerformanceStatsInterval; set => _migrationPerformanceStatsInterval = value; }
 
         [GlobalSetting]
         public mireza.Common.ContentStreamType ContentStreamType
@@ -560,7 +560,7 @@ namespace mireza.Migration.Core
         [ReportingLayout(name: "Exclude Email Header Matches",
             category: "Email Options",
             order: 598f)]
-        public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => cxp; set => cxp = value; }
+        public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => _excludeEmailHeaderRegex; set => _excludeEmailHeaderRegex = value; }
 
         [GlobalSetting]
         public DistributedLockType DistributedLockType
@@ -576,8 +576,8 @@ namespace mireza.Migration.Core
             order: 12f)]
         public bool CacheUsersAndGroups
         {
-            get => clw;
-            set => clw = value;
+            get => _cacheUsersAndGroups;
+            set => _cacheUsersAndGroups = value;
         }
 
         public bool IsCloudStorageImport()
@@ -804,9 +804,9 @@ namespace mireza.Migration.Core
 
             // A TraceLevel that is not in the map leaves the level at Off. Off ranks above Fatal,
             // so the loop below disables every level from Trace to Fatal.
-            if (bzf.ContainsKey(TraceLevel))
+            if (_traceLevelToLogLevel.ContainsKey(TraceLevel))
             {
-                level = bzf[TraceLevel];
+                level = _traceLevelToLogLevel[TraceLevel];
             }
 
             var ordinalMinimum = NLog.LogLevel.Trace.Ordinal;
@@ -940,7 +940,7 @@ namespace mireza.Migration.Core
             {
                 // The failure is logged before it is wrapped, so the original exception and its
                 // stack trace appear in the log.
-                byz.Error(e);
+                logger.Error(e);
                 throw new ConfigurationException(String.Format("Unable to write configuration: {0}", e.Message));
             }
         }

@@ -9,23 +9,23 @@ public partial class Configuration
     #region Box
     [BoxExportSetting]
     [ReportingLayout("Retry Count", "Source Platform Server Settings", 73)]
-    public int BoxRetryCountExport { get => chk; set => chk = value; }
+    public int BoxRetryCountExport { get => _boxRetryCountExport; set => _boxRetryCountExport = value; }
 
     [BoxExportSetting]
     [ReportingLayout("Timeout", "Source Platform Server Settings", 71)]
-    public int BoxTimeoutExport { get => chl; set => chl = value; }
+    public int BoxTimeoutExport { get => _boxTimeoutExport; set => _boxTimeoutExport = value; }
 
     [BoxExportSetting]
     [ReportingLayout("Redirect Uri", "Source Platform Server Settings", 68)]
-    public string BoxRedirectUriExport { get => chm; set => chm = value; }
+    public string BoxRedirectUriExport { get => _boxRedirectUriExport; set => _boxRedirectUriExport = value; }
 
     [BoxExportSetting]
     [ReportingLayout("Authorisation Code", "Source Platform Server Settings", 69)]
-    public string BoxAuthorisationCodeExport { get => chn; set => chn = value; }
+    public string BoxAuthorisationCodeExport { get => _boxAuthorisationCodeExport; set => _boxAuthorisationCodeExport = value; }
 
     [BoxExportSetting(Sanitize = true)]
     [ReportingLayout("Test User Name", "Source Platform Server Settings", 70)]
-    public string BoxTestUserNameExport { get => cho; set => cho = value; }
+    public string BoxTestUserNameExport { get => _boxTestUserNameExport; set => _boxTestUserNameExport = value; }
 
     /// <summary>
     /// The third ReportingLayout argument is a float position. 73.1f and 73.2f lie between 73 and
@@ -34,7 +34,7 @@ public partial class Configuration
     /// </summary>
     [BoxExportSetting]
     [ReportingLayout("Use JWT OAUTH", "Source Platform Server Settings", 73.2f)]
-    public bool UseJWTAuthentication { get => chp; set => chp = value; }
+    public bool UseJWTAuthentication { get => _useJWTAuthentication; set => _useJWTAuthentication = value; }
 
     /// <summary>
     /// PersistedFile marks this value as a file path rather than inline content, so keep the
@@ -43,7 +43,7 @@ public partial class Configuration
     [BoxExportSetting]
     [ReportingLayout("JWT Configuration File", "Source Platform Server Settings", 73.1f)]
 	[PersistedFile]
-    public string JWTConfigurationFile { get => chq; set => chq = value; }
+    public string JWTConfigurationFile { get => _jwtConfigurationFile; set => _jwtConfigurationFile = value; }
 
     #endregion
 
@@ -66,24 +66,24 @@ public partial class Configuration
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Central Administration Url", "Source Platform Server Settings", 3)]
-    public string SharePointOnPremiseCentralAdministrationUrlExport { get => chu; set => chu = value; }
+    public string SharePointOnPremiseCentralAdministrationUrlExport { get => _sharePointOnPremiseCentralAdministrationUrlExport; set => _sharePointOnPremiseCentralAdministrationUrlExport = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Test Username", "Source Platform Server Settings", 4)]
-    public string SharePointOnPremiseTestUserNameExport { get => chv; set => chv = value; }
+    public string SharePointOnPremiseTestUserNameExport { get => _sharePointOnPremiseTestUserNameExport; set => _sharePointOnPremiseTestUserNameExport = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Test Team Site", "Source Platform Server Settings", 5)]
-    public string SharePointOnPremiseTestTeamSiteExport { get => chw; set => chw = value; }
+    public string SharePointOnPremiseTestTeamSiteExport { get => _sharePointOnPremiseTestTeamSiteExport; set => _sharePointOnPremiseTestTeamSiteExport = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("My Sites Url", "Source Platform Server Settings", 6)]
-    public string SharePointOnPremiseMySiteUrlExport { get => chx; set => chx = value; }
+    public string SharePointOnPremiseMySiteUrlExport { get => _sharePointOnPremiseMySiteUrlExport; set => _sharePointOnPremiseMySiteUrlExport = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseRetryCountExport", "Settings_Prefix_Transfer")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Retry Count", "Source Platform Server Settings", 7)]
-    public int SharePointOnPremiseRetryCountExport { get => chy; set => chy = value; }
+    public int SharePointOnPremiseRetryCountExport { get => _sharePointOnPremiseRetryCountExport; set => _sharePointOnPremiseRetryCountExport = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseTimeoutExport", "Settings_Prefix_Transfer")]
     [SharePointOnPremiseExportSetting]
@@ -92,23 +92,23 @@ public partial class Configuration
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Team Sites Url", "Source Platform Server Settings", 10)]
-    public string SharePointOnPremiseTeamSiteUrlExport { get => cia; set => cia = value; }
+    public string SharePointOnPremiseTeamSiteUrlExport { get => _sharePointOnPremiseTeamSiteUrlExport; set => _sharePointOnPremiseTeamSiteUrlExport = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseBatchSizeExport", "Settings_Prefix_Document")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Batch Size", "Source Platform Migration Settings", 11)]
-    public int SharePointOnPremiseBatchSizeExport { get => cib; set => cib = value; }
+    public int SharePointOnPremiseBatchSizeExport { get => _sharePointOnPremiseBatchSizeExport; set => _sharePointOnPremiseBatchSizeExport = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseDocumentSharingType", "Settings_Prefix_Document")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Sharing", "Source Platform Migration Settings", 12)]
-    public DocumentEmailSharingType SharePointOnPremiseDocumentSharingType { get => cic; set => cic = value; }
+    public DocumentEmailSharingType SharePointOnPremiseDocumentSharingType { get => _sharePointOnPremiseDocumentSharingType; set => _sharePointOnPremiseDocumentSharingType = value; }
 
     /// <summary>
     /// The only member of this region with no attributes at all, so none of the export-setting,
     /// readiness or reporting metadata applies to it.
     /// </summary>
-    public bool SharePointOnPremiseIncludeSubSiteCollections { get => cid; set => cid = value; }
+    public bool SharePointOnPremiseIncludeSubSiteCollections { get => _sharePointOnPremiseIncludeSubSiteCollections; set => _sharePointOnPremiseIncludeSubSiteCollections = value; }
 
     /// <summary>
     /// A list-typed setting. The readiness key and report label are attached the same way as for
@@ -117,7 +117,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_SharePointOnPremiseDocumentLibraryBaseTemplateExport", "Settings_Prefix_Document")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Document BaseTemplate IDs", "Document Options", 136)]
-    public List<string> SharePointOnPremiseDocumentLibraryBaseTemplateExport { get => cie; set => cie = value; }
+    public List<string> SharePointOnPremiseDocumentLibraryBaseTemplateExport { get => _sharePointOnPremiseDocumentLibraryBaseTemplateExport; set => _sharePointOnPremiseDocumentLibraryBaseTemplateExport = value; }
 
     #endregion
 
@@ -139,7 +139,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportMailSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Search Term", "Source Platform Migration Settings", 68)]
-    public string GoogleVaultExportMailSearchTerm { get => cii; set => cii = value; }
+    public string GoogleVaultExportMailSearchTerm { get => _googleVaultExportMailSearchTerm; set => _googleVaultExportMailSearchTerm = value; }
 
     /// <summary>
     /// Positions 68.2f and 68.3f place the chat and drive search terms after the mail search term
@@ -148,12 +148,12 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportChatSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Chat Search Term", "Source Platform Migration Settings", 68.2f)]
-    public string GoogleVaultExportChatSearchTerm { get => cij; set => cij = value; }
+    public string GoogleVaultExportChatSearchTerm { get => _googleVaultExportChatSearchTerm; set => _googleVaultExportChatSearchTerm = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportDriveSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Drive Search Term", "Source Platform Migration Settings", 68.3f)]
-    public string GoogleVaultExportDriveSearchTerm { get => cik; set => cik = value; }
+    public string GoogleVaultExportDriveSearchTerm { get => _googleVaultExportDriveSearchTerm; set => _googleVaultExportDriveSearchTerm = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportConcurrentExportLimit", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
@@ -169,17 +169,17 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportConcurrentDownloadLimit", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Concurrent Download Limit", "Source Platform Migration Settings", 69)]
-    public int GoogleVaultExportConcurrentDownloadLimit { get => cin; set => cin = value; }
+    public int GoogleVaultExportConcurrentDownloadLimit { get => _googleVaultExportConcurrentDownloadLimit; set => _googleVaultExportConcurrentDownloadLimit = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportTimeZone", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Search TimeZone", "Source Platform Migration Settings", 70)]
-    public string GoogleVaultExportTimeZone { get => cio; set => cio = value; }
+    public string GoogleVaultExportTimeZone { get => _googleVaultExportTimeZone; set => _googleVaultExportTimeZone = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportPreserveMattersOnCompletion", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Preserve Matters On Completion", "Source Platform Migration Settings", 71)]
-    public bool GoogleVaultExportPreserveMattersOnCompletion { get => cip; set => cip = value; }
+    public bool GoogleVaultExportPreserveMattersOnCompletion { get => _googleVaultExportPreserveMattersOnCompletion; set => _googleVaultExportPreserveMattersOnCompletion = value; }
 
     /// <summary>
     /// The archive settings carry GlobalSetting plus GoogleVaultArchive rather than
@@ -189,7 +189,7 @@ public partial class Configuration
     [GlobalSetting]
     [GoogleVaultArchive]
     [ReportingLayout("Archive Label", "Source Platform Migration Settings", 190)]
-    public string GoogleVaultArchiveLabel { get => ciq; set => ciq = value; }
+    public string GoogleVaultArchiveLabel { get => _googleVaultArchiveLabel; set => _googleVaultArchiveLabel = value; }
 
     [MigrationReadiness("Settings_GoogleVaultArchiveDestinationFolderType", "Settings_Prefix_Mail_Archive")]
     [GlobalSetting]
@@ -201,7 +201,7 @@ public partial class Configuration
     [GlobalSetting]
     [GoogleVaultArchive]
     [ReportingLayout("Auto Generate Missing Message Ids", "Source Platform Migration Settings", 191)]
-    public bool GoogleVaultArchiveAutoMessageIds { get => cis; set => cis = value; }
+    public bool GoogleVaultArchiveAutoMessageIds { get => _googleVaultArchiveAutoMessageIds; set => _googleVaultArchiveAutoMessageIds = value; }
 
     /// <summary>
     /// Tagged FileSystem rather than GoogleVaultArchive, although the name and readiness key refer
@@ -211,11 +211,11 @@ public partial class Configuration
     [GlobalSetting]
     [FileSystem]
     [ReportingLayout("Google Vault Special Folder Names", "Source Platform Migration Settings", 538)]
-    public List<string> GoogleVaultArchiveSpecialFolderNames { get => cit; set => cit = value; }
+    public List<string> GoogleVaultArchiveSpecialFolderNames { get => _googleVaultArchiveSpecialFolderNames; set => _googleVaultArchiveSpecialFolderNames = value; }
 
     [GoogleVaultSetting]
     [ReportingLayout("Migrate Spam", "Source Platform Migration Settings", 72)]
-    public bool GoogleVaultMigrateSpam { get => ciu; set => ciu = value; }
+    public bool GoogleVaultMigrateSpam { get => _googleVaultMigrateSpam; set => _googleVaultMigrateSpam = value; }
 
     #endregion
 
@@ -236,7 +236,7 @@ public partial class Configuration
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Create Office365 Group", "Source Platform Migration Settings", 190)]
-    public bool CreateOffice365Group { get => ciw; set => ciw = value; }
+    public bool CreateOffice365Group { get => _createOffice365Group; set => _createOffice365Group = value; }
 
     /// <summary>
     /// Tagged ExchangeWsSetting and reported under the destination section, while the rest of this
@@ -245,7 +245,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_Office365GroupTimeoutCheck", "Settings_Prefix_Office_Groups")]
     [ExchangeWsSetting]
     [ReportingLayout("Provision O365 Groups Timeout Check", "Destination Platform Migration Settings", 226)]
-    public int Office365GroupTimeoutCheck { get => cix; set => cix = value; }
+    public int Office365GroupTimeoutCheck { get => _office365GroupTimeoutCheck; set => _office365GroupTimeoutCheck = value; }
 
     /// <summary>
     /// The three direct-migration flags report under General Settings, not under a platform
@@ -254,41 +254,41 @@ public partial class Configuration
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Migrate Teams to Teams", "General Settings", 190)]
-    public bool TeamsDirectMigration { get => ciy; set => ciy = value; }
+    public bool TeamsDirectMigration { get => _teamsDirectMigration; set => _teamsDirectMigration = value; }
 
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Finalize Teams migration", "General Settings", 190)]
-    public bool FinalizeTeamsDirectMigration { get => ciz; set => ciz = value; }
+    public bool FinalizeTeamsDirectMigration { get => _finalizeTeamsDirectMigration; set => _finalizeTeamsDirectMigration = value; }
 
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Rehydrate Teams Private Chats", "General Settings", 190)]
-    public bool RehydrateTeamsPrivateChats { get => cja; set => cja = value; }
+    public bool RehydrateTeamsPrivateChats { get => _rehydrateTeamsPrivateChats; set => _rehydrateTeamsPrivateChats = value; }
 
     [MigrationReadiness("Settings_ExportTeamsPlanner", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Teams Planner", "Source Platform Migration Settings", 190)]
-    public bool ExportTeamsPlanner { get => cjb; set => cjb = value; }
+    public bool ExportTeamsPlanner { get => _exportTeamsPlanner; set => _exportTeamsPlanner = value; }
 
     [MigrationReadiness("Settings_ExportTeamsChannelTabs", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Team Channel Tabs", "Source Platform Migration Settings", 190)]
-    public bool ExportTeamChannelTabs { get => cjc; set => cjc = value; }
+    public bool ExportTeamChannelTabs { get => _exportTeamChannelTabs; set => _exportTeamChannelTabs = value; }
 
     [MigrationReadiness("Settings_ExportMailboxRules", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Mail Box Rules", "Source Platform Migration Settings", 190)]
-    public bool ExportMailboxRules { get => cjd; set => cjd = value; }
+    public bool ExportMailboxRules { get => _exportMailboxRules; set => _exportMailboxRules = value; }
 
     [MigrationReadiness("Settings_TeamsApiLicensingModel", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Teams API Licensing Model", "Source Platform Migration Settings", 190)]
-    public TeamsApiLicensingModelType TeamsApiLicensingModel { get => cje; set => cje = value; }
+    public TeamsApiLicensingModelType TeamsApiLicensingModel { get => _teamsApiLicensingModel; set => _teamsApiLicensingModel = value; }
 
     #endregion
 
@@ -346,23 +346,23 @@ public partial class Configuration
     public long AzureStorageMaxFileSizeImport { get => _azureStorageMaximumSizeImport; set => _azureStorageMaximumSizeImport = value; }
 
     [AzureStorageSettings]
-    public bool AzureStorageUseObjectCachingImport { get => cjk; set => cjk = value; }
+    public bool AzureStorageUseObjectCachingImport { get => _azureStorageUseObjectCachingImport; set => _azureStorageUseObjectCachingImport = value; }
 
     [ReportingLayout("Compress Objects", "Destination Platform Migration Settings", 91)]
     [AzureStorageSettings]
-    public bool AzureStorageCompressObjectsImport { get => cjl; set => cjl = value; }
+    public bool AzureStorageCompressObjectsImport { get => _azureStorageCompressObjectsImport; set => _azureStorageCompressObjectsImport = value; }
 
     /// <summary>
     /// Has no Encrypt or Sanitize flag, unlike the client id and secret that go with it.
     /// </summary>
     [AzureStorageSettings]
-    public string AzureStorageEncryptionKeyUrlImport { get => cjm; set => cjm = value; }
+    public string AzureStorageEncryptionKeyUrlImport { get => _azureStorageEncryptionKeyUrlImport; set => _azureStorageEncryptionKeyUrlImport = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientIdImport { get => cjn; set => cjn = value; }
+    public string AzureStorageEncryptionClientIdImport { get => _azureStorageEncryptionClientIdImport; set => _azureStorageEncryptionClientIdImport = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientSecretImport { get => cjo; set => cjo = value; }
+    public string AzureStorageEncryptionClientSecretImport { get => _azureStorageEncryptionClientSecretImport; set => _azureStorageEncryptionClientSecretImport = value; }
 
     /// <summary>
     /// Marked both PersistedFile and Sanitize, so the value is handled as a file path and is also
@@ -371,7 +371,7 @@ public partial class Configuration
     [ReportingLayout("Encryption Key File Path", "Destination Platform Migration Settings", 92)]
     [AzureStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string AzureCloudStorageEncryptionKeyPathImport { get => cjp; set => cjp = value; }
+    public string AzureCloudStorageEncryptionKeyPathImport { get => _azureCloudStorageEncryptionKeyPathImport; set => _azureCloudStorageEncryptionKeyPathImport = value; }
 
     #endregion
 
@@ -400,13 +400,13 @@ public partial class Configuration
     public int AzureStorageExportPageSize { get => _azureStoragePageSize; set => _azureStoragePageSize = value; }
 
     [AzureStorageSettings]
-    public string AzureStorageEncryptionKeyUrlExport { get => cjv; set => cjv = value; }
+    public string AzureStorageEncryptionKeyUrlExport { get => _azureStorageEncryptionKeyUrlExport; set => _azureStorageEncryptionKeyUrlExport = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientIdExport { get => cjw; set => cjw = value; }
+    public string AzureStorageEncryptionClientIdExport { get => _azureStorageEncryptionClientIdExport; set => _azureStorageEncryptionClientIdExport = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientSecretExport { get => cjx; set => cjx = value; }
+    public string AzureStorageEncryptionClientSecretExport { get => _azureStorageEncryptionClientSecretExport; set => _azureStorageEncryptionClientSecretExport = value; }
 
     /// <summary>
     /// The source-side counterpart of the encryption key path. It is named for decryption and
@@ -415,7 +415,7 @@ public partial class Configuration
     [ReportingLayout("Decryption Key File Path", "Source Platform Server Settings", 90)]
     [AzureStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string AzureCloudStorageDecryptionKeyPathExport { get => cjy; set => cjy = value; }
+    public string AzureCloudStorageDecryptionKeyPathExport { get => _azureCloudStorageDecryptionKeyPathExport; set => _azureCloudStorageDecryptionKeyPathExport = value; }
 
     /// <summary>
     /// Google Cloud Storage settings are declared only for the import side in this file.
@@ -435,16 +435,16 @@ public partial class Configuration
     [ReportingLayout("Private Key Path", "Destination Platform Server Settings", 88)]
     [GoogleCloudStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string GoogleCloudStoragePrivateKeyPathImport { get => ckb; set => ckb = value; }
+    public string GoogleCloudStoragePrivateKeyPathImport { get => _googleCloudStoragePrivateKeyPathImport; set => _googleCloudStoragePrivateKeyPathImport = value; }
 
     [ReportingLayout("JSON Key Path", "Destination Platform Server Settings", 88)]
     [GoogleCloudStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string GoogleCloudStorageJsonKeyPathImport { get => ckc; set => ckc = value; }
+    public string GoogleCloudStorageJsonKeyPathImport { get => _googleCloudStorageJsonKeyPathImport; set => _googleCloudStorageJsonKeyPathImport = value; }
 
     [ReportingLayout("Google Authentication Method", "Source Platform Server Settings", 88)]
     [GoogleCloudStorageSettings]
-    public GoogleAuthenticationMethod GoogleCloudStorageAuthenticationMethodImport { get => ckd; set => ckd = value; }
+    public GoogleAuthenticationMethod GoogleCloudStorageAuthenticationMethodImport { get => _googleCloudStorageAuthenticationMethodImport; set => _googleCloudStorageAuthenticationMethodImport = value; }
 
     #endregion
 }

@@ -19,8 +19,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Maximum Attendees", "Destination Platform Migration Settings", 209)]
         public int MaxAppointmentAttendees
         {
-            get { return cnd; }
-            set { cnd = value; }
+            get { return _maxAppointmentAttendees; }
+            set { _maxAppointmentAttendees = value; }
         }
 
         /// <summary>
@@ -31,8 +31,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Default Calendar Timezone", "Destination Platform Migration Settings", 507)]
         public string GoogleImportDefaultTimezone
         {
-            get { return cne; }
-            set { cne = value; }
+            get { return _googleImportDefaultTimezone; }
+            set { _googleImportDefaultTimezone = value; }
         }
 
         /// <summary>
@@ -44,8 +44,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Prefix Personal Folders", "Source Platform Migration Settings", 156)]
         public bool PrefixPersonalFolders
         {
-            get { return cnf; }
-            set { cnf = value; }
+            get { return _prefixPersonalFolders; }
+            set { _prefixPersonalFolders = value; }
         }
 
         /// <summary>
@@ -56,8 +56,8 @@ namespace mireza.Migration.Core
          GlobalSetting]
         public NonMatchedAddressReplacementBehaviour NonMatchedAddressReplacementBehaviour
         {
-            get { return cng; }
-            set { cng = value; }
+            get { return _nonMatchedAddressReplacementBehaviour; }
+            set { _nonMatchedAddressReplacementBehaviour = value; }
         }
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address Domain Replacements", "Address Replacements", 121)]
         public List<NameValueStringPair> DomainReplacements
         {
-            get { return cnh; }
-            set { cnh = value; }
+            get { return _domainReplacements; }
+            set { _domainReplacements = value; }
         }
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address CSV Replacements (File)", "Address Replacements", 122)]
         public string DomainReplacementsFile
         {
-            get { return cni; }
-            set { cni = value; }
+            get { return _domainReplacementsFile; }
+            set { _domainReplacementsFile = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementsFromCsvOnly", "Settings_Prefix_Address_Replacement"),
@@ -90,8 +90,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Replace CSV Addresses Only", "Address Replacements", 122.1f)]
         public bool DomainReplacementsFromCsvOnly
         {
-            get { return cnj; }
-            set { cnj = value; }
+            get { return _domainReplacementsFromCsvOnly; }
+            set { _domainReplacementsFromCsvOnly = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementEmail", "Settings_Prefix_Domain_Replacement"),
@@ -99,8 +99,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Email", "Domain Replacement Types", 123)]
         public bool DomainReplacementEmail
         {
-            get { return cnk; }
-            set { cnk = value; }
+            get { return _domainReplacementEmail; }
+            set { _domainReplacementEmail = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementAppointment", "Settings_Prefix_Domain_Replacement"),
@@ -108,8 +108,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Appointments", "Domain Replacement Types", 124)]
         public bool DomainReplacementAppointment
         {
-            get { return cnl; }
-            set { cnl = value; }
+            get { return _domainReplacementAppointment; }
+            set { _domainReplacementAppointment = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementContact", "Settings_Prefix_Domain_Replacement"),
@@ -117,8 +117,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Contacts", "Domain Replacement Types", 125)]
         public bool DomainReplacementContact
         {
-            get { return cnm; }
-            set { cnm = value; }
+            get { return _domainReplacementContact; }
+            set { _domainReplacementContact = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementUser", "Settings_Prefix_Domain_Replacement"),
@@ -126,8 +126,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement User", "Domain Replacement Types", 126)]
         public bool DomainReplacementUser
         {
-            get { return cnn; }
-            set { cnn = value; }
+            get { return _domainReplacementUser; }
+            set { _domainReplacementUser = value; }
         }
 
         /// <summary>
@@ -138,8 +138,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Document", "Domain Replacement Types", 508)]
         public bool DomainReplacementDocument
         {
-            get { return cno; }
-            set { cno = value; }
+            get { return _domainReplacementDocument; }
+            set { _domainReplacementDocument = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementTask", "Settings_Prefix_Domain_Replacement"),
@@ -147,8 +147,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Tasks", "Domain Replacement Types", 127)]
         public bool DomainReplacementTask
         {
-            get { return cnp; }
-            set { cnp = value; }
+            get { return _domainReplacementTask; }
+            set { _domainReplacementTask = value; }
         }
 
         /// <summary>
@@ -157,8 +157,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public bool DomainReplacementSite
         {
-            get { return cnq; }
-            set { cnq = value; }
+            get { return _domainReplacementSite; }
+            set { _domainReplacementSite = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_CreateAddressBookGroups", "Settings_Prefix_Contact"),
@@ -166,8 +166,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address Book Groups", "Contact Options", 106)]
         public bool CreateAddressBookGroups
         {
-            get { return cnr; }
-            set { cnr = value; }
+            get { return _createAddressBookGroups; }
+            set { _createAddressBookGroups = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_AutoRestartCrashedUsers", "Settings_Prefix_System"),
@@ -175,8 +175,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Auto Restart Crashed Users", "Other Options", 509)]
         public bool AutoRestartCrashedUsers
         {
-            get { return cns; }
-            set { cns = value; }
+            get { return _autoRestartCrashedUsers; }
+            set { _autoRestartCrashedUsers = value; }
         }
 
         /// <summary>
@@ -187,8 +187,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Force Failed Items", "General Settings", 595.1f)]
         public bool ForceFailedItemsIfAny
         {
-            get { return cnt; }
-            set { cnt = value; }
+            get { return _forceFailedItemsIfAny; }
+            set { _forceFailedItemsIfAny = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_AppointmentPrivacy", "Settings_Prefix_Calendar"),
@@ -196,8 +196,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Appointment Privacy", "Destination Platform Migration Settings", 510)]
         public AppointmentPrivacy AppointmentPrivacy
         {
-            get { return cnu; }
-            set { cnu = value; }
+            get { return _appointmentPrivacy; }
+            set { _appointmentPrivacy = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_ForceAppointmentAcceptance", "Settings_Prefix_Calendar"),
@@ -205,8 +205,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Force Appointment Acceptance", "Destination Platform Migration Settings", 211)]
         public bool ForceAppointmentAcceptance
         {
-            get { return cnv; }
-            set { cnv = value; }
+            get { return _forceAppointmentAcceptance; }
+            set { _forceAppointmentAcceptance = value; }
         }
 
         /// <summary>
@@ -217,8 +217,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Force Appointment Busy Status", "Destination Platform Migration Settings", 211)]
         public bool ForceBusyStatus
         {
-            get { return cnw; }
-            set { cnw = value; }
+            get { return _forceBusyStatus; }
+            set { _forceBusyStatus = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GoogleEmailMigrationDelay", "Settings_Prefix_Email"),
@@ -226,21 +226,17 @@ namespace mireza.Migration.Core
          ReportingLayout("Email Migration Delay", "Email Options", 511)]
         public int GoogleEmailMigrationDelay
         {
-            get { return cnx; }
-            set { cnx = value; }
+            get { return _googleEmailMigrationDelay; }
+            set { _googleEmailMigrationDelay = value; }
         }
 
-        /// <summary>
-        /// Reads and writes field bzm, which is out of the cn/co/cp sequence used by its
-        /// neighbours. Keep that pairing if the fields are renamed.
-        /// </summary>
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GoogleEmailImportThreadCount", "Settings_Prefix_Email"),
          GlobalSetting, GoogleApps,
          ReportingLayout("Gmail API Thread Count", "Email Options", 511.1f)]
         public int GoogleEmailImportThreadCount
         {
-            get { return bzm; }
-            set { bzm = value; }
+            get { return _googleEmailImportThreadCount; }
+            set { _googleEmailImportThreadCount = value; }
         }
 
         /// <summary>
@@ -253,8 +249,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Limited Scopes", "Email Options", 511.1f)]
         public bool GoogleExportMailLimitedScopes
         {
-            get { return cny; }
-            set { cny = value; }
+            get { return _googleExportMailLimitedScopes; }
+            set { _googleExportMailLimitedScopes = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GoogleImportMailLimitedScopes", "Settings_Prefix_Email"),
@@ -262,8 +258,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Limited Scopes", "Email Options", 511.1f)]
         public bool GoogleImportMailLimitedScopes
         {
-            get { return cnz; }
-            set { cnz = value; }
+            get { return _googleImportMailLimitedScopes; }
+            set { _googleImportMailLimitedScopes = value; }
         }
 
         /// <summary>
@@ -275,16 +271,16 @@ namespace mireza.Migration.Core
          ReportingLayout("Email Max Batch Count", "Destination Platform Migration Settings", 512)]
         public int EmailMaxBatchCount
         {
-            get { return coa; }
-            set { coa = value; }
+            get { return _emailMaxBatchCount; }
+            set { _emailMaxBatchCount = value; }
         }
 
         [GlobalSetting, GroupWise,
          ReportingLayout("Account/Archive Processing", "Source Platform Migration Settings", 138)]
         public ArchiveMigration ArchiveMigration
         {
-            get { return cob; }
-            set { cob = value; }
+            get { return _archiveMigration; }
+            set { _archiveMigration = value; }
         }
 
         [GlobalSetting, GroupWise,
@@ -300,8 +296,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Record All Results", "Output Options", 513)]
         public bool RecordAllResults
         {
-            get { return cod; }
-            set { cod = value; }
+            get { return _recordAllResults; }
+            set { _recordAllResults = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_RecordDocumentIds", "Settings_Prefix_Reporting"),
@@ -309,8 +305,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Record Document Mappings", "Output Options", 514)]
         public bool RecordDocumentIds
         {
-            get { return coe; }
-            set { coe = value; }
+            get { return _recordDocumentIds; }
+            set { _recordDocumentIds = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_IncludeDocumentMappingsInReport", "Settings_Prefix_Reporting"),
@@ -318,8 +314,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Include Document Mappings", "Output Options", 514.5f)]
         public bool IncludeDocumentMappingsInReport
         {
-            get { return cof; }
-            set { cof = value; }
+            get { return _includeDocumentMappingsInReport; }
+            set { _includeDocumentMappingsInReport = value; }
         }
 
         /// <summary>
@@ -330,8 +326,8 @@ namespace mireza.Migration.Core
          GlobalSetting]
         public List<NameValueStringPair> ResultReplacements
         {
-            get { return cog; }
-            set { cog = value; }
+            get { return _resultReplacements; }
+            set { _resultReplacements = value; }
         }
 
         /// <summary>
@@ -343,8 +339,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Proxy Type", "Proxy Settings", 8)]
         public ProxyType DefaultProxy
         {
-            get { return coh; }
-            set { coh = value; }
+            get { return _defaultProxy; }
+            set { _defaultProxy = value; }
         }
 
         /// <summary>
@@ -356,8 +352,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Proxy Address", "Proxy Settings", 9)]
         public string ProxyAddress
         {
-            get { return coi; }
-            set { coi = value; }
+            get { return _proxyAddress; }
+            set { _proxyAddress = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_ProxyUserName", "Settings_Prefix_Proxy"),
@@ -395,8 +391,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Incoming Shared Address Books", "Source Platform Migration Settings", 148)]
         public bool MigrateSharedContacts
         {
-            get { return com; }
-            set { com = value; }
+            get { return _migrateSharedContacts; }
+            set { _migrateSharedContacts = value; }
         }
 
         /// <summary>
@@ -408,8 +404,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Archive Label/Folder", "Source Platform Migration Settings", 139.5f)]
         public string GroupWiseArchiveName
         {
-            get { return con; }
-            set { con = value; }
+            get { return _groupWiseArchiveName; }
+            set { _groupWiseArchiveName = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseArchiveNaming", "Settings_Prefix_Account_Archive"),
@@ -426,8 +422,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Migrate Appointments from Mail Attachments", "Source Platform Migration Settings", 521)]
         public bool GroupWiseMigrateAppointmentAttachments
         {
-            get { return cop; }
-            set { cop = value; }
+            get { return _groupWiseMigrateAppointmentAttachments; }
+            set { _groupWiseMigrateAppointmentAttachments = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseUseMailExpandedRecipients", "Settings_Prefix_Email"),
@@ -435,8 +431,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Mail Expanded Recipients", "Source Platform Migration Settings", 522)]
         public bool GroupWiseUseMailExpandedRecipients
         {
-            get { return coq; }
-            set { coq = value; }
+            get { return _groupWiseUseMailExpandedRecipients; }
+            set { _groupWiseUseMailExpandedRecipients = value; }
         }
 
         /// <summary>
@@ -448,8 +444,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Absolute Maximum Attachment Size", "Source Platform Migration Settings", 522.1f)]
         public int GroupWiseMaxOverallAttachmentSize
         {
-            get { return cor; }
-            set { cor = value; }
+            get { return _groupWiseMaxOverallAttachmentSize; }
+            set { _groupWiseMaxOverallAttachmentSize = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseMaintainCabinetNameInFolderHierarchy", "Settings_Prefix_User"),
@@ -457,8 +453,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Maintain Cabinet Name In Folder Hierarchy", "Source Platform Migration Settings", 522.2f)]
         public bool GroupWiseMaintainCabinetNameInFolderHierarchy
         {
-            get { return cos; }
-            set { cos = value; }
+            get { return _groupWiseMaintainCabinetNameInFolderHierarchy; }
+            set { _groupWiseMaintainCabinetNameInFolderHierarchy = value; }
         }
 
         /// <summary>
@@ -480,8 +476,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Trace Web Requests", "General Settings", 5.1f)]
         public bool TraceGoogleWebRequests
         {
-            get { return cou; }
-            set { cou = value; }
+            get { return _traceGoogleWebRequests; }
+            set { _traceGoogleWebRequests = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_TraceMicrosoftGraphWebRequests", "Settings_Prefix_System"),
@@ -489,8 +485,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Trace Microsoft Graph Web Requests", "General Settings", 5.2f)]
         public bool TraceMicrosoftGraphWebRequests
         {
-            get { return cov; }
-            set { cov = value; }
+            get { return _traceMicrosoftGraphWebRequests; }
+            set { _traceMicrosoftGraphWebRequests = value; }
         }
 
         /// <summary>
@@ -514,8 +510,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Storage Location Folder", "General Settings", 4)]
         public string StorageLocationFolder
         {
-            get { return cox; }
-            set { cox = value; }
+            get { return _storageLocationFolder; }
+            set { _storageLocationFolder = value; }
         }
 
         /// <summary>
@@ -527,8 +523,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Create Users", "Destination Platform Migration Settings", 207)]
         public bool CreateUsers
         {
-            get { return coy; }
-            set { coy = value; }
+            get { return _createUsers; }
+            set { _createUsers = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_CheckUsersExist", "Settings_Prefix_User"),
@@ -536,8 +532,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Check Users Exist", "Destination Platform Migration Settings", 205)]
         public bool CheckUsersExist
         {
-            get { return coz; }
-            set { coz = value; }
+            get { return _checkUsersExist; }
+            set { _checkUsersExist = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_CheckServicesEnabled", "Settings_Prefix_User"),
@@ -545,8 +541,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Check Services Enabled", "Destination Platform Migration Settings", 205.1f)]
         public bool CheckServicesEnabled
         {
-            get { return cpa; }
-            set { cpa = value; }
+            get { return _checkServicesEnabled; }
+            set { _checkServicesEnabled = value; }
         }
 
         /// <summary>
@@ -554,8 +550,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public string HttpScheme
         {
-            get { return cpb; }
-            set { cpb = value; }
+            get { return _httpScheme; }
+            set { _httpScheme = value; }
         }
 
         /// <summary>
@@ -574,8 +570,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Memory Usage Check", "General Settings", 7)]
         public bool MemoryUsageCheck
         {
-            get { return cpd; }
-            set { cpd = value; }
+            get { return _memoryUsageCheck; }
+            set { _memoryUsageCheck = value; }
         }
 
         /// <summary>
@@ -586,8 +582,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Memory Usage Minimum Available Memory (MB)", "General Settings", 8)]
         public int MemoryUsageMinimumAvailableMemoryInMBytes
         {
-            get { return cpe; }
-            set { cpe = value; }
+            get { return _memoryUsageMinimumAvailableMemoryInMBytes; }
+            set { _memoryUsageMinimumAvailableMemoryInMBytes = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_AlternateMessageExport", "Settings_Prefix_Account_Archive"),
@@ -595,8 +591,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Message Export Method", "Source Platform Migration Settings", 149)]
         public MessageExportMethod AlternateMessageExport
         {
-            get { return cpf; }
-            set { cpf = value; }
+            get { return _alternateMessageExport; }
+            set { _alternateMessageExport = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_ExportAllGroupMembers", "Settings_Prefix_Contact"),
@@ -604,8 +600,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Migrate All Group Members", "Source Platform Migration Settings", 150)]
         public bool ExportAllGroupMembers
         {
-            get { return cpg; }
-            set { cpg = value; }
+            get { return _exportAllGroupMembers; }
+            set { _exportAllGroupMembers = value; }
         }
 
         /// <summary>
@@ -617,8 +613,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Migrate All Group Members", "Source Platform Migration Settings", 178)]
         public bool ScalixExportAllGroupMembers
         {
-            get { return cph; }
-            set { cph = value; }
+            get { return _scalixExportAllGroupMembers; }
+            set { _scalixExportAllGroupMembers = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_PlainTextOnly", "Settings_Prefix_Email"),
@@ -626,8 +622,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Plain Text Only", "Source Platform Migration Settings", 151)]
         public bool PlainTextOnly
         {
-            get { return cpi; }
-            set { cpi = value; }
+            get { return _plainTextOnly; }
+            set { _plainTextOnly = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseServerMimeGeneration", "Settings_Prefix_Email"),
@@ -635,8 +631,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Server MIME Generation", "Source Platform Migration Settings", 151.1f)]
         public bool GroupWiseServerMimeGeneration
         {
-            get { return cpj; }
-            set { cpj = value; }
+            get { return _groupWiseServerMimeGeneration; }
+            set { _groupWiseServerMimeGeneration = value; }
         }
 
         /// <summary>
@@ -646,8 +642,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Contact Extraction Language", "Source Platform Migration Settings", 143)]
         public LanguagePreference GroupWiseFieldsLanguagePreference
         {
-            get { return cpk; }
-            set { cpk = value; }
+            get { return _groupWiseFieldsLanguagePreference; }
+            set { _groupWiseFieldsLanguagePreference = value; }
         }
 
         /// <summary>
@@ -659,8 +655,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Archive Inbox Email", "Destination Platform Migration Settings", 202)]
         public bool ArchiveInboxEmail
         {
-            get { return cpl; }
-            set { cpl = value; }
+            get { return _archiveInboxEmail; }
+            set { _archiveInboxEmail = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_InboxSubFolderLabels", "Settings_Prefix_Email"),
@@ -668,8 +664,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Apply Inbox Label to Sub-Folders", "Destination Platform Migration Settings", 527)]
         public bool InboxSubFolderLabels
         {
-            get { return cpm; }
-            set { cpm = value; }
+            get { return _inboxSubFolderLabels; }
+            set { _inboxSubFolderLabels = value; }
         }
     }
 }
