@@ -21,42 +21,42 @@ namespace PoweredBy.Web.Controllers
         #region Private functions
 
         /// <summary>
-        /// Looks up the stored configuration entry for dou and deserializes it. A missing entry
+        /// Looks up the stored configuration entry for configurationId and deserializes it. A missing entry
         /// throws FileNotFoundException rather than returning null, so callers never get a null
         /// configuration. Inside the actions below, that exception would land in the general catch
         /// and be reported as a generic server error.
         /// </summary>
-        private mireza.Migration.Core.Configuration LoadConfiguration(Guid dou)
+        private mireza.Migration.Core.Configuration LoadConfiguration(Guid configurationId)
         {
-            ConfigurationEntry dkq = this.dataAccessDependencies.ConfigurationRepository.GetById(dou);
-            if (dkq == null)
-                throw new FileNotFoundException(string.Format("Can't find configuration file for the project {0}.", dou));
+            ConfigurationEntry entry = this.dataAccessDependencies.ConfigurationRepository.GetById(configurationId);
+            if (entry == null)
+                throw new FileNotFoundException(string.Format("Can't find configuration file for the project {0}.", configurationId));
             // The Guid is passed alongside the serialized text so the deserialized configuration
             // can be tied to its project.
-            return PoweredBy.Domain.ConfigurationManagment.ConfigurationUtils.DeserializeConfiguration(dkq.Configuration, dou, true);
+            return PoweredBy.Domain.ConfigurationManagment.ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, true);
         }
 
         /// <summary>
         /// Convenience overload that loads by id first, so it throws the same FileNotFoundException
         /// when no entry exists.
         /// </summary>
-        private Stream OpenConfigurationStream(Guid dou)
+        private Stream OpenConfigurationStream(Guid configurationId)
         {
-            return this.OpenConfigurationStream(this.LoadConfiguration(dou));
+            return this.OpenConfigurationStream(this.LoadConfiguration(configurationId));
         }
 
         /// <summary>
         /// Serializes the configuration into a new in-memory stream. The caller owns the returned
         /// stream and must dispose it.
         /// </summary>
-        private Stream OpenConfigurationStream(mireza.Migration.Core.Configuration dlv)
+        private Stream OpenConfigurationStream(mireza.Migration.Core.Configuration configuration)
         {
-            MemoryStream dlx = new MemoryStream();
-            dlv.Save(dlx);
+            MemoryStream stream = new MemoryStream();
+            configuration.Save(stream);
             // Save leaves the position at the end of the written data. Rewinding to 0 lets a
             // reader consume the whole configuration; without it, a read would return nothing.
-            dlx.Position = 0;
-            return dlx;
+            stream.Position = 0;
+            return stream;
         }
 
         /// <summary>
@@ -64,18 +64,18 @@ namespace PoweredBy.Web.Controllers
         /// preferred; an empty or null name falls back to the project Guid. Either way, the name
         /// goes through EnsureSafeFileName so it can be used as a file name.
         /// </summary>
-        private string BuildExportFileName(Guid doy, mireza.Migration.Core.Configuration dlz)
+        private string BuildExportFileName(Guid configurationId, mireza.Migration.Core.Configuration configuration)
         {
-            string doz = mireza.Common.SafeFileUtils.EnsureSafeFileName(string.IsNullOrEmpty(dlz.ConfigurationName) ? doy.ToString() : dlz.ConfigurationName);
+            string fileName = mireza.Common.SafeFileUtils.EnsureSafeFileName(string.IsNullOrEmpty(configuration.ConfigurationName) ? configurationId.ToString() : configuration.ConfigurationName);
             // An epoch LastMigrationStartTime acts as the "never started" marker. Only
             // configurations that have a real start time get the time in the name. For example, a
             // configuration named "Acme" that has run becomes "MigrationConfiguration_Acme_" followed
             // by its start time (yyyyMMdd_HHmmss) and ".xml". One that never ran becomes
             // "MigrationConfiguration_Acme.xml".
-            if (dlz.LastMigrationStartTime != DateTimeUtility.EpochTime)
-                return string.Format("MigrationConfiguration_{0}_{1}.xml", doz, dlz.LastMigrationStartTime.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture));
+            if (configuration.LastMigrationStartTime != DateTimeUtility.EpochTime)
+                return string.Format("MigrationConfiguration_{0}_{1}.xml", fileName, configuration.LastMigrationStartTime.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture));
             // Both forms carry the prefix and the ".xml" extension.
-            return "MigrationConfiguration_" + doz + ".xml";
+            return "MigrationConfiguration_" + fileName + ".xml";
         }
 
         #endregion
