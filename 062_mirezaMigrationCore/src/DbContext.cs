@@ -33,7 +33,7 @@ namespace mireza.Migration.Core {
         /// </summary>
         private static readonly Dictionary<Type, DbContextLocation> typeLocations;
         /// <summary>
-        /// These types are kept in SQLite even when GetUseHybridDb() returns true, unless forceSqlServer is
+        /// These types are kept in SQLite even when bpt() returns true, unless forceSqlServer is
         /// set.
         /// </summary>
         private static readonly HashSet<Type> sqliteTypes;
@@ -133,7 +133,7 @@ namespace mireza.Migration.Core {
                 { typeof(InternalBinaryValueStatic), DbContextLocation.DomainDictionaryCache },
                 { typeof(InternalBinaryFileData), DbContextLocation.FileData },
             };
-            // Removing a type from this set moves it to SQL Server whenever GetUseHybridDb() returns true.
+            // Removing a type from this set moves it to SQL Server whenever bpt() returns true.
             // Its existing SQLite data is then no longer read through this context.
             sqliteTypes = new() {
                 typeof(InternalAppointment),
@@ -296,7 +296,7 @@ namespace mireza.Migration.Core {
             this.inheritedMembers = inheritedMembers;
             connectionSettings = new(parameters);
 
-            // SQLite is chosen whenever GetUseHybridDb() returns false, whatever the type. When GetUseHybridDb() returns
+            // SQLite is chosen whenever bpt() returns false, whatever the type. When bpt() returns
             // true, only the types in sqliteTypes stay on SQLite, and forceSqlServer sends even
             // those to SQL Server.
             useSqlite = !connectionSettings.GetUseHybridDb() || IsSqliteType(type, forceSqlServer);
@@ -310,7 +310,7 @@ namespace mireza.Migration.Core {
             databaseProvider = parameters.DatabaseProvider;
 
             // The key combines the type name, the user id as passed (before sanitising, with a
-            // fallback text for null), inheritedMembers, GetDatabaseName(), the SQLite choice and
+            // fallback text for null), inheritedMembers, bpv(), the SQLite choice and
             // forceSqlServer. Two contexts share a key only when all of these match, so a new
             // setting that changes the target store should be added here too.
             // The same values are also joined plainly after the formatted text, so the key tells
@@ -368,7 +368,7 @@ namespace mireza.Migration.Core {
         }
 
         /// <summary>
-        /// The domain database applies only on the SQL Server path: GetUseHybridDb() must return true, the
+        /// The domain database applies only on the SQL Server path: bpt() must return true, the
         /// type must not use SQLite, and it must be listed in domainDatabaseTypes. Every other case
         /// uses databaseName.
         /// </summary>
@@ -395,7 +395,7 @@ namespace mireza.Migration.Core {
                 schemaSaver.Add(new DbSchemaSaver<SQLiteConnection, SQLiteCommand>(GetSqliteConnectionString(), connectionSettings.GetDatabaseName(), folderContext));
             }
 
-            // The SQL Server schema savers are added whenever IsHybrid() returns true, even if this
+            // The SQL Server schema savers are added whenever bqd() returns true, even if this
             // context uses SQLite. One saver can therefore carry both a SQLite target and two SQL
             // Server targets.
             if (connectionSettings.IsHybrid())
@@ -456,7 +456,7 @@ namespace mireza.Migration.Core {
 
         /// <summary>
         /// The target file depends on the location of entityType. Locations that hold per-user data
-        /// include userId, while shared ones such as Statistics or EnvironmentScan pass only GetDatabaseName().
+        /// include userId, while shared ones such as Statistics or EnvironmentScan pass only bpv().
         /// </summary>
         private string GetSqliteConnectionString() {
             // This check runs before any connection string is built, so a per-user location is
@@ -509,14 +509,14 @@ namespace mireza.Migration.Core {
                     return folderContext.Database.GetEnvironmentScanFileCustomDataConnectionString(connectionSettings.GetDatabaseName());
                 case DbContextLocation.EnvironmentScanEmailStatistics:
                     return folderContext.Database.GetEnvironmentScanEmailConnectionString(connectionSettings.GetDatabaseName());
-                // The central locations pass GetDomainDatabase() rather than GetDatabaseName() as the first argument, unlike
+                // The central locations pass bqb() rather than bpv() as the first argument, unlike
                 // every other case.
                 case DbContextLocation.CentralHistory:
                     return folderContext.Database.GetCentralHistoryConnectionString(connectionSettings.GetDomainDatabase(), userId);
                 case DbContextLocation.DictionaryCache:
                     return folderContext.Database.GetDictionaryCacheConnectionString(connectionSettings.GetDatabaseName(), userId);
                 case DbContextLocation.CentralFailedItems:
-                    // This case also passes GetDatabaseName() as a third argument after the user id.
+                    // This case also passes bpv() as a third argument after the user id.
                     return folderContext.Database.GetCentralFailedItemsConnectionString(connectionSettings.GetDomainDatabase(), userId, connectionSettings.GetDatabaseName());
                 case DbContextLocation.DomainDictionaryCache:
                     return folderContext.Database.GetDomainDictionaryCacheConnectionString(connectionSettings.GetDomainDatabase(), userId);
