@@ -18,7 +18,7 @@ namespace mireza.Migration.FileSystem
 
     public class FileSystemUserExporter : UserExporterBase
     {
-        private Dictionary<string, ActiveDirectoryPrincipal> _principals;
+        private Dictionary<string, ActiveDirectoryPrincipal> ark;
 
         static FileSystemUserExporter()
         {
@@ -461,7 +461,7 @@ namespace mireza.Migration.FileSystem
             {
                 MemoryUtils.CheckMemoryAvailableToPerformOperation(_configuration, _logger, key);
 
-                using (DocumentExporter documentExporter = new DocumentExporter(_configuration, _user, key, this._principals, MessageType.Document))
+                using (DocumentExporter documentExporter = new DocumentExporter(_configuration, _user, key, this.ark, MessageType.Document))
                 {
                     if (documentExporter.ExportFile(fileInfo, statistics, rootDirectory, isFolder, uniqueId, forceRemigration))
                     {
@@ -503,11 +503,11 @@ namespace mireza.Migration.FileSystem
 
             // Enforce single-threaded execution of ActiveDirectoryPrincipal.GetPrincipals
             MutexLocker.LockAndExecute(
-                () => this._principals = ActiveDirectoryPrincipal.GetPrincipals(_configuration),
+                () => this.ark = ActiveDirectoryPrincipal.GetPrincipals(_configuration),
                 $"Global\\EnsureIdentities_{_configuration.ApplicationName}", // A case with different applications on one machine.
                 -1);
 
-            _logger.Debug($"Returned principals count: {{ResultCount}}", this._principals.Count);
+            _logger.Debug($"Returned principals count: {{ResultCount}}", this.ark.Count);
         }
 
         private static void ValidateFolder_AddMessage(string message, ref List<string> exceptionMessages)
