@@ -42,7 +42,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             var model = _emailNotificationsManager.Get((Guid?)projectId)?.OfType<ScheduledEmailNotificationModel>().FirstOrDefault();
             if (model == null)
             {
-                Logger.Trace($"No scheduled email notification for project [{projectId}].");
+                zc.Trace($"No scheduled email notification for project [{projectId}].");
                 return null;
             }
 
@@ -55,7 +55,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                Logger.Trace($"OnMigrationStart - migrationId [{e.MigrationId}] - Start");
+                zc.Trace($"OnMigrationStart - migrationId [{e.MigrationId}] - Start");
                 var notifications = _emailNotificationsManager.Get((Guid?)e.ProjectId) ?? new List<EmailNotificationModel>();
 
                 var summary = notifications.OfType<MigrationSummaryEmailNotificationModel>().FirstOrDefault();
@@ -85,7 +85,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "OnMigrationStart - Error");
+                zc.Error(ex, "OnMigrationStart - Error");
             }
         }
 
@@ -152,7 +152,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "OnMigrationItemCompleted - Error");
+                zc.Error(ex, "OnMigrationItemCompleted - Error");
             }
         }
 
@@ -164,7 +164,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                Logger.Warn($"OnMigrationFailed - migrationId [{e.MigrationId}]: {e.ErrorMessage}");
+                zc.Warn($"OnMigrationFailed - migrationId [{e.MigrationId}]: {e.ErrorMessage}");
                 if (_migrationItemEmailNotificationProjectConfigDict.TryRemove(e.MigrationId, out var pItem))
                 {
                     pItem.GetCancellationTokenSource().Cancel();
@@ -184,7 +184,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "OnMigrationFailed - Error");
+                zc.Error(ex, "OnMigrationFailed - Error");
             }
         }
 
@@ -229,7 +229,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                 state.GetPercentHistory().Push(stage);
             }
 
-            Logger.Trace($"Sending migration summary of [{e.MigrationId}] at stage {stage}%.");
+            zc.Trace($"Sending migration summary of [{e.MigrationId}] at stage {stage}%.");
             var message = _emailBuilder.BuildMigrationSummaryEmailAsync(model, e).Result;
             _ = _emailSender.SendNotificationEmailAsync(e.Configuration ?? PrepareConfiguration(e.ProjectId, EmailNotificationType.Summary), message);
         }

@@ -74,7 +74,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             _connectionFactory = connectionFactory ?? throw new ArgumentNullException(nameof(connectionFactory));
         }
 
-        private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger zc = NLog.LogManager.GetCurrentClassLogger();
         /// <summary>
         /// Setup runs on the thread pool. Errors are logged inside Initialize, so this task does
         /// not fault on them.
@@ -88,7 +88,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                var logger = Logger;
+                var logger = zc;
                 logger.Trace("Initialize - Start");
 
                 // Cleanup comes first, before any timers or event handlers can create new
@@ -114,7 +114,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "Initialize - Error");
+                zc.Error(ex, "Initialize - Error");
             }
         }
 
@@ -134,7 +134,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "ScheduleEmailNotifications - Error");
+                zc.Error(ex, "ScheduleEmailNotifications - Error");
             }
         }
 
@@ -166,7 +166,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                         {
                             var time = TimeSpan.FromHours(schedule.Hour.Key) - currentTime;
                             ScheduleEmailNotification(e.Id, e.ProjectId, time);
-                            Logger.Trace($"ScheduleEmailNotification for [{e.ProjectId}] in {time.TotalSeconds}");
+                            zc.Trace($"ScheduleEmailNotification for [{e.ProjectId}] in {time.TotalSeconds}");
                             added = true;
                             break;
                         }
@@ -183,7 +183,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                         // gives 2 days + 9h - 10h = 47h.
                         var time = dateTimeNow.AddDays((int)schedule.Day - (int)currentDay).AddHours(schedule.Hour.Key) - dateTimeNow - currentTime;
                         ScheduleEmailNotification(e.Id, e.ProjectId, time);
-                        Logger.Trace($"ScheduleEmailNotification for [{e.ProjectId}] in {time.TotalSeconds}");
+                        zc.Trace($"ScheduleEmailNotification for [{e.ProjectId}] in {time.TotalSeconds}");
                         added = true;
                         break;
                     }
@@ -206,7 +206,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                         // Monday (1) at 8 gives 1 + 7 - 5 = 3 days + 8h - 12h = 68h.
                         var time = dateTimeNow.AddDays((int)schedule.Day + 7 - (int)currentDay).AddHours(schedule.Hour.Key) - dateTimeNow - currentTime;
                         ScheduleEmailNotification(e.Id, e.ProjectId, time);
-                        Logger.Trace($"ScheduleEmailNotification for [{e.ProjectId}] in {time.TotalSeconds}");
+                        zc.Trace($"ScheduleEmailNotification for [{e.ProjectId}] in {time.TotalSeconds}");
 
                     }
                 }
@@ -248,12 +248,12 @@ namespace PoweredBy.MasterService.EmailNotifications
                     }
                     else
                     {
-                        Logger.Warn("Email message wasn't prepared.");
+                        zc.Warn("Email message wasn't prepared.");
                     }
                     }
                     catch (Exception ex)
                     {
-                        Logger.Error(ex, "ScheduleEmailNotification - Error");
+                        zc.Error(ex, "ScheduleEmailNotification - Error");
                         // schedule next
                         ScheduleEmailNotifications();
                     }
@@ -266,7 +266,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                Logger.Trace("OnMigrationCompleted - Start");
+                zc.Trace("OnMigrationCompleted - Start");
                 // Completion is turned into a synthetic 100% progress event, so the summary path
                 // sees the final state exactly once.
                 var data = new MigrationProgressChangedEventArgs(100)
@@ -283,7 +283,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                 // Per-migration item state is dropped only after the final summary has been sent.
                 _migrationStatisticsEmailNotificationLocksDict.TryRemove(e.MigrationId, out var _);
                 _alreadySendItemMigrationStatisticsDict.TryRemove(e.MigrationId, out var _);
-                Logger.Trace($"_eventsManager_OnMigrationCompletedEvent - clean data of migrationId [{e.MigrationId}]");
+                zc.Trace($"_eventsManager_OnMigrationCompletedEvent - clean data of migrationId [{e.MigrationId}]");
 
                 // Cancelling the source stops the recurring item-digest timers for this migration.
                 // Removing the entry makes any timer that is still pending find no config and
@@ -302,7 +302,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "OnMigrationCompleted - Error");
+                zc.Error(ex, "OnMigrationCompleted - Error");
             }
         }
 
@@ -310,7 +310,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                Logger.Trace($"OnMigrationProgressChanged - migrationId [{e.MigrationId}] [{e.CompletedProgressInPercent}] - Start");
+                zc.Trace($"OnMigrationProgressChanged - migrationId [{e.MigrationId}] [{e.CompletedProgressInPercent}] - Start");
                 // 100% is left to the completed event, so values of 100 or more are ignored here,
                 // and the summary is not sent twice.
                 if (e.CompletedProgressInPercent < 100) // skip if someone send progress > 100%.
@@ -320,7 +320,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "OnMigrationProgressChanged - Error");
+                zc.Error(ex, "OnMigrationProgressChanged - Error");
             }
         }
 
@@ -341,7 +341,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                         .Any(x => x.Type == EmailNotificationType.ScheduledEmailNotification && x.Enable) ?? false;
                     if (!enabled)
                     {
-                        Logger.Trace($"SendScheduleSummaryEmail for [{projectId}] skipped: no enabled scheduled notification.");
+                        zc.Trace($"SendScheduleSummaryEmail for [{projectId}] skipped: no enabled scheduled notification.");
                         return;
                     }
                 }
@@ -349,7 +349,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                 var data = await GetScheduleSummaryDataAsync(projectId);
                 if (data == null)
                 {
-                    Logger.Warn("Email message wasn't prepared.");
+                    zc.Warn("Email message wasn't prepared.");
                     return;
                 }
 
@@ -358,7 +358,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "SendScheduleSummaryEmail - Error");
+                zc.Error(ex, "SendScheduleSummaryEmail - Error");
             }
         }
 
@@ -371,7 +371,7 @@ namespace PoweredBy.MasterService.EmailNotifications
         {
             try
             {
-                Logger.Trace($"ReloadTemplate for [{id}] - Start.");
+                zc.Trace($"ReloadTemplate for [{id}] - Start.");
                 // The cache is refreshed before the read, so Get returns the updated settings.
                 _emailNotificationsManager.ReloadInCache(id);
                 var emailNotification = _emailNotificationsManager.Get(id);
@@ -416,11 +416,11 @@ namespace PoweredBy.MasterService.EmailNotifications
                         }
                     }
                 }
-                Logger.Trace($"ReloadTemplate for [{id}] - End.");
+                zc.Trace($"ReloadTemplate for [{id}] - End.");
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "ReloadTemplate - Error");
+                zc.Error(ex, "ReloadTemplate - Error");
             }
         }
         #endregion MigrationSummaryEmailNotification
@@ -445,19 +445,19 @@ namespace PoweredBy.MasterService.EmailNotifications
                 // disabled or changed on reload, so the loop stops here.
                 if (!emailNotificationDictionary.ContainsKey(e.MigrationId))
                 {
-                    Logger.Warn("Hasn't configs for migrationId [{0}]", e.MigrationId);
+                    zc.Warn("Hasn't configs for migrationId [{0}]", e.MigrationId);
                     return;
                 }
 
                 var projectNotifications = emailNotificationDictionary[e.MigrationId];
-                Logger.Trace("Start delay before sending item notification in {0} to migrationId [{1}]", projectNotifications.GetDelayMinutes(), e.MigrationId);
+                zc.Trace("Start delay before sending item notification in {0} to migrationId [{1}]", projectNotifications.GetDelayMinutes(), e.MigrationId);
 
                 // The delay is read from the stored state on every round, so a round always uses
                 // the delay that was current when it was armed.
                 var t = Task.Delay(TimeSpan.FromMinutes(projectNotifications.GetDelayMinutes()), projectNotifications.GetCancellationTokenSource().Token)
                     .ContinueWith((task) =>
                 {
-                    Logger.Debug("Sending item notification after delay.");
+                    zc.Debug("Sending item notification after delay.");
 
                     // Item notification should contain only items, which were lack in tast notification
                     SendMigrationItemEmailNotification(e, projectNotifications, messageBuilder);
@@ -469,7 +469,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "SendMigrationItemEmailNotificationIfNeed - Error", ex.Message);
+                zc.Error(ex, "SendMigrationItemEmailNotificationIfNeed - Error", ex.Message);
             }
         }
 
@@ -483,7 +483,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                     return;
                 }
 
-                Logger.Trace("SendMigrationItemEmailNotification - Start");
+                zc.Trace("SendMigrationItemEmailNotification - Start");
                 var emailNotification = _emailNotificationsManager.Get(projectNotifications.GetMigrationId());
                 // The list is copied before the matching names are removed. Names added while the
                 // email is being built stay in the list for the next round.
@@ -498,7 +498,7 @@ namespace PoweredBy.MasterService.EmailNotifications
                     // notification model drops them without sending.
                     if (emailNotification == null)
                     {
-                        Logger.Trace($"SendMigrationItemEmailNotification - No valid EmailNotificationModel for {e.MigrationId} migration in project {e.ProjectId}. Notification id: {projectNotifications.GetMigrationId()}");
+                        zc.Trace($"SendMigrationItemEmailNotification - No valid EmailNotificationModel for {e.MigrationId} migration in project {e.ProjectId}. Notification id: {projectNotifications.GetMigrationId()}");
                         return;
                     }
 
@@ -506,18 +506,18 @@ namespace PoweredBy.MasterService.EmailNotifications
                     // This blocks the timer continuation until the message builder finishes.
                     var emailMessage = task.Result;
                     _emailSender.SendNotificationEmailAsync(e.Configuration, emailMessage);
-                    Logger.Trace($"SendMigrationItemEmailNotification - Send email at {DateTime.Now}");
+                    zc.Trace($"SendMigrationItemEmailNotification - Send email at {DateTime.Now}");
                 }
                 else
                 {
-                    Logger.Trace($"SendMigrationItemEmailNotification - Skip sending. All messages were sent before (Configuration Delay={projectNotifications.GetDelayMinutes()}).");
+                    zc.Trace($"SendMigrationItemEmailNotification - Skip sending. All messages were sent before (Configuration Delay={projectNotifications.GetDelayMinutes()}).");
                 }
             }
             catch (Exception ex)
             {
                 // Failures are logged as warnings only, and the caller still re-arms the next
                 // round.
-                Logger.Warn(ex, "SendMigrationItemEmailNotification - Error");
+                zc.Warn(ex, "SendMigrationItemEmailNotification - Error");
             }
         }
 
@@ -584,7 +584,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "Error cleaning up temporary logs due to");
+                zc.Error(ex, "Error cleaning up temporary logs due to");
             }
         }
 
@@ -608,7 +608,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             }
             catch (Exception ex)
             {
-                Logger.Warn(ex, "Unable to delete folder {0}.", applicationFolderPath);
+                zc.Warn(ex, "Unable to delete folder {0}.", applicationFolderPath);
             }
         }
 
@@ -622,7 +622,7 @@ namespace PoweredBy.MasterService.EmailNotifications
             bool result = !new[] { "ExtractAndCompare", "CreateOnlyMigratorRecord", "PreMigrationChecks" }.Contains(migrationPlatformImport.ToString());
             if (!result)
             {
-                Logger.Warn("Email notification ignored for actions: CreateOnlyMigratorRecord, ExtractAndCompare and PreMigrationChecks.");
+                zc.Warn("Email notification ignored for actions: CreateOnlyMigratorRecord, ExtractAndCompare and PreMigrationChecks.");
             }
 
             return result;
