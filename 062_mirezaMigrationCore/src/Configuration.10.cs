@@ -139,8 +139,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public string MigratingUserEmailAddresses
         {
-            get { return _migratingUserEmailAddresses; }
-            set { _migratingUserEmailAddresses = value; }
+            get { return csl; }
+            set { csl = value; }
         }
         #endregion
 
@@ -240,8 +240,8 @@ namespace mireza.Migration.Core
         [GlobalSetting]
         [ExchangeWs]
         [ReportingLayout("Exchange 2007 TimeZone", "Destination Platform Migration Settings",571)]
-        public StandardTimeZone Exchange2007WsTimeZone { get => _exchange2007WsTimeZone;
-            set { _exchange2007WsTimeZone = value; } }
+        public StandardTimeZone Exchange2007WsTimeZone { get => csw;
+            set { csw = value; } }
 
         [MigrationReadiness("Settings_Exchange2010WsTimeZone", "Settings_Prefix_Calendar")]
         [GlobalSetting]

@@ -27,14 +27,14 @@ namespace mireza.Migration.Core
             order: 003f)]
         public string ApplicationName
         {
-            get => _applicationName;
-            set => _applicationName = value;
+            get => cxt;
+            set => cxt = value;
         }
 
         [GlobalSetting]
         public Guid CustomerId { get => cxu; set => cxu = value; }
 
-        public string GoogleExportHttpScheme { get => _googleExportHttpScheme; set => _googleExportHttpScheme = value; }
+        public string GoogleExportHttpScheme { get => cxv; set => cxv = value; }
 
         /// <summary>
         ///     License Domain for the Current Import platform
@@ -74,8 +74,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public bool MultiServerMigration
         {
-            get => _multiServerMigration;
-            set => _multiServerMigration = value;
+            get => cxw;
+            set => cxw = value;
         }
 
         [GlobalSetting]
@@ -87,8 +87,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public MigrationType MigrationType
         {
-            get => _migrationType;
-            set => _migrationType = value;
+            get => cxx;
+            set => cxx = value;
         }
 
         /// <summary>
@@ -96,25 +96,25 @@ namespace mireza.Migration.Core
         /// </summary>
         public bool Loaded
         {
-            get => _loaded;
-            private set => _loaded = value;
+            get => cxs;
+            private set => cxs = value;
         }
 
-        [JsonIgnore] public bool Sanitize { get => _sanitize; set => _sanitize = value; }
+        [JsonIgnore] public bool Sanitize { get => cxr; set => cxr = value; }
 
         [JsonIgnore]
         /// <summary>
         ///   Indicates that host migration service is not used.
         ///   This configuration is being used for agent side of migration service invocation
         /// </summary>
-        public bool SlaveSide { get => _slaveSide; set => _slaveSide = value; }
+        public bool SlaveSide { get => cxy; set => cxy = value; }
 
-        public string OriginalConfigLocation { get => _originalConfigLocation; set => _originalConfigLocation = value; }
+        public string OriginalConfigLocation { get => cxz; set => cxz = value; }
 
         /// <summary>
         /// Indicates if the agent should include progress stats in each migration update
         /// </summary>
-        public bool ProgressStatsEnabled { get => this._progressStatsEnabled; set => this._progressStatsEnabled = value; }
+        public bool ProgressStatsEnabled { get => this.cya; set => this.cya = value; }
 
         /// <summary>
         /// Returns a byte limit that depends on the import platform, checked in order: Gmail, then
@@ -149,7 +149,7 @@ namespace mireza.Migration.Core
             else
             {
                 ////Default is the max value our redis storage supports
-                return _defaultMaxMessageSize;
+                return bzh;
             }
         }
 
@@ -160,8 +160,8 @@ namespace mireza.Migration.Core
             order: 594.4f)]
         public bool GoogleApointmentAttachmentSharing
         {
-            get => _googleApointmentAttachmentSharing;
-            set => _googleApointmentAttachmentSharing = value;
+            get => cwl;
+            set => cwl = value;
         }
         
         /// <summary>
@@ -190,8 +190,8 @@ namespace mireza.Migration.Core
             order: 119)]
         public bool DocumentsStripAllWhenOversized
         {
-            get => _documentsStripAllWhenOversized;
-            set => _documentsStripAllWhenOversized = value;
+            get => cwm;
+            set => cwm = value;
         }
 
         [MigrationReadiness(
@@ -204,8 +204,8 @@ namespace mireza.Migration.Core
             order: 595.100f)]
         public bool DocumentsUserListLockUsers
         {
-            get => _documentsUserListLockUsers;
-            set => _documentsUserListLockUsers = value;
+            get => cwn;
+            set => cwn = value;
         }
 
         [GlobalSetting]
@@ -215,8 +215,8 @@ namespace mireza.Migration.Core
             order: 603f)]
         public bool GoogleSpacesInitializeImportModeMigration
         {
-            get => _googleSpacesInitializeImportModeMigration;
-            set => _googleSpacesInitializeImportModeMigration = value;
+            get => cwo;
+            set => cwo = value;
         }
 
         [GlobalSetting]
@@ -226,8 +226,8 @@ namespace mireza.Migration.Core
             order: 604f)]
         public bool GoogleSpacesFinalizeImportModeMigration
         {
-            get => _googleSpacesFinalizeImportModeMigration;
-            set => _googleSpacesFinalizeImportModeMigration = value;
+            get => cwp;
+            set => cwp = value;
         }
 
         [MigrationReadiness(message: "Settings_DocumentsThreadCount", settingPrefix: "Settings_Prefix_System")]
@@ -255,8 +255,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public GoogleSharedDriveFolderPermissionsModel TeamDriveFolderPermissions
         {
-            get => _teamDriveFolderPermissions;
-            set => _teamDriveFolderPermissions = value;
+            get => cwr;
+            set => cwr = value;
         }
 
         [MigrationReadiness(message: "Settings_TeamDriveDefaultOrganizers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -266,8 +266,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public List<string> TeamDriveDefaultOrganizers
         {
-            get => _teamDriveDefaultOrganizers;
-            set => _teamDriveDefaultOrganizers = value;
+            get => cws;
+            set => cws = value;
         }
 
         [MigrationReadiness(message: "Settings_TeamDriveDomainMigrationOperation", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -277,8 +277,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public GoogleSharedDriveDomainMigrationOperation TeamDriveDomainMigrationOperation
         {
-            get => _teamDriveDomainMigrationOperation;
-            set => _teamDriveDomainMigrationOperation = value;
+            get => cwt;
+            set => cwt = value;
         }
 
         [GlobalSetting]
@@ -287,8 +287,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool NotifySharingLinkMembers
         {
-            get => _notifySharingLinkMembers;
-            set => _notifySharingLinkMembers = value;
+            get => cwu;
+            set => cwu = value;
         }
 
         [MigrationReadiness(message: "Settings_RemoveTeamDriveDefaultOrganizers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -298,8 +298,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool RemoveTeamDriveDefaultOrganizers
         {
-            get => _removeTeamDriveDefaultOrganizers;
-            set => _removeTeamDriveDefaultOrganizers = value;
+            get => cwv;
+            set => cwv = value;
         }
 
         [MigrationReadiness(message: "Settings_RePatchSharedDrivePermissions", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -309,8 +309,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool RePatchSharedDrivePermissions
         {
-            get => _rePatchSharedDrivePermissions;
-            set => _rePatchSharedDrivePermissions = value;
+            get => cww;
+            set => cww = value;
         }
 
         [MigrationReadiness(message: "Settings_MigrateTeamDriveMembers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -320,8 +320,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool MigrateTeamDriveMembers
         {
-            get => _migrateTeamDriveMembers;
-            set => _migrateTeamDriveMembers = value;
+            get => cwx;
+            set => cwx = value;
         }
 
         [MigrationReadiness(message: "Settings_MigrateExternalSharedDriveMembers", settingPrefix: "Settings_Prefix_Shared_Drive")]
@@ -331,8 +331,8 @@ namespace mireza.Migration.Core
             order: 596f)]
         public bool MigrateExternalSharedDriveMembers
         {
-            get => _migrateExternalSharedDriveMembers;
-            set => _migrateExternalSharedDriveMembers = value;
+            get => cwy;
+            set => cwy = value;
         }
 
         [MigrationReadiness(message: "Settings_ItemExportDelay", settingPrefix: "Settings_Prefix_System")]
@@ -342,15 +342,15 @@ namespace mireza.Migration.Core
             order: 597f)]
         public int ItemExportDelay
         {
-            get => _itemExportDelay;
-            set => _itemExportDelay = value;
+            get => cwz;
+            set => cwz = value;
         }
 
         [GlobalSetting]
         public bool SendMigrationData
         {
-            get => _sendMigrationData;
-            set => _sendMigrationData = value;
+            get => cxa;
+            set => cxa = value;
         }
 
         /// <summary>
@@ -364,8 +364,8 @@ namespace mireza.Migration.Core
             order: 172)]
         public bool ZimbraExportAllGroupMembers
         {
-            get => _zimbraExportAllGroupMembers;
-            set => _zimbraExportAllGroupMembers = value;
+            get => cxb;
+            set => cxb = value;
         }
 
         /// <summary>
@@ -379,8 +379,8 @@ namespace mireza.Migration.Core
             order: 174)]
         public bool ZimbraIncomingMailFolders
         {
-            get => _zimbraIncomingMailFolders;
-            set => _zimbraIncomingMailFolders = value;
+            get => cxc;
+            set => cxc = value;
         }
 
         /// <summary>
@@ -394,8 +394,8 @@ namespace mireza.Migration.Core
             order: 173)]
         public bool ZimbraIncomingContactFolders
         {
-            get => _zimbraIncomingContactFolders;
-            set => _zimbraIncomingContactFolders = value;
+            get => cxd;
+            set => cxd = value;
         }
 
         /// <summary>
@@ -409,8 +409,8 @@ namespace mireza.Migration.Core
             order: 175)]
         public bool ZimbraIncomingAppointmentFolders
         {
-            get => _zimbraIncomingAppointmentFolders;
-            set => _zimbraIncomingAppointmentFolders = value;
+            get => cxe;
+            set => cxe = value;
         }
 
         /// <summary>
@@ -424,8 +424,8 @@ namespace mireza.Migration.Core
             order: 599f)]
         public bool ZimbraIncomingTaskFolders
         {
-            get => _zimbraIncomingTaskFolders;
-            set => _zimbraIncomingTaskFolders = value;
+            get => cxf;
+            set => cxf = value;
         }
 
         /// <summary>
@@ -439,8 +439,8 @@ namespace mireza.Migration.Core
             order: 176)]
         public bool ZimbraCategories
         {
-            get => _zimbraCategories;
-            set => _zimbraCategories = value;
+            get => cxg;
+            set => cxg = value;
         }
 
         /// <summary>
@@ -454,8 +454,8 @@ namespace mireza.Migration.Core
             order: 177)]
         public int ZimbraUnavailableWait
         {
-            get => _zimbraUnavailableWait;
-            set => _zimbraUnavailableWait = value;
+            get => cxh;
+            set => cxh = value;
         }
 
         /// <summary>
@@ -469,8 +469,8 @@ namespace mireza.Migration.Core
             order: 601)]
         public bool ZimbraDirectMailboxConnection
         {
-            get => _zimbraDirectMailboxConnection;
-            set => _zimbraDirectMailboxConnection = value;
+            get => cxi;
+            set => cxi = value;
         }
 
         [GlobalSetting]
@@ -480,8 +480,8 @@ namespace mireza.Migration.Core
             order: 174)]
         public bool ZimbraAllowDuplicateMessages
         {
-            get => _zimbraAllowDuplicateMessages;
-            set => _zimbraAllowDuplicateMessages = value;
+            get => cxj;
+            set => cxj = value;
         }
 
         [GlobalSetting]
@@ -510,8 +510,8 @@ namespace mireza.Migration.Core
             order: 602)]
         public bool ZimbraUseSoapDate
         {
-            get => _zimbraUseSoapDate;
-            set => _zimbraUseSoapDate = value;
+            get => cxk;
+            set => cxk = value;
         }
 
         [GlobalSetting]
@@ -522,11 +522,11 @@ namespace mireza.Migration.Core
         {
             get
             {
-                return _migrationHistoryLocation;
+                return cxl;
             }
             set
             {
-                _migrationHistoryLocation = value;
+                cxl = value;
             }
         }
 
@@ -537,8 +537,8 @@ namespace mireza.Migration.Core
             order: 010f)]
         public int MigrationHistoryInterval
         {
-            get => _migrationHistoryInterval;
-            set => _migrationHistoryInterval = value;
+            get => cxm;
+            set => cxm = value;
         }
 
         [MigrationReadiness(message: "Settings_MigrationPerformanceStatsInterval", settingPrefix: "Settings_Prefix_System")]
@@ -546,7 +546,7 @@ namespace mireza.Migration.Core
         [ReportingLayout(name: "Migration Performance Interval",
             category: "General Settings",
             order: 011f)]
-        public int MigrationPerformanceStatsInterval { get => _migrationPerformanceStatsInterval; set => _migrationPerformanceStatsInterval = value; }
+        public int MigrationPerformanceStatsInterval { get => cxn; set => cxn = value; }
 
         [GlobalSetting]
         public mireza.Common.ContentStreamType ContentStreamType
@@ -560,7 +560,7 @@ namespace mireza.Migration.Core
         [ReportingLayout(name: "Exclude Email Header Matches",
             category: "Email Options",
             order: 598f)]
-        public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => _excludeEmailHeaderRegex; set => _excludeEmailHeaderRegex = value; }
+        public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => cxp; set => cxp = value; }
 
         [GlobalSetting]
         public DistributedLockType DistributedLockType
@@ -576,8 +576,8 @@ namespace mireza.Migration.Core
             order: 12f)]
         public bool CacheUsersAndGroups
         {
-            get => _cacheUsersAndGroups;
-            set => _cacheUsersAndGroups = value;
+            get => clw;
+            set => clw = value;
         }
 
         public bool IsCloudStorageImport()
@@ -804,9 +804,9 @@ namespace mireza.Migration.Core
 
             // A TraceLevel that is not in the map leaves the level at Off. Off ranks above Fatal,
             // so the loop below disables every level from Trace to Fatal.
-            if (_traceLevelToLogLevel.ContainsKey(TraceLevel))
+            if (bzf.ContainsKey(TraceLevel))
             {
-                level = _traceLevelToLogLevel[TraceLevel];
+                level = bzf[TraceLevel];
             }
 
             var ordinalMinimum = NLog.LogLevel.Trace.Ordinal;
@@ -940,7 +940,7 @@ namespace mireza.Migration.Core
             {
                 // The failure is logged before it is wrapped, so the original exception and its
                 // stack trace appear in the log.
-                logger.Error(e);
+                byz.Error(e);
                 throw new ConfigurationException(String.Format("Unable to write configuration: {0}", e.Message));
             }
         }

@@ -21,8 +21,8 @@ namespace mireza.Migration.Core
 
         public FolderContext StorageContext
         {
-            get { return _storageContext; }
-            private set { _storageContext = value; }
+            get { return cyb; }
+            private set { cyb = value; }
         }
 
         #endregion
@@ -89,7 +89,7 @@ namespace mireza.Migration.Core
                 var attr = prop.GetCustomAttributes(typeof(ConfigurationAttribute), true).First() as ConfigurationAttribute;
                 if (attr == null)
                 {
-                    logger.Warn("Encountered attribute without ConfigurationAttribute", prop.Name);
+                    byz.Warn("Encountered attribute without ConfigurationAttribute", prop.Name);
                     continue;
                 }
 
@@ -104,7 +104,7 @@ namespace mireza.Migration.Core
                     }
                     else
                     {
-                        logger.Warn($"List<string> encountered attribute with null value while mandatory", prop.Name);
+                        byz.Warn($"List<string> encountered attribute with null value while mandatory", prop.Name);
                     }
                 }
                 else if (prop.PropertyType == typeof(List<int>))
@@ -117,7 +117,7 @@ namespace mireza.Migration.Core
                     }
                     else
                     {
-                        logger.Warn($"List<string> encountered attribute with null value while mandatory", prop.Name);
+                        byz.Warn($"List<string> encountered attribute with null value while mandatory", prop.Name);
                     }
                 }
                 else if (prop.PropertyType == typeof(List<NameValueStringPair>))
@@ -129,7 +129,7 @@ namespace mireza.Migration.Core
                     }
                     else
                     {
-                        logger.Warn($"List<NameValueStringPair> encountered attribute with null value while mandatory", prop.Name);
+                        byz.Warn($"List<NameValueStringPair> encountered attribute with null value while mandatory", prop.Name);
                     }
                 }
                 else if (prop.PropertyType == typeof(DateTime))
@@ -143,7 +143,7 @@ namespace mireza.Migration.Core
                     }
                     else
                     {
-                        logger.Warn($" DateTime encountered attribute while not a DateTime value.", prop.Name);
+                        byz.Warn($" DateTime encountered attribute while not a DateTime value.", prop.Name);
                     }
                 }
                 else if (attr.SerializeAsJson)
@@ -156,7 +156,7 @@ namespace mireza.Migration.Core
                     }
                     else
                     {
-                        logger.Warn($" SerializeAsJson encountered attribute with null value while mandatory.", prop.Name);
+                        byz.Warn($" SerializeAsJson encountered attribute with null value while mandatory.", prop.Name);
                     }
                 }
                 else
@@ -436,7 +436,7 @@ namespace mireza.Migration.Core
                 }
                 catch (Exception exc)
                 {
-                    logger.Error(exc, $"Failed to write out UserConfiguration for User {userConfig.ExportName} to {userConfig.ImportName} ");
+                    byz.Error(exc, $"Failed to write out UserConfiguration for User {userConfig.ExportName} to {userConfig.ImportName} ");
                     throw;
                 }
             }
@@ -451,7 +451,7 @@ namespace mireza.Migration.Core
                     }
                     catch (Exception exc)
                     {
-                        logger.Error(exc, $"Failed to write out UserConfiguration for non-migrating User {userConfig.ExportName} to {userConfig.ImportName} ");
+                        byz.Error(exc, $"Failed to write out UserConfiguration for non-migrating User {userConfig.ExportName} to {userConfig.ImportName} ");
                         throw;
                     }
                 }
@@ -474,7 +474,7 @@ namespace mireza.Migration.Core
                     switch (reader.Name)
                     {
                         case @"version":
-                            _configurationFileVersion = new Version(reader.Value);
+                            bza = new Version(reader.Value);
                             break;
                         case @"applicationName":
                             // for usage and versioning reporting only.

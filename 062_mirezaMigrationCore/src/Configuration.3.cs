@@ -32,8 +32,8 @@ namespace mireza.Migration.Core
             // The lookup table is built only on the first call from the list as it is at that
             // moment. Users added later, or a list replaced through the UserConfigurations setter,
             // are not seen until this field is reset to null.
-            if( _usersByObjectRef == null ) {
-                _usersByObjectRef = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
+            if( bzr == null ) {
+                bzr = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
                 foreach( var user in UserConfigurations ) {
                     if( !string.IsNullOrEmpty(user.ObjectRef) ) {
                         // A single user may carry several references separated by ';', and each
@@ -44,7 +44,7 @@ namespace mireza.Migration.Core
                             // Keys are lower-cased with the invariant culture so that matching is
                             // case-insensitive. When two users share a reference, the first user
                             // in list order keeps the key and later duplicates are ignored.
-                            if( !_usersByObjectRef.ContainsKey(objectRef.ToLowerInvariant()) ) _usersByObjectRef.Add(objectRef.ToLowerInvariant(), user );
+                            if( !bzr.ContainsKey(objectRef.ToLowerInvariant()) ) bzr.Add(objectRef.ToLowerInvariant(), user );
                         }
                     }
                 }
@@ -54,12 +54,12 @@ namespace mireza.Migration.Core
             userObjectRef = userObjectRef.ToLowerInvariant();
             // The incoming reference is lower-cased above so it compares the same way as the
             // stored keys.
-            if( _usersByObjectRef.ContainsKey(userObjectRef) ) return _usersByObjectRef[userObjectRef];
+            if( bzr.ContainsKey(userObjectRef) ) return bzr[userObjectRef];
 
             // Match using name part of the e-mail address
             if( useEmailNamePart ) {
                 var emailName = Common.StringUtil.GetEmailNamePart(userObjectRef);
-                if( _usersByObjectRef.ContainsKey(emailName) ) return _usersByObjectRef[emailName];
+                if( bzr.ContainsKey(emailName) ) return bzr[emailName];
             }
 
             // User not found
@@ -97,13 +97,13 @@ namespace mireza.Migration.Core
             // name-part extraction.
             if( userExportName == null ) return null;
 
-            if( _usersByExportName == null ) {
-                _usersByExportName = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
+            if( bzs == null ) {
+                bzs = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
                 foreach( var user in UserConfigurations ) {
                     // Users with a null or empty ExportName are left out of the table, so they
                     // cannot be found by export name.
-                    if( !string.IsNullOrEmpty(user.ExportName) &&  !_usersByExportName.ContainsKey(user.ExportName.ToLowerInvariant()) ) {
-                        _usersByExportName.Add(user.ExportName.ToLowerInvariant(), user);
+                    if( !string.IsNullOrEmpty(user.ExportName) &&  !bzs.ContainsKey(user.ExportName.ToLowerInvariant()) ) {
+                        bzs.Add(user.ExportName.ToLowerInvariant(), user);
                     }
                 }
             }
@@ -111,7 +111,7 @@ namespace mireza.Migration.Core
             // The input is lower-cased to match the lower-cased keys, which makes the lookup
             // case-insensitive.
             userExportName = userExportName.ToLowerInvariant();
-            if( _usersByExportName.ContainsKey(userExportName) ) return _usersByExportName[userExportName];
+            if( bzs.ContainsKey(userExportName) ) return bzs[userExportName];
             return null;
         }
         public bool UsesNonLocalDb
@@ -139,8 +139,8 @@ namespace mireza.Migration.Core
         public List<UserConfiguration> NoneMigratingUserConfigurations
         {
             // The lookup methods above never search this list. They use UserConfigurations only.
-            get { return _noneMigratingUserConfigurations; }
-            set { _noneMigratingUserConfigurations = value; }
+            get { return bzu; }
+            set { bzu = value; }
         }
 
         /// <summary>
@@ -150,8 +150,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Migration Base URL 1.0", "Destination Platform Server Settings", 76.1f)]
         public string GmailBaseMailUrl
         {
-            get { return _gmailBaseMailUrl; }
-            set { _gmailBaseMailUrl = value; }
+            get { return bzv; }
+            set { bzv = value; }
         }
 
         /// <summary>
@@ -161,8 +161,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Migration Base URL 2.0", "Destination Platform Server Settings", 76.2f)]
         public string GmailBaseMailUrl2
         {
-            get { return _gmailBaseMailUrl2; }
-            set { _gmailBaseMailUrl2 = value; }
+            get { return bzw; }
+            set { bzw = value; }
         }
 
         /// <summary>
@@ -185,8 +185,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Test User Email", "Destination Platform Server Settings", 76.3f)]
         public string GMailTestName
         {
-            [DebuggerStepThrough] get { return _gMailTestName; }
-            [DebuggerStepThrough] set { _gMailTestName = value; }
+            [DebuggerStepThrough] get { return bzy; }
+            [DebuggerStepThrough] set { bzy = value; }
         }
 
         /// <summary>
@@ -211,8 +211,8 @@ namespace mireza.Migration.Core
         {
             // This is marked as a persisted file. It shares the reporting order value 76.4 with
             // ImportGoogleJsonPath.
-            get { return _importGoogleCertificatePath; }
-            set { _importGoogleCertificatePath = value; }
+            get { return caa; }
+            set { caa = value; }
         }
 
         /// <summary>
@@ -224,8 +224,8 @@ namespace mireza.Migration.Core
         [PersistedFile]
         public string ImportGoogleJsonPath
         {
-            get { return _importGoogleJsonPath; }
-            set { _importGoogleJsonPath = value; }
+            get { return cab; }
+            set { cab = value; }
         }
 
         /// <summary>
@@ -247,8 +247,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Google key authentication method", "Source Platform Server Settings", 100.1f)]
         public GoogleAuthenticationMethod GoogleImportAuthenticationMethod
         {
-            get { return _googleImportAuthenticationMethod; }
-            set { _googleImportAuthenticationMethod = value; }
+            get { return cad; }
+            set { cad = value; }
         }
 
         /// <summary>
@@ -276,8 +276,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Maximum Batch Count", "Destination Platform Server Settings", 79f)]
         public int GMailMaxBatchCount
         {
-            [DebuggerStepThrough] get { return _gMailMaxBatchCount; }
-            [DebuggerStepThrough] set { _gMailMaxBatchCount = value; }
+            [DebuggerStepThrough] get { return cae; }
+            [DebuggerStepThrough] set { cae = value; }
         }
 
         /// <summary>
@@ -288,8 +288,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Retry Count", "Destination Platform Server Settings", 80f)]
         public int GMailRetryCount
         {
-            [DebuggerStepThrough] get { return _gMailRetryCount; }
-            [DebuggerStepThrough] set { _gMailRetryCount = value; }
+            [DebuggerStepThrough] get { return caf; }
+            [DebuggerStepThrough] set { caf = value; }
         }
 
         /// <summary>
@@ -298,8 +298,8 @@ namespace mireza.Migration.Core
         [GMailSetting] [ReportingLayout("Lock Retry Count", "Destination Platform Server Settings", 80.5f)]
         public int GMailLockRetryCount
         {
-            [DebuggerStepThrough] get { return _gMailLockRetryCount; }
-            [DebuggerStepThrough] set { _gMailLockRetryCount = value; }
+            [DebuggerStepThrough] get { return cag; }
+            [DebuggerStepThrough] set { cag = value; }
         }
 
         /// <summary>
@@ -309,8 +309,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Gzip Transfers", "Destination Platform Server Settings", 81f)]
         public bool GMailUseGzip
         {
-            [DebuggerStepThrough] get { return _gMailUseGzip; }
-            [DebuggerStepThrough] set { _gMailUseGzip = value; }
+            [DebuggerStepThrough] get { return cah; }
+            [DebuggerStepThrough] set { cah = value; }
         }
 
 
@@ -324,8 +324,8 @@ namespace mireza.Migration.Core
             // This uses the same reporting label and order value as
             // GoogleImportAuthenticationMethod, so both appear under "Source Platform Server
             // Settings" at 100.1.
-            get { return _googleExportAuthenticationMethod; }
-            set { _googleExportAuthenticationMethod = value; }
+            get { return cai; }
+            set { cai = value; }
         }
 
         /// <summary>
@@ -352,8 +352,8 @@ namespace mireza.Migration.Core
         [PersistedFile]
         public string ExportGoogleJsonPath
         {
-            get { return _exportGoogleJsonPath; }
-            set { _exportGoogleJsonPath = value; }
+            get { return cak; }
+            set { cak = value; }
         }
 
         /// <summary>
@@ -375,8 +375,8 @@ namespace mireza.Migration.Core
         public int GoogleMaxRetryAfterSleepTime
         {
             // This has no reporting layout, so it does not appear in the settings report.
-            get { return _googleMaxRetryAfterSleepTime; }
-            set { _googleMaxRetryAfterSleepTime = value; }
+            get { return cam; }
+            set { cam = value; }
         }
 
         /// <summary>
@@ -387,8 +387,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Exchange Server Address", "Source Platform Server Settings", 23f)]
         public string ExchangeServerAddress
         {
-            [DebuggerStepThrough] get { return _exchangeServerAddress; }
-            [DebuggerStepThrough] set { _exchangeServerAddress = value; }
+            [DebuggerStepThrough] get { return can; }
+            [DebuggerStepThrough] set { can = value; }
         }
 
         /// <summary>
@@ -398,8 +398,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Exchange Server Username", "Source Platform Server Settings", 24f)]
         public string ExchangeUsername
         {
-            [DebuggerStepThrough] get { return _exchangeUsername; }
-            [DebuggerStepThrough] set { _exchangeUsername = value; }
+            [DebuggerStepThrough] get { return cao; }
+            [DebuggerStepThrough] set { cao = value; }
         }
 
         /// <summary>
@@ -410,8 +410,8 @@ namespace mireza.Migration.Core
         {
             // This is marked for encryption and sanitizing, and it has no reporting layout, so the
             // value is not listed in reports.
-            [DebuggerStepThrough] get { return _exchangePassword; }
-            [DebuggerStepThrough] set { _exchangePassword = value; }
+            [DebuggerStepThrough] get { return cap; }
+            [DebuggerStepThrough] set { cap = value; }
         }
 
         /// <summary>
@@ -439,8 +439,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Server Address", "Source Platform Server Settings", 41f)]
         public string ScalixServerAddress
         {
-            get { return _scalixServerAddress; }
-            set { _scalixServerAddress = value; }
+            get { return car; }
+            set { car = value; }
         }
 
         /// <summary>
@@ -450,8 +450,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Port", "Source Platform Server Settings", 44f)]
         public int ScalixServerPort
         {
-            get { return _scalixServerPort; }
-            set { _scalixServerPort = value; }
+            get { return cas; }
+            set { cas = value; }
         }
 
         /// <summary>
@@ -461,8 +461,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Admin User Name", "Source Platform Server Settings", 45f)]
         public string ScalixUsername
         {
-            get { return _scalixUsername; }
-            set { _scalixUsername = value; }
+            get { return cat; }
+            set { cat = value; }
         }
 
         /// <summary>
@@ -472,8 +472,8 @@ namespace mireza.Migration.Core
         public string ScalixPassword
         {
             // Encrypted and sanitized like the other passwords, and it has no reporting entry.
-            get { return _scalixPassword; }
-            set { _scalixPassword = value; }
+            get { return cau; }
+            set { cau = value; }
         }
 
         /// <summary>
@@ -510,8 +510,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Connection Protocol", "Source Platform Server Settings", 43f)]
         public ConnectionProtocol ScalixConnectionProtocol
         {
-            get { return _scalixConnectionProtocol; }
-            set { _scalixConnectionProtocol = value; }
+            get { return caw; }
+            set { caw = value; }
         }
 
         /// <summary>
@@ -522,8 +522,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Test Email Address", "Source Platform Server Settings", 46f)]
         public string ScalixTestUsername
         {
-            get { return _scalixTestUsername; }
-            set { _scalixTestUsername = value; }
+            get { return cax; }
+            set { cax = value; }
         }
 
         /// <summary>
@@ -604,8 +604,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Admin Domain Path", "Source Platform Server Settings", 20f)]
         public string GroupwiseAdminDomainPath
         {
-            [DebuggerStepThrough] get { return _groupwiseAdminDomainPath; }
-            [DebuggerStepThrough] set { _groupwiseAdminDomainPath = value; }
+            [DebuggerStepThrough] get { return cbe; }
+            [DebuggerStepThrough] set { cbe = value; }
         }
 
         /// <summary>
@@ -615,8 +615,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Tree Name", "Source Platform Server Settings", 13f)]
         public string GroupWiseTreeName
         {
-            [DebuggerStepThrough] get { return _groupWiseTreeName; }
-            [DebuggerStepThrough] set { _groupWiseTreeName = value; }
+            [DebuggerStepThrough] get { return cbf; }
+            [DebuggerStepThrough] set { cbf = value; }
         }
 
         /// <summary>
@@ -626,8 +626,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Admin Name", "Source Platform Server Settings", 14f)]
         public string GroupwiseUserName
         {
-            get { return _groupwiseUserName; }
-            set { _groupwiseUserName = value; }
+            get { return cbg; }
+            set { cbg = value; }
         }
 
         /// <summary>
@@ -639,8 +639,8 @@ namespace mireza.Migration.Core
         {
             // This password, unlike the others, also has a reporting layout. Sanitize is set on it
             // as well.
-            get { return _groupwisePassword; }
-            set { _groupwisePassword = value; }
+            get { return cbh; }
+            set { cbh = value; }
         }
 
         /// <summary>
@@ -651,8 +651,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Use System Address Book", "Source Platform Server Settings", 21f)]
         public bool GroupWiseUsersFromSystemAddressBook
         {
-            get { return _groupWiseUsersFromSystemAddressBook; }
-            set { _groupWiseUsersFromSystemAddressBook = value; }
+            get { return cbi; }
+            set { cbi = value; }
         }	
         /// <summary>
         /// The Notes server host name associated with the Notes user account being migrated
@@ -685,8 +685,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Notes Admin Username", "Source Platform Server Settings", 18f)]
         public string NotesAdminUsername
         {
-            get { return _notesAdminUsername; }
-            set { _notesAdminUsername = value; }
+            get { return cbl; }
+            set { cbl = value; }
         }
 
         /// <summary>
@@ -697,8 +697,8 @@ namespace mireza.Migration.Core
         public string NotesAdminPassword
         {
             // Encrypted and sanitized, and it is not included in the report layout.
-            get { return _notesAdminPassword; }
-            set { _notesAdminPassword = value; }
+            get { return cbm; }
+            set { cbm = value; }
         }
 
         /// <summary>
@@ -709,8 +709,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("User Database", "Source Platform Server Settings", 19f)]
         public string NotesUserDatabase
         {
-            get { return _notesUserDatabase; }
-            set { _notesUserDatabase = value; }
+            get { return cbn; }
+            set { cbn = value; }
         }
 
         /// <summary>
@@ -721,8 +721,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("User View", "Source Platform Server Settings", 20f)]
         public string NotesUserView
         {
-            get { return _notesUserView; }
-            set { _notesUserView = value; }
+            get { return cbo; }
+            set { cbo = value; }
         }
 
         /// <summary>
@@ -733,8 +733,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Resource Database", "Source Platform Server Settings", 21f)]
         public string NotesResourceDatabase
         {
-            get { return _notesResourceDatabase; }
-            set { _notesResourceDatabase = value; }
+            get { return cbp; }
+            set { cbp = value; }
         }
 
         /// <summary>
@@ -747,8 +747,8 @@ namespace mireza.Migration.Core
         public List<string> NotesResourceViews
         {
             // Unlike the Scalix server names, this is stored as a list, one view per entry.
-            get { return _notesResourceViews; }
-            set { _notesResourceViews = value; }
+            get { return cbq; }
+            set { cbq = value; }
         }
 
         /// <summary>
@@ -760,8 +760,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Notes Import Name Field", "Source Platform Server Settings", 24f)]
         public string NotesImportNameField
         {
-            get { return _notesImportNameField; }
-            set { _notesImportNameField = value; }
+            get { return cbr; }
+            set { cbr = value; }
         }
 
         /// <summary>
@@ -775,8 +775,8 @@ namespace mireza.Migration.Core
         {
             // The user name is encrypted as well as the password, unlike the other user names in
             // this class.
-            get { return _notesWindowsUserName; }
-            set { _notesWindowsUserName = value; }
+            get { return cbs; }
+            set { cbs = value; }
         }
 
         /// <summary>
@@ -786,8 +786,8 @@ namespace mireza.Migration.Core
         [NotesSetting(Encrypt = true, Sanitize = true)]
         public string NotesWindowsPassword
         {
-            get { return _notesWindowsPassword; }
-            set { _notesWindowsPassword = value; }
+            get { return cbt; }
+            set { cbt = value; }
         }
 
         /// <summary>
@@ -797,8 +797,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Notes Logon Type", "Source Platform Server Settings", 25f)]
         public LogonType NotesLogonType
         {
-            get { return _notesLogonType; }
-            set { _notesLogonType = value; }
+            get { return cbu; }
+            set { cbu = value; }
         }
 
         /// <summary>
@@ -819,8 +819,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Test User Email", "Source Platform Server Settings", 75.1f)]
         public string GoogleExportTestName
         {
-            get { return _googleExportTestName; }
-            set { _googleExportTestName = value; }
+            get { return cbw; }
+            set { cbw = value; }
         }
 
         /// <summary>
@@ -844,8 +844,8 @@ namespace mireza.Migration.Core
         {
             // These three discovery throttling settings share order value 74 with
             // GoogleExportDomain.
-            get { return _gmailDiscoveryThrottleEnabled; }
-            set { _gmailDiscoveryThrottleEnabled = value; }
+            get { return cby; }
+            set { cby = value; }
         }
 
         /// <summary>
@@ -855,8 +855,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Gmail discovery request per second limit", "Source Platform Server Settings", 74f)]
         public int GmailDiscoveryRequestPerSecondLimit
         {
-            get { return _gmailDiscoveryRequestPerSecondLimit; }
-            set { _gmailDiscoveryRequestPerSecondLimit = value; }
+            get { return cbz; }
+            set { cbz = value; }
         }
 
         /// <summary>
@@ -866,8 +866,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Gmail discovery request per 100 seconds limit", "Source Platform Server Settings", 74f)]
         public int GmailDiscoveryRequestPerHundredSecondsLimit
         {
-            get { return _gmailDiscoveryRequestPerHundredSecondsLimit; }
-            set { _gmailDiscoveryRequestPerHundredSecondsLimit = value; }
+            get { return cca; }
+            set { cca = value; }
         }
 
         /// <summary>
@@ -880,8 +880,8 @@ namespace mireza.Migration.Core
         {
             // This uses expression-bodied accessors, but they behave the same as the other plain
             // get and set pairs.
-            get => _office365PlanOption;
-            set => _office365PlanOption = value;
+            get => ccb;
+            set => ccb = value;
         }
         
         /// <summary>
@@ -918,8 +918,8 @@ namespace mireza.Migration.Core
         [ReportingLayout("Admin Name", "Destination Platform Server Settings", 87f)]
         public string ExchangeWsAdminName
         {
-            get { return _exchangeWsAdminName; }
-            set { _exchangeWsAdminName = value; }
+            get { return cce; }
+            set { cce = value; }
         }
 
         /// <summary>
@@ -930,8 +930,8 @@ namespace mireza.Migration.Core
         public string ExchangeWsAdminPassword
         {
             // Encrypted and sanitized, with no report entry.
-            get { return _exchangeWsAdminPassword; }
-            set { _exchangeWsAdminPassword = value; }
+            get { return ccf; }
+            set { ccf = value; }
         }
 
         /// <summary>
@@ -961,8 +961,8 @@ namespace mireza.Migration.Core
         {
             // This shares readiness key and order value 86 with the delegated client id and the
             // domain name.
-            get { return _microsoftGraphClientId; }
-            set { _microsoftGraphClientId = value; }
+            get { return cch; }
+            set { cch = value; }
         }
         
         /// <summary>
@@ -988,8 +988,8 @@ namespace mireza.Migration.Core
         {
             // This uses the same readiness key as MicrosoftGraphClientId, so both are checked
             // under one readiness entry.
-            get { return _microsoftGraphClientIdDelegated; }
-            set { _microsoftGraphClientIdDelegated = value; }
+            get { return cci; }
+            set { cci = value; }
         }
         
         /// <summary>
@@ -999,8 +999,8 @@ namespace mireza.Migration.Core
         public string MicrosoftGraphClientSecret
         {
             // The client secret is encrypted and sanitized, and it is not listed in reports.
-            get { return _microsoftGraphClientSecret; }
-            set { _microsoftGraphClientSecret = value; }
+            get { return ccj; }
+            set { ccj = value; }
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_Office365GroupDocumentLibraryName", "Settings_Prefix_Office_Groups")]
         [ExchangeWsSetting]
         [ReportingLayout("Channel Message Library Name", "Destination Platform Migration Settings", 86)]
-        public string Office365GroupDocumentLibraryName { get => _office365GroupDocumentLibraryName; set => _office365GroupDocumentLibraryName = value; }
+        public string Office365GroupDocumentLibraryName { get => ccl; set => ccl = value; }
 
         /// <summary>
         ///     App ID client certificate Path.
@@ -25,14 +25,14 @@ namespace mireza.Migration.Core
         [ExchangeWsSetting(Sanitize = true)]
         [ReportingLayout("PFX Certificate Path", "Destination Platform Server Settings", 86f)]
         [PersistedFile]
-        public string MicrosoftGraphPfxCertificatePath { get => _microsoftGraphPfxCertificatePath; set => _microsoftGraphPfxCertificatePath = value; }
+        public string MicrosoftGraphPfxCertificatePath { get => ccm; set => ccm = value; }
 
         /// <summary>
         ///     App ID client certificate password.
         /// </summary>
         [ExchangeWsSetting(Encrypt = true, Sanitize = true)]
         [ReportingLayout("PFX Certificate Password", "Destination Platform Server Settings", 86f)]
-        public string MicrosoftGraphPfxCertificatePassword { get => _microsoftGraphPfxCertificatePassword; set => _microsoftGraphPfxCertificatePassword = value; }
+        public string MicrosoftGraphPfxCertificatePassword { get => ccn; set => ccn = value; }
 
         /// <summary>
         /// New Office 365 Group Email. If the group exists already, specify this email adress in the account mapping and the existing group will be updated.
@@ -40,7 +40,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_Office365GroupEmail", "Settings_Prefix_Office_Groups")]
         [ExchangeWsSetting]
         [ReportingLayout("Office 365 Group Email", "Destination Platform Server Settings", 86f)]
-        public string Office365GroupEmail { get => _office365GroupEmail; set => _office365GroupEmail = value; }
+        public string Office365GroupEmail { get => cco; set => cco = value; }
 
         /// <summary>
         ///     Microsoft Graph: Specify the number of notifications per client request.
@@ -48,7 +48,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_MicrosoftGraphPageSize", "Settings_Prefix_Office_Groups")]
         [ExchangeWsSetting]
         [ReportingLayout("Maximum Results Per Request", "Destination Platform Server Settings", 86f)]
-        public int MicrosoftGraphPageSize { get => _microsoftGraphPageSize; set => _microsoftGraphPageSize = value; }
+        public int MicrosoftGraphPageSize { get => ccp; set => ccp = value; }
 
         /// <summary>
         /// The connection timeout (in seconds) for requests to the Graph API.
@@ -64,7 +64,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_MicrosoftGraphRetryCount", "Settings_Prefix_Office_Groups")]
         [ExchangeWsSetting]
         [ReportingLayout("Retry Count", "Destination Platform Server Settings", 86f)]
-        public int MicrosoftGraphRetryCount { get => _microsoftGraphRetryCount; set => _microsoftGraphRetryCount = value; }
+        public int MicrosoftGraphRetryCount { get => ccr; set => ccr = value; }
         #endregion        
         #region Exchange Platforms Authentication
         /// <summary>
@@ -72,7 +72,7 @@ namespace mireza.Migration.Core
         /// </summary>
         [ExchangeWsSetting(Sanitize = true)]
         [ReportingLayout("Exchange Test UserName", "Destination Platform Server Settings", 86.1f)]
-        public string ExchangeWsTestUserName { get => _exchangeWsTestUserName; set => _exchangeWsTestUserName = value; }
+        public string ExchangeWsTestUserName { get => ccs; set => ccs = value; }
 
         /// <summary>
         /// This is the retry count for destination mail web-service calls. It is separate from the
@@ -88,7 +88,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsMaxWaitTime", "Settings_Prefix_Transfer")]
         [ExchangeWsSetting]
         [ReportingLayout("Max Wait Time", "Destination Platform Server Settings", 95.1f)]
-        public long ExchangeWsMaxWaitTime { get => _exchangeWsMaxWaitTime; set => _exchangeWsMaxWaitTime = value; }
+        public long ExchangeWsMaxWaitTime { get => ccu; set => ccu = value; }
 
         /// <summary>
         /// This timeout is independent of the Graph and SharePoint timeouts, so each service is
@@ -119,14 +119,14 @@ namespace mireza.Migration.Core
                     (MigrationPlatformImport == MigrationPlatformImport.Office365 || MigrationPlatformImport == MigrationPlatformImport.ExchangeOnlineArchive))
                     return ExchangeCredentialMethod.Impersonation;
                 // For every other combination, the value last assigned is returned unchanged.
-                return _exchangeWsCredentialMethod;
+                return cls;
             }
             set
             {
                 // The setter always stores the value, even while the getter overrides it. The
                 // stored choice comes back into effect as soon as the platform or authentication
                 // method no longer triggers the override.
-                _exchangeWsCredentialMethod = value;
+                cls = value;
             }
         }
 
@@ -146,13 +146,13 @@ namespace mireza.Migration.Core
                 // this rule also changes which credential method is reported.
                 if (PlatformHelper.IsOffice365ExchangeOnlineArchiveImport(MigrationPlatformImport))
                     return ExchangeWSAuthenticationMethod.Modern;
-                return _exchangeWsAuthenticationMethod;
+                return clu;
             }
             set
             {
                 // The stored value is kept but not returned while the import platform forces
                 // Modern authentication.
-                _exchangeWsAuthenticationMethod = value;
+                clu = value;
             }
         }
 
@@ -163,7 +163,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsUseLoggedInCredentials", "Settings_Prefix_Authentication")]
         [ExchangeWsSetting]
         [ReportingLayout("Use Workstation Credentials", "Destination Platform Server Settings", 91.1f)]
-        public bool ExchangeWsUseLoggedInCredentials { get => _exchangeWsUseLoggedInCredentials; set => _exchangeWsUseLoggedInCredentials = value; }
+        public bool ExchangeWsUseLoggedInCredentials { get => ccw; set => ccw = value; }
         #endregion
         #region Direct EWS URL
         /// <summary>
@@ -171,12 +171,12 @@ namespace mireza.Migration.Core
         /// </summary>
         [ExchangeWsSetting(Sanitize = true)]
         [ReportingLayout("Direct Exchange EWS URL", "Destination Platform Server Settings", 90.1f)]
-        public string ExchangeWsDirectEWSUrl { get => _exchangeWsDirectEWSUrl; set => _exchangeWsDirectEWSUrl = value; }
+        public string ExchangeWsDirectEWSUrl { get => ccx; set => ccx = value; }
         #endregion
         #region Include Public Folders in User List
         [ExchangeWsSetting]
         [ReportingLayout("Include Public Folders In User List", "Destination Platform Server Settings", 93.1f)]
-        public bool ExchangeWsIncludePublicFoldersList { get => _exchangeWsIncludePublicFoldersList; set => _exchangeWsIncludePublicFoldersList = value; }
+        public bool ExchangeWsIncludePublicFoldersList { get => ccy; set => ccy = value; }
         #endregion
         #region SharePoint Document Migration
         /// <summary>
@@ -185,17 +185,17 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointAdminUrl", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting(Sanitize = true)]
         [ReportingLayout("SharePoint Admin Url", "Destination Platform Server Settings", 98f)]
-        public string SharePointAdminUrl { get => _sharePointAdminUrl; set => _sharePointAdminUrl = value; }
+        public string SharePointAdminUrl { get => ccz; set => ccz = value; }
 
         [MigrationReadiness("Settings_SharePointAdminUrl", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Cloud Deployment", "Destination Platform Server Settings", 98f)]
-        public AzureEnvironment AzureEnvironment { get => _azureEnvironment; set => _azureEnvironment = value; }
+        public AzureEnvironment AzureEnvironment { get => cda; set => cda = value; }
 
         [MigrationReadiness("Settings_SharePointHybrid", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Hybrid", "Destination Platform Server Settings", 98f)]
-        public bool SharePointHybrid { get => _sharePointHybrid; set => _sharePointHybrid = value; }
+        public bool SharePointHybrid { get => cdb; set => cdb = value; }
 
         /// <summary>
         /// The version option is stored separately from the on/off switch below. Both are reported.
@@ -206,32 +206,32 @@ namespace mireza.Migration.Core
 
         [ExchangeWsSetting]
         [ReportingLayout("Document Versions Enabled", "Destination Platform Server Settings", 98f)]
-        public bool PreviousDocumentVersionsEnabled { get => _previousDocumentVersionsEnabled; set => _previousDocumentVersionsEnabled = value; }
+        public bool PreviousDocumentVersionsEnabled { get => cdd; set => cdd = value; }
 
         [MigrationReadiness("Settings_SharePointOnlineMigrationApi", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Migration Api", "Destination Platform Migration Settings", 98f)]
-        public bool SharePointOnlineMigrationApi { get => _sharePointOnlineMigrationApi; set => _sharePointOnlineMigrationApi = value; }
+        public bool SharePointOnlineMigrationApi { get => cde; set => cde = value; }
         /// <summary>
         /// This property has no attributes, so any processing driven by the setting, readiness or
         /// reporting attributes does not see it.
         /// </summary>
-        public int SharePointOnlineMigrationApiMaxPackageItems { get => _sharePointOnlineMigrationApiMaxPackageItems; set => _sharePointOnlineMigrationApiMaxPackageItems = value; }
+        public int SharePointOnlineMigrationApiMaxPackageItems { get => cdf; set => cdf = value; }
         /// <summary>
         /// This is a long, so package sizes above Int32.MaxValue can be held. It carries no
         /// attributes either.
         /// </summary>
-        public long SharePointOnlineMigrationApiMaxPackageSize { get => _sharePointOnlineMigrationApiMaxPackageSize; set => _sharePointOnlineMigrationApiMaxPackageSize = value; }
+        public long SharePointOnlineMigrationApiMaxPackageSize { get => cdg; set => cdg = value; }
 
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorage", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Azure Storage", "Destination Platform Server Settings", 98f)]
-        public mireza.Common.SharePointMigrationApiStorage SharePointOnlineMigrationApiStorage { get => _sharePointOnlineMigrationApiStorage; set => _sharePointOnlineMigrationApiStorage = value; }
+        public mireza.Common.SharePointMigrationApiStorage SharePointOnlineMigrationApiStorage { get => cdh; set => cdh = value; }
 
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageAccountName", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Storage Account Name", "Destination Platform Server Settings", 98f)]
-        public string SharePointOnlineMigrationApiStorageAccountName { get => _sharePointOnlineMigrationApiStorageAccountName; set => _sharePointOnlineMigrationApiStorageAccountName = value; }
+        public string SharePointOnlineMigrationApiStorageAccountName { get => cdi; set => cdi = value; }
 
         /// <summary>
         /// The storage account key is marked Encrypt and Sanitize so it is not kept or shown in
@@ -240,7 +240,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageAccountKey", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting(Encrypt = true, Sanitize = true)]
         [ReportingLayout("Storage Account Key", "Destination Platform Server Settings", 98f)]
-        public string SharePointOnlineMigrationApiStorageAccountKey { get => _sharePointOnlineMigrationApiStorageAccountKey; set => _sharePointOnlineMigrationApiStorageAccountKey = value; }
+        public string SharePointOnlineMigrationApiStorageAccountKey { get => cdj; set => cdj = value; }
 
         /// <summary>
         /// This is the backoff, in seconds, between Azure Storage retries for import packages. It
@@ -249,12 +249,12 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageRetryBackoffSeconds", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Azure Storage Retry Backoff", "Destination Platform Server Settings", 98f)]
-        public int SharePointOnlineMigrationApiStorageRetryBackoffSeconds { get => _sharePointOnlineMigrationApiStorageRetryBackoffSeconds; set => _sharePointOnlineMigrationApiStorageRetryBackoffSeconds = value; }
+        public int SharePointOnlineMigrationApiStorageRetryBackoffSeconds { get => cdk; set => cdk = value; }
 
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageRetryCount", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Azure Storage Retry Count", "Destination Platform Server Settings", 98f)]
-        public int SharePointOnlineMigrationApiStorageRetryCount { get => _sharePointOnlineMigrationApiStorageRetryCount; set => _sharePointOnlineMigrationApiStorageRetryCount = value; }
+        public int SharePointOnlineMigrationApiStorageRetryCount { get => cdl; set => cdl = value; }
 
         /// <summary>
         /// This switch is for export, independent of SharePointOnlineMigrationApi for import. Both
@@ -263,12 +263,12 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiExport", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Migration Api", "Destination Platform Migration Settings", 98f)]
-        public bool SharePointOnlineMigrationApiExport { get => _sharePointOnlineMigrationApiExport; set => _sharePointOnlineMigrationApiExport = value; }
+        public bool SharePointOnlineMigrationApiExport { get => cdm; set => cdm = value; }
 
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageAccountNameExport", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Azure Storage Account Name", "Destination Platform Server Settings", 98f)]
-        public string SharePointOnlineMigrationApiStorageAccountNameExport { get => _sharePointOnlineMigrationApiStorageAccountNameExport; set => _sharePointOnlineMigrationApiStorageAccountNameExport = value; }
+        public string SharePointOnlineMigrationApiStorageAccountNameExport { get => cdn; set => cdn = value; }
 
         /// <summary>
         /// This is the export-side storage key, handled the same way as the import key.
@@ -276,7 +276,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageAccountKeyExport", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting(Encrypt = true, Sanitize = true)]
         [ReportingLayout("Azure Storage Account Key", "Destination Platform Server Settings", 98f)]
-        public string SharePointOnlineMigrationApiStorageAccountKeyExport { get => _sharePointOnlineMigrationApiStorageAccountKeyExport; set => _sharePointOnlineMigrationApiStorageAccountKeyExport = value; }
+        public string SharePointOnlineMigrationApiStorageAccountKeyExport { get => cdo; set => cdo = value; }
 
         /// <summary>
         /// This is the export-side counterpart of the import backoff setting, stored separately.
@@ -284,12 +284,12 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageRetryBackoffSecondsExport", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Azure Storage Retry Backoff", "Destination Platform Server Settings", 98f)]
-        public int SharePointOnlineMigrationApiStorageRetryBackoffSecondsExport { get => _sharePointOnlineMigrationApiStorageRetryBackoffSecondsExport; set => _sharePointOnlineMigrationApiStorageRetryBackoffSecondsExport = value; }
+        public int SharePointOnlineMigrationApiStorageRetryBackoffSecondsExport { get => cdp; set => cdp = value; }
 
         [MigrationReadiness("Settings_SharePointOnlineMigrationApiStorageRetryCountExport", "Settings_Prefix_Sharepoint_MigrationApi")]
         [ExchangeWsSetting]
         [ReportingLayout("Azure Storage Retry Count", "Destination Platform Server Settings", 98f)]
-        public int SharePointOnlineMigrationApiStorageRetryCountExport { get => _sharePointOnlineMigrationApiStorageRetryCountExport; set => _sharePointOnlineMigrationApiStorageRetryCountExport = value; }
+        public int SharePointOnlineMigrationApiStorageRetryCountExport { get => cdq; set => cdq = value; }
 
         [MigrationReadiness("Settings_SharePointRetryCount", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
@@ -299,12 +299,12 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointTimeout", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("SharePoint Timeout", "Destination Platform Server Settings", 100f)]
-        public int SharePointTimeout { get => _sharePointTimeout; set => _sharePointTimeout = value; }
+        public int SharePointTimeout { get => cds; set => cds = value; }
 
         [MigrationReadiness("Settings_SharePointProvisionOneDriveSite", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Provision Sites", "Destination Platform Migration Settings", 225f)]
-        public bool SharePointProvisionOneDriveSite { get => _sharePointProvisionOneDriveSite; set => _sharePointProvisionOneDriveSite = value; }
+        public bool SharePointProvisionOneDriveSite { get => cdt; set => cdt = value; }
 
 
         /// <summary>
@@ -314,27 +314,27 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointProvisionSitesTimeoutCheck", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Provision Sites Timeout Check", "Destination Platform Migration Settings", 226f)]
-        public int SharePointProvisionSitesTimeoutCheck { get => _sharePointProvisionSitesTimeoutCheck; set => _sharePointProvisionSitesTimeoutCheck = value; }
+        public int SharePointProvisionSitesTimeoutCheck { get => cdu; set => cdu = value; }
 
         [ExchangeWsSetting]
         [ReportingLayout("SharePoint Education License", "Destination Platform Migration Settings", 228.2f)]
-        public bool SharePointEducationLicense { get => _sharePointEducationLicense; set => _sharePointEducationLicense = value; }
+        public bool SharePointEducationLicense { get => cdv; set => cdv = value; }
 
 
         [MigrationReadiness("Settings_SharePointTeamSiteUrl", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting(Sanitize = true)]
         [ReportingLayout("Team Sites Url", "Destination Platform Migration Settings", 227f)]
-        public string SharePointTeamSiteUrl { get => _sharePointTeamSiteUrl; set => _sharePointTeamSiteUrl = value?.Trim('/'); }        
+        public string SharePointTeamSiteUrl { get => clq; set => clq = value?.Trim('/'); }        
 
         [ExchangeWsSetting(Sanitize = true)]
         [ReportingLayout("My Sites Url", "Destination Platform Migration Settings", 227f)]
-        public string SharePointMySitesUrlExport { get => _sharePointMySitesUrlExport; set => _sharePointMySitesUrlExport = value; }
+        public string SharePointMySitesUrlExport { get => cdw; set => cdw = value; }
 
 
         [MigrationReadiness("Settings_SharePointTruncateFolder", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Truncate Folders and Files", "Destination Platform Migration Settings", 222f)]
-        public bool SharePointTruncateFolder { get => _sharePointTruncateFolder; set => _sharePointTruncateFolder = value; }
+        public bool SharePointTruncateFolder { get => cdx; set => cdx = value; }
 
         /// <summary>
         ///     Defines (for imports and hybrid target) if permissions are reset on Replace Mode Folders.
@@ -342,19 +342,19 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointPatchPermissions", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Patch Permissions", "Destination Platform Migration Settings", 222f)]
-        public bool SharePointPatchPermissions { get => _sharePointPatchPermissions; set => _sharePointPatchPermissions = value; }
+        public bool SharePointPatchPermissions { get => cdy; set => cdy = value; }
 
         /// <summary>
         ///     Defines if metadata should be imported with documents (update).
         /// </summary>
         [ExchangeWsSetting]
         [ReportingLayout("Document Metadata", "Destination Platform Migration Settings", 222f)]
-        public bool SharePointDocumentMetadata { get => _sharePointDocumentMetadata; set => _sharePointDocumentMetadata = value; }
+        public bool SharePointDocumentMetadata { get => cdz; set => cdz = value; }
 
         [MigrationReadiness("Settings_SharePointPreserveFileCreatedModifiedDates", "Settings_Prefix_Sharepoint")]
         [ExchangeWsSetting]
         [ReportingLayout("Preserve File Created and Modified Dates", "Destination Platform Migration Settings", 223f)]
-        public bool SharePointPreserveFileCreatedModifiedDates { get => _sharePointPreserveFileCreatedModifiedDates; set => _sharePointPreserveFileCreatedModifiedDates = value; }
+        public bool SharePointPreserveFileCreatedModifiedDates { get => cea; set => cea = value; }
 
         /// <summary>
         /// This is a GlobalSetting, unlike the web-service settings around it, and it is grouped
@@ -363,7 +363,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointTopLevelFolder", "Settings_Prefix_Document")]
         [GlobalSetting]
         [ReportingLayout("Top Level Folder", "Document Options", 223.05f)]
-        public string SharePointTopLevelFolder { get => _sharePointTopLevelFolder; set => _sharePointTopLevelFolder = value; }
+        public string SharePointTopLevelFolder { get => ceb; set => ceb = value; }
 
         /// <summary>
         /// This is also a GlobalSetting, reported under Document Options next to the top level
@@ -372,7 +372,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_OrphanedItemsFolder", "Settings_Prefix_Sharepoint")]
         [GlobalSetting]
         [ReportingLayout("Orphan Folder", "Document Options", 223.05f)]
-        public string OrphanedItemsFolder { get => _orphanedItemsFolder; set => _orphanedItemsFolder = value; }
+        public string OrphanedItemsFolder { get => cec; set => cec = value; }
 
         /// <summary>
         /// This controls whether the X-AnchorMailbox header is used on destination mail requests.
@@ -380,7 +380,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsAnchorMailbox", "Settings_Prefix_Transfer")]
         [ExchangeWsSetting]
         [ReportingLayout("Use X-AnchorMailbox Header", "Destination Platform Server Settings", 223.1f)]
-        public bool ExchangeWsAnchorMailbox { get => _exchangeWsAnchorMailbox; set => _exchangeWsAnchorMailbox = value; }
+        public bool ExchangeWsAnchorMailbox { get => ced; set => ced = value; }
         #endregion 
         /// <summary>
         /// This has a layout order of 0, so it sorts ahead of the other destination migration
@@ -388,13 +388,13 @@ namespace mireza.Migration.Core
         /// </summary>
         [ExchangeWsSetting]
         [ReportingLayout("Office Appointment Body Type", "Destination Platform Migration Settings", 0f)]
-        public mireza.Common.OfficeAppointmentBodyType OfficeAppointmentBodyType { get => _officeAppointmentBodyType; set => _officeAppointmentBodyType = value; }
+        public mireza.Common.OfficeAppointmentBodyType OfficeAppointmentBodyType { get => cee; set => cee = value; }
         #region Exchange Export Settings
         /// <summary>
         /// This property has no setting or reporting attributes, so attribute-driven handling does
         /// not include it.
         /// </summary>
-        public O365Plan Office365PlanOptionExport { get => _office365PlanOptionExport; set => _office365PlanOptionExport = value; }
+        public O365Plan Office365PlanOptionExport { get => cef; set => cef = value; }
 
         /// <summary>
         /// This has no ReportingLayout, so the export request version takes part in readiness
@@ -413,29 +413,29 @@ namespace mireza.Migration.Core
 
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("Admin Name", "Source Platform Server Settings", 29f)]
-        public string ExchangeWsAdminNameExport { get => _exchangeWsAdminNameExport; set => _exchangeWsAdminNameExport = value; }
+        public string ExchangeWsAdminNameExport { get => cei; set => cei = value; }
 
         /// <summary>
         /// The password is marked for encryption and sanitizing. It has no ReportingLayout, so it
         /// does not appear in reports.
         /// </summary>
         [ExchangeWsExportSetting(Encrypt = true, Sanitize = true)]
-        public string ExchangeWsAdminPasswordExport { get => _exchangeWsAdminPasswordExport; set => _exchangeWsAdminPasswordExport = value; }
+        public string ExchangeWsAdminPasswordExport { get => cej; set => cej = value; }
 
         [ExchangeWsExportSetting]
         [ReportingLayout("Client ID", "Source Platform Server Settings", 86f)]
-        public string MicrosoftGraphClientIdExport { get => _microsoftGraphClientIdExport; set => _microsoftGraphClientIdExport = value; }
+        public string MicrosoftGraphClientIdExport { get => cek; set => cek = value; }
 
         /// <summary>
         /// The client secret is encrypted and sanitized like the password above. It also has no
         /// ReportingLayout, so it is kept out of reports.
         /// </summary>
         [ExchangeWsExportSetting(Encrypt = true, Sanitize = true)]
-        public string MicrosoftGraphClientSecretExport { get => _microsoftGraphClientSecretExport; set => _microsoftGraphClientSecretExport = value; }
+        public string MicrosoftGraphClientSecretExport { get => cel; set => cel = value; }
 
         [ExchangeWsSetting]
         [ReportingLayout("Default SharePoint Document Library Name", "Source Platform Server Settings", 86f)]
-        public string SharePointDefaultDocumentLibraryNameExport { get => _sharePointDefaultDocumentLibraryNameExport; set => _sharePointDefaultDocumentLibraryNameExport = value; }
+        public string SharePointDefaultDocumentLibraryNameExport { get => cem; set => cem = value; }
 
         /// <summary>
         /// This is marked PersistedFile, as is the destination certificate path, so the file path
@@ -444,34 +444,34 @@ namespace mireza.Migration.Core
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("PFX Certificate Path", "Source Platform Server Settings", 86f)]
         [PersistedFile]
-        public string MicrosoftGraphPfxCertificatePathExport { get => _microsoftGraphPfxCertificatePathExport; set => _microsoftGraphPfxCertificatePathExport = value; }
+        public string MicrosoftGraphPfxCertificatePathExport { get => cen; set => cen = value; }
 
         /// <summary>
         /// The source certificate password is encrypted and sanitized like the destination one.
         /// </summary>
         [ExchangeWsExportSetting(Encrypt = true, Sanitize = true)]
         [ReportingLayout("PFX Certificate Password", "Source Platform Server Settings", 86f)]
-        public string MicrosoftGraphPfxCertificatePasswordExport { get => _microsoftGraphPfxCertificatePasswordExport; set => _microsoftGraphPfxCertificatePasswordExport = value; }
+        public string MicrosoftGraphPfxCertificatePasswordExport { get => ceo; set => ceo = value; }
 
         [MigrationReadiness("Settings_Office365GroupEmailExport", "Settings_Prefix_Office_Groups")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Office 365 Group Email", "Source Platform Server Settings", 86f)]
-        public string Office365GroupEmailExport { get => _office365GroupEmailExport; set => _office365GroupEmailExport = value; }
+        public string Office365GroupEmailExport { get => cep; set => cep = value; }
 
         [MigrationReadiness("Settings_MicrosoftGraphPageSizeExport")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Maximum Results Per Request", "Source Platform Server Settings", 86f)]
-        public int MicrosoftGraphPageSizeExport { get => _microsoftGraphPageSizeExport; set => _microsoftGraphPageSizeExport = value; }
+        public int MicrosoftGraphPageSizeExport { get => ceq; set => ceq = value; }
 
         [MigrationReadiness("Settings_MicrosoftGraphTimeoutExport", "Settings_Prefix_Office_Groups")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Timeout", "Source Platform Server Settings", 86f)]
-        public int MicrosoftGraphTimeoutExport { get => _microsoftGraphTimeoutExport; set => _microsoftGraphTimeoutExport = value; }
+        public int MicrosoftGraphTimeoutExport { get => cer; set => cer = value; }
 
         [MigrationReadiness("Settings_MicrosoftGraphRetryCountExport", "Settings_Prefix_Office_Groups")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Retry Count", "Source Platform Server Settings", 86f)]
-        public int MicrosoftGraphRetryCountExport { get => _microsoftGraphRetryCountExport; set => _microsoftGraphRetryCountExport = value; }
+        public int MicrosoftGraphRetryCountExport { get => ces; set => ces = value; }
         #endregion
         #region ExchangeWsDomainName
         /// <summary>

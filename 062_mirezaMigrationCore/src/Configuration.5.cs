@@ -18,7 +18,7 @@ namespace mireza.Migration.Core
         /// <para>The account used to impersonate the export mailboxes will always be authenticated first, regardless of the selected authentication method.</para></userdoc>
         [ExchangeWsExportSetting]
         [ReportingLayout("Test User Name", "Source Platform Server Settings", 28.1f)]
-        public string ExchangeWsTestUserNameExport { get => _exchangeWsTestUserNameExport; set => _exchangeWsTestUserNameExport = value; }
+        public string ExchangeWsTestUserNameExport { get => ceu; set => ceu = value; }
 
         /// <summary>
         /// This property has no ReportingLayout-independent doc block. Its readiness entry is
@@ -28,7 +28,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsPublicFolderUserNameExport", "Settings_Prefix_Public_Folders")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Public Folder User Name", "Source Platform Server Settings", 28.2f)]
-        public string ExchangeWsPublicFolderUserNameExport { get => _exchangeWsPublicFolderUserNameExport; set => _exchangeWsPublicFolderUserNameExport = value; }
+        public string ExchangeWsPublicFolderUserNameExport { get => cev; set => cev = value; }
 
         /// <value>Gets or sets retry count for the export EWS server requests</value>
         /// <userdoc>
@@ -47,7 +47,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsMaxWaitTimeExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Max Wait Time", "Source Platform Server Settings", 36.1f)]
-        public long  ExchangeWsMaxWaitTimeExport { get => _exchangeWsMaxWaitTimeExport; set => _exchangeWsMaxWaitTimeExport = value; }
+        public long  ExchangeWsMaxWaitTimeExport { get => cex; set => cex = value; }
 
         /// <value>Gets or sets timeout for the export EWS server requests</value>
         /// <userdoc>This is the maximum number of seconds before the export EWS server request is considered to have failed due to connectivity issues or the request being too big.</userdoc>
@@ -73,12 +73,12 @@ namespace mireza.Migration.Core
             // platform whatever the user picked. The stored field is still kept, so the override
             // applies only while the platform stays the same.
             get => PlatformHelper.IsOffice365ExchangeOnlineArchiveExport(MigrationPlatform) // O365
-                ? ExchangeCredentialMethod.Impersonation : _exchangeWsCredentialMethodExport;
+                ? ExchangeCredentialMethod.Impersonation : clr;
             // The setter always stores the value, even while the getter is overriding it. If the
             // platform later changes away from the Office 365 archive export, the value chosen
             // earlier comes back. Reading this property right after setting it can return a
             // different value than the one written.
-            set => _exchangeWsCredentialMethodExport = value;
+            set => clr = value;
         }
 
         /// <value>Gets or sets the Authentication method used for the export EWS requests</value>
@@ -94,11 +94,11 @@ namespace mireza.Migration.Core
             // stored value. Basic authentication is never reported for that platform, even if it
             // was saved.
             get => PlatformHelper.IsOffice365ExchangeOnlineArchiveExport(MigrationPlatform) // O365
-                ? ExchangeWSAuthenticationMethod.Modern : _exchangeWsAuthenticationMethodExport;
+                ? ExchangeWSAuthenticationMethod.Modern : clv;
             // The setter writes the field without checking the platform. A Basic value saved while
             // the override is active stays hidden until the platform changes, and then it takes
             // effect again.
-            set => _exchangeWsAuthenticationMethodExport = value;
+            set => clv = value;
         }
 
         /// <value>Gets or sets whether or not the workstation credentials should be used when connecting to export EWS</value>
@@ -109,14 +109,14 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsUseLoggedInCredentialsExport", "Settings_Prefix_Authentication")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Use Workstation Credentials", "Source Platform Server Settings", 32.1f)]
-        public bool ExchangeWsUseLoggedInCredentialsExport { get => _exchangeWsUseLoggedInCredentialsExport; set => _exchangeWsUseLoggedInCredentialsExport = value; }
+        public bool ExchangeWsUseLoggedInCredentialsExport { get => cez; set => cez = value; }
 
         /// <value>Gets or sets the direct EWS URL to the export EWS endpoint</value>
         /// <userdoc><para>This is the direct URL to Exchange export EWS endpoint.</para>
         /// <para>If this is provided, the tool will not perform auto-discovery to find it. Clear this to force the auto-discovery.</para></userdoc>
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("Direct Exchange EWS URL", "Source Platform Server Settings", 31.1f)]
-        public string ExchangeWsDirectEWSUrlExport { get => _exchangeWsDirectEWSUrlExport; set => _exchangeWsDirectEWSUrlExport = value; }
+        public string ExchangeWsDirectEWSUrlExport { get => cfa; set => cfa = value; }
 
         /// <value>Should the export include public folders as part of the mailbox list</value>
         /// <userdoc><para>This is flag indicating whether or not the tool should process and include public folders as a mailbox in its overall export.</para>
@@ -124,7 +124,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsIncludePublicFoldersListExport", "Settings_Prefix_Public_Folders")]
         [ExchangeWsSetting]
         [ReportingLayout("Include Public Folders List", "Source Platform Server Settings", 32.2f)]
-        public bool ExchangeWsIncludePublicFoldersListExport { get => _exchangeWsIncludePublicFoldersListExport; set => _exchangeWsIncludePublicFoldersListExport = value; }
+        public bool ExchangeWsIncludePublicFoldersListExport { get => cfb; set => cfb = value; }
 
         /// <value>SharePoint Admin Url containing SharePoint export data</value>
         /// <userdoc><para>This is the URL the SharePoint administrators use to manage user's OneDrive mySites.</para>
@@ -133,7 +133,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointAdminUrlExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("SharePoint Admin Url", "Source Platform Server Settings", 38)]
-        public string SharePointAdminUrlExport { get => _sharePointAdminUrlExport; set => _sharePointAdminUrlExport = value; }
+        public string SharePointAdminUrlExport { get => cfc; set => cfc = value; }
 
         /// <value>What SharePoint azure deployment model to use to connect for exporting</value>
         /// <userdoc>
@@ -149,11 +149,11 @@ namespace mireza.Migration.Core
             // authentication getters above. It shares orderOfAppearance 38 with the SharePoint
             // admin URL, so the two rows' relative order in a report depends on how equal keys are
             // sorted.
-            get => _azureEnvironmentExport;
+            get => cfd;
             // The value is stored as given, with no check that it matches the domain suffix of the
             // admin or My Sites URLs. Keeping the deployment model and those URLs consistent
             // depends on whoever sets them.
-            set => _azureEnvironmentExport = value;
+            set => cfd = value;
         }
 
         /// <value>Gets or sets whether or not the target SharePoint Online requires a hybrid setup only</value>
@@ -161,7 +161,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointHybridExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Hybrid", "Destination Platform Server Settings", 98)]
-        public bool SharePointHybridExport { get => _sharePointHybridExport; set => _sharePointHybridExport = value; }
+        public bool SharePointHybridExport { get => cfe; set => cfe = value; }
 
         /// <value>Gets or sets retry count for the export SharePoint server requests</value>
         /// <userdoc>
@@ -171,14 +171,14 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointRetryCountExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("SharePoint Retry Count", "Source Platform Server Settings", 39.0f)]
-        public int SharePointRetryCountExport { get => _sharePointRetryCountExport; set => _sharePointRetryCountExport = value; }
+        public int SharePointRetryCountExport { get => cff; set => cff = value; }
 
         /// <value>Gets or sets timeout for the export SharePoint server requests</value>
         /// <userdoc>This is the maximum number of seconds before the export SharePoint server request is considered to have failed due to connectivity issues or the request being too big.</userdoc>
         [MigrationReadiness("Settings_SharePointTimeoutExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("SharePoint Timeout", "Source Platform Server Settings", 40.0f)]
-        public int SharePointTimeoutExport { get => _sharePointTimeoutExport; set => _sharePointTimeoutExport = value; }
+        public int SharePointTimeoutExport { get => cfg; set => cfg = value; }
 
         #region SharePoint Impersonation
 
@@ -186,7 +186,7 @@ namespace mireza.Migration.Core
         /// <userdoc>The team site url to export.</userdoc>
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("Team Sites Url", "Source Platform Migration Settings", 192)]
-        public string SharePointTeamSiteUrlExport { get => _sharePointTeamSiteUrlExport; set => _sharePointTeamSiteUrlExport = value?.Trim('/'); }
+        public string SharePointTeamSiteUrlExport { get => clp; set => clp = value?.Trim('/'); }
 
         /// <value>The OneDrive My Sites url to export</value>
         /// <userdoc><para>The OneDrive My Sites url to export from - Normally this would be:</para>
@@ -199,13 +199,13 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointMySitesUrl")]
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("My Sites Url", "Source Platform Migration Settings", 192)]
-        public string SharePointMySitesUrl { get => _sharePointMySitesUrl; set => _sharePointMySitesUrl = value; }
+        public string SharePointMySitesUrl { get => cfh; set => cfh = value; }
 
         /// <value>The size of each batch to pull from SharePoint</value>
         /// <userdoc>This solution uses this value for sampling the SharePoint collections prior to performing the bulk of the exports.  With this many objects the solution migrates in batches.  Each batch will contain the specified number of objects.  The solution will process one batch at a time for each SharePoint objects.  In most cases the larger the number the faster the export.</userdoc>
         [ExchangeWsExportSetting]
         [ReportingLayout("Export Batch Size", "Source Platform Migration Settings", 195.5f)]
-        public int SharePointBatchSizeExport { get => _sharePointBatchSizeExport; set => _sharePointBatchSizeExport = value; }
+        public int SharePointBatchSizeExport { get => cfi; set => cfi = value; }
 
         /// <value>Should the tool use X-AnchorMailbox header on EWS requests</value>
         /// <userdoc>
@@ -214,7 +214,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsAnchorMailboxExport", "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Use X-AnchorMailbox Header", "Source Platform Server Settings", 192.1f)]
-        public bool ExchangeWsAnchorMailboxExport { get => _exchangeWsAnchorMailboxExport; set => _exchangeWsAnchorMailboxExport = value; }
+        public bool ExchangeWsAnchorMailboxExport { get => cfj; set => cfj = value; }
 
         /// <value>What to do with Recoverable Items folder of the mailbox</value>
         /// <userdoc>
@@ -226,7 +226,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsIncludeRecoverableMailItems", "Settings_Prefix_Email")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Include Recoverable Mail Items", "Source Platform Server Settings", 192.2f)]
-        public RecoverableItemsMigration ExchangeWsIncludeRecoverableMailItems { get => _exchangeWsIncludeRecoverableMailItems; set => _exchangeWsIncludeRecoverableMailItems = value; }
+        public RecoverableItemsMigration ExchangeWsIncludeRecoverableMailItems { get => cfk; set => cfk = value; }
 
         /// <value>Optionally used classify the recoverable items that the tool will place inside target user accounts</value>
         /// <userdoc>
@@ -238,7 +238,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsRecoverableMailItemsLabel", "Settings_Prefix_Email")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Recoverable Mail Items Label/Category", "Source Platform Server Settings", 192.3f)]
-        public string ExchangeWsRecoverableMailItemsLabel { get => _exchangeWsRecoverableMailItemsLabel; set => _exchangeWsRecoverableMailItemsLabel = value; }
+        public string ExchangeWsRecoverableMailItemsLabel { get => cfl; set => cfl = value; }
 
         /// <value>Document Sharing mode for exported SharePoint Team Sites and OneDrive sites</value>
         /// <userdoc>This determines how the solution will handle document sharing, when shared with email addresses that do not exist in either Office 365 or Active Directory.
@@ -249,14 +249,14 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_SharePointDocumentSharingType", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Document Sharing", "Source Platform Migration Settings", 195)]
-        public DocumentEmailSharingType SharePointDocumentSharingType { get => _sharePointDocumentSharingType; set => _sharePointDocumentSharingType = value; }
+        public DocumentEmailSharingType SharePointDocumentSharingType { get => cfm; set => cfm = value; }
 
         /// <value>Include Team Sites User List</value>
         /// <userdoc>Options to Include Team Sites User List.</userdoc>
         [MigrationReadiness("Settings_SharePointIncludeTeamSitesUserListExport", "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Include Classic Team Sites User List Export", "Source Platform Migration Settings", 194)]
-        public bool SharePointIncludeTeamSitesUserListExport { get => _sharePointIncludeTeamSitesUserListExport; set => _sharePointIncludeTeamSitesUserListExport = value; }
+        public bool SharePointIncludeTeamSitesUserListExport { get => cfn; set => cfn = value; }
 
 
         #endregion
@@ -292,7 +292,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_ImapSSL", "Settings_Prefix_Server")]
         [ImapSetting]
         [ReportingLayout("Use SSL", "Source Platform Server Settings", 56)]
-        public bool ImapSSL { get => _imapSSL; set => _imapSSL = value; }
+        public bool ImapSSL { get => cfs; set => cfs = value; }
 
         /// <value>Gets or sets the Authentication method used for IMAP requests</value>
         /// <userdoc><para>This Is the authentication method used when connecting with IMAP. <b>IMAP Basic</b> authentication uses existing user name and password</para>
@@ -308,13 +308,13 @@ namespace mireza.Migration.Core
 		[MigrationReadiness("Settings_ImapTestName", "Settings_Prefix_Test")]
 		[ImapSetting(Sanitize = true)]
 		[ReportingLayout("Test User Name", "Source Platform Server Settings", 60)]
-        public string ImapTestName { get => _imapTestName; set => _imapTestName = value; }
+        public string ImapTestName { get => cfu; set => cfu = value; }
 
         /// <value>The Impersonation test user password used to login into the admin name specified for export</value>
         /// <userdoc>The Impersonation test user password used to login into the admin name specified for export</userdoc>
 		[MigrationReadiness("Settings_ImapTestPassword", "Settings_Prefix_Test")]
 		[ImapSetting(Encrypt = true, Sanitize = true)]
-        public string ImapTestPassword { get => _imapTestPassword; set => _imapTestPassword = value; }
+        public string ImapTestPassword { get => cfv; set => cfv = value; }
 
         /// <value>Gets or sets the connection timeout for IMAP server connections</value>
         /// <userdoc>This is the maximum number of seconds to establish a connection to the IMAP server before the migration registers a timeout and moves on.</userdoc>
@@ -343,7 +343,7 @@ namespace mireza.Migration.Core
         /// <userdoc>This is typically port 143. Do not enter a URL that your admin portal uses.</userdoc>
         [OracleCommunicationsSetting]
         [ReportingLayout("Server Port", "Source Platform Server Settings", 55)]
-        public int OracleCommunicationsServerPort { get => _oracleCommunicationsServerPort; set => _oracleCommunicationsServerPort = value; }
+        public int OracleCommunicationsServerPort { get => cfz; set => cfz = value; }
 
         /// <value>The Administrator name that should be used to connect to the server</value>
         /// <userdoc>This is the administrator-like user used to read all mailbox folders, contents, and identify the user's name.  Failure to have administrator rights will result in the migration not reading email, calendar, and source data.<para>Do not enter localhost or a URL that your admin portal uses.</para></userdoc>
@@ -354,90 +354,90 @@ namespace mireza.Migration.Core
         /// <value>The Administrator password used to login into the admin name specified for export</value>
         /// <userdoc>The Administrator password used to login into the admin name specified for export</userdoc>
         [OracleCommunicationsSetting(Encrypt = true, Sanitize = true)]
-        public string OracleCommunicationsAdminPassword { get => _oracleCommunicationsAdminPassword; set => _oracleCommunicationsAdminPassword = value; }
+        public string OracleCommunicationsAdminPassword { get => cgb; set => cgb = value; }
 
         /// <value>Gets or sets a flag indicating whether or not to use SSL connections</value>
         /// <userdoc>This indicates if you wish to connect to the IMAP export Server SSL Port 993 instead of the non-SSL Port 143.</userdoc>
         [MigrationReadiness("Settings_OracleCommunicationsSSL", "Settings_Prefix_Server")]
         [OracleCommunicationsSetting]
         [ReportingLayout("Use SSL", "Source Platform Server Settings", 56)]
-        public bool OracleCommunicationsSSL { get => _oracleCommunicationsSSL; set => _oracleCommunicationsSSL = value; }
+        public bool OracleCommunicationsSSL { get => cgc; set => cgc = value; }
 
         /// <value>Gets or sets the Authentication method used for Oracle Communications admin rights</value>
         /// <userdoc><para>This Is the authentication method used when connecting with admin rights. <b>IMAP Basic</b> authentication uses existing user name and password</para></userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsAuthentication", "Settings_Prefix_Server")]
 		[OracleCommunicationsSetting]
 		[ReportingLayout("Authentication", "Source Platform Server Settings", 58)]
-        public ImapAuthentication OracleCommunicationsAuthentication { get => _oracleCommunicationsAuthentication; set => _oracleCommunicationsAuthentication = value; }
+        public ImapAuthentication OracleCommunicationsAuthentication { get => cgd; set => cgd = value; }
 
         /// <value>The Impersonation Email address identifying the email address to test the administrator rights</value>
         /// <userdoc>The Impersonation Email address identifying the email address to test the administrator rights</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsTestName", "Settings_Prefix_Test")]
 		[OracleCommunicationsSetting(Sanitize = true)]
 		[ReportingLayout("Test User Name", "Source Platform Server Settings", 60)]
-        public string OracleCommunicationsTestName { get => _oracleCommunicationsTestName; set => _oracleCommunicationsTestName = value; }
+        public string OracleCommunicationsTestName { get => cge; set => cge = value; }
 
         /// <value>The Impersonation test user password used to login into the admin name specified for export</value>
         /// <userdoc>The Impersonation test user password used to login into the admin name specified for export</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsTestPassword", "Settings_Prefix_Test")]
 		[OracleCommunicationsSetting(Encrypt = true, Sanitize = true)]
-        public string OracleCommunicationsTestPassword { get => _oracleCommunicationsTestPassword; set => _oracleCommunicationsTestPassword = value; }
+        public string OracleCommunicationsTestPassword { get => cgf; set => cgf = value; }
 
         /// <value>Gets or sets the connection timeout for server connections</value>
         /// <userdoc>This is the maximum number of seconds to establish a connection to the server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsServerConnectTimeout", "Settings_Prefix_Timeout")]
 		[OracleCommunicationsSetting]
 		[ReportingLayout("Connect Timeout", "Source Platform Server Settings", 60.1f)]
-        public int OracleCommunicationsServerConnectTimeout { get => _oracleCommunicationsServerConnectTimeout; set => _oracleCommunicationsServerConnectTimeout = value; }
+        public int OracleCommunicationsServerConnectTimeout { get => cgg; set => cgg = value; }
 
         /// <value>Gets or sets the read timeout for server</value>
         /// <userdoc>This is the maximum number of seconds to read from an open connection to the server before the migration registers a timeout and moves on.</userdoc>
 		[MigrationReadiness("Settings_OracleCommunicationsServerReadTimeout", "Settings_Prefix_Timeout")]
 		[OracleCommunicationsSetting]
 		[ReportingLayout("Read Timeout", "Source Platform Server Settings", 60.2f)]
-        public int OracleCommunicationsServerReadTimeout { get => _oracleCommunicationsServerReadTimeout; set => _oracleCommunicationsServerReadTimeout = value; }
+        public int OracleCommunicationsServerReadTimeout { get => cgh; set => cgh = value; }
 
         /// <value>Gets or sets the REST URL address for server connections</value>
         /// <userdoc>This is the URL to the server that is used to read user contacts</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
         [ReportingLayout("Contacts Server Rest Address", "Source Platform Server Settings", 54)]
-        public string OracleCommunicationsContactsRestEndpoint { get => _oracleCommunicationsContactsRestEndpoint; set => _oracleCommunicationsContactsRestEndpoint = value; }
+        public string OracleCommunicationsContactsRestEndpoint { get => cgi; set => cgi = value; }
 
         /// <value>The User name that should be used to connect to the server for contact management</value>
         /// <userdoc>This is the user used to read all contact folders and contents.  Failure to have rights will result in the migration not reading email, calendar, and source data.</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
         [ReportingLayout("Contacts server User Name", "Source Platform Server Settings", 57)]
-        public string OracleCommunicationsContactsUsername { get => _oracleCommunicationsContactsUsername; set => _oracleCommunicationsContactsUsername = value; }
+        public string OracleCommunicationsContactsUsername { get => cgj; set => cgj = value; }
 
         /// <value>Gets or sets the Authentication password used for Oracle Communications contact rights</value>
         [OracleCommunicationsSetting(Encrypt = true, Sanitize = true)]
-        public string OracleCommunicationsContactsPassword { get => _oracleCommunicationsContactsPassword; set => _oracleCommunicationsContactsPassword = value; }
+        public string OracleCommunicationsContactsPassword { get => cgk; set => cgk = value; }
 
         /// <value>Limit calls to the serverto this many contacts.  If extract times out reducing this value will improve results.</value>
         /// <userdoc>Oracle's native API dies with large data sets.  This tool has means of calling the native API limitimg the return results to a manageable number</userdoc>
         [OracleCommunicationsSetting]
-        public int OracleCommunicationsContactsBatchSize { get => _oracleCommunicationsContactsBatchSize; set => _oracleCommunicationsContactsBatchSize = value; }
+        public int OracleCommunicationsContactsBatchSize { get => cgl; set => cgl = value; }
 
         /// <value>Gets or sets the REST URL address for calendar</value>
         /// <userdoc>This is the URL to the server that is used to read user calendar</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
         [ReportingLayout("Calendar Server Address", "Source Platform Server Settings", 54)]
-        public string OracleCommunicationsCalendarEndpoint { get => _oracleCommunicationsCalendarEndpoint; set => _oracleCommunicationsCalendarEndpoint = value; }
+        public string OracleCommunicationsCalendarEndpoint { get => cgm; set => cgm = value; }
 
         /// <value>The User name that should be used to connect to the server for contact management</value>
         /// <userdoc>This is the user used to read all calendar items.  Failure to have rights will result in the migration not reading email, calendar, and source data.</userdoc>
         [OracleCommunicationsSetting(Sanitize = true)]
         [ReportingLayout("Calendar server User Name", "Source Platform Server Settings", 57)]
-        public string OracleCommunicationsCalendarUsername { get => _oracleCommunicationsCalendarUsername; set => _oracleCommunicationsCalendarUsername = value; }
+        public string OracleCommunicationsCalendarUsername { get => cgn; set => cgn = value; }
 
         /// <value>Gets or sets the Authentication password used for Oracle Communications calendar rights</value>
         [OracleCommunicationsSetting(Encrypt = true, Sanitize = true)]
-        public string OracleCommunicationsCalendarPassword { get => _oracleCommunicationsCalendarPassword; set => _oracleCommunicationsCalendarPassword = value; }
+        public string OracleCommunicationsCalendarPassword { get => cgo; set => cgo = value; }
 
         /// <value> Set of user name exclusions where appointment services may not be available due to revocation of service</value>
         [OracleCommunicationsSetting]
         [ReportingLayout("Calendar Exclusions", "Source Platform Server Settings", 57)]
-        public List<string> OracleCommunicationsCalendarExclusions { get => _oracleCommunicationsCalendarExclusions; set => _oracleCommunicationsCalendarExclusions = value; }
+        public List<string> OracleCommunicationsCalendarExclusions { get => cgp; set => cgp = value; }
         #endregion
 
         #region Zimbra
@@ -496,7 +496,7 @@ namespace mireza.Migration.Core
         /// <userdoc>The Impersonation Email address identifying the email address to test the impersonation rights</userdoc>
         [ZimbraSetting(Sanitize = true)]
         [ReportingLayout("Test Email Address", "Source Platform Server Settings", 52)]
-        public string ZimbraTestUserName { get => _zimbraTestUserName; set => _zimbraTestUserName = value; }
+        public string ZimbraTestUserName { get => cgx; set => cgx = value; }
         #endregion
 
 
@@ -507,13 +507,13 @@ namespace mireza.Migration.Core
         /// <userdoc>This is the maximum number of seconds before the Dropbox service request is considered to have failed due to connectivity issues or the request being too big.</userdoc>
         [DropboxExportSetting]
         [ReportingLayout("Timeout", "Source Platform Server Settings", 66)]
-        public int DropboxTimeoutExport { get => _dropboxTimeoutExport; set => _dropboxTimeoutExport = value; }
+        public int DropboxTimeoutExport { get => cgz; set => cgz = value; }
 
         /// <value>Gets or sets a team member file access token</value>
         /// <userdoc><para>When Dropbox Team is specified, this is a dropbox issued access token</para>
         /// <para>To request this access generate a Dropbox issued token as outlined on their site.</para></userdoc>
         [DropboxExportSetting(Encrypt = true, Sanitize = true)]
-        public string DropboxTeamMemberFileAccessTokenExport { get => _dropboxTeamMemberFileAccessTokenExport; set => _dropboxTeamMemberFileAccessTokenExport = value; }
+        public string DropboxTeamMemberFileAccessTokenExport { get => cha; set => cha = value; }
 
 
 
@@ -527,7 +527,7 @@ namespace mireza.Migration.Core
         /// <para>3.  Click Allow, and then copy the dropbox supplied authentication token</para>
         /// <para>4. Copy the text from the browser to your cursor paste buffer.  On some browsers, it will appear as 'None'; however, it is still there; and rather than try and copy it from the browser, we have discovered pressing ctrl+c and ctrl+v is more reliable.</para></userdoc>
         [DropboxExportSetting(Encrypt = true, Sanitize = true)]
-        public string DropboxAuthorisationCodeExport { get => _dropboxAuthorisationCodeExport; set => _dropboxAuthorisationCodeExport = value; }
+        public string DropboxAuthorisationCodeExport { get => chb; set => chb = value; }
 
         #endregion
 
@@ -536,7 +536,7 @@ namespace mireza.Migration.Core
         /// <para>Although this is typically the admin account the tester uses, if an email address is specified, this email address is used.</para></userdoc>
         [DropboxExportSetting]
         [ReportingLayout("Admin Email", "Source Platform Server Settings", 64)]
-        public string DropboxAdminEmailExport { get => _dropboxAdminEmailExport; set => _dropboxAdminEmailExport = value; }
+        public string DropboxAdminEmailExport { get => chc; set => chc = value; }
 
         /// <value>Gets or sets retry count for the export Dropbox service requests</value>
         /// <userdoc>
@@ -544,33 +544,33 @@ namespace mireza.Migration.Core
         /// </userdoc>
         [DropboxExportSetting]
         [ReportingLayout("Retry Count", "Source Platform Server Settings", 65)]
-        public int DropboxRetryCountExport { get => _dropboxRetryCountExport; set => _dropboxRetryCountExport = value; }
+        public int DropboxRetryCountExport { get => chd; set => chd = value; }
 
         /// <value>Gets the test user name</value>
         /// <userdoc><para>This is the email address used to test export Dropbox service connectivity and rights.</para>
         /// <para>For Dropbox Teams, this is used to test export files and folders.</para></userdoc>
         [DropboxExportSetting(Sanitize = true)]
         [ReportingLayout("Test User Name", "Source Platform Server Settings", 64)]
-        public string DropboxTestUserNameExport { get => _dropboxTestUserNameExport; set => _dropboxTestUserNameExport = value; }
+        public string DropboxTestUserNameExport { get => che; set => che = value; }
 
         /// <value>Gets the test user name</value>
         /// <userdoc><para>This is the email address used to export Dropbox team folders.</para>
         /// <para>Team folders are not associated with a user.  This field should be populated with the email address of the assigned principal - otherwise where no user owns the team folder you can use the admin email name.</para></userdoc>
         [DropboxExportSetting(Sanitize = true)]
         [ReportingLayout("Team Folders Owner", "Source Platform Server Settings", 65)]
-        public string DropboxTeamFolderOwnerExport { get => _dropboxTeamFolderOwnerExport; set => _dropboxTeamFolderOwnerExport = value; }
+        public string DropboxTeamFolderOwnerExport { get => chf; set => chf = value; }
 
         /// <value>Gets or sets the maximum results per request</value>
         /// <userdoc><para>This is the maximum number of files, folders, or belonging users per request</para></userdoc>
 		[MigrationReadiness("Settings_DropboxMaximumResultsPerRequestExport", "Settings_Prefix_Document")]
         [DropboxExportSetting]
         [ReportingLayout("Maximum Results Per Request", "Source Platform Server Settings", 65)]
-        public int DropboxMaximumResultsPerRequestExport { get => _dropboxMaximumResultsPerRequestExport; set => _dropboxMaximumResultsPerRequestExport = value; }
+        public int DropboxMaximumResultsPerRequestExport { get => chg; set => chg = value; }
 
         /// <value>Gets or sets the SharePoint domain name where root site collections will be created</value>
         [DropboxImportSetting]
         [ReportingLayout("Domain", "Destination Platform Migration Settings", 64)]
-        public string DropboxDomain { get => _dropboxDomain; set => _dropboxDomain = value; }
+        public string DropboxDomain { get => chh; set => chh = value; }
         #endregion
 
         #region Box 
@@ -591,7 +591,7 @@ namespace mireza.Migration.Core
         /// <userdoc><para>This is the email address of the admin.  This is used store export with an admin grant after they sign into the solution for export purposes.</para></userdoc>
         [BoxExportSetting(Sanitize = true)]
         [ReportingLayout("Admin Email", "Source Platform Server Settings", 69)]
-        public string BoxAdminEmailExport { get => _boxAdminEmailExport; set => _boxAdminEmailExport = value; }
+        public string BoxAdminEmailExport { get => chj; set => chj = value; }
         #endregion
     }
 }

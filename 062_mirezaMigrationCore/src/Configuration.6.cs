@@ -9,23 +9,23 @@ public partial class Configuration
     #region Box
     [BoxExportSetting]
     [ReportingLayout("Retry Count", "Source Platform Server Settings", 73)]
-    public int BoxRetryCountExport { get => _boxRetryCountExport; set => _boxRetryCountExport = value; }
+    public int BoxRetryCountExport { get => chk; set => chk = value; }
 
     [BoxExportSetting]
     [ReportingLayout("Timeout", "Source Platform Server Settings", 71)]
-    public int BoxTimeoutExport { get => _boxTimeoutExport; set => _boxTimeoutExport = value; }
+    public int BoxTimeoutExport { get => chl; set => chl = value; }
 
     [BoxExportSetting]
     [ReportingLayout("Redirect Uri", "Source Platform Server Settings", 68)]
-    public string BoxRedirectUriExport { get => _boxRedirectUriExport; set => _boxRedirectUriExport = value; }
+    public string BoxRedirectUriExport { get => chm; set => chm = value; }
 
     [BoxExportSetting]
     [ReportingLayout("Authorisation Code", "Source Platform Server Settings", 69)]
-    public string BoxAuthorisationCodeExport { get => _boxAuthorisationCodeExport; set => _boxAuthorisationCodeExport = value; }
+    public string BoxAuthorisationCodeExport { get => chn; set => chn = value; }
 
     [BoxExportSetting(Sanitize = true)]
     [ReportingLayout("Test User Name", "Source Platform Server Settings", 70)]
-    public string BoxTestUserNameExport { get => _boxTestUserNameExport; set => _boxTestUserNameExport = value; }
+    public string BoxTestUserNameExport { get => cho; set => cho = value; }
 
     /// <summary>
     /// The third ReportingLayout argument is a float position. 73.1f and 73.2f lie between 73 and
@@ -34,7 +34,7 @@ public partial class Configuration
     /// </summary>
     [BoxExportSetting]
     [ReportingLayout("Use JWT OAUTH", "Source Platform Server Settings", 73.2f)]
-    public bool UseJWTAuthentication { get => _useJWTAuthentication; set => _useJWTAuthentication = value; }
+    public bool UseJWTAuthentication { get => chp; set => chp = value; }
 
     /// <summary>
     /// PersistedFile marks this value as a file path rather than inline content, so keep the
@@ -43,7 +43,7 @@ public partial class Configuration
     [BoxExportSetting]
     [ReportingLayout("JWT Configuration File", "Source Platform Server Settings", 73.1f)]
 	[PersistedFile]
-    public string JWTConfigurationFile { get => _jwtConfigurationFile; set => _jwtConfigurationFile = value; }
+    public string JWTConfigurationFile { get => chq; set => chq = value; }
 
     #endregion
 
@@ -66,24 +66,24 @@ public partial class Configuration
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Central Administration Url", "Source Platform Server Settings", 3)]
-    public string SharePointOnPremiseCentralAdministrationUrlExport { get => _sharePointOnPremiseCentralAdministrationUrlExport; set => _sharePointOnPremiseCentralAdministrationUrlExport = value; }
+    public string SharePointOnPremiseCentralAdministrationUrlExport { get => chu; set => chu = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Test Username", "Source Platform Server Settings", 4)]
-    public string SharePointOnPremiseTestUserNameExport { get => _sharePointOnPremiseTestUserNameExport; set => _sharePointOnPremiseTestUserNameExport = value; }
+    public string SharePointOnPremiseTestUserNameExport { get => chv; set => chv = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Test Team Site", "Source Platform Server Settings", 5)]
-    public string SharePointOnPremiseTestTeamSiteExport { get => _sharePointOnPremiseTestTeamSiteExport; set => _sharePointOnPremiseTestTeamSiteExport = value; }
+    public string SharePointOnPremiseTestTeamSiteExport { get => chw; set => chw = value; }
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("My Sites Url", "Source Platform Server Settings", 6)]
-    public string SharePointOnPremiseMySiteUrlExport { get => _sharePointOnPremiseMySiteUrlExport; set => _sharePointOnPremiseMySiteUrlExport = value; }
+    public string SharePointOnPremiseMySiteUrlExport { get => chx; set => chx = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseRetryCountExport", "Settings_Prefix_Transfer")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Retry Count", "Source Platform Server Settings", 7)]
-    public int SharePointOnPremiseRetryCountExport { get => _sharePointOnPremiseRetryCountExport; set => _sharePointOnPremiseRetryCountExport = value; }
+    public int SharePointOnPremiseRetryCountExport { get => chy; set => chy = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseTimeoutExport", "Settings_Prefix_Transfer")]
     [SharePointOnPremiseExportSetting]
@@ -92,23 +92,23 @@ public partial class Configuration
 
     [SharePointOnPremiseExportSetting(Sanitize = true)]
     [ReportingLayout("Team Sites Url", "Source Platform Server Settings", 10)]
-    public string SharePointOnPremiseTeamSiteUrlExport { get => _sharePointOnPremiseTeamSiteUrlExport; set => _sharePointOnPremiseTeamSiteUrlExport = value; }
+    public string SharePointOnPremiseTeamSiteUrlExport { get => cia; set => cia = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseBatchSizeExport", "Settings_Prefix_Document")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Batch Size", "Source Platform Migration Settings", 11)]
-    public int SharePointOnPremiseBatchSizeExport { get => _sharePointOnPremiseBatchSizeExport; set => _sharePointOnPremiseBatchSizeExport = value; }
+    public int SharePointOnPremiseBatchSizeExport { get => cib; set => cib = value; }
 
     [MigrationReadiness("Settings_SharePointOnPremiseDocumentSharingType", "Settings_Prefix_Document")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Sharing", "Source Platform Migration Settings", 12)]
-    public DocumentEmailSharingType SharePointOnPremiseDocumentSharingType { get => _sharePointOnPremiseDocumentSharingType; set => _sharePointOnPremiseDocumentSharingType = value; }
+    public DocumentEmailSharingType SharePointOnPremiseDocumentSharingType { get => cic; set => cic = value; }
 
     /// <summary>
     /// The only member of this region with no attributes at all, so none of the export-setting,
     /// readiness or reporting metadata applies to it.
     /// </summary>
-    public bool SharePointOnPremiseIncludeSubSiteCollections { get => _sharePointOnPremiseIncludeSubSiteCollections; set => _sharePointOnPremiseIncludeSubSiteCollections = value; }
+    public bool SharePointOnPremiseIncludeSubSiteCollections { get => cid; set => cid = value; }
 
     /// <summary>
     /// A list-typed setting. The readiness key and report label are attached the same way as for
@@ -117,7 +117,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_SharePointOnPremiseDocumentLibraryBaseTemplateExport", "Settings_Prefix_Document")]
     [SharePointOnPremiseExportSetting]
     [ReportingLayout("Document BaseTemplate IDs", "Document Options", 136)]
-    public List<string> SharePointOnPremiseDocumentLibraryBaseTemplateExport { get => _sharePointOnPremiseDocumentLibraryBaseTemplateExport; set => _sharePointOnPremiseDocumentLibraryBaseTemplateExport = value; }
+    public List<string> SharePointOnPremiseDocumentLibraryBaseTemplateExport { get => cie; set => cie = value; }
 
     #endregion
 
@@ -139,7 +139,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportMailSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Search Term", "Source Platform Migration Settings", 68)]
-    public string GoogleVaultExportMailSearchTerm { get => _googleVaultExportMailSearchTerm; set => _googleVaultExportMailSearchTerm = value; }
+    public string GoogleVaultExportMailSearchTerm { get => cii; set => cii = value; }
 
     /// <summary>
     /// Positions 68.2f and 68.3f place the chat and drive search terms after the mail search term
@@ -148,12 +148,12 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportChatSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Chat Search Term", "Source Platform Migration Settings", 68.2f)]
-    public string GoogleVaultExportChatSearchTerm { get => _googleVaultExportChatSearchTerm; set => _googleVaultExportChatSearchTerm = value; }
+    public string GoogleVaultExportChatSearchTerm { get => cij; set => cij = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportDriveSearchTerm", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Drive Search Term", "Source Platform Migration Settings", 68.3f)]
-    public string GoogleVaultExportDriveSearchTerm { get => _googleVaultExportDriveSearchTerm; set => _googleVaultExportDriveSearchTerm = value; }
+    public string GoogleVaultExportDriveSearchTerm { get => cik; set => cik = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportConcurrentExportLimit", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
@@ -169,17 +169,17 @@ public partial class Configuration
     [MigrationReadiness("Settings_GoogleVaultExportConcurrentDownloadLimit", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Concurrent Download Limit", "Source Platform Migration Settings", 69)]
-    public int GoogleVaultExportConcurrentDownloadLimit { get => _googleVaultExportConcurrentDownloadLimit; set => _googleVaultExportConcurrentDownloadLimit = value; }
+    public int GoogleVaultExportConcurrentDownloadLimit { get => cin; set => cin = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportTimeZone", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Search TimeZone", "Source Platform Migration Settings", 70)]
-    public string GoogleVaultExportTimeZone { get => _googleVaultExportTimeZone; set => _googleVaultExportTimeZone = value; }
+    public string GoogleVaultExportTimeZone { get => cio; set => cio = value; }
 
     [MigrationReadiness("Settings_GoogleVaultExportPreserveMattersOnCompletion", "Settings_Prefix_Vault")]
     [GoogleVaultSetting]
     [ReportingLayout("Preserve Matters On Completion", "Source Platform Migration Settings", 71)]
-    public bool GoogleVaultExportPreserveMattersOnCompletion { get => _googleVaultExportPreserveMattersOnCompletion; set => _googleVaultExportPreserveMattersOnCompletion = value; }
+    public bool GoogleVaultExportPreserveMattersOnCompletion { get => cip; set => cip = value; }
 
     /// <summary>
     /// The archive settings carry GlobalSetting plus GoogleVaultArchive rather than
@@ -189,7 +189,7 @@ public partial class Configuration
     [GlobalSetting]
     [GoogleVaultArchive]
     [ReportingLayout("Archive Label", "Source Platform Migration Settings", 190)]
-    public string GoogleVaultArchiveLabel { get => _googleVaultArchiveLabel; set => _googleVaultArchiveLabel = value; }
+    public string GoogleVaultArchiveLabel { get => ciq; set => ciq = value; }
 
     [MigrationReadiness("Settings_GoogleVaultArchiveDestinationFolderType", "Settings_Prefix_Mail_Archive")]
     [GlobalSetting]
@@ -201,7 +201,7 @@ public partial class Configuration
     [GlobalSetting]
     [GoogleVaultArchive]
     [ReportingLayout("Auto Generate Missing Message Ids", "Source Platform Migration Settings", 191)]
-    public bool GoogleVaultArchiveAutoMessageIds { get => _googleVaultArchiveAutoMessageIds; set => _googleVaultArchiveAutoMessageIds = value; }
+    public bool GoogleVaultArchiveAutoMessageIds { get => cis; set => cis = value; }
 
     /// <summary>
     /// Tagged FileSystem rather than GoogleVaultArchive, although the name and readiness key refer
@@ -211,11 +211,11 @@ public partial class Configuration
     [GlobalSetting]
     [FileSystem]
     [ReportingLayout("Google Vault Special Folder Names", "Source Platform Migration Settings", 538)]
-    public List<string> GoogleVaultArchiveSpecialFolderNames { get => _googleVaultArchiveSpecialFolderNames; set => _googleVaultArchiveSpecialFolderNames = value; }
+    public List<string> GoogleVaultArchiveSpecialFolderNames { get => cit; set => cit = value; }
 
     [GoogleVaultSetting]
     [ReportingLayout("Migrate Spam", "Source Platform Migration Settings", 72)]
-    public bool GoogleVaultMigrateSpam { get => _googleVaultMigrateSpam; set => _googleVaultMigrateSpam = value; }
+    public bool GoogleVaultMigrateSpam { get => ciu; set => ciu = value; }
 
     #endregion
 
@@ -236,7 +236,7 @@ public partial class Configuration
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Create Office365 Group", "Source Platform Migration Settings", 190)]
-    public bool CreateOffice365Group { get => _createOffice365Group; set => _createOffice365Group = value; }
+    public bool CreateOffice365Group { get => ciw; set => ciw = value; }
 
     /// <summary>
     /// Tagged ExchangeWsSetting and reported under the destination section, while the rest of this
@@ -245,7 +245,7 @@ public partial class Configuration
     [MigrationReadiness("Settings_Office365GroupTimeoutCheck", "Settings_Prefix_Office_Groups")]
     [ExchangeWsSetting]
     [ReportingLayout("Provision O365 Groups Timeout Check", "Destination Platform Migration Settings", 226)]
-    public int Office365GroupTimeoutCheck { get => _office365GroupTimeoutCheck; set => _office365GroupTimeoutCheck = value; }
+    public int Office365GroupTimeoutCheck { get => cix; set => cix = value; }
 
     /// <summary>
     /// The three direct-migration flags report under General Settings, not under a platform
@@ -254,41 +254,41 @@ public partial class Configuration
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Migrate Teams to Teams", "General Settings", 190)]
-    public bool TeamsDirectMigration { get => _teamsDirectMigration; set => _teamsDirectMigration = value; }
+    public bool TeamsDirectMigration { get => ciy; set => ciy = value; }
 
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Finalize Teams migration", "General Settings", 190)]
-    public bool FinalizeTeamsDirectMigration { get => _finalizeTeamsDirectMigration; set => _finalizeTeamsDirectMigration = value; }
+    public bool FinalizeTeamsDirectMigration { get => ciz; set => ciz = value; }
 
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Rehydrate Teams Private Chats", "General Settings", 190)]
-    public bool RehydrateTeamsPrivateChats { get => _rehydrateTeamsPrivateChats; set => _rehydrateTeamsPrivateChats = value; }
+    public bool RehydrateTeamsPrivateChats { get => cja; set => cja = value; }
 
     [MigrationReadiness("Settings_ExportTeamsPlanner", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Teams Planner", "Source Platform Migration Settings", 190)]
-    public bool ExportTeamsPlanner { get => _exportTeamsPlanner; set => _exportTeamsPlanner = value; }
+    public bool ExportTeamsPlanner { get => cjb; set => cjb = value; }
 
     [MigrationReadiness("Settings_ExportTeamsChannelTabs", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Team Channel Tabs", "Source Platform Migration Settings", 190)]
-    public bool ExportTeamChannelTabs { get => _exportTeamChannelTabs; set => _exportTeamChannelTabs = value; }
+    public bool ExportTeamChannelTabs { get => cjc; set => cjc = value; }
 
     [MigrationReadiness("Settings_ExportMailboxRules", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Export Mail Box Rules", "Source Platform Migration Settings", 190)]
-    public bool ExportMailboxRules { get => _exportMailboxRules; set => _exportMailboxRules = value; }
+    public bool ExportMailboxRules { get => cjd; set => cjd = value; }
 
     [MigrationReadiness("Settings_TeamsApiLicensingModel", "Settings_Prefix_Office_Groups")]
     [GlobalSetting]
     [Office365Group]
     [ReportingLayout("Teams API Licensing Model", "Source Platform Migration Settings", 190)]
-    public TeamsApiLicensingModelType TeamsApiLicensingModel { get => _teamsApiLicensingModel; set => _teamsApiLicensingModel = value; }
+    public TeamsApiLicensingModelType TeamsApiLicensingModel { get => cje; set => cje = value; }
 
     #endregion
 
@@ -346,23 +346,23 @@ public partial class Configuration
     public long AzureStorageMaxFileSizeImport { get => _azureStorageMaximumSizeImport; set => _azureStorageMaximumSizeImport = value; }
 
     [AzureStorageSettings]
-    public bool AzureStorageUseObjectCachingImport { get => _azureStorageUseObjectCachingImport; set => _azureStorageUseObjectCachingImport = value; }
+    public bool AzureStorageUseObjectCachingImport { get => cjk; set => cjk = value; }
 
     [ReportingLayout("Compress Objects", "Destination Platform Migration Settings", 91)]
     [AzureStorageSettings]
-    public bool AzureStorageCompressObjectsImport { get => _azureStorageCompressObjectsImport; set => _azureStorageCompressObjectsImport = value; }
+    public bool AzureStorageCompressObjectsImport { get => cjl; set => cjl = value; }
 
     /// <summary>
     /// Has no Encrypt or Sanitize flag, unlike the client id and secret that go with it.
     /// </summary>
     [AzureStorageSettings]
-    public string AzureStorageEncryptionKeyUrlImport { get => _azureStorageEncryptionKeyUrlImport; set => _azureStorageEncryptionKeyUrlImport = value; }
+    public string AzureStorageEncryptionKeyUrlImport { get => cjm; set => cjm = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientIdImport { get => _azureStorageEncryptionClientIdImport; set => _azureStorageEncryptionClientIdImport = value; }
+    public string AzureStorageEncryptionClientIdImport { get => cjn; set => cjn = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientSecretImport { get => _azureStorageEncryptionClientSecretImport; set => _azureStorageEncryptionClientSecretImport = value; }
+    public string AzureStorageEncryptionClientSecretImport { get => cjo; set => cjo = value; }
 
     /// <summary>
     /// Marked both PersistedFile and Sanitize, so the value is handled as a file path and is also
@@ -371,7 +371,7 @@ public partial class Configuration
     [ReportingLayout("Encryption Key File Path", "Destination Platform Migration Settings", 92)]
     [AzureStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string AzureCloudStorageEncryptionKeyPathImport { get => _azureCloudStorageEncryptionKeyPathImport; set => _azureCloudStorageEncryptionKeyPathImport = value; }
+    public string AzureCloudStorageEncryptionKeyPathImport { get => cjp; set => cjp = value; }
 
     #endregion
 
@@ -400,13 +400,13 @@ public partial class Configuration
     public int AzureStorageExportPageSize { get => _azureStoragePageSize; set => _azureStoragePageSize = value; }
 
     [AzureStorageSettings]
-    public string AzureStorageEncryptionKeyUrlExport { get => _azureStorageEncryptionKeyUrlExport; set => _azureStorageEncryptionKeyUrlExport = value; }
+    public string AzureStorageEncryptionKeyUrlExport { get => cjv; set => cjv = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientIdExport { get => _azureStorageEncryptionClientIdExport; set => _azureStorageEncryptionClientIdExport = value; }
+    public string AzureStorageEncryptionClientIdExport { get => cjw; set => cjw = value; }
 
     [AzureStorageSettings(Encrypt = true, Sanitize = true)]
-    public string AzureStorageEncryptionClientSecretExport { get => _azureStorageEncryptionClientSecretExport; set => _azureStorageEncryptionClientSecretExport = value; }
+    public string AzureStorageEncryptionClientSecretExport { get => cjx; set => cjx = value; }
 
     /// <summary>
     /// The source-side counterpart of the encryption key path. It is named for decryption and
@@ -415,7 +415,7 @@ public partial class Configuration
     [ReportingLayout("Decryption Key File Path", "Source Platform Server Settings", 90)]
     [AzureStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string AzureCloudStorageDecryptionKeyPathExport { get => _azureCloudStorageDecryptionKeyPathExport; set => _azureCloudStorageDecryptionKeyPathExport = value; }
+    public string AzureCloudStorageDecryptionKeyPathExport { get => cjy; set => cjy = value; }
 
     /// <summary>
     /// Google Cloud Storage settings are declared only for the import side in this file.
@@ -435,16 +435,16 @@ public partial class Configuration
     [ReportingLayout("Private Key Path", "Destination Platform Server Settings", 88)]
     [GoogleCloudStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string GoogleCloudStoragePrivateKeyPathImport { get => _googleCloudStoragePrivateKeyPathImport; set => _googleCloudStoragePrivateKeyPathImport = value; }
+    public string GoogleCloudStoragePrivateKeyPathImport { get => ckb; set => ckb = value; }
 
     [ReportingLayout("JSON Key Path", "Destination Platform Server Settings", 88)]
     [GoogleCloudStorageSettings(Sanitize = true)]
 	[PersistedFile]
-    public string GoogleCloudStorageJsonKeyPathImport { get => _googleCloudStorageJsonKeyPathImport; set => _googleCloudStorageJsonKeyPathImport = value; }
+    public string GoogleCloudStorageJsonKeyPathImport { get => ckc; set => ckc = value; }
 
     [ReportingLayout("Google Authentication Method", "Source Platform Server Settings", 88)]
     [GoogleCloudStorageSettings]
-    public GoogleAuthenticationMethod GoogleCloudStorageAuthenticationMethodImport { get => _googleCloudStorageAuthenticationMethodImport; set => _googleCloudStorageAuthenticationMethodImport = value; }
+    public GoogleAuthenticationMethod GoogleCloudStorageAuthenticationMethodImport { get => ckd; set => ckd = value; }
 
     #endregion
 }

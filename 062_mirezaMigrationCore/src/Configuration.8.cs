@@ -19,8 +19,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Maximum Attendees", "Destination Platform Migration Settings", 209)]
         public int MaxAppointmentAttendees
         {
-            get { return _maxAppointmentAttendees; }
-            set { _maxAppointmentAttendees = value; }
+            get { return cnd; }
+            set { cnd = value; }
         }
 
         /// <summary>
@@ -31,8 +31,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Default Calendar Timezone", "Destination Platform Migration Settings", 507)]
         public string GoogleImportDefaultTimezone
         {
-            get { return _googleImportDefaultTimezone; }
-            set { _googleImportDefaultTimezone = value; }
+            get { return cne; }
+            set { cne = value; }
         }
 
         /// <summary>
@@ -44,8 +44,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Prefix Personal Folders", "Source Platform Migration Settings", 156)]
         public bool PrefixPersonalFolders
         {
-            get { return _prefixPersonalFolders; }
-            set { _prefixPersonalFolders = value; }
+            get { return cnf; }
+            set { cnf = value; }
         }
 
         /// <summary>
@@ -56,8 +56,8 @@ namespace mireza.Migration.Core
          GlobalSetting]
         public NonMatchedAddressReplacementBehaviour NonMatchedAddressReplacementBehaviour
         {
-            get { return _nonMatchedAddressReplacementBehaviour; }
-            set { _nonMatchedAddressReplacementBehaviour = value; }
+            get { return cng; }
+            set { cng = value; }
         }
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address Domain Replacements", "Address Replacements", 121)]
         public List<NameValueStringPair> DomainReplacements
         {
-            get { return _domainReplacements; }
-            set { _domainReplacements = value; }
+            get { return cnh; }
+            set { cnh = value; }
         }
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address CSV Replacements (File)", "Address Replacements", 122)]
         public string DomainReplacementsFile
         {
-            get { return _domainReplacementsFile; }
-            set { _domainReplacementsFile = value; }
+            get { return cni; }
+            set { cni = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementsFromCsvOnly", "Settings_Prefix_Address_Replacement"),
@@ -90,8 +90,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Replace CSV Addresses Only", "Address Replacements", 122.1f)]
         public bool DomainReplacementsFromCsvOnly
         {
-            get { return _domainReplacementsFromCsvOnly; }
-            set { _domainReplacementsFromCsvOnly = value; }
+            get { return cnj; }
+            set { cnj = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementEmail", "Settings_Prefix_Domain_Replacement"),
@@ -99,8 +99,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Email", "Domain Replacement Types", 123)]
         public bool DomainReplacementEmail
         {
-            get { return _domainReplacementEmail; }
-            set { _domainReplacementEmail = value; }
+            get { return cnk; }
+            set { cnk = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementAppointment", "Settings_Prefix_Domain_Replacement"),
@@ -108,8 +108,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Appointments", "Domain Replacement Types", 124)]
         public bool DomainReplacementAppointment
         {
-            get { return _domainReplacementAppointment; }
-            set { _domainReplacementAppointment = value; }
+            get { return cnl; }
+            set { cnl = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementContact", "Settings_Prefix_Domain_Replacement"),
@@ -117,8 +117,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Contacts", "Domain Replacement Types", 125)]
         public bool DomainReplacementContact
         {
-            get { return _domainReplacementContact; }
-            set { _domainReplacementContact = value; }
+            get { return cnm; }
+            set { cnm = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementUser", "Settings_Prefix_Domain_Replacement"),
@@ -126,8 +126,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement User", "Domain Replacement Types", 126)]
         public bool DomainReplacementUser
         {
-            get { return _domainReplacementUser; }
-            set { _domainReplacementUser = value; }
+            get { return cnn; }
+            set { cnn = value; }
         }
 
         /// <summary>
@@ -138,8 +138,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Document", "Domain Replacement Types", 508)]
         public bool DomainReplacementDocument
         {
-            get { return _domainReplacementDocument; }
-            set { _domainReplacementDocument = value; }
+            get { return cno; }
+            set { cno = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_DomainReplacementTask", "Settings_Prefix_Domain_Replacement"),
@@ -147,8 +147,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Domain Replacement Tasks", "Domain Replacement Types", 127)]
         public bool DomainReplacementTask
         {
-            get { return _domainReplacementTask; }
-            set { _domainReplacementTask = value; }
+            get { return cnp; }
+            set { cnp = value; }
         }
 
         /// <summary>
@@ -157,8 +157,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public bool DomainReplacementSite
         {
-            get { return _domainReplacementSite; }
-            set { _domainReplacementSite = value; }
+            get { return cnq; }
+            set { cnq = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_CreateAddressBookGroups", "Settings_Prefix_Contact"),
@@ -166,8 +166,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Address Book Groups", "Contact Options", 106)]
         public bool CreateAddressBookGroups
         {
-            get { return _createAddressBookGroups; }
-            set { _createAddressBookGroups = value; }
+            get { return cnr; }
+            set { cnr = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_AutoRestartCrashedUsers", "Settings_Prefix_System"),
@@ -175,8 +175,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Auto Restart Crashed Users", "Other Options", 509)]
         public bool AutoRestartCrashedUsers
         {
-            get { return _autoRestartCrashedUsers; }
-            set { _autoRestartCrashedUsers = value; }
+            get { return cns; }
+            set { cns = value; }
         }
 
         /// <summary>
@@ -187,8 +187,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Force Failed Items", "General Settings", 595.1f)]
         public bool ForceFailedItemsIfAny
         {
-            get { return _forceFailedItemsIfAny; }
-            set { _forceFailedItemsIfAny = value; }
+            get { return cnt; }
+            set { cnt = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_AppointmentPrivacy", "Settings_Prefix_Calendar"),
@@ -196,8 +196,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Appointment Privacy", "Destination Platform Migration Settings", 510)]
         public AppointmentPrivacy AppointmentPrivacy
         {
-            get { return _appointmentPrivacy; }
-            set { _appointmentPrivacy = value; }
+            get { return cnu; }
+            set { cnu = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_ForceAppointmentAcceptance", "Settings_Prefix_Calendar"),
@@ -205,8 +205,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Force Appointment Acceptance", "Destination Platform Migration Settings", 211)]
         public bool ForceAppointmentAcceptance
         {
-            get { return _forceAppointmentAcceptance; }
-            set { _forceAppointmentAcceptance = value; }
+            get { return cnv; }
+            set { cnv = value; }
         }
 
         /// <summary>
@@ -217,8 +217,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Force Appointment Busy Status", "Destination Platform Migration Settings", 211)]
         public bool ForceBusyStatus
         {
-            get { return _forceBusyStatus; }
-            set { _forceBusyStatus = value; }
+            get { return cnw; }
+            set { cnw = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GoogleEmailMigrationDelay", "Settings_Prefix_Email"),
@@ -226,17 +226,21 @@ namespace mireza.Migration.Core
          ReportingLayout("Email Migration Delay", "Email Options", 511)]
         public int GoogleEmailMigrationDelay
         {
-            get { return _googleEmailMigrationDelay; }
-            set { _googleEmailMigrationDelay = value; }
+            get { return cnx; }
+            set { cnx = value; }
         }
 
+        /// <summary>
+        /// Reads and writes field bzm, which is out of the cn/co/cp sequence used by its
+        /// neighbours. Keep that pairing if the fields are renamed.
+        /// </summary>
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GoogleEmailImportThreadCount", "Settings_Prefix_Email"),
          GlobalSetting, GoogleApps,
          ReportingLayout("Gmail API Thread Count", "Email Options", 511.1f)]
         public int GoogleEmailImportThreadCount
         {
-            get { return _googleEmailImportThreadCount; }
-            set { _googleEmailImportThreadCount = value; }
+            get { return bzm; }
+            set { bzm = value; }
         }
 
         /// <summary>
@@ -249,8 +253,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Limited Scopes", "Email Options", 511.1f)]
         public bool GoogleExportMailLimitedScopes
         {
-            get { return _googleExportMailLimitedScopes; }
-            set { _googleExportMailLimitedScopes = value; }
+            get { return cny; }
+            set { cny = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GoogleImportMailLimitedScopes", "Settings_Prefix_Email"),
@@ -258,8 +262,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Limited Scopes", "Email Options", 511.1f)]
         public bool GoogleImportMailLimitedScopes
         {
-            get { return _googleImportMailLimitedScopes; }
-            set { _googleImportMailLimitedScopes = value; }
+            get { return cnz; }
+            set { cnz = value; }
         }
 
         /// <summary>
@@ -271,16 +275,16 @@ namespace mireza.Migration.Core
          ReportingLayout("Email Max Batch Count", "Destination Platform Migration Settings", 512)]
         public int EmailMaxBatchCount
         {
-            get { return _emailMaxBatchCount; }
-            set { _emailMaxBatchCount = value; }
+            get { return coa; }
+            set { coa = value; }
         }
 
         [GlobalSetting, GroupWise,
          ReportingLayout("Account/Archive Processing", "Source Platform Migration Settings", 138)]
         public ArchiveMigration ArchiveMigration
         {
-            get { return _archiveMigration; }
-            set { _archiveMigration = value; }
+            get { return cob; }
+            set { cob = value; }
         }
 
         [GlobalSetting, GroupWise,
@@ -296,8 +300,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Record All Results", "Output Options", 513)]
         public bool RecordAllResults
         {
-            get { return _recordAllResults; }
-            set { _recordAllResults = value; }
+            get { return cod; }
+            set { cod = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_RecordDocumentIds", "Settings_Prefix_Reporting"),
@@ -305,8 +309,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Record Document Mappings", "Output Options", 514)]
         public bool RecordDocumentIds
         {
-            get { return _recordDocumentIds; }
-            set { _recordDocumentIds = value; }
+            get { return coe; }
+            set { coe = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_IncludeDocumentMappingsInReport", "Settings_Prefix_Reporting"),
@@ -314,8 +318,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Include Document Mappings", "Output Options", 514.5f)]
         public bool IncludeDocumentMappingsInReport
         {
-            get { return _includeDocumentMappingsInReport; }
-            set { _includeDocumentMappingsInReport = value; }
+            get { return cof; }
+            set { cof = value; }
         }
 
         /// <summary>
@@ -326,8 +330,8 @@ namespace mireza.Migration.Core
          GlobalSetting]
         public List<NameValueStringPair> ResultReplacements
         {
-            get { return _resultReplacements; }
-            set { _resultReplacements = value; }
+            get { return cog; }
+            set { cog = value; }
         }
 
         /// <summary>
@@ -339,8 +343,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Proxy Type", "Proxy Settings", 8)]
         public ProxyType DefaultProxy
         {
-            get { return _defaultProxy; }
-            set { _defaultProxy = value; }
+            get { return coh; }
+            set { coh = value; }
         }
 
         /// <summary>
@@ -352,8 +356,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Proxy Address", "Proxy Settings", 9)]
         public string ProxyAddress
         {
-            get { return _proxyAddress; }
-            set { _proxyAddress = value; }
+            get { return coi; }
+            set { coi = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_ProxyUserName", "Settings_Prefix_Proxy"),
@@ -391,8 +395,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Incoming Shared Address Books", "Source Platform Migration Settings", 148)]
         public bool MigrateSharedContacts
         {
-            get { return _migrateSharedContacts; }
-            set { _migrateSharedContacts = value; }
+            get { return com; }
+            set { com = value; }
         }
 
         /// <summary>
@@ -404,8 +408,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Archive Label/Folder", "Source Platform Migration Settings", 139.5f)]
         public string GroupWiseArchiveName
         {
-            get { return _groupWiseArchiveName; }
-            set { _groupWiseArchiveName = value; }
+            get { return con; }
+            set { con = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseArchiveNaming", "Settings_Prefix_Account_Archive"),
@@ -422,8 +426,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Migrate Appointments from Mail Attachments", "Source Platform Migration Settings", 521)]
         public bool GroupWiseMigrateAppointmentAttachments
         {
-            get { return _groupWiseMigrateAppointmentAttachments; }
-            set { _groupWiseMigrateAppointmentAttachments = value; }
+            get { return cop; }
+            set { cop = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseUseMailExpandedRecipients", "Settings_Prefix_Email"),
@@ -431,8 +435,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Mail Expanded Recipients", "Source Platform Migration Settings", 522)]
         public bool GroupWiseUseMailExpandedRecipients
         {
-            get { return _groupWiseUseMailExpandedRecipients; }
-            set { _groupWiseUseMailExpandedRecipients = value; }
+            get { return coq; }
+            set { coq = value; }
         }
 
         /// <summary>
@@ -444,8 +448,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Absolute Maximum Attachment Size", "Source Platform Migration Settings", 522.1f)]
         public int GroupWiseMaxOverallAttachmentSize
         {
-            get { return _groupWiseMaxOverallAttachmentSize; }
-            set { _groupWiseMaxOverallAttachmentSize = value; }
+            get { return cor; }
+            set { cor = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseMaintainCabinetNameInFolderHierarchy", "Settings_Prefix_User"),
@@ -453,8 +457,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Maintain Cabinet Name In Folder Hierarchy", "Source Platform Migration Settings", 522.2f)]
         public bool GroupWiseMaintainCabinetNameInFolderHierarchy
         {
-            get { return _groupWiseMaintainCabinetNameInFolderHierarchy; }
-            set { _groupWiseMaintainCabinetNameInFolderHierarchy = value; }
+            get { return cos; }
+            set { cos = value; }
         }
 
         /// <summary>
@@ -476,8 +480,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Trace Web Requests", "General Settings", 5.1f)]
         public bool TraceGoogleWebRequests
         {
-            get { return _traceGoogleWebRequests; }
-            set { _traceGoogleWebRequests = value; }
+            get { return cou; }
+            set { cou = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_TraceMicrosoftGraphWebRequests", "Settings_Prefix_System"),
@@ -485,8 +489,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Trace Microsoft Graph Web Requests", "General Settings", 5.2f)]
         public bool TraceMicrosoftGraphWebRequests
         {
-            get { return _traceMicrosoftGraphWebRequests; }
-            set { _traceMicrosoftGraphWebRequests = value; }
+            get { return cov; }
+            set { cov = value; }
         }
 
         /// <summary>
@@ -510,8 +514,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Storage Location Folder", "General Settings", 4)]
         public string StorageLocationFolder
         {
-            get { return _storageLocationFolder; }
-            set { _storageLocationFolder = value; }
+            get { return cox; }
+            set { cox = value; }
         }
 
         /// <summary>
@@ -523,8 +527,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Create Users", "Destination Platform Migration Settings", 207)]
         public bool CreateUsers
         {
-            get { return _createUsers; }
-            set { _createUsers = value; }
+            get { return coy; }
+            set { coy = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_CheckUsersExist", "Settings_Prefix_User"),
@@ -532,8 +536,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Check Users Exist", "Destination Platform Migration Settings", 205)]
         public bool CheckUsersExist
         {
-            get { return _checkUsersExist; }
-            set { _checkUsersExist = value; }
+            get { return coz; }
+            set { coz = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_CheckServicesEnabled", "Settings_Prefix_User"),
@@ -541,8 +545,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Check Services Enabled", "Destination Platform Migration Settings", 205.1f)]
         public bool CheckServicesEnabled
         {
-            get { return _checkServicesEnabled; }
-            set { _checkServicesEnabled = value; }
+            get { return cpa; }
+            set { cpa = value; }
         }
 
         /// <summary>
@@ -550,8 +554,8 @@ namespace mireza.Migration.Core
         /// </summary>
         public string HttpScheme
         {
-            get { return _httpScheme; }
-            set { _httpScheme = value; }
+            get { return cpb; }
+            set { cpb = value; }
         }
 
         /// <summary>
@@ -570,8 +574,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Memory Usage Check", "General Settings", 7)]
         public bool MemoryUsageCheck
         {
-            get { return _memoryUsageCheck; }
-            set { _memoryUsageCheck = value; }
+            get { return cpd; }
+            set { cpd = value; }
         }
 
         /// <summary>
@@ -582,8 +586,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Memory Usage Minimum Available Memory (MB)", "General Settings", 8)]
         public int MemoryUsageMinimumAvailableMemoryInMBytes
         {
-            get { return _memoryUsageMinimumAvailableMemoryInMBytes; }
-            set { _memoryUsageMinimumAvailableMemoryInMBytes = value; }
+            get { return cpe; }
+            set { cpe = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_AlternateMessageExport", "Settings_Prefix_Account_Archive"),
@@ -591,8 +595,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Message Export Method", "Source Platform Migration Settings", 149)]
         public MessageExportMethod AlternateMessageExport
         {
-            get { return _alternateMessageExport; }
-            set { _alternateMessageExport = value; }
+            get { return cpf; }
+            set { cpf = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_ExportAllGroupMembers", "Settings_Prefix_Contact"),
@@ -600,8 +604,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Migrate All Group Members", "Source Platform Migration Settings", 150)]
         public bool ExportAllGroupMembers
         {
-            get { return _exportAllGroupMembers; }
-            set { _exportAllGroupMembers = value; }
+            get { return cpg; }
+            set { cpg = value; }
         }
 
         /// <summary>
@@ -613,8 +617,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Migrate All Group Members", "Source Platform Migration Settings", 178)]
         public bool ScalixExportAllGroupMembers
         {
-            get { return _scalixExportAllGroupMembers; }
-            set { _scalixExportAllGroupMembers = value; }
+            get { return cph; }
+            set { cph = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_PlainTextOnly", "Settings_Prefix_Email"),
@@ -622,8 +626,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Plain Text Only", "Source Platform Migration Settings", 151)]
         public bool PlainTextOnly
         {
-            get { return _plainTextOnly; }
-            set { _plainTextOnly = value; }
+            get { return cpi; }
+            set { cpi = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_GroupWiseServerMimeGeneration", "Settings_Prefix_Email"),
@@ -631,8 +635,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Use Server MIME Generation", "Source Platform Migration Settings", 151.1f)]
         public bool GroupWiseServerMimeGeneration
         {
-            get { return _groupWiseServerMimeGeneration; }
-            set { _groupWiseServerMimeGeneration = value; }
+            get { return cpj; }
+            set { cpj = value; }
         }
 
         /// <summary>
@@ -642,8 +646,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Contact Extraction Language", "Source Platform Migration Settings", 143)]
         public LanguagePreference GroupWiseFieldsLanguagePreference
         {
-            get { return _groupWiseFieldsLanguagePreference; }
-            set { _groupWiseFieldsLanguagePreference = value; }
+            get { return cpk; }
+            set { cpk = value; }
         }
 
         /// <summary>
@@ -655,8 +659,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Archive Inbox Email", "Destination Platform Migration Settings", 202)]
         public bool ArchiveInboxEmail
         {
-            get { return _archiveInboxEmail; }
-            set { _archiveInboxEmail = value; }
+            get { return cpl; }
+            set { cpl = value; }
         }
 
         [MigrationReadiness.MigrationReadinessAttribute("Settings_InboxSubFolderLabels", "Settings_Prefix_Email"),
@@ -664,8 +668,8 @@ namespace mireza.Migration.Core
          ReportingLayout("Apply Inbox Label to Sub-Folders", "Destination Platform Migration Settings", 527)]
         public bool InboxSubFolderLabels
         {
-            get { return _inboxSubFolderLabels; }
-            set { _inboxSubFolderLabels = value; }
+            get { return cpm; }
+            set { cpm = value; }
         }
     }
 }

@@ -13,7 +13,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesArchiveMigration", "Settings_Prefix_Database")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Account/Archive Processing", "Source Platform Migration Settings", 161)]
-    public ArchiveMigration NotesArchiveMigration { get { return _notesArchiveMigration; } set { _notesArchiveMigration = value; } }
+    public ArchiveMigration NotesArchiveMigration { get { return cpn; } set { cpn = value; } }
 
     /// <summary>
     /// Lotus Notes email name resolution options
@@ -21,7 +21,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesNameResolutionEmail", "Settings_Prefix_Email")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Name Resolution", "Source Platform Migration Settings", 162)]
-    public NotesNameResolution NotesNameResolutionEmail { get { return _notesNameResolutionEmail; } set { _notesNameResolutionEmail = value; } }
+    public NotesNameResolution NotesNameResolutionEmail { get { return cpo; } set { cpo = value; } }
 
     /// <summary>
     /// Lotus Notes appointment name resolution options
@@ -29,7 +29,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesNameResolutionAppointments", "Settings_Prefix_Database")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Appointment Name Resolution", "Source Platform Migration Settings", 168)]
-    public NotesNameResolution NotesNameResolutionAppointments { get { return _notesNameResolutionAppointments; } set { _notesNameResolutionAppointments = value; } }
+    public NotesNameResolution NotesNameResolutionAppointments { get { return cpp; } set { cpp = value; } }
 
     /// <summary>
     /// Lotus Notes contact name resolution options
@@ -37,7 +37,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesNameResolutionContacts", "Settings_Prefix_Contact")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Name Resolution", "Source Platform Migration Settings", 528)]
-    public NotesNameResolution NotesNameResolutionContacts { get { return _notesNameResolutionContacts; } set { _notesNameResolutionContacts = value; } }
+    public NotesNameResolution NotesNameResolutionContacts { get { return cpq; } set { cpq = value; } }
     /// <summary>
     /// Lotus Notes sent items destination options
     /// </summary>
@@ -52,13 +52,13 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesConvertToMime", "Settings_Prefix_Email")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Convert Rtf To Mime", "Source Platform Migration Settings", 529)]
-    public bool NotesConvertToMime { get { return _notesConvertToMime; } set { _notesConvertToMime = value; } }
+    public bool NotesConvertToMime { get { return cps; } set { cps = value; } }
     /// <summary>
     /// TRUE if Date filtered  if Lotus Notes views should be used if available, otherwise FALSE
     /// </summary>    
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Use Date Filtered Views", "Source Platform Migration Settings", 529)]
-    public bool NotesUseDateFilteredView { get { return _notesUseDateFilteredView; } set { _notesUseDateFilteredView = value; } }
+    public bool NotesUseDateFilteredView { get { return cpt; } set { cpt = value; } }
 
         /// <summary>
         /// TRUE if Lotus Notes email headers should be removed when converting to MIME or Exchange, otherwise FALSE
@@ -66,7 +66,7 @@ namespace mireza.Migration.Core
         [MigrationReadiness("Settings_NotesRemoveXHeaders", "Settings_Prefix_Email")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Remove Notes X-Headers", "Source Platform Migration Settings", 169)]
-    public bool NotesRemoveXHeaders { get { return _notesRemoveXHeaders; } set { _notesRemoveXHeaders = value; } }
+    public bool NotesRemoveXHeaders { get { return cpu; } set { cpu = value; } }
 
     /// <summary>
     /// Lotus notes contact account migration options
@@ -81,14 +81,14 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesExportAllGroupMembers", "Settings_Prefix_Contact")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Migrate All Group Members", "Source Platform Migration Settings", 165)]
-    public bool NotesExportAllGroupMembers { get { return _notesExportAllGroupMembers; } set { _notesExportAllGroupMembers = value; } }
+    public bool NotesExportAllGroupMembers { get { return cpw; } set { cpw = value; } }
       /// <summary>
       /// A comma deliniated option providing replacement domain values in the form search_domain:replace_domain. Case sensitive. For example, to replace oldcompany.local with newcompany.net, add the string 'oldcompany.local:newcompany.net' to this option
       /// </summary>
     [MigrationReadiness("Settings_NotesDomainReplacement", "Settings_Prefix_Database")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Domain Replacement", "Source Platform Migration Settings", 170)]
-    public string NotesDomainReplacement { get { return _notesDomainReplacement; } set { _notesDomainReplacement = value; } }
+    public string NotesDomainReplacement { get { return cpx; } set { cpx = value; } }
 
     /// <summary>
     /// A comma deliniated option providing additional user view name colleciton. Must be in the form viewname:clientType where clientType is one of the non-standard mailfile view types that is currently not supported
@@ -96,7 +96,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesCustomViews", "Settings_Prefix_Email")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Migrate Non-Standard Views", "Source Platform Migration Settings", 170.1f)]
-    public List<NameValueStringPair> NotesCustomViews { get { return _notesCustomViews; } set { _notesCustomViews = value; } }
+    public List<NameValueStringPair> NotesCustomViews { get { return cpy; } set { cpy = value; } }
 
     /// <summary>
     /// Each pair maps a Notes server name to an address; the list may be null or empty, as nothing
@@ -105,7 +105,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesServerToIPMapping", "Settings_Prefix_Database")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Server Address Mapping", "Source Platform Migration Settings", 170.2f)]
-    public List<NameValueStringPair> NotesServerToIPMapping { get { return _notesServerToIPMapping; } set { _notesServerToIPMapping = value; } }
+    public List<NameValueStringPair> NotesServerToIPMapping { get { return cpz; } set { cpz = value; } }
 
     /// <summary>
     /// The name of the Lotus Notes view to use when resolving Groups, if not specified defaults are used
@@ -113,21 +113,21 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesGroupsView", "Settings_Prefix_Contact")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Groups View Name", "Source Platform Migration Settings", 167)]
-    public string NotesGroupsView { get { return _notesGroupsView; } set { _notesGroupsView = value; } }
+    public string NotesGroupsView { get { return cqa; } set { cqa = value; } }
     /// <summary>
     /// The name of the Lotus Notes view to use when resolving People, if not specified defaults are used
     /// </summary>
     [MigrationReadiness("Settings_NotesPeopleView", "Settings_Prefix_Contact")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("People View Name", "Source Platform Migration Settings", 166)]
-    public string NotesPeopleView { get { return _notesPeopleView; } set { _notesPeopleView = value; } }
+    public string NotesPeopleView { get { return cqb; } set { cqb = value; } }
     /// <summary>
     /// The name of the Lotus Notes view to use when resolving Resource Calendars, if not specified defaults are used
     /// </summary>
     [MigrationReadiness("Settings_NotesResourceCalendarView", "Settings_Prefix_Database")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Resource Appointments View Name", "Source Platform Migration Settings", 530)]
-    public string NotesResourceCalendarView { get { return _notesResourceCalendarView; } set { _notesResourceCalendarView = value; } }
+    public string NotesResourceCalendarView { get { return cqc; } set { cqc = value; } }
 
     /// <summary>
     /// Readiness grouping is Database, while the related resource view name also uses that prefix.
@@ -135,7 +135,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesIgnoreResourceAppointmentsWithoutConfig", "Settings_Prefix_Database")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Ignore Unresolvable Resource Appointment Owners", "Source Platform Migration Settings", 531)]
-    public bool NotesIgnoreResourceAppointmentsWithoutConfig { get { return _notesIgnoreResourceAppointmentsWithoutConfig; } set { _notesIgnoreResourceAppointmentsWithoutConfig = value; } }
+    public bool NotesIgnoreResourceAppointmentsWithoutConfig { get { return cqd; } set { cqd = value; } }
 
     /// <summary>
     /// The five form-type lists share the Form_Type readiness prefix and consecutive sort keys 532
@@ -144,27 +144,27 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_NotesMailFormTypes", "Settings_Prefix_Form_Type")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Mail Form Types", "Source Platform Migration Settings", 532)]
-    public List<string> NotesMailFormTypes { get { return _notesMailFormTypes; } set { _notesMailFormTypes = value; } }
+    public List<string> NotesMailFormTypes { get { return cqe; } set { cqe = value; } }
 
     [MigrationReadiness("Settings_NotesAppointmentFormTypes", "Settings_Prefix_Form_Type")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Appointment Form Types", "Source Platform Migration Settings", 533)]
-    public List<string> NotesAppointmentFormTypes { get { return _notesAppointmentFormTypes; } set { _notesAppointmentFormTypes = value; } }
+    public List<string> NotesAppointmentFormTypes { get { return cqf; } set { cqf = value; } }
 
     [MigrationReadiness("Settings_NotesGroupFormTypes", "Settings_Prefix_Form_Type")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Group Form Types", "Source Platform Migration Settings", 534)]
-    public List<string> NotesGroupFormTypes { get { return _notesGroupFormTypes; } set { _notesGroupFormTypes = value; } }
+    public List<string> NotesGroupFormTypes { get { return cqg; } set { cqg = value; } }
 
     [MigrationReadiness("Settings_NotesContactFormTypes", "Settings_Prefix_Form_Type")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Contact Form Types", "Source Platform Migration Settings", 535)]
-    public List<string> NotesContactFormTypes { get { return _notesContactFormTypes; } set { _notesContactFormTypes = value; } }
+    public List<string> NotesContactFormTypes { get { return cqh; } set { cqh = value; } }
 
     [MigrationReadiness("Settings_NotesResourceFormTypes", "Settings_Prefix_Form_Type")]
     [GlobalSetting, LotusNotes]
     [ReportingLayout("Resource Form Types", "Source Platform Migration Settings", 536)]
-    public List<string> NotesResourceFormTypes { get { return _notesResourceFormTypes; } set { _notesResourceFormTypes = value; } }
+    public List<string> NotesResourceFormTypes { get { return cqi; } set { cqi = value; } }
 
     /// <summary>
     /// Attributes sit above the summary comment here, so the XML doc comment is not attached to the
@@ -199,7 +199,7 @@ namespace mireza.Migration.Core
     /// <summary>
     /// Addresses to exclude when processing synchronised addressbook
     /// </summary>
-    public List<string> ExcludedSyncAddresses { get { return _excludedSyncAddresses; } set { _excludedSyncAddresses = value; } }
+    public List<string> ExcludedSyncAddresses { get { return cql; } set { cql = value; } }
 
     /// <summary>
     /// Reported at 144, ahead of Excluded Sync Addresses at 145, so the two GroupWise exclusion
@@ -211,7 +211,7 @@ namespace mireza.Migration.Core
     /// <summary>
     /// Addresses to exclude when processing frequent addresses
     /// </summary>
-    public List<string> ExcludedFrequentContactAddresses { get { return _excludedFrequentContactAddresses; } set { _excludedFrequentContactAddresses = value; } }
+    public List<string> ExcludedFrequentContactAddresses { get { return cqm; } set { cqm = value; } }
     /// <summary>
     /// GroupWise-only enum setting reported at 152.
     /// </summary>
@@ -227,7 +227,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_UseMyContacts", "Settings_Prefix_Contact")]
     [GlobalSetting, GoogleApps]
     [ReportingLayout("Migrate to 'My Contacts'", "Destination Platform Migration Settings", 210)]
-    public bool UseMyContacts { get { return _useMyContacts; } set { _useMyContacts = value; } }
+    public bool UseMyContacts { get { return cqo; } set { cqo = value; } }
 
 
     /// <summary>
@@ -235,7 +235,7 @@ namespace mireza.Migration.Core
     /// </summary>    
     [GlobalSetting, Pst]
     [ReportingLayout("Archive Label", "Source Platform Migration Settings", 160)]
-    public string PstArchiveLabel { get { return _pstArchiveLabel; } set { _pstArchiveLabel = value; } }
+    public string PstArchiveLabel { get { return cqp; } set { cqp = value; } }
 
     /// <summary>
     /// Archive label for file-system archives, tagged MailArchive rather than Pst; reported at 190,
@@ -243,14 +243,14 @@ namespace mireza.Migration.Core
     /// </summary>
     [GlobalSetting, MailArchive]
     [ReportingLayout("Archive Label", "Source Platform Migration Settings", 190)]
-    public string FileSystemArchiveLabel { get { return _fileSystemArchiveLabel; } set { _fileSystemArchiveLabel = value; } }
+    public string FileSystemArchiveLabel { get { return cqq; } set { cqq = value; } }
 
     /// <summary>
     /// Reported at 188 so the labelling mode comes before the label text at 190 it governs.
     /// </summary>
     [GlobalSetting, MailArchive]
     [ReportingLayout("Archive Labelling", "Source Platform Migration Settings", 188)]
-    public FileSystemArchiveDestinationFolderType FileSystemArchiveDestinationFolderType { get { return _fileSystemArchiveDestinationFolderType; } set { _fileSystemArchiveDestinationFolderType = value; } }
+    public FileSystemArchiveDestinationFolderType FileSystemArchiveDestinationFolderType { get { return cqr; } set { cqr = value; } }
 
     /// <summary>
     /// Tagged FileSystem while the neighbouring file-system archive options use MailArchive, so
@@ -258,7 +258,7 @@ namespace mireza.Migration.Core
     /// </summary>
     [GlobalSetting, FileSystem]
     [ReportingLayout("FileSysArchive SpecialFolder Names", "Source Platform Migration Settings", 538)]
-    public List<string> FileSystemArchiveSpecialFolderNames { get { return _fileSystemArchiveSpecialFolderNames; } set { _fileSystemArchiveSpecialFolderNames = value; } }
+    public List<string> FileSystemArchiveSpecialFolderNames { get { return cqt; } set { cqt = value; } }
 
 
     /// <summary>
@@ -266,7 +266,7 @@ namespace mireza.Migration.Core
     /// </summary>
     [GlobalSetting, MailArchive]
     [ReportingLayout("Auto Generate Missing Message Ids", "Source Platform Migration Settings", 191)]
-    public bool FileSystemArchiveAutoMessageIds { get { return _fileSystemArchiveAutoMessageIds; } set { _fileSystemArchiveAutoMessageIds = value; } }
+    public bool FileSystemArchiveAutoMessageIds { get { return cqs; } set { cqs = value; } }
 
 
     /// <summary>
@@ -279,38 +279,38 @@ namespace mireza.Migration.Core
 
     [GlobalSetting, Pst]
     [ReportingLayout("Include Folders with missing Container Class", "Source Platform Migration Settings", 539)]
-    public bool PstIncludeFolderWithMissingContainerClass { get { return _pstIncludeFolderWithMissingContainerClass; } set { _pstIncludeFolderWithMissingContainerClass = value; } }
+    public bool PstIncludeFolderWithMissingContainerClass { get { return cqv; } set { cqv = value; } }
 
     [GlobalSetting, Pst]
     [ReportingLayout("Special Folder Names", "Source Platform Migration Settings", 540)]
-    public List<string> PstSpecialFolderNames { get { return _pstSpecialFolderNames; } set { _pstSpecialFolderNames = value; } }
+    public List<string> PstSpecialFolderNames { get { return cqw; } set { cqw = value; } }
     /// <summary>
     /// Serialized as JSON and carries no platform attribute or ReportingLayout, so it is not tied
     /// to the Pst group or placed in reports despite its Pst prefix; the list holds structured
     /// entries rather than plain strings.
     /// </summary>
     [GlobalSetting(SerializeAsJson = true)]
-    public List<ExtendedMapiPropertyName> PstExtendedMapiProperties { get { return _pstExtendedMapiProperties; } set { _pstExtendedMapiProperties = value; } }
+    public List<ExtendedMapiPropertyName> PstExtendedMapiProperties { get { return cqx; } set { cqx = value; } }
     /// <summary>
     /// Timeout and retry take plain int values; this class applies no range or unit check, so zero
     /// or negative values pass through as set.
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Archive2Anywhere Timeout", "Source Platform Migration Settings", 545.2f)]
-    public int PstArchive2AnywhereTimeout { get { return _pstArchive2AnywhereTimeout; } set { _pstArchive2AnywhereTimeout = value; } }
+    public int PstArchive2AnywhereTimeout { get { return cqy; } set { cqy = value; } }
     /// <summary>
     /// Sort key 545.3f keeps retry after timeout at 545.2f; the ExchangeWs counterparts use the
     /// same keys so both platforms report in one order.
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Archive2Anywhere Retry", "Source Platform Migration Settings", 545.3f)]
-    public int PstArchive2AnywhereRetry { get { return _pstArchive2AnywhereRetry; } set { _pstArchive2AnywhereRetry = value; } }
+    public int PstArchive2AnywhereRetry { get { return cqz; } set { cqz = value; } }
     /// <summary>
     /// Stored as a string, not a Uri, so no format check happens when the value is assigned.
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Archive2Anywhere URL", "Source Platform Migration Settings", 545.1f)]
-    public string PstArchive2AnywhereUri { get { return _pstArchive2AnywhereUri; } set { _pstArchive2AnywhereUri = value; } }
+    public string PstArchive2AnywhereUri { get { return cra; } set { cra = value; } }
     /// <summary>
     /// Encrypt and Sanitize are set only on the two Archive2Anywhere API key options; any new
     /// secret-bearing option needs the same flags or it is stored and reported like the other plain
@@ -318,14 +318,14 @@ namespace mireza.Migration.Core
     /// </summary>
     [GlobalSetting(Encrypt =true,Sanitize =true), Pst]
     [ReportingLayout("Archive2Anywhere API Key", "Source Platform Migration Settings", 545.1f)]
-    public string PstArchive2AnywhereApiKey { get { return _pstArchive2AnywhereApiKey; } set { _pstArchive2AnywhereApiKey = value; } }
+    public string PstArchive2AnywhereApiKey { get { return crb; } set { crb = value; } }
     /// <summary>
     /// Shares StubArchiveType with ExchangeWsArchive2AnywhereType; a new enum member affects both
     /// platforms.
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Archive2Anywhere Archive Type", "Source Platform Migration Settings", 545.1f)]
-    public StubArchiveType PstArchive2AnywhereType { get { return _pstArchive2AnywhereType; } set { _pstArchive2AnywhereType = value; } }
+    public StubArchiveType PstArchive2AnywhereType { get { return crc; } set { crc = value; } }
     /// <summary>
     /// Same element type and JSON serialization as PstExtendedMapiProperties but global to all
     /// platforms and labelled for readiness checks; the two lists are separate fields and changing
@@ -333,7 +333,7 @@ namespace mireza.Migration.Core
     /// </summary>
     [MigrationReadiness("Settings_ExtendedMapiProperties", "Settings_Prefix_Email")]
     [GlobalSetting(SerializeAsJson = true)]
-    public List<ExtendedMapiPropertyName> ExtendedMapiProperties { get { return _extendedMapiProperties; } set { _extendedMapiProperties = value; } }
+    public List<ExtendedMapiPropertyName> ExtendedMapiProperties { get { return crd; } set { crd = value; } }
     /// <summary>
     /// The ExchangeWs Archive2Anywhere options duplicate the Pst ones with their own fields and a
     /// readiness label under Settings_Prefix_Archive2Anywhere, which the Pst versions do not carry.
@@ -341,15 +341,15 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereTimeout", "Settings_Prefix_Archive2Anywhere")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Archive2Anywhere Timeout", "Source Platform Migration Settings", 545.2f)]
-    public int ExchangeWsArchive2AnywhereTimeout { get { return _exchangeWsArchive2AnywhereTimeout; } set { _exchangeWsArchive2AnywhereTimeout = value; } }
+    public int ExchangeWsArchive2AnywhereTimeout { get { return cre; } set { cre = value; } }
     [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereRetry", "Settings_Prefix_Archive2Anywhere")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Archive2Anywhere Retry", "Source Platform Migration Settings", 545.3f)]
-    public int ExchangeWsArchive2AnywhereRetry { get { return _exchangeWsArchive2AnywhereRetry; } set { _exchangeWsArchive2AnywhereRetry = value; } }
+    public int ExchangeWsArchive2AnywhereRetry { get { return crf; } set { crf = value; } }
     [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereUri", "Settings_Prefix_Archive2Anywhere")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Archive2Anywhere URL", "Source Platform Migration Settings", 545.1f)]
-    public string ExchangeWsArchive2AnywhereUri { get { return _exchangeWsArchive2AnywhereUri; } set { _exchangeWsArchive2AnywhereUri = value; } }
+    public string ExchangeWsArchive2AnywhereUri { get { return crg; } set { crg = value; } }
     /// <summary>
     /// Mirrors the Pst API key option: Encrypt and Sanitize must stay set here as well, since both
     /// keys carry the same kind of value under different source platforms.
@@ -357,18 +357,18 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereApiKey", "Settings_Prefix_Archive2Anywhere")]
     [GlobalSetting(Encrypt = true,Sanitize =true), ExchangeWs]
     [ReportingLayout("Archive2Anywhere API Key", "Source Platform Migration Settings", 545.1f)]
-    public string ExchangeWsArchive2AnywhereApiKey { get { return _exchangeWsArchive2AnywhereApiKey; } set { _exchangeWsArchive2AnywhereApiKey = value; } }
+    public string ExchangeWsArchive2AnywhereApiKey { get { return crh; } set { crh = value; } }
     [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereType", "Settings_Prefix_Archive2Anywhere")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Archive2Anywhere Archive Type", "Source Platform Migration Settings", 545.1f)]
-    public StubArchiveType ExchangeWsArchive2AnywhereType { get { return _exchangeWsArchive2AnywhereType; } set { _exchangeWsArchive2AnywhereType = value; } }
+    public StubArchiveType ExchangeWsArchive2AnywhereType { get { return cri; } set { cri = value; } }
     /// <summary>
     /// Carries the Email readiness prefix although it governs contact type.
     /// </summary>
     [MigrationReadiness("Settings_ExchangeWsPrimaryContactType", "Settings_Prefix_Email")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Primary Contact Type", "Source Platform Migration Settings", 545.1f)]
-    public PrimaryContactType ExchangeWsPrimaryContactType { get { return _exchangeWsPrimaryContactType; } set { _exchangeWsPrimaryContactType = value; } }
+    public PrimaryContactType ExchangeWsPrimaryContactType { get { return crj; } set { crj = value; } }
     /// <summary>
     /// Contact aliases group under the Contact readiness prefix while still sharing sort key 545.1f
     /// with the Archive2Anywhere options.
@@ -376,14 +376,14 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_ExcludeGroupGALContactAliases", "Settings_Prefix_Contact")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Exclude Contact Aliases", "Source Platform Migration Settings", 545.1f)]
-    public bool ExcludeGroupGALContactAliases { get { return _excludeGroupGALContactAliases; } set { _excludeGroupGALContactAliases = value; } }
+    public bool ExcludeGroupGALContactAliases { get { return crk; } set { crk = value; } }
 
     /// <summary>
     /// When processing each MIME message, check if there is a message id and if one is missing or contains incorrect values replace the MIME message with a new value
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("AutoGenerate Missing MessageIds", "Source Platform Migration Settings", 541)]
-    public bool PstAutoGenMissingMessageIds { get { return _pstAutoGenMissingMessageIds; } set { _pstAutoGenMissingMessageIds = value; } }
+    public bool PstAutoGenMissingMessageIds { get { return crl; } set { crl = value; } }
 
     /// <summary>
     /// No readiness label, like the other Pst-only options here; these appear in reports but not in
@@ -391,25 +391,25 @@ namespace mireza.Migration.Core
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Allow Duplicate Messages", "Source Platform Migration Settings", 542)]
-    public bool PstAllowDuplicateMessages { get { return _pstAllowDuplicateMessages; } set { _pstAllowDuplicateMessages = value; } }
+    public bool PstAllowDuplicateMessages { get { return crm; } set { crm = value; } }
     /// <summary>
     /// Are MailItems with a null To Property to be included, otherwise, false
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Migrate Drafts", "Source Platform Migration Settings", 543)]
-    public bool PstAllowDrafts { get { return _pstAllowDrafts; } set { _pstAllowDrafts = value; } }
+    public bool PstAllowDrafts { get { return crn; } set { crn = value; } }
     /// <summary>
     /// Holds item classes to skip, despite the property name using Types.
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Excluded Item Classes", "Source Platform Migration Settings", 544)]
-    public List<string> PstExcludedItemTypes { get { return _pstExcludedItemTypes; } set { _pstExcludedItemTypes = value; } }
+    public List<string> PstExcludedItemTypes { get { return cro; } set { cro = value; } }
     /// <summary>
     /// Kept as an encoding name string; no lookup or validation happens on assignment.
     /// </summary>
     [GlobalSetting, Pst]
     [ReportingLayout("Pst Encoding", "Source Platform Migration Settings", 545)]
-    public string PstEncoding { get { return _pstEncoding; } set { _pstEncoding = value; } }
+    public string PstEncoding { get { return crp; } set { crp = value; } }
 
     /// <summary>
     /// Scalix option reported at 546 in the shared source-platform section.
@@ -417,7 +417,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_TraceScalixFolderRequests", "Settings_Prefix_Trace")]
     [GlobalSetting, Scalix]
     [ReportingLayout("Trace Scalix Folder Requests", "Source Platform Migration Settings", 546)]
-    public bool TraceScalixFolderRequests { get { return _traceScalixFolderRequests; } set { _traceScalixFolderRequests = value; } }
+    public bool TraceScalixFolderRequests { get { return crq; } set { crq = value; } }
 
     /// <summary>
     /// When set this data options are used to replace email addresses. See the Data Options Key/Values for more details.
@@ -425,7 +425,7 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_ReplaceDomainAddresses", "Settings_Prefix_Address_Replacement")]
     [GlobalSetting]
     [ReportingLayout("Replace Usernames", "Address Replacements", 120)]
-    public bool ReplaceDomainAddresses { get { return _replaceDomainAddresses; } set { _replaceDomainAddresses = value; } }
+    public bool ReplaceDomainAddresses { get { return crr; } set { crr = value; } }
 
     /// <summary>
     /// Google and ExchangeWs delegate and signature options use sort keys 548 to 552 in that order.
@@ -433,23 +433,23 @@ namespace mireza.Migration.Core
     [MigrationReadiness("Settings_GoogleDelegates", "Settings_Prefix_Other")]
     [GlobalSetting, GoogleApps]
     [ReportingLayout("Migrate Account Delegates", "Source Platform Migration Settings", 548)]
-    public bool GoogleDelegates { get { return _googleDelegates; } set { _googleDelegates = value; } }
+    public bool GoogleDelegates { get { return crs; } set { crs = value; } }
 
     [MigrationReadiness("Settings_GoogleSignatures", "Settings_Prefix_Other")]
     [GlobalSetting, GoogleApps]
     [ReportingLayout("Migrate Signatures", "Source Platform Migration Settings", 549)]
-    public bool GoogleSignatures { get { return _googleSignatures; } set { _googleSignatures = value; } }
+    public bool GoogleSignatures { get { return crt; } set { crt = value; } }
     [MigrationReadiness("Settings_ExchangeWsDelegates", "Settings_Prefix_User")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Migrate Account Delegates", "Source Platform Migration Settings", 550)]
-    public bool ExchangeWsDelegates { get { return _exchangeWsDelegates; } set { _exchangeWsDelegates = value; } }
+    public bool ExchangeWsDelegates { get { return cru; } set { cru = value; } }
     [MigrationReadiness("Settings_ExchangeWsSignatures", "Settings_Prefix_User")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Migrate Signatures", "Source Platform Migration Settings", 551)]
-    public bool ExchangeWsSignatures { get { return _exchangeWsSignatures; } set { _exchangeWsSignatures = value; } }
+    public bool ExchangeWsSignatures { get { return crv; } set { crv = value; } }
     [MigrationReadiness("Settings_ExchangeWsOutOfOffice", "Settings_Prefix_User")]
     [GlobalSetting, ExchangeWs]
     [ReportingLayout("Migrate Out Of Office", "Source Platform Migration Settings", 552)]
-    public bool ExchangeWsOutOfOffice { get { return _exchangeWsOutOfOffice; } set { _exchangeWsOutOfOffice = value; } }
+    public bool ExchangeWsOutOfOffice { get { return crw; } set { crw = value; } }
   }
 }

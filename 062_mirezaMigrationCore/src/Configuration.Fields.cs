@@ -13,13 +13,13 @@ namespace mireza.Migration.Core
     /// </summary>
     public partial class Configuration
     {
-        private static readonly NLog.Logger logger = NLog.LogManager.GetLogger(nameof(Configuration));
+        private static readonly NLog.Logger byz = NLog.LogManager.GetLogger(nameof(Configuration));
 
         /// <summary>Default message size limit: 512 MiB, the largest value Redis stores.</summary>
-        private int _defaultMaxMessageSize = 512 * 1024 * 1024;
+        private int bzh = 512 * 1024 * 1024;
 
         /// <summary>NLog level of each TraceLevel setting.</summary>
-        private readonly Dictionary<DebugLevel, NLog.LogLevel> _traceLevelToLogLevel = new Dictionary<DebugLevel, NLog.LogLevel>
+        private readonly Dictionary<DebugLevel, NLog.LogLevel> bzf = new Dictionary<DebugLevel, NLog.LogLevel>
         {
             { DebugLevel.Off, NLog.LogLevel.Off },
             { DebugLevel.Error, NLog.LogLevel.Error },
@@ -30,378 +30,378 @@ namespace mireza.Migration.Core
         };
 
         /// <summary>Version of the configuration file that was read.</summary>
-        private Version _configurationFileVersion;
+        private Version bza;
 
-        /// <summary>Users by object reference and by export name, built on first lookup.</summary>
-        private Dictionary<string, UserConfiguration> _usersByObjectRef;
-        private Dictionary<string, UserConfiguration> _usersByExportName;
+        /// <summary>Users by export name and by import name, built on first lookup.</summary>
+        private Dictionary<string, UserConfiguration> bzr;
+        private Dictionary<string, UserConfiguration> bzs;
 
         private string _id;
 
         /// <summary>Users by lower-case import name, built on first lookup.</summary>
         private Dictionary<string, UserConfiguration> userIdToConfigurationDictionary;
 
-        private bool _progressStatsEnabled;
+        private bool cya; // ProgressStatsEnabled
 
         private string _configurationName; // ConfigurationName
         private int _userProcessedCount; // UserProcessedCount
         private string bzk; // LicenseKey
-        private int _googleEmailImportThreadCount;
-        private List<UserConfiguration> _noneMigratingUserConfigurations;
-        private string _gmailBaseMailUrl;
-        private string _gmailBaseMailUrl2;
-        private string _gMailTestName;
-        private string _importGoogleCertificatePath;
-        private string _importGoogleJsonPath;
-        private GoogleAuthenticationMethod _googleImportAuthenticationMethod;
-        private int _gMailMaxBatchCount;
-        private int _gMailRetryCount;
-        private int _gMailLockRetryCount;
-        private bool _gMailUseGzip;
-        private GoogleAuthenticationMethod _googleExportAuthenticationMethod;
-        private string _exportGoogleJsonPath;
-        private int _googleMaxRetryAfterSleepTime;
-        private string _exchangeServerAddress;
-        private string _exchangeUsername;
-        private string _exchangePassword;
-        private string _scalixServerAddress;
-        private int _scalixServerPort;
-        private string _scalixUsername;
-        private string _scalixPassword;
-        private ConnectionProtocol _scalixConnectionProtocol;
-        private string _scalixTestUsername;
-        private string _groupwiseAdminDomainPath;
-        private string _groupWiseTreeName;
-        private string _groupwiseUserName;
-        private string _groupwisePassword;
-        private bool _groupWiseUsersFromSystemAddressBook;
-        private string _notesAdminUsername;
-        private string _notesAdminPassword;
-        private string _notesUserDatabase;
-        private string _notesUserView;
-        private string _notesResourceDatabase;
-        private List<string> _notesResourceViews;
-        private string _notesImportNameField;
-        private string _notesWindowsUserName;
-        private string _notesWindowsPassword;
-        private LogonType _notesLogonType;
-        private string _googleExportTestName;
-        private bool _gmailDiscoveryThrottleEnabled;
-        private int _gmailDiscoveryRequestPerSecondLimit;
-        private int _gmailDiscoveryRequestPerHundredSecondsLimit;
-        private O365Plan _office365PlanOption;
-        private string _exchangeWsAdminName;
-        private string _exchangeWsAdminPassword;
-        private string _microsoftGraphClientId;
-        private string _microsoftGraphClientIdDelegated;
-        private string _microsoftGraphClientSecret;
-        private string _office365GroupDocumentLibraryName;
-        private string _microsoftGraphPfxCertificatePath;
-        private string _microsoftGraphPfxCertificatePassword;
-        private string _office365GroupEmail;
-        private int _microsoftGraphPageSize;
-        private int _microsoftGraphRetryCount;
-        private string _exchangeWsTestUserName;
-        private long _exchangeWsMaxWaitTime;
-        private bool _exchangeWsUseLoggedInCredentials;
-        private string _exchangeWsDirectEWSUrl;
-        private bool _exchangeWsIncludePublicFoldersList;
-        private string _sharePointAdminUrl;
-        private AzureEnvironment _azureEnvironment;
-        private bool _sharePointHybrid;
-        private bool _previousDocumentVersionsEnabled;
-        private bool _sharePointOnlineMigrationApi;
-        private int _sharePointOnlineMigrationApiMaxPackageItems;
-        private long _sharePointOnlineMigrationApiMaxPackageSize;
-        private mireza.Common.SharePointMigrationApiStorage _sharePointOnlineMigrationApiStorage;
-        private string _sharePointOnlineMigrationApiStorageAccountName;
-        private string _sharePointOnlineMigrationApiStorageAccountKey;
-        private int _sharePointOnlineMigrationApiStorageRetryBackoffSeconds;
-        private int _sharePointOnlineMigrationApiStorageRetryCount;
-        private bool _sharePointOnlineMigrationApiExport;
-        private string _sharePointOnlineMigrationApiStorageAccountNameExport;
-        private string _sharePointOnlineMigrationApiStorageAccountKeyExport;
-        private int _sharePointOnlineMigrationApiStorageRetryBackoffSecondsExport;
-        private int _sharePointOnlineMigrationApiStorageRetryCountExport;
-        private int _sharePointTimeout;
-        private bool _sharePointProvisionOneDriveSite;
-        private int _sharePointProvisionSitesTimeoutCheck;
-        private bool _sharePointEducationLicense;
-        private string _sharePointMySitesUrlExport;
-        private bool _sharePointTruncateFolder;
-        private bool _sharePointPatchPermissions;
-        private bool _sharePointDocumentMetadata;
-        private bool _sharePointPreserveFileCreatedModifiedDates;
-        private string _sharePointTopLevelFolder;
-        private string _orphanedItemsFolder;
-        private bool _exchangeWsAnchorMailbox;
-        private mireza.Common.OfficeAppointmentBodyType _officeAppointmentBodyType;
-        private O365Plan _office365PlanOptionExport;
-        private string _exchangeWsAdminNameExport;
-        private string _exchangeWsAdminPasswordExport;
-        private string _microsoftGraphClientIdExport;
-        private string _microsoftGraphClientSecretExport;
-        private string _sharePointDefaultDocumentLibraryNameExport;
-        private string _microsoftGraphPfxCertificatePathExport;
-        private string _microsoftGraphPfxCertificatePasswordExport;
-        private string _office365GroupEmailExport;
-        private int _microsoftGraphPageSizeExport;
-        private int _microsoftGraphTimeoutExport;
-        private int _microsoftGraphRetryCountExport;
-        private string _exchangeWsTestUserNameExport;
-        private string _exchangeWsPublicFolderUserNameExport;
-        private long _exchangeWsMaxWaitTimeExport;
-        private bool _exchangeWsUseLoggedInCredentialsExport;
-        private string _exchangeWsDirectEWSUrlExport;
-        private bool _exchangeWsIncludePublicFoldersListExport;
-        private string _sharePointAdminUrlExport;
-        private AzureEnvironment _azureEnvironmentExport;
-        private bool _sharePointHybridExport;
-        private int _sharePointRetryCountExport;
-        private int _sharePointTimeoutExport;
-        private string _sharePointMySitesUrl;
-        private int _sharePointBatchSizeExport;
-        private bool _exchangeWsAnchorMailboxExport;
-        private RecoverableItemsMigration _exchangeWsIncludeRecoverableMailItems;
-        private string _exchangeWsRecoverableMailItemsLabel;
-        private DocumentEmailSharingType _sharePointDocumentSharingType;
-        private bool _sharePointIncludeTeamSitesUserListExport;
-        private bool _imapSSL;
-        private string _imapTestName;
-        private string _imapTestPassword;
-        private int _oracleCommunicationsServerPort;
-        private string _oracleCommunicationsAdminPassword;
-        private bool _oracleCommunicationsSSL;
-        private ImapAuthentication _oracleCommunicationsAuthentication;
-        private string _oracleCommunicationsTestName;
-        private string _oracleCommunicationsTestPassword;
-        private int _oracleCommunicationsServerConnectTimeout;
-        private int _oracleCommunicationsServerReadTimeout;
-        private string _oracleCommunicationsContactsRestEndpoint;
-        private string _oracleCommunicationsContactsUsername;
-        private string _oracleCommunicationsContactsPassword;
-        private int _oracleCommunicationsContactsBatchSize;
-        private string _oracleCommunicationsCalendarEndpoint;
-        private string _oracleCommunicationsCalendarUsername;
-        private string _oracleCommunicationsCalendarPassword;
-        private List<string> _oracleCommunicationsCalendarExclusions;
-        private string _zimbraTestUserName;
-        private int _dropboxTimeoutExport;
-        private string _dropboxTeamMemberFileAccessTokenExport;
-        private string _dropboxAuthorisationCodeExport;
-        private string _dropboxAdminEmailExport;
-        private int _dropboxRetryCountExport;
-        private string _dropboxTestUserNameExport;
-        private string _dropboxTeamFolderOwnerExport;
-        private int _dropboxMaximumResultsPerRequestExport;
-        private string _dropboxDomain;
-        private string _boxAdminEmailExport;
-        private int _boxRetryCountExport;
-        private int _boxTimeoutExport;
-        private string _boxRedirectUriExport;
-        private string _boxAuthorisationCodeExport;
-        private string _boxTestUserNameExport;
-        private bool _useJWTAuthentication;
-        private string _jwtConfigurationFile;
-        private string _sharePointOnPremiseCentralAdministrationUrlExport;
-        private string _sharePointOnPremiseTestUserNameExport;
-        private string _sharePointOnPremiseTestTeamSiteExport;
-        private string _sharePointOnPremiseMySiteUrlExport;
-        private int _sharePointOnPremiseRetryCountExport;
-        private string _sharePointOnPremiseTeamSiteUrlExport;
-        private int _sharePointOnPremiseBatchSizeExport;
-        private DocumentEmailSharingType _sharePointOnPremiseDocumentSharingType;
-        private bool _sharePointOnPremiseIncludeSubSiteCollections;
-        private List<string> _sharePointOnPremiseDocumentLibraryBaseTemplateExport;
-        private string _googleVaultExportMailSearchTerm;
-        private string _googleVaultExportChatSearchTerm;
-        private string _googleVaultExportDriveSearchTerm;
-        private int _googleVaultExportConcurrentDownloadLimit;
-        private string _googleVaultExportTimeZone;
-        private bool _googleVaultExportPreserveMattersOnCompletion;
-        private string _googleVaultArchiveLabel;
-        private bool _googleVaultArchiveAutoMessageIds;
-        private List<string> _googleVaultArchiveSpecialFolderNames;
-        private bool _googleVaultMigrateSpam;
-        private bool _createOffice365Group;
-        private int _office365GroupTimeoutCheck;
-        private bool _teamsDirectMigration;
-        private bool _finalizeTeamsDirectMigration;
-        private bool _rehydrateTeamsPrivateChats;
-        private bool _exportTeamsPlanner;
-        private bool _exportTeamChannelTabs;
-        private bool _exportMailboxRules;
-        private TeamsApiLicensingModelType _teamsApiLicensingModel;
-        private bool _azureStorageUseObjectCachingImport;
-        private bool _azureStorageCompressObjectsImport;
-        private string _azureStorageEncryptionKeyUrlImport;
-        private string _azureStorageEncryptionClientIdImport;
-        private string _azureStorageEncryptionClientSecretImport;
-        private string _azureCloudStorageEncryptionKeyPathImport;
-        private string _azureStorageEncryptionKeyUrlExport;
-        private string _azureStorageEncryptionClientIdExport;
-        private string _azureStorageEncryptionClientSecretExport;
-        private string _azureCloudStorageDecryptionKeyPathExport;
-        private string _googleCloudStoragePrivateKeyPathImport;
-        private string _googleCloudStorageJsonKeyPathImport;
-        private GoogleAuthenticationMethod _googleCloudStorageAuthenticationMethodImport;
-        private string _sharePointTeamSiteUrlExport;
-        private string _sharePointTeamSiteUrl;
-        private ExchangeCredentialMethod _exchangeWsCredentialMethodExport;
-        private ExchangeCredentialMethod _exchangeWsCredentialMethod;
-        private ExchangeWSAuthenticationMethod _exchangeWsAuthenticationMethod;
-        private ExchangeWSAuthenticationMethod _exchangeWsAuthenticationMethodExport;
-        private bool _cacheUsersAndGroups;
-        private int _maxAppointmentAttendees;
-        private string _googleImportDefaultTimezone;
-        private bool _prefixPersonalFolders;
-        private NonMatchedAddressReplacementBehaviour _nonMatchedAddressReplacementBehaviour;
-        private List<NameValueStringPair> _domainReplacements;
-        private string _domainReplacementsFile;
-        private bool _domainReplacementsFromCsvOnly;
-        private bool _domainReplacementEmail;
-        private bool _domainReplacementAppointment;
-        private bool _domainReplacementContact;
-        private bool _domainReplacementUser;
-        private bool _domainReplacementDocument;
-        private bool _domainReplacementTask;
-        private bool _domainReplacementSite;
-        private bool _createAddressBookGroups;
-        private bool _autoRestartCrashedUsers;
-        private bool _forceFailedItemsIfAny;
-        private AppointmentPrivacy _appointmentPrivacy;
-        private bool _forceAppointmentAcceptance;
-        private bool _forceBusyStatus;
-        private int _googleEmailMigrationDelay;
-        private bool _googleExportMailLimitedScopes;
-        private bool _googleImportMailLimitedScopes;
-        private int _emailMaxBatchCount;
-        private ArchiveMigration _archiveMigration;
-        private bool _recordAllResults;
-        private bool _recordDocumentIds;
-        private bool _includeDocumentMappingsInReport;
-        private List<NameValueStringPair> _resultReplacements;
-        private ProxyType _defaultProxy;
-        private string _proxyAddress;
-        private bool _migrateSharedContacts;
-        private string _groupWiseArchiveName;
-        private bool _groupWiseMigrateAppointmentAttachments;
-        private bool _groupWiseUseMailExpandedRecipients;
-        private int _groupWiseMaxOverallAttachmentSize;
-        private bool _groupWiseMaintainCabinetNameInFolderHierarchy;
-        private bool _traceGoogleWebRequests;
-        private bool _traceMicrosoftGraphWebRequests;
-        private string _storageLocationFolder;
-        private bool _createUsers;
-        private bool _checkUsersExist;
-        private bool _checkServicesEnabled;
-        private string _httpScheme;
-        private bool _memoryUsageCheck;
-        private int _memoryUsageMinimumAvailableMemoryInMBytes;
-        private MessageExportMethod _alternateMessageExport;
-        private bool _exportAllGroupMembers;
-        private bool _scalixExportAllGroupMembers;
-        private bool _plainTextOnly;
-        private bool _groupWiseServerMimeGeneration;
-        private LanguagePreference _groupWiseFieldsLanguagePreference;
-        private bool _archiveInboxEmail;
-        private bool _inboxSubFolderLabels;
-        private ArchiveMigration _notesArchiveMigration;
-        private NotesNameResolution _notesNameResolutionEmail;
-        private NotesNameResolution _notesNameResolutionAppointments;
-        private NotesNameResolution _notesNameResolutionContacts;
-        private bool _notesConvertToMime;
-        private bool _notesUseDateFilteredView;
-        private bool _notesRemoveXHeaders;
-        private bool _notesExportAllGroupMembers;
-        private string _notesDomainReplacement;
-        private List<NameValueStringPair> _notesCustomViews;
-        private List<NameValueStringPair> _notesServerToIPMapping;
-        private string _notesGroupsView;
-        private string _notesPeopleView;
-        private string _notesResourceCalendarView;
-        private bool _notesIgnoreResourceAppointmentsWithoutConfig;
-        private List<string> _notesMailFormTypes;
-        private List<string> _notesAppointmentFormTypes;
-        private List<string> _notesGroupFormTypes;
-        private List<string> _notesContactFormTypes;
-        private List<string> _notesResourceFormTypes;
-        private List<string> _excludedSyncAddresses;
-        private List<string> _excludedFrequentContactAddresses;
-        private bool _useMyContacts;
-        private string _pstArchiveLabel;
-        private string _fileSystemArchiveLabel;
-        private FileSystemArchiveDestinationFolderType _fileSystemArchiveDestinationFolderType;
-        private bool _fileSystemArchiveAutoMessageIds;
-        private List<string> _fileSystemArchiveSpecialFolderNames;
-        private bool _pstIncludeFolderWithMissingContainerClass;
-        private List<string> _pstSpecialFolderNames;
-        private List<ExtendedMapiPropertyName> _pstExtendedMapiProperties = new List<ExtendedMapiPropertyName>(); // PstExtendedMapiProperties (read as JSON; a file without it leaves this list)
-        private int _pstArchive2AnywhereTimeout;
-        private int _pstArchive2AnywhereRetry;
-        private string _pstArchive2AnywhereUri;
-        private string _pstArchive2AnywhereApiKey;
-        private StubArchiveType _pstArchive2AnywhereType;
-        private List<ExtendedMapiPropertyName> _extendedMapiProperties = new List<ExtendedMapiPropertyName>();
-        private int _exchangeWsArchive2AnywhereTimeout;
-        private int _exchangeWsArchive2AnywhereRetry;
-        private string _exchangeWsArchive2AnywhereUri;
-        private string _exchangeWsArchive2AnywhereApiKey;
-        private StubArchiveType _exchangeWsArchive2AnywhereType;
-        private PrimaryContactType _exchangeWsPrimaryContactType;
-        private bool _excludeGroupGALContactAliases;
-        private bool _pstAutoGenMissingMessageIds;
-        private bool _pstAllowDuplicateMessages;
-        private bool _pstAllowDrafts;
-        private List<string> _pstExcludedItemTypes;
-        private string _pstEncoding;
-        private bool _traceScalixFolderRequests;
-        private bool _replaceDomainAddresses;
-        private bool _googleDelegates;
-        private bool _googleSignatures;
-        private bool _exchangeWsDelegates;
-        private bool _exchangeWsSignatures;
-        private bool _exchangeWsOutOfOffice;
-        private string _migratingUserEmailAddresses;
-        private StandardTimeZone _exchange2007WsTimeZone;
-        private bool _googleApointmentAttachmentSharing;
-        private bool _documentsStripAllWhenOversized;
-        private bool _documentsUserListLockUsers;
-        private bool _googleSpacesInitializeImportModeMigration;
-        private bool _googleSpacesFinalizeImportModeMigration;
-        private GoogleSharedDriveFolderPermissionsModel _teamDriveFolderPermissions;
-        private List<string> _teamDriveDefaultOrganizers;
-        private GoogleSharedDriveDomainMigrationOperation _teamDriveDomainMigrationOperation;
-        private bool _notifySharingLinkMembers;
-        private bool _removeTeamDriveDefaultOrganizers;
-        private bool _rePatchSharedDrivePermissions;
-        private bool _migrateTeamDriveMembers;
-        private bool _migrateExternalSharedDriveMembers;
-        private int _itemExportDelay;
-        private bool _sendMigrationData;
-        private bool _zimbraExportAllGroupMembers;
-        private bool _zimbraIncomingMailFolders;
-        private bool _zimbraIncomingContactFolders;
-        private bool _zimbraIncomingAppointmentFolders;
-        private bool _zimbraIncomingTaskFolders;
-        private bool _zimbraCategories;
-        private int _zimbraUnavailableWait;
-        private bool _zimbraDirectMailboxConnection;
-        private bool _zimbraAllowDuplicateMessages;
-        private bool _zimbraUseSoapDate;
-        private DatabasePlatform _migrationHistoryLocation;
-        private int _migrationHistoryInterval;
-        private int _migrationPerformanceStatsInterval;
-        private List<NameValueStringPair> _excludeEmailHeaderRegex;
-        private bool _sanitize;
-        private bool _loaded;
-        private string _applicationName;
+        private int bzm; // GoogleEmailImportThreadCount
+        private List<UserConfiguration> bzu; // NoneMigratingUserConfigurations
+        private string bzv; // GmailBaseMailUrl
+        private string bzw; // GmailBaseMailUrl2
+        private string bzy; // GMailTestName
+        private string caa; // ImportGoogleCertificatePath
+        private string cab; // ImportGoogleJsonPath
+        private GoogleAuthenticationMethod cad; // GoogleImportAuthenticationMethod
+        private int cae; // GMailMaxBatchCount
+        private int caf; // GMailRetryCount
+        private int cag; // GMailLockRetryCount
+        private bool cah; // GMailUseGzip
+        private GoogleAuthenticationMethod cai; // GoogleExportAuthenticationMethod
+        private string cak; // ExportGoogleJsonPath
+        private int cam; // GoogleMaxRetryAfterSleepTime
+        private string can; // ExchangeServerAddress
+        private string cao; // ExchangeUsername
+        private string cap; // ExchangePassword
+        private string car; // ScalixServerAddress
+        private int cas; // ScalixServerPort
+        private string cat; // ScalixUsername
+        private string cau; // ScalixPassword
+        private ConnectionProtocol caw; // ScalixConnectionProtocol
+        private string cax; // ScalixTestUsername
+        private string cbe; // GroupwiseAdminDomainPath
+        private string cbf; // GroupWiseTreeName
+        private string cbg; // GroupwiseUserName
+        private string cbh; // GroupwisePassword
+        private bool cbi; // GroupWiseUsersFromSystemAddressBook
+        private string cbl; // NotesAdminUsername
+        private string cbm; // NotesAdminPassword
+        private string cbn; // NotesUserDatabase
+        private string cbo; // NotesUserView
+        private string cbp; // NotesResourceDatabase
+        private List<string> cbq; // NotesResourceViews
+        private string cbr; // NotesImportNameField
+        private string cbs; // NotesWindowsUserName
+        private string cbt; // NotesWindowsPassword
+        private LogonType cbu; // NotesLogonType
+        private string cbw; // GoogleExportTestName
+        private bool cby; // GmailDiscoveryThrottleEnabled
+        private int cbz; // GmailDiscoveryRequestPerSecondLimit
+        private int cca; // GmailDiscoveryRequestPerHundredSecondsLimit
+        private O365Plan ccb; // Office365PlanOption
+        private string cce; // ExchangeWsAdminName
+        private string ccf; // ExchangeWsAdminPassword
+        private string cch; // MicrosoftGraphClientId
+        private string cci; // MicrosoftGraphClientIdDelegated
+        private string ccj; // MicrosoftGraphClientSecret
+        private string ccl; // Office365GroupDocumentLibraryName
+        private string ccm; // MicrosoftGraphPfxCertificatePath
+        private string ccn; // MicrosoftGraphPfxCertificatePassword
+        private string cco; // Office365GroupEmail
+        private int ccp; // MicrosoftGraphPageSize
+        private int ccr; // MicrosoftGraphRetryCount
+        private string ccs; // ExchangeWsTestUserName
+        private long ccu; // ExchangeWsMaxWaitTime
+        private bool ccw; // ExchangeWsUseLoggedInCredentials
+        private string ccx; // ExchangeWsDirectEWSUrl
+        private bool ccy; // ExchangeWsIncludePublicFoldersList
+        private string ccz; // SharePointAdminUrl
+        private AzureEnvironment cda; // AzureEnvironment
+        private bool cdb; // SharePointHybrid
+        private bool cdd; // PreviousDocumentVersionsEnabled
+        private bool cde; // SharePointOnlineMigrationApi
+        private int cdf; // SharePointOnlineMigrationApiMaxPackageItems
+        private long cdg; // SharePointOnlineMigrationApiMaxPackageSize
+        private mireza.Common.SharePointMigrationApiStorage cdh; // SharePointOnlineMigrationApiStorage
+        private string cdi; // SharePointOnlineMigrationApiStorageAccountName
+        private string cdj; // SharePointOnlineMigrationApiStorageAccountKey
+        private int cdk; // SharePointOnlineMigrationApiStorageRetryBackoffSeconds
+        private int cdl; // SharePointOnlineMigrationApiStorageRetryCount
+        private bool cdm; // SharePointOnlineMigrationApiExport
+        private string cdn; // SharePointOnlineMigrationApiStorageAccountNameExport
+        private string cdo; // SharePointOnlineMigrationApiStorageAccountKeyExport
+        private int cdp; // SharePointOnlineMigrationApiStorageRetryBackoffSecondsExport
+        private int cdq; // SharePointOnlineMigrationApiStorageRetryCountExport
+        private int cds; // SharePointTimeout
+        private bool cdt; // SharePointProvisionOneDriveSite
+        private int cdu; // SharePointProvisionSitesTimeoutCheck
+        private bool cdv; // SharePointEducationLicense
+        private string cdw; // SharePointMySitesUrlExport
+        private bool cdx; // SharePointTruncateFolder
+        private bool cdy; // SharePointPatchPermissions
+        private bool cdz; // SharePointDocumentMetadata
+        private bool cea; // SharePointPreserveFileCreatedModifiedDates
+        private string ceb; // SharePointTopLevelFolder
+        private string cec; // OrphanedItemsFolder
+        private bool ced; // ExchangeWsAnchorMailbox
+        private mireza.Common.OfficeAppointmentBodyType cee; // OfficeAppointmentBodyType
+        private O365Plan cef; // Office365PlanOptionExport
+        private string cei; // ExchangeWsAdminNameExport
+        private string cej; // ExchangeWsAdminPasswordExport
+        private string cek; // MicrosoftGraphClientIdExport
+        private string cel; // MicrosoftGraphClientSecretExport
+        private string cem; // SharePointDefaultDocumentLibraryNameExport
+        private string cen; // MicrosoftGraphPfxCertificatePathExport
+        private string ceo; // MicrosoftGraphPfxCertificatePasswordExport
+        private string cep; // Office365GroupEmailExport
+        private int ceq; // MicrosoftGraphPageSizeExport
+        private int cer; // MicrosoftGraphTimeoutExport
+        private int ces; // MicrosoftGraphRetryCountExport
+        private string ceu; // ExchangeWsTestUserNameExport
+        private string cev; // ExchangeWsPublicFolderUserNameExport
+        private long cex; // ExchangeWsMaxWaitTimeExport
+        private bool cez; // ExchangeWsUseLoggedInCredentialsExport
+        private string cfa; // ExchangeWsDirectEWSUrlExport
+        private bool cfb; // ExchangeWsIncludePublicFoldersListExport
+        private string cfc; // SharePointAdminUrlExport
+        private AzureEnvironment cfd; // AzureEnvironmentExport
+        private bool cfe; // SharePointHybridExport
+        private int cff; // SharePointRetryCountExport
+        private int cfg; // SharePointTimeoutExport
+        private string cfh; // SharePointMySitesUrl
+        private int cfi; // SharePointBatchSizeExport
+        private bool cfj; // ExchangeWsAnchorMailboxExport
+        private RecoverableItemsMigration cfk; // ExchangeWsIncludeRecoverableMailItems
+        private string cfl; // ExchangeWsRecoverableMailItemsLabel
+        private DocumentEmailSharingType cfm; // SharePointDocumentSharingType
+        private bool cfn; // SharePointIncludeTeamSitesUserListExport
+        private bool cfs; // ImapSSL
+        private string cfu; // ImapTestName
+        private string cfv; // ImapTestPassword
+        private int cfz; // OracleCommunicationsServerPort
+        private string cgb; // OracleCommunicationsAdminPassword
+        private bool cgc; // OracleCommunicationsSSL
+        private ImapAuthentication cgd; // OracleCommunicationsAuthentication
+        private string cge; // OracleCommunicationsTestName
+        private string cgf; // OracleCommunicationsTestPassword
+        private int cgg; // OracleCommunicationsServerConnectTimeout
+        private int cgh; // OracleCommunicationsServerReadTimeout
+        private string cgi; // OracleCommunicationsContactsRestEndpoint
+        private string cgj; // OracleCommunicationsContactsUsername
+        private string cgk; // OracleCommunicationsContactsPassword
+        private int cgl; // OracleCommunicationsContactsBatchSize
+        private string cgm; // OracleCommunicationsCalendarEndpoint
+        private string cgn; // OracleCommunicationsCalendarUsername
+        private string cgo; // OracleCommunicationsCalendarPassword
+        private List<string> cgp; // OracleCommunicationsCalendarExclusions
+        private string cgx; // ZimbraTestUserName
+        private int cgz; // DropboxTimeoutExport
+        private string cha; // DropboxTeamMemberFileAccessTokenExport
+        private string chb; // DropboxAuthorisationCodeExport
+        private string chc; // DropboxAdminEmailExport
+        private int chd; // DropboxRetryCountExport
+        private string che; // DropboxTestUserNameExport
+        private string chf; // DropboxTeamFolderOwnerExport
+        private int chg; // DropboxMaximumResultsPerRequestExport
+        private string chh; // DropboxDomain
+        private string chj; // BoxAdminEmailExport
+        private int chk; // BoxRetryCountExport
+        private int chl; // BoxTimeoutExport
+        private string chm; // BoxRedirectUriExport
+        private string chn; // BoxAuthorisationCodeExport
+        private string cho; // BoxTestUserNameExport
+        private bool chp; // UseJWTAuthentication
+        private string chq; // JWTConfigurationFile
+        private string chu; // SharePointOnPremiseCentralAdministrationUrlExport
+        private string chv; // SharePointOnPremiseTestUserNameExport
+        private string chw; // SharePointOnPremiseTestTeamSiteExport
+        private string chx; // SharePointOnPremiseMySiteUrlExport
+        private int chy; // SharePointOnPremiseRetryCountExport
+        private string cia; // SharePointOnPremiseTeamSiteUrlExport
+        private int cib; // SharePointOnPremiseBatchSizeExport
+        private DocumentEmailSharingType cic; // SharePointOnPremiseDocumentSharingType
+        private bool cid; // SharePointOnPremiseIncludeSubSiteCollections
+        private List<string> cie; // SharePointOnPremiseDocumentLibraryBaseTemplateExport
+        private string cii; // GoogleVaultExportMailSearchTerm
+        private string cij; // GoogleVaultExportChatSearchTerm
+        private string cik; // GoogleVaultExportDriveSearchTerm
+        private int cin; // GoogleVaultExportConcurrentDownloadLimit
+        private string cio; // GoogleVaultExportTimeZone
+        private bool cip; // GoogleVaultExportPreserveMattersOnCompletion
+        private string ciq; // GoogleVaultArchiveLabel
+        private bool cis; // GoogleVaultArchiveAutoMessageIds
+        private List<string> cit; // GoogleVaultArchiveSpecialFolderNames
+        private bool ciu; // GoogleVaultMigrateSpam
+        private bool ciw; // CreateOffice365Group
+        private int cix; // Office365GroupTimeoutCheck
+        private bool ciy; // TeamsDirectMigration
+        private bool ciz; // FinalizeTeamsDirectMigration
+        private bool cja; // RehydrateTeamsPrivateChats
+        private bool cjb; // ExportTeamsPlanner
+        private bool cjc; // ExportTeamChannelTabs
+        private bool cjd; // ExportMailboxRules
+        private TeamsApiLicensingModelType cje; // TeamsApiLicensingModel
+        private bool cjk; // AzureStorageUseObjectCachingImport
+        private bool cjl; // AzureStorageCompressObjectsImport
+        private string cjm; // AzureStorageEncryptionKeyUrlImport
+        private string cjn; // AzureStorageEncryptionClientIdImport
+        private string cjo; // AzureStorageEncryptionClientSecretImport
+        private string cjp; // AzureCloudStorageEncryptionKeyPathImport
+        private string cjv; // AzureStorageEncryptionKeyUrlExport
+        private string cjw; // AzureStorageEncryptionClientIdExport
+        private string cjx; // AzureStorageEncryptionClientSecretExport
+        private string cjy; // AzureCloudStorageDecryptionKeyPathExport
+        private string ckb; // GoogleCloudStoragePrivateKeyPathImport
+        private string ckc; // GoogleCloudStorageJsonKeyPathImport
+        private GoogleAuthenticationMethod ckd; // GoogleCloudStorageAuthenticationMethodImport
+        private string clp; // SharePointTeamSiteUrlExport
+        private string clq; // SharePointTeamSiteUrl
+        private ExchangeCredentialMethod clr; // ExchangeWsCredentialMethodExport
+        private ExchangeCredentialMethod cls; // ExchangeWsCredentialMethod
+        private ExchangeWSAuthenticationMethod clu; // ExchangeWsAuthenticationMethod
+        private ExchangeWSAuthenticationMethod clv; // ExchangeWsAuthenticationMethodExport
+        private bool clw; // CacheUsersAndGroups
+        private int cnd; // MaxAppointmentAttendees
+        private string cne; // GoogleImportDefaultTimezone
+        private bool cnf; // PrefixPersonalFolders
+        private NonMatchedAddressReplacementBehaviour cng; // NonMatchedAddressReplacementBehaviour
+        private List<NameValueStringPair> cnh; // DomainReplacements
+        private string cni; // DomainReplacementsFile
+        private bool cnj; // DomainReplacementsFromCsvOnly
+        private bool cnk; // DomainReplacementEmail
+        private bool cnl; // DomainReplacementAppointment
+        private bool cnm; // DomainReplacementContact
+        private bool cnn; // DomainReplacementUser
+        private bool cno; // DomainReplacementDocument
+        private bool cnp; // DomainReplacementTask
+        private bool cnq; // DomainReplacementSite
+        private bool cnr; // CreateAddressBookGroups
+        private bool cns; // AutoRestartCrashedUsers
+        private bool cnt; // ForceFailedItemsIfAny
+        private AppointmentPrivacy cnu; // AppointmentPrivacy
+        private bool cnv; // ForceAppointmentAcceptance
+        private bool cnw; // ForceBusyStatus
+        private int cnx; // GoogleEmailMigrationDelay
+        private bool cny; // GoogleExportMailLimitedScopes
+        private bool cnz; // GoogleImportMailLimitedScopes
+        private int coa; // EmailMaxBatchCount
+        private ArchiveMigration cob; // ArchiveMigration
+        private bool cod; // RecordAllResults
+        private bool coe; // RecordDocumentIds
+        private bool cof; // IncludeDocumentMappingsInReport
+        private List<NameValueStringPair> cog; // ResultReplacements
+        private ProxyType coh; // DefaultProxy
+        private string coi; // ProxyAddress
+        private bool com; // MigrateSharedContacts
+        private string con; // GroupWiseArchiveName
+        private bool cop; // GroupWiseMigrateAppointmentAttachments
+        private bool coq; // GroupWiseUseMailExpandedRecipients
+        private int cor; // GroupWiseMaxOverallAttachmentSize
+        private bool cos; // GroupWiseMaintainCabinetNameInFolderHierarchy
+        private bool cou; // TraceGoogleWebRequests
+        private bool cov; // TraceMicrosoftGraphWebRequests
+        private string cox; // StorageLocationFolder
+        private bool coy; // CreateUsers
+        private bool coz; // CheckUsersExist
+        private bool cpa; // CheckServicesEnabled
+        private string cpb; // HttpScheme
+        private bool cpd; // MemoryUsageCheck
+        private int cpe; // MemoryUsageMinimumAvailableMemoryInMBytes
+        private MessageExportMethod cpf; // AlternateMessageExport
+        private bool cpg; // ExportAllGroupMembers
+        private bool cph; // ScalixExportAllGroupMembers
+        private bool cpi; // PlainTextOnly
+        private bool cpj; // GroupWiseServerMimeGeneration
+        private LanguagePreference cpk; // GroupWiseFieldsLanguagePreference
+        private bool cpl; // ArchiveInboxEmail
+        private bool cpm; // InboxSubFolderLabels
+        private ArchiveMigration cpn; // NotesArchiveMigration
+        private NotesNameResolution cpo; // NotesNameResolutionEmail
+        private NotesNameResolution cpp; // NotesNameResolutionAppointments
+        private NotesNameResolution cpq; // NotesNameResolutionContacts
+        private bool cps; // NotesConvertToMime
+        private bool cpt; // NotesUseDateFilteredView
+        private bool cpu; // NotesRemoveXHeaders
+        private bool cpw; // NotesExportAllGroupMembers
+        private string cpx; // NotesDomainReplacement
+        private List<NameValueStringPair> cpy; // NotesCustomViews
+        private List<NameValueStringPair> cpz; // NotesServerToIPMapping
+        private string cqa; // NotesGroupsView
+        private string cqb; // NotesPeopleView
+        private string cqc; // NotesResourceCalendarView
+        private bool cqd; // NotesIgnoreResourceAppointmentsWithoutConfig
+        private List<string> cqe; // NotesMailFormTypes
+        private List<string> cqf; // NotesAppointmentFormTypes
+        private List<string> cqg; // NotesGroupFormTypes
+        private List<string> cqh; // NotesContactFormTypes
+        private List<string> cqi; // NotesResourceFormTypes
+        private List<string> cql; // ExcludedSyncAddresses
+        private List<string> cqm; // ExcludedFrequentContactAddresses
+        private bool cqo; // UseMyContacts
+        private string cqp; // PstArchiveLabel
+        private string cqq; // FileSystemArchiveLabel
+        private FileSystemArchiveDestinationFolderType cqr; // FileSystemArchiveDestinationFolderType
+        private bool cqs; // FileSystemArchiveAutoMessageIds
+        private List<string> cqt; // FileSystemArchiveSpecialFolderNames
+        private bool cqv; // PstIncludeFolderWithMissingContainerClass
+        private List<string> cqw; // PstSpecialFolderNames
+        private List<ExtendedMapiPropertyName> cqx = new List<ExtendedMapiPropertyName>(); // PstExtendedMapiProperties (read as JSON; a file without it leaves this list)
+        private int cqy; // PstArchive2AnywhereTimeout
+        private int cqz; // PstArchive2AnywhereRetry
+        private string cra; // PstArchive2AnywhereUri
+        private string crb; // PstArchive2AnywhereApiKey
+        private StubArchiveType crc; // PstArchive2AnywhereType
+        private List<ExtendedMapiPropertyName> crd = new List<ExtendedMapiPropertyName>(); // ExtendedMapiProperties
+        private int cre; // ExchangeWsArchive2AnywhereTimeout
+        private int crf; // ExchangeWsArchive2AnywhereRetry
+        private string crg; // ExchangeWsArchive2AnywhereUri
+        private string crh; // ExchangeWsArchive2AnywhereApiKey
+        private StubArchiveType cri; // ExchangeWsArchive2AnywhereType
+        private PrimaryContactType crj; // ExchangeWsPrimaryContactType
+        private bool crk; // ExcludeGroupGALContactAliases
+        private bool crl; // PstAutoGenMissingMessageIds
+        private bool crm; // PstAllowDuplicateMessages
+        private bool crn; // PstAllowDrafts
+        private List<string> cro; // PstExcludedItemTypes
+        private string crp; // PstEncoding
+        private bool crq; // TraceScalixFolderRequests
+        private bool crr; // ReplaceDomainAddresses
+        private bool crs; // GoogleDelegates
+        private bool crt; // GoogleSignatures
+        private bool cru; // ExchangeWsDelegates
+        private bool crv; // ExchangeWsSignatures
+        private bool crw; // ExchangeWsOutOfOffice
+        private string csl; // MigratingUserEmailAddresses
+        private StandardTimeZone csw; // Exchange2007WsTimeZone
+        private bool cwl; // GoogleApointmentAttachmentSharing
+        private bool cwm; // DocumentsStripAllWhenOversized
+        private bool cwn; // DocumentsUserListLockUsers
+        private bool cwo; // GoogleSpacesInitializeImportModeMigration
+        private bool cwp; // GoogleSpacesFinalizeImportModeMigration
+        private GoogleSharedDriveFolderPermissionsModel cwr; // TeamDriveFolderPermissions
+        private List<string> cws; // TeamDriveDefaultOrganizers
+        private GoogleSharedDriveDomainMigrationOperation cwt; // TeamDriveDomainMigrationOperation
+        private bool cwu; // NotifySharingLinkMembers
+        private bool cwv; // RemoveTeamDriveDefaultOrganizers
+        private bool cww; // RePatchSharedDrivePermissions
+        private bool cwx; // MigrateTeamDriveMembers
+        private bool cwy; // MigrateExternalSharedDriveMembers
+        private int cwz; // ItemExportDelay
+        private bool cxa; // SendMigrationData
+        private bool cxb; // ZimbraExportAllGroupMembers
+        private bool cxc; // ZimbraIncomingMailFolders
+        private bool cxd; // ZimbraIncomingContactFolders
+        private bool cxe; // ZimbraIncomingAppointmentFolders
+        private bool cxf; // ZimbraIncomingTaskFolders
+        private bool cxg; // ZimbraCategories
+        private int cxh; // ZimbraUnavailableWait
+        private bool cxi; // ZimbraDirectMailboxConnection
+        private bool cxj; // ZimbraAllowDuplicateMessages
+        private bool cxk; // ZimbraUseSoapDate
+        private DatabasePlatform cxl; // MigrationHistoryLocation
+        private int cxm; // MigrationHistoryInterval
+        private int cxn; // MigrationPerformanceStatsInterval
+        private List<NameValueStringPair> cxp; // ExcludeEmailHeaderRegex
+        private bool cxr; // Sanitize
+        private bool cxs; // Loaded
+        private string cxt; // ApplicationName
         private Guid cxu; // CustomerId
-        private string _googleExportHttpScheme;
-        private bool _multiServerMigration;
-        private MigrationType _migrationType;
-        private bool _slaveSide;
-        private string _originalConfigLocation;
-        private FolderContext _storageContext;
+        private string cxv; // GoogleExportHttpScheme
+        private bool cxw; // MultiServerMigration
+        private MigrationType cxx; // MigrationType
+        private bool cxy; // SlaveSide
+        private string cxz; // OriginalConfigLocation
+        private FolderContext cyb; // StorageContext
     }
 }
