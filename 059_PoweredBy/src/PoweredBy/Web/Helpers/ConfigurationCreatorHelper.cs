@@ -215,9 +215,9 @@ namespace PoweredBy.Web.Helpers
 
                 // A platform-not-supported error that carries its own notification key replaces
                 // the generic load-failure message; any other exception keeps the generic one.
-                var nipaxe = ex as mireza.Migration.Core.PlatformNotSupportedException;
-                if ( nipaxe != null && !string.IsNullOrEmpty( nipaxe.NotificationKey ) )
-                    message = NotificationMessage.Create( nipaxe.NotificationKey );
+                var platformException = ex as mireza.Migration.Core.PlatformNotSupportedException;
+                if ( platformException != null && !string.IsNullOrEmpty( platformException.NotificationKey ) )
+                    message = NotificationMessage.Create( platformException.NotificationKey );
 
                 SetNotification( NotificationMessage.Create( "ConfigurationCreatorHelper_Notification_Message_ConfigurationCreationError" ), message );
                 _logger.Error( ex, "Failed to load json configuration file. Path: {0}", _uploadedFilePath );
