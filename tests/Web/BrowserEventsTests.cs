@@ -93,5 +93,32 @@ namespace Tests.Web
 
             Assert.Contains("newNotification", Assert.Single(Microsoft.AspNet.SignalR.MessageStore.Drain(tabs[1])));
         }
+
+        /// <summary>
+        /// X16: a migration's state change (its id is the migrated configuration's) reaches the
+        /// connection viewing that configuration, not the one of another customer's user.
+        /// </summary>
+        [Fact]
+        public void MigrationStateReachesOnlyTheConnectionsViewingTheMigratedConfiguration()
+        {
+            var web = Type.GetType("System.Web.HttpContext, System.Web, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a").Assembly;
+            var configurations = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            var tabs = configurations.Select(configuration =>
+            {
+                var user = new PoweredBy.Common.User.UserInfo("user-" + configuration, new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid(), SessionId = Guid.NewGuid() });
+                user.ConfigurationInfo.ConfigurationId = configuration;
+                var ticket = Activator.CreateInstance(web.GetType("System.Web.Security.FormsAuthenticationTicket"), 1, user.Login, DateTime.Now, DateTime.Now.AddHours(1), false, Newtonsoft.Json.JsonConvert.SerializeObject(user));
+                var principal = new System.Security.Principal.GenericPrincipal((System.Security.Principal.IIdentity)Activator.CreateInstance(web.GetType("System.Web.Security.FormsIdentity"), ticket), new string[0]);
+                var tab = "tab-" + Guid.NewGuid();
+                Microsoft.AspNet.SignalR.MessageStore.Open(tab);
+                new PoweredBy.Web.SignalR.WebEventsHub { Context = new Microsoft.AspNet.SignalR.HubCallerContext(tab, principal, null, null) }.OnConnected().Wait();
+                return tab;
+            }).ToList();
+
+            new PoweredBy.Web.SignalR.WebEventsToBrowser().OnMigrationStateChanged(new PoweredBy.Web.SignalR.MigrationStateInfo { MigrationId = configurations[0].ToString(), State = MigrationProcessState.Running });
+
+            Assert.Contains("migrationStateChanged", Assert.Single(Microsoft.AspNet.SignalR.MessageStore.Drain(tabs[0])));
+            Assert.Empty(Microsoft.AspNet.SignalR.MessageStore.Drain(tabs[1]));
+        }
     }
 }

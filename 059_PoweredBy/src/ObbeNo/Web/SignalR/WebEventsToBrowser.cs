@@ -31,13 +31,12 @@ namespace PoweredBy.Web.SignalR
         
         public void OnMigrationStateChanged(MigrationStateInfo e)
         {
-            // A migration id that does not parse as a Guid drops the event silently; the parsed
-            // value is not used after this check.
+            // A migration id that does not parse as a Guid drops the event silently.
             if (!Guid.TryParse(e.MigrationId, out var currentMigrationId))
                 return;
-            // Every tracked connection receives the state change, whichever user or customer it
-            // belongs to.
-            var connectionIds = WebEventsHub.Connections.FilterConnections(info => true);
+            // The migration id is the id of the migrated configuration, so only connections
+            // viewing that configuration receive the state change.
+            var connectionIds = WebEventsHub.Connections.FilterConnections(info => info.ConfigurationInfo.ConfigurationId == currentMigrationId);
             _options.Clients.Clients(connectionIds).migrationStateChanged(e);
         }
 
