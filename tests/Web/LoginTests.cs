@@ -51,6 +51,37 @@ namespace Tests.Web
             Assert.False(auth.Authenticate("nobody", "right-password").Status.Success);
         }
 
+        /// <summary>
+        /// X1: a user signed in by the cloud who has no user record yet (AuthController.Authenticate)
+        /// gets the record of his own principal, whatever login the request names; past the insert
+        /// the sign-in ends at the request's context (see AdminUsersTests).
+        /// </summary>
+        [Fact]
+        public void First_cloud_sign_in_records_the_signed_in_principal_not_the_login_in_the_request()
+        {
+            Localizer.Init(new AdminUsersTests.Texts());
+            var customers = new PoweredBy.DataAccess.PostgreRepositories.CustomerRepositoryPostgre(Tests.Data.StatsProcessorTests.NewMainDatabase(), Portal.Retry());
+            var customer = new CustomerEntry { Id = Guid.NewGuid(), Name = "Contoso", Email = "it@contoso-x1.test" };
+            customers.Insert(customer);
+            var users = new AdminUsersTests.Users();
+            users.All.Add(new UserEntry { Id = Guid.NewGuid(), CustomerId = customer.Id, Login = "bob", RoleId = UserRole.CustomerAdmin, IsActive = true });
+            var data = Fake<PoweredBy.Domain.Interfaces.IDataAccessDependencies>.Create(new Dictionary<string, object> { ["CustomerRepository"] = customers, ["UserRepository"] = users });
+            var current = new PoweredBy.Common.UserInfoProvider();
+            current.SetCurrentUser(new UserInfo());
+            var controller = new PoweredBy.Web.Controllers.AuthController(data, current, Fake<PoweredBy.Domain.Interfaces.IAuditManager>.Create()) { Request = new System.Net.Http.HttpRequestMessage() };
+            var before = System.Threading.Thread.CurrentPrincipal;
+            System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity("ann"), null);
+            try
+            {
+                controller.Authenticate(new PoweredBy.Web.Models.Admin.UserAdminModel { Login = "bob", CustomerId = customer.Id });
+                Assert.Equal(new[] { ("bob", UserRole.CustomerAdmin), ("ann", UserRole.User) }, users.All.Select(u => (u.Login, u.RoleId)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentPrincipal = before;
+            }
+        }
+
         [Fact]
         public void Empty_login_form_is_refused_with_the_required_message()
         {

@@ -104,12 +104,14 @@ namespace PoweredBy.Web.Controllers
         private UserInfo HandleUserInfoOnCloudAuth(UserAdminModel userDetails)
         {
             var customerId = userDetails.CustomerId;
-            var userEntry = _dataAccessDependencies.UserRepository.GetUserByUsername(userDetails.Login);
+            // The session belongs to the signed-in principal, whatever login the body names.
+            var login = Thread.CurrentPrincipal.Identity.Name;
+            var userEntry = _dataAccessDependencies.UserRepository.GetUserByUsername(login);
             if (userEntry == null)
             {
                 userEntry = new UserEntry
                 {
-                    Login = userDetails.Login,
+                    Login = login,
                     CustomerId = customerId,
                     RoleId = UserRole.User,
                     Address = userDetails.Address,
