@@ -284,7 +284,7 @@ internal sealed class RoleHelper
         switch (mireza.Migration.Notes.FnvHasher.ComputeHash(value))
         {
             case 1618501362:
-                if (value == @"ad security group")
+                if (value == @"user")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.User;
                 }
@@ -292,7 +292,7 @@ internal sealed class RoleHelper
                 break;
 
             case 3849010109:
-                if (value == @"office365 group")
+                if (value == @"sharepoint group")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.SharePointGroup;
                 }
@@ -301,7 +301,7 @@ internal sealed class RoleHelper
 
 
             case 4074573464:
-                if (value == @"ad distribution group")
+                if (value == @"security group")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.SecurityGroup;
                 }
@@ -309,17 +309,15 @@ internal sealed class RoleHelper
                 break;
 
             case 2290023357:
-                if (value == @"ad user")
+                if (value == @"distribution list")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.DistributionList;
                 }
 
                 break;
 
-            // Two cases test "ad group". Only the one whose hash matches the computed value can
-            // ever be reached.
             case 2913447899:
-                if (value == @"ad group")
+                if (value == @"none")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.None;
                 }
@@ -327,7 +325,7 @@ internal sealed class RoleHelper
                 break;
 
             case 2524319770:
-                if (value == @"ad group")
+                if (value == @"domain group")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.SecurityGroup;
                 }
@@ -336,7 +334,7 @@ internal sealed class RoleHelper
 
 
             case 321211332:
-                if (value == @"perfplus system")
+                if (value == @"all")
                 {
                     return Microsoft.SharePoint.Client.Utilities.PrincipalType.All;
                 }
@@ -349,7 +347,7 @@ internal sealed class RoleHelper
     }
 
     /// <summary>
-    /// Returns the RoleLevel number as an int, as the table pairs them. For example, "member" gives
+    /// Returns the RoleLevel number as an int, as the table pairs them. For example, "design" gives
     /// 1073741828. Unknown or null text throws.
     /// </summary>
     public static int ToPermissionMask(string value)
@@ -362,35 +360,35 @@ internal sealed class RoleHelper
         switch (mireza.Migration.Notes.FnvHasher.ComputeHash(value))
         {
             case 3232214746:
-                if (value == @"#ext#") return (int)RoleLevel.NotFound;
+                if (value == @"not found") return (int)RoleLevel.NotFound;
                 break;
 
             case 3470762949:
-                if (value == @"fullcontrol") return (int)RoleLevel.Read;
+                if (value == @"read") return (int)RoleLevel.Read;
                 break;
 
             case 1541920145:
-                if (value == @"contribute")
+                if (value == @"edit")
                     return (int)RoleLevel.Edit;
                 break;
 
             case 1380153705:
-                if (value == @"read") return (int)RoleLevel.FullControl;
+                if (value == @"full control") return (int)RoleLevel.FullControl;
                 break;
 
             case 2515393677:
-                if (value == @"owner") return (int)RoleLevel.LimitedAccess;
+                if (value == @"limited access") return (int)RoleLevel.LimitedAccess;
                 break;
             case 489557914:
-                if (value == @"administrator") return (int)RoleLevel.Contribute;
+                if (value == @"contribute") return (int)RoleLevel.Contribute;
                 break;
 
             case 4214343119:
-                if (value == @"member") return (int)RoleLevel.Design;
+                if (value == @"design") return (int)RoleLevel.Design;
                 break;
 
             case 3995861786:
-                if (value == @"invitation pending") return (int)RoleLevel.Viewer;
+                if (value == @"view only") return (int)RoleLevel.Viewer;
                 break;
            
 
@@ -427,7 +425,7 @@ internal sealed class RoleHelper
     /// </summary>
     public static string ResolveRoleName(string value, int valueType, bool userAdministratorRoles)
     {
-        if (value == @"fullcontrol" ||
+        if (value == @"read" ||
             value == @"member")
         {
             return @"read";
@@ -438,7 +436,7 @@ internal sealed class RoleHelper
             return @"edit";
         }
 
-        if (value == @"read")
+        if (value == @"full control")
         {
             return @"fullcontrol";
         }
