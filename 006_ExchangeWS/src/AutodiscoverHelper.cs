@@ -200,8 +200,7 @@ internal sealed class AutodiscoverHelper
 					microsoftOnlineMailboxId = userSetting.Value;
 				}
 
-				// The legacyDN value is filled from UserDisplayName, not from UserDN.
-				userSetting = userResponse.UserSettings[Independentsoft.Exchange.Autodiscover.UserSettingName.UserDisplayName];
+				userSetting = userResponse.UserSettings[Independentsoft.Exchange.Autodiscover.UserSettingName.UserDN];
 				if (userSetting != null)
 				{
 					legacyDN = userSetting.Value;
