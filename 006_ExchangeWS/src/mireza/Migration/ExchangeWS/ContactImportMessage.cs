@@ -543,10 +543,9 @@ namespace mireza.Migration.ExchangeWS
                     try
                     {
                         logger.Debug("\t\tGetContact(" + address);
-                        // The fetch asks for ItemShape.IdOnly. The other-addresses extended
-                        // property is read from whatever comes back, and a null list moves on to
-                        // the next mailbox.
-                        var contact = exchangeService.GetContact(mailbox.ItemId, ItemShape.IdOnly);
+                        // The fetch asks for the contact paths with the other-addresses extended
+                        // property, and a null list moves on to the next mailbox.
+                        var contact = exchangeService.GetContact(mailbox.ItemId, 0);
                         if (null != contact)
                         {
                             IList<string> emailAddresses = GetOtherEmailAddresses(contact);

@@ -338,7 +338,7 @@ namespace mireza.Migration.ExchangeWS
             try
             {
                 IncrementCount(null, "GetContact");
-                return Service.GetContact(itemId, null);
+                return Service.GetContact(itemId, PropertyPathSets.GetContactProperties());
             }
             catch (Exception ex)
             {
