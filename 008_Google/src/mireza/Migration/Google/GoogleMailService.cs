@@ -42,7 +42,7 @@ namespace mireza.Migration.Google
         {
             _accountName = accountName;
             _mailUserId = mailUserId;
-            _groupOAuthParameters = GetOAuth2Parameters(_configuration, groupUser, false, MessageProcessor.CREDENTIAL_FILENAME);
+            _groupOAuthParameters = GetOAuth2Parameters(_configuration, groupUser, false, GetMailScopes(configuration, false));
             _mailOAuthParameters = GetOAuth2Parameters(_configuration, mailUserId, false, GetMailScopes(configuration, false));
         }
 
