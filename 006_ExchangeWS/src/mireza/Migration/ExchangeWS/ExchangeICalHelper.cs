@@ -340,7 +340,7 @@ namespace mireza.Migration.ExchangeWS
                 }
                 else if (line.StartsWith("RDATE:"))
                 {
-                    dates = line.Substring(6);
+                    dates = line.Substring(5);
                     break;
                 }
             }
