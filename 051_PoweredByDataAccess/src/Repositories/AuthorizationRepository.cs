@@ -92,8 +92,8 @@ namespace PoweredBy.DataAccess.Repositories
 		{
 			Guid userId = _userInfoProvider.CurrentUser.UserId;
 			// True only when the audit row exists and the user has role 1, or role 2 and belongs
-			// to the given customer.
-			return CheckConditionInternal(CacheType.IsUserCanAccessToAuditDetails, () => ExecuteSingleQueryInternal<bool>("SELECT CASE WHEN COUNT([dbo].[Audit].[AuditId])>0 THEN 1 ELSE 0 END FROM [dbo].[Audit] inner join [dbo].[Users] on [dbo].[Users].[Id] = @UserId inner join [dbo].[Customers] on [dbo].[Users].[CustomerId] = [dbo].[Customers].[Id] inner join [dbo].[Roles] on [dbo].[Users].RoleId = [dbo].[Roles].[Id] WHERE [dbo].[Audit].[AuditId] = @AuditId and ([dbo].[Roles].[Id] = 1 or ([dbo].[Roles].[Id] = 2 and [dbo].[Customers].[Id] = @CustomerId))", null, new
+			// to the given customer, whose audit row it is.
+			return CheckConditionInternal(CacheType.IsUserCanAccessToAuditDetails, () => ExecuteSingleQueryInternal<bool>("SELECT CASE WHEN COUNT([dbo].[Audit].[AuditId])>0 THEN 1 ELSE 0 END FROM [dbo].[Audit] inner join [dbo].[Users] on [dbo].[Users].[Id] = @UserId inner join [dbo].[Customers] on [dbo].[Users].[CustomerId] = [dbo].[Customers].[Id] inner join [dbo].[Roles] on [dbo].[Users].RoleId = [dbo].[Roles].[Id] WHERE [dbo].[Audit].[AuditId] = @AuditId and ([dbo].[Roles].[Id] = 1 or ([dbo].[Roles].[Id] = 2 and [dbo].[Customers].[Id] = @CustomerId and [dbo].[Audit].[CustomerId] = [dbo].[Customers].[Id]))", null, new
 			{
 				CustomerId = customerId,
 				UserId = userId,
