@@ -108,6 +108,39 @@ namespace Tests.Web
             Assert.Equal("https://scalix-x4.test:8443", new ScalixExportController(portal.Web).GetSummaryModel().ServerAddress);
         }
 
+        /// <summary>The action as Web API describes it to the filters: the attributes of the given method.</summary>
+        private sealed class MethodAction : System.Web.Http.Controllers.HttpActionDescriptor
+        {
+            private readonly System.Reflection.MethodInfo _method;
+            public MethodAction(System.Reflection.MethodInfo method) { _method = method; }
+            public override string ActionName => _method.Name;
+            public override Type ReturnType => _method.ReturnType;
+            public override System.Collections.ObjectModel.Collection<T> GetCustomAttributes<T>(bool inherit) => new System.Collections.ObjectModel.Collection<T>(_method.GetCustomAttributes(typeof(T), inherit).Cast<T>().ToList());
+            public override System.Collections.ObjectModel.Collection<System.Web.Http.Controllers.HttpParameterDescriptor> GetParameters() => new System.Collections.ObjectModel.Collection<System.Web.Http.Controllers.HttpParameterDescriptor>();
+            public override Task<object> ExecuteAsync(System.Web.Http.Controllers.HttpControllerContext context, IDictionary<string, object> arguments, System.Threading.CancellationToken token) => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// X4 Lotus Notes export settings page: like the other settings pages it answers signed-in users only; the
+        /// page's [Authorize] filter, as Web API runs it before the action, refuses a request without a signed-in user
+        /// to read (Get) or save (Post) the settings.
+        /// </summary>
+        [Fact]
+        public void Lotus_notes_export_settings_are_not_read_or_saved_without_sign_in()
+        {
+            var page = new System.Web.Http.Controllers.HttpControllerDescriptor(new System.Web.Http.HttpConfiguration(), "LotusNotesExport", typeof(LotusNotesExportController));
+            var authorize = page.GetFilters().OfType<System.Web.Http.AuthorizeAttribute>().First();
+            foreach (var action in new[] { nameof(LotusNotesExportController.Get), nameof(LotusNotesExportController.Post) })
+            {
+                var request = new System.Net.Http.HttpRequestMessage();
+                request.Properties[System.Web.Http.Hosting.HttpPropertyKeys.HttpConfigurationKey] = page.Configuration;
+                var context = new System.Web.Http.Controllers.HttpActionContext(new System.Web.Http.Controllers.HttpControllerContext { ControllerDescriptor = page, Request = request },
+                    new MethodAction(typeof(LotusNotesExportController).GetMethod(action)));
+                authorize.OnAuthorization(context);
+                Assert.Equal(System.Net.HttpStatusCode.Unauthorized, context.Response?.StatusCode);
+            }
+        }
+
         /// <summary>The configuration as stored in the platform database (read past the portal's cache).</summary>
         private static Configuration Stored(Portal portal) => portal.Web.ConfigurationProvider.GetConfiguration(portal.ConfigurationId, true);
     }

@@ -19,7 +19,7 @@ namespace PoweredBy.Web.Controllers
         }
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        [AllowAnonymous]
+        [AuthorizeAction(AccessLevel.Anonymous)]
         public override MelveVia.Grpc.Common.Models.ActionResult<LotusNotesSettingsExportModel> Get()
         {
             var result = base.Get();
@@ -39,7 +39,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [AuditAction("Audit_Saving_Configuration_Action")]
-        [AllowAnonymous]
+        [AuthorizeAction(AccessLevel.Anonymous)]
         public override NotificationActionResult Post(LotusNotesSettingsExportModel model)
         {
             try
