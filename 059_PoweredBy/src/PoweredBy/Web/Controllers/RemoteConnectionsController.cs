@@ -398,7 +398,7 @@ namespace PoweredBy.Web.Controllers
 
 
         [HttpPost]
-        [AuthorizeAction(AccessLevel.ReadOnly)]
+        [AuthorizeAction(AccessLevel.Write)]
         public NotificationActionResult DeleteCentralisedLoggingConnection([FromBody] int id)
         {
             try
@@ -440,7 +440,7 @@ namespace PoweredBy.Web.Controllers
         }
 
         [HttpPost]
-        [AuthorizeAction(AccessLevel.ReadOnly)]
+        [AuthorizeAction(AccessLevel.Write)]
         public NotificationActionResult<CloudLoggingConnectionModel> EnableCentralisedLogging([FromBody] bool enabled)
         {
             try
