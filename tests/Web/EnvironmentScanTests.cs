@@ -164,6 +164,15 @@ namespace Tests.Web
                     Assert.True(await completed(), service.Log());
                     previousStart = scans.GetScanReport(stored.ConfigurationId, EnvironmentScanReportType.Imap).Start;
                 }
+
+                // UploadReport hands the service the report that the page found, and no file outside the report folders.
+                var uploader = Page(database, stored, WebFakes.Container(database).Resolve<IStorageLocationManager>(), new GrpcClientsFactory(new MasterRegistryRepositoryPostgre(database, retry)));
+                var report = Newtonsoft.Json.Linq.JObject.FromObject(uploader.GetReportInfo(stored.ConfigurationId).Value)["Path"].ToString();
+                var uploaded = await uploader.UploadReport(new UploadEnvironmentScanReportRequest { FilePath = report, ConfigurationId = stored.ConfigurationId, ReportName = "EnvironmentReportScan.zip" });
+                Assert.True(uploaded.Status.Success, uploaded.Status.Message);
+                var notes = Path.GetTempFileName();
+                Assert.False((await uploader.UploadReport(new UploadEnvironmentScanReportRequest { FilePath = notes, ConfigurationId = stored.ConfigurationId, ReportName = "notes.txt" })).Status.Success);
+                File.Delete(notes);
             }
 
             var controller = Page(database, stored, WebFakes.Container(database).Resolve<IStorageLocationManager>());

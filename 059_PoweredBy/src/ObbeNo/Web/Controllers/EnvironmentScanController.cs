@@ -335,6 +335,11 @@ namespace PoweredBy.Web.Controllers
         {
             try
             {
+                if (!this.IsInReportFolders(request.ConfigurationId, request.FilePath))
+                {
+                    throw new FileNotFoundException("File not found.");
+                }
+
                 if (!File.Exists(request.FilePath))
                 {
                     throw new FileNotFoundException($"File not found by path: {request.FilePath}");
