@@ -93,7 +93,8 @@ namespace Torletra.MailMigration
                 Subject = email.Subject,
                 HtmlBody = email.HasHtmlBody() ? email.GetHtmlBody() : "<html><body><pre>" + WebUtility.HtmlEncode(email.GetPlainTextBody() ?? string.Empty) + "</pre></body></html>",
                 SenderAddr = sender,
-                AllRecipientAddrs = Recipients(email, config, destinationEmailAddress)
+                AllRecipientAddrs = Recipients(email, config, destinationEmailAddress),
+                BccAddrs = Enumerable.Range(0, email.NumBcc).Select(i => email.GetBccAddr(i)).ToList()
             };
             for (var i = 0; i < email.NumAttachments; i++)
                 context.Attachments.Add(new EmailAttachment { Name = email.GetAttachmentFilename(i) ?? ("attachment" + i), Data = email.GetAttachmentData(i) });

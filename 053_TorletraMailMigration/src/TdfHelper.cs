@@ -230,9 +230,9 @@ namespace Torletra.MailMigration
             // casing becomes one policy user; RecipientCount below still counts the raw list,
             // duplicates included.
             msg.SmtpAddresses = context.AllRecipientAddrs.Distinct(StringComparer.OrdinalIgnoreCase).ToList(); // Must include BCC recipients because Torletra Policy is only evaluated by microtdfjs/link processing. If an email recipient is BCC'd and excluded here they wouldn't be allowed to open the link and read the email content in microtdfjs.
-            // The link metadata's recipient list is the same list object as SmtpAddresses, so BCC
-            // addresses also appear in the metadata that readers of the link decrypt.
-            msg.SmtpAddressesExcludingBcc = msg.SmtpAddresses;
+            // The link metadata that every reader of the link decrypts lists the recipients without
+            // the BCC addresses, so hidden recipients stay hidden.
+            msg.SmtpAddressesExcludingBcc = msg.SmtpAddresses.Except(context.BccAddrs, StringComparer.OrdinalIgnoreCase).ToList();
             msg.RecipientCount = context.AllRecipientAddrs.Count;
             msg.AttachmentCount = context.Attachments.Count;
             await CreateEmailTdf(msg, config).ConfigureAwait(false);

@@ -17,6 +17,10 @@ namespace Torletra.MailMigration.Models
         //Don't put a HashSet here because order is important when encrypting in the Open pipeline
         public List<string> AllRecipientAddrs;
         /// <summary>
+        /// The BCC addresses among AllRecipientAddrs, kept out of what every recipient can read.
+        /// </summary>
+        public List<string> BccAddrs = new List<string>();
+        /// <summary>
         /// Starts as an empty list so that code can add attachments without a null check.
         /// </summary>
         public List<EmailAttachment> Attachments = new List<EmailAttachment>();
