@@ -138,12 +138,12 @@ namespace PoweredBy.DataAccess.DbManager.Postgre
 
                 if (connection.ExecuteScalar<int>(IS_USER_EXISTS_QUERY, new { UserName = user }) > 0)
                 {
-                    connection.Execute(string.Format(ALTER_USER_QUERY, user, connectionStringValues.Password));
+                    connection.Execute(string.Format(ALTER_USER_QUERY, user.Replace("\"", "\"\""), connectionStringValues.Password?.Replace("'", "''")));
                 }
                 else
                 {
-                    connection.Execute(string.Format(CREATE_USER_QUERY, user, connectionStringValues.Password));
-                    connection.Execute(string.Format(CREATE_DB_ROLE_FOR_USER_QUERY, user));
+                    connection.Execute(string.Format(CREATE_USER_QUERY, user.Replace("\"", "\"\""), connectionStringValues.Password?.Replace("'", "''")));
+                    connection.Execute(string.Format(CREATE_DB_ROLE_FOR_USER_QUERY, user.Replace("\"", "\"\"")));
                 }
             }
         }
