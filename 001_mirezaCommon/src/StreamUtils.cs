@@ -15,6 +15,7 @@ namespace mireza.Common
 			{
 				throw new ArgumentException("content is null or empty");
 			}
+			long start = stream.CanSeek ? stream.Position : 0;
 			while (true)
 			{
 				try
@@ -30,12 +31,15 @@ namespace mireza.Common
 				}
 				catch
 				{
-					// Retries up to 5 more attempts; the sixth failure is rethrown.
+					// Retries up to 5 more attempts; the sixth failure is rethrown. A retry starts
+					// again from where the copy began, so a stream that cannot be rewound is not
+					// retried: its remaining bytes would land over the start of the array.
 					retryCount++;
-					if (retryCount > 5)
+					if (retryCount > 5 || !stream.CanSeek)
 					{
 						throw;
 					}
+					stream.Position = start;
 				}
 			}
 		}
