@@ -206,8 +206,11 @@ namespace mireza.Migration.Box
         /// <param name="statistics"></param>
         protected override void ProcessAccount(UserStatistics statistics)
         {
-            NextItemIsDelegate<ProcessBoxItemDelegate>((item, collaborations) =>
-             ExportItem(item, collaborations));
+            _statistics = statistics;
+            _processItem = (item, collaborations) =>
+             ExportItem(item, collaborations);
+            CreateBoxService();
+            ProcessDocumentsFolders();
         }
 
         private void ProcessDocumentsFolders()
