@@ -58,18 +58,14 @@ namespace mireza.Migration.Core
         /// <param name="node">Subfolder</param>
         public void TryAddSubfolder(FolderNode node)
         {
-            // Double-checked add: the check outside the lock skips locking for known ids, and the
-            // check inside the lock stops two threads from adding the same id. Reading _ids
-            // outside the lock is not synchronised with writers.
-            if (!_ids.Contains(node.Id))
+            // The id is checked and added under the lock, so two threads cannot add the same id
+            // and no read of _ids runs while another thread writes it.
+            lock (_folders)
             {
-                lock (_folders)
+                if (!_ids.Contains(node.Id))
                 {
-                    if (!_ids.Contains(node.Id))
-                    {
-                        _ids.Add(node.Id);
-                        _folders.Add(node);
-                    }
+                    _ids.Add(node.Id);
+                    _folders.Add(node);
                 }
             }
         }
