@@ -339,7 +339,7 @@ namespace mireza.Migration.Core
         /// <returns><c>true</c> if this instance is web installed; otherwise, <c>false</c>.</returns>
         public static bool IsWebInstalled()
         {
-            return GetRegistryIntSetting("Software\\Microsoft\\Internet Explorer", "svcVersion", 1) == 1;
+            return GetRegistryIntSetting("svcVersion", "Software\\Microsoft\\Internet Explorer", 1) == 1;
         }
 
         /// <summary>
