@@ -248,16 +248,16 @@ namespace mireza.Migration.Core
                 }
             }
 
-            // The names are assigned before the types. The ExportName and ImportName setters
-            // therefore normalise against the types' initial values, not the types chosen above.
+            // The types are assigned before the names, because the ExportName and ImportName
+            // setters normalise against them. The locals are named the other way round from the
+            // properties they fill: importUserType becomes ExportObjectType and exportUserType
+            // becomes ObjectType.
+            this.ExportObjectType = importUserType;
+            this.ObjectType = exportUserType;
             this.ExportName = groupItem.Id;
             this.ImportName = groupItem.ImportId;
             this.GivenName = groupItem.Name;
             this.FamilyName = groupItem.Description;
-            // The locals are named the other way round from the properties they fill:
-            // importUserType becomes ExportObjectType and exportUserType becomes ObjectType.
-            this.ExportObjectType = importUserType;
-            this.ObjectType = exportUserType;
         }
 
         /// <summary>

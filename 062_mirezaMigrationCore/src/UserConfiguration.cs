@@ -107,14 +107,13 @@ namespace mireza.Migration.Core
             {
                 exportObjectType = groupItem.ExportUserType;
             }
-            // Kinds are stored after the names, so during these setters ObjectType is still its
-            // default (User) and the names are normalized as if for a user.
+            // Kinds are stored before the names, because the name setters normalize against them.
+            this.ExportObjectType = exportObjectType;
+            this.ObjectType = objectType;
             this.ExportName = groupItem.Id;
             this.ImportName = groupItem.ImportId;
             this.GivenName = groupItem.Name;
             this.FamilyName = groupItem.Description;
-            this.ExportObjectType = exportObjectType;
-            this.ObjectType = objectType;
         }
 
         #endregion Constructors
