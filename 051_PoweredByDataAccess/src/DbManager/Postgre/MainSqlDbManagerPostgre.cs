@@ -132,18 +132,22 @@ namespace PoweredBy.DataAccess.DbManager.Postgre
             connectionStringValues.Database = "postgres";
             connectionStringValues.Username = "postgres";
 
+            // Quoted for the "..." identifier and the '...' literal that the queries put them in.
+            var quotedUser = user.Replace("\"", "\"\"");
+            var quotedPassword = connectionStringValues.Password?.Replace("'", "''");
+
             using (var connection = new NpgsqlConnection(connectionStringValues.ConnectionString))
             {
                 connection.Open();
 
                 if (connection.ExecuteScalar<int>(IS_USER_EXISTS_QUERY, new { UserName = user }) > 0)
                 {
-                    connection.Execute(string.Format(ALTER_USER_QUERY, user.Replace("\"", "\"\""), connectionStringValues.Password?.Replace("'", "''")));
+                    connection.Execute(string.Format(ALTER_USER_QUERY, quotedUser, quotedPassword));
                 }
                 else
                 {
-                    connection.Execute(string.Format(CREATE_USER_QUERY, user.Replace("\"", "\"\""), connectionStringValues.Password?.Replace("'", "''")));
-                    connection.Execute(string.Format(CREATE_DB_ROLE_FOR_USER_QUERY, user.Replace("\"", "\"\"")));
+                    connection.Execute(string.Format(CREATE_USER_QUERY, quotedUser, quotedPassword));
+                    connection.Execute(string.Format(CREATE_DB_ROLE_FOR_USER_QUERY, quotedUser));
                 }
             }
         }
