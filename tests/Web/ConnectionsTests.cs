@@ -108,7 +108,11 @@ namespace Tests.Web
             Assert.Equal("https://scalix-x4.test:8443", new ScalixExportController(portal.Web).GetSummaryModel().ServerAddress);
         }
 
-        /// <summary>The action as Web API describes it to the filters: the attributes of the given method.</summary>
+        /// <summary>
+        /// The action as Web API describes it to the filters: the attributes of the given method. Web API's own
+        /// ReflectedHttpActionDescriptor builds every attribute of the method, and AuthorizeActionAttribute's type
+        /// initializer reads hidden strings that do not resolve here.
+        /// </summary>
         private sealed class MethodAction : System.Web.Http.Controllers.HttpActionDescriptor
         {
             private readonly System.Reflection.MethodInfo _method;
