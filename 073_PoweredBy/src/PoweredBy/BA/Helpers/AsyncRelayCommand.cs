@@ -10,6 +10,7 @@ namespace PoweredBy.BA.Helpers;
 public class AsyncRelayCommand : RelayCommand
 {
     private TaskCompletionSource<bool>? _completionSource;
+    private Task? _execution;
 
     public AsyncRelayCommand(Action<object?> execute)
         : base(execute)
@@ -22,9 +23,10 @@ public class AsyncRelayCommand : RelayCommand
     }
 
     /// <summary>
-    /// Null when no run is pending.
+    /// The run started last, completed once it has ended (also when it ended within Execute); null
+    /// before the first run.
     /// </summary>
-    public Task? Execution => _completionSource?.Task;
+    public Task? Execution => _execution;
 
     public override void Execute(object? parameter)
     {
@@ -36,6 +38,7 @@ public class AsyncRelayCommand : RelayCommand
             throw new InvalidOperationException("Only one operation can execute at one time.");
         }
 
+        _execution = tcs.Task;
         base.Execute(parameter);
     }
 
