@@ -49,5 +49,17 @@ namespace Tests.Installer
             Assert.Equal(new[] { nameof(DatabaseViewModel.TestConnectionCommand) }, changed);
             Assert.Equal(new[] { "Unable to connect to server." }, database.GetErrors(nameof(DatabaseViewModel.TestConnectionCommand)).Cast<string>());
         }
+
+        /// <summary>A connection test that stops at a missing field ends within Execute and can still be awaited.</summary>
+        [Fact]
+        public async Task ConnectionTestStoppedByValidationCanBeAwaited()
+        {
+            var database = new DatabaseViewModel { UseExistingServer = true, Host = "", Port = 1, Database = "ba", UserName = "postgres", Password = "postgres" };
+
+            database.TestConnectionCommand.Execute(null);
+            await database.TestConnectionCommand.Execution!;
+
+            Assert.Equal(new[] { "Host is required." }, database.GetErrors(nameof(DatabaseViewModel.Host)).Cast<string>());
+        }
     }
 }
