@@ -54,6 +54,9 @@ namespace mireza.Migration.Imap
                     {
                         _imap.SendRawCommand("impersonate user " + user);
                         _logger.Debug("Impersonate response: ", _imap.LastResponse);
+                        // A refused switch must not leave the admin session logged in.
+                        authSuccessful = _imap.LastResponse.Contains(" OK ");
+                        if (!authSuccessful) _imap.Disconnect();
                     }
                     break;
                 default:

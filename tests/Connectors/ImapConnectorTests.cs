@@ -59,5 +59,20 @@ namespace Tests.Connectors
 
             Assert.Contains("Unable to authenticate", error.Message);
         }
+
+        [Fact]
+        public void AdminCredentials_RefusedImpersonation_DoesNotGoOnAsTheAdmin()
+        {
+            var configuration = ImapConfiguration(Password);
+            configuration.ImapAuthentication = ImapAuthentication.AdminCredentials;
+            configuration.ImapAdminName = User;
+            configuration.ImapAdminPassword = Password;
+            // Dovecot refuses the impersonate command after the admin login
+            using (var exporter = new GenericImapExporter(configuration, new UserConfiguration(configuration) { ExportName = "other-user" }, new UserStatistics(), null))
+            {
+                Assert.Throws<ImapExporterException>(() => exporter.TestConnection());
+                Assert.Throws<ImapExporterException>(() => exporter.TestConnection());
+            }
+        }
     }
 }

@@ -78,8 +78,11 @@ namespace mireza.Migration.Imap
 
                     if (success)
                     {
-                        _imap.SendRawCommand("XOAUTH2" + user);
+                        _imap.SendRawCommand("XOAUTH2 " + user);
                         _logger.Debug("Success: " + _imap.LastResponse);
+                        // A refused switch must not leave the admin session logged in.
+                        success = _imap.LastResponse.Contains(" OK ");
+                        if (!success) _imap.Disconnect();
                     }
                     break;
                 default:
