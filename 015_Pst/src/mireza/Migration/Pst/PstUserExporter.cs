@@ -174,7 +174,7 @@ namespace mireza.Migration.Pst
         private static void AddToFolderNameList(string displayName, PstSpecialFolderType folderType, IList<string> specialFolderNames)
         {
             var folderName = PstMigrationHelper.GetSpecialFolderName(displayName, specialFolderNames, folderType);
-            SpecialFolderNames.Add(displayName, folderName);
+            SpecialFolderNames[displayName] = folderName;
         }
         #endregion
     }
