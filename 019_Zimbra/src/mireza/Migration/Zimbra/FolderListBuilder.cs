@@ -203,7 +203,7 @@ namespace mireza.Migration.Zimbra
             }
             if (path.Equals("/Tasks"))
             {
-                return BasicFolderType.Inbox;
+                return BasicFolderType.Tasks;
             }
             // This path is also tested further down, but this earlier check always returns first.
             if (path.Equals("/Briefcase"))
@@ -227,7 +227,7 @@ namespace mireza.Migration.Zimbra
             // reaching this point depends on GetStringAttribute returning non-null.
             if (view.Equals("task"))
             {
-                return BasicFolderType.SubContacts;
+                return BasicFolderType.SubTask;
             }
             if (view.Equals("appointment"))
             {
@@ -267,7 +267,7 @@ namespace mireza.Migration.Zimbra
             }
             if (view.Equals("message"))
             {
-                return BasicFolderType.SubCalendar;
+                return BasicFolderType.Mail;
             }
             // A missing or empty view falls through to Mail; any other unknown view makes the
             // folder Ignored.
