@@ -46,7 +46,7 @@ namespace mireza.Migration.Zimbra
 						.Where(x => x.Attribute("n").Value.Equals("mail"))
 						.Where(x => x != null).Select(y => y.Value.ToLowerInvariant()).ToList()),
 
-				Forename = ut.Equals(UserType.User) == true ? (string)a.Descendants(ns + "a").FirstOrDefault(x => x.Attribute("n").Value.Equals("givenName")) : (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("sn")),
+				Forename = ut.Equals(UserType.User) == true ? (string)a.Descendants(ns + "a").FirstOrDefault(x => x.Attribute("n").Value.Equals("givenName")) : (string)a.Descendants(ns + "a").FirstOrDefault(x => x.Attribute("n").Value.Equals("sn")),
 				Surname = ut.Equals(UserType.User) == true ? (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("sn")) : (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals(StringLookup.yu(671882781))),
 				Server = (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("zimbraMailHost")),
 				Locale = (string)a.Descendants(ns + "a").SingleOrDefault(x => x.Attribute("n").Value.Equals("zimbraPrefLocale")),
