@@ -221,6 +221,51 @@ namespace mireza.Migration.Zimbra
             }
 
         /// <summary>
+        /// Processes the tasks.
+        /// </summary>
+        /// <param name="folders">The folders.</param>
+        /// <param name="statistics">The statistics.</param>
+        /// <exception cref="System.Exception">Controller.Stop</exception>
+        private void ProcessTasks(List<ZimbraFolder> folders, UserStatistics statistics)
+            {
+            HybridSet<string> folderIds = new HybridSet<string>(true);
+
+            statistics.UpdateStatus(@"Exporting Tasks", MigrationState.InProgress);
+
+            try
+                {
+                foreach (ZimbraFolder folder in folders)
+                    {
+                    if (Controller.Stop)
+                        {
+                        throw new Exception("Controller.Stop");
+                        }
+
+                    _logger.Info(@"Process tasks : {0}", string.IsNullOrEmpty(folder.Name) ? @"Empty" : folder.Name);
+
+                    var zimbraMailBoxProcessor = new FolderItemExporter(_configuration, folder, _zimbraUser, _user, ref folderIds, null, GetFailedItemManager());
+
+                    zimbraMailBoxProcessor.ExportTasks(statistics);
+
+                    MemoryUtils.FlushMemory(true);
+                    }
+                }
+            catch (Exception ex)
+                {
+                if (Controller.Stop != true)
+                    {
+                    _logger.Error(ex, @"LoadTasks");
+                    }
+                throw;
+                }
+            finally
+                {
+                folderIds.Clear();
+                }
+
+            }
+
+        /// <summary>
         /// Processes the contacts.
         /// </summary>
         /// <param name="folders">The folders.</param>
@@ -245,7 +290,23 @@ namespace mireza.Migration.Zimbra
 
                     var zimbraMailBoxProcessor = new FolderItemExporter(_configuration, folder, _zimbraUser, _user, ref folderIds, null, GetFailedItemManager());
 
-                    zimbraMailBoxProcessor.ExportTasks(statistics);
+                    zimbraMailBoxProcessor.ExportContacts(statistics, true);
+
+                    MemoryUtils.FlushMemory(true);
+                    }
+
+                foreach (ZimbraFolder folder in folders)
+                    {
+                    if (Controller.Stop)
+                        {
+                        throw new Exception("Controller.Stop");
+                        }
+
+                    _logger.Info(@"Process contact groups : {0}", string.IsNullOrEmpty(folder.Name) ? @"Empty" : folder.Name);
+
+                    var zimbraMailBoxProcessor = new FolderItemExporter(_configuration, folder, _zimbraUser, _user, ref folderIds, null, GetFailedItemManager());
+
+                    zimbraMailBoxProcessor.ExportContacts(statistics, false);
 
                     MemoryUtils.FlushMemory(true);
                     }
@@ -286,70 +347,9 @@ namespace mireza.Migration.Zimbra
                         throw new Exception("Controller.Stop");
                         }
 
-                    _logger.Info(@"Process calendars : {0}", string.IsNullOrEmpty(folder.Name) ? @"Empty" : folder.Name);
-
-                    var zimbraMailBoxProcessor = new FolderItemExporter(_configuration, folder, _zimbraUser, _user, ref folderIds, null, GetFailedItemManager());
-
-                    zimbraMailBoxProcessor.ExportContacts(statistics, true);
-
-                    MemoryUtils.FlushMemory(true);
-                    }
-
-                foreach (ZimbraFolder folder in folders)
-                    {
-                    if (Controller.Stop)
+                    if (folder.FolderType == BasicFolderType.Calendar)
                         {
-                        throw new Exception("Controller.Stop");
-                        }
-
-                    _logger.Info(@"Process calendar folder : {0}", string.IsNullOrEmpty(folder.Name) ? @"Empty" : folder.Name);
-
-                    var zimbraMailBoxProcessor = new FolderItemExporter(_configuration, folder, _zimbraUser, _user, ref folderIds, null, GetFailedItemManager());
-
-                    zimbraMailBoxProcessor.ExportContacts(statistics, false);
-
-                    MemoryUtils.FlushMemory(true);
-                    }
-                }
-            catch (Exception ex)
-                {
-                if (Controller.Stop != true)
-                    {
-                    _logger.Error(ex, @"load calendars");
-                    }
-                throw;
-                }
-            finally
-                {
-                folderIds.Clear();
-                }
-
-            }
-
-        /// <summary>
-        /// Processes the tasks.
-        /// </summary>
-        /// <param name="folders">The folders.</param>
-        /// <param name="statistics">The statistics.</param>
-        /// <exception cref="System.Exception">Controller.Stop</exception>
-        private void ProcessTasks(List<ZimbraFolder> folders, UserStatistics statistics)
-            {
-            HybridSet<string> folderIds = new HybridSet<string>(true);
-
-            statistics.UpdateStatus(@"Exporting TASKS", MigrationState.InProgress);
-
-            try
-                {
-                foreach (ZimbraFolder folder in folders)
-                    {
-                    if (Controller.Stop)
-                        {
-                        throw new Exception("Controller.Stop");
-                        }
-
-                    if (folder.FolderType == BasicFolderType.TASK)
-                        {
-                        _logger.Info(@"Process task : {0}", string.IsNullOrEmpty(folder.Name) ? @"Empty" : folder.Name);
+                        _logger.Info(@"Process calendar : {0}", string.IsNullOrEmpty(folder.Name) ? @"Empty" : folder.Name);
 
                         var zimbraMailBoxProcessor = new FolderItemExporter(_configuration, folder, _zimbraUser, _user, ref folderIds, null, GetFailedItemManager());
 
@@ -369,7 +369,7 @@ namespace mireza.Migration.Zimbra
                             throw new Exception("Controller.Stop");
                             }
 
-                        if (folder.FolderType == BasicFolderType.CALENDAR)
+                        if (folder.FolderType == BasicFolderType.SubCalendar)
                             {
                             _logger.Info(@"Process calendar : {0}", folder.Name);
 
@@ -387,7 +387,7 @@ namespace mireza.Migration.Zimbra
                 {
                 if (Controller.Stop != true)
                     {
-                    _logger.Error(ex, @"load tasks");
+                    _logger.Error(ex, @"load calendars");
                     }
                 throw;
                 }
