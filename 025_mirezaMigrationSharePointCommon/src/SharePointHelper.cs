@@ -79,9 +79,20 @@ namespace mireza.Migration.SharePoint.Common
         };
 
         /// <summary>
-        /// The zenrovo fields
+        /// The zenrovo fields: the note fields the importer adds to a library or a Teams metadata
+        /// list, by name, with the field id (a GUID) that NoteFieldSchema writes (ids chosen).
         /// </summary>
-        public static readonly Dictionary<string, string> ZenroVoFields = managedFieldTypes;
+        public static readonly Dictionary<string, string> ZenroVoFields = new Dictionary<string, string>
+        {
+            { "CloudmigrationFilePathRel", "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e01" },
+            { "CloudmigrationJobId", "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e02" },
+            { "CloudmigrationThumbnailUrlUnc", "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e03" },
+            { "CloudmigrationThumbnailEven", "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e04" },
+            { TeamMetadataConstants.TeamMetadataSourceId, "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e05" },
+            { TeamMetadataConstants.TeamMetadataDestinationId, "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e06" },
+            { TeamMetadataConstants.TeamMetadataItemType, "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e07" },
+            { TeamMetadataConstants.TeamMetadataAdditionalData, "5e3b1c2a-7f41-4a8e-9d62-0c1f8a4b7e08" }
+        };
 
         /// <summary>
         /// Builds the person properties.

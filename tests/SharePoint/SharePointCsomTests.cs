@@ -119,6 +119,25 @@ namespace Tests.SharePoint
             public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, _most));
         }
 
+        /// <summary>
+        /// The import's library setup (SharePointLibraryManager.CheckCreateRequiredFields) adds the
+        /// migration's note columns to the library, each with a GUID as its field id.
+        /// </summary>
+        [Fact]
+        public void Import_LibrarySetupAddsTheMigrationColumnsWithGuidIds()
+        {
+            var csom = Csom();
+            var list = csom.CreateDocumentLibrary(Site, "Column Documents", true, false);
+            var manager = new SharePointLibraryManager(_configuration, null, new UserConfiguration(_configuration), csom);
+            manager.Initialise(Site);
+
+            manager.CheckCreateRequiredFields(list.Id);
+
+            var info = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(_folder, "standin", "SharePoint", Host, "sites", "hr", "Column Documents", "_list.json")));
+            var schema = System.Xml.Linq.XElement.Parse((string)info["Fields"]["CloudmigrationJobId"]["SchemaXml"]);
+            Assert.True(Guid.TryParse((string)schema.Attribute("ID"), out _), schema.ToString());
+        }
+
         /// <summary>An on-premise download finds a file whose name has a plus sign.</summary>
         [Fact]
         public void Download_OnPremiseFileWithPlusSignInName()
