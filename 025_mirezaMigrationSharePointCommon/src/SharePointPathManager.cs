@@ -301,11 +301,11 @@ namespace mireza.Migration.SharePoint.Common
                 {
                     log.Trace("Populate existing folder '{0}'", validPath);
                     existingDestinationFolder.Add(validPath, folder);
-                    // currentPath moves forward only when a folder is added. A folder whose
-                    // validated path is already recorded does not extend the path that the next
-                    // parent is built on.
-                    currentPath = parentFolderPath;
                 }
+
+                // currentPath moves forward for every parent, also one whose validated path was
+                // already recorded by an earlier pass, so the next parent is built under it.
+                currentPath = parentFolderPath;
             }
 
             if (!string.IsNullOrEmpty(validPath))
