@@ -139,7 +139,7 @@ internal abstract class GraphClientBase
             MaxRetry = this.configurationResolver.RetryCount,
             ShouldRetry = (int delay, int execution, HttpResponseMessage hrm) =>
             {
-                if (!ShouldRetryStatus(hrm.StatusCode, retryOnStatus, doNotRetry))
+                if (!ShouldRetryStatus(hrm.StatusCode, doNotRetry, retryOnStatus))
                     return false;
 
                 s_logger.Trace("{logsummary} executed {code} and will be retried for {delaysecs} seconds.", logSummary, hrm.StatusCode, initialTimeoutSeconds);
