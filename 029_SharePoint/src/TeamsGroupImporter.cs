@@ -346,8 +346,8 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             }
 
             // Finalization runs once per channel and completes the team only on the last channel.
-            // Members are added afterwards, because a team still in migration mode does not take
-            // them.
+            // Members are added once, after the team is completed, because a team still in
+            // migration mode does not take them.
             if (this._configurationResolver.Configuration.FinalizeTeamsDirectMigration && !this._isDirectMigrationFinalized)
             {
                 this.FinalizeTeamsDirectMigrationChannel(args);
@@ -355,9 +355,8 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 if (args.IsLastChannelToProcess)
                 {
                     this.FinalizeTeamsDirectMigrationTeam(args);
+                    this.ProcessGroupMembers(this._group);
                 }
-
-                this.ProcessGroupMembers(this._group);
             }
         }
         else
@@ -1528,7 +1527,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
         {
             BatchResult batchResult = batchResults[index];
             // The cache spans calls, so a member recorded once is not reported again when members
-            // are processed a second time, for example after finalization.
+            // are processed a second time.
             if (this._groupMembersCache.Contains(batchResult.Id))
             {
                 batchResults.RemoveAt(index);
