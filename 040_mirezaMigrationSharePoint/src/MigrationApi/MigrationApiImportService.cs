@@ -669,6 +669,8 @@ namespace mireza.Migration.SharePoint.MigrationApi
             SharePointPathManagerFileOutput pathManagerFileOutput;
             ManifestArguments manifestArguments;
             IProvisionedMigrationContainersInfo containerPair;
+            // With no stream getter (the two-argument ImportFile), the document's own bytes are uploaded.
+            streamGetter = streamGetter ?? (_ => new SourceStream((d, from, to) => new System.IO.MemoryStream(d.FileBytes)));
             try
             {
                 var globalLock = this.LockManager.AquireLock(document, null, this.ConfigurationResolver.Configuration.MigrationPlatform);

@@ -305,9 +305,10 @@ namespace mireza.Migration.SharePoint
         {
             var serverRelativeUrl = SharePointHelper.EnsureCorrectCsomPath(_oneDriveConfig.ServerRelativeUrl, path, fileName);
             FileCsom fileCsom;
-            if (uploadStream != null)
+            // With no stream getter (the two-argument ImportFile), the document's own bytes are uploaded.
+            if (uploadStream != null || streamGetter == null)
             {
-                fileCsom = OneDriveCsom.UploadFileChunk(_oneDriveConfig.AuthenticateUrl, document, uploadStream, null,
+                fileCsom = OneDriveCsom.UploadFileChunk(_oneDriveConfig.AuthenticateUrl, document, uploadStream ?? new MemoryStream(document.FileBytes), null,
                     serverRelativeUrl, Guid.NewGuid(), lastModifiedByPrincipalId, createdByPrincipalId, 0);
             }
             else
