@@ -1373,8 +1373,8 @@ internal class MigrationForm : SingletonForm
                 {
                     try
                     {
-                        string moduleName = process.MainModule.ModuleName;
-                        if (StringDecoder.alt(-1609030243).Equals(moduleName))
+                        string moduleName = Path.GetFileNameWithoutExtension(process.MainModule.ModuleName);
+                        if (process.Id != Process.GetCurrentProcess().Id && StringDecoder.alt(-1609030243).Equals(moduleName))
                         {
                             this.ThreadSafeShowMessageBox(StringDecoder.alt(-1609030281), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             return false;
