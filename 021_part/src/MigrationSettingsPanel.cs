@@ -583,7 +583,7 @@ public sealed class MigrationSettingsPanel : UserControl
 		SetImportSettings(new DropboxOptions());
 		SetExportSettings(new DropboxSettings());
 
-		// The grid starts on the same object that SourceServerNode1 selects.
+		// The grid starts on the same object that the GroupWiseNode child selects.
 		pgx_Settings.SelectedObject = GetSessionState();
 		tv_MigrationPlatformSelect.ExpandAll();
 		// When the control is not on a form, the bold font is derived from the direct parent,
@@ -922,83 +922,83 @@ public sealed class MigrationSettingsPanel : UserControl
 		{
 			// Each case string must equal a node Name set in InitializeComponent. Renaming a node
 			// without changing its case sends it to the default branch and hides the grid.
-			case "SourceServerNode1":
+			case nameof(PlatformNodeType.GroupWiseNode):
 				pgx_Settings.SelectedObject = GetSessionState();
 				break;
 
-			case "SourceServerNode2":
+			case nameof(PlatformNodeType.NotesNode):
 				pgx_Settings.SelectedObject = GetRetryOptions();
 				break;
 
-			case "SourceServerNode3":
+			case nameof(PlatformNodeType.ExchangeNode):
 				pgx_Settings.SelectedObject = GetThrottleOptions();
 				break;
 
-			case "SourceServerNode4":
+			case nameof(PlatformNodeType.ExchangeWSExportNode):
 				pgx_Settings.SelectedObject = GetExchangeWsSourceOptions();
 				break;
 
-			case "SourceServerNode5":
+			case nameof(PlatformNodeType.ScalixNode):
 				pgx_Settings.SelectedObject = GetFilterOptions();
 				break;
 
-			case "SourceServerNode6":
+			case nameof(PlatformNodeType.GoogleExportNode):
 				pgx_Settings.SelectedObject = GetMappingOptions();
 				break;
 
-			case "SourceServerNode7":
+			case nameof(PlatformNodeType.ImapExportNode):
 				pgx_Settings.SelectedObject = GetDeliveryOptions();
 				break;
 
-			case "SourceServerNode8":
+			case nameof(PlatformNodeType.ConsumerGmailNode):
 				pgx_Settings.SelectedObject = GetLoggingOptions();
 				break;
 
-			case "SourceServerNode9":
+			case nameof(PlatformNodeType.ConsumerOutlookNode):
 				pgx_Settings.SelectedObject = GetProgressOptions();
 				break;
 
-			case "SourceServerNode10":
+			case nameof(PlatformNodeType.ConsumerYahooNode):
 				pgx_Settings.SelectedObject = GetErrorOptions();
 				break;
 
-			case "SourceServerNode11":
+			case nameof(PlatformNodeType.GoogleVaultExportNode):
 				pgx_Settings.SelectedObject = GetMappingOptions();
 				break;
 
-			case "SourceServerNode12":
+			case nameof(PlatformNodeType.ZimbraNode):
 				pgx_Settings.SelectedObject = GetScheduleOptions();
 				break;
 
-			case "SourceServerNode13":
+			case nameof(PlatformNodeType.DropboxExportNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetConnectionOptions();
 				break;
 
-			case "SourceServerNode14":
+			case nameof(PlatformNodeType.BoxExportNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetCacheOptions();
 				break;
 
-			case "SourceServerNode15":
+			case nameof(PlatformNodeType.SharePointOnPremiseExportNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetOutputOptions();
 				break;
 
 			// Both destination server nodes edit the same settings object.
-			case "DestinationServerNode1":
+			case nameof(PlatformNodeType.GoogleNode):
 				pgx_Settings.SelectedObject = GetPlatformState();
 				break;
 
-			case "DestinationServerNode2":
+			case nameof(PlatformNodeType.GoogleVaultNode):
 				pgx_Settings.SelectedObject = GetPlatformState();
 				break;
 
-			case "DestinationServerNode3":
+			case nameof(PlatformNodeType.ExchangeWsNode):
 				pgx_Settings.SelectedObject = GetExchangeWsImportOptions();
 				break;
 
-			case "DestinationServerNode4":
+			case nameof(PlatformNodeType.DropboxNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetExportSettings();
 				break;
@@ -1015,78 +1015,78 @@ public sealed class MigrationSettingsPanel : UserControl
 				pgx_Settings.SelectedObject = GetGeneralOptions();
 				break;
 
-			case "SourceMigrationNode1":
+			case nameof(PlatformNodeType.GroupWiseMigrationNode):
 				pgx_Settings.SelectedObject = GetExportOptions();
 				break;
 
-			case "SourceMigrationNode2":
+			case nameof(PlatformNodeType.NotesMigrationNode):
 				pgx_Settings.SelectedObject = GetResultOptions();
 				break;
 
-			case "SourceMigrationNode3":
+			case nameof(PlatformNodeType.ExchangeMigrationNode):
 				pgx_Settings.SelectedObject = GetImportOptions();
 				break;
 
-			case "SourceMigrationNode4":
+			case nameof(PlatformNodeType.ExchangeWsExportMigrationNode):
 				pgx_Settings.SelectedObject = GetReportOptions();
 				break;
 
-			case "SourceMigrationNode5":
+			case nameof(PlatformNodeType.ScalixMigrationNode):
 				pgx_Settings.SelectedObject = GetCalendarOptions();
 				break;
 
-			case "SourceMigrationNode6":
+			case nameof(PlatformNodeType.GoogleMigrationExportNode):
 				pgx_Settings.SelectedObject = GetContactOptions();
 				break;
 
-			case "SourceMigrationNode7":
+			case nameof(PlatformNodeType.ImapMigrationExportNode):
 				pgx_Settings.SelectedObject = GetClientOptions();
 				break;
 
-			case "SourceMigrationNode8":
+			case nameof(PlatformNodeType.ZimbraMigrationNode):
 				pgx_Settings.SelectedObject = GetSchedulerOptions();
 				break;
 
-			case "SourceMigrationNode9":
+			case nameof(PlatformNodeType.PstMigrationNode):
 				pgx_Settings.SelectedObject = GetFolderOptions();
 				break;
 
-			case "SourceMigrationNode10":
+			case nameof(PlatformNodeType.FileSystemMigrationNode):
 				pgx_Settings.SelectedObject = GetThreadOptions();
 				break;
 
-			case "SourceMigrationNode11":
+			case nameof(PlatformNodeType.MailArchiveMigrationNode):
 				pgx_Settings.SelectedObject = GetMailOptions();
 				break;
 
-			case "SourceMigrationNode12":
+			case nameof(PlatformNodeType.DropboxExportMigrationNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetConsumerOptions();
 				break;
 
-			case "SourceMigrationNode13":
+			case nameof(PlatformNodeType.BoxExportMigrationNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetUserMapping();
 				break;
 
-			case "SourceMigrationNode14":
+			case nameof(PlatformNodeType.SharePointOnPremiseExportMigrationNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetCommonOptions();
 				break;
 
-			case "SourceMigrationNode15":
+			case nameof(PlatformNodeType.GoogleVaultMigrationExportNode):
 				pgx_Settings.SelectedObject = GetMigrationRunner();
 				break;
 
-			case "DestinationMigrationNode1":
+			case nameof(PlatformNodeType.GoogleImportMigrationNode):
 				pgx_Settings.SelectedObject = GetTaskOptions();
 				break;
 
-			case "DestinationMigrationNode2":
+			case nameof(PlatformNodeType.ExchangeWsImportMigrationNode):
 				pgx_Settings.SelectedObject = GetCredentialOptions();
 				break;
 
-			case "DestinationMigrationNode3":
+			case nameof(PlatformNodeType.DropboxImportMigrationNode):
 				pgx_Settings.Visible = true;
 				pgx_Settings.SelectedObject = GetImportSettings();
 				break;
@@ -1470,45 +1470,45 @@ public sealed class MigrationSettingsPanel : UserControl
 		tv_MigrationPlatformSelect.ImageKey = "default";
 		tv_MigrationPlatformSelect.Location = new Point(0, 0);
 		tv_MigrationPlatformSelect.Name = "tv_MigrationPlatformSelect";
-		treeNode1.Name = "SourceServerNode1";
+		treeNode1.Name = nameof(PlatformNodeType.GroupWiseNode);
 		treeNode1.Text = "Platform 1";
-		treeNode2.Name = "SourceServerNode2";
+		treeNode2.Name = nameof(PlatformNodeType.NotesNode);
 		treeNode2.Text = "Platform 2";
-		treeNode3.Name = "SourceServerNode3";
+		treeNode3.Name = nameof(PlatformNodeType.ExchangeNode);
 		treeNode3.Text = "Platform 3";
-		treeNode4.Name = "SourceServerNode4";
+		treeNode4.Name = nameof(PlatformNodeType.ExchangeWSExportNode);
 		treeNode4.Text = "Platform 4";
-		treeNode5.Name = "SourceServerNode5";
+		treeNode5.Name = nameof(PlatformNodeType.ScalixNode);
 		treeNode5.Text = "Platform 5";
-		treeNode6.Name = "SourceServerNode6";
+		treeNode6.Name = nameof(PlatformNodeType.GoogleExportNode);
 		treeNode6.Text = "Platform 6";
-		treeNode7.Name = "SourceServerNode7";
+		treeNode7.Name = nameof(PlatformNodeType.ImapExportNode);
 		treeNode7.Text = "Platform 7";
-		treeNode8.Name = "SourceServerNode8";
+		treeNode8.Name = nameof(PlatformNodeType.ConsumerGmailNode);
 		treeNode8.Text = "Platform 8";
-		treeNode9.Name = "SourceServerNode9";
+		treeNode9.Name = nameof(PlatformNodeType.ConsumerOutlookNode);
 		treeNode9.Text = "Platform 9";
-		treeNode10.Name = "SourceServerNode10";
+		treeNode10.Name = nameof(PlatformNodeType.ConsumerYahooNode);
 		treeNode10.Text = "Platform 10";
-		treeNode11.Name = "SourceServerNode11";
+		treeNode11.Name = nameof(PlatformNodeType.GoogleVaultExportNode);
 		treeNode11.Text = "Platform 11";
-		treeNode12.Name = "SourceServerNode12";
+		treeNode12.Name = nameof(PlatformNodeType.ZimbraNode);
 		treeNode12.Text = "Platform 12";
-		treeNode13.Name = "SourceServerNode13";
+		treeNode13.Name = nameof(PlatformNodeType.DropboxExportNode);
 		treeNode13.Text = "Platform 13";
-		treeNode14.Name = "SourceServerNode14";
+		treeNode14.Name = nameof(PlatformNodeType.BoxExportNode);
 		treeNode14.Text = "Platform 14";
-		treeNode15.Name = "SourceServerNode15";
+		treeNode15.Name = nameof(PlatformNodeType.SharePointOnPremiseExportNode);
 		treeNode15.Text = "Platform 15";
 		treeNode16.Name = nameof(PlatformNodeKey.SourcePlatformServerNode);
 		treeNode16.Text = "Source server";
-		treeNode17.Name = "DestinationServerNode1";
+		treeNode17.Name = nameof(PlatformNodeType.GoogleNode);
 		treeNode17.Text = "Platform 6";
-		treeNode18.Name = "DestinationServerNode2";
+		treeNode18.Name = nameof(PlatformNodeType.GoogleVaultNode);
 		treeNode18.Text = "Platform 11";
-		treeNode19.Name = "DestinationServerNode3";
+		treeNode19.Name = nameof(PlatformNodeType.ExchangeWsNode);
 		treeNode19.Text = "Platform 4";
-		treeNode20.Name = "DestinationServerNode4";
+		treeNode20.Name = nameof(PlatformNodeType.DropboxNode);
 		treeNode20.Text = "Platform 13";
 		treeNode21.Name = nameof(PlatformNodeKey.DestinationPlatformServerNode);
 		treeNode21.Text = "Destination server";
@@ -1520,43 +1520,43 @@ public sealed class MigrationSettingsPanel : UserControl
 		treeNode24.Text = "Setting 3";
 		treeNode25.Name = "CommonSettingsNode";
 		treeNode25.Text = "Common settings";
-		treeNode26.Name = "SourceMigrationNode1";
+		treeNode26.Name = nameof(PlatformNodeType.GroupWiseMigrationNode);
 		treeNode26.Text = "Platform 1";
-		treeNode27.Name = "SourceMigrationNode2";
+		treeNode27.Name = nameof(PlatformNodeType.NotesMigrationNode);
 		treeNode27.Text = "Platform 2";
-		treeNode28.Name = "SourceMigrationNode3";
+		treeNode28.Name = nameof(PlatformNodeType.ExchangeMigrationNode);
 		treeNode28.Text = "Platform 3";
-		treeNode29.Name = "SourceMigrationNode4";
+		treeNode29.Name = nameof(PlatformNodeType.ExchangeWsExportMigrationNode);
 		treeNode29.Text = "Platform 4";
-		treeNode30.Name = "SourceMigrationNode5";
+		treeNode30.Name = nameof(PlatformNodeType.ScalixMigrationNode);
 		treeNode30.Text = "Platform 5";
-		treeNode31.Name = "SourceMigrationNode6";
+		treeNode31.Name = nameof(PlatformNodeType.GoogleMigrationExportNode);
 		treeNode31.Text = "Platform 6";
-		treeNode32.Name = "SourceMigrationNode7";
+		treeNode32.Name = nameof(PlatformNodeType.ImapMigrationExportNode);
 		treeNode32.Text = "Platform 7";
-		treeNode33.Name = "SourceMigrationNode8";
+		treeNode33.Name = nameof(PlatformNodeType.ZimbraMigrationNode);
 		treeNode33.Text = "Platform 12";
-		treeNode34.Name = "SourceMigrationNode9";
+		treeNode34.Name = nameof(PlatformNodeType.PstMigrationNode);
 		treeNode34.Text = "Platform 16";
-		treeNode35.Name = "SourceMigrationNode10";
+		treeNode35.Name = nameof(PlatformNodeType.FileSystemMigrationNode);
 		treeNode35.Text = "Platform 17";
-		treeNode36.Name = "SourceMigrationNode11";
+		treeNode36.Name = nameof(PlatformNodeType.MailArchiveMigrationNode);
 		treeNode36.Text = "Platform 18";
-		treeNode37.Name = "SourceMigrationNode12";
+		treeNode37.Name = nameof(PlatformNodeType.DropboxExportMigrationNode);
 		treeNode37.Text = "Platform 13";
-		treeNode38.Name = "SourceMigrationNode13";
+		treeNode38.Name = nameof(PlatformNodeType.BoxExportMigrationNode);
 		treeNode38.Text = "Platform 14";
-		treeNode39.Name = "SourceMigrationNode14";
+		treeNode39.Name = nameof(PlatformNodeType.SharePointOnPremiseExportMigrationNode);
 		treeNode39.Text = "Platform 15";
-		treeNode40.Name = "SourceMigrationNode15";
+		treeNode40.Name = nameof(PlatformNodeType.GoogleVaultMigrationExportNode);
 		treeNode40.Text = "Platform 11";
 		treeNode41.Name = nameof(PlatformNodeKey.SourcePlatformMigrationNode);
 		treeNode41.Text = "Source migration";
-		treeNode42.Name = "DestinationMigrationNode1";
+		treeNode42.Name = nameof(PlatformNodeType.GoogleImportMigrationNode);
 		treeNode42.Text = "Platform 6";
-		treeNode43.Name = "DestinationMigrationNode2";
+		treeNode43.Name = nameof(PlatformNodeType.ExchangeWsImportMigrationNode);
 		treeNode43.Text = "Platform 4";
-		treeNode44.Name = "DestinationMigrationNode3";
+		treeNode44.Name = nameof(PlatformNodeType.DropboxImportMigrationNode);
 		treeNode44.Text = "Platform 13";
 		treeNode45.Name = nameof(PlatformNodeKey.DestinationPlatformMigrationNode);
 		treeNode45.Text = "Destination migration";

@@ -99,6 +99,15 @@ namespace Tests.Programs
             }
         }
 
+        /// <summary>D2: the source platform of a loaded configuration (IMAP) keeps its own node of the settings tree's source
+        /// server branch selectable (SelectPlatformNodes): a click on it shows its settings, with no box.</summary>
+        [Fact]
+        public void Desktop_console_loaded_configuration_keeps_its_source_platforms_settings_node_selectable()
+        {
+            var rows = InDesktopConsole(nameof(SelectSourceServerNode), ConsoleConfiguration(MigrationPlatformExport.Imap, MigrationPlatformImport.AmazonStorage), out var dialogs, null, "Platform 7");
+            Assert.True(rows[0] == "Platform 7|ImapSettings" && dialogs.Length == 0, string.Join("\n", dialogs.Concat(rows)));
+        }
+
         /// <summary>D3 and D5: two users imported from a CSV file by the user list that the Users menu fills
         /// (UserConfigurationsControl.ImportUsersFromCsv), saved with an IMAP source and the Amazon S3 target
         /// and loaded back by --file; --start hands them to the ThreadController, whose first step is the
@@ -237,6 +246,20 @@ namespace Tests.Programs
                 Call(window, "LoadConfiguration", arguments[0]);
                 rows.Add(string.Join("|", "opened", data.MigrationPlatform, data.MigrationPlatformImport, Call(Field(window, "migrationSettingsPanel"), "GetMigrationPlatform")));
                 return rows.ToArray();
+            }
+        }
+
+        /// <summary>D2 driver: the main window with the configuration file loaded, then a click on the source server node of
+        /// the given text; "node|settings" with the node then selected and the type of the object its grid shows.</summary>
+        private static string[] SelectSourceServerNode(Assembly console, string[] arguments)
+        {
+            using (var window = (IDisposable)NewMainWindow(console, arguments[0]))
+            {
+                var panel = Field(window, "migrationSettingsPanel");
+                var tree = Field(panel, "tv_MigrationPlatformSelect");
+                var branch = ((System.Collections.IEnumerable)Property(tree, "Nodes")).Cast<object>().First();
+                tree.GetType().GetProperty("SelectedNode").SetValue(tree, ((System.Collections.IEnumerable)Property(branch, "Nodes")).Cast<object>().Single(n => (string)Property(n, "Text") == arguments[1]));
+                return new[] { string.Join("|", Property(Property(tree, "SelectedNode"), "Text"), Property(Field(panel, "pgx_Settings"), "SelectedObject").GetType().Name) };
             }
         }
 
