@@ -1733,7 +1733,7 @@ partial class MigrationStatusView
             // 
             // colMigrationState
             // 
-            this.colMigrationState.DataPropertyName = "MigrationState";
+            this.colMigrationState.DataPropertyName = "State";
             this.colMigrationState.HeaderText = "MigrationState";
             this.colMigrationState.Name = "colMigrationState";
             this.colMigrationState.ReadOnly = true;

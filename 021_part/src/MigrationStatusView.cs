@@ -733,7 +733,7 @@ internal sealed partial class MigrationStatusView : UserControl
 
             if (status.Contains("pause"))
             {
-                result = MigrationState.Success;
+                result = MigrationState.InProgress;
             }
             else if (status.Contains("stopp"))
             {
@@ -741,11 +741,11 @@ internal sealed partial class MigrationStatusView : UserControl
             }
             else if (status.Contains("run"))
             {
-                result = MigrationState.Failed;
+                result = MigrationState.InProgress;
             }
             else if (status.Contains("stop") || status.Contains("abort"))
             {
-                result = MigrationState.InProgress;
+                result = MigrationState.Stopped;
             }
             else if (status.Contains("complete"))
             {
