@@ -76,7 +76,7 @@ internal sealed class AutodiscoverHelper
         , bool redirected
         , ref string @out_extServerName
         , ref string @out_exServerDN
-        , ref string @out_exMdbName
+        , ref string @out_exRequiresSSL
         , ref string @out_exSchemaVersion
         )
     {
@@ -170,7 +170,7 @@ internal sealed class AutodiscoverHelper
                         , true//local redirect process only once
                         , ref out_extServerName
                         , ref out_exServerDN
-                        , ref out_exMdbName
+                        , ref out_exRequiresSSL
                         , ref out_exSchemaVersion
                     );
                 }
@@ -203,9 +203,7 @@ internal sealed class AutodiscoverHelper
                         setting = userResponse.UserSettings[ UserSettingName.ExternalMailboxServerRequiresSSL ];
                         if ( setting != null )
                         {
-                            // The requires-SSL setting is written into the mailbox name output, as
-                            // the code stands.
-                            out_exMdbName = setting.Value;
+                            out_exRequiresSSL = setting.Value;
                         }
                         setting = userResponse.UserSettings[ UserSettingName.ExchangeSchemaVersion ];
                         if ( setting != null )
