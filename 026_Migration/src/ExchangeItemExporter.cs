@@ -198,11 +198,11 @@ internal sealed class ExchangeItemExporter : ExchangeFolderExporter
             return;
         }
 
-        // The cast assumes every non-appointment that passed the filter is a Message; any other
-        // item type throws before the try block and is not recorded.
+        // Any other item takes its sent time from the item itself, so a non-message item reaches the
+        // try block below and a failure there is recorded for it.
         var currentDate = isAppointment
                               ? ((Independentsoft.Exchange.Appointment)item).StartTime
-                              : ((Independentsoft.Exchange.Message)item).SentTime;
+                              : item.SentTime;
 
         // The retry record is created before any remote work so a failure in any later step can be
         // retried.
@@ -408,7 +408,7 @@ internal sealed class ExchangeItemExporter : ExchangeFolderExporter
         {
             // The stream is disposed as soon as the fetch returns, so the returned item must not
             // depend on reading it afterwards.
-            tempMailStream.Dispose();
+            tempMailStream?.Dispose();
         }
     }
 

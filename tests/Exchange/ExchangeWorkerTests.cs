@@ -73,38 +73,89 @@ namespace Tests.Exchange
             });
         }
 
+        /// <summary>A W2 run from the mailbox of the EWS stand-in (direct EWS URL) into the S3 target.</summary>
+        private Configuration MailboxConfiguration(string name, IntermediateMailStorage storage, params string[] itemTypes) => new Configuration
+        {
+            ConfigurationName = name,
+            ApplicationName = _bucket,
+            MigrationPlatform = MigrationPlatformExport.Exchange2016,
+            MigrationPlatformImport = MigrationPlatformImport.AmazonStorage,
+            ExchangeWsDirectEWSUrlExport = Ews,
+            ExchangeWsCredentialMethodExport = ExchangeCredentialMethod.ImpersonateUsingAdministrativeUser,
+            ExchangeWsAdminNameExport = "admin@source.test",
+            ExchangeWsAdminPasswordExport = "ews-secret",
+            ExchangeWsDomainNameExport = "source.test",
+            ExchangeWsRetryCount = 1,
+            ExchangeWsIncludedItemTypes = itemTypes.ToList(),
+            MailStorage = storage,
+            AmazonStorageAccessKeyImport = WorkerTests.S3Key,
+            AmazonStorageSecretKeyImport = WorkerTests.S3Key,
+            AmazonStorageBucketRegionImport = "eu-west-1",
+            AmazonStorageBucketNameImport = _bucket,
+            AmazonStorageDomainNameImport = "target.test",
+            EmailFromDate = new DateTime(2000, 1, 1),
+            EmailToDate = DateTime.UtcNow.AddDays(1),
+        };
+
         [Fact]
         public void Worker_MigratesAnExchangeMailboxIntoTheS3Target()
         {
             var standIn = Path.Combine(_folder, "standin");
             var subjects = FillMailbox(standIn);
 
-            var configuration = new Configuration
-            {
-                ConfigurationName = "ews-w2",
-                ApplicationName = _bucket,
-                MigrationPlatform = MigrationPlatformExport.Exchange2016,
-                MigrationPlatformImport = MigrationPlatformImport.AmazonStorage,
-                ExchangeWsDirectEWSUrlExport = Ews,
-                ExchangeWsCredentialMethodExport = ExchangeCredentialMethod.ImpersonateUsingAdministrativeUser,
-                ExchangeWsAdminNameExport = "admin@source.test",
-                ExchangeWsAdminPasswordExport = "ews-secret",
-                ExchangeWsDomainNameExport = "source.test",
-                ExchangeWsRetryCount = 1,
-                ExchangeWsIncludedItemTypes = new List<string> { "IPM.Note*" },
-                MailStorage = IntermediateMailStorage.SystemFile,
-                AmazonStorageAccessKeyImport = WorkerTests.S3Key,
-                AmazonStorageSecretKeyImport = WorkerTests.S3Key,
-                AmazonStorageBucketRegionImport = "eu-west-1",
-                AmazonStorageBucketNameImport = _bucket,
-                AmazonStorageDomainNameImport = "target.test",
-                EmailFromDate = new DateTime(2000, 1, 1),
-                EmailToDate = DateTime.UtcNow.AddDays(1),
-            };
+            var configuration = MailboxConfiguration("ews-w2", IntermediateMailStorage.SystemFile, "IPM.Note*");
             const string importName = "anna-w2@target.test";
             CloudSourcesTests.RunWorker(configuration, Mailbox, importName, _folder, "ews-w2.xml",
                 new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url },
                 user => { user.ObjectType = UserType.TeamDocument; user.ExportObjectType = UserType.User; });
+            var target = WorkerTests.TargetBucket(_bucket);
+            Assert.All(subjects, subject => Assert.Contains(subject, target));
+        }
+
+        /// <summary>
+        /// With the default intermediate mail storage (026 ExchangeItemExporter.GetItemFile opens no buffer
+        /// for it) the mailbox's messages are migrated too.
+        /// </summary>
+        [Fact]
+        public void Worker_MigratesAnExchangeMailboxWithTheDefaultMailStorage()
+        {
+            var standIn = Path.Combine(_folder, "standin");
+            var subjects = FillMailbox(standIn);
+
+            CloudSourcesTests.RunWorker(MailboxConfiguration("ews-w2-default", new Configuration().MailStorage, "IPM.Note*"), Mailbox, "anna-w2d@target.test",
+                _folder, "ews-w2-default.xml", new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url },
+                user => { user.ObjectType = UserType.TeamDocument; user.ExportObjectType = UserType.User; });
+            var target = WorkerTests.TargetBucket(_bucket);
+            Assert.All(subjects, subject => Assert.Contains(subject, target));
+        }
+
+        /// <summary>
+        /// An included item that is not a message (an appointment in a mail folder, for a target other than
+        /// Office 365; 026 ExchangeItemExporter.ExportItem) does not stop the export: the mailbox's messages
+        /// are still migrated.
+        /// </summary>
+        [Fact]
+        public void Worker_AnIncludedAppointmentInAMailFolderDoesNotStopTheExport()
+        {
+            var standIn = Path.Combine(_folder, "standin");
+            InMailbox(standIn, service => service.CreateItem(new Appointment("W2 EWS meeting") { SentTime = DateTime.UtcNow.AddDays(-1) },
+                service.CreateFolder(new Folder("Meetings"), new StandardFolderId(StandardFolder.MailboxRoot))));
+            var subjects = FillMailbox(standIn);
+
+            var configuration = MailboxConfiguration("ews-w2-appointment", IntermediateMailStorage.SystemFile, "IPM.Note*", "IPM.Appointment");
+            const string importName = "anna-w2a@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.TeamDocument, ExportObjectType = UserType.User, ExportName = Mailbox, ImportName = importName, ProcessUser = true, ProcessMail = true,
+            });
+            var file = Path.Combine(_folder, "ews-w2-appointment.xml");
+            configuration.Save(file);
+
+            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"",
+                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url }, 600000);
+
+            // The appointment is recorded as a failed item, so the run ends with a warning.
+            Assert.True((int)ResultStatus.Warning == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
             var target = WorkerTests.TargetBucket(_bucket);
             Assert.All(subjects, subject => Assert.Contains(subject, target));
         }
