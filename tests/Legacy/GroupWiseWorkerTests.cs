@@ -154,6 +154,32 @@ namespace Tests.Legacy
             Assert.True(worker.TargetBucket().Contains("GW trashed " + tag), output);
         }
 
+        /// <summary>
+        /// With a folder option other than All, a sent mail that the mailbox folder lists (038
+        /// GroupwiseHelper.CanProcessMailMessage) is skipped there; the mailbox's other mail is migrated.
+        /// </summary>
+        [Fact]
+        public void Worker_SentGroupWiseMailInTheMailbox_IsSkippedWhenNotAllFoldersAreMigrated()
+        {
+            var worker = new LegacyWorker("gw-sent");
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            WriteAccount(worker.StandIn, "jdoe", new[] { "GW received " + tag, "GW sent " + tag }, "GW meeting " + tag);
+            var file = Path.Combine(worker.StandIn, "GroupWise", "jdoe.json");
+            var account = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
+            account["MailBox"]["Messages"][1]["BoxType"] = "GWBOX_SENT";
+            File.WriteAllText(file, account.ToString());
+            var configuration = GroupWiseConfiguration(worker);
+            configuration.MigrationFolders = MigrationFolders.InboxAndSent;
+            LegacyWorker.AddUser(configuration, "jdoe", "jdoe-sent@target.test");
+
+            var (status, output) = worker.Run(configuration, "jdoe-sent@target.test");
+
+            Assert.True(ResultStatus.Success == status, output);
+            var stored = worker.TargetBucket();
+            Assert.Contains("GW received " + tag, stored);
+            Assert.DoesNotContain("GW sent " + tag, stored);
+        }
+
         [Fact]
         public void Worker_UnknownGroupWiseUser_FailsAsTheExporterReportsIt()
         {
