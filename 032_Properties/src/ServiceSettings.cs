@@ -20,7 +20,7 @@ internal sealed class ServiceSettings
             ConfigurationManager.OpenExeConfiguration(isMigrationService
                 ? "MelveVia.MigrationService.exe"
                 : string.Format("..{0}..{0}{1}{0}{2}", Path.DirectorySeparatorChar,
-                    Path.DirectorySeparatorChar, "MelveVia.MigrationService.exe"));
+                    "Service", "MelveVia.MigrationService.exe"));
 
         // "as" yields null if the section is missing or of another type. Every property below then
         // throws when the grid reads it, so both sections must exist in the service's config file.
