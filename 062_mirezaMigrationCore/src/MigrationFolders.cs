@@ -28,15 +28,6 @@ namespace mireza.Migration.Core
 
         [Description("All except Deleted Items")] NoDeleted,
 
-        /// <summary>
-        /// Choices of the mail archive (mbox/Vault) export, which tells special folders by the
-        /// archive's own folder names.
-        /// </summary>
-        [Description("All except Drafts and Junk")] DefaultAllExceptDraftJunk,
-        [Description("Sent Items and Drafts")] DefaultSentMailDraftsFolders,
-        [Description("Drafts")] DefaultDraftsOnly,
-        [Description("Junk")] DefaultJunkOnly,
-        [Description("All except Junk")] DefaultExcludingJunkFolderOnly,
         SpamOnly,
         TrashOnly,
         SpamAndTrash,

@@ -524,7 +524,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultAllExceptDraftJunk:
+                case MigrationFolders.NoInbox:
                     {
                         if (folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[0])))
                         {
@@ -532,7 +532,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.InboxOnly:
+                case MigrationFolders.NoSent:
                     {
                         if (folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[2])))
                         {
@@ -540,7 +540,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultSentMailDraftsFolders:
+                case MigrationFolders.NoInboxAndSent:
                     {
                         if (folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[0])) &&
                             folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[2])))
@@ -549,7 +549,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.SentOnly:
+                case MigrationFolders.InboxOnly:
                     {
                         if (folderNames.Any(n => n.Equals(this._archiveSpecialFolderNames[0])) &&
                             folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[1])) &&
@@ -561,7 +561,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultDraftsOnly:
+                case MigrationFolders.SentOnly:
                     {
                         if (folderNames.Any(n => n.Equals(this._archiveSpecialFolderNames[2])) &&
                             folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[0])) &&
@@ -573,7 +573,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultJunkOnly:
+                case MigrationFolders.InboxAndSent:
                     {
                         if (folderNames.Any(n => n.Equals(this._archiveSpecialFolderNames[0])) ||
                             folderNames.Any(n => n.Equals(this._archiveSpecialFolderNames[2])))
@@ -582,7 +582,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultExcludingJunkFolderOnly:
+                case MigrationFolders.NoDeleted:
                     {
                         if (folderNames.All(n => !n.Equals(this._archiveSpecialFolderNames[3])))
                         {
@@ -624,7 +624,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultAllExceptDraftJunk:
+                case MigrationFolders.NoInbox:
                     {
                         if (!folderName.Equals(this._archiveSpecialFolderNames[0]))
                         {
@@ -632,7 +632,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.InboxOnly:
+                case MigrationFolders.NoSent:
                     {
                         if (!folderName.Equals(this._archiveSpecialFolderNames[2]))
                         {
@@ -640,7 +640,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultSentMailDraftsFolders:
+                case MigrationFolders.NoInboxAndSent:
                     {
                         if (!folderName.Equals(_archiveSpecialFolderNames[2]) && !folderName.Equals(_archiveSpecialFolderNames[0]))
                         {
@@ -648,7 +648,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.SentOnly:
+                case MigrationFolders.InboxOnly:
                     {
                         if (folderName.Equals(this._archiveSpecialFolderNames[0]))
                         {
@@ -656,7 +656,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultDraftsOnly:
+                case MigrationFolders.SentOnly:
                     {
                         if (folderName.Equals(this._archiveSpecialFolderNames[2]))
                         {
@@ -664,7 +664,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultJunkOnly:
+                case MigrationFolders.InboxAndSent:
                     {
                         if (folderName.Equals(this._archiveSpecialFolderNames[0]) || folderName.Equals(this._archiveSpecialFolderNames[2]))
                         {
@@ -672,7 +672,7 @@ namespace mireza.Migration.Core.EmailArchive
                         }
                         break;
                     }
-                case MigrationFolders.DefaultExcludingJunkFolderOnly:
+                case MigrationFolders.NoDeleted:
                     {
                         if (!folderName.Equals(this._archiveSpecialFolderNames[3]))
                         {
