@@ -6,7 +6,7 @@ using NLog;
 
 /// <summary>
 /// Service host that binds its base address to a free loopback port at configuration time and
-/// reopens itself after a fault.
+/// starts a new host of its service after a fault.
 /// </summary>
 public sealed class DynamicServiceHost : ServiceHost
 {
@@ -138,7 +138,8 @@ public sealed class DynamicServiceHost : ServiceHost
     private void RestartWhenFault(object sender, EventArgs e)
     {
         this.StopHost();
-        this.StartHost();
+        // A faulted host cannot be opened again, so a new host of the same service takes its place.
+        (SingletonInstance != null ? new DynamicServiceHost(SingletonInstance) : new DynamicServiceHost(_serviceType)).StartHost();
     }
 
     #endregion
