@@ -352,7 +352,7 @@ namespace PoweredBy.SlaveService.CloudStorageLogs
                     var traceFileCloudJob =
                         new TraceFileCloudStorageJob
                         {
-                            FilesToTransfer = fileWatcherLogFiles,
+                            FilesToTransfer = fileInfoGroup.FileInfos,
                             RemoveSentFilesFromDisk = removeSentFilesFromDisk,
                             Settings = settings
                         };

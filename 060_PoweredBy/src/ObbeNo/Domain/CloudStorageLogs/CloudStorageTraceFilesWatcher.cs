@@ -272,11 +272,10 @@ namespace PoweredBy.Domain.CloudStorageLogs
             {
                 foreach (var set in groupedFilesInfo)
                 {
-                    // Every job carries the full file list, not its own group. With several
-                    // groups, the same files are dispatched once per group.
+                    // Each job carries the files of its own group.
                     TraceFileCloudStorageJob job = new TraceFileCloudStorageJob()
                     {
-                        FilesToTransfer = filesToSave,
+                        FilesToTransfer = set.FileInfos,
                         RemoveSentFilesFromDisk = removeFileAfterTransfer,
                         Settings = settings,
                     };
