@@ -270,10 +270,9 @@ namespace PoweredBy.SlaveService
 
                 if (parallelUserStatisticsUpdates.Any())
                 {
-                    // Rows are keyed by statistics.Id in the update dictionary, but the bulk
-                    // update is told SlaveId is the id field. The keys and idFieldName have to
-                    // agree with how BulkUpdate matches rows.
-                    this.parallelStatisticsUpdatesDbAccess.BulkUpdate(parallelUserStatisticsUpdates, field: nameof(ParallelStatistics.SlaveId));
+                    // Rows are keyed by statistics.Id in the update dictionary, so the bulk
+                    // update matches rows by Id.
+                    this.parallelStatisticsUpdatesDbAccess.BulkUpdate(parallelUserStatisticsUpdates, field: nameof(ParallelStatistics.Id));
                 }
             }
             catch (Exception ex)
