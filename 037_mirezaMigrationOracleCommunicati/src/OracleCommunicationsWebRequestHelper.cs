@@ -38,40 +38,44 @@ namespace mireza.Migration.Oracle.Communications
 
         public string Execute(string actionInfo, string url, Dictionary<string, string> queryStringParams, string method, string contentType = null, string payLoad = null)
         {
-            var webRequest = WebRequest.Create(url + GetGetRequestString(queryStringParams)) as HttpWebRequest;
-
-            if (webRequest == null)
+            // A request can be sent only once, so each attempt of the retry executer builds its own.
+            return this.ExecuteRequest(() =>
             {
-                return null;
-            }
+                var webRequest = WebRequest.Create(url + GetGetRequestString(queryStringParams)) as HttpWebRequest;
 
-            if (!this._configuration.ValidateSSLCertificates)
-            {
-                webRequest.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true;
-            }
+                if (webRequest == null)
+                {
+                    return null;
+                }
 
-            webRequest.Headers.Add("Authorization", this._authenticationHeader);
-            webRequest.UserAgent = VersionHelper.GetUserAgent();
-            webRequest.PreAuthenticate = true;
-            webRequest.Method = method;
-            webRequest.KeepAlive = true;
+                if (!this._configuration.ValidateSSLCertificates)
+                {
+                    webRequest.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true;
+                }
 
-            if (!string.IsNullOrEmpty(contentType))
-            {
-                webRequest.ContentType = contentType;
-            }
+                webRequest.Headers.Add("Authorization", this._authenticationHeader);
+                webRequest.UserAgent = VersionHelper.GetUserAgent();
+                webRequest.PreAuthenticate = true;
+                webRequest.Method = method;
+                webRequest.KeepAlive = true;
 
-            if (payLoad != null)
-            {
-                this.AddPayLoad(payLoad, webRequest);
-            }
+                if (!string.IsNullOrEmpty(contentType))
+                {
+                    webRequest.ContentType = contentType;
+                }
 
-            if (_logger.IsTraceEnabled)
-            {
-                _logger.Trace($"{webRequest.Method} {webRequest.RequestUri} : {payLoad}");
-            }
+                if (payLoad != null)
+                {
+                    this.AddPayLoad(payLoad, webRequest);
+                }
 
-            return this.ExecuteRequest(webRequest, actionInfo);
+                if (_logger.IsTraceEnabled)
+                {
+                    _logger.Trace($"{webRequest.Method} {webRequest.RequestUri} : {payLoad}");
+                }
+
+                return webRequest;
+            }, actionInfo);
         }
 
         private void AddPayLoad(string payLoad, WebRequest webRequest)
@@ -102,13 +106,18 @@ namespace mireza.Migration.Oracle.Communications
                 : "?" + string.Join("&", queryStringParams.Select(q => WebUtility.UrlEncode(q.Key) + "=" + WebUtility.UrlEncode(q.Value)));
         }
 
-        private string ExecuteRequest(WebRequest webRequest, string actionInfo)
+        private string ExecuteRequest(Func<WebRequest> createRequest, string actionInfo)
         {
-            WebRequest myWebRequest = webRequest;
-
             return this._retryExecuter.Execute(
                 () =>
                     {
+                        WebRequest myWebRequest = createRequest();
+
+                        if (myWebRequest == null)
+                        {
+                            return null;
+                        }
+
                         try
                         {
                             string result;

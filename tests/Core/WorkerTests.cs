@@ -375,6 +375,47 @@ namespace Tests.Core
             Assert.All(expected, text => Assert.Contains(text, target));
         }
 
+        /// <summary>W2 mail archive (024) with Migration Folders "Sent Items": of two messages labelled with the
+        /// archive's special folder names (Inbox, Drafts, Sent Mail, Trash), only the one labelled Sent Mail reaches the target.</summary>
+        [Fact]
+        public void Worker_MigratesOnlyTheSentMessagesOfAMailArchiveWithSentItemsOnly()
+        {
+            var archive = Path.Combine(_folder, "archive");
+            Directory.CreateDirectory(archive);
+            var inbox = "ARCH " + Guid.NewGuid().ToString("N");
+            var sent = "ARCH " + Guid.NewGuid().ToString("N");
+            var mbox = new System.Text.StringBuilder();
+            foreach (var (subject, label, i) in new[] { (inbox, "Inbox", 0), (sent, "Sent Mail", 1) })
+            {
+                mbox.Append($"From sender@source.test Sat Dec 12 09:00:0{i} 2026\nFrom: Sender <sender@source.test>\nTo: room@source.test\n")
+                    .Append($"Subject: {subject}\nDate: Sat, 12 Dec 2026 09:00:0{i} +0000\nX-Gmail-Labels: {label}\n\nfrom the archive\n\n");
+            }
+            File.WriteAllText(Path.Combine(archive, "all.mbox"), mbox.ToString());
+
+            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
+            configuration.FileSystemArchiveFormatType = FileSystemArchiveFormatType.MboxO;
+            configuration.FileSystemArchiveAutoMessageIds = true;
+            configuration.FileSystemArchiveSpecialFolderNames = new List<string> { "Inbox", "Drafts", "Sent Mail", "Trash" };
+            configuration.MigrationFolders = MigrationFolders.SentOnly;
+            var importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ObjectType = UserType.Group,
+                ExportObjectType = UserType.Group,
+                ExportName = "archive-owner",
+                ImportName = importName,
+                ProcessUser = true,
+                ProcessMail = true,
+                ArchivePath = archive,
+            });
+
+            var run = RunWorker(Save(configuration), importName);
+
+            var target = TargetBucket(_bucket);
+            Assert.True(target.Contains(sent), $"exit code {run.ExitCode}: {run.Output}");
+            Assert.DoesNotContain(inbox, target);
+        }
+
         /// <summary>W2 PST (072): a personal-folders file written by the Independentsoft.Pst stand-in is read back by the exporter.</summary>
         [Fact]
         public void Worker_MigratesAPstFileIntoTheS3Target()
@@ -470,6 +511,24 @@ namespace Tests.Core
             Assert.Contains("DTSTART:" + start.ToString("yyyyMMdd'T'HHmmss"), target);
         }
 
+        /// <summary>
+        /// W2 Oracle Communications: a server that answers its first request with 500 (037
+        /// OracleCommunicationsWebRequestHelper) gets the request again on the retry, and the calendar is migrated.
+        /// </summary>
+        [Fact]
+        public void Worker_RetriesAnOracleCommunicationsRequestThatTheServerFailedOnce()
+        {
+            var title = "OC " + Guid.NewGuid().ToString("N");
+            _ocFailures = 1;
+            var target = MigrateOracleCommunicationsCalendars("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//stand-in//EN\r\nBEGIN:VEVENT\r\n" +
+                $"UID:{Guid.NewGuid():N}\r\nSUMMARY:{title}\r\nDTSTART:20200601T100000Z\r\nDTEND:20200601T103000Z\r\nDTSTAMP:20200501T100000Z\r\n" +
+                "END:VEVENT\r\nEND:VCALENDAR\r\n");
+            Assert.Contains(title, target);
+        }
+
+        /// <summary>How many requests the Oracle Communications stand-in answers with 500 before it serves its pages.</summary>
+        private int _ocFailures;
+
         /// <summary>Runs the worker on the given calendar files of one user and returns what the target bucket holds.</summary>
         private string MigrateOracleCommunicationsCalendars(params string[] calendars)
         {
@@ -502,6 +561,13 @@ namespace Tests.Core
                     {
                         System.Net.HttpListenerContext context;
                         try { context = standIn.GetContext(); } catch { return; }
+                        if (_ocFailures > 0)
+                        {
+                            _ocFailures--;
+                            context.Response.StatusCode = 500;
+                            context.Response.Close();
+                            continue;
+                        }
                         var found = pages.TryGetValue(Uri.UnescapeDataString(context.Request.Url.AbsolutePath), out var page);
                         context.Response.StatusCode = found ? 200 : 404;
                         if (found)
