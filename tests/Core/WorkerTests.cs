@@ -312,20 +312,7 @@ namespace Tests.Core
                 File.WriteAllText(path, mbox.ToString());
             }
 
-            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
-            configuration.FileSystemArchiveFormatType = FileSystemArchiveFormatType.MboxO;
-            configuration.FileSystemArchiveAutoMessageIds = true; // the messages carry no id header of their own
-            var importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
-            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-            {
-                ObjectType = UserType.Group,
-                ExportObjectType = UserType.Group,
-                ExportName = "archive-owner",
-                ImportName = importName,
-                ProcessUser = true,
-                ProcessMail = true,
-                ArchivePath = archive,
-            });
+            var configuration = MailArchiveConfiguration(FileSystemArchiveFormatType.MboxO, archive, out var importName);
 
             var run = RunWorker(Save(configuration), importName);
 
@@ -354,20 +341,7 @@ namespace Tests.Core
             }
             File.WriteAllText(Path.Combine(archive, "inbox.mbox"), mbox.ToString());
 
-            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
-            configuration.FileSystemArchiveFormatType = FileSystemArchiveFormatType.MboxCL;
-            configuration.FileSystemArchiveAutoMessageIds = true;
-            var importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
-            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-            {
-                ObjectType = UserType.Group,
-                ExportObjectType = UserType.Group,
-                ExportName = "archive-owner",
-                ImportName = importName,
-                ProcessUser = true,
-                ProcessMail = true,
-                ArchivePath = archive,
-            });
+            var configuration = MailArchiveConfiguration(FileSystemArchiveFormatType.MboxCL, archive, out var importName);
 
             RunWorker(Save(configuration), importName);
 
@@ -392,12 +366,24 @@ namespace Tests.Core
             }
             File.WriteAllText(Path.Combine(archive, "all.mbox"), mbox.ToString());
 
-            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
-            configuration.FileSystemArchiveFormatType = FileSystemArchiveFormatType.MboxO;
-            configuration.FileSystemArchiveAutoMessageIds = true;
+            var configuration = MailArchiveConfiguration(FileSystemArchiveFormatType.MboxO, archive, out var importName);
             configuration.FileSystemArchiveSpecialFolderNames = new List<string> { "Inbox", "Drafts", "Sent Mail", "Trash" };
             configuration.MigrationFolders = MigrationFolders.SentOnly;
-            var importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+
+            var run = RunWorker(Save(configuration), importName);
+
+            var target = TargetBucket(_bucket);
+            Assert.True(target.Contains(sent), $"exit code {run.ExitCode}: {run.Output}");
+            Assert.DoesNotContain(inbox, target);
+        }
+
+        /// <summary>A mail archive run of the archive folder for one user; the messages carry no id header of their own.</summary>
+        private Configuration MailArchiveConfiguration(FileSystemArchiveFormatType format, string archive, out string importName)
+        {
+            var configuration = NewConfiguration(MigrationPlatformExport.MailArchive, Password);
+            configuration.FileSystemArchiveFormatType = format;
+            configuration.FileSystemArchiveAutoMessageIds = true;
+            importName = $"archive-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
             configuration.UserConfigurations.Add(new UserConfiguration(configuration)
             {
                 ObjectType = UserType.Group,
@@ -408,12 +394,7 @@ namespace Tests.Core
                 ProcessMail = true,
                 ArchivePath = archive,
             });
-
-            var run = RunWorker(Save(configuration), importName);
-
-            var target = TargetBucket(_bucket);
-            Assert.True(target.Contains(sent), $"exit code {run.ExitCode}: {run.Output}");
-            Assert.DoesNotContain(inbox, target);
+            return configuration;
         }
 
         /// <summary>W2 PST (072): a personal-folders file written by the Independentsoft.Pst stand-in is read back by the exporter.</summary>
