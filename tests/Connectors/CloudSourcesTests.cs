@@ -42,7 +42,7 @@ namespace Tests.Connectors
         /// <paramref name="user"/> sets what a test needs besides.
         /// </summary>
         internal static void RunWorker(Configuration configuration, string exportName, string importName, string folder, string fileName,
-            Dictionary<string, string> environment, Action<UserConfiguration> user = null)
+            Dictionary<string, string> environment, Action<UserConfiguration> user = null, ResultStatus expected = ResultStatus.Success)
         {
             var userConfiguration = new UserConfiguration(configuration)
             {
@@ -59,7 +59,7 @@ namespace Tests.Connectors
             configuration.Save(file);
 
             var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"", environment, 600000);
-            Assert.True((int)ResultStatus.Success == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            Assert.True((int)expected == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
         }
 
         [Fact]

@@ -142,20 +142,10 @@ namespace Tests.Exchange
                 service.CreateFolder(new Folder("Meetings"), new StandardFolderId(StandardFolder.MailboxRoot))));
             var subjects = FillMailbox(standIn);
 
-            var configuration = MailboxConfiguration("ews-w2-appointment", IntermediateMailStorage.SystemFile, "IPM.Note*", "IPM.Appointment");
-            const string importName = "anna-w2a@target.test";
-            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
-            {
-                ObjectType = UserType.TeamDocument, ExportObjectType = UserType.User, ExportName = Mailbox, ImportName = importName, ProcessUser = true, ProcessMail = true,
-            });
-            var file = Path.Combine(_folder, "ews-w2-appointment.xml");
-            configuration.Save(file);
-
-            var run = ProgramProcess.Run(ProgramProcess.Find("Worker", "mireza.MigrationWorker.exe"), $"\"/File:{file}\" \"/Name:{importName}\"",
-                new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url }, 600000);
-
             // The appointment is recorded as a failed item, so the run ends with a warning.
-            Assert.True((int)ResultStatus.Warning == run.ExitCode, $"exit code {run.ExitCode}: {run.Output}");
+            CloudSourcesTests.RunWorker(MailboxConfiguration("ews-w2-appointment", IntermediateMailStorage.SystemFile, "IPM.Note*", "IPM.Appointment"), Mailbox,
+                "anna-w2a@target.test", _folder, "ews-w2-appointment.xml", new Dictionary<string, string> { ["STANDIN_DATA_FOLDER"] = standIn, ["AMAZON_STORAGE_SERVICE_URL"] = WorkerTests.S3Url },
+                user => { user.ObjectType = UserType.TeamDocument; user.ExportObjectType = UserType.User; }, ResultStatus.Warning);
             var target = WorkerTests.TargetBucket(_bucket);
             Assert.All(subjects, subject => Assert.Contains(subject, target));
         }
