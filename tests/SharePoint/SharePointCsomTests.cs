@@ -177,5 +177,47 @@ namespace Tests.SharePoint
 
             Assert.Equal(new[] { "Minutes", "Reports", "board.txt", "q1.txt", "q2.txt" }, seen.OrderBy(name => name, StringComparer.Ordinal));
         }
+
+        /// <summary>
+        /// The Migration API import's manifest (040 MigrationApiManifestBuilder on containers that the
+        /// Office 365 container manager provisions through the CSOM client): the manifest of a container
+        /// handed to the job manager is well-formed XML holding the item's objects. The job manager
+        /// (the product's) is not started: its upload needs an Azure queue, which is not here.
+        /// </summary>
+        [Fact]
+        public void MigrationApi_ManifestHandedToTheJobManagerIsWellFormed()
+        {
+            _configuration.StorageLocation = mireza.Common.StorageLocation.OtherFolder;
+            _configuration.StorageLocationFolder = _folder;
+            FolderStructure.CreateRequiredFolders(_configuration, false); // the temp folder of the manifest, as a run makes it
+            var csom = Csom();
+            var retry = new mireza.Common.RetryExecuterBase(new mireza.Common.RetryExecuterManualConfiguration(0, 0, 0));
+            var containers = new mireza.Migration.SharePoint.MigrationApi.AzureContainerQueueOffice365Manager(_configuration, csom,
+                new mireza.Migration.SharePoint.MigrationApi.AzureServiceWrapper.AzureServiceWrapperO365(null, null, null), retry);
+            containers.SetCurrentSite(Site);
+            var builder = new mireza.Migration.SharePoint.MigrationApi.MigrationApiManifestBuilder(containers, 1000000, 100);
+            builder.SetConfiguration(new mireza.Migration.SharePoint.MigrationApi.MigrationApiConfiguration(Site)
+                { ListServerRelativePath = "/sites/hr/Docs", ListServerRelativePathLastSegment = "Docs", WebId = Guid.NewGuid(), ListId = Guid.NewGuid() });
+            var jobs = new mireza.Migration.SharePoint.MigrationApi.MigrationApiJobManager(new ConfigurationResolver(_configuration, true, false), null, containers,
+                DbAccessFactory.Create(_configuration, typeof(InternalSharePointMigrationApiImportJob), "sp-jobs", true, true, false), csom, retry, "sp-jobs");
+            builder.Initialise(jobs);
+
+            var container = builder.GetCreateManifestContainer(true, 0, "folder-1", false);
+            builder.RecordItem("folder-1", 200);
+            builder.Containers.Add(new mireza.Migration.SharePoint.MigrationApi.Models.PackageWrapper
+            {
+                Container = container,
+                ManifestArguments = new mireza.Migration.SharePoint.MigrationApi.Models.ManifestArguments
+                {
+                    SpObjectType = mireza.Migration.SharePoint.DeploymentManifest.SPObjectType.SPFolder, IsFolder = true, OriginalLocation = "folder-1",
+                    Id = Guid.NewGuid().ToString(), ListItemUniqueId = Guid.NewGuid().ToString(), ParentFolderId = Guid.NewGuid().ToString(),
+                    Name = "Reports", Path = "Reports", TimeCreated = DateTime.UtcNow, TimeLastModified = DateTime.UtcNow,
+                },
+            });
+            builder.Close(() => { });
+
+            var manifest = System.Xml.Linq.XDocument.Load(container.ManifestTempFile);
+            Assert.Contains(manifest.Root.Elements(System.Xml.Linq.XName.Get("SPObject", "urn:deployment-manifest-schema")), e => (string)e.Attribute("ObjectType") == "SPFolder");
+        }
     }
 }

@@ -40,9 +40,10 @@ namespace mireza.Migration.SharePoint.DeploymentManifest
         public SPGenericObject[] SPObject { get; set; }
     }
 
-    /// <summary>One object of the manifest; Item holds the object itself (file, folder, item, list).</summary>
+    /// <summary>One object of the manifest; Item holds the object itself (file, folder, item, list, roles, role assignments).</summary>
     [Serializable]
     [XmlType(Namespace = "urn:deployment-manifest-schema")]
+    [XmlRoot("SPObject", Namespace = "urn:deployment-manifest-schema")]
     public partial class SPGenericObject
     {
         [XmlElement("File", typeof(SPFile))]
@@ -50,6 +51,8 @@ namespace mireza.Migration.SharePoint.DeploymentManifest
         [XmlElement("ListItem", typeof(SPListItem))]
         [XmlElement("List", typeof(SPList))]
         [XmlElement("DocumentLibrary", typeof(SPDocumentLibrary))]
+        [XmlElement("Roles", typeof(DeploymentRoles))]
+        [XmlElement("RoleAssignments", typeof(DeploymentRoleAssignments))]
         public object Item { get; set; }
 
         [XmlAttribute] public string Id { get; set; }

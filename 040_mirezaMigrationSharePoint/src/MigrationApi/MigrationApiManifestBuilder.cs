@@ -505,9 +505,9 @@ namespace mireza.Migration.SharePoint.MigrationApi
         {
             ThrowIf.Argument.IsNull(provisionedMigrationContainersInfo, nameof(provisionedMigrationContainersInfo));
 
-            // A single space is appended to the manifest file here; no closing text is written in
-            // this method.
-            File.AppendAllText(provisionedMigrationContainersInfo.ManifestTempFile, " ");
+            // The closing element matches the opening text that GetCreateProvisionedMigrationContainersInfo
+            // wrote when the manifest file was created.
+            File.AppendAllText(provisionedMigrationContainersInfo.ManifestTempFile, "</SPObjects>");
             // Write the UserGroupMap file out as well.
             CreateUserGroupMapFile(provisionedMigrationContainersInfo.UserGroupMapTempFile);
         }
