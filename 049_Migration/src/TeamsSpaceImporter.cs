@@ -389,10 +389,17 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                     }
                 }
             }
-            var initialMessages = this.messageServiceWrapper.GetSpaceMessages(googleSpaceId, 25, "1024", string.Empty).Messages;
-            if (initialMessages != null)
+            var initialMessages = this.messageServiceWrapper.GetSpaceMessages(googleSpaceId, 25, "1024", string.Empty);
+            if (initialMessages.Messages != null)
             {
-                this.existingMessages = initialMessages.ToList();
+                this.existingMessages = initialMessages.Messages.ToList();
+            }
+
+            // the later pages too, so every message already in the space is known
+            while (!string.IsNullOrEmpty(initialMessages.NextPageToken))
+            {
+                initialMessages = this.messageServiceWrapper.GetSpaceMessages(googleSpaceId, 25, "1024", initialMessages.NextPageToken);
+                this.existingMessages.AddRange(initialMessages.Messages ?? new List<Message>());
             }
             string propertyName = String.Empty;
 
@@ -456,9 +463,16 @@ internal sealed class TeamsSpaceImporter : IGoogleSpacesImporter
                 serviceWrapper = this.imporSpaceOwnersHangoutServiceWrappers.FirstOrDefault(x => string.Equals(x.Key, this.configuration.ImportGoogleServiceAccountEmail, StringComparison.OrdinalIgnoreCase)).Value;
             }
 
-            if (this.existingMessages.Any(x => string.Equals(x.ClientAssignedMessageId, messageIdentifier, StringComparison.OrdinalIgnoreCase)))
+            var existingMessage = this.existingMessages.FirstOrDefault(x => string.Equals(x.ClientAssignedMessageId, messageIdentifier, StringComparison.OrdinalIgnoreCase));
+            if (existingMessage != null)
             {
                 logger.Trace("Message {0} already exists in space, skipping.", messageIdentifier);
+                if (parentThreadName == null)
+                {
+                    // remember the existing thread so replies are still posted into it
+                    this.teamsAndGoogleSpaceMessageIdMappings.Add(message.Id, existingMessage.Thread.Name);
+                }
+
                 ItemResult.SaveChatMessageImportResult(this.configuration, this.userStatistics, messageIdentifier, this.importEmailAddress, StatusInformation.FILED_ALREADY_EXISTS, null, (int)System.Net.HttpStatusCode.Created);
                 return;
             }
