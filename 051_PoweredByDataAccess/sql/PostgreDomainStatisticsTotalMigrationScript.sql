@@ -187,10 +187,11 @@ RETURNS TABLE ("UserId" text, "ItemType" integer, "Count" bigint, "Size" bigint)
     ORDER BY u."UserId", u."ItemType";
 $$ LANGUAGE sql;
 
-CREATE OR REPLACE FUNCTION "UpdateUserAggregateStatisticsLastSendDate"(p_items "Array"[])
+-- The caller's send date, or now() when it gives none.
+CREATE OR REPLACE FUNCTION "UpdateUserAggregateStatisticsLastSendDate"(p_items "Array"[], p_date timestamptz)
 RETURNS void AS $$
     UPDATE "UserAggregateStatistics"
-    SET "LastSentToPortal" = now()
+    SET "LastSentToPortal" = COALESCE(p_date, now())
     WHERE "UserId" IN (SELECT i."Id" FROM unnest(p_items) AS i);
 $$ LANGUAGE sql;
 

@@ -73,6 +73,33 @@ namespace Tests.Data
             Assert.Equal(12, lastHour.Size);
         }
 
+        /// <summary>The dispatcher records the time it took before sending the users, so a user changed during the send is sent again.</summary>
+        [Fact]
+        public void UserLastSendDate_IsTheCallersDate_SoAChangeDuringTheSendIsSentAgain()
+        {
+            var factory = StatsProcessorTests.NewMainDatabase();
+            var domain = StatsProcessorTests.NewDomain(factory);
+            var aggregator = new StatisticsAggregatorRepositoryPostgre(factory, Retry());
+            aggregator.Merge(domain, new List<AggregateStatistics> { At(new DateTime(2026, 3, 1, 10, 5, 0), 10) });
+
+            var dispatchDate = DateTime.Now;
+            aggregator.Merge(domain, new List<AggregateStatistics> { At(new DateTime(2026, 3, 1, 10, 6, 0), 20) });
+            aggregator.UpdateUserAggregateStatisticsLastSendDate(domain, new List<string> { "ann@rules.test" }, dispatchDate);
+
+            Assert.Equal(30, Assert.Single(aggregator.GetUserAggregateStatisticsForPortal(domain).Items).Size);
+        }
+
+        /// <summary>The DbManagers split each script with this and run the parts in order: commands between two DO blocks run between them.</summary>
+        [Fact]
+        public void ScriptParser_KeepsTheCommandsBetweenTwoDoBlocks()
+        {
+            const string first = "DO $$\nBEGIN\n    PERFORM 1;\nEND $$;";
+            const string second = "DO $$\nBEGIN\n    PERFORM 2;\nEND $$;";
+            const string between = "CREATE TABLE IF NOT EXISTS \"T\" (\"Id\" int);";
+
+            Assert.Equal(new[] { first, between, second }, PostgreScriptParser.ParseTotalScript(first + "\n\n" + between + "\n\n" + second));
+        }
+
         /// <summary>The repositories ask this before using a named (domain) database and skip a missing one.</summary>
         [Fact]
         public void IsDatabaseExists_AnswersFalseForAMissingDatabase()

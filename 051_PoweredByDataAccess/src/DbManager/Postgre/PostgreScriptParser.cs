@@ -16,9 +16,9 @@ namespace PoweredBy.DataAccess.DbManager.Postgre
         private const string PARSE_TOTAL_SCRIPT_REGEX = @"DO\s+\$\$(.*?)END\s+\$\$;";
 
         /// <summary>
-        /// Output order is the text before the first DO block, then each DO block, then the text
-        /// after the last block. A script with no DO block comes back unchanged as a single
-        /// element.
+        /// Output order is the text before the first DO block, then each DO block (with the text
+        /// between two blocks in its place), then the text after the last block. A script with no
+        /// DO block comes back unchanged as a single element.
         /// </summary>
         public static List<string> ParseTotalScript(string totalScript)
         {
@@ -42,6 +42,15 @@ namespace PoweredBy.DataAccess.DbManager.Postgre
                     {
                         // We have to read all commands, till we initially reach the first delimiter of "DO" blocks e.g $$
                         notDoBlock.Append(totalScript.Substring(0, match.Index).Trim());
+                    }
+                    else
+                    {
+                        // Commands between two "DO" blocks are sent in their place, between those blocks
+                        var betweenDoBlocks = totalScript.Substring(lastRemainedLineIndex, match.Index - lastRemainedLineIndex).Trim();
+                        if (betweenDoBlocks.Length > 0)
+                        {
+                            doBlocks.Add(betweenDoBlocks);
+                        }
                     }
                         
                     doBlocks.Add(match.Value.Trim());

@@ -153,7 +153,8 @@ namespace PoweredBy.DataAccess.PostgreRepositories.DomainStatistics
             string? connectionString = GetConnectionStringForDatabase(GetDomainStatsDatabaseName(domain));
             var parameters = new
             {
-                p_items = items.ToArray()
+                p_items = items.ToArray(),
+                p_date = date
             };
             string query = QueryToExecuteFunction(UPDATE_USER_AGGREGATE_STATISTICS_LAST_SEND_DATE_SP, parameters);
             // The query and parameters are built once outside the retry, so every attempt sends
