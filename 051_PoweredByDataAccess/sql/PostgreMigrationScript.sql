@@ -1151,6 +1151,24 @@ RETURNS SETOF "PlatformConnectionFiles" AS $$
     ORDER BY "Id";
 $$ LANGUAGE sql;
 
+-- The file of a platform connection (PlatformConnectionFileRepositoryPostgre.Insert, Update, Delete).
+CREATE OR REPLACE FUNCTION "InsertPlatformConnectionFile"(p_ConnectionId integer, p_Name text, p_SettingPropertyName text, p_Data bytea)
+RETURNS void AS $$
+    INSERT INTO "PlatformConnectionFiles" ("ConnectionId", "Name", "SettingPropertyName", "Data")
+    VALUES (p_ConnectionId, p_Name, p_SettingPropertyName, p_Data);
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "UpdatePlatformConnectionFile"(p_Id integer, p_ConnectionId integer, p_Name text, p_SettingPropertyName text, p_Data bytea)
+RETURNS void AS $$
+    UPDATE "PlatformConnectionFiles" SET "ConnectionId" = p_ConnectionId, "Name" = p_Name, "SettingPropertyName" = p_SettingPropertyName, "Data" = p_Data
+    WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
+CREATE OR REPLACE FUNCTION "DeletePlatformConnectionFile"(p_Id integer)
+RETURNS void AS $$
+    DELETE FROM "PlatformConnectionFiles" WHERE "Id" = p_Id;
+$$ LANGUAGE sql;
+
 -- The notifications a portal user has marked as viewed (NotificationRepositoryPostgre.SetNotificationsAsViewed); the user's list leaves them out.
 CREATE TABLE IF NOT EXISTS "NotificationViews" (
     "NotificationId" bigint NOT NULL REFERENCES "Notifications" ("Id") ON DELETE CASCADE,

@@ -109,6 +109,46 @@ namespace Tests.Web
         }
 
         /// <summary>
+        /// X4 Lotus Notes and Azure AD Office connections: the customer saves a new connection
+        /// (ConnectionsLotusNotesController.Post, ConnectionsOfficeAzureAdController.Post with an uploaded
+        /// certificate, the portal's files manager and notifications on PostgreSQL); each save is one save,
+        /// whose "saved" notice the notification list shows once, and the certificate is stored with the
+        /// new connection.
+        /// </summary>
+        [Fact]
+        public void Lotus_notes_and_azure_ad_connections_are_saved_once_with_their_certificate()
+        {
+            var database = StatsProcessorTests.NewMainDatabase();
+            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
+            var connections = new PlatformConnectionRepositoryPostgre(database, retry);
+            var files = new PlatformConnectionFileRepositoryPostgre(database, retry);
+            var context = new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid() };
+            var entries = new Dictionary<string, object> { ["ConnectionEncryption"] = new ConnectionEncryption(), ["PlatformConnectionRepository"] = connections };
+            var web = WebFakes.Web(database, context, entries);
+            var storage = new PoweredBy.Common.StorageLocationManager.StorageLocationManager();
+            var configurationFiles = new ConfigurationFileRepositoryPostgre(database, retry);
+            entries["PlatformConnectionFilesManager"] = new PoweredBy.Domain.ConfigurationManagment.PlatformConnectionFilesManager(storage, files, configurationFiles,
+                new PoweredBy.Domain.ConfigurationManagment.ConfigurationFilesManager(storage, configurationFiles, web.ConfigurationProvider, web.UserInfoProvider), web.UserInfoProvider);
+            entries["NotificationManager"] = new PoweredBy.Domain.Notification.NotificationManager(new NotificationRepositoryPostgre(database, retry),
+                Microsoft.Extensions.Options.Options.Create(new PoweredBy.Common.Notification.NotificationConfiguration()), Fake<PoweredBy.Common.Notification.INotifier>.Create(),
+                new mireza.Common.Mappers.MappingResolver(new PoweredBy.Common.Mappers.MicrosoftDiMappingRegistry(Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(
+                    PoweredBy.Domain.RegisterMappersExtension.RegisterDomainMapping(new Microsoft.Extensions.DependencyInjection.ServiceCollection())))), new ConfigurationRepositoryPostgre(database, retry));
+
+            var notes = new ConnectionsLotusNotesController(web).Post(new ConnectionDetailsLotusNotesModel { Name = "Domino", ServerAddress = "domino-x4.test", LotusWindowsUserName = "admin@domino-x4.test" });
+            Assert.True(notes.Status.Success, notes.Status.Message);
+            Assert.Single(new NotificationController(web, Fake<IDataAccessDependencies>.Create()).GetNotifications().Value.Notifications);
+
+            var certificate = Path.Combine(Path.GetTempPath(), "x4-" + Guid.NewGuid().ToString("N") + ".pfx");
+            File.WriteAllBytes(certificate, new byte[] { 0x30, 0x82, 0x01 });
+            var office = new ConnectionsOfficeAzureAdController(web).Post(new ConnectionDetailsOfficeModel
+                { Name = "Tenant", DomainName = "tenant-x4.test", ConnectionType = PlatformConnectionType.Export, MicrosoftGraphPfxCertificatePath = certificate });
+            Assert.True(office.Status.Success, office.Status.Message);
+            var stored = files.GetConnectionFileByConnectionId(office.Value, null);
+            Assert.Equal(("MicrosoftGraphPfxCertificatePathExport", Path.GetFileName(certificate)), (stored?.SettingPropertyName, stored?.Name));
+            File.Delete(certificate);
+        }
+
+        /// <summary>
         /// The action as Web API describes it to the filters: the attributes of the given method. Web API's own
         /// ReflectedHttpActionDescriptor builds every attribute of the method, and AuthorizeActionAttribute's type
         /// initializer reads hidden strings that do not resolve here.

@@ -38,6 +38,7 @@ namespace PoweredBy.Web.Controllers
         [AuditAction("Audit_Post_Connection_Action", new object[] { "LotusNotes" })]
         public override NotificationActionResult<int> Post(ConnectionDetailsLotusNotesModel model)
         {
+            NotificationActionResult<int> response;
             try
             {
                 if (string.IsNullOrEmpty(model.BaseDomainName) && !string.IsNullOrEmpty(model.LotusWindowsUserName) && model.LotusWindowsUserName.Contains("@"))
@@ -51,7 +52,7 @@ namespace PoweredBy.Web.Controllers
                 {
                     model.Platform = (int)mireza.Migration.Core.MigrationPlatformExport.LotusNotes;
                 }
-                var response = base.Post(model);
+                response = base.Post(model);
                 if (response != null && response.Success)
                 {
                     string file = model.IdFile;
@@ -68,7 +69,7 @@ namespace PoweredBy.Web.Controllers
                 return CreateErrorResponse<int>(ServerErrorTitleKey, ServerErrorMessageKey);
             }
 
-            return base.Post(model);
+            return response;
         }
     }
 }

@@ -43,12 +43,13 @@ namespace PoweredBy.Web.Controllers
                 {
                     model.BaseDomainName = model.DomainName;
                 }
-                // The certificate is copied whether or not this save succeeded, and model.Id is
-                // not set from the result first, so a new connection passes its pre-save id.
+                // The certificate is copied only after a successful save, and the returned id is
+                // put on the model first so a new connection's file is stored under its real id.
                 var modelResult = base.Post(model);
 
-                if(!string.IsNullOrEmpty(model.MicrosoftGraphPfxCertificatePath))
+                if(modelResult?.Success == true && !string.IsNullOrEmpty(model.MicrosoftGraphPfxCertificatePath))
                 {
+                    model.Id = modelResult.Value;
                     // The property is looked up by reflection so its attributes can pick which
                     // configuration setting governs the stored file.
                     var pfxFieldInfo = model.GetType().GetProperty(nameof(model.MicrosoftGraphPfxCertificatePath));
