@@ -183,11 +183,11 @@ namespace PoweredBy.Web.Controllers
 				return CreateErrorResponse<MigrationDetailsModel>(NothingFoundTitleKey, NothingFoundMessageKey);
 			}
 
-			// The filter is an ordinal, case-sensitive Contains on the user, details and reason. A
-			// null Details or Reason on any item throws.
+			// The filter is an ordinal, case-sensitive Contains on the user, details and reason. An
+			// item with no Details or Reason (a successful one) is matched on its other fields.
 			if (!string.IsNullOrEmpty(parameters.Search))
 			{
-				result.Details = result.Details.Where(x => x.UserId.Contains(parameters.Search) || x.Details.Contains(parameters.Search) || x.Reason.Contains(parameters.Search)).ToList();
+				result.Details = result.Details.Where(x => x.UserId.Contains(parameters.Search) || x.Details?.Contains(parameters.Search) == true || x.Reason?.Contains(parameters.Search) == true).ToList();
 			}
 
 			return CreateSuccessResponse(result);

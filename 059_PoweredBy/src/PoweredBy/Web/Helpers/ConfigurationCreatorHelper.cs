@@ -363,12 +363,12 @@ namespace PoweredBy.Web.Helpers
         {
             if ( _configJsonFileModel != null )
             {
-                _config.ImportGoogleCertificatePath = @"PowerBy\GoogleKey.p12";
+                _config.ImportGoogleJsonPath = @"PowerBy\GoogleKey.json";
             }
 
             if ( _configCertificateFileModel != null )
             {
-                _config.ImportGoogleJsonPath = @"PowerBy\GoogleKey.json";
+                _config.ImportGoogleCertificatePath = @"PowerBy\GoogleKey.p12";
             }
 
             if ( _exportPrivateKeyFileModel != null )
@@ -382,11 +382,11 @@ namespace PoweredBy.Web.Helpers
             }
             if ( _exportPfxCertificateFileModel != null )
             {
-                _config.MicrosoftGraphPfxCertificatePath = @"PowerBy\GraphExport.pfx";
+                _config.MicrosoftGraphPfxCertificatePathExport = @"PowerBy\GraphExport.pfx";
             }
             if ( _importPfxCertificateFileModel != null )
             {
-                _config.MicrosoftGraphPfxCertificatePathExport = @"PowerBy\GraphImport.pfx";
+                _config.MicrosoftGraphPfxCertificatePath = @"PowerBy\GraphImport.pfx";
             }
         }
 
@@ -418,7 +418,9 @@ namespace PoweredBy.Web.Helpers
         private void InsertFilesToDatabase( ConfigurationEntry configuration )
         {
             InsertFileToDatabase( _configJsonFileModel, configuration );
+            InsertFileToDatabase( _configCertificateFileModel, configuration );
             InsertFileToDatabase( _exportPrivateKeyFileModel, configuration );
+            InsertFileToDatabase( _importPrivateKeyFileModel, configuration );
             InsertFileToDatabase( _exportPfxCertificateFileModel, configuration );
             InsertFileToDatabase( _importPfxCertificateFileModel, configuration );
             InsertFileToDatabase( _gmailWifToken, configuration );

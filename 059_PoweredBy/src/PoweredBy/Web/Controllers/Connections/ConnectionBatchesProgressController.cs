@@ -582,11 +582,10 @@ namespace PoweredBy.Web.Controllers.Connections
         private StatisticsViewModel collectStatisticsViewModel(Guid configurationId, int archiveId, MigrationListQuery query)
         {
             // An archiveId of -1 means the live or latest run. Any other value selects a stored
-            // archive. The archive getter is called for -1 and the non-archive getter otherwise,
-            // so the two branches are easy to confuse when editing.
+            // archive. The live getter is called for -1 and the archive getter otherwise.
             StatisticsViewModel model = archiveId == -1
-                ? this.GetArchiveStatisticsViewModelAsync(configurationId, archiveId, query)
-                : this.GetStatisticsViewModelAsync(configurationId, archiveId, query);
+                ? this.GetStatisticsViewModelAsync(configurationId, archiveId, query)
+                : this.GetArchiveStatisticsViewModelAsync(configurationId, archiveId, query);
 
             if (model.TotalMigrationData.TotalStatistics.Summary == null)
             {
