@@ -47,6 +47,9 @@ namespace Tests.Service
                     Assert.Contains("Product.wxs", names);
                     Assert.Contains("OutlookConfig.exe", names);
                     Assert.Contains($"Product.{parameters.ProjectId}.wxs", names);
+                    // The harvested fragment defines the address that the installed program calls.
+                    using (var fragment = new StreamReader(installer[$"Product.{parameters.ProjectId}.wxs"].OpenReader()))
+                        Assert.Contains($"ApiServiceUrl=\"{parameters.WebApiServiceUrl}\"", fragment.ReadToEnd());
                 }
 
                 var again = primary.GenerateCloudConfigMsi(parameters);

@@ -98,6 +98,9 @@ namespace Tests.Service
                         stats.TotalImportSuccess = exported;
                         stats.UpdateStatus("Migration completed", MigrationState.Success);
                     }
+                    // ... and one with an e-mail exported and nothing imported yet, counted in the run's totals.
+                    new UserStatistics(saved, true) { UserId = "carol@m9.test" }.EmailExportSuccess++;
+                    new TotalStatistics(saved, DbAccessFactory.Create(saved, typeof(TotalStatistics), "1", true, true, false)).IncrementEmailExportSuccess();
                     // ... and an item of alice that failed, in the migration's shared results table.
                     DbAccessFactory.Create(saved, typeof(ItemResultExport), "1", true, true, false).Save(new ItemResultExport
                         { UserId = "alice@m9.test", Id = "m9-mail-1", Code = ItemResult.RESULT_FAILURE, Reason = "m9 item refused" });
@@ -132,6 +135,8 @@ namespace Tests.Service
                     Assert.Contains("alice@m9.test Migration completed 3 3 0 0", text);
                     Assert.Contains("bob@m9.test Migration completed 5 5 0 0", text);
                     Assert.DoesNotContain(running, text);
+                    // The run's export and import rates (items per second; the summary's two rows after the sizes): one e-mail exported, none imported.
+                    Assert.Matches(@"Working Directory (?!0 )\S+ Domain Admin User 0 ", text);
 
                     // The one-user report (the portal's report of one item): the zip holds that user's report (from users/).
                     await primary.GenerateReportProcessingMigration(id.ToString(), "alice@m9.test");

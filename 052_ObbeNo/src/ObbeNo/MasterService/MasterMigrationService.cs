@@ -808,10 +808,9 @@ namespace PoweredBy.MasterService
                     }
                     log.Debug("Starting Process migration from queue() called");
 
-                    // This locks the list object itself, not _migrationQueueLock, which Start,
-                    // Stop, GetState and RestoreState use. The two kinds of lock do not exclude
-                    // each other.
-                    lock (this._migrationQueue)
+                    // This takes _migrationQueueLock, the same lock Start, Stop, GetState and
+                    // RestoreState use.
+                    lock (this._migrationQueueLock)
                     {
                         var queueItem = this._migrationQueue[0];
                         // TransformOut runs before the try block. If it throws, the item stays at

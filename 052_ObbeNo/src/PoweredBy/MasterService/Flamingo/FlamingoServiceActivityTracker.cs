@@ -212,7 +212,7 @@ namespace PoweredBy.MasterService.Flamingo
 
                     var activityItem = new FlamingoActivityItem
                     {
-                        ActivityType = ActivityType.MigrationStarted,
+                        ActivityType = ActivityType.MigrationFailed,
                         ActivityTime = DateTime.UtcNow.ToString("s"),
                         Platform = result.Value.MigrationPlatform,
                         Message = string.Format(Resource.Out.FlamingoActivityTrackerInvalidMigreationInfo, errorMessage),

@@ -342,8 +342,8 @@ namespace PoweredBy.MasterService.Report
                         {"Directory", tempExportFolder},
                         {"RunTime", DateTimeUtility.ToStringWithoutFractionalDigits(elapsedTime)},
                         {"DateTimeStr", exportSubfolderPath},
-                        {"AverageItemExport", elapsedSecondsImport},
-                        {"AverageItemImport", elapsedSeconds}
+                        {"AverageItemExport", elapsedSeconds},
+                        {"AverageItemImport", elapsedSecondsImport}
                     };
 
                     switch (reportType)

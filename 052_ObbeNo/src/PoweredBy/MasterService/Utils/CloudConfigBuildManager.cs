@@ -230,8 +230,9 @@ namespace PoweredBy.MasterService.Utils
 
                 args.AppendFormat(@" dir ""{0}"" -ag", Path.Combine(folderPath, "Source"));
                 args.AppendFormat(" -dr PROJECTFOLDER -cg Product.{0} -suid -srd -var var.SourceDir", parameters.ProjectId);
-                args.AppendFormat(@" -o ""{0}""", EscapeArgument(parameters.WebApiServiceUrl));
-                args.AppendFormat(@" -dApiServiceUrl=""{0}""", EscapeArgument(parameters.Token));
+                args.AppendFormat(@" -o ""{0}""", Path.Combine(folderPath, "Source", $"Product.{parameters.ProjectId}.wxs"));
+                args.AppendFormat(@" -dApiServiceUrl=""{0}""", EscapeArgument(parameters.WebApiServiceUrl));
+                args.AppendFormat(@" -dToken=""{0}""", EscapeArgument(parameters.Token));
                 args.AppendFormat(@" -dSourceDir=""{0}""", CloudConfigBuildFolder());
                 args.AppendFormat(@" -dLogFile=""{0}""", CloudConfigBuildFolder());
                 args.AppendFormat(@" -dCLOUDCONFIG_PRODUCT_NAME=""{0}""", EscapeArgument(parameters.MsiName));
