@@ -111,6 +111,55 @@ namespace Tests.Programs
             Assert.Contains($"<strong>{Resources.HtmlReportFolderCountLabel}</strong></td><td>2</td>", html);
         }
 
+        /// <summary>S2 Google Drive: the file scan of a user's Drive folder that is not there fails for
+        /// that user, and the user's report row (appended by the scanner for the service's report
+        /// step) says so, not "No Data".</summary>
+        [Fact]
+        public void Drive_scan_of_a_missing_folder_writes_the_users_row_as_failed()
+        {
+            var output = Path.Combine(_dir, "out");
+            Directory.CreateDirectory(output);
+            // the Workspace accounts as the Google stand-in keeps them (its admin/users folder)
+            var users = Directory.CreateDirectory(Path.Combine(_dir, "google", "admin", "users")).FullName;
+            foreach (var account in new[] { "admin@source.test", "ann@source.test" })
+            {
+                File.WriteAllText(Path.Combine(users, account + ".json"), Newtonsoft.Json.JsonConvert.SerializeObject(new { id = account, primaryEmail = account, isAdmin = account.StartsWith("admin"), customerId = "Csource" }));
+            }
+            var key = Path.Combine(_dir, "migrator.p12");
+            File.WriteAllBytes(key, Tests.Google.GoogleWorkerTests.SelfSignedPfx("migrator"));
+            var configuration = new Configuration
+            {
+                ApplicationName = "scan-" + Guid.NewGuid().ToString("N").Substring(0, 8),
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration,
+                GoogleExportDomain = "source.test",
+                GoogleExportAdminName = "admin@source.test",
+                ExportGoogleServiceAccountEmail = "migrator@source.iam.test",
+                GoogleExportAuthenticationMethod = GoogleAuthenticationMethod.Certificate,
+                ExportGoogleCertificatePath = key,
+                ExportGoogleJsonPath = string.Empty,
+            };
+            var configFile = Path.Combine(_dir, "drive-scan.xml");
+            configuration.Save(configFile);
+
+            var options = Newtonsoft.Json.JsonConvert.SerializeObject(new
+            {
+                ConfigurationPath = configFile,
+                Options = new
+                {
+                    ScanSourceOption = "File",
+                    ReportType = "Google",
+                    OutputFolderPath = output,
+                    ItemToScan = new { ItemKey = Guid.NewGuid(), Folder = "no-such-folder", ExportUserName = "ann@source.test", ExportType = "User", ImportUserName = "ann@target.test", ScanFiles = true }
+                }
+            });
+            var (exitCode, log) = ProgramProcess.Run(ProgramProcess.Find("Scanner", "EnvironmentScanProcess.exe"), string.Empty,
+                new Dictionary<string, string> { ["Options"] = options, ["GOOGLE_STANDIN_ROOT"] = Path.Combine(_dir, "google") });
+            Assert.True(exitCode == 0, $"exit {exitCode}: {log}");
+
+            var rows = File.ReadAllText(Assert.Single(Directory.GetFiles(output, configuration.ApplicationName + "_*")));
+            Assert.Matches(@"<td>ann@source.test</td>(\s*<td>[^<]*</td>)*?\s*<td>Failed</td>", rows);
+        }
+
         /// <summary>An Exchange-destination scan runs the path validator on every item; an item of
         /// another import type (here "Migrate") has no path limitations, and the scanner's loop over
         /// them must get an empty list, not null.</summary>

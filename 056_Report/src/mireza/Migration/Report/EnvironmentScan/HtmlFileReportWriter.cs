@@ -92,10 +92,9 @@ namespace mireza.Migration.Report.EnvironmentScan
                             logger.Debug(Resources.HtmlReportOutputFileRowWriterMessageEnter);
                             using (var sw = new StreamWriter(rowFilenameWithPath, true))
                             {
-                                // A status of migration-limit-reached is kept as it is; any other
-                                // status is overwritten here. It becomes zero-items or success, so
-                                // an earlier failure status does not reach the report.
-                                if (userContext.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.ScanInterruptedMigrationLimitReached)
+                                // Only a completed scan's status is set again here, to zero-items or
+                                // success; a failed, not-run or interrupted status is kept as it is.
+                                if (userContext.ScanStatus == ScanProcessUserContextBase.ScanProcessStatus.Completed || userContext.ScanStatus == ScanProcessUserContextBase.ScanProcessStatus.NoData)
                                 {
                                     userContext.ScanStatus = userContext.IsZeroItems
                                                   ? ScanProcessUserContextBase.ScanProcessStatus.NoData
