@@ -274,7 +274,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
             if (!string.IsNullOrEmpty(configuration.ExportGoogleCertificatePath))
             {
                 if ((configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration &&
-                    configuration.GoogleImportAuthenticationMethod == GoogleAuthenticationMethod.PrivateKey) ||
+                    configuration.GoogleExportAuthenticationMethod == GoogleAuthenticationMethod.PrivateKey) ||
                     (configuration.MigrationPlatform == MigrationPlatformExport.GoogleFileExport))
                 {
                     var pi = GetExpressionsPropertyInfo(v => v.ExportGoogleCertificatePath);
@@ -282,7 +282,7 @@ namespace PoweredBy.Domain.ConfigurationManagment
                 }
             }
             if (!string.IsNullOrEmpty(configuration.ExportGoogleJsonPath) && configuration.MigrationPlatform == MigrationPlatformExport.GoogleAppsMigration &&
-                configuration.GoogleImportAuthenticationMethod == GoogleAuthenticationMethod.JsonKey)
+                configuration.GoogleExportAuthenticationMethod == GoogleAuthenticationMethod.JsonKey)
             {
                 var pi = GetExpressionsPropertyInfo(v => v.ExportGoogleJsonPath);
                 filesDictionary[pi.Name] = GetMigrationStartFileData(configuration.ExportGoogleJsonPath);

@@ -118,7 +118,7 @@ namespace PoweredBy.Domain.Notification
 					break;
 				case MetaType.Standard:
 				case MetaType.RoleRecoveryRequiredStandard:
-					item = new StandardNotification(notificationRepository, notifier, mapper, notification);
+					item = new StandardNotification(notificationRepository, _notificationConfiguration, notifier, mapper, notification);
 					break;
 				default:
 					throw new InvalidOperationException("Invalid meta type");

@@ -23,13 +23,13 @@ namespace PoweredBy.Domain.Models.Notification
         }
 
         /// <summary>
-        /// A notice rebuilt from storage gets no options object, so reading ExpirationDate on it
-        /// throws a NullReferenceException.
+        /// A notice rebuilt from storage gets the same options object, so its ExpirationDate is
+        /// read from the level's timeout as for a new one.
         /// </summary>
-        internal StandardNotification(INotificationRepository notificationRepository, INotifier notifier, IMappingService mapper, NotificationEntry dto)
+        internal StandardNotification(INotificationRepository notificationRepository, IOptions<NotificationConfiguration> notificationConfig, INotifier notifier, IMappingService mapper, NotificationEntry dto)
             : base(notificationRepository, notifier, mapper, dto)
         {
-
+            _notificationConfig = notificationConfig;
         }
 
         #region Properties
