@@ -129,10 +129,7 @@ namespace Tests.Web
             var configurationFiles = new ConfigurationFileRepositoryPostgre(database, retry);
             entries["PlatformConnectionFilesManager"] = new PoweredBy.Domain.ConfigurationManagment.PlatformConnectionFilesManager(storage, files, configurationFiles,
                 new PoweredBy.Domain.ConfigurationManagment.ConfigurationFilesManager(storage, configurationFiles, web.ConfigurationProvider, web.UserInfoProvider), web.UserInfoProvider);
-            entries["NotificationManager"] = new PoweredBy.Domain.Notification.NotificationManager(new NotificationRepositoryPostgre(database, retry),
-                Microsoft.Extensions.Options.Options.Create(new PoweredBy.Common.Notification.NotificationConfiguration()), Fake<PoweredBy.Common.Notification.INotifier>.Create(),
-                new mireza.Common.Mappers.MappingResolver(new PoweredBy.Common.Mappers.MicrosoftDiMappingRegistry(Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(
-                    PoweredBy.Domain.RegisterMappersExtension.RegisterDomainMapping(new Microsoft.Extensions.DependencyInjection.ServiceCollection())))), new ConfigurationRepositoryPostgre(database, retry));
+            entries["NotificationManager"] = WebFakes.Notifications(database);
 
             var notes = new ConnectionsLotusNotesController(web).Post(new ConnectionDetailsLotusNotesModel { Name = "Domino", ServerAddress = "domino-x4.test", LotusWindowsUserName = "admin@domino-x4.test" });
             Assert.True(notes.Status.Success, notes.Status.Message);

@@ -93,13 +93,7 @@ namespace Tests.Web
         public void User_sees_a_published_notification_until_it_is_marked_viewed()
         {
             var database = StatsProcessorTests.NewMainDatabase();
-            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
-            var manager = new PoweredBy.Domain.Notification.NotificationManager(new NotificationRepositoryPostgre(database, retry),
-                Microsoft.Extensions.Options.Options.Create(new PoweredBy.Common.Notification.NotificationConfiguration()),
-                Fake<PoweredBy.Common.Notification.INotifier>.Create(),
-                new mireza.Common.Mappers.MappingResolver(new PoweredBy.Common.Mappers.MicrosoftDiMappingRegistry(
-                    Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(new Microsoft.Extensions.DependencyInjection.ServiceCollection().RegisterDomainMapping()))),
-                new ConfigurationRepositoryPostgre(database, retry));
+            var manager = WebFakes.Notifications(database);
             var context = new UserContext { CustomerId = Guid.NewGuid(), UserId = Guid.NewGuid() };
             var project = Guid.NewGuid();
             manager.CreateBuilder(context.CustomerId, context.UserId, null, project)
