@@ -121,6 +121,12 @@ namespace Tests.Web
                 given.FirstOrDefault(p.ParameterType.IsInstanceOfType)
                 ?? typeof(Fake<>).MakeGenericType(p.ParameterType).GetMethod("Create").Invoke(null, new object[] { null })).ToArray());
         }
+
+        /// <summary>The notification manager as the portal builds it, storing in the given database; publishing sends to no one.</summary>
+        public static PoweredBy.Domain.Notification.NotificationManager Notifications(IConnectionFactory database) =>
+            new PoweredBy.Domain.Notification.NotificationManager(new NotificationRepositoryPostgre(database, Portal.Retry()),
+                Microsoft.Extensions.Options.Options.Create(new PoweredBy.Common.Notification.NotificationConfiguration()), Fake<PoweredBy.Common.Notification.INotifier>.Create(),
+                new MappingResolver(new PoweredBy.Common.Mappers.MicrosoftDiMappingRegistry(new ServiceCollection().RegisterDomainMapping().BuildServiceProvider())), new ConfigurationRepositoryPostgre(database, Portal.Retry()));
     }
 
     /// <summary>
@@ -142,12 +148,6 @@ namespace Tests.Web
         public MigrationSchedulingRepositoryPostgre Schedules;
 
         public static RetryExecuterBase Retry() => new RetryExecuterBase(new RetryExecuterManualConfiguration(0, 100, 1000));
-
-        /// <summary>The notification manager as the portal builds it, storing in the given database; publishing sends to no one.</summary>
-        public static PoweredBy.Domain.Notification.NotificationManager Notifications(IConnectionFactory database) =>
-            new PoweredBy.Domain.Notification.NotificationManager(new NotificationRepositoryPostgre(database, Retry()),
-                Microsoft.Extensions.Options.Options.Create(new PoweredBy.Common.Notification.NotificationConfiguration()), Fake<PoweredBy.Common.Notification.INotifier>.Create(),
-                new MappingResolver(new PoweredBy.Common.Mappers.MicrosoftDiMappingRegistry(new ServiceCollection().RegisterDomainMapping().BuildServiceProvider())), new ConfigurationRepositoryPostgre(database, Retry()));
 
         public static Portal Of(PostgreConnectionFactory database, Configuration configuration, Dictionary<string, object> entries = null)
         {
