@@ -307,7 +307,7 @@ namespace mireza.Migration.Core
             {
                 string topLevelFolder = MessageLabelHelper.GetReplacedTopLevelFolder(configuration, user);
 
-                if (!folderNames.IsNullOrEmpty<string>())
+                if (folderNames.IsNullOrEmpty<string>())
                 {
                     return new List<string>() { topLevelFolder };
                 }

@@ -1007,28 +1007,28 @@ namespace mireza.Migration.Core
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendWindowsEndOfLine(StringLookup.Get(2977));
-            sb.AppendWindowsEndOfLine(StringLookup.Get(2969) + From + StringLookup.Get(2979));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2969) + System.Net.WebUtility.HtmlEncode(From) + StringLookup.Get(2979));
             string to = email.GetHeaderField(StringLookup.Get(2970));
 
             if (!string.IsNullOrEmpty(to))
             {
-                sb.AppendWindowsEndOfLine(StringLookup.Get(2971) + to + StringLookup.Get(2979));
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2971) + System.Net.WebUtility.HtmlEncode(to) + StringLookup.Get(2979));
             }
 
-            sb.AppendWindowsEndOfLine(StringLookup.Get(2972) + email.Subject + StringLookup.Get(2979));
+            sb.AppendWindowsEndOfLine(StringLookup.Get(2972) + System.Net.WebUtility.HtmlEncode(email.Subject) + StringLookup.Get(2979));
 
             string date = email.GetHeaderField(StringLookup.Get(2973));
 
             if (!string.IsNullOrEmpty(date))
             {
-                sb.AppendWindowsEndOfLine(StringLookup.Get(2974) + date + StringLookup.Get(2979));
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2974) + System.Net.WebUtility.HtmlEncode(date) + StringLookup.Get(2979));
             }
 
             string cc = email.GetHeaderField(StringLookup.Get(2975));
 
             if (!string.IsNullOrEmpty(cc))
             {
-                sb.AppendWindowsEndOfLine(StringLookup.Get(2976) + cc + StringLookup.Get(2979));
+                sb.AppendWindowsEndOfLine(StringLookup.Get(2976) + System.Net.WebUtility.HtmlEncode(cc) + StringLookup.Get(2979));
             }
 
             // The HTML form ends with one extra closing fragment instead of the blank lines used

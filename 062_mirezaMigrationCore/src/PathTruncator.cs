@@ -272,8 +272,8 @@ namespace mireza.Migration.Core
         }
 
         /// <summary>
-        /// Only changes a name holding "~" followed by digits; any other value comes back
-        /// unchanged.
+        /// Only changes a name holding "~" followed by digits or ending in "~" (read as 0); any
+        /// other value comes back unchanged.
         /// </summary>
         private static string SequentialIncrementalValue(string currentValue, bool isFolder)
         {
@@ -282,12 +282,12 @@ namespace mireza.Migration.Core
             var ext = isFolder ? string.Empty : StringUtil.GetExtensionSafe(name);
             // LastIndexOf returns -1 when there is no "~", so counterIndex 0 means no marker.
             var counterIndex = fileName.LastIndexOf('~') + 1;
-            if (counterIndex > 0 && int.TryParse(fileName.Substring(counterIndex), out var counter))
+            if (counterIndex > 0 && (int.TryParse(fileName.Substring(counterIndex), out var counter) || counterIndex == fileName.Length))
             {
                 counter++;
                 // Replaces the last (digits of the new counter + 1) characters of the name with
-                // "-(" and the counter, so the counter's width sets how much is cut.
-                currentValue = string.Join(@"\", parent, fileName.Substring(0, fileName.Length - (counter.ToString().Length + 1)) + @"-(" + counter + ext);
+                // "~" and the counter, so the name keeps its length and the next call reads it.
+                currentValue = string.Join(@"\", parent, fileName.Substring(0, fileName.Length - (counter.ToString().Length + 1)) + "~" + counter + ext);
             }
 
             return currentValue;

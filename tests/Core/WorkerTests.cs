@@ -242,6 +242,23 @@ namespace Tests.Core
             Assert.All(files.Values, content => Assert.Contains(content, target));
         }
 
+        /// <summary>W2 file system (075) with a SharePoint top-level folder: a file keeps its own folder under
+        /// the top-level folder in the document record the target holds.</summary>
+        [Fact]
+        public void Worker_KeepsTheFolderOfAFileUnderTheTopLevelFolder()
+        {
+            var share = Path.Combine(_folder, "share");
+            Directory.CreateDirectory(Path.Combine(share, "sub"));
+            File.WriteAllText(Path.Combine(share, "sub", "b.txt"), "beta " + Guid.NewGuid().ToString("N"));
+
+            var importName = $"files-{Guid.NewGuid().ToString("N").Substring(0, 8)}@target.test";
+            var configuration = FileShareConfiguration(share, importName);
+            configuration.SharePointTopLevelFolder = "Moved";
+            var run = RunWorker(Save(configuration), importName);
+
+            Assert.True(TargetBucket(_bucket).Contains("\"Moved/sub\""), $"exit code {run.ExitCode}: {run.Output}");
+        }
+
         /// <summary>The file-system job (075) of one user over the folder share, into the S3 target as importName.</summary>
         private Configuration FileShareConfiguration(string share, string importName)
         {
