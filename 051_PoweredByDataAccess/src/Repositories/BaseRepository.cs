@@ -56,7 +56,7 @@ namespace PoweredBy.DataAccess.Repositories
 		}
 
 		/// <summary>
-		/// Failures are retried and then swallowed; the caller gets no error.
+		/// Failures are retried and then thrown to the caller.
 		/// </summary>
 		protected void Execute(string sp, object parameters = null)
 		{
@@ -66,7 +66,7 @@ namespace PoweredBy.DataAccess.Repositories
 				using IDbConnection sqlConnection = _connectionFactory.CreateConnection();
 				OpenConnection(sqlConnection, sp);
 				sqlConnection.Execute(sp, parameters, null, null, CommandType.StoredProcedure);
-			}, logInfo, useParallelism: false, throwOnError: false);
+			}, logInfo, useParallelism: false);
 		}
 
 		protected TEntry ExecuteQuerySingle(string sp, object parameters)

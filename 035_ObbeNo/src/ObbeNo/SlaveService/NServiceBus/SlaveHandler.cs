@@ -7,9 +7,8 @@ using PoweredBy.MigrationInterface;
 namespace PoweredBy.SlaveService.NServiceBus
 {
     /// <summary>
-    /// Each handler only queues the service call on the thread pool and returns at once, so the
-    /// message counts as handled before the work runs. An exception thrown by the service call
-    /// stays in the task and never reaches the message pipeline, so such a failure is not retried.
+    /// Each handler runs the service call on the thread pool and waits for it, so an exception
+    /// thrown by the service call reaches the message pipeline and the message is retried.
     /// </summary>
     public class SlaveHandler :
         IHandleMessages<SlaveStopOverallMigrationCommand>,
@@ -32,27 +31,25 @@ namespace PoweredBy.SlaveService.NServiceBus
         public void Handle(SlaveStopOverallMigrationCommand message)
         {
             var mesage = message;
-            // Background calls carry no ordering. A stop and a later start for the same migration
-            // may run in either order or at the same time.
-            Task.Run(() => { _serviceNode.Stop(mesage.MigrationId); });
+            Task.Run(() => { _serviceNode.Stop(mesage.MigrationId); }).Wait();
         }
 
         public void Handle(SlaveStartItemMigrationCommand message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.StartItemMigration(mesage.Item); });
+            Task.Run(() => { _serviceNode.StartItemMigration(mesage.Item); }).Wait();
         }
 
         public void Handle(SlaveStopMigrationItemRequest message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.StopMigrateItem(mesage.Item); });
+            Task.Run(() => { _serviceNode.StopMigrateItem(mesage.Item); }).Wait();
         }
 
         public void Handle(SlaveRestartMigrationItemRequest message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.RestartMigrateItem(mesage.Item); });
+            Task.Run(() => { _serviceNode.RestartMigrateItem(mesage.Item); }).Wait();
         }
 
         public void Handle(MigrationCompletedRequest message)
@@ -61,7 +58,7 @@ namespace PoweredBy.SlaveService.NServiceBus
             Task.Run(() =>
             {
                 _serviceNode.MigrationCompleted(mesage.MigrationId);
-            });
+            }).Wait();
         }
 
         public void Handle(KillMigrationProcessCommand message)
@@ -71,7 +68,7 @@ namespace PoweredBy.SlaveService.NServiceBus
             {
                 // Both the migration and the item id are passed to pick out the process.
                 _serviceNode.KillMigrationItemProcess(mesage.MigrationId, mesage.Id);
-            });
+            }).Wait();
         }
     }
 }
