@@ -4,8 +4,8 @@ using mireza.Migration.ExchangeWS.O365Group;
 
 /// <summary>
 /// Reads groups, teams, members, owners, channels, channel messages and team-site lists through the
-/// directory service. The tenant's user map and owned-object set live in a shared cache that is
-/// guarded per domain.
+/// directory service. The tenant's user map and each user's owned-object set live in caches that
+/// are guarded per domain.
 /// </summary>
 internal sealed class GraphServiceReader : GraphServiceBase, global::mireza.Migration.ExchangeWS.O365Group.IGraphServiceReader
 {
@@ -543,7 +543,7 @@ internal sealed class GraphServiceReader : GraphServiceBase, global::mireza.Migr
         System.Collections.Generic.HashSet<string> val = new System.Collections.Generic.HashSet<string>();
         mireza.Common.MutexLocker.LockAndExecute(() =>
         {
-            var localCache = new mireza.Migration.Core.InternalO365GroupCache(MigrationConfig, DomainName);
+            var localCache = new mireza.Migration.Core.InternalO365GroupCache(MigrationConfig, DomainName + userId);
             localCache.Load();
             // As with Users, the set is refilled only when non-null and empty. Nothing is saved
             // when the user owns no objects.

@@ -392,7 +392,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
         return ContactConverter.BuildEntry(Config, contact, contactEntry);
     }
 
-    private List<ContactConverter> BuildEntries(List<string> ids)
+    private List<ContactConverter> BuildEntries(List<string> ids, ContactConverter[] entries)
     {
         var converters = new List<ContactConverter>();
         foreach (string item in ids)
@@ -400,22 +400,20 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
             var internalContact = new InternalContact(Config, ContextName);
             if (internalContact.Load(item))
             {
-                // Retried items are always rebuilt as inserts with operation 0 and no edit link,
-                // whatever operation they had originally.
-                ContactConverter converter = ContactConverter.BuildNewEntry(Config, internalContact);
-                converter.AddGroupMemberships(GetGroupLinks(converter.GetKey()));
-                converters.Add(converter);
+                // Retried items are sent again as they were built for the failed attempt, so each
+                // keeps its operation, its edit link and its group memberships.
+                converters.AddRange(Array.FindAll(entries, converter => converter.GetKey() == item));
             }
         }
 
         return converters;
     }
 
-    private bool RetryFailed(List<string> ids, IDbAccess dbAccess, UserStatistics statistics, string target, bool importDirectory)
+    private bool RetryFailed(List<string> ids, ContactConverter[] entries, IDbAccess dbAccess, UserStatistics statistics, string target, bool importDirectory)
     {
         // A retried batch can itself return retry ids, so this recursion continues until nothing
         // fails or the retry limit throws.
-        List<ContactConverter> converters = BuildEntries(ids);
+        List<ContactConverter> converters = BuildEntries(ids, entries);
         WaitBeforeRetry();
         return ImportBatch(converters.ToArray(), dbAccess, statistics, target, importDirectory);
     }
@@ -551,8 +549,8 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
             }
         }
 
-        // The returned ids are the items that need another attempt. They are rebuilt from local
-        // data and sent again.
+        // The returned ids are the items that need another attempt. Their entries from this batch
+        // are sent again.
         List<string> retryIds = ItemResultsHelper.ProcessResults(Config, dbAccess, statistics, results, MessageType.Contact, ContextName);
         if (retryIds.Count > 0)
         {
@@ -564,7 +562,7 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
                 throw new BatchException(string.Format(StringResolver.GetString(1459999471), Array.Empty<object>()));
             }
 
-            return RetryFailed(retryIds, dbAccess, statistics, target, importDirectory);
+            return RetryFailed(retryIds, entries, dbAccess, statistics, target, importDirectory);
         }
 
         // Reaching this point means no item needed a retry, so the counter goes back to 1 for the

@@ -16,7 +16,7 @@ namespace mireza.Migration.GroupWise
             switch (folderType)
             {
                 case FolderTypeConstants.MAILBOX_FOLDER: return FolderLocation.Inbox;
-                // A root folder maps to the cabinet location.
+                // There is no cabinet location, so the root folder, like the cabinet, maps to Other.
                 case FolderTypeConstants.ROOT_FOLDER: return FolderLocation.Other;
             }
             return FolderLocation.Other;
