@@ -525,6 +525,13 @@ internal sealed class ContactsExporter : GMailServiceBase
                 ItemResultExport.Save(true);
                 userStatistics.GroupExportSuccess++;
             }
+            else
+            {
+                userStatistics.GroupExportFailure++;
+                ItemResultExport.Code = 500;
+                ItemResultExport.Reason = "Group could not be saved";
+                ItemResultExport.Save(true);
+            }
         }
         catch (Exception ex)
         {

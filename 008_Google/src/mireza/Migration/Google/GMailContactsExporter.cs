@@ -273,11 +273,17 @@ namespace mireza.Migration.Google
                     result.Reason = "Already Exists";
                 }
 
-                // A failed Save that does not throw records no result and updates no counter.
                 if (success)
                 {
                     result.Save(true);
                     ++stats.ContactExportSuccess;
+                }
+                else
+                {
+                    ++stats.ContactExportFailure;
+                    result.Code = 500;
+                    result.Reason = "Contact could not be saved";
+                    result.Save(true);
                 }
             }
             catch (Exception ex)
@@ -363,6 +369,13 @@ namespace mireza.Migration.Google
                 {
                     result.Save(true);
                     ++stats.GroupExportSuccess;
+                }
+                else
+                {
+                    ++stats.GroupExportFailure;
+                    result.Code = 500;
+                    result.Reason = "Group could not be saved";
+                    result.Save(true);
                 }
             }
             catch (Exception ex)

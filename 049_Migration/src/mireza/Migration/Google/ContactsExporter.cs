@@ -317,6 +317,10 @@ namespace mireza.Migration.Google
                     itemResultExport.Save(saveResult: true);
                     requestStatistics.GroupExportSuccess++;
                 }
+                else
+                {
+                    throw new InvalidOperationException("Group could not be saved");
+                }
             }
             catch (Exception exception) // NOSONAR
             {

@@ -390,7 +390,7 @@ namespace mireza.Migration.Google.CloudStorage
                             Compressor.DecompressContent(objectName, streamTuple.memoryStream.Stream, decryptTuble.memoryStream.Stream);
                             if (decryptTuble.isEncrypted)
                             {
-                                ((Rfc822CryptoStream)decryptTuble.memoryStream).CompleteWrite();
+                                ((Rfc822CryptoStream)decryptTuble.memoryStream.Stream).CompleteWrite();
                             }
 
                             decryptTuble.memoryStream.Stream.Seek(0, SeekOrigin.Begin);
