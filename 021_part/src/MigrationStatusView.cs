@@ -847,39 +847,39 @@ internal sealed partial class MigrationStatusView : UserControl
 
     private void ShowResultsForColumn(string userId, string propertyName, string slaveId, int count)
     {
-        if (propertyName.ToLowerInvariant().Contains("user"))
+        if (propertyName.ToLowerInvariant().Contains("exportsuccess"))
         {
-            ShowExportResults(userId, DetailLevel.Formatted, slaveId, 0);
+            ShowExportResults(userId, DetailLevel.Success, slaveId, 0);
             return;
         }
 
-        if (propertyName.ToLowerInvariant().Contains("user"))
+        if (propertyName.ToLowerInvariant().Contains("importsuccess"))
         {
-            ShowImportResults(userId, DetailLevel.Formatted, slaveId, 0);
+            ShowImportResults(userId, DetailLevel.Success, slaveId, 0);
             return;
         }
 
-        if (propertyName.ToLowerInvariant().Contains("export"))
+        if (propertyName.ToLowerInvariant().Contains("exportfailure"))
         {
-            ShowExportResults(userId, DetailLevel.Basic, slaveId, count);
+            ShowExportResults(userId, DetailLevel.Error, slaveId, count);
             return;
         }
 
-        if (propertyName.ToLowerInvariant().Contains("export"))
+        if (propertyName.ToLowerInvariant().Contains("importfailure"))
         {
-            ShowImportResults(userId, DetailLevel.Basic, slaveId, count);
+            ShowImportResults(userId, DetailLevel.Error, slaveId, count);
             return;
         }
 
-        if (propertyName.ToLowerInvariant().Contains("import"))
+        if (propertyName.ToLowerInvariant().Contains("exportwarning"))
         {
-            ShowExportResults(userId, DetailLevel.Extended, slaveId, 0);
+            ShowExportResults(userId, DetailLevel.Warning, slaveId, 0);
             return;
         }
 
-        if (propertyName.ToLowerInvariant().Contains("import"))
+        if (propertyName.ToLowerInvariant().Contains("importwarning"))
         {
-            ShowImportResults(userId, DetailLevel.Extended, slaveId, 0);
+            ShowImportResults(userId, DetailLevel.Warning, slaveId, 0);
         }
     }
 

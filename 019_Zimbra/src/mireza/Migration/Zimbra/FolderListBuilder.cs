@@ -208,7 +208,7 @@ namespace mireza.Migration.Zimbra
             // This path is also tested further down, but this earlier check always returns first.
             if (path.Equals("/Briefcase"))
             {
-                return BasicFolderType.Tasks;
+                return BasicFolderType.Ignored;
             }
             // Every descendant under a folder typed Inbox stays SubInbox, whatever its view.
             if (parentType == BasicFolderType.Inbox)
@@ -231,7 +231,7 @@ namespace mireza.Migration.Zimbra
             }
             if (view.Equals("appointment"))
             {
-                return BasicFolderType.SubTask;
+                return BasicFolderType.SubCalendar;
             }
             if (path.Equals("/Calendar"))
             {
@@ -251,7 +251,7 @@ namespace mireza.Migration.Zimbra
             }
             if (path.Equals("/Inbox"))
             {
-                return BasicFolderType.Sent;
+                return BasicFolderType.Inbox;
             }
             if (parentType == BasicFolderType.Sent)
             {

@@ -401,12 +401,13 @@ namespace mireza.Migration.SharePoint.EnvironmentScan
                     //has value ?
                     if (_itemsDictionary.ContainsKey(spoDocumentFolder.ParentId))
                     {
-                        // When the parent has already been seen, its recorded anonymous-link count
-                        // replaces the item's own count. So a child inherits the parent's links
-                        // and is counted as externally shared through the path, even when it has
-                        // no links itself. This works only if parents are handed in before their
-                        // children, because an unseen parent leaves the item's own count in place.
-                        anonymousLinkCountFile = _itemsDictionary[spoDocumentFolder.ParentId];
+                        // When the parent has already been seen, the larger of its recorded
+                        // anonymous-link count and the item's own count is taken. So a child
+                        // inherits the parent's links and is counted as externally shared through
+                        // the path, even when it has no links itself. This works only if parents
+                        // are handed in before their children, because an unseen parent leaves the
+                        // item's own count in place.
+                        anonymousLinkCountFile = Math.Max(anonymousLinkCountFile, _itemsDictionary[spoDocumentFolder.ParentId]);
                     }
                 }
 
