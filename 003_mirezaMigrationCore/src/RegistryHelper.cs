@@ -668,7 +668,7 @@ namespace mireza.Migration.Core
         /// <returns><c>true</c> if [is internet explorer enhanced security configuration enabled admin]; otherwise, <c>false</c>.</returns>
         public static bool IsInternetExplorerEnhancedSecurityConfigurationEnabledAdmin()
         {
-            return IsInternetExplorerEnhancedSecurityConfigurationEnabled("{A509B1A7-37EF-4b3f-8CFC-4F3A74704073}");
+            return IsInternetExplorerEnhancedSecurityConfigurationEnabled(Windows.RegistryKeyNameConstants.IntActiveSecurityRegkeyAdmin);
         }
 
         /// <summary>
@@ -677,7 +677,7 @@ namespace mireza.Migration.Core
         /// <returns><c>true</c> if [is internet explorer enhanced security configuration enabled user]; otherwise, <c>false</c>.</returns>
         public static bool IsInternetExplorerEnhancedSecurityConfigurationEnabledUser()
         {
-            return IsInternetExplorerEnhancedSecurityConfigurationEnabled("{A509B1A8-37EF-4b3f-8CFC-4F3A74704073}");
+            return IsInternetExplorerEnhancedSecurityConfigurationEnabled(Windows.RegistryKeyNameConstants.IntActiveSecurityRegkeyUser);
         }
 
         /// <summary>
@@ -687,7 +687,7 @@ namespace mireza.Migration.Core
         /// <returns><c>true</c> if [is internet explorer enhanced security configuration enabled] [the specified type]; otherwise, <c>false</c>.</returns>
         private static bool IsInternetExplorerEnhancedSecurityConfigurationEnabled(string type)
         {
-            using (RegistryKey parentKey = Registry.LocalMachine.OpenSubKey($"SOFTWARE\\Microsoft\\Active Setup\\Installed Components\\{type}\\"))
+            using (RegistryKey parentKey = Registry.LocalMachine.OpenSubKey($"{Windows.RegistryKeyNameConstants.RegPath}{type}\\"))
             {
                 if (parentKey == null)
                     return false;

@@ -527,10 +527,7 @@ internal sealed class ContactsExporter : GMailServiceBase
             }
             else
             {
-                userStatistics.GroupExportFailure++;
-                ItemResultExport.Code = 500;
-                ItemResultExport.Reason = "Group could not be saved";
-                ItemResultExport.Save(true);
+                throw new InvalidOperationException("Group could not be saved");
             }
         }
         catch (Exception ex)

@@ -394,16 +394,12 @@ internal sealed class GoogleContactsSyncer : GMailServiceBase
 
     private List<ContactConverter> BuildEntries(List<string> ids, ContactConverter[] entries)
     {
+        // Retried items are sent again as they were built for the failed attempt, so each keeps
+        // its operation, its edit link and its group memberships.
         var converters = new List<ContactConverter>();
         foreach (string item in ids)
         {
-            var internalContact = new InternalContact(Config, ContextName);
-            if (internalContact.Load(item))
-            {
-                // Retried items are sent again as they were built for the failed attempt, so each
-                // keeps its operation, its edit link and its group memberships.
-                converters.AddRange(Array.FindAll(entries, converter => converter.GetKey() == item));
-            }
+            converters.AddRange(Array.FindAll(entries, converter => converter.GetKey() == item));
         }
 
         return converters;

@@ -280,10 +280,7 @@ namespace mireza.Migration.Google
                 }
                 else
                 {
-                    ++stats.ContactExportFailure;
-                    result.Code = 500;
-                    result.Reason = "Contact could not be saved";
-                    result.Save(true);
+                    throw new InvalidOperationException("Contact could not be saved");
                 }
             }
             catch (Exception ex)
@@ -372,10 +369,7 @@ namespace mireza.Migration.Google
                 }
                 else
                 {
-                    ++stats.GroupExportFailure;
-                    result.Code = 500;
-                    result.Reason = "Group could not be saved";
-                    result.Save(true);
+                    throw new InvalidOperationException("Group could not be saved");
                 }
             }
             catch (Exception ex)

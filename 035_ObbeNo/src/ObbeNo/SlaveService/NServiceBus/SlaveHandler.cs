@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using NServiceBus;
 using NLog;
 using PoweredBy.MigrationInterface.NServiceBus;
@@ -7,8 +6,8 @@ using PoweredBy.MigrationInterface;
 namespace PoweredBy.SlaveService.NServiceBus
 {
     /// <summary>
-    /// Each handler runs the service call on the thread pool and waits for it, so an exception
-    /// thrown by the service call reaches the message pipeline and the message is retried.
+    /// Each handler makes the service call itself, so an exception thrown by the service call
+    /// reaches the message pipeline and the message is retried.
     /// </summary>
     public class SlaveHandler :
         IHandleMessages<SlaveStopOverallMigrationCommand>,
@@ -31,44 +30,38 @@ namespace PoweredBy.SlaveService.NServiceBus
         public void Handle(SlaveStopOverallMigrationCommand message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.Stop(mesage.MigrationId); }).Wait();
+            _serviceNode.Stop(mesage.MigrationId);
         }
 
         public void Handle(SlaveStartItemMigrationCommand message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.StartItemMigration(mesage.Item); }).Wait();
+            _serviceNode.StartItemMigration(mesage.Item);
         }
 
         public void Handle(SlaveStopMigrationItemRequest message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.StopMigrateItem(mesage.Item); }).Wait();
+            _serviceNode.StopMigrateItem(mesage.Item);
         }
 
         public void Handle(SlaveRestartMigrationItemRequest message)
         {
             var mesage = message;
-            Task.Run(() => { _serviceNode.RestartMigrateItem(mesage.Item); }).Wait();
+            _serviceNode.RestartMigrateItem(mesage.Item);
         }
 
         public void Handle(MigrationCompletedRequest message)
         {
             var mesage = message;
-            Task.Run(() =>
-            {
-                _serviceNode.MigrationCompleted(mesage.MigrationId);
-            }).Wait();
+            _serviceNode.MigrationCompleted(mesage.MigrationId);
         }
 
         public void Handle(KillMigrationProcessCommand message)
         {
             var mesage = message;
-            Task.Run(() =>
-            {
-                // Both the migration and the item id are passed to pick out the process.
-                _serviceNode.KillMigrationItemProcess(mesage.MigrationId, mesage.Id);
-            }).Wait();
+            // Both the migration and the item id are passed to pick out the process.
+            _serviceNode.KillMigrationItemProcess(mesage.MigrationId, mesage.Id);
         }
     }
 }
